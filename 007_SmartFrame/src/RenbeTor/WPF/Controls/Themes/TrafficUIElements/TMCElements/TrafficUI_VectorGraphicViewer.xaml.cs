@@ -1,0 +1,24 @@
+    #region Using-Directives
+
+// WPF
+using System.Windows.Controls;
+
+#endregion
+
+namespace RenbeTor.WPF.Controls.Themes.TrafficUIElements.TMCElements
+{
+    /// <summary>
+    /// Interaction logic for TrafficUI_VectorGraphicViewer.xaml
+    /// </summary>
+    public partial class TrafficUI_VectorGraphicViewer : UserControl
+    {
+        /// <summary>
+        /// Constructor of the viewer
+        /// </summary>
+        public TrafficUI_VectorGraphicViewer()
+        {
+            // The view has no content of its own. The XAML declares only an empty UserControl.
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,61 @@
+namespace SmartFrame.App.Settings.Module.View
+{
+    using System;
+    using System.ComponentModel;
+    using System.Runtime.Serialization;
+    using SmartFrame.Basic;
+
+    [Serializable]
+    [TypeDescriptionProvider(typeof(SmartFrame.App.Settings.Module.HMITypeDescriptionProvider))]
+    public class ObjectAnchor : BaseSettingsSerializable
+    {
+        /// <summary>
+        /// Shows in the property grid under "Misc"; the default crosswise anchor is TMIB.
+        /// </summary>
+        [HMIProperty(SmartFrame.App.Settings.Module.BrowsableMode.Always, typeof(SensorDrawingSettings), "Misc", "AnchorCrosswise", "ObjectAnchorCrosswise")]
+        public SmartFrame.Modules.View.TMEMConfigurator.ObjectAnchorCrosswiseModes AnchorCrosswise
+        {
+            get { return GetValue(() => SmartFrame.Modules.View.TMEMConfigurator.ObjectAnchorCrosswiseModes.TMIB); }
+            set { SetValue(value, "AnchorCrosswise"); }
+        }
+
+        /// <summary>
+        /// The default lengthwise anchor is Left.
+        /// </summary>
+        [HMIProperty(SmartFrame.App.Settings.Module.BrowsableMode.Always, typeof(SensorDrawingSettings), "Misc", "AnchorLengthwise", "ObjectAnchorLengthwise")]
+        public SmartFrame.Modules.View.TMEMConfigurator.ObjectAnchorLengthwiseModes AnchorLengthwise
+        {
+            get { return GetValue(() => SmartFrame.Modules.View.TMEMConfigurator.ObjectAnchorLengthwiseModes.Left); }
+            set { SetValue(value, "AnchorLengthwise"); }
+        }
+
+        /// <summary>
+        /// Hidden from the property grid; builds a new pair on every read, lengthwise first and
+        /// crosswise second.
+        /// </summary>
+        [Browsable(false)]
+        public Tuple<SmartFrame.Modules.View.TMEMConfigurator.ObjectAnchorLengthwiseModes, SmartFrame.Modules.View.TMEMConfigurator.ObjectAnchorCrosswiseModes> Anchor
+        {
+            get { return new Tuple<SmartFrame.Modules.View.TMEMConfigurator.ObjectAnchorLengthwiseModes, SmartFrame.Modules.View.TMEMConfigurator.ObjectAnchorCrosswiseModes>(AnchorLengthwise, AnchorCrosswise); }
+        }
+
+        public ObjectAnchor()
+            : base()
+        {
+        }
+
+        public ObjectAnchor(SerializationInfo info, StreamingContext context)
+            : base(info, context)
+        {
+        }
+
+        /// <summary>
+        /// Uses the resource names of both modes, giving for example "L: &lt;lengthwise name&gt;
+        /// C: &lt;crosswise name&gt;".
+        /// </summary>
+        public override string ToString()
+        {
+            return string.Format("L: {0}  C: {1}", new ResourceEnumConverter(typeof(SmartFrame.Modules.View.TMEMConfigurator.ObjectAnchorLengthwiseModes)).ConvertToString(AnchorLengthwise), new ResourceEnumConverter(typeof(SmartFrame.Modules.View.TMEMConfigurator.ObjectAnchorCrosswiseModes)).ConvertToString(AnchorCrosswise));
+        }
+    }
+}

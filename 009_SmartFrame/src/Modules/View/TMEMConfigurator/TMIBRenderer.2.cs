@@ -1,0 +1,3 @@
+namespace SmartFrame.Modules.View.TMEMConfigurator
+{
+}

@@ -1,0 +1,165 @@
+using SmartFrame.Basic;
+using SmartFrame.MPFSUtils;
+using SmartFrame.Modules.SensorAdjustment.Measurements;
+using SmartFrame.Modules.SensorAdjustment.Setup;
+using SmartFrame.Modules.View.DataRecorder;
+using SmartFrame.Modules.View.DataRecorder.DataChannels;
+using SmartFrame.Modules.View.TMEMConfigurator.Map;
+using SmartFrame.Modules.View.TMEMConfigurator.Properties;
+using SmartFrame.Modules.View.TMEMConfigurator.TISF;
+using SmartFrame.Modules.View.TMEMConfigurator.TMEMPresenceZone;
+using SmartFrame.Modules.View.TMEMConfigurator.TMEMPresenceZone.TWSensors;
+using SmartFrame.Modules.View.TMEMConfigurator.TPZDefinitions;
+using SmartFrame.Modules.View.TMEMConfigurator.TPZSampleData;
+using SmartFrame.Modules.View.TMEMConfigurator.TPZSampleData.ReferencePointDetection;
+using SmartFrame.Modules.View.TMEMConfigurator.Validations;
+using SmartFrame.SystemElements.PeraObjectModel;
+using SmartFrame.SystemElements.Settings;
+using SmartFrame.Utilities;
+using SmartFrame.Utilities.UnitShifter;
+using SmartFrame.WPF.Controls;
+using SmartFrame.WPF.Identification;
+using SmartFrame.WPF.Resources;
+using SmartFrame.WPF.Theming;
+using SystemElements.MPFSUtils;
+using System;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using BMPFSRuleAction = SmartFrame.MPFSUtils.BMPFSRuleAction;
+using BPriReferenceSystem = SmartFrame.MPFSUtils.BPriReferenceSystem;
+using BPriSensorIdentifier = SmartFrame.Modules.View.TMEMConfigurator.TPZSampleData.BPriSensorIdentifier;
+using Image = System.Windows.Controls.Image;
+using CheckBox = System.Windows.Controls.CheckBox;
+using ComboBox = System.Windows.Controls.ComboBox;
+using HorizontalAlignment = System.Windows.HorizontalAlignment;
+using ListView = System.Windows.Controls.ListView;
+using TextAlignment = System.Windows.TextAlignment;
+using TextBox = System.Windows.Controls.TextBox;
+using SmartFrame.Modules.View.TMEMConfigurator.SampleDataState;
+using SmartFrame.Modules.Common.KeyValueStore.NETConfiguratorSettings;
+
+namespace SmartFrame.Modules.View.TMEMConfigurator.ToolWizard
+{
+    public class SensorAttachmentItemSource : INotifyPropertyChangedImpl
+    {
+        internal readonly SensorSettings Sensor;
+        ListView Polygons;
+        TextBox Info;
+        string statisticModuleInfo;
+
+        public SensorAttachmentItemSource(SensorSettings s, ListView lv, TextBox infoBox, string StatisticModuleInfo)
+        {
+            Sensor = s;
+            Polygons = lv;
+            Info = infoBox;
+            statisticModuleInfo = StatisticModuleInfo;
+        }
+
+        /// <summary>
+        /// The sensor's HMI name, then a space, then the statistic module text.
+        /// </summary>
+        public string Text { get { return Sensor.HMIName + " " + statisticModuleInfo; } }
+
+        /// <summary>
+        /// The checked state is not stored here; it is read from the polygon currently selected in
+        /// the list, so the same item reports a different value when that selection changes.
+        /// </summary>
+        public bool IsChecked
+        {
+            get
+            {
+                PolygonSettings p = Polygons.SelectedItem as PolygonSettings;
+                // No selection, or a selected item that is not a PolygonSettings, shows as
+                // unchecked.
+                if (p == null)
+                    return false;
+                return p.Sensors.Contains(Sensor.Key);
+            }
+            set
+            {
+                // Setting the value it already has does nothing, so neither AttachPoly nor
+                // DetachPoly runs twice and no change notification is raised.
+                if (IsChecked == value)
+                    return;
+                PolygonSettings p = Polygons.SelectedItem as PolygonSettings;
+                // With no polygon selected there is nothing to attach to, so the set is dropped
+                // and the getter keeps returning false.
+                if (p == null)
+                    return;
+                if (value && Sensor.Polygons.Count >= int.MaxValue)
+                {
+                    Info.Visibility = Visibility.Visible;
+                    Info.Text = Resources.str_maxNrOfPolygonsPerSensor;
+                    return;
+                }
+
+                if (value)
+                    TWPolygones.AttachPoly(p, Sensor);
+                else
+                    TWPolygones.DetachPoly(p, Sensor);
+                // The getter re-reads the polygon's sensor list, so raising the notification after
+                // the attach or detach lets the binding show the new state.
+                NotifyPropertyChanged("IsChecked");
+            }
+        }
+    }
+
+    public class TWPolygones_Maintenance : TWPolygones
+    {
+        protected override bool isToolWizard { get { return true; } }
+
+        /// <summary>
+        /// A linked page is offered only in installation mode; every other mode gets null.
+        /// </summary>
+        public override Type Buddy(IWizardConfigMode configMode)
+        {
+            if (!(configMode is InstallationMode))
+                return null;
+            return typeof(IWSensors_Installation);
+        }
+
+        public TWPolygones_Maintenance(View_TMEMConfigurator Master) : base(Master)
+        {
+        }
+
+        /// <summary>
+        /// In installation mode this page is always permanent; in other modes the base class
+        /// decides.
+        /// </summary>
+        public override NavigationStatus Status
+        {
+            get
+            {
+                if (!(((Root as Wizard).ConfigMode is InstallationMode)))
+                    return base.Status;
+                return NavigationStatus.Permanent;
+            }
+        }
+    }
+
+    public class TWPolygones_Installation : TWPolygones
+    {
+        protected override bool isToolWizard { get { return false; } }
+
+        /// <summary>
+        /// The mirror of the maintenance page: it links back to TWPolygones_Maintenance only in
+        /// tools mode.
+        /// </summary>
+        public override Type Buddy(IWizardConfigMode configMode)
+        {
+            if (!(configMode is ToolsMode))
+                return null;
+            return typeof(TWPolygones_Maintenance);
+        }
+
+        public TWPolygones_Installation(View_TMEMConfigurator master) : base(master)
+        {
+        }
+
+        /// <summary>
+        /// Permanent in every mode, unlike the maintenance variant.
+        /// </summary>
+        public override NavigationStatus Status { get { return NavigationStatus.Permanent; } }
+    }
+}

@@ -1,0 +1,16 @@
+namespace SmartFrame.Modules.View.TMConfigurator.MDXControl
+{
+    /// <summary>
+    /// Arrow and stop kinds for a line's ends, with values running 0 to 6.
+    /// </summary>
+    public enum ArrowLineTypes
+    {
+        NoArrows = 0,
+        BothEndArrows,
+        EndOnlyArrow,
+        StartOnlyArrow,
+        BothEndStops,
+        EndOnlyStop,
+        StartOnlyStop
+    }
+}

@@ -1,0 +1,11 @@
+namespace SmartFrame.Modules.View.TMConfigurator.Settings
+{
+    /// <summary>
+    /// Explicit values: Normal is 0 and Boresight is 1.
+    /// </summary>
+    public enum TriggerLineMode
+    {
+        Normal = 0,
+        Boresight = 1
+    }
+}

@@ -1,0 +1,19 @@
+using System;
+
+namespace RenbeTor.Modules.DataPro.Commander
+{
+    /// <summary>
+    /// Error type for batch-processing failures; both constructors pass straight through to
+    /// Exception.
+    /// </summary>
+    public class BatchHelperException : Exception
+    {
+        public BatchHelperException()
+        {
+        }
+
+        public BatchHelperException(string message) : base(message)
+        {
+        }
+    }
+}

@@ -1,0 +1,85 @@
+using System;
+using System.Linq;
+using SmartFrame.App.Settings;
+using SmartFrame.Modules.View.SMSCommand;
+
+namespace SmartFrame.Modules.DataPro.Commander
+{
+    /// <summary>
+    /// retrieve Device Manager commands from Device version definitions
+    /// </summary>
+    internal static class CommandVersionUtilsComHub
+    {
+        /// <summary>
+        /// adjust parameter value for given device version
+        /// </summary>
+        public static object AdjustParameterValue(int section, int parNo, object v, int from, int to, IDeviceSWInfo device)
+        {
+            // The value passes through unchanged for ComHub devices.
+            return v;
+        }
+
+        /// <summary>
+        /// adjust parameter dimension for given device version
+        /// </summary>
+        public static byte AdjustParCallDimension(int section, int parNo, byte dim, IDeviceSWInfo device)
+        {
+            // The dimension is returned unchanged.
+            return dim;
+        }
+
+        /// <summary>
+        /// adjust parameter reference (section, parNo Indices) for given version
+        /// </summary>
+        /// <param name="section">parameter section</param>
+        /// <param name="parNo">parameter number</param>
+        /// <param name="index0">array or list index</param>
+        /// <param name="index1">array or list index</param>
+        public static bool AdjustParCallParameter(ref int section, ref int parNo, ref UInt16 index0, ref UInt16 index1, int from, IDeviceSWInfo to)
+        {
+            // Only devices of the ComHub family are accepted; anything else is rejected without
+            // changing the reference. A null `to` throws here.
+            if (!Unit.IsFamilyComHub(to.UnitType))
+                return false;
+
+            return true;
+        }
+
+        /// <summary>
+        /// adjust parameter reference (mType, section, parNo, Indices) for given version
+        /// </summary>
+        public static bool AdjustParCallParameter(ref int section, ref int parNo, ref MessageType mType, ref DataTypes dType, ref UInt16 index0, ref UInt16 index1, int from, IDeviceSWInfo to)
+        {
+            // The ComHub family check is the only condition; the ref values are never changed.
+            if (!Unit.IsFamilyComHub(to.UnitType))
+                return false;
+
+            return true;
+        }
+
+        /// <summary>
+        /// check parameter reference (section, parNo Indices) for given version
+        /// </summary>
+        public static bool CheckCallParameter(int section, int parNo, UInt16 index0, UInt16 index1, IDeviceSWInfo to)
+        {
+            // A false result means the target unit is not in the ComHub family.
+            if (!Unit.IsFamilyComHub(to.UnitType))
+                return false;
+
+            return true;
+        }
+
+        /// <summary>
+        /// check parameter reference (mType, section, parNo Indices) for given version
+        /// </summary>
+        public static bool CheckCallParameter(int section, int parNo, MessageType mType, DataTypes dType, UInt16 index0, UInt16 index1, IDeviceSWInfo to)
+        {
+            // The family check comes first, so no reference is accepted for any other unit type.
+            if (!Unit.IsFamilyComHub(to.UnitType))
+                return false;
+
+            return true;
+        }
+    }
+
+}

@@ -1,0 +1,32 @@
+using System.Drawing;
+using System.Windows;
+using Point = System.Windows.Point;
+
+namespace RenbeTor.Generic
+{
+	public static class PointCalc
+	{
+		/// <summary>
+		/// The conversion narrows to float and can lose precision.
+		/// </summary>
+		public static PointF getPointF(Point p)
+		{
+			return new((float)p.X, (float)p.Y);
+		}
+		/// <summary>
+		/// The cast truncates toward zero rather than rounding, so -0.5 becomes 0.
+		/// </summary>
+		public static System.Drawing.Point getDrawingPoint(Point p)
+		{
+			return new((int)p.X, (int)p.Y);
+		}
+		public static Point getPoint(PointF p)
+		{
+			return new(p.X, p.Y);
+		}
+		public static Point getPoint(System.Drawing.Point p)
+		{
+			return new(p.X, p.Y);
+		}
+	}
+}

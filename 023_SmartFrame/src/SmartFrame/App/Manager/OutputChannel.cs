@@ -1,0 +1,23 @@
+using SmartFrame.Basic;
+using System.ComponentModel;
+using System.Runtime.Serialization;
+
+namespace SmartFrame.App.Manager
+{
+    [TypeConverter(typeof(SFResourceEnumConverter)),
+    ResourceManagerName("SmartFrame.Generic.Properties.Resources"),
+    DataContract(Name = "http://schemas.branetor.de/SmartFrameServices/Types")]
+    public enum OutputChannel
+    {
+        /// <summary>
+        /// Captions come from enum_OutputChannel_* resources via SFResourceEnumConverter.
+        /// </summary>
+        PopUpMessage,
+
+        LogFile,
+
+        LogView,
+
+        DebugInfo
+    }
+}

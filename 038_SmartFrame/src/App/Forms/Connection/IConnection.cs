@@ -1,0 +1,87 @@
+using System.Collections.Generic;
+
+namespace SmartFrame.App.Forms.Connection
+{
+    /// <summary>
+    /// Flags: each state is its own bit, so several can be combined, e.g. OPEN | INITIALIZED =
+    /// 0x06. NONE is 0, so HasFlag(NONE) is true for every value; test it with equality instead.
+    /// The data contract writes members by name, so renaming one changes the serialized form.
+    /// </summary>
+    [System.Runtime.Serialization.DataContract(Namespace = "http://schemas.branetor.de/SmartFrameServices/Types")]
+    [System.Flags]
+    public enum ConnectionState
+    {
+        /// <summary>
+        /// No Connection expected
+        /// </summary>
+        [System.Runtime.Serialization.EnumMember]
+        NONE = 0x00,
+        /// <summary>
+        /// Connection is expected to work
+        /// </summary>
+        [System.Runtime.Serialization.EnumMember]
+        EXPECT_DATA = 0x01,
+        /// <summary>
+        /// Connection successfully established
+        /// </summary>
+        [System.Runtime.Serialization.EnumMember]
+        OPEN = 0x02,
+        /// <summary>
+        /// Communication initialized
+        /// </summary>
+        [System.Runtime.Serialization.EnumMember]
+        INITIALIZED = 0x04,
+        /// <summary>
+        /// Connection error occurred
+        /// </summary>
+        [System.Runtime.Serialization.EnumMember]
+        ERROR = 0x08,
+        /// <summary>
+        /// too much SF CAN Frames have been discarded
+        /// </summary>
+        [System.Runtime.Serialization.EnumMember]
+        NOMESSAGES = 0x10,
+        /// <summary>
+        /// SMARTCORE Data received, prompt even if NOMESSAGES are set
+        /// </summary>
+        [System.Runtime.Serialization.EnumMember]
+        SMARTCORE_DATA_RECEIVED = 0x20,
+        /// <summary>
+        /// Connection is rarely used by SMARTCORE controller and in this region other devices can be connected temporarily
+        /// </summary>
+        [System.Runtime.Serialization.EnumMember]
+        SUSPENDED = 0x40,
+    }
+
+    public interface IConnection
+    {
+        /// <summary>
+        /// Each entry can hold a combination of flags, not just one state.
+        /// </summary>
+        List<ConnectionState> ConnectionStates { get; }
+        string ConnectionName { get; }
+
+        /// <summary>
+        /// return number of channels for connections whith more channels based on single SmartFrameConnection object (e.g. TMIBConnection)
+        /// </summary>
+        int NumberOfChannels { get; }
+
+        /// <summary>
+        /// used to identify a channel of the connection (e.g. TMIB connection) to be changed or inspected
+        /// </summary>
+        int ChannelIndex { get; set; }
+        event System.EventHandler ConnectionStatesChanged;
+        void SuspendConnection();
+        void ResumeConnection();
+        bool IsConnectionSuspended { get; }
+        void RestartConnection(ConnectionSettings settings);
+        void UpdateConnection(ConnectionSettings settings);
+        ConnectionSettings GetConnectionSettings();
+    }
+
+    public interface ITMIBClientConnection : IMoxaClientConnection
+    {
+        int TMIBID { get; }
+        bool IsSensorConnected(int sensorID);
+    }
+}

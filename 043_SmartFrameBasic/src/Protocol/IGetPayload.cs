@@ -1,0 +1,10 @@
+namespace SmartFrame.Basic.Protocol
+{
+  /// <summary>
+  /// Covariant in TPayload.
+  /// </summary>
+  public interface IGetPayload<out TPayload>
+  {
+    TPayload GetPayload();
+  }
+}

@@ -1,0 +1,12 @@
+namespace SmartFrame.Basic.Protocol.UDS
+{
+  /// <summary>
+  /// The three bytes give a 24-bit DTC group, high byte first.
+  /// </summary>
+  public interface IClearDiagnosticInformation : IUDSRequest
+  {
+    byte GroupOfDTCHighByte { get; set; }
+    byte GroupOfDTCMiddleByte { get; set; }
+    byte GroupOfDTCLowByte { get; set; }
+  }
+}
