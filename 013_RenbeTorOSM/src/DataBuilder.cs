@@ -1,8 +1,8 @@
 using GMap.NET.WindowsPresentation;
-using RenbeTor.App.Manager;
-using RenbeTor.Basic;
-using RenbeTor.OSM.OSM;
-using RenbeTor.OSM.Sumo;
+using SmartFrame.App.Manager;
+using SmartFrame.Basic;
+using SmartFrame.OSM.OSM;
+using SmartFrame.OSM.Sumo;
 using System;
 using System.Diagnostics;
 using System.IO;
@@ -12,7 +12,7 @@ using System.Text;
 using System.Threading.Tasks;
 using System.Xml.Serialization;
 
-namespace RenbeTor.OSM
+namespace SmartFrame.OSM
 {
     public class DataBuilder
     {
@@ -84,7 +84,7 @@ namespace RenbeTor.OSM
         /// The polygon text is placed into the query's bounds attribute; the response body is
         /// written as is, whatever the status code.
         /// </summary>
-        private static async Task GetOSMDataAsync(RenbeTor.OSM.OSM.OSMBoundingBox info, string targetFilename)
+        private static async Task GetOSMDataAsync(SmartFrame.OSM.OSM.OSMBoundingBox info, string targetFilename)
         {
             using (var client = new HttpClient())
             {
@@ -159,13 +159,13 @@ namespace RenbeTor.OSM
             var process = Process.Start(processInfo);
         }
 
-        private static RenbeTor.OSM.Sumo.NetData ReadNet(string sourceFile)
+        private static SmartFrame.OSM.Sumo.NetData ReadNet(string sourceFile)
         {
             var serializer = new XmlSerializer(typeof(NetData));
-            RenbeTor.OSM.Sumo.NetData result = null;
+            SmartFrame.OSM.Sumo.NetData result = null;
             using (var fstream = new FileStream(sourceFile, FileMode.Open))
             {
-                result = serializer.Deserialize(fstream) as RenbeTor.OSM.Sumo.NetData;
+                result = serializer.Deserialize(fstream) as SmartFrame.OSM.Sumo.NetData;
             }
 
             // Edges are marked Internal only when they carry their own shape. Lanes take their
@@ -202,40 +202,40 @@ namespace RenbeTor.OSM
 
             return result;
         }
-        private static RenbeTor.OSM.Sumo.NetPlainEdges ReadPlainEdges(string sourceFile)
+        private static SmartFrame.OSM.Sumo.NetPlainEdges ReadPlainEdges(string sourceFile)
         {
             var serializer = new XmlSerializer(typeof(NetPlainEdges));
-            RenbeTor.OSM.Sumo.NetPlainEdges result = null;
+            SmartFrame.OSM.Sumo.NetPlainEdges result = null;
             using (var fstream = new FileStream(sourceFile, FileMode.Open))
             {
-                result = serializer.Deserialize(fstream) as RenbeTor.OSM.Sumo.NetPlainEdges;
+                result = serializer.Deserialize(fstream) as SmartFrame.OSM.Sumo.NetPlainEdges;
             }
             return result;
         }
-        private static RenbeTor.OSM.Sumo.NetPlainNodes ReadPlainNodes(string sourceFile)
+        private static SmartFrame.OSM.Sumo.NetPlainNodes ReadPlainNodes(string sourceFile)
         {
             var serializer = new XmlSerializer(typeof(NetPlainNodes));
-            RenbeTor.OSM.Sumo.NetPlainNodes result = null;
+            SmartFrame.OSM.Sumo.NetPlainNodes result = null;
             using (var fstream = new FileStream(sourceFile, FileMode.Open))
             {
-                result = serializer.Deserialize(fstream) as RenbeTor.OSM.Sumo.NetPlainNodes;
+                result = serializer.Deserialize(fstream) as SmartFrame.OSM.Sumo.NetPlainNodes;
             }
             return result;
         }
 
 
-        private static RenbeTor.OSM.OSM.OSMData ReadOSMData(string sourceFile)
+        private static SmartFrame.OSM.OSM.OSMData ReadOSMData(string sourceFile)
         {
-            var serializer = new XmlSerializer(typeof(RenbeTor.OSM.OSM.OSMData));
+            var serializer = new XmlSerializer(typeof(SmartFrame.OSM.OSM.OSMData));
             using (var fstream = new FileStream(sourceFile, FileMode.Open))
             {
-                var result = serializer.Deserialize(fstream) as RenbeTor.OSM.OSM.OSMData;
+                var result = serializer.Deserialize(fstream) as SmartFrame.OSM.OSM.OSMData;
                 result.ResolveNodes();
                 return result;
             }
         }
 
-        private static void MergeConnections(RenbeTor.OSM.Sumo.NetData data)
+        private static void MergeConnections(SmartFrame.OSM.Sumo.NetData data)
         {
             var mergedLanes = new System.Collections.Generic.List<NetLane>();
             // Connections with a via lane are handled first, because the sort on false puts them

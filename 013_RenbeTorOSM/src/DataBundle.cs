@@ -1,22 +1,22 @@
 using GMap.NET.WindowsPresentation;
-using RenbeTor.Basic;
+using SmartFrame.Basic;
 using System;
 using System.Windows;
 using System.Xml.Serialization;
-using RenbeTor.OSM.OSM;
-using RenbeTor.OSM.Sumo;
+using SmartFrame.OSM.OSM;
+using SmartFrame.OSM.Sumo;
 
-namespace RenbeTor.OSM
+namespace SmartFrame.OSM
 {
     public class DataBundle : INotifyPropertyChangedImpl
     {
-        private RenbeTor.OSM.OSM.OSMBoundingBox boundingBox = new RenbeTor.OSM.OSM.OSMBoundingBox();
-        public RenbeTor.OSM.OSM.OSMBoundingBox BoundingBox { get => boundingBox; set { if (boundingBox!=value) { boundingBox = value; NotifyPropertyChanged("BoundingBox"); } } }
+        private SmartFrame.OSM.OSM.OSMBoundingBox boundingBox = new SmartFrame.OSM.OSM.OSMBoundingBox();
+        public SmartFrame.OSM.OSM.OSMBoundingBox BoundingBox { get => boundingBox; set { if (boundingBox!=value) { boundingBox = value; NotifyPropertyChanged("BoundingBox"); } } }
 
-        private RenbeTor.OSM.OSM.OSMData osmData;
-        public RenbeTor.OSM.OSM.OSMData OSMData { get => osmData; set { if (osmData != value) { osmData = value; NotifyPropertyChanged("OSMData"); } } }
-        private RenbeTor.OSM.Sumo.NetData netData;
-        public RenbeTor.OSM.Sumo.NetData NetData { get => netData; set { if (netData != value) { netData = value; NotifyPropertyChanged("NetData"); } } }
+        private SmartFrame.OSM.OSM.OSMData osmData;
+        public SmartFrame.OSM.OSM.OSMData OSMData { get => osmData; set { if (osmData != value) { osmData = value; NotifyPropertyChanged("OSMData"); } } }
+        private SmartFrame.OSM.Sumo.NetData netData;
+        public SmartFrame.OSM.Sumo.NetData NetData { get => netData; set { if (netData != value) { netData = value; NotifyPropertyChanged("NetData"); } } }
 
 
         private GeoToLocalWorldTransform geoTrafo;
@@ -28,10 +28,10 @@ namespace RenbeTor.OSM
 
         private ObservableDictionary<ShapeTypes, MutableData<bool>> enabledShapes = new ObservableDictionary<ShapeTypes, MutableData<bool>>();
         public ObservableDictionary<ShapeTypes, MutableData<bool>> EnabledShapes { get => enabledShapes; set { if (enabledShapes != value) { enabledShapes = value; NotifyPropertyChanged("EnabledShapes"); } } }
-        private RenbeTor.OSM.Sumo.NetPlainEdges plainEdges;
-        public RenbeTor.OSM.Sumo.NetPlainEdges PlainEdges { get => plainEdges; set { if (plainEdges != value) { plainEdges = value; NotifyPropertyChanged("PlainEdges"); } } }
-        private RenbeTor.OSM.Sumo.NetPlainNodes plainNodes;
-        public RenbeTor.OSM.Sumo.NetPlainNodes PlainNodes { get => plainNodes; set { if (plainNodes != value) { plainNodes = value; NotifyPropertyChanged("PlainNodes"); } } }
+        private SmartFrame.OSM.Sumo.NetPlainEdges plainEdges;
+        public SmartFrame.OSM.Sumo.NetPlainEdges PlainEdges { get => plainEdges; set { if (plainEdges != value) { plainEdges = value; NotifyPropertyChanged("PlainEdges"); } } }
+        private SmartFrame.OSM.Sumo.NetPlainNodes plainNodes;
+        public SmartFrame.OSM.Sumo.NetPlainNodes PlainNodes { get => plainNodes; set { if (plainNodes != value) { plainNodes = value; NotifyPropertyChanged("PlainNodes"); } } }
 
         private ObservableList<IDisplayShape> selectedShapes = new ObservableList<IDisplayShape>();
         public ObservableList<IDisplayShape> SelectedShapes { get => selectedShapes; set { if (selectedShapes != value) { selectedShapes = value; NotifyPropertyChanged("SelectedShapes"); } } }

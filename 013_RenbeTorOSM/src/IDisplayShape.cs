@@ -1,9 +1,9 @@
-using SFGenerics;
+using SmartFrame.Generic;
 using System;
 using System.Windows;
 using System.Windows.Forms;
 
-namespace RenbeTor.OSM
+namespace SmartFrame.OSM
 {
     /// <summary>
     /// Contract for anything the map viewer can draw: an identifier, its outline points and the

@@ -1,6 +1,6 @@
-using RenbeTor.Basic;
+using SmartFrame.Basic;
 
-namespace RenbeTor.OSM
+namespace SmartFrame.OSM
 {
 	public class OSMBoundingBox
 	{

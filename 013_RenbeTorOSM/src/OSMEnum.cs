@@ -1,6 +1,6 @@
 using System;
 
-namespace RenbeTor.OSM
+namespace SmartFrame.OSM
 {
 	[Flags]
 	public enum OSMRoads

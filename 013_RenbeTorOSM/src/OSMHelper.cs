@@ -1,8 +1,8 @@
-using RenbeTor.Basic;
+using SmartFrame.Basic;
 using System;
 using System.Collections.Generic;
 
-namespace RenbeTor.OSM
+namespace SmartFrame.OSM
 {
 	public static class OSMHelper
 	{

@@ -1,10 +1,10 @@
-using RenbeTor.Basic;
+using SmartFrame.Basic;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Xml;
 
-namespace RenbeTor.OSM
+namespace SmartFrame.OSM
 {
 	[DebuggerDisplay("ID: {ID} Lat:{Latitude} Lon:{Longitude}")]
 	public class OSMNode

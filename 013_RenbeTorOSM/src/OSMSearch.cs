@@ -1,4 +1,4 @@
-using RenbeTor.Basic;
+using SmartFrame.Basic;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -6,7 +6,7 @@ using System.Net;
 using System.Text;
 using System.Xml;
 
-namespace RenbeTor.OSM
+namespace SmartFrame.OSM
 {
 	public class OSMSearch
 	{

@@ -1,8 +1,8 @@
-using RenbeTor.Basic;
+using SmartFrame.Basic;
 using System.Diagnostics;
 using System.Xml;
 
-namespace RenbeTor.OSM
+namespace SmartFrame.OSM
 {
 	[DebuggerDisplay("{Key} = {Value}")]
 	public class OSMTag

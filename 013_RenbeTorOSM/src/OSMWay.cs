@@ -1,11 +1,11 @@
-using RenbeTor.Basic;
+using SmartFrame.Basic;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Xml;
 
-namespace RenbeTor.OSM
+namespace SmartFrame.OSM
 {
 	[DebuggerDisplay("ID: {ID} {Name}")]
 	public class OSMWay

@@ -1,10 +1,10 @@
-using RenbeTor.Basic;
-using RenbeTor.Generic;
+using SmartFrame.Basic;
+using SmartFrame.Generic;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 
-namespace RenbeTor.OSM
+namespace SmartFrame.OSM
 {
     [System.Serializable]
     public class PointList : INotifyPropertyChangedImpl

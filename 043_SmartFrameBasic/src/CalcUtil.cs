@@ -147,7 +147,7 @@ namespace SmartFrame.Basic
         /// C# masks the shift count of an int to its low 5 bits, so pos 32 tests bit 0 again. Valid
         /// positions are 0..31.
         /// </summary>
-        public static bool IsBitSet(uint value, int pos)
+        public static bool IsBitSet(this uint value, int pos)
         {
             // create mask
             uint mask = (uint)(1 << pos);
@@ -155,7 +155,7 @@ namespace SmartFrame.Basic
             return ((value & mask) == mask);
         }
 
-        public static bool IsBitSet(int value, int pos)
+        public static bool IsBitSet(this int value, int pos)
         {
             // create mask
             int mask = (int)(1 << pos);
@@ -163,7 +163,7 @@ namespace SmartFrame.Basic
             return ((value & mask) == mask);
         }
 
-        public static bool IsBitSet(ulong value, int pos)
+        public static bool IsBitSet(this ulong value, int pos)
         {
             // create mask
             ulong mask = (ulong)(1UL << pos);
@@ -171,7 +171,7 @@ namespace SmartFrame.Basic
             return ((value & mask) == mask);
         }
 
-        public static bool IsBitSet(ushort value, int pos)
+        public static bool IsBitSet(this ushort value, int pos)
         {
             // create mask
             uint mask = (uint)(1 << pos);
@@ -615,7 +615,7 @@ namespace SmartFrame.Basic
         /// <summary>
         /// Calculates the sum over all bytes within the array
         /// </summary>
-        public static int CalcSumOfByteArray(byte[] array)
+        public static int CalcSumOfByteArray(this byte[] array)
         {
             // A null or empty array gives 0. The sum is an int, so only arrays above about 8.4
             // million bytes of 0xFF could overflow it, and then it wraps silently.

@@ -22,4 +22,19 @@ namespace SmartFrame.Basic
                 .OrderBy(pair => pair.Name);
         }
     }
+
+    /// <summary>
+    /// A name/value pair of GetEnum.
+    /// </summary>
+    public class z<TName, TValue>
+    {
+        public TName Name { get; private set; }
+        public TValue Value { get; private set; }
+
+        public z(TName name, TValue value)
+        {
+            Name = name;
+            Value = value;
+        }
+    }
 }

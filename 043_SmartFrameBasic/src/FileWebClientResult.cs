@@ -21,6 +21,7 @@ namespace SmartFrame.Basic
         /// </summary>
         UPLOAD_ERROR_FILEDOESNOTEXIST,
         UPLOAD_ERROR_FILESNOTEQUAL,
+        UPLOAD_FILECORRUPTED = UPLOAD_ERROR_FILESNOTEQUAL,
 
         DELETE_FILE_ERROR,
 

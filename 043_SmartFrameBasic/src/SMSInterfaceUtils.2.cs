@@ -390,7 +390,19 @@ namespace SmartFrame.Basic
             /// </summary>
             INSTR_I64 = 15,
             INSTR_U64 = 16,
-            INSTR_F64 = 17
+            INSTR_F64 = 17,
+
+            // The same codes under the names other versions of this enum use.
+            i8Type = INSTR_I8,
+            u8Type = INSTR_U8,
+            i16Type = INSTR_I16,
+            u16Type = INSTR_U16,
+            i32Type = INSTR_I32,
+            u32Type = INSTR_U32,
+            f32Type = INSTR_F32,
+            i64Type = INSTR_I64,
+            u64Type = INSTR_U64,
+            f64Type = INSTR_F64
         }
     }
 }

@@ -1,9 +1,9 @@
 using GMap.NET;
-using RenbeTor.Basic;
+using SmartFrame.Basic;
 using System;
 using System.Linq;
 
-namespace RenbeTor.OSM.OSM
+namespace SmartFrame.OSM.OSM
 {
 	/// <summary>
 	/// Bounding box.

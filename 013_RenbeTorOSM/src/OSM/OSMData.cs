@@ -1,4 +1,4 @@
-using RenbeTor.Basic;
+using SmartFrame.Basic;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -7,7 +7,7 @@ using System.Xml.Serialization;
 using GMap.NET.WindowsPresentation;
 using GMap.NET;
 
-namespace RenbeTor.OSM.OSM
+namespace SmartFrame.OSM.OSM
 {
     [System.Serializable]
     [XmlRoot("osm")]

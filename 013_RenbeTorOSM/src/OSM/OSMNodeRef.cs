@@ -1,9 +1,9 @@
-using RenbeTor.Basic;
+using SmartFrame.Basic;
 using System;
 using System.Diagnostics;
 using System.Xml.Serialization;
 
-namespace RenbeTor.OSM.OSM
+namespace SmartFrame.OSM.OSM
 {
 	/// <summary>
 	/// Node reference.

@@ -1,10 +1,10 @@
-using RenbeTor.Basic;
+using SmartFrame.Basic;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Xml.Serialization;
 
-namespace RenbeTor.OSM.OSM
+namespace SmartFrame.OSM.OSM
 {
 	/// <summary>
 	/// Way.

@@ -1,6 +1,6 @@
 using System.Xml.Serialization;
 
-namespace RenbeTor.OSM.Sumo
+namespace SmartFrame.OSM.Sumo
 {
     /// <summary>
     /// XmlEnum strings are case-sensitive, so "M"/"m", "Y"/"y" and "G"/"g" map to different states;

@@ -1,8 +1,8 @@
-using RenbeTor.Basic;
+using SmartFrame.Basic;
 using System;
 using System.Globalization;
 
-namespace RenbeTor.OSM.Sumo
+namespace SmartFrame.OSM.Sumo
 {
 	/// <summary>
 	/// Net boundary.
@@ -110,7 +110,7 @@ namespace RenbeTor.OSM.Sumo
 		}
 
 		/// <summary>
-		/// Initializes a new instance of the <see cref="RenbeTor.OSM.Sumo.NetBoundary"/> class.
+		/// Initializes a new instance of the <see cref="SmartFrame.OSM.Sumo.NetBoundary"/> class.
 		/// </summary>
 		/// <param name="source">Source.</param>
 		public NetBoundary(string source)
@@ -138,9 +138,9 @@ namespace RenbeTor.OSM.Sumo
 		}
 
 		/// <summary>
-		/// Returns a <see cref="string"/> that represents the current <see cref="RenbeTor.OSM.Sumo.NetBoundary"/>.
+		/// Returns a <see cref="string"/> that represents the current <see cref="SmartFrame.OSM.Sumo.NetBoundary"/>.
 		/// </summary>
-		/// <returns>A <see cref="string"/> that represents the current <see cref="RenbeTor.OSM.Sumo.NetBoundary"/>.</returns>
+		/// <returns>A <see cref="string"/> that represents the current <see cref="SmartFrame.OSM.Sumo.NetBoundary"/>.</returns>
 		public override string ToString()
 		{
 			// Invariant formatting makes the output parse back through the constructor regardless

@@ -1,12 +1,12 @@
-using RenbeTor.Basic;
-using RenbeTor.Generic;
+using SmartFrame.Basic;
+using SmartFrame.Generic;
 using System;
 using System.Diagnostics;
 using System.Linq;
 using System.Windows;
 using System.Xml.Serialization;
 
-namespace RenbeTor.OSM.Sumo
+namespace SmartFrame.OSM.Sumo
 {
 	/// <summary>
 	/// Net connection.

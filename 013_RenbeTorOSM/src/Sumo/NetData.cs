@@ -1,9 +1,9 @@
-using RenbeTor.Basic;
+using SmartFrame.Basic;
 using System;
 using System.Collections.Generic;
 using System.Xml.Serialization;
 
-namespace RenbeTor.OSM.Sumo
+namespace SmartFrame.OSM.Sumo
 {
 	/// <summary>
 	/// Data describing the content of a sumo network (.net.xml-File). 

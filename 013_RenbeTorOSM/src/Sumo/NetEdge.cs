@@ -1,11 +1,11 @@
-using RenbeTor.Basic;
+using SmartFrame.Basic;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Xml.Serialization;
 
 
-namespace RenbeTor.OSM.Sumo
+namespace SmartFrame.OSM.Sumo
 {
 	/// <summary>
 	/// Data describing the edges (streets) in the sumo network.

@@ -1,5 +1,5 @@
-using RenbeTor.Basic;
-using RenbeTor.Generic;
+using SmartFrame.Basic;
+using SmartFrame.Generic;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -7,7 +7,7 @@ using System.Linq;
 using System.Xml.Serialization;
 
 
-namespace RenbeTor.OSM.Sumo
+namespace SmartFrame.OSM.Sumo
 {
 	/// <summary>
 	/// Data describing the lanes of edges within the sumo network.

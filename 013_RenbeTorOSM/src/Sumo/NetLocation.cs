@@ -1,4 +1,4 @@
-using RenbeTor.Basic;
+using SmartFrame.Basic;
 using System;
 using System.Diagnostics;
 using System.Globalization;
@@ -6,7 +6,7 @@ using System.Windows;
 using System.Xml.Serialization;
 
 
-namespace RenbeTor.OSM.Sumo
+namespace SmartFrame.OSM.Sumo
 {
 	/// <summary>
 	/// Describes the location of the Sumo Network within the OpenStreetMap.

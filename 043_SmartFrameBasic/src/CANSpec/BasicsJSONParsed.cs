@@ -12,7 +12,8 @@ namespace SmartFrame.Basic.CANSpec
         MOTOROLA = 1,
         LITTLE_ENDIAN = 0,
         BIG_ENDIAN = 1,
-        VOLATILE = 2
+        VOLATILE = 2,
+        DF_INTEL = INTEL
     }
 
     /// <summary>
@@ -80,6 +81,42 @@ namespace SmartFrame.Basic.CANSpec
         _A = 31,
         _mA = 32,
         _x = 33,
+
+        // The same codes under the names other versions of this enum use.
+        m = _m,
+        km = _km,
+        sec = _s,
+        msec = _ms,
+        nsec = _ns,
+        mikros = _mi_s,
+        mpersec = _m_per_s,
+        kmperh = _km_per_h,
+        deg_div_sec = _deg_per_s,
+        rad_div_sec = _rad_per_s,
+        deg = _deg,
+        rad = _rad,
+        dB = _dB,
+        g = _g,
+        dBm = _dBm,
+        Hz = _Hz,
+        kHz = _kHz,
+        MHz = _MHz,
+        GHz = _GHz,
+        V = _V,
+        degC = _degC,
+        pct = _percent,
+        mpersqsec = _m_per_s_sq,
+        radsqr = _rad_sq,
+        degsqr = _deg_sq,
+        msqr = _m_sq,
+        W = _W,
+        mW = _mW,
+        met_p2_per_p_sec2 = _m_sq_per_s_sq,
+        A = _A,
+        mA = _mA,
+        Rest = _x,
+        Seconds = _s,
+        Milliseconds = _ms,
     }
 
     /// <summary>

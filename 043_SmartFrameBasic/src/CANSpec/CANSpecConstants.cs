@@ -37,6 +37,12 @@ namespace SmartFrame.Basic.CANSpec
         [EnumMember]
         SENSOR_11 = 3,
 
+        [EnumMember]
+        SENSOR_07 = 4,
+
+        [EnumMember]
+        SENSOR_09 = 5,
+
     }
 
     /// <summary>

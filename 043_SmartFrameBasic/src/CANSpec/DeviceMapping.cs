@@ -17,4 +17,12 @@ namespace SmartFrame.Basic.CANSpec
         /// </summary>
         bool ContainsDevice(int bus, int deviceID);
     }
+
+    public interface ICANSpecSensorMapping : ICANSpecBaseDeviceMapping, ITMSensor
+    {
+    }
+
+    public interface ICANSpecTMIBMapping : ICANSpecBaseDeviceMapping
+    {
+    }
 }

@@ -2,7 +2,7 @@ using System;
 
 namespace SmartFrame.Basic.CANSpec
 {
-    public interface IGetValue
+    public partial interface IGetValue
     {
         object GetValue(params string[] names);
         /// <summary>

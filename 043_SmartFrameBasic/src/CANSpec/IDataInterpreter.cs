@@ -1,4 +1,3 @@
-using SmartFrame.Basic.Spec;
 using System;
 using System.Collections.Generic;
 

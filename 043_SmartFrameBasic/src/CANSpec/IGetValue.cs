@@ -5,22 +5,15 @@ namespace SmartFrame.Basic.CANSpec
     /// <summary>
     /// Lookup by one or more candidate names.
     /// </summary>
-    public interface IGetValue
+    public partial interface IGetValue
     {
-        /// <summary>
-        /// Returns null when nothing is found.
-        /// </summary>
-        object GetValue(params string[] names);
-        bool GetValue(out object value, params string[] names);
     }
 
     /// <summary>
     /// Sets values either from a source enumerable or by a single name.
     /// </summary>
-    public interface ISetValue
+    public partial interface ISetValue
     {
-        void SetValue(IGetValueEnumarable source);
-        void SetValue(string name, object value);
     }
 
     /// <summary>

@@ -3,7 +3,7 @@ namespace SmartFrame.Basic.CANSpec
     /// <summary>
     /// Interface for objects which can the value of it by it's name
     /// </summary>
-    public interface ISetValue
+    public partial interface ISetValue
     {
         /// <summary>
         /// Sets the values of the children, which are available in the source, too.

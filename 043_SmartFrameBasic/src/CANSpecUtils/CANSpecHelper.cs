@@ -110,7 +110,7 @@ namespace SmartFrame.Basic.CANSpecUtils
             });
         }
 
-        public static bool IsNumberOfObjects(string name)
+        public static bool IsNumberOfObjects(this string name)
         {
             return name.EqualsAny(NrOfObjectsLookup);
         }
@@ -118,7 +118,7 @@ namespace SmartFrame.Basic.CANSpecUtils
         /// <summary>
         /// Also a local list narrower than NrOfObjectsAliasLookup.
         /// </summary>
-        public static bool IsNumberOfObjectsAlias(string name)
+        public static bool IsNumberOfObjectsAlias(this string name)
         {
             return name.EqualsAny(new[]
             {

@@ -119,8 +119,8 @@ namespace SmartFrame.Basic.Download
 				uint sum = (uint)ByteCount;
 				// All four address bytes are added; for 16- and 24-bit addresses the upper bytes
 				// are zero, so the sum is unchanged.
-				sum += BitConverter.GetBytes(Address).CalcSumOfByteArray();
-				sum += Data.CalcSumOfByteArray();
+				sum += (uint)BitConverter.GetBytes(Address).CalcSumOfByteArray();
+				sum += (uint)Data.CalcSumOfByteArray();
 
 				// Example: count 0x05, address 0x0000 and data 0x01 0x02 give a sum of 0x08, so
 				// the checksum must be 0xF7.

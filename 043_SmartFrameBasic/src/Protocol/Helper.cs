@@ -156,8 +156,9 @@ namespace SmartFrame.Basic.Protocol
         public static List<DoCAN.CANIdentMapping> CreateDefaultCANIdentMapping()
         {
             // A new list is built on each call, so callers may change it without touching the
-            // defaults. For each address 1 to 8, one entry maps the request from address 0 and
-            // another maps the reply back to 0. Target 255 matches FunctionalTargetAddress.
+            // defaults. For each address n from 1 to 8, one entry maps the request from address 0
+            // (CANIdent 2015 + n) and another maps the reply back to 0 (CANIdent 2024 + n - 1).
+            // Target 255 matches FunctionalTargetAddress.
             return new List<DoCAN.CANIdentMapping>() {
                 new DoCAN.CANIdentMapping() { SourceAddress = 0, TargetAddress = 255, CANIdent = 2015},
                 new DoCAN.CANIdentMapping() { SourceAddress = 0, TargetAddress = 1, CANIdent = 2016},
@@ -173,7 +174,7 @@ namespace SmartFrame.Basic.Protocol
                 new DoCAN.CANIdentMapping() { SourceAddress = 0, TargetAddress = 6, CANIdent = 2021},
                 new DoCAN.CANIdentMapping() { SourceAddress = 6, TargetAddress = 0, CANIdent = 2029},
                 new DoCAN.CANIdentMapping() { SourceAddress = 0, TargetAddress = 7, CANIdent = 2022},
-                new DoCAN.CANIdentMapping() { SourceAddress = 7, TargetAddress = 0, CANIdent = 2031},
+                new DoCAN.CANIdentMapping() { SourceAddress = 7, TargetAddress = 0, CANIdent = 2030},
                 new DoCAN.CANIdentMapping() { SourceAddress = 0, TargetAddress = 8, CANIdent = 2023},
                 new DoCAN.CANIdentMapping() { SourceAddress = 8, TargetAddress = 0, CANIdent = 2031}             
             };

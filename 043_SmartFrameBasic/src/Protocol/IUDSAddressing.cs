@@ -19,7 +19,8 @@ namespace SmartFrame.Basic.Protocol
   public enum MessageTypes : byte
   {
     Diagnostics = 0,
-    RemoteDiagnostics = 1
+    RemoteDiagnostics = 1,
+    Normal = 0
   }
   
   public enum TargetAddressTypes : byte

@@ -4,7 +4,7 @@ using System.Windows;
 using System.Windows.Interop;
 using System.Windows.Media;
 
-namespace RenbeTor.WPF
+namespace SmartFrame.WPF
 {
     /// <summary>
     /// Wraps the DWM call that extends the window frame into the client area by the given margins.

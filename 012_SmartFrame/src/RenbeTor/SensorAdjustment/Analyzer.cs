@@ -1,6 +1,5 @@
-using RenbeTor.Basic;
-using RenbeTor.Electrical;
-using RenbeTor.Generic;
+using SmartFrame.Basic;
+using SmartFrame.Generic;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.ComponentModel.Design;
@@ -8,7 +7,7 @@ using System.Linq;
 using System.Windows;
 using System.Xml.Serialization;
 
-namespace RenbeTor.SensorAdjustment
+namespace SmartFrame.SensorAdjustment
 {
     /// <summary>
     /// Estimates one sensor's azimuth misalignment. GetSensorEvaluation runs the steps in order:

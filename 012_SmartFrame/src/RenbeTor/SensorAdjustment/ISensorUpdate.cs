@@ -1,4 +1,4 @@
-namespace RenbeTor.SensorAdjustment
+namespace SmartFrame.SensorAdjustment
 {
     /// <summary>
     /// Strategy contract so different Cartesian calculations can plug into adjustment.

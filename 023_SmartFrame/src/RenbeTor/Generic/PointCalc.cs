@@ -2,7 +2,7 @@ using System.Drawing;
 using System.Windows;
 using Point = System.Windows.Point;
 
-namespace RenbeTor.Generic
+namespace SmartFrame.Generic
 {
 	public static class PointCalc
 	{

@@ -1,7 +1,7 @@
 using System;
 using System.Drawing;
 
-namespace RenbeTor.Generic
+namespace SmartFrame.Generic
 {
 	public static class RectCalc
 	{
@@ -11,7 +11,9 @@ namespace RenbeTor.Generic
 		[Flags]
 		public enum RectPos
 		{
-			Left = 0, Right = 1, Top = 0, Bottom = 32
+			Left = 0, Right = 1, Top = 0, Bottom = 32,
+			// names other parts use; getLocation reads only the Right and Bottom bits
+			topCenter = Top, bottomCenter = Bottom, unten_mitte = Bottom, OutRight = Right
 		}
 
 		public static Point getLocation(Rectangle currRect, Rectangle limitingRect, RectPos VisibilityMode)

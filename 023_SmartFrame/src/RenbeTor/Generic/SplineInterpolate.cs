@@ -1,6 +1,6 @@
 using System.Windows;
 
-namespace RenbeTor.Generic
+namespace SmartFrame.Generic
 {
     /// <summary>
     /// subdivide Bezier splines

@@ -1,4 +1,4 @@
-using RenbeTor.Basic;
+using SmartFrame.Basic;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -7,7 +7,7 @@ using System.Windows;
 using Point = System.Windows.Point;
 using Size = System.Windows.Size;
 
-namespace RenbeTor.Generic
+namespace SmartFrame.Generic
 {
 	public static class VectorCalc
 	{

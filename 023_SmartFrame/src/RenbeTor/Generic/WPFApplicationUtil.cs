@@ -1,6 +1,6 @@
 using System.Windows.Threading;
 
-namespace RenbeTor.Generic
+namespace SmartFrame.Generic
 {
 	public static class WPFApplicationUtil
 	{

@@ -1,4 +1,4 @@
-namespace RenbeTor.Generic
+namespace SmartFrame.Generic
 {
 	/// <summary>
 	/// Tells which window edges are docked. Setters are internal so only this assembly changes

@@ -5,7 +5,7 @@ using System.Windows.Forms;
 using System.Windows.Media;
 using Point = System.Windows.Point;
 
-namespace RenbeTor.Generic
+namespace SmartFrame.Generic
 {
 	public static class WindowUtil
 	{

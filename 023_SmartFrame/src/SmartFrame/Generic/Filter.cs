@@ -28,7 +28,8 @@ namespace SmartFrame.Generic
 
         public enum ListType
         {
-            WhiteList, BlackList, UseAny
+            WhiteList, BlackList, UseAny,
+            Include = WhiteList, Exclude = BlackList, USE = WhiteList
         }
 
         public enum FilterType

@@ -1,5 +1,5 @@
 using SmartFrame.Basic;
-using SmartFrame.Basic.SMSInterfaceUtils;
+using static SmartFrame.Basic.SMSInterfaceUtils;
 using System;
 using System.ComponentModel;
 using System.Globalization;
@@ -38,23 +38,23 @@ namespace SmartFrame.Util
             {
                 switch (dt)
                 {
-                    case DataTypes.DtDouble:
+                    case DataTypes.INSTR_F64:
                         return getValidDouble(sValue);
-                    case DataTypes.DtFloat:
+                    case DataTypes.INSTR_F32:
                         return getValidFloat(sValue);
-                    case DataTypes.DtInt16:
-                    case DataTypes.DtWord:
+                    case DataTypes.INSTR_I16:
+                    case DataTypes.INSTR_U16:
                         return getValidInt16(sValue);
-                    case DataTypes.DtInt32:
+                    case DataTypes.INSTR_I32:
                         return getValidInt(sValue);
-                    case DataTypes.DtInt64:
+                    case DataTypes.INSTR_I64:
                         return getValidInt64(sValue);
-                    case DataTypes.DtShortInt:
-                    case DataTypes.DtByte:
+                    case DataTypes.INSTR_I8:
+                    case DataTypes.INSTR_U8:
                         return getValidUInt16(sValue);
-                    case DataTypes.DtLongInt:
+                    case DataTypes.INSTR_U32:
                         return getValidUInt32(sValue);
-                    case DataTypes.DtLongWord:
+                    case DataTypes.INSTR_U64:
                         return getValidUInt64(sValue);
                     default:
                         break;

@@ -1,6 +1,5 @@
 namespace SmartFrame.Basic.Protocol.UDS
 {
-    using SmartFrame.Basic.Measurement.Computation;
     using SmartFrame.Basic.Properties;
     using System;
 
@@ -81,7 +80,7 @@ namespace SmartFrame.Basic.Protocol.UDS
         /// <returns>String representation of this instance.</returns>
         public override string ToString()
         {
-            return string.Format(Resources.str_DiagnosticSessionRequestInfo, this.DiagnosticSessionType);
+            return string.Format(Resources.str_DiagnosticSessionRequestInfo, base.ToString(), this.DiagnosticSessionType, ParseUtil.ByteArrayToHexString(this.GetData(), " "));
         }
     }
 

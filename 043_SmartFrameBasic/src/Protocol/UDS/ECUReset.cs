@@ -72,7 +72,7 @@ namespace SmartFrame.Basic.Protocol.UDS
         /// <returns>String representation of this instance.</returns>
         public override string ToString()
         {
-            return string.Format(Resources.str_ECUResetRequest, this.ResetType);
+            return string.Format(Resources.str_ECUResetRequest, base.ToString(), this.ResetType);
         }
     }
 

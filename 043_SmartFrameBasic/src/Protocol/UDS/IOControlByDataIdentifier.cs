@@ -1,4 +1,3 @@
-using SmartFrame.Basic.Interfaces;
 using SmartFrame.Basic.Protocol.UDS.SELDATRO;
 using System;
 

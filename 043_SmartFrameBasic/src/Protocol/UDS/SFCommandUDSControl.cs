@@ -1,4 +1,6 @@
+using SmartFrame.Basic.Protocol.DoCAN;
 using System;
+using System.Collections.Generic;
 
 namespace SmartFrame.Basic.Protocol.UDS
 {
@@ -74,6 +76,97 @@ namespace SmartFrame.Basic.Protocol.UDS
         {
             CurrentBlock = current;
             TotalBlockCount = total;
+        }
+    }
+    public class SFCommandUDSControlCancel : ISFCommandUDSControl
+    {
+        public IUDSRequest Request { get; private set; }
+        public ISFCommandUDSRequest SFRequest { get; private set; }
+        public SFCommandUDSControlSwitch Type
+        {
+            get { return SFCommandUDSControlSwitch.Cancel; }
+        }
+
+        /// <summary>
+        /// Asks to cancel the request that is waiting; either request may be null.
+        /// </summary>
+        public SFCommandUDSControlCancel(IUDSRequest request, ISFCommandUDSRequest sfRequest)
+        {
+            Request = request;
+            SFRequest = sfRequest;
+        }
+    }
+
+    public class SFCommandUDSControlResponsePending : ISFCommandUDSControl
+    {
+        public IUDSRequest Request { get; private set; }
+        public ISFCommandUDSRequest SFRequest { get; private set; }
+        public INegativeResponse NegativeResponse { get; private set; }
+        public SFCommandUDSControlSwitch Type
+        {
+            get { return SFCommandUDSControlSwitch.ResponsePending; }
+        }
+
+        /// <summary>
+        /// Reports the 0x78 reply that keeps the request waiting.
+        /// </summary>
+        public SFCommandUDSControlResponsePending(IUDSRequest request, ISFCommandUDSRequest sfRequest, INegativeResponse negativeResponse)
+        {
+            Request = request;
+            SFRequest = sfRequest;
+            NegativeResponse = negativeResponse;
+        }
+    }
+
+    public class SFCommandUDSControlMessage : ISFCommandUDSControl
+    {
+        public string Message { get; set; }
+        public SFCommandUDSControlSwitch Type
+        {
+            get { return SFCommandUDSControlSwitch.Message; }
+        }
+
+        public SFCommandUDSControlMessage(string message)
+        {
+            Message = message;
+        }
+    }
+
+    /// <summary>
+    /// The UDS settings of a channel: which implementation answers, its timing and the CAN
+    /// identifiers of the addresses.
+    /// </summary>
+    [Serializable]
+    public class SFCommandUDSControlSettings
+    {
+        public UDSImplementations Implementation { get; set; }
+        public TimingParameters UDSTiming { get; set; } = new TimingParameters();
+        public List<CANIdentMapping> CANIdentMapping { get; set; } = Helper.CreateDefaultCANIdentMapping();
+    }
+
+    /// <summary>
+    /// Asks for the current settings; the receiver fills in Settings.
+    /// </summary>
+    public class SFCommandUDSControlGetSettings : ISFCommandUDSControl
+    {
+        public SFCommandUDSControlSettings Settings { get; set; }
+        public SFCommandUDSControlSwitch Type
+        {
+            get { return SFCommandUDSControlSwitch.GetSettings; }
+        }
+    }
+
+    public class SFCommandUDSControlSetSettings : ISFCommandUDSControl
+    {
+        public SFCommandUDSControlSettings Settings { get; private set; }
+        public SFCommandUDSControlSwitch Type
+        {
+            get { return SFCommandUDSControlSwitch.SetSettings; }
+        }
+
+        public SFCommandUDSControlSetSettings(SFCommandUDSControlSettings settings)
+        {
+            Settings = settings;
         }
     }
 }

@@ -1,5 +1,3 @@
-using SmartFrame.Basic.Interfaces;
-
 namespace SmartFrame.Basic.Protocol.UDS
 {
     /// <summary>

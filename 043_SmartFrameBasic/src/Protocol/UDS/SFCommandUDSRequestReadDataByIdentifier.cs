@@ -1,4 +1,3 @@
-using SmartFrame.Basic.Interfaces;
 using System.Collections.Generic;
 
 namespace SmartFrame.Basic.Protocol.UDS

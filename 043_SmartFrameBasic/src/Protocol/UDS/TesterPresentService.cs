@@ -103,7 +103,7 @@ namespace SmartFrame.Basic.Protocol.UDS
         /// <returns>String representation of this instance.</returns>
         public override string ToString()
         {
-            return string.Format(Resources.str_TesterPresentRequest);
+            return string.Format(Resources.str_TesterPresentRequest, base.ToString(), this.ZeroSubfunction);
         }
 
     }

@@ -700,6 +700,12 @@ namespace SmartFrame.Basic.Protocol.UDS
                     case ServiceIDs.DiagnosticSessionControl:
                         response = ExcecuteDiagnosticSessionControl(request as IDiagnosticSessionControl);
                         break;
+                    case ServiceIDs.ECUReset:
+                        response = ExecuteECUResetLocal(request as IECUReset);
+                        break;
+                    case ServiceIDs.RoutineControl:
+                        response = ExecuteRoutineControlLocal(request as IRoutineControl);
+                        break;
                     case ServiceIDs.TesterPresent:
                         response = ExecuteTesterPresent(request as ITesterPresent);
                         break;
@@ -734,7 +740,7 @@ namespace SmartFrame.Basic.Protocol.UDS
             RewindDiagnosticSessionTimer();
 
             ResponsePendingTimer.Stop();
-            CurrentServerRequestInProgress = ServiceIDs.NotImplemented;
+            CurrentServerRequestInProgress = ServiceIDs.FreeService;
 
             response.MessageType = request.MessageType;
             response.SourceAddress = ServerAddress;

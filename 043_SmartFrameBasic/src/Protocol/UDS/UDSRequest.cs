@@ -23,7 +23,16 @@ namespace SmartFrame.Basic.Protocol.UDS
     /// <summary>
     /// Tells the receiver that a 0x78 pending reply arrived and it should keep waiting.
     /// </summary>
-    ResponsePending = 8
+    ResponsePending = 8,
+    TimeOut = 1
+  }
+
+  /// <summary>
+  /// A SmartFrame command for the UDS client; its addressing is copied into the protocol requests
+  /// built from it.
+  /// </summary>
+  public interface ISFCommandUDSRequest : IUDSAddressing<ushort>
+  {
   }
 
   public interface ISFCommandUDSResponse

@@ -1,5 +1,4 @@
 using SmartFrame.Basic;
-using SmartFrame.Basic.Interfaces;
 using System;
 using System.Collections.Generic;
 using System.Linq;

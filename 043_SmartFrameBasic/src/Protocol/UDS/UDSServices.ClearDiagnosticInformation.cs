@@ -9,4 +9,11 @@ namespace SmartFrame.Basic.Protocol.UDS
     byte GroupOfDTCMiddleByte { get; set; }
     byte GroupOfDTCLowByte { get; set; }
   }
+
+  /// <summary>
+  /// The positive reply carries only its service ID.
+  /// </summary>
+  public interface IClearDiagnosticInformationPositiveResponse : IUDSResponse
+  {
+  }
 }

@@ -41,7 +41,12 @@ namespace SmartFrame.Basic.Protocol.UDS
     SELDATRO_SoftwareCompatibilityStatus = 0xAFFE,
     SELDATRO_SoftwareValidFlag = 0xAFFF,
     LED_Control = 0xD002,
-    Custom = 0xFFFF
+    Custom = 0xFFFF,
+    APPLICATION_DATA_IDENTIFICATION = 0xF182,
+    ECU_SERIAL_NUMBER = 0xF18C,
+    ECUPartNumber = 0xF187,
+    ECUSerialNumber = 0xF18C,
+    ECUType = 0xF197
   }
 
   /// <summary>
@@ -56,7 +61,9 @@ namespace SmartFrame.Basic.Protocol.UDS
     SafetySystemDiagnosticSession = 0x04,
 
     DevelopmentSession = 0x40,
-    SupplierDiagnosticsSession = 0x60
+    SupplierDiagnosticsSession = 0x60,
+    programmingSession = 0x02,
+    OBDProgrammingSession = 0x05
   }
 
   public enum IOControlParameter : byte

@@ -1,7 +1,7 @@
 using System;
 using System.Reflection;
 
-namespace RenbeTor.Basic {
+namespace SmartFrame.Basic {
     /// <summary>
     /// Helpers that change Browsable and ReadOnly attribute state through reflection so a property
     /// editor shows or locks properties at runtime.

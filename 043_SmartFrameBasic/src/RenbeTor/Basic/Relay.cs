@@ -1,6 +1,6 @@
 using System;
 
-namespace RenbeTor.Basic {
+namespace SmartFrame.Basic {
     /// <summary>
     /// Relay class
     /// </summary>

@@ -1,19 +1,19 @@
-namespace RenbeTor.Modules.HW.RS485
+namespace SmartFrame.Modules.HW.RS485
 {
-    using RenbeTor.App.Forms.Connection;
-    using RenbeTor.App.Manager;
-    using RenbeTor.App.Resources;
-    using RenbeTor.App.Settings.Module.HW;
-    using RenbeTor.Basic;
-    using RenbeTor.Modules.HW.RS485.Properties;
+    using SmartFrame.App.Forms.Connection;
+    using SmartFrame.App.Manager;
+    using SmartFrame.App.Resources;
+    using SmartFrame.App.Settings.Module.HW;
+    using SmartFrame.Basic;
+    using SmartFrame.Modules.HW.RS485.Properties;
     using System;
     using System.Collections.Generic;
     using System.IO.Ports;
     using System.Linq;
     using System.Threading;
     using System.Windows.Forms;
-    using static RenbeTor.App.Forms.Connection.RS485ConnectionSettings;
-    using RenbeTor.App.Module.IO;
+    using static SmartFrame.App.Forms.Connection.RS485ConnectionSettings;
+    using SmartFrame.App.Module.IO;
 
     public class RS485SerialPort : IRS485SerialPortConenction, IConnection, IDisposable
     {
@@ -470,7 +470,7 @@ namespace RenbeTor.Modules.HW.RS485
                     (this.PortStatus.DeviceSerial == 0) 
                     ? string.Empty 
                     : string.Format(" [0x{0:X8}]", this.PortStatus.DeviceSerial));
-                RenbeTor.App.Manager.LogManager.Instance.AddLogEntry(logEntry, SwitchLevel.Detailed);
+                SmartFrame.App.Manager.LogManager.Instance.AddLogEntry(logEntry, SwitchLevel.Detailed);
                 // Log items end processing here. They never take part in serial detection or
                 // device validation.
                 return;
@@ -776,7 +776,7 @@ namespace RenbeTor.Modules.HW.RS485
     }
 
     public class RS485HWStatus
-        : RenbeTor.App.Module.HW.HWStatus
+        : SmartFrame.App.Module.HW.HWStatus
     {
         private StatusControls.RS485HWStatusControl StatusControl { get; set; }
 
@@ -795,7 +795,7 @@ namespace RenbeTor.Modules.HW.RS485
             this.HWStatusLines.Add(new List<Control>());
             if (StatusControl == null)
             {
-                StatusControl = new RenbeTor.Modules.HW.RS485.StatusControls.RS485HWStatusControl();
+                StatusControl = new SmartFrame.Modules.HW.RS485.StatusControls.RS485HWStatusControl();
             }
             this.HWStatusLines[0].Add(StatusControl);
             StatusControl.StatusWPF.StatusData = statusData;

@@ -1,7 +1,7 @@
-using RenbeTor.App.Forms.Connection;
-using RenbeTor.Basic;
+using SmartFrame.App.Forms.Connection;
+using SmartFrame.Basic;
 
-namespace RenbeTor.Modules.HW.RS485
+namespace SmartFrame.Modules.HW.RS485
 {
     /// <summary>
     /// Bindable status of one RS-485 port. Every setter raises PropertyChanged only when the value

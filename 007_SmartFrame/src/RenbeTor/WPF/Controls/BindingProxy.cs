@@ -1,6 +1,6 @@
 using System.Windows;
 
-namespace RenbeTor.WPF.Controls
+namespace SmartFrame.WPF.Controls
 {
     using System.Windows;
 

@@ -4,7 +4,7 @@ using System.Windows.Media;
 using System.Globalization;
 
 
-namespace RenbeTor.WPF.Controls
+namespace SmartFrame.WPF.Controls
 {
     [ValueConversion(typeof(Color), typeof(Brush))]
     public class ColorToBrushConverter:IValueConverter

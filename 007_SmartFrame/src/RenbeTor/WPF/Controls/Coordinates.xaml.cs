@@ -5,10 +5,10 @@ using System.Windows.Controls;
 using System.Windows.Input;
 
 using System.Text.RegularExpressions;
-using static RenbeTor.Util.HMIConverter;
+using static SmartFrame.Util.HMIConverter;
 using WpfControls = System.Windows.Controls;
 
-namespace RenbeTor.WPF.Controls
+namespace SmartFrame.WPF.Controls
 {
     public partial class Coordinates : System.Windows.Controls.UserControl
     {
@@ -77,7 +77,7 @@ namespace RenbeTor.WPF.Controls
             set { yCoordinate.Prefix.Content = value; }
         }
 
-        public RenbeTor.Util.HMIConverter.IUnitFormatProvider FormatProvider { get; set; }
+        public SmartFrame.Util.HMIConverter.IUnitFormatProvider FormatProvider { get; set; }
 
         /// <summary>
         /// A FormatProvider takes precedence over the decimals-based format until NumberDecimals is

@@ -1,5 +1,5 @@
-using RenbeTor.Basic;
-using RenbeTor.Generic.TypeConverters;
+using SmartFrame.Basic;
+using SmartFrame.Generic.TypeConverters;
 using System;
 using System.Net;
 using System.Windows;
@@ -7,7 +7,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 
-namespace RenbeTor.WPF.Controls
+namespace SmartFrame.WPF.Controls
 {
     public partial class DeviceEthernetSettings : UserControl
     {

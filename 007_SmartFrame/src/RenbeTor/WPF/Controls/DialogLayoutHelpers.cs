@@ -1,4 +1,4 @@
-namespace RenbeTor.WPF.Controls
+namespace SmartFrame.WPF.Controls
 {
     public class DialogLayoutHelpers
     {

@@ -2,7 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 
-namespace RenbeTor.WPF.Controls
+namespace SmartFrame.WPF.Controls
 {
     /// <summary>
     /// Interaction logic for FillLevel.xaml

@@ -5,7 +5,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media.Effects;
 
-namespace RenbeTor.WPF.Controls
+namespace SmartFrame.WPF.Controls
 {
     /// <summary>
     /// Interaktionslogik für FilterForm.xaml

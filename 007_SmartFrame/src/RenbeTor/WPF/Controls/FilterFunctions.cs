@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace RenbeTor.WPF.Controls
+namespace SmartFrame.WPF.Controls
 {
     #region class FieldFilterValue
     [Serializable]

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 
-namespace RenbeTor.WPF.Controls {
+namespace SmartFrame.WPF.Controls {
     /// <summary>
     /// Interaction logic for FrequencyBandsSelection.xaml
     /// </summary>

@@ -1,13 +1,13 @@
 using System.Windows;
 using System.Windows.Controls;
 
-namespace RenbeTor.WPF.Controls
+namespace SmartFrame.WPF.Controls
 {
     public class GeoCoordinates : Coordinates
     {
         #region Creation and destruction
 
-        public GeoCoordinates() : base(RenbeTor.WPF.Controls.Properties.Resources.prefixLatitude, RenbeTor.WPF.Controls.Properties.Resources.prefixLongitude)
+        public GeoCoordinates() : base(SmartFrame.WPF.Controls.Properties.Resources.prefixLatitude, SmartFrame.WPF.Controls.Properties.Resources.prefixLongitude)
         {
             // Seven decimal places for latitude and longitude; this also clears FormatProvider
             // through the property callback.

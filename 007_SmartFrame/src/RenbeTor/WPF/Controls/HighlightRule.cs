@@ -1,7 +1,7 @@
-namespace RenbeTor.WPF.Controls {
-    using RenbeTor.Basic;
-    using RenbeTor.Generic;
-    using RenbeTor.Generic.TypeConverters;
+namespace SmartFrame.WPF.Controls {
+    using SmartFrame.Basic;
+    using SmartFrame.Generic;
+    using SmartFrame.Generic.TypeConverters;
     using System;
     using System.Collections.Generic;
     using System.ComponentModel;

@@ -1,6 +1,6 @@
-namespace RenbeTor.WPF.Controls {
-    using RenbeTor.Basic;
-    using RenbeTor.Generic.TypeConverters;
+namespace SmartFrame.WPF.Controls {
+    using SmartFrame.Basic;
+    using SmartFrame.Generic.TypeConverters;
     using System.Collections.Generic;
     using System.ComponentModel;
     using System.Linq;

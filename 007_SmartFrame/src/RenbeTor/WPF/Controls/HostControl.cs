@@ -1,6 +1,6 @@
-namespace RenbeTor.WPF.Controls {
-    using RenbeTor.Basic;
-    using RenbeTor.Generic;
+namespace SmartFrame.WPF.Controls {
+    using SmartFrame.Basic;
+    using SmartFrame.Generic;
     using System;
     using System.ComponentModel;
     using System.Drawing;

@@ -1,6 +1,6 @@
 using System;
 
-namespace RenbeTor.WPF.Controls
+namespace SmartFrame.WPF.Controls
 {
     /// <summary>
     /// Immutable after construction: carries the matrix, the cell, and whether hovering started or

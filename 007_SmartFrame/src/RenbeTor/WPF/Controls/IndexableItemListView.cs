@@ -8,7 +8,7 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media.Effects;
 
-namespace RenbeTor.WPF.Controls
+namespace SmartFrame.WPF.Controls
 {
     public class IndexableItemListView : ListView, IndexableItemSelector<int>, ItemView<ListViewItem>, PrePreviewLeftButtonOwner
     {

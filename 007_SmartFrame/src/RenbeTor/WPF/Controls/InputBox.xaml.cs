@@ -1,4 +1,4 @@
-namespace RenbeTor.WPF.Controls {
+namespace SmartFrame.WPF.Controls {
 	using System.Windows;
 	using System.Windows.Controls;
     using System.Windows.Media;

@@ -6,7 +6,7 @@ using System.Drawing;
 using System.Windows.Input;
 using System.Windows.Controls;
 
-namespace RenbeTor.WPF.Controls
+namespace SmartFrame.WPF.Controls
 {
     /*  IndexableItemSelector
      * 

@@ -3,7 +3,7 @@ using System.Net.Mail;
 using System.Reflection;
 using System.IO;
 
-namespace RenbeTor.WPF.Controls
+namespace SmartFrame.WPF.Controls
 {
     public static class MailUtility
     {

@@ -1,6 +1,6 @@
 using System;
 
-namespace RenbeTor.WPF.Controls
+namespace SmartFrame.WPF.Controls
 {
     public class MappingEventArgs : EventArgs
     {

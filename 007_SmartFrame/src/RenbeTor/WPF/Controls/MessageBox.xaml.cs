@@ -12,7 +12,7 @@ using System.Runtime.InteropServices;
 using System.Timers;
 using System.Threading;
 
-namespace RenbeTor.WPF.Controls
+namespace SmartFrame.WPF.Controls
 {
     /// <summary>  
     /// Interaktionslogik für MessageBox.xaml  
@@ -432,7 +432,7 @@ namespace RenbeTor.WPF.Controls
                   SizeToContent = SizeToContent.WidthAndHeight
               };
           // Sets the owner to null, so the box is not bound to the owner passed to Show.
-          RenbeTor.WPF.Controls.AppHelpers.setOwner(msgBox, null);
+          SmartFrame.WPF.Controls.AppHelpers.setOwner(msgBox, null);
           // Blocks this STA thread until a button click or WM_CLOSE closes the window.
           msgBox.ShowDialog();
         }

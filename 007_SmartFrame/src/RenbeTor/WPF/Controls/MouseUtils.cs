@@ -1,9 +1,9 @@
-using RenbeTor.Basic;
+using SmartFrame.Basic;
 using System.Windows;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media;
 
-namespace RenbeTor.WPF.Controls
+namespace SmartFrame.WPF.Controls
 {
     public abstract class MouseUtils
     {

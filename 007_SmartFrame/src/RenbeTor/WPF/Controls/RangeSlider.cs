@@ -1,4 +1,4 @@
-namespace RenbeTor.WPF.Controls
+namespace SmartFrame.WPF.Controls
 {
     using System;
     using System.ComponentModel;
@@ -7,17 +7,17 @@ namespace RenbeTor.WPF.Controls
     using System.Windows.Controls.Primitives;
     using System.Windows.Data;
     using System.Windows.Input;
-    using RenbeTor.Basic;
-    using RenbeTor.Generic.TypeConverters;
+    using SmartFrame.Basic;
+    using SmartFrame.Generic.TypeConverters;
 
     /// <summary>
     /// <para>using System.Windows.Controls;</para>
-    /// <para>using RenbeTor.WPF.Controls;</para>
+    /// <para>using SmartFrame.WPF.Controls;</para>
     /// <para></para>
     /// <para>&lt;Window x:Class=&quot;WpfApplication1.MainWindow&quot;</para>
     /// <para>    xmlns=&quot;http://schemas.microsoft.com/winfx/2006/xaml/presentation&quot;</para>
     /// <para>    xmlns:x=&quot;http://schemas.microsoft.com/winfx/2006/xaml&quot;</para>
-    /// <para>    xmlns:sfControls=&quot;clr-namespace:RenbeTor.WPF.Controls;assembly=RenbeTor.WPF.Controls&quot;</para>
+    /// <para>    xmlns:sfControls=&quot;clr-namespace:SmartFrame.WPF.Controls;assembly=SmartFrame.WPF.Controls&quot;</para>
     /// <para>    Title=&quot;MainWindow&quot; Height=&quot;350&quot; Width=&quot;525&quot;&gt;</para>
     /// <para>    &lt;Grid&gt;</para>
     /// <para>        &lt;StackPanel Orientation=&quot;Vertical&quot; VerticalAlignment=&quot;Center&quot; HorizontalAlignment=&quot;Center&quot;&gt;</para>

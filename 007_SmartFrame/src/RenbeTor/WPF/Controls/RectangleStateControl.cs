@@ -1,15 +1,15 @@
 using System.Windows.Controls;
 using System.Windows.Media;
-using RenbeTor.WPF.Controls.Properties;
+using SmartFrame.WPF.Controls.Properties;
 
-namespace RenbeTor.WPF.Controls
+namespace SmartFrame.WPF.Controls
 {
     /// <summary>
     /// <para>&lt;UserControl x:Class="Generic.UserControls.RectangleStateControl"</para>
     /// <para>             xmlns="http://schemas.microsoft.com/winfx/2006/xaml/presentation"</para>
     /// <para>             xmlns:x="http://schemas.microsoft.com/winfx/2006/xaml"</para>
     /// <para>             xmlns:sfColl="clr-namespace:System.Collections;assembly=mscorlib"</para>
-    /// <para>             xmlns:sfControls="clr-namespace:RenbeTor.WPF.Controls;assembly=RenbeTor.WPF.Controls"</para>
+    /// <para>             xmlns:sfControls="clr-namespace:SmartFrame.WPF.Controls;assembly=SmartFrame.WPF.Controls"</para>
     /// <para>             mc:Ignorable="d"</para>
     /// <para></para>
     /// <para>   d:DesignHeight="50" d:DesignWidth="300"&gt;</para>

@@ -1,11 +1,11 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using RenbeTor.Basic;
+using SmartFrame.Basic;
 using System.IO;
 using System.Diagnostics;
 
-namespace RenbeTor.WPF.Controls
+namespace SmartFrame.WPF.Controls
 {
     /// <summary>
     /// Interaction logic for ShowHelp.xaml

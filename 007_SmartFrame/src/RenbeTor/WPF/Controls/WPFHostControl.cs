@@ -3,9 +3,9 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 using System.Windows.Forms.Integration;
-using RenbeTor.Generic;
+using SmartFrame.Generic;
 
-namespace RenbeTor.WPF.Controls
+namespace SmartFrame.WPF.Controls
 {
     /// <summary>
     /// Als Basisklasse für den Host dient eine Windows-Standard-Forms UserControl Klasse
@@ -231,10 +231,10 @@ namespace RenbeTor.WPF.Controls
         {
             // RectCalc.getLocation is given the requested rectangle, the parent client area and
             // the unten_mitte position; Parent must not be null here.
-            this.Location = RenbeTor.Generic.RectCalc.getLocation(
+            this.Location = SmartFrame.Generic.RectCalc.getLocation(
                 new Rectangle(locationTemp, this.ClientRectangle.Size),
                 this.Parent.ClientRectangle,
-                RenbeTor.Generic.RectCalc.RectPos.unten_mitte);
+                SmartFrame.Generic.RectCalc.RectPos.unten_mitte);
             // Only user moves are stored, so resize handlers return to the last spot the user
             // chose and never to a computed one.
             if (isUser == true)

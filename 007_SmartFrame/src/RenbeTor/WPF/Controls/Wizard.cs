@@ -1,11 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Windows.Controls;
-using RenbeTor.WPF.Controls.Behaviours;
+using SmartFrame.WPF.Controls.Behaviours;
 using System.Windows;
-using RenbeTor.Basic;
+using SmartFrame.Basic;
 
-namespace RenbeTor.WPF.Controls
+namespace SmartFrame.WPF.Controls
 {
     /// <summary>
     /// The object that wants to use the IWizard defines the interface it needs.

@@ -9,11 +9,11 @@ using System.Windows.Media.Effects;
 using System.Windows.Media.Animation;
 using System.Windows.Shapes;
 using System.Windows.Threading;
-using RenbeTor.WPF.Controls.Behaviours;
-using RenbeTor.Basic;
-using RenbeTor.WPF.Controls;
+using SmartFrame.WPF.Controls.Behaviours;
+using SmartFrame.Basic;
+using SmartFrame.WPF.Controls;
 
-namespace RenbeTor.WPF.Controls
+namespace SmartFrame.WPF.Controls
 {
     /// <summary>
     /// An unset value is NORMAL, the first member.

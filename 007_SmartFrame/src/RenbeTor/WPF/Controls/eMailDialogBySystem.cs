@@ -5,7 +5,7 @@ using System.Net.Mail;
 using System.Web;
 using System.Diagnostics;
 
-namespace RenbeTor.WPF.Controls
+namespace SmartFrame.WPF.Controls
 {
     public class eMailDialogBySystem
     {

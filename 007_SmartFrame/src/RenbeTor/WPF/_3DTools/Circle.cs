@@ -1,8 +1,8 @@
 using System;
 using System.Windows.Media.Media3D;
-using RenbeTor.WPF.Controls;
+using SmartFrame.WPF.Controls;
 
-namespace RenbeTor.WPF._3DTools
+namespace SmartFrame.WPF._3DTools
 {
     /// <summary>
     /// A Surface that draws a circle at the specified position and radius in the global XY plane.

@@ -3,9 +3,9 @@ using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Media3D;
 
-using RenbeTor.WPF.Controls;
+using SmartFrame.WPF.Controls;
 
-namespace RenbeTor.WPF._3DTools
+namespace SmartFrame.WPF._3DTools
 {
     /// <summary>
     /// A Surface that represents a sphere with a specified radius at a

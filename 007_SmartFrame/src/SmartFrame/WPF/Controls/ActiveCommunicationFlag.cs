@@ -20,9 +20,9 @@ namespace SmartFrame.WPF.Controls
             States = new Dictionary<CommunicationStates, MultiStateWrapper>();
             // NOT_DEFINED is the enum's zero value and shows as a blank, transparent flag.
             States.Add(CommunicationStates.NOT_DEFINED, new MultiStateWrapper(string.Empty, Brushes.Transparent));
-            States.Add(CommunicationStates.NO_DEVICE_CONNECTED, new MultiStateWrapper(Resources.str_LabelCommunicationState_None, Brushes.Red));
-            States.Add(CommunicationStates.SOME_DEVICE_CONNECTED, new MultiStateWrapper(Resources.str_LabelCommunicationState_Some, Brushes.DarkOrange));
-            States.Add(CommunicationStates.ALL_DEVICE_CONNECTED, new MultiStateWrapper(Resources.str_LabelCommunicationState_All, Brushes.LimeGreen));
+            States.Add(CommunicationStates.NO_DEVICE_CONNECTED, new MultiStateWrapper(Properties.Resources.str_LabelCommunicationState_None, Brushes.Red));
+            States.Add(CommunicationStates.SOME_DEVICE_CONNECTED, new MultiStateWrapper(Properties.Resources.str_LabelCommunicationState_Some, Brushes.DarkOrange));
+            States.Add(CommunicationStates.ALL_DEVICE_CONNECTED, new MultiStateWrapper(Properties.Resources.str_LabelCommunicationState_All, Brushes.LimeGreen));
         }
 
         /// <summary>

@@ -5,7 +5,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Net;
 
-using StdConfigDefs;
 
 using SmartFrame.Generic.TypeConverters;
 

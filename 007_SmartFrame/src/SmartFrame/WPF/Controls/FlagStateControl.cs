@@ -21,36 +21,36 @@ namespace SmartFrame.WPF.Controls
             // This label is a fixed literal, while every other label comes from the localised
             // resources.
             States.Add(FlagStates.NOT_AVAILABLE, new MultiStateWrapper("N/A", Brushes.LightGray));
-            States.Add(FlagStates.OK, new MultiStateWrapper(Resources.str_LabelState_OK, Brushes.LightGreen));
+            States.Add(FlagStates.OK, new MultiStateWrapper(Properties.Resources.str_LabelState_OK, Brushes.LightGreen));
             // OK_FLAG shares the OK label and colour, so the two states look the same on screen.
-            States.Add(FlagStates.OK_FLAG, new MultiStateWrapper(Resources.str_LabelState_OK, Brushes.LightGreen));
-            States.Add(FlagStates.NO_FLAG_RECEIVED, new MultiStateWrapper(Resources.str_LabelState_NoFlagsReceived, Brushes.LightGray));
-            States.Add(FlagStates.ERROR_FLAG_SET, new MultiStateWrapper(Resources.str_LabelState_ErrorFlagSet, Brushes.Red));
-            States.Add(FlagStates.ERROR_FLAG_NOT_SET, new MultiStateWrapper(Resources.str_LabelState_ErrorFlagNotSet, Brushes.Gray));
-            States.Add(FlagStates.ERROR_FLAG_NOT_RECEIVED, new MultiStateWrapper(Resources.str_LabelState_ErrorFlagNotReceived, Brushes.LightGray));
-            States.Add(FlagStates.INTERFERENCE_FLAG_SET, new MultiStateWrapper(Resources.str_LabelState_InterferenceFlagSet, Brushes.Red));
-            States.Add(FlagStates.INTERFERENCE_FLAG_NOT_SET, new MultiStateWrapper(Resources.str_LabelState_InterferenceFlagNotSet, Brushes.Gray));
-            States.Add(FlagStates.INTERFERENCE_FLAG_NOT_RECEIVED, new MultiStateWrapper(Resources.str_LabelState_InterferenceFlagNotReceived, Brushes.LightGray));
+            States.Add(FlagStates.OK_FLAG, new MultiStateWrapper(Properties.Resources.str_LabelState_OK, Brushes.LightGreen));
+            States.Add(FlagStates.NO_FLAG_RECEIVED, new MultiStateWrapper(Properties.Resources.str_LabelState_NoFlagsReceived, Brushes.LightGray));
+            States.Add(FlagStates.ERROR_FLAG_SET, new MultiStateWrapper(Properties.Resources.str_LabelState_ErrorFlagSet, Brushes.Red));
+            States.Add(FlagStates.ERROR_FLAG_NOT_SET, new MultiStateWrapper(Properties.Resources.str_LabelState_ErrorFlagNotSet, Brushes.Gray));
+            States.Add(FlagStates.ERROR_FLAG_NOT_RECEIVED, new MultiStateWrapper(Properties.Resources.str_LabelState_ErrorFlagNotReceived, Brushes.LightGray));
+            States.Add(FlagStates.INTERFERENCE_FLAG_SET, new MultiStateWrapper(Properties.Resources.str_LabelState_InterferenceFlagSet, Brushes.Red));
+            States.Add(FlagStates.INTERFERENCE_FLAG_NOT_SET, new MultiStateWrapper(Properties.Resources.str_LabelState_InterferenceFlagNotSet, Brushes.Gray));
+            States.Add(FlagStates.INTERFERENCE_FLAG_NOT_RECEIVED, new MultiStateWrapper(Properties.Resources.str_LabelState_InterferenceFlagNotReceived, Brushes.LightGray));
             // Error-type states are red, NOT_SET states are grey and NOT_RECEIVED states are light
             // grey, which keeps each flag family consistent.
-            States.Add(FlagStates.ERROR, new MultiStateWrapper(Resources.str_LabelState_Error, Brushes.Red));
-            States.Add(FlagStates.TMIB_NUMBER_SENSORS_ERROR, new MultiStateWrapper(Resources.str_LabelState_TMIBNumberSensorError, Brushes.Red));
-            States.Add(FlagStates.TMIB_NUMBER_SENSORS_MATCH, new MultiStateWrapper(Resources.str_LabelState_TMIBNumberSensorMatch, Brushes.LightGreen));
-            States.Add(FlagStates.TMIB_NUMBER_SENSORS_NOT_RECEIVED, new MultiStateWrapper(Resources.str_LabelState_TMIBNumberSensorNotReceived, Brushes.LightGray));
-            States.Add(FlagStates.BLIND_FLAG_SET, new MultiStateWrapper(Resources.str_LabelState_BlindFlagSet, Brushes.Red));
-            States.Add(FlagStates.BLIND_FLAG_NOT_SET, new MultiStateWrapper(Resources.str_LabelState_BlindFlagNotSet, Brushes.Gray));
-            States.Add(FlagStates.BLIND_FLAG_NOT_RECEIVED, new MultiStateWrapper(Resources.str_LabelState_BlindFlagNotReceived, Brushes.LightGray));
-            States.Add(FlagStates.RAIN_FLAG_SET, new MultiStateWrapper(Resources.str_LabelState_RainFlagSet, Brushes.Red));
-            States.Add(FlagStates.RAIN_FLAG_NOT_SET, new MultiStateWrapper(Resources.str_LabelState_RainFlagNotSet, Brushes.Gray));
-            States.Add(FlagStates.RAIN_FLAG_NOT_RECEIVED, new MultiStateWrapper(Resources.str_LabelState_RainFlagNotReceived, Brushes.LightGray));
-            States.Add(FlagStates.OBJECTS_ON, new MultiStateWrapper(Resources.str_LabelState_ObjectTrackingON, Brushes.LimeGreen));
-            States.Add(FlagStates.OBJECTS_OFF, new MultiStateWrapper(Resources.str_LabelState_ObjectTrackingOFF, Brushes.DarkOrange));
-            States.Add(FlagStates.OBJECTS_NOT_AVAILABLE, new MultiStateWrapper(Resources.str_LabelState_ObjectTrackingNA, Brushes.LightGray));
+            States.Add(FlagStates.ERROR, new MultiStateWrapper(Properties.Resources.str_LabelState_Error, Brushes.Red));
+            States.Add(FlagStates.TMIB_NUMBER_SENSORS_ERROR, new MultiStateWrapper(Properties.Resources.str_LabelState_TMIBNumberSensorError, Brushes.Red));
+            States.Add(FlagStates.TMIB_NUMBER_SENSORS_MATCH, new MultiStateWrapper(Properties.Resources.str_LabelState_TMIBNumberSensorMatch, Brushes.LightGreen));
+            States.Add(FlagStates.TMIB_NUMBER_SENSORS_NOT_RECEIVED, new MultiStateWrapper(Properties.Resources.str_LabelState_TMIBNumberSensorNotReceived, Brushes.LightGray));
+            States.Add(FlagStates.BLIND_FLAG_SET, new MultiStateWrapper(Properties.Resources.str_LabelState_BlindFlagSet, Brushes.Red));
+            States.Add(FlagStates.BLIND_FLAG_NOT_SET, new MultiStateWrapper(Properties.Resources.str_LabelState_BlindFlagNotSet, Brushes.Gray));
+            States.Add(FlagStates.BLIND_FLAG_NOT_RECEIVED, new MultiStateWrapper(Properties.Resources.str_LabelState_BlindFlagNotReceived, Brushes.LightGray));
+            States.Add(FlagStates.RAIN_FLAG_SET, new MultiStateWrapper(Properties.Resources.str_LabelState_RainFlagSet, Brushes.Red));
+            States.Add(FlagStates.RAIN_FLAG_NOT_SET, new MultiStateWrapper(Properties.Resources.str_LabelState_RainFlagNotSet, Brushes.Gray));
+            States.Add(FlagStates.RAIN_FLAG_NOT_RECEIVED, new MultiStateWrapper(Properties.Resources.str_LabelState_RainFlagNotReceived, Brushes.LightGray));
+            States.Add(FlagStates.OBJECTS_ON, new MultiStateWrapper(Properties.Resources.str_LabelState_ObjectTrackingON, Brushes.LimeGreen));
+            States.Add(FlagStates.OBJECTS_OFF, new MultiStateWrapper(Properties.Resources.str_LabelState_ObjectTrackingOFF, Brushes.DarkOrange));
+            States.Add(FlagStates.OBJECTS_NOT_AVAILABLE, new MultiStateWrapper(Properties.Resources.str_LabelState_ObjectTrackingNA, Brushes.LightGray));
             // An empty label on a transparent brush makes an undefined flag blank rather than
             // showing a placeholder.
             States.Add(FlagStates.FLAG_NOT_DEFINED, new MultiStateWrapper(string.Empty, Brushes.Transparent));
-            States.Add(FlagStates.OK_ALL_FLAGS, new MultiStateWrapper(Resources.str_LabelState_AllOK, Brushes.LimeGreen));
-            States.Add(FlagStates.AMBIGUOUS_FLAG_SET, new MultiStateWrapper(Resources.str_LabelState_Ambiguous, Brushes.Orange));
+            States.Add(FlagStates.OK_ALL_FLAGS, new MultiStateWrapper(Properties.Resources.str_LabelState_AllOK, Brushes.LimeGreen));
+            States.Add(FlagStates.AMBIGUOUS_FLAG_SET, new MultiStateWrapper(Properties.Resources.str_LabelState_Ambiguous, Brushes.Orange));
 
 
         }

@@ -10,7 +10,7 @@ namespace SmartFrame.WPF.Controls
     /// derive from it
     /// </summary>
     /// <typeparam name="T">This is a generic type, will be determined by those controls which derive from this one</typeparam>
-    public abstract class GenericFlagStateControl<T> : RectangleStateControl<T> where T : struct, IConvertible
+    public abstract class GenericFlagStateControl<T> : RectangleStateControl<T> where T : struct, System.Enum, IConvertible
     {
         /// <summary>
         /// Constructor

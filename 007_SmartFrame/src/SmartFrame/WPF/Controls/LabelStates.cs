@@ -5,35 +5,6 @@ using SmartFrame.WPF.Controls.Properties;
 namespace SmartFrame.WPF.Controls
 {
     /// <summary>
-    /// Type for the Multistate label 
-    /// </summary>
-    public enum LabelStates
-    {
-        /// <summary>
-        /// The member order fixes the numeric values; OK is 0, the enum default, but the
-        /// CurrentState default is NOT_AVAILABLE.
-        /// </summary>
-        OK,
-        NOT_OK,
-        TURN_UP,
-        TURN_DOWN,
-        TURN_LEFT,
-        TURN_RIGHT,
-        MOVE_UP,
-        MOVE_DOWN,
-        NOT_AVAILABLE,
-        COMMUNICATION_ERROR,
-        COMMUNICATION_NOMESSAGES,
-        COMMUNICATION_INIT,
-        COMMUNICATION_SMARTCORE,
-        COMMUNICATION_SUSPENDED,
-        TOO_LONG,
-        TOO_HIGH,
-        TOO_SHORT,
-        TOO_LOW
-    }
-
-    /// <summary>
     /// Wrapper fot the label text and the appearance
     /// </summary>
     public class LabelStateWrapper

@@ -1,4 +1,3 @@
-using SmartFrame.Generic.Tools;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;

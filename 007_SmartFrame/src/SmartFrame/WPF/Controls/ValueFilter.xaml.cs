@@ -1,4 +1,3 @@
-using SmartFrame.Generics.Managers;
 using System;
 using System.Windows;
 using System.Windows.Controls;

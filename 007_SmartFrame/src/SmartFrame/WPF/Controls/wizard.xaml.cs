@@ -1,7 +1,6 @@
 using Microsoft.Win32;
 using SmartFrame.App.Manager;
 using SmartFrame.Basic;
-using SmartFrame.Basic.Configuration;
 using SmartFrame.WPF.Controls.Properties;
 using System;
 using System.Collections.Generic;

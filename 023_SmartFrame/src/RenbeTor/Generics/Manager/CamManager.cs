@@ -1,6 +1,6 @@
-using RenbeTor.App.Manager;
-using RenbeTor.Basic;
-using RenbeTor.Generic.Interfaces;
+using SmartFrame.App.Manager;
+using SmartFrame.Basic;
+using SmartFrame.Generic.Interfaces;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -8,7 +8,7 @@ using System.Net;
 using System.Threading;
 using System.Windows.Media.Media3D;
 
-namespace RenbeTor.Generics.Manager
+namespace SmartFrame.Generics.Manager
 {
     /// <summary>
     /// CamManager: static utilities to support camera management
@@ -500,7 +500,7 @@ namespace RenbeTor.Generics.Manager
                 {
                     // The key is computed under the lock but not reserved. Two callers can get the
                     // same value, and AddCamera then rejects the second.
-                    return RenbeTor.Basic.CollectionHelper.GetNextKeyValue(cameras.Keys);
+                    return SmartFrame.Basic.CollectionHelper.GetNextKeyValue(cameras.Keys);
                 }
                 finally
                 {

@@ -1,9 +1,9 @@
-using RenbeTor.Basic;
+using SmartFrame.Basic;
 using System;
 using System.Linq;
 using System.Windows.Media.Media3D;
 
-namespace RenbeTor.Generics.Manager
+namespace SmartFrame.Generics.Manager
 {
     /// <summary>
     /// StreamingConnection: implements the streaming connection structure
@@ -163,7 +163,7 @@ namespace RenbeTor.Generics.Manager
     /// <summary>
     /// CamExchangeSettings: updatable container for camera management
     /// </summary>
-    class CamExchangeSettings : ICamItem, RenbeTor.Generic.Interfaces.HMINamedObject, ICamVendor
+    class CamExchangeSettings : ICamItem, SmartFrame.Generic.Interfaces.HMINamedObject, ICamVendor
     {
         public string DeviceName { get; set; }
         public string Name { get; set; }

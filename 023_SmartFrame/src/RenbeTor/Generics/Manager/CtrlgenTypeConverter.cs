@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.ComponentModel;
 
-namespace RenbeTor.Generics.Manager
+namespace SmartFrame.Generics.Manager
 {
     /// <summary> General converter to list of declared names </summary>
     /// <remarks>

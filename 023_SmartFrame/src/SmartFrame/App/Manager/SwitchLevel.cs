@@ -25,6 +25,12 @@ namespace SmartFrame.App.Manager
         StopError = 4,
 
         [EnumMember]
-        Off = 5
+        Off = 5,
+
+        // Names other versions of this enum use; log entries carry only the values 0 to 5.
+        Debug = Verbose,
+        Silent = Verbose,
+        logging = Info,
+        StopApplication = StopError
     }
 }

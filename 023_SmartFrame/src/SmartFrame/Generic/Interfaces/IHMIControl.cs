@@ -3,7 +3,6 @@ using System.Windows.Forms;
 
 namespace SmartFrame.Generic.Interfaces
 {
-    using SmartFrame.Generic.Delegates;
 
     /// <summary>
     /// Contract for on-screen controls that take raw Windows Forms mouse and keyboard input passed

@@ -13,5 +13,9 @@ namespace SmartFrame.Generics.Manager
         Foscam,
         Mobotix,
         Vivotek,
+        Branetor,
+        Generic,
+        Zebra_FIXS,
+        T48,
     }
 }

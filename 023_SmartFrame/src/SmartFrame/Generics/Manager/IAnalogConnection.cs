@@ -12,6 +12,7 @@ namespace SmartFrame.Generics.Manager
     {
         CompositeVideoIn,
         SVideoIn,
+        VIP1 = CompositeVideoIn,
     }
     public interface IAnalogConnection
     {

@@ -1,7 +1,7 @@
 using SD = System.Drawing;
 using SWM = System.Windows.Media;
 
-namespace RenbeTor.Generic.ControlProxies
+namespace SmartFrame.Generic.ControlProxies
 {
     /// <summary>
     /// Polygon used as an area; drawing is delegated unchanged.

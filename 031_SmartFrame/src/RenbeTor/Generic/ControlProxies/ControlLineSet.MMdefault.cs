@@ -1,25 +1,25 @@
 using System;
 using System.Drawing;
-using RenbeTor.Generic.Interfaces;
-using RenbeTor.Generic.Interfaces.DX3D;
-using RenbeTor.Generic.Properties;
-using RenbeTor.Generic.DX3D;
+using SmartFrame.Generic.Interfaces;
+using SmartFrame.Generic.Interfaces.DX3D;
+using SmartFrame.Generic.Properties;
+using SmartFrame.Generic.DX3D;
 using Microsoft.DirectX.Direct3D;
 using Microsoft.DirectX.Direct3DX;
 using System.Collections.Generic;
-using RenbeTor.Generic.Util;
+using SmartFrame.Generic.Util;
 using System.Windows;
 using System.Windows.Media. Imaging;
 using SW = System.Windows;
 using SWM = System.Windows.Media;
 using SI = System.IO;
 using SD = System.Drawing;
-using DESM = RenbeTor.Generic.SMInteractions;
-using SUP = RenbeTor.Generic.Util.Parameters.Properties;
+using DESM = SmartFrame.Generic.SMInteractions;
+using SUP = SmartFrame.Generic.Util.Parameters.Properties;
 
-namespace RenbeTor.Generic.ControlProxies
+namespace SmartFrame.Generic.ControlProxies
 {
-    public class ControlLineSet : DX3DPrimitive, RenbeTor.Generic.Interfaces.IDrawable,RenbeTor.Generic.Interfaces.IDrawingDrawable, RenbeTor.Generic.Interfaces.IHitTest
+    public class ControlLineSet : DX3DPrimitive, SmartFrame.Generic.Interfaces.IDrawable,SmartFrame.Generic.Interfaces.IDrawingDrawable, SmartFrame.Generic.Interfaces.IHitTest
     {
         protected virtual System.Windows.Point RefPoint { get { return new System.Windows.Point(); } }
 
@@ -307,7 +307,7 @@ namespace RenbeTor.Generic.ControlProxies
         //      a negative code when no hits
         //-----------------------------------------------------------------------
 
-        public virtual int getHit(System.Windows.Point At, RenbeTor.Generic.Interfaces.IDpiScaling dpiScaling)
+        public virtual int getHit(System.Windows.Point At, SmartFrame.Generic.Interfaces.IDpiScaling dpiScaling)
         {
             //Candidates validity must be detremined by the points (vertices) first
             //In case of no hit there, all edges are then checked for hit!
@@ -332,7 +332,7 @@ namespace RenbeTor.Generic.ControlProxies
         /// Unlike getHit, this returns whichever of the nearest point and all edges is closest,
         /// with no radius limit.
         /// </summary>
-        public int getNextHit(System.Windows.Point At, RenbeTor.Generic.Interfaces.IDpiScaling dpiScaling)
+        public int getNextHit(System.Windows.Point At, SmartFrame.Generic.Interfaces.IDpiScaling dpiScaling)
         {
             //Candidates validity must be detremined by the points (vertices) first
             //In case of no hit there, all edges are then checked for hit!
@@ -356,7 +356,7 @@ namespace RenbeTor.Generic.ControlProxies
 
         //
         //Specifies the distance of the cursor the point that matches Hit Code.
-        public double getDistanceTo(System.Windows.Point At, int HitCode, RenbeTor.Generic.Interfaces.IDpiScaling dpiScaling)
+        public double getDistanceTo(System.Windows.Point At, int HitCode, SmartFrame.Generic.Interfaces.IDpiScaling dpiScaling)
         {
             bool succeeded;
             System.Windows.Point refPoint = getHotSpot(HitCode, out succeeded, dpiScaling);
@@ -369,7 +369,7 @@ namespace RenbeTor.Generic.ControlProxies
         /// Hotspot for the whole object is RefPoint, for a point its own position, and for an edge
         /// its midpoint. succeeded is false for an unknown code.
         /// </summary>
-        public System.Windows.Point getHotSpot(int HitCode, out bool succeeded, RenbeTor.Generic.Interfaces.IDpiScaling dpiScaling)
+        public System.Windows.Point getHotSpot(int HitCode, out bool succeeded, SmartFrame.Generic.Interfaces.IDpiScaling dpiScaling)
         {
             if (ControlLineSet.HitObject == HitCode)
             {

@@ -5,17 +5,17 @@ using System.Drawing.Drawing2D;
 using Drawing = System.Drawing;
 using WinPoint = System.Windows.Point;
 using WinRect = System.Windows.Rect;
-using RenbeTor.Generic.Interfaces;
-using RenbeTor.Generic.DX3D;
-using DX3D = RenbeTor.Generic.DX3D;
-using RenbeTor.Generic.Interfaces.DX3D;
+using SmartFrame.Generic.Interfaces;
+using SmartFrame.Generic.DX3D;
+using DX3D = SmartFrame.Generic.DX3D;
+using SmartFrame.Generic.Interfaces.DX3D;
 
 using System.Collections.Generic;
-using RenbeTor.Generic.Util;
+using SmartFrame.Generic.Util;
 using Microsoft.DirectX.Direct3D;
 using Microsoft.DirectX;
 
-namespace RenbeTor.Generic.ControlProxies
+namespace SmartFrame.Generic.ControlProxies
 {
     /// <summary>
     /// 複合コントロールポイント

@@ -1,10 +1,10 @@
 using System.Collections.Generic;
 using System.Linq;
-using RenbeTor.Generic.Interfaces.DX3D;
-using RenbeTor.Generic.Interfaces;
-using RenbeTor.Generic.DX3D;
+using SmartFrame.Generic.Interfaces.DX3D;
+using SmartFrame.Generic.Interfaces;
+using SmartFrame.Generic.DX3D;
 
-namespace RenbeTor.Generic.ControlProxies
+namespace SmartFrame.Generic.ControlProxies
 {
     /// <summary>
     /// Graph of linked points: vertices are kept in the inherited point set, and segments join two

@@ -5,18 +5,18 @@ using System.Drawing.Drawing2D;
 using Drawing = System.Drawing;
 using WinPoint = System.Windows.Point;
 using WinRect = System.Windows.Rect;
-using RenbeTor.Generic.Interfaces;
-using RenbeTor.Generic.DX3D;
-using DX3D = RenbeTor.Generic.DX3D;
-using RenbeTor.Generic.Interfaces.DX3D;
+using SmartFrame.Generic.Interfaces;
+using SmartFrame.Generic.DX3D;
+using DX3D = SmartFrame.Generic.DX3D;
+using SmartFrame.Generic.Interfaces.DX3D;
 
 using System.Collections.Generic;
-using RenbeTor.Generic.Util;
+using SmartFrame.Generic.Util;
 using Microsoft.DirectX.Direct3D;
 using Microsoft.DirectX;
-using RenbeTor.Generic.ControlProxies;
+using SmartFrame.Generic.ControlProxies;
 
-namespace RenbeTor.Generic.ControlProxies
+namespace SmartFrame.Generic.ControlProxies
 { 
     /// <summary>   
     /// マーカー
@@ -96,10 +96,10 @@ namespace RenbeTor.Generic.ControlProxies
             double dpi = dpiScaling?.DpiScalingToPixel ?? 1.0;
             // Entry 0 of the points array is not used. The strokes run from -20 to +5 on each
             // axis, so the cross is off-center. All vertices are drawn at the level5 depth.
-            v1[0] = RenbeTor.Generic.Interfaces.DX3D.Util.getVector(points[1], ZofLevel(Levels.level5), dpi);
-            v1[1] = RenbeTor.Generic.Interfaces.DX3D.Util.getVector(points[2], ZofLevel(Levels.level5), dpi);
-            v2[0] = RenbeTor.Generic.Interfaces.DX3D.Util.getVector(points[3], ZofLevel(Levels.level5), dpi);
-            v2[1] = RenbeTor.Generic.Interfaces.DX3D.Util.getVector(points[4], ZofLevel(Levels.level5), dpi);
+            v1[0] = SmartFrame.Generic.Interfaces.DX3D.Util.getVector(points[1], ZofLevel(Levels.level5), dpi);
+            v1[1] = SmartFrame.Generic.Interfaces.DX3D.Util.getVector(points[2], ZofLevel(Levels.level5), dpi);
+            v2[0] = SmartFrame.Generic.Interfaces.DX3D.Util.getVector(points[3], ZofLevel(Levels.level5), dpi);
+            v2[1] = SmartFrame.Generic.Interfaces.DX3D.Util.getVector(points[4], ZofLevel(Levels.level5), dpi);
             dx3dLine.width = System.Convert.ToSingle(ControlPoint.DefaultPenThickness*dpi);
         }
 

@@ -6,18 +6,18 @@ using Drawing = System.Drawing;
 using WinPoint = System.Windows.Point;
 using WinRect = System.Windows.Rect;
 using WinVector = System.Windows.Vector;
-using RenbeTor.Generic.Interfaces;
-using RenbeTor.Generic.DX3D;
-using DX3D = RenbeTor.Generic.DX3D;
-using RenbeTor.Generic.Interfaces.DX3D;
+using SmartFrame.Generic.Interfaces;
+using SmartFrame.Generic.DX3D;
+using DX3D = SmartFrame.Generic.DX3D;
+using SmartFrame.Generic.Interfaces.DX3D;
 
 using System.Collections.Generic;
-using RenbeTor.Generic.Util;
+using SmartFrame.Generic.Util;
 using Microsoft.DirectX.Direct3D;
 using Microsoft.DirectX;
-using RenbeTor.Generic.ControlProxies;
+using SmartFrame.Generic.ControlProxies;
 
-namespace RenbeTor.Generic.ControlProxies
+namespace SmartFrame.Generic.ControlProxies
 {
     /// <summary>
     /// 基準点をもった、ハンドル点

@@ -1,10 +1,10 @@
 using System.Collections.Generic;
-using RenbeTor.Generic.Interfaces;
+using SmartFrame.Generic.Interfaces;
 using System.Windows;
 using System.Windows.Media;
 using SD = System.Drawing;
 
-namespace RenbeTor.Generic.ControlProxies
+namespace SmartFrame.Generic.ControlProxies
 {
     public class Polygon : ControlLineSet
     {
@@ -120,7 +120,7 @@ namespace RenbeTor.Generic.ControlProxies
                 RemoveAt(i);
         }
 
-        public override int getHit(System.Windows.Point At, RenbeTor.Generic.Interfaces.IDpiScaling dpiScaling)
+        public override int getHit(System.Windows.Point At, SmartFrame.Generic.Interfaces.IDpiScaling dpiScaling)
         {
             int retval = base.getHit(At, dpiScaling);
 
@@ -132,7 +132,7 @@ namespace RenbeTor.Generic.ControlProxies
                 for (int i = 0; i < _noOfPoints; i++)
                     listOfPoint[i] = points.getCP(i).point;
 
-                if (RenbeTor.Generic.Util.VectorCalc.PointInPolygon(At, listOfPoint))
+                if (SmartFrame.Generic.VectorCalc.PointInPolygon(At, listOfPoint))
                     retval = HitObject;
             }
             return retval;

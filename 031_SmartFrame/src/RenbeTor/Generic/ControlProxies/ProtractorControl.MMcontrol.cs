@@ -1,18 +1,18 @@
 using Microsoft.DirectX.Direct3DX;
-using RenbeTor.Generic.DX3D;
-using RenbeTor.Generic.Interfaces;
-using RenbeTor.Generic.Interfaces.DX3D;
-using RenbeTor.Generic.SMInteractions;
-using RenbeTor.Generic.Util;
+using SmartFrame.Generic.DX3D;
+using SmartFrame.Generic.Interfaces;
+using SmartFrame.Generic.Interfaces.DX3D;
+using SmartFrame.Generic.SMInteractions;
+using SmartFrame.Generic.Util;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Media;
 using Microsoft.DirectX;
 using System.Drawing;
 
-namespace RenbeTor.Generic.ControlProxies
+namespace SmartFrame.Generic.ControlProxies
 {
-    public partial class ProtractorControl : DX3DPrimitive, RenbeTor.Generic.Interfaces.IDrawable, RenbeTor.Generic.Interfaces.IDrawingDrawable
+    public partial class ProtractorControl : DX3DPrimitive, SmartFrame.Generic.Interfaces.IDrawable, SmartFrame.Generic.Interfaces.IDrawingDrawable
     {
         /// <summary>
         /// Each instance owns its own pen so colours are not shared between protractors.

@@ -1,12 +1,12 @@
 using Microsoft.DirectX.Direct3D;
 using Microsoft.DirectX.Direct3DX;
-using RenbeTor.Generic;
-using RenbeTor.Generic.DX3D;
-using RenbeTor.Generic.Interfaces;
-using RenbeTor.Generic.Interfaces.DX3D;
-using RenbeTor.Generic.Properties;
-using RenbeTor.Generic.SMInteractions;
-using RenbeTor.Generic.Util;
+using SmartFrame.Generic;
+using SmartFrame.Generic.DX3D;
+using SmartFrame.Generic.Interfaces;
+using SmartFrame.Generic.Interfaces.DX3D;
+using SmartFrame.Generic.Properties;
+using SmartFrame.Generic.SMInteractions;
+using SmartFrame.Generic.Util;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -16,9 +16,9 @@ using System.Windows;
 using System.Windows.Media;
 using Microsoft.DirectX;
 
-namespace RenbeTor.Generic.ControlProxies
+namespace SmartFrame.Generic.ControlProxies
 {
-    public partial class ProtractorControl : DX3DPrimitive, RenbeTor.Generic.Interfaces.IDrawable, IDrawingDrawable
+    public partial class ProtractorControl : DX3DPrimitive, SmartFrame.Generic.Interfaces.IDrawable, IDrawingDrawable
     {
         //
         //draw DX3D

@@ -1,17 +1,17 @@
-using RenbeTor.Generic.SMInteractions;
-using RenbeTor.Generic.Interfaces;
+using SmartFrame.Generic.SMInteractions;
+using SmartFrame.Generic.Interfaces;
 using System.Windows;
-using RenbeTor.Generic.Util;
+using SmartFrame.Generic.Util;
 using Microsoft.DirectX.Direct3DX;
-using RenbeTor.Generic.DX3D;
-using RenbeTor.Generic.Interfaces.DX3D;
-using RenbeTor.Generic.Properties;
+using SmartFrame.Generic.DX3D;
+using SmartFrame.Generic.Interfaces.DX3D;
+using SmartFrame.Generic.Properties;
 using Microsoft.DirectX.Direct3D;
 using Microsoft.DirectX;
 
-namespace RenbeTor.Generic.ControlProxies
+namespace SmartFrame.Generic.ControlProxies
 {
-    public partial class ProtractorControl : DX3DPrimitive, RenbeTor.Generic.Interfaces.IDrawable, RenbeTor.Generic.Interfaces.IDrawingDrawable
+    public partial class ProtractorControl : DX3DPrimitive, SmartFrame.Generic.Interfaces.IDrawable, SmartFrame.Generic.Interfaces.IDrawingDrawable
     {
     }
 }

@@ -1,12 +1,12 @@
 using Microsoft.DirectX;
 using Microsoft.DirectX.Direct3D;
-using RenbeTor.Generic.Interfaces;
-using RenbeTor.Generic.Interfaces.DX3D;
-using RenbeTor.Generic.Util;
+using SmartFrame.Generic.Interfaces;
+using SmartFrame.Generic.Interfaces.DX3D;
+using SmartFrame.Generic.Util;
 using System;
 using System.Collections.Generic;
 
-namespace RenbeTor.Generic.DX3D
+namespace SmartFrame.Generic.DX3D
 {
 	public class DX3DImageRenderer : DX3DObjectRenderer
 	{

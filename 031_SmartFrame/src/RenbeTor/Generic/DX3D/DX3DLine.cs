@@ -1,10 +1,10 @@
 using Microsoft.DirectX;
-using RenbeTor.Generic.Interfaces;
-using RenbeTor.Generic.Interfaces.DX3D;
+using SmartFrame.Generic.Interfaces;
+using SmartFrame.Generic.Interfaces.DX3D;
 using System.Collections.Generic;
 using System.Drawing;
 
-namespace RenbeTor.Generic.DX3D {
+namespace SmartFrame.Generic.DX3D {
 	/// <summary>
 	/// A line object whose chains share one width and colour; each inner list is drawn as a
 	/// separate polyline.

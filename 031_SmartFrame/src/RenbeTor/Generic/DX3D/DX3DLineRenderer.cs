@@ -1,10 +1,10 @@
 using Microsoft.DirectX;
-using RenbeTor.Generic.Interfaces;
-using RenbeTor.Generic.Interfaces.DX3D;
+using SmartFrame.Generic.Interfaces;
+using SmartFrame.Generic.Interfaces.DX3D;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace RenbeTor.Generic.DX3D
+namespace SmartFrame.Generic.DX3D
 {
 	public class DX3DLineRenderer : DX3DObjectRenderer
 	{

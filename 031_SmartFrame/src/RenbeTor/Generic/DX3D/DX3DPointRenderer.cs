@@ -1,16 +1,16 @@
 using Microsoft.DirectX;
 using Microsoft.DirectX.Direct3D;
-using RenbeTor.Generic.ControlProxies;
-using RenbeTor.Generic.Interfaces;
-using RenbeTor.Generic.Interfaces.DX3D;
-using RenbeTor.Generic.Properties;
+using SmartFrame.Generic.ControlProxies;
+using SmartFrame.Generic.Interfaces;
+using SmartFrame.Generic.Interfaces.DX3D;
+using SmartFrame.Generic.Properties;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
 using Resource = Microsoft.DirectX.Direct3D.Resource;
 using Texture = Microsoft.DirectX.Direct3D.Texture;
 
-namespace RenbeTor.Generic.DX3D 
+namespace SmartFrame.Generic.DX3D 
 {
 	public class DX3DPointRenderer : DX3DObjectRenderer
 	{

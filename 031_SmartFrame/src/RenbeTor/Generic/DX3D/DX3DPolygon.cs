@@ -1,12 +1,12 @@
 using Microsoft.DirectX;
 using Microsoft.DirectX.Direct3D;
-using RenbeTor.Generic.Interfaces;
-using RenbeTor.Generic.Interfaces.DX3D;
+using SmartFrame.Generic.Interfaces;
+using SmartFrame.Generic.Interfaces.DX3D;
 using System.Windows;
 using Resource = Microsoft.DirectX.Direct3D.Resource;
 using Texture = Microsoft.DirectX.Direct3D.Texture;
 
-namespace RenbeTor.Generic.DX3D
+namespace SmartFrame.Generic.DX3D
 {
 	public class DX3DPolygon : DX3DBaseObject
 	{

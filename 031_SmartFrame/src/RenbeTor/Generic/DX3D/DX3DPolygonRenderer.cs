@@ -1,10 +1,10 @@
 using Microsoft.DirectX.Direct3D;
-using RenbeTor.Generic.Interfaces;
-using RenbeTor.Generic.Interfaces.DX3D;
+using SmartFrame.Generic.Interfaces;
+using SmartFrame.Generic.Interfaces.DX3D;
 using System;
 using System.Collections.Generic;
 
-namespace RenbeTor.Generic.DX3D
+namespace SmartFrame.Generic.DX3D
 {
 	public class DX3DPolygonRenderer : DX3DObjectRenderer
 	{

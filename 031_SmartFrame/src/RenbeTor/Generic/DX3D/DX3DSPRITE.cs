@@ -1,13 +1,13 @@
 using Microsoft.DirectX.Direct3D;
-using RenbeTor.Generic.Interfaces;
-using RenbeTor.Generic.Interfaces.DX3D;
-using RenbeTor.Generic.Util;
+using SmartFrame.Generic.Interfaces;
+using SmartFrame.Generic.Interfaces.DX3D;
+using SmartFrame.Generic.Util;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Windows;
 
-namespace RenbeTor.Generic.DX3D {
+namespace SmartFrame.Generic.DX3D {
 	public class DX3DSpriteRenderer : DX3DObjectRenderer
 	{
 		public DX3DSpriteRenderer(IControlDX3D iControl, IViewProjection iTransform)

@@ -1,6 +1,6 @@
 using Microsoft.DirectX.DirectSound;
-using RenbeTor.App.Manager;
-using RenbeTor.Generic.Interfaces;
+using SmartFrame.App.Manager;
+using SmartFrame.Generic.Interfaces;
 using System;
 using System.Runtime.InteropServices;
 using System.Threading;
@@ -8,7 +8,7 @@ using System.Windows;
 using System.Windows.Forms;
 using IAsyncResult = System.IAsyncResult;
 
-namespace RenbeTor.Generic.DX3D
+namespace SmartFrame.Generic.DX3D
 {
 	public class DXPlayTone : ITonePlayer, IDisposable
 	{

@@ -1,15 +1,15 @@
 using System.ComponentModel;
-using RenbeTor.Basic;
-using RenbeTor.App.Settings.Module;
-using RenbeTor.Util;
-using RenbeTor.Generics.Manager;
+using SmartFrame.Basic;
+using SmartFrame.App.Settings.Module;
+using SmartFrame.Util;
+using SmartFrame.Generics.Manager;
 using System.ComponentModel.Design.Serialization;
-using RenbeTor.App.Forms;
+using SmartFrame.App.Forms;
 using System.Runtime.Serialization;
 using System;
 using System.Linq;
 
-namespace RenbeTor.App.Settings
+namespace SmartFrame.App.Settings
 {
     [Serializable]
     [TypeConverter(typeof(PropertySorter))]

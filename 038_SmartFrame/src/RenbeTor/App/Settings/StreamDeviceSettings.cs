@@ -1,14 +1,14 @@
-using RenbeTor.App.Forms;
-using RenbeTor.App.Settings.Module;
-using RenbeTor.Basic;
-using RenbeTor.Generic.Interfaces;
-using RenbeTor.Generic.TypeConverters;
-using RenbeTor.Generics.Manager;
+using SmartFrame.App.Forms;
+using SmartFrame.App.Settings.Module;
+using SmartFrame.Basic;
+using SmartFrame.Generic.Interfaces;
+using SmartFrame.Generic.TypeConverters;
+using SmartFrame.Generics.Manager;
 using System;
 using System.ComponentModel;
 using System.Runtime.Serialization;
 
-namespace RenbeTor.App.Settings
+namespace SmartFrame.App.Settings
 {
     /// <summary>
     /// This class is supplied to the Camera Manager to describe what streaming function the camera is using.

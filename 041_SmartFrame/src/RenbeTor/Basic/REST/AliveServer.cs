@@ -1,17 +1,17 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using RenbeTor.Modules.HW.REST;
+using SmartFrame.Modules.HW.REST;
 using System.Collections.Concurrent;
 using System.Net.NetworkInformation;
-using SFGEN = RenbeTor.Generic;
+using SFGEN = SmartFrame.Generic;
 using System.Threading;
 using System.Net;
 using System.Runtime.InteropServices.ComTypes;
-using RenbeTor.App.Manager;
-using RenbeTor.Basic.Message.DataItems.Global;
+using SmartFrame.App.Manager;
+using SmartFrame.Basic.Message.DataItems.Global;
 
-namespace RenbeTor.Basic.REST
+namespace SmartFrame.Basic.REST
 {
     /// <summary>
     /// Pings each registered device every EmitterPeriod ms and reports those that answer to

@@ -1,7 +1,7 @@
-using RenbeTor.Basic.HttpClient.Implementation;
-using RenbeTor.Basic.HttpClient.Interfaces;
-using RenbeTor.SecureSerialization;
-using RenbeTor.Util;
+using SmartFrame.Basic.HttpClient.Implementation;
+using SmartFrame.Basic.HttpClient.Interfaces;
+using SmartFrame.SecureSerialization;
+using SmartFrame.Util;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -9,9 +9,9 @@ using System.Net;
 using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
-using IRequestPayload = RenbeTor.Basic.HttpClient.Interfaces.IRequestPayload;
+using IRequestPayload = SmartFrame.Basic.HttpClient.Interfaces.IRequestPayload;
 
-namespace RenbeTor.Basic.REST
+namespace SmartFrame.Basic.REST
 {
     public class ConnectionServer : UDTClientManager, IUATRequester, INotifyAlive, IDisposable
     {

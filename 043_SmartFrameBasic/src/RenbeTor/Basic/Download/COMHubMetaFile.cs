@@ -1,6 +1,6 @@
 using System.Runtime.Serialization;
 
-namespace RenbeTor.Basic.Download
+namespace SmartFrame.Basic.Download
 {
     [DataContract]
     public class COMHubMetaFile : UpdateMetaFile

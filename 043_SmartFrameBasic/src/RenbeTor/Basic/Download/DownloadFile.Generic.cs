@@ -6,7 +6,7 @@ using System.Linq;
 using System.Xml.Linq;
 using System.Collections.Generic;
 
-namespace RenbeTor.Basic.Download
+namespace SmartFrame.Basic.Download
 {
     /// <summary>
     /// Reads a firmware file into address blocks; the format is chosen by file extension and parse

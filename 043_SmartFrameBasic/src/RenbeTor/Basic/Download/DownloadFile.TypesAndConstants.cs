@@ -1,4 +1,4 @@
-namespace RenbeTor.Basic.Download
+namespace SmartFrame.Basic.Download
 {
     public static class DownloadDeviceTypeHelper
     {

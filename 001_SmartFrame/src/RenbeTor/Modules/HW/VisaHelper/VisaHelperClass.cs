@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using NationalInstruments.NI4882;
 using NationalInstruments.VisaNS;
 
-namespace RenbeTor.Modules.HW.VisaHelper
+namespace SmartFrame.Modules.HW.VisaHelper
 {
     public class VisaHelperClass
     {

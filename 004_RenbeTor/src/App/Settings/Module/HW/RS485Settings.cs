@@ -1,11 +1,11 @@
-using RenbeTor.App.Forms.Connection;
-using RenbeTor.App.Module;
-using RenbeTor.App.Settings;
-using RenbeTor.App.Settings.Editor;
-using RenbeTor.Basic;
-using RenbeTor.Basic.CANSpec;
-using RenbeTor.Generic.TypeConverters;
-using RenbeTor.Modules.HW.RS485.Properties;
+using SmartFrame.App.Forms.Connection;
+using SmartFrame.App.Module;
+using SmartFrame.App.Settings;
+using SmartFrame.App.Settings.Editor;
+using SmartFrame.Basic;
+using SmartFrame.Basic.CANSpec;
+using SmartFrame.Generic.TypeConverters;
+using SmartFrame.Modules.HW.RS485.Properties;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -16,7 +16,7 @@ using System.Linq;
 using System.Runtime.Serialization;
 using System.Windows.Forms.Design;
 
-namespace RenbeTor.App.Settings.Module.HW
+namespace SmartFrame.App.Settings.Module.HW
 {
     public class RS485Settings : IOModuleSettings
     {

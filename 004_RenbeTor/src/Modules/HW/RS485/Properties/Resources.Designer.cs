@@ -1,4 +1,4 @@
-namespace RenbeTor.Modules.HW.RS485.Properties {
+namespace SmartFrame.Modules.HW.RS485.Properties {
     using System;
     
     
@@ -29,7 +29,7 @@ namespace RenbeTor.Modules.HW.RS485.Properties {
         public static global::System.Resources.ResourceManager ResourceManager {
             get {
                 if (object.ReferenceEquals(resourceMan, null)) {
-                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("RenbeTor.Modules.HW.RS485.Properties.Resources", typeof(Resources).Assembly);
+                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("SmartFrame.Modules.HW.RS485.Properties.Resources", typeof(Resources).Assembly);
                     resourceMan = temp;
                 }
                 return resourceMan;

@@ -1,7 +1,7 @@
 using System.ComponentModel;
 using System.Drawing;
 
-namespace RenbeTor.Modules.HW.RS485.StatusControls
+namespace SmartFrame.Modules.HW.RS485.StatusControls
 {
     /// <summary>
     /// WinForms wrapper that hosts the WPF status view in a CustomElementHost, so forms can embed

@@ -1,7 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 
-namespace RenbeTor.Modules.HW.RS485.StatusControls
+namespace SmartFrame.Modules.HW.RS485.StatusControls
 {
     /// <summary>
     /// Interaction logic for RS485HWStatusWPF.xaml

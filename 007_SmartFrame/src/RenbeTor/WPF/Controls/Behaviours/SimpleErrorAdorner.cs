@@ -1,4 +1,4 @@
-using RenbeTor.WPF.Controls.Behaviours;
+using SmartFrame.WPF.Controls.Behaviours;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
@@ -6,7 +6,7 @@ using System.Windows.Documents;
 using System.Windows.Media;
 using System.Windows.Controls.Primitives;
 
-namespace RenbeTor.WPF.Controls.Behaviours
+namespace SmartFrame.WPF.Controls.Behaviours
 {
     /// <summary>
     /// Marks an invalid field with a half-transparent red dot left of the adorned element while

@@ -1,4 +1,4 @@
-namespace RenbeTor.Modules.View.StructExplorer
+namespace SmartFrame.Modules.View.StructExplorer
 {
     partial class StructExplorerForm
     {
@@ -33,7 +33,7 @@ namespace RenbeTor.Modules.View.StructExplorer
             this.lblDivision = new System.Windows.Forms.Label();
             this.btnClear = new System.Windows.Forms.Button();
             this.txtDivision = new System.Windows.Forms.TextBox();
-            this.scalingPlot = new RenbeTor.App.Controls.Plot.Plot2DControlScale();
+            this.scalingPlot = new SmartFrame.App.Controls.Plot.Plot2DControlScale();
             this.colTxtArrayIndex = new System.Windows.Forms.DataGridViewTextBoxColumn();
             this.colChkPlot = new System.Windows.Forms.DataGridViewCheckBoxColumn();
             ((System.ComponentModel.ISupportInitialize)(this.gridView)).BeginInit();
@@ -327,7 +327,7 @@ namespace RenbeTor.Modules.View.StructExplorer
         #endregion
 
         private System.Windows.Forms.Button btnChooseData;
-        private RenbeTor.App.Controls.Plot.Plot2DControlScale scalingPlot;
+        private SmartFrame.App.Controls.Plot.Plot2DControlScale scalingPlot;
         private System.Windows.Forms.Button btnClear;
         private System.Windows.Forms.DataGridView gridView;
         private System.Windows.Forms.DataGridViewCheckBoxColumn colChkPlot;

@@ -5,32 +5,32 @@ using System.Data;
 using System.Drawing;
 using System.Windows.Forms;
 
-using RenbeTor.App.Controls.Plot;
-using RenbeTor.App.Forms.Helper;
-using RenbeTor.App.Helper;
-using RenbeTor.App.Manager;
-using RenbeTor.App.Manager.Helper;
-using RenbeTor.App.Module.Input;
-using RenbeTor.App.Settings.Module.View;
-using RenbeTor.Modules.DataPro.UMRR;
-using RenbeTor.Modules.DataPro.UMRR.Helper;
+using SmartFrame.App.Controls.Plot;
+using SmartFrame.App.Forms.Helper;
+using SmartFrame.App.Helper;
+using SmartFrame.App.Manager;
+using SmartFrame.App.Manager.Helper;
+using SmartFrame.App.Module.Input;
+using SmartFrame.App.Settings.Module.View;
+using SmartFrame.Modules.DataPro.UMRR;
+using SmartFrame.Modules.DataPro.UMRR.Helper;
 
 
 using ZedGraph;
-using RenbeTor.App.Settings;
-using RenbeTor.App.Module.IO;
-using RenbeTor.App.Manager.Messages;
-using RenbeTor.App.View;
-using RenbeTor.App.Module;
-using RenbeTor.App.Settings.Module;
-using RenbeTor.Settings;
-using RenbeTor.Modules.DataPro.UMRR.DataSources;
-using RenbeTor.Modules.DataPro.UMRR.Settings.UMRROutput;
+using SmartFrame.App.Settings;
+using SmartFrame.App.Module.IO;
+using SmartFrame.App.Manager.Messages;
+using SmartFrame.App.View;
+using SmartFrame.App.Module;
+using SmartFrame.App.Settings.Module;
+using SmartFrame.Settings;
+using SmartFrame.Modules.DataPro.UMRR.DataSources;
+using SmartFrame.Modules.DataPro.UMRR.Settings.UMRROutput;
 
 
-namespace RenbeTor.Modules.View.StructExplorer
+namespace SmartFrame.Modules.View.StructExplorer
 {
-    public partial class StructExplorerForm : RenbeTorForm
+    public partial class StructExplorerForm : SmartFrameForm
     {
         public enum XAxisPlot
         {

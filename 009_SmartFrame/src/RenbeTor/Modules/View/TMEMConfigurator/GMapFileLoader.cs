@@ -9,9 +9,9 @@ using System.ComponentModel;
 using GMap.NET;
 using GMap.NET.MapProviders;
 using GMap.NET.WindowsPresentation;
-using RenbeTor.Basic;
+using SmartFrame.Basic;
 
-namespace RenbeTor.Modules.View.TMEMConfigurator
+namespace SmartFrame.Modules.View.TMEMConfigurator
 {
     internal class GMapFileLoader : TaskProcessing
     {

@@ -1,9 +1,9 @@
 using System.Windows;
 using System.Windows.Controls;
-using RenbeTor.Modules.View.TMEMConfigurator.ToolWizard;
-using RenbeTor.WPF.Controls;
+using SmartFrame.Modules.View.TMEMConfigurator.ToolWizard;
+using SmartFrame.WPF.Controls;
 
-namespace RenbeTor.Modules.View.TMEMConfigurator
+namespace SmartFrame.Modules.View.TMEMConfigurator
 {
 	/// <summary>
 	/// Interaction logic for IWCommunicationCheckList.xaml

@@ -1,8 +1,8 @@
-using RenbeTor.WPF.Controls;
+using SmartFrame.WPF.Controls;
 using System;
-using RenbeTor.Modules.View.TMEMConfigurator.ToolWizard;
+using SmartFrame.Modules.View.TMEMConfigurator.ToolWizard;
 
-namespace RenbeTor.Modules.View.TMEMConfigurator
+namespace SmartFrame.Modules.View.TMEMConfigurator
 {
     public class IWCommunicationTestProtocol_Maintenance : IWCommunicationTestProtocol
     {

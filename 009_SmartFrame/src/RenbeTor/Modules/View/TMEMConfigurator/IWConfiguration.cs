@@ -12,19 +12,19 @@ using GMap.NET;
 using GMap.NET.MapProviders;
 using GMap.NET.WindowsPresentation;
 
-using RenbeTor.Basic;
-using RenbeTor.Models.Document;
-using RenbeTor.Modules.View.TMEMConfigurator.TISF;
-using RenbeTor.VectorGraphics;
-using RenbeTor.WPF.Controls;
-using RenbeTor.Util;
+using SmartFrame.Basic;
+using SmartFrame.Models.Document;
+using SmartFrame.Modules.View.TMEMConfigurator.TISF;
+using SmartFrame.VectorGraphics;
+using SmartFrame.WPF.Controls;
+using SmartFrame.Util;
 using System.Diagnostics;
-using RenbeTor.Transform;
-using RenbeTor.Media;
-using RenbeTor.App;
-using RenbeTor.App.Manager;
+using SmartFrame.Transform;
+using SmartFrame.Media;
+using SmartFrame.App;
+using SmartFrame.App.Manager;
 
-namespace RenbeTor.Modules.View.TMEMConfigurator
+namespace SmartFrame.Modules.View.TMEMConfigurator
 {
     /// <summary>
     /// This page is for setting up the world map 
@@ -156,9 +156,9 @@ namespace RenbeTor.Modules.View.TMEMConfigurator
         {
             this.Master = Master;
             this.InitializeComponent();
-            RenbeTor.App.Settings.Module.App.SFUserLevel userLevel = RenbeTor.App.Manager.SettingsManager.Instance.AppSettings.ModuleManagerSettings.UserLevelRunTime;
+            SmartFrame.App.Settings.Module.App.SFUserLevel userLevel = SmartFrame.App.Manager.SettingsManager.Instance.AppSettings.ModuleManagerSettings.UserLevelRunTime;
             // The angle input is shown for every user level except Service.
-            if(userLevel != RenbeTor.App.Settings.Module.App.SFUserLevel.Service)
+            if(userLevel != SmartFrame.App.Settings.Module.App.SFUserLevel.Service)
             {
                 AngleInput.Visibility = Visibility.Visible;
                 PosAngleUnit.Visibility = Visibility.Visible;

@@ -5,17 +5,17 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Forms;
-using RenbeTor.Basic;
-using RenbeTor.Modules.View.TMEMConfigurator.TISF;
-using RenbeTor.Generic;
-using RenbeTor.Generic.ControlProxies;
-using RenbeTor.Generic.Interfaces;
-using RenbeTor.Localization;
-using RenbeTor.WPF.Controls;
-using Res = RenbeTor.Modules.View.TMEMConfigurator.Properties.Resources;
-using ResCommon = RenbeTor.WPF.Controls.Properties.Resources;
+using SmartFrame.Basic;
+using SmartFrame.Modules.View.TMEMConfigurator.TISF;
+using SmartFrame.Generic;
+using SmartFrame.Generic.ControlProxies;
+using SmartFrame.Generic.Interfaces;
+using SmartFrame.Localization;
+using SmartFrame.WPF.Controls;
+using Res = SmartFrame.Modules.View.TMEMConfigurator.Properties.Resources;
+using ResCommon = SmartFrame.WPF.Controls.Properties.Resources;
 
-namespace RenbeTor.Modules.View.TMEMConfigurator
+namespace SmartFrame.Modules.View.TMEMConfigurator
 {
     /// <summary>
     /// Interaktionslogik für IWRelays.xaml
@@ -96,8 +96,8 @@ namespace RenbeTor.Modules.View.TMEMConfigurator
             FSRainLevel2.DefaultValue = 30;
             Hysteresis.DefaultValue = 30;
 
-            FSBlindLevel.TextConverter = FSRainLevel.TextConverter = FSRainLevel2.TextConverter = FSInterferenceLevel.TextConverter = Hysteresis.TextConverter = new RenbeTor.Generic.TypeConverters.FloatTypeConverter0();
-            FSBlindDelay.TextConverter = FSRainDelay.TextConverter = FSInterferenceDelay.TextConverter = new RenbeTor.Generic.TypeConverters.FloatTypeConverter2();
+            FSBlindLevel.TextConverter = FSRainLevel.TextConverter = FSRainLevel2.TextConverter = FSInterferenceLevel.TextConverter = Hysteresis.TextConverter = new SmartFrame.Generic.TypeConverters.FloatTypeConverter0();
+            FSBlindDelay.TextConverter = FSRainDelay.TextConverter = FSInterferenceDelay.TextConverter = new SmartFrame.Generic.TypeConverters.FloatTypeConverter2();
 
             FSBlindLevel.Slider.SmallChange = FSInterferenceLevel.Slider.SmallChange = 10;
             FSBlindLevel.Slider.LargeChange = FSInterferenceLevel.Slider.LargeChange = 100;
@@ -200,10 +200,10 @@ namespace RenbeTor.Modules.View.TMEMConfigurator
         /// </summary>
         private void SelectCtrl_Execute(object sender, MouseEventArgs e)
         {
-            if (!(e is RenbeTor.Modules.View.TMEMConfigurator.ControlProxies.SensorSelectProxy.Data))
+            if (!(e is SmartFrame.Modules.View.TMEMConfigurator.ControlProxies.SensorSelectProxy.Data))
                 return;
 
-            var Data = (e as RenbeTor.Modules.View.TMEMConfigurator.ControlProxies.SensorSelectProxy.Data);
+            var Data = (e as SmartFrame.Modules.View.TMEMConfigurator.ControlProxies.SensorSelectProxy.Data);
             switch (Data.action)
             {
                 case ControlProxies.SensorSelectProxy.Action.Select:
@@ -298,7 +298,7 @@ namespace RenbeTor.Modules.View.TMEMConfigurator
         /// <summary>
         /// Forwards a change to the wizard's undo/redo history, except during ReinitSensors.
         /// </summary>
-        protected void CommitChange(object s, RenbeTor.Modules.View.TMEMConfigurator.TISF.CompareTISFResult change, String UndoRedoInfo)
+        protected void CommitChange(object s, SmartFrame.Modules.View.TMEMConfigurator.TISF.CompareTISFResult change, String UndoRedoInfo)
         {
             if (inReinitSensors) return;
 
@@ -427,7 +427,7 @@ namespace RenbeTor.Modules.View.TMEMConfigurator
 
             // Key -1 is used when nothing is selected; getSensorData then returns null and the
             // handler stops.
-            var sensor = TMEMControl.getSensorData((cbDevice.SelectedItem as RenbeTor.Modules.View.TMEMConfigurator.TISF.SensorSettings)?.Key ?? -1);
+            var sensor = TMEMControl.getSensorData((cbDevice.SelectedItem as SmartFrame.Modules.View.TMEMConfigurator.TISF.SensorSettings)?.Key ?? -1);
             if (sensor == null)
                 return;
 
@@ -659,7 +659,7 @@ namespace RenbeTor.Modules.View.TMEMConfigurator
             if (wrapper == null)
                 return;
 
-            var sensor = TMEMControl.getSensorData((cbDevice.SelectedItem as RenbeTor.Modules.View.TMEMConfigurator.TISF.SensorSettings)?.Key ?? -1);
+            var sensor = TMEMControl.getSensorData((cbDevice.SelectedItem as SmartFrame.Modules.View.TMEMConfigurator.TISF.SensorSettings)?.Key ?? -1);
             if (sensor == null)
                 return;
 

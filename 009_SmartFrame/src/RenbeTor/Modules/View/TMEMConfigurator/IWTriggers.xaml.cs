@@ -3,15 +3,15 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using RenbeTor.Basic;
-using RenbeTor.WPF.Controls;
+using SmartFrame.Basic;
+using SmartFrame.WPF.Controls;
 
-namespace RenbeTor.Modules.View.TMEMConfigurator
+namespace SmartFrame.Modules.View.TMEMConfigurator
 {
     /// <summary>
     /// Interaktionslogik für IWTriggers.xaml
     /// </summary>
-    public partial class IWTriggers : RenbeTor.WPF.Controls.WizardPage
+    public partial class IWTriggers : SmartFrame.WPF.Controls.WizardPage
     {
         protected ControlProxies.SensorSelectProxy SensorSelectCtrl = null;
         protected ControlProxies.ZoneSelectProxy ZoneSelectCtrl = null;
@@ -52,11 +52,11 @@ namespace RenbeTor.Modules.View.TMEMConfigurator
           {
               get
               {
-                  return new List<Type> { typeof(RenbeTor.Modules.View.TMEMConfigurator.TISF.TriggerSettings) };
+                  return new List<Type> { typeof(SmartFrame.Modules.View.TMEMConfigurator.TISF.TriggerSettings) };
               }
           }
 
-        private bool isTriggerPage { get { return RenbeTor.Modules.View.TMEMConfigurator.Properties.Resources.str_IWTriggers_KeyText.Equals(KeyText); } }
+        private bool isTriggerPage { get { return SmartFrame.Modules.View.TMEMConfigurator.Properties.Resources.str_IWTriggers_KeyText.Equals(KeyText); } }
         internal bool forTriggers { get { return !(this is IWStatistics); } }
 
         protected TISF.TISFSettings tisf { get { return TMEMControl?.Settings?.TISF; } }
@@ -190,7 +190,7 @@ namespace RenbeTor.Modules.View.TMEMConfigurator
             TMEMControl = Master.form.MDXControl;
             InitializeComponent();
             InitPage();
-            ShowHelp.FileName = isTriggerPage ? RenbeTor.Modules.View.TMEMConfigurator.Helper.EMCONSTS.VIDEOFILENAME_TRIGGERS : RenbeTor.Modules.View.TMEMConfigurator.Helper.EMCONSTS.VIDEOFILENAME_STATISTICS;
+            ShowHelp.FileName = isTriggerPage ? SmartFrame.Modules.View.TMEMConfigurator.Helper.EMCONSTS.VIDEOFILENAME_TRIGGERS : SmartFrame.Modules.View.TMEMConfigurator.Helper.EMCONSTS.VIDEOFILENAME_STATISTICS;
             ShowHelp.ActionHook += ShowHelp_ActionHook;
             ShowHelp.ErrorHook += ShowHelp_ErrorHook;
             // The proxies are created here but are only attached to the 3D control in OnPageEnter
@@ -233,9 +233,9 @@ namespace RenbeTor.Modules.View.TMEMConfigurator
         /// </summary>
         protected virtual void InitPage()
         {
-            KeyText = RenbeTor.Modules.View.TMEMConfigurator.Properties.Resources.str_IWTriggers_KeyText;
-            Title = RenbeTor.Modules.View.TMEMConfigurator.Properties.Resources.str_IWTriggers_Title;
-            Subtitle = RenbeTor.Modules.View.TMEMConfigurator.Properties.Resources.str_IWTriggers_Subtitle;
+            KeyText = SmartFrame.Modules.View.TMEMConfigurator.Properties.Resources.str_IWTriggers_KeyText;
+            Title = SmartFrame.Modules.View.TMEMConfigurator.Properties.Resources.str_IWTriggers_Title;
+            Subtitle = SmartFrame.Modules.View.TMEMConfigurator.Properties.Resources.str_IWTriggers_Subtitle;
             StatisticsSensorParameter.Visibility = Visibility.Collapsed;
             expRPC.Visibility = isToolWizard ? Visibility.Visible : Visibility.Collapsed;
             tpsTriggerContext = new IWTriggerPointSettings(TMEMControl, isToolWizard);
@@ -262,8 +262,8 @@ namespace RenbeTor.Modules.View.TMEMConfigurator
             tpsCombinedZones.IsRangeSliderCheckEnabled = false;
             tpsCombinedZones.ItemInfo = ItemInfo;
             spCustomContent.Children.Add(tpsCombinedZones);
-            AddBtn.ToolTip = string.Format(RenbeTor.Modules.View.TMEMConfigurator.Properties.Resources.IWTriggers_TT_Create, RenbeTor.Modules.View.TMEMConfigurator.Properties.Resources.str_Output);
-            RemoveBtn.ToolTip = string.Format(RenbeTor.Modules.View.TMEMConfigurator.Properties.Resources.IWTriggers_TT_Delete, RenbeTor.Modules.View.TMEMConfigurator.Properties.Resources.str_Output);
+            AddBtn.ToolTip = string.Format(SmartFrame.Modules.View.TMEMConfigurator.Properties.Resources.IWTriggers_TT_Create, SmartFrame.Modules.View.TMEMConfigurator.Properties.Resources.str_Output);
+            RemoveBtn.ToolTip = string.Format(SmartFrame.Modules.View.TMEMConfigurator.Properties.Resources.IWTriggers_TT_Delete, SmartFrame.Modules.View.TMEMConfigurator.Properties.Resources.str_Output);
         }
 
         /// <summary>
@@ -377,7 +377,7 @@ namespace RenbeTor.Modules.View.TMEMConfigurator
         /// statistics for this page, or when there is no sensor, no zone, or no sensor whose beam
         /// covers a zone.
         /// </summary>
-        public override RenbeTor.WPF.Controls.NavigationStatus Status
+        public override SmartFrame.WPF.Controls.NavigationStatus Status
         {
             get
             {
@@ -386,7 +386,7 @@ namespace RenbeTor.Modules.View.TMEMConfigurator
                 if ((forTriggers && !tisf.Configuration.supportTrigger) || (!forTriggers && !tisf.Configuration.supportStatistics) ||
                     tisf.Sensors.Count == 0 || tisf.Zones.Count == 0 || getValidSensors().Count == 0)
                 {
-                    return RenbeTor.WPF.Controls.NavigationStatus.VisitedDropped;
+                    return SmartFrame.WPF.Controls.NavigationStatus.VisitedDropped;
                 }
                 return base.Status;
             }
@@ -419,10 +419,10 @@ namespace RenbeTor.Modules.View.TMEMConfigurator
             base.OnPageEnter();
             orgSensorVisibility = new List<bool>(TMEMControl.Settings.SensorBeamVisible);
             ShowHelp.Visibility = Master.settings.ShowWizardHelp && ShowHelp.ValidHelp ? Visibility.Visible : Visibility.Collapsed;
-            (Root as RenbeTor.WPF.Controls.Wizard).ContextHelp += IWTrigger_ContextHelp;
-            (Root as RenbeTor.WPF.Controls.Wizard).UndoRedo += IWTriggers_UndoRedo;
+            (Root as SmartFrame.WPF.Controls.Wizard).ContextHelp += IWTrigger_ContextHelp;
+            (Root as SmartFrame.WPF.Controls.Wizard).UndoRedo += IWTriggers_UndoRedo;
             Master.form.MDXControl.PropertyChanged += PropertyChangedHandler;
-            RenbeTor.App.Manager.SettingsManager.Instance.AppSettings.GlobalUnitSettings.PropertyChanged += PropertyChangedHandler;
+            SmartFrame.App.Manager.SettingsManager.Instance.AppSettings.GlobalUnitSettings.PropertyChanged += PropertyChangedHandler;
             if (Parent != null && Parent is System.Windows.Controls.ScrollViewer)
             {
                 (Parent as System.Windows.Controls.ScrollViewer).VerticalScrollBarVisibility = System.Windows.Controls.ScrollBarVisibility.Disabled;
@@ -447,8 +447,8 @@ namespace RenbeTor.Modules.View.TMEMConfigurator
             TMEMControl.HMIControls.Add(AuxZonesCtrl);
             ZoneRangeCtrl.initDX3D(TMEMControl);
             Master.form.MDXControl.HMIControls.Add(ZoneRangeCtrl);
-            TMEMControl.objectTypesToSuppressDefaultContext.Add(typeof(RenbeTor.Modules.View.TMEMConfigurator.TISF.ZoneSettings));
-            TMEMControl.objectTypesToSuppressDefaultContext.Add(typeof(RenbeTor.Modules.View.TMEMConfigurator.TISF.MeasureZoneSettings));
+            TMEMControl.objectTypesToSuppressDefaultContext.Add(typeof(SmartFrame.Modules.View.TMEMConfigurator.TISF.ZoneSettings));
+            TMEMControl.objectTypesToSuppressDefaultContext.Add(typeof(SmartFrame.Modules.View.TMEMConfigurator.TISF.MeasureZoneSettings));
             GroupSelectCtrl.initDX3D(TMEMControl);
             TMEMControl.HMIControls.Add(GroupSelectCtrl);
             // ZoneRangeCtrl becomes the active 3D handler while the page is shown. The previous
@@ -461,7 +461,7 @@ namespace RenbeTor.Modules.View.TMEMConfigurator
                 (Root as UIElement).KeyDown += OnRootKeyDown;
                 (Root as UIElement).KeyUp += OnRootKeyUp;
             }
-            Root.RaiseUndoRedoEvent(RenbeTor.Basic.UndoRedoEventArgs.UndoRedoCommands.Ignore, 
+            Root.RaiseUndoRedoEvent(SmartFrame.Basic.UndoRedoEventArgs.UndoRedoCommands.Ignore, 
                 string.Format("{0} OnPageEnter",(this is IWStatistics) ? "IWStatistics" : "IWTriggers"));
             // Without a zone argument this refreshes the values for every zone.
             UpdateETAforUS();
@@ -490,16 +490,16 @@ namespace RenbeTor.Modules.View.TMEMConfigurator
         /// Any of these undo commands may change trigger assignments, so the zone rows are
         /// refreshed to redraw their checked state.
         /// </summary>
-        private void IWTriggers_UndoRedo(object sender, RenbeTor.Basic.UndoRedoEventArgs args)
+        private void IWTriggers_UndoRedo(object sender, SmartFrame.Basic.UndoRedoEventArgs args)
         {
             switch (args.Command)
             {
-                case RenbeTor.Basic.UndoRedoEventArgs.UndoRedoCommands.No:
-                case RenbeTor.Basic.UndoRedoEventArgs.UndoRedoCommands.Undo:
-                case RenbeTor.Basic.UndoRedoEventArgs.UndoRedoCommands.Redo:
-                case RenbeTor.Basic.UndoRedoEventArgs.UndoRedoCommands.Remove:
-                case RenbeTor.Basic.UndoRedoEventArgs.UndoRedoCommands.Ignore:
-                case RenbeTor.Basic.UndoRedoEventArgs.UndoRedoCommands.Change:
+                case SmartFrame.Basic.UndoRedoEventArgs.UndoRedoCommands.No:
+                case SmartFrame.Basic.UndoRedoEventArgs.UndoRedoCommands.Undo:
+                case SmartFrame.Basic.UndoRedoEventArgs.UndoRedoCommands.Redo:
+                case SmartFrame.Basic.UndoRedoEventArgs.UndoRedoCommands.Remove:
+                case SmartFrame.Basic.UndoRedoEventArgs.UndoRedoCommands.Ignore:
+                case SmartFrame.Basic.UndoRedoEventArgs.UndoRedoCommands.Change:
                     SensorZones?.Items.Refresh();
                     break;
                 default:
@@ -518,8 +518,8 @@ namespace RenbeTor.Modules.View.TMEMConfigurator
             {
                 tpsTrigger.TriggerSettings.PropertyChanged -= OnCombinedTriggerSettingsChanged;
             }
-            TMEMControl.objectTypesToSuppressDefaultContext.Remove(typeof(RenbeTor.Modules.View.TMEMConfigurator.TISF.ZoneSettings));
-            TMEMControl.objectTypesToSuppressDefaultContext.Remove(typeof(RenbeTor.Modules.View.TMEMConfigurator.TISF.MeasureZoneSettings));
+            TMEMControl.objectTypesToSuppressDefaultContext.Remove(typeof(SmartFrame.Modules.View.TMEMConfigurator.TISF.ZoneSettings));
+            TMEMControl.objectTypesToSuppressDefaultContext.Remove(typeof(SmartFrame.Modules.View.TMEMConfigurator.TISF.MeasureZoneSettings));
             ZoneRangeCtrl.Show(false);
             ZoneSelectContextDialogCtrl.deInitDX3D(TMEMControl);
             Master.form.MDXControl.HMIControls.Remove(ZoneSelectContextDialogCtrl);
@@ -542,10 +542,10 @@ namespace RenbeTor.Modules.View.TMEMConfigurator
             {
                 (Parent as System.Windows.Controls.ScrollViewer).VerticalScrollBarVisibility = System.Windows.Controls.ScrollBarVisibility.Auto;
             }
-            RenbeTor.App.Manager.SettingsManager.Instance.AppSettings.GlobalUnitSettings.PropertyChanged -= PropertyChangedHandler;
+            SmartFrame.App.Manager.SettingsManager.Instance.AppSettings.GlobalUnitSettings.PropertyChanged -= PropertyChangedHandler;
             Master.form.MDXControl.PropertyChanged -= PropertyChangedHandler;
-            (Root as RenbeTor.WPF.Controls.Wizard).ContextHelp -= IWTrigger_ContextHelp;
-            (Root as RenbeTor.WPF.Controls.Wizard).UndoRedo -= IWTriggers_UndoRedo;
+            (Root as SmartFrame.WPF.Controls.Wizard).ContextHelp -= IWTrigger_ContextHelp;
+            (Root as SmartFrame.WPF.Controls.Wizard).UndoRedo -= IWTriggers_UndoRedo;
             if (Root != null && Root is UIElement)
             { // unhook keyboard events
                 (Root as UIElement).KeyDown -= OnRootKeyDown;
@@ -554,8 +554,8 @@ namespace RenbeTor.Modules.View.TMEMConfigurator
             // Gives the relay pulse control a fresh, unattached settings object so it no longer
             // edits the last trigger.
             RPC.RelaySettings = null;
-            RPC.RelayPulseSettings = new RenbeTor.Modules.View.TMConfigurator.Settings.RelayPulseSettings();
-            Root.RaiseUndoRedoEvent(RenbeTor.Basic.UndoRedoEventArgs.UndoRedoCommands.Ignore,
+            RPC.RelayPulseSettings = new SmartFrame.Modules.View.TMConfigurator.Settings.RelayPulseSettings();
+            Root.RaiseUndoRedoEvent(SmartFrame.Basic.UndoRedoEventArgs.UndoRedoCommands.Ignore,
                 string.Format("{0} OnPageLeave", (this is IWStatistics) ? "IWStatistics" : "IWTriggers"));
             TMEMControl.Settings.SensorBeamVisible = orgSensorVisibility;
             TMEMControl.Invalidate();
@@ -685,13 +685,13 @@ namespace RenbeTor.Modules.View.TMEMConfigurator
                     }
                 }
 
-                var pt = RenbeTor.WPF.Controls.MouseUtils.GetMousePosition(null);
+                var pt = SmartFrame.WPF.Controls.MouseUtils.GetMousePosition(null);
 
                 // Setup order: the owner is set before Init; the property handler is installed
                 // before the zone and sensor are passed in; Description is re-sent so that the new
                 // dialog picks up the current info text.
                 ZoneContextDialog = new Context.MZoneContextDialog();
-                RenbeTor.WPF.Controls.AppHelpers.setOwner(ZoneContextDialog, TMEMControl);
+                SmartFrame.WPF.Controls.AppHelpers.setOwner(ZoneContextDialog, TMEMControl);
                 ZoneContextDialog.Init(this);
                 InitContextDialogPropertyHandler();
                 ZoneContextDialog.Init(zone, sensor);
@@ -1064,8 +1064,8 @@ namespace RenbeTor.Modules.View.TMEMConfigurator
                         if (affectedZone != null)
                         {
                             object cmObject = affectedZone;
-                            string snStandard = RenbeTor.WPF.Controls.Properties.Resources.str_New + " {0} {1} " + RenbeTor.Util.HMIUnitConverter.distanceConverter.UnitText;
-                            string snPart1 = RenbeTor.Modules.View.TMEMConfigurator.Properties.Resources.str_Position;
+                            string snStandard = SmartFrame.WPF.Controls.Properties.Resources.str_New + " {0} {1} " + SmartFrame.Util.HMIUnitConverter.distanceConverter.UnitText;
+                            string snPart1 = SmartFrame.Modules.View.TMEMConfigurator.Properties.Resources.str_Position;
                             string snPart2 = string.Empty;
                             switch (lastActionData.action)
                             {
@@ -1074,7 +1074,7 @@ namespace RenbeTor.Modules.View.TMEMConfigurator
                                     nde = (lastActionData as ControlProxies.ZoneParameterProxy.NodeData);
                                     if (nde != null)
                                     {
-                                        snPart2 = RenbeTor.WPF.Controls.Properties.Resources.str_Node + "[" + nde.nodeKey.ToString() + "](" + nde.position.X.ToString("F2") + ":" + nde.position.Y.ToString("F2") + ")";
+                                        snPart2 = SmartFrame.WPF.Controls.Properties.Resources.str_Node + "[" + nde.nodeKey.ToString() + "](" + nde.position.X.ToString("F2") + ":" + nde.position.Y.ToString("F2") + ")";
                                     }
                                     else
                                     {
@@ -1123,7 +1123,7 @@ namespace RenbeTor.Modules.View.TMEMConfigurator
                                     nde = (lastActionData as ControlProxies.ZoneParameterProxy.NodeData);
                                     if (nde != null)
                                     {
-                                        snPart2 = RenbeTor.WPF.Controls.Properties.Resources.str_Node + "[" + nde.nodeKey.ToString() + "](" + nde.position.X.ToString("F2") + ":" + nde.position.Y.ToString("F2") + ")";
+                                        snPart2 = SmartFrame.WPF.Controls.Properties.Resources.str_Node + "[" + nde.nodeKey.ToString() + "](" + nde.position.X.ToString("F2") + ":" + nde.position.Y.ToString("F2") + ")";
                                     }
                                     else
                                     {
@@ -1132,7 +1132,7 @@ namespace RenbeTor.Modules.View.TMEMConfigurator
                                     break;
                                 case ControlProxies.ZoneParameterProxy.Action.SetWidth:
                                 case ControlProxies.ZoneParameterProxy.Action.SetWidthLR:
-                                    snPart1 = RenbeTor.WPF.Controls.Properties.Resources.str_width;
+                                    snPart1 = SmartFrame.WPF.Controls.Properties.Resources.str_width;
                                     snPart2 = affectedZone.Width.ToString("F1");
                                     break;
                                 default:
@@ -1314,10 +1314,10 @@ namespace RenbeTor.Modules.View.TMEMConfigurator
             newTrigger.SettingsList.Clear();
             newTrigger.Key = TISF.TISFSettings.findNextKey(tisf.Trigger.Keys);
             newTrigger.TriggerPointSettings.VehicleClassesBits = ushort.MaxValue;
-            newTrigger.TriggerPointSettings.PredefinedTriggerApp = RenbeTor.Modules.View.TMConfigurator.Settings.PredefinedTriggerApps.trap1;
+            newTrigger.TriggerPointSettings.PredefinedTriggerApp = SmartFrame.Modules.View.TMConfigurator.Settings.PredefinedTriggerApps.trap1;
             newTrigger.TriggerPointSettings.BitsToVehicleClassListAndTriggerApp(newTrigger.TriggerPointSettings.GetObjectClassAndTriggerAppBits());
             //default: prevent statistics on static object class type
-            newTrigger.TriggerPointSettings.VehicleClassesToUse.Remove(RenbeTor.Modules.View.TMConfigurator.Controls.StatisticsDisplay.VehicleClasses.staticObjects);
+            newTrigger.TriggerPointSettings.VehicleClassesToUse.Remove(SmartFrame.Modules.View.TMConfigurator.Controls.StatisticsDisplay.VehicleClasses.staticObjects);
             // Repeated after the removal so that the derived app and bit state follows the edited
             // class list.
             newTrigger.TriggerPointSettings.BitsToVehicleClassListAndTriggerApp(newTrigger.TriggerPointSettings.GetObjectClassAndTriggerAppBits());
@@ -1337,16 +1337,16 @@ namespace RenbeTor.Modules.View.TMEMConfigurator
                 return;
             }
             ZoneInfo.Header = zs.HMIName;
-            txtWidth.Text = RenbeTor.Util.HMIUnitConverter.distanceShortConverter.ConvertToString(zs.getWidth(tisf));
+            txtWidth.Text = SmartFrame.Util.HMIUnitConverter.distanceShortConverter.ConvertToString(zs.getWidth(tisf));
             if (tisf.validLaneKey(zs.Lane))
             {
                 FreeStyle.Visibility = Visibility.Collapsed;
                 ParentLane.Visibility = Visibility.Visible;
                 spAt.Visibility = Visibility.Visible;
                 ParentLane.ToolTip = tisf.Lanes[zs.Lane].HMIName;
-                Position.Text = RenbeTor.Util.HMIUnitConverter.distanceConverter.ConvertToString(zs.Position);
+                Position.Text = SmartFrame.Util.HMIUnitConverter.distanceConverter.ConvertToString(zs.Position);
                 // RangeAhead is stored with the opposite sign of the range shown to the user.
-                Range.Text = RenbeTor.Util.HMIUnitConverter.lengthHeightConverter.ConvertToString(-zs.RangeAhead);
+                Range.Text = SmartFrame.Util.HMIUnitConverter.lengthHeightConverter.ConvertToString(-zs.RangeAhead);
                 lbWidthSource.Visibility = (zs.Width == 0) ? Visibility.Visible : Visibility.Collapsed;
             }
             else
@@ -1355,15 +1355,15 @@ namespace RenbeTor.Modules.View.TMEMConfigurator
                 spAt.Visibility = Visibility.Collapsed;
                 lbWidthSource.Visibility = Visibility.Collapsed;
                 FreeStyle.Visibility = Visibility.Visible;
-                txtX.Text = RenbeTor.Util.HMIUnitConverter.distanceConverter.ConvertToString(zs.PointList[0].X);
-                txtY.Text = RenbeTor.Util.HMIUnitConverter.distanceConverter.ConvertToString(zs.PointList[0].Y);
+                txtX.Text = SmartFrame.Util.HMIUnitConverter.distanceConverter.ConvertToString(zs.PointList[0].X);
+                txtY.Text = SmartFrame.Util.HMIUnitConverter.distanceConverter.ConvertToString(zs.PointList[0].Y);
                 NbNodes.Text = (zs.PointList.Count - 1).ToString();
-                txtNodes.Content = (zs.PointList.Count > 2) ? RenbeTor.WPF.Controls.Properties.Resources.str_Nodes : RenbeTor.WPF.Controls.Properties.Resources.str_Node;
+                txtNodes.Content = (zs.PointList.Count > 2) ? SmartFrame.WPF.Controls.Properties.Resources.str_Nodes : SmartFrame.WPF.Controls.Properties.Resources.str_Node;
             }
             activeTPS?.UpdateRangeHeadingOffset();
             activeTPS?.UpdateSpeedAndQueueLimits();
-            lbUnits.Content = RenbeTor.Util.HMIUnitConverter.distanceConverter.UnitText;
-            lbWidthUnits.Content = RenbeTor.Util.HMIUnitConverter.distanceShortConverter.UnitText;
+            lbUnits.Content = SmartFrame.Util.HMIUnitConverter.distanceConverter.UnitText;
+            lbWidthUnits.Content = SmartFrame.Util.HMIUnitConverter.distanceShortConverter.UnitText;
         }
 
         protected void fillButtons(TISF.SensorSettings s)
@@ -1593,7 +1593,7 @@ namespace RenbeTor.Modules.View.TMEMConfigurator
             if (isToolWizard && forTriggers)
             {
                 expRPC.Visibility = Visibility.Visible;
-                expRPC.Header = RenbeTor.WPF.Controls.DialogLayoutHelpers.ExpanderHeader(String.Format(Properties.Resources.RPC_ExtenderHeader_Trigger, tsCurr.ToString()));
+                expRPC.Header = SmartFrame.WPF.Controls.DialogLayoutHelpers.ExpanderHeader(String.Format(Properties.Resources.RPC_ExtenderHeader_Trigger, tsCurr.ToString()));
                 this.RPC.RelaySettings = null;
                 this.RPC.RelayPulseSettings = tsCurr.RelayPulseSettings;
                 expRPC.InvalidateVisual();
@@ -1608,7 +1608,7 @@ namespace RenbeTor.Modules.View.TMEMConfigurator
             {
                 isCombinedTriggerSettingsHandlerEnabled = false;
                 tpsCombined.TriggerPointSettings.PropertyChanged -= OnCombinedTriggerSettingsChanged;
-                tpsCombined.TriggerPointSettings = new RenbeTor.Modules.View.TMConfigurator.Settings.TriggerPointSettings(tsCommon.TriggerPointSettings);
+                tpsCombined.TriggerPointSettings = new SmartFrame.Modules.View.TMConfigurator.Settings.TriggerPointSettings(tsCommon.TriggerPointSettings);
                 tpsCombined.TriggerPointSettings.PropertyChanged += OnCombinedTriggerSettingsChanged;
                 tpsCombined.AvailableRelays = getAvailableRelays(null);
                 tpsCombined.UsedRelays = getUsedRelays(tsCommon);
@@ -1696,7 +1696,7 @@ namespace RenbeTor.Modules.View.TMEMConfigurator
 
         private string defMultipleRelaySettingMode
         {
-            get { return RenbeTor.Modules.View.TMConfigurator.Settings.TriggerPointSettings.AllTriggerSameRelay; }
+            get { return SmartFrame.Modules.View.TMConfigurator.Settings.TriggerPointSettings.AllTriggerSameRelay; }
         }
 
         private void UpdateETAforUS(TMEMConfigurator.TISF.ZoneSettings refZone = null)
@@ -1731,10 +1731,10 @@ namespace RenbeTor.Modules.View.TMEMConfigurator
                 // Every trigger changed by the ETA update is forced to trap1. The visible editor
                 // is switched only when the trigger belongs to the reference zone; change handlers
                 // are paused meanwhile.
-                item.TriggerPointSettings.PredefinedTriggerApp = RenbeTor.Modules.View.TMConfigurator.Settings.PredefinedTriggerApps.trap1; //ETA for uS
+                item.TriggerPointSettings.PredefinedTriggerApp = SmartFrame.Modules.View.TMConfigurator.Settings.PredefinedTriggerApps.trap1; //ETA for uS
                 if (refZone?.Trigger.Contains(item.Key) == true)
                 {
-                    activeTPS?.SelectApp(RenbeTor.Modules.View.TMConfigurator.Settings.PredefinedTriggerApps.trap1);
+                    activeTPS?.SelectApp(SmartFrame.Modules.View.TMConfigurator.Settings.PredefinedTriggerApps.trap1);
                 }
             }
             isCombinedTriggerSettingsHandlerEnabled = true;
@@ -1780,17 +1780,17 @@ namespace RenbeTor.Modules.View.TMEMConfigurator
             else
             {
                 int numberOfUncheckedZones = NumberSelectedItems;
-                if (tpsCombinedZones.TriggerPointSettings.TriggerSetting == RenbeTor.Modules.View.TMConfigurator.Settings.TriggerPointSettings.FromStartRelay)
+                if (tpsCombinedZones.TriggerPointSettings.TriggerSetting == SmartFrame.Modules.View.TMConfigurator.Settings.TriggerPointSettings.FromStartRelay)
                 {
                     if (tps.AssignedToRelay > 64 - numberOfUncheckedZones)
                     {
-                        RenbeTor.App.Manager.ErrorManager.Instance.HandleError(RenbeTor.Modules.View.TMEMConfigurator.Properties.Resources.str_errRelaySelection, RenbeTor.App.Manager.SwitchLevel.Warning);
+                        SmartFrame.App.Manager.ErrorManager.Instance.HandleError(SmartFrame.Modules.View.TMEMConfigurator.Properties.Resources.str_errRelaySelection, SmartFrame.App.Manager.SwitchLevel.Warning);
                         valid = false;
                         UpdateButtons();
                         return;
                     }
                 }
-                else if (tpsCombinedZones.TriggerPointSettings.TriggerSetting == RenbeTor.Modules.View.TMConfigurator.Settings.TriggerPointSettings.FromStartRelayNotAssignedOnly)
+                else if (tpsCombinedZones.TriggerPointSettings.TriggerSetting == SmartFrame.Modules.View.TMConfigurator.Settings.TriggerPointSettings.FromStartRelayNotAssignedOnly)
                 {
                     int freeRelays = 0;
                     for (int i = 0; i < 64; ++i)
@@ -1810,7 +1810,7 @@ namespace RenbeTor.Modules.View.TMEMConfigurator
 
             if (!valid && tps.AssignedToRelay != -1)
             {
-                RenbeTor.App.Manager.ErrorManager.Instance.HandleError(RenbeTor.Modules.View.TMEMConfigurator.Properties.Resources.str_errRelaySelection, RenbeTor.App.Manager.SwitchLevel.Warning);
+                SmartFrame.App.Manager.ErrorManager.Instance.HandleError(SmartFrame.Modules.View.TMEMConfigurator.Properties.Resources.str_errRelaySelection, SmartFrame.App.Manager.SwitchLevel.Warning);
             }
 
             UpdateButtons();
@@ -1843,7 +1843,7 @@ namespace RenbeTor.Modules.View.TMEMConfigurator
                 if (object.Equals(activeTPS, tpsCombined))
                 {
                     AddBtn.Visibility = Visibility.Collapsed;
-                    Description = string.Format(Properties.Resources.IW_Triggers_WarningMixedSelection, RenbeTor.Modules.View.TMEMConfigurator.Properties.Resources.str_Trigger);
+                    Description = string.Format(Properties.Resources.IW_Triggers_WarningMixedSelection, SmartFrame.Modules.View.TMEMConfigurator.Properties.Resources.str_Trigger);
                     return;
                 }
                 TMEMControl.resetSensorData(SelectedSensorKey);
@@ -1878,16 +1878,16 @@ namespace RenbeTor.Modules.View.TMEMConfigurator
                         }
                         var can = tisf.canAddTrigger(Scd, SelectedZone, newTs.TriggerPointSettings.AssignedToRelay, Master.settings.TISFConfiguration, zonesSelected);
                         btnEnabled = can.Item1;
-                        Description = btnEnabled ? RenbeTor.Modules.View.TMEMConfigurator.Properties.Resources.str_SelectZoneAndCreateOutput : can.Item2;
+                        Description = btnEnabled ? SmartFrame.Modules.View.TMEMConfigurator.Properties.Resources.str_SelectZoneAndCreateOutput : can.Item2;
                     }
                     else
                     {
-                        Description = string.Format(RenbeTor.Modules.View.TMEMConfigurator.Properties.Resources.IWTrigger_ErrorUndefinedZone, TMEMConfigurator.TISF.ZoneSettings.DefaultNamePrefix + RenbeTor.App.Settings.Module.View.TMConfiguratorSettings.SuffixFromKey(newTs.MeasLine));
+                        Description = string.Format(SmartFrame.Modules.View.TMEMConfigurator.Properties.Resources.IWTrigger_ErrorUndefinedZone, TMEMConfigurator.TISF.ZoneSettings.DefaultNamePrefix + SmartFrame.App.Settings.Module.View.TMConfiguratorSettings.SuffixFromKey(newTs.MeasLine));
                     }
                 }
                 else
                 {
-                    Description = string.Format(RenbeTor.Modules.View.TMEMConfigurator.Properties.Resources.IWTrigger_ErrorUndefinedSensor, TMEMConfigurator.TISF.SensorSettings.DefaultNamePrefix + newTs.Sensor.ToString());
+                    Description = string.Format(SmartFrame.Modules.View.TMEMConfigurator.Properties.Resources.IWTrigger_ErrorUndefinedSensor, TMEMConfigurator.TISF.SensorSettings.DefaultNamePrefix + newTs.Sensor.ToString());
                 }
                 AddBtn.Visibility = btnEnabled ? Visibility.Visible : Visibility.Collapsed;
             }
@@ -1913,7 +1913,7 @@ namespace RenbeTor.Modules.View.TMEMConfigurator
 
         private void rmRelay_MappingChanged(object sender, RoutedEventArgs arg)
         {
-            var btn = arg.OriginalSource as RenbeTor.WPF.Controls.MappingWrapper;
+            var btn = arg.OriginalSource as SmartFrame.WPF.Controls.MappingWrapper;
             if (btn == null || activeTPS == null)
             {
                 return;
@@ -1999,8 +1999,8 @@ namespace RenbeTor.Modules.View.TMEMConfigurator
             }
             if (!tisf.validTriggerKey(ts.Key))
             {
-                tpsTrigger.SelectApp(RenbeTor.Modules.View.TMConfigurator.Settings.PredefinedTriggerApps.trap1);
-                tpsTriggerContext.SelectApp(RenbeTor.Modules.View.TMConfigurator.Settings.PredefinedTriggerApps.trap1);
+                tpsTrigger.SelectApp(SmartFrame.Modules.View.TMConfigurator.Settings.PredefinedTriggerApps.trap1);
+                tpsTriggerContext.SelectApp(SmartFrame.Modules.View.TMConfigurator.Settings.PredefinedTriggerApps.trap1);
             }
             EnabledSettings();
         }
@@ -2070,12 +2070,12 @@ namespace RenbeTor.Modules.View.TMEMConfigurator
         /// </summary>
         protected void CommitChange(object s, TISF.CompareTISFResult change, string UndoRedoInfo)
         {
-            var rps = s as RenbeTor.Modules.View.TMConfigurator.Settings.RelayPulseSettings;
+            var rps = s as SmartFrame.Modules.View.TMConfigurator.Settings.RelayPulseSettings;
             if (rps != null)
             { // RelayPulseControl needs special care
                 if (SelectedSensor.Relays.RelayPulseSettings.Equals(rps))
                 {
-                    CommitChange(SelectedSensor, new TMEMConfigurator.TISF.CompareTISFResult() { HasEqualSensors = false }, RenbeTor.WPF.Controls.Properties.Resources.str_New + " " + expRPC.Header?.ToString());
+                    CommitChange(SelectedSensor, new TMEMConfigurator.TISF.CompareTISFResult() { HasEqualSensors = false }, SmartFrame.WPF.Controls.Properties.Resources.str_New + " " + expRPC.Header?.ToString());
                 }
                 else
                 {
@@ -2083,7 +2083,7 @@ namespace RenbeTor.Modules.View.TMEMConfigurator
                     {
                         if (item.RelayPulseSettings.Equals(rps))
                         {
-                            CommitChange(item, new TMEMConfigurator.TISF.CompareTISFResult() { HasEqualTriggers = false }, RenbeTor.WPF.Controls.Properties.Resources.str_New + " " + expRPC.Header?.ToString());
+                            CommitChange(item, new TMEMConfigurator.TISF.CompareTISFResult() { HasEqualTriggers = false }, SmartFrame.WPF.Controls.Properties.Resources.str_New + " " + expRPC.Header?.ToString());
                             break;
                         }
                     }
@@ -2133,7 +2133,7 @@ namespace RenbeTor.Modules.View.TMEMConfigurator
                 ApplyBtn.ToolTip = string.Empty;
                 ApplyAllBtn.ToolTip = string.Empty;
                 LoadAllBtn.ToolTip = string.Empty;
-                StatisticsSensorParameter.Header = RenbeTor.WPF.Controls.DialogLayoutHelpers.ExpanderHeader(Properties.Resources.TWSensor_StatisticsBoxHeader);
+                StatisticsSensorParameter.Header = SmartFrame.WPF.Controls.DialogLayoutHelpers.ExpanderHeader(Properties.Resources.TWSensor_StatisticsBoxHeader);
                 StatisticsSensorParameter.IsEnabled = false;
             }
             else
@@ -2141,11 +2141,11 @@ namespace RenbeTor.Modules.View.TMEMConfigurator
                 SensorSelectCtrl.Selected = activeSensors.Key;
                 LoadBtn.BottomRowText = activeSensors.HMIName;
                 ApplyBtn.BottomRowText = activeSensors.HMIName;
-                ApplyBtn.ToolTip = string.Format(Properties.Resources.str_TWType_btnApply_tt, activeSensors.HMIName, RenbeTor.Modules.View.TMEMConfigurator.Properties.Resources.str_Zones, KeyText);
-                LoadBtn.ToolTip = string.Format(Properties.Resources.str_TWType_btnLoad_tt, activeSensors.HMIName, RenbeTor.Modules.View.TMEMConfigurator.Properties.Resources.str_Zones);
-                ApplyAllBtn.ToolTip = string.Format(Properties.Resources.str_TWType_btnApplyAll_tt, RenbeTor.Modules.View.TMEMConfigurator.Properties.Resources.str_Zones);
-                LoadAllBtn.ToolTip = string.Format(Properties.Resources.str_TWType_btnLoadAll_tt, RenbeTor.Modules.View.TMEMConfigurator.Properties.Resources.str_Zones);
-                StatisticsSensorParameter.Header = RenbeTor.WPF.Controls.DialogLayoutHelpers.ExpanderHeader(activeSensors.HMIName + ": " + Properties.Resources.TWSensor_StatisticsBoxHeader);
+                ApplyBtn.ToolTip = string.Format(Properties.Resources.str_TWType_btnApply_tt, activeSensors.HMIName, SmartFrame.Modules.View.TMEMConfigurator.Properties.Resources.str_Zones, KeyText);
+                LoadBtn.ToolTip = string.Format(Properties.Resources.str_TWType_btnLoad_tt, activeSensors.HMIName, SmartFrame.Modules.View.TMEMConfigurator.Properties.Resources.str_Zones);
+                ApplyAllBtn.ToolTip = string.Format(Properties.Resources.str_TWType_btnApplyAll_tt, SmartFrame.Modules.View.TMEMConfigurator.Properties.Resources.str_Zones);
+                LoadAllBtn.ToolTip = string.Format(Properties.Resources.str_TWType_btnLoadAll_tt, SmartFrame.Modules.View.TMEMConfigurator.Properties.Resources.str_Zones);
+                StatisticsSensorParameter.Header = SmartFrame.WPF.Controls.DialogLayoutHelpers.ExpanderHeader(activeSensors.HMIName + ": " + Properties.Resources.TWSensor_StatisticsBoxHeader);
                 StatisticsSensorParameter.IsEnabled = true;
             }
 
@@ -2267,11 +2267,11 @@ namespace RenbeTor.Modules.View.TMEMConfigurator
                     int relayNumber = ts.TriggerPointSettings.AssignedToRelay;
                     foreach (var item in zones2add)
                     {
-                        if (ts.TriggerPointSettings.TriggerSetting == RenbeTor.Modules.View.TMConfigurator.Settings.TriggerPointSettings.FromStartRelay)
+                        if (ts.TriggerPointSettings.TriggerSetting == SmartFrame.Modules.View.TMConfigurator.Settings.TriggerPointSettings.FromStartRelay)
                         {
                             ++relayNumber;
                         }
-                        else if (ts.TriggerPointSettings.TriggerSetting == RenbeTor.Modules.View.TMConfigurator.Settings.TriggerPointSettings.FromStartRelayNotAssignedOnly)
+                        else if (ts.TriggerPointSettings.TriggerSetting == SmartFrame.Modules.View.TMConfigurator.Settings.TriggerPointSettings.FromStartRelayNotAssignedOnly)
                         {
                             ++relayNumber;
                             // NotAssignedOnly skips relays mapped elsewhere. Leaving from here
@@ -2308,8 +2308,8 @@ namespace RenbeTor.Modules.View.TMEMConfigurator
                     {
                         str += (string.IsNullOrEmpty(str) ? string.Empty : ", ") + item;
                     }
-                    Root.RaiseUndoRedoEvent(RenbeTor.Basic.UndoRedoEventArgs.UndoRedoCommands.Add,
-                        string.Format("{0} {1} [{3}] {2}", RenbeTor.WPF.Controls.Properties.Resources.str_New, changedTrigger.Count, RenbeTor.Modules.View.TMEMConfigurator.Properties.Resources.str_TriggerElement, str));
+                    Root.RaiseUndoRedoEvent(SmartFrame.Basic.UndoRedoEventArgs.UndoRedoCommands.Add,
+                        string.Format("{0} {1} [{3}] {2}", SmartFrame.WPF.Controls.Properties.Resources.str_New, changedTrigger.Count, SmartFrame.Modules.View.TMEMConfigurator.Properties.Resources.str_TriggerElement, str));
                 }
                 SensorZones.Items.Refresh();
                 SelectZone(SelectedZoneKey);
@@ -2353,8 +2353,8 @@ namespace RenbeTor.Modules.View.TMEMConfigurator
                     {
                         str += (string.IsNullOrEmpty(str) ? string.Empty : ", ") + item;
                     }
-                    Root.RaiseUndoRedoEvent(RenbeTor.Basic.UndoRedoEventArgs.UndoRedoCommands.Add,
-                        string.Format("{0} {1} [{3}] {2}", RenbeTor.WPF.Controls.Properties.Resources.str_removed, changedTrigger.Count, RenbeTor.Modules.View.TMEMConfigurator.Properties.Resources.str_TriggerElement, str));
+                    Root.RaiseUndoRedoEvent(SmartFrame.Basic.UndoRedoEventArgs.UndoRedoCommands.Add,
+                        string.Format("{0} {1} [{3}] {2}", SmartFrame.WPF.Controls.Properties.Resources.str_removed, changedTrigger.Count, SmartFrame.Modules.View.TMEMConfigurator.Properties.Resources.str_TriggerElement, str));
                 }
 
                 ResetZoneGroup();
@@ -2413,10 +2413,10 @@ namespace RenbeTor.Modules.View.TMEMConfigurator
         {
             if (e.PropertyName.Equals("GlobalLengthUnit"))
             {
-                lbUnits.Content = RenbeTor.Util.HMIUnitConverter.distanceConverter.UnitText;
+                lbUnits.Content = SmartFrame.Util.HMIUnitConverter.distanceConverter.UnitText;
                 ZoneContextDialog?.Init(SelectedZone, SelectedSensor);
                 fillZoneInfo(SelectedZone);
-                lbWidthUnits.Content = RenbeTor.Util.HMIUnitConverter.distanceShortConverter.UnitText;
+                lbWidthUnits.Content = SmartFrame.Util.HMIUnitConverter.distanceShortConverter.UnitText;
                 tpsTriggerContext?.PropertyChangedHandler(sender, e);
                 tpsTrigger?.PropertyChangedHandler(sender, e);
                 tpsCombined?.PropertyChangedHandler(sender, e);
@@ -2431,7 +2431,7 @@ namespace RenbeTor.Modules.View.TMEMConfigurator
                 fillExisting(selectedItemKey);
             }
 
-            if (sender is RenbeTor.App.Settings.Module.View.TMEMConfiguratorSettings)
+            if (sender is SmartFrame.App.Settings.Module.View.TMEMConfiguratorSettings)
             {
                 if ("MLineColorStatistics" == e.PropertyName ||
                     "MLineColorStopbar" == e.PropertyName ||
@@ -2444,12 +2444,12 @@ namespace RenbeTor.Modules.View.TMEMConfigurator
                     }
                 }
             }
-            else if (sender is RenbeTor.Modules.View.TMConfigurator.Settings.TriggerPointSettings ||
+            else if (sender is SmartFrame.Modules.View.TMConfigurator.Settings.TriggerPointSettings ||
                 sender is TMEMConfigurator.TISF.TriggerSettings ||
                 sender is TMEMConfigurator.TISF.SensorSettings ||
                 sender is TMEMConfigurator.TISF.MeasureZoneSettings ||
                 sender is TISF.StatisticsSettings ||
-                sender is RenbeTor.Modules.View.TMConfigurator.Settings.RelayPulseSettings
+                sender is SmartFrame.Modules.View.TMConfigurator.Settings.RelayPulseSettings
                 )
             {
                 // Deferred because the sender is still in the middle of its change.
@@ -2490,7 +2490,7 @@ namespace RenbeTor.Modules.View.TMEMConfigurator
                 return;
             }
             var activeTrigger = tisf.Trigger[selectedItemKey];
-            var tps = sender as RenbeTor.Modules.View.TMConfigurator.Settings.TriggerPointSettings;
+            var tps = sender as SmartFrame.Modules.View.TMConfigurator.Settings.TriggerPointSettings;
             // Copies the edited value to every checked zone's trigger; lane triggers are left
             // alone.
             foreach (var item in SelectedItemZones)
@@ -2697,14 +2697,14 @@ namespace RenbeTor.Modules.View.TMEMConfigurator
 
         private void ShowHelp_ActionHook(object sender, EventArgs e)
         {
-            (Root as RenbeTor.WPF.Controls.Wizard).Topmost = false;
+            (Root as SmartFrame.WPF.Controls.Wizard).Topmost = false;
         }
 
         private void ShowHelp_ErrorHook(object sender, System.IO.ErrorEventArgs e)
         {
             var fnfEx = e.GetException() as System.IO.FileNotFoundException;
             string msg = (fnfEx != null) ? String.Format(Properties.Resources.str_ShowHelp_VideoFileNotFound, fnfEx.FileName) : e.GetException().Message;
-            RenbeTor.App.Manager.ErrorManager.Instance.HandleError(msg, RenbeTor.App.Manager.SwitchLevel.Warning);
+            SmartFrame.App.Manager.ErrorManager.Instance.HandleError(msg, SmartFrame.App.Manager.SwitchLevel.Warning);
         }
 
         /// <summary>
@@ -2874,7 +2874,7 @@ namespace RenbeTor.Modules.View.TMEMConfigurator
                 return;
             }
             activeSensor.ReportInterval = v;
-            CommitChange(SelectedSensor, new TMEMConfigurator.TISF.CompareTISFResult() { HasEqualSensorStatisticsSettings = false }, RenbeTor.WPF.Controls.Properties.Resources.str_New + " " + Properties.Resources.TWSensor_StatisticsBoxHeader);
+            CommitChange(SelectedSensor, new TMEMConfigurator.TISF.CompareTISFResult() { HasEqualSensorStatisticsSettings = false }, SmartFrame.WPF.Controls.Properties.Resources.str_New + " " + Properties.Resources.TWSensor_StatisticsBoxHeader);
         }
 
         /// <summary>
@@ -3032,7 +3032,7 @@ namespace RenbeTor.Modules.View.TMEMConfigurator
 
         protected virtual string getUndoInfo(List<TMEMConfigurator.TISF.SensorSettings> sList)
         {
-            return LoadBtn.TopRowText + " " + RenbeTor.Modules.View.TMEMConfigurator.Properties.Resources.str_TriggerElement + " " +
+            return LoadBtn.TopRowText + " " + SmartFrame.Modules.View.TMEMConfigurator.Properties.Resources.str_TriggerElement + " " +
                     ((1 < sList.Count) ? LoadAllBtn.BottomRowText : LoadBtn.BottomRowText);
         }
 
@@ -3048,10 +3048,10 @@ namespace RenbeTor.Modules.View.TMEMConfigurator
                 }
                 else
                 {
-                    Root.RaiseUndoRedoEvent(RenbeTor.Basic.UndoRedoEventArgs.UndoRedoCommands.Add, undoInfo);
+                    Root.RaiseUndoRedoEvent(SmartFrame.Basic.UndoRedoEventArgs.UndoRedoCommands.Add, undoInfo);
                 }
             }
-            BatchBackgroundWorker.OnWorkCompleted(BGWInfo, RenbeTor.WPF.Controls.Properties.Resources.btnLoadText, Result);
+            BatchBackgroundWorker.OnWorkCompleted(BGWInfo, SmartFrame.WPF.Controls.Properties.Resources.btnLoadText, Result);
             if (forTriggers)
             {
                 tpsTrigger.IsRangeSliderCheckEnabled = true;
@@ -3071,7 +3071,7 @@ namespace RenbeTor.Modules.View.TMEMConfigurator
             if (Context != null)
             {
                 TMEMConfigurator.TISF.InvertedCompareTISFResult changed = new TMEMConfigurator.TISF.InvertedCompareTISFResult() { HasEqualSensorStatisticsSettings = false };
-                string undoInfo = RenbeTor.WPF.Controls.Properties.Resources.btnLoadText + " " + RenbeTor.Modules.View.TMEMConfigurator.Properties.Resources.TWSensor_StatisticsBoxHeader;
+                string undoInfo = SmartFrame.WPF.Controls.Properties.Resources.btnLoadText + " " + SmartFrame.Modules.View.TMEMConfigurator.Properties.Resources.TWSensor_StatisticsBoxHeader;
                 if (Context.Sensors.Count == 1)
                 {
                     CommitChange(Context.Sensors[0], changed, undoInfo);
@@ -3082,10 +3082,10 @@ namespace RenbeTor.Modules.View.TMEMConfigurator
                     {
                         CommitChange(sensor, changed, "#noUndoRedoEvent");
                     }
-                    Root.RaiseUndoRedoEvent(RenbeTor.Basic.UndoRedoEventArgs.UndoRedoCommands.Add, undoInfo);
+                    Root.RaiseUndoRedoEvent(SmartFrame.Basic.UndoRedoEventArgs.UndoRedoCommands.Add, undoInfo);
                 }
             }
-            BatchBackgroundWorker.OnWorkCompleted(BGWInfo, RenbeTor.WPF.Controls.Properties.Resources.btnLoadText, Result);
+            BatchBackgroundWorker.OnWorkCompleted(BGWInfo, SmartFrame.WPF.Controls.Properties.Resources.btnLoadText, Result);
         }
 
         private void OWCApplyStatisticsBGW(View_TMEMConfigurator Master, BGWDelegateArguments Context, string Result)
@@ -3097,7 +3097,7 @@ namespace RenbeTor.Modules.View.TMEMConfigurator
                     CommitChange(sensor, new TMEMConfigurator.TISF.InvertedCompareTISFResult() { HasEqualSensorStatisticsSettings = false }, "#noUndoRedoEvent");
                 }
             }
-            BatchBackgroundWorker.OnWorkCompleted(BGWInfo, RenbeTor.WPF.Controls.Properties.Resources.btnApplyText, Result);
+            BatchBackgroundWorker.OnWorkCompleted(BGWInfo, SmartFrame.WPF.Controls.Properties.Resources.btnApplyText, Result);
         }
 
         private void OWCSyncStatisticsBGW(View_TMEMConfigurator Master, BGWDelegateArguments Context, string Result)
@@ -3179,7 +3179,7 @@ namespace RenbeTor.Modules.View.TMEMConfigurator
                 }
             }
             Dispatcher.Invoke(UpdateTWButtonsState);
-            BatchBackgroundWorker.OnWorkCompleted(BGWInfo, RenbeTor.WPF.Controls.Properties.Resources.btnApplyText, Result);
+            BatchBackgroundWorker.OnWorkCompleted(BGWInfo, SmartFrame.WPF.Controls.Properties.Resources.btnApplyText, Result);
         }
 
         /// <summary>

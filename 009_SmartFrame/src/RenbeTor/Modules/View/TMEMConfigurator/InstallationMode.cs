@@ -1,6 +1,6 @@
 using System.Windows.Controls;
 
-namespace RenbeTor.Modules.View.TMEMConfigurator
+namespace SmartFrame.Modules.View.TMEMConfigurator
 {
     /// <summary>
     /// This page is for the installation mode (International, USA, China)

@@ -1,35 +1,35 @@
 using Microsoft.DirectX;
 using Microsoft.DirectX.Direct3D;
 using Newtonsoft.Json;
-using RenbeTor.App.Services;
-using RenbeTor.App.Settings.Module.Service;
-using RenbeTor.App.Settings.Module.TMEM;
-using RenbeTor.App.Settings.Module.Utility;
-using RenbeTor.App.Settings.Module.View;
-using RenbeTor.Generic;
-using RenbeTor.Generic.Data.Serialization;
-using RenbeTor.Generic.DX3D;
-using RenbeTor.Generic.DX3D.Graphics;
-using RenbeTor.Generic.DX3D.Graphics.MDXUtils;
-using RenbeTor.Generic.DX3D.Graphics.MDXUtils3D;
-using RenbeTor.Generic.DX3D.Graphics.Renderers;
-using RenbeTor.Generic.Interfaces;
-using RenbeTor.Generic.Interfaces.DX3D;
-using RenbeTor.Generic.DX3D.Graphics.DX3DObjects;
-using RenbeTor.Generic.Data;
-using RenbeTor.Generic.ControlProxies;
-using RenbeTor.Generic.UI;
-using RenbeTor.Modules.View.TargetDraw;
-using RenbeTor.Modules.View.TMEMConfigurator.ContextMenus;
-using RenbeTor.Modules.View.TMEMConfigurator.ControlProxies;
-using RenbeTor.Modules.View.TMEMConfigurator.TISF;
-using RenbeTor.Modules.View.TMConfigurator.MDXControl;
-using RenbeTor.Modules.View.DebugRecorder;
-using RenbeTor.Modules.View.TargetDraw.Dialogs;
-using RenbeTor.Modules.View.TargetDraw.Controls;
-using RenbeTor.Project;
-using RenbeTor.WPF.Controls;
-using RenbeTor.WPF.GUIHelper.MessageBoxes;
+using SmartFrame.App.Services;
+using SmartFrame.App.Settings.Module.Service;
+using SmartFrame.App.Settings.Module.TMEM;
+using SmartFrame.App.Settings.Module.Utility;
+using SmartFrame.App.Settings.Module.View;
+using SmartFrame.Generic;
+using SmartFrame.Generic.Data.Serialization;
+using SmartFrame.Generic.DX3D;
+using SmartFrame.Generic.DX3D.Graphics;
+using SmartFrame.Generic.DX3D.Graphics.MDXUtils;
+using SmartFrame.Generic.DX3D.Graphics.MDXUtils3D;
+using SmartFrame.Generic.DX3D.Graphics.Renderers;
+using SmartFrame.Generic.Interfaces;
+using SmartFrame.Generic.Interfaces.DX3D;
+using SmartFrame.Generic.DX3D.Graphics.DX3DObjects;
+using SmartFrame.Generic.Data;
+using SmartFrame.Generic.ControlProxies;
+using SmartFrame.Generic.UI;
+using SmartFrame.Modules.View.TargetDraw;
+using SmartFrame.Modules.View.TMEMConfigurator.ContextMenus;
+using SmartFrame.Modules.View.TMEMConfigurator.ControlProxies;
+using SmartFrame.Modules.View.TMEMConfigurator.TISF;
+using SmartFrame.Modules.View.TMConfigurator.MDXControl;
+using SmartFrame.Modules.View.DebugRecorder;
+using SmartFrame.Modules.View.TargetDraw.Dialogs;
+using SmartFrame.Modules.View.TargetDraw.Controls;
+using SmartFrame.Project;
+using SmartFrame.WPF.Controls;
+using SmartFrame.WPF.GUIHelper.MessageBoxes;
 using SMSEthernet;
 using System;
 using System.Collections.Generic;
@@ -49,7 +49,7 @@ using MenuItem = System.Windows.Controls.MenuItem;
 using ComboBox = System.Windows.Controls.ComboBox;
 using ToolTip = System.Windows.Controls.ToolTip;
 
-namespace RenbeTor.Modules.View.TMEMConfigurator
+namespace SmartFrame.Modules.View.TMEMConfigurator
 {
 	public partial class MDXTMEMControl : DriveViewMDXControl, IDX3DRenderer, IControlDX3D, IControlUpdateZOrder, IMDXRenderer, IWizardPageMouseInfo
 	{
@@ -100,7 +100,7 @@ namespace RenbeTor.Modules.View.TMEMConfigurator
 
         internal View_TMEMConfigurator Master;
 
-        private RenbeTor.App.Settings.Module.View.TMEMConfiguratorSettings settings;
+        private SmartFrame.App.Settings.Module.View.TMEMConfiguratorSettings settings;
         private CameraAdjustment backupAdjustment;
         private bool backupAdjustmentWasSet;
         private const float minDiff = 100f;
@@ -694,7 +694,7 @@ namespace RenbeTor.Modules.View.TMEMConfigurator
                 ShowToolTip(At);
         }
 
-        private void ShowToolTip(RenbeTor.WPF.Controls.IWizardPageMouseInfo pageInfo, System.Drawing.Point At)
+        private void ShowToolTip(SmartFrame.WPF.Controls.IWizardPageMouseInfo pageInfo, System.Drawing.Point At)
         {
             if (SharedTTip == null)
                 return;

@@ -9,41 +9,41 @@ using System.ComponentModel;
 using System.Windows;
 using System.Windows.Resources;
 
-// RenbeTor
-using RenbeTor.App;
-using RenbeTor.Basic;
-using RenbeTor.Generics;
-using RenbeTor.Modules.DataPro.Commander;
-using RenbeTor.Modules.DataPro.Interpretation;
-using RenbeTor.App.Generics;
-using RenbeTor.App.Settings.Module.View;
-using RenbeTor.Modules.View.DataRecorder;
-using RenbeTor.Modules.View.SensorAdjustment;
-using RenbeTor.Modules.View.SensorAdjustment.Basic;
-using RenbeTor.Modules.View.TargetDraw;
-using RenbeTor.Modules.View.TMConfigurator.MDXControl;
-using RenbeTor.Modules.View.TMConfigurator.Forms;
-using RenbeTor.Modules.View.TMEMConfigurator.TISF;
-using RenbeTor.Modules.View.TMEMConfigurator.TISF.Messages;
-using RenbeTor.Modules.View.TMEMConfigurator.TISF.Messages.Base;
-using RenbeTor.Modules.View.TMEMConfigurator.TISF.SensorTracking;
-using RenbeTor.Modules.View.TMEMConfigurator.TISFMessages;
-using RenbeTor.Modules.View.TMEMConfigurator.Helper;
+// SmartFrame
+using SmartFrame.App;
+using SmartFrame.Basic;
+using SmartFrame.Generics;
+using SmartFrame.Modules.DataPro.Commander;
+using SmartFrame.Modules.DataPro.Interpretation;
+using SmartFrame.App.Generics;
+using SmartFrame.App.Settings.Module.View;
+using SmartFrame.Modules.View.DataRecorder;
+using SmartFrame.Modules.View.SensorAdjustment;
+using SmartFrame.Modules.View.SensorAdjustment.Basic;
+using SmartFrame.Modules.View.TargetDraw;
+using SmartFrame.Modules.View.TMConfigurator.MDXControl;
+using SmartFrame.Modules.View.TMConfigurator.Forms;
+using SmartFrame.Modules.View.TMEMConfigurator.TISF;
+using SmartFrame.Modules.View.TMEMConfigurator.TISF.Messages;
+using SmartFrame.Modules.View.TMEMConfigurator.TISF.Messages.Base;
+using SmartFrame.Modules.View.TMEMConfigurator.TISF.SensorTracking;
+using SmartFrame.Modules.View.TMEMConfigurator.TISFMessages;
+using SmartFrame.Modules.View.TMEMConfigurator.Helper;
 using EM_Config;
 
 using Microsoft.DirectX;
 using Microsoft.DirectX.Direct3D;
 
-using RenbeTor.Modules.HW.SMSEthernet;
-using RenbeTor.Modules.View.SMSCommand;
-using RenbeTor.WPF.Controls;
+using SmartFrame.Modules.HW.SMSEthernet;
+using SmartFrame.Modules.View.SMSCommand;
+using SmartFrame.WPF.Controls;
 
-using RenbeTor.Modules.View.TargetDraw.Configuration;
+using SmartFrame.Modules.View.TargetDraw.Configuration;
 using AzuJsonDotNet.Extensions;
 using System.Windows.Media.Animation;
-using RenbeTor.Modules.View.TMEMConfigurator.SWIFT;
+using SmartFrame.Modules.View.TMEMConfigurator.SWIFT;
 
-namespace RenbeTor.Modules.View.TMEMConfigurator
+namespace SmartFrame.Modules.View.TMEMConfigurator
 {
     /// <summary>
     /// Drawing surface that takes line and string lists keyed by their owner object and redraws

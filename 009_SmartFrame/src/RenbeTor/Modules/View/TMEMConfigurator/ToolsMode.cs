@@ -1,4 +1,4 @@
-namespace RenbeTor.Modules.View.TMEMConfigurator
+namespace SmartFrame.Modules.View.TMEMConfigurator
 {
     /// <summary>
     /// This page is for the tools mode

@@ -11,32 +11,32 @@ using System.Threading;
 using System.Security.Cryptography;
 using WindowsFormsIntegration = System.Windows.Forms.Integration;
 
-using RenbeTor.Basic;
-using RenbeTor.Basic.HttpClient.Interfaces;
-using RenbeTor.Basic.REST;
-using RenbeTor.Util;
-using RenbeTor.Generic;
-using RenbeTor.Modules.View.TargetDraw;
-using RenbeTor.Modules.View.TMConfigurator;
-using RenbeTor.App.Settings.Module.View;
-using RenbeTor.App.Forms.Connection.MXPFilter;
-using RenbeTor.WPF.Controls;
-using RenbeTor.WPF.Util;
-using RenbeTor.Modules.View.TMConfigurator.CoverageCalc;
-using RenbeTor.Modules.View.TMConfigurator.Util;
-using RenbeTor.Modules.View.TMConfigurator.Controls.StatisticsDisplay;
-using RenbeTor.App.Forms.Connection;
-using RenbeTor.Modules.View.SensorCmdSender;
-using RenbeTor.Generics;
-using RenbeTor.Modules.View.Sensor3DPosition;
-using RenbeTor.Modules.View.DataRecorder;
+using SmartFrame.Basic;
+using SmartFrame.Basic.HttpClient.Interfaces;
+using SmartFrame.Basic.REST;
+using SmartFrame.Util;
+using SmartFrame.Generic;
+using SmartFrame.Modules.View.TargetDraw;
+using SmartFrame.Modules.View.TMConfigurator;
+using SmartFrame.App.Settings.Module.View;
+using SmartFrame.App.Forms.Connection.MXPFilter;
+using SmartFrame.WPF.Controls;
+using SmartFrame.WPF.Util;
+using SmartFrame.Modules.View.TMConfigurator.CoverageCalc;
+using SmartFrame.Modules.View.TMConfigurator.Util;
+using SmartFrame.Modules.View.TMConfigurator.Controls.StatisticsDisplay;
+using SmartFrame.App.Forms.Connection;
+using SmartFrame.Modules.View.SensorCmdSender;
+using SmartFrame.Generics;
+using SmartFrame.Modules.View.Sensor3DPosition;
+using SmartFrame.Modules.View.DataRecorder;
 
-using microcom = RenbeTor.App.Forms.MuCoMan;
-using ISFParam = System.Tuple<RenbeTor.App.Module.IO.ExchangeFormat, RenbeTor.App.Module.Process.ExecutionContext>;
-using LpmParam = System.Tuple<RenbeTor.App.Module.IO.ExchangeFormat, RenbeTor.App.Module.Process.ExecutionContext>;
-using CfgParamCT = System.Tuple<System.Collections.Generic.Dictionary<string, RenbeTor.App.Module.IO.ExchangeFormat>, RenbeTor.App.Module.Process.ExecutionContext>;
-using CfgParamWT = System.Tuple<RenbeTor.App.Module.IO.ExchangeFormat, RenbeTor.App.Module.Process.ExecutionContext>;
-using XppParam = System.Tuple<RenbeTor.App.Module.IO.ExchangeFormat, RenbeTor.App.Module.Process.ExecutionContext>;
+using microcom = SmartFrame.App.Forms.MuCoMan;
+using ISFParam = System.Tuple<SmartFrame.App.Module.IO.ExchangeFormat, SmartFrame.App.Module.Process.ExecutionContext>;
+using LpmParam = System.Tuple<SmartFrame.App.Module.IO.ExchangeFormat, SmartFrame.App.Module.Process.ExecutionContext>;
+using CfgParamCT = System.Tuple<System.Collections.Generic.Dictionary<string, SmartFrame.App.Module.IO.ExchangeFormat>, SmartFrame.App.Module.Process.ExecutionContext>;
+using CfgParamWT = System.Tuple<SmartFrame.App.Module.IO.ExchangeFormat, SmartFrame.App.Module.Process.ExecutionContext>;
+using XppParam = System.Tuple<SmartFrame.App.Module.IO.ExchangeFormat, SmartFrame.App.Module.Process.ExecutionContext>;
 
 using System.Diagnostics;
 using System.Windows.Forms;
@@ -46,11 +46,11 @@ using System.Reflection;
 using System.Windows.Documents;
 using ColorVector = System.Windows.Vector;
 
-using RenbeTor.Modules.View.TMEMConfigurator.TISF;
+using SmartFrame.Modules.View.TMEMConfigurator.TISF;
 
-namespace RenbeTor.Modules.View.TMEMConfigurator
+namespace SmartFrame.Modules.View.TMEMConfigurator
 {
-	public partial class View_TMEMConfigurator : TargetDraw.View_TargetDraw, RenbeTor.Modules.DataPro.Commander.IDeviceFoster, ISettingsLoader, RenbeTor.Basic.IOriginator<TISF.TISFSettings>, RenbeTor.App.Module.IViewTMEMConfigurator, RenbeTor.App.Module.IModuleIdentifier, INotifyPropertyChanged, RenbeTor.App.Module.IGetSetParam, IDisposable, RenbeTor.Generics.Manager.ICamSubscriber, RenbeTor.Generics.Manager.ICamStatusInfoSubscriber, RenbeTor.WPF.Controls.IWizardMaster
+	public partial class View_TMEMConfigurator : TargetDraw.View_TargetDraw, SmartFrame.Modules.DataPro.Commander.IDeviceFoster, ISettingsLoader, SmartFrame.Basic.IOriginator<TISF.TISFSettings>, SmartFrame.App.Module.IViewTMEMConfigurator, SmartFrame.App.Module.IModuleIdentifier, INotifyPropertyChanged, SmartFrame.App.Module.IGetSetParam, IDisposable, SmartFrame.Generics.Manager.ICamSubscriber, SmartFrame.Generics.Manager.ICamStatusInfoSubscriber, SmartFrame.WPF.Controls.IWizardMaster
 	{
 		#region properties
 		internal WContext contextOfWizard {
@@ -60,7 +60,7 @@ namespace RenbeTor.Modules.View.TMEMConfigurator
 		#region methods
 
 		#region CoverageAnalyze
-		private bool CheckCountingZones(Dictionary<SensorBeamTypes, RenbeTor.App.Settings.Module.View.CountingZoneCoverageTest.CountingZoneLimits> limits)
+		private bool CheckCountingZones(Dictionary<SensorBeamTypes, SmartFrame.App.Settings.Module.View.CountingZoneCoverageTest.CountingZoneLimits> limits)
 		{
 			bool hadError = false;
 			foreach (TISF.SensorSettings xs in tisf.Sensors.Values) {
@@ -70,7 +70,7 @@ namespace RenbeTor.Modules.View.TMEMConfigurator
 				SensorBeamTypes key = SensorBeamUtil.ReferenceBeamType(xs.SensorType);
 				// A sensor type with no entry in limits is checked against default-constructed
 				// limits.
-				var l = limits.ContainsKey(key) ? limits[key] : new RenbeTor.App.Settings.Module.View.CountingZoneCoverageTest.CountingZoneLimits();
+				var l = limits.ContainsKey(key) ? limits[key] : new SmartFrame.App.Settings.Module.View.CountingZoneCoverageTest.CountingZoneLimits();
 
 				if (checkCountingZone(xs, l, this.contextOfWizard.CoverageIssues)) {
 					hadError = true;
@@ -80,7 +80,7 @@ namespace RenbeTor.Modules.View.TMEMConfigurator
 			return hadError;
 		}
 
-		private bool checkCountingZone(TISF.SensorSettings s, RenbeTor.App.Settings.Module.View.CountingZoneCoverageTest.CountingZoneLimits Limits, ObservableList<MountingIssuesItemSource> coverageIssues)
+		private bool checkCountingZone(TISF.SensorSettings s, SmartFrame.App.Settings.Module.View.CountingZoneCoverageTest.CountingZoneLimits Limits, ObservableList<MountingIssuesItemSource> coverageIssues)
 		{
 			try {
 				var scd = this.getSensorData(s.Key);
@@ -231,7 +231,7 @@ namespace RenbeTor.Modules.View.TMEMConfigurator
 		/// sample never counts. Example: centre points 0.5 apart with minLength 1.0 need three
 		/// consecutive in-range samples. nodesR must be at least as long as nodesL.
 		/// </summary>
-		private static bool checkCountingZoneRangeLength(List<Point> nodesL, List<Point> nodesR, RenbeTor.App.Settings.Module.View.CountingZoneCoverageTest.DistanceLimits range, double minLength)
+		private static bool checkCountingZoneRangeLength(List<Point> nodesL, List<Point> nodesR, SmartFrame.App.Settings.Module.View.CountingZoneCoverageTest.DistanceLimits range, double minLength)
 		{
 			Point point0 = new Point(0.0, 0.0);
 			double currentLength = -1;
@@ -322,10 +322,10 @@ namespace RenbeTor.Modules.View.TMEMConfigurator
 		{
 			var builder = new StringBuilder("(");
 			if (s >= 0) {
-				builder.Append(RenbeTor.App.Properties.Brand.Translate(TISF.SensorSettings.DefaultNamePrefix + s.ToString()));
+				builder.Append(SmartFrame.App.Properties.Brand.Translate(TISF.SensorSettings.DefaultNamePrefix + s.ToString()));
 				builder.Append("<->");
 			}
-			builder.Append(TISF.ZoneSettings.DefaultNamePrefix + RenbeTor.App.Settings.Module.View.TMConfiguratorSettings.SuffixFromKey(m));
+			builder.Append(TISF.ZoneSettings.DefaultNamePrefix + SmartFrame.App.Settings.Module.View.TMConfiguratorSettings.SuffixFromKey(m));
 			if (sm > Int32.MinValue) {
 				builder.Append("[");
 				builder.Append(0 <= sm ? sm.ToString() : "-");
@@ -347,10 +347,10 @@ namespace RenbeTor.Modules.View.TMEMConfigurator
 
 			var builder = new StringBuilder("(");
 			if (tisf.validSensorKey(s)) {
-				builder.Append(RenbeTor.App.Properties.Brand.Translate(tisf.Sensors[s].HMIName));
+				builder.Append(SmartFrame.App.Properties.Brand.Translate(tisf.Sensors[s].HMIName));
 				builder.Append("<->");
 			}
-			builder.Append(tisf.validZoneKey(m) ? tisf.Zones[m].HMIName : TISF.ZoneSettings.DefaultNamePrefix + RenbeTor.App.Settings.Module.View.TMConfiguratorSettings.SuffixFromKey(m));
+			builder.Append(tisf.validZoneKey(m) ? tisf.Zones[m].HMIName : TISF.ZoneSettings.DefaultNamePrefix + SmartFrame.App.Settings.Module.View.TMConfiguratorSettings.SuffixFromKey(m));
 			if (sm > Int32.MinValue) {
 				builder.Append("[");
 				builder.Append(0 <= sm ? sm.ToString() : "-");
@@ -397,11 +397,11 @@ namespace RenbeTor.Modules.View.TMEMConfigurator
 		/// </summary>
 		private double getMinPowerLevel(object o)
 		{
-			if (o is List<RenbeTor.Modules.View.TMConfigurator.Controls.StatisticsDisplay.VehicleClasses>) {
+			if (o is List<SmartFrame.Modules.View.TMConfigurator.Controls.StatisticsDisplay.VehicleClasses>) {
 				double minPower = 0.0;
 				foreach (var item in (settings as TargetDrawSettings).TargetObjectClasses) {
 
-					if ((o as List<RenbeTor.Modules.View.TMConfigurator.Controls.StatisticsDisplay.VehicleClasses>).Contains((RenbeTor.Modules.View.TMConfigurator.Controls.StatisticsDisplay.VehicleClasses)item.Number)
+					if ((o as List<SmartFrame.Modules.View.TMConfigurator.Controls.StatisticsDisplay.VehicleClasses>).Contains((SmartFrame.Modules.View.TMConfigurator.Controls.StatisticsDisplay.VehicleClasses)item.Number)
 						&& item.DetectionLevel > minPower) {
 						minPower = item.DetectionLevel;
 					}
@@ -481,24 +481,24 @@ namespace RenbeTor.Modules.View.TMEMConfigurator
 			}
 		}
 
-		internal Tuple<System.Net.HttpStatusCode, string> RESTRequest(RenbeTor.App.Forms.Connection.IRESTClient client, string capability, string data)
+		internal Tuple<System.Net.HttpStatusCode, string> RESTRequest(SmartFrame.App.Forms.Connection.IRESTClient client, string capability, string data)
 		{
 			try {
 				if (!InitRESTRequester())
 					return new Tuple<System.Net.HttpStatusCode, string>(System.Net.HttpStatusCode.Gone, String.Empty);
 
-				App.Module.IO.Protocol.RESTProtocolHeader RESTProtocol = RenbeTor.App.Module.IO.Protocol.RESTProtocolHeader.Create() as App.Module.IO.Protocol.RESTProtocolHeader;
+				App.Module.IO.Protocol.RESTProtocolHeader RESTProtocol = SmartFrame.App.Module.IO.Protocol.RESTProtocolHeader.Create() as App.Module.IO.Protocol.RESTProtocolHeader;
 				RESTProtocol.Result = 200;
 				// Blank or whitespace data sends a GET, anything else a PUT.
-				RESTProtocol.Type = String.IsNullOrWhiteSpace(data)  ? RenbeTor.Basic.HttpClient.Interfaces.RequestType.get : RenbeTor.Basic.HttpClient.Interfaces.RequestType.put;
+				RESTProtocol.Type = String.IsNullOrWhiteSpace(data)  ? SmartFrame.Basic.HttpClient.Interfaces.RequestType.get : SmartFrame.Basic.HttpClient.Interfaces.RequestType.put;
 				RESTProtocol.Channel = 1;
 				RESTProtocol.Section = capability;
 
 				IRequestPayload request
-					= RenbeTor.Basic.REST.ConnectionServer.GetRequest(
-					RenbeTor.App.Module.IO.RESTProtocolAdapter.RESTProtocolMessage.Create(
+					= SmartFrame.Basic.REST.ConnectionServer.GetRequest(
+					SmartFrame.App.Module.IO.RESTProtocolAdapter.RESTProtocolMessage.Create(
 					RESTProtocol,
-					RenbeTor.App.Module.IO.Protocol.RESTProtocolBody.Create(data)),
+					SmartFrame.App.Module.IO.Protocol.RESTProtocolBody.Create(data)),
 					client);
 
 				if (null != request) {
@@ -543,7 +543,7 @@ namespace RenbeTor.Modules.View.TMEMConfigurator
 		}
 
 		public object KeyBackgroundFile {
-			get { return RenbeTor.Modules.View.TMEMConfigurator.Properties.Resources.BeamSmall; }
+			get { return SmartFrame.Modules.View.TMEMConfigurator.Properties.Resources.BeamSmall; }
 		}
 
 		public List<MenuDscr> Menu(int Mode)
@@ -665,7 +665,7 @@ namespace RenbeTor.Modules.View.TMEMConfigurator
 		private void closeIWizard()
 		{
 			closeWizard(this.contextIW, false,
-				RenbeTor.Modules.View.TMEMConfigurator.Properties.Resources.ctxMenu_IWizardStart);
+				SmartFrame.Modules.View.TMEMConfigurator.Properties.Resources.ctxMenu_IWizardStart);
 			// The context is cleared even if closing fails or is refused.
 			this.contextIW = null;
 		}
@@ -705,15 +705,15 @@ namespace RenbeTor.Modules.View.TMEMConfigurator
 				else
 					absPath = FileUtil.GetAbsolutePath(settings.TISFFile);
 
-				RenbeTor.Modules.View.TMEMConfigurator.TISF.TISFSettings.Save(settings.TISF, absPath);
+				SmartFrame.Modules.View.TMEMConfigurator.TISF.TISFSettings.Save(settings.TISF, absPath);
 
 				if (null != this.contextIW) {
-					RenbeTor.App.Settings.Module.View.TMEMConfiguratorSettings newSettings = this.contextIW.orgSettings;
+					SmartFrame.App.Settings.Module.View.TMEMConfiguratorSettings newSettings = this.contextIW.orgSettings;
 					if (null != newSettings) {
-						RenbeTor.Modules.View.TMEMConfigurator.TISF.TISFSettings newTISF = null;
+						SmartFrame.Modules.View.TMEMConfigurator.TISF.TISFSettings newTISF = null;
 						// The saved file is read back so the wizard's original settings match what
 						// was actually written to disk.
-						RenbeTor.Modules.View.TMEMConfigurator.TISF.TISFSettings.Load(absPath, ref newTISF, settings.TISFConfiguration);
+						SmartFrame.Modules.View.TMEMConfigurator.TISF.TISFSettings.Load(absPath, ref newTISF, settings.TISFConfiguration);
 
 						if (null != newTISF) {
 							newSettings.TISFFile = FileUtil.RelativePath(absPath);

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace RenbeTor.Modules.DataPro.Interpretation
+namespace SmartFrame.Modules.DataPro.Interpretation
 {
     /// <summary>
     /// Holds one software version tag as untyped fields. A field stays null until something assigns

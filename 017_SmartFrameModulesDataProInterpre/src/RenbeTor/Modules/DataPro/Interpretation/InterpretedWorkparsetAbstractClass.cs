@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace RenbeTor.Modules.DataPro.Interpretation
+namespace SmartFrame.Modules.DataPro.Interpretation
 {
     /// <summary>
     /// T is the key type for signals. Expected signals are listed in TExpectedSignalsList, and the

@@ -1,6 +1,6 @@
 using System;
 
-namespace RenbeTor.Modules.DataPro.Commander
+namespace SmartFrame.Modules.DataPro.Commander
 {
     /// <summary>
     /// Error type for batch-processing failures; both constructors pass straight through to

@@ -1,9 +1,9 @@
-using RenbeTor.Modules.DataPro.Interpretation;
-using RenbeTor.Modules.View.SMSCommand;
-using RenbeTor;
+using SmartFrame.Modules.DataPro.Interpretation;
+using SmartFrame.Modules.View.SMSCommand;
+using SmartFrame;
 
 
-namespace RenbeTor.Modules.DataPro.Commander
+namespace SmartFrame.Modules.DataPro.Commander
 {
   /// <summary>Utility functions to handle different project versions.</summary>
   internal static class CommandVersionUtilsTMA4

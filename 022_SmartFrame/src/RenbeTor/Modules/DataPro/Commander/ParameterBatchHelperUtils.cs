@@ -1,16 +1,16 @@
-using RenbeTor.App.Manager;
-using RenbeTor.Basic;
-using RenbeTor.Basic.SMSInterfaceUtils;
-using RenbeTor.Modules.View.SMSCommand;
+using SmartFrame.App.Manager;
+using SmartFrame.Basic;
+using SmartFrame.Basic.SMSInterfaceUtils;
+using SmartFrame.Modules.View.SMSCommand;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Text;
 using System.Threading;
-using static RenbeTor.Modules.DataPro.Commander.ParameterBatchHelperUtils;
+using static SmartFrame.Modules.DataPro.Commander.ParameterBatchHelperUtils;
 
-namespace RenbeTor.Modules.DataPro.Commander
+namespace SmartFrame.Modules.DataPro.Commander
 {
 	public class ParameterBatchHelperUtils
 	{

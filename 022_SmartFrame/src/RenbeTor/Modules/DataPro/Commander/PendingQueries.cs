@@ -2,9 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using RenbeTor.Basic;
+using SmartFrame.Basic;
 
-namespace RenbeTor.Modules.DataPro.Commander
+namespace SmartFrame.Modules.DataPro.Commander
 {
     public class PendingQueryItem
     {

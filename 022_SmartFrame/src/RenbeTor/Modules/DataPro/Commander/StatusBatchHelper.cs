@@ -1,16 +1,16 @@
-using RenbeTor.Basic;
-using RenbeTor.Basic.CANSpec;
-using RenbeTor.Modules.DataPro.Interpretation;
-using RenbeTor.Modules.View.SMSCommand;
+using SmartFrame.Basic;
+using SmartFrame.Basic.CANSpec;
+using SmartFrame.Modules.DataPro.Interpretation;
+using SmartFrame.Modules.View.SMSCommand;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using RenbeTor.Basic.CANSpecUtils;
-using RenbeTor.Basic.CANSpecUtils.RRStatus;
+using SmartFrame.Basic.CANSpecUtils;
+using SmartFrame.Basic.CANSpecUtils.RRStatus;
 
-namespace RenbeTor.Modules.DataPro.Commander
+namespace SmartFrame.Modules.DataPro.Commander
 {
     /// <summary>
     /// Encapsulate the handling of batches for status requests.
@@ -61,7 +61,7 @@ namespace RenbeTor.Modules.DataPro.Commander
             /// <summary>
             /// The interface of the device that is filled with the status results obtained.
             /// </summary>
-            public RenbeTor.Basic.SMSInterfaceUtils.InterfaceID InterfaceID { get; set; }
+            public SmartFrame.Basic.SMSInterfaceUtils.InterfaceID InterfaceID { get; set; }
 
             /// <summary>
             /// <para>The interface version to which the status request are applied.</para>
@@ -76,7 +76,7 @@ namespace RenbeTor.Modules.DataPro.Commander
             /// <param name="mask">The mask indicating the status values requested (bits) for the given type.</param>
             /// <param name="ifcID">The interface ID to be used in the requests.</param>
             /// <param name="forVersion">The interface version to be used in the requests. Negative values identify a version check that is performed right before a result is fetched from the device.</param>
-            public RequestTemplate(InterpretationTypes type, ulong mask, RenbeTor.Basic.SMSInterfaceUtils.InterfaceID ifcID, int forVersion)
+            public RequestTemplate(InterpretationTypes type, ulong mask, SmartFrame.Basic.SMSInterfaceUtils.InterfaceID ifcID, int forVersion)
             {
                 Type = type;
                 Mask = mask;
@@ -1156,7 +1156,7 @@ namespace RenbeTor.Modules.DataPro.Commander
         ///<param name="forVersion">the interface version to be used for the instructions</param>
         /// <param name="mask">the mask for requests, only masked parameter will be requested. 0 will allow no request at all.</param>
         ///<param name="parameter">the instruction list to be applied for this interpretation</param>
-        private void QueryResultByAttributes(IDeviceSWInfo deviceInfo, InterpretationTypes interType, RenbeTor.Basic.SMSInterfaceUtils.InterfaceID ifcID, int forVersion, ulong mask, List<BatchInstruction> parameter)
+        private void QueryResultByAttributes(IDeviceSWInfo deviceInfo, InterpretationTypes interType, SmartFrame.Basic.SMSInterfaceUtils.InterfaceID ifcID, int forVersion, ulong mask, List<BatchInstruction> parameter)
         {
             // A zero mask sends nothing, so no device batch is added.
             if(0ul == mask)         // for no mask, we need not actually send out the command enqueued.
@@ -1207,7 +1207,7 @@ namespace RenbeTor.Modules.DataPro.Commander
 
             // If the request type does not implement IDeviceStatus, dest becomes null and the call
             // after it fails on source.GetType().
-            RenbeTor.Basic.CANSpecUtils.RRStatus.IDeviceStatus dest = Activator.CreateInstance(sr.RequestType) as RenbeTor.Basic.CANSpecUtils.RRStatus.IDeviceStatus;
+            SmartFrame.Basic.CANSpecUtils.RRStatus.IDeviceStatus dest = Activator.CreateInstance(sr.RequestType) as SmartFrame.Basic.CANSpecUtils.RRStatus.IDeviceStatus;
             
             return GetStatusResultByAttributes(sr.DeviceInfo, sr.InterpretationType, sr.InterfaceID, sr.DefinedForVersion, sr.Mask, dest, BatchInstruction.GetInstructions(dest));
         }
@@ -1223,9 +1223,9 @@ namespace RenbeTor.Modules.DataPro.Commander
         /// <param name="source">A status result template matching the device and interpretation type required</param>
         ///<param name="parameter">the instruction list to be applied for this interpretation</param>
         /// <returns>returns the parsed result</returns>
-        private IStatusResult GetStatusResultByAttributes(IDeviceSWInfo deviceInfo, InterpretationTypes interType, RenbeTor.Basic.SMSInterfaceUtils.InterfaceID ifcID, int forVersion, ulong mask, RenbeTor.Basic.CANSpecUtils.RRStatus.IDeviceStatus source, List<BatchInstruction> parameter)
+        private IStatusResult GetStatusResultByAttributes(IDeviceSWInfo deviceInfo, InterpretationTypes interType, SmartFrame.Basic.SMSInterfaceUtils.InterfaceID ifcID, int forVersion, ulong mask, SmartFrame.Basic.CANSpecUtils.RRStatus.IDeviceStatus source, List<BatchInstruction> parameter)
         {
-            var result = new StatusResult<RenbeTor.Basic.CANSpecUtils.RRStatus.IDeviceStatus>(deviceInfo, interType, source.GetType(), ifcID, forVersion, source);
+            var result = new StatusResult<SmartFrame.Basic.CANSpecUtils.RRStatus.IDeviceStatus>(deviceInfo, interType, source.GetType(), ifcID, forVersion, source);
             foreach (var param in parameter)
             {
                 if (mask.IsBitSet(param.Parameter))

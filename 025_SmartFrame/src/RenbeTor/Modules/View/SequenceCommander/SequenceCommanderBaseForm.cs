@@ -2,15 +2,15 @@ using System;
 using System.ComponentModel;
 using System.Windows.Forms;
 
-using RenbeTor.App.Settings;
+using SmartFrame.App.Settings;
 
-namespace RenbeTor.Modules.View.SequenceCommander
+namespace SmartFrame.Modules.View.SequenceCommander
 {
     /// <summary>
     /// Base for the commander window. The view module keeps its form typed as a subclass of this,
     /// so settings and property notifications can be passed without knowing the concrete form.
     /// </summary>
-    public abstract class SequenceCommanderBaseForm : App.View.RenbeTorForm
+    public abstract class SequenceCommanderBaseForm : App.View.SmartFrameForm
 	{
 		#region Properties
 

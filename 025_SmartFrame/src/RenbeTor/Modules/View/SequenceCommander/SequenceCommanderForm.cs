@@ -5,19 +5,19 @@ using System.Windows;
 using System.Windows.Forms;
 using System.Windows.Forms.Integration;
 
-using RenbeTor.Object.Basics.Arithmetic;
-using RenbeTor.App.Manager;
-using RenbeTor.App.Module;
-using RenbeTor.App.Module.Cmd;
-using RenbeTor.App.Properties;
-using RenbeTor.App.Settings;
-using RenbeTor.App.Settings.Module.View;
-using RenbeTor.WPF.Controls;
-using RenbeTor.WPF.Frames;
-using RenbeTor.Modules.View.SMSCommand;
-using RenbeTor.App.Module.IO.ModuleCommands;
+using SmartFrame.Object.Basics.Arithmetic;
+using SmartFrame.App.Manager;
+using SmartFrame.App.Module;
+using SmartFrame.App.Module.Cmd;
+using SmartFrame.App.Properties;
+using SmartFrame.App.Settings;
+using SmartFrame.App.Settings.Module.View;
+using SmartFrame.WPF.Controls;
+using SmartFrame.WPF.Frames;
+using SmartFrame.Modules.View.SMSCommand;
+using SmartFrame.App.Module.IO.ModuleCommands;
 
-namespace RenbeTor.Modules.View.SequenceCommander
+namespace SmartFrame.Modules.View.SequenceCommander
 {
     public class SequenceCommanderForm : SequenceCommanderBaseForm
 	{

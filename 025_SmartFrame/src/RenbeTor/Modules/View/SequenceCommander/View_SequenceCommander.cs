@@ -2,16 +2,16 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
 
-using RenbeTor.Modules.DataPro.Commander;
-using RenbeTor.App.Module;
-using RenbeTor.App.Module.View;
-using RenbeTor.App.Module.IO;
-using RenbeTor.App.Settings;
-using RenbeTor.Modules.View.SMSCommand;
-using RenbeTor.Modules.View.SequenceCommander.Properties;
-using RenbeTor.App.Settings.Module.DataPro;
+using SmartFrame.Modules.DataPro.Commander;
+using SmartFrame.App.Module;
+using SmartFrame.App.Module.View;
+using SmartFrame.App.Module.IO;
+using SmartFrame.App.Settings;
+using SmartFrame.Modules.View.SMSCommand;
+using SmartFrame.Modules.View.SequenceCommander.Properties;
+using SmartFrame.App.Settings.Module.DataPro;
 
-namespace RenbeTor.Modules.View.SequenceCommander
+namespace SmartFrame.Modules.View.SequenceCommander
 {
 	public abstract class View_SequenceCommander<SettingsClass, FormClass>
 		: ViewModule, ICommanderCommandConnector, ISettingsHolder, ICommanderSequenciesConnector

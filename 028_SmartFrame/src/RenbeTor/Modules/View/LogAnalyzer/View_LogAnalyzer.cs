@@ -7,23 +7,23 @@ using System.Linq;
 using System.Resources;
 using System.Windows.Media;
 
-using RenbeTor.App.Manager;
-using RenbeTor.App.Module;
-using RenbeTor.App.Module.IO;
-using RenbeTor.App.Module.View;
-using RenbeTor.App.Properties;
-using RenbeTor.App.Settings;
-using RenbeTor.App.Settings.Module.View;
-using RenbeTor.App.View;
-using RenbeTor.Basic;
-using RenbeTor.Generic.TypeConverters;
-using RenbeTor.Modules.View.LogAnalyzer.Controls;
+using SmartFrame.App.Manager;
+using SmartFrame.App.Module;
+using SmartFrame.App.Module.IO;
+using SmartFrame.App.Module.View;
+using SmartFrame.App.Properties;
+using SmartFrame.App.Settings;
+using SmartFrame.App.Settings.Module.View;
+using SmartFrame.App.View;
+using SmartFrame.Basic;
+using SmartFrame.Generic.TypeConverters;
+using SmartFrame.Modules.View.LogAnalyzer.Controls;
 
-using static RenbeTor.App.Manager.LogManager;
+using static SmartFrame.App.Manager.LogManager;
 
 using Timer = System.Windows.Threading.DispatcherTimer;
 
-namespace RenbeTor.Modules.View.LogAnalyzer
+namespace SmartFrame.Modules.View.LogAnalyzer
 {
     /// <summary>
     /// Module view that shows live LogManager entries or an imported log file, converts older
@@ -318,7 +318,7 @@ namespace RenbeTor.Modules.View.LogAnalyzer
 
         private static void InitKeywordLookup()
         {
-            ResourceManager resMan = LocalizationUtil.GetResourceManager(typeof(SwitchLevel), "RenbeTor.Generic.Properties.Resources");
+            ResourceManager resMan = LocalizationUtil.GetResourceManager(typeof(SwitchLevel), "SmartFrame.Generic.Properties.Resources");
 
             foreach (SwitchLevel level in Enum.GetValues(typeof(SwitchLevel)))
             {
@@ -461,7 +461,7 @@ namespace RenbeTor.Modules.View.LogAnalyzer
         }
 
         #region ILogView: Implementation
-        public RenbeTorForm Form => LogForm;
+        public SmartFrameForm Form => LogForm;
         public bool IsVisible => Window.Visible;
         public SwitchLevel CurrentLevel
         {

@@ -1,4 +1,4 @@
-namespace RenbeTor.Modules.View.Beams3D
+namespace SmartFrame.Modules.View.Beams3D
 {
   using Generic;
   using Basic;

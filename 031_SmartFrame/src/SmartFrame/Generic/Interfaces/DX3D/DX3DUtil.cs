@@ -35,7 +35,7 @@ namespace SmartFrame.Generic.Interfaces.DX3D
       /// <summary>
       /// Scales only X and Y to pixels; Z is passed through unscaled.
       /// </summary>
-      public static Vector3 getVector(Point p, double Z, double dpiScalingToPixel)
+      public static Vector3 getVector(this Point p, double Z, double dpiScalingToPixel)
       {
          return new Vector3((float)(p.X * dpiScalingToPixel), (float)(p.Y * dpiScalingToPixel), (float)Z);
       }

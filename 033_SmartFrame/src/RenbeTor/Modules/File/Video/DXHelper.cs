@@ -1,15 +1,15 @@
 using DirectShowLib;
-using RenbeTor.Modules.File.Video;
-using RenbeTor.Modules.File.Video.Properties;
+using SmartFrame.Modules.File.Video;
+using SmartFrame.Modules.File.Video.Properties;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
-using RenbeTor.App.Manager;
-using RenbeTor.Generic.Interfaces;
+using SmartFrame.App.Manager;
+using SmartFrame.Generic.Interfaces;
 
-namespace RenbeTor.Modules.File.Video
+namespace SmartFrame.Modules.File.Video
 {
     public class DXHelper
     {
@@ -421,8 +421,8 @@ namespace RenbeTor.Modules.File.Video
                 }
             }
 
-            RenbeTor.App.Manager.ErrorManager.Instance.HandleError("MJPEG Cam: Invalid codec for AVIWriter! " + fullName + " No codec will be used.",
-                RenbeTor.App.Manager.SwitchLevel.Critical);
+            SmartFrame.App.Manager.ErrorManager.Instance.HandleError("MJPEG Cam: Invalid codec for AVIWriter! " + fullName + " No codec will be used.",
+                SmartFrame.App.Manager.SwitchLevel.Critical);
             return "DIB ";
         }
 
@@ -898,7 +898,7 @@ namespace RenbeTor.Modules.File.Video
             {
                 string details = DsError.GetErrorText(hResult);
                 details = string.Format("HResult[0x{0}]{1}", hResult.ToString("X"), string.IsNullOrEmpty(details) ? "" : ": " + details);
-                RenbeTor.App.Manager.ErrorManager.Instance.HandleError(details, SwitchLevel.Critical);
+                SmartFrame.App.Manager.ErrorManager.Instance.HandleError(details, SwitchLevel.Critical);
             }
             return 0 <= hResult ? true : false;
         }

@@ -1,11 +1,11 @@
 using Newtonsoft.Json;
-using RenbeTor.Modules.File;
+using SmartFrame.Modules.File;
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 
-namespace RenbeTor.Modules.File.Video
+namespace SmartFrame.Modules.File.Video
 {
     /// <summary>
     /// Builds .vid index files whose frame clocks come from a DRX recording, an AVI stream or a

@@ -1,22 +1,22 @@
 using DirectShowLib;
 using DirectShowLib.GDCL;
-using RenbeTor.App.Manager;
-using RenbeTor.App.Settings.Module.File;
-using RenbeTor.Generics.Manager;
+using SmartFrame.App.Manager;
+using SmartFrame.App.Settings.Module.File;
+using SmartFrame.Generics.Manager;
 using System;
 using System.Net;
 using System.Runtime.InteropServices;
 using System.Runtime.InteropServices.ComTypes;
 using System.Runtime.Remoting.Messaging;
 using System.Windows.Interop;
-using RenbeTor.Modules.File.Video.Properties;
-using RenbeTor.Basic;
+using SmartFrame.Modules.File.Video.Properties;
+using SmartFrame.Basic;
 using GroupBox = System.Windows.Controls.GroupBox;
-using RenbeTor.Generics.Struct;
+using SmartFrame.Generics.Struct;
 using System.IO;
 using System.Windows.Controls;
 
-namespace RenbeTor.Modules.File.Video
+namespace SmartFrame.Modules.File.Video
 {
     public class FilterGraphVideoChannel
     {

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 
-namespace RenbeTor.Modules.File.Video
+namespace SmartFrame.Modules.File.Video
 {
     public class VidFile
     {

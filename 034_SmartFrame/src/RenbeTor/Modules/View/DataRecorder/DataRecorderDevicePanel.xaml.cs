@@ -1,4 +1,4 @@
-using RenbeTor.WPF.Controls;
+using SmartFrame.WPF.Controls;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -7,9 +7,9 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Markup;
 using System.Windows.Media;
-using RenbeTor.App;
+using SmartFrame.App;
 
-namespace RenbeTor.Modules.View.DataRecorder
+namespace SmartFrame.Modules.View.DataRecorder
 {
     /// <summary>
     /// Interaction logic for DataRecorderDevicePanel.xaml

@@ -1,10 +1,10 @@
 using System;
 using System.Windows.Forms;
 using System.ComponentModel;
-using RenbeTor.App.View;
-using RenbeTor.App.Controls.Grid;
+using SmartFrame.App.View;
+using SmartFrame.App.Controls.Grid;
 
-namespace RenbeTor.Modules.View.SMSDownload
+namespace SmartFrame.Modules.View.SMSDownload
 {
     partial class SMSDownloadForm
     {
@@ -85,7 +85,7 @@ namespace RenbeTor.Modules.View.SMSDownload
 			this.cmbCANNumber = new System.Windows.Forms.ComboBox();
 			this.lblDevice = new System.Windows.Forms.Label();
 			this.lblCAN = new System.Windows.Forms.Label();
-			this.gridDataBlocks = new RenbeTor.App.Controls.Grid.DynamicColumnDataGridControl();
+			this.gridDataBlocks = new SmartFrame.App.Controls.Grid.DynamicColumnDataGridControl();
 			this.cbbDownloadDst = new System.Windows.Forms.ComboBox();
 			this.lblDownloadDst = new System.Windows.Forms.Label();
 			this.panel1.SuspendLayout();
@@ -122,7 +122,7 @@ namespace RenbeTor.Modules.View.SMSDownload
 			this.btnChooseFile.Name = "btnChooseFile";
 			this.btnChooseFile.Size = new System.Drawing.Size(75, 23);
 			this.btnChooseFile.TabIndex = 16;
-			this.btnChooseFile.Text = global::RenbeTor.Modules.View.SMSDownload.Properties.Resources.btnChooseFile;
+			this.btnChooseFile.Text = global::SmartFrame.Modules.View.SMSDownload.Properties.Resources.btnChooseFile;
 			this.btnChooseFile.UseVisualStyleBackColor = true;
 			this.btnChooseFile.Click += new System.EventHandler(this.btnChooseFile_Click);
 			// 
@@ -133,7 +133,7 @@ namespace RenbeTor.Modules.View.SMSDownload
 			this.btnStartDL.Name = "btnStartDL";
 			this.btnStartDL.Size = new System.Drawing.Size(95, 23);
 			this.btnStartDL.TabIndex = 17;
-			this.btnStartDL.Text = global::RenbeTor.Modules.View.SMSDownload.Properties.Resources.btnStartDownload;
+			this.btnStartDL.Text = global::SmartFrame.Modules.View.SMSDownload.Properties.Resources.btnStartDownload;
 			this.btnStartDL.UseVisualStyleBackColor = true;
 			// 
 			// lblStatus
@@ -177,7 +177,7 @@ namespace RenbeTor.Modules.View.SMSDownload
 			this.btnCancelDL.Name = "btnCancelDL";
 			this.btnCancelDL.Size = new System.Drawing.Size(107, 23);
 			this.btnCancelDL.TabIndex = 24;
-			this.btnCancelDL.Text = global::RenbeTor.Modules.View.SMSDownload.Properties.Resources.Cancel_Download;
+			this.btnCancelDL.Text = global::SmartFrame.Modules.View.SMSDownload.Properties.Resources.Cancel_Download;
 			this.btnCancelDL.UseVisualStyleBackColor = true;
 			// 
 			// ModeSel

@@ -7,22 +7,22 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Windows.Forms;
 
-using RenbeTor.App;
-using RenbeTor.App.Controls;
-using RenbeTor.App.Manager;
-using RenbeTor.App.Manager.Hardware;
-using RenbeTor.App.Settings.Module.App;
-using RenbeTor.App.Settings.Module.View;
-using RenbeTor.App.View;
-using RenbeTor.Hardware;
-using RenbeTor.Modules.Interpretation.DataConverter.DataConsumers;
+using SmartFrame.App;
+using SmartFrame.App.Controls;
+using SmartFrame.App.Manager;
+using SmartFrame.App.Manager.Hardware;
+using SmartFrame.App.Settings.Module.App;
+using SmartFrame.App.Settings.Module.View;
+using SmartFrame.App.View;
+using SmartFrame.Hardware;
+using SmartFrame.Modules.Interpretation.DataConverter.DataConsumers;
 
 
 #pragma warning disable 1591
 
-namespace RenbeTor.Modules.View.SMSDownload
+namespace SmartFrame.Modules.View.SMSDownload
 { 
-    public partial class SMSDownloadForm : RenbeTorForm
+    public partial class SMSDownloadForm : SmartFrameForm
     {
         /// <summary>
         /// Set by Init; the progress, start and cancel handlers all reach the download through it,
@@ -129,12 +129,12 @@ namespace RenbeTor.Modules.View.SMSDownload
         {
             // Registers the module resources for branding before InitializeComponent reads the
             // resource strings.
-            RenbeTor.App.Properties.Brand.InitializeHook("RenbeTor.Modules.View.SMSDownload.Properties.Resources", System.Reflection.Assembly.GetExecutingAssembly());
+            SmartFrame.App.Properties.Brand.InitializeHook("SmartFrame.Modules.View.SMSDownload.Properties.Resources", System.Reflection.Assembly.GetExecutingAssembly());
             InitializeComponent();
 
             // settings is still null here, so the title always comes from the module name
             // resource.
-            this.Text = RenbeTor.App.Properties.Brand.Translate(this.settings != null ? this.settings.Name : Properties.Resources.ModuleName);
+            this.Text = SmartFrame.App.Properties.Brand.Translate(this.settings != null ? this.settings.Name : Properties.Resources.ModuleName);
 
             //locale
             btnChooseFile.Text = Properties.Resources.btnChooseFile;
@@ -243,7 +243,7 @@ namespace RenbeTor.Modules.View.SMSDownload
                     // 10 to 14 does not.
                     if (e.ProgressPercentage / 5 > progressBar1.Value / 5)
                     {
-                        RenbeTor.Basic.DateTimeUtil.SetMaxTimerResolution();
+                        SmartFrame.Basic.DateTimeUtil.SetMaxTimerResolution();
                     }
 
                     progressBar1.Value = e.ProgressPercentage;
@@ -584,14 +584,14 @@ namespace RenbeTor.Modules.View.SMSDownload
                     this.settings.IsParameterRequestAllowed = true;
                     this.settings.DeviceID = ds.DeviceID.ToString();
                     this.settings.UnitType = ds.UnitType.ToString();
-                    this.settings.J2SC = (ds.CommunicationType == RenbeTor.Basic.CommunicationType.SPIDER);
+                    this.settings.J2SC = (ds.CommunicationType == SmartFrame.Basic.CommunicationType.SPIDER);
                     if (null != ds.serverAddress)
                     {
                         this.settings.DeviceAddress = ds.serverAddress;
                     }
                     // UAT is off only for a known unit type on CAN over Ethernet, or on RS485 with
                     // a UMRR_0C_11 family unit.
-                    if ((Unit.getUnit(this.settings.UnitType).Type != RenbeTor.Basic.UnitType.UNKNOWN)
+                    if ((Unit.getUnit(this.settings.UnitType).Type != SmartFrame.Basic.UnitType.UNKNOWN)
                         && (View_SMSDownload.isCANviaEthernet(settings.CANChannelNr) || (View_SMSDownload.isCANviaRS485(settings.CANChannelNr) && Unit.getUnit(settings.UnitType).IsFamilyUMRR_0C_11()))
                         )
                     {
@@ -614,7 +614,7 @@ namespace RenbeTor.Modules.View.SMSDownload
                     {
                         // Unix units keep the current CAN choice in generic form; other units use
                         // the destination's bus number.
-                        settings.CANSelectedItem = Unit.IsFamilyUnix(ds.UnitType) ? adjustCANNumberToGeneric((string)cmbCANNumber.SelectedItem) : RenbeTor.Basic.CommunicationUtils.CANNumberString(ds.BusNr);
+                        settings.CANSelectedItem = Unit.IsFamilyUnix(ds.UnitType) ? adjustCANNumberToGeneric((string)cmbCANNumber.SelectedItem) : SmartFrame.Basic.CommunicationUtils.CANNumberString(ds.BusNr);
                     }
 
                     // CANChannelNr is always derived from CANSelectedItem so the two stay
@@ -622,7 +622,7 @@ namespace RenbeTor.Modules.View.SMSDownload
                     settings.CANChannelNr = HelperMethods.Instance.GetCANNumberString(settings.CANSelectedItem);
 
                     // HACK: this suppresses reading parameters when SMSDownload (component) is called with Spider bootload file
-                    if (ds.DownloadType == RenbeTor.Basic.Download.DownloadDeviceType.File)
+                    if (ds.DownloadType == SmartFrame.Basic.Download.DownloadDeviceType.File)
                     {
                         this.settings.IsParameterRequestAllowed = false;
                     }
@@ -840,7 +840,7 @@ namespace RenbeTor.Modules.View.SMSDownload
                         }
                     }
                     // No type accepts the ID, so the type falls back to unknown.
-                    this.cmbDeviceType.Text = Unit.getUnit(RenbeTor.Basic.UnitType.UNKNOWN).Name;
+                    this.cmbDeviceType.Text = Unit.getUnit(SmartFrame.Basic.UnitType.UNKNOWN).Name;
                     this.cmbDeviceType_Validated(null, null);
                 }
             }
@@ -859,7 +859,7 @@ namespace RenbeTor.Modules.View.SMSDownload
 
 
 
-        private bool isTypeSelected(RenbeTor.Basic.UnitType type)
+        private bool isTypeSelected(SmartFrame.Basic.UnitType type)
         {
             return type == Unit.getUnitType(this.cmbDeviceType.Text);
         }
@@ -872,7 +872,7 @@ namespace RenbeTor.Modules.View.SMSDownload
         private bool isOnlyFTPPossible()
         {
             // Only TMDS_UNIX limits the CAN choice to FTP.
-            return (isTypeSelected(RenbeTor.Basic.UnitType.TMDS_UNIX));
+            return (isTypeSelected(SmartFrame.Basic.UnitType.TMDS_UNIX));
         }
 
         private void cmbDeviceType_SelectionChangedCommitted(object sender, System.EventArgs e)
@@ -913,11 +913,11 @@ namespace RenbeTor.Modules.View.SMSDownload
 
             if (SettingsManager.Instance.AppSettings.ModuleManagerSettings.TMConfiguratorDetected)
             {
-                this.cmbDeviceType.Items.Remove(Unit.getUnit(RenbeTor.Basic.UnitType.TMDS_MAS_ROUTER_250K).Name);        // with COM-Konfigurator (non MaxSIM) this device is a equvivalent to the TMDS_MAS_ROUTER_500K
+                this.cmbDeviceType.Items.Remove(Unit.getUnit(SmartFrame.Basic.UnitType.TMDS_MAS_ROUTER_250K).Name);        // with COM-Konfigurator (non MaxSIM) this device is a equvivalent to the TMDS_MAS_ROUTER_500K
             }
 
-            this.cmbDeviceType.Items.Remove(Unit.getUnit(RenbeTor.Basic.UnitType.TMDS_EMW).Name);            // EMW - MaxSIM special
-            this.cmbDeviceType.Items.Remove(Unit.getUnit(RenbeTor.Basic.UnitType.SPIDER_BASIC).Name);        // Spider Basic (UNIX) - MaxSIM special
+            this.cmbDeviceType.Items.Remove(Unit.getUnit(SmartFrame.Basic.UnitType.TMDS_EMW).Name);            // EMW - MaxSIM special
+            this.cmbDeviceType.Items.Remove(Unit.getUnit(SmartFrame.Basic.UnitType.SPIDER_BASIC).Name);        // Spider Basic (UNIX) - MaxSIM special
 
             ComboBox cbo = sender as ComboBox;
             if (cbo != null)
@@ -991,7 +991,7 @@ namespace RenbeTor.Modules.View.SMSDownload
                 {
                     // On CAN over Ethernet, J2SC stays checked only while the unit type is
                     // unknown.
-                    if (Unit.getUnit(settings.UnitType).Type != RenbeTor.Basic.UnitType.UNKNOWN)
+                    if (Unit.getUnit(settings.UnitType).Type != SmartFrame.Basic.UnitType.UNKNOWN)
                     {
                         J2SCBox.Checked = false;
                     }
@@ -1013,7 +1013,7 @@ namespace RenbeTor.Modules.View.SMSDownload
             if (UATBox.Checked)
             {
                 // If we got a invalid device type than don't check the connectors!
-                if (Unit.getUnit(settings.UnitType).Type != RenbeTor.Basic.UnitType.UNKNOWN)
+                if (Unit.getUnit(settings.UnitType).Type != SmartFrame.Basic.UnitType.UNKNOWN)
                 {
                     if (View_SMSDownload.isCANviaEthernet(settings.CANChannelNr) || (View_SMSDownload.isCANviaRS485(settings.CANChannelNr) && Unit.getUnit(settings.UnitType).IsFamilyUMRR_0C_11()))
                     {
@@ -1198,22 +1198,22 @@ namespace RenbeTor.Modules.View.SMSDownload
             // The file filter depends on the unit type stored in settings.
             switch (Unit.getUnitType(this.settings.UnitType))
             {
-                case RenbeTor.Basic.UnitType.SPIDER_1_1:
+                case SmartFrame.Basic.UnitType.SPIDER_1_1:
                     filter = "S-Record (*.s19;*.s28;*.s37;*.s1;*.s2;*.s3;*.sx;*.srec;*.mot)|*.s19;*.s28;*.s37;*.s1;*.s2;*.s3;*.sx;*.srec;*.mot";
                     break;
-                case RenbeTor.Basic.UnitType.TMDS_UNIX:
+                case SmartFrame.Basic.UnitType.TMDS_UNIX:
                     filter = "Update File *.enc|*.enc";
                     break;
-                case RenbeTor.Basic.UnitType.TMDS_MONO_UPD_1:
-                case RenbeTor.Basic.UnitType.TMDS_MONO_UPD_2:
+                case SmartFrame.Basic.UnitType.TMDS_MONO_UPD_1:
+                case SmartFrame.Basic.UnitType.TMDS_MONO_UPD_2:
                     filter = "(Delta-) Update File *.enc|*.enc";
                     break;
-                case RenbeTor.Basic.UnitType.TMDS_MAS_ROUTER_500K:
-                case RenbeTor.Basic.UnitType.TMDS_MAS_GATEWAY:
-                case RenbeTor.Basic.UnitType.TMDS_3G:
-                case RenbeTor.Basic.UnitType.TMDS_DUALCART:
-                case RenbeTor.Basic.UnitType.TMDS_WLAN2:
-                case RenbeTor.Basic.UnitType.TMDS_AIR:
+                case SmartFrame.Basic.UnitType.TMDS_MAS_ROUTER_500K:
+                case SmartFrame.Basic.UnitType.TMDS_MAS_GATEWAY:
+                case SmartFrame.Basic.UnitType.TMDS_3G:
+                case SmartFrame.Basic.UnitType.TMDS_DUALCART:
+                case SmartFrame.Basic.UnitType.TMDS_WLAN2:
+                case SmartFrame.Basic.UnitType.TMDS_AIR:
                     filter = "Update File *.xml|*.xml";
                     break;
                 default:

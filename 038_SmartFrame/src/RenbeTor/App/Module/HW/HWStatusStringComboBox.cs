@@ -4,7 +4,7 @@ using System.Drawing;
 /*
  * Creates HWstatus type combo box which lets to select available status strings.
  */
-namespace RenbeTor.App.Module.HW
+namespace SmartFrame.App.Module.HW
 {
     public class HWStatusStringComboBox : ComboBox
     {

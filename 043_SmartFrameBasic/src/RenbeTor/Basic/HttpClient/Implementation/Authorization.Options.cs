@@ -1,8 +1,8 @@
-using RenbeTor.Basic.HttpClient.Interfaces;
+using SmartFrame.Basic.HttpClient.Interfaces;
 using System;
 using System.Text;
 
-namespace RenbeTor.Basic.HttpClient.Implementation
+namespace SmartFrame.Basic.HttpClient.Implementation
 {
     public class BasicAuthorization : IAuthorizationProvider
     {

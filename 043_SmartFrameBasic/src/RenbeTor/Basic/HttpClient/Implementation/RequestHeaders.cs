@@ -1,7 +1,7 @@
 using System.Collections.Generic;
-using RenbeTor.Basic.HttpClient.Interfaces;
+using SmartFrame.Basic.HttpClient.Interfaces;
 
-namespace RenbeTor.Basic.HttpClient.Implementation
+namespace SmartFrame.Basic.HttpClient.Implementation
 {
     /// <summary>
     /// class contains the header section of the HTTP request.

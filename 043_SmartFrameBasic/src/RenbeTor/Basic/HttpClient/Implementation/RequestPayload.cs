@@ -1,6 +1,6 @@
-using RenbeTor.Basic.HttpClient.Interfaces;
+using SmartFrame.Basic.HttpClient.Interfaces;
 
-namespace RenbeTor.Basic.HttpClient.Implementation
+namespace SmartFrame.Basic.HttpClient.Implementation
 {
     public class RequestPayload : IRequestPayload
     {

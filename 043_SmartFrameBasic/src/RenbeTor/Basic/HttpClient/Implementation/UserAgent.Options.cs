@@ -1,4 +1,4 @@
-namespace RenbeTor.Basic.HttpClient.Implementation
+namespace SmartFrame.Basic.HttpClient.Implementation
 {
     /// <summary>
     /// Fixed curl user-agent string for servers that expect a known client.

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace RenbeTor.Basic.Protocol.DoCAN
+namespace SmartFrame.Basic.Protocol.DoCAN
 {
     /// <summary>
     /// Turns diagnostic payloads into single or segmented CAN frames and reassembles received

@@ -1,6 +1,6 @@
 using System;
 
-namespace RenbeTor.Basic.Protocol.DoCAN
+namespace SmartFrame.Basic.Protocol.DoCAN
 {
     /// <summary>
     /// Thrown when a payload cannot be put into frames, such as when it is too long.

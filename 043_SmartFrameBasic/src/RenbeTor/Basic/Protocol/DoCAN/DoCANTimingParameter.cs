@@ -1,7 +1,7 @@
 using System;
 using System.ComponentModel;
 
-namespace RenbeTor.Basic.Protocol.DoCAN
+namespace SmartFrame.Basic.Protocol.DoCAN
 {
     /// <summary>
     /// Diagnostic transport timing values, each starting at 1000 and raising a change notification

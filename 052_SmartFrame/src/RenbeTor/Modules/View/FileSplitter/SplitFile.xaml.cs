@@ -1,4 +1,4 @@
-namespace RenbeTor.Modules.View.FileSplitter
+namespace SmartFrame.Modules.View.FileSplitter
 {
     using System;
     using System.Linq;
@@ -13,13 +13,13 @@ namespace RenbeTor.Modules.View.FileSplitter
     using Basic;
     using DataPro.UMRR;
     using Microsoft.Win32;
-    using RenbeTor.App.Module.IO;
-    using RenbeTor.App.IO;
+    using SmartFrame.App.Module.IO;
+    using SmartFrame.App.IO;
     using WPF.Controls;
     using Generic.TypeConverters;
-    using RenbeTor.App.Forms;
-    using RenbeTor.App.Manager;
-    using RenbeTor.Modules.File.Video;
+    using SmartFrame.App.Forms;
+    using SmartFrame.App.Manager;
+    using SmartFrame.Modules.File.Video;
 
     public partial class SplitFile : UserControl, INotifyPropertyChanged
     {
@@ -1071,7 +1071,7 @@ namespace RenbeTor.Modules.View.FileSplitter
             string filename = "";
             // The file list is shown as soon as companions are searched for.
             expFileAssociation.IsExpanded = true;
-            if (RenbeTor.App.Forms.Controller.Controller.Instance.Settings.OneFileNameForAll)
+            if (SmartFrame.App.Forms.Controller.Controller.Instance.Settings.OneFileNameForAll)
             {
                 #region NameController
                 if (ext != ".dr2" || ext != ".drx")

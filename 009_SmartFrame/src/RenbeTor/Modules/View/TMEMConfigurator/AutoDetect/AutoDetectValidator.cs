@@ -1,16 +1,16 @@
-using RenbeTor.Basic;
-using RenbeTor.Modules.DataPro.Interpretation;
-using RenbeTor.Modules.View.TMEMConfigurator.ControlProxies;
-using RenbeTor.Modules.View.TMEMConfigurator.Properties;
-using RenbeTor.Modules.View.TMEMConfigurator.TISF;
-using RenbeTor.Util;
+using SmartFrame.Basic;
+using SmartFrame.Modules.DataPro.Interpretation;
+using SmartFrame.Modules.View.TMEMConfigurator.ControlProxies;
+using SmartFrame.Modules.View.TMEMConfigurator.Properties;
+using SmartFrame.Modules.View.TMEMConfigurator.TISF;
+using SmartFrame.Util;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using RenbeTor.Modules.DataPro.Commander;
+using SmartFrame.Modules.DataPro.Commander;
 
-namespace RenbeTor.Modules.View.TMEMConfigurator.AutoDetect
+namespace SmartFrame.Modules.View.TMEMConfigurator.AutoDetect
 {
     public partial class AutoDetectValidator
     {

@@ -1,6 +1,6 @@
 using System;
 
-namespace RenbeTor.Modules.View.TMEMConfigurator.AutoDetect
+namespace SmartFrame.Modules.View.TMEMConfigurator.AutoDetect
 {
     /// <summary>
     /// Each state is its own bit, so a sensor can carry several at once, e.g. WrongDBM |

@@ -3,18 +3,18 @@ using System.Drawing;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using RenbeTor.Modules.View.TMEMConfigurator.TISF;
-using RenbeTor.Modules.View.TMEMConfigurator.ControlProxies;
-using RenbeTor.WPF.Controls;
-using RenbeTor.Util;
-using RenbeTor.Basic.CANSpecUtils;
-using RenbeTor.Modules.View.TMEMConfigurator.Properties;
-using RenbeTor.Modules.DataPro.Commander;
-using RenbeTor.Generic.Interfaces;
-using RenbeTor.Basic.CANSpec;
-using RenbeTor.App.Settings;
+using SmartFrame.Modules.View.TMEMConfigurator.TISF;
+using SmartFrame.Modules.View.TMEMConfigurator.ControlProxies;
+using SmartFrame.WPF.Controls;
+using SmartFrame.Util;
+using SmartFrame.Basic.CANSpecUtils;
+using SmartFrame.Modules.View.TMEMConfigurator.Properties;
+using SmartFrame.Modules.DataPro.Commander;
+using SmartFrame.Generic.Interfaces;
+using SmartFrame.Basic.CANSpec;
+using SmartFrame.App.Settings;
 
-namespace RenbeTor.Modules.View.TMEMConfigurator.ContextMenus
+namespace SmartFrame.Modules.View.TMEMConfigurator.ContextMenus
 {
     /// <summary>
     /// Interaction logic for SensorPopup.xaml

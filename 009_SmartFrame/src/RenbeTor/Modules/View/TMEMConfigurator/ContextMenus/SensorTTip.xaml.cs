@@ -1,9 +1,9 @@
-using RenbeTor.Modules.View.TMEMConfigurator.TISF;
-using RenbeTor.Modules.View.TMEMConfigurator.ControlProxies;
+using SmartFrame.Modules.View.TMEMConfigurator.TISF;
+using SmartFrame.Modules.View.TMEMConfigurator.ControlProxies;
 using System.Windows.Controls;
-using RenbeTor.Modules.View.TMEMConfigurator.Properties;
+using SmartFrame.Modules.View.TMEMConfigurator.Properties;
 
-namespace RenbeTor.Modules.View.TMEMConfigurator.ContextMenus
+namespace SmartFrame.Modules.View.TMEMConfigurator.ContextMenus
 {
     /// <summary>
     /// Interaction logic for SensorTTip.xaml

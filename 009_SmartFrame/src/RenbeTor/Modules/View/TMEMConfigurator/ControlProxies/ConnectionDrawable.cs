@@ -1,10 +1,10 @@
-using RenbeTor.Generic;
-using RenbeTor.Generic.ControlProxies;
-using RenbeTor.Generic.DX3D;
-using RenbeTor.Generic.Interfaces;
-using RenbeTor.Generic.Interfaces.DX3D;
-using RenbeTor.Modules.View.TMEMConfigurator.Helper;
-using RenbeTor.Modules.View.TMEMConfigurator.Properties;
+using SmartFrame.Generic;
+using SmartFrame.Generic.ControlProxies;
+using SmartFrame.Generic.DX3D;
+using SmartFrame.Generic.Interfaces;
+using SmartFrame.Generic.Interfaces.DX3D;
+using SmartFrame.Modules.View.TMEMConfigurator.Helper;
+using SmartFrame.Modules.View.TMEMConfigurator.Properties;
 using System;
 using System.Collections.Generic;
 using System.Windows;
@@ -16,9 +16,9 @@ using Brush = System.Drawing.Brush;
 using Point3D = System.Windows.Media.Media3D.Point3D;
 using Vector3D = System.Windows.Media.Media3D.Vector3D;
 using Microsoft.DirectX;
-using DX3DLine = RenbeTor.Generic.DX3D.DX3DLine;
+using DX3DLine = SmartFrame.Generic.DX3D.DX3DLine;
 
-namespace RenbeTor.Modules.View.TMEMConfigurator.ControlProxies
+namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
 {
     /// <summary>
     /// Drawable for a link between two points: an end sprite at each of Start and End and a line
@@ -77,9 +77,9 @@ namespace RenbeTor.Modules.View.TMEMConfigurator.ControlProxies
                 return;
             }
 
-            RenbeTor.Generic.DX3D.DX3DSprite firstSprite = new RenbeTor.Generic.DX3D.DX3DSprite();
-            RenbeTor.Generic.DX3D.DX3DLine line = new RenbeTor.Generic.DX3D.DX3DLine();
-            RenbeTor.Generic.DX3D.DX3DSprite secondSprite = new RenbeTor.Generic.DX3D.DX3DSprite();
+            SmartFrame.Generic.DX3D.DX3DSprite firstSprite = new SmartFrame.Generic.DX3D.DX3DSprite();
+            SmartFrame.Generic.DX3D.DX3DLine line = new SmartFrame.Generic.DX3D.DX3DLine();
+            SmartFrame.Generic.DX3D.DX3DSprite secondSprite = new SmartFrame.Generic.DX3D.DX3DSprite();
             try
             {
                 firstSprite.Sprite = new Sprite(renderer.DX3Ddevice);
@@ -135,7 +135,7 @@ namespace RenbeTor.Modules.View.TMEMConfigurator.ControlProxies
                     firstSprite.Position = new Vector3(Convert.ToSingle(posFinal.X), Convert.ToSingle(posFinal.Y), 0);
                 }
 
-                RenbeTor.Generic.DX3D.DX3DLine line = objects[1] as RenbeTor.Generic.DX3D.DX3DLine;
+                SmartFrame.Generic.DX3D.DX3DLine line = objects[1] as SmartFrame.Generic.DX3D.DX3DLine;
                 if (line != null)
                 {
                     List<Vector3> points = line.nodeChains[0];

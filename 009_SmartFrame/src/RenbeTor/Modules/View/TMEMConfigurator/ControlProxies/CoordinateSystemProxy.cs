@@ -5,11 +5,11 @@ using System.Windows.Media;
 using System.Drawing;
 using System.Windows.Forms;
 using Point = System.Windows.Point;
-using RenbeTor.Generic;
-using RenbeTor.Generic.ControlProxies;
-using RenbeTor.Basic;
+using SmartFrame.Generic;
+using SmartFrame.Generic.ControlProxies;
+using SmartFrame.Basic;
 
-namespace RenbeTor.Modules.View.TMEMConfigurator.ControlProxies
+namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
 {
     /// <summary>
     /// The system user representation, called the "dwarf" for historical reasons.

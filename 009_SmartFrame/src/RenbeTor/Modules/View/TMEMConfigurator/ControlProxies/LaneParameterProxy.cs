@@ -6,14 +6,14 @@ using System.Windows;
 using System.Windows.Media.Media3D;
 using System.Windows.Media;
 
-using RenbeTor.Generic;
-using RenbeTor.Modules.View.TMEMConfigurator;
-using RenbeTor.Modules.View.TMEMConfigurator.TISF;
-using RenbeTor.Generic.ControlProxies;
-using RenbeTor.Generic.Interfaces;
-using KeyStrings = RenbeTor.WPF.Controls.Properties.Resources;
+using SmartFrame.Generic;
+using SmartFrame.Modules.View.TMEMConfigurator;
+using SmartFrame.Modules.View.TMEMConfigurator.TISF;
+using SmartFrame.Generic.ControlProxies;
+using SmartFrame.Generic.Interfaces;
+using KeyStrings = SmartFrame.WPF.Controls.Properties.Resources;
 
-namespace RenbeTor.Modules.View.TMEMConfigurator.ControlProxies
+namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
 {
   /// <summary>
   /// Editing proxy for the selected lane. The Graph holds lane nodes as control points under their

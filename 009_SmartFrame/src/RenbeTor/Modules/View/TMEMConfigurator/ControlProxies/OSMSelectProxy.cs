@@ -5,12 +5,12 @@ using System.Windows.Forms;
 using Point = System.Windows.Point;
 using Rectangle = System.Windows.Shapes.Rectangle;
 using GMap.NET;
-using RenbeTor.OSM;
-using RenbeTor.Generic;
-using RenbeTor.Generic.ControlProxies;
-using RenbeTor.Generic.Interfaces;
+using SmartFrame.OSM;
+using SmartFrame.Generic;
+using SmartFrame.Generic.ControlProxies;
+using SmartFrame.Generic.Interfaces;
 
-namespace RenbeTor.Modules.View.TMEMConfigurator.ControlProxies
+namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
 {
     /// <summary>
     /// Allows to work with an OSM drawable, which is yet still limited to the

@@ -1,10 +1,10 @@
-using RenbeTor.Generic;
-using RenbeTor.Generic.ControlProxies;
-using RenbeTor.Generic.DX3D;
-using RenbeTor.Generic.Interfaces;
-using RenbeTor.Generic.Interfaces.DX3D;
-using RenbeTor.Modules.View.TMEMConfigurator.Helper;
-using RenbeTor.Modules.View.TMEMConfigurator.Properties;
+using SmartFrame.Generic;
+using SmartFrame.Generic.ControlProxies;
+using SmartFrame.Generic.DX3D;
+using SmartFrame.Generic.Interfaces;
+using SmartFrame.Generic.Interfaces.DX3D;
+using SmartFrame.Modules.View.TMEMConfigurator.Helper;
+using SmartFrame.Modules.View.TMEMConfigurator.Properties;
 using System.Windows;
 using System.Windows.Media;
 using System.Drawing;
@@ -13,9 +13,9 @@ using Microsoft.DirectX;
 using System.Collections.Generic;
 using Point = System.Windows.Point;
 using Brush = System.Drawing.Brush;
-using DX3DLine = RenbeTor.Generic.DX3D.DX3DLine;
+using DX3DLine = SmartFrame.Generic.DX3D.DX3DLine;
 
-namespace RenbeTor.Modules.View.TMEMConfigurator.ControlProxies
+namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
 {
     /// <summary>
     /// Drawable for a sensor: name label, a line from Position to the displaced position, and a dot
@@ -118,8 +118,8 @@ namespace RenbeTor.Modules.View.TMEMConfigurator.ControlProxies
             }
 
             DX3DTextWithBackground text = new DX3DTextWithBackground();
-            RenbeTor.Generic.DX3D.DX3DLine line = new RenbeTor.Generic.DX3D.DX3DLine();
-            RenbeTor.Generic.DX3D.DX3DSprite dotCircle = new DX3DSprite();
+            SmartFrame.Generic.DX3D.DX3DLine line = new SmartFrame.Generic.DX3D.DX3DLine();
+            SmartFrame.Generic.DX3D.DX3DSprite dotCircle = new DX3DSprite();
             try
             {
                 // The label text is fixed when the objects are first created; a later SensorName
@@ -178,7 +178,7 @@ namespace RenbeTor.Modules.View.TMEMConfigurator.ControlProxies
                     text.Position = Util.getVector(new Point(DisplacedPosition.X + NAME_OFFSET_X * pixel, DisplacedPosition.Y + NAME_OFFSET_Y * pixel), unit: unit);
                 }
 
-                RenbeTor.Generic.DX3D.DX3DLine line = objects[1] as RenbeTor.Generic.DX3D.DX3DLine;
+                SmartFrame.Generic.DX3D.DX3DLine line = objects[1] as SmartFrame.Generic.DX3D.DX3DLine;
                 if (line != null && line.nodeChains.Count > 0)
                 {
                     List<Vector3> points = line.nodeChains[0];

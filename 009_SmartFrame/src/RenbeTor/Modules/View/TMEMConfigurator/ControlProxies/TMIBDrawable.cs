@@ -1,9 +1,9 @@
-using RenbeTor.Generic.ControlProxies;
-using RenbeTor.Generic.DX3D;
-using RenbeTor.Generic.Interfaces;
-using RenbeTor.Generic.Interfaces.DX3D;
-using RenbeTor.Modules.View.TMEMConfigurator.Helper;
-using RenbeTor.Modules.View.TMEMConfigurator.Properties;
+using SmartFrame.Generic.ControlProxies;
+using SmartFrame.Generic.DX3D;
+using SmartFrame.Generic.Interfaces;
+using SmartFrame.Generic.Interfaces.DX3D;
+using SmartFrame.Modules.View.TMEMConfigurator.Helper;
+using SmartFrame.Modules.View.TMEMConfigurator.Properties;
 using System;
 using System.Collections.Generic;
 using System.Windows;
@@ -14,9 +14,9 @@ using Point = System.Windows.Point;
 using Brush = System.Drawing.Brush;
 using Microsoft.DirectX;
 using System.Drawing.Imaging;
-using DX3DLine = RenbeTor.Generic.DX3D.DX3DLine;
+using DX3DLine = SmartFrame.Generic.DX3D.DX3DLine;
 
-namespace RenbeTor.Modules.View.TMEMConfigurator.ControlProxies
+namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
 {
     /// <summary>
     /// Drawable for one communication unit: a dot at Position plus a unit-type icon placed relative
@@ -151,8 +151,8 @@ namespace RenbeTor.Modules.View.TMEMConfigurator.ControlProxies
                 return;
             }
 
-            RenbeTor.Generic.DX3D.DX3DSprite dotCircle = new DX3DSprite();
-            RenbeTor.Generic.DX3D.DX3DSprite icon = new DX3DSprite();
+            SmartFrame.Generic.DX3D.DX3DSprite dotCircle = new DX3DSprite();
+            SmartFrame.Generic.DX3D.DX3DSprite icon = new DX3DSprite();
             try
             {
                 dotCircle.Sprite = new Sprite(renderer.DX3Ddevice);
@@ -201,7 +201,7 @@ namespace RenbeTor.Modules.View.TMEMConfigurator.ControlProxies
                 // without it they are used as given.
                 Transform transformer = (renderer as IDpiScaling)?.ToUnit;
 
-                RenbeTor.Generic.DX3D.DX3DSprite dotCircle = objects[0] as RenbeTor.Generic.DX3D.DX3DSprite;
+                SmartFrame.Generic.DX3D.DX3DSprite dotCircle = objects[0] as SmartFrame.Generic.DX3D.DX3DSprite;
                 if (dotCircle != null)
                 {
                     // Width is used for both axes, so the dot is centred only while the texture is
@@ -227,7 +227,7 @@ namespace RenbeTor.Modules.View.TMEMConfigurator.ControlProxies
                     }
                 }
 
-                RenbeTor.Generic.DX3D.DX3DSprite icon = objects[1] as RenbeTor.Generic.DX3D.DX3DSprite;
+                SmartFrame.Generic.DX3D.DX3DSprite icon = objects[1] as SmartFrame.Generic.DX3D.DX3DSprite;
                 if (icon != null)
                 {
                     if (IsUnitTypeDirty)

@@ -6,14 +6,14 @@ using Rectangle = System.Windows.Shapes.Rectangle;
 using System.Drawing;
 using System.Windows.Forms;
 using System.Windows.Forms.VisualStyles;
-using RenbeTor.Basic;
-using RenbeTor.Generic;
-using RenbeTor.WPF.Controls;
-using RenbeTor.Generic.ControlProxies;
-using RenbeTor.Modules.View.TMEMConfigurator.ContextMenus;
-using RenbeTor.Generic.Interfaces;
+using SmartFrame.Basic;
+using SmartFrame.Generic;
+using SmartFrame.WPF.Controls;
+using SmartFrame.Generic.ControlProxies;
+using SmartFrame.Modules.View.TMEMConfigurator.ContextMenus;
+using SmartFrame.Generic.Interfaces;
 
-namespace RenbeTor.Modules.View.TMEMConfigurator.ControlProxies
+namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
 {
     /// <summary>
     /// Control for switching from the worldview to the birdview. It is a horizontal angle arrow with an angle indicator in the center.

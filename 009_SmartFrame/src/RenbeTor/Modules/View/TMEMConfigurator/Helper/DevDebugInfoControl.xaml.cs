@@ -1,19 +1,19 @@
-using RenbeTor.App.Manager;
-using RenbeTor.Basic;
-using RenbeTor.Basic.CANSpec;
-using RenbeTor.Basic.SMSInterfaceUtils;
-using RenbeTor.Modules.DataPro.Commander;
-using RenbeTor.Modules.DataPro.Interpretation;
-using RenbeTor.Modules.View.Sensor3DPosition;
-using RenbeTor.Modules.View.TMEMConfigurator.TISF;
-using RenbeTor.WPF.Controls;
+using SmartFrame.App.Manager;
+using SmartFrame.Basic;
+using SmartFrame.Basic.CANSpec;
+using SmartFrame.Basic.SMSInterfaceUtils;
+using SmartFrame.Modules.DataPro.Commander;
+using SmartFrame.Modules.DataPro.Interpretation;
+using SmartFrame.Modules.View.Sensor3DPosition;
+using SmartFrame.Modules.View.TMEMConfigurator.TISF;
+using SmartFrame.WPF.Controls;
 using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
 
-namespace RenbeTor.Modules.View.TMEMConfigurator.Helper
+namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
 {
     /// <summary>
     /// Interaction logic for DevDebugInfoControl.xaml

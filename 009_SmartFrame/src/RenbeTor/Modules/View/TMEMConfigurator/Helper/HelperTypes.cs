@@ -1,7 +1,7 @@
 using System.Windows;
-using RenbeTor.Modules.DataPro.Interpretation;
+using SmartFrame.Modules.DataPro.Interpretation;
 
-namespace RenbeTor.Modules.View.TMEMConfigurator.Helper
+namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
 {
     /// <summary>
     /// Raised with an interpreted CAN message.

@@ -2,36 +2,36 @@ using System;
 using System.Collections.Generic;
 using System.Net;
 using Newtonsoft.Json;
-using RenbeTor.Basic;
-using RenbeTor.Generic.Interfaces;
-using RenbeTor.Modules.DataPro.Commander;
-using RenbeTor.Modules.DataPro.Interpretation;
-using RenbeTor.Modules.View.DataRecorder.PropertyGridData;
-using RenbeTor.Modules.View.SMSCommand;
-using RenbeTor.Modules.View.TargetDraw;
-using RenbeTor.Modules.View.TMConfigurator;
-using RenbeTor.Modules.View.TMEMConfigurator.ControlProxies;
-using RenbeTor.Modules.View.TMEMConfigurator.Properties;
-using RenbeTor.Modules.View.TMEMConfigurator.TISF;
-using RenbeTor.Modules.View.TMEMConfigurator.TISF.USM;
-using RenbeTor.Modules.View.TMEMConfigurator.TISF.VehicleLaneData;
-using RenbeTor.Modules.View.TMEMConfigurator.TISF.WeightCorrection;
-using RenbeTor.Modules.View.TMIPControlTab;
-using RenbeTor.Modules.View.TMIPControlTab.Classification;
-using RenbeTor.Modules.View.TMIPControlTab.FlagControl;
-using RenbeTor.Modules.View.TMIPControlTab.GPIODeviceConfig;
-using RenbeTor.Modules.View.TMIPControlTab.GPIODeviceControl;
-using RenbeTor.Modules.View.TMIPControlTab.MDX;
-using RenbeTor.Modules.View.TMIPControlTab.Misc;
-using RenbeTor.Modules.View.TMIPControlTab.SensorList;
-using RenbeTor.Modules.View.TMIPControlTab.SensorNetwork;
-using RenbeTor.Modules.View.TMIPControlTab.UDIConversion;
-using RenbeTor.Basic.ImageConversion;
-using static RenbeTor.Generic.Interfaces.SensorInformation;
-using RenbeTor.Modules.View.DataRecorder;
-using RenbeTor.Modules.View.TrafficLights.TLVersIIIRev11;
+using SmartFrame.Basic;
+using SmartFrame.Generic.Interfaces;
+using SmartFrame.Modules.DataPro.Commander;
+using SmartFrame.Modules.DataPro.Interpretation;
+using SmartFrame.Modules.View.DataRecorder.PropertyGridData;
+using SmartFrame.Modules.View.SMSCommand;
+using SmartFrame.Modules.View.TargetDraw;
+using SmartFrame.Modules.View.TMConfigurator;
+using SmartFrame.Modules.View.TMEMConfigurator.ControlProxies;
+using SmartFrame.Modules.View.TMEMConfigurator.Properties;
+using SmartFrame.Modules.View.TMEMConfigurator.TISF;
+using SmartFrame.Modules.View.TMEMConfigurator.TISF.USM;
+using SmartFrame.Modules.View.TMEMConfigurator.TISF.VehicleLaneData;
+using SmartFrame.Modules.View.TMEMConfigurator.TISF.WeightCorrection;
+using SmartFrame.Modules.View.TMIPControlTab;
+using SmartFrame.Modules.View.TMIPControlTab.Classification;
+using SmartFrame.Modules.View.TMIPControlTab.FlagControl;
+using SmartFrame.Modules.View.TMIPControlTab.GPIODeviceConfig;
+using SmartFrame.Modules.View.TMIPControlTab.GPIODeviceControl;
+using SmartFrame.Modules.View.TMIPControlTab.MDX;
+using SmartFrame.Modules.View.TMIPControlTab.Misc;
+using SmartFrame.Modules.View.TMIPControlTab.SensorList;
+using SmartFrame.Modules.View.TMIPControlTab.SensorNetwork;
+using SmartFrame.Modules.View.TMIPControlTab.UDIConversion;
+using SmartFrame.Basic.ImageConversion;
+using static SmartFrame.Generic.Interfaces.SensorInformation;
+using SmartFrame.Modules.View.DataRecorder;
+using SmartFrame.Modules.View.TrafficLights.TLVersIIIRev11;
 
-namespace RenbeTor.Modules.View.TMEMConfigurator.Helper
+namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
 {
     public partial class TISFBatchHelper : IDisposable
     {

@@ -1,4 +1,4 @@
-namespace RenbeTor.Modules.View.TMEMConfigurator.Properties {
+namespace SmartFrame.Modules.View.TMEMConfigurator.Properties {
     using System;
     
     

@@ -1,6 +1,6 @@
 using System;
 
-namespace RenbeTor.Modules.View.TMEMConfigurator.TISF
+namespace SmartFrame.Modules.View.TMEMConfigurator.TISF
 {
     /// <summary>
     /// Each value is one bit, so flags combine, e.g. dont_init_tracks | dont_associate = 0x0A.

@@ -1,6 +1,6 @@
 using System;
 
-namespace RenbeTor.Modules.View.TMEMConfigurator.TISF
+namespace SmartFrame.Modules.View.TMEMConfigurator.TISF
 {
     /// <summary>
     /// Each flag is one bit. The shifted values chain onto the one before, so changing an earlier

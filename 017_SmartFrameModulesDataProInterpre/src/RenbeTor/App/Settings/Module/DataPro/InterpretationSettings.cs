@@ -1,48 +1,48 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using RenbeTor.App.Settings.Module.DataPro;
-using RenbeTor.Modules.DataPro.Interpretation.CSDFileReader.SignalAccessMethod;
-using RenbeTor.App.Settings.Editor;
+using SmartFrame.App.Settings.Module.DataPro;
+using SmartFrame.Modules.DataPro.Interpretation.CSDFileReader.SignalAccessMethod;
+using SmartFrame.App.Settings.Editor;
 using System.Windows.Forms;
-using RenbeTor.App.Settings;
-using RenbeTor.App.Module;
-using RenbeTor.Modules.DataPro.Interpretation;
-using RenbeTor.Modules.DataPro.Interpretation.Properties;
-using RenbeTor.Modules.DataPro.Interpretation.CANSpecification;
-using RenbeTor.App.Settings.Editor.EditorOptions;
-using RenbeTor.App.Settings.Attribute;
-using RenbeTor.App.Settings.Module.App;
-using RenbeTor.Modules.DataPro.Interpretation.ControlConfiguration;
-using RenbeTor.Modules.DataPro.Interpretation.Data;
-using RenbeTor.Modules.DataPro.Interpretation.CommonDefinitions;
-using RenbeTor.App.Manager;
-using RenbeTor.Modules.DataPro.Interpretation.DataProcessingContainers;
-using RenbeTor.Modules.DataPro.Interpretation.CSDFileReader;
-using RenbeTor.Basic;
-using RenbeTor.App.Settings.Editor.Controls;
+using SmartFrame.App.Settings;
+using SmartFrame.App.Module;
+using SmartFrame.Modules.DataPro.Interpretation;
+using SmartFrame.Modules.DataPro.Interpretation.Properties;
+using SmartFrame.Modules.DataPro.Interpretation.CANSpecification;
+using SmartFrame.App.Settings.Editor.EditorOptions;
+using SmartFrame.App.Settings.Attribute;
+using SmartFrame.App.Settings.Module.App;
+using SmartFrame.Modules.DataPro.Interpretation.ControlConfiguration;
+using SmartFrame.Modules.DataPro.Interpretation.Data;
+using SmartFrame.Modules.DataPro.Interpretation.CommonDefinitions;
+using SmartFrame.App.Manager;
+using SmartFrame.Modules.DataPro.Interpretation.DataProcessingContainers;
+using SmartFrame.Modules.DataPro.Interpretation.CSDFileReader;
+using SmartFrame.Basic;
+using SmartFrame.App.Settings.Editor.Controls;
 using System.Drawing;
 using System.Drawing.Design;
 using System.ComponentModel;
 using System.IO;
-using RenbeTor.Modules.DataPro.Interpretation.Settings;
+using SmartFrame.Modules.DataPro.Interpretation.Settings;
 using System.Reflection;
-using RenbeTor.App.Server.Object;
-using ProtocolDefinitionType = RenbeTor.Modules.DataPro.Interpretation.CSDFileReader.ProtocolDefinitionType;
+using SmartFrame.App.Server.Object;
+using ProtocolDefinitionType = SmartFrame.Modules.DataPro.Interpretation.CSDFileReader.ProtocolDefinitionType;
 using System.Windows.Forms.Design;
-using RenbeTor.Modules.DataPro.Interpretation.Data.CommonDatatypes;
+using SmartFrame.Modules.DataPro.Interpretation.Data.CommonDatatypes;
 
-namespace RenbeTor.App.Settings.Module.DataPro
+namespace SmartFrame.App.Settings.Module.DataPro
 {
     /// <summary>
     /// Hides these settings from the listed user levels.
     /// </summary>
-    [global::RenbeTor.App.Settings.Module.App.SFPropertyAccessControl(NotAllowedUserLevels = new global::RenbeTor.App.Settings.Module.App.SFUserLevel[] {
-            global::RenbeTor.App.Settings.Module.App.SFUserLevel.Advanced,
-            global::RenbeTor.App.Settings.Module.App.SFUserLevel.Developer,
-            global::RenbeTor.App.Settings.Module.App.SFUserLevel.ExpertUser,
-            global::RenbeTor.App.Settings.Module.App.SFUserLevel.TestManager,
-            global::RenbeTor.App.Settings.Module.App.SFUserLevel.Supervisor})]
+    [global::SmartFrame.App.Settings.Module.App.SFPropertyAccessControl(NotAllowedUserLevels = new global::SmartFrame.App.Settings.Module.App.SFUserLevel[] {
+            global::SmartFrame.App.Settings.Module.App.SFUserLevel.Advanced,
+            global::SmartFrame.App.Settings.Module.App.SFUserLevel.Developer,
+            global::SmartFrame.App.Settings.Module.App.SFUserLevel.ExpertUser,
+            global::SmartFrame.App.Settings.Module.App.SFUserLevel.TestManager,
+            global::SmartFrame.App.Settings.Module.App.SFUserLevel.Supervisor})]
     public class InterpretationSettings : DataProSettings
     {
         private const string TargetListCompletenessCheckCategory = "TargetListCompletenessCheck";

@@ -7,13 +7,13 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.ComponentModel;
 using System.Windows.Documents;
-using RenbeTor.Basic;
-using RenbeTor.Generic.Interfaces;
-using RenbeTor.App;
-using static RenbeTor.Generic.Filter;
-using RenbeTor.Modules.View.SMSCommand;
+using SmartFrame.Basic;
+using SmartFrame.Generic.Interfaces;
+using SmartFrame.App;
+using static SmartFrame.Generic.Filter;
+using SmartFrame.Modules.View.SMSCommand;
 
-namespace RenbeTor.Modules.View.SequenceCommander.Controls
+namespace SmartFrame.Modules.View.SequenceCommander.Controls
 {
     /// <summary>
     /// Logic to edit a sequence commander entity.
@@ -347,15 +347,15 @@ namespace RenbeTor.Modules.View.SequenceCommander.Controls
             // The CAN check runs only when the target filter is not "use any". Bus numbers of 1000
             // and above are left out of the known list. The result is merged with the configured
             // list, and a warning is added when nothing matches.
-            var cans = RenbeTor.App.Settings.Module.DataPro.SMSCommandTarget.GetList(cmd.CANNumber);
+            var cans = SmartFrame.App.Settings.Module.DataPro.SMSCommandTarget.GetList(cmd.CANNumber);
             if (!Generic.Filter.IsUseAny(cans)) {
                 var currentCANList = new List<int>();
-                foreach (uint val in RenbeTor.App.Manager.ModuleManager.Instance.HWMonitor.CANBusNumbers) {
+                foreach (uint val in SmartFrame.App.Manager.ModuleManager.Instance.HWMonitor.CANBusNumbers) {
                     if (val < 1000)
                         currentCANList.Add(Convert.ToInt32(val));
                 }
                 currentCANList.Add(555);
-                cans = RenbeTor.Generic.Filter.MergeLists(cans, new Tuple<ListType, List<int>>(ListType.USE, currentCANList));
+                cans = SmartFrame.Generic.Filter.MergeLists(cans, new Tuple<ListType, List<int>>(ListType.USE, currentCANList));
                 if (Generic.Filter.IsNoMatch(cans)) {
                     bldr.AppendLine(string.Format(Properties.Resources.wrnCHNotAccessible, cmd.CANNumber));
                 }
@@ -503,7 +503,7 @@ namespace RenbeTor.Modules.View.SequenceCommander.Controls
             var layer = AdornerLayer.GetAdornerLayer(Value);
             if (layer != null)
             {
-                var adorner = new RenbeTor.WPF.Controls.Behaviours.SimpleErrorAdorner(Value, "ParValue", this);
+                var adorner = new SmartFrame.WPF.Controls.Behaviours.SimpleErrorAdorner(Value, "ParValue", this);
                 layer.Add(adorner);
             }
             // The handler is attached only after load, when the adorner layer exists. The direct

@@ -1,12 +1,12 @@
-using RenbeTor.App.ApplicationSettings;
-using RenbeTor.App.Settings.Module.DataPro;
-using RenbeTor.Basic;
-using RenbeTor.Generic.Interfaces;
-using RenbeTor.Modules.DataPro.Commander;
-using RenbeTor.Modules.View.SequenceCommander.Controls.SequenceCommander;
-using RenbeTor.Modules.View.SMSCommand;
-using RenbeTor.WPF.Controls.Behaviours;
-using RenbeTorGenerics;
+using SmartFrame.App.ApplicationSettings;
+using SmartFrame.App.Settings.Module.DataPro;
+using SmartFrame.Basic;
+using SmartFrame.Generic.Interfaces;
+using SmartFrame.Modules.DataPro.Commander;
+using SmartFrame.Modules.View.SequenceCommander.Controls.SequenceCommander;
+using SmartFrame.Modules.View.SMSCommand;
+using SmartFrame.WPF.Controls.Behaviours;
+using SmartFrameGenerics;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -20,10 +20,10 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
-using static RenbeTor.Modules.DataPro.Commander.DataPro_Commander;
+using static SmartFrame.Modules.DataPro.Commander.DataPro_Commander;
 
 
-namespace RenbeTor.Modules.View.SequenceCommander.Controls
+namespace SmartFrame.Modules.View.SequenceCommander.Controls
 {
     [Serializable, DebuggerDisplay("{Instance.Item.CommandName}")]
     public partial class SMSCommandListItem : UserControl, INotifyPropertyChanged, IInstanceHolder, IDataErrorInfo, IDisposable
@@ -657,7 +657,7 @@ namespace RenbeTor.Modules.View.SequenceCommander.Controls
                 int number = int.Parse(Instance.Command.ParNumber);
                 foreach (var item in dic[number])
                 {
-                    string failedString = " " + (item == true ? RenbeTor.WPF.Controls.Properties.Resources.str_success : RenbeTor.WPF.Controls.Properties.Resources.str_failed);
+                    string failedString = " " + (item == true ? SmartFrame.WPF.Controls.Properties.Resources.str_success : SmartFrame.WPF.Controls.Properties.Resources.str_failed);
                     if (dic[number].Count > 1)
                         reply = reply + (Instance.Command.CommandName + " :" + failedString) + "\r";
                     else
@@ -674,7 +674,7 @@ namespace RenbeTor.Modules.View.SequenceCommander.Controls
                         res = dicSeq[i].Values.ElementAt(j);
                         for (int k = 0; k < res.Count; k++)
                         {
-                            string failedString = " " + (res[k] == true ? RenbeTor.WPF.Controls.Properties.Resources.str_success : RenbeTor.WPF.Controls.Properties.Resources.str_failed);
+                            string failedString = " " + (res[k] == true ? SmartFrame.WPF.Controls.Properties.Resources.str_success : SmartFrame.WPF.Controls.Properties.Resources.str_failed);
                             // Each stored result adds a line for every command of the sequence.
                             for (int l = 0; l < Instance.Sequence.Commands.Count; l++)
                             {

@@ -8,15 +8,15 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
-using RenbeTor.App.Settings.Module.DataPro;
-using RenbeTor.Basic;
-using RenbeTor.Modules.DataPro.Commander;
-using RenbeTor.Modules.View.SMSCommand;
-using RenbeTor.WPF.Controls;
+using SmartFrame.App.Settings.Module.DataPro;
+using SmartFrame.Basic;
+using SmartFrame.Modules.DataPro.Commander;
+using SmartFrame.Modules.View.SMSCommand;
+using SmartFrame.WPF.Controls;
 
 #endregion
 
-namespace RenbeTor.Modules.View.SequenceCommander.Controls
+namespace SmartFrame.Modules.View.SequenceCommander.Controls
 {
     /// <summary>
     ///   Interaction logic for SequenceEditor.xaml
@@ -690,7 +690,7 @@ namespace RenbeTor.Modules.View.SequenceCommander.Controls
                     {
                         var res1 = View_SequenceCommander.GetResult((vItem.ValidCommand ? vItem.Instance.Command.CommandName :
                             (vItem.ValidSequence ? vItem.Instance.Sequence.SequenceName :
-                             global::RenbeTor.WPF.Controls.Properties.Resources.str_none)), results);
+                             global::SmartFrame.WPF.Controls.Properties.Resources.str_none)), results);
                         vItem.SetStatus(res1.Result);
                     }
                 }

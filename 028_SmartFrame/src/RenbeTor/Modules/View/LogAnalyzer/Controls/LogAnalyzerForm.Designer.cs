@@ -1,14 +1,14 @@
-using RenbeTor.App.Properties;
-using RenbeTor.App.View;
-using RenbeTor.WPF.Controls;
+using SmartFrame.App.Properties;
+using SmartFrame.App.View;
+using SmartFrame.WPF.Controls;
 using System;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Forms.Integration;
 
-namespace RenbeTor.Modules.View.LogAnalyzer.Controls
+namespace SmartFrame.Modules.View.LogAnalyzer.Controls
 {
-    public class LogAnalyzerForm : RenbeTorForm
+    public class LogAnalyzerForm : SmartFrameForm
     {
         /// <summary>
         /// Required designer variable.

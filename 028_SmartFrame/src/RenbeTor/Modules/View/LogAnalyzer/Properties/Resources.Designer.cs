@@ -1,4 +1,4 @@
-namespace RenbeTor.Modules.View.LogAnalyzer.Properties {
+namespace SmartFrame.Modules.View.LogAnalyzer.Properties {
     
     
     /// <summary>
@@ -28,7 +28,7 @@ namespace RenbeTor.Modules.View.LogAnalyzer.Properties {
         public static global::System.Resources.ResourceManager ResourceManager {
             get {
                 if (object.ReferenceEquals(resourceMan, null)) {
-                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("RenbeTor.Modules.View.LogAnalyzer.Properties.Resources", typeof(Resources).Assembly);
+                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("SmartFrame.Modules.View.LogAnalyzer.Properties.Resources", typeof(Resources).Assembly);
                     resourceMan = temp;
                 }
                 return resourceMan;

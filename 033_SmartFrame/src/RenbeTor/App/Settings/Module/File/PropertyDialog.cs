@@ -4,16 +4,16 @@ using System.Windows.Forms;
 using System.ComponentModel;
 using System.Runtime.InteropServices;
 using DirectShowLib;
-using RenbeTor.App.Forms.Controller;
-using RenbeTor.Modules.File.Video;
-using RenbeTor.Modules.File.Video.Properties;
-using RenbeTor.App.Forms;
-using RenbeTor.App.Settings;
-using RenbeTor.Basic;
-using RenbeTor.Generics.Manager;
-using RenbeTor.Generic;
+using SmartFrame.App.Forms.Controller;
+using SmartFrame.Modules.File.Video;
+using SmartFrame.Modules.File.Video.Properties;
+using SmartFrame.App.Forms;
+using SmartFrame.App.Settings;
+using SmartFrame.Basic;
+using SmartFrame.Generics.Manager;
+using SmartFrame.Generic;
 
-namespace RenbeTor.App.Settings.Module.File
+namespace SmartFrame.App.Settings.Module.File
     {
     /// <summary>
     /// Modal property-grid editor that opens device, pin, compressor or stream dialogs depending on
@@ -116,7 +116,7 @@ namespace RenbeTor.App.Settings.Module.File
                         // and the value comes back unchanged.
                         if (ControllerCore.Instance.Recording)
                             {
-                            MessageBox.Show(RenbeTor.Modules.File.Video.Properties.Resources.CannotEditPinMsg, RenbeTor.Modules.File.Video.Properties.Resources.CannotEditPinCaption, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+                            MessageBox.Show(SmartFrame.Modules.File.Video.Properties.Resources.CannotEditPinMsg, SmartFrame.Modules.File.Video.Properties.Resources.CannotEditPinCaption, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                             return base.EditValue(context, provider, value);
                             }
                         CaptureFilterHandler.ShowCaptureDevicePinPropertyPage();

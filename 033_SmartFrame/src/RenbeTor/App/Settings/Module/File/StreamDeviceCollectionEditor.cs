@@ -1,8 +1,8 @@
-using RenbeTor.App.Settings.Editor;
-using RenbeTor.Generic.Properties;
+using SmartFrame.App.Settings.Editor;
+using SmartFrame.Generic.Properties;
 using System;
 
-namespace RenbeTor.App.Settings.Module.File
+namespace SmartFrame.App.Settings.Module.File
 {
   /// <summary>
   /// Editor for the camera model list, shown under the camera model category.
@@ -12,7 +12,7 @@ namespace RenbeTor.App.Settings.Module.File
     public const string PropertyName = "CameraModels";
 
     public StreamDeviceCollectionEditor(Type type)
-      : base(type, global::RenbeTor.Generic.Properties.Resources.cat_CameraModel, PropertyName)
+      : base(type, global::SmartFrame.Generic.Properties.Resources.cat_CameraModel, PropertyName)
     {
     }
   }

@@ -1,12 +1,12 @@
-using RenbeTor.App.Forms;
-using RenbeTor.App.Settings.Module.File;
-using RenbeTor.Generics.Manager;
-using RenbeTor.Modules.File.Video;
+using SmartFrame.App.Forms;
+using SmartFrame.App.Settings.Module.File;
+using SmartFrame.Generics.Manager;
+using SmartFrame.Modules.File.Video;
 using System;
 using System.ComponentModel;
 using System.Runtime.Serialization;
 
-namespace RenbeTor.App.Settings.Module.File
+namespace SmartFrame.App.Settings.Module.File
 {
   [Serializable]
   [TypeConverter(typeof (PropertySorter))]

@@ -1,16 +1,16 @@
-using RenbeTor.Basic;
-using RenbeTor.Generic.TypeConverters;
-using RenbeTor.Generics.Manager;
-using RenbeTor.App.Forms;
-using RenbeTor.App.Settings.Module;
-using RenbeTor.Modules.File.Video;
+using SmartFrame.Basic;
+using SmartFrame.Generic.TypeConverters;
+using SmartFrame.Generics.Manager;
+using SmartFrame.App.Forms;
+using SmartFrame.App.Settings.Module;
+using SmartFrame.Modules.File.Video;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Runtime.Serialization;
 
-namespace RenbeTor.App.Settings.Module.File
+namespace SmartFrame.App.Settings.Module.File
     {
     [Serializable, TypeConverter(typeof(PropertySorter)), TypeDescriptionProvider(typeof(HMITypeDescriptionProvider))]
     public class StreamSettings : BaseSettingsSerializable, IStreamingConnection, ICamVendor
@@ -86,15 +86,15 @@ namespace RenbeTor.App.Settings.Module.File
         [PropertyOrder(20),
             HMIProperty(BrowsableMode.Browsable, typeof(IStreamingConnection), CameraModelCategory, "CameraVendor", "Make"),
             ReadOnly(true), RefreshProperties(RefreshProperties.All)]
-        public RenbeTor.Generics.Manager.CamModels Make
+        public SmartFrame.Generics.Manager.CamModels Make
             {
-            get { return GetValue<RenbeTor.Generics.Manager.CamModels>(RenbeTor.Generics.Manager.CamModels.Unknown, "Make"); }
+            get { return GetValue<SmartFrame.Generics.Manager.CamModels>(SmartFrame.Generics.Manager.CamModels.Unknown, "Make"); }
             set { SetValue(value, "Make"); }
             }
 
         [PropertyOrder(21),
             HMIProperty(BrowsableMode.Browsable, typeof(IStreamingConnection), CameraModelCategory, "CamModel", "CamModel"),
-            ReadOnly(false), RefreshProperties(RefreshProperties.All), TypeConverter(typeof(RenbeTor.Generics.Manager.StreamDeviceNameConverter))]
+            ReadOnly(false), RefreshProperties(RefreshProperties.All), TypeConverter(typeof(SmartFrame.Generics.Manager.StreamDeviceNameConverter))]
         public string CamModel
             {
             get { return GetValue<string>("Unknown", "CamModel"); }

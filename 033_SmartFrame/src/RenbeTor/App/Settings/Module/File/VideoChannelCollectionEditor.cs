@@ -1,9 +1,9 @@
-using RenbeTor.App.Settings.Editor;
-using RenbeTor.Modules.File.Video.Properties;
+using SmartFrame.App.Settings.Editor;
+using SmartFrame.Modules.File.Video.Properties;
 using System;
 using System.Windows.Forms;
 
-namespace RenbeTor.App.Settings.Module.File
+namespace SmartFrame.App.Settings.Module.File
 {
   /// <summary>
   /// Collection editor for the channel list. The toolbar is hidden, and each list entry gets a
@@ -16,7 +16,7 @@ namespace RenbeTor.App.Settings.Module.File
     public VideoChannelCollectionEditor(Type type)
       : base(type)
     {
-      collectionFormText = global::RenbeTor.Modules.File.Video.Properties.Resources.videoChannelFormText;
+      collectionFormText = global::SmartFrame.Modules.File.Video.Properties.Resources.videoChannelFormText;
       typeName = PropertyName;
     }
 
@@ -36,9 +36,9 @@ namespace RenbeTor.App.Settings.Module.File
         for (int index = 0; index < items.Length; ++index)
         {
           if (items[index] == value)
-            return global::RenbeTor.Modules.File.Video.Properties.Resources.videoChannelText + " " + (index + 1).ToString();
+            return global::SmartFrame.Modules.File.Video.Properties.Resources.videoChannelText + " " + (index + 1).ToString();
         }
-        return global::RenbeTor.Modules.File.Video.Properties.Resources.auxVideoChannelText;
+        return global::SmartFrame.Modules.File.Video.Properties.Resources.auxVideoChannelText;
       }
       return base.GetDisplayText(value);
     }

@@ -1,10 +1,10 @@
 using AForge.Controls;
-using RenbeTor.App.Forms;
-using RenbeTor.Basic;
-using RenbeTor.Generic;
-using RenbeTor.Generic.Interfaces;
-using RenbeTor.Generic.TypeConverters;
-using RenbeTor.Generics.Manager;
+using SmartFrame.App.Forms;
+using SmartFrame.Basic;
+using SmartFrame.Generic;
+using SmartFrame.Generic.Interfaces;
+using SmartFrame.Generic.TypeConverters;
+using SmartFrame.Generics.Manager;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -14,7 +14,7 @@ using System.Linq.Expressions;
 using System.Runtime.Serialization;
 using System.Windows.Media.Media3D;
 
-namespace RenbeTor.App.Settings.Module.File
+namespace SmartFrame.App.Settings.Module.File
 {
   /// <summary>
   /// Settings for one video input channel (analog, webcam or stream). Which properties the property
@@ -97,7 +97,7 @@ namespace RenbeTor.App.Settings.Module.File
       // The getter only returns a fixed caption so the grid row can open the PropertyDialog
       // editor. Assigning to it changes no stored value; it only refreshes what the grid shows or
       // locks.
-      get => global::RenbeTor.Modules.File.Video.Properties.Resources.stringSettings;
+      get => global::SmartFrame.Modules.File.Video.Properties.Resources.stringSettings;
       set => SetBrowsableDependencies();
     }
 
@@ -113,7 +113,7 @@ namespace RenbeTor.App.Settings.Module.File
     }
 
     [Browsable(false)]
-    public RenbeTor.Generics.Manager.VideoInputPins InputPin => VideoSettings.ToGlobalVideoInputPin(VideoInputPin);
+    public SmartFrame.Generics.Manager.VideoInputPins InputPin => VideoSettings.ToGlobalVideoInputPin(VideoInputPin);
 
 
     [HMIProperty(BrowsableMode.StaticBrowsableReadOnly, typeof (VideoSettings), "VideoInputDevice", "VideoInputSize", "VideoInputSize")]
@@ -126,7 +126,7 @@ namespace RenbeTor.App.Settings.Module.File
     }
 
     [Browsable(false)]
-    public RenbeTor.Generics.Manager.VideoSizeDefinition Format => VideoSettings.ToGlobalVideoSizeDefinition(VideoInputSize);
+    public SmartFrame.Generics.Manager.VideoSizeDefinition Format => VideoSettings.ToGlobalVideoSizeDefinition(VideoInputSize);
 
     [Browsable(false), ReadOnly(false), RefreshProperties(RefreshProperties.All)]
     public object CustomDeviceSettings
@@ -247,7 +247,7 @@ namespace RenbeTor.App.Settings.Module.File
             CustomDeviceSettings = new StreamSettings(CamManagerUtil.IsRTSP(DeviceName));
           if (CustomDeviceSettings is StreamSettings && !(CustomDeviceSettings as StreamSettings).Update(other.StreamingIfc))
             return false;
-          if (CustomDeviceSettings is RenbeTor.Modules.File.Video.MJPEGCamConnectionSettings && !(CustomDeviceSettings as RenbeTor.Modules.File.Video.MJPEGCamConnectionSettings).Update(other.StreamingIfc))
+          if (CustomDeviceSettings is SmartFrame.Modules.File.Video.MJPEGCamConnectionSettings && !(CustomDeviceSettings as SmartFrame.Modules.File.Video.MJPEGCamConnectionSettings).Update(other.StreamingIfc))
             return false;
         }
         // The vendor is copied whether or not the source streams. It goes into whichever custom
@@ -255,8 +255,8 @@ namespace RenbeTor.App.Settings.Module.File
         // converted.
         if (CustomDeviceSettings is StreamSettings)
           (CustomDeviceSettings as StreamSettings).Make = ((ICamVendor) other).Make;
-        else if (CustomDeviceSettings is RenbeTor.Modules.File.Video.MJPEGCamConnectionSettings)
-          (CustomDeviceSettings as RenbeTor.Modules.File.Video.MJPEGCamConnectionSettings).CamModel = RenbeTor.Modules.File.Video.MJPEGCamConnectionSettings.MJPEGCamModelsFrom(((ICamVendor) other).Make);
+        else if (CustomDeviceSettings is SmartFrame.Modules.File.Video.MJPEGCamConnectionSettings)
+          (CustomDeviceSettings as SmartFrame.Modules.File.Video.MJPEGCamConnectionSettings).CamModel = SmartFrame.Modules.File.Video.MJPEGCamConnectionSettings.MJPEGCamModelsFrom(((ICamVendor) other).Make);
         if (other.PositionIfc != null)
         {
           if (PositionIfc == null)
@@ -297,8 +297,8 @@ namespace RenbeTor.App.Settings.Module.File
         {
           if (CustomDeviceSettings is StreamSettings)
             (CustomDeviceSettings as StreamSettings).Make = ((ICamVendor) other).Make;
-          else if (CustomDeviceSettings is RenbeTor.Modules.File.Video.MJPEGCamConnectionSettings)
-            (CustomDeviceSettings as RenbeTor.Modules.File.Video.MJPEGCamConnectionSettings).CamModel = RenbeTor.Modules.File.Video.MJPEGCamConnectionSettings.MJPEGCamModelsFrom(((ICamVendor) other).Make);
+          else if (CustomDeviceSettings is SmartFrame.Modules.File.Video.MJPEGCamConnectionSettings)
+            (CustomDeviceSettings as SmartFrame.Modules.File.Video.MJPEGCamConnectionSettings).CamModel = SmartFrame.Modules.File.Video.MJPEGCamConnectionSettings.MJPEGCamModelsFrom(((ICamVendor) other).Make);
         }
         // Only StreamSettings supports a field-filtered update. MJPEG stream settings are left
         // unchanged here.

@@ -1,12 +1,12 @@
-using RenbeTor.App.Manager;
-using RenbeTor.App.Manager.Helper;
-using RenbeTor.AppHelper;
-using RenbeTor.AppHelper.TargetTool;
-using RenbeTor.Basics.Helper;
-using RenbeTor.Modules.DataPro.UMRR.PictureData;
-using RenbeTor.Util;
-using RenbeTor.WPF.Controls;
-using RenbeTor.WPF.Controls.Properties;
+using SmartFrame.App.Manager;
+using SmartFrame.App.Manager.Helper;
+using SmartFrame.AppHelper;
+using SmartFrame.AppHelper.TargetTool;
+using SmartFrame.Basics.Helper;
+using SmartFrame.Modules.DataPro.UMRR.PictureData;
+using SmartFrame.Util;
+using SmartFrame.WPF.Controls;
+using SmartFrame.WPF.Controls.Properties;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -15,7 +15,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 
-namespace RenbeTor.Modules.DataPro.UMRR.Helper
+namespace SmartFrame.Modules.DataPro.UMRR.Helper
 {
     [Serializable]
     [System.ComponentModel.TypeConverter(typeof(System.ComponentModel.ExpandableObjectConverter))]
@@ -118,7 +118,7 @@ namespace RenbeTor.Modules.DataPro.UMRR.Helper
                 return false;
             }
         }
-        public TargetSymbol.Settings getDisplaySymbol(object T, RenbeTor.App.Manager.Helper.DescriptionHelper.ObjectType objectType)
+        public TargetSymbol.Settings getDisplaySymbol(object T, SmartFrame.App.Manager.Helper.DescriptionHelper.ObjectType objectType)
         {
             if ((BooleanNexus?.Active ?? false) && !String.IsNullOrEmpty(BooleanNexus.nexus))
             {
@@ -170,7 +170,7 @@ namespace RenbeTor.Modules.DataPro.UMRR.Helper
             }
             return true;
         }
-        private TargetSymbol.Settings getNexusDisplaySymbol(object T, RenbeTor.App.Manager.Helper.DescriptionHelper.ObjectType objectType)
+        private TargetSymbol.Settings getNexusDisplaySymbol(object T, SmartFrame.App.Manager.Helper.DescriptionHelper.ObjectType objectType)
         {
             Dictionary<string, Tuple<string, bool>> fieldFilterNames = new Dictionary<string, Tuple<string, bool>>();
             foreach (var name in BooleanNexus.fields.Values)
@@ -590,9 +590,9 @@ namespace RenbeTor.Modules.DataPro.UMRR.Helper
         }
         private void InitDialog()
         {
-            FilterName.Init(string.Empty, RenbeTor.WPF.Controls.Properties.Resources.str_Name, null);
+            FilterName.Init(string.Empty, SmartFrame.WPF.Controls.Properties.Resources.str_Name, null);
             FilterName.Input.HorizontalContentAlignment = HorizontalAlignment.Left;
-            SymbolSize.Init(string.Empty, RenbeTor.WPF.Controls.Properties.Resources.str_Size, null);
+            SymbolSize.Init(string.Empty, SmartFrame.WPF.Controls.Properties.Resources.str_Size, null);
             SymbolSize.Input.Width = SymbolSize.Input.MinWidth = 25d;
             foreach (String s in _symbolShapes.Values)
             {

@@ -1,8 +1,8 @@
-using RenbeTor.Basic.Protocol;
+using SmartFrame.Basic.Protocol;
 using System;
 using System.Collections.Generic;
 
-namespace RenbeTor.App.Module.IO.Protocol
+namespace SmartFrame.App.Module.IO.Protocol
 {
     public class PortDataProtocolHeader : ProtocolHeader
     {

@@ -1,16 +1,16 @@
-using RenbeTor.App.Settings.Module.HW;
-using RenbeTor.App.Settings;
-using RenbeTor.Basic;
+using SmartFrame.App.Settings.Module.HW;
+using SmartFrame.App.Settings;
+using SmartFrame.Basic;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Net;
-using RenbeTor.Generic.TypeConverters;
-using RenbeTor.Modules.HW.REST;
+using SmartFrame.Generic.TypeConverters;
+using SmartFrame.Modules.HW.REST;
 using System.Runtime.Serialization;
-using SFGEN = RenbeTor.Generic;
+using SFGEN = SmartFrame.Generic;
 
-namespace RenbeTor.App.Settings.Module.HW
+namespace SmartFrame.App.Settings.Module.HW
 {
     /// <summary>
     /// Settings for one device entry in the REST server list: address, port, path, login, channel

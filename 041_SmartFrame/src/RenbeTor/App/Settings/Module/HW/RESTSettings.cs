@@ -1,29 +1,29 @@
 using Microsoft.Win32;
-using RenbeTor.App.Controls;
-using RenbeTor.App.Enums;
-using RenbeTor.App.Settings;
-using RenbeTor.App.Settings.Editor;
-using RenbeTor.App.Settings.Module.HW;
-using RenbeTor.Generic.TypeConverters;
-using RenbeTor.Modules.HW.REST;
-using RenbeTor.Modules.HW.REST.Properties;
+using SmartFrame.App.Controls;
+using SmartFrame.App.Enums;
+using SmartFrame.App.Settings;
+using SmartFrame.App.Settings.Editor;
+using SmartFrame.App.Settings.Module.HW;
+using SmartFrame.Generic.TypeConverters;
+using SmartFrame.Modules.HW.REST;
+using SmartFrame.Modules.HW.REST.Properties;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
-using RenbeTor.App.Manager;
-using RenbeTor.Basic.CANSpec;
-using SFGen = RenbeTor.Generic;
+using SmartFrame.App.Manager;
+using SmartFrame.Basic.CANSpec;
+using SFGen = SmartFrame.Generic;
 
-namespace RenbeTor.App.Settings.Module.HW
+namespace SmartFrame.App.Settings.Module.HW
 {
     /// <summary>
     /// Module settings for the REST hardware module: host address, the list of device entries and
     /// the timeouts shown in the property grid.
     /// </summary>
-    [TypeConverter(typeof(RenbeTor.App.Forms.PropertySorter))]
+    [TypeConverter(typeof(SmartFrame.App.Forms.PropertySorter))]
     public class RESTSettings : IOModuleSettings
     {
         protected const string ServerSocketSettingsCategory = "ServerSocketSettings";

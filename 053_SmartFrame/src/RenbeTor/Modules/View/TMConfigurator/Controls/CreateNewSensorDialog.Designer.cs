@@ -1,4 +1,4 @@
-namespace RenbeTor.Modules.View.TMConfigurator.Controls {
+namespace SmartFrame.Modules.View.TMConfigurator.Controls {
     partial class CreateNewSensorDialog {
         /// <summary>
         /// Required designer variable.

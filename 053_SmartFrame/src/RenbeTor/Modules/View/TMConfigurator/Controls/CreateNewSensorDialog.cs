@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 
-namespace RenbeTor.Modules.View.TMConfigurator.Controls {
+namespace SmartFrame.Modules.View.TMConfigurator.Controls {
     public partial class CreateNewSensorDialog : Form {
         public Int32 SensorKey { get; set; }
         public Int32 SensorID { get; set; }

@@ -5,7 +5,7 @@ using System.Windows.Controls;
 
 #endregion
 
-namespace RenbeTor.WPF.Controls.Themes.TrafficUIElements.TMCElements
+namespace SmartFrame.WPF.Controls.Themes.TrafficUIElements.TMCElements
 {
     /// <summary>
     /// Interaction logic for TrafficUI_VectorGraphicViewer.xaml

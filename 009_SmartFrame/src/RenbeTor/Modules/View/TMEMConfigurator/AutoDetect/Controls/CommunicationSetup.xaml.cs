@@ -1,14 +1,14 @@
-using RenbeTor.App.Forms.Connection;
-using RenbeTor.Basic;
-using RenbeTor.Modules.View.TMEMConfigurator.Helper;
-using RenbeTor.WPF.Controls;
+using SmartFrame.App.Forms.Connection;
+using SmartFrame.Basic;
+using SmartFrame.Modules.View.TMEMConfigurator.Helper;
+using SmartFrame.WPF.Controls;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 
-namespace RenbeTor.Modules.View.TMEMConfigurator.AutoDetect.Controls
+namespace SmartFrame.Modules.View.TMEMConfigurator.AutoDetect.Controls
 {
     /// <summary>
     /// Interaction logic for CommunicationSetup.xaml

@@ -1,11 +1,11 @@
-using RenbeTor.Basic;
-using RenbeTor.Modules.View.TMEMConfigurator.Helper;
+using SmartFrame.Basic;
+using SmartFrame.Modules.View.TMEMConfigurator.Helper;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 
-namespace RenbeTor.Modules.View.TMEMConfigurator.AutoDetect.Controls
+namespace SmartFrame.Modules.View.TMEMConfigurator.AutoDetect.Controls
 {
     /// <summary>
     /// Handler for routed events that carry a detected item together with a device.

@@ -1,8 +1,8 @@
-using RenbeTor.Modules.View.TMEMConfigurator.Helper;
+using SmartFrame.Modules.View.TMEMConfigurator.Helper;
 using System.Windows;
 using System.Windows.Controls;
 
-namespace RenbeTor.Modules.View.TMEMConfigurator.AutoDetect.Controls
+namespace SmartFrame.Modules.View.TMEMConfigurator.AutoDetect.Controls
 {
     /// <summary>
     /// Interaction logic for DetectedVsActualValueSensorControl.xaml

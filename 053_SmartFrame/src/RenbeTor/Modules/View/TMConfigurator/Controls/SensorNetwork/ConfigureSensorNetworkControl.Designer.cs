@@ -1,5 +1,5 @@
 using System.Windows.Forms;
-namespace RenbeTor.Modules.View.TMConfigurator.Controls.SensorNetwork
+namespace SmartFrame.Modules.View.TMConfigurator.Controls.SensorNetwork
 {
     partial class ConfigureSensorNetworkControl
     {

@@ -4,19 +4,19 @@ using System.Drawing;
 using System.Windows.Forms;
 using System.Windows;
 using System.Windows.Controls;
-using RenbeTor.App.Manager;
-using RenbeTor.App.Settings.Module.View;
-using RenbeTor.Generic.TypeConverters;
-using RenbeTor.Modules.DataPro.Interpretation;
-using RenbeTor.Modules.View.TMConfigurator.Controls.StatisticsDisplay;
-using RenbeTor.Modules.View.TMConfigurator.MDXControl;
-using RenbeTor.Modules.View.TMConfigurator.Settings;
-using RenbeTor.Modules.View.TMConfigurator.Streaming;
+using SmartFrame.App.Manager;
+using SmartFrame.App.Settings.Module.View;
+using SmartFrame.Generic.TypeConverters;
+using SmartFrame.Modules.DataPro.Interpretation;
+using SmartFrame.Modules.View.TMConfigurator.Controls.StatisticsDisplay;
+using SmartFrame.Modules.View.TMConfigurator.MDXControl;
+using SmartFrame.Modules.View.TMConfigurator.Settings;
+using SmartFrame.Modules.View.TMConfigurator.Streaming;
 using DalraVio.Properties;
-using RenbeTor.WPF.Controls;
+using SmartFrame.WPF.Controls;
 using System.Threading;
 
-namespace RenbeTor.Modules.View.TMConfigurator.Controls.SensorNetwork
+namespace SmartFrame.Modules.View.TMConfigurator.Controls.SensorNetwork
 {
     public partial class ConfigureSensorNetworkControl : ConfigureSensorNetworkProxy
     {
@@ -106,7 +106,7 @@ namespace RenbeTor.Modules.View.TMConfigurator.Controls.SensorNetwork
         /// <value>
         /// The last unit.
         /// </value>
-        private RenbeTor.App.Settings.Module.View.TMConfiguratorSettings.UnitsOfLength LastUnit { get; set; }
+        private SmartFrame.App.Settings.Module.View.TMConfiguratorSettings.UnitsOfLength LastUnit { get; set; }
 
         /// <summary>
         /// Notifies the unit of length changed.
@@ -823,7 +823,7 @@ namespace RenbeTor.Modules.View.TMConfigurator.Controls.SensorNetwork
             // logged after the dialog closes.
             List<string> buttonTexts = new List<string>() { Resources.stringOK };
             WPF.Controls.MessageBox.Show(this.TMConfigForm, Resources.errNotCompatibleFW, Resources.stringChangeSoftwareVersion, buttonTexts, MessageBoxImage.Question);
-            LogFileManager.Instance.WriteToLogFile(Resources.errNotCompatibleFW, RenbeTor.App.Manager.SwitchLevel.SwitchLevel2);
+            LogFileManager.Instance.WriteToLogFile(Resources.errNotCompatibleFW, SmartFrame.App.Manager.SwitchLevel.SwitchLevel2);
         }
         /// <summary>
         /// Handles the TextChanged event of the tbSerialNr control.

@@ -7,18 +7,18 @@ using System.Threading;
 using System.Windows;
 using System.ComponentModel;
 using System.IO;
-using RenbeTor.Basic;
-using RenbeTor.Basic.CANSpec;
-using RenbeTor.Modules.DataPro.Interpretation;
-using RenbeTor.Modules.View.TMConfigurator.MDXControl;
-using RenbeTor.Modules.View.TMConfigurator.Settings;
-using RenbeTor.App.Manager;
-using RenbeTor.App.Manager.Helper;
-using RenbeTor.App.Forms.Connection;
-using RenbeTor.App.Settings.Module.View;
+using SmartFrame.Basic;
+using SmartFrame.Basic.CANSpec;
+using SmartFrame.Modules.DataPro.Interpretation;
+using SmartFrame.Modules.View.TMConfigurator.MDXControl;
+using SmartFrame.Modules.View.TMConfigurator.Settings;
+using SmartFrame.App.Manager;
+using SmartFrame.App.Manager.Helper;
+using SmartFrame.App.Forms.Connection;
+using SmartFrame.App.Settings.Module.View;
 using DalraVio.Properties;
 
-namespace RenbeTor.Modules.View.TMConfigurator.Controls.SensorNetwork {
+namespace SmartFrame.Modules.View.TMConfigurator.Controls.SensorNetwork {
     /// <summary>
     /// Settings page for the sensor network: adds and removes sensors, keeps map positions in sync,
     /// and reads or writes the co-processor Ethernet settings through the parameter batch.
@@ -628,12 +628,12 @@ namespace RenbeTor.Modules.View.TMConfigurator.Controls.SensorNetwork {
                 return false;
             }
             string msg = string.Empty;
-            return RenbeTor.Basic.NetworkUtil.NetworkPlausabilityCheck(
+            return SmartFrame.Basic.NetworkUtil.NetworkPlausabilityCheck(
                     sss.EthernetSettings.DeviceIsServer,
-                    (uint)RenbeTor.Basic.NetworkUtil.IPToInt(sss.EthernetSettings.DeviceSubnet),
-                    (uint)RenbeTor.Basic.NetworkUtil.IPToInt(sss.EthernetSettings.DeviceGateway),
-                    (uint)RenbeTor.Basic.NetworkUtil.IPToInt(sss.EthernetSettings.TargetIP),
-                    (uint)RenbeTor.Basic.NetworkUtil.IPToInt(sss.EthernetSettings.DeviceIP),
+                    (uint)SmartFrame.Basic.NetworkUtil.IPToInt(sss.EthernetSettings.DeviceSubnet),
+                    (uint)SmartFrame.Basic.NetworkUtil.IPToInt(sss.EthernetSettings.DeviceGateway),
+                    (uint)SmartFrame.Basic.NetworkUtil.IPToInt(sss.EthernetSettings.TargetIP),
+                    (uint)SmartFrame.Basic.NetworkUtil.IPToInt(sss.EthernetSettings.DeviceIP),
                     ref msg
                 );
         }
@@ -660,10 +660,10 @@ namespace RenbeTor.Modules.View.TMConfigurator.Controls.SensorNetwork {
 
                 //############## ETH ################
                 if (mdxConfigControl.Settings.IsCoProcessorEnabled) {
-                    AddUATParameterToBatch(sss.BusNr, sss.CoProcessorID, OPEN_CELL_ETHERNET, ETHERNET_DEVICE_IP, RenbeTor.Basic.NetworkUtil.IPToInt(sss.EthernetSettings.DeviceIP), queryOrSet: false, suppressDebug: false);
-                    AddUATParameterToBatch(sss.BusNr, sss.CoProcessorID, OPEN_CELL_ETHERNET, ETHERNET_TARGET_IP, RenbeTor.Basic.NetworkUtil.IPToInt(sss.EthernetSettings.TargetIP), queryOrSet: false, suppressDebug: false);
-                    AddUATParameterToBatch(sss.BusNr, sss.CoProcessorID, OPEN_CELL_ETHERNET, ETHERNET_DEVICE_SUBNET, RenbeTor.Basic.NetworkUtil.IPToInt(sss.EthernetSettings.DeviceSubnet), queryOrSet: false, suppressDebug: false);
-                    AddUATParameterToBatch(sss.BusNr, sss.CoProcessorID, OPEN_CELL_ETHERNET, ETHERNET_DEVICE_GW, RenbeTor.Basic.NetworkUtil.IPToInt(sss.EthernetSettings.DeviceGateway), queryOrSet: false, suppressDebug: false);
+                    AddUATParameterToBatch(sss.BusNr, sss.CoProcessorID, OPEN_CELL_ETHERNET, ETHERNET_DEVICE_IP, SmartFrame.Basic.NetworkUtil.IPToInt(sss.EthernetSettings.DeviceIP), queryOrSet: false, suppressDebug: false);
+                    AddUATParameterToBatch(sss.BusNr, sss.CoProcessorID, OPEN_CELL_ETHERNET, ETHERNET_TARGET_IP, SmartFrame.Basic.NetworkUtil.IPToInt(sss.EthernetSettings.TargetIP), queryOrSet: false, suppressDebug: false);
+                    AddUATParameterToBatch(sss.BusNr, sss.CoProcessorID, OPEN_CELL_ETHERNET, ETHERNET_DEVICE_SUBNET, SmartFrame.Basic.NetworkUtil.IPToInt(sss.EthernetSettings.DeviceSubnet), queryOrSet: false, suppressDebug: false);
+                    AddUATParameterToBatch(sss.BusNr, sss.CoProcessorID, OPEN_CELL_ETHERNET, ETHERNET_DEVICE_GW, SmartFrame.Basic.NetworkUtil.IPToInt(sss.EthernetSettings.DeviceGateway), queryOrSet: false, suppressDebug: false);
                     AddUATParameterToBatch(sss.BusNr, sss.CoProcessorID, OPEN_CELL_ETHERNET, ETHERNET_CONNECTION_PORT_PASSIVE, (int)sss.EthernetSettings.TargetPort, queryOrSet: false, suppressDebug: false);
                     AddUATParameterToBatch(sss.BusNr, sss.CoProcessorID, OPEN_CELL_ETHERNET, ETHERNET_IS_SERVER, sss.EthernetSettings.DeviceIsServer ? 1 : 0, queryOrSet: false, suppressDebug: false);
 

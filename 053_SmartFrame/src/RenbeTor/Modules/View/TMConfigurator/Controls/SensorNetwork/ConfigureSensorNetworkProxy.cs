@@ -1,7 +1,7 @@
-using RenbeTor.Modules.View.TMConfigurator.MDXControl;
-using RenbeTor.Modules.View.TMConfigurator.Settings;
+using SmartFrame.Modules.View.TMConfigurator.MDXControl;
+using SmartFrame.Modules.View.TMConfigurator.Settings;
 
-namespace RenbeTor.Modules.View.TMConfigurator.Controls.SensorNetwork {
+namespace SmartFrame.Modules.View.TMConfigurator.Controls.SensorNetwork {
     /// <summary>
     /// Proxy for the pro field sensor network & TMIB controls. Just used to bind the WPF control <seealso cref="ConfigureSensorNetworkControl"/>.
     /// </summary>
