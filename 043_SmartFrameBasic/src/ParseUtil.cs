@@ -91,7 +91,7 @@ namespace SmartFrame.Basic
             return value != null && prefixes.Any(p => value.StartsWith(p));
         }
 
-        public static bool ContainsAny(string value, IEnumerable<string> parts)
+        public static bool ContainsAny(this string value, params string[] parts)
         {
             return value != null && parts.Any(p => value.Contains(p));
         }

@@ -145,8 +145,8 @@ namespace CANSpecReader.View
             // model. So they are retargeted on every tab switch.
             SetBtnDataContexts();
 
-            // Channels is assigned after the view is selected, so the channel ComboBox is filled
-            // for the tab now shown.
+            // Channels is assigned after the view is selected; it groups the Sensors that fill the
+            // sensor ComboBox for the tab now shown.
             x.Value.Channels = x.Value.NORVOLINFile.Value.Channels;
         }
         private void SetBtnDataContexts()
@@ -193,8 +193,8 @@ namespace CANSpecReader.View
                         return;
                     case MessageBoxResult.Yes:
                         HandleNORVOLINData hcd = new HandleNORVOLINData();
-                        // If the save fails the tab stays open, so unsaved edits are not lost.
-                        if (!hcd.SaveNORVOLINFile(new List<FileViewModel>() {kvp.Value}))
+                        // True means a file was left unsaved; then the tab stays open and keeps its edits.
+                        if (hcd.SaveNORVOLINFile(new List<FileViewModel>() {kvp.Value}))
                             return;
                         break;
                 }

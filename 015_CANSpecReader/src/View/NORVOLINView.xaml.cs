@@ -31,7 +31,7 @@ namespace CANSpecReader.View
                 return;
             }
 
-            // If the selection was lost, for example after a reload, the first channel is picked.
+            // If the selection was lost, for example after a reload, the first sensor is picked.
             // That re-enters this handler with a non-null item.
             if (cb.SelectedItem == null)
             {

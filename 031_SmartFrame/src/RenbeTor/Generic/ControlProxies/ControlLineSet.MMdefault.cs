@@ -14,8 +14,6 @@ using SW = System.Windows;
 using SWM = System.Windows.Media;
 using SI = System.IO;
 using SD = System.Drawing;
-using DESM = SmartFrame.Generic.SMInteractions;
-using SUP = SmartFrame.Generic.Util.Parameters.Properties;
 
 namespace SmartFrame.Generic.ControlProxies
 {

@@ -85,7 +85,7 @@ namespace SmartFrame.Generic.ControlProxies
         /// <summary>
         /// 状態の種類
         /// </summary>
-        public enum States { Open, Highlighted, Selectable, Fixed, Reference, Hidden };
+        public enum States { Open, Highlighted, Selectable, Fixed, Reference, Hidden, Normal, MouseOver };
 
         /// <summary>
         /// コンストラクタ

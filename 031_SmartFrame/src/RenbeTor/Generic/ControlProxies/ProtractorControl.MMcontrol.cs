@@ -2,7 +2,6 @@ using Microsoft.DirectX.Direct3DX;
 using SmartFrame.Generic.DX3D;
 using SmartFrame.Generic.Interfaces;
 using SmartFrame.Generic.Interfaces.DX3D;
-using SmartFrame.Generic.SMInteractions;
 using SmartFrame.Generic.Util;
 using System.Collections.Generic;
 using System.Windows;

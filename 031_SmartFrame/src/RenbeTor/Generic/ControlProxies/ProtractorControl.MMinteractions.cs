@@ -5,7 +5,6 @@ using SmartFrame.Generic.DX3D;
 using SmartFrame.Generic.Interfaces;
 using SmartFrame.Generic.Interfaces.DX3D;
 using SmartFrame.Generic.Properties;
-using SmartFrame.Generic.SMInteractions;
 using SmartFrame.Generic.Util;
 using System;
 using System.Collections.Generic;
@@ -190,7 +189,7 @@ namespace SmartFrame.Generic.ControlProxies
 
                 Vector vector2 = new Vector();
                 // The inward point is found on the unrotated radius and then rotated into place.
-                System.Windows.Point virtualTickPoint = VectorCalc.getPointAt(len * 1.75, new System.Windows.Point[] { ScaleRibbon.p2.point, ScaleRibbon.p1.point}, ref vector2);
+                System.Windows.Point virtualTickPoint = VectorCalc.getPointAt(len * 1.75, new System.Windows.Point[] { ScaleRibbon.p2.point, ScaleRibbon.p1.point}, out vector2);
                 System.Windows.Point reversedRotationTickPoint = transformReverse.Transform(virtualTickPoint);
 
                 nodes[0] = Interfaces.DX3D.Util.getVector(point, Z, 1);
@@ -217,7 +216,7 @@ namespace SmartFrame.Generic.ControlProxies
                 System.Windows.Point point = transform.Transform(ScaleRibbon.p2.point); //rotating the point
 
                 Vector vector2 = new Vector();
-                System.Windows.Point virtualTickPoint = VectorCalc.getPointAt(len * 1.25, new System.Windows.Point[] { ScaleRibbon.p2.point, ScaleRibbon.p1.point }, ref vector2);
+                System.Windows.Point virtualTickPoint = VectorCalc.getPointAt(len * 1.25, new System.Windows.Point[] { ScaleRibbon.p2.point, ScaleRibbon.p1.point }, out vector2);
                 System.Windows.Point reversedRotationTickPoint = transformReverse.Transform(virtualTickPoint);
 
                 // Even indices coincide with the quadrant marks, so they collapse to a zero-length

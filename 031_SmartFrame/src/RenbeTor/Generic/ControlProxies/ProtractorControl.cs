@@ -1,4 +1,3 @@
-using SmartFrame.Generic.SMInteractions;
 using SmartFrame.Generic.Interfaces;
 using System.Windows;
 using SmartFrame.Generic.Util;

@@ -6,7 +6,6 @@ using System.Windows.Media;
 using System.Windows;
 
 using SmartFrame.Generic.Interfaces;
-using SmartFrame.Generic.Logging;
 using SmartFrame.Generic;
 using SmartFrame.Generic.DX3D;
 

@@ -2,7 +2,6 @@ using System.Windows.Forms;
 using System.Windows;
 
 using SmartFrame.Generic.Interfaces;
-using SmartFrame.Generic.Logging;
 using SmartFrame.Generic;
 using SmartFrame.Generic.DX3D;
 

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 
 using SmartFrame.Generic.Interfaces;
-using SmartFrame.Generic.Logging;
 using SmartFrame.Generic;
 using SmartFrame.Generic.DX3D;
 

@@ -6,7 +6,6 @@ using System.Windows.Media.Imaging;
 using System.Windows.Media;
 
 using SmartFrame.Generic.Interfaces;
-using SmartFrame.Generic.Logging;
 using SmartFrame.Generic.DX3D;
 
 namespace SmartFrame.Generic.ControlProxies

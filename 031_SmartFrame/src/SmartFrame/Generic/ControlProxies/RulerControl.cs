@@ -363,7 +363,7 @@ namespace SmartFrame.Generic.ControlProxies
                 double tickLength = i % 5 == indexMod ? RulerHeight * 0.5 : RulerHeight * 0.3;
                 tickLength = i % 10 == indexMod ? RulerHeight * 0.7 : tickLength;
                 Vector rulerVec = new Vector();
-                Point pos = VectorCalc.getPointAt((i - decimalPart) * pixelPerUnit, rulerOutline, ref rulerVec);
+                Point pos = VectorCalc.getPointAt((i - decimalPart) * pixelPerUnit, rulerOutline, out rulerVec);
                 Point tickEnd = pos + rulerVec * sign * tickLength;
                 dx3dLine.nodeChains[i] = new List<Vector3>() {Util.getVector(pos, Z, 1), Util.getVector(tickEnd, Z, 1)};
             }

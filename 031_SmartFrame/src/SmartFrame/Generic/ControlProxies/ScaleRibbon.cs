@@ -28,7 +28,7 @@ namespace SmartFrame.Generic.ControlProxies
             p2 = new ControlPoint();
             p1.point = new Point(0d, 0d);
             p2.point = new Point(-128d, 0d);
-            p1.Level = p2.Level = Levels.Level1;
+            p1.Level = p2.Level = Levels.level1;
         }
 
 
