@@ -1,5 +1,4 @@
 using SmartFrame.Basic;
-using SmartFrame.Basic.Attributes;
 using System.Linq;
 using System.ComponentModel;
 

@@ -436,7 +436,13 @@ namespace SmartFrame.Basic
 
             RESET,
 
-            ROLLBACK
+            ROLLBACK,
+
+            // The same commands under the names other versions of this enum use.
+            Undo = UNDO,
+            UndoSteps = UNDO_MULTIPLE,
+            Redo = REDO,
+            RedoSteps = REDO_MULTIPLE
         }
 
         /// <summary>

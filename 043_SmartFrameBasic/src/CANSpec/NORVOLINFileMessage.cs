@@ -161,9 +161,9 @@ namespace SmartFrame.Basic.CANSpec
 			{
 				// Bit index counts from byte 0 bit 0; example: StartByte 1, StartBit 2 gives 10.
 				int sigStartIdx = sig.StartByte * 8 + sig.StartBit;
-				// The mask covers the start bit up to, but the width excludes, the end bit by this
-				// formula; example: start 10, end 13 gives BitMaskInt64(3) shifted left by 10.
-				long sigBitMask = OpUtil.BitMaskInt64(sig.EndByte * 8 + sig.EndBit - sigStartIdx) << sigStartIdx;
+				// The mask covers the start bit through the end bit; example: start 10, end 13 gives
+				// BitMaskInt64(4) shifted left by 10.
+				long sigBitMask = OpUtil.BitMaskInt64(sig.EndByte * 8 + sig.EndBit - sigStartIdx + 1) << sigStartIdx;
 				ModSigBitMask |= sigBitMask;
 				// Only the low 32 bits of the shifted compare value are kept; ConvertToInt32
 				// throws for values above int.MaxValue, so a compare bit at position 31 overflows.

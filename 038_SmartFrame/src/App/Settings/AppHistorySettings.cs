@@ -84,7 +84,7 @@ namespace SmartFrame.App.Settings
             }
             catch (Exception exc)
             {
-                ErrorManager.Instance.HandleException(string.Format(Resources.err_LoadingFile, fileName), exc);
+                ErrorManager.Instance.HandleException(string.Format(Resources.err_LoadingFile, fileName), exc, SwitchLevel.Error);
             }
             finally
             {
@@ -112,7 +112,7 @@ namespace SmartFrame.App.Settings
                 {
                     File.Delete(toFile);
                 }
-                ErrorManager.Instance.HandleException(string.Format(Resources.err_SavingFile, toFile), exc);
+                ErrorManager.Instance.HandleException(string.Format(Resources.err_SavingFile, toFile), exc, SwitchLevel.Error);
             }
             return false;
         }

@@ -1,8 +1,6 @@
 using SmartFrame.App.Manager;
-using SmartFrame.App.Module.ModuleSettings;
 using SmartFrame.App.Properties;
 using SmartFrame.App.Settings.Module;
-using SmartFrame.SmartFrameBasics.App.Module;
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;

@@ -6,7 +6,6 @@ using System.Windows.Forms;
 using SmartFrame.App.Forms;
 using SmartFrame.App.Manager;
 using SmartFrame.Generic.Interfaces;
-using SmartFrame.Language;
 
 namespace SmartFrame.App.Settings.Editor
 {

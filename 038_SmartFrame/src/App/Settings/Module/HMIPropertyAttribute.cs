@@ -107,6 +107,7 @@ namespace SmartFrame.App.Settings.Module
         public string CategoryName { get; private set; }
         public string PropertyName { get; private set; }
         public string ResourceName { get; private set; }
+        private string DescriptionName { get; set; }
 
         public Type Editor { get; set; }
 
@@ -139,6 +140,16 @@ namespace SmartFrame.App.Settings.Module
             ResourceName = resourceName;
         }
 
+        /// <summary>
+        /// Form with a display name key (HMIName) and a description key of its own.
+        /// </summary>
+        public HMIPropertyAttribute(Type ifcType, string HMIGroup, string HMIName, string HMIDescription,
+            [CallerMemberName] string propertyName = "")
+            : this(BrowsableMode.Always, ifcType, HMIGroup, HMIName, propertyName)
+        {
+            DescriptionName = HMIDescription;
+        }
+
         public Attribute[] Process()
         {
             var result = new List<Attribute>
@@ -151,7 +162,7 @@ namespace SmartFrame.App.Settings.Module
             // the property type.
             if (!UseTypeLocalization)
             {
-                result.Add(new LocalizableDescriptionAttribute(ResourceName, SettingsType));
+                result.Add(new LocalizableDescriptionAttribute(DescriptionName ?? ResourceName, SettingsType));
                 result.Add(new LocalizableDisplayNameAttribute(ResourceName, SettingsType));
             }
 

@@ -1,6 +1,4 @@
 using System.Windows;
-using SmartFrame.App.Settings.Manager;
-using SmartFrameGenerals;
 
 namespace SmartFrame.App.Settings.TypeConverters
 {

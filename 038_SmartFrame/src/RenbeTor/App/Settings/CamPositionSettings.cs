@@ -51,7 +51,7 @@ namespace SmartFrame.App.Settings
         }
 
         [HMIProperty(BrowsableMode.Always, typeof(ICamPosition), CamPositionCategory,
-                "CameraPosition", "Yaw", "Yaw")]
+                "Yaw", "Yaw")]
         [PropertyOrder(12)]
         [RefreshProperties(RefreshProperties.All)]
         [ReadOnly(false)]
@@ -62,7 +62,7 @@ namespace SmartFrame.App.Settings
         }
 
         [HMIProperty(BrowsableMode.Always, typeof(ICamPosition), CamPositionCategory,
-                "CameraPosition", "Pitch", "Pitch")]
+                "Pitch", "Pitch")]
         [PropertyOrder(13)]
         [RefreshProperties(RefreshProperties.All)]
         [ReadOnly(false)]
@@ -73,7 +73,7 @@ namespace SmartFrame.App.Settings
         }
 
         [HMIProperty(BrowsableMode.Always, typeof(ICamPosition), CamPositionCategory,
-                "CameraPosition", "Roll", "Roll")]
+                "Roll", "Roll")]
         [PropertyOrder(14)]
         [RefreshProperties(RefreshProperties.All)]
         [ReadOnly(false)]
@@ -100,7 +100,7 @@ namespace SmartFrame.App.Settings
         }
 
         [HMIProperty(BrowsableMode.Always, typeof(ICamPosition), CamPositionCategory,
-                "CameraPosition", "FieldOfView", "FieldOfView")]
+                "FieldOfView", "FieldOfView")]
         [PropertyOrder(15)]
         [RefreshProperties(RefreshProperties.All)]
         [ReadOnly(false)]

@@ -16,11 +16,7 @@ namespace SmartFrame.Basic.Download
     {
         public static readonly string[] ExtensionsXML              = { ".xml" };
         public static readonly string[] ExtensionsCBT_CBX          = { ".cbt", ".cbx" };
-        /// <summary>
-        /// "s2" and "srec" have no leading dot, so they never equal a lower-cased extension from
-        /// Path.GetExtension.
-        /// </summary>
-        public static readonly string[] ExtensionsSRec             = { ".s19", ".s28", ".s37", ".s1", "s2", ".s3", ".sx", "srec", ".mot" };
+        public static readonly string[] ExtensionsSRec             = { ".s19", ".s28", ".s37", ".s1", ".s2", ".s3", ".sx", ".srec", ".mot" };
         public static readonly string[] ExtensionsUpdateContainer  = { ".enc" };
 
         #region IProperty interface

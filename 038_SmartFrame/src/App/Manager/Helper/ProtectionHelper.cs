@@ -1,0 +1,32 @@
+namespace SmartFrame.App.Manager.Helper
+{
+    /// <summary>
+    /// Registration state of the installation. Registration needs an access code from the
+    /// registration office for this installation's request code; none has been entered here, so
+    /// the installation runs unregistered and the features that need a registration stay locked.
+    /// </summary>
+    public class ProtectionHelper
+    {
+        public enum ProtectionSwitches
+        {
+            unregistered,
+            full_registry,
+        }
+
+        private static ProtectionHelper instance;
+
+        public static ProtectionHelper Instance => instance ?? (instance = new ProtectionHelper());
+
+        private ProtectionHelper()
+        {
+        }
+
+        public ProtectionSwitches ProtectionSwitch => ProtectionSwitches.unregistered;
+
+        /// <summary>
+        /// A US registration is a kind of full registration, which this installation does not
+        /// have.
+        /// </summary>
+        public bool isRegisteredUS => false;
+    }
+}

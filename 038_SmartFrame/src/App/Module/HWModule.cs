@@ -1,0 +1,35 @@
+using SmartFrame.App.Module.HW;
+
+namespace SmartFrame.App.Module
+{
+    /// <summary>
+    /// Hardware module. The module manager puts its HWStatus into the HW monitor and calls
+    /// InitHWStatus and OpenHW after InitModule; the controller core starts and stops monitoring;
+    /// CloseHW runs when the program exits.
+    /// </summary>
+    public abstract class HWModule : DataIOModule, IHWModule
+    {
+        protected HWStatus hwStatus = new HWStatus();
+
+        public HWStatus HWStatus
+        {
+            get { return hwStatus; }
+            set { hwStatus = value; }
+        }
+
+        public abstract void InitHWStatus();
+        public abstract void UpdateHWStatus();
+        public abstract void OpenHW();
+        public abstract void StartMonitoring();
+        public abstract void StopMonitoring();
+        public abstract void CloseHW();
+        public abstract void ReInitHW();
+    }
+
+    /// <summary>
+    /// Hardware module that provides CAN buses.
+    /// </summary>
+    public abstract class HWCANModule : HWModule
+    {
+    }
+}

@@ -1,0 +1,102 @@
+using System;
+using System.Collections.Generic;
+using SmartFrame.App.Properties;
+
+namespace SmartFrame.App.Module.IO
+{
+    /// <summary>
+    /// Command id carried by an SFCommand. Other parts add the commands they send.
+    /// </summary>
+    public enum SFCommandSwitch
+    {
+        NewAlarmAnalyzerResultsForTargetDraw,
+        StartTimedRecording,
+    }
+
+    /// <summary>
+    /// Command passed between modules over SFCommand pins. Parameters carry the arguments in a
+    /// fixed order per command; Results carry the answer, Results[0] being the success flag.
+    /// </summary>
+    public class SFCommand
+    {
+        public static string SFResult_InvalidParameter => Resources.err_SFResult_InvalidParameter;
+        public static string SFResult_InvalidParameter_Unknown => Resources.err_SFResult_InvalidParameter_Unknown;
+        public static string SFResult_InvalidParameterCount => Resources.err_SFResult_InvalidParameterCount;
+        public static string SFResult_InvalidSettings => Resources.err_SFResult_InvalidSettings;
+
+        public SFCommand(SFCommandSwitch command)
+        {
+            Command = command;
+            Parameters = new List<object>();
+            Results = new List<object>();
+        }
+
+        public SFCommand(SFCommandSwitch command, int parameterCount)
+            : this(command)
+        {
+            Parameters.Capacity = parameterCount;
+        }
+
+        public SFCommandSwitch Command { get; set; }
+
+        public List<object> Parameters { get; private set; }
+
+        public List<object> Results { get; private set; }
+
+        /// <summary>
+        /// True when Parameters[0..] are instances of the given types, in that order.
+        /// </summary>
+        public bool ValidateParameter(params Type[] types)
+        {
+            return ValidateParameter(0, types);
+        }
+
+        /// <summary>
+        /// True when the parameters from startIndex on are instances of the given types, in that
+        /// order. Otherwise Results is set to false and the reason.
+        /// </summary>
+        public bool ValidateParameter(int startIndex, params Type[] types)
+        {
+            if (Parameters.Count < startIndex + types.Length)
+            {
+                SetFailure(string.Format(SFResult_InvalidParameterCount, Parameters.Count));
+                return false;
+            }
+            for (int i = 0; i < types.Length; i++)
+            {
+                if (!types[i].IsInstanceOfType(Parameters[startIndex + i]))
+                {
+                    SetFailure(string.Format(SFResult_InvalidParameter, startIndex + i));
+                    return false;
+                }
+            }
+            return true;
+        }
+
+        public T GetParameter<T>(int index)
+        {
+            return (T)Parameters[index];
+        }
+
+        private void SetFailure(string reason)
+        {
+            Results.Clear();
+            Results.Add(false);
+            Results.Add(reason);
+        }
+    }
+
+    /// <summary>
+    /// A module that sends commands to subscribers.
+    /// </summary>
+    public interface ISFCommandPublisher
+    {
+    }
+
+    /// <summary>
+    /// Message a publisher passes to ISFCommandSubscriber.Notify.
+    /// </summary>
+    public class SFCommandMessage
+    {
+    }
+}

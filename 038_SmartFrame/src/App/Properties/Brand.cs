@@ -1,0 +1,29 @@
+using System.Drawing;
+using System.Text.RegularExpressions;
+
+namespace SmartFrame.App.Properties
+{
+    /// <summary>
+    /// Names and addresses the user interface shows for the brand the program runs under.
+    /// </summary>
+    public static class Brand
+    {
+        public const string RegisterMailAddress = "registration@example.com";
+
+        public const string TMSupportGroup = "Support";
+
+        public static Color LogoBackground => Color.White;
+
+        /// <summary>
+        /// Replaces the "${Name}" placeholders of a text with the name they stand for.
+        /// </summary>
+        public static string Translate(string text)
+        {
+            if (string.IsNullOrEmpty(text))
+            {
+                return text;
+            }
+            return Regex.Replace(text, @"\$\{(\w+)\}", m => m.Groups[1].Value);
+        }
+    }
+}

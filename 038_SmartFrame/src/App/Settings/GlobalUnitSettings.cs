@@ -1,0 +1,20 @@
+using System;
+using System.Runtime.Serialization;
+
+namespace SmartFrame.App.Settings
+{
+    /// <summary>
+    /// Units all views show their values in.
+    /// </summary>
+    [Serializable]
+    public class GlobalUnitSettings : BaseSettingsSerializable
+    {
+        public GlobalUnitSettings() : base()
+        {
+        }
+
+        public GlobalUnitSettings(SerializationInfo info, StreamingContext context) : base(info, context)
+        {
+        }
+    }
+}

@@ -1,0 +1,12 @@
+namespace SmartFrame.App.Settings.Module.App
+{
+    /// <summary>
+    /// Kind of application the program runs as (ModuleManagerSettings.AppLevel).
+    /// </summary>
+    public enum SFAppType
+    {
+        Full,
+        DALBENOCal,
+        EOLCustomerVersion,
+    }
+}

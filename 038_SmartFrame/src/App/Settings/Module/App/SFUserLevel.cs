@@ -1,0 +1,20 @@
+namespace SmartFrame.App.Settings.Module.App
+{
+    /// <summary>
+    /// User level the program runs with (ModuleManagerSettings.UserLevelRunTime).
+    /// </summary>
+    public enum SFUserLevel
+    {
+        SMS_Developer,
+        CalEngineer,
+        CalTechnican,
+        CALSARIX_Controller,
+        CALSARIX_SDL,
+        CALSARIX_ServiceTech,
+        TM_Customer,
+        TM_Customer_ETMDemo,
+        VW3_Controller,
+        VW3_SDL,
+        VW3_ServiceTech,
+    }
+}

@@ -1,0 +1,12 @@
+namespace SmartFrame.App.Settings.Module
+{
+    /// <summary>
+    /// How HMIPropertyAttribute shows a property in the property grid.
+    /// </summary>
+    public enum BrowsableMode
+    {
+        Always,
+        Never,
+        OnlyInModuleManager,
+    }
+}

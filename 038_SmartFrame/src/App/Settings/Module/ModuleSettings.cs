@@ -1,0 +1,74 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.IO;
+using System.Runtime.Serialization;
+
+namespace SmartFrame.App.Settings.Module
+{
+    /// <summary>
+    /// Settings of a module. In a desktop file every module's settings are written as plain
+    /// ModuleSettings (its settingsList only); the module builds its own settings class from that
+    /// through its constructor taking a ModuleSettings.
+    /// </summary>
+    [Serializable]
+    public class ModuleSettings : BaseSettingsSerializable
+    {
+        /// <summary>
+        /// "HW", "View", ... set by SetDLLInfo of the derived classes.
+        /// </summary>
+        protected string moduleType;
+
+        [Browsable(false)]
+        public string Name
+        {
+            get { return GetValue(string.Empty); }
+            set { SetValue(value); }
+        }
+
+        /// <summary>
+        /// File name of the module's assembly with a leading backslash, e.g. "\View_CSVExport.dll".
+        /// </summary>
+        [Browsable(false)]
+        public string AssemblyName
+        {
+            get { return GetValue(string.Empty); }
+            set { SetValue(value); }
+        }
+
+        /// <summary>
+        /// Properties hidden by the ModuleManager, by bare name or "Type.Property".
+        /// </summary>
+        [Browsable(false)]
+        public List<string> MaskedAttributes { get; } = new List<string>();
+
+        /// <summary>
+        /// Properties of BrowsableMode.Always that this module does not show.
+        /// </summary>
+        [Browsable(false)]
+        public List<string> NotBrowsableAttributes { get; } = new List<string>();
+
+        public ModuleSettings() : base()
+        {
+        }
+
+        public ModuleSettings(SerializationInfo info, StreamingContext context) : base(info, context)
+        {
+        }
+
+        /// <summary>
+        /// Set DLL infos (assembly name); Name gets its entry so derived classes can read it.
+        /// </summary>
+        protected virtual void SetDLLInfo()
+        {
+            CheckSettings("Name", string.Empty);
+            AssemblyName = @"\" + Path.GetFileName(GetType().Assembly.Location);
+        }
+
+        public override void GetObjectData(SerializationInfo info, StreamingContext context)
+        {
+            base.GetObjectData(info, context);
+            info.SetType(typeof(ModuleSettings));
+        }
+    }
+}

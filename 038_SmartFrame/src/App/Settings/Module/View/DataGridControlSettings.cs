@@ -1,0 +1,59 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Runtime.Serialization;
+
+namespace SmartFrame.App.Settings.Module.View
+{
+    /// <summary>
+    /// Settings of a data grid view: number of rows (-1: as many as there are items), the columns
+    /// the user arranged (null until then), the table style and what each tracked cell shows.
+    /// </summary>
+    [Serializable]
+    public class DataGridControlSettings : BaseSettingsSerializable
+    {
+        public int RowCount
+        {
+            get { return GetValue(-1); }
+            set { SetValue(value); }
+        }
+
+        [Browsable(false)]
+        public List<DataGridColumn> ColumnSettingsList
+        {
+            get { return GetValue((List<DataGridColumn>)null); }
+            set { SetValue(value); }
+        }
+
+        [Browsable(false)]
+        public Dictionary<CellID, ShowTypes> ShowTypesList
+        {
+            get { return GetValue(() => { return new Dictionary<CellID, ShowTypes>(); }); }
+            set { SetValue(value); }
+        }
+
+        [Browsable(false)]
+        public SFDataGridTableStyle TableStyle
+        {
+            get { return GetValue(() => { return new SFDataGridTableStyle(); }); }
+            set { SetValue(value); }
+        }
+
+        /// <summary>
+        /// The PropertyChanged event under the name the grids use.
+        /// </summary>
+        public event PropertyChangedEventHandler PropertyValueChanged
+        {
+            add { PropertyChanged += value; }
+            remove { PropertyChanged -= value; }
+        }
+
+        public DataGridControlSettings() : base()
+        {
+        }
+
+        public DataGridControlSettings(SerializationInfo info, StreamingContext context) : base(info, context)
+        {
+        }
+    }
+}

@@ -1,0 +1,56 @@
+using System;
+using System.Windows.Forms;
+using SmartFrame.Forms.Docking;
+using SmartFrame.App.Properties;
+
+namespace SmartFrame.App.View
+{
+    /// <summary>
+    /// Base of the program's windows. FormIdentifierString names the window in the saved desktop.
+    /// Forms with settings get a context menu item that raises ShowSettingsClicked.
+    /// </summary>
+    public class SmartFrameForm : DockContent
+    {
+        public event EventHandler ShowSettingsClicked;
+
+        public string FormIdentifierString { get; set; } = string.Empty;
+
+        /// <summary>
+        /// Set while the view must not change its display, e.g. during a replay that does not
+        /// run in real time.
+        /// </summary>
+        public bool Locked { get; set; }
+
+        protected virtual bool hasSettings
+        {
+            get { return true; }
+        }
+
+        /// <summary>
+        /// Called after DockState changed.
+        /// </summary>
+        protected virtual void DockStateChangeCustom()
+        {
+        }
+
+        protected override void OnDockStateChanged(EventArgs e)
+        {
+            DockStateChangeCustom();
+            base.OnDockStateChanged(e);
+        }
+
+        protected override void OnLoad(EventArgs e)
+        {
+            if (hasSettings && ContextMenuStrip == null)
+            {
+                ContextMenuStrip = new ContextMenuStrip();
+                ContextMenuStrip.Items.Add(Resources.disp_Settings, null, (s, a) => ShowSettingsClicked?.Invoke(this, EventArgs.Empty));
+            }
+            if (string.IsNullOrEmpty(FormIdentifierString))
+            {
+                FormIdentifierString = GetType().FullName;
+            }
+            base.OnLoad(e);
+        }
+    }
+}

@@ -1,0 +1,23 @@
+using System;
+
+namespace Evvaro.Design
+{
+    /// <summary>
+    /// Put beside a GenericDictionaryEditor on a dictionary property: converters, editors,
+    /// attribute providers and display names for the Key and Value of its entries. Unset members
+    /// leave the defaults of the types.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Property)]
+    public class GenericDictionaryEditorAttribute : Attribute
+    {
+        public Type KeyConverterType { get; set; }
+        public Type KeyEditorType { get; set; }
+        public Type KeyAttributeProviderType { get; set; }
+        public string KeyDisplayName { get; set; }
+
+        public Type ValueConverterType { get; set; }
+        public Type ValueEditorType { get; set; }
+        public Type ValueAttributeProviderType { get; set; }
+        public string ValueDisplayName { get; set; }
+    }
+}

@@ -1,0 +1,79 @@
+using System;
+using System.Windows.Forms;
+
+namespace SmartFrame.Forms.Docking
+{
+    /// <summary>
+    /// Where a dock content is shown: Document is a child window inside the main window, Float a
+    /// window of its own that the main window owns, Unknown not shown yet.
+    /// </summary>
+    public enum DockState
+    {
+        Unknown,
+        Float,
+        Document,
+    }
+
+    /// <summary>
+    /// The pane that holds a floating content.
+    /// </summary>
+    public class DockPane
+    {
+        public DockPane(Form floatWindow)
+        {
+            FloatWindow = floatWindow;
+        }
+
+        public Form FloatWindow { get; private set; }
+    }
+
+    /// <summary>
+    /// Form that can be shown inside the main window or float beside it.
+    /// </summary>
+    public class DockContent : Form
+    {
+        private DockState dockState = DockState.Unknown;
+
+        public DockPane FloatPane { get; private set; }
+
+        public event EventHandler DockStateChanged;
+
+        public DockState DockState
+        {
+            get { return dockState; }
+            set
+            {
+                if (dockState == value)
+                {
+                    return;
+                }
+                dockState = value;
+                FloatPane = null;
+                if (value == DockState.Document)
+                {
+                    MdiParent = DockHost;
+                }
+                else if (value == DockState.Float)
+                {
+                    if (MdiParent != null)
+                    {
+                        MdiParent = null;
+                    }
+                    Owner = DockHost;
+                    FloatPane = new DockPane(this);
+                }
+                OnDockStateChanged(EventArgs.Empty);
+            }
+        }
+
+        /// <summary>
+        /// The main window that docked contents live in.
+        /// </summary>
+        public static Form DockHost { get; set; }
+
+        protected virtual void OnDockStateChanged(EventArgs e)
+        {
+            DockStateChanged?.Invoke(this, e);
+        }
+    }
+}
