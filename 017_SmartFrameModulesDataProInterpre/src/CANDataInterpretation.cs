@@ -7,7 +7,6 @@ using SmartFrame.App.Settings.Module.DataPro;
 using SmartFrame.Basic;
 using SmartFrame.Basic.CANSpec;
 using SmartFrame.Basic.CANSpecUtils;
-using SmartFrame.Controls;
 using SmartFrame.Modules.DataPro.Interpretation.Properties;
 using System;
 using System.Collections.Generic;

@@ -120,6 +120,14 @@ namespace SmartFrame.Modules.DataPro.Interpretation
 
         ToolStripMenuItem tsmiOpenFile = new ToolStripMenuItem();
 
+        protected override void CreateMenuItemList()
+        {
+            tsmiList = new List<ToolStripMenuItem>();
+            tsmiOpenFile.Text = Resources.OpenFile;
+            tsmiOpenFile.Click += tsmiOpenFile_Click;
+            tsmiList.Add(tsmiOpenFile);
+        }
+
         public override void Dispose()
         {
             dataInput.GotNewDataEvent -= dataInput_GotNewDataEvent;

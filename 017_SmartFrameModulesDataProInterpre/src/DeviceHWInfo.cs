@@ -1,4 +1,5 @@
 using SmartFrame.Basic;
+using SmartFrame.App.Settings;
 using SmartFrame.Basic.CANSpec;
 
 namespace SmartFrame.Modules.DataPro.Interpretation {

@@ -4,11 +4,6 @@ using System.Collections.Generic;
 
 using SmartFrame.Basic;
 using SmartFrame.Basic.CANSpec;
-using SmartFrame.Basic.Consts;
-using SmartFrame.Basic.SmartVehicleBus;
-using SmartFrame.Basic.SysTools;
-using SmartFrame.Basic.SmartVehicleBus.Lanromex;
-using SmartFrame.Basic.Eval;
 using System.Linq;
 
 namespace SmartFrame.Modules.DataPro.Interpretation

@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using SmartFrame.Basic;
 using SmartFrame.Basic.CANSpec;
-using SmartFrame.Basic.SMSInterfaceUtils;
+using static SmartFrame.Basic.SMSInterfaceUtils;
 
 namespace SmartFrame.Modules.DataPro.Interpretation
 {

@@ -1,7 +1,8 @@
 namespace SmartFrame.Modules.DataPro.Interpretation
 {
+    using SmartFrame.App.Settings;
     using SmartFrame.Basic.CANSpec;
-    using SmartFrame.Basic.SMSInterfaceUtils;
+    using static SmartFrame.Basic.SMSInterfaceUtils;
 
     using System;
 

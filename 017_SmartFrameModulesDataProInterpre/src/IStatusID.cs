@@ -1,8 +1,9 @@
 using System;
 using SmartFrame.Basic;
+using SmartFrame.App.Settings;
 using SmartFrame.Basic.CANSpec;
 using SmartFrame.Basic.CANSpecUtils.RRStatus;
-using SmartFrame.Basic.SMSInterfaceUtils;
+using static SmartFrame.Basic.SMSInterfaceUtils;
 
 namespace SmartFrame.Modules.DataPro.Interpretation
 {

@@ -1,7 +1,8 @@
 using SmartFrame;
 using SmartFrame.Basic;
+using SmartFrame.App.Settings;
 using SmartFrame.Basic.CANSpec;
-using SmartFrame.Basic.SMSInterfaceUtils;
+using static SmartFrame.Basic.SMSInterfaceUtils;
 using SmartFrame.Modules.DataPro.Interpretation;
 using System;
 using System.Collections.Generic;

@@ -1,10 +1,5 @@
-using SmartFrame.Modules.Common.Interpretation;
-using SmartFrame.Modules.Common.Interpretation.InterpretationClasses;
 using System;
 using System.Collections.Generic;
-using SmartFrame.Modules.NFMFrontRearManipulation.Interpretation;
-using SmartFrame.Modules.NFMFrontRear.Interpretation.InterpretationClasses;
-using SmartFrame.Core.Types;
 
 namespace SmartFrame.Modules.DataPro.Interpretation
 {

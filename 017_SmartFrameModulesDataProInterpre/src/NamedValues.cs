@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using SmartFrame;
-using SmartFrame.Utils;
 
 namespace SmartFrame.Modules.DataPro.Interpretation
 {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using SmartFrame.Basic;
 using SmartFrame.Basic.CANSpec;
-using SmartFrame.Basic.CANSpec.SensorParameter;
+using static SmartFrame.Basic.CANSpec.SensorParameter;
 using SmartFrame.Basic.CANSpecUtils.RRStatus;
 
 namespace SmartFrame.Modules.DataPro.Interpretation

@@ -1,6 +1,6 @@
 using System;
 using SmartFrame.Basic;
-using SmartFrame.Basic.SMSInterfaceUtils;
+using static SmartFrame.Basic.SMSInterfaceUtils;
 using SmartFrame.Basic.CANSpec;
 using SmartFrame.Basic.CANSpecUtils;
 using SmartFrame.Basic.CANSpecUtils.RRStatus;

@@ -1,6 +1,6 @@
 using SmartFrame.App.Module.IO;
+using SmartFrame.App.Settings;
 using SmartFrame.Basic.CANSpec;
-using SmartFrame.Utils;
 
 namespace SmartFrame.Modules.DataPro.Interpretation
 {

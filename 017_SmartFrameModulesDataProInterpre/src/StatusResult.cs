@@ -1,8 +1,9 @@
 using System;
 using System.Text;
 using SmartFrame.Basic;
+using SmartFrame.App.Settings;
 using SmartFrame.Basic.CANSpec;
-using SmartFrame.Basic.SMSInterfaceUtils;
+using static SmartFrame.Basic.SMSInterfaceUtils;
 
 namespace SmartFrame.Modules.DataPro.Interpretation
 {

@@ -5,21 +5,15 @@ using System.ComponentModel;
 
 using SmartFrame;
 using SmartFrame.Basic;
+using SmartFrame.App.Settings;
 using SmartFrame.Basic.CANSpec;
 using SmartFrame.Basic.CANSpecUtils;
-using SmartFrame.Generics.MDD;
 using SmartFrame.Modules.DataPro;
 using Brand = SmartFrame.App.Properties.Brand;
-using Page = SmartFrame.App.Properties.Brand.SF_Page;
 using File = System.IO.File;
 
-using LogItem = SmartFrame.Basic.UserLogs.LogItem;
-using LangStrs = SmartFrame.App.Properties.WordLists;
 using CSNames = SmartFrame.Basic.CANSpecUtils.CANSpecHelper;
 
-using DataRecCodes = SmartFrame.Basic.SignalsConsts.DatenErfassung;
-using RecStateCodes = SmartFrame.Basic.SignalsConsts.RecordingState;
-using ECCodes = SmartFrame.Basic.SignalsConsts.ExtendedConfiguration;
 using SmartFrame.Util;
 using System.Reflection;
 using BF = System.Reflection.BindingFlags;

@@ -75,12 +75,13 @@ namespace SmartFrame
     }
 
     /// <summary>
-    /// Numbered without gaps from 0 to 107, so a new beam type takes 108.
+    /// Numbered without gaps from 0 to 121, so a new beam type takes 122.
     /// </summary>
     [System.ComponentModel.TypeConverter(typeof(SmartFrame.Basic.ResourceEnumConverter))]
     public enum SensorBeamTypes
     {
         Unknown = 0,
+        UNDEFINED = Unknown,
         AntennaType29 = 1,
         AntennaType29_13 = 2,
         AntennaType30 = 3,
@@ -196,6 +197,20 @@ namespace SmartFrame
         AntennaType45_LowPower_WF1 = 105,
         AntennaType157_W0 = 106,
         AntennaType184_W0 = 107,
+        AntennaType184_W1 = 108,
+        AntennaType164_W0 = 109,
+        AntennaType164_W1 = 110,
+        AntennaType164_MR_W1 = 111,
+        AntennaType169_MR_W0 = 112,
+        AntennaType169_mrr_W0 = 113,
+        AntennaType171_MR_W1 = 114,
+        AntennaType171_MR_SPEED = 115,
+        AntennaType171_MR_DUAL = 116,
+        AntennaType150 = 117,
+        AntennaType48_HighPowerPlus = 118,
+        AntennaType31_Color_Interleaved = 119,
+        AntennaType32_Slot = 120,
+        AntennaType35 = 121,
     }
 
     /// <summary>

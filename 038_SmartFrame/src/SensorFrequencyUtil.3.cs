@@ -685,7 +685,7 @@ namespace SmartFrame
             if (restrictions == null)
                 return false;
 
-            return restrictions.ContainsAny(new string[] { "US", "CA", "MX", "BR" });
+            return restrictions.Any(new string[] { "US", "CA", "MX", "BR" }.Contains);
         }
 
         #endregion

@@ -26,6 +26,7 @@ namespace SmartFrame
             public List<string> ForbiddenIn = null;
             public List<string> Limit13In = null;
             public List<SensorBeamTypes> LimitForBeam = null;
+            public FrequencyBandUseFlags Use;
 
             /// <summary>
             /// A null or empty restriction list allows the band unless it is forbidden everywhere.
@@ -91,6 +92,8 @@ namespace SmartFrame
         {
             public List<string> CCWhiteList = new List<string>();
             public List<string> CCBlackList = new List<string>();
+            public Func<SensorBeamTypes, bool> Allowed;
+            public Func<SensorBeamTypes, bool> AllowedFullPower;
         }
 
         public class CCEqualityComparer : IEqualityComparer<string>
@@ -117,7 +120,7 @@ namespace SmartFrame
         {
             Unknown = -1,
             EU = 0,
-            China = 1,
+            China = 1, CN = 1,
             US = 2,
             Turkey = 3,
             /// <summary>

@@ -117,13 +117,13 @@ namespace SmartFrame
             new FrequencyBandParameter{ FI = 0 , FB=1 , Frequency=76.9  , Use=FrequencyBandUseFlags.NominalShapes },
             new FrequencyBandParameter{ FI = 0 , FB=2 , Frequency=77.0  , Use=FrequencyBandUseFlags.NominalShapes },
             // =================
-            new FrequencyBandParameter{ FI = 0 , FB=4 , Frequency=76.9-0.3  ,                                         LimitForBeam = new SensorBeamTypes[]{ SensorBeamTypes.AntennaType31_Color_Interleaved, SensorBeamTypes.AntennaType32_Slot } },
+            new FrequencyBandParameter{ FI = 0 , FB=4 , Frequency=76.9-0.3  ,                                         LimitForBeam = new List<SensorBeamTypes>{ SensorBeamTypes.AntennaType31_Color_Interleaved, SensorBeamTypes.AntennaType32_Slot } },
             new FrequencyBandParameter{ FI = 1 , FB=5 , Frequency=77.35-0.3 , MaxFrequency = 77.44-0.3, Use=FrequencyBandUseFlags.AntennaHighPower },
-            new FrequencyBandParameter{ FI = 0 , FB=6 , Frequency=77.4-0.3  ,                                         LimitForBeam = new SensorBeamTypes[]{ SensorBeamTypes.AntennaType31_Color_Interleaved, SensorBeamTypes.AntennaType32_Slot } },
+            new FrequencyBandParameter{ FI = 0 , FB=6 , Frequency=77.4-0.3  ,                                         LimitForBeam = new List<SensorBeamTypes>{ SensorBeamTypes.AntennaType31_Color_Interleaved, SensorBeamTypes.AntennaType32_Slot } },
             // =================
-            new FrequencyBandParameter{ FI = 0 , FB=54 , Frequency=76.8-0.5  ,                                         LimitForBeam = new SensorBeamTypes[]{ SensorBeamTypes.AntennaType31_Color_Interleaved, SensorBeamTypes.AntennaType32_Slot} },
+            new FrequencyBandParameter{ FI = 0 , FB=54 , Frequency=76.8-0.5  ,                                         LimitForBeam = new List<SensorBeamTypes>{ SensorBeamTypes.AntennaType31_Color_Interleaved, SensorBeamTypes.AntennaType32_Slot} },
             new FrequencyBandParameter{ FI = 0 , FB=55 , Frequency=76.9-0.5  , Use=FrequencyBandUseFlags.W1BeamOnly},
-            new FrequencyBandParameter{ FI = 0 , FB=60 , Frequency=77.4-0.5  ,                                         LimitForBeam = new SensorBeamTypes[]{ SensorBeamTypes.AntennaType31_Color_Interleaved, SensorBeamTypes.AntennaType32_Slot } },
+            new FrequencyBandParameter{ FI = 0 , FB=60 , Frequency=77.4-0.5  ,                                         LimitForBeam = new List<SensorBeamTypes>{ SensorBeamTypes.AntennaType31_Color_Interleaved, SensorBeamTypes.AntennaType32_Slot } },
             new FrequencyBandParameter{ FI = 0 , FB=61 , Frequency=77.5-0.5  , MaxFrequency = 77.64-0.5,  Use=FrequencyBandUseFlags.AntennaHighPower },
 
             new FrequencyBandParameter{ FI = 2 , FB= 7, Frequency=77.44-0.3 , MaxFrequency = 77.5-0.3  , Use=FrequencyBandUseFlags.AntennaHighPower },
@@ -254,7 +254,7 @@ namespace SmartFrame
                     case SensorBeamTypes.AntennaType44_HighPower_WF1E:
                     case SensorBeamTypes.AntennaType45_HighPower_WF1:
                     case SensorBeamTypes.AntennaType45_HighPower_WF1E:
-                        return Band76;
+                        return EnableUseBand76;
                 }
 
                 return false;

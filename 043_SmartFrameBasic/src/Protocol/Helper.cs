@@ -239,7 +239,7 @@ namespace SmartFrame.Basic.Protocol
         }
 
         // adders
-        public static void Add(System.Collections.Generic.List<byte> l, ushort u, bool BigEndian)
+        public static void Add(this System.Collections.Generic.List<byte> l, ushort u, bool BigEndian)
         {
             if (BigEndian)
             {
@@ -254,7 +254,7 @@ namespace SmartFrame.Basic.Protocol
                 l.AddRange(BitConverter.GetBytes(u));
             }
         }
-        public static void Add(System.Collections.Generic.List<byte> l, short i, bool BigEndian)
+        public static void Add(this System.Collections.Generic.List<byte> l, short i, bool BigEndian)
         {
             if (BigEndian)
             {
@@ -265,7 +265,7 @@ namespace SmartFrame.Basic.Protocol
                 l.AddRange(BitConverter.GetBytes(i));
             }
         }
-        public static void Add(System.Collections.Generic.List<byte> l, uint u, bool BigEndian)
+        public static void Add(this System.Collections.Generic.List<byte> l, uint u, bool BigEndian)
         {
             if (BigEndian)
             {
@@ -276,7 +276,7 @@ namespace SmartFrame.Basic.Protocol
                 l.AddRange(BitConverter.GetBytes(u));
             }
         }
-        public static void Add(System.Collections.Generic.List<byte> l, int i, bool BigEndian)
+        public static void Add(this System.Collections.Generic.List<byte> l, int i, bool BigEndian)
         {
             if (BigEndian)
             {
@@ -287,7 +287,7 @@ namespace SmartFrame.Basic.Protocol
                 l.AddRange(BitConverter.GetBytes(i));
             }
         }
-        public static void Add(System.Collections.Generic.List<byte> l, ulong u, bool BigEndian)
+        public static void Add(this System.Collections.Generic.List<byte> l, ulong u, bool BigEndian)
         {
             if (BigEndian)
             {
@@ -526,7 +526,7 @@ namespace SmartFrame.Basic.Protocol
         }
 
         // getters
-        public static System.UInt16 GetUInt16(System.Collections.Generic.List<byte> l, int offset)
+        public static System.UInt16 GetUInt16(this System.Collections.Generic.List<byte> l, int offset)
         {
             // Reads the first byte as the high byte and mirrors Add(List<byte>, ushort).
             return (ushort)((l[offset] << 8) | (l[offset + 1]));

@@ -5,21 +5,16 @@ using System.Drawing;
 using System.Windows.Forms;
 using SmartFrame.Forms;
 
-using SmartFrame.Console;
-using SmartFrame.Shared;
-using SmartFrame.Helper;
 using System.Linq;
 using SmartFrame.App.Settings;
 using SmartFrame.App.View;
 using SmartFrame.App.Module;
 using SmartFrame.App.Module.HW;
 using SmartFrame.App.Forms.Connection;
-using SmartFrame.App.Manager.Modulls;
 using SmartFrame.App.Manager;
 using SmartFrame.App.Forms.Helper;
 using SmartFrame.App.Properties;
 using SmartFrame.App.Forms.Controller;
-using SmartFrame.App.Helper;
 
 namespace SmartFrame.App.Forms
 {

@@ -8,7 +8,6 @@ using SmartFrame.App.Forms.Helper;
 using SmartFrame.App.Modules;
 using SmartFrame.App.Settings;
 using SmartFrame.App.Settings.Module.View;
-using SmartFrame.Basics;
 
 namespace SmartFrame.App.Manager
 {
@@ -318,7 +317,7 @@ namespace SmartFrame.App.Manager
                     // from any other source is ignored. Errors stay active in every state except
                     // STOPPED.
                     if (!(sender is ModuleManager)) break;
-                    ErrorManager.Instance.IsActive = ModuleManager.Instance.State != ModuleState.STOPPED;
+                    ErrorManager.Instance.IsActive = ModuleManager.Instance.State != ModuleManager.AppState.Stopped;
                     break;
                 case "LogFileManagerSwitchLevel":
                     LogFileOutput.CurrentLevel = SettingsManager.Instance.AppSettings.LogFileManagerSwitchLevel;

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 
 namespace SmartFrame.App.Module
@@ -18,6 +19,22 @@ namespace SmartFrame.App.Module
                 return alternativeFolder;
             }
             return recordFolder;
+        }
+
+        /// <summary>
+        /// "_yyyyMMdd_HHmmss" of the given time, e.g. "_20240131_235959".
+        /// </summary>
+        public static string GetDateTimeExtension(DateTime dt)
+        {
+            return dt.ToString("_yyyyMMdd_HHmmss");
+        }
+
+        /// <summary>
+        /// "_" and the last byte of the host's IP address, e.g. "_17".
+        /// </summary>
+        public static string GetIPExtension(string ipAddressLastByte)
+        {
+            return "_" + ipAddressLastByte;
         }
     }
 }

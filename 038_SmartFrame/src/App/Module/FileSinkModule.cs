@@ -284,7 +284,7 @@ namespace SmartFrame.App.Module
 					}
 					catch (Exception exception)
 					{
-						ErrorManager.Instance.HandleException(exception, SwitchLevel.Medium, attachStackTrace: true);
+						ErrorManager.Instance.HandleException(exception, SwitchLevel.Medium, true);
 						Thread.Sleep(1000);
 						errorCount++;
 						// errorCount is never reset after a good pass. The 11th exception of the

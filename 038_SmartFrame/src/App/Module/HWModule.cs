@@ -31,5 +31,10 @@ namespace SmartFrame.App.Module
     /// </summary>
     public abstract class HWCANModule : HWModule
     {
+        /// <summary>
+        /// Writes / reads the CAN chip parameters of a channel; true on success.
+        /// </summary>
+        protected abstract bool SetChipParameter(int channel);
+        protected abstract bool GetChipParameter(int channel);
     }
 }

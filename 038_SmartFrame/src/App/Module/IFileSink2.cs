@@ -1,4 +1,3 @@
-using SmartFrame.Basic.Helpers;
 
 namespace SmartFrame.App.Module
 {

@@ -42,6 +42,10 @@ namespace SmartFrame.App.Module
         ClearTXQueue,
         NewConfigFileList,
         NewLimitFileList,
+        SFCommand,
+        StatisticsRecalc,
+        ClearingStatisticsData,
+        SYNC = SFCommand,
     }
 
     /// <summary>
@@ -101,7 +105,8 @@ namespace SmartFrame.App.Module
         Exit,
         ErrorChoosingFile,  // if user has canceled processing of choosing a new file
         SendNewFileEvent,   // is send to other player
-        RepeatReplay        // ReplayToEnd reached, indicates an automatic repetation of playing file, initReplay could be neccesary to call
+        RepeatReplay,       // ReplayToEnd reached, indicates an automatic repetation of playing file, initReplay could be neccesary to call
+        Idle = NotYetLoaded,
     }
 
     /// <summary>

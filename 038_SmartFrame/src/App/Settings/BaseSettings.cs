@@ -66,6 +66,18 @@ namespace SmartFrame.App.Settings
             NotifyPropertyChanged(key);
         }
 
+        /// <summary>
+        /// Derived settings unsubscribe their static events here; Dispose calls it.
+        /// </summary>
+        public virtual void disposeSettings()
+        {
+        }
+
+        public void Dispose()
+        {
+            disposeSettings();
+        }
+
         protected virtual void NotifyPropertyChanged([CallerMemberName] string info = null)
         {
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(info));

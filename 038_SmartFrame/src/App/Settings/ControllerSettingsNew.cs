@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using SmartFrame.App.Settings.Module;
 using SmartFrame.App.Settings.Module.File;
@@ -8,6 +9,7 @@ namespace SmartFrame.App.Settings
     /// Settings of the Controller window: its place and the record and replay settings it hands
     /// to every recorder and player.
     /// </summary>
+    [Serializable]
     public class ControllerSettingsNew : ViewSettings
     {
         public FileSinkSettings.StartRecordTrigger RecordingTrigger

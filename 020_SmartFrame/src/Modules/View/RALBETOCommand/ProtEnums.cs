@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using SmartFrame.App.Manager.Helper;
-using SmartFrame.Modules.Setting;
 
 namespace SmartFrame.Modules.View.RALBETOCommand
 {

@@ -7,9 +7,7 @@ using SmartFrame.App.IO;
 using SmartFrame.App.Manager;
 using SmartFrame.Basic;
 
-using DallaTix.ToolStudio.Common.SFConstants;
 using SmartFrame.App.Module.IO;
-using SmartFrame.Basic.Utils;
 using SmartFrame.App.Module.IO.Protocol;
 using SmartFrame.Modules.View.SMSCommand.Properties;
 

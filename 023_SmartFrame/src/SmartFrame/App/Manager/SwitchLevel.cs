@@ -31,6 +31,28 @@ namespace SmartFrame.App.Manager
         Debug = Verbose,
         Silent = Verbose,
         logging = Info,
-        StopApplication = StopError
+        StopApplication = StopError,
+        Function = Verbose,
+        eInfo = Info,
+        LowLevelError = Warning,
+        Medium = Warning,
+        High = Warning,
+        ERROR = Error,
+        ERROR_ON = Error,
+        ErrorOutput = Error,
+        Severe = Error,
+        MessageBox = Error,
+        // Off is written whatever the current level is.
+        ALWAYS_ON = Off,
+        Always = Off,
+        SW1 = Info,
+        SW2 = Warning,
+        SW3 = Error,
+        Debug_1 = Verbose,
+        Detailed = Verbose,
+        Notifications = Info,
+        Minor = Warning,
+        Local = Warning,
+        GetFromConfiguration = Warning
     }
 }

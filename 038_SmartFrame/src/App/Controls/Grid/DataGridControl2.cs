@@ -10,7 +10,6 @@ using SmartFrame.App.Manager;
 using SmartFrame.App.Properties;
 using SmartFrame.App.Settings.Module.View;
 using SmartFrame.Basic;
-using SmartFrame.Basic.View;
 
 namespace SmartFrame.App.Controls.Grid
 {

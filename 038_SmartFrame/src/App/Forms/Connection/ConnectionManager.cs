@@ -8,11 +8,9 @@ namespace SmartFrame.App.Forms.Connection
     using System.Linq;
 
     using SmartFrame.App.Manager;
-    using SmartFrame.App.Utils;
 
-    using BranetorUtils;
 
-    using Unit = BranetorUtils.Unit;
+    using Unit = SmartFrame.Unit;
 
     #endregion  
 

@@ -1,8 +1,5 @@
-using SmartFrame.App.Files;
-using SmartFrame.App.Loader;
 using SmartFrame.App.Settings;
 using SmartFrame.App.Settings.Module;
-using SmartFrame.App.Updater;
 using SmartFrame.Basic;
 using SmartFrame.Generic.TypeConverters;
 using System;

@@ -51,6 +51,42 @@ namespace SmartFrame.App.Forms.Connection
         /// </summary>
         [System.Runtime.Serialization.EnumMember]
         SUSPENDED = 0x40,
+        /// <summary>
+        /// No data received within the receive timeout
+        /// </summary>
+        [System.Runtime.Serialization.EnumMember]
+        ReceiveTimeout = 0x80,
+
+        // Names other versions of this enum use.
+        NotConnected = NONE,
+        Disconnected = NONE,
+        Online = EXPECT_DATA,
+        Connected = OPEN,
+        Alive = INITIALIZED,
+        Initialize = INITIALIZED,
+        Error = ERROR,
+        ConnectError = ERROR,
+        CommunicationError = ERROR,
+        SmartCoreOnline = SMARTCORE_DATA_RECEIVED,
+        Stream = SMARTCORE_DATA_RECEIVED,
+        Suspended = SUSPENDED,
+        Timeout = ReceiveTimeout,
+
+        // Names the CAN adapters (HW_CAN) use: a channel found is Open or Available, a channel
+        // set up for the bus Initialized, Active or Transmit.
+        Open = OPEN,
+        Available = OPEN,
+        Initialized = INITIALIZED,
+        Active = INITIALIZED,
+        Transmit = INITIALIZED,
+        None = NONE,
+        NoConnection = NONE,
+        NotSet = NONE,
+        NotInitialized = 0x100,
+        Pending = 0x200,
+        ErrorFrame = 0x400,
+        RecoveryNeeded = 0x800,
+        Bootloader = 0x1000,
     }
 
     public interface IConnection

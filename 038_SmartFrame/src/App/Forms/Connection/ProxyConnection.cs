@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
-using SmartFrame.App.Forms.Modules;
 using SmartFrame.Basic;
 
 namespace SmartFrame.App.Forms.Connection
@@ -126,21 +125,21 @@ namespace SmartFrame.App.Forms.Connection
             // becomes UNDEFINED.
             if (this.Original is IRS485SerialPortConenction ||
                 this.Original is IRS485Connection)
-                this.Type = Forms.CommunicationType.RS485;
+                this.Type = CommunicationType.RS485;
             else if (this.Original is ICANDeviceConnection ||
                 this.Original is ICANConnection)
-                this.Type = Forms.CommunicationType.CAN;
+                this.Type = CommunicationType.CAN;
             else if (this.Original is ISMSEtherentClientConnection ||
                 this.Original is ISMSEthernetConnection)
-                this.Type = Forms.CommunicationType.SMS_ETHERNET;
+                this.Type = CommunicationType.SMS_ETHERNET;
             else if (this.Original is IMoxaClientConnection ||
                 this.Original is IMoxaOnCellConnection)
-                this.Type = Forms.CommunicationType.ETHERNET;
+                this.Type = CommunicationType.ETHERNET;
             else if (this.Original is IRESTClientConnection ||
                 this.Original is IRESTConnection)
-                this.Type = Forms.CommunicationType.REST;
+                this.Type = CommunicationType.REST;
             else
-                this.Type = Forms.CommunicationType.UNDEFINED;
+                this.Type = CommunicationType.UNDEFINED;
 
             // True only for the device-side interfaces, not the client ones.
             this.IsHWModule = this.Original is IMoxaOnCellConnection ||

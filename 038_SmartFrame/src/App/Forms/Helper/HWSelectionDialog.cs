@@ -1,4 +1,3 @@
-using SmartFrame.Basics.Database;
 using System.Windows.Forms;
 
 namespace SmartFrame.App.Forms.Helper

@@ -33,6 +33,42 @@ namespace SmartFrame.App.Module.HW
         /// 1 when the unit's buses are the secondary line of a HW bumper, else 0.
         /// </summary>
         public int CanBusIsSecBumper { get; set; }
+
+        /// <summary>
+        /// Removes all rows; the HW monitor rebuilds the unit's panel.
+        /// </summary>
+        public void Clear()
+        {
+            HWStatusLines.Clear();
+            RefreshHWMonitor = true;
+        }
+
+        public void ClearCANBusList()
+        {
+            CANBusNumberList.Clear();
+            CANBusExtendedStringList.Clear();
+        }
+
+        public void AddCANBus(uint canBusNumber, string description)
+        {
+            CANBusNumberList.Add(canBusNumber);
+            CANBusExtendedStringList.Add(description);
+        }
+
+        /// <summary>
+        /// Disposes the controls of all rows and removes the rows.
+        /// </summary>
+        public virtual void Dispose()
+        {
+            foreach (List<Control> line in HWStatusLines)
+            {
+                foreach (Control control in line)
+                {
+                    control.Dispose();
+                }
+            }
+            Clear();
+        }
     }
 
     /// <summary>
@@ -47,6 +83,65 @@ namespace SmartFrame.App.Module.HW
             Size = new Size(width, 16);
             TextAlign = ContentAlignment.MiddleLeft;
             Text = text;
+        }
+
+        /// <summary>
+        /// Status icon: a small square in the given color.
+        /// </summary>
+        public HWStatusLabel(Color color)
+            : this(16, string.Empty)
+        {
+            BackColor = color;
+        }
+
+        public HWStatusLabel(string text, bool autoSize, Color backColor)
+            : this(16, text)
+        {
+            AutoSize = autoSize;
+            BackColor = backColor;
+        }
+
+        private ToolTip toolTip;
+        private uint fillingState;
+
+        public Color BackColorThreadSafe
+        {
+            set { RunOnUIThread(() => BackColor = value); }
+        }
+
+        public string ToolTipTextThreadSafe
+        {
+            set
+            {
+                RunOnUIThread(() =>
+                {
+                    if (toolTip == null)
+                    {
+                        toolTip = new ToolTip();
+                    }
+                    toolTip.SetToolTip(this, value);
+                });
+            }
+        }
+
+        /// <summary>
+        /// Part of the label in percent (0 to 100) drawn as a bar behind the text.
+        /// </summary>
+        public uint FillingStateThreadSafe
+        {
+            set { RunOnUIThread(() => { fillingState = Math.Min(value, 100u); Invalidate(); }); }
+        }
+
+        protected override void OnPaint(PaintEventArgs e)
+        {
+            if (fillingState > 0)
+            {
+                using (Brush brush = new SolidBrush(Color.FromArgb(80, ForeColor)))
+                {
+                    e.Graphics.FillRectangle(brush, 0, 0, Width * (int)fillingState / 100, Height);
+                }
+            }
+            base.OnPaint(e);
         }
 
         /// <summary>
@@ -81,6 +176,29 @@ namespace SmartFrame.App.Module.HW
                 return;
             }
             action();
+        }
+    }
+
+    /// <summary>
+    /// Button of a HW status row.
+    /// </summary>
+    public class HWStatusButton : Button
+    {
+        public HWStatusButton(int width, string text, EventHandler click)
+        {
+            Font = new Font("Tahoma", 7F, FontStyle.Regular, GraphicsUnit.Point);
+            Size = new Size(width, 18);
+            Text = text;
+            Click += click;
+        }
+
+        /// <summary>
+        /// Removes the click handler given to the constructor and disposes the button.
+        /// </summary>
+        public void Dispose(EventHandler click)
+        {
+            Click -= click;
+            Dispose();
         }
     }
 

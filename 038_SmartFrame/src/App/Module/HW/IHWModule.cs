@@ -1,4 +1,3 @@
-using SmartFrame.App.Settings.Module.HW;
 
 namespace SmartFrame.App.Module.HW
 {

@@ -34,6 +34,7 @@ namespace SmartFrame.App.Module.IO
         PortData = 8,               //unsigned 0x08   Raw Protocol on SDLC interface
         Interview = 9,              //depr TMIB communcation at moxa
         RESTMsg = 99,               //unsigned 0x99   REST message over ethernet, mostly used for SaphirX communication
+        Data_ASCII = RESTMsg,       // the REST messages carry ASCII text
     }
 
     public enum CANMessageType

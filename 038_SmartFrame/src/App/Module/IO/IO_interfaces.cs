@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using SmartFrame.App.Logging.Service;
-using SmartFrame.App.Logging.Service.Gen;
 using SmartFrame.Basic;
 
 namespace SmartFrame.App.Module.IO

@@ -25,7 +25,7 @@ namespace SmartFrame.App.Module.IO
             items = new T[Math.Max(1, capacity)];
         }
 
-        public int Capacity => items.Length;
+        public int BufferSize => items.Length;
 
         public int BufferCount
         {

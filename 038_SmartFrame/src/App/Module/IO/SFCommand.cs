@@ -11,6 +11,9 @@ namespace SmartFrame.App.Module.IO
     {
         NewAlarmAnalyzerResultsForTargetDraw,
         StartTimedRecording,
+        HWCANRS232,
+        SetCANSpecIDMapping,
+        SetHWCANRS232 = HWCANRS232,
     }
 
     /// <summary>
@@ -38,6 +41,11 @@ namespace SmartFrame.App.Module.IO
         }
 
         public SFCommandSwitch Command { get; set; }
+
+        public bool IsCommandSwitch(SFCommandSwitch command)
+        {
+            return Command == command;
+        }
 
         public List<object> Parameters { get; private set; }
 

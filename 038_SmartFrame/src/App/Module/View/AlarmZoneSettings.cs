@@ -6,21 +6,12 @@ using System.Drawing.Design;
 using System.ComponentModel;
 using System.Runtime.Serialization;
 using System.Windows.Forms;
-using SmartFrame.App.Plugin.FMS.X1;
 using SmartFrame.App.Settings.Module.App;
 using SmartFrame.App.Settings.Editor;
 using SmartFrame.App.Manager;
-using SmartFrame.Shape;
-using SmartFrame.ObjectList;
-using SmartFrame.App.Settings.Shape;
-using SmartFrame.App.FMS.State;
 using SmartFrame.Basic;
-using SmartFrame.Alarm;
 using SmartFrame.App.Properties;
-using SmartFrame.Classes;
 using System.Linq;
-using SmartFrame.Utils.FMS;
-using static SmartFrame.SiteProject.Data.CrossDefinition;
 
 namespace SmartFrame.App.Module.View
 {

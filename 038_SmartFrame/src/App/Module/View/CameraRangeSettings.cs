@@ -5,8 +5,6 @@ using System.Drawing;
 using System.Drawing.Design;
 using System.ComponentModel;
 using SmartFrame.App.Settings.Editor;
-using SmartFrame.Shape;
-using SmartFrame.App.Settings.Shape;
 using SmartFrame.Basic;
 using SmartFrame.App.Properties;
 

@@ -1,9 +1,5 @@
 using System;
 using System.ComponentModel.Design;
-using SmartFrame.Objects.Shapes;
-using SmartFrame.App.Plugin.FMS.X1;
-using SmartFrame.Basic.DataTypes;
-using SmartFrame.Shape;
 using SmartFrame.App.Properties;
 using SmartFrame.App.Settings.Editor;
 

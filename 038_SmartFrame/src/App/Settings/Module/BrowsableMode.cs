@@ -8,5 +8,11 @@ namespace SmartFrame.App.Settings.Module
         Always,
         Never,
         OnlyInModuleManager,
+        Visible = Always,
+        AdvancedOnly,
+        // Names other versions of this enum use.
+        AlwaysVisible = Always,
+        AdvancedMode = AdvancedOnly,
+        Legacy = Never,
     }
 }

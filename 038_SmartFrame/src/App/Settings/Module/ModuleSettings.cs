@@ -48,6 +48,12 @@ namespace SmartFrame.App.Settings.Module
         [Browsable(false)]
         public List<string> NotBrowsableAttributes { get; } = new List<string>();
 
+        /// <summary>
+        /// Set once the module these settings belong to is gone.
+        /// </summary>
+        [Browsable(false)]
+        public bool IsDisposed { get; protected set; }
+
         public ModuleSettings() : base()
         {
         }

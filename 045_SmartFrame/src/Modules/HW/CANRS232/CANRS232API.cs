@@ -6,7 +6,6 @@ using SmartFrame.Basic;
 using SmartFrame.App.Module.IO;
 using System.IO.Ports;
 using System.Threading;
-using SmartFrame.App.Module.Config.Types;
 using SmartFrame.App.IO;
 
 namespace SmartFrame.Modules.HW.CANRS232

@@ -12,7 +12,6 @@ using SmartFrame.App.IO;
 using SmartFrame.App.Settings.Module.HW;
 using SmartFrame.App.Manager;
 using SmartFrame.Basic;
-using SmartFrame.App.Forms.General;
 using SmartFrame.App.Forms.Connection;
 using System.Drawing;
 using System.Diagnostics;
@@ -112,7 +111,7 @@ namespace SmartFrame.Modules.HW.CANRS232
             hwStatus.ClearCANBusList();
             if (initSuccessfull)
             {
-                hwStatus.AddCANBus(1 + settings.ChannelNrOffset, "RS485 " + settings.ComPorts);
+                hwStatus.AddCANBus((uint)(1 + settings.ChannelNrOffset), "RS485 " + settings.ComPorts);
             }
             hwStatus.CANBusNumbersChanged = true;
 

@@ -1,4 +1,5 @@
 using System;
+using SmartFrame.Modules.HW.Helper.Ethernet;
 
 namespace SmartFrame.Modules.HW.Helper
 {
@@ -31,7 +32,7 @@ namespace SmartFrame.Modules.HW.Helper
             float returnValue = amplitudeSetting;
             
             // differenziate here between power and voltage values because of the nonlinearity in dB determination
-            if (amplitudeSettingSuffix == AmplitudeEnum.dBm || amplitudeSettingSuffix == AmplitudeEnum.mW)
+            if (amplitudeSettingSuffix == AmplitudeEnum.dBm || amplitudeSettingSuffix == AmplitudeEnum.dBW)
             {
                 // due to discrimination of the different levels we have to add 30 dB in case that order is dBW
                 if (amplitudeSettingSuffix == AmplitudeEnum.dBW)
@@ -56,7 +57,7 @@ namespace SmartFrame.Modules.HW.Helper
                         break;
                 }
             }
-            else if (amplitudeSettingSuffix == AmplitudeEnum.W || amplitudeSettingSuffix == AmplitudeEnum.dBW)
+            else if (amplitudeSettingSuffix == AmplitudeEnum.W || amplitudeSettingSuffix == AmplitudeEnum.mW)
             {
                 if (amplitudeSettingSuffix == AmplitudeEnum.W)
                     returnValue *= 1000;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using SmartFrame.App.Manager.Helper;
-using SmartFrame.Modules.Setting;
 
 namespace SmartFrame.Modules.View.RALBETOCommand.Batch
 {

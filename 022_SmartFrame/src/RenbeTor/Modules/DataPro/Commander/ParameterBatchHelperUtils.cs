@@ -1,6 +1,6 @@
 using SmartFrame.App.Manager;
 using SmartFrame.Basic;
-using SmartFrame.Basic.SMSInterfaceUtils;
+using static SmartFrame.Basic.SMSInterfaceUtils;
 using SmartFrame.Modules.View.SMSCommand;
 using System;
 using System.Collections.Generic;

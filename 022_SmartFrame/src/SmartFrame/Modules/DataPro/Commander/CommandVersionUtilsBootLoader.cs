@@ -12,7 +12,7 @@ namespace SmartFrame.Modules.DataPro.Commander
         /// <summary>
         /// adjust parameter value for given device version
         /// </summary>
-        public static object AdjustParameterValue(int section, int parNo, object v, int from, int to, SmartFrame.App.Settings.IDeviceSWInfo device)
+        public static object AdjustParameterValue(int section, int parNo, object v, int from, int to, IDeviceSWInfo device)
         {
             // BootLoader values pass through unchanged whatever the version.
             return v;
@@ -21,7 +21,7 @@ namespace SmartFrame.Modules.DataPro.Commander
         /// <summary>
         /// adjust parameter dimension for given device version
         /// </summary>
-        public static byte AdjustParCallDimension(int section, int parNo, byte dim, SmartFrame.App.Settings.IDeviceSWInfo device)
+        public static byte AdjustParCallDimension(int section, int parNo, byte dim, IDeviceSWInfo device)
         {
             // The dimension is returned unchanged.
             return dim;
@@ -34,7 +34,7 @@ namespace SmartFrame.Modules.DataPro.Commander
         /// <param name="parNo">parameter number</param>
         /// <param name="index0">array or list index</param>
         /// <param name="index1">array or list index</param>
-        public static bool AdjustParCallParameter(ref int section, ref int parNo, ref UInt16 index0, ref UInt16 index1, int from, SmartFrame.App.Settings.IDeviceSWInfo to)
+        public static bool AdjustParCallParameter(ref int section, ref int parNo, ref UInt16 index0, ref UInt16 index1, int from, IDeviceSWInfo to)
         {
             // Nothing is remapped and the reference is always accepted.
             return true;
@@ -43,7 +43,7 @@ namespace SmartFrame.Modules.DataPro.Commander
         /// <summary>
         /// adjust parameter reference (mType, section, parNo, Indices) for given version
         /// </summary>
-        public static bool AdjustParCallParameter(ref int section, ref int parNo, ref MessageType mType, ref DataTypes dType, ref UInt16 index0, ref UInt16 index1, int from, SmartFrame.App.Settings.IDeviceSWInfo to)
+        public static bool AdjustParCallParameter(ref int section, ref int parNo, ref MessageType mType, ref DataTypes dType, ref UInt16 index0, ref UInt16 index1, int from, IDeviceSWInfo to)
         {
             // All ref parameters stay as given; the result is always true.
             return true;
@@ -52,7 +52,7 @@ namespace SmartFrame.Modules.DataPro.Commander
         /// <summary>
         /// check parameter reference (section, parNo Indices) for given version
         /// </summary>
-        public static bool CheckCallParameter(int section, int parNo, UInt16 index0, UInt16 index1, SmartFrame.App.Settings.IDeviceSWInfo to)
+        public static bool CheckCallParameter(int section, int parNo, UInt16 index0, UInt16 index1, IDeviceSWInfo to)
         {
             // Every reference passes this check for BootLoader devices.
             return true;
@@ -61,7 +61,7 @@ namespace SmartFrame.Modules.DataPro.Commander
         /// <summary>
         /// check parameter reference (mType, section, parNo Indices) for given version
         /// </summary>
-        public static bool CheckCallParameter(int section, int parNo, MessageType mType, DataTypes dType, UInt16 index0, UInt16 index1, SmartFrame.App.Settings.IDeviceSWInfo to)
+        public static bool CheckCallParameter(int section, int parNo, MessageType mType, DataTypes dType, UInt16 index0, UInt16 index1, IDeviceSWInfo to)
         {
             // Always true, whatever the message and data type.
             return true;

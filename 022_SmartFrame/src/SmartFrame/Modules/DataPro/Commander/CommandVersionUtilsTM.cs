@@ -1,10 +1,5 @@
 using SmartFrame.Basic;
-using SmartFrame.Devices;
-using SmartFrame.Languages;
 using SmartFrame.Modules.View.SMSCommand;
-using SmartFrame.Parameters;
-using SmartFrame.Resources;
-using SmartFrame.Threading;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,4 +1,3 @@
-using SmartFrame.Core;
 using SmartFrame.Modules.DataPro.Interpretation;
 using SmartFrame.Modules.View.SMSCommand;
 

@@ -1,5 +1,3 @@
-using SmartFrame.Modules.DataPro.Basics;
-using SmartFrame.Modules.DataPro.DataProInterpretation.DataFieldInterpretation;
 using SmartFrame.Modules.View.SMSCommand;
 using System;
 

@@ -1,11 +1,10 @@
 using System;
-using SmartFrame.App.Core;
 using SmartFrame.App.Module.IO;
 using SmartFrame.App.Settings;
 using SmartFrame.Basic;
 using SmartFrame.App.Manager;
 using System.Reflection;
-using SmartFrame.Basic.SMSInterfaceUtils;
+using static SmartFrame.Basic.SMSInterfaceUtils;
 using SmartFrame.Modules.View.SMSCommand;
 using SmartFrame.Util;
 using SmartFrame.Modules.DataPro.Commander.Properties;

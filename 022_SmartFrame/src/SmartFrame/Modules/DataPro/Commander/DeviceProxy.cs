@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 
 using SmartFrame;
-using SmartFrame.utils;
 using SmartFrame.Basic.CANSpec;
 using SmartFrame.App.Module.IO;
 using SmartFrame.Modules.DataPro.Interpretation;

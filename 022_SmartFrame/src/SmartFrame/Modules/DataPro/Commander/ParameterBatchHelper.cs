@@ -1,4 +1,3 @@
-using SmartFrame.Modules.View.RALBETOCommand.UATDataModel;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -14,7 +13,6 @@ using SmartFrame.App.Manager;
 using SmartFrame.Basic;
 using SmartFrame.Util;
 using SmartFrame.Modules.View.RALBETOCommand;
-using SmartFrame.Modules.View.RALBETOCommand.LayoutDisplay;
 using Commander_Properties = SmartFrame.Modules.View.RALBETOCommand.Properties.Resources;
 using SmartFrame.App.Module;
 using SmartFrame.App.Module.IO;

@@ -9,11 +9,10 @@ using Newtonsoft.Json;
 using SmartFrame.App.IO;
 using SmartFrame.App.Module.IO;
 using SmartFrame.App.Module.IO.Protocol;
-using SmartFrame.App.Module.IO.RESTProtocolAdapter;
+using static SmartFrame.App.Module.IO.RESTProtocolAdapter;
 using SmartFrame.Basic;
 using SmartFrame.Basic.HttpClient.Interfaces;
-using SmartFrame.Basic.SMSInterfaceUtils;
-using SmartFrame.Basic.SMSInterfaceUtils.Protocols;
+using static SmartFrame.Basic.SMSInterfaceUtils;
 using SmartFrame.App.Manager;
 
 namespace SmartFrame.Modules.DataPro.Commander

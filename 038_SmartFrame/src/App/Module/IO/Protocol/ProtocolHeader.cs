@@ -19,6 +19,11 @@ namespace SmartFrame.App.Module.IO.Protocol
         /// </summary>
         public byte HeaderLength { get; set; }
 
+        /// <summary>
+        /// Length of the body that follows the header.
+        /// </summary>
+        public ushort PayloadLength { get; set; }
+
         public abstract List<byte> convertToByteListWithCRC();
 
         public virtual List<byte> convertToByteListWithoutCRC()

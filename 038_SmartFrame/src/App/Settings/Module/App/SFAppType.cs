@@ -8,5 +8,11 @@ namespace SmartFrame.App.Settings.Module.App
         Full,
         DALBENOCal,
         EOLCustomerVersion,
+        viewer,
+        installedClient,
+        internalClient,
+        simulink,
+        oneLineCom,
+        mda,
     }
 }

@@ -16,5 +16,11 @@ namespace SmartFrame.App.Settings.Module.App
         VW3_Controller,
         VW3_SDL,
         VW3_ServiceTech,
+        Calibration,
+        Advanced,
+        Developer,
+        ExpertUser,
+        TestManager,
+        Supervisor,
     }
 }

@@ -1,3 +1,4 @@
+using System;
 using SmartFrame.App.Manager;
 
 namespace SmartFrame.App.Settings.Module.View
@@ -7,6 +8,7 @@ namespace SmartFrame.App.Settings.Module.View
     /// LogFileNameSuffixMode are kept under (and announced as) the names LogFileOutput uses,
     /// "LogFileIntervall" and "PrefixMode".
     /// </summary>
+    [Serializable]
     public class LogFileViewSettings : ViewSettings
     {
         public string LogFileFolder

@@ -1,10 +1,4 @@
-using HWHelper.Adapter.COM;
-using SmartFrame.App.Settings.Basics;
-using SmartFrame.App.Settings.Module.HW.Settings;
 using SmartFrame.Basic;
-using SmartFrame.Basic.Extension;
-using SmartFrame.Generic.Basics;
-using SmartFrame.Generic.Extension;
 using SmartFrame.Generic.TypeConverters;
 using System;
 using System.Collections.Generic;

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using EthernetCommon;
+using static SmartFrame.Modules.HW.Helper.Ethernet.EthernetCommon;
 using SmartFrame.Util;
 
 namespace SmartFrame.Modules.HW.Helper.Ethernet

@@ -2,35 +2,21 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using SmartFrame.App.Settings.Module.DataPro;
-using SmartFrame.Modules.DataPro.Interpretation.CSDFileReader.SignalAccessMethod;
 using SmartFrame.App.Settings.Editor;
 using System.Windows.Forms;
 using SmartFrame.App.Settings;
 using SmartFrame.App.Module;
 using SmartFrame.Modules.DataPro.Interpretation;
 using SmartFrame.Modules.DataPro.Interpretation.Properties;
-using SmartFrame.Modules.DataPro.Interpretation.CANSpecification;
-using SmartFrame.App.Settings.Editor.EditorOptions;
-using SmartFrame.App.Settings.Attribute;
 using SmartFrame.App.Settings.Module.App;
-using SmartFrame.Modules.DataPro.Interpretation.ControlConfiguration;
-using SmartFrame.Modules.DataPro.Interpretation.Data;
-using SmartFrame.Modules.DataPro.Interpretation.CommonDefinitions;
 using SmartFrame.App.Manager;
-using SmartFrame.Modules.DataPro.Interpretation.DataProcessingContainers;
-using SmartFrame.Modules.DataPro.Interpretation.CSDFileReader;
 using SmartFrame.Basic;
-using SmartFrame.App.Settings.Editor.Controls;
 using System.Drawing;
 using System.Drawing.Design;
 using System.ComponentModel;
 using System.IO;
-using SmartFrame.Modules.DataPro.Interpretation.Settings;
 using System.Reflection;
-using SmartFrame.App.Server.Object;
-using ProtocolDefinitionType = SmartFrame.Modules.DataPro.Interpretation.CSDFileReader.ProtocolDefinitionType;
 using System.Windows.Forms.Design;
-using SmartFrame.Modules.DataPro.Interpretation.Data.CommonDatatypes;
 
 namespace SmartFrame.App.Settings.Module.DataPro
 {

@@ -1,4 +1,3 @@
-using SmartFrame.App.Core;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -1,0 +1,79 @@
+namespace SmartFrame.App.Forms.Connection
+{
+    /// <summary>
+    /// Kind of link a connection uses; blocked serial numbers are kept per kind.
+    /// </summary>
+    public enum CommunicationType
+    {
+        UNDEFINED,
+        VIRTUAL,
+        RS485,
+        CAN,
+        SMS_ETHERNET,
+        ETHERNET,
+        REST,
+    }
+
+    /// <summary>
+    /// Connection of a hardware module that talks to devices over RS485.
+    /// </summary>
+    public interface IRS485Connection : IConnection
+    {
+    }
+
+    /// <summary>
+    /// Connection of a hardware module that provides CAN buses.
+    /// </summary>
+    public interface ICANConnection : IConnection
+    {
+    }
+
+    /// <summary>
+    /// Connection of one CAN interface device.
+    /// </summary>
+    public interface ICANDeviceConnection : IConnection
+    {
+    }
+
+    /// <summary>
+    /// Connection of a hardware module that serves Moxa clients.
+    /// </summary>
+    public interface IMoxaOnCellConnection : IConnection
+    {
+    }
+
+    /// <summary>
+    /// Connection of a client that reaches its devices through a Moxa server.
+    /// </summary>
+    public interface IMoxaClientConnection : IConnection
+    {
+    }
+
+    /// <summary>
+    /// Connection of one SMS Ethernet client.
+    /// </summary>
+    public interface ISMSEtherentClientConnection : IConnection
+    {
+    }
+
+    /// <summary>
+    /// Connection of one Ethernet client with its address.
+    /// </summary>
+    public interface IEthernetClientConnection : IConnection, IEthernetClient
+    {
+    }
+
+    /// <summary>
+    /// Connection of a hardware module that serves REST clients.
+    /// </summary>
+    public interface IRESTConnection : IConnection
+    {
+    }
+
+    /// <summary>
+    /// Connection of one REST client with its address.
+    /// </summary>
+    public interface IRESTClientConnection : IConnection, IRESTClient
+    {
+    }
+}

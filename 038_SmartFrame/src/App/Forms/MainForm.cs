@@ -1,0 +1,223 @@
+using System;
+using System.ComponentModel;
+using System.Drawing;
+using System.IO;
+using System.Windows.Forms;
+using SmartFrame.App.Manager;
+using SmartFrame.App.Module;
+using SmartFrame.App.Properties;
+using SmartFrame.App.Settings.Module;
+using SmartFrame.Forms.Docking;
+
+namespace SmartFrame.App.Forms
+{
+    /// <summary>
+    /// The main window. Its menus are built from the TSMIList of every module; the Controller,
+    /// the HW monitor and the views are docked in it. Closing it shuts the modules down and saves
+    /// the desktop.
+    /// </summary>
+    public class MainForm : Form
+    {
+        public delegate void ApplicationClosingEventHandler(ref bool cancel);
+
+        private static MainForm instance;
+
+        private readonly MenuStrip menuStrip = new MenuStrip();
+        private readonly ToolStrip toolStrip = new ToolStrip();
+        private readonly ToolStripMenuItem[] mainMenus;
+
+        public static MainForm Instance => instance ?? (instance = new MainForm());
+
+        /// <summary>
+        /// Raised before the program exits; a handler can cancel the exit.
+        /// </summary>
+        public event ApplicationClosingEventHandler ApplicationClosing;
+
+        private MainForm()
+        {
+            Text = Resources.title_MainForm;
+            Icon = StaticResources.SF_Transparent_Icon;
+            Size = new Size(1200, 850);
+            IsMdiContainer = true;
+            DockContent.DockHost = this;
+
+            ToolStripMenuItem fileMenu = new ToolStripMenuItem("File");
+            mainMenus = new ToolStripMenuItem[]
+            {
+                fileMenu,
+                new ToolStripMenuItem("View"),
+                new ToolStripMenuItem("Settings"),
+                new ToolStripMenuItem("Tools"),
+                new ToolStripMenuItem("Info"),
+            };
+            menuStrip.Items.AddRange(mainMenus);
+            MainMenuStrip = menuStrip;
+            Controls.Add(toolStrip);
+            Controls.Add(menuStrip);
+            BuildMenus();
+            ModuleManager.Instance.PropertyChanged += ModuleManager_PropertyChanged;
+        }
+
+        /// <summary>
+        /// Set once the program exits.
+        /// </summary>
+        public bool DoExit { get; private set; }
+
+        private void ModuleManager_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == "Menus")
+            {
+                if (InvokeRequired)
+                {
+                    BeginInvoke(new MethodInvoker(BuildMenus));
+                }
+                else
+                {
+                    BuildMenus();
+                }
+            }
+        }
+
+        /// <summary>
+        /// Fills the menus and the tool bar with the program's own items and the modules' items.
+        /// A module item goes where its MenuItemHandling tag says; items of hidden modules and
+        /// items the user level may not see are left out.
+        /// </summary>
+        private void BuildMenus()
+        {
+            foreach (ToolStripMenuItem menu in mainMenus)
+            {
+                menu.DropDownItems.Clear();
+            }
+            toolStrip.Items.Clear();
+            mainMenus[(int)MenuSwitch.File].DropDownItems.Add("Save desktop", null, (s, e) => SaveSettingsThreadSave(DesktopFileName));
+            mainMenus[(int)MenuSwitch.File].DropDownItems.Add("Exit", null, (s, e) => Close());
+            mainMenus[(int)MenuSwitch.View].DropDownItems.Add(Resources.title_Controller, null, (s, e) => ShowView(Controller.Controller.Instance));
+            mainMenus[(int)MenuSwitch.View].DropDownItems.Add(Resources.title_HWMonitor, null, (s, e) => ShowView(ModuleManager.Instance.HWMonitor));
+
+            foreach (SmartFrameModule module in ModuleManager.Instance.Modules)
+            {
+                if (module.TSMIList == null || (module.Settings as IOModuleSettings)?.Invisible == true)
+                {
+                    continue;
+                }
+                foreach (ToolStripMenuItem tsmi in module.TSMIList)
+                {
+                    MenuItemHandling handling = tsmi.Tag as MenuItemHandling;
+                    if (handling == null || handling.Menu == MenuSwitch.Controller)
+                    {
+                        continue;
+                    }
+                    tsmi.Visible = handling.AccessControlAttribute == null || handling.AccessControlAttribute.Browsable;
+                    if (handling.Menu == MenuSwitch.Toolbar)
+                    {
+                        toolStrip.Items.Add(tsmi);
+                        continue;
+                    }
+                    ToolStripMenuItem parent = mainMenus[(int)handling.Menu];
+                    if (handling.SubMenu != MenuSwitch.NoSubMenu)
+                    {
+                        parent = SubMenu(parent, handling.Menu, handling.SubMenu);
+                    }
+                    int index = Math.Min(Math.Max(handling.Index, 0), parent.DropDownItems.Count);
+                    parent.DropDownItems.Insert(index, tsmi);
+                }
+            }
+            toolStrip.Visible = toolStrip.Items.Count > 0;
+        }
+
+        private static readonly string[] ViewSubMenus = { "Raw data", "CAN data", "Interpreted data", "SaphirX" };
+        private static readonly string[] SettingsSubMenus = { "Application", "Data processing", "Views", "Files", "Hardware" };
+
+        private static ToolStripMenuItem SubMenu(ToolStripMenuItem parent, MenuSwitch menu, MenuSwitch subMenu)
+        {
+            string[] names = menu == MenuSwitch.View ? ViewSubMenus : menu == MenuSwitch.Settings ? SettingsSubMenus : null;
+            int i = (int)subMenu;
+            string text = names != null && i >= 0 && i < names.Length ? names[i] : subMenu.ToString();
+            foreach (ToolStripItem item in parent.DropDownItems)
+            {
+                if (item is ToolStripMenuItem && item.Text == text && item.Tag == null)
+                {
+                    return (ToolStripMenuItem)item;
+                }
+            }
+            ToolStripMenuItem newSubMenu = new ToolStripMenuItem(text);
+            parent.DropDownItems.Add(newSubMenu);
+            return newSubMenu;
+        }
+
+        private void ShowView(Form form)
+        {
+            form.Show();
+            form.BringToFront();
+        }
+
+        /// <summary>
+        /// Shows a window inside the main window at the given place.
+        /// </summary>
+        public void AddViewDocked(Form form, Size size, Point location, bool show)
+        {
+            form.StartPosition = FormStartPosition.Manual;
+            if (form is DockContent)
+            {
+                ((DockContent)form).DockState = DockState.Document;
+            }
+            else
+            {
+                form.MdiParent = this;
+            }
+            form.Size = size;
+            form.Location = location;
+            if (show)
+            {
+                form.Show();
+            }
+        }
+
+        public DialogResult ShowMessageBox(string text, string caption, MessageBoxButtons buttons, System.Windows.MessageBoxImage image)
+        {
+            // The WPF image values are those of MessageBoxIcon.
+            return System.Windows.Forms.MessageBox.Show(this, text, caption, buttons, (MessageBoxIcon)(int)image);
+        }
+
+        /// <summary>
+        /// The desktop file the program saves to: the one loaded, else the default one.
+        /// </summary>
+        public static string DesktopFileName { get; set; }
+
+        /// <summary>
+        /// Saves the desktop on the main window's thread.
+        /// </summary>
+        public void SaveSettingsThreadSave(string fileName)
+        {
+            if (InvokeRequired)
+            {
+                Invoke(new Action<string>(SaveSettingsThreadSave), fileName);
+                return;
+            }
+            SettingsManager.Instance.SaveDesktop(fileName);
+        }
+
+        protected override void OnFormClosing(FormClosingEventArgs e)
+        {
+            base.OnFormClosing(e);
+            if (e.Cancel || DoExit)
+            {
+                return;
+            }
+            bool cancel = false;
+            ApplicationClosing?.Invoke(ref cancel);
+            if (cancel)
+            {
+                e.Cancel = true;
+                return;
+            }
+            DoExit = true;
+            Controller.ControllerCore.Instance.Shutdown();
+            SaveSettingsThreadSave(DesktopFileName);
+            ModuleManager.Instance.PropertyChanged -= ModuleManager_PropertyChanged;
+            ModuleManager.Instance.CloseModules();
+            LogFileManager.DisposeInstance();
+        }
+    }
+}

@@ -1,0 +1,56 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Windows.Forms;
+using SmartFrame.App.Forms;
+using SmartFrame.App.Forms.Controller;
+using SmartFrame.App.Manager;
+
+namespace SmartFrame.App
+{
+    /// <summary>
+    /// The start: loads the desktop, the module assemblies beside the exe and the modules the
+    /// desktop lists, then runs the main window. Leaving the main window saves the desktop.
+    /// </summary>
+    public static class Program
+    {
+        /// <summary>
+        /// True when the program runs without windows.
+        /// </summary>
+        public static bool IsHeadless { get; set; }
+
+        /// <summary>
+        /// The argument, if any, is the desktop file to load; else the default desktop beside the
+        /// exe is used (a missing file means an empty desktop).
+        /// </summary>
+        [STAThread]
+        public static void Main(string[] args)
+        {
+            Application.EnableVisualStyles();
+            Application.SetCompatibleTextRenderingDefault(false);
+
+            string exeFolder = AppDomain.CurrentDomain.BaseDirectory;
+            string desktopFile = args.Length > 0 ? Path.GetFullPath(args[0])
+                : Path.Combine(exeFolder, Path.GetFileName(SettingsManager.DefaultDesktopFilename));
+            SettingsManager.Instance.LoadDesktop(desktopFile);
+            MainForm.DesktopFileName = desktopFile;
+            LogFileManager.IsHeadless = IsHeadless;
+
+            ModuleManager.Instance.LoadModuleAssemblies(exeFolder);
+            MainForm mainForm = MainForm.Instance;
+            MainForm.Instance.AddViewDocked(Controller.Instance, Controller.Instance.Size, Controller.Instance.Settings.Location, true);
+            MainForm.Instance.AddViewDocked(ModuleManager.Instance.HWMonitor, new Size(400, 150), new Point(Controller.Instance.Right + 10, 0), true);
+            ModuleManager.Instance.InitModules();
+            ControllerCore.Instance.ConnectModules();
+            Controller.Instance.UpdateForm();
+
+            ILogView logView = LogFileManager.Instance.LogFileView;
+            if (logView != null && logView.Form.MdiParent == null)
+            {
+                MainForm.Instance.AddViewDocked(logView.Form, logView.Form.Size, new Point(0, mainForm.ClientSize.Height - logView.Form.Height - 80), true);
+            }
+
+            Application.Run(mainForm);
+        }
+    }
+}
