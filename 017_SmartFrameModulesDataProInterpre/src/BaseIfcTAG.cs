@@ -3,6 +3,7 @@ using SmartFrame.Basic;
 using SmartFrame.Basic.CANSpec;
 using SmartFrame.Basic.CANSpecUtils;
 using SmartFrame.Basic.CANSpecUtils.RRStatus;
+using RRStatus = SmartFrame.Basic.CANSpecUtils.RRStatus;
 
 
 /// <summary>
@@ -189,7 +190,7 @@ namespace SmartFrame.Modules.DataPro.Interpretation
         {
             // TM_Info devices report no base interface version, so any version field still missing
             // is filled with 0 and marked received.
-            if (InterpretationTypes.TM_Info == sensor.InterpretationType)
+            if (InterpretationTypes.TM_Info == (InterpretationTypes)sensor.InterpretationType)
             { // Default devices
                 if (!CalcUtil.IsBitSet(InitializedFields, 1))
                 {
@@ -250,7 +251,7 @@ namespace SmartFrame.Modules.DataPro.Interpretation
         {
             // Default values for TM_Info devices: interface 8, version 3.0. Fields already
             // received are never overwritten.
-            if (InterpretationTypes.TM_Info == sensor.InterpretationType)
+            if (InterpretationTypes.TM_Info == (InterpretationTypes)sensor.InterpretationType)
             { // Default devices
                 if (!CalcUtil.IsBitSet(InitializedFields, 0))
                 {

@@ -915,7 +915,7 @@ namespace SmartFrame.Modules.DataPro.Interpretation
                             caliMessage = InterpretedCANMessage.CreateNewMessage(dataItem);
 
                             //if the relevant bytes of a can telegram is not at the beginning then it needs to be shifted
-                            int nbMessageAdaptations = Math.Max(messageMask.ListNbItems, 1);
+                            int nbMessageAdaptations = Math.Max((int)messageMask.ListNbItems, 1);
                             // No shifting is needed when there is no offset and either a single
                             // item or a shift of 0.
                             bool dontShiftSignalData = (messageMask.ListDataOffset == 0) && (nbMessageAdaptations == 1 || messageMask.ListDataShift == 0);
@@ -1470,11 +1470,11 @@ namespace SmartFrame.Modules.DataPro.Interpretation
                     }
                     else if (current.Name == "Class")
                     {
-                        current.GetValue(ref targetClassObj, "Class");
+                        current.GetValue(out targetClassObj, "Class");
                     }
                     else if (current.Name == "Zone")
                     {
-                        current.GetValue(ref targetZoneObj, "Zone");
+                        current.GetValue(out targetZoneObj, "Zone");
                     }
                     ++i;
                 }

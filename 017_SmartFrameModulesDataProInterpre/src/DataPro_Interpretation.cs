@@ -77,17 +77,22 @@ namespace SmartFrame.Modules.DataPro.Interpretation
 
         private void settings_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
-            if (e.PropertyName == nameof(InterpretationSettings.GenericSensorSettings) || e.PropertyName == nameof(InterpretationSettings.GenericSensorSettingsList))
+            if (e.PropertyName == "GenericSensorSettings" || e.PropertyName == nameof(InterpretationSettings.GenericSensorSettingsList))
             {
                 // Sensor settings changes reload without manipulating the generic sensors, so user
                 // edits are not overwritten.
                 LoadCSDFile(false);
             }
-            if (e.PropertyName == nameof(InterpretationSettings.NumberOfTrackingController) || e.PropertyName == nameof(InterpretationSettings.ForceReloadCANSpec))
+            if (e.PropertyName == "NumberOfTrackingController" || e.PropertyName == nameof(InterpretationSettings.ForceReloadCANSpec))
             {
                 // force reload of spec. because TrackingController is different now, the mapping of Envsensor to track is changed 
                 LoadCSDFile(true);
             }
+        }
+
+        public override object CreateSettings()
+        {
+            return new InterpretationSettings();
         }
 
         public override bool InitModule()

@@ -359,6 +359,54 @@ namespace SmartFrame.Modules.DataPro.Interpretation
     }
 
     /// <summary>
+    /// Rebuilds the generic sensor settings from the devices on the buses: each sensor whose copy
+    /// mode asks for copies becomes the reference for the mapped devices (TMIBs for PerTMIB, else
+    /// sensors) of its interface subtype whose features match the sensor's feature sets, ordered by
+    /// bus and device ID. PerBus makes one sensor per bus; the other modes one per device ID, whose
+    /// CAN IDs are shifted by IDOffset per ID. A reference that no device matches is removed.
+    /// </summary>
+    public static void CreateGenericSensorSettingsFromMapping(ICANSpecDeviceMapping deviceMapping, List<GenericSensorSettings> genericSensorSettingsList,
+      List<ReadSensorDefinition> readSensorDefinitionList, Dictionary<short, ICANSpecInterface> interfaces,
+      Dictionary<short, ICANSpecFeatureSet> featureSets, Dictionary<InterpretationTypes, CANSpecCopyModes> copyModeOverrides)
+    {
+      genericSensorSettingsList.Clear();
+      foreach (ReadSensorDefinition rsd in readSensorDefinitionList)
+      {
+        CANSpecCopyModes copyMode = rsd.CopyMode;
+        if (copyModeOverrides != null && copyModeOverrides.ContainsKey((InterpretationTypes)rsd.HardCoded))
+          copyMode = copyModeOverrides[(InterpretationTypes)rsd.HardCoded];
+        if (CANSpecCopyModes.NoCopy == copyMode || CANSpecCopyModes.HideChannel == copyMode)
+          continue;
+
+        CANSpecInterfaceSubType subType = interfaces.ContainsKey(rsd.InterfaceID) ? interfaces[rsd.InterfaceID].Subtype : CANSpecInterfaceSubType.ANY;
+        bool perTMIB = CANSpecCopyModes.PerTMIB == copyMode;
+        IEnumerable<ICANSpecBaseDeviceMapping> devices = perTMIB ? deviceMapping.TMIBs.Cast<ICANSpecBaseDeviceMapping>() : deviceMapping.Sensors;
+        IFeatureSetCheck checker = perTMIB ? (IFeatureSetCheck)new TMIBChecker() : new SensorChecker();
+        List<ICANSpecFeatureSet> sets = (rsd.FeatureSetIDs ?? new List<short>()).Where(featureSets.ContainsKey).Select(id => featureSets[id]).ToList();
+        List<ICANSpecBaseDeviceMapping> found = devices
+          .Where(d => (CANSpecInterfaceSubType.ANY == subType || d.SubType == subType)
+                      && NORVOLINFileFeatureSet.AllFeaturesMatchProxy(checker, d, sets, rsd.FeatureSetOperator, featureSets))
+          .OrderBy(d => d.BusNr).ThenBy(d => d.DeviceID)
+          .GroupBy(d => CANSpecCopyModes.PerBus == copyMode ? d.BusNr : d.DeviceID).Select(g => g.First()).ToList();
+
+        GenericSensorSettings gss = new GenericSensorSettings();
+        gss.ReferenceSensor = rsd.SensorNo;
+        gss.ReferenceSensorName = rsd.SensorName;
+        gss.ReferenceSensorID = Math.Max(rsd.DeviceID, 0);
+        gss.InterfaceID = rsd.InterfaceID;
+        gss.IDOffset = (int)rsd.IDOffset;
+        for (int idx = 0; idx < found.Count; idx++)
+        {
+          int localID = CANSpecCopyModes.PerBus == copyMode ? 0 : found[idx].DeviceID;
+          gss.LocalSensorIDs.Add(localID);
+          gss.BusAssignmentList.Add(CANSpecCopyModes.PerBus == copyMode ? idx : localID, found[idx].BusNr);
+        }
+        gss.NrOfCopies = found.Count - 1;
+        genericSensorSettingsList.Add(gss);
+      }
+    }
+
+    /// <summary>
     /// Merges two genereic sensor settings Lists
     /// </summary>
     /// <param name="target">List to be modified</param>

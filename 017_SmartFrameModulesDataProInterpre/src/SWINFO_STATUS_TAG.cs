@@ -4,6 +4,7 @@ using static SmartFrame.Basic.SMSInterfaceUtils;
 using SmartFrame.Basic.CANSpec;
 using SmartFrame.Basic.CANSpecUtils;
 using SmartFrame.Basic.CANSpecUtils.RRStatus;
+using RRStatus = SmartFrame.Basic.CANSpecUtils.RRStatus;
 
 namespace SmartFrame.Modules.DataPro.Interpretation
 {

@@ -8,6 +8,7 @@ using SmartFrame.Basic;
 using SmartFrame.App.Settings;
 using SmartFrame.Basic.CANSpec;
 using SmartFrame.Basic.CANSpecUtils;
+using RRStatus = SmartFrame.Basic.CANSpecUtils.RRStatus;
 using SmartFrame.Modules.DataPro;
 using Brand = SmartFrame.App.Properties.Brand;
 using File = System.IO.File;
@@ -313,7 +314,7 @@ namespace SmartFrame.Modules.DataPro.Interpretation
                         var appID = AppID;
                         if (SensorFrequencyUtil.TMApplication.Unknown == appID || SensorFrequencyUtil.ConfigRegion.Unknown == region)
                         {
-                            if (SensorFrequencyUtil.AdjustData(type, beamType, configuration, out region, out appID)) return fwVersionPrefix + fwConfig(region, appID, configuration, originalConfiguration);
+                            if (SensorFrequencyUtil.AdjustData(type, beamType, configuration, ref region, ref appID)) return fwVersionPrefix + fwConfig(region, appID, configuration, originalConfiguration);
                         }
                         else
                         {

@@ -4,14 +4,6 @@ using System.Windows.Controls;
 namespace SmartFrame.Modules.DataPro.UMRR
 {
     /// <summary>
-    /// Values start at 0 in declaration order; appending keeps existing values, inserting does not.
-    /// </summary>
-    public enum MetaDataTypes : int
-    {
-        ModulePortSequenceDescriptorType,
-    }
-
-    /// <summary>
     /// Set Notice Levels for Interface Explorer (the higher, the more significant the message is)
     /// </summary>
     public enum NOTICE_LEVEL : int

@@ -248,5 +248,18 @@ namespace SmartFrame
         COM_HUB = 13,
         UMRR_A1 = 161,
         UMRR_A7 = 167,
+        // Names other versions of this enum use.
+        UNKNOWN = Unknown,
+        unknVendorUnit = Unknown,
+        Invalid = Unknown,
+        TMIB_UMRRv1 = TMIB,
+        TMIB_UMRRv2_A123 = TMIB_V2,
+        UMRR_11_BPLUS = UMRR_11,
+        UMRR_11E = UMRR_12,
+        UMRR_90T = UMRR_A1,
+        UMRR_0C_BPLUS = UMRR_A4,
+        UMRR_0E = UMRR_A7,
+        CEM = 200,
+        ASSWL = 201,
     }
 }

@@ -119,6 +119,7 @@ namespace SmartFrame
         public enum ConfigRegion
         {
             Unknown = -1,
+            ConfigUndef = Unknown,
             EU = 0,
             China = 1, CN = 1,
             US = 2,

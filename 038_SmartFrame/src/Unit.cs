@@ -12,6 +12,37 @@ namespace SmartFrame
         }
 
         /// <summary>
+        /// Client types, as the top byte of a client ID. SF marks the alive items of other
+        /// SmartFrame instances; REST devices are known by their address.
+        /// </summary>
+        public enum ClientIDTypes
+        {
+            Undefined = 0,
+            SF = 0x04000000,
+            REST = 0x05000000,
+            Fleet = 0x06000000,
+        }
+
+        public static ClientIDTypes ID2ClientType(uint clientID)
+        {
+            return (ClientIDTypes)(clientID & 0xFF000000);
+        }
+
+        public static uint SN2ID(uint serialNumber, ClientIDTypes type)
+        {
+            return (uint)type | ID2SN(serialNumber);
+        }
+
+        /// <summary>
+        /// Client ID of a device known by its address: the last three bytes of its IPv4 address.
+        /// </summary>
+        public static uint IP2ID(System.Net.IPAddress ip, ClientIDTypes type)
+        {
+            byte[] b = ip.MapToIPv4().GetAddressBytes();
+            return SN2ID((uint)(b[1] << 16 | b[2] << 8 | b[3]), type);
+        }
+
+        /// <summary>
         /// Product code a sensor reports (SWExpro): the hexadecimal number of its type, as in
         /// UnitType (UMRR_9D = 0x9D).
         /// </summary>
@@ -23,6 +54,12 @@ namespace SmartFrame
             UMRR_A1 = 0xA1,
             UMRR_A4 = 0xA4,
             UMRR_A7 = 0xA7,
+            // Names other versions of this enum use.
+            UMRR_11_PB = UMRR_11,
+            UMRR_11_B5G = UMRR_12,
+            UMRR_90T = UMRR_A1,
+            AERO = UMRR_A4,
+            UMRR_0x_120 = UMRR_A7,
         }
 
         /// <summary>
@@ -43,6 +80,21 @@ namespace SmartFrame
                 default:
                     return false;
             }
+        }
+
+        /// <summary>
+        /// The unit type of a product generation: the hexadecimal number in the type's name (0x0C:
+        /// UMRR_0C, 0xA7: UMRR_A7); Unknown for the others.
+        /// </summary>
+        public static UnitType getUnitType(uint productGeneration)
+        {
+            UnitType type;
+            if (System.Enum.TryParse("UMRR_" + productGeneration.ToString("X2"), out type)
+                || System.Enum.TryParse("UMRR_" + productGeneration.ToString("X"), out type))
+            {
+                return type;
+            }
+            return UnitType.Unknown;
         }
 
         /// <summary>

@@ -200,7 +200,7 @@ namespace SmartFrame.Basic
         /// <summary>
         /// Check if bits are set
         /// </summary>
-        public static bool IsMaskSet(ulong value, ulong mask)
+        public static bool IsMaskSet(this ulong value, ulong mask)
         {
             return (mask == (mask & value));
         }
@@ -272,7 +272,7 @@ namespace SmartFrame.Basic
         /// <summary>
         /// Sets or resets a bit at a specified position
         /// </summary>
-        public static ulong UpdateBit(ulong value, int index, bool set)
+        public static ulong UpdateBit(this ulong value, int index, bool set)
         {
             return set ? SetBit(value, index) : ResetBit(value, index);
         }
@@ -280,7 +280,7 @@ namespace SmartFrame.Basic
         /// <summary>
         /// Sets a bit at a specified position
         /// </summary>
-        public static ulong SetBit(ulong value, int index)
+        public static ulong SetBit(this ulong value, int index)
         {
             return value | (1UL << index);
         }
@@ -447,7 +447,7 @@ namespace SmartFrame.Basic
         /// <summary>
         /// Sets or resets a set of bits according to given masks
         /// </summary>
-        public static ulong UpdateMask(ulong value, ulong setMask, ulong resetMask)
+        public static ulong UpdateMask(this ulong value, ulong setMask, ulong resetMask)
         {
             return ResetMask(SetMask(value, setMask), resetMask);	
         }
@@ -477,14 +477,14 @@ namespace SmartFrame.Basic
         /// <summary>
         /// Sets a set of bits according to a given mask
         /// </summary>
-        public static ulong SetMask(ulong value, ulong mask)
+        public static ulong SetMask(this ulong value, ulong mask)
         {
             return value | mask;
         }
         /// <summary>
         /// Resets a set of bits according to a given mask
         /// </summary>
-        public static ulong ResetMask(ulong value, ulong mask)
+        public static ulong ResetMask(this ulong value, ulong mask)
         {
             return value & ~mask;
         }

@@ -28,5 +28,19 @@ namespace SmartFrame.Basic
         {
             return dictionary.TryGetValue(key, out value) && value != null;
         }
+
+        /// <summary>
+        /// True when the collection holds at least one of the items.
+        /// </summary>
+        public static bool ContainsAny<T>(IEnumerable<T> collection, IEnumerable<T> items)
+        {
+            HashSet<T> set = new HashSet<T>(collection);
+            foreach (T item in items)
+            {
+                if (set.Contains(item))
+                    return true;
+            }
+            return false;
+        }
     }
 }

@@ -350,7 +350,8 @@ namespace SmartFrame.Basic
             /// </summary>
             InstrErr_NoResponse = 1000,
             InstrErr_Signature = 1013,
-            InstrErr_Protection = 1006
+            InstrErr_Protection = 1006,
+            UAT_FAILURE = Unknown
         }
 
         public enum UATDataTypes : byte
@@ -372,7 +373,20 @@ namespace SmartFrame.Basic
             f64 = 17,
             f32 = IEEE754Float,
             int32 = Int,
-            invalid = 0xFF
+            invalid = 0xFF,
+
+            // Names other versions of this enum use.
+            UAT_PT_SIGNED_INT32 = Int,
+            UAT_PT_FLOAT = IEEE754Float,
+            UAT_PT_SIGNED_INT8 = int8,
+            UAT_PT_UNSIGNED_INT8 = uint8,
+            UAT_PT_SIGNED_INT16 = int16,
+            UAT_PT_UNSIGNED_INT16 = uint16,
+            UAT_PT_UNSIGNED_INT32 = uint32,
+            UAT_PT_SIGNED_INT64 = int64,
+            UAT_PT_UNSIGNED_INT64 = uint64,
+            UAT_PT_DOUBLE = f64,
+            UAT_PT_UNKNOWN = invalid
         }
 
         public enum DataTypes : byte

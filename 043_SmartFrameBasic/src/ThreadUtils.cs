@@ -28,6 +28,23 @@ namespace SmartFrame.Basic
         }
 
         /// <summary>
+        /// For ticks kept as long: true when more than timeout ms have passed since tick. A tick
+        /// still ahead (long.MaxValue: nothing seen yet) never times out.
+        /// </summary>
+        public static bool TimeoutOccured(this long tick, int timeout)
+        {
+            return Environment.TickCount - tick > timeout;
+        }
+
+        /// <summary>
+        /// As above, reading the current value of a field other threads set; tick is not changed.
+        /// </summary>
+        public static bool TimeoutOccured(ref long tick, int timeout)
+        {
+            return TimeoutOccured(System.Threading.Interlocked.Read(ref tick), timeout);
+        }
+
+        /// <summary>
         /// True once Environment.TickCount has reached timeoutTime.
         /// </summary>
         public static bool TimeoutReached(int timeoutTime)
@@ -41,7 +58,7 @@ namespace SmartFrame.Basic
         }
 
         /// <exception cref="TimeoutException">The task did not finish within timeout ms.</exception>
-        public static async Task<T> WithTimeout<T>(Task<T> task, int timeout)
+        public static async Task<T> WithTimeout<T>(this Task<T> task, int timeout)
         {
             if (await Task.WhenAny(task, Task.Delay(timeout)) != task)
                 throw new TimeoutException();

@@ -20,6 +20,17 @@ namespace SmartFrame.App
         public static bool IsHeadless { get; set; }
 
         /// <summary>
+        /// A measurement program loads only CAN specifications of the version it supports.
+        /// </summary>
+        public enum ProgramTypes
+        {
+            SmartFrame,
+            Measurement,
+        }
+
+        public static ProgramTypes ProgramType { get; set; } = ProgramTypes.SmartFrame;
+
+        /// <summary>
         /// The argument, if any, is the desktop file to load; else the default desktop beside the
         /// exe is used (a missing file means an empty desktop).
         /// </summary>
@@ -36,6 +47,7 @@ namespace SmartFrame.App
             MainForm.DesktopFileName = desktopFile;
             LogFileManager.IsHeadless = IsHeadless;
 
+            ControllerCore.Instance.Settings = SettingsManager.Instance.AppSettings.ModuleManagerSettings.ControllerSettings;
             ModuleManager.Instance.LoadModuleAssemblies(exeFolder);
             MainForm mainForm = MainForm.Instance;
             MainForm.Instance.AddViewDocked(Controller.Instance, Controller.Instance.Size, Controller.Instance.Settings.Location, true);

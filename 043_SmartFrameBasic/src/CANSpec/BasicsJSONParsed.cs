@@ -13,7 +13,10 @@ namespace SmartFrame.Basic.CANSpec
         LITTLE_ENDIAN = 0,
         BIG_ENDIAN = 1,
         VOLATILE = 2,
-        DF_INTEL = INTEL
+        DF_INTEL = INTEL,
+        Intel = INTEL,
+        Motorola = MOTOROLA,
+        Variable = VOLATILE
     }
 
     /// <summary>
@@ -39,6 +42,20 @@ namespace SmartFrame.Basic.CANSpec
         SP_UINT16 = 11,
         SP_UINT64 = 12,
 
+        // Names other versions of this enum use.
+        Int32 = SP_INTEGER,
+        Float = SP_FLOAT,
+        Char = SP_STRING,
+        UInt32 = SP_UINTEGER,
+        ModSignal = SP_MODE,
+        Int8 = SP_INT8,
+        Int16 = SP_INT16,
+        Int64 = SP_INT64,
+        UInt8 = SP_UINT8,
+        UInt16 = SP_UINT16,
+        UInt64 = SP_UINT64,
+        Unknown = -1,
+        Bool = 13,
     }
 
     /// <summary>
@@ -117,6 +134,10 @@ namespace SmartFrame.Basic.CANSpec
         Rest = _x,
         Seconds = _s,
         Milliseconds = _ms,
+        TIME_SEC = 34,
+        EPOCH_TIME_MILI_SEC = 35,
+        EPOCH_TIME_NANO_SEC = 36,
+        EPOCH_TIME_PICO_SEC = 37,
     }
 
     /// <summary>
@@ -126,6 +147,7 @@ namespace SmartFrame.Basic.CANSpec
     {
         Legacy = 0,
         ChannelComplete = 1,
+        Toggling = ChannelComplete,
     }
 
     static public class CoproParameter

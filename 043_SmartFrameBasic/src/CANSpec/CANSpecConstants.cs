@@ -11,7 +11,13 @@ namespace SmartFrame.Basic.CANSpec
         NoCopy = 0,
         PerBus = 1,
         PerSensor = 2,
-        PerTMIB = 3
+        PerTMIB = 3,
+
+        // Names other versions of this enum use.
+        CopyPerBusIndex = PerBus,
+        CopyPerLocalID = PerSensor,
+        CopyPerBusAndLocalID = PerTMIB,
+        CopyPerCANChannel = 4
     }
 
     /// <summary>
@@ -43,6 +49,7 @@ namespace SmartFrame.Basic.CANSpec
         [EnumMember]
         SENSOR_09 = 5,
 
+        CAN = ANY,
     }
 
     /// <summary>

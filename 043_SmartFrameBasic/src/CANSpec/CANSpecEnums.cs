@@ -547,7 +547,13 @@ namespace SmartFrame.Basic.CANSpec
         /// <summary>
         /// D-Tracker track type uses for output of railway object identification
         /// </summary>
-        RAILWAY
+        RAILWAY,
+
+        // Names other versions of this enum use.
+        All = RESULT,
+        Target = TARGET,
+        ChannelFrame = CHANNEL,
+        Sensor = CONTROL,
     }
 
     /// <summary>
@@ -587,6 +593,8 @@ namespace SmartFrame.Basic.CANSpec
         UseForBytePositionName  = 7,
         UseForBitPositionName   = 8,
         NOT_AVAILABLE           = DoNotUse,
+        VariableInSignalName    = UseForBytePositionName,
+        ConstantInSignalList    = UseForBitPositionName,
     }
     #endregion CAN Specification ENUMs V6.2
 

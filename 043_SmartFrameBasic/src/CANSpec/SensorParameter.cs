@@ -286,6 +286,7 @@ namespace SmartFrame.Basic.CANSpec
             Invalid = 0x1,
             TempInactive = 0x2,
             Active = 0xF,
+            NotConfigured = Inactive,
         }
         #endregion Enums
     }

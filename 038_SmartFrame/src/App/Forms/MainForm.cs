@@ -104,7 +104,7 @@ namespace SmartFrame.App.Forms
                 foreach (ToolStripMenuItem tsmi in module.TSMIList)
                 {
                     MenuItemHandling handling = tsmi.Tag as MenuItemHandling;
-                    if (handling == null || handling.Menu == MenuSwitch.Controller)
+                    if (handling == null || handling.Menu == MenuSwitch.Controller || (int)handling.Menu >= mainMenus.Length)
                     {
                         continue;
                     }

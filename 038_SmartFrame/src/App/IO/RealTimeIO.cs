@@ -17,14 +17,33 @@ namespace SmartFrame.App.IO
         public class Timing
         {
             public long ClockFrequency => Stopwatch.Frequency;
+
+            /// <summary>
+            /// Time stamp at which a recording begins (the oldest block it holds).
+            /// </summary>
+            public long BeginStampValue { get; set; }
         }
 
-        private readonly bool synchronizer;
+        /// <summary>
+        /// Whether a player is the time source other players follow.
+        /// </summary>
+        public enum IsSynchronizerState
+        {
+            None = 0,
+            Source = 1,
+        }
+
         private bool breakSync;
+        private double frequencyRelation = 1.0;
+
+        public RealTimeIO()
+            : this(false)
+        {
+        }
 
         public RealTimeIO(bool synchronizer)
         {
-            this.synchronizer = synchronizer;
+            IsSynchronizer = synchronizer ? IsSynchronizerState.Source : IsSynchronizerState.None;
             SetHostStartToNow();
         }
 
@@ -65,7 +84,50 @@ namespace SmartFrame.App.IO
             set { breakSync = value; }
         }
 
-        public bool Syncronize => synchronizer && !breakSync;
+        public IsSynchronizerState IsSynchronizer { get; set; }
+
+        public bool Syncronize => IsSynchronizer != IsSynchronizerState.None && !breakSync;
+
+        /// <summary>
+        /// Clock frequency of the source (file) time stamps; CalcFrequencyRelation relates it to
+        /// the host clock.
+        /// </summary>
+        public long SourceTimingClockFrequency { get; set; }
+
+        /// <summary>
+        /// Length of the loaded file in ms, and the source time stamp at which the last step ended.
+        /// </summary>
+        public int FileLengthTime { get; set; }
+        public long StepEndTimeStamp { get; set; }
+
+        /// <summary>
+        /// Host ticks per source tick.
+        /// </summary>
+        public void CalcFrequencyRelation()
+        {
+            frequencyRelation = SourceTimingClockFrequency > 0 ? (double)HostTiming.ClockFrequency / SourceTimingClockFrequency : 1.0;
+        }
+
+        /// <summary>
+        /// Real time replay: waits until as much host time has passed since HostStartTimeStamp as
+        /// source time from SourceTimingBeginStampValue to sourceTimeStamp, divided by the replay
+        /// speed rate. Returns false when the host was already later than that.
+        /// </summary>
+        public bool SyncHostWithSource(long sourceTimeStamp, float speedRate)
+        {
+            if (speedRate <= 0)
+            {
+                return false;
+            }
+            long due = HostStartTimeStamp + (long)((sourceTimeStamp - SourceTimingBeginStampValue) * frequencyRelation / speedRate);
+            long wait = due - Stopwatch.GetTimestamp();
+            if (wait <= 0)
+            {
+                return false;
+            }
+            System.Threading.Thread.Sleep((int)Math.Min(wait * 1000 / HostTiming.ClockFrequency, int.MaxValue));
+            return true;
+        }
 
         public void GetCurrentHostTimeStamp(ref long timeStamp)
         {

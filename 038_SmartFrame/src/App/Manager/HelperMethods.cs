@@ -37,12 +37,79 @@ namespace SmartFrame.App.Manager
         }
 
         /// <summary>
-        /// The number a text holds, ignoring surrounding blanks; 0 when it holds none.
+        /// The number a text holds, ignoring surrounding blanks: decimal, or hexadecimal after
+        /// "0x" ("0xFFFFFFFF" gives -1). Text that holds no number throws, which callers use to
+        /// reject it.
         /// </summary>
         public int ParseToInt(string text)
         {
-            int value;
-            return int.TryParse(text?.Trim(), out value) ? value : 0;
+            string trimmed = text.Trim();
+            if (trimmed.StartsWith("0x", StringComparison.OrdinalIgnoreCase))
+            {
+                return int.Parse(trimmed.Substring(2), System.Globalization.NumberStyles.AllowHexSpecifier);
+            }
+            return int.Parse(trimmed);
+        }
+
+        private readonly System.Collections.Generic.Dictionary<object, System.Collections.Generic.List<string>> sensorNames =
+            new System.Collections.Generic.Dictionary<object, System.Collections.Generic.List<string>>();
+
+        /// <summary>
+        /// Keeps the names of the sensors a settings collection refers to by number (the sensors of
+        /// the loaded CAN specification); null forgets them.
+        /// </summary>
+        public void SetSensorNames(object collection, System.Collections.Generic.List<string> names)
+        {
+            if (collection == null)
+                return;
+            lock (sensorNames)
+            {
+                if (names == null)
+                    sensorNames.Remove(collection);
+                else
+                    sensorNames[collection] = names;
+            }
+        }
+
+        /// <summary>
+        /// The kept name of sensor number index of the collection, else "Sensor index".
+        /// </summary>
+        public string GetSensorName(object collection, int index)
+        {
+            lock (sensorNames)
+            {
+                System.Collections.Generic.List<string> names;
+                if (collection != null && sensorNames.TryGetValue(collection, out names) && index >= 0 && index < names.Count)
+                    return names[index];
+            }
+            return "Sensor " + index;
+        }
+
+        /// <summary>
+        /// Starts the worker with the argument unless it is running. Called from another thread
+        /// than the one of the program's first form, the start is handed to that thread, so the
+        /// worker's completion events run there.
+        /// </summary>
+        public void CheckForInvokationAndRunBGW(System.ComponentModel.BackgroundWorker worker, object argument = null)
+        {
+            Form uiForm = Application.OpenForms.Count > 0 ? Application.OpenForms[0] : null;
+            if (uiForm != null && uiForm.IsHandleCreated && uiForm.InvokeRequired)
+            {
+                uiForm.BeginInvoke(new Action(() => CheckForInvokationAndRunBGW(worker, argument)));
+                return;
+            }
+            if (!worker.IsBusy)
+            {
+                worker.RunWorkerAsync(argument);
+            }
+        }
+
+        /// <summary>
+        /// Blocks the calling thread for the given time in milliseconds.
+        /// </summary>
+        public void RealTimeWait(int milliseconds)
+        {
+            System.Threading.Thread.Sleep(milliseconds);
         }
     }
 }

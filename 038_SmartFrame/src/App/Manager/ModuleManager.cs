@@ -31,6 +31,8 @@ namespace SmartFrame.App.Manager
             Stopped,
             Exiting,
             Quitting,
+            STOP = Stopped,
+            Ready = Running,
         }
 
         private static ModuleManager instance;
@@ -83,6 +85,23 @@ namespace SmartFrame.App.Manager
         /// </summary>
         public HWMonitor HWMonitor => hwMonitor ?? (hwMonitor = new HWMonitor());
 
+        /// <summary>
+        /// The recent files lists of the players, read from the history file on first use and
+        /// written back when the modules close.
+        /// </summary>
+        public AppHistorySettings FileHistory
+        {
+            get
+            {
+                if (fileHistory == null)
+                {
+                    AppHistorySettings.Load(ref fileHistory);
+                }
+                return fileHistory;
+            }
+        }
+        private AppHistorySettings fileHistory;
+
         private ModuleManagerSettings Desktop => SettingsManager.Instance.AppSettings.ModuleManagerSettings;
 
         /// <summary>
@@ -109,12 +128,28 @@ namespace SmartFrame.App.Manager
                     {
                         types = exc.Types.Where(t => t != null).ToArray();
                     }
-                    moduleTypes.AddRange(types.Where(t => t.IsClass && !t.IsAbstract && typeof(SmartFrameModule).IsAssignableFrom(t)));
+                    moduleTypes.AddRange(types.Where(t => IsCreatable(t, typeof(SmartFrameModule))));
                 }
                 catch (Exception exc)
                 {
                     LogManager.Log("Not a module assembly: " + file + " (" + exc.Message + ")", SwitchLevel.Debug);
                 }
+            }
+        }
+
+        /// <summary>
+        /// True for a class of the given base type that can be created. A type that cannot be
+        /// loaded here (e.g. one with WPF fields under Mono, which has no WPF) is none.
+        /// </summary>
+        internal static bool IsCreatable(Type type, Type baseType)
+        {
+            try
+            {
+                return type != null && type.IsClass && !type.IsAbstract && baseType.IsAssignableFrom(type);
+            }
+            catch (TypeLoadException)
+            {
+                return false;
             }
         }
 
@@ -290,6 +325,33 @@ namespace SmartFrame.App.Manager
         }
 
         /// <summary>
+        /// The first loaded module of the given type (class or interface), or null.
+        /// </summary>
+        public SmartFrameModule FindLoadedModule(Type moduleType)
+        {
+            return Modules.FirstOrDefault(m => moduleType.IsInstanceOfType(m));
+        }
+
+        /// <summary>
+        /// The desktop's connection from the source pin to the sink pin, or null.
+        /// </summary>
+        public ModuleConnection FindConnection(int dataSourceID, int dataSinkID)
+        {
+            return Desktop.ModuleConnectionList.FirstOrDefault(c => c.DataSourceID == dataSourceID && c.DataSinkID == dataSinkID);
+        }
+
+        /// <summary>
+        /// Adds a connection from the source pin to the sink pin to the desktop; SetConnections
+        /// joins it.
+        /// </summary>
+        public ModuleConnection Connect(DataInterfaceInfo dataSource, DataInterfaceInfo dataSink, ModuleConnection.ConnectionType type)
+        {
+            ModuleConnection connection = new ModuleConnection(dataSource.ID, dataSink.ID, type);
+            Desktop.ModuleConnectionList.Add(connection);
+            return connection;
+        }
+
+        /// <summary>
         /// Tells the main window to build its menus again from the modules' TSMIList.
         /// </summary>
         public void UpdateMenus()
@@ -316,11 +378,19 @@ namespace SmartFrame.App.Manager
         /// </summary>
         public void ShowPropertyGridDialog(object target)
         {
+            ShowPropertyGridDialog(target, null);
+        }
+
+        /// <summary>
+        /// Same dialog with the given title; null takes the module's name.
+        /// </summary>
+        public void ShowPropertyGridDialog(object target, string title)
+        {
             SmartFrameModule module = target as SmartFrameModule;
             object shown = module != null ? module.Settings : target;
             using (Form dialog = new Form())
             {
-                dialog.Text = (shown as ModuleSettings)?.Name ?? Properties.Resources.str_settings;
+                dialog.Text = title ?? (shown as ModuleSettings)?.Name ?? Properties.Resources.str_settings;
                 dialog.StartPosition = FormStartPosition.CenterParent;
                 dialog.Size = new Size(400, 500);
                 dialog.ShowInTaskbar = false;
@@ -349,6 +419,7 @@ namespace SmartFrame.App.Manager
                 }
             }
             Modules.Clear();
+            fileHistory?.Save();
             State = AppState.Quitting;
         }
 

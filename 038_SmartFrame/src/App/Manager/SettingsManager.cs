@@ -68,6 +68,10 @@ namespace SmartFrame.App.Manager
         {
             try
             {
+                foreach (var moduleSettings in AppSettings.ModuleManagerSettings.ModuleSettingsList)
+                {
+                    moduleSettings.SettingsPersistance();
+                }
                 using (FileStream fs = new FileStream(fileName, FileMode.Create, FileAccess.Write, FileShare.None))
                 {
                     new BinaryFormatter().Serialize(fs, AppSettings);

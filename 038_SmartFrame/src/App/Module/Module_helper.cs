@@ -45,7 +45,35 @@ namespace SmartFrame.App.Module
         SFCommand,
         StatisticsRecalc,
         ClearingStatisticsData,
+        None,
         SYNC = SFCommand,
+        Sender = SFCommand,
+        // Names other versions of this enum use.
+        ACQUIRE_NEW_DATA = NewData,
+        PROFILING = NewDataSilent,
+        INFORM_WPS_AVAILABLE = NewWPSData,
+        NEW_CAN_SPEC_LOADED = NewCANSpecLoaded,
+        SET_SINGLE_VALUE_CAN_SPEC_TYPE = SetSingleValueHelper,
+        WPS_INTERPRETATION_UPDATED = RegisterWPSInterpreter,
+        BEFORE_LOADING_NEW_CAN_SPEC = RegisterCANInterpreter,
+        INVALIDATE_DATA_BEFORE = JumpTo,
+        INVALIDATE_DATA_AFTER = PlayBackTo,
+        DELETE_OLDER_DATA = NewFile,
+        STORE_DATA_FROM_FILE = StartReplay,
+        Restart = StartMonitoring,
+        HWData = StartMonitoring,
+        Init = StartMonitoring,
+        Monitor = NewData,
+        Command = SFCommand,
+        clear = ClearTXQueue,
+        // Names File_RawDataSource uses: the loaded file is announced, consumers drop data after
+        // the new position, data was played (file time), a step ended, the display is cleared.
+        File = NewFile,
+        Rewind = PlayBackTo,
+        Data = None + 1,
+        Stepped,
+        Cleandisplay,
+        StepCleandisplay,
     }
 
     /// <summary>
@@ -57,6 +85,7 @@ namespace SmartFrame.App.Module
         NoAwnser,
         NewFrame,
         ErrorOccured,
+        DATA_PROCESSED = NewFrame,
     }
 
     /// <summary>
@@ -82,6 +111,7 @@ namespace SmartFrame.App.Module
         RecordFailed,       // stop record and close file
         RecordStop,         // finaly stop Record loop
         Invalid,
+        PAUSE_TRIGGERED,    // recording waits for its trigger
     }
 
     /// <summary>
@@ -107,6 +137,7 @@ namespace SmartFrame.App.Module
         SendNewFileEvent,   // is send to other player
         RepeatReplay,       // ReplayToEnd reached, indicates an automatic repetation of playing file, initReplay could be neccesary to call
         Idle = NotYetLoaded,
+        Unsynced = RepeatReplay + 1, // the player left the sync with the other players (after a step or jump)
     }
 
     /// <summary>
@@ -117,7 +148,11 @@ namespace SmartFrame.App.Module
     {
         NewDataEvent,
         UpdateTimer,
-        Both
+        Both,
+        None,
+        DEFAULT = NewDataEvent,
+        INSTANTLY = UpdateTimer,
+        DataAcquisition = NewDataEvent,
     }
 
     /// <summary>
@@ -152,6 +187,13 @@ namespace SmartFrame.App.Module
         SettingsView,
         SettingsFile,
         SettingsHW,
+
+        // items a file player or recorder holds that are in no main menu
+        Unused = 100,
+        DontCare,
+        Disabled,
+        HIDE,
+        NONE,
     }
     #endregion
 

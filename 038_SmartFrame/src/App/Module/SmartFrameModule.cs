@@ -41,9 +41,32 @@ namespace SmartFrame.App.Module
 
 		protected abstract void CreateMenuItemList();
 
+		/// <summary>
+		/// A new instance of the module's settings class: the ModuleSettings class of the module's
+		/// assembly named after the module (HW_CANRS232: CANRS232Settings), else the only one there.
+		/// </summary>
 		public virtual object CreateSettings()
 		{
-			return null;
+			Type[] types;
+			try
+			{
+				types = GetType().Assembly.GetTypes();
+			}
+			catch (ReflectionTypeLoadException exc)
+			{
+				types = exc.Types;
+			}
+			List<Type> settingsTypes = new List<Type>();
+			foreach (Type type in types)
+			{
+				if (ModuleManager.IsCreatable(type, typeof(ModuleSettings)) && type.GetConstructor(Type.EmptyTypes) != null)
+				{
+					settingsTypes.Add(type);
+				}
+			}
+			string name = GetType().Name.Substring(GetType().Name.IndexOf('_') + 1) + "Settings";
+			Type settingsType = settingsTypes.Find(t => t.Name == name) ?? (settingsTypes.Count == 1 ? settingsTypes[0] : null);
+			return settingsType == null ? null : Activator.CreateInstance(settingsType);
 		}
 
 		public virtual bool InitModulePrerequisite()

@@ -20,6 +20,19 @@ namespace SmartFrame.App.Module
 
         protected abstract void UpdateUI(object sender, DataEventArgs e);
 
+        /// <summary>
+        /// True while the form is there to draw on: created, not disposed and visible.
+        /// </summary>
+        protected bool showAllowed => window != null && !window.IsDisposed && window.Visible;
+
+        /// <summary>
+        /// Lets every update through; otherwise an update from another thread is dropped while an
+        /// earlier one still waits for the form's thread.
+        /// </summary>
+        public bool ForceDoUpdate { get; set; }
+
+        private int updatePending;
+
         protected void UpdateView(object sender, DataEventArgs e)
         {
             if (window == null || window.IsDisposed)
@@ -28,12 +41,18 @@ namespace SmartFrame.App.Module
             }
             if (window.InvokeRequired)
             {
-                if (window.IsHandleCreated)
+                if (window.IsHandleCreated && (ForceDoUpdate || System.Threading.Interlocked.Exchange(ref updatePending, 1) == 0))
                 {
-                    window.BeginInvoke(new NewDataEventHandler(UpdateUI), sender, e);
+                    window.BeginInvoke(new NewDataEventHandler(UpdateUIPending), sender, e);
                 }
                 return;
             }
+            UpdateUI(sender, e);
+        }
+
+        private void UpdateUIPending(object sender, DataEventArgs e)
+        {
+            updatePending = 0;
             UpdateUI(sender, e);
         }
     }

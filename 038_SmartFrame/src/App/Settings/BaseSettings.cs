@@ -40,10 +40,32 @@ namespace SmartFrame.App.Settings
             }
         }
 
+        /// <summary>
+        /// True when the list holds a value under the key.
+        /// </summary>
+        protected bool CheckSettings(string key)
+        {
+            return settingsList.ContainsKey(key);
+        }
+
         protected T GetValue<T>(T defaultValue, [CallerMemberName] string key = null)
         {
             CheckSettings(key, defaultValue);
+            Forward(settingsList[key]);
             return (T)settingsList[key];
+        }
+
+        /// <summary>
+        /// The key is the name of the property the expression names, e.g. () => TimeOut.
+        /// </summary>
+        protected T GetValue<T>(T defaultValue, System.Linq.Expressions.Expression<Func<T>> property)
+        {
+            return GetValue(defaultValue, ((System.Linq.Expressions.MemberExpression)property.Body).Member.Name);
+        }
+
+        protected void SetValue<T>(T value, System.Linq.Expressions.Expression<Func<T>> property)
+        {
+            SetValue(value, ((System.Linq.Expressions.MemberExpression)property.Body).Member.Name);
         }
 
         protected T GetValue<T>(Func<T> defaultValue, [CallerMemberName] string key = null)
@@ -52,7 +74,27 @@ namespace SmartFrame.App.Settings
             {
                 settingsList[key] = defaultValue();
             }
+            Forward(settingsList[key]);
             return (T)settingsList[key];
+        }
+
+        /// <summary>
+        /// A value that reports its own changes (a list, a nested settings object) has them
+        /// reported by these settings too, with the value as sender.
+        /// </summary>
+        private void Forward(object value)
+        {
+            INotifyPropertyChanged notifier = value as INotifyPropertyChanged;
+            if (notifier != null)
+            {
+                notifier.PropertyChanged -= ForwardPropertyChanged;
+                notifier.PropertyChanged += ForwardPropertyChanged;
+            }
+        }
+
+        private void ForwardPropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            PropertyChanged?.Invoke(sender, e);
         }
 
         protected void SetValue<T>(T value, [CallerMemberName] string key = null)
@@ -64,6 +106,54 @@ namespace SmartFrame.App.Settings
             }
             settingsList[key] = value;
             NotifyPropertyChanged(key);
+        }
+
+        /// <summary>
+        /// Stores the value under key and announces the change as propertyName.
+        /// </summary>
+        protected void SetValue<T>(T value, string key, string propertyName)
+        {
+            object oldValue;
+            if (settingsList.TryGetValue(key, out oldValue) && Equals(oldValue, value))
+            {
+                return;
+            }
+            settingsList[key] = value;
+            NotifyPropertyChanged(propertyName);
+        }
+
+        /// <summary>
+        /// Like SetValue; on a change the names in alsoChanged are reported as changed too.
+        /// </summary>
+        protected void SetValue<T>(T value, string key, params string[] alsoChanged)
+        {
+            object oldValue;
+            if (settingsList.TryGetValue(key, out oldValue) && Equals(oldValue, value))
+            {
+                return;
+            }
+            settingsList[key] = value;
+            NotifyPropertyChanged(key);
+            foreach (string name in alsoChanged)
+            {
+                NotifyPropertyChanged(name);
+            }
+        }
+
+        protected object @get(string key, object defaultValue)
+        {
+            CheckSettings(key, defaultValue);
+            return settingsList[key];
+        }
+
+        protected T @get<T>(string key, Func<T> defaultValue)
+        {
+            return GetValue(defaultValue, key);
+        }
+
+        protected void @set<T>(string key, T value)
+        {
+            SetValue(value, key);
         }
 
         /// <summary>

@@ -20,9 +20,23 @@ namespace SmartFrame.App.Settings
         {
         }
 
+        /// <summary>
+        /// True when the data was written by an older version that stored the values as plain
+        /// entries instead of a settings list; the derived class then reads them itself.
+        /// </summary>
+        protected bool isOldPersistence;
+
         public BaseSettingsSerializable(SerializationInfo info, StreamingContext context) : base()
         {
-            settingsList = (Dictionary<string, object>)info.GetValue(SettingsListKey, typeof(Dictionary<string, object>));
+            isOldPersistence = true;
+            foreach (SerializationEntry entry in info)
+            {
+                isOldPersistence &= entry.Name != SettingsListKey;
+            }
+            if (!isOldPersistence)
+            {
+                settingsList = (Dictionary<string, object>)info.GetValue(SettingsListKey, typeof(Dictionary<string, object>));
+            }
         }
 
         public virtual void GetObjectData(SerializationInfo info, StreamingContext context)

@@ -16,7 +16,10 @@ namespace SmartFrame.App.Settings
     {
         public enum ConnectionType 
         {
-            Data, Sync
+            Data, Sync,
+            // Names other versions of this enum use.
+            Standard = Data,
+            Back = Data
         }
         #region properties
         private int dataSourceID;

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Timers;
 
 using SmartFrame.App.Forms.Controller;
-using SmartFrame.App.Interfaces;
 using SmartFrame.App.IO;
 using SmartFrame.App.Manager;
 using SmartFrame.App.Module;
@@ -13,8 +12,6 @@ using SmartFrame.App.Module.IO;
 using SmartFrame.Basic;
 using SmartFrame.Modules.DataPro.UMRR;
 using SmartFrame.Modules.File.RawDataSink.Properties;
-using SmartFrame.App.Module.Buffer;
-using SmartFrame.App.Manager.LogManager;
 using SmartFrame.App.Settings.Module.File;
 
 namespace SmartFrame.Modules.File.RawDataSink

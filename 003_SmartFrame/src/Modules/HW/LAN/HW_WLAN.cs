@@ -6,8 +6,6 @@ using SmartFrame.Basic;
 using SmartFrame.App.Module;
 using SmartFrame.App.Module.IO;
 using SmartFrame.App.Module.HW;
-using SmartFrame.App.Module.Network;
-using SmartFrame.App.Forms.Network;
 using SmartFrame.App.Manager;
 using System.Threading;
 using System.ComponentModel;
@@ -15,7 +13,6 @@ using System.Net;
 using System.Net.Sockets;
 using SmartFrame.App.Forms;
 using SmartFrame.App.Forms.Controller;
-using SmartFrame.App.Basic;
 using SmartFrame.App.Forms.Connection;
 using SmartFrame.App.Settings.Module.HW;
 

@@ -6,7 +6,7 @@ namespace SmartFrame.Modules.HW.LAN
     using System.Net;
     using System.Net.Sockets;
     using System.Threading;
-    using HW_LAN;
+    using static HW_LAN;
     using SmartFrame.App.Forms.Connection;
     using SmartFrame.App.Manager;
     using SmartFrame.App.Module.IO;

@@ -2,7 +2,6 @@ namespace SmartFrame.Modules.HW.RS485
 {
     using SmartFrame.App.Forms.Connection;
     using SmartFrame.App.Manager;
-    using SmartFrame.App.Resources;
     using SmartFrame.App.Settings.Module.HW;
     using SmartFrame.Basic;
     using SmartFrame.Modules.HW.RS485.Properties;
@@ -259,7 +258,7 @@ namespace SmartFrame.Modules.HW.RS485
             {
                 this.AdapterManager.BlockLength = this.Settings.BlockLength;
             }
-            else if (EventHelper.IsProperty(e, nameof(this.Settings.State)))
+            else if (EventHelper.IsProperty(e, "State"))
             {
                 this.ConnectionStatesChanged?.Invoke(this, null);
             }
@@ -518,7 +517,7 @@ namespace SmartFrame.Modules.HW.RS485
                 if (Settings.CANSpecIDMapping != null)
                 {
                     //SerialID of RS485 Device is based on CANSpecID to Serial mapping and depends on specMessages like Keepalive
-                    Settings.CANSpecIDMapping.TryParseSerial(data, out serial);
+                    Settings.CANSpecIDMapping.TryParseSerial(data, ref serial);
                 }
                 else if (Settings.GetSerialCallback != null)
                 {

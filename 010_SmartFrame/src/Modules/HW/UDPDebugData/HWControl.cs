@@ -1,5 +1,4 @@
 using SmartFrame.Basic;
-using SmartFrame.GenericControls;
 using System;
 using System.Windows.Forms;
 using System.Windows.Forms.Integration;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
 
-using SmartFrame.Settings;
 using SmartFrame.Generic;
 using SmartFrame.App.Forms.Connection;
 
@@ -257,7 +256,7 @@ namespace SmartFrame.Modules.HW.UDPDebugData
                             // move frame to beginning                             
                             Buffer.BlockCopy(this.tmpBuf, this.receiveIndexCounter, this.tmpBuf, 0, receivedBytes);
                         }
-                        timingHelper.GetCurrentHostTimeStamp(out timeStamp);
+                        timingHelper.GetCurrentHostTimeStamp(ref timeStamp);
                         nrOfBytesPerCompletePacket = BitConverter.ToUInt16(this.tmpBuf, 12);
                         nrOfBytesPerMessage = BitConverter.ToUInt32(this.tmpBuf, 14);
                         nrOfUDPPacketsPerMessage = Convert.ToInt16(Math.Ceiling(((this.nrOfBytesPerMessage - 16) / (double)(this.nrOfBytesPerCompletePacket - 2))));
@@ -358,7 +357,7 @@ namespace SmartFrame.Modules.HW.UDPDebugData
                         {
                             OpUtil.Array2ByteReverse(2, tmpBuf, 8);
                             this.timeStamp = BitConverter.ToInt64(this.tmpBuf, 2);
-                            timingHelper.GetCurrentHostTimeStamp(out timeStamp);
+                            timingHelper.GetCurrentHostTimeStamp(ref timeStamp);
                             currentDataMessage.s_datablock_descriptor.timestamp_value = timeStamp;
                             currentDataMessage.s_datablock_descriptor.timestamp_frequency = (uint)timingHelper.HostTiming.ClockFrequency;
                             Buffer.BlockCopy(this.tmpBuf, 10, currentDataMessage.u16_datablock, 0, receivedBytes - 10);
@@ -481,7 +480,7 @@ namespace SmartFrame.Modules.HW.UDPDebugData
                     }
                     else
                     {
-                        timingHelper.GetCurrentHostTimeStamp(out timeStamp);
+                        timingHelper.GetCurrentHostTimeStamp(ref timeStamp);
                         currentDataMessage.s_datablock_descriptor.timestamp_value = timeStamp;
                         currentDataMessage.s_datablock_descriptor.timestamp_frequency = (uint)timingHelper.HostTiming.ClockFrequency;
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
-using SmartFrame.App.Manager.Helper;
+using SmartFrame.Modules.DataPro.Commander;
+using SmartFrame.Modules.View.SMSCommand;
 
 namespace SmartFrame.Modules.View.RALBETOCommand
 {
@@ -77,15 +78,15 @@ namespace SmartFrame.Modules.View.RALBETOCommand
         {
             // The device ID is passed twice, once as a string and once as an int, and the data
             // type is always Int.
-            Query = new ParameterBatchHelperUtils.ParameterQueryToSend(action,
+            Query = new ParameterBatchHelperUtils.ParameterQueryToSend(busNr,
+                                                                       deviceID,
+                                                                       action,
                                                                        parameter,
                                                                        value,
                                                                        mode,
                                                                        DataTypes.Int,
-                                                                       ParameterBatchHelperUtils.Bus(busNr),
-                                                                       busNr,
+                                                                       CommandUtil.Bus(busNr),
                                                                        deviceID.ToString(),
-                                                                       deviceID,
                                                                        noReadBack);
         }
     }
@@ -137,7 +138,7 @@ namespace SmartFrame.Modules.View.RALBETOCommand
                                          0);
                     // Must come after setCommandParameters, because the query object only exists
                     // from then on.
-                    Query.UATVersion = ParameterBatchHelperUtils.ConvertUATVersionEnum2Int(UATFormatVersions.UATv1);
+                    Query.UATVersion = CommandUtil.ConvertUATVersionEnum2Int(UATFormatVersions.UATv1);
                     break;
                 default:
                     break;
@@ -158,7 +159,7 @@ namespace SmartFrame.Modules.View.RALBETOCommand
         {
             setCommandParameters(deviceID, busNr, action, parameter, value, mode, noReadback, 0, 0, 0, 0, 0, 0, 0, 0);
             
-            Query.UATVersion = ParameterBatchHelperUtils.ConvertUATVersionEnum2Int(UATFormatVersions.UATv1);
+            Query.UATVersion = CommandUtil.ConvertUATVersionEnum2Int(UATFormatVersions.UATv1);
         }
 
         /// <summary>
@@ -181,7 +182,7 @@ namespace SmartFrame.Modules.View.RALBETOCommand
            
             // The version is set after construction and overrides any default the query type may
             // have.
-            Query.UATVersion = ParameterBatchHelperUtils.ConvertUATVersionEnum2Int(UATFormatVersions.UATv2);
+            Query.UATVersion = CommandUtil.ConvertUATVersionEnum2Int(UATFormatVersions.UATv2);
         }
 
         /// <summary>
@@ -219,7 +220,7 @@ namespace SmartFrame.Modules.View.RALBETOCommand
                                index6,
                                index7);
 
-            Query.UATVersion = ParameterBatchHelperUtils.ConvertUATVersionEnum2Int(UATFormatVersions.UATv3);
+            Query.UATVersion = CommandUtil.ConvertUATVersionEnum2Int(UATFormatVersions.UATv3);
         }
 
         private void setCommandParameters(int deviceID,
@@ -240,15 +241,15 @@ namespace SmartFrame.Modules.View.RALBETOCommand
         {
             // Every index is forwarded, including unused zero ones, so one query shape serves all
             // three versions.
-            query = new ParameterBatchHelperUtils.UATParameterQueryToSend(action,
+            query = new ParameterBatchHelperUtils.UATParameterQueryToSend(busNr,
+                                                                          deviceID,
+                                                                          action,
                                                                           parameter,
                                                                           value,
                                                                           mode,
                                                                           DataTypes.Int,
-                                                                          ParameterBatchHelperUtils.Bus(busNr),
-                                                                          busNr,
+                                                                          CommandUtil.Bus(busNr),
                                                                           deviceID.ToString(),
-                                                                          deviceID,
                                                                           noReadback,
                                                                           index0,
                                                                           index1,
@@ -268,7 +269,7 @@ namespace SmartFrame.Modules.View.RALBETOCommand
 	public class BatchCommandEventArgs : CommandEventArgs
 	{
         private List<ParameterBatchHelperUtils.ParameterQueryToSend> querys = new List<ParameterBatchHelperUtils.ParameterQueryToSend>();
-        private List<ParameterBatchHelperUtils.UATParameterQueryToSend> uatQuerys = new List<SmartFrame.App.Manager.Helper.ParameterBatchHelperUtils.UATParameterQueryToSend>();
+        private List<ParameterBatchHelperUtils.UATParameterQueryToSend> uatQuerys = new List<ParameterBatchHelperUtils.UATParameterQueryToSend>();
 
         /// <summary>
         /// Returns the live list, so callers can add to or change the batch directly.

@@ -56,7 +56,23 @@ namespace SmartFrame.Modules.View.SMSCommand
 		Status         = 1,
 		ParameterWrite = 2,
 		ParameterRead  = 3,
-		ParameterWriteRead  = 4
+		ParameterWriteRead  = 4,
+
+		// The same kinds under the names other versions of this enum use, and the UATv4 kinds.
+		SMS_SET = Command,
+		SMS_GET = Status,
+		SMS_SET_REPLY = ParameterWrite,
+		SMS_GET_REPLY = ParameterRead,
+		SMS_REPLY = ParameterWriteRead,
+		Write = ParameterWrite,
+		Read = ParameterRead,
+		Get = Status,
+		UAT_Get_v4 = ParameterRead,
+		Read_With_Reason = 5,
+		Write_With_Reason = 6,
+		Signature = 7,
+		UAT_Print_v4 = 8,
+		UAT_Question_v4 = 9
 	}
 
 	[ResourceManagerName("SmartFrame.Modules.View.SMSCommand.Properties.Resources")]
@@ -66,7 +82,15 @@ namespace SmartFrame.Modules.View.SMSCommand
 		UATv1 = 0,
 		UATv2 = 1,
 		UATv3 = 2,
-		UATv4 = 3
+		UATv4 = 3,
+
+		// Names other versions of this enum use; SMS is the interface (section) format, UATv0 no version yet.
+		V1 = UATv1,
+		V2 = UATv2,
+		V4 = UATv4,
+		UV_40 = UATv4,
+		SMS = 4,
+		UATv0 = -1
 	}
 
 	[ResourceManagerName("SmartFrame.Modules.View.SMSCommand.Properties.Resources")]
@@ -79,6 +103,18 @@ namespace SmartFrame.Modules.View.SMSCommand
 		/// </summary>
 		Write = 0,
 		WriteRead = 1,
-		ReadOnly = 2
+		ReadOnly = 2,
+
+		// The same modes under the names other versions of this enum use.
+		WRITE = Write,
+		WO = Write,
+		READ_WRITE = WriteRead,
+		RW = WriteRead,
+		READ = ReadOnly,
+		RO = ReadOnly,
+		Read = ReadOnly,
+		SignatureRequest = 3,
+		Detect = 4,
+		undefined = -1
 	}
 }

@@ -112,9 +112,9 @@ namespace SmartFrame.Modules.View.SMSCommand
 
         private ushort _UATv3Index8;
 
-        [LocalizableCategory("CommandValues", typeof(SMSCommandSettings))]
-        [LocalizableDisplayName("CommandName", typeof(SMSCommandSettings))]
-        [LocalizableDescription("CommandName", typeof(SMSCommandSettings))]
+        [LocalizableCategory("CommandValues", typeof(SMSCommand))]
+        [LocalizableDisplayName("CommandName", typeof(SMSCommand))]
+        [LocalizableDescription("CommandName", typeof(SMSCommand))]
         [Browsable(true)]
         public string CommandName
         {
@@ -129,9 +129,9 @@ namespace SmartFrame.Modules.View.SMSCommand
             }
         }
 
-        [LocalizableCategory("CommandValues", typeof(SMSCommandSettings))]
-        [LocalizableDisplayName("CommandDescription", typeof(SMSCommandSettings))]
-        [LocalizableDescription("CommandDescription", typeof(SMSCommandSettings))]
+        [LocalizableCategory("CommandValues", typeof(SMSCommand))]
+        [LocalizableDisplayName("CommandDescription", typeof(SMSCommand))]
+        [LocalizableDescription("CommandDescription", typeof(SMSCommand))]
         [Browsable(true)]
         public string CommandDescription
         {
@@ -146,9 +146,9 @@ namespace SmartFrame.Modules.View.SMSCommand
             }
         }
 
-        [LocalizableCategory("CommandValues", typeof(SMSCommandSettings))]
-        [LocalizableDisplayName("CANNumber", typeof(SMSCommandSettings))]
-        [LocalizableDescription("CANNumber", typeof(SMSCommandSettings))]
+        [LocalizableCategory("CommandValues", typeof(SMSCommand))]
+        [LocalizableDisplayName("CANNumber", typeof(SMSCommand))]
+        [LocalizableDescription("CANNumber", typeof(SMSCommand))]
         [Browsable(true)]
         public string CANNumber
         {
@@ -163,9 +163,9 @@ namespace SmartFrame.Modules.View.SMSCommand
             }
         }
 
-        [LocalizableCategory("CommandValues", typeof(SMSCommandSettings))]
-        [LocalizableDisplayName("DeviceNumber", typeof(SMSCommandSettings))]
-        [LocalizableDescription("DeviceNumber", typeof(SMSCommandSettings))]
+        [LocalizableCategory("CommandValues", typeof(SMSCommand))]
+        [LocalizableDisplayName("DeviceNumber", typeof(SMSCommand))]
+        [LocalizableDescription("DeviceNumber", typeof(SMSCommand))]
         [Browsable(true)]
         public string DeviceNumber
         {
@@ -180,9 +180,9 @@ namespace SmartFrame.Modules.View.SMSCommand
             }
         }
 
-        [LocalizableCategory("CommandValues", typeof(SMSCommandSettings))]
-        [LocalizableDisplayName("Format", typeof(SMSCommandSettings))]
-        [LocalizableDescription("Format", typeof(SMSCommandSettings))]
+        [LocalizableCategory("CommandValues", typeof(SMSCommand))]
+        [LocalizableDisplayName("Format", typeof(SMSCommand))]
+        [LocalizableDescription("Format", typeof(SMSCommand))]
         [Browsable(true)]
         public DataTypes Format
         {
@@ -197,9 +197,9 @@ namespace SmartFrame.Modules.View.SMSCommand
             }
         }
 
-        [LocalizableCategory("CommandValues", typeof(SMSCommandSettings))]
-        [LocalizableDisplayName("ParNumber", typeof(SMSCommandSettings))]
-        [LocalizableDescription("ParNumber", typeof(SMSCommandSettings))]
+        [LocalizableCategory("CommandValues", typeof(SMSCommand))]
+        [LocalizableDisplayName("ParNumber", typeof(SMSCommand))]
+        [LocalizableDescription("ParNumber", typeof(SMSCommand))]
         [Browsable(true)]
         public string ParNumber
         {
@@ -214,9 +214,9 @@ namespace SmartFrame.Modules.View.SMSCommand
             }
         }
 
-        [LocalizableCategory("CommandValues", typeof(SMSCommandSettings))]
-        [LocalizableDisplayName("ParValue", typeof(SMSCommandSettings))]
-        [LocalizableDescription("ParValue", typeof(SMSCommandSettings))]
+        [LocalizableCategory("CommandValues", typeof(SMSCommand))]
+        [LocalizableDisplayName("ParValue", typeof(SMSCommand))]
+        [LocalizableDescription("ParValue", typeof(SMSCommand))]
         [Browsable(true)]
         public string ParValue
         {
@@ -231,9 +231,9 @@ namespace SmartFrame.Modules.View.SMSCommand
             }
         }
 
-        [LocalizableCategory("CommandValues", typeof(SMSCommandSettings))]
-        [LocalizableDisplayName("ParAction", typeof(SMSCommandSettings))]
-        [LocalizableDescription("ParAction", typeof(SMSCommandSettings))]
+        [LocalizableCategory("CommandValues", typeof(SMSCommand))]
+        [LocalizableDisplayName("ParAction", typeof(SMSCommand))]
+        [LocalizableDescription("ParAction", typeof(SMSCommand))]
         [Browsable(true)]
         public string ParAction
         {
@@ -248,9 +248,9 @@ namespace SmartFrame.Modules.View.SMSCommand
             }
         }
 
-        [LocalizableCategory("CommandValues", typeof(SMSCommandSettings))]
-        [LocalizableDisplayName("ParReadWrite", typeof(SMSCommandSettings))]
-        [LocalizableDescription("ParReadWrite", typeof(SMSCommandSettings))]
+        [LocalizableCategory("CommandValues", typeof(SMSCommand))]
+        [LocalizableDisplayName("ParReadWrite", typeof(SMSCommand))]
+        [LocalizableDescription("ParReadWrite", typeof(SMSCommand))]
         [Browsable(true)]
         public ReadWriteModes ParReadWrite
         {
@@ -265,9 +265,9 @@ namespace SmartFrame.Modules.View.SMSCommand
             }
         }
 
-        [LocalizableCategory("CommandValues", typeof(SMSCommandSettings))]
-        [LocalizableDisplayName(typeof(SMSCommandSettings), "MessageType")]
-        [LocalizableDescription(typeof(SMSCommandSettings), "MessageType")]
+        [LocalizableCategory("CommandValues", typeof(SMSCommand))]
+        [LocalizableDisplayName(typeof(SMSCommand), "MessageType")]
+        [LocalizableDescription(typeof(SMSCommand), "MessageType")]
         [Browsable(true)]
         public MessageType MessageType
         {
@@ -284,9 +284,9 @@ namespace SmartFrame.Modules.View.SMSCommand
             }
         }
 
-        [LocalizableCategory("CommandValues", typeof(SMSCommandSettings))]
-        [LocalizableDisplayName("ForSequence", typeof(SMSCommandSettings))]
-        [LocalizableDescription("ForSequence", typeof(SMSCommandSettings))]
+        [LocalizableCategory("CommandValues", typeof(SMSCommand))]
+        [LocalizableDisplayName("ForSequence", typeof(SMSCommand))]
+        [LocalizableDescription("ForSequence", typeof(SMSCommand))]
         [TypeConverter(typeof(LocalizedBooleanYesNoConverter))]
         [Browsable(true)]
         public bool ForSequence
@@ -603,9 +603,9 @@ namespace SmartFrame.Modules.View.SMSCommand
             }
         }
 
-        [LocalizableCategory("CommandValues", typeof(SMSCommandSettings))]
-        [LocalizableDisplayName("UATFormatVersion", typeof(SMSCommandSettings))]
-        [LocalizableDescription("UATFormatVersion", typeof(SMSCommandSettings))]
+        [LocalizableCategory("CommandValues", typeof(SMSCommand))]
+        [LocalizableDisplayName("UATFormatVersion", typeof(SMSCommand))]
+        [LocalizableDescription("UATFormatVersion", typeof(SMSCommand))]
         [Browsable(true)]
         public UATFormatVersions UATFormatVersion
         {

@@ -66,6 +66,11 @@ namespace SmartFrame.App.Manager
             HandleException(string.Empty, exception, exceptionLevel, showAdditionalInformation);
         }
 
+        public void HandleException(Exception exception)
+        {
+            HandleException(string.Empty, exception, SwitchLevel.Error, true);
+        }
+
         public void HandleException(Exception exception, SwitchLevel exceptionLevel)
         {
             HandleException(string.Empty, exception, exceptionLevel, true);

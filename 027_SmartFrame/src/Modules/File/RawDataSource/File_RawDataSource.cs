@@ -8,7 +8,6 @@ using SmartFrame.App.Settings.Module.App;
 using SmartFrame.App.Settings.Module.File;
 using SmartFrame.Basic;
 using SmartFrame.Generic;
-using SmartFrame.Generic.FileHistoryManager;
 using SmartFrame.Modules.DataPro.UMRR;
 using System;
 using System.Collections.Generic;
@@ -25,7 +24,7 @@ namespace SmartFrame.Modules.File.RawDataSource
     {
         public const string RawDataFileTypeName = "UMRR-File";
         public override string[] FileExtensions { get; }
-            = new string[] { RALBETOFiles.ENDING_UMRR2 };
+            = new string[] { SMSFiles.ENDING_UMRR2 };
 
         private class DetectionInputItem
         {
@@ -383,7 +382,7 @@ namespace SmartFrame.Modules.File.RawDataSource
         public File_RawDataSource()
             : base()
         {
-            timingHelper.IsSynchronizer = TimingHelper.IsSynchronizerState.Source;
+            timingHelper.IsSynchronizer = SmartFrame.App.IO.RealTimeIO.IsSynchronizerState.Source;
             ModuleManager.Instance.PropertyChanged += Instance_PropertyChanged;
         }
 
@@ -413,7 +412,7 @@ namespace SmartFrame.Modules.File.RawDataSource
 
         protected override void CreateMenuItemList()
         {            
-            this.FileHistoryMenu = new RecentFilesContextMenu(ModuleManager.Instance.FileHistory.RecentUMRRFiles, OnOpenRecentFile, "." + RALBETOFiles.ENDING_UMRR2.ToUpper());
+            this.FileHistoryMenu = new RecentFilesContextMenu(ModuleManager.Instance.FileHistory.RecentUMRRFiles, OnOpenRecentFile, "." + SMSFiles.ENDING_UMRR2.ToUpper());
             if (null != FileHistoryMenu?.HistoryManager)
             {
                  FileHistoryMenu.HistoryManager.ClearListMenuItemText = Resources.str_ClearFileList;
@@ -456,7 +455,7 @@ namespace SmartFrame.Modules.File.RawDataSource
             if (this.oneFileNameForAll)
             { allowMultiSelect = false;  }
 
-            bool chosen = base.ChooseFileToReplay(RALBETOFiles.FILTER_UMRR2, allowMultiSelect);
+            bool chosen = base.ChooseFileToReplay(SMSFiles.FILTER_UMRR2, allowMultiSelect);
             if (chosen)
             {
                 GetFileInfo(fileName);
@@ -499,7 +498,7 @@ namespace SmartFrame.Modules.File.RawDataSource
             BinaryReader r = null;
             try
             {
-                if (!base.GetFileInfo(curFileName, ref f))
+                if (!base.GetFileInfo(curFileName, out f))
                 {
                     return false;
                 }
@@ -809,7 +808,7 @@ namespace SmartFrame.Modules.File.RawDataSource
 
         public override string FileExtension
         {
-            get { return RALBETOFiles.ENDING_UMRR2; }
+            get { return SMSFiles.ENDING_UMRR2; }
         }
         public override int FileCurrentPercent
         {

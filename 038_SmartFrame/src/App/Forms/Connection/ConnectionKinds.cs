@@ -12,6 +12,9 @@ namespace SmartFrame.App.Forms.Connection
         SMS_ETHERNET,
         ETHERNET,
         REST,
+        Smartcore,
+        // Names other versions of this enum use.
+        RS = RS485,
     }
 
     /// <summary>
@@ -74,6 +77,27 @@ namespace SmartFrame.App.Forms.Connection
     /// Connection of one REST client with its address.
     /// </summary>
     public interface IRESTClientConnection : IConnection, IRESTClient
+    {
+    }
+
+    /// <summary>
+    /// Connection of a HiLBox (hardware-in-the-loop box) with its two CAN and serial channels.
+    /// </summary>
+    public interface IHiLBoxConnection : IConnection
+    {
+    }
+
+    /// <summary>
+    /// Connection of one REST client that is a ComHub.
+    /// </summary>
+    public interface IComHubRESTConnection : IRESTClientConnection
+    {
+    }
+
+    /// <summary>
+    /// Connection of one REST client that is a UMRR sensor.
+    /// </summary>
+    public interface IUMRRRESTConnection : IRESTClientConnection
     {
     }
 }

@@ -43,7 +43,13 @@ namespace SmartFrame.App.Forms.Connection
       [EnumMember]
       _5000000 = 5000000,
       [EnumMember]
-      _6000000 = 6000000
+      _6000000 = 6000000,
+      // Names other versions of this enum use.
+      B115200 = _115200,
+      B460800 = _460800,
+      B921600 = _921600,
+      Baudrate_115200 = _115200,
+      Baudrate115200 = _115200,
     }
 
     [TypeConverter(typeof(ResourceEnumConverter))]
@@ -68,6 +74,9 @@ namespace SmartFrame.App.Forms.Connection
       FULL_DUPLEX = 2,
       [EnumMember]
       AUTO = 3,
+      // Names other versions of this enum use.
+      IsolatedTwoWire = HALF_DUPLEX_LEGACY,
+      HalfDuplex = HALF_DUPLEX,
     }
 
     [Serializable]

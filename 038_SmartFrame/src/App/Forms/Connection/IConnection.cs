@@ -87,6 +87,32 @@ namespace SmartFrame.App.Forms.Connection
         ErrorFrame = 0x400,
         RecoveryNeeded = 0x800,
         Bootloader = 0x1000,
+        // Names the LAN and UDP debug data modules use.
+        Unconnected = NONE,
+        LinkConnection = OPEN,
+        DeviceConnection = INITIALIZED,
+        PartialOnline = INITIALIZED,
+        Unavailable = NOMESSAGES,
+        DataStalled = ReceiveTimeout,
+        FatalError = 0x2000,
+        Connecting = 0x4000,
+        Offline = 0x8000,
+        OFFLINEPossible = 0x10000,
+        // Names the REST module (HW_REST) uses: Working marks a configured device; Parallel and
+        // Selected are flags of their own.
+        none = NONE,
+        closed = NONE,
+        Starting = NONE,
+        Working = EXPECT_DATA,
+        connected = OPEN,
+        initialized = INITIALIZED,
+        error = ERROR,
+        messages = SMARTCORE_DATA_RECEIVED,
+        suspended = SUSPENDED,
+        Parallel = 0x20000,
+        // HW_HiLBox: a channel that received nothing for a second.
+        Warning = ReceiveTimeout,
+        Selected = 0x40000,
     }
 
     public interface IConnection

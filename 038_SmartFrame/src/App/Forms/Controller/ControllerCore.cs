@@ -51,14 +51,37 @@ namespace SmartFrame.App.Forms.Controller
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
 
+        /// <summary>
+        /// Changes of the settings are passed on through PropertyChanged under their own names.
+        /// </summary>
         public ControllerSettingsNew Settings
         {
-            get { return settings ?? (settings = new ControllerSettingsNew()); }
+            get
+            {
+                if (settings == null)
+                {
+                    Settings = new ControllerSettingsNew();
+                }
+                return settings;
+            }
             set
             {
+                if (settings != null)
+                {
+                    settings.PropertyChanged -= Settings_PropertyChanged;
+                }
                 settings = value;
+                if (settings != null)
+                {
+                    settings.PropertyChanged += Settings_PropertyChanged;
+                }
                 NotifyPropertyChanged("SettingsLoad");
             }
+        }
+
+        private void Settings_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            PropertyChanged?.Invoke(sender, e);
         }
 
         /// <summary>

@@ -85,6 +85,11 @@ namespace SmartFrame.App.Module.HW
             Text = text;
         }
 
+        public HWStatusLabel(int width)
+            : this(width, string.Empty)
+        {
+        }
+
         /// <summary>
         /// Status icon: a small square in the given color.
         /// </summary>
@@ -207,5 +212,10 @@ namespace SmartFrame.App.Module.HW
     /// </summary>
     public class USBDeviceChangeDetectionEventArgs : EventArgs
     {
+        /// <summary>
+        /// USB vendor and product id of the device, as four hex digits (e.g. "077E").
+        /// </summary>
+        public string VID { get; set; }
+        public string PID { get; set; }
     }
 }

@@ -35,6 +35,9 @@ namespace SmartFrame.App.Module.IO
         Interview = 9,              //depr TMIB communcation at moxa
         RESTMsg = 99,               //unsigned 0x99   REST message over ethernet, mostly used for SaphirX communication
         Data_ASCII = RESTMsg,       // the REST messages carry ASCII text
+        Unknown = Undefined,
+        unknown = Undefined,
+        ComProLine = PortData,      // port data on the SDLC line
     }
 
     public enum CANMessageType
@@ -46,7 +49,10 @@ namespace SmartFrame.App.Module.IO
         Undefined = 0,
         SetToDownload = 1,
         DownloadCommand = 2,
-        DownloadDataMessage = 3
+        DownloadDataMessage = 3,
+        // Names other versions of this enum use for the message that starts a flashing (it goes out first).
+        FlashingMessage = SetToDownload,
+        CFG = SetToDownload
     }
 
     #endregion

@@ -9,5 +9,9 @@ namespace SmartFrame.App.Module.IO
         public uint DataLength;
         public byte[] Data;
         public uint TimeStamp;
+        /// <summary>
+        /// Index of the LAN client the frame goes to or came from.
+        /// </summary>
+        public int ClientID;
     }
 }

@@ -14,6 +14,14 @@ namespace SmartFrame.App.Module.IO
         HWCANRS232,
         SetCANSpecIDMapping,
         SetHWCANRS232 = HWCANRS232,
+        CMD_NEW_SPEC_LOADED = SetCANSpecIDMapping,
+        CMD_RESET_FILE_POSITION,
+        DataReceived,
+        HW_CAN,
+        opRestart,
+        opSetCANspecMapping = SetCANSpecIDMapping,
+        CMD_SET = opRestart + 1,
+        Unused,
     }
 
     /// <summary>

@@ -82,6 +82,24 @@ namespace SmartFrame.App.Module.IO
         }
 
         /// <summary>
+        /// Takes the oldest received item out of the input buffer; false when none is waiting
+        /// (with wait, after waiting up to 100 ms for one).
+        /// </summary>
+        public bool ProvideData(ref T data, bool wait = false)
+        {
+            if (wait && inputBuffer.BufferCount == 0)
+            {
+                inputBuffer.WaitForNewData();
+            }
+            if (inputBuffer.BufferCount == 0)
+            {
+                return false;
+            }
+            data = inputBuffer.take();
+            return true;
+        }
+
+        /// <summary>
         /// Parts this sink from every source it was joined to.
         /// </summary>
         public void DisconnectDataSourceObjects()

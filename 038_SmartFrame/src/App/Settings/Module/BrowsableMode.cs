@@ -14,5 +14,11 @@ namespace SmartFrame.App.Settings.Module
         AlwaysVisible = Always,
         AdvancedMode = AdvancedOnly,
         Legacy = Never,
+        AllowAll = Always,
+        AllowFactory,
+        AllowProduction,
+        BrowsableClass = Always,
+        Dynamic = Always,
+        ReadWrite = Always,
     }
 }

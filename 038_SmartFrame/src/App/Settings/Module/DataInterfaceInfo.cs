@@ -13,6 +13,27 @@ namespace SmartFrame.App.Settings.Module
         {
             Input,
             Output,
+            RS485Master,
+            RS485MasterForSlaveInput,
+            FastTCPTimer,
+            // Kinds of data a pin carries (HW_HiLBox).
+            CAN,
+            UMRR_Data,
+            // Names other versions of this enum use.
+            StandardIn = Input,
+            StandardOut = Output,
+            Source = Output,
+            CANIn = Input,
+            CANOut = Output,
+            DataOutInterface = Output,
+            canData = Input,
+            data = Output,
+            Data = Output,
+            Destination = Input,
+            output = Output,
+            O = Output,
+            DataPro = Input,
+            UMRR = UMRR_Data,
         }
 
         private static readonly Random random = new Random();

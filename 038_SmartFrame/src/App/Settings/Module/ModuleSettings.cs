@@ -19,10 +19,57 @@ namespace SmartFrame.App.Settings.Module
         /// </summary>
         protected string moduleType;
 
+        /// <summary>
+        /// Short description of the module, set by SetDLLInfo of the derived classes.
+        /// </summary>
+        protected string description;
+
+        [Browsable(false)]
+        public string ModuleType
+        {
+            get { return moduleType; }
+            protected set { moduleType = value; }
+        }
+
+        /// <summary>
+        /// Properties shown through their own System.ComponentModel attributes instead of an
+        /// HMIPropertyAttribute.
+        /// </summary>
+        [Browsable(false)]
+        public List<string> CustomAttributes { get; } = new List<string>();
+
+        protected void SetAttributeCustom(string propertyName)
+        {
+            if (!CustomAttributes.Contains(propertyName))
+            {
+                CustomAttributes.Add(propertyName);
+            }
+        }
+
         [Browsable(false)]
         public string Name
         {
             get { return GetValue(string.Empty); }
+            set { SetValue(value); }
+        }
+
+        /// <summary>
+        /// Short description of the module.
+        /// </summary>
+        [Browsable(false)]
+        public string Description
+        {
+            get { return description; }
+            set { description = value; }
+        }
+
+        /// <summary>
+        /// Colour of the module's box in the module manager; Color.Empty until SetDLLInfo sets one.
+        /// </summary>
+        [Browsable(false)]
+        public System.Drawing.Color ModuleRectColor
+        {
+            get { return GetValue(System.Drawing.Color.Empty); }
             set { SetValue(value); }
         }
 
@@ -41,6 +88,15 @@ namespace SmartFrame.App.Settings.Module
         /// </summary>
         [Browsable(false)]
         public List<string> MaskedAttributes { get; } = new List<string>();
+
+        /// <summary>
+        /// Hides a property from the property grid (see MaskedAttributes).
+        /// </summary>
+        protected void MaskAttribute(string name)
+        {
+            if (!MaskedAttributes.Contains(name))
+                MaskedAttributes.Add(name);
+        }
 
         /// <summary>
         /// Properties of BrowsableMode.Always that this module does not show.
@@ -68,7 +124,15 @@ namespace SmartFrame.App.Settings.Module
         protected virtual void SetDLLInfo()
         {
             CheckSettings("Name", string.Empty);
+            CheckSettings("ModuleRectColor", System.Drawing.Color.Empty);
             AssemblyName = @"\" + Path.GetFileName(GetType().Assembly.Location);
+        }
+
+        /// <summary>
+        /// Copies values the module keeps elsewhere into the settings list before the desktop is saved.
+        /// </summary>
+        public virtual void SettingsPersistance()
+        {
         }
 
         public override void GetObjectData(SerializationInfo info, StreamingContext context)

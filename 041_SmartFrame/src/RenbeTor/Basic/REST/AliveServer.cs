@@ -9,7 +9,6 @@ using System.Threading;
 using System.Net;
 using System.Runtime.InteropServices.ComTypes;
 using SmartFrame.App.Manager;
-using SmartFrame.Basic.Message.DataItems.Global;
 
 namespace SmartFrame.Basic.REST
 {

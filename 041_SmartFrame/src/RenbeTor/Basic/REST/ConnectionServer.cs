@@ -1,6 +1,5 @@
 using SmartFrame.Basic.HttpClient.Implementation;
 using SmartFrame.Basic.HttpClient.Interfaces;
-using SmartFrame.SecureSerialization;
 using SmartFrame.Util;
 using System;
 using System.Collections.Generic;

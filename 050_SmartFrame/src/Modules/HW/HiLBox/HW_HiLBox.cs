@@ -338,7 +338,7 @@ namespace SmartFrame.Modules.HW.HiLBox
             {
                 // The frame is cloned so that subtracting the offset does not change the instance
                 // other sinks of the same event still hold.
-                CANData newCANData = e.NewData.Clone() as CANData;
+                CANData newCANData = ((CANData)e.NewData).Clone() as CANData;
                 // decrement CAN number again (so it doesn't get greater after multiple usages)
                 newCANData.CAN = newCANData.CAN - settings.ChannelNrOffset;
                 hwInterface.SendCANData(newCANData);

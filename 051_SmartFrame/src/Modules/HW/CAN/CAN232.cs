@@ -15,9 +15,7 @@ using SmartFrame.App.IO;
 using SmartFrame.App.Module.IO;
 using SmartFrame.Modules.HW.CAN.Properties;
 using SmartFrame.Basic;
-using SmartFrame.App.Module.IO.Helper;
 using SmartFrame.Modules.HW.CAN.Controls;
-using SmartFrame.App.Module.Basic;
 using SmartFrame.App.Settings.Module.HW;
 
 namespace SmartFrame.Modules.HW.CAN

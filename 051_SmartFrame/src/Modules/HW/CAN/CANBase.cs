@@ -20,7 +20,7 @@ namespace SmartFrame.Modules.HW.CAN
     /// shared beyond this instance.
     /// </summary>
     public abstract class CANBase
-          : ICANDeviceConnection
+          : ICANDeviceConnection, IDisposable
     {
         /// <summary>
         /// This list determines the used predefinedTimings/PredefinedTimings during the auto detect
@@ -86,9 +86,9 @@ namespace SmartFrame.Modules.HW.CAN
         {
             // Only baudrate or FD changes re-initialize channels, and only when the sender is a
             // CANTiming.
-            if(e.IsProperty(nameof(CANTiming.Baudrate),nameof(CANTiming.IsFDEnabled)))
+            if(e.IsProperty(nameof(App.Module.HW.CAN.CANTiming.Baudrate),nameof(App.Module.HW.CAN.CANTiming.IsFDEnabled)))
             {
-                if(sender is CANTiming timing)
+                if(sender is App.Module.HW.CAN.CANTiming timing)
                 {
                     // Every channel whose Timing is that same object is re-initialized, so
                     // channels sharing one timing all follow the change.
@@ -180,7 +180,7 @@ namespace SmartFrame.Modules.HW.CAN
                         // Otherwise it is raised asynchronously through the WPF dispatcher, so
                         // subscribers run on the UI thread even when the state changed on a
                         // receive or send thread.
-                        System.Windows.Application.Current.Dispatcher.BeginInvoke(() =>
+                        WPFDispatcher.BeginInvoke(() =>
                         {
                             ConnectionStatesChanged?.Invoke(this, EventArgs.Empty);
                         });
@@ -230,7 +230,7 @@ namespace SmartFrame.Modules.HW.CAN
         public ConnectionSettings GetConnectionSettings()
         {
             CANConnectionSettings result = new CANConnectionSettings();
-            CANTiming canTiming = settings.GetTimingForBus(StatusData.DeviceChannelIndexOffset);
+            App.Module.HW.CAN.CANTiming canTiming = settings.GetTimingForBus(StatusData.DeviceChannelIndexOffset);
             if(canTiming != null)
             {
                 // Converts by numeric value. If no timing exists for the bus, the defaults of

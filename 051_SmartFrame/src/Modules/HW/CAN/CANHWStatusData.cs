@@ -7,6 +7,19 @@ using System;
 namespace SmartFrame.Modules.HW.CAN
 {
     /// <summary>
+    /// Runs an action on the WPF dispatcher. It has a method of its own, so the code around it
+    /// runs headless without loading WPF (Mono has none).
+    /// </summary>
+    internal static class WPFDispatcher
+    {
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        internal static void BeginInvoke(Action action)
+        {
+            System.Windows.Application.Current.Dispatcher.BeginInvoke(action);
+        }
+    }
+
+    /// <summary>
     /// Card-level status for the status panel, holding one device entry per connection.
     /// </summary>
     public class CANHWStatusData : INotifyPropertyChangedImpl, IDisposable
@@ -85,7 +98,7 @@ namespace SmartFrame.Modules.HW.CAN
                     }
                     else
                     {
-                        System.Windows.Application.Current.Dispatcher.BeginInvoke(new Action(() =>
+                        WPFDispatcher.BeginInvoke(new Action(() =>
                         {
                             DeviceData.Clear();
                         }));
@@ -206,7 +219,7 @@ namespace SmartFrame.Modules.HW.CAN
                 return;
             }
 
-            System.Windows.Application.Current.Dispatcher.BeginInvoke(new Action(() =>
+            WPFDispatcher.BeginInvoke(new Action(() =>
             {
                 ChannelData.Clear();
             }));

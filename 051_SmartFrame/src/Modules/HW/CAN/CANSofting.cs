@@ -111,7 +111,7 @@ namespace SmartFrame.Modules.HW.CAN
                     {
                         // Timings are looked up by global bus number, so this device's channels
                         // start at DeviceChannelIndexOffset.
-                        CANTiming timing = Settings.GetTimingForBus(StatusData.DeviceChannelIndexOffset + index);
+                        App.Module.HW.CAN.CANTiming timing = Settings.GetTimingForBus(StatusData.DeviceChannelIndexOffset + index);
                         // A missing timing does not abort the open. The channel is still added, in
                         // Error state and without Open, so InitializeChannelLocked skips it later.
                         if (timing == null)
@@ -570,7 +570,7 @@ namespace SmartFrame.Modules.HW.CAN
 
         
 
-        public SoftingChannelData(int index, bool isFDSupported, CANTiming timing): base(index, isFDSupported, timing)
+        public SoftingChannelData(int index, bool isFDSupported, App.Module.HW.CAN.CANTiming timing): base(index, isFDSupported, timing)
         { 
         }
 

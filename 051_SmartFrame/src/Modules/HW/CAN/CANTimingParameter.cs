@@ -25,13 +25,13 @@ namespace SmartFrame.Modules.HW.CAN
 
         public byte TSeg1
         {
-            get { return GetValue(() => { return 8; }); }
+            get { return GetValue<byte>(() => { return 8; }); }
             set { SetValue(value); }
         }
 
         public byte TSeg2
         {
-            get { return GetValue(() => { return 7; }); }
+            get { return GetValue<byte>(() => { return 7; }); }
             set { SetValue(value); }
         }
 
@@ -47,13 +47,13 @@ namespace SmartFrame.Modules.HW.CAN
 
         public byte SJW
         {
-            get { return GetValue(() => { return 2; }); }
+            get { return GetValue<byte>(() => { return 2; }); }
             set { SetValue(value); }
         }
 
         public byte Prescaler
         {
-            get { return GetValue(() => { return 1; }); }
+            get { return GetValue<byte>(() => { return 1; }); }
             set { SetValue(value); }
         }
 

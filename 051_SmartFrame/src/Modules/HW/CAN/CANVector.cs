@@ -89,7 +89,7 @@ namespace SmartFrame.Modules.HW.CAN
                             // Timings are looked up by the global bus number. If there are fewer
                             // timings than channels, the remaining channels are reported as
                             // skipped instead of aborting the open.
-                            CANTiming timing = Settings.GetTimingForBus(StatusData.DeviceChannelIndexOffset + index);
+                            App.Module.HW.CAN.CANTiming timing = Settings.GetTimingForBus(StatusData.DeviceChannelIndexOffset + index);
                             if (timing == null)
                             {
                                 ErrorManager.Warning(string.Format(Resources.str_NotEnoughTimingsDefined,

@@ -176,7 +176,7 @@ namespace SmartFrame.Modules.HW.CAN
             #region Check for correct command switch
             // Only commands addressed to this module's switch value are handled here; every other
             // command is ignored without touching Results.
-            if (sfCommand.Command != SFCommandSwitch.HW_CAN + 1)
+            if (sfCommand.Command != SFCommandSwitch.HW_CAN)
                 return;
             #endregion
 
@@ -333,7 +333,8 @@ namespace SmartFrame.Modules.HW.CAN
                 }
 
                 lock (interfaceLock) {
-                    results = CANBase.SetSpecialAutodetectBautrates((List<CANBase.AutoBaudrateConfigEnum>)sfCommand.Parameters[1]);
+                    results = sfCommand.Parameters[1] is List<App.Module.HW.CAN.PredefinedTimings> timings ? CANBase.SetSpecialAutodetectBautrates(timings)
+                        : CANBase.SetSpecialAutodetectBautrates((List<CANBase.AutoBaudrateConfigEnum>)sfCommand.Parameters[1]);
                     if (results.Count == 0) {
                         sfCommand.Results.Add(true);
                     } else {
@@ -763,7 +764,7 @@ namespace SmartFrame.Modules.HW.CAN
 
         public ConnectionSettings GetConnectionSettings() {
             CANConnectionSettings conSettings = new CANConnectionSettings();
-            var Baudrate = settings.GetTimingForBus(settings.ChannelNrOffset);
+            var Baudrate = settings.GetTimingForBus(settings.ChannelNrOffset + 1);
             if (Baudrate != null) {
                 conSettings.CANBaudrate = (CANConnectionSettings.CANBaudrates)Baudrate.Baudrate;
             }

@@ -99,7 +99,7 @@ namespace SmartFrame.Modules.HW.CAN
         /// accessMask is not stored by this constructor; the channel mask is read from
         /// ChannelConfig instead.
         /// </summary>
-        public VectorChannelData(int index, ulong accessMask, bool isFDSupported, CANTiming timing) : base(index, isFDSupported, timing)
+        public VectorChannelData(int index, ulong accessMask, bool isFDSupported, App.Module.HW.CAN.CANTiming timing) : base(index, isFDSupported, timing)
         {
         }
 

@@ -11,6 +11,7 @@ namespace SmartFrame.App.Settings.Module.HW
 	/// <summary>
 	/// Settings class LANSettings derives from IOModuleSettings
 	/// </summary>
+	[Serializable]
 	public class LANSettings : IOModuleSettings
 	{
 		#region constants

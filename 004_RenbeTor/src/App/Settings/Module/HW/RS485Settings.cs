@@ -18,6 +18,7 @@ using System.Windows.Forms.Design;
 
 namespace SmartFrame.App.Settings.Module.HW
 {
+    [Serializable]
     public class RS485Settings : IOModuleSettings
     {
         #region Constants

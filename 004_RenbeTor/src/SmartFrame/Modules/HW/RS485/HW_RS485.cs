@@ -1,4 +1,5 @@
 using SmartFrame.App.Forms.Connection;
+using SmartFrame.App.Manager;
 using SmartFrame.App.Module;
 using SmartFrame.App.Module.HW;
 using SmartFrame.App.Module.IO;
@@ -18,7 +19,9 @@ using System.Windows.Forms;
 
 namespace SmartFrame.Modules.HW.RS485
 {
-    public class HW_RS485 : SmartFrame.App.Module.HW.HWModule, IRS485Connection, IHWRS485
+    using CommunicationType = SmartFrame.App.Forms.Connection.CommunicationType;
+
+    public class HW_RS485 : SmartFrame.App.Module.HWModule, IRS485Connection, IHWRS485
     {
         private bool InitialisationDone = false;
         private Thread CheckCOMThread;
@@ -243,6 +246,33 @@ namespace SmartFrame.Modules.HW.RS485
             CloseHW();
             Thread.Sleep(100);
             OpenHW();
+        }
+
+        /// <summary>
+        /// Closes and drops every port; the module stays registered, so the next OpenHW opens the
+        /// active ports again instead of scanning.
+        /// </summary>
+        public override void CloseHW()
+        {
+            lock (Ports)
+            {
+                foreach (var port in Ports)
+                {
+                    port.Close();
+                    port.Dispose();
+                }
+
+                Ports.Clear();
+            }
+
+            if (App.Program.IsHeadless)
+            {
+                StatusData.SerialPorts.Clear();
+            }
+            else
+            {
+                System.Windows.Application.Current.Dispatcher.BeginInvoke((Action)(() => StatusData.SerialPorts.Clear()));
+            }
         }
 
         public override void OpenHW()

@@ -23,7 +23,7 @@ namespace SmartFrame.App.Settings.Module.HW
         /// <summary>
         /// Port to which the device sends data
         /// </summary>
-        [HMIProperty(SmartFrame.App.Module.BrowsableMode.Always, 
+        [HMIProperty(SmartFrame.App.Settings.Module.BrowsableMode.Always, 
             typeof(UDPDebugDataSettings), DefaultCategory, 
             "PortNumber", "PortNumber")]
         public UInt16 PortNumber
@@ -43,7 +43,7 @@ namespace SmartFrame.App.Settings.Module.HW
         /// <summary>
         /// Defines the protocol implementation that should be used to communicate with the sensors. 
         /// </summary> 
-        [HMIProperty(SmartFrame.App.Module.BrowsableMode.Always,  typeof(UDPDebugDataSettings),
+        [HMIProperty(SmartFrame.App.Settings.Module.BrowsableMode.Always,  typeof(UDPDebugDataSettings),
                     DefaultCategory, "Protocol","ProtocolType")]
         public UDPDebugDataSettings.Protocol ProtocolType
         {
@@ -55,7 +55,7 @@ namespace SmartFrame.App.Settings.Module.HW
         /// <summary>
         /// name of module, eg "Sensormodul Sektor 7"
         /// </summary>
-        [HMIProperty(SmartFrame.App.Module.BrowsableMode.Always, typeof(UDPDebugDataSettings),
+        [HMIProperty(SmartFrame.App.Settings.Module.BrowsableMode.Always, typeof(UDPDebugDataSettings),
                     DefaultCategory, "ModuleName", "ModuleName")]
         public string ModuleName
         {
@@ -66,7 +66,7 @@ namespace SmartFrame.App.Settings.Module.HW
         /// <summary>
         /// turn on/off sensor module
         /// </summary>
-        [HMIProperty(SmartFrame.App.Module.BrowsableMode.Always, typeof(UDPDebugDataSettings),
+        [HMIProperty(SmartFrame.App.Settings.Module.BrowsableMode.Always, typeof(UDPDebugDataSettings),
                     DefaultCategory, "IsActive", "IsActive",
                     TypeConverter = typeof(LocalizedBooleanYesNoConverter))]
         public bool IsActive
@@ -78,7 +78,7 @@ namespace SmartFrame.App.Settings.Module.HW
         /// <summary>
         /// size of the receive buffer in bytes; at least 2048
         /// </summary>
-        [HMIProperty(SmartFrame.App.Module.BrowsableMode.Always, typeof(UDPDebugDataSettings),
+        [HMIProperty(SmartFrame.App.Settings.Module.BrowsableMode.Always, typeof(UDPDebugDataSettings),
                     DefaultCategory, "RXBuffer", "RXBufferSize")]
         public int RXBufferSize
         {

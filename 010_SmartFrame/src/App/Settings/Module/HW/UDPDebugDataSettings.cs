@@ -20,6 +20,7 @@ namespace SmartFrame.App.Settings.Module.HW
     /// <summary>
     /// Moldule Settings of UDPDebugData Module
     /// </summary>
+    [Serializable]
     public class UDPDebugDataSettings : IOModuleSettings
     {
         private const string ConnectionCategory = "Connection";
@@ -47,7 +48,7 @@ namespace SmartFrame.App.Settings.Module.HW
             }
         }
 
-        [HMIProperty(SmartFrame.App.Module.BrowsableMode.Always, typeof(UDPDebugDataSettings),
+        [HMIProperty(SmartFrame.App.Settings.Module.BrowsableMode.Always, typeof(UDPDebugDataSettings),
             "Connection", "ModuleSettings", "ClientDefs",
             Editor = typeof(HWModuleSettingsListCollectionEditor))]
         public List<HWModuleSettings> ClientDefs
@@ -262,7 +263,8 @@ namespace SmartFrame.App.Settings.Module.HW
             /// SFDebugV2 is 2, so no member has the value 1; values stored as numbers must keep
             /// these assignments.
             /// </summary>
-            RALBETODebugData = 3
+            RALBETODebugData = 3,
+            SMSDebugData = RALBETODebugData
         }
     }
 }

@@ -1,7 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using SmartFrame.App.Manager.Helper;
+using SmartFrame.Modules.DataPro.Commander;
+using SmartFrame.Modules.View.SMSCommand;
 
 namespace SmartFrame.Modules.View.RALBETOCommand.Batch
 {
@@ -10,7 +11,7 @@ namespace SmartFrame.Modules.View.RALBETOCommand.Batch
     /// </summary>
     public class DeviceBatch
     {
-        public IDeviceHWInfo Device { get; private set; }
+        public IDeviceSWInfo Device { get; private set; }
 
         /// <summary>
         /// Plain and UAT queries share this list; the getters below separate them by runtime type.
@@ -21,7 +22,7 @@ namespace SmartFrame.Modules.View.RALBETOCommand.Batch
         /// <summary>
         /// Device must not be null, because every entry reads its bus number and ID.
         /// </summary>
-        public DeviceBatch(IDeviceHWInfo device)
+        public DeviceBatch(IDeviceSWInfo device)
         {
             if (device == null)
             {
@@ -35,9 +36,9 @@ namespace SmartFrame.Modules.View.RALBETOCommand.Batch
         {
             // The string argument here is the bus number, while the UAT overloads pass the device
             // ID, and read-back is never suppressed.
-            this._Queries.Add(new ParameterBatchHelperUtils.ParameterQueryToSend(action, parameter, value, mode,
+            this._Queries.Add(new ParameterBatchHelperUtils.ParameterQueryToSend(this.Device.BusNr, this.Device.DeviceID, action, parameter, value, mode,
                 ParameterBatchHelperUtils.UATParameterQueryToSend.GetDataType(value, false),
-                ParameterBatchHelperUtils.Bus(this.Device.BusNr), this.Device.BusNr, this.Device.BusNr.ToString(), this.Device.DeviceID, false){IsOptional = isOptional});
+                CommandUtil.Bus(this.Device.BusNr), this.Device.BusNr.ToString(), false){IsOptional = isOptional});
         }
 
         /// <summary>
@@ -49,11 +50,10 @@ namespace SmartFrame.Modules.View.RALBETOCommand.Batch
             ushort index5 = 0, ushort index6 = 0, ushort index7 = 0, bool isOptional = false)
         {
             var entry = new ParameterBatchHelperUtils.UATParameterQueryToSend(
-                action, parameter,
+                this.Device.BusNr, this.Device.DeviceID, action, parameter,
                 value, mode, ParameterBatchHelperUtils.UATParameterQueryToSend.GetDataType(value, true),
-                ParameterBatchHelperUtils.Bus(this.Device.BusNr),
-                this.Device.BusNr,
-                this.Device.DeviceID.ToString(), this.Device.DeviceID, mode == ReadWriteModes.Write,
+                CommandUtil.Bus(this.Device.BusNr),
+                this.Device.DeviceID.ToString(), mode == ReadWriteModes.Write,
                 index0, index1, index2, index3,
                 index4, index5, index6, index7);
 
@@ -90,9 +90,9 @@ namespace SmartFrame.Modules.View.RALBETOCommand.Batch
         public void AddUATEntry(int section, int parameter, object value, MessageType type, ushort index0 = 0,
             ushort index1 = 0, bool isOptional = false)
         {
-            this._Queries.Add(new ParameterBatchHelperUtils.UATParameterQueryToSend(section, parameter, value, type,
+            this._Queries.Add(new ParameterBatchHelperUtils.UATParameterQueryToSend(this.Device.BusNr, this.Device.DeviceID, section, parameter, value, type,
                 ParameterBatchHelperUtils.UATParameterQueryToSend.GetDataType(value, true),
-                ParameterBatchHelperUtils.Bus(this.Device.BusNr), this.Device.BusNr, this.Device.DeviceID.ToString(), this.Device.DeviceID,
+                CommandUtil.Bus(this.Device.BusNr), this.Device.DeviceID.ToString(),
                 index0, index1){IsOptional = isOptional});
         }
 
@@ -109,7 +109,7 @@ namespace SmartFrame.Modules.View.RALBETOCommand.Batch
                 {
                     var uatQuery = query as ParameterBatchHelperUtils.UATParameterQueryToSend;
                     var ver = ToCompatibleUATVersion(uatQuery.UATVersionAsEnum, this.Device);
-                    uatQuery.UATVersion = ParameterBatchHelperUtils.ConvertUATVersionEnum2Int(ver);
+                    uatQuery.UATVersion = CommandUtil.ConvertUATVersionEnum2Int(ver);
                 }
 
                 yield return query;
@@ -165,7 +165,7 @@ namespace SmartFrame.Modules.View.RALBETOCommand.Batch
         /// unchanged, and MQB gets UATv4 lowered to UATv2. Every other combination throws.
         /// </summary>
         public static UATFormatVersions ToCompatibleUATVersion(UATFormatVersions originalVersion,
-            IDeviceHWInfo device)
+            IDeviceSWInfo device)
         {
             if (device.UnitType == UnitType.MQBCIP)
             {
@@ -191,7 +191,7 @@ namespace SmartFrame.Modules.View.RALBETOCommand.Batch
         /// Returns false instead of throwing; version is left unchanged on failure.
         /// </summary>
         public static bool TryToCompatibleUATVersion(UATFormatVersions originalVersion,
-            IDeviceHWInfo device, ref UATFormatVersions version)
+            IDeviceSWInfo device, ref UATFormatVersions version)
         {
             try
             {

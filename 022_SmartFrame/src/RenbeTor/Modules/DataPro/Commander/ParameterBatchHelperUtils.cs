@@ -1,6 +1,7 @@
 using SmartFrame.App.Manager;
 using SmartFrame.Basic;
 using static SmartFrame.Basic.SMSInterfaceUtils;
+using DataTypes = SmartFrame.Modules.View.SMSCommand.DataTypes;
 using SmartFrame.Modules.View.SMSCommand;
 using System;
 using System.Collections.Generic;
@@ -148,12 +149,12 @@ namespace SmartFrame.Modules.DataPro.Commander
 			return true;
 		}
 
-		public static IEnumerable<UATv4BatchCommand> GetUATv4Batches(IEnumerable<SMSCommand.SMSCommand> commands, bool checkForSequenceFlag, int maxCommandsPerBatch)
+		public static IEnumerable<UATv4BatchCommand> GetUATv4Batches(IEnumerable<SMSCommand> commands, bool checkForSequenceFlag, int maxCommandsPerBatch)
 		{
 			// Groups v4 UAT commands by bus and device text; a new batch starts whenever the last
 			// one for that key is full, so each key may yield several batches in input order.
 			var batches = new Dictionary<Tuple<string, string>, List<UATv4BatchCommand>>();
-			foreach (SMSCommand.SMSCommand command in commands)
+			foreach (SMSCommand command in commands)
 			{
 				if (command.UATFormatVersion != UATFormatVersions.UATv4 || !command.SendAsUAT)
 					continue;
@@ -651,9 +652,9 @@ namespace SmartFrame.Modules.DataPro.Commander
 				return hash;
 			}
 
-			public override SMSCommand.SMSCommand ToCommand(bool sendInBatchMode, bool forceSendingPause)
+			public override SMSCommand ToCommand(bool sendInBatchMode, bool forceSendingPause)
 			{
-				SMSCommand.SMSCommand command = base.ToCommand(sendInBatchMode, forceSendingPause);
+				SMSCommand command = base.ToCommand(sendInBatchMode, forceSendingPause);
 
 				command.UATFormatVersion = CommandUtil.ConvertUATVersionInt2Enum(UATVersion);
 				command.UATv2Index1 = UATv2Index1;
@@ -1052,9 +1053,9 @@ namespace SmartFrame.Modules.DataPro.Commander
 				}
 			}
 
-			public virtual Queue<Tuple<SMSCommand.SMSCommand, List<ParameterQueryToSend>>> CreateCommandQueue(bool sendInBatchMode, int maxNumberOfCommandsPerBatch)
+			public virtual Queue<Tuple<SMSCommand, List<ParameterQueryToSend>>> CreateCommandQueue(bool sendInBatchMode, int maxNumberOfCommandsPerBatch)
 			{
-				return new Queue<Tuple<SMSCommand.SMSCommand, List<ParameterQueryToSend>>>();
+				return new Queue<Tuple<SMSCommand, List<ParameterQueryToSend>>>();
 			}
 
 			/// <summary>
@@ -1130,10 +1131,10 @@ namespace SmartFrame.Modules.DataPro.Commander
 				return base.AddQuery(query);
 			}
 
-			public override Queue<Tuple<SMSCommand.SMSCommand, List<ParameterQueryToSend>>> CreateCommandQueue(bool sendInBatchMode, int maxNumberOfCommandsPerBatch)
+			public override Queue<Tuple<SMSCommand, List<ParameterQueryToSend>>> CreateCommandQueue(bool sendInBatchMode, int maxNumberOfCommandsPerBatch)
 			{
-				Queue<Tuple<SMSCommand.SMSCommand, List<ParameterQueryToSend>>> queue = base.CreateCommandQueue(sendInBatchMode, maxNumberOfCommandsPerBatch);
-				Tuple<SMSCommand.SMSCommand, List<ParameterQueryToSend>> commandAndQuery = null;
+				Queue<Tuple<SMSCommand, List<ParameterQueryToSend>>> queue = base.CreateCommandQueue(sendInBatchMode, maxNumberOfCommandsPerBatch);
+				Tuple<SMSCommand, List<ParameterQueryToSend>> commandAndQuery = null;
 				UATBatchCommand command = null;
 
 				foreach (UATParameterQueryToSend query in Queries)
@@ -1143,7 +1144,7 @@ namespace SmartFrame.Modules.DataPro.Commander
 					if (command == null || command.IsBatchFull)
 					{
 						command = new UATv1_3BatchCommand(query.ToCommand(sendInBatchMode, query.ReadWriteMode == ReadWriteModes.Read), maxNumberOfCommandsPerBatch);
-						commandAndQuery = new Tuple<SMSCommand.SMSCommand, List<ParameterQueryToSend>>(command, new List<ParameterQueryToSend>());
+						commandAndQuery = new Tuple<SMSCommand, List<ParameterQueryToSend>>(command, new List<ParameterQueryToSend>());
 						queue.Enqueue(commandAndQuery);
 					}
 					else
@@ -1199,10 +1200,10 @@ namespace SmartFrame.Modules.DataPro.Commander
 
 		
 
-			public override Queue<Tuple<SMSCommand.SMSCommand, List<ParameterQueryToSend>>> CreateCommandQueue(bool sendInBatchMode, int maxNumberOfCommands)
+			public override Queue<Tuple<SMSCommand, List<ParameterQueryToSend>>> CreateCommandQueue(bool sendInBatchMode, int maxNumberOfCommands)
 			{
-				Queue<Tuple<SMSCommand.SMSCommand, List<ParameterQueryToSend>>> queue = base.CreateCommandQueue(sendInBatchMode, maxNumberOfCommands);
-				Tuple<SMSCommand.SMSCommand, List<ParameterQueryToSend>> commandAndQuery = null;
+				Queue<Tuple<SMSCommand, List<ParameterQueryToSend>>> queue = base.CreateCommandQueue(sendInBatchMode, maxNumberOfCommands);
+				Tuple<SMSCommand, List<ParameterQueryToSend>> commandAndQuery = null;
 				UATv4BatchCommand command = null;
 
 				foreach (UATParameterQueryToSend query in Queries)
@@ -1211,7 +1212,7 @@ namespace SmartFrame.Modules.DataPro.Commander
 					{
 						// v4 commands never force a sending pause, unlike the v1 to v3 path.
 						command = new UATv4BatchCommand(query.ToCommand(sendInBatchMode, false), maxNumberOfCommands);
-						commandAndQuery = new Tuple<SMSCommand.SMSCommand, List<ParameterQueryToSend>>(command, new List<ParameterQueryToSend>());
+						commandAndQuery = new Tuple<SMSCommand, List<ParameterQueryToSend>>(command, new List<ParameterQueryToSend>());
 						queue.Enqueue(commandAndQuery);
 					}
 					else
@@ -1357,9 +1358,9 @@ namespace SmartFrame.Modules.DataPro.Commander
 			/// </summary>
 			public int FirstSendTick { get; set; } = int.MinValue;
 
-			public virtual SMSCommand.SMSCommand ToCommand(bool sendInBatchMode, bool forceSendingPause)
+			public virtual SMSCommand ToCommand(bool sendInBatchMode, bool forceSendingPause)
 			{
-				SMSCommand.SMSCommand command;
+				SMSCommand command;
 				switch (DataType)
 				{
 					case UATDataTypes.StartSubMode:
@@ -1371,7 +1372,7 @@ namespace SmartFrame.Modules.DataPro.Commander
 						return null;
 
 					default:
-						command = new SMSCommand.SMSCommand
+						command = new SMSCommand
 						{
 							SendAsUAT = false,
 							CANNumber = BusString == "CAN" + 555.ToString() ? "virtual" : BusString,

@@ -1170,7 +1170,7 @@ namespace SmartFrame.Modules.DataPro.Commander
                 // rely on how IsBitSet handles them.
                 if (mask.IsBitSet(param.Parameter))
                 {
-                    batch.AddUATEntry(param.Section, param.Parameter, param.EmptyValue, MessageType.Get, (UInt16)0, (UInt16)0, true, forVersion, ifcID);
+                    batch.AddUATEntry(param.Section, param.Parameter, param.EmptyValue, MessageType.Get, (UInt16)0, (UInt16)0, true);
                 }
             }
             BatchHelper.AddDeviceBatch(batch);

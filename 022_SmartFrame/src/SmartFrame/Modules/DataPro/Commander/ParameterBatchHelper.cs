@@ -12,11 +12,12 @@ using SmartFrame.App.Controls;
 using SmartFrame.App.Manager;
 using SmartFrame.Basic;
 using SmartFrame.Util;
-using SmartFrame.Modules.View.RALBETOCommand;
-using Commander_Properties = SmartFrame.Modules.View.RALBETOCommand.Properties.Resources;
+using SmartFrame.Modules.View.SMSCommand;
+using SmartFrame.Modules.View.RALBETOCommand.Batch;
+using Commander_Properties = SmartFrame.Modules.View.SMSCommand.Properties.Resources;
 using SmartFrame.App.Module;
 using SmartFrame.App.Module.IO;
-using PositionUtils = SmartFrame.Modules.View.RALBETOCommand.CommandUtil;
+using PositionUtils = SmartFrame.Modules.View.SMSCommand.CommandUtil;
 
 namespace SmartFrame.Modules.DataPro.Commander
 {
@@ -800,7 +801,7 @@ namespace SmartFrame.Modules.DataPro.Commander
         /// <summary>
         /// sends the command on the data source but does not wait until data was sent, this is handled by the received updates
         /// </summary>
-        private bool SendCommand(SmartFrame.Modules.View.RALBETOCommand.RALBETOCommand ralbetoCommandToSend, ParameterQueryToSend pqts)
+        private bool SendCommand(SmartFrame.Modules.View.SMSCommand.SMSCommand ralbetoCommandToSend, ParameterQueryToSend pqts)
         {
             if (CommandOutput == null)
                 return false;
@@ -1725,7 +1726,7 @@ namespace SmartFrame.Modules.DataPro.Commander
             // later reported by CheckForMissingParameter.
             if (receivedUATResponse.RetryReasonable)
             { 
-                if ((receivedUATResponse.Result != RALBETOInterfaceUtils.UATResultCode.OK) ||
+                if ((receivedUATResponse.Result != SMSInterfaceUtils.UATResultCode.OK) ||
                     ((ReadWriteModes.RW == uatqts.ReadWriteMode) && !CheckValue(parType, uatqts.Value, parIntValue, parFloatValue)))
                 {
                     //Resent query
@@ -1944,7 +1945,7 @@ namespace SmartFrame.Modules.DataPro.Commander
         #endregion 
 
         public void startSensorPositionOutputV2(int bus, int deviceID, IDeviceSWInfo device,
-            int fromVersion, RALBETOInterfaceUtils.InterfaceID ifcID)
+            int fromVersion, SMSInterfaceUtils.InterfaceID ifcID)
         {
             //UAT V4
             AddUATToBatch(bus, deviceID, 2000, 50, 0f, MessageType.Read, device, fromVersion, ifcID);
@@ -2057,7 +2058,7 @@ namespace SmartFrame.Modules.DataPro.Commander
         /// <param name="parNr"></param>
         /// <param name="value"></param>
         /// <param name="messageType"> Read, Write or Call </param>
-        public void AddUATToBatch(int busNr, int deviceID, int action, int parNr, int value, MessageType messageType, IDeviceSWInfo device, int fromVersion, RALBETOInterfaceUtils.InterfaceID ifcID)
+        public void AddUATToBatch(int busNr, int deviceID, int action, int parNr, int value, MessageType messageType, IDeviceSWInfo device, int fromVersion, SMSInterfaceUtils.InterfaceID ifcID)
         {
             AddUATToBatch(busNr, deviceID, action, parNr, value, messageType, DataTypes.F_Int, CommandUtil.Bus(busNr), deviceID.ToString(), 0, 0, device, fromVersion, ifcID);
         }
@@ -2071,12 +2072,12 @@ namespace SmartFrame.Modules.DataPro.Commander
         /// <param name="parNr"></param>
         /// <param name="value"></param>
         /// <param name="messageType"> Read, Write or Call </param>
-        public void AddUATToBatch(int busNr, int deviceID, int action, int parNr, int value, MessageType messageType, ushort index1, ushort index2, IDeviceSWInfo device, int fromVersion, RALBETOInterfaceUtils.InterfaceID ifcID)
+        public void AddUATToBatch(int busNr, int deviceID, int action, int parNr, int value, MessageType messageType, ushort index1, ushort index2, IDeviceSWInfo device, int fromVersion, SMSInterfaceUtils.InterfaceID ifcID)
         {
             AddUATToBatch(busNr, deviceID, action, parNr, value, messageType, DataTypes.F_Int, CommandUtil.Bus(busNr), deviceID.ToString(), index1, index2, device, fromVersion, ifcID);
         }
 
-        public void AddUATToBatch(int busNr, int deviceID, int action, int parNr, uint value, MessageType messageType, IDeviceSWInfo device, int fromVersion, RALBETOInterfaceUtils.InterfaceID ifcID)
+        public void AddUATToBatch(int busNr, int deviceID, int action, int parNr, uint value, MessageType messageType, IDeviceSWInfo device, int fromVersion, SMSInterfaceUtils.InterfaceID ifcID)
         {
             AddUATToBatch(busNr, deviceID, action, parNr, value, messageType, DataTypes.UAT_Uint32, CommandUtil.Bus(busNr), deviceID.ToString(), 0, 0, device, fromVersion, ifcID);
         }
@@ -2090,22 +2091,22 @@ namespace SmartFrame.Modules.DataPro.Commander
         /// <param name="parNr"></param>
         /// <param name="value"></param>
         /// <param name="messageType"> Read, Write or Call </param>
-        public void AddUATToBatch(int busNr, int deviceID, int action, int parNr, uint value, MessageType messageType, ushort index1, ushort index2, IDeviceSWInfo device, int fromVersion, RALBETOInterfaceUtils.InterfaceID ifcID)
+        public void AddUATToBatch(int busNr, int deviceID, int action, int parNr, uint value, MessageType messageType, ushort index1, ushort index2, IDeviceSWInfo device, int fromVersion, SMSInterfaceUtils.InterfaceID ifcID)
         {
             AddUATToBatch(busNr, deviceID, action, parNr, value, messageType, DataTypes.UAT_Uint32, CommandUtil.Bus(busNr), deviceID.ToString(), index1, index2, device, fromVersion, ifcID);
         }
 
-        public void AddUATToBatch(int busNr, int deviceID, int action, int parNr, float value, MessageType messageType, IDeviceSWInfo device, int fromVersion, RALBETOInterfaceUtils.InterfaceID ifcID)
+        public void AddUATToBatch(int busNr, int deviceID, int action, int parNr, float value, MessageType messageType, IDeviceSWInfo device, int fromVersion, SMSInterfaceUtils.InterfaceID ifcID)
         {
             AddUATToBatch(busNr, deviceID, action, parNr, value, messageType, DataTypes.UAT_Float32, CommandUtil.Bus(busNr), deviceID.ToString(), 0, 0, device, fromVersion, ifcID);
         }
 
-        public void AddUATToBatch(int busNr, int deviceID, int action, int parNr, float value, MessageType messageType, ushort index1, ushort index2, IDeviceSWInfo device, int fromVersion, RALBETOInterfaceUtils.InterfaceID ifcID)
+        public void AddUATToBatch(int busNr, int deviceID, int action, int parNr, float value, MessageType messageType, ushort index1, ushort index2, IDeviceSWInfo device, int fromVersion, SMSInterfaceUtils.InterfaceID ifcID)
         {
             AddUATToBatch(busNr, deviceID, action, parNr, value, messageType, DataTypes.UAT_Float32, CommandUtil.Bus(busNr), deviceID.ToString(), index1, index2, device, fromVersion, ifcID);
         }
 
-        public void AddWriteUATToBatch(int busNr, int deviceID, int action, int parNr, int value, ushort index1, ushort index2, IDeviceSWInfo device, int fromVersion, RALBETOInterfaceUtils.InterfaceID ifcID)
+        public void AddWriteUATToBatch(int busNr, int deviceID, int action, int parNr, int value, ushort index1, ushort index2, IDeviceSWInfo device, int fromVersion, SMSInterfaceUtils.InterfaceID ifcID)
         {
             AddUATToBatch(busNr, deviceID, action, parNr, value, MessageType.Write, index1, index2, device, fromVersion, ifcID);
         }
@@ -2124,13 +2125,13 @@ namespace SmartFrame.Modules.DataPro.Commander
         /// <param name="deviceString"> device string for GUI</param>
         public void AddUATToBatch(int busNr, int deviceID, int action, int parNr, Object value,
                             MessageType messageType, DataTypes parDataType, string busString,
-                            string deviceString, ushort index1, ushort index2, IDeviceSWInfo device, int fromVersion, RALBETOInterfaceUtils.InterfaceID ifcID)
+                            string deviceString, ushort index1, ushort index2, IDeviceSWInfo device, int fromVersion, SMSInterfaceUtils.InterfaceID ifcID)
         {
             // An interface ID of -1 means "take it from the device". The cast to IVersionDevice
             // assumes every device passed here implements that interface.
             if ((-1 == (int)ifcID) && (device != null))
             {
-                ifcID = (RALBETOInterfaceUtils.InterfaceID)((IVersionDevice)device).UserIfcID.Value;
+                ifcID = (SMSInterfaceUtils.InterfaceID)((IVersionDevice)device).UserIfcID.Value;
             }
 
             // The requested type is kept because AdjustParCallParameter may change parDataType,
@@ -2157,12 +2158,12 @@ namespace SmartFrame.Modules.DataPro.Commander
         }
 
         public bool CheckParameter(int busNr, int deviceID, int action, int parNr, object value,
-            SmartFrame.Modules.View.RALBETOCommand.MessageType messageType,
-            ushort index1, ushort index2, IDeviceSWInfo device, int fromVersion, RALBETOInterfaceUtils.InterfaceID ifcID)
+            SmartFrame.Modules.View.SMSCommand.MessageType messageType,
+            ushort index1, ushort index2, IDeviceSWInfo device, int fromVersion, SMSInterfaceUtils.InterfaceID ifcID)
         {
             if ((-1 == (int)ifcID) && (device != null))
             {
-                ifcID = (RALBETOInterfaceUtils.InterfaceID)((IVersionDevice)device).UserIfcID.Value;
+                ifcID = (SMSInterfaceUtils.InterfaceID)((IVersionDevice)device).UserIfcID.Value;
             }
 
             DataTypes parDataType = DataTypes.F_Int;
@@ -2195,7 +2196,7 @@ namespace SmartFrame.Modules.DataPro.Commander
         /// <param name="value"></param>
         /// <param name="messageType"> Read, Write or Call </param>
         public void AddUATToBatch(int busNr, int deviceID, int action, int parNr, object value,
-            SmartFrame.Modules.View.RALBETOCommand.MessageType messageType, DataTypes parDataType, uint signature, byte dimension,
+            SmartFrame.Modules.View.SMSCommand.MessageType messageType, DataTypes parDataType, uint signature, byte dimension,
             ushort index1, ushort index2)
         {
             var query = new UATParameterQueryToSend(busNr, deviceID, action, parNr, value, messageType, parDataType, CommandUtil.Bus(busNr), deviceID.ToString(), index1, index2)
@@ -2204,10 +2205,10 @@ namespace SmartFrame.Modules.DataPro.Commander
                 Dimension = dimension
             };
 
-            AddUATv4ParameterQueryToSend(query, null, unchecked((RALBETOInterfaceUtils.InterfaceID)(-1)));
+            AddUATv4ParameterQueryToSend(query, null, unchecked((SMSInterfaceUtils.InterfaceID)(-1)));
         }
 
-        public void AddUATv4ParameterQueryToSend(UATParameterQueryToSend query, IDeviceSWInfo device, RALBETOInterfaceUtils.InterfaceID ifcID)
+        public void AddUATv4ParameterQueryToSend(UATParameterQueryToSend query, IDeviceSWInfo device, SMSInterfaceUtils.InterfaceID ifcID)
         {
             // Cannot and need not send UAT parameter queries if UATv4Batches is null
             if (UATv4Batches == null)
@@ -2257,12 +2258,12 @@ namespace SmartFrame.Modules.DataPro.Commander
             }
         }
 
-        public static bool IsSupported(int action, int parNr, Object value, SmartFrame.Modules.View.RALBETOCommand.MessageType messageType,
-            DataTypes parDataType, ushort index1, ushort index2, IDeviceSWInfo device, int fromVersion, RALBETOInterfaceUtils.InterfaceID ifcID)
+        public static bool IsSupported(int action, int parNr, Object value, SmartFrame.Modules.View.SMSCommand.MessageType messageType,
+            DataTypes parDataType, ushort index1, ushort index2, IDeviceSWInfo device, int fromVersion, SMSInterfaceUtils.InterfaceID ifcID)
         {
             if ((-1 == (int)ifcID) && (device != null))
             {
-                ifcID = (RALBETOInterfaceUtils.InterfaceID)((IVersionDevice)device).UserIfcID.Value;
+                ifcID = (SMSInterfaceUtils.InterfaceID)((IVersionDevice)device).UserIfcID.Value;
             }
 
             var type = parDataType;
@@ -2379,8 +2380,8 @@ namespace SmartFrame.Modules.DataPro.Commander
         }
 
         public void UATV4ParameterReceived(int busNr, int deviceID, ushort action, ushort parNr, 
-            RALBETOInterfaceUtils.UATDataTypes type, object value,
-            RALBETOInterfaceUtils.UATResultCode result, int crc,
+            SMSInterfaceUtils.UATDataTypes type, object value,
+            SMSInterfaceUtils.UATResultCode result, int crc,
             ushort index1, ushort index2)
         {
             var uatResponse = UATResponse.CreateReceived(busNr, deviceID, action, parNr, type, value, (int)result, crc, index1, index2);
@@ -2414,17 +2415,17 @@ namespace SmartFrame.Modules.DataPro.Commander
             }
         }
 
-        private static bool CheckValidType(RALBETOInterfaceUtils.UATDataTypes type)
+        private static bool CheckValidType(SMSInterfaceUtils.UATDataTypes type)
         {
             switch(type)
             {
-                case RALBETOInterfaceUtils.UATDataTypes.UAT_Int32:
-                case RALBETOInterfaceUtils.UATDataTypes.UAT_Float32:
-                case RALBETOInterfaceUtils.UATDataTypes.UAT_Int8:
-                case RALBETOInterfaceUtils.UATDataTypes.UAT_UInt8:
-                case RALBETOInterfaceUtils.UATDataTypes.UAT_Int16:
-                case RALBETOInterfaceUtils.UATDataTypes.UAT_UInt16:
-                case RALBETOInterfaceUtils.UATDataTypes.UAT_UInt32:
+                case SMSInterfaceUtils.UATDataTypes.UAT_Int32:
+                case SMSInterfaceUtils.UATDataTypes.UAT_Float32:
+                case SMSInterfaceUtils.UATDataTypes.UAT_Int8:
+                case SMSInterfaceUtils.UATDataTypes.UAT_UInt8:
+                case SMSInterfaceUtils.UATDataTypes.UAT_Int16:
+                case SMSInterfaceUtils.UATDataTypes.UAT_UInt16:
+                case SMSInterfaceUtils.UATDataTypes.UAT_UInt32:
                     {
                         return true;
                     }
@@ -2454,7 +2455,7 @@ namespace SmartFrame.Modules.DataPro.Commander
             // matching or non-retryable replies are removed.
             if (receivedUATResponse.RetryReasonable)
             {
-                if (receivedUATResponse.Result != RALBETOInterfaceUtils.UATResultCode.OK)
+                if (receivedUATResponse.Result != SMSInterfaceUtils.UATResultCode.OK)
                 {
                     //Resent query
                     return;
@@ -2527,7 +2528,7 @@ namespace SmartFrame.Modules.DataPro.Commander
         }
 
         public bool GetReceivedUATParameterValue(int busNr, int deviceID, int action, int parNr, ref Object value,
-            ushort idx1, ushort idx2, IDeviceSWInfo device, int fromVersion, RALBETOInterfaceUtils.InterfaceID ifcID)
+            ushort idx1, ushort idx2, IDeviceSWInfo device, int fromVersion, SMSInterfaceUtils.InterfaceID ifcID)
         {
             bool filtered = CommandVersionUtils.AdjustParCallParameter(ref action, ref parNr, ref idx1, ref idx2, ifcID, fromVersion, device);
             if (!filtered)
@@ -2554,7 +2555,7 @@ namespace SmartFrame.Modules.DataPro.Commander
             return found;
         }
 
-        public int? GetReceivedUATInt(int busNr, int deviceID, int action, int parNr, ushort idx1, ushort idx2, IDeviceSWInfo device, int fromVersion, RALBETOInterfaceUtils.InterfaceID ifcID)
+        public int? GetReceivedUATInt(int busNr, int deviceID, int action, int parNr, ushort idx1, ushort idx2, IDeviceSWInfo device, int fromVersion, SMSInterfaceUtils.InterfaceID ifcID)
         {
             try
             {
@@ -2570,7 +2571,7 @@ namespace SmartFrame.Modules.DataPro.Commander
             return null;
         }
 
-        public uint? GetReceivedUATUInt(int busNr, int deviceID, int action, int parNr, ushort idx1, ushort idx2, IDeviceSWInfo device, int fromVersion, RALBETOInterfaceUtils.InterfaceID ifcID)
+        public uint? GetReceivedUATUInt(int busNr, int deviceID, int action, int parNr, ushort idx1, ushort idx2, IDeviceSWInfo device, int fromVersion, SMSInterfaceUtils.InterfaceID ifcID)
         {
             try
             {
@@ -2586,7 +2587,7 @@ namespace SmartFrame.Modules.DataPro.Commander
             return null;
         }
 
-        public float? GetReceivedUATFloat(int busNr, int deviceID, int action, int parNr, ushort idx1, ushort idx2, IDeviceSWInfo device, int fromVersion, RALBETOInterfaceUtils.InterfaceID ifcID)
+        public float? GetReceivedUATFloat(int busNr, int deviceID, int action, int parNr, ushort idx1, ushort idx2, IDeviceSWInfo device, int fromVersion, SMSInterfaceUtils.InterfaceID ifcID)
         {
             try
             {
@@ -2602,7 +2603,7 @@ namespace SmartFrame.Modules.DataPro.Commander
             return null;
         }
 
-        public short? GetReceivedUATInt16(int busNr, int deviceID, int action, int parNr, ushort idx1, ushort idx2, IDeviceSWInfo device, int fromVersion, RALBETOInterfaceUtils.InterfaceID ifcID)
+        public short? GetReceivedUATInt16(int busNr, int deviceID, int action, int parNr, ushort idx1, ushort idx2, IDeviceSWInfo device, int fromVersion, SMSInterfaceUtils.InterfaceID ifcID)
         {
             try
             {
@@ -2617,7 +2618,7 @@ namespace SmartFrame.Modules.DataPro.Commander
             }
             return null;
         }
-        public ushort? GetReceivedUATUInt16(int busNr, int deviceID, int action, int parNr, ushort idx1, ushort idx2, IDeviceSWInfo device, int fromVersion, RALBETOInterfaceUtils.InterfaceID ifcID)
+        public ushort? GetReceivedUATUInt16(int busNr, int deviceID, int action, int parNr, ushort idx1, ushort idx2, IDeviceSWInfo device, int fromVersion, SMSInterfaceUtils.InterfaceID ifcID)
         {
             try
             {
@@ -2633,7 +2634,7 @@ namespace SmartFrame.Modules.DataPro.Commander
             return null;
         }
 
-        public sbyte? GetReceivedUATInt8(int busNr, int deviceID, int action, int parNr, ushort idx1, ushort idx2, IDeviceSWInfo device, int fromVersion, RALBETOInterfaceUtils.InterfaceID ifcID)
+        public sbyte? GetReceivedUATInt8(int busNr, int deviceID, int action, int parNr, ushort idx1, ushort idx2, IDeviceSWInfo device, int fromVersion, SMSInterfaceUtils.InterfaceID ifcID)
         {
             try
             {
@@ -2649,7 +2650,7 @@ namespace SmartFrame.Modules.DataPro.Commander
             return null;
         }
 
-        public byte? GetReceivedUATUInt8(int busNr, int deviceID, int action, int parNr, ushort idx1, ushort idx2, IDeviceSWInfo device, int fromVersion, RALBETOInterfaceUtils.InterfaceID ifcID)
+        public byte? GetReceivedUATUInt8(int busNr, int deviceID, int action, int parNr, ushort idx1, ushort idx2, IDeviceSWInfo device, int fromVersion, SMSInterfaceUtils.InterfaceID ifcID)
         {
             try
             {
@@ -2665,7 +2666,7 @@ namespace SmartFrame.Modules.DataPro.Commander
             return null;
         }
 
-        public bool? GetReceivedUATUBool(int busNr, int deviceID, int action, int parNr, ushort idx1, ushort idx2, IDeviceSWInfo device, int fromVersion, RALBETOInterfaceUtils.InterfaceID ifcID)
+        public bool? GetReceivedUATUBool(int busNr, int deviceID, int action, int parNr, ushort idx1, ushort idx2, IDeviceSWInfo device, int fromVersion, SMSInterfaceUtils.InterfaceID ifcID)
         {
             try
             {
@@ -2686,7 +2687,7 @@ namespace SmartFrame.Modules.DataPro.Commander
         /// compatibility method for existing calls
         /// </summary>
         public bool SendSingleUATQuery(int busNr, int deviceID, int action, int parNr, int value, MessageType messageType, ref Object returnValue, ushort i1, ushort i2,
-            IDeviceSWInfo device, int fromVersion, RALBETOInterfaceUtils.InterfaceID ifcID)
+            IDeviceSWInfo device, int fromVersion, SMSInterfaceUtils.InterfaceID ifcID)
         {
             //we should not need long query's...
             AddUATToBatch(busNr, deviceID, action, parNr, value, messageType, i1, i2, device, fromVersion, ifcID);
@@ -2712,7 +2713,7 @@ namespace SmartFrame.Modules.DataPro.Commander
         /// compatibility method for existing calls
         /// </summary>
         public bool SendSingleUATQuery(int busNr, int deviceID, int action, int parNr, int value, MessageType messageType, ushort i1, ushort i2,
-            IDeviceSWInfo device, int fromVersion, RALBETOInterfaceUtils.InterfaceID ifcID)
+            IDeviceSWInfo device, int fromVersion, SMSInterfaceUtils.InterfaceID ifcID)
         {
             //we should not need long query's...
             AddUATToBatch(busNr, deviceID, action, parNr, value, messageType, i1, i2, device, fromVersion, ifcID);
@@ -2737,7 +2738,7 @@ namespace SmartFrame.Modules.DataPro.Commander
         /// calls batch for a single action
         /// </summary>
         public bool BatchSingleUATAction(int busNr, int deviceID, int action, int parNr, Object parValue, MessageType type, ushort index1, ushort index2,
-            IDeviceSWInfo device, int fromVersion, RALBETOInterfaceUtils.InterfaceID ifcID)
+            IDeviceSWInfo device, int fromVersion, SMSInterfaceUtils.InterfaceID ifcID)
         {
             try
             {
@@ -2757,7 +2758,7 @@ namespace SmartFrame.Modules.DataPro.Commander
         /// calls batch for a single query
         /// </summary>
         public bool BatchSingleUATQuery(int busNr, int deviceID, int action, int parNr, Object parValue, MessageType type, ref Object returnValue, ushort index1, ushort index2,
-            IDeviceSWInfo device, int fromVersion, RALBETOInterfaceUtils.InterfaceID ifcID, bool isOptional = false)
+            IDeviceSWInfo device, int fromVersion, SMSInterfaceUtils.InterfaceID ifcID, bool isOptional = false)
         {
             if (parValue is double)
             {
@@ -2778,7 +2779,7 @@ namespace SmartFrame.Modules.DataPro.Commander
             }
 
             AddUATToBatch(busNr, deviceID, action, parNr, CommandVersionUtils.AdjustParameterType(parValue, requestedParType, parType), type, parType, CommandUtil.Bus(busNr), deviceID.ToString(), index1, index2,
-                null, 0, unchecked((RALBETOInterfaceUtils.InterfaceID)(-1)));
+                null, 0, unchecked((SMSInterfaceUtils.InterfaceID)(-1)));
             if(isOptional)
             {
                 DefineOptionalParameter(busNr, deviceID, action, parNr);
@@ -2790,7 +2791,7 @@ namespace SmartFrame.Modules.DataPro.Commander
             while (!success && (Environment.TickCount < tick))
             {
                 success = GetReceivedUATParameterValue(busNr, deviceID, action, parNr, ref returnValue, index1, index2,
-                            null, 0, unchecked((RALBETOInterfaceUtils.InterfaceID)(-1)));
+                            null, 0, unchecked((SMSInterfaceUtils.InterfaceID)(-1)));
                 Thread.Sleep(20);
             }
             if (success)
@@ -2876,7 +2877,7 @@ namespace SmartFrame.Modules.DataPro.Commander
                         // batches.
                         if(uatQuery.UATVersionAsEnum == UATFormatVersions.UV_40)
                         {
-                            AddUATv4ParameterQueryToSend(uatQuery, batch.Device, ((IVersionDevice)batch.Device)?.UserIfcID.IsDefined == true ? (RALBETOInterfaceUtils.InterfaceID)((IVersionDevice)batch.Device).UserIfcID.Value : unchecked((RALBETOInterfaceUtils.InterfaceID)(-1)));
+                            AddUATv4ParameterQueryToSend(uatQuery, batch.Device, ((IVersionDevice)batch.Device)?.UserIfcID.IsDefined == true ? (SMSInterfaceUtils.InterfaceID)((IVersionDevice)batch.Device).UserIfcID.Value : unchecked((SMSInterfaceUtils.InterfaceID)(-1)));
                         }
                         else
                         {
@@ -2987,7 +2988,7 @@ namespace SmartFrame.Modules.DataPro.Commander
             return false;
         }
 
-        public bool CheckValue(MessageType messageType, RALBETOInterfaceUtils.UATDataTypes dataType, object setValue, object receivedValue)
+        public bool CheckValue(MessageType messageType, SMSInterfaceUtils.UATDataTypes dataType, object setValue, object receivedValue)
         {
             // Only written values are checked. Reads and calls always pass.
             if (MessageType.Write != messageType)
@@ -2999,34 +3000,34 @@ namespace SmartFrame.Modules.DataPro.Commander
             {
                 switch (dataType)
                 {
-                    case RALBETOInterfaceUtils.UATDataTypes.UAT_Float:
-                    case RALBETOInterfaceUtils.UATDataTypes.UAT_Float32:
-                    case RALBETOInterfaceUtils.UATDataTypes.UAT_Float64:
+                    case SMSInterfaceUtils.UATDataTypes.UAT_Float:
+                    case SMSInterfaceUtils.UATDataTypes.UAT_Float32:
+                    case SMSInterfaceUtils.UATDataTypes.UAT_Float64:
                         return AreEqual(setValue, Convert.ToDouble(receivedValue), DigitsToCheck);
-                    case RALBETOInterfaceUtils.UATDataTypes.UAT_UInt64:
+                    case SMSInterfaceUtils.UATDataTypes.UAT_UInt64:
                         return ((setValue is string) ? HMIConverter.getUInt64(setValue as string, 0UL) : Convert.ToUInt64(setValue)) == Convert.ToUInt64(receivedValue);
-                    case RALBETOInterfaceUtils.UATDataTypes.UAT_Int32:
-                    case RALBETOInterfaceUtils.UATDataTypes.UAT_Int8:
-                    case RALBETOInterfaceUtils.UATDataTypes.UAT_UInt8:
-                    case RALBETOInterfaceUtils.UATDataTypes.UAT_Int16:
-                    case RALBETOInterfaceUtils.UATDataTypes.UAT_UInt16:
-                    case RALBETOInterfaceUtils.UATDataTypes.UAT_UInt32:
-                    case RALBETOInterfaceUtils.UATDataTypes.UAT_Int64:
+                    case SMSInterfaceUtils.UATDataTypes.UAT_Int32:
+                    case SMSInterfaceUtils.UATDataTypes.UAT_Int8:
+                    case SMSInterfaceUtils.UATDataTypes.UAT_UInt8:
+                    case SMSInterfaceUtils.UATDataTypes.UAT_Int16:
+                    case SMSInterfaceUtils.UATDataTypes.UAT_UInt16:
+                    case SMSInterfaceUtils.UATDataTypes.UAT_UInt32:
+                    case SMSInterfaceUtils.UATDataTypes.UAT_Int64:
                         long setIntValue = (setValue is string) ? HMIConverter.getInt64(setValue as string, 0L) : Convert.ToInt64(setValue);
                         switch (dataType)
                         {
-                            case RALBETOInterfaceUtils.UATDataTypes.UAT_Int8:
-                            case RALBETOInterfaceUtils.UATDataTypes.UAT_UInt8:
+                            case SMSInterfaceUtils.UATDataTypes.UAT_Int8:
+                            case SMSInterfaceUtils.UATDataTypes.UAT_UInt8:
                                 // The values are masked to the width of the type, so for example a
                                 // set value of -1 matches a received 255 for the 8-bit types.
                                 return (setIntValue & 0xff) == (Convert.ToInt64(receivedValue) & 0xff);
-                            case RALBETOInterfaceUtils.UATDataTypes.UAT_Int16:
-                            case RALBETOInterfaceUtils.UATDataTypes.UAT_UInt16:
+                            case SMSInterfaceUtils.UATDataTypes.UAT_Int16:
+                            case SMSInterfaceUtils.UATDataTypes.UAT_UInt16:
                                 return (setIntValue & 0xffff) == (Convert.ToInt64(receivedValue) & 0xffff);
-                            case RALBETOInterfaceUtils.UATDataTypes.UAT_Int32:
-                            case RALBETOInterfaceUtils.UATDataTypes.UAT_UInt32:
+                            case SMSInterfaceUtils.UATDataTypes.UAT_Int32:
+                            case SMSInterfaceUtils.UATDataTypes.UAT_UInt32:
                                 return (setIntValue & 0x00000000ffffffff) == (Convert.ToInt64(receivedValue) & 0x00000000ffffffff);
-                            case RALBETOInterfaceUtils.UATDataTypes.UAT_Int64:
+                            case SMSInterfaceUtils.UATDataTypes.UAT_Int64:
                                 return setIntValue == Convert.ToInt64(receivedValue);
                         }
                         break;
@@ -3120,7 +3121,7 @@ namespace SmartFrame.Modules.DataPro.Commander
             }
 
             // A quick exit when no parameter is reported as not found and no UAT result is non-OK.
-            if ((notFoundParameters.Count == 0) && (uatResponses.Count(a => a.Result != RALBETOInterfaceUtils.UATResultCode.OK) == 0))
+            if ((notFoundParameters.Count == 0) && (uatResponses.Count(a => a.Result != SMSInterfaceUtils.UATResultCode.OK) == 0))
             {
                 return false;
             }
@@ -3141,7 +3142,7 @@ namespace SmartFrame.Modules.DataPro.Commander
                 message = Commander_Properties.error_ParameterMissing + Environment.NewLine + message;
             }
 
-            foreach (RALBETOInterfaceUtils.UATResultCode result in Enum.GetValues(typeof(RALBETOInterfaceUtils.UATResultCode)))
+            foreach (SMSInterfaceUtils.UATResultCode result in Enum.GetValues(typeof(SMSInterfaceUtils.UATResultCode)))
             {
                 // Only final result codes are reported. Non-final codes were resent and would only
                 // add noise.

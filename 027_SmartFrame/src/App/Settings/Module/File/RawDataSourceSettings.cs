@@ -1,4 +1,3 @@
-using SmartFrame.App.Settings.Main;
 using SmartFrame.App.Settings.Module;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -81,6 +81,24 @@ namespace SmartFrame.App.Settings.Module.App
             set { SetValue<ModuleSettings>(value); }
         }
 
+        /// <summary>
+        /// Settings of the Controller window and of its record and replay options.
+        /// </summary>
+        [Browsable(false)]
+        public ControllerSettingsNew ControllerSettings
+        {
+            get
+            {
+                ModuleSettings settings = GetValue<ModuleSettings>(() => { return new ControllerSettingsNew(); });
+                if (!(settings is ControllerSettingsNew))
+                {
+                    settingsList[nameof(ControllerSettings)] = settings = new ControllerSettingsNew(settings);
+                }
+                return (ControllerSettingsNew)settings;
+            }
+            set { SetValue<ModuleSettings>(value); }
+        }
+
         public ModuleManagerSettings() : base()
         {
         }

@@ -14,5 +14,16 @@ namespace SmartFrame.App.Settings.Module.App
         simulink,
         oneLineCom,
         mda,
+        AppGeneric,
+        AppConsole,
+        AppSilent,
+        AppWindow,
+        AppWindowTaskBar,
+        Basic,
+        Server,
+        Healthy,
+        FuncTest,
+        MEVEA,
+        Host,
     }
 }

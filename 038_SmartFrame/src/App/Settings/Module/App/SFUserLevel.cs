@@ -22,5 +22,12 @@ namespace SmartFrame.App.Settings.Module.App
         ExpertUser,
         TestManager,
         Supervisor,
+        Service,
+        Factory,
+        USER_LOCKED,
+        EOL,
+        // Names other versions of this enum use.
+        Expert = ExpertUser,
+        AdvancedEngineer = Advanced,
     }
 }

@@ -5,7 +5,6 @@ using System.Windows.Shapes;
 using SmartFrame.WPF.Controls;
 using System.Windows.Forms;
 using SmartFrame.Basic;
-using SmartFrame.WPF.Converter;
 using System.IO;
 using SmartFrame.App.Forms.Connection;
 using SmartFrame.Modules.HW.REST.Properties;

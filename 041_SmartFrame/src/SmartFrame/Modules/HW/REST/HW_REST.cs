@@ -105,11 +105,11 @@ namespace SmartFrame.Modules.HW.REST
                     this.HWStatusData.Name = this.settings.Name;
                 }
             }
-            else if (e.IsProperty(nameof(this.settings.NetworkAddress), nameof(this.settings.ClientConnectionSettingsList)))
+            else if (e.IsProperty("NetworkAddress", nameof(this.settings.ClientConnectionSettingsList)))
             {
                 ValidateAliveDevices();
             }
-            else if (e.IsProperty(nameof(this.settings.IPAddress)) || e.IsProperty(nameof(this.settings.IPAddress_Host)))
+            else if (e.IsProperty(nameof(this.settings.IPAddress)) || e.IsProperty("IPAddress_Host"))
             {
                 // The running state is recorded before CloseHW, because closing stops the data
                 // server; the module is reopened only if it was active before and the servers
@@ -898,7 +898,7 @@ namespace SmartFrame.Modules.HW.REST
 
                 // Data processing starts at once in headless mode or while monitoring is active;
                 // otherwise it waits for StartMonitoring.
-                if (Program.IsHeadless || Controller.Controller.Instance.Monitoring)
+                if (Program.IsHeadless || App.Forms.Controller.Controller.Instance.Monitoring)
                 {
                     RunBGW();
                 }
@@ -1028,7 +1028,7 @@ namespace SmartFrame.Modules.HW.REST
             // The alive item is always recorded above; true is returned only for IDs whose client
             // type is SF, telling Notify to stop handling the signal here, so it never creates or
             // updates a client.
-            return ((Unit.ClientType)AliveDataItem.ClientType.SF == Unit.ID2ClientType(aliveDevice.ClientID));
+            return (Unit.ClientIDTypes.SF == Unit.ID2ClientType(aliveDevice.ClientID));
         }
 
         private static string WarningListSeparator = "," + Environment.NewLine;

@@ -11,12 +11,11 @@ using SmartFrame.App.Forms.Connection;
 using SmartFrame.App.Forms.Controller;
 using SmartFrame.App.Manager;
 using SmartFrame.App.Module.IO;
-using SmartFrame.App.Settings.Module.CommunicationFramework;
 using SmartFrame.App.Settings.Module.HW;
 using SmartFrame.Basic;
 using SmartFrame.Generic.TypeConverters;
 using SmartFrame.Modules.HW.REST.Properties;
-using SmartFrame.Modules.DataPro.Commander;
+//TMP using SmartFrame.Modules.DataPro.Commander;
 using CommunicationType = SmartFrame.App.Forms.Connection.CommunicationType;
 using ConnectionStateFlags = SmartFrame.App.Forms.Connection.ConnectionState;
 
@@ -366,6 +365,8 @@ namespace SmartFrame.Modules.HW.REST
                 NetworkAddress = new NetworkAddress(rss.NetworkAddress);
                 Port = Convert.ToInt32(rss.Port);
                 Path = rss.Path;
+                UserName = rss.UserName;
+                Password = rss.Password;
                 UnitType = UnitClientType.ToString();
 
             }
@@ -515,7 +516,7 @@ namespace SmartFrame.Modules.HW.REST
                 try
                 {
                     rcvData.CAN = Channel != -1 ? Channel : 1;
-                    if (ConnectionManager.IsBlack(DetectedSerialID, CommunicationType.REST))
+                    if (ConnectionManager.IsBlack(DetectedSerialID, App.Forms.Connection.CommunicationType.REST))
                         SuspendConnection();
                     lock (readCANDataBufferLock)
                     {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 using SmartFrame.Basic;
-using SmartFrame.App.Discovery;
 using SmartFrame.App.Forms;
 using SmartFrame.App.Forms.Connection;
 using SmartFrame.App.Settings.Module.HW;

@@ -1,11 +1,8 @@
 using System;
 using SmartFrame.App.Forms;
-using SmartFrame.App.Forms.EventArguments;
 using System.Windows.Forms;
 using SmartFrame.App.Settings.Module.HW;
 using System.ComponentModel;
-using SmartFrame.App.Forms.Controls;
-using SmartFrame.Modules.HW.REST.Events;
 using System.Media;
 
 namespace SmartFrame.Modules.HW.REST

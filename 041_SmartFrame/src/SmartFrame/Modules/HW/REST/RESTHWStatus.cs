@@ -1,7 +1,6 @@
 using SmartFrame.App;
 using SmartFrame.App.Module.HW;
 using SmartFrame.App.Forms.Connection;
-using SmartFrame.App.Restserver;
 using SmartFrame.Basic;
 using System;
 using System.Collections.Generic;
@@ -10,7 +9,6 @@ using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Forms;
 using System.Windows.Forms.Integration;
-using static SmartFrame.App.Forms.Connection.SensorLine;
 
 namespace SmartFrame.Modules.HW.REST
 {

@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using SmartFrame.WPF.Controls;
 using System.Windows.Forms;
 using SmartFrame.Basic;
-using SmartFrame.WPF.Converter;
 using SmartFrame.Modules.HW.REST.Properties;
 using SmartFrame.App.Forms.Helper;
 

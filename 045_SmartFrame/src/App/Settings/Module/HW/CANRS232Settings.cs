@@ -7,6 +7,7 @@ using System.IO.Ports;
 
 namespace SmartFrame.App.Settings.Module.HW
 {
+	[Serializable]
 	public class CANRS232Settings : IOModuleSettings
 	{
 		private const string MessageSendingCategory = "MessageSending";

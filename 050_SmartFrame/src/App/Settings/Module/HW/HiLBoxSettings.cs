@@ -12,6 +12,7 @@ namespace SmartFrame.App.Settings.Module.HW
     /// <summary>
     /// Settings of HiLBox HW Interface
     /// </summary>
+    [Serializable]
     public class HiLBoxSettings : IOModuleSettings
     {
         /// <summary>

@@ -3,8 +3,6 @@ using System.Drawing;
 using System.Drawing.Design;
 using SmartFrame.Basic;
 using System.ComponentModel;
-using SmartFrame.Basic.Native.Windows;
-using SmartFrame.Forms.Module;
 using SmartFrame.Modules.HW.CAN.Controls;
 using SmartFrame.App.Settings.Module.App;
 using SmartFrame.App.Settings.Module.HW;

@@ -7,6 +7,9 @@ using SmartFrame.Basic;
 
 namespace SmartFrame.Modules.HW.CAN.Controls
 {
+    // The obsolete CANTiming of SmartFrame.Modules.HW.CAN would be found first otherwise.
+    using CANTiming = SmartFrame.App.Module.HW.CAN.CANTiming;
+
     /// <summary>
     /// Property-grid editor that opens the timing dialog modally for an ObservableList of CANTiming
     /// and returns the edited or the restored list.

@@ -6,6 +6,9 @@ using SmartFrame.App.Module.HW.CAN;
 
 namespace SmartFrame.Modules.HW.CAN.Controls
 {
+    // The obsolete CANTiming of SmartFrame.Modules.HW.CAN would be found first otherwise.
+    using CANTiming = SmartFrame.App.Module.HW.CAN.CANTiming;
+
     /// <summary>
     /// Interaction logic for TimingEditor.xaml
     /// </summary>

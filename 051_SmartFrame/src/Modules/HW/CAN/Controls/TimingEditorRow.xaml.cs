@@ -7,6 +7,9 @@ using SmartFrame.App.Module.HW.CAN;
 
 namespace SmartFrame.Modules.HW.CAN.Controls
 {
+    // The obsolete CANTiming of SmartFrame.Modules.HW.CAN would be found first otherwise.
+    using CANTiming = SmartFrame.App.Module.HW.CAN.CANTiming;
+
     /// <summary>
     /// Interaction logic for TimingEditorRow.xaml
     /// </summary>

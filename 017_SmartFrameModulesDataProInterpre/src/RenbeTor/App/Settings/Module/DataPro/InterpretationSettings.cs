@@ -29,6 +29,7 @@ namespace SmartFrame.App.Settings.Module.DataPro
             global::SmartFrame.App.Settings.Module.App.SFUserLevel.ExpertUser,
             global::SmartFrame.App.Settings.Module.App.SFUserLevel.TestManager,
             global::SmartFrame.App.Settings.Module.App.SFUserLevel.Supervisor})]
+    [Serializable]
     public class InterpretationSettings : DataProSettings
     {
         private const string TargetListCompletenessCheckCategory = "TargetListCompletenessCheck";
@@ -128,7 +129,8 @@ namespace SmartFrame.App.Settings.Module.DataPro
         [TypeConverter(typeof(ResourceEnumConverter))]
         public enum PlayBeepOptions
         { 
-            Off, IntSpeaker, ExtSpeaker
+            Off, IntSpeaker, ExtSpeaker,
+            Disabled = Off
         }
 
         [HMIProperty(BrowsableMode.Visible, typeof(InterpretationSettings),

@@ -1,6 +1,5 @@
 using Microsoft.Win32;
 using SmartFrame.App.Controls;
-using SmartFrame.App.Enums;
 using SmartFrame.App.Settings;
 using SmartFrame.App.Settings.Editor;
 using SmartFrame.App.Settings.Module.HW;
@@ -24,6 +23,7 @@ namespace SmartFrame.App.Settings.Module.HW
     /// the timeouts shown in the property grid.
     /// </summary>
     [TypeConverter(typeof(SmartFrame.App.Forms.PropertySorter))]
+    [Serializable]
     public class RESTSettings : IOModuleSettings
     {
         protected const string ServerSocketSettingsCategory = "ServerSocketSettings";

@@ -1,0 +1,11 @@
+namespace SmartFrame.Modules.DataPro.UMRR
+{
+    /// <summary>
+    /// Values start at 0 in declaration order; appending keeps existing values, inserting does not.
+    /// </summary>
+    public enum MetaDataTypes : int
+    {
+        ModulePortSequenceDescriptorType,
+        META_DATA_TYPE_MODULE_PORT = ModulePortSequenceDescriptorType,
+    }
+}
