@@ -21,6 +21,12 @@ namespace SmartFrame
             SF = 0x04000000,
             REST = 0x05000000,
             Fleet = 0x06000000,
+            // Types the SMS Ethernet module (HW_SMSEthernet) uses: the alive server (Master), the
+            // SmartFrame clients (Client) and the devices it creates UDP clients for.
+            Master = 0x01000000,
+            UMRR = 0x02000000,
+            TMIB = 0x03000000,
+            Client = SF,
         }
 
         public static ClientIDTypes ID2ClientType(uint clientID)
@@ -95,6 +101,50 @@ namespace SmartFrame
                 return type;
             }
             return UnitType.Unknown;
+        }
+
+        public static bool IsFamilyComHub(UnitType type)
+        {
+            return type == UnitType.COM_HUB;
+        }
+
+        /// <summary>
+        /// Units that report a base and a user interface with versions (SMS interface protocol).
+        /// </summary>
+        public static bool SupportsUserIfc(UnitType type)
+        {
+            return IsFamilyUMRR_RR(type) || IsFamilyComHub(type) || type == UnitType.DataPro;
+        }
+
+        /// <summary>
+        /// The user interfaces a unit of this type can carry; empty for units without one.
+        /// </summary>
+        public static SmartFrame.Basic.SMSInterfaceUtils.InterfaceID[] GetPossibleIfc(UnitType type)
+        {
+            switch (type)
+            {
+                case UnitType.UMRR_11:
+                    return new[] { SmartFrame.Basic.SMSInterfaceUtils.InterfaceID.ifcTM_11 };
+                case UnitType.UMRR_12:
+                case UnitType.DataPro:
+                    return new[] { SmartFrame.Basic.SMSInterfaceUtils.InterfaceID.ifcTM };
+                case UnitType.UMRR_A1:
+                    return new[] { SmartFrame.Basic.SMSInterfaceUtils.InterfaceID.ifcTM_A1 };
+                case UnitType.UMRR_A4:
+                    return new[] { SmartFrame.Basic.SMSInterfaceUtils.InterfaceID.ifcTM_A4 };
+                case UnitType.UMRR_A7:
+                    return new[] { SmartFrame.Basic.SMSInterfaceUtils.InterfaceID.ifcTM_A7 };
+                case UnitType.UMRR_96:
+                    return new[] { SmartFrame.Basic.SMSInterfaceUtils.InterfaceID.ifcAutomotive, SmartFrame.Basic.SMSInterfaceUtils.InterfaceID.ifcAutomotive_96_coll };
+                case UnitType.UMRR_9D:
+                    return new[] { SmartFrame.Basic.SMSInterfaceUtils.InterfaceID.ifcAutomotive_9d_coll };
+                case UnitType.UMRR_9F:
+                    return new[] { SmartFrame.Basic.SMSInterfaceUtils.InterfaceID.ifcAutomotive_9f_coll };
+                case UnitType.COM_HUB:
+                    return new[] { SmartFrame.Basic.SMSInterfaceUtils.InterfaceID.ifcComHub };
+                default:
+                    return new SmartFrame.Basic.SMSInterfaceUtils.InterfaceID[0];
+            }
         }
 
         /// <summary>

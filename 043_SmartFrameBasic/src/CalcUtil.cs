@@ -287,7 +287,7 @@ namespace SmartFrame.Basic
         /// <summary>
         /// Resets a bit at a specified position
         /// </summary>
-        public static ulong ResetBit(ulong value, int index)
+        public static ulong ResetBit(this ulong value, int index)
         {
             return value & ~(1UL << index);
         }

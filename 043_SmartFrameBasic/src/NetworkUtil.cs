@@ -21,7 +21,8 @@ namespace SmartFrame.Basic
             PB,
             EB,
             ZB,
-            YB
+            YB,
+            BIN_SIZE = bytes
         }
 
       

@@ -99,7 +99,7 @@ namespace SmartFrame.Basic
         /// <summary>
         /// Removes trailing line breaks and blanks.
         /// </summary>
-        public static StringBuilder TrimEnd(StringBuilder sb)
+        public static StringBuilder TrimEnd(this StringBuilder sb)
         {
             while (sb.Length > 0 && char.IsWhiteSpace(sb[sb.Length - 1]))
                 sb.Length--;

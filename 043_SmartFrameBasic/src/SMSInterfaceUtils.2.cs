@@ -24,7 +24,27 @@ namespace SmartFrame.Basic
             Reserved_4 = 0xFC,
             Reserved_5 = 0xFD,
             Reserved_6 = 0xFE,
-            Reserved_7 = 0xFF
+            Reserved_7 = 0xFF,
+
+            // Names other versions of this enum use; the last four are requests those versions add.
+            None = Invalid,
+            Set = Param_Set_Parameter,
+            SetRequest = Param_Set_Parameter,
+            PARAMETER_WRITE = Param_Set_Parameter,
+            WriteRequestBIT = Param_Set_Parameter,
+            Get = Param_Get_Parameter,
+            GetRequest = Param_Get_Parameter,
+            PARAMETER_READ = Param_Get_Parameter,
+            ReadRequestBIT = Param_Get_Parameter,
+            DataRequest = Status_Get_Status,
+            ReadSignalsRequestBIT = Status_Get_Status,
+            CtrlRequest = Cmd,
+            COMMAND_WRITE = Cmd,
+            WriteSignalsRequestBIT = Cmd,
+            GetReply = 6,
+            ConfigItem = 7,
+            PARAMETER_WRITEREAD = 8,
+            PARAMETER_WRITE_READ_AND_NOTIFY = 9
         }
 
         /// <summary>
@@ -47,7 +67,19 @@ namespace SmartFrame.Basic
             Err_DIM = 11,
             Err_Element = 12,
             Err_Signature = 13,
-            Err_AccessLevel = 14
+            Err_AccessLevel = 14,
+
+            // Names other versions of this enum use; the last two are answers those versions add.
+            Void = NoResponse,
+            OK = Succes,
+            CommandFailed = Err,
+            ProceduralError = Err_Request,
+            NotSupported = Err_ID,
+            ValueUnderFlow = Err_Min,
+            ValueOverFlow = Err_Max,
+            WrongValueType = Err_Type,
+            ValueOutOfRange = 15,
+            DataTypeChanged = 16
         }
 
         #endregion definition classes
@@ -111,7 +143,34 @@ namespace SmartFrame.Basic
             ifcTM_A7 = 23,
 
             // ComHub ang SDL confguration
-            ifcComHub = 65535
+            ifcComHub = 65535,
+
+            // Names other versions of this enum use; the rest are interfaces those versions add.
+            Unknown = ifcUndefined,
+            TM = ifcTM,
+            EOL = ifcEOL,
+            BootLoader = ifcBootLoader,
+            Automotive1 = ifcAutomotive_11,
+            Automotive2 = ifcAutomotive,
+            Automotive3 = ifcAutomotive_11_mse,
+            Automotive4 = ifcAutomotive_96_coll,
+            TM11 = ifcTM_11,
+            TMA4 = ifcTM_A4,
+            TMA7 = ifcTM_A7,
+            COMHub = ifcComHub,
+            Control = 100,
+            Data = 101,
+            UMWIN = 102,
+            IppTest = 103,
+            ComTest = 104,
+            I_INTF_NONE = 200,
+            I_INTF_NMT_INIT = 201,
+            I_INTF_TELEMOTION = 202,
+            I_INTF_TELEMOTION_EXT = 203,
+            I_INTF_LSS_REMOTE = 204,
+            I_INTF_APP_TESTMETHODE_APPL_LINE = 205,
+            I_INTF_APP3 = 206,
+            I_INTF_EXT_APP = 207
         };
 
         /// <summary>
@@ -351,7 +410,17 @@ namespace SmartFrame.Basic
             InstrErr_NoResponse = 1000,
             InstrErr_Signature = 1013,
             InstrErr_Protection = 1006,
-            UAT_FAILURE = Unknown
+            UAT_FAILURE = Unknown,
+
+            // Names other versions of this enum use; None (no answer yet) and the Exception codes are new.
+            Success = OK,
+            WrongCRC1 = CRCError,
+            WrongCRC2 = CRCErrorSF,
+            None = -1,
+            Exception_Processing = 26,
+            Exception_InvalidReceiver = 27,
+            Exception_Blocked = 28,
+            Exception_ResourceBusy = 29
         }
 
         public enum UATDataTypes : byte
@@ -386,7 +455,30 @@ namespace SmartFrame.Basic
             UAT_PT_SIGNED_INT64 = int64,
             UAT_PT_UNSIGNED_INT64 = uint64,
             UAT_PT_DOUBLE = f64,
-            UAT_PT_UNKNOWN = invalid
+            UAT_PT_UNKNOWN = invalid,
+            UAT_Int8 = int8,
+            UAT_UInt8 = uint8,
+            UAT_Int16 = int16,
+            UAT_UInt16 = uint16,
+            UAT_Int32 = Int,
+            UAT_UInt32 = uint32,
+            UAT_Int64 = int64,
+            UAT_UInt64 = uint64,
+            UAT_Float32 = IEEE754Float,
+            UAT_Float64 = f64,
+            UAT_Float = VirtualFloat,
+            Float = IEEE754Float,
+            Double = f64,
+            sint8 = int8,
+            sint32 = Int,
+            // Types other versions of this enum add.
+            DoubleAsFloat = 18,
+            fine_position = 19,
+            coarse_position = 20,
+            sensor_autoAdjust_limit = 21,
+            StartSubMode = 22,
+            SetupFinished = 23,
+            ExecuteUpdate = 24
         }
 
         public enum DataTypes : byte
@@ -416,7 +508,15 @@ namespace SmartFrame.Basic
             f32Type = INSTR_F32,
             i64Type = INSTR_I64,
             u64Type = INSTR_U64,
-            f64Type = INSTR_F64
+            f64Type = INSTR_F64,
+            ASCII_TYPE_DATASHEET_INT8 = INSTR_I8,
+            ASCII_TYPE_DATASHEET_UINT8 = INSTR_U8,
+            ASCII_TYPE_DATASHEET_INT16 = INSTR_I16,
+            ASCII_TYPE_DATASHEET_UINT16 = INSTR_U16,
+            ASCII_TYPE_DATASHEET_INT32 = INSTR_I32,
+            ASCII_TYPE_DATASHEET_UINT32 = INSTR_U32,
+            ASCII_TYPE_DATASHEET_INT64 = INSTR_I64,
+            ASCII_TYPE_DATASHEET_UINT64 = INSTR_U64
         }
     }
 }

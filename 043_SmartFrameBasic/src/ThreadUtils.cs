@@ -52,6 +52,14 @@ namespace SmartFrame.Basic
             return unchecked(Environment.TickCount - timeoutTime) >= 0;
         }
 
+        /// <summary>
+        /// As above for a time computed as long from TickCount.
+        /// </summary>
+        public static bool TimeoutReached(long timeoutTime)
+        {
+            return TimeoutReached(unchecked((int)timeoutTime));
+        }
+
         public static void Report<T>(IProgress<T> progress, T value)
         {
             progress?.Report(value);

@@ -56,6 +56,7 @@ namespace SmartFrame.App
             ControllerCore.Instance.ConnectModules();
             Controller.Instance.UpdateForm();
 
+            LogFileManager.Instance.Initialize(SettingsManager.Instance.AppSettings.ModuleManagerSettings.LogManagerSettings);
             ILogView logView = LogFileManager.Instance.LogFileView;
             if (logView != null && logView.Form.MdiParent == null)
             {

@@ -50,6 +50,14 @@ namespace SmartFrame.Basic.CANSpec
         SENSOR_09 = 5,
 
         CAN = ANY,
+        // Names other versions of this enum use: a subtype not (yet) known.
+        Unknown = ANY,
+        Default = ANY,
+        STANDARD = ANY,
+        ESR21_MSR24_CR2 = 6,
+        ESR22_MSR25_CR3 = 7,
+        CANSpecTMIB = 8,
+        OSW = 9,
     }
 
     /// <summary>

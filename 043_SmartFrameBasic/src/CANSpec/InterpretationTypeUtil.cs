@@ -17,7 +17,7 @@ namespace SmartFrame.Basic.CANSpec
 		/// </summary>
 		/// <param name="interType">The interpretation type.</param>
 		/// <returns></returns>
-		public static InterpretationTypes refInterpretationType(InterpretationTypes interType)
+		public static InterpretationTypes refInterpretationType(this InterpretationTypes interType)
 		{
 			// Groups each detailed status type under its base type; types not listed map to
 			// themselves.

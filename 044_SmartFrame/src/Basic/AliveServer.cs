@@ -8,7 +8,7 @@ using SmartFrame.App.Manager;
 using SmartFrame.App.Module.IO.Protocol;
 
 using System.Collections.Generic;
-using SmartFrame.Modules.HW.RALBETOEthernet;
+using SmartFrame.Modules.HW.SMSEthernet;
 
 namespace SmartFrame.Basic
 {
@@ -19,7 +19,7 @@ namespace SmartFrame.Basic
     public class AliveServer : IDisposable
     {
         private const int EmitterPeriod = 1000;
-        private RALBETOTransportProtocolAdapter adapter;
+        private SMSTransportProtocolAdapter adapter;
         public INotifyAlive NotifyAliveSignal { get; set; }
         public bool NotifyOwnAlive { get; set; } // By default all own alive messages are disregarded.
         public bool NotifySFAlive { get; set; }
@@ -31,7 +31,7 @@ namespace SmartFrame.Basic
         private Timer EmittingTimer;
         private ProtocolMessage AliveMessage;
         private AliveDataItem MasterAliveItem;
-        private RALBETOTransportProtocolAdapter Adapter
+        private SMSTransportProtocolAdapter Adapter
         {
             get { return adapter; }
             set
@@ -84,7 +84,7 @@ namespace SmartFrame.Basic
                 }
                 // The adapter setter wires its send and receive callbacks to this instance, so it
                 // is assigned only after both sockets exist.
-                Init.Adapter = new RALBETOTransportProtocolAdapter(Init.RXBuffer, Init.TXBuffer);
+                Init.Adapter = new SMSTransportProtocolAdapter(Init.RXBuffer, Init.TXBuffer);
                 if (Init.Adapter == null)
                 {
                     Init.Dispose();

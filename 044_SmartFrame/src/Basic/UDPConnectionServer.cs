@@ -5,7 +5,7 @@ using System.Threading;
 using SmartFrame.App.Manager;
 using SmartFrame.App.Module.IO.Protocol;
 using SmartFrame.Generic;
-using SmartFrame.Modules.HW.RALBETOEthernet;
+using SmartFrame.Modules.HW.SMSEthernet;
 
 namespace SmartFrame.Basic
 {
@@ -129,7 +129,7 @@ namespace SmartFrame.Basic
                     {
                         IPEndPoint remoteEP = new IPEndPoint(IPAddress.Any, ReceiverEndPoint.Port);
                         byte[] data = Receiver.Receive(ref remoteEP);
-                        RALBETOTransportProtocolHeader header = RALBETOTransportProtocolHeader.Create(data);
+                        SMSTransportProtocolHeader header = SMSTransportProtocolHeader.Create(data);
                         // Frames without a valid header, a protocol version of at least 1, and a
                         // source ID are dropped silently.
                         if (header != null && header.ProtocolVersion >= 1 && header.ContainsSourceID)

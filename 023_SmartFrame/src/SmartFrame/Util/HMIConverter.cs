@@ -183,7 +183,7 @@ namespace SmartFrame.Util
             return int.Parse(str, NumberStyles.Integer, CultureInfo.InvariantCulture);
         }
 
-        public static int getInt(string str)
+        public static int getInt(this string str)
         {
             return getInt(str, 0);
         }

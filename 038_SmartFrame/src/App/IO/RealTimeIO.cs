@@ -129,6 +129,13 @@ namespace SmartFrame.App.IO
             return true;
         }
 
+        /// <summary>
+        /// The host clock now (Stopwatch ticks); HostClock names the same value.
+        /// </summary>
+        public static long HostTimeStamp => Stopwatch.GetTimestamp();
+
+        public static long HostClock => HostTimeStamp;
+
         public void GetCurrentHostTimeStamp(ref long timeStamp)
         {
             timeStamp = Stopwatch.GetTimestamp();

@@ -111,5 +111,36 @@ namespace SmartFrame.App.Manager
         {
             System.Threading.Thread.Sleep(milliseconds);
         }
+
+        /// <summary>
+        /// Gives the child controls (and grid columns) of a control the texts their names have in
+        /// the resources of the control's assembly; names without an entry keep their text.
+        /// </summary>
+        public void LocalizeControl(Control control)
+        {
+            LocalizeControl(control, SmartFrame.Basic.LocalizationUtil.GetResourceManager(control.GetType()));
+        }
+
+        private static void LocalizeControl(Control control, System.Resources.ResourceManager resources)
+        {
+            Func<string, string> lookUp = name =>
+            {
+                try { return string.IsNullOrEmpty(name) ? null : resources.GetString(name); }
+                catch (System.Resources.MissingManifestResourceException) { return null; }
+            };
+            foreach (Control child in control.Controls)
+            {
+                child.Text = lookUp(child.Name) ?? child.Text;
+                DataGridView grid = child as DataGridView;
+                if (grid != null)
+                {
+                    foreach (DataGridViewColumn column in grid.Columns)
+                    {
+                        column.HeaderText = lookUp(column.Name) ?? column.HeaderText;
+                    }
+                }
+                LocalizeControl(child, resources);
+            }
+        }
     }
 }

@@ -184,6 +184,9 @@ namespace SmartFrame.App.Manager
             {
                 ownSettings = settings;
             }
+            // Hardware builds its status lines first: some modules show their settings on them
+            // as soon as they get them (HW_HiLBox).
+            (module as IHWModule)?.InitHWStatus();
             module.Settings = ownSettings;
             return module;
         }
@@ -239,7 +242,6 @@ namespace SmartFrame.App.Manager
                 if (hwModule != null)
                 {
                     HWMonitor.HWSatusList.Add(hwModule.HWStatus);
-                    hwModule.InitHWStatus();
                     hwModule.OpenHW();
                 }
                 ViewModule viewModule = module as ViewModule;
@@ -338,6 +340,66 @@ namespace SmartFrame.App.Manager
         public ModuleConnection FindConnection(int dataSourceID, int dataSinkID)
         {
             return Desktop.ModuleConnectionList.FirstOrDefault(c => c.DataSourceID == dataSourceID && c.DataSinkID == dataSinkID);
+        }
+
+        /// <summary>
+        /// The desktop settings (module settings and connections).
+        /// </summary>
+        public ModuleManagerSettings Settings => Desktop;
+
+        /// <summary>
+        /// Index in the desktop's connection list of the first connection from the source pin
+        /// (any source for -1) to the sink pin (any sink for -1); -1 when there is none.
+        /// </summary>
+        public int FindConnectionIdx(int dataSourceID, int dataSinkID = -1)
+        {
+            return Desktop.ModuleConnectionList.FindIndex(c => (dataSourceID < 0 || c.DataSourceID == dataSourceID) && (dataSinkID < 0 || c.DataSinkID == dataSinkID));
+        }
+
+        /// <summary>
+        /// Adds a data connection between the two pins, or returns the one that exists.
+        /// </summary>
+        public ModuleConnection Connect(int dataSourceID, int dataSinkID)
+        {
+            ModuleConnection connection = FindConnection(dataSourceID, dataSinkID);
+            if (connection == null)
+            {
+                connection = new ModuleConnection(dataSourceID, dataSinkID, ModuleConnection.ConnectionType.Data);
+                Desktop.ModuleConnectionList.Add(connection);
+            }
+            return connection;
+        }
+
+        /// <summary>
+        /// Removes the connection at the index; join sets the connections again at once.
+        /// </summary>
+        public void RemoveConnection(int index, bool join)
+        {
+            Desktop.ModuleConnectionList.RemoveAt(index);
+            if (join)
+            {
+                SetConnections();
+            }
+        }
+
+        /// <summary>
+        /// Removes a module, its settings and its connections from the desktop (sender: the module
+        /// that asks); join sets the connections again at once.
+        /// </summary>
+        public void RemoveModule(SmartFrameModule module, object sender, bool join)
+        {
+            if (module == null || !Modules.Remove(module))
+            {
+                return;
+            }
+            Desktop.ModuleSettingsList.Remove(module.Settings as ModuleSettings);
+            var pins = (module.Settings as IOModuleSettings)?.InterfaceInfoList?.Select(i => i.ID).ToList() ?? new List<int>();
+            Desktop.ModuleConnectionList.RemoveAll(c => pins.Contains(c.DataSourceID) || pins.Contains(c.DataSinkID));
+            module.Dispose();
+            if (join)
+            {
+                SetConnections();
+            }
         }
 
         /// <summary>

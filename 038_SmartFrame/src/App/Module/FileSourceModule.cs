@@ -910,11 +910,20 @@ namespace SmartFrame.App.Module
                 // becomes StoppedByError and the result is -3.
                 string msg = ErrorManager.Instance.Exception2Message(x);
                 LogManager.Instance.AddLogEntry(msg, SwitchLevel.Warning);
-                SmartFrame.WPF.Controls.MessageBox.Show(this, msg, settings.Name, MessageBoxImage.Error);
+                ShowWorkerError(msg);
 
                 replayState = ReplayStates.StoppedByError;
                 e.Result = -3;
             }
+        }
+
+        /// <summary>
+        /// Kept out of the worker method, so the WPF box is only loaded when an error is shown (a
+        /// runtime without WPF can still run the worker).
+        /// </summary>
+        private void ShowWorkerError(string msg)
+        {
+            SmartFrame.WPF.Controls.MessageBox.Show(this, msg, settings.Name, MessageBoxImage.Error);
         }
 
         /// <summary>

@@ -3,8 +3,9 @@ using SmartFrame.App.Module.HW;
 namespace SmartFrame.App.Module
 {
     /// <summary>
-    /// Hardware module. The module manager puts its HWStatus into the HW monitor and calls
-    /// InitHWStatus and OpenHW after InitModule; the controller core starts and stops monitoring;
+    /// Hardware module. The module manager calls InitHWStatus when it creates the module (before
+    /// the settings are set), puts its HWStatus into the HW monitor and calls OpenHW after
+    /// InitModule; the controller core starts and stops monitoring;
     /// CloseHW runs when the program exits.
     /// </summary>
     public abstract class HWModule : DataIOModule, IHWModule

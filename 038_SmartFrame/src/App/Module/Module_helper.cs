@@ -46,7 +46,11 @@ namespace SmartFrame.App.Module
         StatisticsRecalc,
         ClearingStatisticsData,
         None,
+        CANReplayStep,
+        CANSimulationStep,
+        Logging,
         SYNC = SFCommand,
+        GetQueueLength = CheckTXQueueLength,
         Sender = SFCommand,
         // Names other versions of this enum use.
         ACQUIRE_NEW_DATA = NewData,
@@ -74,6 +78,15 @@ namespace SmartFrame.App.Module
         Stepped,
         Cleandisplay,
         StepCleandisplay,
+        // Names the gateway modules (HW_MoxaOnCell, HW_SMSEthernet) use: SyncAsync asks the
+        // senders to drop repeated messages from their send buffers, SyncSync to empty them.
+        SyncAsync,
+        SyncSync = ClearTXQueue,
+        ProcessReadDataFinished = SyncAsync,
+        TableBegin = ClearTXQueue,
+        WriteProcessdata = None,
+        Configuration = SFCommand,
+        NotSpecified = None,
     }
 
     /// <summary>
@@ -86,6 +99,9 @@ namespace SmartFrame.App.Module
         NewFrame,
         ErrorOccured,
         DATA_PROCESSED = NewFrame,
+        OK = NewFrame,
+        Error = ErrorOccured,
+        Nok = ErrorOccured,
     }
 
     /// <summary>

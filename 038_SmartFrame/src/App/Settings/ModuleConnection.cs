@@ -19,7 +19,8 @@ namespace SmartFrame.App.Settings
             Data, Sync,
             // Names other versions of this enum use.
             Standard = Data,
-            Back = Data
+            Back = Data,
+            DataIO = Data
         }
         #region properties
         private int dataSourceID;

@@ -23,8 +23,8 @@ namespace SmartFrame.Modules.File.RawDataSink
         private static Version CurrentFileVersion = new Version(CurrentMajorVersion, CurrentMinorVersion);
 
         /*! Don't change signature order. Due to backwards compatibility, type can be read before the source is known */
-        private DetectionInputSink umrrDataInput;
-        private TDataSource<SFCommand> commandOutput;
+        private DetectionInputSink umrrDataInput = new DetectionInputSink();
+        private TDataSource<SFCommand> commandOutput = new TDataSource<SFCommand>();
         private DETECTION_INPUT umrrInputData;
         /*! Collection of DETECTION_INPUT containing data received in the prebuffer time interval right before the record was started */ 
         private List<DETECTION_INPUT> PreBuffer;
@@ -43,8 +43,6 @@ namespace SmartFrame.Modules.File.RawDataSink
 
         public File_RawDataSink() : base()
         {
-            umrrDataInput = new DetectionInputSink();
-            commandOutput = new TDataSource<SFCommand>();
             PreBuffer = new List<DETECTION_INPUT>();
             writeLock = new object();
             SensorsOfFile = new Dictionary<uint, SensorData>();

@@ -553,7 +553,7 @@ namespace SmartFrame.Modules.HW.LAN
 
             // The index has already moved past the 4 header bytes when a bad length is rejected,
             // but the caller stops on false, so the offset is not reused.
-            if (canData.DataLength > 8)
+            if (data[iData - 2] > 8)
             {
                 return false;
             }

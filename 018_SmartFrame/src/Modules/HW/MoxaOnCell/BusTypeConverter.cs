@@ -1,4 +1,3 @@
-using SmartFrame.Basic.CAN;
 using SmartFrame.Generic.TypeConverters;
 using SmartFrame.Modules;
 

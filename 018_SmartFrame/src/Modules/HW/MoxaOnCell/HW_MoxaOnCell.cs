@@ -7,7 +7,6 @@ using System.Windows.Forms;
 using System.ComponentModel;
 using SmartFrame.Basic;
 using SmartFrame.Basic.CANSpec;
-using SmartFrame.BasicDatasets;
 using SmartFrame.App;
 using SmartFrame.App.Module;
 using SmartFrame.App.Module.IO;
@@ -16,13 +15,13 @@ using SmartFrame.App.Settings;
 using SmartFrame.App.Settings.Module.HW;
 using SmartFrame.App.Manager;
 using SmartFrame.App.Forms.Connection;
-using SmartFrame.App.Exceptions;
 using SmartFrame.Util;
 using System.Threading;
 using SmartFrame.Modules.HW.MoxaOnCell.Properties;
 
 namespace SmartFrame.Modules.HW.MoxaOnCell
 {
+  using CommunicationType = SmartFrame.App.Forms.Connection.CommunicationType;
   public class HW_MoxaOnCell : HWModule
                              , IMoxaOnCellConnection
   {
@@ -156,14 +155,14 @@ namespace SmartFrame.Modules.HW.MoxaOnCell
         }
         l?.ForEach(c => c.CANSpecSubType = settings.CANSpecSubTypeSensors);
       }
-      else if (e.IsProperty(nameof(settings.NetworkAddress))
+      else if (e.IsProperty(nameof(MoxaAsServerSettings.NetworkAddress))
                 || e.IsProperty(nameof(settings.MoxaConnectionSettingsList)))
       {
         ValidateMoxaDevices();
       }
       else if (settings.Mode == Modes.TMIBv2Mode &&
-                (e.IsProperty(nameof(settings.Bus)) ||
-                 e.IsProperty(nameof(settings.SerialNumber))))
+                (e.IsProperty(nameof(DeviceMapping.Bus)) ||
+                 e.IsProperty(nameof(DeviceMapping.SerialNumber))))
       {
         lock (clientListLock)
         {

@@ -15,6 +15,7 @@ using ConnectionFlags = SmartFrame.App.Forms.Connection.ConnectionState;
 
 namespace SmartFrame.Modules.HW.MoxaOnCell
 {
+    using CommunicationType = SmartFrame.App.Forms.Connection.CommunicationType;
     public abstract class MoxaClient : IEthernetClientConnection
     {
         #region static
@@ -808,7 +809,7 @@ namespace SmartFrame.Modules.HW.MoxaOnCell
 
         public event EventHandler ConnectionStatesChanged;
 
-        protected void notifyConnectionStateChangeWhenChanged(EventArgs e)
+        protected void notifyConnectionStateChangeWhenChanged(EventArgs e = null)
         {
             if (ConnectionStates == null)
             {
@@ -864,7 +865,7 @@ namespace SmartFrame.Modules.HW.MoxaOnCell
                 rcvData.CAN = Channel != -1 ? Channel : 1;
                 if (rcvData is CANData)
                 {
-                    ((rcvData as CANData)).ReadReturnValue = ReadReturnValue.OK;
+                    ((rcvData as CANData)).ReadReturnValue = (int)ReadReturnValues.NewData;
                 }
 
                 if (rcvData is LogDataItem)

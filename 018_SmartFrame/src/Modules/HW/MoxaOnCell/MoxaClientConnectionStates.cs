@@ -24,6 +24,13 @@ namespace SmartFrame.Modules.HW.MoxaOnCell
         /// <summary>
         /// Connected but no data received
         /// </summary>
-        NoData
+        NoData,
+        // States of the SMS Ethernet (UDP) clients.
+        Not_Assigned,
+        Assigned,
+        Established,
+        Online,
+        Offline,
+        SocketErrorState
     }
 }

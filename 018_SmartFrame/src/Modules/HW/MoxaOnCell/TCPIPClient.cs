@@ -16,11 +16,11 @@ using ConnState = SmartFrame.App.Forms.Connection.ConnectionState;
 using RS485BaudRate = SmartFrame.App.Forms.Connection.RS485ConnectionSettings.RS485Baudrates;
 using DuplexMode = SmartFrame.App.Forms.Connection.RS485ConnectionSettings.RS485DuplexModes;
 using SmartFrame.App.Forms.Connection;
-using SmartFrame.App.Helper;
 using SmartFrame.App.Forms.Controller;
 
 namespace SmartFrame.Modules.HW.MoxaOnCell
 {
+    using CommunicationType = SmartFrame.App.Forms.Connection.CommunicationType;
     /// <summary>
     /// TCP link to a gateway, acting as client or server, whose framing goes through an RS485
     /// protocol adapter manager that both sends through this socket and gets all received bytes.

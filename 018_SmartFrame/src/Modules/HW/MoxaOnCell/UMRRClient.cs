@@ -7,8 +7,6 @@ using SmartFrame.Basic.CANSpec;
 using SmartFrame.App.Manager;
 using SmartFrame.App.Forms.Controller;
 using SmartFrame.Util;
-using CoordinateSystem = SmartFrame.Basic.CoordinateSystem;
-using SmartFrame.Basic.NNTypes;
 using SmartFrame.App.Settings.Module.HW;
 
 using SmartFrame.App.Forms.Connection;

@@ -51,7 +51,17 @@ namespace SmartFrame.Modules.View.SMSCommand
             XZOri,
             YZOri,
             CountryCoding,
-            VersionNumber
+            VersionNumber,
+            // Values other versions of this enum add.
+            RefPointDistX,
+            COGX,
+            COGY,
+            MountingPointDistZ,
+            HorAperture,
+            VerAperture,
+            RollAngle,
+            Mount_Radar_Angel_INThorizonPlane,
+            Store
         };
 
         #endregion
@@ -72,7 +82,7 @@ namespace SmartFrame.Modules.View.SMSCommand
         /// An empty definition gives 0. With the sensor-ID macro the given id is kept; otherwise
         /// the number is parsed from the text and clamped to at least 0.
         /// </summary>
-        public static int getDevID(string definition, int id)
+        public static int getDevID(string definition, int id = 0)
         {
             
             if (string.IsNullOrWhiteSpace(definition))
@@ -570,7 +580,7 @@ namespace SmartFrame.Modules.View.SMSCommand
         /// <summary>
         /// Same as getDevID for buses, but the minimum and default bus is 1.
         /// </summary>
-        public static int getBusNo(string definition, int busNo)
+        public static int getBusNo(string definition, int busNo = 1)
         {
 
             if (string.IsNullOrWhiteSpace(definition))

@@ -22,6 +22,16 @@ namespace SmartFrame.Modules.View.SMSCommand
 		WriteIEEE754Float = 10,
 		ReadIEEE754Float = 11,
 		WriteReadIEEE754Float = 12,
+
+		// Response types of UAT versions 1 to 3 under the names other versions of this enum use.
+		CMD_UAT_UINT8 = WriteInt,
+		CMD_UAT_INT = ReadInt,
+		CMD_UAT_LONG = WriteReadInt,
+		CMD_uat_coarse_position = WriteVirtualFloat,
+		CMD_UAT_FLOAT = ReadVirtualFloat,
+		CMD_UAT_DOUBLE = WriteReadVirtualFloat,
+		CMD_UAT_UINT16 = ReadIEEE754Float,
+		CMD_uat_fine_position = WriteReadIEEE754Float,
 	}
 
 	[ResourceManagerName("SmartFrame.Modules.View.SMSCommand.Properties.Resources")]
@@ -45,7 +55,34 @@ namespace SmartFrame.Modules.View.SMSCommand
 		/// <summary>
 		/// 255 marks an invalid format and sits outside the numbered range.
 		/// </summary>
-		invalid = 255
+		invalid = 255,
+
+		// Names other versions of this enum use; the last ones are types those versions add.
+		F_Int = Int,
+		Integer = Int,
+		F_Float = VirtualFloat,
+		Float = VirtualFloat,
+		Single = VirtualFloat,
+		FLOAT = IEEE754Float,
+		UAT_Float32 = IEEE754Float,
+		Double = IEEE754Float,
+		ExtendedSingle = f64,
+		Char = int8,
+		CHAR = int8,
+		Byte = uint8,
+		Short = int16,
+		UINT = uint32,
+		UAT_Uint32 = uint32,
+		UnsignedInteger = uint32,
+		Int64 = int64,
+		Long = int64,
+		UnsignedLong = uint64,
+		Boolean = 18,
+		Void = 19,
+		ValueMap = 20,
+		Unit = 21,
+		Bus = 22,
+		range = 23
 	}
 
 	[ResourceManagerName("SmartFrame.Modules.View.SMSCommand.Properties.Resources")]
@@ -58,8 +95,7 @@ namespace SmartFrame.Modules.View.SMSCommand
 		ParameterRead  = 3,
 		ParameterWriteRead  = 4,
 
-		// The same kinds under the names other versions of this enum use, and the UATv4 kinds.
-		SMS_SET = Command,
+		// The same kinds under the names other versions of this enum use, and the kinds they add.
 		SMS_GET = Status,
 		SMS_SET_REPLY = ParameterWrite,
 		SMS_GET_REPLY = ParameterRead,
@@ -72,7 +108,8 @@ namespace SmartFrame.Modules.View.SMSCommand
 		Write_With_Reason = 6,
 		Signature = 7,
 		UAT_Print_v4 = 8,
-		UAT_Question_v4 = 9
+		UAT_Question_v4 = 9,
+		SMS_SET = 10
 	}
 
 	[ResourceManagerName("SmartFrame.Modules.View.SMSCommand.Properties.Resources")]

@@ -71,6 +71,9 @@ namespace SmartFrame.App.Manager
         V2 = Verbose,
         OnlyConsoleOutput = Verbose,
         OnlyConsoleHiddenTypes = Verbose,
-        MAX_VALUE = Off
+        MAX_VALUE = Off,
+        Basic = Info,
+        ExcError = Error,
+        FULL = Verbose
     }
 }

@@ -13,8 +13,13 @@ namespace SmartFrame.App.Forms.Connection
         ETHERNET,
         REST,
         Smartcore,
+        T8_20_DCITMIB,
         // Names other versions of this enum use.
         RS = RS485,
+        COM = RS485,
+        Moxa = ETHERNET,
+        SmartFrame = SMS_ETHERNET,
+        UDPClient = SMS_ETHERNET,
     }
 
     /// <summary>
@@ -49,6 +54,34 @@ namespace SmartFrame.App.Forms.Connection
     /// Connection of a client that reaches its devices through a Moxa server.
     /// </summary>
     public interface IMoxaClientConnection : IConnection
+    {
+    }
+
+    /// <summary>
+    /// Connection of one UMRR sensor reached through a Moxa gateway.
+    /// </summary>
+    public interface IUMRRClientConnection : IMoxaClientConnection
+    {
+    }
+
+    /// <summary>
+    /// Connection of one sensor behind a TMIB reached through a Moxa gateway.
+    /// </summary>
+    public interface IUMRRTMIBClientConnection : IMoxaClientConnection
+    {
+    }
+
+    /// <summary>
+    /// Connection of one TMIB reached over SMS Ethernet (UDP).
+    /// </summary>
+    public interface ITMIBUDPConnection : ISMSEtherentClientConnection
+    {
+    }
+
+    /// <summary>
+    /// Connection of one UMRR sensor reached over SMS Ethernet (UDP).
+    /// </summary>
+    public interface IUMRRUDPConnection : ISMSEtherentClientConnection
     {
     }
 

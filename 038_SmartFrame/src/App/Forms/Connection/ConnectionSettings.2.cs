@@ -50,6 +50,7 @@ namespace SmartFrame.App.Forms.Connection
       B921600 = _921600,
       Baudrate_115200 = _115200,
       Baudrate115200 = _115200,
+      RS485Baud115200 = _115200,
     }
 
     [TypeConverter(typeof(ResourceEnumConverter))]
@@ -77,6 +78,9 @@ namespace SmartFrame.App.Forms.Connection
       // Names other versions of this enum use.
       IsolatedTwoWire = HALF_DUPLEX_LEGACY,
       HalfDuplex = HALF_DUPLEX,
+      Half = HALF_DUPLEX,
+      FullDuplex = FULL_DUPLEX,
+      Full = FULL_DUPLEX,
     }
 
     [Serializable]
@@ -384,6 +388,12 @@ namespace SmartFrame.App.Forms.Connection
       TMIBv2 = 3,
       [EnumMember]
       UDP = 4,
+      // Names other versions of this enum use.
+      Normal = NORMAL,
+      TMIBMode = TMIB,
+      UMRRMode = UMRR,
+      TMIBv2Mode = TMIBv2,
+      UDPMode = UDP,
     }
 
     private NetworkAddress networkAddress;

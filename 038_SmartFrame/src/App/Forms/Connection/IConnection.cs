@@ -113,6 +113,27 @@ namespace SmartFrame.App.Forms.Connection
         // HW_HiLBox: a channel that received nothing for a second.
         Warning = ReceiveTimeout,
         Selected = 0x40000,
+        // Names the gateway modules (HW_MoxaOnCell, HW_SMSEthernet) use.
+        Off = NONE,
+        Closed = NONE,
+        Undefined = NONE,
+        Opened = OPEN,
+        ConnectionEstablished = OPEN,
+        ConnectionPaused = SUSPENDED,
+        NoData = ReceiveTimeout,
+        SmartcoreMessage = SMARTCORE_DATA_RECEIVED,
+        SmartCore = SMARTCORE_DATA_RECEIVED,
+        ConnectedBySmartCore = SMARTCORE_DATA_RECEIVED,
+        Dedicated = SMARTCORE_DATA_RECEIVED,
+        ClientConnected = 0x80000,
+        MoxaCommunication = 0x100000,
+        ConnectedByIceLog = 0x200000,
+        ConnectedByRead = 0x400000,
+        AddingFilter = 0x800000,
+        IsListening = 0x1000000,
+        Monitored = 0x2000000,
+        Refused = 0x4000000,
+        TimeoutToClearClients = 0x8000000,
     }
 
     public interface IConnection

@@ -358,6 +358,12 @@ namespace SmartFrame.App.Forms.Controller
                 IFileSink2 sink2 = sink as IFileSink2;
                 if (sink2 == null || sink2.PreRecord())
                 {
+                    // The sink opens its file and prepares its buffers in the pre-record states
+                    // (its worker waits in PreRecordDone); the record starts once that is done.
+                    for (int i = 0; i < 200 && (sink.RecordState == RecordStates.PreRecordBegin || sink.RecordState == RecordStates.PreRecordLoop); i++)
+                    {
+                        System.Threading.Thread.Sleep(10);
+                    }
                     sink.StartRecord();
                 }
             }

@@ -41,6 +41,14 @@ namespace SmartFrame.App.Module.IO
         }
 
         /// <summary>
+        /// Answers to queries such as SyncType.GetQueueLength: the length found and whether it
+        /// could be found.
+        /// </summary>
+        public int OutputLen { get; set; }
+
+        public bool ResultSuccess { get; set; }
+
+        /// <summary>
         /// Defaults the sync type to SyncType.NewData.
         /// </summary>
         public DataEventArgs(object newData) {

@@ -38,6 +38,17 @@ namespace SmartFrame.App.Module.IO
         Unknown = Undefined,
         unknown = Undefined,
         ComProLine = PortData,      // port data on the SDLC line
+        UnknownApplicationProtocol = Undefined,
+        REST = RESTMsg,
+        SMS_CAN = SMS_CANv2,
+        SMS_DLL = 10,               // SMS protocol through the device's own DLL
+        TMIB14229 = 11,
+        GenericCAN2TMIB = 12,
+        SMSR994H = 13,
+        SMSR994S = 14,
+        // Names the SMS Ethernet module (HW_SMSEthernet) uses.
+        aliveProtocol = Alive,
+        Port = PortData,
     }
 
     public enum CANMessageType
@@ -52,7 +63,16 @@ namespace SmartFrame.App.Module.IO
         DownloadDataMessage = 3,
         // Names other versions of this enum use for the message that starts a flashing (it goes out first).
         FlashingMessage = SetToDownload,
-        CFG = SetToDownload
+        CFG = SetToDownload,
+        UATLast = UATLastMessage,
+        UnSpecified = Undefined,
+        // Names the gateway modules (HW_MoxaOnCell, HW_SMSEthernet) use: a regular message is
+        // None, the download starts with Download, Error and Upload lie below None.
+        None = Undefined,
+        ReceiveSDO = Undefined,
+        Download = SetToDownload,
+        Error = -2,
+        Upload = -3,
     }
 
     #endregion

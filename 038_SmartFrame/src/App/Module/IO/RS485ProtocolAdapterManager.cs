@@ -19,7 +19,7 @@ namespace SmartFrame.App.Module.IO
         private const int MaxRXBufferLength = 65536;
 
         private readonly List<byte> rxBuffer = new List<byte>();
-        private RingBuffer<byte[]> txBuffer = new RingBuffer<byte[]>(TXBufferCapacity);
+        private RingBuffer<KeyValuePair<byte[], int>> txBuffer = new RingBuffer<KeyValuePair<byte[], int>>(TXBufferCapacity);
         private readonly object txGate = new object();
         private Thread txThread;
         private volatile bool cancel;
@@ -57,6 +57,25 @@ namespace SmartFrame.App.Module.IO
         /// Length in ms of a block of repeated legacy messages.
         /// </summary>
         public int BlockLength { get; set; }
+
+        /// <summary>
+        /// Legacy frames start with eight 0xFF filler bytes; off, they go out without them.
+        /// </summary>
+        public bool AddFillerBytes { get; set; } = true;
+
+        /// <summary>
+        /// The line runs through a gateway that speaks the SMS transport protocol; off (a TMIB
+        /// line), messages go out in the legacy protocol until the sensor has been heard.
+        /// </summary>
+        public bool IsInMoxa { get; set; } = true;
+
+        /// <summary>
+        /// Pause in ms the send thread keeps after a frame, after the frame of a download message
+        /// DLCommandSendingPause.
+        /// </summary>
+        public int CommandSendingPause { get; set; }
+
+        public int DLCommandSendingPause { get; set; }
 
         public uint RXErrorMessages { get; private set; }
         public uint RXValidMessages { get; private set; }
@@ -134,9 +153,13 @@ namespace SmartFrame.App.Module.IO
             if (dataItem is CANData && !(dataItem is CANFDData))
             {
                 CANData canData = (CANData)dataItem;
-                if (legacyProtocol)
+                if (legacyProtocol || (!protocolFound && !IsInMoxa))
                 {
                     frame = RS485LegacyProtocolAdapter.CreateFrame(canData);
+                    if (!AddFillerBytes)
+                    {
+                        frame.RemoveRange(0, 8);
+                    }
                     RS485ConnectionSettings.RS485DuplexModes mode = protocolFound ? DuplexMode : lineDuplexMode;
                     if (mode != RS485ConnectionSettings.RS485DuplexModes.FULL_DUPLEX && (int)canData.CanMessageType <= 0)
                     {
@@ -173,8 +196,21 @@ namespace SmartFrame.App.Module.IO
                 {
                     return;
                 }
-                txBuffer.add(frame.ToArray());
-                if (txThread == null)
+                CANData canMessage = dataItem as CANData;
+                int pause = (canMessage != null && canMessage.CanMessageType > CANMessageType.None) ? DLCommandSendingPause : CommandSendingPause;
+                txBuffer.add(new KeyValuePair<byte[], int>(frame.ToArray(), pause));
+            }
+            startOperating();
+        }
+
+        /// <summary>
+        /// Starts the send thread unless it runs.
+        /// </summary>
+        public void startOperating()
+        {
+            lock (txGate)
+            {
+                if (txBuffer != null && txThread == null)
                 {
                     cancel = false;
                     txThread = new Thread(SendLoop) { Name = "RS485 protocol send", IsBackground = true };
@@ -358,12 +394,17 @@ namespace SmartFrame.App.Module.IO
         {
             while (!cancel)
             {
-                RingBuffer<byte[]> buffer = txBuffer;
-                byte[] frame = buffer?.take();
+                RingBuffer<KeyValuePair<byte[], int>> buffer = txBuffer;
+                KeyValuePair<byte[], int> entry = buffer?.take() ?? default(KeyValuePair<byte[], int>);
+                byte[] frame = entry.Key;
                 if (frame == null)
                 {
                     buffer?.WaitForNewData();
                     continue;
+                }
+                if (entry.Value > 0)
+                {
+                    Thread.Sleep(entry.Value);
                 }
                 if (!(SendToHardware?.Invoke(frame) ?? false))
                 {

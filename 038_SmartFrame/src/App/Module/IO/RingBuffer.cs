@@ -56,6 +56,19 @@ namespace SmartFrame.App.Module.IO
         }
 
         /// <summary>
+        /// Adds the items in their order; returns false when older items had to be dropped.
+        /// </summary>
+        public bool add(T[] newItems)
+        {
+            bool kept = true;
+            foreach (T item in newItems)
+            {
+                kept &= add(item);
+            }
+            return kept;
+        }
+
+        /// <summary>
         /// Removes and returns the oldest item, or default(T) when the buffer is empty.
         /// </summary>
         public T take()

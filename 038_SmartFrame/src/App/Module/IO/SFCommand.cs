@@ -22,6 +22,27 @@ namespace SmartFrame.App.Module.IO
         opSetCANspecMapping = SetCANSpecIDMapping,
         CMD_SET = opRestart + 1,
         Unused,
+        SendSMS,
+        SendCommand = SendSMS,
+        SendRawMessage,
+        SendCANSpec,
+        SendBatch,
+        StartManagerSwitch,
+        SetParameter,
+        Module = SetParameter,
+        RegisterProtocol,
+        HWMoxaOnCell,
+        Close,
+        ReInit = opRestart,
+    }
+
+    /// <summary>
+    /// Command ids beyond SFCommandSwitch, cast to it: HWRIOSwitchExt carries a CAN ID mapping to
+    /// the gateway modules.
+    /// </summary>
+    public enum SFCommandSwitchExt
+    {
+        HWRIOSwitchExt = 1000,
     }
 
     /// <summary>
@@ -34,6 +55,7 @@ namespace SmartFrame.App.Module.IO
         public static string SFResult_InvalidParameter_Unknown => Resources.err_SFResult_InvalidParameter_Unknown;
         public static string SFResult_InvalidParameterCount => Resources.err_SFResult_InvalidParameterCount;
         public static string SFResult_InvalidSettings => Resources.err_SFResult_InvalidSettings;
+        public static string SFResult_NotImplemented => Resources.err_SFResult_NotImplemented;
 
         public SFCommand(SFCommandSwitch command)
         {

@@ -129,17 +129,30 @@ namespace SmartFrame.App.Module.IO
         /// </summary>
         public static List<byte> CreateFrame(ApplicationProtocolType applicationProtocolType, List<byte> payload)
         {
+            return CreateFrame(applicationProtocolType, payload, null, CurrentProtocolVersion);
+        }
+
+        /// <summary>
+        /// As CreateFrame above, with the source ID in the header when one is given.
+        /// </summary>
+        public static List<byte> CreateFrame(ApplicationProtocolType applicationProtocolType, List<byte> payload, ulong? sourceID, byte protocolVersion)
+        {
+            byte flags = sourceID.HasValue ? FlagSourceID : (byte)0;
             List<byte> frame = new List<byte>
             {
                 StartPattern,
-                CurrentProtocolVersion,
-                BaseHeaderLength,
+                protocolVersion,
+                (byte)HeaderLength(flags),
                 (byte)(payload.Count >> 8),
                 (byte)payload.Count,
                 (byte)applicationProtocolType,
                 0, 0, 0,
-                0
+                flags
             };
+            for (int shift = 56; sourceID.HasValue && shift >= 0; shift -= 8)
+            {
+                frame.Add((byte)(sourceID.Value >> shift));
+            }
             AddCRC(frame, CRC16.FFFF.ComputeChecksum(frame));
             frame.AddRange(payload);
             AddCRC(frame, CRC16.FFFF.ComputeChecksum(payload));
@@ -206,6 +219,197 @@ namespace SmartFrame.App.Module.IO
         {
             bytes.Add((byte)(crc >> 8));
             bytes.Add((byte)crc);
+        }
+
+        // The adapter of one link (the SMS Ethernet module's UDP devices and alive messages):
+        // bytes received go into the RX buffer and their frames to ReceiveFrameworkData, frames
+        // to send are queued in the TX buffer and written by SendToHardware.
+
+        /// <summary>
+        /// Key of the optional header item that carries the source ID (the sender's client ID).
+        /// </summary>
+        public const uint OptionalHeaderItemSourceID = 8;
+
+        private readonly RingBuffer<byte> rxBuffer;
+        private readonly RingBuffer<byte[]> txBuffer;
+        private readonly object startStopGate = new object();
+        private System.Threading.Thread consumeThread;
+        private System.Threading.Thread sendThread;
+        private volatile bool cancel = true;
+
+        public SMSTransportProtocolAdapter(RingBuffer<byte> rxBuffer, RingBuffer<byte[]> txBuffer)
+        {
+            this.rxBuffer = rxBuffer;
+            this.txBuffer = txBuffer;
+        }
+
+        public SendDataDelegate<byte[]> SendToHardware { get; set; }
+
+        public ReceiveDataDelegate<SFDataItem> ReceiveFrameworkData { get; set; }
+
+        /// <summary>
+        /// Log messages of the device are dropped.
+        /// </summary>
+        public bool suppressSensorLog { get; set; }
+
+        public int TXBufferCount => txBuffer?.BufferCount ?? 0;
+
+        /// <summary>
+        /// Frames the payload (with the source ID an optional header item gives) and queues it.
+        /// </summary>
+        public void SendData(List<byte> payload, ApplicationProtocolType applicationProtocolType, List<Tuple<uint, object>> optionalHeaderItems, byte protocolVersion = CurrentProtocolVersion)
+        {
+            ulong? sourceID = null;
+            foreach (Tuple<uint, object> item in optionalHeaderItems ?? new List<Tuple<uint, object>>())
+            {
+                if (item.Item1 == OptionalHeaderItemSourceID)
+                {
+                    sourceID = Convert.ToUInt64(item.Item2);
+                }
+            }
+            txBuffer?.add(CreateFrame(applicationProtocolType, payload, sourceID, protocolVersion).ToArray());
+        }
+
+        public void clearTXBuffer()
+        {
+            txBuffer?.clear();
+        }
+
+        /// <summary>
+        /// (Re)starts the receive and the send thread.
+        /// </summary>
+        public void startOperating()
+        {
+            lock (startStopGate)
+            {
+                stopOperating();
+                cancel = false;
+                consumeThread = new System.Threading.Thread(ConsumeLoop) { Name = "SMS transport receive", IsBackground = true };
+                sendThread = new System.Threading.Thread(SendLoop) { Name = "SMS transport send", IsBackground = true };
+                consumeThread.Start();
+                sendThread.Start();
+            }
+        }
+
+        public void stopOperating()
+        {
+            lock (startStopGate)
+            {
+                cancel = true;
+                rxBuffer?.SignalNewData();
+                txBuffer?.SignalNewData();
+                foreach (System.Threading.Thread thread in new[] { consumeThread, sendThread })
+                {
+                    if (thread != null && thread != System.Threading.Thread.CurrentThread)
+                    {
+                        thread.Join(1000);
+                    }
+                }
+                consumeThread = sendThread = null;
+            }
+        }
+
+        /// <summary>
+        /// Stops the threads; the buffers belong to the caller.
+        /// </summary>
+        public void Dispose()
+        {
+            stopOperating();
+            SendToHardware = null;
+            ReceiveFrameworkData = null;
+        }
+
+        private void ConsumeLoop()
+        {
+            List<byte> pending = new List<byte>();
+            while (!cancel && rxBuffer != null)
+            {
+                if (rxBuffer.BufferCount == 0)
+                {
+                    rxBuffer.WaitForNewData();
+                    continue;
+                }
+                for (int count = rxBuffer.BufferCount; count > 0; count--)
+                {
+                    pending.Add(rxBuffer.take());
+                }
+                int position = 0;
+                while (position < pending.Count)
+                {
+                    Frame frame;
+                    int length = TryReadFrame(pending, position, out frame);
+                    if (length == 0)
+                    {
+                        break;
+                    }
+                    if (length > 0)
+                    {
+                        Deliver(frame);
+                    }
+                    position += Math.Max(length, 1);
+                }
+                pending.RemoveRange(0, position);
+            }
+        }
+
+        /// <summary>
+        /// Hands the content of a frame to the framework: CAN messages, log messages, alive items
+        /// (after their alive header) and port data; each carries the frame's source ID.
+        /// </summary>
+        private void Deliver(Frame frame)
+        {
+            List<SFDataItem> items = new List<SFDataItem>();
+            switch (frame.ApplicationProtocolType)
+            {
+                case ApplicationProtocolType.SMS_CANv1:
+                case ApplicationProtocolType.SMS_CANv2:
+                    items.AddRange(PayloadToCANData(frame.Payload) ?? new List<CANData>());
+                    break;
+                case ApplicationProtocolType.LogMessage:
+                    if (!suppressSensorLog)
+                    {
+                        items.Add(LogDataItem.Create(System.Text.Encoding.ASCII.GetString(frame.Payload.ToArray())));
+                    }
+                    break;
+                case ApplicationProtocolType.Alive:
+                    Protocol.AliveProtocolHeader header = Protocol.AliveProtocolHeader.Create(frame.Payload);
+                    if (header != null)
+                    {
+                        items.Add(AliveDataItem.Create(frame.Payload.GetRange(header.ExpectedHeaderLength, frame.Payload.Count - header.ExpectedHeaderLength)));
+                    }
+                    break;
+                case ApplicationProtocolType.PortData:
+                    items.Add(new PortDataItem(frame.Payload.Count) { Data = frame.Payload.ToArray() });
+                    break;
+            }
+            foreach (SFDataItem item in items)
+            {
+                if (item == null || cancel)
+                {
+                    continue;
+                }
+                if (frame.ContainsSourceID)
+                {
+                    item.IDClient = (uint)frame.SourceID;
+                }
+                item.HostTime = System.Diagnostics.Stopwatch.GetTimestamp();
+                item.CANTime = (ulong)item.HostTime;
+                ReceiveFrameworkData?.Invoke(item);
+            }
+        }
+
+        private void SendLoop()
+        {
+            while (!cancel && txBuffer != null)
+            {
+                byte[] frame = txBuffer.take();
+                if (frame == null)
+                {
+                    txBuffer.WaitForNewData();
+                    continue;
+                }
+                SendToHardware?.Invoke(frame);
+            }
         }
     }
 }

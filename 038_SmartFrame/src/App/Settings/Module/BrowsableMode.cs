@@ -20,5 +20,8 @@ namespace SmartFrame.App.Settings.Module
         BrowsableClass = Always,
         Dynamic = Always,
         ReadWrite = Always,
+        NotBrowsable = Never,
+        Enabled = Always,
+        Default = Always,
     }
 }

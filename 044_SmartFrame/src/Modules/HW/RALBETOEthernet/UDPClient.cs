@@ -1,10 +1,9 @@
-namespace SmartFrame.Modules.HW.RALBETOEthernet
+namespace SmartFrame.Modules.HW.SMSEthernet
 {
     using SmartFrame.Basic;
     using SmartFrame.Modules.HW.MoxaOnCell;
 
     using SmartFrame.App.Forms.Connection;
-using SmartFrame.App.Module.CAN;
 using SmartFrame.App.Module.IO;
 using SmartFrame.Modules.HW;
 using System;
@@ -14,7 +13,6 @@ using System;
     using System.Net;
     using System.Threading;
 
-    using SmartFrame.App.Module.GUI;
     using SmartFrame.App.Module.IO;
     using SmartFrame.App.Settings.Module.HW;
     using SmartFrame.Generic.TypeConverters;
@@ -22,20 +20,16 @@ using System;
     using System.Xml.Serialization;
     using SmartFrame.Generic;
     using SmartFrame.App.Manager;
-    using SmartFrame.App.Module.GUI.CANTracer;
     using SmartFrame.App.Forms.Controller;
     using SmartFrame.App;
-    using SmartFrame.App.Settings.Protocol;
-    using SmartFrame.Modules.HW.Connection;
     using SmartFrame.App.Forms.Connection;
-    using SmartFrame.App.Manager.Connection;
 
-    using static SmartFrame.App.Settings.Module.HW.MoxaAsNodeSettings;
     using static SmartFrame.App.Settings.Module.HW.MoxaAsServerSettings;
     using static SmartFrame.Modules.HW.MoxaOnCell.MoxaClient;
     using static SmartFrame.Modules.HW.MoxaOnCell.MoxaHWDeviceState;
 
     using ConnectionFlags = SmartFrame.App.Forms.Connection.ConnectionState;
+    using CommunicationType = SmartFrame.App.Forms.Connection.CommunicationType;
 
 
     public class UDPClient : MoxaClient, ISMSEtherentClientConnection, IUDTReceiver, INotifyAlive
@@ -44,7 +38,7 @@ using System;
         private const int maxBytesSendPerPart = 512;
         private object DataInputGate = new object();
 
-        private RALBETOTransportProtocolAdapter adapter;
+        private SMSTransportProtocolAdapter adapter;
 
         /// <summary>
         /// This ring buffer holds 256 KiB of received bytes for the transport adapter.
@@ -67,7 +61,12 @@ using System;
 
         public override Modes Mode => Modes.RALBETOEthernet;
 
-        private RALBETOTransportProtocolAdapter UATUDTAdapter
+        /// <summary>
+        /// Application protocol of the CAN messages sent to the device.
+        /// </summary>
+        private ApplicationProtocolType CurrentCANAppType => ApplicationProtocolType.SMS_CANv2;
+
+        private SMSTransportProtocolAdapter UATUDTAdapter
         {
             get { return adapter; }
             set
@@ -388,7 +387,7 @@ using System;
         {
             ConnectionName = "UDPClient";
 
-            UATUDTAdapter = new RALBETOTransportProtocolAdapter(RXBuffer, TXBuffer);
+            UATUDTAdapter = new SMSTransportProtocolAdapter(RXBuffer, TXBuffer);
 
             DeviceState = new EthUDPHWStatus.DeviceState();
         }

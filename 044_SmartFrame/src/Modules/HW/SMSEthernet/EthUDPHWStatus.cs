@@ -7,13 +7,9 @@ using System.Windows;
 using SmartFrame.App;
 using SmartFrame.App.Forms;
 using SmartFrame.App.Forms.Connection;
-using SmartFrame.App.Forms.Generics;
 using SmartFrame.App.Module.HW;
-using SmartFrame.App.Module.HW.CO2Sensor;
-using SmartFrame.App.Module.TSIF;
 using SmartFrame.Basic;
 using SmartFrame.Modules.HW.MoxaOnCell;
-using SmartFrame.Moxa.MXIO;
 
 namespace SmartFrame.Modules.HW.SMSEthernet
 {
@@ -257,7 +253,7 @@ namespace SmartFrame.Modules.HW.SMSEthernet
                     if (value != clientID)
                     {
                         clientID = value;
-                        ((INotifyPropertyChangedImpl)this).NotifyPropertyChanged(nameof(ClientID));
+                        NotifyPropertyChanged(nameof(ClientID));
                     }
                 }
             }

@@ -20,13 +20,14 @@ using SmartFrame.Generic.Attributes;
 using SmartFrame.Generic.TypeConverters;
 using SmartFrame.Modules.HW.MoxaOnCell;
 using SmartFrame.Modules.HW.SMSEthernet.Properties;
-using SmartFrame.Settings;
 using SmartFrame.Util;
 using MoxaConnectionStates = SmartFrame.Modules.HW.MoxaOnCell.MoxaClientConnectionStates;
 using MoxaConnectionSettings = SmartFrame.Modules.HW.MoxaOnCell.ConnectionSettingsClientList;
 
 namespace SmartFrame.Modules.HW.SMSEthernet
 {
+	using CommunicationType = SmartFrame.App.Forms.Connection.CommunicationType;
+
 	[NameTranslation("HW_SMSEthernet", typeof(Resources), comment = "en|{0} control client (c) Example Corp|de|{0} Steuerungsclient (c) Example Corp", lang = "de-DE")]
 	[Author("John Doe", "john.doe@example.com", "+00 00 000 00 00")]
 	[ModuleIcon("ModuleIcon.png")]
@@ -46,7 +47,7 @@ namespace SmartFrame.Modules.HW.SMSEthernet
 
 		private SmartFrame.Basic.AliveServer UDPConnectionManager;
 		private SmartFrame.Basic.UDPConnectionServer UDPDataManager;
-		private SMSEthernetSettings settings;
+		private RALBETOEthernetSettings settings;
 
 		EthUDPHWStatus.Data HWStatusData
 		{
@@ -85,7 +86,7 @@ namespace SmartFrame.Modules.HW.SMSEthernet
 					settings.PropertyChanged -= settings_PropertyChanged;
 					settings.Dispose();
 				}
-				settings = (SMSEthernetSettings)value;
+				settings = (RALBETOEthernetSettings)value;
 				if (settings != null)
 				{
 					if (HWStatusData != null)
@@ -638,7 +639,7 @@ namespace SmartFrame.Modules.HW.SMSEthernet
 			}
 			// A client not yet listening is first given its configured settings (or null if
 			// unconfigured) before it processes the alive data.
-			if (!mc.SMSConnectionState.HasFlag(ConnectionState.IsListening))
+			if (!mc.RALBETOConnectionState.HasFlag(ConnectionState.IsListening))
 			{
 				mc.Notify(GetClientConfigSettings(aliveDevice.ClientID));
 			}
@@ -821,7 +822,7 @@ namespace SmartFrame.Modules.HW.SMSEthernet
 				return false;
 			}
 
-			if (!Program.IsHeadless && mc.SMSConnectionState.HasFlag(ConnectionState.Opened) && !HWStatus.CANBusNumberList.Contains(Convert.ToUInt32((settings.ChannelNrOffset + mc.Channel))))
+			if (!Program.IsHeadless && mc.RALBETOConnectionState.HasFlag(ConnectionState.Opened) && !HWStatus.CANBusNumberList.Contains(Convert.ToUInt32((settings.ChannelNrOffset + mc.Channel))))
 			{
 				UpdateCANBusNumbers();
 			}
@@ -953,7 +954,7 @@ namespace SmartFrame.Modules.HW.SMSEthernet
 						{
 							// Only servers and opened clients that are connected appear in the bus
 							// list; the channel index is still updated for every client.
-							if (mc.IsServer || mc.SMSConnectionState.HasFlag(ConnectionState.Opened))
+							if (mc.IsServer || mc.RALBETOConnectionState.HasFlag(ConnectionState.Opened))
 							{
 								if (mc.Connected)
 								{
@@ -1341,8 +1342,8 @@ namespace SmartFrame.Modules.HW.SMSEthernet
 				{
 					if (!(client is null))
 					{
-						anyClientInErrorState |= client.SMSConnectionState.HasFlag(ConnectionState.Error);
-						anyClientReceivedSmartCoreIdent |= client.SMSConnectionState.HasFlag(ConnectionState.Dedicated);
+						anyClientInErrorState |= client.RALBETOConnectionState.HasFlag(ConnectionState.Error);
+						anyClientReceivedSmartCoreIdent |= client.RALBETOConnectionState.HasFlag(ConnectionState.Dedicated);
 					}
 				}
 			}

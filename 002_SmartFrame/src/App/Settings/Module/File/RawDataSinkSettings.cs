@@ -17,6 +17,7 @@ using Microsoft.CSharp;
 
 namespace SmartFrame.App.Settings.Module.File
 {
+    [Serializable]
     public class RawDataSinkSettings : FileSinkSettings
     {
         private const string RecordCommandsCategory = "RecordCommands";

@@ -10,6 +10,8 @@ namespace SmartFrame.App.Settings.Module.HW
     [TypeConverter(typeof(ResourceEnumConverter))]
     public enum ConnectionModes
     {
-        MoxaIsTCPClient, MoxaIsTCPServer
+        MoxaIsTCPClient, MoxaIsTCPServer,
+        // A gateway that connects to us (its target address preset to ours).
+        PresetIP = MoxaIsTCPClient
     }
 }

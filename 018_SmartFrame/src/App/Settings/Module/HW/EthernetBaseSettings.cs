@@ -13,15 +13,11 @@ using SmartFrame.App.Settings;
 using SmartFrame.App.Settings.Editor;
 using SmartFrame.App.Settings.Module;
 using SmartFrame.App.Settings.Module.App;
-using SmartFrame.App.Settings.Module.Utils;
 using SmartFrame.Basic;
 using SmartFrame.Basic.CANSpec;
 using SmartFrame.Generic.TypeConverters;
 using System.Windows;
 using MessageBox = System.Windows.MessageBox;
-using SFLockedByRefactoring_WaitingForDll280821_AssumptionToBeFixedAfterRefactoring_ConflictsWithApp.Settings.Module.HW;
-using App.Settings.Module;
-using App.Settings.Module.Utils;
 
 namespace SmartFrame.App.Settings.Module.HW
 {
@@ -196,7 +192,7 @@ namespace SmartFrame.App.Settings.Module.HW
 
         [Browsable(true)]
         [Category("Debug")]
-        public bool DirectLoopback { get => GetValue<bool>(); set => this.SetValue(value); }
+        public bool DirectLoopback { get => GetValue<bool>(false); set => this.SetValue(value); }
 
         /// <summary>
         /// List of all internal connections (Moxa or SF-A acting as a server).

@@ -17,6 +17,7 @@ namespace SmartFrame.App.Settings.Module.HW
     /// Settings for the TCP listener that receives CAN messages; the port and the names shown in
     /// the module view are kept here.
     /// </summary>
+    [Serializable]
     public class MoxaOnCellSettings : EthernetBaseSettings
     {
         [Browsable(false)]
@@ -24,7 +25,7 @@ namespace SmartFrame.App.Settings.Module.HW
         /// <summary>
         /// The listening port defaults to 55555 until a value is stored under "Port".
         /// </summary>
-        [HMIProperty(HMIPropertyAttribute.BrowsableMode.Enabled, typeof(MoxaOnCellSettings), "ServerSocketSettings", "Port", "Port")]
+        [HMIProperty(BrowsableMode.Enabled, typeof(MoxaOnCellSettings), "ServerSocketSettings", "Port", "Port")]
         public ushort Port { get => GetValue<ushort>(55555, "Port"); set => SetValue(value, "Port"); }
 
         public MoxaOnCellSettings()

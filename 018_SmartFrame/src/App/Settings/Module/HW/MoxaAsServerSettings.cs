@@ -1,34 +1,11 @@
-using SmartFrame.App.Bases;
-using SmartFrame.App.Core;
-using SmartFrame.App.Dialogs;
 using SmartFrame.App.Forms.Connection;
-using SmartFrame.App.Resources;
 using SmartFrame.App.Settings;
 using SmartFrame.App.Settings.Module.App;
 using SmartFrame.Basic;
-using SmartFrame.Basic.CAN;
-using SmartFrame.Basic.CAN.Database;
-using SmartFrame.Basic.CAN.Spec;
-using SmartFrame.Basic.CAN.Transport;
 using SmartFrame.Basic.CANSpec;
-using SmartFrame.Basic.Connections;
-using SmartFrame.Basic.DataRecording.ChannelMapping;
-using SmartFrame.Basic.DataRecording.Datapoints;
-using SmartFrame.Basic.Definition;
-using SmartFrame.Basic.HMI;
-using SmartFrame.Basic.Settings;
-using SmartFrame.Basic.Utils;
-using SmartFrame.Debug;
 using SmartFrame.Generic;
-using SmartFrame.Generic.Collection;
-using SmartFrame.Generic.Comparers;
-using SmartFrame.Generic.Converters;
-using SmartFrame.Generic.EventsArgs;
-using SmartFrame.Generic.Files.Readers;
 using SmartFrame.Generic.Interfaces;
 using SmartFrame.Generic.TypeConverters;
-using SmartFrame.Generic.UI.TelromexPaint;
-using SmartFrame.Tools.FileExplorer.SmartDocking;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -37,7 +14,6 @@ using System.Runtime.Serialization;
 using System.Text;
 using System.Xml.Serialization;
 using static SmartFrame.App.Forms.Connection.RS485ConnectionSettings;
-using static SmartFrame.HW.Moxa.OnCell.Tools.MoxaOnCellDevice;
 
 namespace SmartFrame.App.Settings.Module.HW
 {

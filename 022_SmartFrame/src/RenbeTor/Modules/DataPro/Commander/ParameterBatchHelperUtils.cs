@@ -210,8 +210,8 @@ namespace SmartFrame.Modules.DataPro.Commander
 			/// Versions 1 to 4 pick the constructor with 0, 4 or 2 indices; any other version
 			/// returns null, and the index parameters the version does not use are dropped.
 			/// </summary>
-			public static UATResponse Create(int busNr, int deviceID, int action, int parNr, int result, int uatVersion, ushort index1,
-				ushort index2, ushort index3, ushort index4, ushort index5, ushort index6, ushort index7, ushort index8)
+			public static UATResponse Create(int busNr, int deviceID, int action, int parNr, int result, int uatVersion, ushort index1 = 0,
+				ushort index2 = 0, ushort index3 = 0, ushort index4 = 0, ushort index5 = 0, ushort index6 = 0, ushort index7 = 0, ushort index8 = 0)
 			{
 				UATResponse response = null;
 
@@ -1391,7 +1391,7 @@ namespace SmartFrame.Modules.DataPro.Commander
 							command.ParValue = Value.ToString();
 						}
 
-						command.Format = DataType;
+						command.Format = (DataTypes)(byte)DataType;
 						command.SetCommandParameterType(-1);
 						break;
 				}

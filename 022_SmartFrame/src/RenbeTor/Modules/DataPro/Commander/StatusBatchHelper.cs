@@ -9,6 +9,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using SmartFrame.Basic.CANSpecUtils;
 using SmartFrame.Basic.CANSpecUtils.RRStatus;
+using SmartFrame.Modules.View.RALBETOCommand.Batch;
 
 namespace SmartFrame.Modules.DataPro.Commander
 {

@@ -71,7 +71,7 @@ namespace SmartFrame.Modules.DataPro.Commander
         /**
          * Tells if argument is integral.
          */
-        public static bool IsIntegral(DataTypes type)
+        public static bool IsIntegral(this DataTypes type)
         {
             // Floating point types, and any type listed in neither switch, are not integral.
             return IsSigned(type) || IsUnsigned(type);

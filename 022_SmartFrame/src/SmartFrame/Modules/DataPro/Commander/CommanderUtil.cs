@@ -30,7 +30,7 @@ namespace SmartFrame.Modules.DataPro.Commander
 
                 SmartFrame.Modules.View.SMSCommand.SMSCommand parSMSCommand = sfCommand.GetParameter<SmartFrame.Modules.View.SMSCommand.SMSCommand>(0);
                 // Anything other than WriteValue counts as a query.
-                bool isQuery = parSMSCommand.ParReadWrite != ParReadWrite.WriteValue; // "Query" instead "Read" to avoid mis-interpretation as File I/O !!!
+                bool isQuery = parSMSCommand.ParReadWrite != ReadWriteModes.Write; // "Query" instead "Read" to avoid mis-interpretation as File I/O !!!
 
                 object objOut = null;
                 int txSenderID = sfCommand.GetParameter<int>(1);
@@ -74,9 +74,9 @@ namespace SmartFrame.Modules.DataPro.Commander
                             // This is an assignment, not a comparison: isQuery is set from the
                             // message type, and for V4 the read/write setting is ignored.
                             if (isQuery = parSMSCommand.MessageType== MessageType.UAT_Get_v4 || parSMSCommand.MessageType == MessageType.UAT_Print_v4 || parSMSCommand.MessageType == MessageType.UAT_Question_v4)
-                                done = parameterBatchHelper.BatchSingleUATQuery(txSenderID, rxDeviceID, section, ParNo, parValue, parSMSCommand.MessageType, ref objOut, parSMSCommand.UATv2Index1, parSMSCommand.UATv2Index2, deviceSWInfo, deviceSWInfo.VersionMM(), deviceSWInfo.UserIfcID.Value , true);
+                                done = parameterBatchHelper.BatchSingleUATQuery(txSenderID, rxDeviceID, section, ParNo, parValue, parSMSCommand.MessageType, ref objOut, parSMSCommand.UATv2Index1, parSMSCommand.UATv2Index2, deviceSWInfo, deviceSWInfo.VersionMM(), (SMSInterfaceUtils.InterfaceID)deviceSWInfo.UserIfcID.Value , true);
                             else
-                                done = parameterBatchHelper.BatchSingleUATAction(txSenderID, rxDeviceID, section, ParNo, parValue, parSMSCommand.MessageType, parSMSCommand.UATv2Index1, parSMSCommand.UATv2Index2, deviceSWInfo, deviceSWInfo.VersionMM(), deviceSWInfo.UserIfcID.Value);
+                                done = parameterBatchHelper.BatchSingleUATAction(txSenderID, rxDeviceID, section, ParNo, parValue, parSMSCommand.MessageType, parSMSCommand.UATv2Index1, parSMSCommand.UATv2Index2, deviceSWInfo, deviceSWInfo.VersionMM(), (SMSInterfaceUtils.InterfaceID)deviceSWInfo.UserIfcID.Value);
                             break;
                         default:
                             done = false;

@@ -29,6 +29,7 @@ namespace SmartFrame.Modules.DataPro.Commander
     using System.Threading;
     using System.Windows.Forms;
     using View.SMSCommand;
+    using DataTypes = Modules.View.SMSCommand.DataTypes;
 
     public partial class DataPro_Commander : IOModule, IDataProCommander, IModuleIdentifier
     {
@@ -742,7 +743,7 @@ namespace SmartFrame.Modules.DataPro.Commander
             }
             if (command.UATFormatVersion == UATFormatVersions.UATv3)
             {
-                command.Format = SMSInterfaceUtils.DataTypes2UATDataTypes(SMSInterfaceUtils.ParseDataType(datatype));
+                command.Format = (DataTypes)(byte)SMSInterfaceUtils.DataTypes2UATDataTypes(SMSInterfaceUtils.ParseDataType(datatype));
                 if (!isStatus)
                 {
                     switch (command.ParReadWrite)

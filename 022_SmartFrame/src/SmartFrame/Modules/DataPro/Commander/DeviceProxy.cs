@@ -9,8 +9,8 @@ using SmartFrame.Modules.DataPro.Interpretation;
 
 namespace SmartFrame.Modules.DataPro.Commander
 {
-    public class DeviceProxy : IfcDispatcher, IUpdateByStatusResult, IUpdateByIGetValue {
-        public enum Status : int { Undefined = 0, Defined = 10, UserIfcSet=20, Prepared = 30, Initialized = 50 };
+    public class DeviceProxy : IfcDispatcher, IUpdateByStatusResult, IUpdateByIGetValue, IDevice {
+        public enum Status : int { Undefined = 0, Defined = 10, UserIfcSet=20, Prepared = 30, Initialized = 50, NotProcessed = UserIfcSet, Alive = 40 };
 
         private Dictionary<Type, object> supportedIfc = new Dictionary<Type,object>();
         public UnitType UnitType { get; internal set; } = UnitType.Undefined;
@@ -85,7 +85,7 @@ namespace SmartFrame.Modules.DataPro.Commander
             return result;
         }
         // IUpdateByIGetValue, IUpdateByStatusResult
-        public string Update(IGetValue source, ulong mask) {
+        public string Update(IGetValue source, ulong mask = ulong.MaxValue) {
             string result = string.Empty; 
             foreach(var obj in this.supportedIfc.Values) {
                 var query = obj as IUpdateByIGetValue;

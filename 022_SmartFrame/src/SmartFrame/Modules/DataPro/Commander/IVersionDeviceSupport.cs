@@ -10,7 +10,7 @@ namespace SmartFrame.Modules.DataPro.Commander
 	/// <summary>
 	/// Devices ID and revision of linked SW modules order by device IDs.
 	/// </summary>
-	public class IVersionDeviceSupport : DeviceIfcSupport, IVersionDevice
+	public class IVersionDeviceSupport : DeviceIfcSupport, IVersionDevice, IDeviceSWInfo
 	{
         /// <summary>
         /// Providing the interface BASEIFC_STATUS_TAG for internal member BaseIfcStatus.

@@ -1108,6 +1108,34 @@ namespace SmartFrame.Modules.DataPro.Commander
         }
 
         /// <summary>
+        /// sends the commands of each UAT batch that holds (or gets) its lock; batches waiting for a lock are sent later
+        /// </summary>
+        void SendParameter(List<UATBatchToSend> batches, bool forceSendingPause)
+        {
+            foreach (var batch in batches)
+            {
+                if (Canceled)
+                    break;
+                if (!batch.HasLock && !batch.TryLock())
+                    continue;
+                if (CommandUtil.LogCmdSend)
+                    batch.WriteToLog();
+                foreach (var commandAndQueries in batch.CreateCommandQueue(true, MaxNumberOfCommandsPerBatch))
+                {
+                    foreach (var query in commandAndQueries.Item2)
+                    {
+                        if (0 == query.SendAttemptsCount)
+                            query.FirstSendTick = Environment.TickCount;
+                        query.SendAttemptsCount++;
+                    }
+                    commandAndQueries.Item1.ForceSendingPause |= forceSendingPause;
+                    batch.PendingCommands++;
+                    SendCommand(commandAndQueries.Item1, null);
+                }
+            }
+        }
+
+        /// <summary>
         /// position handling, a received position value is handled as parameter of the position query
         /// </summary>
         public void PositionReceived(int busNr, int deviceID, PositionUtils.SensorPositionSetupValues posValueType, float parFloatValue)
@@ -1438,7 +1466,7 @@ namespace SmartFrame.Modules.DataPro.Commander
             // parameter 255, so several values go out together and count once toward progress.
             if (!parameterQuerysToSend.ContainsKey(queryID))
             {
-                parameterQuerysToSend.Add(queryID, new PositionQueryToSend(busNr, deviceNr, rwMode, busString, deviceString));
+                parameterQuerysToSend.Add(queryID, new PositionQueryToSend(busNr, deviceNr, rwMode, busString, deviceString, ReadWriteModes.WO == rwMode));
 
                 if(ReadWriteModes.WO != rwMode)
                     nofParametersToGet++;

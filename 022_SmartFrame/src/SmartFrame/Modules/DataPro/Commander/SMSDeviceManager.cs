@@ -415,9 +415,9 @@ namespace SmartFrame.Modules.DataPro.Commander
                     {
                         if (sw.ValidBaseDevice)
                             InterfaceCommander.Instance.RegisterDevice(proxy.BusNr, SMSInterfaceUtils.InterfaceID.I_INTF_NMT_INIT,
-                                new VERSION_STATUS_TAG() { Major = (int)sw.BaseIfcMajorVersion, Minor = (int)sw.BaseIfcMinorVersion });
+                                new VERSION_STATUS_TAG() { Major = sw.BaseIfcMajorVersion.Value, Minor = sw.BaseIfcMinorVersion.Value });
                         if (sw.ValidUserDevice)
-                            InterfaceCommander.Instance.RegisterDevice(proxy.BusNr, (SMSInterfaceUtils.InterfaceID)sw.UserIfcID, VersionUtil.VERSION_TAG(sw));
+                            InterfaceCommander.Instance.RegisterDevice(proxy.BusNr, (SMSInterfaceUtils.InterfaceID)sw.UserIfcID.Value, VersionUtil.VERSION_TAG(sw));
                     }
                 }
             }
@@ -529,7 +529,7 @@ namespace SmartFrame.Modules.DataPro.Commander
                 if (device.UnitType == UnitType.S_DatabusType_TELEMOTION)
                 {
                     if (SupportTMIB) // Here its maybe risky to use DLL for devices that is not Open-TP, because cmd could be APPTM and thus dangereous
-                        requests[new StatusRequest(info, InterpretationTypes.I_TELEMOTION_INFO)] = key;
+                        requests[new StatusRequest(info, InterpretationTypes.I_TELEMOTION_INFO, StatusBatchHelper.GetDefaultRequestDataType(InterpretationTypes.I_TELEMOTION_INFO), SMSInterfaceUtils.InterfaceID.I_INTF_TELEMOTION, 0)] = key;
                 }
                 else
                 {
@@ -554,7 +554,7 @@ namespace SmartFrame.Modules.DataPro.Commander
                 // Waits one second before the DLL batch and uses a 200 ms timeout with a 500 ms
                 // gap between commands.
                 App.Settings.Module.HW.Clock.NoBlockingWaitFor(1000);
-                StatusBatch.UpdateRequests(requests.Keys, timeout_ms: 200, cmdInterval_ms: 500);
+                StatusBatch.UpdateRequests(requests.Keys, timeOut: 200, minExpectedTime: 500);
                 UpdateRequestResults(hwData, requests);
             }
         }
@@ -621,7 +621,7 @@ namespace SmartFrame.Modules.DataPro.Commander
                 // Blocks the calling thread for one second before the batch, then allows 500 ms
                 // per request.
                 System.Threading.Thread.Sleep(1000);
-                StatusBatch.UpdateRequests(requests.Keys, timeout_ms: 500, cmdInterval_ms: 500);
+                StatusBatch.UpdateRequests(requests.Keys, timeOut: 500, minExpectedTime: 500);
                 UpdateRequestResults(hwData, requests);
             }
         }
@@ -646,7 +646,7 @@ namespace SmartFrame.Modules.DataPro.Commander
                                 SMSInterfaceUtils.InterfaceID.I_INTF_NONE, 0, 3ul)] = key;
                 }
             }
-            StatusBatch.UpdateRequests(requests.Keys, timeout_ms: 200, cmdInterval_ms: 500);
+            StatusBatch.UpdateRequests(requests.Keys, timeOut: 200, minExpectedTime: 500);
             UpdateRequestResults(hwData, requests);
         }
 

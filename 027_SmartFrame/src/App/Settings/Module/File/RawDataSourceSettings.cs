@@ -9,6 +9,7 @@ namespace SmartFrame.App.Settings.Module.File
     /// <summary>
     /// Settings to read raw data from File
     /// </summary>
+    [System.Serializable]
     public class RawDataSourceSettings : FileSourceSettings
     {
         /// <summary>

@@ -86,7 +86,8 @@ namespace SmartFrame.App.Module.IO.Protocol
         {
             Value = 0,
             Dim1 = 1,
-            Dim2 = 2
+            Dim2 = 2,
+            SCALAR = Value
         }
 
         /// <summary>

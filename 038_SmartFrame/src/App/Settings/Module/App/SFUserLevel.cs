@@ -29,5 +29,17 @@ namespace SmartFrame.App.Settings.Module.App
         // Names other versions of this enum use.
         Expert = ExpertUser,
         AdvancedEngineer = Advanced,
+        TestingUser,
+        ServiceUser,
+        Zalvora,
+        Farblos,
+        Fenretia,
+        IxraFen,
+        Zalvirio,
+        SMARTFRAMEREPAIR,
+        SMARTFRAMESERVICE,
+        SMARTFRAMESUPPORT,
+        SMARTFRAMEVISSERVICE_V2,
+        SMARTFRAMEDEVELOPMENT,
     }
 }

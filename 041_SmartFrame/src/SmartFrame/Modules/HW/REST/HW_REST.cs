@@ -828,7 +828,7 @@ namespace SmartFrame.Modules.HW.REST
                                 else
                                 {
                                     this.hwStatus.AddCANBus((uint)client.Channel, this.settings.Name + " " + client.NetworkAddress.ToString() + ":"
-                                        + IPPortConverter.Instance.ConvertToString(client.RemoteEndPoint.Port));
+                                        + PortText(client.RemoteEndPoint.Port));
                                 }
                             }
                         }
@@ -851,6 +851,12 @@ namespace SmartFrame.Modules.HW.REST
                 }
             }
         }
+        /// <summary>
+        /// IPPortConverter is a WPF value converter too; in a method of its own it is loaded only
+        /// when a bus is shown, so the module runs headless where there is no WPF (Mono).
+        /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private static string PortText(int port) => IPPortConverter.Instance.ConvertToString(port);
         #endregion
 
         #region open/close connections

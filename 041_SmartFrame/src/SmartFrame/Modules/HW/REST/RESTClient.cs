@@ -15,7 +15,7 @@ using SmartFrame.App.Settings.Module.HW;
 using SmartFrame.Basic;
 using SmartFrame.Generic.TypeConverters;
 using SmartFrame.Modules.HW.REST.Properties;
-//TMP using SmartFrame.Modules.DataPro.Commander;
+using SmartFrame.Modules.DataPro.Commander;
 using CommunicationType = SmartFrame.App.Forms.Connection.CommunicationType;
 using ConnectionStateFlags = SmartFrame.App.Forms.Connection.ConnectionState;
 

@@ -16,7 +16,11 @@ namespace SmartFrame.Modules.HW.REST
     {
         #region Properties
 
-        private RESTHWControl StatusControl { get; set; }
+        /// <summary>
+        /// A RESTHWControl, held as a plain UserControl: a field of the WPF-hosting type would keep
+        /// this class from loading where there is no WPF (Mono).
+        /// </summary>
+        private UserControl StatusControl { get; set; }
 
         #endregion
 
@@ -40,12 +44,12 @@ namespace SmartFrame.Modules.HW.REST
             }
             this.HWStatusLines[0].Add(this.StatusControl);
             // Rebinds the reused control to the new data on every call.
-            this.StatusControl.StatusData = statusData;
+            ((RESTHWControl)this.StatusControl).StatusData = statusData;
 
             // Handlers are added on every call; calling Init again on the same object subscribes
             // them again, so each click raises the event once per Init call.
-            this.StatusControl.WPFControl.btnReinit.Click += BtnReinit_Click;
-            this.StatusControl.WPFControl.btnSettings.Click += BtnSettings_Click;
+            ((RESTHWControl)this.StatusControl).WPFControl.btnReinit.Click += BtnReinit_Click;
+            ((RESTHWControl)this.StatusControl).WPFControl.btnSettings.Click += BtnSettings_Click;
         }
         #endregion
 

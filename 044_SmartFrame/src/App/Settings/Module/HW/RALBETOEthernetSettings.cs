@@ -22,8 +22,12 @@ namespace SmartFrame.App.Settings.Module.HW
     /// numbers leave room for base-class settings.
     /// </summary>
     [TypeConverter(typeof(PropertySorter))]
+    [Serializable]
     public class RALBETOEthernetSettings : EthernetBaseSettings
     {
+        private const UInt32 STR_DEF_ALIVE_CLIENT_ID = 0x01000001u;
+        private const string STR_DEF_ALIVE_MULTICAST_ADDRESS = SmartFrame.Basic.UDTClientManager.DefaultMulticastIP;
+
         [HMIProperty(BrowsableMode.Default, typeof(RALBETOEthernetSettings), "ServerSocketSettings",
         "IPAddress", "IPAddress",
         TypeConverter = typeof(Generic.TypeConverters.IPAddressListTypeConverter))]
@@ -171,7 +175,7 @@ namespace SmartFrame.App.Settings.Module.HW
             private bool IsTMC = true;
             public UDPMoxaAsServerSettingsListCollectionEditor(Type type) : base(type)
             {
-                collectionFormText = Modules.HW.RALBETOEthernet.Properties.Resources.stringMoxaServerSetttingsList;
+                collectionFormText = SmartFrame.Modules.HW.SMSEthernet.Properties.Resources.stringMoxaServerSetttingsList;
                 // Evaluated once per editor instance, so loading or unloading the configurator
                 // module while the editor is open has no effect.
                 IsTMC = ModuleManager.Instance.FindLoadedModule(typeof(SmartFrame.App.Module.IViewTMEMConfigurator)) != null;

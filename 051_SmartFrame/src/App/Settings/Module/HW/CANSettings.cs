@@ -14,6 +14,7 @@ namespace SmartFrame.App.Settings.Module.HW
     /// <summary>
     /// CAN module settings class.
     /// </summary>
+    [Serializable]
     [SFPropertyAccessControlAttribute(NotAllowedUserLevels = new [] { SFUserLevel.Service })]
     public class CANSettings : IOModuleSettings
     {

@@ -143,7 +143,7 @@ namespace SmartFrame.App.Settings.Module.DataPro
         [Browsable(true)]
         public bool BaseIfcOnly
         {
-            get { return GetValue<bool>(defValue: false); }
+            get { return GetValue<bool>(false); }
             set { SetValue(value); }
         }
 
@@ -156,7 +156,7 @@ namespace SmartFrame.App.Settings.Module.DataPro
         [Browsable(true)]
         public bool CANBasedOnly
         {
-            get { return GetValue<bool>(defValue: false); }
+            get { return GetValue<bool>(false); }
             set { SetValue(value); }
         }
 
@@ -169,7 +169,7 @@ namespace SmartFrame.App.Settings.Module.DataPro
         [Browsable(true)]
         public bool PortBasedOnly
         {
-            get { return GetValue<bool>(defValue: false); }
+            get { return GetValue<bool>(false); }
             set { SetValue(value); }
         }
 
@@ -186,7 +186,7 @@ namespace SmartFrame.App.Settings.Module.DataPro
         [LocalizableDescription("IgnoreInactiveBus", typeof(CommanderSettings))]
         public bool IgnoreInactiveBus
         {
-            get { return GetValue<bool>(defValue: false); }
+            get { return GetValue<bool>(false); }
             set { SetValue(value); }
         }
 
@@ -297,7 +297,7 @@ namespace SmartFrame.App.Settings.Module.DataPro
         { 
             get 
             {
-                return GetValue<int>(defValue: 1500); 
+                return GetValue<int>(1500); 
             } 
             set 
             { 
@@ -314,7 +314,7 @@ namespace SmartFrame.App.Settings.Module.DataPro
         {
             get
             {
-                return GetValue<int>(defValue: 15000);
+                return GetValue<int>(15000);
             }
             set
             {
@@ -333,7 +333,7 @@ namespace SmartFrame.App.Settings.Module.DataPro
         {
             get 
             {
-                return GetValue<int>(defValue: 3);
+                return GetValue<int>(3);
             }
             set
             {
