@@ -15,7 +15,7 @@ namespace SmartFrame.App
     public static class Program
     {
         /// <summary>
-        /// True when the program runs without windows.
+        /// True when the program runs headless (command line "-headless"): modules show no status panels and pass data without the Controller.
         /// </summary>
         public static bool IsHeadless { get; set; }
 
@@ -40,6 +40,9 @@ namespace SmartFrame.App
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
 
+            // "-headless": the modules run without their status panels and pass data without the Controller.
+            IsHeadless = Array.Exists(args, a => string.Equals(a, "-headless", StringComparison.OrdinalIgnoreCase));
+            args = Array.FindAll(args, a => !string.Equals(a, "-headless", StringComparison.OrdinalIgnoreCase));
             string exeFolder = AppDomain.CurrentDomain.BaseDirectory;
             string desktopFile = args.Length > 0 ? Path.GetFullPath(args[0])
                 : Path.Combine(exeFolder, Path.GetFileName(SettingsManager.DefaultDesktopFilename));

@@ -423,7 +423,21 @@ namespace SmartFrame.Generic
             return null;
         }
 
+        /// <summary>
+        /// True when the item passes the channel, ID and port lists; always true while the filter
+        /// is not applied.
+        /// </summary>
+        public bool DataOKForFilter(SmartFrame.Basic.SFDataItem data)
+        {
+            if (!Settings.ApplyFilter)
+            {
+                return true;
+            }
+            return CANNrOKForfilter(data.CAN) && CANIDOKForfilter((int)data.Ident) && PortOKForfilter((int)data.PortID, data.PortIdx);
+        }
+
         private bool CANNrOKForfilter(int ch)
+
         {
             if (null == FilterCANNrList)
             {

@@ -235,6 +235,9 @@ namespace SmartFrame.App.Manager
                 module.InitModulePrerequisite();
             }
             SetConnections();
+            // Hardware modules open only when the modules are initialized (HW_MoxaOnCell,
+            // HW_SMSEthernet look at the state).
+            State = AppState.ModulesInitialized;
             foreach (SmartFrameModule module in list)
             {
                 module.InitModule();
@@ -255,7 +258,6 @@ namespace SmartFrame.App.Manager
                 }
             }
             HWMonitor.AllModulesInitiated = true;
-            State = AppState.ModulesInitialized;
             UpdateMenus();
         }
 

@@ -22,6 +22,10 @@ namespace SmartFrame.App.Module
             this.Index = index;
         }
 
+        public MenuItemHandling(MenuSwitch menu, MenuSwitch subMenu) : this(menu, subMenu, 0)
+        {
+        }
+
         /// <summary>
         /// The three-argument constructor runs first, then the default attribute is replaced.
         /// </summary>

@@ -58,6 +58,7 @@ namespace SmartFrame.App.Module
         INFORM_WPS_AVAILABLE = NewWPSData,
         NEW_CAN_SPEC_LOADED = NewCANSpecLoaded,
         SET_SINGLE_VALUE_CAN_SPEC_TYPE = SetSingleValueHelper,
+        SingleValueOut = SetSingleValueHelper,
         WPS_INTERPRETATION_UPDATED = RegisterWPSInterpreter,
         BEFORE_LOADING_NEW_CAN_SPEC = RegisterCANInterpreter,
         INVALIDATE_DATA_BEFORE = JumpTo,
@@ -74,7 +75,7 @@ namespace SmartFrame.App.Module
         // the new position, data was played (file time), a step ended, the display is cleared.
         File = NewFile,
         Rewind = PlayBackTo,
-        Data = None + 1,
+        Data = Logging + 1,
         Stepped,
         Cleandisplay,
         StepCleandisplay,
@@ -83,6 +84,11 @@ namespace SmartFrame.App.Module
         SyncAsync,
         SyncSync = ClearTXQueue,
         ProcessReadDataFinished = SyncAsync,
+        // Names DataPro_CANFilter and DataPro_DataSync use for data items (live blocks carry
+        // their meta information).
+        SENDER_SYNCED = NewData,
+        RECEIVER_SYNCED = NewDataSilent,
+        MappedWithMetaInformation = NewData,
         TableBegin = ClearTXQueue,
         WriteProcessdata = None,
         Configuration = SFCommand,
@@ -99,6 +105,7 @@ namespace SmartFrame.App.Module
         NewFrame,
         ErrorOccured,
         DATA_PROCESSED = NewFrame,
+        PROCESSED = NewFrame,
         OK = NewFrame,
         Error = ErrorOccured,
         Nok = ErrorOccured,
@@ -153,7 +160,7 @@ namespace SmartFrame.App.Module
         SendNewFileEvent,   // is send to other player
         RepeatReplay,       // ReplayToEnd reached, indicates an automatic repetation of playing file, initReplay could be neccesary to call
         Idle = NotYetLoaded,
-        Unsynced = RepeatReplay + 1, // the player left the sync with the other players (after a step or jump)
+        Unsynced = Paused,  // paused after a step or jump, not yet in sync with the other players
     }
 
     /// <summary>
@@ -203,6 +210,16 @@ namespace SmartFrame.App.Module
         SettingsView,
         SettingsFile,
         SettingsHW,
+
+        // Names the views of interpreted data use for the View menu and its submenu.
+        ViewVisible = View,
+        ShowSingle = View,
+        ActiveVisible = View,
+        ON = View,
+        FilteringEnabled = ViewInterpreted,
+        ViewEnabled = ViewInterpreted,
+        DikServer = ViewInterpreted,
+        OFF = ViewInterpreted,
 
         // items a file player or recorder holds that are in no main menu
         Unused = 100,

@@ -39,6 +39,14 @@ namespace SmartFrame.App.View
             base.OnDockStateChanged(e);
         }
 
+        /// <summary>
+        /// Closes the window when the program or its module ends.
+        /// </summary>
+        public virtual void CloseWindow()
+        {
+            Close();
+        }
+
         protected override void OnLoad(EventArgs e)
         {
             if (hasSettings && ContextMenuStrip == null)

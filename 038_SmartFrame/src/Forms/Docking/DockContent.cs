@@ -75,5 +75,39 @@ namespace SmartFrame.Forms.Docking
         {
             DockStateChanged?.Invoke(this, e);
         }
+
+        /// <summary>
+        /// A close by the user only hides the content.
+        /// </summary>
+        public bool HideOnClose { get; set; }
+
+        public bool IsHidden
+        {
+            get { return !Visible; }
+            set { Visible = !value; }
+        }
+
+        /// <summary>
+        /// Brings the content to the front, first showing it if show is set.
+        /// </summary>
+        public void Activate(bool show)
+        {
+            if (show)
+            {
+                Show();
+            }
+            BringToFront();
+            Activate();
+        }
+
+        protected override void OnFormClosing(FormClosingEventArgs e)
+        {
+            base.OnFormClosing(e);
+            if (HideOnClose && e.CloseReason == CloseReason.UserClosing && !e.Cancel)
+            {
+                e.Cancel = true;
+                Hide();
+            }
+        }
     }
 }

@@ -17,9 +17,10 @@ namespace SmartFrame.Modules.HW.MoxaOnCell
     {
         /// <summary>
         /// Kept across Init calls, so the same control and its element host are reused instead of
-        /// rebuilt.
+        /// rebuilt. A MoxaHWControl, held as a plain UserControl: a field of the WPF-hosting type
+        /// would keep this class from loading where there is no WPF (Mono).
         /// </summary>
-        private MoxaHWControl StatusControl { get; set; }
+        private System.Windows.Forms.UserControl StatusControl { get; set; }
 
         /// <summary>
         /// Clears the old lines and adds a new line containing a <see cref="MoxaHWControl"/> with the given parameters
@@ -37,18 +38,18 @@ namespace SmartFrame.Modules.HW.MoxaOnCell
             }
             HWStatusLines[0].Add(StatusControl);
             // Assigned on every call so the reused control shows the newly passed object.
-            StatusControl.StatusData = statusData;
+            ((MoxaHWControl)StatusControl).StatusData = statusData;
 
             // Removing before adding keeps exactly one handler per button. Init can run many times
             // on the reused control, and without this a click would raise each event once per
             // call. Removal matches because delegates to the same method on the same instance
             // compare equal.
-            StatusControl.WPFControl.btnReinit.Click -= new System.Windows.RoutedEventHandler(this.BtnReinit_Click);
-            StatusControl.WPFControl.btnSettings.Click -= new System.Windows.RoutedEventHandler(this.BtnSettings_Click);
-            StatusControl.WPFControl.btnChangeID.Click -= new System.Windows.RoutedEventHandler(this.BtnChangeID_Click);
-            StatusControl.WPFControl.btnReinit.Click += new System.Windows.RoutedEventHandler(this.BtnReinit_Click);
-            StatusControl.WPFControl.btnSettings.Click += new System.Windows.RoutedEventHandler(this.BtnSettings_Click);
-            StatusControl.WPFControl.btnChangeID.Click += new System.Windows.RoutedEventHandler(this.BtnChangeID_Click);
+            ((MoxaHWControl)StatusControl).WPFControl.btnReinit.Click -= new System.Windows.RoutedEventHandler(this.BtnReinit_Click);
+            ((MoxaHWControl)StatusControl).WPFControl.btnSettings.Click -= new System.Windows.RoutedEventHandler(this.BtnSettings_Click);
+            ((MoxaHWControl)StatusControl).WPFControl.btnChangeID.Click -= new System.Windows.RoutedEventHandler(this.BtnChangeID_Click);
+            ((MoxaHWControl)StatusControl).WPFControl.btnReinit.Click += new System.Windows.RoutedEventHandler(this.BtnReinit_Click);
+            ((MoxaHWControl)StatusControl).WPFControl.btnSettings.Click += new System.Windows.RoutedEventHandler(this.BtnSettings_Click);
+            ((MoxaHWControl)StatusControl).WPFControl.btnChangeID.Click += new System.Windows.RoutedEventHandler(this.BtnChangeID_Click);
         }
 
         /// <summary>

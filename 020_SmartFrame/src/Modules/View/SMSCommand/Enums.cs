@@ -97,7 +97,6 @@ namespace SmartFrame.Modules.View.SMSCommand
 
 		// The same kinds under the names other versions of this enum use, and the kinds they add.
 		SMS_GET = Status,
-		SMS_SET_REPLY = ParameterWrite,
 		SMS_GET_REPLY = ParameterRead,
 		SMS_REPLY = ParameterWriteRead,
 		Write = ParameterWrite,
@@ -109,7 +108,8 @@ namespace SmartFrame.Modules.View.SMSCommand
 		Signature = 7,
 		UAT_Print_v4 = 8,
 		UAT_Question_v4 = 9,
-		SMS_SET = 10
+		SMS_SET = 10,
+		SMS_SET_REPLY = 11
 	}
 
 	[ResourceManagerName("SmartFrame.Modules.View.SMSCommand.Properties.Resources")]

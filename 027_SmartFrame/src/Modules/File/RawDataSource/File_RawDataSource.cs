@@ -903,7 +903,7 @@ namespace SmartFrame.Modules.File.RawDataSource
             {
                 // Steps one cycle back, so the chosen cycle's data is replayed rather than
                 // skipped.
-                this.currentCycle--;
+                this.GetPrevCycle(this.fileReader);
             }
             ts = this.GetCycle(this.currentCycle).GetValidTS(this.fileReader);
             if (null == this.timingHelper)

@@ -33,6 +33,17 @@ namespace SmartFrame.App.Module.IO
         RegisterProtocol,
         HWMoxaOnCell,
         Close,
+        // Lab device readings that DataPro_DataSync inserts as lab data blocks.
+        PTU,
+        DopplerGenerator,
+        GPS,
+        // An integer shown as lamps: [0] value, [1] window index (View_CANSingleValue sends it,
+        // View_BitStates shows it).
+        BitStateOutput,
+        D_BitState = BitStateOutput,
+        // Array plot data for the osci ([0] sender, [1] y, [2] z, [3] x, [4] run state, [5] z
+        // field, [6] x field), sent by the grids.
+        Start,
         ReInit = opRestart,
     }
 

@@ -19,6 +19,8 @@ namespace SmartFrame.App.Settings.Module
             // Kinds of data a pin carries (HW_HiLBox).
             CAN,
             UMRR_Data,
+            // Aperiodic data from the internal generic interface (DataPro_DataSync).
+            Generic,
             // Names other versions of this enum use.
             StandardIn = Input,
             StandardOut = Output,
@@ -34,6 +36,16 @@ namespace SmartFrame.App.Settings.Module
             O = Output,
             DataPro = Input,
             UMRR = UMRR_Data,
+            IFero = UMRR_Data,
+            DATASINK = Input,
+            DATASOURCE = Output,
+            // Names the views of interpreted data use.
+            SensorData = Input,
+            Interpretation = Input,
+            InPut = Input,
+            Inbound = Input,
+            CommandOutput = Output,
+            Outbound = Output,
         }
 
         private static readonly Random random = new Random();

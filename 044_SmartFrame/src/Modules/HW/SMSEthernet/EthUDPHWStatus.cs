@@ -22,7 +22,11 @@ namespace SmartFrame.Modules.HW.SMSEthernet
         #endregion
 
         #region Properties
-        private EthUDPHWControl StatusControl { get; set; }
+        /// <summary>
+        /// An EthUDPHWControl, held as a plain UserControl: a field of the WPF-hosting type would
+        /// keep this class from loading where there is no WPF (Mono).
+        /// </summary>
+        private System.Windows.Forms.UserControl StatusControl { get; set; }
         #endregion
 
         #region Public Methods
@@ -42,12 +46,12 @@ namespace SmartFrame.Modules.HW.SMSEthernet
             base.HWStatusLines[0].Add(StatusControl);
             // Assigning the data last lets the control bind to it after it has been placed in the
             // status line.
-            StatusControl.StatusData = statusData;
+            ((EthUDPHWControl)StatusControl).StatusData = statusData;
 
             // Each Init call subscribes again. Calling Init twice makes one click raise the event
             // twice.
-            StatusControl.WPFControl.btnReinit.Click += BtnReinit_Click;
-            StatusControl.WPFControl.btnSettings.Click += BtnSettings_Click;
+            ((EthUDPHWControl)StatusControl).WPFControl.btnReinit.Click += BtnReinit_Click;
+            ((EthUDPHWControl)StatusControl).WPFControl.btnSettings.Click += BtnSettings_Click;
         }
 
         #endregion

@@ -5,6 +5,7 @@ using System.Windows.Forms;
 using SmartFrame.App.Settings.Editor;
 using SmartFrame.Modules.View.SMSCommand;
 using SmartFrame.App.Forms;
+using SmartFrame.Generics.Manager;
 
 namespace SmartFrame.App.Settings.Module.File
 {

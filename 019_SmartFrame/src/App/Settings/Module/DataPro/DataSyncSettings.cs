@@ -1,4 +1,3 @@
-using SmartFrame.App.Generics;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -12,6 +11,7 @@ namespace SmartFrame.App.Settings.Module.DataPro
     /// <para>Module-specific settings must be implemented as property with get and set methods as from Property Pattern</para>
     /// <para>If property is not accessible from CheckSettings base method for avoiding null reference exception then SetDLLInfo() override must be implemented to define the default value</para>
     /// </summary>
+    [Serializable]
     public class DataSyncSettings : DataProSettings, INotifyPropertyChanged
     {
         /// <summary>
@@ -88,7 +88,9 @@ namespace SmartFrame.App.Settings.Module.DataPro
         /// </summary>
         public DataSyncSettings() :
             base()
-        { }
+        {
+            SetDLLInfo();
+        }
 
         /// <summary>
         /// Constructor with generic ModuleSettings reference
@@ -97,6 +99,7 @@ namespace SmartFrame.App.Settings.Module.DataPro
         public DataSyncSettings(ModuleSettings moduleSettings) :
             base()
         {
+            SetDLLInfo();
             // This runs after base(), so whatever the base constructor placed in settingsList is
             // replaced by the module's own SettingsList.
             settingsList = moduleSettings.SettingsList;

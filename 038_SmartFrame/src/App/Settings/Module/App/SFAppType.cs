@@ -25,5 +25,9 @@ namespace SmartFrame.App.Settings.Module.App
         FuncTest,
         MEVEA,
         Host,
+        // Names other versions of this enum use.
+        Viewer = viewer,
+        OfflineViewer,
+        DataPro_ViDaS,
     }
 }

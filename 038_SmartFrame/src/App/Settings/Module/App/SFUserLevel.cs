@@ -41,5 +41,14 @@ namespace SmartFrame.App.Settings.Module.App
         SMARTFRAMESUPPORT,
         SMARTFRAMEVISSERVICE_V2,
         SMARTFRAMEDEVELOPMENT,
+        // Levels the views of interpreted data name in their access control.
+        UserLevel2,
+        UserLevel3,
+        UserLevel4,
+        UserLevelRecordData,
+        OEM,
+        MAINTAINER,
+        ADMIN,
+        RENTEDEX_MAINTAINER,
     }
 }

@@ -40,6 +40,44 @@ namespace SmartFrame.App.Settings.Module.View
         }
 
         /// <summary>
+        /// The views give the table their standard font and colours each time they get the settings.
+        /// </summary>
+        public bool SetTableStyleToStandard
+        {
+            get { return GetValue(true); }
+            set { SetValue(value); }
+        }
+
+        /// <summary>
+        /// The views hide their type and unit columns and the grid lines.
+        /// </summary>
+        public bool DoManipulateToStandard
+        {
+            get { return GetValue(true); }
+            set { SetValue(value); }
+        }
+
+        [Browsable(false)]
+        public CellStyleSettings CellStyle
+        {
+            get { return GetValue(() => { return new CellStyleSettings(); }); }
+            set { SetValue(value); }
+        }
+
+        /// <summary>
+        /// Colours and font of the grid's cells.
+        /// </summary>
+        [Serializable]
+        public class CellStyleSettings
+        {
+            public System.Drawing.Color BackColor { get; set; }
+
+            public System.Drawing.Color ForeColor { get; set; }
+
+            public System.Drawing.Font Font { get; set; }
+        }
+
+        /// <summary>
         /// The PropertyChanged event under the name the grids use.
         /// </summary>
         public event PropertyChangedEventHandler PropertyValueChanged

@@ -4,18 +4,22 @@ namespace SmartFrame.App.Settings.Module.View
 {
     /// <summary>
     /// Settings of a view that shows the data of one selected sensor in a data grid: the grid's
-    /// settings and the index of the selected sensor.
+    /// settings, the index of the selected sensor and the columns plotted as arrays.
     /// </summary>
-    public class DataGridSelectionViewSettings : ViewSettings
+    public class DataGridSelectionViewSettings : DataGridViewSettings
     {
         public DataGridSelectionViewSettings() : base()
         {
-            settingsList["DataGridControlSettings"] = new DataGridControlSettings();
+            SetDLLInfo();
         }
 
-        public DataGridControlSettings DataGridControlSettings
+        /// <summary>
+        /// Columns whose values are sent to the osci as arrays: y, then z (colour classes), then x.
+        /// </summary>
+        [Browsable(false)]
+        public System.Collections.Generic.List<string> ChoosenArrayPlotFields
         {
-            get { return GetValue(() => new DataGridControlSettings()); }
+            get { return GetValue(() => new System.Collections.Generic.List<string>()); }
             set { SetValue(value); }
         }
 

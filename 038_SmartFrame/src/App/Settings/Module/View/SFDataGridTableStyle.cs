@@ -7,26 +7,16 @@ using System.Windows.Forms;
 namespace SmartFrame.App.Settings.Module.View
 {
     /// <summary>
-    /// Table style of a DataGrid that keeps its fonts and the header and width of each column in
-    /// the settings. The first column style is the grid's hidden placeholder: it gets width 0 and
-    /// no entry in Columns.
+    /// Table style of a DataGrid that keeps its fonts and its column styles (header, width,
+    /// format, visibility) in the settings. The first column style is the grid's hidden
+    /// placeholder: it gets width 0 and no entry in Columns.
     /// </summary>
     [Serializable]
     public class SFDataGridTableStyle : DataGridTableStyle, ISerializable
     {
-        [Serializable]
-        public class ColumnSettings
-        {
-            public string MappingName { get; set; }
-
-            public string HeaderText { get; set; }
-
-            public int Width { get; set; }
-        }
-
         public Font Font { get; set; }
 
-        public List<ColumnSettings> Columns { get; private set; } = new List<ColumnSettings>();
+        public List<SFDataGridColumnStyle> Columns { get; private set; } = new List<SFDataGridColumnStyle>();
 
         public SFDataGridTableStyle()
         {
@@ -37,7 +27,7 @@ namespace SmartFrame.App.Settings.Module.View
         {
             Font = (Font)info.GetValue("Font", typeof(Font));
             HeaderFont = (Font)info.GetValue("HeaderFont", typeof(Font));
-            Columns = (List<ColumnSettings>)info.GetValue("Columns", typeof(List<ColumnSettings>));
+            Columns = (List<SFDataGridColumnStyle>)info.GetValue("Columns", typeof(List<SFDataGridColumnStyle>));
         }
 
         public void GetObjectData(SerializationInfo info, StreamingContext context)
@@ -47,35 +37,92 @@ namespace SmartFrame.App.Settings.Module.View
             info.AddValue("Columns", Columns);
         }
 
+        /// <summary>
+        /// Adds the column style of the mapping name, the stored one when there is one.
+        /// </summary>
         public void EnsureColumnStyle(string mappingName, string headerText)
         {
-            DataGridTextBoxColumn style = new DataGridTextBoxColumn() { MappingName = mappingName, HeaderText = headerText };
             if (GridColumnStyles.Count == 0)
             {
-                style.Width = 0;
+                GridColumnStyles.Add(new DataGridTextBoxColumn() { MappingName = mappingName, HeaderText = headerText, Width = 0 });
+                return;
             }
-            else if (!Columns.Exists(column => column.MappingName == mappingName))
+            SFDataGridColumnStyle style = Columns.Find(column => column.MappingName == mappingName);
+            if (style == null)
             {
-                Columns.Add(new ColumnSettings() { MappingName = mappingName, HeaderText = headerText, Width = PreferredColumnWidth });
+                style = new SFDataGridColumnStyle() { MappingName = mappingName, HeaderText = headerText, Width = PreferredColumnWidth };
+                Columns.Add(style);
             }
             GridColumnStyles.Add(style);
         }
 
-        /// <summary>
-        /// Gives the column styles their stored headers and widths; later width changes are kept.
-        /// </summary>
         public void SetupColumnSettings()
         {
-            foreach (ColumnSettings column in Columns)
+            CheckColumnSettings();
+        }
+
+        /// <summary>
+        /// Hidden columns get width 0; a shown column of width 0 gets the preferred width.
+        /// </summary>
+        public void CheckColumnSettings()
+        {
+            foreach (SFDataGridColumnStyle column in Columns)
             {
-                DataGridColumnStyle style = GridColumnStyles[column.MappingName];
-                if (style == null)
+                if (!column.Visible)
                 {
-                    continue;
+                    column.Width = 0;
                 }
-                style.HeaderText = column.HeaderText;
-                style.Width = column.Width;
-                style.WidthChanged += (sender, e) => { column.Width = style.Width; };
+                else if (column.Width == 0)
+                {
+                    column.Width = PreferredColumnWidth;
+                }
+            }
+        }
+    }
+
+    /// <summary>
+    /// Column style of an SFDataGridTableStyle; header, width, format and visibility go into the
+    /// settings. BackColor, unless empty, paints the column's cells.
+    /// </summary>
+    [Serializable]
+    public class SFDataGridColumnStyle : DataGridTextBoxColumn, ISerializable
+    {
+        public bool Visible { get; set; } = true;
+
+        public Color BackColor { get; set; } = Color.Empty;
+
+        public SFDataGridColumnStyle()
+        {
+        }
+
+        protected SFDataGridColumnStyle(SerializationInfo info, StreamingContext context)
+        {
+            MappingName = info.GetString("MappingName");
+            HeaderText = info.GetString("HeaderText");
+            Width = info.GetInt32("Width");
+            Format = info.GetString("Format");
+            Visible = info.GetBoolean("Visible");
+        }
+
+        public void GetObjectData(SerializationInfo info, StreamingContext context)
+        {
+            info.AddValue("MappingName", MappingName);
+            info.AddValue("HeaderText", HeaderText);
+            info.AddValue("Width", Width);
+            info.AddValue("Format", Format);
+            info.AddValue("Visible", Visible);
+        }
+
+        protected override void Paint(Graphics g, Rectangle bounds, CurrencyManager source, int rowNum, Brush backBrush, Brush foreBrush, bool alignToRight)
+        {
+            if (BackColor.IsEmpty)
+            {
+                base.Paint(g, bounds, source, rowNum, backBrush, foreBrush, alignToRight);
+                return;
+            }
+            using (SolidBrush brush = new SolidBrush(BackColor))
+            {
+                base.Paint(g, bounds, source, rowNum, brush, foreBrush, alignToRight);
             }
         }
     }

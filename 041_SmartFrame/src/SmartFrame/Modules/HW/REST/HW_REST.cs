@@ -853,7 +853,7 @@ namespace SmartFrame.Modules.HW.REST
         }
         /// <summary>
         /// IPPortConverter is a WPF value converter too; in a method of its own it is loaded only
-        /// when a bus is shown, so the module runs headless where there is no WPF (Mono).
+        /// when a bus or an ID conflict is shown, so the module runs where there is no WPF (Mono).
         /// </summary>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static string PortText(int port) => IPPortConverter.Instance.ConvertToString(port);
@@ -1079,7 +1079,7 @@ namespace SmartFrame.Modules.HW.REST
                         // Every entry begins with WarningListSeparator, a comma plus new line;
                         // Substring(1) below removes only the leading comma, so the list text
                         // still starts with a line break.
-                        sbIDs.Append(WarningListSeparator + string.Format(DeviceDescriptorFormat, inst.ID.ToString("X8"), inst.Device.Address.ToString(), IPPortConverter.Instance.ConvertToString(inst.Device.Port)));
+                        sbIDs.Append(WarningListSeparator + string.Format(DeviceDescriptorFormat, inst.ID.ToString("X8"), inst.Device.Address.ToString(), PortText(inst.Device.Port)));
                         foreach (var another in sameIDs)
                             sbIDs.Append(WarningListInlineSeparator + string.Format("{0}:{1}", another.Device.Address, another.Device.Port));
                     }

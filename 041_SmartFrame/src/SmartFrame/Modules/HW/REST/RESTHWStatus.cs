@@ -211,6 +211,14 @@ namespace SmartFrame.Modules.HW.REST
             }
 
             #endregion
+
+            /// <summary>
+            /// Queues the action on the WPF dispatcher; dropped when there is no WPF application. A
+            /// method of its own, so the headless paths run where there is no WPF (Mono).
+            /// </summary>
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            private static void BeginInvoke(Action action) => System.Windows.Application.Current?.Dispatcher.BeginInvoke(action);
+
             /// <summary>
             /// In headless mode the list is changed at once on the calling thread; otherwise the
             /// change is queued on the WPF dispatcher so list observers run on the UI thread. The
@@ -229,7 +237,7 @@ namespace SmartFrame.Modules.HW.REST
                 {
                     // If no WPF application exists, Current is null and the add is silently
                     // dropped.
-                    System.Windows.Application.Current?.Dispatcher.BeginInvoke(new Action(() =>
+                    BeginInvoke(new Action(() =>
                     {
                         this.DeviceStates.Add(device);
                     }));
@@ -248,7 +256,7 @@ namespace SmartFrame.Modules.HW.REST
                 }
                 else
                 {
-                    System.Windows.Application.Current?.Dispatcher.BeginInvoke(new Action(() =>
+                    BeginInvoke(new Action(() =>
                     {
                         this.DeviceStates.Remove(device);
                     }));
@@ -266,7 +274,7 @@ namespace SmartFrame.Modules.HW.REST
                 }
                 else
                 {
-                    System.Windows.Application.Current?.Dispatcher.BeginInvoke(new Action(() =>
+                    BeginInvoke(new Action(() =>
                     {
                         this.DeviceStates.Clear();
                     }));

@@ -7,6 +7,7 @@ namespace SmartFrame.App.Settings.Module.DataPro
     /// <summary>
     /// Settings for the CAN filter module; also passed to Generic.Filter as its parameter source.
     /// </summary>
+    [System.Serializable]
     public sealed class CANFilterSettings : DataProSettings, Generic.Filter.IParameter, System.ComponentModel.INotifyPropertyChanged
     {
         private const string FilterCategory = "Filter";

@@ -1,0 +1,71 @@
+using System;
+using System.Collections.Generic;
+
+namespace SmartFrame.App.Controls.Grid
+{
+    /// <summary>
+    /// DataGridControl2 whose columns are given by name and type instead of by a list item type.
+    /// The rows are lists of cell values; index 0 of each is the hidden placeholder column.
+    /// </summary>
+    public class DynamicColumnDataGridControl : DataGridControl2
+    {
+        private readonly List<List<object>> rows = new List<List<object>>();
+
+        public void SetColumns(List<string> names, List<Type> types)
+        {
+            rows.Clear();
+            BeginInit();
+            DataSource = null;
+            dataTable.Clear();
+            dataTable.Columns.Clear();
+            dataTable.Columns.Add(HiddenDummyColumnId);
+            for (int i = 0; i < names.Count; i++)
+            {
+                dataTable.Columns.Add(names[i], types[i]);
+            }
+            DataSource = dataTable;
+            EndInit();
+            SetColumnStyle();
+            InitRows(0);
+        }
+
+        /// <summary>
+        /// Sets a cell by row and column (the placeholder not counted); missing rows are added.
+        /// </summary>
+        public void SetCellValue(int row, int column, object value)
+        {
+            while (rows.Count <= row)
+            {
+                List<object> newRow = new List<object>();
+                for (int i = 0; i < dataTable.Columns.Count; i++)
+                {
+                    newRow.Add(DBNull.Value);
+                }
+                rows.Add(newRow);
+            }
+            rows[row][column + 1] = value;
+        }
+
+        /// <summary>
+        /// Removes the rows from the given count on.
+        /// </summary>
+        public void RemoveRows(int count)
+        {
+            if (rows.Count > count)
+            {
+                rows.RemoveRange(count, rows.Count - count);
+            }
+        }
+
+        public void ClearDynDataTable()
+        {
+            rows.Clear();
+            ClearDataTable(false);
+        }
+
+        public new void EndUpdate()
+        {
+            EndUpdate(rows);
+        }
+    }
+}

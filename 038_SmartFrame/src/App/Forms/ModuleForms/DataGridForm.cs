@@ -1,0 +1,49 @@
+using System.Windows.Forms;
+using SmartFrame.App.Controls.Grid;
+using SmartFrame.App.Settings.Module.View;
+using SmartFrame.App.View;
+
+namespace SmartFrame.App.Forms.ModuleForms
+{
+    /// <summary>
+    /// Window of a view that shows its data in a data grid.
+    /// </summary>
+    public class DataGridForm : SmartFrameForm
+    {
+        private DataGridViewSettings settings;
+
+        public DataGridControl2 DataGridControl { get; private set; }
+
+        public DataGridForm() : this(new DataGridControl2())
+        {
+        }
+
+        protected DataGridForm(DataGridControl2 grid)
+        {
+            DataGridControl = grid;
+            grid.Dock = DockStyle.Fill;
+            Controls.Add(grid);
+        }
+
+        /// <summary>
+        /// The grid gets the grid settings of the view.
+        /// </summary>
+        public DataGridViewSettings Settings
+        {
+            get { return settings; }
+            set
+            {
+                settings = value;
+                DataGridControl.Settings = value.DataGridControlSettings;
+            }
+        }
+
+        /// <summary>
+        /// Shows the rows the grid holds now.
+        /// </summary>
+        public void UpdateData()
+        {
+            DataGridControl.EndUpdate();
+        }
+    }
+}
