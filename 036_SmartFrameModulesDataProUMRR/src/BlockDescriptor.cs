@@ -117,5 +117,23 @@ namespace SmartFrame.Modules.DataPro.UMRR
         {
             return getFrameCounter(di.u16_datablock);
         }
+
+        /// <summary>
+        /// The frame a module port block's data belongs to: its frame counter less its frame
+        /// delay, on the counter's 32 bits.
+        /// </summary>
+        public static UInt64 getRefFrameCounter(DETECTION_INPUT di)
+        {
+            return (UInt32)(getFrameCounter(di) - getFrameDelay(di));
+        }
+
+        /// <summary>
+        /// How many frames a lies after b (negative: before), on the counter's 32 bits, so the
+        /// comparison holds across the wrap of the counter.
+        /// </summary>
+        public static int CompareFrameCounter(UInt64 a, UInt64 b)
+        {
+            return (int)(UInt32)(a - b);
+        }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.InteropServices;
 
 namespace SmartFrame.Modules.DataPro.UMRR
 {
@@ -6,6 +7,7 @@ namespace SmartFrame.Modules.DataPro.UMRR
     /// One raw radar data block: its descriptor and the block's bytes as 16-bit words
     /// (s_datablock_descriptor.blocksize bytes are in use).
     /// </summary>
+    [StructLayout(LayoutKind.Sequential)]
     public class DETECTION_INPUT : ICloneable
     {
         /// <summary>
@@ -22,6 +24,10 @@ namespace SmartFrame.Modules.DataPro.UMRR
 
         public _DATABLOCK_DESCRIPTOR s_datablock_descriptor;
 
+        /// <summary>
+        /// Marshalled size: the UDP debug data's default block buffer (6294672 bytes).
+        /// </summary>
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 3147336)]
         public ushort[] u16_datablock;
 
         public MessageReceiveState CurrentMessageReceiveState { get; set; }

@@ -1,5 +1,4 @@
 using System.ComponentModel;
-using SmartFrame.ApplicationFramework.Structures;
 
 namespace SmartFrame.Modules.DataPro.UMRR
 {

@@ -1,6 +1,5 @@
 using System.Runtime.InteropServices;
 using System.ComponentModel;
-using ET.AssembleersLib.Datapro.Umrr.Ecu;
 
 namespace SmartFrame.Modules.DataPro.UMRR
 {

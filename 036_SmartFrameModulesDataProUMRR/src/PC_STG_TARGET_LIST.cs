@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
 using System.ComponentModel;
-using ET.AssembleersLib.PlfPackages.UmrrAdc;
 
 namespace SmartFrame.Modules.DataPro.UMRR
 {

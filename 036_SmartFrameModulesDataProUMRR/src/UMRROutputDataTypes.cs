@@ -16,6 +16,12 @@ namespace SmartFrame.Modules.DataPro.UMRR
         DetectionDataExtTargets,
         LaboratoryData,
         SwPortData,
-        CANFD
+        CANFD,
+        // Names other versions of this enum use: module port (SW-port) data, and the outputs.
+        MDP = SwPortData,
+        DetectionOutput = DetectionData,
+        PLLOutput = PLLData,
+        TrackingOutput = TrackingData,
+        DetectionOutputFor2DFFT = DetectionData2DFFT
     };
 }

@@ -6,11 +6,7 @@ using System.Globalization;
 using System.Linq;
 using System.Windows.Forms;
 using System.Xml.Serialization;
-using SmartFrame.App.Helper;
 using SmartFrame.App.Manager.Helper;
-using SmartFrame.Gui.Widgets.Aspects.LogViewer;
-using SmartFrame.Gui.Widgets.PropertyGridControl;
-using SmartFrame.Modules.Helper;
 
 namespace SmartFrame.Modules.DataPro.UMRR.Helper
 {

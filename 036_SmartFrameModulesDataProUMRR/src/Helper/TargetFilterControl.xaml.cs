@@ -1,6 +1,5 @@
 using SmartFrame.App;
 using SmartFrame.App.Forms;
-using SmartFrame.Modules.MaritimePlannerApp.DataAccess;
 using SmartFrame.WPF.Controls;
 using System;
 using System.Collections.Generic;

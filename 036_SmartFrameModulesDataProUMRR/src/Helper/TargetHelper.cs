@@ -3,25 +3,8 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Windows;
 using System.Windows.Controls;
-using SmartFrame.Admin;
 using SmartFrame.App.Manager;
 using SmartFrame.App.Manager.Helper;
-using SmartFrame.App.Manager.IManager;
-using SmartFrame.App.Mvp.Model;
-using SmartFrame.Modules.Admin.Data;
-using SmartFrame.Modules.DataPro.Administration.Objects;
-using SmartFrame.Modules.DataPro.Administration.Objects.AssignAttr;
-using SmartFrame.Modules.DataPro.OCMode;
-using SmartFrame.Modules.DataPro.RecordManagement.ChipSequence;
-using SmartFrame.Modules.DataPro.UMRR.Events;
-using SmartFrame.Modules.DataPro.UMRR.Events.Sensor;
-using SmartFrame.Utility.Common;
-using SmartFrame.Utility.ContextFramework;
-using SmartFrame.Modules.DataPro.Administration.DataReader;
-using SmartFrame.Modules.DataPro.Administration.DataReader.Binary;
-using SmartFrame.Modules.DataPro.Administration.DataReader.Binary.Target;
-using SmartFrame.Modules.DataPro.Administration.DataReader.Binary.Framework;
-using MenuAdmin;
 
 namespace SmartFrame.Modules.DataPro.UMRR.Helper
 {

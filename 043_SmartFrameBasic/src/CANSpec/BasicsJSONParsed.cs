@@ -56,6 +56,17 @@ namespace SmartFrame.Basic.CANSpec
         UInt64 = SP_UINT64,
         Unknown = -1,
         Bool = 13,
+        // Names the grid views use.
+        String = SP_STRING,
+        Float32 = SP_IEEE754FLOAT,
+        SInt8 = SP_INT8,
+        SInt16 = SP_INT16,
+        SInt32 = SP_INTEGER,
+        SInt64 = SP_INT64,
+        UFixed16 = 14,
+        SFixed22 = 15,
+        // Name the CSV export uses.
+        Float64 = SP_IEEE754DOUBLE,
     }
 
     /// <summary>
@@ -138,6 +149,8 @@ namespace SmartFrame.Basic.CANSpec
         EPOCH_TIME_MILI_SEC = 35,
         EPOCH_TIME_NANO_SEC = 36,
         EPOCH_TIME_PICO_SEC = 37,
+        // Flags shown in hex by the grid views.
+        StatusFlags = 38,
     }
 
     /// <summary>

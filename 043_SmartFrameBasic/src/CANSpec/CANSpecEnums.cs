@@ -188,7 +188,9 @@ namespace SmartFrame.Basic.CANSpec
         AutoDetection = 109,
         AuxSensorStatus = 110,
         BASE_INTERFACE_INFO = 111,
-        BASISVERS = 112,
+        // The base and user interface version status: the names IVersionDeviceSupport and
+        // SMSDeviceManager use for what StatusBatchHelper queries as BASE_/USER_INTERFACE_INFO.
+        BASISVERS = BASE_INTERFACE_INFO,
         BLOCKAGE_FAULT_INFO_1_14 = 113,
         BLOCKAGE_FAULT_INFO_V2 = 114,
         BLOCKAGE_FAULT_INFO_V3 = 115,
@@ -255,7 +257,7 @@ namespace SmartFrame.Basic.CANSpec
         HWTag = 176,
         HardwareVersion = 177,
         HwSwVersion = 178,
-        IFCVERS = 179,
+        IFCVERS = USER_INTERFACE_INFO,
         IFC_VERS = 180,
         IIDMirror = 181,
         INSTANT_STATISTICS = 182,
@@ -273,11 +275,12 @@ namespace SmartFrame.Basic.CANSpec
         IT_TMInterfaceConfig = 194,
         IT_TMInterfaceInfo = 195,
         IT_UserConfiguration = 196,
-        I_APPTM_STATUS = 197,
-        I_BASEINTERFACE_INFO = 198,
+        // SMSDeviceManager's names for the status types StatusBatchHelper queries.
+        I_APPTM_STATUS = DPM_APP_STATUS_INFO,
+        I_BASEINTERFACE_INFO = BASE_INTERFACE_INFO,
         I_TELEMOTION_INFO = 199,
-        I_TM_INTERFACE_INFO = 200,
-        I_USERINTERFACE_INFO = 201,
+        I_TM_INTERFACE_INFO = DATA_TM_VERSION_INFO,
+        I_USERINTERFACE_INFO = USER_INTERFACE_INFO,
         InstallationStatus = 202,
         InstantStatistics = 203,
         InstantStatisticsWithoutObjects = 204,
@@ -506,6 +509,9 @@ namespace SmartFrame.Basic.CANSpec
         WPS_PDI_VERSION_TAG = 425,
         WPS_TX_MON_MSG = 426,
         WakeUpFlags = 427,
+        // Names part 006 uses.
+        ObstacleTracks = 428,
+        StationaryTargets = 429,
     }
 
     /// <summary>
@@ -554,6 +560,10 @@ namespace SmartFrame.Basic.CANSpec
         Target = TARGET,
         ChannelFrame = CHANNEL,
         Sensor = CONTROL,
+        // Names the CSV export uses.
+        Channel = CHANNEL,
+        Control = CONTROL,
+        ObjectList = TARGET,
     }
 
     /// <summary>

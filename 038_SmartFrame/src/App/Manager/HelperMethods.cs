@@ -105,6 +105,19 @@ namespace SmartFrame.App.Manager
         }
 
         /// <summary>
+        /// baseValue to the power of exponent, e.g. Power(2, 4) = 16; the bit masks are Power(2, n) - 1.
+        /// </summary>
+        public long Power(long baseValue, int exponent)
+        {
+            long result = 1;
+            for (int i = 0; i < exponent; i++)
+            {
+                result *= baseValue;
+            }
+            return result;
+        }
+
+        /// <summary>
         /// Blocks the calling thread for the given time in milliseconds.
         /// </summary>
         public void RealTimeWait(int milliseconds)

@@ -424,6 +424,14 @@ namespace SmartFrame.App.Manager
         }
 
         /// <summary>
+        /// Tells the listeners that the modules or their connections changed.
+        /// </summary>
+        public void Update()
+        {
+            NotifyPropertyChanged(nameof(Modules));
+        }
+
+        /// <summary>
         /// Locks or unlocks every view except the sender's.
         /// </summary>
         public void LockAllViews(object sender, bool locked)

@@ -68,6 +68,10 @@ namespace SmartFrame.App.Manager
         {
             try
             {
+                foreach (var module in ModuleManager.Instance.Modules)
+                {
+                    (module as Module.ViewModule)?.UpdateWindowSettings();
+                }
                 foreach (var moduleSettings in AppSettings.ModuleManagerSettings.ModuleSettingsList)
                 {
                     moduleSettings.SettingsPersistance();

@@ -93,6 +93,18 @@ namespace SmartFrame.App.Module
         WriteProcessdata = None,
         Configuration = SFCommand,
         NotSpecified = None,
+        // Names View_CANFreeMessage uses: frames as the hardware sends them, and frames whose
+        // sender waits for the answer.
+        WITHOUT_SEND_ANSWER = NewData,
+        WITH_SEND_ANSWER = SyncAsync + 1,
+        // Names DataPro_UMRR uses: data events, the start of a stream (live: Init, file: NewFile),
+        // going back in the stream; KnockOut and StartFrame reset its processing.
+        DataSync = NewData,
+        HeaderInit = Init,
+        NoSync = NewFile,
+        Reset = PlayBackTo,
+        KnockOut = WITH_SEND_ANSWER + 1,
+        StartFrame,
     }
 
     /// <summary>
@@ -109,6 +121,8 @@ namespace SmartFrame.App.Module
         OK = NewFrame,
         Error = ErrorOccured,
         Nok = ErrorOccured,
+        SYNC_OK = OK,
+        SyncProcessed = PROCESSED,
     }
 
     /// <summary>
@@ -173,9 +187,19 @@ namespace SmartFrame.App.Module
         UpdateTimer,
         Both,
         None,
+        REFRESH_TIME = UpdateTimer,
+        NoUpdate = None,
         DEFAULT = NewDataEvent,
         INSTANTLY = UpdateTimer,
         DataAcquisition = NewDataEvent,
+        WITH_TIMER = UpdateTimer,
+        // The CSV export writes when the interpretation sends its data (part 006).
+        Catalog = None + 1,
+        // The CAN grid runs its logic itself (part 054).
+        Custom,
+        // Names DataPro_UMRR uses: process on the timer, or on each complete data event.
+        Timer = UpdateTimer,
+        Complete = NewDataEvent,
     }
 
     /// <summary>
@@ -220,6 +244,12 @@ namespace SmartFrame.App.Module
         ViewEnabled = ViewInterpreted,
         DikServer = ViewInterpreted,
         OFF = ViewInterpreted,
+        // Menu and submenu of the bit, CSV export and free message views (parts 005, 006, 030).
+        Visible = View,
+        Enabled = ViewInterpreted,
+        DataViewModules = View,
+        DataExportModules = ViewInterpreted,
+        All = View,
 
         // items a file player or recorder holds that are in no main menu
         Unused = 100,
@@ -229,6 +259,14 @@ namespace SmartFrame.App.Module
         NONE,
     }
     #endregion
+
+    /// <summary>
+    /// What a view's menu item does with its window (the index of its MenuItemHandling).
+    /// </summary>
+    public enum WindowFunctionality
+    {
+        ShowDockedWindow,
+    }
 
     public delegate void SyncEventHandler(object sender, SyncEventArgs e);
 

@@ -18,6 +18,14 @@ namespace SmartFrame.App.Module
 	{
 		protected List<ToolStripMenuItem> tsmiList;
 
+		/// <summary>
+		/// State of a module, used as index of its menu items.
+		/// </summary>
+		public enum statusState
+		{
+			WAITING_FOR_INPUT,
+		}
+
 		public abstract object Settings { get; set; }
 
 		public List<ToolStripMenuItem> TSMIList

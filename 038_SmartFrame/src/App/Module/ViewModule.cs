@@ -50,6 +50,33 @@ namespace SmartFrame.App.Module
             UpdateUI(sender, e);
         }
 
+        /// <summary>
+        /// Called by the controller's view update timer: the view draws what came in since.
+        /// </summary>
+        public virtual void UpdateView()
+        {
+            UpdateView(this, new DataEventArgs(null));
+        }
+
+        /// <summary>
+        /// Writes the window's place, size and state into the settings; called before the desktop
+        /// is saved.
+        /// </summary>
+        public virtual void UpdateWindowSettings()
+        {
+            Settings.ViewSettings viewSettings = Settings as Settings.ViewSettings;
+            if (viewSettings != null && window != null && !window.IsDisposed)
+            {
+                viewSettings.WindowState = window.WindowState;
+                if (window.WindowState == System.Windows.Forms.FormWindowState.Normal)
+                {
+                    viewSettings.Location = window.Location;
+                    viewSettings.Size = window.Size;
+                }
+                viewSettings.FormIdentifierString = window.FormIdentifierString;
+            }
+        }
+
         private void UpdateUIPending(object sender, DataEventArgs e)
         {
             updatePending = 0;

@@ -71,6 +71,11 @@ namespace SmartFrame.App.Settings
             this.drawingCorners = new List<Point>();
         }
 
+        public ModuleConnection(int dataSourceID, int dataSinkID)
+            : this(dataSourceID, dataSinkID, ConnectionType.Data)
+        {
+        }
+
         public ModuleConnection(SerializationInfo info, StreamingContext context)
         {
             this.dataSourceID = info.GetInt32("DataSourceID");

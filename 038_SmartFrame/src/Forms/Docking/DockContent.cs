@@ -12,6 +12,11 @@ namespace SmartFrame.Forms.Docking
         Unknown,
         Float,
         Document,
+        // Names parts 006 and 030 use; the main window takes no auto-hide side.
+        Floating = Float,
+        Docked = Document,
+        DockLeftAutoHide,
+        DockRightAutoHide,
     }
 
     /// <summary>

@@ -10,6 +10,8 @@ using SmartFrame.Modules.View.BitStates.Properties;
 
 namespace SmartFrame.Modules.View.BitStates
 {
+	using BitStates = SmartFrame.Modules.View.BitStates.Controls.BitStates;
+
 	public partial class BitStatesForm : SmartFrameForm
 	{
 		#region class variables

@@ -5,7 +5,6 @@ using System.IO;
 using SmartFrame.Basic.CANSpec;
 using System.Collections.Generic;
 using SmartFrame.App.Manager;
-using SmartFrame.Basic.CANSpec.CANSpecInterpretation;
 using System.Drawing;
 using SmartFrame.Basic.CANSpecUtils;
 using SmartFrame.App.Settings.Module.View;
@@ -22,7 +21,6 @@ using SmartFrame.App.Util;
 using System.Linq;
 using SmartFrame.App.Settings.Module.App;
 using SmartFrame.App.Module;
-using SmartFrame.Basic.Extension;
 using reflect = System.Reflection;
 
 namespace SmartFrame.Modules.View.CSVExport
@@ -548,8 +546,8 @@ namespace SmartFrame.Modules.View.CSVExport
                     // obstacle tracks and stationary targets are hidden as well.
                     if (!sensor.SensorName.Contains("Channel"))
                     {
-                        if (!isYYApp || (sensor.InterpretationType != InterpretationType.ObstacleTracks &&
-                                         sensor.InterpretationType != InterpretationType.StationaryTargets))
+                        if (!isYYApp || (sensor.InterpretationTypeAsEnum != InterpretationTypes.ObstacleTracks &&
+                                         sensor.InterpretationTypeAsEnum != InterpretationTypes.StationaryTargets))
                         {
                             if (settings.SensorGridEntries.ContainsKey(sensor.SensorName))
                             {
@@ -589,7 +587,9 @@ namespace SmartFrame.Modules.View.CSVExport
         /// </summary>
         private void grid_CellValueChanged(object sender, DataGridViewCellEventArgs e)
         {
-            if (e.ColumnIndex == 0 && e.RowIndex >= 0)
+            // Mono sets the values of an added row one by one after adding it, so the first one
+            // raises this event while the name is still empty.
+            if (e.ColumnIndex == 0 && e.RowIndex >= 0 && ((DataGridView)sender).Rows[e.RowIndex].Cells[1].Value != null)
             {
                 UpdateGridSettingsLists();
             }

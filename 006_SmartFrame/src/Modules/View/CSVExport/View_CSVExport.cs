@@ -10,7 +10,7 @@ using System.IO;
 
 namespace SmartFrame.Modules.View.CSVExport
 {
-    public class View_CSVExport :SmartFrame.App.Module.View.ViewModule
+    public class View_CSVExport :SmartFrame.App.Module.ViewModule
     {
         SFIO.SFCommandSink commandInput;
         CSVExportForm form;

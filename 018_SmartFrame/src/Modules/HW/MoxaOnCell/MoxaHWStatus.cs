@@ -133,7 +133,7 @@ namespace SmartFrame.Modules.HW.MoxaOnCell
         {
             // Headless runs have no dispatcher, so the list is changed on the calling thread.
             if (!App.Program.IsHeadless)
-                System.Windows.Application.Current?.Dispatcher.BeginInvoke(new Action(() => { DeviceStates.Add(device); }));
+                DispatchToUI(new Action(() => { DeviceStates.Add(device); }));
             else
                 DeviceStates.Add(device);
         }
@@ -145,7 +145,7 @@ namespace SmartFrame.Modules.HW.MoxaOnCell
         public void RemoveDeviceStateThreadSave(MoxaHWDeviceState device)
         {
             if (!App.Program.IsHeadless)
-                System.Windows.Application.Current?.Dispatcher.BeginInvoke(new Action(() => { DeviceStates.Remove(device); }));
+                DispatchToUI(new Action(() => { DeviceStates.Remove(device); }));
             else
                 DeviceStates.Remove(device);
         }
@@ -157,9 +157,18 @@ namespace SmartFrame.Modules.HW.MoxaOnCell
         public void ClearDeviceStateThreadSave()
         {
             if (!App.Program.IsHeadless)
-                System.Windows.Application.Current?.Dispatcher.BeginInvoke(new Action(() => { DeviceStates.Clear(); }));
+                DispatchToUI(new Action(() => { DeviceStates.Clear(); }));
             else
                 DeviceStates.Clear();
+        }
+
+        /// <summary>
+        /// Runs the action on the WPF dispatcher. A method of its own: where there is no WPF (Mono,
+        /// headless) the callers must compile without it.
+        /// </summary>
+        private static void DispatchToUI(Action action)
+        {
+            System.Windows.Application.Current?.Dispatcher.BeginInvoke(action);
         }
 
         /// <summary>

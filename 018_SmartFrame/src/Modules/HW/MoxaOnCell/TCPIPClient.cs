@@ -357,7 +357,9 @@ namespace SmartFrame.Modules.HW.MoxaOnCell
                     // Waits up to 20 x 100 ms = 2 s for the pending connect to finish.
                     while (!(ClientSocket?.Connected ?? false) && counter < 20)
                     {
-                        Thread.Sleep(100);
+                        // Waits up to 100 ms for the socket to become writable: under Mono only
+                        // this (not Connected itself) completes a pending non-blocking connect.
+                        ClientSocket?.Poll(100000, SelectMode.SelectWrite);
                         counter++;
                     }
                 }

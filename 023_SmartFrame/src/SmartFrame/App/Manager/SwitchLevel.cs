@@ -74,6 +74,10 @@ namespace SmartFrame.App.Manager
         MAX_VALUE = Off,
         Basic = Info,
         ExcError = Error,
-        FULL = Verbose
+        FULL = Verbose,
+        W12 = Warning,
+        ErrorMessage = Error,
+        Modul = Error,
+        ApplicationError = Error,
     }
 }

@@ -125,6 +125,21 @@ namespace SmartFrame.Modules.View.SensorTargetList
 
         #region event handling
 
+        /// <summary>
+        /// Interpreted data in; the array plots of chosen columns out to the osci.
+        /// </summary>
+        public override void CreateDataInterfaces()
+        {
+            dataInterface = new TDataSink<InterpretedCANData>();
+            dataInterface.module = GetType().Name;
+            dataInterfaces.Add(dataInterface);
+            dataInterface.GotNewDataEvent += dataInterface_GotNewDataEvent;
+
+            commandOutput = new TDataSource<SFCommand>();
+            commandOutput.module = GetType().Name;
+            dataInterfaces.Add(commandOutput);
+        }
+
 
         /// <summary>
         /// Reset saved values

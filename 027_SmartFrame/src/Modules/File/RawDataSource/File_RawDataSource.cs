@@ -291,9 +291,9 @@ namespace SmartFrame.Modules.File.RawDataSource
                 finally
                 {
                     // This runs on both success and failure. The stream ends at nextStartPosition,
-                    // which may still be 0 or -1 if the end was never found. A -1 would make this
-                    // assignment throw out of the finally block.
-                    stream.Position = this.nextStartPosition;
+                    // which may still be 0 or -1 if the end was never found; -1 is taken as 0, so
+                    // a cycle that could not be read returns false.
+                    stream.Position = Math.Max(0, this.nextStartPosition);
                     if (0 != this.BlocksOfCycle.Count)
                     {
                         DetectionInputItem GetEndCyclePosition = new DetectionInputItem()

@@ -3,8 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows.Forms;
-using SmartFrame.App.Context;
-using SmartFrame.App.Controls.ControlClasses;
 using SmartFrame.App.Forms.ModuleForms;
 using SmartFrame.App.Module;
 using SmartFrame.App.Module.IO;
@@ -19,7 +17,7 @@ namespace SmartFrame.Modules.View.CANChannelList
     /// </summary>
     public class View_CANChannelList : InterpretedCANDataViewModule
     {
-        TDataSink<InterpretedCANData> interpretedCANDataInput;
+        TDataSink<InterpretedCANData> interpretedCANDataInput = new TDataSink<InterpretedCANData>();
         DataGridForm dataGridForm;
 
         ToolStripMenuItem tsmiAddToOsci;

@@ -11,6 +11,12 @@ namespace SmartFrame.App.Controls.Grid
     {
         private readonly List<List<object>> rows = new List<List<object>>();
 
+        public DynamicColumnDataGridControl()
+        {
+            // Bound from the start: the grid needs a list to leave its cells.
+            DataSource = dataTable;
+        }
+
         public void SetColumns(List<string> names, List<Type> types)
         {
             rows.Clear();

@@ -234,6 +234,10 @@ namespace SmartFrame.App.Forms.Controller
                 hwModule.UpdateHWStatus();
             }
             ModuleManager.Instance.HWMonitor.UpdateView();
+            foreach (SmartFrameModule module in ModuleManager.Instance.Modules)
+            {
+                (module as ViewModule)?.UpdateView();
+            }
             NotifyPropertyChanged("UpdateControllerControls");
         }
 

@@ -45,6 +45,22 @@ namespace SmartFrame.App.Module.IO
         // field, [6] x field), sent by the grids.
         Start,
         ReInit = opRestart,
+        // Interpreted data for the CSV export ([Sensor, List<Signal>] or [InterpretedCANData,
+        // Sensor]), which the interpretation sends as DataReceived.
+        StartExport = DataReceived,
+        // [0] the InterpretedCANData of a newly loaded CAN specification.
+        SetCSDFileName = CMD_NEW_SPEC_LOADED,
+        // Parts 005, 006 and 030; the values go on after Start (the aliases above reset the
+        // count). Asks the bit views whether one has the window index in [0]; each ORs its
+        // answer into Results[0].
+        D_GetBitStateFromWindowIndex = Start + 1,
+        // [0] path of the file being replayed.
+        SetDR2FileName,
+        // [0] path of the file being recorded.
+        FrameTakenDateTime,
+        Play,
+        // [0] a CANFreeMessage to send.
+        CAN_SEND_FREE_MESSAGE,
     }
 
     /// <summary>

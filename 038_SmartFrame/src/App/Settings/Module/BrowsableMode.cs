@@ -23,5 +23,8 @@ namespace SmartFrame.App.Settings.Module
         NotBrowsable = Never,
         Enabled = Always,
         Default = Always,
+        Preset = Always,
+        // Shown (read only in other versions).
+        ShowRO = Always,
     }
 }

@@ -46,6 +46,15 @@ namespace SmartFrame.App.Settings.Module
             Inbound = Input,
             CommandOutput = Output,
             Outbound = Output,
+            // Names parts 005, 006, 030 and 054 use.
+            Sink = Input,
+            Receive = Input,
+            Send = Output,
+            SFDataControlCSVExport = Input,
+            CANData = CAN,
+            // Names DataPro_UMRR uses (part 036): its inputs and its outputs.
+            FileEvent = Input,
+            RawData = Output,
         }
 
         private static readonly Random random = new Random();

@@ -56,5 +56,19 @@ namespace SmartFrame.App.Settings.Module
         {
             owner.DataBindings.Add("Text", this, "Name", true, DataSourceUpdateMode.OnPropertyChanged).ControlUpdateMode = ControlUpdateMode.Never;
         }
+
+        /// <summary>
+        /// Removes the bindings of the owner to these settings.
+        /// </summary>
+        public void ResetDataBindings(Form owner)
+        {
+            for (int i = owner.DataBindings.Count - 1; i >= 0; i--)
+            {
+                if (owner.DataBindings[i].DataSource == this)
+                {
+                    owner.DataBindings.RemoveAt(i);
+                }
+            }
+        }
     }
 }

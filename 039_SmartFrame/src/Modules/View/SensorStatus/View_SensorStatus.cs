@@ -4,18 +4,14 @@ using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 
-using SmartFrame.App.Common;
 using SmartFrame.App.Manager;
 using SmartFrame.App.Module;
 using SmartFrame.App.Module.IO;
 using SmartFrame.Basic.CANSpec;
 using SmartFrame.App.Settings.Module;
 using SmartFrame.App.Settings.Module.App;
-using SmartFrame.App.Settings.Module.Function;
 using SmartFrame.App.Settings.Module.View;
-using SmartFrame.App.Settings.Module.IO;
 
-using SmartFrame.App.Module.View.Helper;
 using SmartFrame.App.Forms.ModuleForms;
 
 namespace SmartFrame.Modules.View.SensorStatus
@@ -68,6 +64,29 @@ namespace SmartFrame.Modules.View.SensorStatus
 
     private SensorStatusSettings settings;
 
+
+    public View_SensorStatus() : base(new DataGridSelectionForm())
+    {
+      dataGridForm = (DataGridSelectionForm)window;
+      // The rows are the control signals of the selected sensor.
+      dataGridForm.DataGridControl.ListItemType = typeof(Signal);
+      dataGridForm.ChooseDataSourceList.SelectionChangeCommitted += ChooseDataSourceList_SelectedIndexChanged;
+      dataGridForm.DataGridControl.CellDoubleClick += DataGridControl_CellDoubleClick;
+
+      tsmiAddToOsci = new ToolStripMenuItem();
+      tsmiAddToOsci.Text = "Add to Osci";
+      tsmiAddToOsci.Click += tsmiAddToOsci_Click;
+      dataGridForm.DataGridControl.GridContextMenu.Opening += GridContextMenu_Opening;
+      dataGridForm.DataGridControl.GridContextMenu.Items.Add(tsmiAddToOsci);
+    }
+
+    public override void CreateDataInterfaces()
+    {
+      dataInterface = new App.Module.IO.TDataSink<InterpretedCANData>();
+      dataInterface.module = GetType().Name;
+      dataInterfaces.Add(dataInterface);
+      dataInterface.GotNewDataEvent += dataInterface_GotNewDataEvent;
+    }
 
     [Obsolete()]
     private int GetSelectedSensorNr(ComboBox comboBox) { return Index2Sensor(comboBox?.SelectedIndex ?? -1); }
@@ -227,7 +246,7 @@ namespace SmartFrame.Modules.View.SensorStatus
         dataGridForm.DataGridControl.BeginUpdate();
 
         dataGridForm.DataGridControl.BindingSource.Clear();
-        dataGridForm.DataGridControl.ClearDataTable();
+        dataGridForm.DataGridControl.ClearDataTable(false);
 
         // The grid is cleared before this check, so an unusable sensor leaves an empty table.
         if (!useSensor(s)) { return; }

@@ -95,8 +95,17 @@ using System;
         {
             get
             {
-                return $"{NetworkAddress.ToString()}:{IPPortConverter.Instance.ConvertToString(Port)}";
+                return $"{NetworkAddress.ToString()}:{PortText(Port)}";
             }
+        }
+
+        /// <summary>
+        /// The text IPPortConverter gives a port (the number, "????" for none), without loading the
+        /// converter: it is a WPF value converter too, and where there is no WPF (Mono) it cannot load.
+        /// </summary>
+        internal static string PortText(int port)
+        {
+            return port > 0 ? port.ToString() : IPPortConverter.InvalidPort;
         }
 
         public override IPEndPoint RemoteEndPoint

@@ -201,7 +201,7 @@ namespace SmartFrame.Modules.HW.SMSEthernet
                     // change notifications reach the bound controls on the thread that owns them.
                     // The add runs later, not before this method returns. If there is no WPF
                     // application, the call is silently dropped.
-                    Application.Current?.Dispatcher.BeginInvoke(new Action(() => { DeviceStates.Add(device); }));
+                    DispatchToUI(new Action(() => { DeviceStates.Add(device); }));
                 }
             }
             public void RemoveDeviceStateThreadSave(DeviceState device)
@@ -216,7 +216,7 @@ namespace SmartFrame.Modules.HW.SMSEthernet
                 }
                 else
                 {
-                    Application.Current?.Dispatcher.BeginInvoke(new Action(() => { DeviceStates.Remove(device); }));
+                    DispatchToUI(new Action(() => { DeviceStates.Remove(device); }));
                 }
             }
             /// <summary>
@@ -231,8 +231,16 @@ namespace SmartFrame.Modules.HW.SMSEthernet
                 }
                 else
                 {
-                    Application.Current?.Dispatcher.BeginInvoke(new Action(() => { DeviceStates.Clear(); }));
+                    DispatchToUI(new Action(() => { DeviceStates.Clear(); }));
                 }
+            }
+            /// <summary>
+            /// Runs the action on the WPF dispatcher. A method of its own: where there is no WPF
+            /// (Mono, headless) the callers must compile without it.
+            /// </summary>
+            private static void DispatchToUI(Action action)
+            {
+                Application.Current?.Dispatcher.BeginInvoke(action);
             }
             #endregion
             public event PropertyChangedEventHandler PropertyChanged;

@@ -965,7 +965,7 @@ namespace SmartFrame.Modules.HW.SMSEthernet
 									else
 									{
 										hwStatus.AddCANBus((uint)(settings.ChannelNrOffset + mc.Channel), settings.Name + " "
-											+ mc.NetworkAddress + ":" + IPPortConverter.Instance.ConvertToString(mc.RemoteEndPoint.Port));
+											+ mc.NetworkAddress + ":" + UDPClient.PortText(mc.RemoteEndPoint.Port));
 									}
 								}
 							}
@@ -1214,7 +1214,7 @@ namespace SmartFrame.Modules.HW.SMSEthernet
 					}
 					if (doneEP.Any())
 					{
-						GerenteWarnings.Append(WarningListSeparator + string.Format(DeviceDescriptorFormat, instA.ID.ToString("X8"), instA.Device.Address.ToString(), IPPortConverter.Instance.ConvertToString(instA.Device.Port)));
+						GerenteWarnings.Append(WarningListSeparator + string.Format(DeviceDescriptorFormat, instA.ID.ToString("X8"), instA.Device.Address.ToString(), UDPClient.PortText(instA.Device.Port)));
 						foreach (aliveInstance instB in doneEP)
 						{
 							GerenteWarnings.Append(WarningListInlineSeparator + $"{instB.Device.Address}:{instB.Device.Port}");

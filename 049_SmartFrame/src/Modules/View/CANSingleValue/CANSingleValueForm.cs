@@ -326,9 +326,9 @@ namespace SmartFrame.Modules.View.CANSingleValue {
             long messageData = BitConverter.ToInt64(canData.Data, start);
             int startBit_;
             int endBit_;
-            // For Intel order the 64-bit window is byte-reversed first, so relative byte positions
+            // For Motorola order the 64-bit window is byte-reversed first, so relative byte positions
             // are counted from the other end: relative byte 0 maps to bits 56..63.
-            if (settings.MiniCANSpecSettings.MessageFormat == DataFormat.Intel) {
+            if (settings.MiniCANSpecSettings.MessageFormat == DataFormat.Motorola) {
                 messageData = InvertByteOrder(messageData);
                 startBit_ = (7 - relStart) * 8 + settings.MiniCANSpecSettings.StartBit;
                 endBit_ = (7 - relEnd) * 8 + settings.MiniCANSpecSettings.EndBit;

@@ -12,6 +12,7 @@ using SmartFrame.Basic.CANSpec;
 using CANSingleValueForm = SmartFrame.Modules.View.CANSingleValue.CANSingleValueForm;
 using SmartFrame.Modules.DataPro.Interpretation;
 using SmartFrame.App.Forms;
+using SmartFrame.Basic;
 
 namespace SmartFrame.Modules.View.CANSingleValue
 {
@@ -188,7 +189,7 @@ namespace SmartFrame.Modules.View.CANSingleValue
 
         protected override void CreateMenuItemList()
         {
-            ((SmartFrameModule)this).tsmiList = new List<ToolStripMenuItem>();
+            ((SmartFrameModule)this).TSMIList = new List<ToolStripMenuItem>();
 
             tsmiNewForm = new ToolStripMenuItem();
             tsmiNewForm.Text = SmartFrame.Modules.View.CANSingleValue.Properties.Resources.string_NewForm;
@@ -198,7 +199,7 @@ namespace SmartFrame.Modules.View.CANSingleValue
             tsmiView = new ToolStripMenuItem();
             tsmiView.Tag = new MenuItemHandling(MenuSwitch.ActiveVisible, MenuSwitch.DikServer, (int)WindowFunctionality.ShowDockedWindow);
 
-            ((SmartFrameModule)this).tsmiList.Add(tsmiView);
+            ((SmartFrameModule)this).TSMIList.Add(tsmiView);
 
             tsmiView.DropDownItems.Add(tsmiNewForm);
         }

@@ -7,6 +7,7 @@ using SmartFrame.Basic;
 
 namespace SmartFrame.App.Settings.Module.View
 {
+	[System.Serializable]
 	public class BitStatesSettings : ViewSettings
 	{
 		#region Constants

@@ -9,6 +9,7 @@ namespace SmartFrame.App.Settings.Module.View
   /// <summary> 
   /// Property page to configure the CSV export module.
   /// </summary> 
+  [System.Serializable]
   public class CSVExportSettings : ViewSettings
   {
     #region const

@@ -165,6 +165,24 @@ namespace SmartFrame.WPF.Controls.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Name.
+        /// </summary>
+        public static string str_Name {
+            get {
+                return ResourceManager.GetString("str_Name", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Size.
+        /// </summary>
+        public static string str_Size {
+            get {
+                return ResourceManager.GetString("str_Size", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Data transfer not OK.
         /// </summary>
         public static string str_DatatransferNotOK {

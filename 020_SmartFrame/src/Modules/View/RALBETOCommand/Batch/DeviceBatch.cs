@@ -162,7 +162,8 @@ namespace SmartFrame.Modules.View.RALBETOCommand.Batch
 
         /// <summary>
         /// MQBCIP accepts only UATv4. Other units accept versions whose enum value is 2 or less
-        /// unchanged, and MQB gets UATv4 lowered to UATv2. Every other combination throws.
+        /// unchanged, MQB gets UATv4 lowered to UATv2 and the others keep UATv4. Only an MQBCIP asked
+        /// for an older version throws.
         /// </summary>
         public static UATFormatVersions ToCompatibleUATVersion(UATFormatVersions originalVersion,
             IDeviceSWInfo device)
@@ -182,8 +183,14 @@ namespace SmartFrame.Modules.View.RALBETOCommand.Batch
             {
                 return UATFormatVersions.UATv2;
             }
+            else if (originalVersion == UATFormatVersions.UATv4)
+            {
+                // Other sensors keep UATv4: the commander's status queries by attributes and
+                // ParameterBatchHelper.GetReceivedUATParameterValue count on it.
+                return originalVersion;
+            }
 
-            // A UATv3 request, or any version on an MQBCIP other than UATv4, ends here.
+            // Only a version other than UATv4 on an MQBCIP ends here.
             throw new InvalidOperationException($"Cannot convert UAT version");
         }
 

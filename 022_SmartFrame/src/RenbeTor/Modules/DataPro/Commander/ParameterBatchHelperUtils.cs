@@ -822,7 +822,9 @@ namespace SmartFrame.Modules.DataPro.Commander
 				}
 				if (value is uint)
 				{
-					return DataTypes.Int64;
+					// The command formats have no 64-bit integer that goes into a UAT frame; an
+					// unsigned value is sent as uint32.
+					return DataTypes.uint32;
 				}
 				if (value is float || value is double)
 				{

@@ -384,7 +384,7 @@ namespace SmartFrame.Modules.DataPro.Commander
 
             string targetName = ifcRefName;
             if (string.IsNullOrEmpty(targetDirectory))
-                targetDirectory = FileUtil.GetAbsolutePath(string.Format("{0}\\T{1}_V{2}.{3}.{4}", ifcSourceDataDir, ((Int32)Ifc.ID).ToString(), Ifc.Version.Major, Ifc.Version.Minor, Ifc.Version.Patch));
+                targetDirectory = FileUtil.GetAbsolutePath(Path.Combine(ifcSourceDataDir, string.Format("T{0}_V{1}.{2}.{3}", ((Int32)Ifc.ID).ToString(), Ifc.Version.Major, Ifc.Version.Minor, Ifc.Version.Patch)));
             else
                 targetName = Path.GetFileName(path);
             targetName = Path.Combine(targetDirectory, targetName);

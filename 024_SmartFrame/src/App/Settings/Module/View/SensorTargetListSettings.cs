@@ -3,6 +3,7 @@ namespace SmartFrame.App.Settings.Module.View
     /// <summary>
     /// Settings for Module_SensorTargetList
     /// </summary>
+    [System.Serializable]
     [App.SFPropertyAccessControl(NotAllowedUserLevels = new App.SFUserLevel[] { App.SFUserLevel.UserLevel4, App.SFUserLevel.UserLevel3, App.SFUserLevel.UserLevel2 })]
     public class SensorTargetListSettings : DataGridSelectionViewSettings
     {

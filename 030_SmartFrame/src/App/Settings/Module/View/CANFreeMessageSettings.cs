@@ -1,5 +1,3 @@
-using SmartFrame.App.Settings.Base;
-using SmartFrame.App.Settings.View;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
@@ -11,6 +9,7 @@ namespace SmartFrame.App.Settings.Module.View
     /// <summary>
     /// Provides the settings for a CAN FreeMessage module.
     /// </summary>
+    [System.Serializable]
     public class CANFreeMessageSettings : ViewSettings
     {
         //  Constants and Fields

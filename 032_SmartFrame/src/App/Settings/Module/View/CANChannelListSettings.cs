@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
 
-using SmartFrame.App.GroupStuff;
 using SmartFrame.App.Settings.Module;
 
 namespace SmartFrame.App.Settings.Module.View
@@ -11,6 +10,7 @@ namespace SmartFrame.App.Settings.Module.View
     /// <summary>
     /// Settings for CANChannelList
     /// </summary>
+    [Serializable]
     public class CANChannelListSettings : DataGridViewSettings
     {
         public CANChannelListSettings()

@@ -186,11 +186,11 @@ namespace SmartFrame.App.Module.IO.Protocol
 
                 // Multi-byte fields are read with Helper at fixed offsets; the byte order must
                 // match the false flag used when writing.
-                this.PayloadLength = Helper.GetUInt16(data, OFFSET_PAYLOADSIZE);
-                this.Result = Helper.GetUInt16(data, OFFSET_RESULT);
+                this.PayloadLength = Helper.GetUInt16(data, OFFSET_PAYLOADSIZE, false);
+                this.Result = Helper.GetUInt16(data, OFFSET_RESULT, false);
 
                 this.Type = (RequestType)data[OFFSET_REQUESTTYPE];
-                this.Channel = Helper.GetInt32(data, OFFSET_CHANNEL);
+                this.Channel = Helper.GetInt32(data, OFFSET_CHANNEL, false);
                 this.Section = Encoding.UTF8.GetString(data, OFFSET_SECTION, data[OFFSET_SECTION_LENGTH]);
 
                 return true;

@@ -46,6 +46,12 @@ namespace SmartFrame.App.Settings.Module.App
         }
 
         /// <summary>
+        /// Set by the TM configurator views when they start; not kept in the desktop.
+        /// </summary>
+        [Browsable(false)]
+        public bool TMConfiguratorDetected { get; set; }
+
+        /// <summary>
         /// Settings of the log analyzer view; read back from a desktop as ViewSettings.
         /// </summary>
         [Browsable(false)]

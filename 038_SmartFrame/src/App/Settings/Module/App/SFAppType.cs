@@ -29,5 +29,10 @@ namespace SmartFrame.App.Settings.Module.App
         Viewer = viewer,
         OfflineViewer,
         DataPro_ViDaS,
+        // The app level part 006 names; explicit, as counting on from an alias repeats a value.
+        YY = Host + 1,
+        // App levels the UMRR processing settings (part 036) keep their properties from.
+        SFGEGMA,
+        VPP,
     }
 }

@@ -50,5 +50,10 @@ namespace SmartFrame.App.Settings.Module.App
         MAINTAINER,
         ADMIN,
         RENTEDEX_MAINTAINER,
+        // Levels parts 005 and 054 name.
+        M_TMConfigurator,
+        RemoteUser,
+        Observer,
+        EngineerObserver,
     }
 }

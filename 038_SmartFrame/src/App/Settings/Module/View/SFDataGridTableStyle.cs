@@ -56,9 +56,30 @@ namespace SmartFrame.App.Settings.Module.View
             GridColumnStyles.Add(style);
         }
 
+        /// <summary>
+        /// Puts the stored column styles in place of those the grid made itself for the bound
+        /// table, then applies their visibility.
+        /// </summary>
         public void SetupColumnSettings()
         {
+            List<DataGridColumnStyle> shown = new List<DataGridColumnStyle>();
+            foreach (DataGridColumnStyle style in GridColumnStyles)
+            {
+                shown.Add(style);
+            }
+            GridColumnStyles.Clear();
+            foreach (DataGridColumnStyle style in shown)
+            {
+                EnsureColumnStyle(style.MappingName, style.HeaderText);
+            }
             CheckColumnSettings();
+            // Bound anew, the grid ties the new column styles to the table's columns.
+            if (DataGrid != null && DataGrid.DataSource != null)
+            {
+                object source = DataGrid.DataSource;
+                DataGrid.DataSource = null;
+                DataGrid.DataSource = source;
+            }
         }
 
         /// <summary>

@@ -6,13 +6,13 @@ using SmartFrame.App.Settings.Module;
 using SmartFrame.App.Settings.Module.App;
 using SmartFrame.App.Settings.Module.View;
 using SmartFrame.App.Settings;
-using SmartFrame.App.Settings.Module.Function;
 
 namespace SmartFrame.App.Settings.Module.View
 {
   /// <summary>
   /// Users at the OEM, MAINTAINER or ADMIN level may not access these settings.
   /// </summary>
+  [Serializable]
   [SFPropertyAccessControl(NotAllowedUserLevels = new[] { SFUserLevel.OEM, SFUserLevel.MAINTAINER, SFUserLevel.ADMIN })]
   public class SensorStatusSettings : DataGridSelectionViewSettings
   {

@@ -16,6 +16,7 @@ using System.Xml.Serialization;
 
 namespace SmartFrame.App.Settings.Module.View
 {
+	[Serializable]
 	public class CANSingleValueSettings : ViewSettings
 	{
 		public CANSingleValueSettings()
@@ -209,7 +210,7 @@ namespace SmartFrame.App.Settings.Module.View
 		private InputSwitches inputSwitch; 
 
 		[TypeConverter(typeof(ResourceEnumConverter))]
-		public enum InputSwitches {CAN, InterpretedCAN} 
+		public enum InputSwitches {CAN, InterpretedCAN, InputCAN = CAN} 
 
 		/// <summary>
 		/// -1 is the default when no index is set. Records without this member also keep -1.
@@ -218,7 +219,7 @@ namespace SmartFrame.App.Settings.Module.View
 		private bool checkConsistency = false;
 
 		[TypeConverter(typeof(ResourceEnumConverter))]
-		public enum HorizontalBarOptions {Off, UseEnteredRange, UseMinMaxRange}
+		public enum HorizontalBarOptions {Off, UseEnteredRange, UseMinMaxRange, NoBar = Off}
 
 		private bool showTitleInWindow = false;
 		private bool showValueInHex = false;
@@ -227,7 +228,7 @@ namespace SmartFrame.App.Settings.Module.View
 		private float rangeMin;
 		private PlayAudioModes playAudioMode;
 		[TypeConverter(typeof(ResourceEnumConverter))]
-		public enum PlayAudioModes {Off, MonotonIfInRange, MonotonIfOutOFRange, DynamicUsingEnteredRange, DynamicUsingMinMaxRange}
+		public enum PlayAudioModes {Off, MonotonIfInRange, MonotonIfOutOFRange, DynamicUsingEnteredRange, DynamicUsingMinMaxRange, DoNotPlayAudio = Off}
 		private InterpretedCANDataChoiceSettings interpretedCANDataChoiceSettings= new InterpretedCANDataChoiceSettings();
 		private MiniCANSpecSettings miniCANSpecSettings = new MiniCANSpecSettings();
 		private Font font = new Font("Tahoma", 20);

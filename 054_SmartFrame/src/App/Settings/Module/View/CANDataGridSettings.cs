@@ -6,7 +6,7 @@ using SmartFrame.App.Manager;
 using SmartFrame.App.Module;
 using SmartFrame.App.Settings.Module;
 using SmartFrame.App.Settings.Module.App;
-using SmartFrame.App.Settings.Module.Model;
+using SmartFrame.Basic;
 using System.Windows.Forms;
 using System.Drawing;
 

@@ -1,9 +1,5 @@
 using SmartFrame.App.Manager;
 using SmartFrame.App.Manager.Helper;
-using SmartFrame.AppHelper;
-using SmartFrame.AppHelper.TargetTool;
-using SmartFrame.Basics.Helper;
-using SmartFrame.Modules.DataPro.UMRR.PictureData;
 using SmartFrame.Util;
 using SmartFrame.WPF.Controls;
 using SmartFrame.WPF.Controls.Properties;

@@ -1,0 +1,49 @@
+using System;
+using System.Drawing;
+using System.Windows.Forms;
+using SmartFrame.App.Manager;
+using SmartFrame.App.Settings.Module.App;
+
+namespace SmartFrame.App.Forms
+{
+    /// <summary>
+    /// Dialog that shows the properties of an object (settings) in a property grid.
+    /// </summary>
+    public class PropertyEditor : Form
+    {
+        private readonly PropertyGrid propertyGrid = new PropertyGrid { Dock = DockStyle.Fill };
+
+        public PropertyEditor()
+        {
+            Text = Properties.Resources.str_settings;
+            StartPosition = FormStartPosition.CenterParent;
+            Size = new Size(400, 500);
+            ShowInTaskbar = false;
+            Controls.Add(propertyGrid);
+        }
+
+        /// <summary>
+        /// Shows the object; false when there is none or its type is closed to the user level or
+        /// app type the program runs with.
+        /// </summary>
+        public bool SetPropertyObject(object target)
+        {
+            SFPropertyAccessControlAttribute access = target == null ? null
+                : (SFPropertyAccessControlAttribute)Attribute.GetCustomAttribute(target.GetType(), typeof(SFPropertyAccessControlAttribute));
+            if (target == null || (access != null && !access.Browsable))
+            {
+                LogManager.Log(Properties.Resources.errorPropertyEditorAccessDenied, SwitchLevel.Warning);
+                return false;
+            }
+            propertyGrid.SelectedObject = target;
+            return true;
+        }
+
+        /// <summary>
+        /// This dialog has no import and export buttons, so there is nothing to switch.
+        /// </summary>
+        public void EnableImportExport(bool enable)
+        {
+        }
+    }
+}
