@@ -83,6 +83,7 @@ typedef struct
     uint8_t *area[AREAS];
     size_t areaSize[AREAS];
     uint32_t cycle;
+    uint8_t descriptor[DESCRIPTOR_SIZE];
     int blocksThisCycle;
     int messagesThisCycle;
     DEBUG_BUFFER_PROCESSINGLOG log;
@@ -190,14 +191,16 @@ int SetData(void *p, const void *data, int type, int offset, int size)
     if (offset < 0 || size < 0 || !ensureArea(db, type, (size_t)offset + size))
         return -1;
     memcpy(db->area[type] + offset, data, size);
+    if (offset == 0 && size == DESCRIPTOR_SIZE)
+        memcpy(db->descriptor, data, DESCRIPTOR_SIZE);
     if (offset == DESCRIPTOR_SIZE && (type == DetectionInputData || type == LaboratoryData || type == SwPortData))
     {
         /* the payload after a block descriptor: the block is complete */
         int64_t timestamp;
         uint32_t sensorID;
         char text[255];
-        memcpy(&timestamp, db->area[type], 8);
-        memcpy(&sensorID, db->area[type] + 20, 4);
+        memcpy(&timestamp, db->descriptor, 8);
+        memcpy(&sensorID, db->descriptor + 20, 4);
         snprintf(text, sizeof(text), "block sensor 0x%X, %d bytes, time %lld", sensorID, size, (long long)timestamp);
         addLog(db, 1, text);
         db->blocksThisCycle++;

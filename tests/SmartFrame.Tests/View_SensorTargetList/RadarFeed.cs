@@ -7,9 +7,11 @@ using System.Linq;
 using System.Windows.Forms;
 using SmartFrame.App;
 using SmartFrame.App.Controls.Grid;
+using SmartFrame.App.Forms;
 using SmartFrame.App.Manager;
 using SmartFrame.App.Module;
 using SmartFrame.App.Module.IO;
+using SmartFrame.App.Settings;
 using SmartFrame.App.Settings.Module;
 using SmartFrame.App.Settings.Module.DataPro;
 using SmartFrame.Basic;
@@ -21,7 +23,7 @@ namespace SmartFrame.Tests.View_SensorTargetList
     /// <summary>
     /// Interpreted data for the view tests: a CAN specification with the sensor "Radar" (status
     /// 0x500: number of targets, cycle, sub mode; health 0x501, never sent: error flags; targets
-    /// 0x510: number, range in 0.01 m, speed in 0.1 m/s; channel 0x400: supply voltage in 0.01 V,
+    /// 0x510: number, range in 0.01 m, speed in 0.1 m/s, probability; channel 0x400: supply voltage in 0.01 V,
     /// temperature), DataPro_Interpretation made by the module manager from desktop settings, and
     /// views joined to its output pin.
     /// </summary>
@@ -61,7 +63,7 @@ namespace SmartFrame.Tests.View_SensorTargetList
             {
                 Message("Status", 0x500, ObjectType.CONTROL, Signal("Object_Number_Of_Objects", DataType.SP_UINT8, 0, 0), Signal("Cycle", DataType.SP_UINT16, 1, 2), Signal("Sensor_SubMode", DataType.SP_UINT8, 3, 3)),
                 Message("Health", 0x501, ObjectType.CONTROL, Signal("Error_Flags", DataType.SP_UINT8, 0, 0)),
-                Message("Target", 0x510, ObjectType.TARGET, Signal("Object_Number", DataType.SP_UINT8, 0, 0), Signal("Range", DataType.SP_UINT16, 1, 2, 0.01f), Signal("Speed", DataType.SP_INT16, 3, 4, 0.1f)),
+                Message("Target", 0x510, ObjectType.TARGET, Signal("Object_Number", DataType.SP_UINT8, 0, 0), Signal("Range", DataType.SP_UINT16, 1, 2, 0.01f), Signal("Speed", DataType.SP_INT16, 3, 4, 0.1f), Signal("Probability", DataType.SP_UINT8, 5, 5)),
                 Message("Channel", 0x400, ObjectType.CHANNEL, Signal("Supply_Voltage", DataType.SP_UINT16, 0, 1, 0.01f), Signal("Temperature", DataType.SP_UINT8, 2, 2)),
             });
             file.Channels["Radar"].IDOffset = new NORVOLINFileChannelIDOffset(0, (short)CANSpecCopyModes.NoCopy);
@@ -87,14 +89,16 @@ namespace SmartFrame.Tests.View_SensorTargetList
         }
 
         /// <summary>
-        /// A view joined with its input pin to the interpreted output, started and shown.
+        /// A view joined with its input pin to the interpreted output, started and shown in the
+        /// main window.
         /// </summary>
         public T View<T>(ModuleSettings settings, int pin = 0) where T : ViewModule
         {
             T view = (T)Create(settings);
             Join(Interpretation, 1, view, pin);
             view.InitModule();
-            view.Window.Show();
+            MainForm.Instance.Show();
+            MainForm.Instance.AddViewDocked(view.Window, ((ViewSettings)view.Settings).Size, ((ViewSettings)view.Settings).Location, true);
             return view;
         }
 
@@ -110,15 +114,15 @@ namespace SmartFrame.Tests.View_SensorTargetList
             frames.RaiseNewDataEvent(new DataEventArgs(new SFDataItem { CAN = 1, Ident = ident, DataLength = data.Length, Data = data }, SyncType.ACQUIRE_NEW_DATA));
 
         /// <summary>
-        /// One radar cycle: status, target 0 (10 m, 1 m/s), target 1 (20 m, -1 m/s) if two targets,
-        /// and the channel frame (12 V, 25 + cycle degrees).
+        /// One radar cycle: status, target 0 (10 m, 1 m/s, 80 %), target 1 (20 m, -1 m/s, 90 %) if
+        /// two targets, and the channel frame (12 V, 25 + cycle degrees).
         /// </summary>
         public void Cycle(byte cycle, int targets = 2, byte subMode = 3)
         {
             Push(0x500, (byte)targets, cycle, 0, subMode);
-            Push(0x510, 0, 0xE8, 0x03, 0x0A, 0x00);
+            Push(0x510, 0, 0xE8, 0x03, 0x0A, 0x00, 80);
             if (targets > 1)
-                Push(0x510, 1, 0xD0, 0x07, 0xF6, 0xFF);
+                Push(0x510, 1, 0xD0, 0x07, 0xF6, 0xFF, 90);
             Push(0x400, 0xB0, 0x04, (byte)(25 + cycle));
         }
 
@@ -129,20 +133,21 @@ namespace SmartFrame.Tests.View_SensorTargetList
             ((DataTable)grid.DataSource).Rows.Cast<DataRow>().Select(r => string.Join(" ", r.ItemArray.Skip(1).Take(cells))).ToList();
 
         /// <summary>
-        /// Opens the grid's context menu (its items are set up on opening) and returns the item.
+        /// Opens the grid's context menu (its items are set up on opening) and returns the item of
+        /// the text or name.
         /// </summary>
         public static ToolStripItem MenuItem(DataGridControl2 grid, string text)
         {
             grid.GridContextMenu.Show(grid, new Point(5, 5));
             grid.GridContextMenu.Close();
-            return grid.GridContextMenu.Items.Cast<ToolStripItem>().Single(i => i.Text == text);
+            return grid.GridContextMenu.Items.Cast<ToolStripItem>().Single(i => i.Text == text || i.Name == text);
         }
 
         public void Dispose()
         {
             foreach (SmartFrameModule module in modules)
             {
-                (module as ViewModule)?.Window.Close();
+                (module as ViewModule)?.Window.CloseWindow();
                 module.Dispose();
             }
             Directory.Delete(dir, true);

@@ -34,18 +34,18 @@ namespace SmartFrame.Tests.View_SensorTargetList
         {
             feed.Cycle(1);
             feed.Cycle(2);
-            Assert.Equal(new[] { "Object_Number", "Range", "Speed" }, Enumerable.Range(1, 3).Select(form.DataGridControl.GetColumnName));
-            Assert.Equal(new[] { "0 10 1", "1 20 -1" }, RadarFeed.Rows(form.DataGridControl));
+            Assert.Equal(new[] { "Object_Number", "Range", "Speed", "Probability" }, Enumerable.Range(1, 4).Select(form.DataGridControl.GetColumnName));
+            Assert.Equal(new[] { "0 10 1 80", "1 20 -1 90" }, RadarFeed.Rows(form.DataGridControl));
 
             // a shorter list leaves no rows of the longer one
             feed.Cycle(3, targets: 1);
             feed.Cycle(4, targets: 1);
-            Assert.Equal(new[] { "0 10 1" }, RadarFeed.Rows(form.DataGridControl));
+            Assert.Equal(new[] { "0 10 1 80" }, RadarFeed.Rows(form.DataGridControl));
 
-            RadarFeed.MenuItem(form.DataGridControl, "Reset Values").PerformClick();
+            RadarFeed.MenuItem(form.DataGridControl, "resetValuesTSMI").PerformClick();
             Assert.Empty(RadarFeed.Rows(form.DataGridControl));
             feed.Cycle(5);
-            Assert.Equal(new[] { "0 10 1" }, RadarFeed.Rows(form.DataGridControl));
+            Assert.Equal(new[] { "0 10 1 80" }, RadarFeed.Rows(form.DataGridControl));
         }
 
         [Fact]

@@ -2518,6 +2518,16 @@ namespace SmartFrame.Modules.View.SMSCommand
         }
 
         /// <summary>
+        /// The hex converter is a WPF value converter; it is used from here only, so building a
+        /// log line does not need WPF loaded (Mono cannot load it) unless a hex value is logged.
+        /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private static object HexToLong(string value)
+        {
+            return new HexStringConverter().ConvertBack(value, typeof(long), null, CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>
         /// Builds one aligned log line for the command. A whitespace-only prefix is kept as is,
         /// with no space after it. A non-empty prefix gets one trailing space.
         /// </summary>
@@ -2600,7 +2610,7 @@ namespace SmartFrame.Modules.View.SMSCommand
                                     {
                                         // The "0x" prefix is removed before the integer value goes
                                         // to the hex converter.
-                                        nrv = new HexStringConverter().ConvertBack(this.ParValue.Substring(2), typeof(long), null, CultureInfo.InvariantCulture);
+                                        nrv = HexToLong(this.ParValue.Substring(2));
                                     }
                                     else
                                     {
@@ -2629,7 +2639,7 @@ namespace SmartFrame.Modules.View.SMSCommand
                                 {
                                     if (this.ParValue.StartsWith("0x"))
                                     {
-                                        nrv = new HexStringConverter().ConvertBack(this.ParValue, typeof(long), null, CultureInfo.InvariantCulture);
+                                        nrv = HexToLong(this.ParValue);
                                     }
                                     else
                                     {

@@ -271,7 +271,7 @@ namespace SmartFrame.Modules.HW.RS485
             }
             else
             {
-                System.Windows.Application.Current.Dispatcher.BeginInvoke((Action)(() => StatusData.SerialPorts.Clear()));
+                OnStatusDispatcher(() => StatusData.SerialPorts.Clear());
             }
         }
 
@@ -340,7 +340,7 @@ namespace SmartFrame.Modules.HW.RS485
                             // Outside headless mode the status list feeds the WPF UI, so it is
                             // changed on the dispatcher. The add is queued, so
                             // StatusData.SerialPorts can lag behind Ports for a short time.
-                            System.Windows.Application.Current.Dispatcher.BeginInvoke((Action)(() => StatusData.SerialPorts.Add(port.PortStatus)));
+                            OnStatusDispatcher(() => StatusData.SerialPorts.Add(port.PortStatus));
                         }
 
                         numberOfSerialPorts++;
@@ -420,7 +420,7 @@ namespace SmartFrame.Modules.HW.RS485
                         }
                         else
                         {
-                            System.Windows.Application.Current.Dispatcher.BeginInvoke((Action)(() => StatusData.SerialPorts.Add(port.PortStatus)));
+                            OnStatusDispatcher(() => StatusData.SerialPorts.Add(port.PortStatus));
                         }
 
                         if (!settings.ActiveCOMPorts.Contains(portName))
@@ -457,6 +457,15 @@ namespace SmartFrame.Modules.HW.RS485
             // registered, OpenHW takes the branch that opens ActiveCOMPorts instead of starting
             // another scan thread, so the scan runs once per uninitialised open.
             ReInitHW();
+        }
+
+        /// <summary>
+        /// The WPF status panel binds StatusData, so its port list changes on the WPF dispatcher. In
+        /// a method of its own, so that headless runs (Mono) never load WPF.
+        /// </summary>
+        private static void OnStatusDispatcher(Action action)
+        {
+            System.Windows.Application.Current.Dispatcher.BeginInvoke(action);
         }
 
         private bool IsRS485Initialized()

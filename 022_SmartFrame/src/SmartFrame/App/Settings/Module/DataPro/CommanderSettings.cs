@@ -12,6 +12,8 @@ namespace SmartFrame.App.Settings.Module.DataPro
     /// <summary>
     /// Settings persistance for CommandModule visible in SFProperty grid
     /// </summary>
+    /// <remarks>Saved in the desktop as a plain ModuleSettings (its settings list).</remarks>
+    [Serializable]
     public class CommanderSettings : DataProSettings, INotifyPropertyChanged
     {
         internal const string catConfiguration = "Configuration";

@@ -400,6 +400,7 @@ namespace SmartFrame.App.Settings.Module.DataPro
         }
     }
 
+    [Serializable]
     public class UMRRSettings : DataProSettings
     {
         CANTriggerSettings selectedCANTriggerSettings;
