@@ -7,11 +7,55 @@ namespace SmartFrame.App.Manager
     /// <summary>
     /// Small helpers shared by the windows and settings.
     /// </summary>
-    public class HelperMethods
+    public partial class HelperMethods
     {
         private static HelperMethods instance;
 
         public static HelperMethods Instance => instance ?? (instance = new HelperMethods());
+
+        /// <summary>
+        /// Colour ramps that map a value range to colours.
+        /// </summary>
+        public enum ColorMaps
+        {
+            Jet,
+            GnuPlot,
+            Red,
+            Heat,
+            IRSB,
+            cmap_Hot,
+            ColorMap1,
+            Map1,
+            Map4,
+        }
+
+        /// <summary>
+        /// The colour of the value on the map between min and max (Jet: blue, cyan, yellow, red;
+        /// GnuPlot: black, purple, red, yellow); outsideColor for a value outside or an empty range.
+        /// </summary>
+        public Color GetColorOfMap(ColorMaps colorMap, float value, float min, float max, Color outsideColor)
+        {
+            if (!(max > min) || !(value >= min) || value > max)
+            {
+                return outsideColor;
+            }
+            double t = (value - min) / (max - min);
+            double r, g, b;
+            if (colorMap == ColorMaps.GnuPlot)
+            {
+                r = Math.Sqrt(t);
+                g = t * t * t;
+                b = Math.Max(0, Math.Sin(2 * Math.PI * t));
+            }
+            else
+            {
+                r = 1.5 - Math.Abs(4 * t - 3);
+                g = 1.5 - Math.Abs(4 * t - 2);
+                b = 1.5 - Math.Abs(4 * t - 1);
+            }
+            Func<double, int> channel = c => (int)(255 * Math.Max(0, Math.Min(1, c)));
+            return Color.FromArgb(channel(r), channel(g), channel(b));
+        }
 
         /// <summary>
         /// Factor of the screen resolution to the 96 dpi the windows were designed for.

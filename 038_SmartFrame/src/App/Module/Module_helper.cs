@@ -13,7 +13,11 @@ namespace SmartFrame.App.Module
     {
         Off = 0,
         On,
-        Manual
+        Manual,
+        // Names part 046 uses.
+        OFF = Off,
+        Auto = On,
+        Custom = Manual,
     }
 
     /// <summary>
@@ -59,6 +63,7 @@ namespace SmartFrame.App.Module
         NEW_CAN_SPEC_LOADED = NewCANSpecLoaded,
         SET_SINGLE_VALUE_CAN_SPEC_TYPE = SetSingleValueHelper,
         SingleValueOut = SetSingleValueHelper,
+        SINGLEVALUEHELPER = SetSingleValueHelper,
         WPS_INTERPRETATION_UPDATED = RegisterWPSInterpreter,
         BEFORE_LOADING_NEW_CAN_SPEC = RegisterCANInterpreter,
         INVALIDATE_DATA_BEFORE = JumpTo,
@@ -105,6 +110,10 @@ namespace SmartFrame.App.Module
         Reset = PlayBackTo,
         KnockOut = WITH_SEND_ANSWER + 1,
         StartFrame,
+        // Names View_SMSCommand uses: a request for the value a read returns (and for assigning
+        // it), which it passes to the CAN output.
+        RequestReturn,
+        RequestReturnAssign,
     }
 
     /// <summary>
@@ -123,6 +132,11 @@ namespace SmartFrame.App.Module
         Nok = ErrorOccured,
         SYNC_OK = OK,
         SyncProcessed = PROCESSED,
+        // Names View_SMSCommand uses: no answer yet, the answer comes later, the sending was
+        // cancelled (explicit, as counting on from an alias repeats a value).
+        NoneType = NoAwnser,
+        LateAnswer = ErrorOccured + 1,
+        Canceled,
     }
 
     /// <summary>
@@ -250,6 +264,12 @@ namespace SmartFrame.App.Module
         DataViewModules = View,
         DataExportModules = ViewInterpreted,
         All = View,
+        // Menu and submenu of the osci (part 011).
+        CONTROL = View,
+        PLOTMODULE = ViewInterpreted,
+        // Menu and submenu of the command and download views (parts 020, 037): View, CAN data.
+        CheckedAndLinked = View,
+        MODULE_NOT_READY = View,
 
         // items a file player or recorder holds that are in no main menu
         Unused = 100,

@@ -62,7 +62,21 @@ namespace Evvaro.Design
         protected override string GetDisplayText(object value)
         {
             EditableKeyValuePair<TKey, TValue> pair = value as EditableKeyValuePair<TKey, TValue>;
+            if (pair != null && m_EditorAttribute.DisplayTextFormat == GenericDictionaryEditorAttribute.DisplayTextFormats.ValueOnly)
+            {
+                return string.Format("{0}", pair.Value);
+            }
             return pair != null ? string.Format("{0}: {1}", pair.Key, pair.Value) : base.GetDisplayText(value);
+        }
+
+        protected override CollectionForm CreateCollectionForm()
+        {
+            CollectionForm form = base.CreateCollectionForm();
+            if (m_EditorAttribute.Title != null)
+            {
+                form.Text = m_EditorAttribute.Title;
+            }
+            return form;
         }
     }
 }

@@ -19,5 +19,21 @@ namespace Evvaro.Design
         public Type ValueEditorType { get; set; }
         public Type ValueAttributeProviderType { get; set; }
         public string ValueDisplayName { get; set; }
+
+        /// <summary>
+        /// Caption of the editor dialog; null keeps the default caption.
+        /// </summary>
+        public string Title { get; set; }
+
+        public DisplayTextFormats DisplayTextFormat { get; set; }
+
+        /// <summary>
+        /// How the editor lists an entry: "key: value" or the value alone.
+        /// </summary>
+        public enum DisplayTextFormats
+        {
+            KeyValue,
+            ValueOnly,
+        }
     }
 }

@@ -7,7 +7,6 @@ using SmartFrame.App.Module;
 using System.ComponentModel;
 using SmartFrame.App.Module.View;
 using SmartFrame.App.Settings.Module.App;
-using SfbMonitor_Generics.BatchMode;
 using SmartFrame.Basic;
 using SmartFrame.App.Settings.Module.View;
 

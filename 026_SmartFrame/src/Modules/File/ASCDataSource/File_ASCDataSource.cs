@@ -9,10 +9,8 @@ using SmartFrame.App.Forms.Controller;
 using SmartFrame.App.Manager;
 using SmartFrame.App.Module;
 using SmartFrame.App.Module.IO;
-using SmartFrame.App.Settings.Common.Database;
 using SmartFrame.App.Settings.Module.App;
 using SmartFrame.App.Settings.Module.File;
-using SmartFrame.App.Utilities;
 using SmartFrame.Basic;
 
 namespace SmartFrame.Modules.File.ASCDataSource

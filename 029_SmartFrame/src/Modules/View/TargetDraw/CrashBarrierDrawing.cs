@@ -1,9 +1,6 @@
-using Config;
 using Microsoft.DirectX;
 using Microsoft.DirectX.Direct3D;
 using SmartFrame.Basic;
-using SmartFrame.Basic.Sensor.Detail;
-using SmartFrame.Config;
 using SmartFrame.Generic.DX3D;
 using SmartFrame.Generic.Interfaces;
 using SmartFrame.Generic.Interfaces.DX3D;

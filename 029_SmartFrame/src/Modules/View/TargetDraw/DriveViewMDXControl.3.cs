@@ -13,13 +13,8 @@ using SmartFrame.App.Settings.Module.View;
 using SmartFrame.App.Manager;
 using SmartFrame.Generic.DX3D;
 using SmartFrame.Generic.Interfaces;
-using SmartFrame.Interfaces;
 using SmartFrame.Modules.View.TargetDraw.BackGroundImage;
 using SmartFrame.Modules.View.TargetDraw.MDXControl;
-using SmartFrame.Modules.View.TargetDraw.NavTargetPanels;
-using SmartFrame.Modules.View.TargetDraw.Automotive.GUI;
-using SmartFrame.Modules.View.TargetDraw.Automotive;
-using SmartFrame.Modules.View.TargetDraw.SensorPositions;
 using SmartFrame.Basic;
 using SmartFrame.Generic.Interfaces.DX3D;
 

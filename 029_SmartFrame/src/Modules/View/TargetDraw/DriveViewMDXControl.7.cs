@@ -3,7 +3,6 @@ using SmartFrame.Basic;
 using SmartFrame.Generic.Util;
 using Microsoft.DirectX;
 using Microsoft.DirectX.Direct3D;
-using SmartFrame.Modules.View.CameraVideo.DriveView.MDXControl;
 using SmartFrame.Modules.View.TargetDraw.MDXControl;
 using System;
 using System.Collections.Generic;

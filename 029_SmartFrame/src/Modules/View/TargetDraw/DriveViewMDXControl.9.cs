@@ -1,9 +1,7 @@
-using Config;
 using GMap.NET.MapProviders;
 using Microsoft.DirectX;
 using Microsoft.DirectX.Direct3D;
 using SmartFrame.Basic;
-using SmartFrame.Config;
 using SmartFrame.Generic;
 using SmartFrame.Generic.DX3D;
 using SmartFrame.Generic.Interfaces;

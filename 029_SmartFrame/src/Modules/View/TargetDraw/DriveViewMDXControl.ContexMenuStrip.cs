@@ -7,7 +7,6 @@ using SFBInterfaces = SmartFrame.SmartFrameBasic.Interfaces;
 using SmartFrame.Modules.View.TargetDraw.Properties;
 using SmartFrame.App.Settings.Module.View;
 using SmartFrame.App.Manager;
-using SmartFrame.Generic.ClientInformation;
 using System.ComponentModel;
 
 namespace SmartFrame.Modules.View.TargetDraw

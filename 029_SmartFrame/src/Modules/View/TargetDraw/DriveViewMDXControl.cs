@@ -1,10 +1,8 @@
 using Microsoft.DirectX;
 using Microsoft.DirectX.Direct3D;
 using SmartFrame.App.Module.View;
-using SmartFrame.Generic.Conversion;
 using SmartFrame.Generic.DX3D;
 using SmartFrame.Generic.Interfaces.DX3D;
-using SmartFrame.Generic.Settings;
 using SmartFrame.Modules.View.TargetDraw.BackGroundImage;
 using System;
 using System.Collections.Generic;

@@ -10,8 +10,6 @@ using SmartFrame.Generic.Interfaces.DX3D;
 using SmartFrame.App.Manager;
 using SmartFrame.Modules.DataPro.UMRR.Helper;
 using SmartFrame.Modules.View.TargetDraw.MDXControl.DXUtil;
-using SmartFrame.Modules.DataPro.UMRR.RP;
-using SmartFrame.Modules.Logging.Parameter;
 using SmartFrame.Modules.View.TargetDraw.MDXControl;
 using SmartFrame.App.Forms.Controller;
 

@@ -9,7 +9,7 @@ using SmartFrame.Modules.View.TargetDraw.BeamVis;
 using System.Drawing.Design;
 using Evvaro.Design;
 
-namespace SmartFrame.Modules.View.TargetDraw
+namespace SmartFrame.App.Settings.Module.View
 {
     #region Sensor
     /// <summary>

@@ -10,8 +10,6 @@ using SmartFrame.Modules.DataPro.UMRR;
 using SmartFrame.App.Settings;
 using SmartFrame.App.Manager;
 using SmartFrame.Basic;
-using SmartFrame.App.DataPro.DataProcessing;
-using SmartFrame.App.Manager.Processing.DataProcessing;
 using SmartFrame.Generic.Interfaces.DX3D;
 using SmartFrame.App.Manager.Helper;
 using Microsoft.DirectX;
@@ -19,7 +17,6 @@ using SmartFrame.App.Module.View;
 using SmartFrame.App.Forms;
 using System.Threading.Tasks;
 using SmartFrame.App.Module.IO;
-using SmartFrame.App.Manager.ModuleListener;
 using SmartFrame.Modules.DataPro.UMRR.Helper;
 
 

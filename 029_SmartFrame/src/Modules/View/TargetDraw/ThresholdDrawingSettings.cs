@@ -9,7 +9,7 @@ using System.Runtime.Serialization;
 using SmartFrame.Basic;
 using SmartFrame.Generic.TypeConverters;
 
-namespace SmartFrame.Modules.View.TargetDraw
+namespace SmartFrame.App.Settings.Module.View
 {
     [Serializable]
     [TypeConverter(typeof(ExpandableObjectConverter))]

@@ -79,6 +79,15 @@ namespace SmartFrame.App.Manager.Helper
             }
         }
 
+        /// <summary>
+        /// The field names of the type, listed on first use.
+        /// </summary>
+        public List<string> GetFieldNames(ObjectType objectType)
+        {
+            FillFieldList(new List<ObjectType>() { objectType });
+            return fieldLists[objectType.Type];
+        }
+
         public void FillFieldList(object obj)
         {
             if (obj != null)

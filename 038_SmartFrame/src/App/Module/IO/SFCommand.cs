@@ -61,6 +61,9 @@ namespace SmartFrame.App.Module.IO
         Play,
         // [0] a CANFreeMessage to send.
         CAN_SEND_FREE_MESSAGE,
+        // View_SMSCommand builds and sends a command from [0] value, [1] parameter number,
+        // [2] device, [3] action, [4] bus (or "Both"), [5] DataTypes, [6] ReadWriteModes.
+        SendSequence,
     }
 
     /// <summary>

@@ -349,6 +349,11 @@ namespace SmartFrame.App.Module.IO
                     position += Math.Max(length, 1);
                 }
                 pending.RemoveRange(0, position);
+                if (pending.Count > ushort.MaxValue)
+                {
+                    // A frame that never completes would hold back all that follows it.
+                    pending.Clear();
+                }
             }
         }
 

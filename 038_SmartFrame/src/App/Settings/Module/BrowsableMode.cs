@@ -26,5 +26,17 @@ namespace SmartFrame.App.Settings.Module
         Preset = Always,
         // Shown (read only in other versions).
         ShowRO = Always,
+        // Names parts 021 and 046 use.
+        ShowAlways = Always,
+        Runtime = Always,
+        // Names part 033 uses (read-only ones are shown like ShowRO).
+        Browsable = Always,
+        BrowseAll = Always,
+        ReadOnly = Always,
+        StaticBrowsableReadOnly = Always,
+        // Modes part 029 (target view) names; shown like any mode without its own case.
+        Viewable,
+        DisabledViewable,
+        IfSignalProcessingModuleIsSelected,
     }
 }

@@ -55,6 +55,9 @@ namespace SmartFrame.App.Settings.Module
             // Names DataPro_UMRR uses (part 036): its inputs and its outputs.
             FileEvent = Input,
             RawData = Output,
+            // Names View_SMSCommand uses.
+            ReceiveData = Input,
+            SendData = Output,
         }
 
         private static readonly Random random = new Random();

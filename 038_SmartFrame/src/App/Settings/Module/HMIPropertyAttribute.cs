@@ -126,10 +126,10 @@ namespace SmartFrame.App.Settings.Module
 
         /// <summary>
         /// Both names default to the decorated property's name through CallerMemberName; pass
-        /// resourceName to use a different localization key.
+        /// group to use a different localization key.
         /// </summary>
         public HMIPropertyAttribute(BrowsableMode mode, Type settingsType,
-            string categoryName, [CallerMemberName] string resourceName = "",
+            string categoryName, [CallerMemberName] string group = "",
             [CallerMemberName] string propertyName = "")
         {
 
@@ -137,7 +137,7 @@ namespace SmartFrame.App.Settings.Module
             SettingsType = settingsType;
             CategoryName = categoryName;
             PropertyName = propertyName;
-            ResourceName = resourceName;
+            ResourceName = group;
         }
 
         /// <summary>

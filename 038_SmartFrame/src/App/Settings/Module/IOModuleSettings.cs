@@ -19,7 +19,7 @@ namespace SmartFrame.App.Settings.Module
         }
 
         [Browsable(false)]
-        public bool Invisible
+        public virtual bool Invisible
         {
             get { return GetValue(false); }
             set { SetValue(value); }

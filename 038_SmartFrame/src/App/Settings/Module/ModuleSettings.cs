@@ -47,7 +47,7 @@ namespace SmartFrame.App.Settings.Module
         }
 
         [Browsable(false)]
-        public string Name
+        public virtual string Name
         {
             get { return GetValue(string.Empty); }
             set { SetValue(value); }
@@ -111,6 +111,14 @@ namespace SmartFrame.App.Settings.Module
         public bool IsDisposed { get; protected set; }
 
         public ModuleSettings() : base()
+        {
+        }
+
+        /// <summary>
+        /// Called after settings were imported into this object; derived settings renew what the
+        /// import replaced.
+        /// </summary>
+        public virtual void OnImportCompleted()
         {
         }
 

@@ -1,14 +1,11 @@
-using SmartFrame.App.Debug.EventLog;
 using SmartFrame.App.Forms.Controller;
 using SmartFrame.App.Manager;
 using SmartFrame.App.Module;
-using SmartFrame.App.Module.App;
 using SmartFrame.App.Module.IO;
 using SmartFrame.App.Settings;
 using SmartFrame.App.Settings.Module.App;
 using SmartFrame.App.Settings.Module.File;
 using SmartFrame.Basic;
-using SmartFrame.Generic.FileHistoryManager;
 using System;
 using System.Collections.Generic;
 using System.IO;

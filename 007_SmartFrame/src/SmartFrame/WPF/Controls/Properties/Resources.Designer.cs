@@ -748,5 +748,23 @@ namespace SmartFrame.WPF.Controls.Properties {
                 return ResourceManager.GetString("str_Trigger", resourceCulture);
             }
         }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Auto.
+        /// </summary>
+        public static string str_Auto {
+            get {
+                return ResourceManager.GetString("str_Auto", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Manual.
+        /// </summary>
+        public static string str_Manual {
+            get {
+                return ResourceManager.GetString("str_Manual", resourceCulture);
+            }
+        }
     }
 }

@@ -7,10 +7,8 @@ using System.Windows.Forms;
 
 using SmartFrame.App.Controls.Plot;
 using SmartFrame.App.Forms.Helper;
-using SmartFrame.App.Helper;
 using SmartFrame.App.Manager;
 using SmartFrame.App.Manager.Helper;
-using SmartFrame.App.Module.Input;
 using SmartFrame.App.Settings.Module.View;
 using SmartFrame.Modules.DataPro.UMRR;
 using SmartFrame.Modules.DataPro.UMRR.Helper;
@@ -19,13 +17,9 @@ using SmartFrame.Modules.DataPro.UMRR.Helper;
 using ZedGraph;
 using SmartFrame.App.Settings;
 using SmartFrame.App.Module.IO;
-using SmartFrame.App.Manager.Messages;
 using SmartFrame.App.View;
 using SmartFrame.App.Module;
 using SmartFrame.App.Settings.Module;
-using SmartFrame.Settings;
-using SmartFrame.Modules.DataPro.UMRR.DataSources;
-using SmartFrame.Modules.DataPro.UMRR.Settings.UMRROutput;
 
 
 namespace SmartFrame.Modules.View.StructExplorer

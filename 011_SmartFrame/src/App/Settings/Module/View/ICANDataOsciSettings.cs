@@ -4,9 +4,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 
-using SmartFrame.App.Settings.Basic.Filter;
 using SmartFrame.App.Settings;
-using SmartFrame.App.Settings.DataType;
 using System.Reflection;
 
 namespace SmartFrame.App.Settings.Module.View

@@ -1,11 +1,10 @@
 using System;
 using System.Collections.Generic;
-using DallaTix.ToolStudio.Common.SFConstants;
+using SmartFrame.Basic;
 using SmartFrame.App.Settings;
 using SmartFrame.App.Settings.Module.App;
 using System.ComponentModel.Design;
 
-using SmartFrame.App.Settings.Collection;
 using SmartFrame.Modules.View.SMSCommand;
 
 using System.Drawing.Design;
@@ -31,7 +30,7 @@ namespace SmartFrame.App.Settings.Module.View
 
         #region Properties
 
-        [Attributes.HMIProperty(default(Attributes.BrowsableMode), typeof(SMSCommandSettings), SendCommandCategory, "WriteCommandToLogFile", "WriteCommandToLogFile", NotAllowedAppTypes = new SFAppType[] { SFAppType.dSpace, SFAppType.JobProcessing, SFAppType.RecorderProcessing, SFAppType.Client, SFAppType.GIPOSim })]
+        [HMIProperty(default(BrowsableMode), typeof(SMSCommandSettings), SendCommandCategory, "WriteCommandToLogFile", "WriteCommandToLogFile", NotAllowedAppTypes = new SFAppType[] { SFAppType.dSpace, SFAppType.JobProcessing, SFAppType.RecorderProcessing, SFAppType.Client, SFAppType.GIPOSim })]
         public bool WriteCommandToLogFile
         {
             get { return GetValue<bool>(false); }
@@ -39,7 +38,7 @@ namespace SmartFrame.App.Settings.Module.View
         }//public WriteCommandToLogFile
 
         /// <summary>Contain objects of SMSCommand</summary>
-        [Attributes.HMIProperty(default(Attributes.BrowsableMode), typeof(SMSCommandSettings), PreDefinedCommandsCategory, "PreDefinedCommands", "PreDefinedCommands", Editor = typeof(SMSCommandCollectionEditor))]
+        [HMIProperty(default(BrowsableMode), typeof(SMSCommandSettings), PreDefinedCommandsCategory, "PreDefinedCommands", "PreDefinedCommands", Editor = typeof(SMSCommandCollectionEditor))]
         public List<SMSCommand> PreDefinedCommands
         {
             // Older settings stored the commands as a dictionary keyed by command name. On first
@@ -104,7 +103,7 @@ namespace SmartFrame.App.Settings.Module.View
         }//public CommandControls
 
 
-        [Attributes.HMIProperty(default(Attributes.BrowsableMode), typeof(SMSCommandSettings), SendSequenceCategory, "SequenceDelay", "SequenceDelay")]
+        [HMIProperty(default(BrowsableMode), typeof(SMSCommandSettings), SendSequenceCategory, "SequenceDelay", "SequenceDelay")]
         public ushort SequenceDelay
         {
             get { return GetValue<ushort>(10); }

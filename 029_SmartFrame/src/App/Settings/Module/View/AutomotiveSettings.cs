@@ -2,23 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 using System.ComponentModel;
-using SmartFrame.Modules.Component.Base.Settings.SmartConfigurations;
-using SmartFrame.Modules.Commander;
 using SmartFrame.Basic;
-using SmartFrame.Modules.Database;
-using SmartFrame.Basic.Enums;
 using Microsoft.DirectX;
-using SmartFrame.Visual.Generics3D.Basics;
-using SmartFrame.Visual.Generics3D;
-using SmartFrame.Visual.Generics3D.Base.Exchanger.DataTypes;
-using SmartFrame.App.Component.Base.Settings.SmartConfigurations;
-using SmartFrame.App.Component.Base.Settings.SmartSensorSettings;
-using SmartFrame.App.Component.Base.Settings.SmartApplicationSettings;
-using SmartFrame.App.Plugin.Base.Settings.SmartDisplays;
-using SmartFrame.App.Configuration;
-using SmartFrame.App.Component.Handling;
-using SmartFrame.App.Plugin.Base.Settings.SmartViews;
-using SmartFrame.Modules.Plugin.Base.Settings.SmartViews;
 using SmartFrame.Modules.DataPro.UMRR;
 
 
@@ -74,7 +59,7 @@ namespace SmartFrame.App.Settings.Module.View
 	[Serializable()]
     [TypeConverter(typeof(AutomotiveSettingsConverter))]
     [LocalizableDescription("AutomotiveSettings", typeof(AutomotiveSettings))]
-	public class AutomotiveSettings : PropertyChangedNotifierSettings, ISerializable
+	public class AutomotiveSettings : INotifyPropertyChangedImpl, ISerializable
 	{
         /// <summary>
         /// The handler is hooked here and again in the deserializing constructor, because that

@@ -12,7 +12,7 @@ namespace SmartFrame.App.Settings.Module.View
     [Serializable]
     [TypeConverter(typeof(BackGroundImageSettingsConverter))]
     [SmartFrame.Basic.LocalizableDescription("BackGroundImageSettings", typeof(BackGroundImageSettings))]
-    public class BackGroundImageSettings : SmartFrame.Basic.PropertyChangedNotifierSettings, System.Runtime.Serialization.ISerializable, ICloneable
+    public class BackGroundImageSettings : SmartFrame.Basic.INotifyPropertyChangedImpl, System.Runtime.Serialization.ISerializable, ICloneable
     {
         bool showImage;
         [Description("")]

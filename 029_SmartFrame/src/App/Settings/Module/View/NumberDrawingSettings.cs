@@ -3,7 +3,6 @@ using System.Drawing;
 using System.ComponentModel;
 using System.Runtime.Serialization;
 using SmartFrame.Basic;
-using SmartFrame.App.Plugin.Base.Settings.SmartDisplays;
 using System.Text;
 
 namespace SmartFrame.App.Settings.Module.View

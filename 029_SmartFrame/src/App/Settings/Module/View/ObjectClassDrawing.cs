@@ -1,7 +1,6 @@
 using SmartFrame.Basic;
 using SmartFrame.Generic.TypeConverters;
 using SmartFrame.Modules.View.TargetDraw;
-using SmartFrame.Modules.View.TargetDraw.LayerStack;
 using System;
 using System.ComponentModel;
 using System.Drawing;

@@ -1,6 +1,5 @@
 using SmartFrame.Basic;
 using SmartFrame.Generic.TypeConverters;
-using SmartFrame.Modules.View.TargetDraw.LayerStack;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -25,7 +24,7 @@ namespace SmartFrame.App.Settings.Module.View
     [SFPropertyAccessControl(NotAllowedUserLevels = new SFUserLevel[] { SFUserLevel.Maintenance, SFUserLevel.Developer })]
     [Serializable]
     [System.ComponentModel.TypeDescriptionProvider(typeof(HMITypeDescriptionProvider))]
-    public class ObjectClassDrawingSettings : PropertyChangedNotifierSettings, ISerializable, IDisposable
+    public class ObjectClassDrawingSettings : INotifyPropertyChangedImpl, ISerializable, IDisposable
     {
         private const string LegendCategory = "Legend";
         private const string ObjectDrawingCategory = "ObjectDrawing";

@@ -10,7 +10,7 @@ using SmartFrame.App.Settings.Module.App;
 using SmartFrame.App.Settings.Module.View;
 using SmartFrame.App.Settings.Editor;
 using SmartFrame.App.Manager;
-using SmartFrame.Modules.DataPro.UMRR.Helper.Target;
+using static SmartFrame.Modules.DataPro.UMRR.Helper.Target;
 using SmartFrame.Modules.View.TargetDraw;
 using SmartFrame.Modules.DataPro.UMRR.Helper;
 using SmartFrame.App.Settings;

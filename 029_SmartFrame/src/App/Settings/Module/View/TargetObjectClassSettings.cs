@@ -9,7 +9,7 @@ using System.Drawing;
 using System.Drawing.Design;
 using SmartFrame.Basic;
 using SmartFrame.App;
-using SmartFrame.Modules.View.TargetDraw.TargetToDraw;
+using static SmartFrame.Modules.View.TargetDraw.TargetToDraw;
 using System.Xml.Serialization;
 using System.Runtime.Serialization;
 using MConfig = SmartFrame.Modules.View.TargetDraw.Properties.Resources;

@@ -7,20 +7,8 @@ using System.ComponentModel;
 
 using SmartFrame.Basic;
 
-using SmartFrame.Visual.Generics3D.Basics;
-using SmartFrame.Visual.Generics.Base;
-using SmartFrame.Visual.Generics.Utilities;
 
-using SmartFrame.Modules.Database;
-using SmartFrame.Modules.Component.Data.Types;
-using SmartFrame.Modules.Component.Data.PriorityClasses;
-using SmartFrame.Modules.Component.Base.Settings.SmartConfigurations;
 
-using SmartFrame.App.Component.Data.Types;
-using SmartFrame.App.Configuration;
-using SmartFrame.App.Plugin.Base.Settings.SmartDisplays;
-using SmartFrame.App.Component.Base.Settings.SmartSensorSettings;
-using SmartFrame.App.Component.Base.Settings.SmartConfigurations;
 
 using SmartFrame.Modules.DataPro.UMRR;
 

@@ -1,7 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Drawing;
-using SmartFrame.App.Manager.HelperMethods;
+using static SmartFrame.App.Manager.HelperMethods;
 using SmartFrame.App.Settings.Module.App;
 using System.Runtime.Serialization;
 
@@ -13,7 +13,7 @@ namespace SmartFrame.App.Settings.Module.View
     /// </summary>
     [Serializable]
     [TypeConverter(typeof(ValueLegendSettingsConverter))]
-    public class ValueLegendSettings: SmartFrame.Basic.PropertyChangedNotifierSettings, ISerializable
+    public class ValueLegendSettings: SmartFrame.Basic.INotifyPropertyChangedImpl, ISerializable
     {
         [Browsable(true)]
         public ColorMaps ColorMap

@@ -17,8 +17,6 @@ using SmartFrame.App.Settings.Module.View;
 using SmartFrame.App.Settings;
 using SmartFrame.App.Manager;
 using Microsoft.DirectX;
-using SmartFrame.App.UserSettings.Tcp;
-using SmartFrame.App.Controls.Editors;
 using SmartFrame.App.Controls.Selectors;
 using SmartFrame.Generic.Interfaces.DX3D;
 

@@ -1,6 +1,5 @@
 using Microsoft.DirectX;
 using SmartFrame.App.Manager;
-using SmartFrame.App.Settings.TypeConverter;
 using SmartFrame.Modules.View.TargetDraw.ISOSNR;
 using System;
 using System.Collections.Concurrent;

@@ -1,5 +1,5 @@
 using SmartFrame.App.Manager;
-using SmartFrame.App.Settings.Module.View.AutomotiveSettings;
+using static SmartFrame.App.Settings.Module.View.AutomotiveSettings;
 using SmartFrame.Modules.View.TargetDraw.Manager;
 using SmartFrame.Util;
 using System;

@@ -12,7 +12,6 @@ using System.Windows.Interop;
 using SmartFrame.Modules.File.Video.Properties;
 using SmartFrame.Basic;
 using GroupBox = System.Windows.Controls.GroupBox;
-using SmartFrame.Generics.Struct;
 using System.IO;
 using System.Windows.Controls;
 

@@ -4,6 +4,7 @@ using System.Runtime.InteropServices.ComTypes;
 using System.Windows.Forms;
 
 using DirectShowLib;
+using GDCL = DirectShowLib.GDCL;
 
 using SmartFrame.App.Manager;
 using SmartFrame.App.Settings.Module.File;

@@ -1,6 +1,5 @@
 using AForge.Video;
 using AForge.Video.VFW;
-using SmartFrame.Basics;
 using System;
 using System.Collections.Generic;
 using System.Drawing;

@@ -5,7 +5,6 @@ using SmartFrame.App.Forms.Controller;
 using SmartFrame.App.Manager;
 using SmartFrame.App.Module;
 using SmartFrame.App.Settings.Module.File;
-using SmartFrame.Basics.FileSourceModule;
 using SmartFrame.Generic.Interfaces;
 using SmartFrame.Modules.File.Video.Settings;
 using System;
@@ -15,7 +14,6 @@ using System.Globalization;
 using System.IO;
 using System.Windows.Forms;
 using SF_S = SmartFrame.Modules.File.Video.Properties.Resources;
-using static SmartFrame.App.Modules.Synchronization.GlobalTimingHelper;
 
 namespace SmartFrame.Modules.File.Video
 {

@@ -34,5 +34,33 @@ namespace SmartFrame.App.Settings.Module.App
         // App levels the UMRR processing settings (part 036) keep their properties from.
         SFGEGMA,
         VPP,
+        // App levels the CAN recorder settings (part 021) hide their command properties from.
+        Guard,
+        GuardOld,
+        Master,
+        GuardHw,
+        CanGatewayHwRcu,
+        // App levels the command view settings (part 020) hide their log option from.
+        dSpace,
+        JobProcessing,
+        RecorderProcessing,
+        Client,
+        GIPOSim,
+        // App levels part 029 (target view) names.
+        Config,
+        DDT,
+        DM,
+        DrTrack,
+        FalseColorsDraw,
+        FusionMapView,
+        MapViewer,
+        ODS_4,
+        ODS_4_WithoutDrivingSimulator,
+        ODS_6,
+        PrSensor,
+        Slave,
+        SmartStudio,
+        TargetOnMap,
+        VECTOR_WERKZEUG_3,
     }
 }

@@ -5,8 +5,6 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using System.Drawing;
 using System.Reflection;
-using SmartFrame.Framework.Generic;
-using SmartFrame.Framework.Generic.Check;
 using SmartFrame.App.Manager;
 using SmartFrame.Modules.View.StructExplorer;
 

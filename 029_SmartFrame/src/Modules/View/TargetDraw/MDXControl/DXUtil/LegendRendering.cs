@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Collections.Generic;
 using Microsoft.DirectX.Direct3D;
 using SmartFrame.App.Manager;
-using TargetToDraw;
 using SmartFrame.Generic.Interfaces.DX3D;
 using SmartFrame.Generic.Util;
 

@@ -1,5 +1,3 @@
-using DataPro_Interpretation.SensorData;
-using GenericControls;
 using SmartFrame.App.Manager;
 using SmartFrame.App.Properties;
 using SmartFrame.App.Settings.Module.View;

@@ -2,7 +2,6 @@ using Microsoft.DirectX.Direct3D;
 using SmartFrame.App.Manager;
 using SmartFrame.App.Settings.Module;
 using SmartFrame.App.Settings.Module.View;
-using SmartFrame.DataC.Geometry;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;

@@ -21,13 +21,13 @@ namespace SmartFrame.App.Settings.Module.File
         string connectionString = string.Empty;
                
         [Browsable(false)]
-        new public static List<StreamDeviceSettings> CamModels { get; set; }
+        new public static List<SmartFrame.App.Settings.StreamDeviceSettings> CamModels { get; set; }
 
         /// <summary>
         /// Returns the first preset whose name matches exactly and case-sensitively, or null for a
         /// blank or unknown name. Requires CamModels to be non-null.
         /// </summary>
-        private StreamDeviceSettings getModel(string name)
+        private SmartFrame.App.Settings.StreamDeviceSettings getModel(string name)
             {
             if (!string.IsNullOrWhiteSpace(name))
                 {

@@ -167,13 +167,13 @@ namespace SmartFrame.App.Settings.Module.File
         }
 
         [HMIProperty(BrowsableMode.Default, typeof(IStreamingConnection), "CameraModel", nameof(CameraModels), nameof(CameraModels), Editor = typeof(StreamDeviceCollectionEditor)), PropertyOrder(9), RefreshProperties(RefreshProperties.All)]
-        public ObservableList<StreamDeviceSettings> CameraModels
+        public ObservableList<SmartFrame.App.Settings.StreamDeviceSettings> CameraModels
         {
-            get => GetValue(()   => new ObservableList<StreamDeviceSettings>());
+            get => GetValue(()   => new ObservableList<SmartFrame.App.Settings.StreamDeviceSettings>());
             set => SetValue(value);
         }
 
-        internal StreamDeviceSettings getModel(string name)
+        internal SmartFrame.App.Settings.StreamDeviceSettings getModel(string name)
         {
             // A null or blank name never matches. The comparison is ordinal and case-sensitive,
             // and the first model with that name wins.
