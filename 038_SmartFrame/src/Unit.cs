@@ -1,10 +1,22 @@
 namespace SmartFrame
 {
     /// <summary>
+    /// UnitType.IsFamilyUMRR_RR(): Unit holds the unit instances the download view uses, so its
+    /// extension form stands here.
+    /// </summary>
+    public static class UnitTypeExtensions
+    {
+        public static bool IsFamilyUMRR_RR(this UnitType type)
+        {
+            return Unit.IsFamilyUMRR_RR(type);
+        }
+    }
+
+    /// <summary>
     /// Client IDs of the units on the network: the top byte holds the client type (e.g.
     /// 0x01000000, 0x04000000), the lower three bytes the unit's serial number.
     /// </summary>
-    public static class Unit
+    public partial class Unit
     {
         public static uint ID2SN(uint clientID)
         {
@@ -49,6 +61,29 @@ namespace SmartFrame
         }
 
         /// <summary>
+        /// CAN device IDs 48 to 51 belong to TMIBs (the sensors have the IDs below 48).
+        /// </summary>
+        public static bool IsTmibID(int deviceID)
+        {
+            return deviceID >= 48 && deviceID < 52;
+        }
+
+        /// <summary>
+        /// Object classes a sensor reports are 0 to 15 (one bit each in a 16-bit class mask).
+        /// </summary>
+        public static bool ValidClassID(int classID)
+        {
+            return classID >= 0 && classID < 16;
+        }
+
+        /// <summary>
+        /// Entries of SensorBeamTypes that stand for no antenna ("all types", the count of the
+        /// list); they are never stored as the beam type of a sensor.
+        /// </summary>
+        public static readonly System.Collections.Generic.List<SensorBeamTypes> ListOfForbiddenAntennas =
+            new System.Collections.Generic.List<SensorBeamTypes> { SensorBeamTypes.Calc_All, SensorBeamTypes.CNT };
+
+        /// <summary>
         /// Product code a sensor reports (SWExpro): the hexadecimal number of its type, as in
         /// UnitType (UMRR_9D = 0x9D).
         /// </summary>
@@ -71,7 +106,7 @@ namespace SmartFrame
         /// <summary>
         /// Sensors with firmware configurations, regions and waveforms (TMIB V3 connects them).
         /// </summary>
-        public static bool IsFamilyUMRR_RR(this UnitType type)
+        public static bool IsFamilyUMRR_RR(UnitType type)
         {
             switch (type)
             {

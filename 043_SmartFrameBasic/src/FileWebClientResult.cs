@@ -27,6 +27,11 @@ namespace SmartFrame.Basic
 
         REMOVE_DIRECTORY_ERROR,
         MAKE_DIRECTORY_ERROR,
-        LIST_DIRECTORY_ERROR
+        LIST_DIRECTORY_ERROR,
+        // Names the download executors (part 037) use: success, and a file or directory that
+        // cannot be reached.
+        success = OK,
+        file_unavailable,
+        directory_unavailable
     }
 }

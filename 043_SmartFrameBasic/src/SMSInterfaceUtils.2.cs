@@ -170,7 +170,13 @@ namespace SmartFrame.Basic
             I_INTF_LSS_REMOTE = 204,
             I_INTF_APP_TESTMETHODE_APPL_LINE = 205,
             I_INTF_APP3 = 206,
-            I_INTF_EXT_APP = 207
+            I_INTF_EXT_APP = 207,
+            // Interfaces the CAN recorder (part 021) sends its port data export commands to.
+            CAN = 208,
+            LIN_17 = 209,
+            System = 210,
+            TDAX_SlvA = 211,
+            ETH = 212,
         };
 
         /// <summary>

@@ -6,6 +6,8 @@ namespace AviParser
 
         private const int NalMask = 0x7E;
 
+        protected override int NalHeaderLength { get { return 2; } }
+
         protected override byte getNalUnitType(byte nalUnitHeader)
         {
             return (byte)((nalUnitHeader & NalMask) >> 1);

@@ -4,6 +4,8 @@ namespace AviParser
     {
         public virtual byte SeiNalUnitType { get { return 0; } }
 
+        protected virtual int NalHeaderLength { get { return 1; } }
+
         public static SampleParser Create(string strmFormat)
         {
             switch (strmFormat)
@@ -42,8 +44,8 @@ namespace AviParser
         }
         public int FindSei(byte[] inBytes, int offset, int length, byte seiType)
         {
-            /* skip the already read byte */
-            offset = offset + 1;
+            /* skip the already read NAL header */
+            offset = offset + NalHeaderLength;
             for (int i = offset; i < length - 2; i = i + (inBytes[i + 1] + 2))
             {
                 if ((0x80 == inBytes[i]) && (0x00 == inBytes[i + 1]))

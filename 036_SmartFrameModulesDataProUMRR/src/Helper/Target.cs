@@ -39,7 +39,33 @@ namespace SmartFrame.Modules.DataPro.UMRR.Helper
 			deletedSTGRawTarget = 13,
 			t_ttTarget	= 14,
 			t_tObject	= 15,
-			specTargets = 16
+			specTargets = 16,
+			// Kinds the target view names (part 029): target and detection lists, objects by their
+			// situation and by the sensor that saw them.
+			TargetList0 = 17,
+			TargetList1,
+			TargetList2,
+			TargetList3,
+			SimpleTargetList0,
+			SimpleTargetList1,
+			SimpleTargetList2,
+			SimpleTargetList3,
+			PeakList,
+			DetectionList,
+			ObjectList,
+			PointCloud,
+			ObjectSide,
+			ObjectFalseSide,
+			ObjectInBlindSpot,
+			OncomingObject,
+			ObjectBehind,
+			Radar,
+			Optical,
+			ALGOObject,
+			Fusion,
+			Iron,
+			PrefusionObject,
+			Lidar,
 		}
 
 		public Types Type;

@@ -151,6 +151,9 @@ namespace SmartFrame.Basic.CANSpec
         EPOCH_TIME_PICO_SEC = 37,
         // Flags shown in hex by the grid views.
         StatusFlags = 38,
+        // Names the target view uses (part 029).
+        MeterPerSecond = _m_per_s,
+        Radian = _rad,
     }
 
     /// <summary>

@@ -6,6 +6,8 @@ namespace SmartFrame.Basic.Download
   public enum DeviceTypes
   {
     Unknown,
+    // A meta file that names no device type (part 037).
+    None = Unknown,
     SENSOR,
     COM_HUB,
     CAMERA,

@@ -11,5 +11,17 @@ namespace SmartFrame.Basic.Download
     Copro,
     Camera,
     COMHub,
+    // Names the download view (part 037) uses, and the destinations it adds.
+    NotSpecified = Unknown,
+    CoPro = Copro,
+    Mono = Copro,
+    COMHubServer = COMHub,
+    TRUGRD = 6,
+    GrDS = 7,
+    TDAX = 8,
+    Bumper = 9,
+    Host = 10,
+    File = 11,
+    VirtualComDevice = 12,
   }
 }

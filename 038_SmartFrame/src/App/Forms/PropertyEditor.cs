@@ -40,6 +40,26 @@ namespace SmartFrame.App.Forms
         }
 
         /// <summary>
+        /// True: the grid opens with every item expanded.
+        /// </summary>
+        public bool ExpandAllGridItems { get; set; }
+
+        public bool HideToolBar
+        {
+            get { return !propertyGrid.ToolbarVisible; }
+            set { propertyGrid.ToolbarVisible = !value; }
+        }
+
+        protected override void OnShown(EventArgs e)
+        {
+            base.OnShown(e);
+            if (ExpandAllGridItems)
+            {
+                propertyGrid.ExpandAllGridItems();
+            }
+        }
+
+        /// <summary>
         /// This dialog has no import and export buttons, so there is nothing to switch.
         /// </summary>
         public void EnableImportExport(bool enable)

@@ -31,6 +31,8 @@ namespace SmartFrame.App.IO
         {
             None = 0,
             Source = 1,
+            // A player that follows others where it can (part 026).
+            Soft = 2,
         }
 
         private bool breakSync;
@@ -101,6 +103,11 @@ namespace SmartFrame.App.IO
         public long StepEndTimeStamp { get; set; }
 
         /// <summary>
+        /// Source time stamp at which the next step ends (the CAN players, parts 026 and 046).
+        /// </summary>
+        public long NextStepEndTimeStamp { get; set; }
+
+        /// <summary>
         /// Host ticks per source tick.
         /// </summary>
         public void CalcFrequencyRelation()
@@ -140,6 +147,18 @@ namespace SmartFrame.App.IO
         {
             timeStamp = Stopwatch.GetTimestamp();
         }
+
+        /// <summary>
+        /// Set while a player plays without following the sync (File_Video then matches the host
+        /// clock instead of the shared sync time).
+        /// </summary>
+        public bool IgnoreSync { get; set; }
+
+        /// <summary>
+        /// Shared sync time: ms of host time since HostStartTimeStamp, the start of the current
+        /// replay section.
+        /// </summary>
+        public long CurrentSyncTime => (Stopwatch.GetTimestamp() - HostStartTimeStamp) * 1000 / HostTiming.ClockFrequency;
 
         public void SetHostStartToNow()
         {

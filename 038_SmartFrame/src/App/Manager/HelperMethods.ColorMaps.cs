@@ -23,6 +23,8 @@ namespace SmartFrame.App.Manager
             IRSB,
             cmap_Hot,
             Map4,
+            // The ramp the StructExplorer (part 008) colours its curves with: black, purple, red, yellow.
+            GnuPlot,
             // The beam colouring ramp, whose alpha gradient follows the Red ramp.
             Map1 = Red,
             ColorMap1 = Red,
@@ -38,6 +40,7 @@ namespace SmartFrame.App.Manager
             { ColorMaps.Heat, new[] { Color.FromArgb(0, 0, 255), Color.FromArgb(0, 255, 170), Color.FromArgb(255, 255, 85), Color.FromArgb(255, 0, 0) } },
             { ColorMaps.IRSB, new[] { Color.FromArgb(0, 0, 0), Color.FromArgb(85, 0, 85), Color.FromArgb(170, 85, 170), Color.FromArgb(255, 255, 255) } },
             { ColorMaps.cmap_Hot, new[] { Color.FromArgb(0, 0, 0), Color.FromArgb(255, 0, 0), Color.FromArgb(255, 255, 0), Color.FromArgb(255, 255, 255) } },
+            { ColorMaps.GnuPlot, new[] { Color.FromArgb(0, 0, 0), Color.FromArgb(128, 4, 255), Color.FromArgb(180, 32, 0), Color.FromArgb(221, 108, 0), Color.FromArgb(255, 255, 0) } },
         };
 
         private readonly Dictionary<ColorMaps, Color[]> colorMapTables = new Dictionary<ColorMaps, Color[]>();

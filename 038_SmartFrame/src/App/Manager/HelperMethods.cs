@@ -14,24 +14,8 @@ namespace SmartFrame.App.Manager
         public static HelperMethods Instance => instance ?? (instance = new HelperMethods());
 
         /// <summary>
-        /// Colour ramps that map a value range to colours.
-        /// </summary>
-        public enum ColorMaps
-        {
-            Jet,
-            GnuPlot,
-            Red,
-            Heat,
-            IRSB,
-            cmap_Hot,
-            ColorMap1,
-            Map1,
-            Map4,
-        }
-
-        /// <summary>
-        /// The colour of the value on the map between min and max (Jet: blue, cyan, yellow, red;
-        /// GnuPlot: black, purple, red, yellow); outsideColor for a value outside or an empty range.
+        /// The colour of the value on the map between min and max; outsideColor for a value
+        /// outside or an empty range.
         /// </summary>
         public Color GetColorOfMap(ColorMaps colorMap, float value, float min, float max, Color outsideColor)
         {
@@ -39,22 +23,7 @@ namespace SmartFrame.App.Manager
             {
                 return outsideColor;
             }
-            double t = (value - min) / (max - min);
-            double r, g, b;
-            if (colorMap == ColorMaps.GnuPlot)
-            {
-                r = Math.Sqrt(t);
-                g = t * t * t;
-                b = Math.Max(0, Math.Sin(2 * Math.PI * t));
-            }
-            else
-            {
-                r = 1.5 - Math.Abs(4 * t - 3);
-                g = 1.5 - Math.Abs(4 * t - 2);
-                b = 1.5 - Math.Abs(4 * t - 1);
-            }
-            Func<double, int> channel = c => (int)(255 * Math.Max(0, Math.Min(1, c)));
-            return Color.FromArgb(channel(r), channel(g), channel(b));
+            return GetColorOfMap(colorMap, value, min, max, (byte)255);
         }
 
         /// <summary>

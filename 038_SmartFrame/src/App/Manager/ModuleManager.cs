@@ -33,6 +33,7 @@ namespace SmartFrame.App.Manager
             Quitting,
             STOP = Stopped,
             Ready = Running,
+            running = Running,
         }
 
         private static ModuleManager instance;

@@ -114,6 +114,29 @@ namespace SmartFrame.App.Module
         // it), which it passes to the CAN output.
         RequestReturn,
         RequestReturnAssign,
+        // Names the CAN players use (parts 026, 046): the loaded file is announced, its first time
+        // stamp, the file time played (in us), consumers drop data after the new position, the
+        // display is cleared at reset, file end and error.
+        FileName = NewFile,
+        Replay = NewFile,
+        FileStartTimeStamp = RequestReturnAssign + 1,
+        FileTimeTick = Data,
+        FileTime = Data,
+        FileHostTimeStampCurrent = Data,
+        ReplayGoingBackwards = PlayBackTo,
+        ReplayClearInitializeBuffers = Cleandisplay,
+        Automatic = Cleandisplay,
+        // Names File_Video uses (part 033): the name of the file being recorded, a SFCommand,
+        // the video overlay helper the target view sends.
+        recordingFileName = FileStartTimeStamp + 1,
+        Other,
+        VideoOverlayHelper,
+        // Names the target view uses (part 029): a recording was opened, monitoring started, data
+        // of the current position; SCROLL hands the video overlay helper on.
+        RECORD_OPENED = NewFile,
+        MONITOR = StartMonitoring,
+        CURRENT_DATA = NewData,
+        SCROLL = VideoOverlayHelper,
     }
 
     /// <summary>
@@ -137,6 +160,9 @@ namespace SmartFrame.App.Module
         NoneType = NoAwnser,
         LateAnswer = ErrorOccured + 1,
         Canceled,
+        // Names the CAN player uses (part 046): no answer, a consumer completed a frame.
+        Non = NoAwnser,
+        SyncCompleted = NewFrame,
     }
 
     /// <summary>
@@ -163,6 +189,11 @@ namespace SmartFrame.App.Module
         RecordStop,         // finaly stop Record loop
         Invalid,
         PAUSE_TRIGGERED,    // recording waits for its trigger
+        // Names the CAN recorder uses (part 021): a start or a stop is being carried out, the
+        // record runs.
+        StartingRecordAction = RecordBegin,
+        StoppingRecordAction = RecordStop,
+        StartingRecord = RecordLoop,
     }
 
     /// <summary>
@@ -189,6 +220,13 @@ namespace SmartFrame.App.Module
         RepeatReplay,       // ReplayToEnd reached, indicates an automatic repetation of playing file, initReplay could be neccesary to call
         Idle = NotYetLoaded,
         Unsynced = Paused,  // paused after a step or jump, not yet in sync with the other players
+        RPLStopped = Stopped,
+        // Names File_Video uses (part 033); its sync jump is a jump to time.
+        nil = NotYetLoaded,
+        Ready = ReadyToPlay,
+        Replaying = PlayForward,
+        Jump = JumpToTime,
+        Exiting = Exit,
     }
 
     /// <summary>
@@ -214,6 +252,7 @@ namespace SmartFrame.App.Module
         // Names DataPro_UMRR uses: process on the timer, or on each complete data event.
         Timer = UpdateTimer,
         Complete = NewDataEvent,
+        DataArrival = NewDataEvent,
     }
 
     /// <summary>
@@ -277,6 +316,24 @@ namespace SmartFrame.App.Module
         Disabled,
         HIDE,
         NONE,
+        // Names the CAN players and recorder use (parts 021, 026, 046) for such items.
+        ShowInDataChannelMenu = Unused,
+        NoSwitch = Unused,
+        DoNotShowInChannelList = Disabled,
+        Separator = Disabled,
+        MENU_RESET_CIRCULAR_COUNTER = HIDE,
+        MENU_NONE = NONE,
+        // Names File_Video uses (part 033): its window menu items and the file type labels of its
+        // player and recorder stay out of the main menus.
+        createNew = Unused,
+        doNothing = DontCare,
+        doNothingIfNotSeparated = Unused,
+        Off = Unused,
+        Full = Disabled,
+        Recording = HIDE,
+        ConnectedAndConfigured = NONE,
+        // Name the target view uses (part 029) for its item that is in no main menu.
+        DESELECT = DontCare,
     }
     #endregion
 

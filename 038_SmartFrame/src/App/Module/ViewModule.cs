@@ -31,6 +31,11 @@ namespace SmartFrame.App.Module
         /// </summary>
         public bool ForceDoUpdate { get; set; }
 
+        /// <summary>
+        /// True while the view takes updates: its form is shown.
+        /// </summary>
+        public bool DoUpdate => showAllowed;
+
         private int updatePending;
 
         protected void UpdateView(object sender, DataEventArgs e)

@@ -14,6 +14,20 @@ namespace SmartFrame.App.Properties
 
         public static Color LogoBackground => Color.White;
 
+        private static readonly System.Collections.Generic.Dictionary<System.Reflection.Assembly, string> hooks = new System.Collections.Generic.Dictionary<System.Reflection.Assembly, string>();
+
+        /// <summary>
+        /// Registers the resource set of a module for the brand's texts; this brand names
+        /// nothing in them, so their texts stay as they are.
+        /// </summary>
+        public static void InitializeHook(string resourceBaseName, System.Reflection.Assembly assembly)
+        {
+            lock (hooks)
+            {
+                hooks[assembly] = resourceBaseName;
+            }
+        }
+
         /// <summary>
         /// Replaces the "${Name}" placeholders of a text with the name they stand for.
         /// </summary>

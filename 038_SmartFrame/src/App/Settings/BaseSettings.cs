@@ -79,6 +79,25 @@ namespace SmartFrame.App.Settings
         }
 
         /// <summary>
+        /// Completes a value in place; true when it changed it.
+        /// </summary>
+        protected delegate bool ValueUpdater<T>(ref T value);
+
+        /// <summary>
+        /// The stored value (else the default's), after the updater has completed it; an
+        /// updated value is stored.
+        /// </summary>
+        protected T GetUpdatedValue<T>(Func<T> defaultValue, ValueUpdater<T> update, [CallerMemberName] string key = null)
+        {
+            T value = GetValue(defaultValue, key);
+            if (update(ref value))
+            {
+                settingsList[key] = value;
+            }
+            return value;
+        }
+
+        /// <summary>
         /// A value that reports its own changes (a list, a nested settings object) has them
         /// reported by these settings too, with the value as sender.
         /// </summary>

@@ -39,6 +39,34 @@ namespace SmartFrame.App.Settings
             }
         }
 
+        /// <summary>
+        /// A value an older version wrote as a plain entry; defaultValue when there is no entry of
+        /// that name.
+        /// </summary>
+        public static T get<T>(SerializationInfo info, string name, T defaultValue)
+        {
+            try
+            {
+                return (T)info.GetValue(name, typeof(T));
+            }
+            catch (SerializationException)
+            {
+                return defaultValue;
+            }
+        }
+
+        public static T get<T>(SerializationInfo info, string name, Func<T> defaultValue)
+        {
+            try
+            {
+                return (T)info.GetValue(name, typeof(T));
+            }
+            catch (SerializationException)
+            {
+                return defaultValue();
+            }
+        }
+
         public virtual void GetObjectData(SerializationInfo info, StreamingContext context)
         {
             info.AddValue(SettingsListKey, settingsList, typeof(Dictionary<string, object>));

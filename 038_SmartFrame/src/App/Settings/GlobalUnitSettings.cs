@@ -16,5 +16,11 @@ namespace SmartFrame.App.Settings
         public GlobalUnitSettings(SerializationInfo info, StreamingContext context) : base(info, context)
         {
         }
+
+        public Module.App.SpeedUnit GlobalSpeedUnit
+        {
+            get { return GetValue(Module.App.SpeedUnit.KilometerPerHour); }
+            set { SetValue(value); }
+        }
     }
 }

@@ -83,6 +83,16 @@ namespace SmartFrame.App.Settings
             set { SetValue(value); }
         }
 
+        /// <summary>
+        /// Network camera models of the program, shared by the video modules (File_Video).
+        /// </summary>
+        [Browsable(false)]
+        public System.Collections.Generic.List<StreamDeviceSettings> CameraModels
+        {
+            get { return GetValue(() => new System.Collections.Generic.List<StreamDeviceSettings>()); }
+            set { SetValue(value); }
+        }
+
         public SmartFrameAppSettings() : base()
         {
         }

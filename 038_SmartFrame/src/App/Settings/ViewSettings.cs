@@ -9,6 +9,11 @@ namespace SmartFrame.App.Settings
 {
     public class ViewSettings : IOModuleSettings
     {
+        /// <summary>
+        /// Names of the settings all open views of this kind share.
+        /// </summary>
+        protected System.Collections.Generic.List<string> sharedSettings = new System.Collections.Generic.List<string>();
+
         #region public properties
         [Category("Window")]
         [Browsable(false)]

@@ -17,6 +17,9 @@ namespace SmartFrame.Forms.Docking
         Docked = Document,
         DockLeftAutoHide,
         DockRightAutoHide,
+        // Names the target view uses (part 029): not placed yet, and dockable but not placed.
+        Unloaded,
+        Dockable,
     }
 
     /// <summary>
@@ -80,6 +83,11 @@ namespace SmartFrame.Forms.Docking
         {
             DockStateChanged?.Invoke(this, e);
         }
+
+        /// <summary>
+        /// The main window shows no tabs: the menu of a content's tab is its own context menu.
+        /// </summary>
+        public ContextMenuStrip TabPageContextMenuStrip => ContextMenuStrip;
 
         /// <summary>
         /// A close by the user only hides the content.

@@ -7,7 +7,7 @@ namespace SmartFrame.Basic.Protocol.UDS
         /// <summary>
         /// Must be set; a request without a file makes the download return null.
         /// </summary>
-        public DownloadFile File { get; set; }
+        public SmartFrame.Basic.Download.DownloadFile File { get; set; }
 
         public override string ToString()
         {

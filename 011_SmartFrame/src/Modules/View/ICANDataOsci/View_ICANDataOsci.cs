@@ -22,7 +22,7 @@ namespace SmartFrame.Modules.View.ICANDataOsci
         #region Data members
         private TDataSink<InterpretedCANData> dataInput;      
         private TDataSink<SFCommand> commandInput;
-        private DateTime timeBase;
+        private DateTime timeBase = new DateTime(1970, 1, 1);
         
         StructExplorerForm form;
 
@@ -58,6 +58,8 @@ namespace SmartFrame.Modules.View.ICANDataOsci
         {
             // Up to two data sources and ten buffered items feed the data sink; commands accept up
             // to five sources.
+            dataInput = new TDataSink<InterpretedCANData>();
+            commandInput = new TDataSink<SFCommand>();
             dataInput.MaxBufferSize = 10;
             dataInput.GotNewDataEvent += new NewDataEventHandler(dataInterface_GotNewDataEvent);
             dataInput.MaxNrDataSources = 2;

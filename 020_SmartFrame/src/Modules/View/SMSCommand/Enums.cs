@@ -82,7 +82,8 @@ namespace SmartFrame.Modules.View.SMSCommand
 		ValueMap = 20,
 		Unit = 21,
 		Bus = 22,
-		range = 23
+		range = 23,
+		Dec = Int
 	}
 
 	[ResourceManagerName("SmartFrame.Modules.View.SMSCommand.Properties.Resources")]
@@ -109,7 +110,14 @@ namespace SmartFrame.Modules.View.SMSCommand
 		UAT_Print_v4 = 8,
 		UAT_Question_v4 = 9,
 		SMS_SET = 10,
-		SMS_SET_REPLY = 11
+		SMS_SET_REPLY = 11,
+		// Names the download (part 037) uses for its UAT reads and the baud rate write.
+		ReadVariable = ParameterRead,
+		eStructRead = ParameterRead,
+		ReadRS485 = ParameterWrite,
+		// Names the CAN recorder (part 021) uses: a read with indices, an action the device does not answer.
+		ReadIndexed = ParameterRead,
+		NoReturnMessageExpected = 12
 	}
 
 	[ResourceManagerName("SmartFrame.Modules.View.SMSCommand.Properties.Resources")]
@@ -127,7 +135,9 @@ namespace SmartFrame.Modules.View.SMSCommand
 		V4 = UATv4,
 		UV_40 = UATv4,
 		SMS = 4,
-		UATv0 = -1
+		UATv0 = -1,
+		V0 = UATv0,
+		V3 = UATv3
 	}
 
 	[ResourceManagerName("SmartFrame.Modules.View.SMSCommand.Properties.Resources")]
@@ -152,6 +162,7 @@ namespace SmartFrame.Modules.View.SMSCommand
 		Read = ReadOnly,
 		SignatureRequest = 3,
 		Detect = 4,
-		undefined = -1
+		undefined = -1,
+		isWrite = Write
 	}
 }

@@ -59,9 +59,20 @@ namespace SmartFrame.Modules.View.SMSCommand
         }
 
         /// <summary>
-        /// The saved command the control stands for; SetPreDefinedValues shows a copy of it.
+        /// The saved command the control stands for: the fields show and edit a copy of it, so the
+        /// saved command changes only when it is saved again.
         /// </summary>
-        public SMSCommand PreDefinedCommand { get; set; }
+        public SMSCommand PreDefinedCommand
+        {
+            get { return preDefinedCommand; }
+            set
+            {
+                preDefinedCommand = value;
+                currentCommand = new SMSCommand(value ?? new SMSCommand());
+                ShowCommand();
+            }
+        }
+        private SMSCommand preDefinedCommand;
 
         public SMSCommandControl()
         {
@@ -92,14 +103,9 @@ namespace SmartFrame.Modules.View.SMSCommand
             lblFormat = AddLabel(118, 83);
             Place(cmbFormat, 164, 80, 82);
             Place(chkSequence, 2, 104, 160);
-            foreach (ReadWriteModes mode in Modes)
-            {
-                cmbReadWrite.Items.Add(mode);
-            }
-            foreach (DataTypes format in Formats)
-            {
-                cmbFormat.Items.Add(format);
-            }
+            // Shown by these names: the enums give several names per value.
+            cmbReadWrite.Items.AddRange(new object[] { "Write", "WriteRead", "ReadOnly" });
+            cmbFormat.Items.AddRange(new object[] { "Int", "VirtualFloat", "IEEE754Float", "int8", "uint8", "int16", "uint16", "uint32" });
             cmbReadWrite.DropDownStyle = ComboBoxStyle.DropDownList;
             cmbFormat.DropDownStyle = ComboBoxStyle.DropDownList;
             UpdateLanguage();
@@ -141,13 +147,12 @@ namespace SmartFrame.Modules.View.SMSCommand
         }
 
         /// <summary>
-        /// Shows a copy of the saved command under its name; the fields then edit the copy.
+        /// Shows the saved command again under its name, dropping the edits.
         /// </summary>
         public void SetPreDefinedValues()
         {
-            currentCommand = new SMSCommand(PreDefinedCommand ?? new SMSCommand());
+            PreDefinedCommand = preDefinedCommand;
             ChoosenCommandName = currentCommand.CommandName;
-            ShowCommand();
         }
 
         public void UpdateLanguage()
@@ -237,14 +242,14 @@ namespace SmartFrame.Modules.View.SMSCommand
             currentCommand.DeviceNumber = txtDevice.Text;
             currentCommand.ParNumber = txtParNr.Text;
             currentCommand.ParAction = txtAction.Text;
-            if (cmbReadWrite.SelectedItem != null)
+            if (cmbReadWrite.SelectedIndex >= 0)
             {
-                currentCommand.ParReadWrite = (ReadWriteModes)cmbReadWrite.SelectedItem;
+                currentCommand.ParReadWrite = Modes[cmbReadWrite.SelectedIndex];
             }
             currentCommand.ParValue = txtValue.Text;
-            if (cmbFormat.SelectedItem != null)
+            if (cmbFormat.SelectedIndex >= 0)
             {
-                currentCommand.Format = (DataTypes)cmbFormat.SelectedItem;
+                currentCommand.Format = Formats[cmbFormat.SelectedIndex];
             }
             currentCommand.ForSequence = chkSequence.Checked;
             txtValue.Enabled = !currentCommand.ValueFixed;

@@ -21,13 +21,15 @@ using SmartFrame.Modules.DataPro.Commander;
 using SmartFrame.Modules.File.CANDataSink.Properties;
 using SmartFrame.Modules.View.SMSCommand;
 using static SmartFrame.Basic.SMSInterfaceUtils;
+using CANSpecUtils = SmartFrame.Basic.CANSpecUtils;
 using MessageBox = SmartFrame.App.Forms.Helper.MessageBox;
 
 namespace SmartFrame.Modules.File.CANDataSink {
     public class File_CANDataSink : FileSinkModulePreBuffer, IFileCANDataSink {
-        private TDataSink<SFDataItem> dataInput;
-        private TDataSource<SFCommand> commandOutput;
-        private TDataSink<SFCommand> commandInput;
+        // Created here: the base constructor calls CreateDataInterfaces before the constructor body runs.
+        private TDataSink<SFDataItem> dataInput = new TDataSink<SFDataItem>();
+        private TDataSource<SFCommand> commandOutput = new TDataSource<SFCommand>();
+        private TDataSink<SFCommand> commandInput = new TDataSink<SFCommand>();
         private bool firstFrame;
 
         private bool firstWrongFrame;
@@ -104,10 +106,6 @@ namespace SmartFrame.Modules.File.CANDataSink {
         }
 
         public File_CANDataSink() {
-            dataInput = new TDataSink<SFDataItem>();
-            commandOutput = new TDataSource<SFCommand>();
-            commandInput = new TDataSink<SFCommand>();
-
             base.FileNameChanged += File_FileNameChanged;
 
             CAN2PortIds2wait4 = new Dictionary<int, List<Tuple<uint, bool>>>();
@@ -301,8 +299,7 @@ namespace SmartFrame.Modules.File.CANDataSink {
                 // configure.
                 buttonTexts.Insert(1, Resources.Yes + " [" + autoDebugScenarioName + "]");
 
-                switch (MessageBox.Show(CANDSSettings.IsContinuousRecord ? string.Format(Resources.ActivateDebugOutputContinousQuestion, Environment.NewLine) : Resources.ActivateDebugOutputQuestion,
-                         Resources.ActivateDebugOutput, buttonTexts, MessageBoxImage.Question)) {
+                switch (ShowDebugOutputQuestion(buttonTexts)) {
                     case 3:
                         ModuleManager.Instance.ShowPropertyGridDialog(this);
                         break;
@@ -326,6 +323,14 @@ namespace SmartFrame.Modules.File.CANDataSink {
             // written.
             bw = new BinaryWriter(fs);
             return true;
+        }
+
+        /// <summary>
+        /// Kept out of OnPreRecordBegin, so the WPF types of the box are loaded only when it is shown.
+        /// </summary>
+        private int ShowDebugOutputQuestion(List<string> buttonTexts) {
+            return MessageBox.Show(CANDSSettings.IsContinuousRecord ? string.Format(Resources.ActivateDebugOutputContinousQuestion, Environment.NewLine) : Resources.ActivateDebugOutputQuestion,
+                         Resources.ActivateDebugOutput, buttonTexts, MessageBoxImage.Question);
         }
 
         private bool PrepareExport(Int32 deviceNr, Int32 canNr) {

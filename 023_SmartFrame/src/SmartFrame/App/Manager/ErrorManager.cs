@@ -234,7 +234,7 @@ namespace SmartFrame.App.Manager
         /// The finally block exits the process with code 0 on StopError, even if showing the
         /// message fails.
         /// </summary>
-        public void HandleError(string message, SwitchLevel errorLevel)
+        public void HandleError(string message, SwitchLevel errorLevel = SwitchLevel.Error)
         {
             try
             {

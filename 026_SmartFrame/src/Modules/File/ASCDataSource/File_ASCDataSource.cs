@@ -106,7 +106,7 @@ namespace SmartFrame.Modules.File.ASCDataSource
         /// </summary>
         public File_ASCDataSource()
         {
-            timingHelper.IsSynchronizer = SyncDemands.Soft;
+            timingHelper.IsSynchronizer = SmartFrame.App.IO.RealTimeIO.IsSynchronizerState.Soft;
         }
 
         /// <summary>
@@ -393,7 +393,7 @@ namespace SmartFrame.Modules.File.ASCDataSource
         {
             FileStream fs = null;
 
-            if (!base.GetFileInfo(newFileName, ref fs))
+            if (!base.GetFileInfo(newFileName, out fs))
                 return false;
 
             DateTime lastWriteTime = System.IO.File.GetLastWriteTime(newFileName);

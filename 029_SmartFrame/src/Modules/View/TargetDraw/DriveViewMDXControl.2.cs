@@ -12,7 +12,6 @@ using SmartFrame.App;
 using SmartFrame.App.Settings.Module.View;
 using SmartFrame.Generic.DX3D;
 using SmartFrame.Generic.Interfaces.DX3D;
-using SmartFrame.App.Util;
 
 using SmartFrame.App.Settings;
 using SmartFrame.App.Forms;
@@ -165,7 +164,7 @@ namespace SmartFrame.Modules.View.TargetDraw
                 ForceRecalculateSensorBeam(-1, true);
 
 
-                foreach (MDXControl.SensorBeamImage sbi in loadedSensorBeamImages.Values)
+                foreach (SensorBeamImage sbi in loadedSensorBeamImages.Values)
                 {
                     sbi.Dispose();
                 }
@@ -1089,7 +1088,7 @@ namespace SmartFrame.Modules.View.TargetDraw
         /// </summary>
         /// <param name="scaleZ"></param>
         /// <returns></returns>
-        public Matrix GetScaledWorld(bool scaleZ)
+        public Matrix GetScaledWorld(bool scaleZ = true)
         {
             // With scaleZ false the Z axis stays at 1, so heights are not stretched.
             return Matrix.Scaling(new Vector3

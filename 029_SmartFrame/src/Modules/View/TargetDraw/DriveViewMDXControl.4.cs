@@ -8,12 +8,12 @@ using System.Windows.Forms;
 using System.Threading;
 using Microsoft.DirectX;
 using Microsoft.DirectX.Direct3D;
+using Filter = Microsoft.DirectX.Direct3D.Filter;
 using PointF = System.Drawing.PointF;
 using Rectangle = System.Drawing.Rectangle;
 using Point = System.Windows.Point;
 using Size = System.Drawing.Size;
 using Single = System.Single;
-using Units = SmartFrame.Basic.Units;
 using SmartFrame.Basic;
 using SmartFrame.Generic;
 using SmartFrame.Generic.DX3D;
@@ -126,7 +126,7 @@ namespace SmartFrame.Modules.View.TargetDraw
 
                 // Birdview gets no own-motion compensation, so trails stay where they were
                 // recorded.
-                var speedAndSpin = settings.DisplayType != DriveViewTypes.DriveView_Birdview ?
+                var speedAndSpin = settings.DisplayType != DisplayTypes.DriveView_Birdview ?
                     getSpeedAndSpin(umrrSensorID) : new Tuple<float, float>(0, 0);
                 // The shift is only built when speed or yaw rate is non-zero; otherwise it stays
                 // null and the trails are not moved. Both terms scale with the elapsed seconds,

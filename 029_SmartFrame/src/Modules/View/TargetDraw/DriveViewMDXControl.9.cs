@@ -13,7 +13,7 @@ using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using BeamOnPlaneDrawingSettings = SmartFrame.Modules.View.TargetDraw.BeamVis.BeamOnPlane.BeamOnPlaneDrawingSettings;
-using SensorPosition = SmartFrame.Basic.Sensor.SensorPosition;
+using SensorPosition = SmartFrame.Modules.View.TargetDraw.SensorPosition;
 
 namespace SmartFrame.Modules.View.TargetDraw
 {

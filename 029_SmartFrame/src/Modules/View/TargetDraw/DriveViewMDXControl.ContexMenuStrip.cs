@@ -3,7 +3,6 @@ using SmartFrame.Generic.Interfaces;
 using SmartFrame.Modules.View.TargetDraw.BackGroundImage;
 using System;
 using System.Windows.Forms;
-using SFBInterfaces = SmartFrame.SmartFrameBasic.Interfaces;
 using SmartFrame.Modules.View.TargetDraw.Properties;
 using SmartFrame.App.Settings.Module.View;
 using SmartFrame.App.Manager;
@@ -296,6 +295,14 @@ namespace SmartFrame.Modules.View.TargetDraw
             { cmiBackgroundImage.Click -= new EventHandler(contextMenu_Click); cmiBackgroundImage = null; }
             if (cmiAlarmZone != null)
             { cmiAlarmZone.Click -= new EventHandler(contextMenu_Click); cmiAlarmZone = null; }
+        }
+
+        /// <summary>
+        /// The check states are brought up to date each time the menu opens.
+        /// </summary>
+        private void ContextMenuStrip_Opening(object sender, CancelEventArgs e)
+        {
+            UpdateContextMenuItems();
         }
 
         /// <summary>

@@ -5,6 +5,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using Microsoft.DirectX.Direct3D;
 using Microsoft.DirectX;
+using Font = Microsoft.DirectX.Direct3D.Font;
 using SmartFrame.Generic.DX3D;
 using SmartFrame.Generic.Interfaces.DX3D;
 using SmartFrame.App.Manager;
@@ -680,7 +681,7 @@ namespace SmartFrame.Modules.View.TargetDraw
 
                             if (values != null || data != null)
                             {
-                                actColor = HelperMethods.Instance.GetColorOfMap(colorMap, localValues[r, x], lowLimit, highLimit, alpha);
+                                actColor = HelperMethods.Instance.GetColorOfMap(colorMap, localValues[r, x], lowLimit, highLimit, alpha).ToArgb();
                             }
                             else
                             {

@@ -20,7 +20,7 @@ namespace SmartFrame.App.Settings.Module.View
     public class SensorData : IComparable<SensorData>
     {
         public int ID { get; protected set; }
-        public SensorBeamTypes Type { get; set; }
+        public SmartFrame.SensorBeamTypes Type { get; set; }
         
         public Vector3 Position { get; set; }
         private Vector2 position2D { get { return new Vector2(Position.X, Position.Y); } }
@@ -151,7 +151,7 @@ namespace SmartFrame.App.Settings.Module.View
         }
 
         public float CorrectionAngle { get; set; }
-        public SensorBeamTypes SensorBeamType { get; set; }
+        public SmartFrame.SensorBeamTypes SensorBeamType { get; set; }
 
         public event System.EventHandler BeamOutlineChanged;
         public event System.EventHandler AlphaValuesChanged;
@@ -162,7 +162,7 @@ namespace SmartFrame.App.Settings.Module.View
             
         }
 
-        public SensorBeamImageSettings(SensorBeamTypes sbt)
+        public SensorBeamImageSettings(SmartFrame.SensorBeamTypes sbt)
         {
             SensorBeamType = sbt;
             var p = AntennaConfiguration.GetAntennaParameters(sbt);
@@ -173,17 +173,17 @@ namespace SmartFrame.App.Settings.Module.View
             SetDefaultAngle(sbt);
         }
 
-        void SetDefaultAngle(SensorBeamTypes sbt)
+        void SetDefaultAngle(SmartFrame.SensorBeamTypes sbt)
         {
             CorrectionAngle = GetDefaultAngle(sbt);
         }
-        float GetDefaultAngle(SensorBeamTypes sbt)
+        float GetDefaultAngle(SmartFrame.SensorBeamTypes sbt)
         {
             switch(sbt)
             {
-                case SensorBeamTypes.MDX2DChannel:
+                case SmartFrame.SensorBeamTypes.MDX2DChannel:
                     return 0;
-                case SensorBeamTypes.MDX2DRampPreSum:
+                case SmartFrame.SensorBeamTypes.MDX2DRampPreSum:
                     return 0;
                 default:
                     return 0;
@@ -203,15 +203,15 @@ namespace SmartFrame.App.Settings.Module.View
                 // as in GetObjectData.
                 alphaMidValue1 = info.GetByte("AlphaMidValue");
                 alphaEndValue = info.GetByte("AlphaEndValue");                
-                SensorBeamType = App.Settings.BaseSettingsSerializable.get<SensorBeamTypes>
-                                    (info, "SensorBeamType", SensorBeamTypes.Undefined);
+                SensorBeamType = SmartFrame.App.Settings.BaseSettingsSerializable.get<SmartFrame.SensorBeamTypes>
+                                    (info, "SensorBeamType", SmartFrame.SensorBeamTypes.Undefined);
                 // added in version 0.38.8603.29253
                 alphaMidValue2 = info.GetByte("AlphaMidValue2"); // exception if not available
                 // Only data with more than seven members can hold CorrectionAngle; older data gets
                 // the default for the beam type.
                 if (7 < info.MemberCount)
                 {
-                    CorrectionAngle = App.Settings.BaseSettingsSerializable.get<float>(info, "CorrectionAngle", () => GetDefaultAngle(SensorBeamType));
+                    CorrectionAngle = SmartFrame.App.Settings.BaseSettingsSerializable.get<float>(info, "CorrectionAngle", () => GetDefaultAngle(SensorBeamType));
                 }
                 else
                 {

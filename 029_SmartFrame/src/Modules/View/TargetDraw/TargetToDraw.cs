@@ -36,7 +36,8 @@ namespace SmartFrame.Modules.View.TargetDraw
 			ShortTruck,
 			SUV,
 			TruckTrailer,
-			Van
+			Van,
+			BoundingBox = Box
 		}
 		
 		public Color Color { get; set; } = Color.Red;

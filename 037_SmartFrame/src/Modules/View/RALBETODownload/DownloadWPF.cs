@@ -4,7 +4,7 @@ using SmartFrame.App.Settings.Module.App;
 using SmartFrame.App.Settings.Module.View;
 using SmartFrame.Basic;
 using SmartFrame.Basic.Download;
-using SmartFrame.Modules.View.RALBETODownload.Properties;
+using SmartFrame.Modules.View.SMSDownload.Properties;
 using SmartFrame.WPF.Controls;
 using System;
 using System.Collections;
@@ -15,6 +15,9 @@ using System.Linq;
 using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;
+using SmartFrame.Modules.View.SMSDownload;
+using DownloadBlock = SmartFrame.Basic.Download.DownloadBlock;
+using DownloadDeviceType = SmartFrame.Basic.Download.DownloadDeviceType;
 
 namespace SmartFrame.Modules.View.RALBETODownload
 {
@@ -24,7 +27,7 @@ namespace SmartFrame.Modules.View.RALBETODownload
     public partial class DownloadWPF : UserControl, INotifyPropertyChanged
     {
         public View_RALBETODownload Master;
-        RALBETODownloadSettings settings;
+        SMSDownloadSettings settings;
 
 
         internal const string CANFTP = "FTP";
@@ -110,14 +113,14 @@ namespace SmartFrame.Modules.View.RALBETODownload
             {
                 return OnPropertyChanged_Handled(sender, e.PropertyName);
             }
-            else if (nameof(RALBETODownloadSettings.TMIBFlashModeCommandViaUAT) == e.PropertyName)
+            else if (nameof(SMSDownloadSettings.TMIBFlashModeCommandViaUAT) == e.PropertyName)
             {
                 if (this.cmbDeviceType.SelectedIndex != 0)
                 {
                     this.UATBox.IsChecked = settings.TMIBFlashModeCommandViaUAT && View_RALBETODownload.usesUATMode(settings.DeviceID);
                 }
             }
-            else if (nameof(RALBETODownloadSettings.UnitTypeSelActive) == e.PropertyName)
+            else if (nameof(SMSDownloadSettings.UnitTypeSelActive) == e.PropertyName)
             {
                 this.adjustEnabledTypeSelect();
             }
@@ -145,7 +148,7 @@ namespace SmartFrame.Modules.View.RALBETODownload
                 {
                     settings.PropertyChanged -= settings_PropertyChanged;
                 }
-                this.settings = (Master as SmartFrame.App.Module.SmartFrameModule)?.Settings as RALBETODownloadSettings;
+                this.settings = (Master as SmartFrame.App.Module.SmartFrameModule)?.Settings as SMSDownloadSettings;
                 if (null != settings)
                 {
                     settings.PropertyChanged += new PropertyChangedEventHandler(settings_PropertyChanged);
@@ -176,7 +179,7 @@ namespace SmartFrame.Modules.View.RALBETODownload
                 if (devBefore.Value?.Key != dev.Value?.Key
                     && devBefore.Value?.DeviceID != dev.Value?.DeviceID)
                 {
-                    ErrorManager.Error(Properties.Resources.str_SelectedDeviceChanged);
+                    ErrorManager.Error(SMSDownload.Properties.Resources.str_SelectedDeviceChanged);
                     return false;
                 }
             }
@@ -1032,7 +1035,7 @@ namespace SmartFrame.Modules.View.RALBETODownload
                                             {
                                                 StartAddress = blk.StartAddress,
                                                 NumberOfBytes = blk.NumberOfBytes,
-                                                Status = Properties.Resources.DLBlockStatus_NotSend
+                                                Status = SMSDownload.Properties.Resources.DLBlockStatus_NotSend
                                             });
                         }
 
@@ -1043,7 +1046,7 @@ namespace SmartFrame.Modules.View.RALBETODownload
                     // report moves the sending mark to the next block.
                     if (e.ProgressPercentage == 10 && this.Blocks.Any())
                     {
-                        this.Blocks[0].Status = Properties.Resources.DLBlockStatus_Sending;
+                        this.Blocks[0].Status = SMSDownload.Properties.Resources.DLBlockStatus_Sending;
                     }
 
                     return;
@@ -1061,15 +1064,15 @@ namespace SmartFrame.Modules.View.RALBETODownload
                 // next block is not marked as sending.
                 if (Master.backgroundWorker.CancellationPending == true)
                 {
-                    Blocks[iUpd].Status = Properties.Resources.DLStatus_DLCancelled;
+                    Blocks[iUpd].Status = SMSDownload.Properties.Resources.DLStatus_DLCancelled;
                 }
                 else
                 {
-                    Blocks[iUpd].Status = Properties.Resources.DLBlockStatus_OK;
+                    Blocks[iUpd].Status = SMSDownload.Properties.Resources.DLBlockStatus_OK;
                     // Enter next data block to "Send" status.
                     if (iUpd + 1 < Master.File.Blocks.Count)
                     {
-                        Blocks[iUpd + 1].Status = Properties.Resources.DLBlockStatus_Sending;
+                        Blocks[iUpd + 1].Status = SMSDownload.Properties.Resources.DLBlockStatus_Sending;
                     }
                 }
 
@@ -1102,13 +1105,13 @@ namespace SmartFrame.Modules.View.RALBETODownload
                     break;
                 default:
                     validNames = "Download-Files|*.cbt;*.cbx;*.xml"
-                                  + "|cbx-" + Properties.Resources.OpenFileDlg_File + " - *.cbx|*.cbx"
-                                  + "|cbt-" + Properties.Resources.OpenFileDlg_File + " - *.cbt|*.cbt|"
-                                  + "xml-" + Properties.Resources.OpenFileDlg_File + " - *.xml|*.xml";
+                                  + "|cbx-" + SMSDownload.Properties.Resources.OpenFileDlg_File + " - *.cbx|*.cbx"
+                                  + "|cbt-" + SMSDownload.Properties.Resources.OpenFileDlg_File + " - *.cbt|*.cbt|"
+                                  + "xml-" + SMSDownload.Properties.Resources.OpenFileDlg_File + " - *.xml|*.xml";
                     break;
             }
             openFileDialog.Filter = validNames;
-            openFileDialog.DefaultExt = Properties.Resources.OpenFileDlg_DefaultExt;
+            openFileDialog.DefaultExt = SMSDownload.Properties.Resources.OpenFileDlg_DefaultExt;
             // Throws if FilePath is null. An empty path starts the dialog in the current working
             // directory.
             if (settings.FilePath.Length != 0)

@@ -6,18 +6,19 @@ using SmartFrame.App.Manager;
 using SmartFrame.App.Module;
 using SmartFrame.App.Module.IO;
 using SmartFrame.App.Module.View;
+using SmartFrame.App.Settings.Module;
 using SmartFrame.App.Settings.Module.App;
 using SmartFrame.App.Settings.Module.View;
 using SmartFrame.Basic;
 using SmartFrame.Basic.CANSpec;
 using SmartFrame.Basic.CANSpecUtils.RRStatus;
 using SmartFrame.Basic.Download;
-using SmartFrame.Basic.RALBETOInterfaceUtils;
+using static SmartFrame.Basic.SMSInterfaceUtils;
 using SmartFrame.Modules.DataPro.Commander;
-using SmartFrame.Modules.DataPro.Commander.StatusBatchHelper;
+using static SmartFrame.Modules.DataPro.Commander.StatusBatchHelper;
 using SmartFrame.Modules.DataPro.Interpretation;
-using SmartFrame.Modules.View.RALBETODownload.DownloadExecutor;
-using SmartFrame.Modules.View.RALBETODownload.Properties;
+using SmartFrame.Modules.View.SMSDownload.DownloadExecutor;
+using SmartFrame.Modules.View.SMSDownload.Properties;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -31,6 +32,10 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Forms;
 using MessageBox = SmartFrame.App.Forms.Helper.MessageBox;
+using SmartFrame.Modules.View.SMSDownload;
+using DownloadFile = SmartFrame.Basic.Download.DownloadFile;
+using DownloadDeviceType = SmartFrame.Basic.Download.DownloadDeviceType;
+using DownloadDeviceTypeHelper = SmartFrame.Basic.Download.DownloadDeviceTypeHelper;
 
 namespace SmartFrame.Modules.View.RALBETODownload
 {
@@ -39,13 +44,13 @@ namespace SmartFrame.Modules.View.RALBETODownload
         SFUserLevel.CustomerCalibrator,
         SFUserLevel.CustomerUser
     })]
-    public class View_RALBETODownload : ViewModule, IDeviceFoster, IViewRALBETODownload, IModuleIdentifier
+    public class View_RALBETODownload : ViewModule, IDeviceFoster, IViewSMSDownload, IModuleIdentifier
     {
-        private RALBETODeviceManager hwManager;
+        private SMSDeviceManager hwManager;
         private bool downloadStarted;
-        private RALBETODownloadForm form;
+        private SMSDownloadForm form;
         internal BackgroundWorker backgroundWorker;
-        private RALBETODownloadSettings settings;
+        private SMSDownloadSettings settings;
         public int ProgressPercentage { get; set; }
         public string ProgressString { get; set; }
         public event RunWorkerCompletedEventHandler DownloadFinished;
@@ -284,10 +289,10 @@ namespace SmartFrame.Modules.View.RALBETODownload
         #region old stuff
         // Interactive constructor: builds the form, and unlike the batch constructor creates the
         // CommandHelper that executors and device lookups rely on.
-        public View_RALBETODownload() : base(new RALBETODownloadForm())
+        public View_RALBETODownload() : base(new SMSDownloadForm())
         {
 
-            this.form = this.window as RALBETODownloadForm;
+            this.form = this.window as SMSDownloadForm;
 
             this.form.Init(this);
 
@@ -466,7 +471,7 @@ namespace SmartFrame.Modules.View.RALBETODownload
 
         // Returns null when the manager cannot be obtained, so every caller uses the
         // null-conditional operator.
-        internal RALBETODeviceManager HWManager
+        internal SMSDeviceManager HWManager
         {
             get
             {
@@ -511,7 +516,7 @@ namespace SmartFrame.Modules.View.RALBETODownload
             get { return this.settings; }
             set 
             {
-                this.settings = value as RALBETODownloadSettings;
+                this.settings = value as SMSDownloadSettings;
                 if (this.form != null)
                 {
                     this.form.Settings = this.settings;
@@ -525,14 +530,14 @@ namespace SmartFrame.Modules.View.RALBETODownload
         // means the proxy still has to be defined.
         public DeviceProxy Prepare(DeviceProxySetter setter)
         {
-            if (30 <= setter.State(this))
+            if (30 <= (int)setter.State(this))
                 return setter.Proxy;
 
             DeviceProxy result = setter.Proxy;
 
             // Keys of 48 and up are treated as TMIB sensors.
             bool tmibSensor = 48 <= setter.Key;
-            if (10 > setter.State(this))
+            if (10 > (int)setter.State(this))
             {
                 result = tmibSensor ? this.DefineTMIB(setter) : this.DefineSensor(setter);
                 result?.Set(this, DeviceProxy.Status.Defined);
@@ -540,7 +545,7 @@ namespace SmartFrame.Modules.View.RALBETODownload
 
             // Second attempt: if the TMIB definition did not reach Defined, the device is tried as
             // an ordinary sensor.
-            if (10 > setter.State(this))
+            if (10 > (int)setter.State(this))
             {
                 result = this.DefineSensor(setter);
                 result?.Set(this, DeviceProxy.Status.Defined);
@@ -561,7 +566,7 @@ namespace SmartFrame.Modules.View.RALBETODownload
         public DeviceProxy Replanish(DeviceProxySetter setter)
         {
             // Anything below 50 is raised to Replenished; higher states are left as they are.
-            if (50 > setter.State(this))
+            if (50 > (int)setter.State(this))
             {
                 setter.Set(this, DeviceProxy.Status.Replenished);
             }
@@ -645,7 +650,7 @@ namespace SmartFrame.Modules.View.RALBETODownload
         private DeviceProxy DefineSensor(DeviceProxySetter setter)
         {
             DownloadDevice download = null;
-            List<object> destinations = this.form.getDestinationObjects();
+            List<object> destinations = this.form.getDestinationObjects().Cast<object>().ToList();
             foreach(object obj in destinations)
             {
                 if(obj is KeyValuePair<string, DownloadDevice> info)
@@ -701,7 +706,7 @@ namespace SmartFrame.Modules.View.RALBETODownload
                 case CommunicationType.USB:
                 case CommunicationType.RS485:
                 default:
-                    InterfaceCommander.Instance.RegisterDevice(setter.BusNr, ApplicationProtocolType.RALBETO);
+                    InterfaceCommander.Instance.RegisterDevice(setter.BusNr, ApplicationProtocolType.SMS_CAN);
                     break;
             }
             return setter.Proxy;
@@ -757,7 +762,7 @@ namespace SmartFrame.Modules.View.RALBETODownload
 
         #region Command Input
 
-        private bool addDeviceToRALBETODeviceManager(SFCommand sfCommand)
+        private bool addDeviceToSMSDeviceManager(SFCommand sfCommand)
         {
             // Expects, in order: key, bus, coprocessor ID, communication type, device ID,
             // coprocessor-possible flag, name and unit type.
@@ -828,7 +833,7 @@ namespace SmartFrame.Modules.View.RALBETODownload
                         this.errorString = this.result ? string.Empty : Resources.DLError + " Could not set DownloadParamter";
                         break;
                     case SFCommandSwitch.CAN_ADD_DEVICE_TO_SMSDEVICEMANAGER:
-                        this.result = this.addDeviceToRALBETODeviceManager(sfCommand);
+                        this.result = this.addDeviceToSMSDeviceManager(sfCommand);
                         this.errorString = this.result ? string.Empty : Resources.DLError + " Could not add device";
                         break;
                     default:
@@ -1028,7 +1033,7 @@ namespace SmartFrame.Modules.View.RALBETODownload
                 {
                     // A null device name falls back to the dummy destination key.
                     string name = this.Executor.Device?.Name ?? DownloadDevice.DummyDownloadDestination.Key;
-                    if(!(this.Executor is SmartFrame.Modules.View.RALBETODownload.DownloadExecutor.TRUGRDStreamExecutor))
+                    if(!(this.Executor is SmartFrame.Modules.View.SMSDownload.DownloadExecutor.TRUGRDStreamExecutor))
                     {                       
                         LogFileManager.Instance.WriteToLogFile(String.Format(Resources.LogStartDownload, this.settings.FilePath, this.settings.CANChannelNr, name), SwitchLevel.LOW);
                         LogFileManager.Instance.WriteToLogFile(downloadParameter.ToStringComplette(), SwitchLevel.LOW);
@@ -1057,20 +1062,20 @@ namespace SmartFrame.Modules.View.RALBETODownload
                 // Device.Key is read without a null check, so a null Device throws into the
                 // general catch.
                 DeviceProxy devProxy = this.GetValidDeviceProxy(this.Executor.Device.Key);
-                if (devProxy != null && this.Executor is RALBETODownloadExecutor)
+                if (devProxy != null && this.Executor is SMSDownloadExecutor)
                 {
                     try
                     {
                         IDeviceSWInfo swinfo = null;
-                        devProxy.GetInterface(ref swinfo);
+                        devProxy.GetInterface(out swinfo);
                         // 921600 baud is only used when acceleration was accepted, the unit is in
                         // the Unix family, the link is RS485 and the software version is 700 or
                         // higher.
-                        if (((RALBETODownloadExecutor)this.Executor).AccelerateBaudate &&
+                        if (((SMSDownloadExecutor)this.Executor).AccelerateBaudate &&
                             Unit.IsFamilyUnix(Executor.DeviceType) && this.Executor.Device.CommunicationType == CommunicationType.RS485 &&
                             VersionUtil.IsVersion(VersionUtil.VersionMM(swinfo), 700, int.MaxValue))
                         {
-                            ((RALBETODownloadExecutor)this.Executor).SetRS485BaudRate(921600);
+                            ((SMSDownloadExecutor)this.Executor).SetRS485BaudRate(921600);
                             foreach (SmartFrameModule module in sensorResetModules)
                             {
                                 ((IHWRS485)module).PrepareForDownload(this.Executor.Bus, 921600);
@@ -1197,10 +1202,10 @@ namespace SmartFrame.Modules.View.RALBETODownload
                     }
                     // Only set when a failure happened after the baud switch; the sensor is forced
                     // to reset so it leaves the high-speed mode.
-                    if (!(bool)e.Result && enableSensorReset && this.Executor is RALBETODownloadExecutor)
+                    if (!(bool)e.Result && enableSensorReset && this.Executor is SMSDownloadExecutor)
                     {
                         this.backgroundWorker.ReportProgress(0, Resources.wrn_WaitForSensorReset);
-                        ((RALBETODownloadExecutor)this.Executor).ForceSensorReset();
+                        ((SMSDownloadExecutor)this.Executor).ForceSensorReset();
                     }
 
                     // Executor may already be null if setup failed; Device is read without a check
@@ -1293,7 +1298,7 @@ namespace SmartFrame.Modules.View.RALBETODownload
             this.Executor.DownloadNr = dlNr;
             // Null in batch runs, since there is no form.
             this.Executor.Device = this.form?.getSelectedDevice();
-            if (this.Executor is RALBETODownloadExecutor ralbetoExecutor)
+            if (this.Executor is SMSDownloadExecutor ralbetoExecutor)
             {
                 ralbetoExecutor.CanIsHWSecBumper = canIsHWSecBumper;
                 // UAT is used on hardware channel 0 when enabled, and always for the UMRR_RR
@@ -1316,7 +1321,7 @@ namespace SmartFrame.Modules.View.RALBETODownload
                 case UnitType.uRADAR_2020_UMRR:
                     return this.CreateUMRR12Executor(bus);
                 default:
-                    return new RALBETODownloadExecutor(this.CommandHelper);
+                    return new SMSDownloadExecutor(this.CommandHelper);
             }
         }
         private IDownloadExecutor CreateUMRR12Executor(int bus)
@@ -1374,7 +1379,7 @@ namespace SmartFrame.Modules.View.RALBETODownload
                 // on acceleration.
                 isAccelerationAllowed = MessageBox.Show(Resources.msg_UseAcceleratedDownload, Resources.caption_UseAcceleratedDownload, buttons, System.Windows.MessageBoxImage.Question, 2) == 2;
             }
-            return new RALBETODownloadExecutor(this.CommandHelper, isAccelerationAllowed);
+            return new SMSDownloadExecutor(this.CommandHelper, isAccelerationAllowed);
         }
 
         private IDownloadExecutor CreateCOMHubExecutor(int bus)
@@ -1512,7 +1517,7 @@ namespace SmartFrame.Modules.View.RALBETODownload
                     break;
 
                 // connect
-                if (modMan.Connect (((IOModuleSettings)this.settings).InterfaceInfoList [3], info) == null)
+                if (modMan.Connect (((IOModuleSettings)this.settings).InterfaceInfoList [3].ID, info.ID) == null)
                     break;
 
                 // is done

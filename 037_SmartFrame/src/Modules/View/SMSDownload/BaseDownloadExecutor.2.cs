@@ -1,10 +1,6 @@
-using SmartFrame.App.Interface.MVVM;
 using SmartFrame.App.Manager;
 using SmartFrame.App.Module.IO;
 using SmartFrame.Basic.Download;
-using SmartFrame.Basic.Logical;
-using SmartFrame.DataProvider.Configuration.Vehicle;
-using SmartFrame.Modules.Data.DataPro_Commander;
 using SmartFrame.Modules.View.SMSCommand;
 using System;
 using System.Collections.Generic;

@@ -1,14 +1,13 @@
 using SmartFrame.App.Module.IO;
 using SmartFrame.App.Settings.Module.View;
 using SmartFrame.Basic;
-using SmartFrame.Basic.CAN;
 using SmartFrame.Basic.Download;
-using SmartFrame.Basic.Log;
-using SmartFrame.Basic.Timer;
 using SmartFrame.Modules.View.SMSDownload.Properties;
 using System;
 using System.Threading;
 using System.Threading.Tasks;
+using SmartFrame.Modules.View.RALBETODownload;
+using DownloadFile = SmartFrame.Basic.Download.DownloadFile;
 
 namespace SmartFrame.Modules.View.SMSDownload
 {
@@ -195,7 +194,7 @@ namespace SmartFrame.Modules.View.SMSDownload
         /// </summary>
         /// <param name="progress">The progress.</param>
         /// <param name="message">The message.</param>
-        protected void RaiseProgressChanged(int progress, string message)
+        protected void RaiseProgressChanged(int progress, string message = null)
         {
             ProgressChanged?.Invoke(this, new Tuple<int, string>(progress, message));
         }
@@ -256,7 +255,7 @@ namespace SmartFrame.Modules.View.SMSDownload
                 if (file is UpdateContainerFile updateFile)
                 {
                     RaiseProgressChanged(1, Resources.inf_DownloadExecutor_VerifyingMetaData);
-                    string ret = View_SMSDownload.VerifyMetafile(this.Device, CommandHelper, updateFile.Container.MetaFile);
+                    string ret = View_RALBETODownload.VerifyMetafile(this.Device, CommandHelper, updateFile.Container.MetaFile);
                     // VerifyMetafile signals a mismatch by returning a non-blank message; that
                     // text becomes the exception message.
                     if (!string.IsNullOrWhiteSpace(ret))

@@ -1,15 +1,15 @@
 using SmartFrame.Basic;
 using SmartFrame.App.Forms;
 using SmartFrame.App.Forms.Connection;
-using SmartFrame.App.Forms.ConnectionMonitor;
 using SmartFrame.Modules.DataPro.Commander;
 using SmartFrame.Modules.DataPro.Interpretation;
 using SmartFrame.Modules.View.SMSCommand;
-using SmartFrame.Modules.View.SMSDownload.Forms;
+using SmartFrame.Modules.View.RALBETOCommand.Batch;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
+using SmartFrame.Modules.View.RALBETODownload;
 
 namespace SmartFrame.Modules.View.SMSDownload
 {
@@ -20,7 +20,7 @@ namespace SmartFrame.Modules.View.SMSDownload
     {
         #region Fields
 
-        private readonly View_SMSDownload Master;
+        private readonly View_RALBETODownload Master;
 
         private object batchGate = new object();
 
@@ -32,7 +32,7 @@ namespace SmartFrame.Modules.View.SMSDownload
 
         #region Constructors
 
-        public CommandHelper(View_SMSDownload master)
+        public CommandHelper(View_RALBETODownload master)
         {
             this.Master = master;
         }
@@ -110,7 +110,7 @@ namespace SmartFrame.Modules.View.SMSDownload
                     uint[] array = new uint[4];
                     for (ushort Index = 0; Index < 4; Index++)
                     {
-                        if (!BatchHelper.GetReceivedUATParameterValue(info.BusNr, info.DeviceID, 5002, 0, ref value, Index))
+                        if (!BatchHelper.GetReceivedUATParameterValue(info.BusNr, info.DeviceID, 5002, 0, ref value, 4, Index, 0, 0, 0, 0, 0, 0, 0))
                         {
                             return null;
                         }
@@ -153,7 +153,7 @@ namespace SmartFrame.Modules.View.SMSDownload
             return Hash;
         }
 
-        public void ResetDeviceData(ICollection<int> devices)
+        public void ResetDeviceData(ICollection<int> devices = null)
         {
             Master?.HWManager?.ResetDeviceData(devices);
         }
@@ -222,7 +222,7 @@ namespace SmartFrame.Modules.View.SMSDownload
 			}
 			else if (connection is ProxyConnection)
 			{
-				return (connection as ProxyConnection).Type;
+				return Enum.TryParse((connection as ProxyConnection).Type.ToString(), out CommunicationType type) ? type : CommunicationType.eInvalid;
 			}
 			else
 			{

@@ -4,6 +4,7 @@ using SmartFrame.Basic;
 using SmartFrame.Basic.Download;
 using SmartFrame.Modules.DataPro.Interpretation;
 using System;
+using DownloadFile = SmartFrame.Basic.Download.DownloadFile;
 
 
 namespace SmartFrame.Modules.View.SMSDownload

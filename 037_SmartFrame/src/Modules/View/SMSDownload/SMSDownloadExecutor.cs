@@ -13,6 +13,11 @@ using System.Linq;
 using SmartFrame.Basic;
 using SmartFrame.Modules.DataPro.Interpretation;
 using SmartFrame.App.IO;
+using SmartFrame.Modules.View.RALBETODownload;
+using DownloadFile = SmartFrame.Basic.Download.DownloadFile;
+using DownloadBlock = SmartFrame.Basic.Download.DownloadBlock;
+using DownloadDeviceType = SmartFrame.Basic.Download.DownloadDeviceType;
+using DownloadDeviceTypeHelper = SmartFrame.Basic.Download.DownloadDeviceTypeHelper;
 
 namespace SmartFrame.Modules.View.SMSDownload
 {
@@ -331,7 +336,7 @@ namespace SmartFrame.Modules.View.SMSDownload
                 return false;
             if (file is UpdateContainerFile ucFile)
             {
-                var errorString = View_SMSDownload.VerifyDownload(Device, this.CommandHelper, ucFile.Container.MetaFile as TDAXMetaFile);
+                var errorString = View_RALBETODownload.VerifyDownload(Device, this.CommandHelper, ucFile.Container.MetaFile as TDAXMetaFile);
                 if (!string.IsNullOrWhiteSpace(errorString))
                     ThrowError(DownloadSteps.FinishDownload, errorString);
             }
@@ -938,7 +943,7 @@ namespace SmartFrame.Modules.View.SMSDownload
 
                     if (messageSendDelay > 0)
                     {
-                        HelperMethods.Instance.RealTimeWait(messageSendDelay);
+                        HelperMethods.Instance.RealTimeWait((int)messageSendDelay);
                     }
                     dlMessagesCount++;
                     sendMessagesSum++;
@@ -1582,6 +1587,11 @@ namespace SmartFrame.Modules.View.SMSDownload
                 }
             }
         }
+
+        /// <summary>
+        /// The registration of this PC; the SMS command needs it verified.
+        /// </summary>
+        private SmartFrame.App.Manager.Helper.ProtectionHelper SMSPC => SmartFrame.App.Manager.Helper.ProtectionHelper.Instance;
 
         /// <summary>
         /// Send SMS over CAN (Call, STOP, read serialnumber)

@@ -1,4 +1,5 @@
 using SmartFrame.App.Properties;
+using SmartFrame.Modules.View.RALBETODownload;
 
 namespace SmartFrame.Modules.View.SMSDownload
 {
@@ -11,7 +12,7 @@ namespace SmartFrame.Modules.View.SMSDownload
         private void InitializeComponent()
         {
             this.elementHost = new WPF.Controls.CustomElementHost();
-            this.wpfControl = new SmartFrame.Modules.View.SMSDownload.DownloadWPF();
+            this.wpfControl = new SmartFrame.Modules.View.RALBETODownload.DownloadWPF();
             this.SuspendLayout();
             // 
             // elementHost

@@ -1,5 +1,6 @@
 using SmartFrame.App.Settings.Module.View;
 using System.ComponentModel;
+using SmartFrame.Modules.View.RALBETODownload;
 
 namespace SmartFrame.Modules.View.SMSDownload
 {
@@ -101,7 +102,7 @@ namespace SmartFrame.Modules.View.SMSDownload
             wpfControl?.OnProgressChanged_Dialog(sender, e);
         }
 
-        internal void Init(View_SMSDownload master)
+        internal void Init(View_RALBETODownload master)
         {
             wpfControl.Init(master);
         }

@@ -63,6 +63,35 @@ namespace SmartFrame.App.Controls.Grid
             }
         }
 
+        private readonly List<string> columnNames = new List<string>();
+
+        /// <summary>
+        /// Names a column (the placeholder not counted), adding the columns before it; a grid
+        /// without settings gets the standard ones. The grid sizes its columns from the table
+        /// style, so the size mode is not applied.
+        /// </summary>
+        public void SetColumn(int column, string name, System.Windows.Forms.DataGridViewAutoSizeColumnMode mode)
+        {
+            if (Settings == null)
+            {
+                Settings = new SmartFrame.App.Settings.Module.View.DataGridControlSettings();
+            }
+            while (columnNames.Count <= column)
+            {
+                columnNames.Add(string.Empty);
+            }
+            columnNames[column] = name;
+            SetColumns(columnNames, columnNames.ConvertAll(n => typeof(object)));
+        }
+
+        /// <summary>
+        /// Drops the rows; EndUpdate shows the empty grid.
+        /// </summary>
+        public void ClearCells()
+        {
+            rows.Clear();
+        }
+
         public void ClearDynDataTable()
         {
             rows.Clear();

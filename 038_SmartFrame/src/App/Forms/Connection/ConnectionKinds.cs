@@ -90,6 +90,10 @@ namespace SmartFrame.App.Forms.Connection
     /// </summary>
     public interface ISMSEtherentClientConnection : IConnection
     {
+        /// <summary>
+        /// The client's address (the download goes to it by FTP).
+        /// </summary>
+        SmartFrame.Basic.NetworkAddress NetworkAddress { get; }
     }
 
     /// <summary>

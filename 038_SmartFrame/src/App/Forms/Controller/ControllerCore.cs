@@ -125,18 +125,27 @@ namespace SmartFrame.App.Forms.Controller
 
         #region players and recorders
 
+        /// <summary>
+        /// The player of a module: the module itself, or the one it embeds (File_Video).
+        /// </summary>
+        private static SmartFrameModule PlayerOf(SmartFrameModule module)
+        {
+            return (module as IFileSourceEmbedded)?.FileSourceModule ?? module;
+        }
+
         public bool PrepareModuleAsFilePlayer(SmartFrameModule module, IFilePlayer filePlayer)
         {
-            FileSourceSettings sourceSettings = module.Settings as FileSourceSettings;
-            if (!(module is IFileSource) || !(module is FileModule) || sourceSettings == null)
+            SmartFrameModule source = PlayerOf(module);
+            FileSourceSettings sourceSettings = source.Settings as FileSourceSettings;
+            if (!(source is IFileSource) || !(source is FileModule) || sourceSettings == null)
             {
                 return false;
             }
             filePlayer.SFModule = module;
-            filePlayer.FileSourceModule = module;
+            filePlayer.FileSourceModule = source;
             filePlayer.FileSourceSettings = sourceSettings;
             filePlayer.ModuleName = sourceSettings.Name;
-            filePlayer.FileName = ((FileModule)module).FileName;
+            filePlayer.FileName = ((FileModule)source).FileName;
             filePlayer.Activated = sourceSettings.PlayerActivated;
             return true;
         }
@@ -144,15 +153,16 @@ namespace SmartFrame.App.Forms.Controller
         public bool PrepareModuleAsFileRecorder(SmartFrameModule module, IFileRecorder fileRecorder)
         {
             FileSinkSettings sinkSettings = GetFileSinkSettings(module);
-            if (!(module is IFileSink) || !(module is FileModule) || sinkSettings == null)
+            SmartFrameModule sink = (module as IFileSinkEmbedded)?.FileSinkModule as SmartFrameModule ?? module;
+            if (!(sink is IFileSink) || !(sink is FileModule) || sinkSettings == null)
             {
                 return false;
             }
             fileRecorder.SFModule = module;
-            fileRecorder.FileSinkModule = module;
+            fileRecorder.FileSinkModule = sink;
             fileRecorder.FileSinkSettings = sinkSettings;
             fileRecorder.ModuleName = sinkSettings.Name;
-            fileRecorder.FileName = ((FileModule)module).FileName;
+            fileRecorder.FileName = ((FileModule)sink).FileName;
             fileRecorder.Activated = sinkSettings.RecorderActivated;
             return true;
         }
@@ -162,7 +172,7 @@ namespace SmartFrame.App.Forms.Controller
             get
             {
                 return ModuleManager.Instance.Modules
-                    .Where(m => m is IFileSource && (m.Settings as FileSourceSettings)?.PlayerActivated == true)
+                    .Where(m => m is IFileSource && (PlayerOf(m).Settings as FileSourceSettings)?.PlayerActivated == true)
                     .Cast<IFileSource>().ToList();
             }
         }

@@ -24,6 +24,12 @@ namespace SmartFrame.App.Manager.Helper
         public ProtectionSwitches ProtectionSwitch => ProtectionSwitches.unregistered;
 
         /// <summary>
+        /// The PC is verified when the installation is fully registered (the download sends its
+        /// SMS wake-up only then).
+        /// </summary>
+        public bool Verified => ProtectionSwitch == ProtectionSwitches.full_registry;
+
+        /// <summary>
         /// A US registration is a kind of full registration, which this installation does not
         /// have.
         /// </summary>

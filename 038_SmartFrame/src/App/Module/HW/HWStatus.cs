@@ -99,6 +99,12 @@ namespace SmartFrame.App.Module.HW
             BackColor = color;
         }
 
+        public HWStatusLabel(int width, string text, Color backColor)
+            : this(width, text)
+        {
+            BackColor = backColor;
+        }
+
         public HWStatusLabel(string text, bool autoSize, Color backColor)
             : this(16, text)
         {

@@ -49,6 +49,8 @@ namespace SmartFrame.App.Module.IO
         // Names the SMS Ethernet module (HW_SMSEthernet) uses.
         aliveProtocol = Alive,
         Port = PortData,
+        // Plain CAN frames (the download view registers Ethernet buses for it).
+        CAN = 15,
     }
 
     public enum CANMessageType
@@ -73,6 +75,11 @@ namespace SmartFrame.App.Module.IO
         Download = SetToDownload,
         Error = -2,
         Upload = -3,
+        // Names the download (part 037) uses: its data messages, the command that sets the
+        // device to download mode (acknowledged) and its other commands.
+        Outgoing = DownloadDataMessage,
+        OutgoingAckRequested = SetToDownload,
+        OutgoingAckNotRequested = DownloadCommand,
     }
 
     #endregion

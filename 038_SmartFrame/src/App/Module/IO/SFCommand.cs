@@ -64,6 +64,51 @@ namespace SmartFrame.App.Module.IO
         // View_SMSCommand builds and sends a command from [0] value, [1] parameter number,
         // [2] device, [3] action, [4] bus (or "Both"), [5] DataTypes, [6] ReadWriteModes.
         SendSequence,
+        // Parts 021 and 046: the CAN recorder sends single and batch commands to the commander,
+        // takes the device list of a loaded CAN specification, is started and stopped remotely
+        // and takes a player's file infos (INIT_SYNC); the CAN player sends its replay commands
+        // (SendDAQData) and asks for the CAN devices.
+        SEND_COMMAND = SendSMS,
+        SEND_COMMAND_BATCH = SendBatch,
+        SET_CAN_DEVICES = CMD_NEW_SPEC_LOADED,
+        NEW_RECORD_FILE = SendSequence + 1,
+        NEW_RECORD_FILE_SILENT,
+        WAIT_FOR_RECORD_FILE_SILENT,
+        STOP_RECORD_FILE,
+        SendDAQData,
+        INIT_SYNC = SendDAQData,
+        RequestDevices,
+        // File_Video (part 033): [0] the recording file whose overlay settings are saved beside it.
+        SaveRecordingFileRelatedData,
+        // The download view (part 037): download [0] file, [1] bus, [2] device (then unit type,
+        // J2SC, UAT, temporary ID 0, FTP address); get and set its download parameters; add a
+        // device to the SMS device manager. It asks for the download parameters of a device, for
+        // loom profiles and for the bus devices (PPO vectors), tells the download result, posts
+        // bumper data packets, and passes UDS requests, controls and responses.
+        CAN_DOWNLOAD_COMMAND,
+        CAN_DL_GET_DL_PARAMETERS_COMMAND,
+        CAN_DL_SET_DL_PARAMETERS_COMMAND,
+        CAN_ADD_DEVICE_TO_SMSDEVICEMANAGER,
+        CAN_DL_REQUEST_DL_PARAMETERS_COMMAND,
+        CAN_DL_HAS_LOOMPROFILES_COMMAND,
+        CAN_GET_PPO_VECTOR,
+        CAN_DL_INFORM_ABOUT_RESULT,
+        FB_BumperDataPacket,
+        UDSRequest,
+        UDSControl,
+        UDSResponse,
+        // The target view (part 029): its views tell each other of changed settings [0]; it
+        // draws [0] polygons by legend, [1] with caption, [2] colours by legend (and adds the
+        // result); takes [0] sensor positions by index, [1] whether they are global; asks to
+        // switch to the data explorer.
+        SETTINGS_CHANGED,
+        ADD_POLYGON_TO_DRAWINGS,
+        CHANGE_SENSOR_POSITION,
+        SwitchToDataExplorerModule,
+        // [3] the device list of the CAN specification just loaded.
+        NEW_CANSPEC = CMD_NEW_SPEC_LOADED,
+        // [0] beam colours, [1] radar barriers, [2] alarm zones, [3] alarms, [4] camera ranges.
+        SEND_COMMAND_TO_THE_VIEW = NewAlarmAnalyzerResultsForTargetDraw,
     }
 
     /// <summary>
@@ -107,9 +152,22 @@ namespace SmartFrame.App.Module.IO
             return Command == command;
         }
 
-        public List<object> Parameters { get; private set; }
+        /// <summary>
+        /// True when the receiver answered with true in Results[0].
+        /// </summary>
+        public static bool SFCommandSucceeded(SFCommand command)
+        {
+            return command.Results.Count > 0 && command.Results[0] is bool && (bool)command.Results[0];
+        }
 
-        public List<object> Results { get; private set; }
+        public List<object> Parameters { get; set; }
+
+        public List<object> Results { get; set; }
+
+        /// <summary>
+        /// True when a receiver answered and no result is false.
+        /// </summary>
+        public bool Succeeded => Results.Count > 0 && !Results.Contains(false);
 
         /// <summary>
         /// True when Parameters[0..] are instances of the given types, in that order.

@@ -8,5 +8,12 @@ namespace SmartFrame.App.Module.IO
     public enum SyncCommand
     {
         FileInfos,
+        // The CAN player (part 046) sends its file infos as InitDAQPlayInfo, which the CAN
+        // recorder (part 021) reads as RESET_CIRCULAR_COUNTER; PlayMessageToTimeStamp: [1] the
+        // time stamp played; DAQPlaySyncFileReset: the file was rewound.
+        InitDAQPlayInfo = FileInfos,
+        RESET_CIRCULAR_COUNTER = FileInfos,
+        PlayMessageToTimeStamp = FileInfos + 1,
+        DAQPlaySyncFileReset,
     }
 }

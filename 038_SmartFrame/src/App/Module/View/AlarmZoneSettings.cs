@@ -645,13 +645,17 @@ namespace SmartFrame.App.Module.View
             ActiveNoAlarm,
             ActiveAlarm,
             InActiveAlarm,
-            InActiveNoAlarm
+            InActiveNoAlarm,
+            // States the target view draws (part 029): a warning before the alarm, an area that
+            // blocks the radar.
+            PreAlarm,
+            BlockedArea,
         }
     }
     /// <summary>
     /// Gibt die Oberfläche zum Öffnen von Bilddateien
     /// </summary>
-    class FilteredImageFileNameEditor : UITypeEditor
+    public class FilteredImageFileNameEditor : UITypeEditor
     {
         /// <summary>
         /// One dialog per editor instance, so the last chosen file name carries over between edits.

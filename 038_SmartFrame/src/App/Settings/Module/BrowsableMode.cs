@@ -38,5 +38,8 @@ namespace SmartFrame.App.Settings.Module
         Viewable,
         DisabledViewable,
         IfSignalProcessingModuleIsSelected,
+        // Names the download view (part 037) uses; shown like ShowRO.
+        eConditional = Always,
+        ReadOnlyWithOpenFileButton = Always,
     }
 }

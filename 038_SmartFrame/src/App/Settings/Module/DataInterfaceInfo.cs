@@ -58,6 +58,21 @@ namespace SmartFrame.App.Settings.Module
             // Names View_SMSCommand uses.
             ReceiveData = Input,
             SendData = Output,
+            // Name the download view uses for a command input.
+            COMMAND_INPUT = Input,
+            // The command input of File_Video (part 033).
+            Other = Input,
+            // Names the CAN players and recorder use (parts 021, 026, 046).
+            INPUT = Input,
+            can = CAN,
+            SlaveList = Input,
+            MasterSlaveList = Output,
+            // Names the StructExplorer and the osci use (parts 008, 011).
+            AvailableConnection = Input,
+            SINK = Input,
+            // Names the target view uses (part 029): its data and command inputs, its command output.
+            DataInput = Input,
+            Event = Output,
         }
 
         private static readonly Random random = new Random();

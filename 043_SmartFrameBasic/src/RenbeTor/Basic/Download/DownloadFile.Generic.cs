@@ -393,6 +393,8 @@ namespace SmartFrame.Basic.Download
                 block.ByteData.AddRange(line.Data);
                 block.NumberOfBytes += line.Data.Length;
             }
+            // Eight bytes go in one message, as for the other formats.
+            MessagesToSend = Blocks.Sum(b => (b.ByteData.Count + 7) / 8);
         }
 
         void ParseUpdateContainer()

@@ -70,9 +70,9 @@ namespace SmartFrame.Modules.File.CANDataSource
     private TDataSource<SFDataItem> canDataOutput = new TDataSource<SFDataItem>();
     private TDataSource<SFCommand> commandOutput = new TDataSource<SFCommand>();
     private SFCommand command = new SFCommand(SFCommandSwitch.SendDAQData);
-    private DataEventArgs dataEventArgsData = new DataEventArgs(null, SyncType.Event | SyncType.Data);
+    private DataEventArgs dataEventArgsData = new DataEventArgs(null, SyncType.NewData);
     private DataEventArgs dataEventArgsFileTime = new DataEventArgs(null, SyncType.FileTimeTick);
-    private DataEventArgs dataEventArgsPlayToSFCommand = new DataEventArgs(null, SyncType.Event | SyncType.Data);
+    private DataEventArgs dataEventArgsPlayToSFCommand = new DataEventArgs(null, SyncType.NewData);
 
     public override string[] FileExtensions { get; } = new[] { SMSFiles.ENDING_DRX, SMSFiles.ENDING_DR2 };
 
@@ -92,7 +92,7 @@ namespace SmartFrame.Modules.File.CANDataSource
       PtrBuffer = Marshal.AllocHGlobal(Buffer.Length);
 
       // Marks this source as the one that drives replay timing.
-      timingHelper.IsSynchronizer = 1;
+      timingHelper.IsSynchronizer = SmartFrame.App.IO.RealTimeIO.IsSynchronizerState.Source;
     }
 
     /// <summary>

@@ -31,7 +31,25 @@ namespace SmartFrame.Modules.View.StructExplorer
             Time,
             UpdateCounter,
             Value,
-            X_Array
+            X_Array,
+            // Name the osci of interpreted data (part 011) uses: x is the value of a chosen signal.
+            ChirpNr = Value
+        }
+
+        /// <summary>
+        /// The grid columns in the order the constructor adds them.
+        /// </summary>
+        private enum ColumnTypes
+        {
+            Nr,
+            FieldName,
+            ArrayIndex,
+            Value,
+            Plot,
+            Color,
+            Division,
+            Offset,
+            Points
         }
 
         private delegate void SetXAxisDelegate(string xFieldName);
@@ -338,7 +356,7 @@ namespace SmartFrame.Modules.View.StructExplorer
 
 
             // y-axis numbers (not for polar plot)
-            scalingPlot.PlotControl.Pane.YAxis.Type = AxisType.Linear;
+            scalingPlot.PlotControl.Pane.YAxis.Type = ZedGraph.AxisType.Linear;
 
             scalingPlot.PlotControl.ShowMajorGrid = true; // showing the grid
             scalingPlot.PlotControl.ShowMinorGrid = false;
@@ -1643,7 +1661,7 @@ namespace SmartFrame.Modules.View.StructExplorer
                         {
                             scalingPlot.PlotControl.Pane.YAxis.Scale.MinAuto = true;
                         }
-                        double temp = Scale.Default.MinGrace;
+                        double temp = ZedGraph.Scale.Default.MinGrace;
                         if (scalingPlot.PlotControl.Pane.XAxis.Scale.MaxGrace != temp)
                         {
                             scalingPlot.PlotControl.Pane.XAxis.Scale.MaxGrace = temp;
@@ -1652,7 +1670,7 @@ namespace SmartFrame.Modules.View.StructExplorer
                         {
                             scalingPlot.PlotControl.Pane.XAxis.Scale.MinGrace = temp;
                         }
-                        double range = (scalingPlot.PlotControl.CurrentXMax - scalingPlot.PlotControl.CurrentXMin) * Scale.Default.MinGrace;
+                        double range = (scalingPlot.PlotControl.CurrentXMax - scalingPlot.PlotControl.CurrentXMin) * ZedGraph.Scale.Default.MinGrace;
 
                         if (scalingPlot.PlotControl.CurrentXMin == 0 && scalingPlot.PlotControl.Pane.XAxis.Scale.Min >= scalingPlot.PlotControl.CurrentXMin)
                         {

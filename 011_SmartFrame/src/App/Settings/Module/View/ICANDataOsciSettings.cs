@@ -9,6 +9,7 @@ using System.Reflection;
 
 namespace SmartFrame.App.Settings.Module.View
 {
+    [System.Serializable]
     public class ICANDataOsciSettings : StructExplorerSettings
     {
         public enum ICANDataOsciTypes

@@ -21,6 +21,7 @@ namespace SmartFrame.App.Settings.Module.View
     /// Only user levels not listed here may edit these settings; the logging properties below
     /// exclude further levels on top of this.
     /// </summary>
+    [Serializable]
     [SFPropertyAccessControl(NotAllowedUserLevels = new SFUserLevel[] { SFUserLevel.Basic, SFUserLevel.Standard, SFUserLevel.Advanced })]
     public class SMSCommandSettings : ViewSettings
     {
@@ -159,8 +160,9 @@ namespace SmartFrame.App.Settings.Module.View
 
         protected override void SetInterfaceInfoList()
         {
-            ((List<DataInterfaceInfo>)settingsList["InterfaceInfoList"]).Add(new DataInterfaceInfo(DataInterfaceInfo.InterfaceType.ReceiveData));
+            // In the order of the module's pins: the CAN output, then the command input.
             ((List<DataInterfaceInfo>)settingsList["InterfaceInfoList"]).Add(new DataInterfaceInfo(DataInterfaceInfo.InterfaceType.SendData));
+            ((List<DataInterfaceInfo>)settingsList["InterfaceInfoList"]).Add(new DataInterfaceInfo(DataInterfaceInfo.InterfaceType.ReceiveData));
         }//protected void SetInterfaceInfoList
 
         protected override void SetDLLInfo()

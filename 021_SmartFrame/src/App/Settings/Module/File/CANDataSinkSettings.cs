@@ -19,6 +19,7 @@ namespace SmartFrame.App.Settings.Module.File
 {
     /// <summary> Settings class for the <see cref="CANDataSink.CANDataSink"/> class. </summary>
     /// <seealso cref="SmartFrame.App.Settings.Module.ModuleSettings" />
+    [Serializable]
     public class CANDataSinkSettings : FileSinkSettings
     {
 

@@ -24,6 +24,12 @@ namespace SmartFrame.Modules.DataPro.Commander
     /// </summary>
     public class StatusBatchHelper
     {
+        /// <summary>
+        /// Interface version of a request template that asks for the values whatever version the
+        /// device has (negative: checked when the result is fetched).
+        /// </summary>
+        public const int SendBackEverything = -1;
+
         #region General infrastructure
 
         /// <summary>

@@ -5,6 +5,7 @@ using SmartFrame.App.Settings.Module.App;
 
 namespace SmartFrame.App.Settings.Module.File
 {
+    [Serializable]
     public class ASCDataSourceSettings : FileSourceSettings
     {
         /// <summary>
@@ -30,7 +31,7 @@ namespace SmartFrame.App.Settings.Module.File
 
         public ASCDataSourceSettings()
         {
-            base.SetDLLInfo();
+            SetDLLInfo();
         }
 
         /// <summary>
@@ -39,7 +40,7 @@ namespace SmartFrame.App.Settings.Module.File
         /// </summary>
         public ASCDataSourceSettings(ModuleSettings moduleSettings) : base()
         {
-            base.SetDLLInfo();
+            SetDLLInfo();
             settingsList = moduleSettings.SettingsList;
         }
 

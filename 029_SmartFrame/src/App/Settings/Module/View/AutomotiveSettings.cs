@@ -59,7 +59,7 @@ namespace SmartFrame.App.Settings.Module.View
 	[Serializable()]
     [TypeConverter(typeof(AutomotiveSettingsConverter))]
     [LocalizableDescription("AutomotiveSettings", typeof(AutomotiveSettings))]
-	public class AutomotiveSettings : INotifyPropertyChangedImpl, ISerializable
+	public class AutomotiveSettings : PropertyChangedNotifierSettings, ISerializable
 	{
         /// <summary>
         /// The handler is hooked here and again in the deserializing constructor, because that
@@ -89,7 +89,7 @@ namespace SmartFrame.App.Settings.Module.View
             catch { };
         }
 
-        public enum AutomotiveApplications { SWA, ACC };
+        public enum AutomotiveApplications { SWA, ACC, BSD, Safety };
 
         AutomotiveApplications automotiveApplication = AutomotiveApplications.ACC;
         [System.ComponentModel.Browsable(true)]

@@ -12,7 +12,7 @@ namespace SmartFrame.App.Settings.Module.View
     [Serializable]
     [TypeConverter(typeof(BackGroundImageSettingsConverter))]
     [SmartFrame.Basic.LocalizableDescription("BackGroundImageSettings", typeof(BackGroundImageSettings))]
-    public class BackGroundImageSettings : SmartFrame.Basic.INotifyPropertyChangedImpl, System.Runtime.Serialization.ISerializable, ICloneable
+    public class BackGroundImageSettings : SmartFrame.Basic.PropertyChangedNotifierSettings, System.Runtime.Serialization.ISerializable, ICloneable
     {
         bool showImage;
         [Description("")]
@@ -41,7 +41,7 @@ namespace SmartFrame.App.Settings.Module.View
         }
 
         [Description("")]
-        [Editor(typeof(FilteredImageFileNameEditor), typeof(System.Drawing.Design.UITypeEditor))]
+        [Editor(typeof(SmartFrame.App.Module.View.FilteredImageFileNameEditor), typeof(System.Drawing.Design.UITypeEditor))]
         [SmartFrame.Basic.LocalizableCategory("BGI_Common", typeof(BackGroundImageSettings))]
         [SmartFrame.Basic.LocalizableDescription("ImageFile", typeof(BackGroundImageSettings))]
         [SmartFrame.Basic.LocalizableDisplayName("ImageFile", typeof(BackGroundImageSettings))]
@@ -116,6 +116,7 @@ namespace SmartFrame.App.Settings.Module.View
         {
             Mid = 0,
             BottomRight = 1,
+            Center = Mid,
         };
 
         BGIPositionsTypes positionType = BGIPositionsTypes.BottomRight;

@@ -75,7 +75,7 @@ namespace SmartFrame.App.Settings.Module.View
         {
             get
             {
-                return GetValue(() => 200, "BeamAlpha");
+                return GetValue(() => (byte)200, "BeamAlpha");
             }
             set
             {

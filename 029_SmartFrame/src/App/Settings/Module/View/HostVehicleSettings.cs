@@ -12,7 +12,7 @@ namespace SmartFrame.App.Settings.Module.View
     [Serializable]
     [TypeConverter(typeof(HostVehicleSettingsConverter))]
     [Description("Host vehicle settings. Expand for manipulation.")]
-    public class HostVehicleSettings : SmartFrame.Basic.INotifyPropertyChangedImpl, ISerializable
+    public class HostVehicleSettings : SmartFrame.Basic.PropertyChangedNotifierSettings, ISerializable
     {
         float width = 2f;
         [SmartFrame.Basic.LocalizableCategory("HostVehicleDimension", typeof(HostVehicleSettings))]

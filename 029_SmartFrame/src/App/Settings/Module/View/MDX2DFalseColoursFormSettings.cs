@@ -42,11 +42,11 @@ namespace SmartFrame.App.Settings.Module.View
                     // The cast only probes whether the stored entry is still a ValueLegendSettings
                     // after binary deserialization; if it is not, the entry is replaced with a
                     // fresh default, which drops the stored legend values.
-                    var test = (SmartFrame.App.Settings.ValueLegendSettings)settingsList["LegendSettings"];
+                    var test = (SmartFrame.App.Settings.Module.View.ValueLegendSettings)settingsList["LegendSettings"];
                 }
                 catch
                 {
-                    settingsList["LegendSettings"] = new SmartFrame.App.Settings.ValueLegendSettings();
+                    settingsList["LegendSettings"] = new SmartFrame.App.Settings.Module.View.ValueLegendSettings();
                 }
                 return (ValueLegendSettings)settingsList["LegendSettings"];
             }

@@ -24,7 +24,7 @@ namespace SmartFrame.App.Settings.Module.View
     [SFPropertyAccessControl(NotAllowedUserLevels = new SFUserLevel[] { SFUserLevel.Maintenance, SFUserLevel.Developer })]
     [Serializable]
     [System.ComponentModel.TypeDescriptionProvider(typeof(HMITypeDescriptionProvider))]
-    public class ObjectClassDrawingSettings : INotifyPropertyChangedImpl, ISerializable, IDisposable
+    public class ObjectClassDrawingSettings : PropertyChangedNotifierSettings, ISerializable, IDisposable
     {
         private const string LegendCategory = "Legend";
         private const string ObjectDrawingCategory = "ObjectDrawing";

@@ -544,17 +544,17 @@ namespace SmartFrame.App.Settings.Module.View
 			SFAppType.Client
 		})]
 		[Browsable(true)]
-		public SensorBeamTypes SensorBeamType
+		public SmartFrame.SensorBeamTypes SensorBeamType
 		{
 			get
 			{
-				return GetValue(SensorBeamTypes.UNKNOWN, "SensorBeamType");
+				return GetValue(SmartFrame.SensorBeamTypes.UNKNOWN, "SensorBeamType");
 			}
 			// A beam type listed in Unit.ListOfForbiddenAntennas is never stored; UNKNOWN is
 			// stored in its place.
 			set
 			{
-				SetValue((!Unit.ListOfForbiddenAntennas.Contains(value)) ? value : SensorBeamTypes.UNKNOWN);
+				SetValue((!Unit.ListOfForbiddenAntennas.Contains(value)) ? value : SmartFrame.SensorBeamTypes.UNKNOWN);
 			}
 		}
 
@@ -644,7 +644,7 @@ namespace SmartFrame.App.Settings.Module.View
 					// A stored beam type is passed back through the SensorBeamType setter, so a
 					// value now in the forbidden antenna list comes back as UNKNOWN rather than as
 					// stored.
-					SensorBeamType = get(info, "SensorBeamType", SensorBeamTypes.CNT);
+					SensorBeamType = get(info, "SensorBeamType", SmartFrame.SensorBeamTypes.CNT);
 				}
 				if (info.MemberCount > 19)
 				{

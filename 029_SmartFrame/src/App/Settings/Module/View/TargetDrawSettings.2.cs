@@ -53,7 +53,14 @@ namespace SmartFrame.App.Settings.Module.View
         Stable,
         Vehicle,
         VehicleBearing,
-        LocalSpace
+        LocalSpace,
+        DrivingTubeBirdview,
+        DrivingTubeRotatingCenter,
+        BEV,
+        Beam,
+        FREE_VIEWPORT,
+        ECGO_VIEWPORT,
+        DriveView_Birdview = DrivingTubeBirdview
     }
     #endregion
 

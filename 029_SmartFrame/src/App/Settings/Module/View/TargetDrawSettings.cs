@@ -82,7 +82,8 @@ namespace SmartFrame.App.Settings.Module.View
             //
             // Summary:
             //     Targets are drawn as objects, defined in object meshs (3D-Shape)
-            FileMeshes = 1
+            FileMeshes = 1,
+            SimpleObjects = SimpleShapes
         }
 
         protected const string BackgroundDrawingCategory = "BackgroundDrawing";
@@ -550,7 +551,7 @@ namespace SmartFrame.App.Settings.Module.View
             set { SetValue(value); }
         }
 
-        public enum GridTypes { Cartesian = 0, RadialDots, RadialLines };
+        public enum GridTypes { Cartesian = 0, RadialDots, RadialLines, Rectangular = Cartesian };
         [HMIPropertyAttribute(BrowsableMode.ReadOnly,
             typeof(TargetDrawSettings),
             BackgroundDrawingCategory,

@@ -81,7 +81,7 @@ namespace SmartFrame.App.Settings.Module.View
         public TargetObjectLengthsCollectionEditor(System.Type type)
             : base(type)
         {
-            this.collectionFormText = Modules.View.TargetDraw.Properties.Resources.colEditorTargetObjectLengthsText;
+            this.collectionFormText = SmartFrame.Modules.View.TargetDraw.Properties.Resources.colEditorTargetObjectLengthsText;
         }
 
 

@@ -13,7 +13,7 @@ namespace SmartFrame.App.Settings.Module.View
     /// </summary>
     [Serializable]
     [TypeConverter(typeof(ValueLegendSettingsConverter))]
-    public class ValueLegendSettings: SmartFrame.Basic.INotifyPropertyChangedImpl, ISerializable
+    public class ValueLegendSettings: SmartFrame.Basic.PropertyChangedNotifierSettings, ISerializable
     {
         [Browsable(true)]
         public ColorMaps ColorMap

@@ -1,6 +1,5 @@
 using SmartFrame.App.Manager;
 using static SmartFrame.App.Settings.Module.View.AutomotiveSettings;
-using SmartFrame.Modules.View.TargetDraw.Manager;
 using SmartFrame.Util;
 using System;
 using System.Collections.Generic;
@@ -10,8 +9,7 @@ using System.Windows.Forms;
 using Microsoft.DirectX;
 using Microsoft.DirectX.Direct3D;
 using Font = System.Drawing.Font;
-using HUDFontSettings = SmartFrame.Modules.View.TargetDraw.Manager.HUDFontSettings;
-using TargetToDraw = SmartFrame.Modules.View.TargetDraw.Manager.TargetToDraw;
+using TargetToDraw = SmartFrame.Modules.View.TargetDraw.TargetToDraw;
 using AppSFUserLevel = SmartFrame.App.Settings.Module.App.SFUserLevel;
 using AppSpeedUnit = SmartFrame.App.Settings.Module.App.SpeedUnit;
 

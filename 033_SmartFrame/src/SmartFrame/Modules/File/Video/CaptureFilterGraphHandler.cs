@@ -281,7 +281,7 @@ namespace SmartFrame.Modules.File.Video
                     // If the source is unavailable or the name is null, the result is mapped to
                     // VFW_E_NOT_FOUND, so the code reports "not found" rather than waiting on
                     // Load.
-                    hr = (curFileName != null) && Basic.NetworkUtil.IsSourceAvailable(curFileName, 1000) ? fileSource.Load(curFileName, null) : DXHelper.VFW_E_NOT_FOUND;
+                    hr = (curFileName != null) && Basic.NetworkUtil.IsSourceAvailable(curFileName, 1000) ? fileSource.Load(curFileName, null) : (int)DXHelper.EC.VFW_E_NOT_FOUND;
                     switch ((DXHelper.EC)hr)
                     {
                         case DXHelper.EC.VFW_E_NOT_FOUND:

@@ -53,6 +53,15 @@ namespace SmartFrame.Modules.File.Video
 		}
 
         /// <summary>
+        /// Creates an instance of the Video Mixing Renderer 9 filter; its window is set later by
+        /// SetVideoWindow.
+        /// </summary>
+        public void CreateVideoMixingRenderer(out IBaseFilter vmr)
+        {
+			CreateVideoMixingRenderer(out vmr, true, 1, null);
+        }
+
+        /// <summary>
         /// Creates an instance of the Video Mixing Renderer 9 filter.
         /// </summary>
         /// <param name="vmr">Outs the IBaseFilter interface on the VMR-9 filter.</param>

@@ -6,6 +6,7 @@ using System;
 using System.ComponentModel;
 using System.Drawing;
 using System.Runtime.Serialization;
+using FileSinkSettingsList = System.Collections.Generic.Dictionary<string, object>;
 using System.Security.Permissions;
 using System.Windows.Forms;
 
@@ -43,8 +44,8 @@ namespace SmartFrame.Modules.File.Video
         [Browsable(false)]
         public string AssemblyName
         {
-            get { return assemblyName; }
-            set { assemblyName = value; }
+            get { return base.AssemblyName; }
+            set { base.AssemblyName = value; }
         }
 
         [Category("DLL Info")]

@@ -6,6 +6,7 @@ using System;
 using System.ComponentModel;
 using System.Drawing;
 using System.Runtime.Serialization;
+using FileSourceSettingsList = System.Collections.Generic.Dictionary<string, object>;
 
 namespace SmartFrame.Modules.File.Video
 {
@@ -51,8 +52,8 @@ namespace SmartFrame.Modules.File.Video
         [Browsable(false)]
         public string AssemblyName
         {
-            get { return assemblyName; }
-            set { assemblyName = value; }
+            get { return base.AssemblyName; }
+            set { base.AssemblyName = value; }
         }
 
         [ReadOnly(true)]

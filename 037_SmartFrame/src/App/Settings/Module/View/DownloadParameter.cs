@@ -30,16 +30,16 @@ namespace SmartFrame.App.Settings.Module.View
 		/// </summary>
 		public static readonly Tuple<UnitType, DownloadPath> InvalidParameterTuple;
 
-		[HMIProperty(BrowsableMode.eConditional, typeof(Forms.Downloads.SMSDownloadSettings),
+		[HMIProperty(BrowsableMode.eConditional, typeof(SMSDownloadSettings),
 			"DownloadTimeouts", "BlockSize", "BlockSize")]
-		public Forms.Downloads.SMSDownloadSettings.BlockSizes BlockSize
+		public SMSDownloadSettings.BlockSizes BlockSize
 		{
             // The fallback value applies whenever no value has been stored under this name.
-            get { return GetValue(Forms.Downloads.SMSDownloadSettings.BlockSizes.BS_4096, nameof(BlockSize));}
+            get { return GetValue(SMSDownloadSettings.BlockSizes.BS_4096, nameof(BlockSize));}
 			set { SetValue(value); }
 		}
 
-		[HMIProperty(BrowsableMode.eConditional, typeof(Forms.Downloads.SMSDownloadSettings),
+		[HMIProperty(BrowsableMode.eConditional, typeof(SMSDownloadSettings),
 			"DownloadTimeouts", "BlockEndTestTimeOut", "BlockEndTestTimeOut")]
 		public ushort BlockEndTestTimeOut
 		{
@@ -47,7 +47,7 @@ namespace SmartFrame.App.Settings.Module.View
 			set { SetValue(value); }
 		}
 
-		[HMIProperty(BrowsableMode.eConditional, typeof(Forms.Downloads.SMSDownloadSettings),
+		[HMIProperty(BrowsableMode.eConditional, typeof(SMSDownloadSettings),
 			"DownloadTimeouts", "CanChannelAvailableTimeOut", "CanChannelAvailableTimeOut")]
 		public ushort CanChannelAvailableTimeOut
 		{
@@ -55,7 +55,7 @@ namespace SmartFrame.App.Settings.Module.View
 			set { SetValue(value); }
 		}
 
-		[HMIProperty(BrowsableMode.eConditional, typeof(Forms.Downloads.SMSDownloadSettings),
+		[HMIProperty(BrowsableMode.eConditional, typeof(SMSDownloadSettings),
 			"DownloadTimeouts", "AnswerTimeOut", "AnswerTimeOut")]
 		public ushort AnswerTimeOut
 		{
@@ -63,7 +63,7 @@ namespace SmartFrame.App.Settings.Module.View
 			set { SetValue(value); }
 		}
 
-		[HMIProperty(BrowsableMode.eConditional, typeof(Forms.Downloads.SMSDownloadSettings),
+		[HMIProperty(BrowsableMode.eConditional, typeof(SMSDownloadSettings),
 			"DownloadTimeouts", "FlashTimeOut", "FlashTimeOut")]
 		public ushort FlashTimeOut
 		{
@@ -282,7 +282,7 @@ namespace SmartFrame.App.Settings.Module.View
 			{
 				AnswerTimeOut = 4,
 				BlockEndTestTimeOut = 30,
-                BlockSize = Forms.Downloads.SMSDownloadSettings.BlockSizes.BS_4096,
+                BlockSize = SMSDownloadSettings.BlockSizes.BS_4096,
 				CanChannelAvailableTimeOut = 3,
 				FlashTimeOut = 30,
 			};
@@ -293,83 +293,83 @@ namespace SmartFrame.App.Settings.Module.View
 			var key = new Tuple<UnitType, DownloadPath>(UnitType.BOM, DownloadPath.viaRS485);
 			DefaultDownloadParameterLookup[key] = new DownloadParameter()
 			{
-                BlockSize = Forms.Downloads.SMSDownloadSettings.BlockSizes.BS_32768,
+                BlockSize = SMSDownloadSettings.BlockSizes.BS_32768,
 			};
 			//control
 			key = new Tuple<UnitType, DownloadPath>(UnitType.BOM, DownloadPath.viaCAN);
 			DefaultDownloadParameterLookup[key] = new DownloadParameter()
 			{
-                BlockSize = Forms.Downloads.SMSDownloadSettings.BlockSizes.BS_32768,
+                BlockSize = SMSDownloadSettings.BlockSizes.BS_32768,
 			};
 			//control
 			key = new Tuple<UnitType, DownloadPath>(UnitType.BOM, DownloadPath.viaEthernet);
 			DefaultDownloadParameterLookup[key] = new DownloadParameter()
 			{
-                BlockSize = Forms.Downloads.SMSDownloadSettings.BlockSizes.BS_32768,
+                BlockSize = SMSDownloadSettings.BlockSizes.BS_32768,
 			};
 
 			//V2
 			key = new Tuple<UnitType, DownloadPath>(UnitType.BOM, DownloadPath.viaTMIBV2);
 			DefaultDownloadParameterLookup[key] = new DownloadParameter()
 			{
-                BlockSize = Forms.Downloads.SMSDownloadSettings.BlockSizes.BS_4096,
+                BlockSize = SMSDownloadSettings.BlockSizes.BS_4096,
 			};
 			key = new Tuple<UnitType, DownloadPath>(UnitType.BOM, DownloadPath.viaMoxa);
 			DefaultDownloadParameterLookup[key] = new DownloadParameter()
 			{
-                BlockSize = Forms.Downloads.SMSDownloadSettings.BlockSizes.BS_4096,
+                BlockSize = SMSDownloadSettings.BlockSizes.BS_4096,
 			};
 			key = new Tuple<UnitType, DownloadPath>(UnitType.BRD_D_D1_D2_M, DownloadPath.viaRS485);
 			DefaultDownloadParameterLookup[key] = new DownloadParameter()
 			{
-                BlockSize = Forms.Downloads.SMSDownloadSettings.BlockSizes.BS_32768,
+                BlockSize = SMSDownloadSettings.BlockSizes.BS_32768,
 			};
 			key = new Tuple<UnitType, DownloadPath>(UnitType.BRD_D_D1_D2_M, DownloadPath.viaCAN);
 			DefaultDownloadParameterLookup[key] = new DownloadParameter()
 			{
-				BlockSize = Forms.Downloads.SMSDownloadSettings.BlockSizes.BS_32768,
+				BlockSize = SMSDownloadSettings.BlockSizes.BS_32768,
 			};
 			key = new Tuple<UnitType, DownloadPath>(UnitType.BRD_D_D1_D2_M, DownloadPath.viaEthernet);
 			DefaultDownloadParameterLookup[key] = new DownloadParameter()
 			{
-                BlockSize = Forms.Downloads.SMSDownloadSettings.BlockSizes.BS_32768,
+                BlockSize = SMSDownloadSettings.BlockSizes.BS_32768,
 			};
 			key = new Tuple<UnitType, DownloadPath>(UnitType.BRD_D_D1_D2_M, DownloadPath.viaTMIBV2);
 			DefaultDownloadParameterLookup[key] = new DownloadParameter()
 			{
-                BlockSize = Forms.Downloads.SMSDownloadSettings.BlockSizes.BS_4096,
+                BlockSize = SMSDownloadSettings.BlockSizes.BS_4096,
 			};
 			key = new Tuple<UnitType, DownloadPath>(UnitType.BRD_D_D1_D2_M, DownloadPath.viaMoxa);
 			DefaultDownloadParameterLookup[key] = new DownloadParameter()
 			{
-                BlockSize = Forms.Downloads.SMSDownloadSettings.BlockSizes.BS_4096,
+                BlockSize = SMSDownloadSettings.BlockSizes.BS_4096,
 			};
 
 			key = new Tuple<UnitType, DownloadPath>(UnitType.BRD_ZEN, DownloadPath.viaRS485);
 			DefaultDownloadParameterLookup[key] = new DownloadParameter()
 			{
-                BlockSize = Forms.Downloads.SMSDownloadSettings.BlockSizes.BS_32768,
+                BlockSize = SMSDownloadSettings.BlockSizes.BS_32768,
 			};
 			key = new Tuple<UnitType, DownloadPath>(UnitType.BRD_ZEN, DownloadPath.viaCAN);
 			DefaultDownloadParameterLookup[key] = new DownloadParameter()
 			{
-                BlockSize = Forms.Downloads.SMSDownloadSettings.BlockSizes.BS_32768,
+                BlockSize = SMSDownloadSettings.BlockSizes.BS_32768,
 			};
 			//Ethernet is not yet verified for BRD
 			key = new Tuple<UnitType, DownloadPath>(UnitType.BRD_ZEN, DownloadPath.viaEthernet);
 			DefaultDownloadParameterLookup[key] = new DownloadParameter()
 			{
-                BlockSize = Forms.Downloads.SMSDownloadSettings.BlockSizes.BS_4096,
+                BlockSize = SMSDownloadSettings.BlockSizes.BS_4096,
 			};
 			key = new Tuple<UnitType, DownloadPath>(UnitType.BRD_ZEN, DownloadPath.viaTMIBV2);
 			DefaultDownloadParameterLookup[key] = new DownloadParameter()
 			{
-                BlockSize = Forms.Downloads.SMSDownloadSettings.BlockSizes.BS_4096,
+                BlockSize = SMSDownloadSettings.BlockSizes.BS_4096,
 			};
 			key = new Tuple<UnitType, DownloadPath>(UnitType.BRD_ZEN, DownloadPath.viaMoxa);
 			DefaultDownloadParameterLookup[key] = new DownloadParameter()
 			{
-                BlockSize = Forms.Downloads.SMSDownloadSettings.BlockSizes.BS_4096,
+                BlockSize = SMSDownloadSettings.BlockSizes.BS_4096,
 			};
 
 			// MVB_USB has only Ethernet and Moxa entries, and LOCO_EM and LOCO_Traction below have
@@ -378,93 +378,93 @@ namespace SmartFrame.App.Settings.Module.View
 			key = new Tuple<UnitType, DownloadPath>(UnitType.MVB_USB, DownloadPath.viaEthernet);
 			DefaultDownloadParameterLookup[key] = new DownloadParameter()
 			{
-                BlockSize = Forms.Downloads.SMSDownloadSettings.BlockSizes.BS_4096,
+                BlockSize = SMSDownloadSettings.BlockSizes.BS_4096,
 			};
 			key = new Tuple<UnitType, DownloadPath>(UnitType.MVB_USB, DownloadPath.viaMoxa);
 			DefaultDownloadParameterLookup[key] = new DownloadParameter()
 			{
-                BlockSize = Forms.Downloads.SMSDownloadSettings.BlockSizes.BS_4096,
+                BlockSize = SMSDownloadSettings.BlockSizes.BS_4096,
 			};
 			key = new Tuple<UnitType, DownloadPath>(UnitType.IRB_D_DC_SM, DownloadPath.viaRS485);
 			DefaultDownloadParameterLookup[key] = new DownloadParameter()
 			{
-                BlockSize = Forms.Downloads.SMSDownloadSettings.BlockSizes.BS_32768,
+                BlockSize = SMSDownloadSettings.BlockSizes.BS_32768,
 			};
 			key = new Tuple<UnitType, DownloadPath>(UnitType.IRB_D_DC_SM, DownloadPath.viaCAN);
 			DefaultDownloadParameterLookup[key] = new DownloadParameter()
 			{
-                BlockSize = Forms.Downloads.SMSDownloadSettings.BlockSizes.BS_32768,
+                BlockSize = SMSDownloadSettings.BlockSizes.BS_32768,
 			};
 			key = new Tuple<UnitType, DownloadPath>(UnitType.IRB_D_DC_SM, DownloadPath.viaEthernet);
 			DefaultDownloadParameterLookup[key] = new DownloadParameter()
 			{
-                BlockSize = Forms.Downloads.SMSDownloadSettings.BlockSizes.BS_4096,
+                BlockSize = SMSDownloadSettings.BlockSizes.BS_4096,
 			};
 			key = new Tuple<UnitType, DownloadPath>(UnitType.IRB_D_DC_SM, DownloadPath.viaMoxa);
 			DefaultDownloadParameterLookup[key] = new DownloadParameter()
 			{
-                BlockSize = Forms.Downloads.SMSDownloadSettings.BlockSizes.BS_4096,
+                BlockSize = SMSDownloadSettings.BlockSizes.BS_4096,
 			};
 			key = new Tuple<UnitType, DownloadPath>(UnitType.AC_C3, DownloadPath.viaRS485);
 			DefaultDownloadParameterLookup[key] = new DownloadParameter()
 			{
-                BlockSize = Forms.Downloads.SMSDownloadSettings.BlockSizes.BS_32768,
+                BlockSize = SMSDownloadSettings.BlockSizes.BS_32768,
 			};
 			key = new Tuple<UnitType, DownloadPath>(UnitType.AC_C3, DownloadPath.viaCAN);
 			DefaultDownloadParameterLookup[key] = new DownloadParameter()
 			{
-                BlockSize = Forms.Downloads.SMSDownloadSettings.BlockSizes.BS_32768,
+                BlockSize = SMSDownloadSettings.BlockSizes.BS_32768,
 			};
 			key = new Tuple<UnitType, DownloadPath>(UnitType.AC_C3, DownloadPath.viaEthernet);
 			DefaultDownloadParameterLookup[key] = new DownloadParameter()
 			{
-                BlockSize = Forms.Downloads.SMSDownloadSettings.BlockSizes.BS_4096,
+                BlockSize = SMSDownloadSettings.BlockSizes.BS_4096,
 			};
 			key = new Tuple<UnitType, DownloadPath>(UnitType.AC_C3, DownloadPath.viaMoxa);
 			DefaultDownloadParameterLookup[key] = new DownloadParameter()
 			{
-                BlockSize = Forms.Downloads.SMSDownloadSettings.BlockSizes.BS_4096,
+                BlockSize = SMSDownloadSettings.BlockSizes.BS_4096,
 			};
 			key = new Tuple<UnitType, DownloadPath>(UnitType.TW_D2, DownloadPath.viaRS485);
 			DefaultDownloadParameterLookup[key] = new DownloadParameter()
 			{
-                BlockSize = Forms.Downloads.SMSDownloadSettings.BlockSizes.BS_32768,
+                BlockSize = SMSDownloadSettings.BlockSizes.BS_32768,
 			};
 			key = new Tuple<UnitType, DownloadPath>(UnitType.TW_D2, DownloadPath.viaCAN);
 			DefaultDownloadParameterLookup[key] = new DownloadParameter()
 			{
-                BlockSize = Forms.Downloads.SMSDownloadSettings.BlockSizes.BS_32768,
+                BlockSize = SMSDownloadSettings.BlockSizes.BS_32768,
 			};
 			key = new Tuple<UnitType, DownloadPath>(UnitType.TW_D2, DownloadPath.viaEthernet);
 			DefaultDownloadParameterLookup[key] = new DownloadParameter()
 			{
-                BlockSize = Forms.Downloads.SMSDownloadSettings.BlockSizes.BS_4096,
+                BlockSize = SMSDownloadSettings.BlockSizes.BS_4096,
 			};
 			key = new Tuple<UnitType, DownloadPath>(UnitType.TW_D2, DownloadPath.viaMoxa);
 			DefaultDownloadParameterLookup[key] = new DownloadParameter()
 			{
-                BlockSize = Forms.Downloads.SMSDownloadSettings.BlockSizes.BS_4096,
+                BlockSize = SMSDownloadSettings.BlockSizes.BS_4096,
 			};
 			key = new Tuple<UnitType, DownloadPath>(UnitType.LOCO_EM, DownloadPath.viaCAN);
 			DefaultDownloadParameterLookup[key] = new DownloadParameter()
 			{
-                BlockSize = Forms.Downloads.SMSDownloadSettings.BlockSizes.BS_32768,
+                BlockSize = SMSDownloadSettings.BlockSizes.BS_32768,
 			};
 			key = new Tuple<UnitType, DownloadPath>(UnitType.LOCO_EM, DownloadPath.viaEthernet);
 			DefaultDownloadParameterLookup[key] = new DownloadParameter()
 			{
-                BlockSize = Forms.Downloads.SMSDownloadSettings.BlockSizes.BS_32768,
+                BlockSize = SMSDownloadSettings.BlockSizes.BS_32768,
 			};
 
 			key = new Tuple<UnitType, DownloadPath>(UnitType.LOCO_Traction, DownloadPath.viaCAN);
 			DefaultDownloadParameterLookup[key] = new DownloadParameter()
 			{
-                BlockSize = Forms.Downloads.SMSDownloadSettings.BlockSizes.BS_32768,
+                BlockSize = SMSDownloadSettings.BlockSizes.BS_32768,
 			};
 			key = new Tuple<UnitType, DownloadPath>(UnitType.LOCO_Traction, DownloadPath.viaEthernet);
 			DefaultDownloadParameterLookup[key] = new DownloadParameter()
 			{
-                BlockSize = Forms.Downloads.SMSDownloadSettings.BlockSizes.BS_32768,
+                BlockSize = SMSDownloadSettings.BlockSizes.BS_32768,
 			};
 			// This is assigned last, so it stays null while the entries above are built. Its path
 			// value is irrelevant, because the unit (UnitType)(-1) marks it invalid.

@@ -5,23 +5,20 @@ using System.Drawing;
 using System.Net;
 
 using SmartFrame.App;
-using SmartFrame.App.Platform;
-using SmartFrame.App.Presentation;
 using SmartFrame.App.Settings;
 using SmartFrame.App.Settings.Module.App;
 
-using DataPro.Commander.Interpretation;
 
 using SmartFrame.App.Properties;
 using SmartFrame.Basic;
-using SmartFrame.Modules.Command;
 using SmartFrame.Modules.View.SMSDownload;
-using SmartFrame.App.Log;
 
 using Evvaro.Design;
+using SmartFrame.Modules.View.RALBETODownload;
 
 namespace SmartFrame.App.Settings.Module.View
 {
+    [Serializable]
     [SFPropertyAccessControl(NotAllowedUserLevels = new SFUserLevel[] { SFUserLevel.Admin, SFUserLevel.Customer, SFUserLevel.Supplier, SFUserLevel.None })]
     public class SMSDownloadSettings : ViewSettings
     {
@@ -466,7 +463,7 @@ namespace SmartFrame.App.Settings.Module.View
 
             // Over CAN via Ethernet both flags are cleared only for a known unit. For an unknown
             // unit J2SC and UAT keep their stored values.
-            if (View_SMSDownload.isCANviaEthernet(CANChannelNr))
+            if (View_RALBETODownload.isCANviaEthernet(CANChannelNr))
             {
                 if (unit.Type != SmartFrame.UnitType.Unknown)
                 {
@@ -474,7 +471,7 @@ namespace SmartFrame.App.Settings.Module.View
                     UAT = false;
                 }
             }
-            else if (View_SMSDownload.isCANviaRS485(CANChannelNr) && unit.IsFamilyUMRR_0C_11())
+            else if (View_RALBETODownload.isCANviaRS485(CANChannelNr) && unit.IsFamilyUMRR_0C_11())
             {
                 J2SC = false; //Direktflash mit Standardbluetoothverbindung
                 UAT = false;
@@ -488,7 +485,7 @@ namespace SmartFrame.App.Settings.Module.View
                 //unterstützt J2SC
                 //unterstützt TMIB
                 //unterstützt DeviceCommunication
-                UAT &= J2SC && TMIBFlashModeCommandViaUAT && View_SMSDownload.usesUATMode(DeviceID);
+                UAT &= J2SC && TMIBFlashModeCommandViaUAT && View_RALBETODownload.usesUATMode(DeviceID);
             }
         }
 

@@ -8,6 +8,9 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
+using SmartFrame.Modules.View.RALBETODownload;
+using DownloadFile = SmartFrame.Basic.Download.DownloadFile;
+using DownloadDeviceType = SmartFrame.Basic.Download.DownloadDeviceType;
 
 
 namespace SmartFrame.Modules.View.SMSDownload.DownloadExecutor
@@ -70,12 +73,12 @@ namespace SmartFrame.Modules.View.SMSDownload.DownloadExecutor
 			{
 				if(DeviceType == UnitType.COM)
 					Device = new DownloadDevice(new DeviceHWInfo(
-							GetVirtualKey(Bus, DeviceID, DeviceType),
+							CommandHelper.GetVirtualKey(Bus, DeviceID, DeviceType),
 							Bus, DeviceID, -1, DeviceType),
 						DownloadDeviceType.COMHubServer);
 				else
 					Device = new DownloadDevice(new DeviceHWInfo(
-							GetVirtualKey(Bus, DeviceID, DeviceType),
+							CommandHelper.GetVirtualKey(Bus, DeviceID, DeviceType),
 							Bus, DeviceID, -1, DeviceType),
 						DownloadDeviceType.Bumper);
 			}
@@ -216,9 +219,9 @@ namespace SmartFrame.Modules.View.SMSDownload.DownloadExecutor
 			var meta = (file as UpdateContainerFile).Container.MetaFile;
 			string resultText;
 			if (meta is COMHubMetaFile)
-				resultText = View_SMSDownload.VerifyDownload(Device, CommandHelper, meta as COMHubMetaFile);
+				resultText = View_RALBETODownload.VerifyDownload(Device, CommandHelper, meta as COMHubMetaFile);
 			else
-				resultText = View_SMSDownload.VerifyDownload(Device, CommandHelper, meta as TDAXMetaFile);
+				resultText = View_RALBETODownload.VerifyDownload(Device, CommandHelper, meta as TDAXMetaFile);
 
 			if (!string.IsNullOrWhiteSpace(resultText))
 				ThrowError(DownloadSteps.FinishDownload, resultText);

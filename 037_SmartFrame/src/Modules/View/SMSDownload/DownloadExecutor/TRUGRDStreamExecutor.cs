@@ -1,15 +1,12 @@
-using DataPro_Commander;
 using SmartFrame.App;
 using SmartFrame.App.Manager;
 using SmartFrame.App.Module;
 using SmartFrame.App.Module.IO;
 using SmartFrame.Basic;
 using SmartFrame.Basic.Download;
-using SmartFrame.Device.SMS.ECUsMetaData;
 using SmartFrame.Modules.DataPro.Interpretation;
 using SmartFrame.Modules.View.SMSDownload.DownloadExecutor;
 using SmartFrame.Modules.View.SMSDownload.Properties;
-using SmartFrame.Modules.View.SMSDownload.UI;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -17,6 +14,8 @@ using System.Linq;
 using System.Threading;
 using System.Windows.Controls;
 using System.Windows.Forms;
+using DownloadFile = SmartFrame.Basic.Download.DownloadFile;
+using DownloadDeviceType = SmartFrame.Basic.Download.DownloadDeviceType;
 
 namespace SmartFrame.Modules.View.SMSDownload.DownloadExecutor
 {
@@ -117,7 +116,7 @@ namespace SmartFrame.Modules.View.SMSDownload.DownloadExecutor
 			if (Device == null)
 			{
 				Device = new DownloadDevice(new DeviceHWInfo(
-						GetVirtualKey(Bus, DeviceID, DeviceType),
+						CommandHelper.GetVirtualKey(Bus, DeviceID, DeviceType),
 						Bus, DeviceID, -1, DeviceType),
 					DownloadDeviceType.TRUGRD);
 			}

@@ -10,12 +10,10 @@ using System.Windows.Forms;
 using SmartFrame.App;
 using SmartFrame.App.Controls;
 using SmartFrame.App.Manager;
-using SmartFrame.App.Manager.Hardware;
 using SmartFrame.App.Settings.Module.App;
 using SmartFrame.App.Settings.Module.View;
 using SmartFrame.App.View;
-using SmartFrame.Hardware;
-using SmartFrame.Modules.Interpretation.DataConverter.DataConsumers;
+using SmartFrame.Modules.View.RALBETODownload;
 
 
 #pragma warning disable 1591
@@ -28,7 +26,7 @@ namespace SmartFrame.Modules.View.SMSDownload
         /// Set by Init; the progress, start and cancel handlers all reach the download through it,
         /// so Init must run before a download is started.
         /// </summary>
-        internal View_SMSDownload Master;
+        internal View_RALBETODownload Master;
         /// <summary>
         /// Display text for the virtual CAN entry while the selected type allows FTP; settings
         /// store "virtual" instead, so every read of cmbCANNumber passes through
@@ -86,7 +84,7 @@ namespace SmartFrame.Modules.View.SMSDownload
 
                 // UAT is only checked when the settings ask for it and the device ID uses UAT
                 // mode.
-                UATBox.Checked = settings.TMIBFlashModeCommandViaUAT && View_SMSDownload.usesUATMode(settings.DeviceID);
+                UATBox.Checked = settings.TMIBFlashModeCommandViaUAT && View_RALBETODownload.usesUATMode(settings.DeviceID);
                 J2SCBox.Checked = settings.J2SC;
 
                 // This also writes J2SC and UAT back from settings after adjustSettingsinSF, so it
@@ -113,7 +111,7 @@ namespace SmartFrame.Modules.View.SMSDownload
                 // while it is selected.
                 if (this.cmbDeviceType.SelectedIndex != 0) //not possible to select either J2SC or UAT if cmbDeviceType is set to "(unknown)"; other possibility would be to reset TMIBFlashModeCommandViaUAT in init settings
                 {
-                    UATBox.Checked = settings.TMIBFlashModeCommandViaUAT && View_SMSDownload.usesUATMode(settings.DeviceID);
+                    UATBox.Checked = settings.TMIBFlashModeCommandViaUAT && View_RALBETODownload.usesUATMode(settings.DeviceID);
                 }
             }
             else if ("UnitTypeSelActive" == e.PropertyName)
@@ -198,7 +196,7 @@ namespace SmartFrame.Modules.View.SMSDownload
         /// Handlers are attached here rather than in the designer so they can be removed again in
         /// Deinit.
         /// </summary>
-        internal void Init(View_SMSDownload master)
+        internal void Init(View_RALBETODownload master)
         {
             Master = master;
             btnStartDL.Click += new EventHandler(btnStartDL_Click);
@@ -584,15 +582,15 @@ namespace SmartFrame.Modules.View.SMSDownload
                     this.settings.IsParameterRequestAllowed = true;
                     this.settings.DeviceID = ds.DeviceID.ToString();
                     this.settings.UnitType = ds.UnitType.ToString();
-                    this.settings.J2SC = (ds.CommunicationType == SmartFrame.Basic.CommunicationType.SPIDER);
+                    this.settings.J2SC = (ds.CommunicationType == CommunicationType.SPIDER);
                     if (null != ds.serverAddress)
                     {
                         this.settings.DeviceAddress = ds.serverAddress;
                     }
                     // UAT is off only for a known unit type on CAN over Ethernet, or on RS485 with
                     // a UMRR_0C_11 family unit.
-                    if ((Unit.getUnit(this.settings.UnitType).Type != SmartFrame.Basic.UnitType.UNKNOWN)
-                        && (View_SMSDownload.isCANviaEthernet(settings.CANChannelNr) || (View_SMSDownload.isCANviaRS485(settings.CANChannelNr) && Unit.getUnit(settings.UnitType).IsFamilyUMRR_0C_11()))
+                    if ((Unit.getUnit(this.settings.UnitType).Type != UnitType.UNKNOWN)
+                        && (View_RALBETODownload.isCANviaEthernet(settings.CANChannelNr) || (View_RALBETODownload.isCANviaRS485(settings.CANChannelNr) && Unit.getUnit(settings.UnitType).IsFamilyUMRR_0C_11()))
                         )
                     {
                         this.settings.UAT = false;
@@ -840,7 +838,7 @@ namespace SmartFrame.Modules.View.SMSDownload
                         }
                     }
                     // No type accepts the ID, so the type falls back to unknown.
-                    this.cmbDeviceType.Text = Unit.getUnit(SmartFrame.Basic.UnitType.UNKNOWN).Name;
+                    this.cmbDeviceType.Text = Unit.getUnit(UnitType.UNKNOWN).Name;
                     this.cmbDeviceType_Validated(null, null);
                 }
             }
@@ -850,8 +848,8 @@ namespace SmartFrame.Modules.View.SMSDownload
                 if (this.cmbDeviceType.SelectedIndex != 0)
                 {
                     // J2SC is off on CAN over Ethernet and on RS485 with a UMRR_0C_11 family unit.
-                    this.J2SCBox.Checked = (!View_SMSDownload.isCANviaEthernet(settings.CANChannelNr)) && ((!View_SMSDownload.isCANviaRS485(settings.CANChannelNr)) || !Unit.getUnit(settings.UnitType).IsFamilyUMRR_0C_11());
-                    this.UATBox.Checked = this.settings.TMIBFlashModeCommandViaUAT && View_SMSDownload.usesUATMode(this.settings.DeviceID);
+                    this.J2SCBox.Checked = (!View_RALBETODownload.isCANviaEthernet(settings.CANChannelNr)) && ((!View_RALBETODownload.isCANviaRS485(settings.CANChannelNr)) || !Unit.getUnit(settings.UnitType).IsFamilyUMRR_0C_11());
+                    this.UATBox.Checked = this.settings.TMIBFlashModeCommandViaUAT && View_RALBETODownload.usesUATMode(this.settings.DeviceID);
                 }
                 adjustEnabledTypeSelect();
             }
@@ -859,7 +857,7 @@ namespace SmartFrame.Modules.View.SMSDownload
 
 
 
-        private bool isTypeSelected(SmartFrame.Basic.UnitType type)
+        private bool isTypeSelected(UnitType type)
         {
             return type == Unit.getUnitType(this.cmbDeviceType.Text);
         }
@@ -872,7 +870,7 @@ namespace SmartFrame.Modules.View.SMSDownload
         private bool isOnlyFTPPossible()
         {
             // Only TMDS_UNIX limits the CAN choice to FTP.
-            return (isTypeSelected(SmartFrame.Basic.UnitType.TMDS_UNIX));
+            return (isTypeSelected(UnitType.TMDS_UNIX));
         }
 
         private void cmbDeviceType_SelectionChangedCommitted(object sender, System.EventArgs e)
@@ -913,11 +911,11 @@ namespace SmartFrame.Modules.View.SMSDownload
 
             if (SettingsManager.Instance.AppSettings.ModuleManagerSettings.TMConfiguratorDetected)
             {
-                this.cmbDeviceType.Items.Remove(Unit.getUnit(SmartFrame.Basic.UnitType.TMDS_MAS_ROUTER_250K).Name);        // with COM-Konfigurator (non MaxSIM) this device is a equvivalent to the TMDS_MAS_ROUTER_500K
+                this.cmbDeviceType.Items.Remove(Unit.getUnit(UnitType.TMDS_MAS_ROUTER_250K).Name);        // with COM-Konfigurator (non MaxSIM) this device is a equvivalent to the TMDS_MAS_ROUTER_500K
             }
 
-            this.cmbDeviceType.Items.Remove(Unit.getUnit(SmartFrame.Basic.UnitType.TMDS_EMW).Name);            // EMW - MaxSIM special
-            this.cmbDeviceType.Items.Remove(Unit.getUnit(SmartFrame.Basic.UnitType.SPIDER_BASIC).Name);        // Spider Basic (UNIX) - MaxSIM special
+            this.cmbDeviceType.Items.Remove(Unit.getUnit(UnitType.TMDS_EMW).Name);            // EMW - MaxSIM special
+            this.cmbDeviceType.Items.Remove(Unit.getUnit(UnitType.SPIDER_BASIC).Name);        // Spider Basic (UNIX) - MaxSIM special
 
             ComboBox cbo = sender as ComboBox;
             if (cbo != null)
@@ -987,16 +985,16 @@ namespace SmartFrame.Modules.View.SMSDownload
             }
             else
             {
-                if (View_SMSDownload.isCANviaEthernet(settings.CANChannelNr))
+                if (View_RALBETODownload.isCANviaEthernet(settings.CANChannelNr))
                 {
                     // On CAN over Ethernet, J2SC stays checked only while the unit type is
                     // unknown.
-                    if (Unit.getUnit(settings.UnitType).Type != SmartFrame.Basic.UnitType.UNKNOWN)
+                    if (Unit.getUnit(settings.UnitType).Type != UnitType.UNKNOWN)
                     {
                         J2SCBox.Checked = false;
                     }
                 }
-                else if (View_SMSDownload.isCANviaRS485(settings.CANChannelNr) && Unit.getUnit(settings.UnitType).IsFamilyUMRR_0C_11())
+                else if (View_RALBETODownload.isCANviaRS485(settings.CANChannelNr) && Unit.getUnit(settings.UnitType).IsFamilyUMRR_0C_11())
                 {
                     J2SCBox.Checked = false;
                 }
@@ -1013,9 +1011,9 @@ namespace SmartFrame.Modules.View.SMSDownload
             if (UATBox.Checked)
             {
                 // If we got a invalid device type than don't check the connectors!
-                if (Unit.getUnit(settings.UnitType).Type != SmartFrame.Basic.UnitType.UNKNOWN)
+                if (Unit.getUnit(settings.UnitType).Type != UnitType.UNKNOWN)
                 {
-                    if (View_SMSDownload.isCANviaEthernet(settings.CANChannelNr) || (View_SMSDownload.isCANviaRS485(settings.CANChannelNr) && Unit.getUnit(settings.UnitType).IsFamilyUMRR_0C_11()))
+                    if (View_RALBETODownload.isCANviaEthernet(settings.CANChannelNr) || (View_RALBETODownload.isCANviaRS485(settings.CANChannelNr) && Unit.getUnit(settings.UnitType).IsFamilyUMRR_0C_11()))
                     {
                         J2SCBox.Checked = false;
                         UATBox.Checked = false;
@@ -1177,7 +1175,7 @@ namespace SmartFrame.Modules.View.SMSDownload
             //Remove FTP from combo box controller (and value if it is in when not FTP)
             adjustCANBusNumbersToType();
 
-            UATBox.Checked = this.settings.TMIBFlashModeCommandViaUAT && View_SMSDownload.usesUATMode(settings.DeviceID);
+            UATBox.Checked = this.settings.TMIBFlashModeCommandViaUAT && View_RALBETODownload.usesUATMode(settings.DeviceID);
             J2SCBox.Checked = settings.J2SC;
         }
 
@@ -1198,22 +1196,22 @@ namespace SmartFrame.Modules.View.SMSDownload
             // The file filter depends on the unit type stored in settings.
             switch (Unit.getUnitType(this.settings.UnitType))
             {
-                case SmartFrame.Basic.UnitType.SPIDER_1_1:
+                case UnitType.SPIDER_1_1:
                     filter = "S-Record (*.s19;*.s28;*.s37;*.s1;*.s2;*.s3;*.sx;*.srec;*.mot)|*.s19;*.s28;*.s37;*.s1;*.s2;*.s3;*.sx;*.srec;*.mot";
                     break;
-                case SmartFrame.Basic.UnitType.TMDS_UNIX:
+                case UnitType.TMDS_UNIX:
                     filter = "Update File *.enc|*.enc";
                     break;
-                case SmartFrame.Basic.UnitType.TMDS_MONO_UPD_1:
-                case SmartFrame.Basic.UnitType.TMDS_MONO_UPD_2:
+                case UnitType.TMDS_MONO_UPD_1:
+                case UnitType.TMDS_MONO_UPD_2:
                     filter = "(Delta-) Update File *.enc|*.enc";
                     break;
-                case SmartFrame.Basic.UnitType.TMDS_MAS_ROUTER_500K:
-                case SmartFrame.Basic.UnitType.TMDS_MAS_GATEWAY:
-                case SmartFrame.Basic.UnitType.TMDS_3G:
-                case SmartFrame.Basic.UnitType.TMDS_DUALCART:
-                case SmartFrame.Basic.UnitType.TMDS_WLAN2:
-                case SmartFrame.Basic.UnitType.TMDS_AIR:
+                case UnitType.TMDS_MAS_ROUTER_500K:
+                case UnitType.TMDS_MAS_GATEWAY:
+                case UnitType.TMDS_3G:
+                case UnitType.TMDS_DUALCART:
+                case UnitType.TMDS_WLAN2:
+                case UnitType.TMDS_AIR:
                     filter = "Update File *.xml|*.xml";
                     break;
                 default:

@@ -62,5 +62,8 @@ namespace SmartFrame.App.Settings.Module.App
         SmartStudio,
         TargetOnMap,
         VECTOR_WERKZEUG_3,
+        // App levels File_Video (part 033) shows its overlay export in: replay, record and replay.
+        replay,
+        both,
     }
 }

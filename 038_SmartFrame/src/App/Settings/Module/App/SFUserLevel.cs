@@ -68,8 +68,17 @@ namespace SmartFrame.App.Settings.Module.App
         Tracer,
         Manufacturer,
         Hardware,
-        // Levels part 029 (target view) names.
+        // Levels part 037 names.
+        Admin = ADMIN,
         Customer,
+        Supplier,
+        None,
+        CustomerCalibrator,
+        CustomerUser,
+        Restricted,
+        Spectator,
+        SFDeveloper,
+        // Levels part 029 (target view) names.
         Customized,
         CustomizedLocked,
         DemoVehicle,
@@ -85,5 +94,8 @@ namespace SmartFrame.App.Settings.Module.App
         ResultViewer,
         ServiceEngineer,
         TrafficManagement,
+        // Levels parts 026 and 046 name.
+        SFUserLevelTechnician,
+        Test = TestingUser,
     }
 }

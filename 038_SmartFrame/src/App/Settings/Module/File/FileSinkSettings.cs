@@ -12,6 +12,10 @@ namespace SmartFrame.App.Settings.Module.File
             Normal,
             Event,
             Timetable,
+            // The name part 021 uses.
+            ExecuteAlways = Normal,
+            // The trigger File_Video (part 033) stops its capture at.
+            SignalKeyframeScanAny,
         }
 
         public StartRecordTrigger RecordingTrigger
@@ -117,6 +121,16 @@ namespace SmartFrame.App.Settings.Module.File
         public bool IsRecordAllowed
         {
             get { return RecorderActivated; }
+        }
+
+        /// <summary>
+        /// An internal record writes the data only: no export and no commands around it.
+        /// </summary>
+        [Browsable(false)]
+        public bool IsInternalRecord
+        {
+            get { return GetValue(false); }
+            set { SetValue(value); }
         }
 
         public FileSinkSettings() : base()

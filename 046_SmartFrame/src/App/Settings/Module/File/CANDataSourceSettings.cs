@@ -17,6 +17,7 @@ namespace SmartFrame.App.Settings.Module.File {
     /// CANDataSourceController settings container
     /// </summary>
     [SFPropertyAccessControl(NotAllowedUserLevels=new[] {SFUserLevel.USER, SFUserLevel.KEYUSER, SFUserLevel.POWERUSER})]
+    [Serializable]
     public class CANDataSourceSettings : FileSourceSettings {
         
         private const string RouterCategory = "Router";

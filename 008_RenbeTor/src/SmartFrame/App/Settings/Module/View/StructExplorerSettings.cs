@@ -23,6 +23,7 @@ namespace SmartFrame.App.Settings.Module.View
     /// This avoids null reference exeptions.
     /// The description of the abstract class will be displayed in the settings file.
     /// </summary>
+    [Serializable]
     public class StructExplorerSettings : Plot2DSettings 
     {
         /// <summary>

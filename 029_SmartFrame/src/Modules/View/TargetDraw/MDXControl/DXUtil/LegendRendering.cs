@@ -4,6 +4,7 @@ using System.Drawing;
 using System.Collections.Generic;
 using Microsoft.DirectX.Direct3D;
 using SmartFrame.App.Manager;
+using static SmartFrame.Modules.View.TargetDraw.TargetToDraw;
 using SmartFrame.Generic.Interfaces.DX3D;
 using SmartFrame.Generic.Util;
 

@@ -84,7 +84,7 @@ namespace SmartFrame.Modules.File.Video.Overlay
         chkRenderGuideLines.Checked = videoOverlayHelper.RenderGuideLines;
 
         // Scaling
-        videoOverlayHelper.GetScaling(ref x, ref y, ref z);
+        videoOverlayHelper.GetScaling(out x, out y, out z);
         App.Manager.HelperMethods.UpdateNUDValue(nudScalingX, (float)Math.Round(x, 2), nudCamPosZ_ValueChanged);
         App.Manager.HelperMethods.UpdateNUDValue(nudScalingY, (float)Math.Round(y, 2), nudCamPosZ_ValueChanged);
         App.Manager.HelperMethods.UpdateNUDValue(nudScalingZ, (float)Math.Round(z, 2), nudCamPosZ_ValueChanged);
