@@ -27,5 +27,12 @@ namespace SmartFrame.OSM
         Pedestrian, //Walk Paths, Zebra Crossings
         Lane,
         Merged,
+        // Shape kinds the TMEM configurator (part 009) colours.
+        Entry,
+        Exit,
+        Genesis,
+        Path,
+        Sink,
+        Rnd,
     }
 }

@@ -7,8 +7,6 @@ using System.Windows.Forms;
 using SmartFrame.App.Module.IO;
 using SmartFrame.App.View;
 using SmartFrame.Basic;
-using SmartFrame.Localization;
-using SmartFrame.Math;
 using SmartFrame.Modules.View.TMConfigurator.Controls.StatisticsDisplay;
 using SmartFrame.Modules.View.TMConfigurator.Settings;
 using SmartFrame.Modules.View.TMStatisticViewer.TMStatisticViewerControls.StatBoxesViewerControl;

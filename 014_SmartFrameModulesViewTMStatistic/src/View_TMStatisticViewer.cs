@@ -58,7 +58,7 @@ namespace SmartFrame.Modules.View.TMStatisticViewer
         {
             tsmiList = new List<ToolStripMenuItem>()
             {
-                new ToolStripMenuItem() { Tag = new MenuItemHandling(MenuSwitch.Show_Form, MenuSwitch.Disabled, 0) }
+                new ToolStripMenuItem() { Tag = new MenuItemHandling(MenuSwitch.View, MenuSwitch.Disabled, 0) }
             };
         }
 
@@ -73,20 +73,20 @@ namespace SmartFrame.Modules.View.TMStatisticViewer
 
             switch (e.SyncType)
             {
-                case SyncType.ReplayData_Metadata_Display:
+                case SyncType.FileName:
                     if (e.NewData is string)
                     {
                         form.HandleNewFile(e.NewData);
                     }
                     break;
-                case SyncType.TrafficManagement:
+                case SyncType.NewData:
                     if (e.NewData is SFCommand)
                     {
                             SFCommand sfCommand = e.NewData as SFCommand;
                             switch (sfCommand.Command)
                             {
                                 // Other command types arriving on this sync type are ignored.
-                                case SFCommandSwitch.TrafficManagement_HandleNewStatisticData: form.HandleNewStatisticData(sfCommand); break;
+                                case SFCommandSwitch.TMCStatisticFrame: form.HandleNewStatisticData(sfCommand); break;
                                 case SFCommandSwitch.TrafficManagement_HandlePerVehicleCountData: form.HandlePerVehicleCountData(sfCommand); break;
                             }
                     }

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using SmartFrame.App.Manager;
 using SmartFrame.Basic.CANSpec;
-using SmartFrame.Basic.Logging;
 using SmartFrame.Modules.DataPro.Interpretation;
 using SmartFrame.Modules.View.TMConfigurator.Settings;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using SmartFrame.Basic;
 using SmartFrame.Basic.CANSpec;
-using SmartFrame.Modules.Basic.Tech;
 using SmartFrame.Modules.DataPro.Interpretation;
 
 namespace SmartFrame.Modules.View.TMConfigurator
@@ -13,6 +12,13 @@ namespace SmartFrame.Modules.View.TMConfigurator
     /// </summary>
     public class ObjectClassManager
     {
+        /// <summary>
+        /// Classes of the average lines without a class manager: those of a sensor with the default
+        /// mapping, and those its classes extend to in the fusion.
+        /// </summary>
+        public static readonly ushort avgSensorLinePattern = SensorObjectClassMapping.Create(UnitType.GRR).UsedVirtualClasses;
+        public static readonly ushort avgFusionLinePattern = (ushort)SensorObjectClassMapping.Create(UnitType.GRR).ExtendedVirtualMap(avgSensorLinePattern);
+
         private int[] usedClasses = new int[SmartFrameConst.MaxClasses];
         private Dictionary<int, SensorObjectClassMapping> classMappingPerSensor = new Dictionary<int, SensorObjectClassMapping>();
 

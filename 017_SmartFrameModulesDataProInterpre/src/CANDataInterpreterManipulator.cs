@@ -24,6 +24,11 @@ namespace SmartFrame.Modules.DataPro.Interpretation
       CopyPerInterface,         // Copied for each Interface
       CopyPerTMIB,              // Copied for each TMIB sensor
       HideSensor,
+      // Kinds the traffic configurator (part 016) returns.
+      AllInOne,
+      SingleFilterStorage,
+      RelevantOnly,
+      RelevantOnlySingleFilterStorage,
     }
     /// <summary>
     /// Retrieve the copy mode to be setup for the manipulated sensor

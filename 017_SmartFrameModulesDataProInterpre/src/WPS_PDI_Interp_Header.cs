@@ -295,7 +295,7 @@ namespace SmartFrame.Modules.DataPro.Interpretation
         /// <summary>
         /// The configuration number is appended only when no patch is shown.
         /// </summary>
-        private string fwVersion { get { return fwVersionPrefix + (0 > patch && -1 < configuration ? string.Format(" {0}", configuration) : string.Empty) + (0 < (int)this.SensorConfiguredForRegion ? string.Format(" {0}", SensorConfiguredForRegion) : string.Empty); } }
+        public string fwVersion { get { return fwVersionPrefix + (0 > patch && -1 < configuration ? string.Format(" {0}", configuration) : string.Empty) + (0 < (int)this.SensorConfiguredForRegion ? string.Format(" {0}", SensorConfiguredForRegion) : string.Empty); } }
         /// <summary>
         /// For the listed unit types, region and application are resolved before formatting. If
         /// either one is unknown and AdjustData fails, the plain fwVersion text is used.

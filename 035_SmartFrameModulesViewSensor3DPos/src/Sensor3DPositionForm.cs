@@ -2,7 +2,6 @@ using System;
 using SmartFrame.App.View;
 using SmartFrame.WPF.Controls;
 using SmartFrame.Basic;
-using SmartFrame.App.ExternalCalls;
 using System.Windows;
 using System.ComponentModel;
 using SmartFrame.App.Settings;

@@ -10,6 +10,21 @@ namespace SmartFrame
         {
             return Unit.IsFamilyUMRR_RR(type);
         }
+
+        public static bool IsFamilyUMRR_0C_11(this UnitType type)
+        {
+            return Unit.IsFamilyUMRR_0C_11(type);
+        }
+
+        public static bool IsFamilyUnix(this UnitType type)
+        {
+            return Unit.IsFamilyUnix(type);
+        }
+
+        public static bool SupportsUDPServer(this UnitType type)
+        {
+            return UnitConnections.SupportsUDPServer(type);
+        }
     }
 
     /// <summary>
@@ -39,6 +54,9 @@ namespace SmartFrame
             UMRR = 0x02000000,
             TMIB = 0x03000000,
             Client = SF,
+            // Client types the TMEM configurator (part 009) gives a COM hub and the HMI.
+            ComHUB_Serial = 0x07000000,
+            HMIPREMIUM = 0x08000000,
         }
 
         public static ClientIDTypes ID2ClientType(uint clientID)

@@ -6,6 +6,7 @@ using System.Windows.Forms;
 
 using SmartFrame.App.View;
 using SmartFrame.Modules.DataPro.Commander;
+using SmartFrame.Modules.View.RALBETOCommand;
 using SmartFrame.WPF.Controls;
 using Point = System.Drawing.Point;
 using Size = System.Drawing.Size;

@@ -438,6 +438,9 @@ namespace SmartFrame.Basic
 
             ROLLBACK,
 
+            // Commands the TMEM configurator (part 009) raises that change no history.
+            No, Remove, Ignore, StateUpdate,
+
             // The same commands under the names other versions of this enum use.
             Undo = UNDO,
             UndoSteps = UNDO_MULTIPLE,

@@ -22,7 +22,8 @@ namespace SmartFrame.Basic
             EB,
             ZB,
             YB,
-            BIN_SIZE = bytes
+            BIN_SIZE = bytes,
+            BinaryMagnitude = bytes
         }
 
       
@@ -578,7 +579,7 @@ namespace SmartFrame.Basic
         {
             return ToPrettySizeString(value, NetworkUtil.SizeSuffixes.bytes, showSuffix, 2);
         }
-        public static string ToPrettySizeString(double value, NetworkUtil.SizeSuffixes minSize, Boolean showSuffix)
+        public static string ToPrettySizeString(this double value, NetworkUtil.SizeSuffixes minSize, Boolean showSuffix)
         {
             return ToPrettySizeString(value, minSize, showSuffix, 2);
         }

@@ -111,7 +111,7 @@ namespace SmartFrame.Basic
             return string.IsNullOrEmpty(text) ? sb : sb.Append(text);
         }
 
-        public static StringBuilder AppendLineIfNotEmpty(StringBuilder sb, string text)
+        public static StringBuilder AppendLineIfNotEmpty(this StringBuilder sb, string text)
         {
             return string.IsNullOrEmpty(text) ? sb : sb.AppendLine(text);
         }

@@ -13,7 +13,6 @@ using System.Windows.Media;
 using SmartFrame.App.Settings.Module.DataPro;
 using SmartFrame.Modules.View.SequenceCommander.Controls;
 using SmartFrame.Basic;
-using static SmartFrame.Basic.StringUtil;
 
 namespace SmartFrame.Modules.View.CANSender
 {

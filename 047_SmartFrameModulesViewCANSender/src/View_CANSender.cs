@@ -3,7 +3,6 @@ using SmartFrame.App.Settings.Module.DataPro;
 using SmartFrame.App.Settings.Module.View;
 using SmartFrame.Modules.View.SequenceCommander;
 using SmartFrame.Modules.View.SMSCommand;
-using SmartFrame.Modules.View.SMSCommand.Controls;
 using SmartFrame.Basic;
 using System;
 using System.Collections.Concurrent;
@@ -12,7 +11,6 @@ using System.Runtime.CompilerServices;
 using System.Windows.Forms;
 using System.Windows.Forms.Integration;
 using static SmartFrame.App.Settings.Module.DataPro.SMSCommandSequence;
-using static SmartFrame.Basic.StringUtil;
 using static SmartFrame.Modules.DataPro.Commander.DataPro_Commander;
 using Action = System.Action;
 

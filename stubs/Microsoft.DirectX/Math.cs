@@ -30,6 +30,7 @@ namespace Microsoft.DirectX
         public static Vector2 operator -(Vector2 a, Vector2 b) { return new Vector2(a.X - b.X, a.Y - b.Y); }
     }
 
+    [Serializable]
     public struct Vector3
     {
         public float X;
@@ -54,7 +55,7 @@ namespace Microsoft.DirectX
         public static Vector3 Add(Vector3 a, Vector3 b) { return a + b; }
         public static Vector3 Subtract(Vector3 a, Vector3 b) { return a - b; }
         public static Vector3 Scale(Vector3 v, float s) { return new Vector3(v.X * s, v.Y * s, v.Z * s); }
-        internal static float Dot(Vector3 a, Vector3 b) { return a.X * b.X + a.Y * b.Y + a.Z * b.Z; }
+        public static float Dot(Vector3 a, Vector3 b) { return a.X * b.X + a.Y * b.Y + a.Z * b.Z; }
 
         public static Vector3 Cross(Vector3 a, Vector3 b)
         {

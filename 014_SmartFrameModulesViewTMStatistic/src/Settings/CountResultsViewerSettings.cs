@@ -1,8 +1,6 @@
 using SmartFrame.App;
-using SmartFrame.App.DataObjects;
 using SmartFrame.App.Settings;
 using SmartFrame.App.Settings.Module;
-using SmartFrame.SmartGrid;
 using System;
 using System.ComponentModel.Design;
 using System.Data.Linq;

@@ -1,5 +1,5 @@
 using SmartFrame.App.Settings.Module;
-using SmartFrame.App.DataObjects;
+using SmartFrame.Basic;
 using System;
 using System.ComponentModel;
 using System.Runtime.Serialization;

@@ -350,7 +350,7 @@ namespace SmartFrame.Modules.View.TMStatisticViewer.TMStatisticViewerControls
             {
                 // The raw Speed column is always labelled in km/h, whatever the display unit;
                 // UnitSpeed carries the converted unit.
-                return base.GetHeaderText(col) + " [" + SpeedTypeConverter.Unit2Text(HMIUnitConverter.SpeedUnits.kmPerH) + "]";
+                return base.GetHeaderText(col) + " [" + SpeedTypeConverter.Unit2Text(HMIUnitConverter.SpeedUnits.KiloMeterHour) + "]";
             }
             else if (col == PerVehicleCountGridColumns.ObjectLength)
             {

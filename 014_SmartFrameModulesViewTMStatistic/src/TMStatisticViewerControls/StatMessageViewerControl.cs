@@ -232,7 +232,7 @@ namespace SmartFrame.Modules.View.TMStatisticViewer.TMStatisticViewerControls
             }
             catch (Exception ex)
             {
-                SmartFrame.App.Manager.ErrorManager.Instance.HandleException(ex, SwitchLevel.Level2);
+                SmartFrame.App.Manager.ErrorManager.Instance.HandleException(ex, SwitchLevel.SwitchLevel2);
                 // A failed manual export switches off the per-vehicle auto export setting, not the
                 // statistic one.
                 this.settings.PerVehicleGridSettings.AutoExportSettings.Active = false;
@@ -428,7 +428,7 @@ namespace SmartFrame.Modules.View.TMStatisticViewer.TMStatisticViewerControls
             // name; that throws, and the worker's catch handler disables export.
             if (this.settings.StatisticMessageGridSettings.AutoExportSettings.StoringFolder == string.Empty)
             {
-                ErrorManager.Instance.HandleError(SmartFrame.Modules.View.TMStatisticViewer.Properties.Resources.stringNoExportFolderSet, SwitchLevel.Level2);
+                ErrorManager.Instance.HandleError(SmartFrame.Modules.View.TMStatisticViewer.Properties.Resources.stringNoExportFolderSet, SwitchLevel.SwitchLevel2);
                 settings.StatisticMessageGridSettings.AutoExportSettings.Active = false;
                 this.DeactivateAutoExport();
                 return;
@@ -576,7 +576,7 @@ namespace SmartFrame.Modules.View.TMStatisticViewer.TMStatisticViewerControls
                 // reported. If the UI thread is waiting on a lock this worker holds, this can
                 // stall.
                 this.Invoke(new DisableExportInvokeDelegate(DisableExport));
-                ErrorManager.Instance.HandleException(ex, SwitchLevel.Level2);
+                ErrorManager.Instance.HandleException(ex, SwitchLevel.SwitchLevel2);
             }
             finally
             {
@@ -642,7 +642,7 @@ namespace SmartFrame.Modules.View.TMStatisticViewer.TMStatisticViewerControls
                 for (int i = 0; i < backBuffer.Count; i++)
                     lSize += backBuffer[i].CalculateSize();
 
-                LogFileManager.Instance.WriteToLogFile("DebugPrint, StatMessageViewer, BackBufferSize: " + lSize.ToString() + " (" + backBuffer.Count.ToString() + ")", SwitchLevel.Level3);
+                LogFileManager.Instance.WriteToLogFile("DebugPrint, StatMessageViewer, BackBufferSize: " + lSize.ToString() + " (" + backBuffer.Count.ToString() + ")", SwitchLevel.SwitchLevel3);
             }
             #endregion
         }
@@ -1010,7 +1010,7 @@ namespace SmartFrame.Modules.View.TMStatisticViewer.TMStatisticViewerControls
             if (this.settings.StatisticMessageGridSettings.AutoExportSettings.StoringFolder == string.Empty && this.chkAutoExportActive.Checked)
             {
                 this.chkAutoExportActive.Checked = false;
-                ErrorManager.Instance.HandleError(SmartFrame.Modules.View.TMStatisticViewer.Properties.Resources.stringNoExportFolderSet, SwitchLevel.Level2);
+                ErrorManager.Instance.HandleError(SmartFrame.Modules.View.TMStatisticViewer.Properties.Resources.stringNoExportFolderSet, SwitchLevel.SwitchLevel2);
                 return;
             }
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Windows;
 using Point = System.Windows.Point;
+using FontStyle = System.Drawing.FontStyle;
 
 namespace SmartFrame.Modules.View.TMConfigurator.MDXControl
 {

@@ -78,9 +78,9 @@ namespace SmartFrame.Modules.View.TMConfigurator.Settings
         }
 
         [Browsable(false)]
-        public BeamVis.BeamOnPlane.BeamOnPlaneDrawModes BeamOnPlaneDrawMode
+        public TargetDraw.BeamVis.BeamOnPlane.BeamOnPlaneDrawModes BeamOnPlaneDrawMode
         {
-            get { return GetValue<BeamVis.BeamOnPlane.BeamOnPlaneDrawModes>(BeamVis.BeamOnPlane.BeamOnPlaneDrawModes.Overlay); }
+            get { return GetValue<TargetDraw.BeamVis.BeamOnPlane.BeamOnPlaneDrawModes>(TargetDraw.BeamVis.BeamOnPlane.BeamOnPlaneDrawModes.Overlay); }
             set { SetValue(value);  }
         }
 

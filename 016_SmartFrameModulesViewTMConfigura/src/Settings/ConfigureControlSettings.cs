@@ -1,6 +1,5 @@
 using SmartFrame.App.Manager;
 using SmartFrame.App.Settings;
-using SmartFrame.App.Views.UserControls;
 using System;
 using System.ComponentModel;
 using System.Runtime.Serialization;

@@ -8,6 +8,15 @@ namespace SmartFrame.Modules.View.TMConfigurator.Settings
         GetLastFrame,
         GetFrameAtGivenTime,
         GetFramesAtGivenInterval,
-        CancelGettingFrames
+        CancelGettingFrames,
+        // Names the statistics page and its panel use.
+        LatestFrame = GetLastFrame,
+        LastStatisticFrame = GetLastFrame,
+        FrameAtGivenTime = GetFrameAtGivenTime,
+        StatFrameAtGivenTime = GetFrameAtGivenTime,
+        FrameAtGivenTimeInterval = GetFramesAtGivenInterval,
+        StatFramesForInterval = GetFramesAtGivenInterval,
+        FrameAtGivenTimeInterval_Cancel = CancelGettingFrames,
+        CancelLastAcquisition = CancelGettingFrames
     }
 }

@@ -20,6 +20,10 @@ namespace SmartFrame.Modules.View.TMConfigurator.Settings
         {
             NoRestriction,
             NoCars,
+            // Names the lane page uses: a car lane, a bicycle lane.
+            RegularLane = NoRestriction,
+            Car = NoRestriction,
+            Bicycle = NoCars,
         }
 
         public enum LaneTrafficDirectionType : int
@@ -28,7 +32,16 @@ namespace SmartFrame.Modules.View.TMConfigurator.Settings
             ToEndPoint,
             BothDirections,
             ToStartPointBD,
-            ToEndPointBD
+            ToEndPointBD,
+            // Names the configuration pages use: Same/Forward run with the lane (to its end point).
+            Same = ToEndPoint,
+            Forward = ToEndPoint,
+            Opposite = ToStartPoint,
+            SameBothOld = ToEndPointBD,
+            OppositeBothOld = ToStartPointBD,
+            Random = BothDirections,
+            Bidirectional = BothDirections,
+            BiDirectional = BothDirections
         }
 
         /// <summary>

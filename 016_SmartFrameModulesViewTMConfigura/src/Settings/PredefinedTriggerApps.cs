@@ -12,6 +12,10 @@ namespace SmartFrame.Modules.View.TMConfigurator.Settings
         QueueLengthMeasurement,
         WrongDirection,
         Custom_ETA,
-        Custom_WrongDirection
+        Custom_WrongDirection,
+        // Apps of the TMEM configurator (part 009).
+        None, CustomExit, CustomWithSpeedFilter, FullCustom, FullDetection_EntrySurveillance, AdvancePresence, Queue, WDETA,
+        SpeedRestriction, SingleQueueLengthControl, TaggingQueueLengthMeasurement, TaggingWrongDirection, DirectionalTrigger, SBO, PALM_TREE,
+        BasketGoalWrongDirection = WrongDirection
     }
 }

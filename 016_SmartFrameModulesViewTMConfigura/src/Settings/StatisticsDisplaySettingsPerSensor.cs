@@ -6,7 +6,6 @@ using System.Runtime.Serialization;
 using SmartFrame.App.Forms;
 using SmartFrame.App.Settings;
 using SmartFrame.App.Settings.Editor;
-using SmartFrame.Basic.TM;
 using SmartFrame.Modules.View.TMConfigurator.Controls.StatisticsDisplay;
 using System.Xml.Serialization;
 using System.Drawing.Design;

@@ -10,7 +10,6 @@ using SmartFrame.App;
 using SmartFrame.App.Settings;
 using SmartFrame.Basic;
 using SmartFrame.Generic.TypeConverters;
-using SmartFrame.Resources;
 using SmartFrame.Util;
 
 namespace SmartFrame.Modules.View.TMConfigurator.Settings

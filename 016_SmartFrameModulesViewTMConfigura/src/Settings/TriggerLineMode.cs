@@ -6,6 +6,7 @@ namespace SmartFrame.Modules.View.TMConfigurator.Settings
     public enum TriggerLineMode
     {
         Normal = 0,
-        Boresight = 1
+        Boresight = 1,
+        Enter = 2
     }
 }

@@ -6,7 +6,6 @@ using System.Xml.Serialization;
 
 using SmartFrame.Basic;
 using SmartFrame.Modules.View.TMConfigurator.Controls.StatisticsDisplay;
-using SmartFrame.Modules.View.TMConfigurator.Controls.RangeControl;
 
 namespace SmartFrame.Modules.View.TMConfigurator.Settings
 {

@@ -7,7 +7,6 @@ using System.ComponentModel;
 using System.Drawing.Design;
 using System.Runtime.Serialization;
 
-using static SmartFrame.Modules.View.TMConfigurator.Controls.StatisticsDisplay.StatisticsDisplay;
 
 namespace SmartFrame.Modules.View.TMConfigurator.Settings
 {
@@ -18,6 +17,20 @@ namespace SmartFrame.Modules.View.TMConfigurator.Settings
     [Serializable]
     public partial class TriggerPointSettings : IntegerBackSettings
     {
+        /// <summary>
+        /// Keys of the values kept as integers in BackValueList.
+        /// </summary>
+        public enum BackValue
+        {
+            PARAM_CLASSES_TRIGGER,
+            PARAM_SPEED_OFFSET_MIN,
+            PARAM_SPEED_OFFSET_MAX,
+            PARAM_TIME_OFFSET_MIN,
+            PARAM_TIME_OFFSET_MAX,
+            PARAM_RANGE_OFFSET_MIN,
+            PARAM_RANGE_OFFSET_MAX
+        }
+
         /// <summary>
         /// New points start as presence detection with every vehicle class selected. The class list
         /// must be filled before the packed register is built from it, because

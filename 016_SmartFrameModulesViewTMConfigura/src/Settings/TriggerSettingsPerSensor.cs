@@ -7,7 +7,6 @@ using System.Xml.Serialization;
 using SmartFrame.App.Manager;
 using SmartFrame.App.Settings;
 using SmartFrame.Basic;
-using SmartFrame.Modules.View.TMConfigurator.Casters;
 
 namespace SmartFrame.Modules.View.TMConfigurator.Settings
 {

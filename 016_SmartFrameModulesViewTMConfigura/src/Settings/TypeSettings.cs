@@ -9,16 +9,10 @@ using System.Runtime.InteropServices.ComTypes;
 using System.Runtime.Serialization;
 using System.Security;
 using System.Xml.Serialization;
-using DataPro.Interpretation.TMData;
 using SmartFrame.App.Settings;
 using SmartFrame.Generics;
-using SmartFrame.Generics.IntersensorOverlap;
-using SmartFrame.IO;
-using SmartFrame.Math;
-using SmartFrame.Math.InternalTM;
 using SmartFrame.Modules.View.TargetDraw;
 using SmartFrame.Modules.View.TMConfigurator.Settings;
-using Point = DataPro.Interpretation.TrackTargetDB.POINT;
 
 namespace SmartFrame.Modules.View.TMConfigurator.Settings
 {

@@ -58,6 +58,11 @@ namespace SmartFrame.Basic.CANSpec
         ESR22_MSR25_CR3 = 7,
         CANSpecTMIB = 8,
         OSW = 9,
+        // Sub types the traffic configurator (part 016) maps unit types to; General takes any.
+        General = ANY,
+        OnlyCorner = 10,
+        OnlyFront = 11,
+        UMRR_RR = 12,
     }
 
     /// <summary>

@@ -86,7 +86,7 @@ namespace SmartFrame.Tests.DataPro_UMRR
 
         static CANData Frame(int bus, uint ident, long hostTime, params byte[] data)
         {
-            CANData frame = new CANData(data.Length) { CAN = bus, Ident = ident, HostTime = hostTime, HostTimeFreq = 1000, FileTime = (int)hostTime / 1000 };
+            CANData frame = new CANData { DataLength = data.Length, CAN = bus, Ident = ident, HostTime = hostTime, HostTimeFreq = 1000, FileTime = (int)hostTime / 1000 };
             Array.Copy(data, frame.Data, data.Length);
             return frame;
         }
@@ -148,19 +148,19 @@ namespace SmartFrame.Tests.DataPro_UMRR
         [Fact]
         public void OnlyAFrameOfTheTriggerChannelIdentifierAndModeBitsTriggers()
         {
-            // Bits 12 to 23 (byte 1 bit 4 to byte 2 bit 3) must hold 0xABC, on channel 2.
-            StartCAN(new CANTriggerSettings("M", "0x3F2", 0xABC, 4, 3, 1, 2) { CANChannelNr = 2 });
+            // Bits 12 to 19 (byte 1 bit 4 to byte 2 bit 3) must hold 0xBC, on channel 2.
+            StartCAN(new CANTriggerSettings("M", "0x500", 0xBC, 4, 3, 1, 2) { CANChannelNr = 2 });
 
-            frames.InsertData(Frame(1, 0x3F2, 1000, 0, 0xC0, 0xAB));    // other channel
-            frames.InsertData(Frame(2, 0x3F3, 2000, 0, 0xC0, 0xAB));    // other identifier
-            frames.InsertData(Frame(2, 0x3F2, 3000, 0, 0xD0, 0xAB));    // other mode value
-            frames.InsertData(Frame(2, 0x3F2, 4000, 0, 0xC0));          // mode field beyond the data
+            frames.InsertData(Frame(1, 0x500, 1000, 0, 0xC0, 0x0B));    // other channel
+            frames.InsertData(Frame(2, 0x501, 2000, 0, 0xC0, 0x0B));    // other identifier
+            frames.InsertData(Frame(2, 0x500, 3000, 0, 0xD0, 0x0B));    // other mode value
+            frames.InsertData(Frame(2, 0x500, 4000, 0, 0xC0));          // mode field beyond the data
             Thread.Sleep(200);
             Assert.Equal(0, runs);
-            frames.InsertData(Frame(2, 0x3F2, 5000, 0x0F, 0xCF, 0xAB)); // bits around the field do not count
+            frames.InsertData(Frame(2, 0x500, 5000, 0x0F, 0xCF, 0xAB)); // bits around the field do not count
             WaitForRuns(1);
 
-            Assert.Equal(new[] { "1:3F2@5000", "2:3F3@5000", "2:3F2@5000", "2:3F2@5000" }, Out().Select(Show));
+            Assert.Equal(new[] { "1:500@5000", "2:501@5000", "2:500@5000", "2:500@5000" }, Out().Select(Show));
         }
 
         [Fact]

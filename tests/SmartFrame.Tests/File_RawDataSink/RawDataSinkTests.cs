@@ -16,8 +16,10 @@ namespace SmartFrame.Tests.File_RawDataSink
     /// File_RawDataSink recording raw data blocks that reach its input pin into .umrr2 files.
     /// </summary>
     [Collection("App")]
-    public class RawDataSinkTests
+    public class RawDataSinkTests : System.IDisposable
     {
+        public void Dispose() => Umrr2.DisposeCreated();
+
         static Sink NewSink(string file, RawDataSinkSettings settings = null)
         {
             settings = settings ?? new RawDataSinkSettings();

@@ -66,15 +66,29 @@ namespace SmartFrame.Tests.File_RawDataSink
             return blocks;
         }
 
+        /// <summary>
+        /// The modules Create made, for the tests' Dispose: a player's worker runs until its module goes
+        /// (under xunit's context the test would wait for it, so it starts under none).
+        /// </summary>
+        static readonly List<SmartFrameModule> created = new List<SmartFrameModule>();
+
         public static T Create<T>(ModuleSettings settings) where T : SmartFrameModule
         {
+            SynchronizationContext.SetSynchronizationContext(null);
             Program.IsHeadless = true;
             ErrorManager.IsHeadless = true;
             ModuleManager.Instance.LoadModuleAssemblies(Path.GetDirectoryName(typeof(Modules.File.RawDataSink.File_RawDataSink).Assembly.Location));
             T module = (T)ModuleManager.Instance.CreateModule(settings);
+            created.Add(module);
             module.InitModulePrerequisite();
             module.InitModule();
             return module;
+        }
+
+        public static void DisposeCreated()
+        {
+            created.ForEach(m => m.Dispose());
+            created.Clear();
         }
 
         public static void Until(Func<bool> condition, int timeoutMs = 5000)

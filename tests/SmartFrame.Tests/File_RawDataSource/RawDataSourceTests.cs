@@ -17,8 +17,10 @@ namespace SmartFrame.Tests.File_RawDataSource
     /// File_RawDataSource replaying .umrr2 recordings (made by File_RawDataSink) through its pins.
     /// </summary>
     [Collection("App")]
-    public class RawDataSourceTests
+    public class RawDataSourceTests : System.IDisposable
     {
+        public void Dispose() => Umrr2.DisposeCreated();
+
         readonly List<DETECTION_INPUT> played = new List<DETECTION_INPUT>();
         readonly List<SFCommand> commands = new List<SFCommand>();
 

@@ -38,6 +38,9 @@ namespace SmartFrame.Tests.HW_HiLBox
 
         void Open()
         {
+            // The worker, started when the module gets its settings, runs until CloseHW; under xunit's
+            // context the test would wait for its end.
+            SynchronizationContext.SetSynchronizationContext(null);
             module = (Modules.HW.HiLBox.HW_HiLBox)ModuleManager.Instance.CreateModule(settings);
             module.InitModule();
             module.OpenHW();

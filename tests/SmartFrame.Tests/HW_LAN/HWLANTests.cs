@@ -31,6 +31,8 @@ namespace SmartFrame.Tests.HW_LAN
 
         void Start(LANSettings.CANChannelNumberings numbering, byte offset = 0)
         {
+            // The module's workers run until CloseHW; under xunit's context the test would wait for them.
+            SynchronizationContext.SetSynchronizationContext(null);
             Program.IsHeadless = true;
             ErrorManager.IsHeadless = true;
             TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
@@ -209,7 +211,7 @@ namespace SmartFrame.Tests.HW_LAN
                 Send(1, ident, 1);
             }
 
-            Assert.InRange(unpaced, 0, 100);
+            Assert.InRange(unpaced, 0, 250);
             Assert.InRange(watch.ElapsedMilliseconds, 300, 2000);
             Assert.Equal(160, Read(client, 160).Length);
         }

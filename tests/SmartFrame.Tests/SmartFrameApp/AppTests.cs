@@ -33,7 +33,6 @@ namespace SmartFrame.Tests.SmartFrameApp
         {
             Program.IsHeadless = true;
             ErrorManager.IsHeadless = true;
-            SynchronizationContext.SetSynchronizationContext(null);
             ModuleManager.Instance.LoadModuleAssemblies(Path.GetDirectoryName(typeof(CANFilter).Assembly.Location));
             Desktop.ModuleSettingsList.Clear();
             Desktop.ModuleConnectionList.Clear();
@@ -62,6 +61,8 @@ namespace SmartFrame.Tests.SmartFrameApp
         /// </summary>
         void InitModules()
         {
+            // Hardware workers run until CloseHW; under xunit's context the test would wait for them.
+            SynchronizationContext.SetSynchronizationContext(null);
             int known = ModuleManager.Instance.Modules.Count;
             ModuleManager.Instance.InitModules();
             modules.AddRange(ModuleManager.Instance.Modules.Skip(known));

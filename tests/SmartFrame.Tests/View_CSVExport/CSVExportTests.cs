@@ -68,13 +68,13 @@ namespace SmartFrame.Tests.View_CSVExport
             frames.RaiseNewDataEvent(new DataEventArgs(new SFDataItem { CAN = 1, Ident = ident, DataLength = data.Length, Data = data, HostTime = hostTime, HostTimeFreq = 1000 }, SyncType.ACQUIRE_NEW_DATA));
 
         /// <summary>
-        /// Status (two targets), target 0 (10 m, 1 m/s), target 1 (20 m, -1 m/s), channel (12 V).
+        /// Status (two targets), target 0 (10 m, 1 m/s, 80 %), target 1 (20 m, -1 m/s, 90 %), channel (12 V).
         /// </summary>
         void Cycle(long hostTime, byte cycle)
         {
             Push(hostTime, 0x500, 2, cycle, 0, 3);
-            Push(hostTime, 0x510, 0, 0xE8, 0x03, 0x0A, 0x00);
-            Push(hostTime, 0x510, 1, 0xD0, 0x07, 0xF6, 0xFF);
+            Push(hostTime, 0x510, 0, 0xE8, 0x03, 0x0A, 0x00, 80);
+            Push(hostTime, 0x510, 1, 0xD0, 0x07, 0xF6, 0xFF, 90);
             Push(hostTime, 0x400, 0xB0, 0x04, 27);
         }
 
@@ -104,13 +104,13 @@ namespace SmartFrame.Tests.View_CSVExport
                 ExportActive.Checked = false;
 
                 string csv = Directory.GetFiles(dir, "live_*.csv").Single();
-                Assert.Equal("1. Time [ms], 2. Sensorno., 3. Object_Number_Of_Objects, 4. Cycle, 5. Sensor_SubMode, 6. Error_Flags, 7. Object_Number, 8. Range, 9. Speed, 10. Supply_Voltage, \n; Sensors:\nRadar",
+                Assert.Equal("1. Time [ms], 2. Sensorno., 3. Object_Number_Of_Objects, 4. Cycle, 5. Sensor_SubMode, 6. Error_Flags, 7. Object_Number, 8. Range, 9. Speed, 10. Probability, 11. Supply_Voltage, \n; Sensors:\nRadar",
                     File.ReadAllText(Path.ChangeExtension(csv, ".txt")));
                 string[] lines = File.ReadAllLines(csv);
                 // a sensor's data goes out when its next cycle begins
-                Assert.Contains("2000;0;2;2;3;0;-1;-1;-1;12;", lines);
-                Assert.Contains("2000;0;2;2;3;0;1;20;-1;12;", lines);
-                Assert.All(lines, l => Assert.Equal(10, l.Split(';').Length - 1));
+                Assert.Contains("2000;0;2;2;3;0;-1;-1;-1;-1;12;", lines);
+                Assert.Contains("2000;0;2;2;3;0;1;20;-1;90;12;", lines);
+                Assert.All(lines, l => Assert.Equal(11, l.Split(';').Length - 1));
 
                 IPEndPoint from = null;
                 receiver.Client.ReceiveTimeout = 2000;
@@ -143,10 +143,10 @@ namespace SmartFrame.Tests.View_CSVExport
             Assert.Equal(new[] { "run_01.csv", "run_01.txt", "run_02.csv", "run_02.txt" }, Directory.GetFiles(dir).Select(Path.GetFileName).OrderBy(n => n));
             // the control line of the first data set of a file is left out, its targets are not
             string[] first = File.ReadAllLines(Path.Combine(dir, "run_01.csv"));
-            Assert.DoesNotContain("1000;0;2;1;3;0;-1;-1;-1;12;", first);
-            Assert.Contains("1000;0;2;1;3;0;1;20;-1;12;", first);
+            Assert.DoesNotContain("1000;0;2;1;3;0;-1;-1;-1;-1;12;", first);
+            Assert.Contains("1000;0;2;1;3;0;1;20;-1;90;12;", first);
             string[] second = File.ReadAllLines(Path.Combine(dir, "run_02.csv"));
-            Assert.Equal(new[] { "2000;0;2;2;3;0;0;10;1;12;", "2000;0;2;2;3;0;1;20;-1;12;" }, second.Where(l => l.StartsWith("2000;")));
+            Assert.Equal(new[] { "2000;0;2;2;3;0;0;10;1;80;12;", "2000;0;2;2;3;0;1;20;-1;90;12;" }, second.Where(l => l.StartsWith("2000;")));
         }
 
         [Fact]

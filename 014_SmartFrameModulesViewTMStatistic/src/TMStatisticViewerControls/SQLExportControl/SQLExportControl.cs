@@ -15,7 +15,6 @@ using System.Data.Linq;
 using System.Net.NetworkInformation;
 using System.Linq;
 using SmartFrame.Modules.View.TMStatisticViewer.Settings;
-using SmartFrame.Modules.View.TMStatisticViewer.TMStatisticViewerControls.BorderRouteStatisticsDisplay;
 using SmartFrame.Modules.View.TMStatisticViewer.TMStatisticViewerControls.StatBoxesViewerControl;
 using System.Text;
 

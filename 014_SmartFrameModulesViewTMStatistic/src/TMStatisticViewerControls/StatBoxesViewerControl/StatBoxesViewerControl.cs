@@ -1,10 +1,5 @@
-using SFData = SmartFrame.Modules.Data;
 using SmartFrame.App.Manager;
 using SmartFrame.App.Settings.Module.View;
-using SmartFrame.Common.Algo;
-using SmartFrame.Modules.Data.Interfaces;
-using SmartFrame.Modules.Data.Interfaces.Adapter;
-using SmartFrame.Algo.Processing;
 using SmartFrame.Modules.View.TMConfigurator.Settings;
 using SmartFrame.Modules.View.TMStatisticViewer.Settings;
 using System;
@@ -13,7 +8,6 @@ using System.Linq;
 using System.Windows.Forms;
 using SmartFrame.Modules.View.TMConfigurator.Controls.StatisticsDisplay;
 using System.Drawing;
-using SmartFrame.Algo.Settings;
 using System.Diagnostics;
 using SmartFrame.Modules.View.TMStatisticViewer.Properties;
 
@@ -179,7 +173,7 @@ namespace SmartFrame.Modules.View.TMStatisticViewer.TMStatisticViewerControls.St
             }
             catch (Exception ex)
             {
-                ErrorManager.Instance.HandleException(ex, SwitchLevel.Machine, true);
+                ErrorManager.Instance.HandleException(ex, SwitchLevel.Warning, true);
             }
         }
 

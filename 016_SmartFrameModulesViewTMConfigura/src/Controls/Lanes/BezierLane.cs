@@ -161,12 +161,12 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls.Lanes
             return true;
         }
 
-        public void CalcSegments(ref List<Line2D> lineList, int nofSteps, double orthogonalOffset, int degree, Color color, bool drawDebug, LineTypes lineType)
+        public void CalcSegments(ref List<Line2D> lineList, int nofSteps, double orthogonalOffset, int degree, Color color, bool drawDebug, LineTypes lineType = LineTypes.Lane)
         {
             CalcSegments(ref lineList, 0, 1, nofSteps, orthogonalOffset, degree, color, drawDebug, lineType);
         }
 
-        public void CalcSegments(ref List<Line2D> lineList, double tStart, double tEnd, int nofSteps, double orthogonalOffset, int degree, Color color, bool drawDebug, LineTypes lineType)
+        public void CalcSegments(ref List<Line2D> lineList, double tStart, double tEnd, int nofSteps, double orthogonalOffset, int degree, Color color, bool drawDebug, LineTypes lineType = LineTypes.Lane)
         {
             if (lineList == null)
             {

@@ -15,6 +15,12 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls.StatisticsDisplay
         Van = 6,
         Truck,
         ShortTruck = Truck,
-        LongTruck
+        LongTruck,
+        // Names the statistics page uses.
+        VehicleClassUndefined = Undefined,
+        VehicleClassPedestrian = Pedestrian,
+        VehicleClassBike = Bike,
+        VehicleClassSmallCar = Car,
+        VehicleClassTruck = Truck
     }
 }

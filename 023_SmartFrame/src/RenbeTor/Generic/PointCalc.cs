@@ -9,7 +9,7 @@ namespace SmartFrame.Generic
 		/// <summary>
 		/// The conversion narrows to float and can lose precision.
 		/// </summary>
-		public static PointF getPointF(Point p)
+		public static PointF getPointF(this Point p)
 		{
 			return new((float)p.X, (float)p.Y);
 		}
@@ -20,7 +20,7 @@ namespace SmartFrame.Generic
 		{
 			return new((int)p.X, (int)p.Y);
 		}
-		public static Point getPoint(PointF p)
+		public static Point getPoint(this PointF p)
 		{
 			return new(p.X, p.Y);
 		}

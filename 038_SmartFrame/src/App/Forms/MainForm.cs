@@ -33,6 +33,11 @@ namespace SmartFrame.App.Forms
         /// </summary>
         public event ApplicationClosingEventHandler ApplicationClosing;
 
+        /// <summary>
+        /// Raised when the run-time user level changes; views refresh what depends on it.
+        /// </summary>
+        public event Action userLevelChanged;
+
         private MainForm()
         {
             Text = Resources.title_MainForm;
@@ -196,6 +201,21 @@ namespace SmartFrame.App.Forms
                 return;
             }
             SettingsManager.Instance.SaveDesktop(fileName);
+        }
+
+        /// <summary>
+        /// Opens the help page with this file name from the Help folder beside the program; a
+        /// missing page is logged.
+        /// </summary>
+        public void MainForm_HelpRequested_ByString(string helpPage)
+        {
+            string path = Path.Combine(Application.StartupPath, "Help", helpPage);
+            if (!File.Exists(path))
+            {
+                LogFileManager.Log("Help page not found: " + path, SwitchLevel.Warning);
+                return;
+            }
+            System.Diagnostics.Process.Start(path);
         }
 
         protected override void OnFormClosing(FormClosingEventArgs e)

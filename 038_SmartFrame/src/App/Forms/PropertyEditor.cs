@@ -60,6 +60,22 @@ namespace SmartFrame.App.Forms
         }
 
         /// <summary>
+        /// Reads a settings list saved with BinaryFormatter; the settings it is for may merge it
+        /// into their own list (OnImportMerge), else the list read replaces theirs.
+        /// </summary>
+        public static System.Collections.Generic.Dictionary<string, object> LoadDictionaryFromFile(string path, Settings.Module.ModuleSettings settings)
+        {
+            System.Collections.Generic.Dictionary<string, object> importedList;
+            using (System.IO.FileStream stream = System.IO.File.OpenRead(path))
+            {
+                var formatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+                formatter.Binder = new SFDeserializationBinder();
+                importedList = (System.Collections.Generic.Dictionary<string, object>)formatter.Deserialize(stream);
+            }
+            return settings?.OnImportMerge(importedList) ?? importedList;
+        }
+
+        /// <summary>
         /// This dialog has no import and export buttons, so there is nothing to switch.
         /// </summary>
         public void EnableImportExport(bool enable)

@@ -49,5 +49,26 @@ namespace SmartFrame.App.Manager
             }
             comboBox.DropDownWidth = width;
         }
+
+        /// <summary>
+        /// Fills the combo box with the enum's values in declaration order, each shown by its text
+        /// in the resources (key enum_Type_Value) or else by its name, and selects the first;
+        /// false if the type is no enum.
+        /// </summary>
+        public bool FillComboBoxWithEnum(ComboBox comboBox, System.Resources.ResourceManager resourceManager, Type enumType)
+        {
+            if (!enumType.IsEnum)
+            {
+                return false;
+            }
+            comboBox.Items.Clear();
+            foreach (Enum value in Enum.GetValues(enumType))
+            {
+                string key = string.Format(SmartFrame.Basic.LocalizationUtil.SFEnumValueResourceFormat, enumType.Name, value);
+                comboBox.Items.Add(resourceManager?.GetString(key) ?? value.ToString());
+            }
+            comboBox.SelectedIndex = comboBox.Items.Count > 0 ? 0 : -1;
+            return comboBox.Items.Count > 0;
+        }
     }
 }

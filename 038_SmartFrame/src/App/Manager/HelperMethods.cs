@@ -147,6 +147,28 @@ namespace SmartFrame.App.Manager
             LocalizeControl(control, SmartFrame.Basic.LocalizationUtil.GetResourceManager(control.GetType()));
         }
 
+        /// <summary>
+        /// The text of an enum value (key enum_Type_Value) from the resources the owner's assembly
+        /// embeds; without one, the value's name.
+        /// </summary>
+        public string GetLocalizedEnumValueString(Enum value, object owner)
+        {
+            string key = string.Format(SmartFrame.Basic.LocalizationUtil.SFEnumValueResourceFormat, value.GetType().Name, value);
+            System.Reflection.Assembly assembly = owner.GetType().Assembly;
+            foreach (string name in assembly.GetManifestResourceNames())
+            {
+                if (name.EndsWith(".resources", StringComparison.Ordinal))
+                {
+                    string text = new System.Resources.ResourceManager(name.Substring(0, name.Length - ".resources".Length), assembly).GetString(key);
+                    if (text != null)
+                    {
+                        return text;
+                    }
+                }
+            }
+            return value.ToString();
+        }
+
         private static void LocalizeControl(Control control, System.Resources.ResourceManager resources)
         {
             Func<string, string> lookUp = name =>

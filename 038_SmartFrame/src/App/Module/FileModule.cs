@@ -52,6 +52,34 @@ namespace SmartFrame.App.Module
     }
 
     /// <summary>
+    /// Tells the replay states of a player apart: a player that ended (stopped, at its file end,
+    /// failed, nothing loaded) no longer plays; an error ended it by failure.
+    /// </summary>
+    public static class ReplayStateHelper
+    {
+        public static bool IsPlaying(ReplayStates s)
+        {
+            switch (s)
+            {
+                case ReplayStates.NotYetLoaded:
+                case ReplayStates.Stopped:
+                case ReplayStates.PlayedToFileEnd:
+                case ReplayStates.StoppedByError:
+                case ReplayStates.ErrorChoosingFile:
+                case ReplayStates.Exit:
+                    return false;
+                default:
+                    return true;
+            }
+        }
+
+        public static bool IsError(ReplayStates s)
+        {
+            return s == ReplayStates.StoppedByError || s == ReplayStates.ErrorChoosingFile;
+        }
+    }
+
+    /// <summary>
     /// Carries the state a recorder switched to; the value is fixed at construction.
     /// </summary>
     public class RecordStateChangedEventArgs : EventArgs

@@ -26,6 +26,10 @@ namespace SmartFrame.App.Module
         {
         }
 
+        public MenuItemHandling(MenuSwitch menu, MenuSwitch subMenu, MenuSwitchOpen open) : this(menu, subMenu, (int)open)
+        {
+        }
+
         /// <summary>
         /// The three-argument constructor runs first, then the default attribute is replaced.
         /// </summary>

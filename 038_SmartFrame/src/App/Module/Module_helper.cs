@@ -18,6 +18,8 @@ namespace SmartFrame.App.Module
         OFF = Off,
         Auto = On,
         Custom = Manual,
+        // Name the debug recorder uses (part 042).
+        ManualFixedRouting = Manual,
     }
 
     /// <summary>
@@ -137,6 +139,12 @@ namespace SmartFrame.App.Module
         MONITOR = StartMonitoring,
         CURRENT_DATA = NewData,
         SCROLL = VideoOverlayHelper,
+        // Names the data recorder and 3D position views use (parts 034, 035): a new CAN
+        // specification, and each interpreted frame.
+        OnCANSpec = NewCANSpecLoaded,
+        Interpretation = NewCANSpecLoaded,
+        Interpretion = NewData,
+        Message = NewData,
     }
 
     /// <summary>
@@ -194,6 +202,8 @@ namespace SmartFrame.App.Module
         StartingRecordAction = RecordBegin,
         StoppingRecordAction = RecordStop,
         StartingRecord = RecordLoop,
+        // Name the debug recorder uses (part 042) for a recorder that writes.
+        RECORD_IS_RUNNING = RecordLoop,
     }
 
     /// <summary>
@@ -227,6 +237,10 @@ namespace SmartFrame.App.Module
         Replaying = PlayForward,
         Jump = JumpToTime,
         Exiting = Exit,
+        // Names the debug recorder uses (part 042).
+        REPLAY_IS_RUNNING = PlayForward,
+        REPLAY_IS_PAUSED = Paused,
+        REPLAY_IS_STOPPED = Stopped,
     }
 
     /// <summary>
@@ -334,6 +348,33 @@ namespace SmartFrame.App.Module
         ConnectedAndConfigured = NONE,
         // Name the target view uses (part 029) for its item that is in no main menu.
         DESELECT = DontCare,
+        // Names the sequence commander uses (part 025) for its hidden window item.
+        Hide = HIDE,
+        Snapshot = DontCare,
+        // Names the log analyzer and the debug recorder use (parts 028, 042) for their item that
+        // is in no main menu.
+        Always = DontCare,
+        TabController = DontCare,
+        DottedLine = Separator,
+        Checked = DontCare,
+        // Menu and submenu of the data recorder and 3D position views (parts 034, 035): View,
+        // interpreted data / CAN data; the file splitter (part 052) is a tool with no submenu.
+        Views = View,
+        Start = ViewInterpreted,
+        SwitchViewVisibility = View,
+        OneTimeEnable = Tools,
+        KeepOpen = NoSubMenu,
+        // Main menu and submenu of the traffic configurator (part 053); the program has no such menu.
+        TMC = 5,
+        TMIBMenu = 5,
+    }
+
+    /// <summary>
+    /// How a menu item opens its module (part 025); taken as the item index.
+    /// </summary>
+    public enum MenuSwitchOpen
+    {
+        Dummy,
     }
     #endregion
 

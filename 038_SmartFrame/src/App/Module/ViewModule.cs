@@ -16,7 +16,7 @@ namespace SmartFrame.App.Module
             window = form;
         }
 
-        public SmartFrameForm Window => window;
+        public SmartFrameForm Window { get => window; protected set => window = value; }
 
         protected abstract void UpdateUI(object sender, DataEventArgs e);
 

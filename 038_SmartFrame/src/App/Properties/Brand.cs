@@ -12,6 +12,12 @@ namespace SmartFrame.App.Properties
 
         public const string TMSupportGroup = "Support";
 
+        public const string SupportMailAddress = "support@example.com";
+
+        public const string SupportMailReceiver = "Support";
+
+        public const string SupportMailSubject = "Support request";
+
         public static Color LogoBackground => Color.White;
 
         private static readonly System.Collections.Generic.Dictionary<System.Reflection.Assembly, string> hooks = new System.Collections.Generic.Dictionary<System.Reflection.Assembly, string>();
@@ -26,6 +32,15 @@ namespace SmartFrame.App.Properties
             {
                 hooks[assembly] = resourceBaseName;
             }
+        }
+
+        /// <summary>
+        /// An object the brand provides under the name (lists of supported types, texts); this
+        /// brand provides none, so callers use their own.
+        /// </summary>
+        public static object ImportObject(string name)
+        {
+            return null;
         }
 
         /// <summary>

@@ -185,6 +185,14 @@ namespace SmartFrame.App.Settings
         public void Dispose()
         {
             disposeSettings();
+            Dispose(true);
+        }
+
+        /// <summary>
+        /// Derived settings release the controls they hold here; Dispose calls it after disposeSettings.
+        /// </summary>
+        protected virtual void Dispose(bool disposing)
+        {
         }
 
         protected virtual void NotifyPropertyChanged([CallerMemberName] string info = null)

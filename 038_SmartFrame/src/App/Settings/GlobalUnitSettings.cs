@@ -22,5 +22,11 @@ namespace SmartFrame.App.Settings
             get { return GetValue(Module.App.SpeedUnit.KilometerPerHour); }
             set { SetValue(value); }
         }
+
+        public Module.App.LengthUnit GlobalLengthUnit
+        {
+            get { return GetValue(Module.App.LengthUnit.Meter); }
+            set { SetValue(value); }
+        }
     }
 }

@@ -20,7 +20,9 @@ namespace SmartFrame.App.Settings
             // Names other versions of this enum use.
             Standard = Data,
             Back = Data,
-            DataIO = Data
+            DataIO = Data,
+            // Name the 3D position view (part 035) joins its command output to the commander with.
+            sync = Data
         }
         #region properties
         private int dataSourceID;

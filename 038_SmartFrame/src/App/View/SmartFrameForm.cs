@@ -47,11 +47,17 @@ namespace SmartFrame.App.View
             Close();
         }
 
+        /// <summary>
+        /// The window's context menu; it gets the Settings item when the window loads, and views
+        /// add their own items to it.
+        /// </summary>
+        protected ContextMenuStrip cmsForm = new ContextMenuStrip();
+
         protected override void OnLoad(EventArgs e)
         {
             if (hasSettings && ContextMenuStrip == null)
             {
-                ContextMenuStrip = new ContextMenuStrip();
+                ContextMenuStrip = cmsForm;
                 ContextMenuStrip.Items.Add(Resources.disp_Settings, null, (s, a) => ShowSettingsClicked?.Invoke(this, EventArgs.Empty));
             }
             if (string.IsNullOrEmpty(FormIdentifierString))

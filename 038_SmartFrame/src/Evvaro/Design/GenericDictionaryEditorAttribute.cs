@@ -34,6 +34,10 @@ namespace Evvaro.Design
         {
             KeyValue,
             ValueOnly,
+            // Names part 009 uses.
+            ValuesOnly = ValueOnly,
+            KeyOnly,
+            KeyBased = KeyValue,
         }
     }
 }

@@ -22,7 +22,7 @@ namespace SmartFrame.WPF.Controls
     public enum CellStyles { Rectangle,Circle };
 
     public enum RelayMatrixFunc { Idle, Clear, Default, ShiftLeft, ShiftRight };
-    public enum DefaultRelayMatrixMapping { ALL_FALSE, ALL_TRUE, DIAGONAL, FIRST_ROW };
+    public enum DefaultRelayMatrixMapping { ALL_FALSE, ALL_TRUE, DIAGONAL, FIRST_ROW, /* part 009 */ ONLY_SENSOR_SYNC, Automatic = DIAGONAL };
 
     public enum TextStyles { Normal, Error, Debug };
 
@@ -49,7 +49,9 @@ namespace SmartFrame.WPF.Controls
         COMMUNICATION_SMARTCORE,
         MOVE_UP,
         MOVE_DOWN,
-        COMMUNICATION_SUSPENDED
+        COMMUNICATION_SUSPENDED,
+        // Name the 3D position view (part 035) uses.
+        NA = NOT_AVAILABLE
     };
 
     /// <summary>
@@ -80,7 +82,14 @@ namespace SmartFrame.WPF.Controls
         DR_SAVE,
         DR_PLAY,
         DR_ERROR,
-        DR_DELETE
+        DR_DELETE,
+        // Recorder states the data recorder view (part 034) shows as colours.
+        None,
+        Black,
+        Red,
+        DarkGreen,
+        Yellow,
+        Blue
     };
 
     /// <summary>

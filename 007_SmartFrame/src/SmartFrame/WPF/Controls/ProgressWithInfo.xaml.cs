@@ -36,6 +36,17 @@ namespace SmartFrame.WPF.Controls
             set { SetValue(MaximumProperty, value); }
             get { return (double)GetValue(MaximumProperty); }
         }      
+
+        /// <summary>
+        /// Shows or hides the Info label (the value as text) over the bar.
+        /// </summary>
+        public static readonly DependencyProperty ShowStateProperty = DependencyProperty.Register("ShowState", typeof(bool), typeof(ProgressWithInfo),
+            new PropertyMetadata(true, (d, e) => ((ProgressWithInfo)d).Info.Visibility = (bool)e.NewValue ? Visibility.Visible : Visibility.Collapsed));
+        public bool ShowState
+        {
+            set { SetValue(ShowStateProperty, value); }
+            get { return (bool)GetValue(ShowStateProperty); }
+        }
         #endregion
 
         public ProgressWithInfo()

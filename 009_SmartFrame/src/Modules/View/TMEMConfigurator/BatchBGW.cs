@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using SmartFrame.Modules.View.TMEMConfigurator.ControlProxies;
-using DHW = SmartFrame.Modules.DataPro.HW;
-using SFMD = SmartFrame.Formats.MDF;
 using SFW = SmartFrame.WPF;
 using SFWC = SmartFrame.WPF.Controls;
 using TISF = SmartFrame.Modules.View.TMEMConfigurator.TISF;
@@ -413,7 +411,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
             }
             catch (Exception ex)
             {
-                SmartFrame.App.Manager.ErrorManager.Instance.HandleException(ex, SmartFrame.App.Manager.SwitchLevel.File);
+                SmartFrame.App.Manager.ErrorManager.Instance.HandleException(ex, SmartFrame.App.Manager.SwitchLevel.Info);
             }
             finally
             {

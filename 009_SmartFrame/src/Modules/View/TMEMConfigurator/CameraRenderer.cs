@@ -14,18 +14,13 @@ using Color = System.Drawing.Color;
 using SmartFrame.Basic;
 using SmartFrame.Generic;
 using SmartFrame.Generic.Interfaces;
-using SmartFrame.Generic.Communication.Static;
-using SmartFrame.App.Settings.Static;
 using SmartFrame.App.Settings.Module.View;
-using SmartFrame.Generic.Communication;
-using SmartFrameDX; 
-using SmartFrame.Communication.Ethernet;
 using SmartFrame.App.Settings;
-using SmartFrame.Controls.MDXControl;
 using SmartFrame.Modules.View.TMConfigurator.MDXControl;
 using SmartFrame.WPF.Controls;
 using SmartFrame.Modules.View.TMEMConfigurator.ContextMenus;
 using System.Windows.Media;
+using WPFHostControl = SmartFrame.Modules.View.TMEMConfigurator.ContextMenus.WPFHostControl;
 
 
 namespace SmartFrame.Modules.View.TMEMConfigurator
@@ -119,41 +114,41 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
             Point pos = new Point(cs.CameraPosition.Position.X, cs.CameraPosition.Position.Y);
             // These first three lines form the triangle from the camera position to the two front
             // corners at pos + dy ± dz.
-            lines.Add(new Line2D(LineTypes.Point, pos.getPointF(), (pos + dz + dy).getPointF(), color)
+            lines.Add(new Line2D(LineTypes.Camera, pos.getPointF(), (pos + dz + dy).getPointF(), color)
                 {
                     Width = 3,
                 });
-            lines.Add(new Line2D(LineTypes.Point, (pos + dz + dy).getPointF(), (pos - dz + dy).getPointF(), color)
+            lines.Add(new Line2D(LineTypes.Camera, (pos + dz + dy).getPointF(), (pos - dz + dy).getPointF(), color)
             {
                 Width = 3,
             });
-            lines.Add(new Line2D(LineTypes.Point, pos.getPointF(), (pos - dz + dy).getPointF(), color)
+            lines.Add(new Line2D(LineTypes.Camera, pos.getPointF(), (pos - dz + dy).getPointF(), color)
             {
                 Width = 3,
             });
             // Shifts the centre back by dy so the rectangle spans from pos - 2dy to pos. Its front
             // edge then meets the triangle's base at the original position.
             pos -= dy;
-            lines.Add(new Line2D(LineTypes.Point, (pos + dy + dz).getPointF(), (pos - dy + dz).getPointF(), color)
+            lines.Add(new Line2D(LineTypes.Camera, (pos + dy + dz).getPointF(), (pos - dy + dz).getPointF(), color)
             {
                 Width = 3,
             });
-            lines.Add(new Line2D(LineTypes.Point, (pos + dy + dz).getPointF(), (pos + dy - dz).getPointF(), color)
+            lines.Add(new Line2D(LineTypes.Camera, (pos + dy + dz).getPointF(), (pos + dy - dz).getPointF(), color)
             {
                 Width = 3,
             });
-            lines.Add(new Line2D(LineTypes.Point, (pos - dy - dz).getPointF(), (pos - dy + dz).getPointF(), color)
+            lines.Add(new Line2D(LineTypes.Camera, (pos - dy - dz).getPointF(), (pos - dy + dz).getPointF(), color)
             {
                 Width = 3,
             });
-            lines.Add(new Line2D(LineTypes.Point, (pos - dy - dz).getPointF(), (pos + dy - dz).getPointF(), color)
+            lines.Add(new Line2D(LineTypes.Camera, (pos - dy - dz).getPointF(), (pos + dy - dz).getPointF(), color)
             {
                 Width = 3,
             });
 
             // The label is placed at the shifted centre, in the middle of the rectangle, and not
             // at the camera position.
-            String2D stringCam2D = new String2D(LineTypes.Point, pos.getPointF(), cs.HMIName, color, 8);
+            String2D stringCam2D = new String2D(LineTypes.Camera, pos.getPointF(), cs.HMIName, color, 8);
             stings.Add(stringCam2D);
 
             // The camera settings object is the key under which the render control stores this

@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using SmartFrame.App.Controls;
 using SmartFrame.App.Forms.Connection;
 using System.Runtime.CompilerServices;
-using SmartFrame.App.Modules.Infrastructure;
 
 namespace SmartFrame.Modules.View.TMEMConfigurator
 {

@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using System.Windows.Resources;
 using SmartFrame.App.Controls;
 using SmartFrame.App.Forms.Connection;
-using SmartFrame.App.Modules.Infrastructure;
 
 namespace SmartFrame.Modules.View.TMEMConfigurator
 {

@@ -1,12 +1,11 @@
 using SmartFrame.Basic;
 using SmartFrame.Basic.CANSpec;
 using SmartFrame.Basic.CANSpecUtils.RRStatus;
-using SmartFrame.Basic.SMSInterfaceUtils;
+using static SmartFrame.Basic.SMSInterfaceUtils;
 using SmartFrame.App.Manager;
 using SmartFrame.Modules.DataPro.Commander;
 using SmartFrame.Modules.DataPro.Interpretation;
 using SmartFrame.Modules.View.TMEMConfigurator.TISF;
-using SmartFrame.SystemManager;
 using System;
 using System.Collections.Generic;
 using System.Linq;

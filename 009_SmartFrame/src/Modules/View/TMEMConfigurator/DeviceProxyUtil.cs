@@ -1,5 +1,4 @@
 using SmartFrame.Basic.CANSpec;
-using SmartFrame.Basic.DataPro.TISF;
 using SmartFrame.Generics;
 using SmartFrame.Modules.DataPro.Commander;
 using SmartFrame.Modules.DataPro.Interpretation;

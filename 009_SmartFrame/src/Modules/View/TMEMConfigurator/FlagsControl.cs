@@ -189,7 +189,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                 return FlagStateControl.FlagStates.IDLE;
             }
             
-            FlagStateControl.FlagStates state = FlagStateControl.FlagStates.GREEN;
+            FlagStateControl.FlagStates state = FlagStateControl.FlagStates.OK;
             // Stays DOWN unless some sensor is quiet (STANDBY) or offline (OFFLINE).
             FlagStateControl.FlagStates onlineStates = FlagStateControl.FlagStates.DOWN;
 
@@ -197,7 +197,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
             {
                 FlagStateControl.FlagStates error = sw.Error, interference = sw.Interference, blind = sw.Blind, rain = sw.Rain, Object = sw.TrackedObjects;
 
-                if (error == FlagStateControl.FlagStates.ERROR_GREEN && interference == FlagStateControl.FlagStates.INTERFERENCE_OFF && blind == FlagStateControl.FlagStates.BLIND_GREEN && rain == FlagStateControl.FlagStates.RAIN_OFF &&
+                if (error == FlagStateControl.FlagStates.ERROR_FLAG_NOT_SET && interference == FlagStateControl.FlagStates.INTERFERENCE_FLAG_NOT_RECEIVED && blind == FlagStateControl.FlagStates.BLIND_FLAG_NOT_SET && rain == FlagStateControl.FlagStates.RAIN_FLAG_NOT_RECEIVED &&
                     Object == FlagStateControl.FlagStates.OBJECTS_OFF)
                 {
                     if (FlagStateControl.FlagStates.DOWN == onlineStates)
@@ -208,7 +208,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
 
                     continue;
                 }
-                else if (error == FlagStateControl.FlagStates.ERROR_RED || interference == FlagStateControl.FlagStates.INTERFERENCE_ON || blind == FlagStateControl.FlagStates.BLIND_RED)
+                else if (error == FlagStateControl.FlagStates.ERROR_FLAG_SET || interference == FlagStateControl.FlagStates.INTERFERENCE_FLAG_SET || blind == FlagStateControl.FlagStates.BLIND_FLAG_SET)
                 {
                     return FlagStateControl.FlagStates.ATTENTION;
                 }
@@ -218,20 +218,20 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
 
                     // A sensor that is neither quiet nor alarming makes the result this online
                     // state, for example OFFLINE when objects are not connected or rain is yellow.
-                    if (Object == FlagStateControl.FlagStates.OBJECTS_NOT_CONNECTED || rain == FlagStateControl.FlagStates.RAIN_YELLOW)
+                    if (Object == FlagStateControl.FlagStates.OBJECTS_NOT_AVAILABLE || rain == FlagStateControl.FlagStates.RAIN_YELLOW)
                     {
-                        onlineStates = FlagStateControl.FlagStates.OFFLINE;
+                        onlineStates = FlagStateControl.FlagStates.NOT_AVAILABLE;
                     }
                 }
             }
 
             // With no non-quiet sensor the result is GREEN, even if some sensors are quiet.
-            return state == FlagStateControl.FlagStates.GREEN ? state : onlineStates; ;
+            return state == FlagStateControl.FlagStates.OK ? state : onlineStates; ;
         }
 
         private void updateCombinedTMIBStates()
         {
-            FlagStateControl.FlagStates TMIBState = FlagStateControl.FlagStates.GREEN;
+            FlagStateControl.FlagStates TMIBState = FlagStateControl.FlagStates.OK;
 
             foreach (TISF.TMIBSettings tmib in Master.settings.TISF.RealTMIBs)
             {

@@ -1,7 +1,6 @@
 using SmartFrame.App.Controls;
 using SmartFrame.App.Controls.Grid;
 using SmartFrame.App.Manager;
-using SmartFrame.App.Modules.Infrastructure;
 using SmartFrame.App.Settings.Module.View;
 using SmartFrame.Modules.View.TMConfigurator.Controls.StatisticsDisplay;
 using SmartFrame.Util;

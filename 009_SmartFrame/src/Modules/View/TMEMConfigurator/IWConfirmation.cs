@@ -5,8 +5,6 @@ using System.IO;
 using System.Windows;
 using System.Windows.Forms;
 using SmartFrame.App.Manager;
-using SmartFrame.DX3D;
-using SmartFrame.DX3D.FontLoader;
 using SmartFrame.Generic.Interfaces;
 using SmartFrame.Modules.View.TMEMConfigurator.Helper;
 using SmartFrame.Modules.View.TMEMConfigurator.Properties;

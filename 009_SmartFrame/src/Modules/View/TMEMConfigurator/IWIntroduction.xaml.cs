@@ -22,9 +22,9 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
 		{
 			this.Master = Master;
 			this.InitializeComponent();
-			this.KeyText = Resources.str_IWIntroduction_KeyText;
-			this.Title = Resources.str_IWIntroduction_Title;
-			this.Subtitle = Resources.str_IWIntroduction_Subtitle;
+			this.KeyText = Properties.Resources.str_IWIntroduction_KeyText;
+			this.Title = Properties.Resources.str_IWIntroduction_Title;
+			this.Subtitle = Properties.Resources.str_IWIntroduction_Subtitle;
 			this.fileSelector.Init(FileUtil.RelativePath(Master.settings.TISFFile), null);
 			this.fileSelector.searchButton.Click += searchButton_Click;
 			ShowHelp.FileName = EMCONSTS.VIDEOFILENAME_INTRODUCTION;
@@ -348,7 +348,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
 		void ShowHelp_ErrorHook(object sender, System.IO.ErrorEventArgs e)
 		{
 			FileNotFoundException specException = e.GetException() as FileNotFoundException;
-			string message = specException != null ? String.Format(Resources.str_ShowHelp_VideoFileNotFound, specException.FileName) : e.GetException().Message;
+			string message = specException != null ? String.Format(Properties.Resources.str_ShowHelp_VideoFileNotFound, specException.FileName) : e.GetException().Message;
 			SmartFrame.App.Manager.ErrorManager.Instance.HandleError(message, SwitchLevel.Warning);
 		}
 	}

@@ -313,7 +313,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator {
 
             TMEMControl.Invalidate();
 
-            Root.RaiseUndoRedoEvent(UndoRedoEventArgs.UndoRedoCommands.Reset, "IWLanesZone OnPageEnter");
+            Root.RaiseUndoRedoEvent(UndoRedoEventArgs.UndoRedoCommands.RESET, "IWLanesZone OnPageEnter");
 
             base.OnPageEnter();
         }
@@ -356,7 +356,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator {
 
             TMEMControl.Invalidate();
 
-            Root.RaiseUndoRedoEvent(UndoRedoEventArgs.UndoRedoCommands.Reset, "IWLanesZones OnPageLeave");
+            Root.RaiseUndoRedoEvent(UndoRedoEventArgs.UndoRedoCommands.RESET, "IWLanesZones OnPageLeave");
 
             oldSelected = null;
             base.OnPageLeave();
@@ -1560,7 +1560,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator {
             string msg = nf != null ? string.Format(Properties.Resources.str_ShowHelp_VideoFileNotFound, nf.FileName) : e.GetException().Message;
             ErrorManager.Instance.HandleError(
                  msg,
-                 SwitchLevel.Finest);
+                 SwitchLevel.Verbose);
         }
 
         #region BGW_Block
@@ -1785,7 +1785,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator {
                 Master.addLane(nls);
             } catch (Exception e) {
                 string detail = string.Format("Execption 1 in AddLane(key:{0}, s:{1}, left: {2}) Master:{3}, tisf:{4}", key, s, left, Master, tisf);
-                ErrorManager.Instance.HandleException(new Exception(detail), SwitchLevel.NormalOperation);
+                ErrorManager.Instance.HandleException(new Exception(detail), SwitchLevel.Info);
                 throw e;
             }
             try {
@@ -1797,7 +1797,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator {
                 updateAddControl();
             } catch (Exception e) {
                 string detail = string.Format("Execption 2 in AddLane(key:{0}, s:{1}, left: {2}) Master:{3}, tisf:{4}", key, s, left, Master, tisf);
-                ErrorManager.Instance.HandleException(new Exception(detail), SwitchLevel.NormalOperation);
+                ErrorManager.Instance.HandleException(new Exception(detail), SwitchLevel.Info);
                 throw e;
             }
         }
@@ -2665,7 +2665,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator {
 
             // finding a circle: 
             if (0 < hasDependenciesInTree.Count) {
-                ErrorManager.Instance.HandleException(new Exception(Properties.Resources.str_LaneWrigth_InvalidDependencyStructure), SwitchLevel.NormalOperation);
+                ErrorManager.Instance.HandleException(new Exception(Properties.Resources.str_LaneWrigth_InvalidDependencyStructure), SwitchLevel.Info);
             }
 
             tree.AddRange(unhandled);

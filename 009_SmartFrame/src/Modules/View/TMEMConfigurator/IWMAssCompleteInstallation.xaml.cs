@@ -18,14 +18,13 @@ using SmartFrame.Generic.ControlProxies;
 using SmartFrame.Generic.Interfaces;
 using SmartFrame.Modules.DataPro.Commander;
 using SmartFrame.Modules.DataPro.Interpretation;
-using SmartFrame.Modules.View.TMEMConfigurator.Always_Accessible;
 using SmartFrame.Modules.View.TMEMConfigurator.ControlProxies;
 using SmartFrame.Modules.View.TMEMConfigurator.Helper;
 using SmartFrame.Modules.View.TMEMConfigurator.Properties;
 using SmartFrame.Modules.View.TMEMConfigurator.TISF;
 using SmartFrame.WPF.Controls;
-using SmartFrame.WPF.Controls.Generic;
 using static System.String;
+using StatusBatchHelper = SmartFrame.Modules.View.TMEMConfigurator.Helper.StatusBatchHelper;
 
 namespace SmartFrame.Modules.View.TMEMConfigurator
 {

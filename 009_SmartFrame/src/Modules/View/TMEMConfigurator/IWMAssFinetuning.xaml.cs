@@ -37,6 +37,7 @@ using SmartFrame.Generic.ControlProxies;
 using Sensor = SmartFrame.Basic.CANSpec.Sensor;
 
 using MessageBox = SmartFrame.WPF.Controls.MessageBox;
+using LaneSettings = SmartFrame.Modules.View.TMEMConfigurator.TISF.LaneSettings;
 
 namespace SmartFrame.Modules.View.TMEMConfigurator
 {
@@ -1854,18 +1855,18 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
         {
             bool HasResult = selectedSensor != null && evaluationResult.ContainsKey(selectedSensor.Key);
             if (!HasResult)            
-                okResult.CurrentState = LabelStates.Nothing;
+                okResult.CurrentState = LabelStates.NOT_AVAILABLE;
             else 
-                okResult.CurrentState = CurrentDeviation >= DeviationClass.Warn_Override ? LabelStates.Failure : LabelStates.Success;
+                okResult.CurrentState = CurrentDeviation >= DeviationClass.Warn_Override ? LabelStates.NOT_OK : LabelStates.OK;
 
             noResultsInfo.Visibility = InRecordingThread || HasResult || !ShallBeTuned(selectedSensor) ? Visibility.Collapsed : Visibility.Visible;
 
             var st = State;
             if (DialogState.NoData == st || DialogState.CoverageTest == st)
             {
-                aslAzimuth.CurrentState = LabelStates.Nothing;
-                aslElevation.CurrentState = LabelStates.Nothing;
-                dslMountingHeight.CurrentState = LabelStates.Nothing;
+                aslAzimuth.CurrentState = LabelStates.NOT_AVAILABLE;
+                aslElevation.CurrentState = LabelStates.NOT_AVAILABLE;
+                dslMountingHeight.CurrentState = LabelStates.NOT_AVAILABLE;
 
                 tbAzimuth.Text = string.Empty;
                 tbElevation.Text = string.Empty;
@@ -1889,46 +1890,46 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                 if (DialogState.Manual == State || selectedSensorStatus != null && selectedSensorStatus.isAzimuthFTDefined)
                 {
                     if (DeviationClass.OK_Override >= selectedSensorItem.AzimuthDeviation)
-                        aslAzimuth.CurrentState = LabelStates.Success;
+                        aslAzimuth.CurrentState = LabelStates.OK;
                     else
-                        aslAzimuth.CurrentState = 0 < selectedSensorItem.diffAzimuth ? LabelStates.Orientation_Left : LabelStates.Orientation_Right;
+                        aslAzimuth.CurrentState = 0 < selectedSensorItem.diffAzimuth ? LabelStates.TURN_LEFT : LabelStates.TURN_RIGHT;
 
                     string strFormat = EMCONSTS.FORMATSTRING_FLOAT_1DECIMAL + '°' + (DeviationClass.Error == selectedSensorItem.AzimuthDeviation ? ">5°" : "");
                     tbAzimuth.Text = string.Format(strFormat, diffAzimuth);
                 }
                 else
                 {
-                    aslAzimuth.CurrentState = LabelStates.Nothing;
+                    aslAzimuth.CurrentState = LabelStates.NOT_AVAILABLE;
                     tbAzimuth.Text = string.Empty;
                 }
                 if (DialogState.Manual == State || selectedSensorStatus != null && selectedSensorStatus.isElevationFTDefined)
                 {
                     if (DeviationClass.OK_Override >= selectedSensorItem.ElevationDeviation)
-                        aslElevation.CurrentState = LabelStates.Success;
+                        aslElevation.CurrentState = LabelStates.OK;
                     else
-                        aslElevation.CurrentState = 0 < selectedSensorItem.diffElevation ? LabelStates.Orientation_Up : LabelStates.Orientation_Down;
+                        aslElevation.CurrentState = 0 < selectedSensorItem.diffElevation ? LabelStates.TURN_UP : LabelStates.TURN_DOWN;
 
                     string strFormat = EMCONSTS.FORMATSTRING_FLOAT_1DECIMAL + '°' + (DeviationClass.Error == selectedSensorItem.ElevationDeviation ? ">1°" : "");
                     tbElevation.Text = string.Format(strFormat, diffElevation);
                 }                   
                 else
                 {
-                    aslElevation.CurrentState = LabelStates.Nothing;
+                    aslElevation.CurrentState = LabelStates.NOT_AVAILABLE;
                     tbElevation.Text = string.Empty;
                 }
                 if (DialogState.Manual == State || selectedSensorStatus != null && selectedSensorStatus.isZPositionFTDefined)
                 {
                     if (DeviationClass.OK_Override >= selectedSensorItem.ZPositionDeviation)
-                        dslMountingHeight.CurrentState = LabelStates.Success;
+                        dslMountingHeight.CurrentState = LabelStates.OK;
                     else
-                        dslMountingHeight.CurrentState = 0 < selectedSensorItem.diffZPosition ? LabelStates.Orientation_Up : LabelStates.Orientation_Down;
+                        dslMountingHeight.CurrentState = 0 < selectedSensorItem.diffZPosition ? LabelStates.MOVE_UP : LabelStates.MOVE_DOWN;
 
                     string strFormat = EMCONSTS.FORMATSTRING_FLOAT_1DECIMAL + 'm' + (DeviationClass.Error == selectedSensorItem.ZPositionDeviation ? ">1m" : "");
                     tbMountingHeigth.Text = string.Format(strFormat, diffZPosition);
                 }
                 else
                 {
-                    dslMountingHeight.CurrentState = LabelStates.Nothing;
+                    dslMountingHeight.CurrentState = LabelStates.NOT_AVAILABLE;
                     tbMountingHeigth.Text = string.Empty;
                 }
             }

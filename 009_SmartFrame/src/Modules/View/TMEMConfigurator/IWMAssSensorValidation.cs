@@ -2,13 +2,12 @@ using SmartFrame.App.Forms.Controller;
 using SmartFrame.App.Manager;
 using SmartFrame.Basic;
 using SmartFrame.Modules.DataPro.Commander;
-using SmartFrame.Modules.View.Sensor3DPosition.Controls.ArtificialHorizont;
+using static SmartFrame.Modules.View.Sensor3DPosition.Controls.ArtificialHorizont;
 using SmartFrame.Modules.View.TMEMConfigurator.ControlProxies;
 using SmartFrame.Modules.View.TMEMConfigurator.Helper;
 using SmartFrame.Modules.View.TMEMConfigurator.Properties;
 using SmartFrame.Modules.View.TMEMConfigurator.TISF;
 using SmartFrame.Modules.View.SMSCommand;
-using SmartFrame.Modules.View.SMSCommand.Dialog;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -20,9 +19,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using SmartFrame.Generic;
-using SmartFrame.Modules.View.TMEMConfigurator.Proxies;
-using SmartFrame.Modules.View.TMEMConfigurator.Dialog;
-using SmartFrame.Modules.View.TMEMConfigurator.Modules;
 using SmartFrame.WPF.Controls;
 
 namespace SmartFrame.Modules.View.TMEMConfigurator
@@ -307,7 +303,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
 					{
 						dpcDeviceStatus.okCompassCalibration.Dispatcher.BeginInvoke(new Action(() =>
 						{
-							dpcDeviceStatus.okCompassCalibration.CurrentState = (isSelectedSensorCalibrated == true ? LabelStates.ok : LabelStates.disabled);
+							dpcDeviceStatus.okCompassCalibration.CurrentState = (isSelectedSensorCalibrated == true ? LabelStates.OK : LabelStates.NOT_AVAILABLE);
 						}));
 					}
 					else
@@ -576,7 +572,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
 					dpcDeviceStatus.ArtHorizont.SetRequested(selectedSensor.Angle, selectedSensor.Elevation, selectedSensor.Roll);
 			}
 			dpcDeviceStatus.ArtHorizont.Update(true);
-			dpcDeviceStatus.okCompassCalibration.CurrentState = LabelStates.none;
+			dpcDeviceStatus.okCompassCalibration.CurrentState = LabelStates.NOT_AVAILABLE;
 
 			tbCount.Text = Properties.Resources.str_NotAvailable;
 			tbfitErrorActual.Text = Properties.Resources.str_NotAvailable;
@@ -654,7 +650,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
 			System.IO.FileNotFoundException fnNotFound = e.GetException() as System.IO.FileNotFoundException;
 			string str = (fnNotFound != null) ?
 				String.Format(SmartFrame.Modules.View.TMEMConfigurator.Properties.Resources.str_ShowHelp_VideoFileNotFound, fnNotFound.FileName) : e.GetException().Message;
-			SmartFrame.App.Manager.ErrorManager.Instance.HandleError(str, SmartFrame.App.Manager.SwitchLevel.Handled);
+			SmartFrame.App.Manager.ErrorManager.Instance.HandleError(str, SmartFrame.App.Manager.SwitchLevel.Warning);
 		}
 
 		#endregion EventHandlers

@@ -14,21 +14,15 @@ using System.Collections.ObjectModel;
 
 using SmartFrame.Basic;
 using SmartFrame.App.Forms.Controller;
-using SmartFrame.App.Helper.DataPro;
 using SmartFrame.App.Manager;
 using SmartFrame.App.Manager.Helper;
-using SmartFrame.App.Manager.WindowManager;
 using SmartFrame.App.Properties;
 using SmartFrame.App.Settings;
 using SmartFrame.App.Settings.Module.View;
-using SmartFrame.Basic.CNLDisplay;
 using SmartFrame.Generic.ControlProxies;
 using SmartFrame.Generic.Interfaces;
-using SmartFrame.Generic.Interfaces.HMIUtil;
-using SmartFrame.Graphics.GMap;
+using static SmartFrame.Generic.Interfaces.HMIUtil;
 using SmartFrame.Modules.DataPro.Commander;
-using SmartFrame.Modules.DataPro.Commander.AppSpecific.HWDevice;
-using SmartFrame.Modules.View.MDXWpfControl;
 using SmartFrame.Modules.View.TMEMConfigurator;
 using SmartFrame.Modules.View.TMEMConfigurator.AutoDetect;
 using SmartFrame.Modules.View.TMEMConfigurator.AutoDetect.Controls;
@@ -37,7 +31,6 @@ using SmartFrame.Modules.View.TMEMConfigurator.Helper;
 using SmartFrame.Modules.View.TMEMConfigurator.TISF;
 using SmartFrame.Util;
 using SmartFrame.WPF.Controls;
-using SmartFrame.WPF.Controls.DataGrid;
 
 using UnitConvert = SmartFrame.Util.HMIUnitConverter;
 using UnitFormatProvider = SmartFrame.Util.HMIUnitConverter;
@@ -1012,7 +1005,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
             // A full-power setting that is not allowed on the current band is lowered to 13 dBm
             // before display.
             if (UnitItem.IsHighPower(s.DBM) && !SensorFrequencyUtil.AllowedFullPower(s.FrequencyBand, Master.RegionRestrictions(s), s.UnitItem, sensorConfig))
-                s.PowerSelector = DBMSelection.LowPower13dBm;
+                s.PowerSelector = DBMSelection.LowPower;
 
             InitFBSelection(s);
             updateFrequencyFields(s);
@@ -1697,7 +1690,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                     // In the 2.4 GHz region, full power is kept by moving to band 3 when the
                     // current band does not allow full power. Only if band 3 is not allowed either
                     // does the power drop to 13 dBm.
-                    if (SensorFrequencyUtil.FrequencyBandRegion.FrequencyBand_2_4GHz == SensorFrequencyUtil.getFrequencyBandRegion(s.SensorType) &&
+                    if (SensorFrequencyUtil.FrequencyBandRegion.Band24GHz == SensorFrequencyUtil.getFrequencyBandRegion(s.SensorType) &&
                         SensorFrequencyUtil.AllowedFullPower(3, restrictions, s.UnitItem, sensorConfig))
                     {
                         newFB = 3;
@@ -1707,7 +1700,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                 }
             }
             else if (s.UnitType == UnitType.Classic_3455 &&
-                SensorFrequencyUtil.FrequencyBandRegion.FrequencyBand_2_4GHz == SensorFrequencyUtil.getFrequencyBandRegion(s.SensorType) &&
+                SensorFrequencyUtil.FrequencyBandRegion.Band24GHz == SensorFrequencyUtil.getFrequencyBandRegion(s.SensorType) &&
                 s.FrequencyBand == 3)
             {
                 newFB = 2;
@@ -2268,7 +2261,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
             // through the dispatcher.
             Dispatcher.Invoke(new Action(fillData));
             string undoInfo = Dispatcher.Invoke(new Func<List<SensorSettings>, string>(getUndoInfo), sensors) as string;
-            Root.RaiseUndoRedoEvent(UndoRedoEventArgs.UndoRedoCommands.Commit, undoInfo);
+            Root.RaiseUndoRedoEvent(UndoRedoEventArgs.UndoRedoCommands.COMMIT, undoInfo);
             return string.Empty;
         }
 
@@ -2627,14 +2620,14 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                 FBss.RemoveAll(t => t.FB != fb);
 
                 // Fall back
-                if (SensorFrequencyUtil.FrequencyBandRegion.FrequencyBand_2_4GHz == SensorFrequencyUtil.getFrequencyBandRegion(oldParams.Type))
+                if (SensorFrequencyUtil.FrequencyBandRegion.Band24GHz == SensorFrequencyUtil.getFrequencyBandRegion(oldParams.Type))
                 {
                     switch (fb)
                     {
                         case 3:
                             if (AllowedFullPowerInSet(fb, restrictions, oldParams, FWConfigID))
                             {
-                                oldParams.PowerSelector = s.PowerSelector = DBMSelection.FullPower20dBm;
+                                oldParams.PowerSelector = s.PowerSelector = DBMSelection.HighPower;
                                 updateFrequencyFields(s);
                             }
                             break;
@@ -2644,7 +2637,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                         case 2:
                             if (s.FrequencyBand == 3)
                             {
-                                oldParams.PowerSelector = s.PowerSelector = DBMSelection.LowPower13dBm;
+                                oldParams.PowerSelector = s.PowerSelector = DBMSelection.LowPower;
                                 updateFrequencyFields(s);
                                 break;
                             }
@@ -2672,14 +2665,14 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                 if (rb20dBm.IsChecked == true)
                 {
                     if (UnitItem.IsHighPower(s.DBM) && AllowedFullPowerInSet(fb, restrictions, oldParams, FWConfigID))
-                        s.PowerSelector = DBMSelection.FullPower20dBm;
+                        s.PowerSelector = DBMSelection.HighPower;
                     else if (!s.UserDBM || SensorFrequencyUtil.isFCC(restrictions) && tisf.ActiveSensors.Count() > 2)
-                        s.PowerSelector = SensorFrequencyUtil.IsHighPowerFrequencyBand(SensorFrequencyUtil.getFrequencyBandRegion(oldParams.Type)) ? DBMSelection.FullPower20dBm : DBMSelection.LowPower13dBm;
+                        s.PowerSelector = SensorFrequencyUtil.IsHighPowerFrequencyBand(SensorFrequencyUtil.getFrequencyBandRegion(oldParams.Type)) ? DBMSelection.HighPower : DBMSelection.LowPower;
 
                     return;
                 }
 
-                s.PowerSelector = SensorFrequencyUtil.IsHighPowerFrequencyBand(SensorFrequencyUtil.getFrequencyBandRegion(oldParams.Type)) ? DBMSelection.FullPower20dBm : DBMSelection.LowPower13dBm;
+                s.PowerSelector = SensorFrequencyUtil.IsHighPowerFrequencyBand(SensorFrequencyUtil.getFrequencyBandRegion(oldParams.Type)) ? DBMSelection.HighPower : DBMSelection.LowPower;
             }
             catch { }
             finally
@@ -2729,13 +2722,13 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                 if (rb20dBm.IsChecked == true)
                 {
                     if (UnitItem.IsHighPower(s.DBM) && AllowedFullPowerInSet(s.FrequencyBand, restrictions, s.UnitItem, FWConfigID))
-                        s.PowerSelector = DBMSelection.FullPower20dBm;
+                        s.PowerSelector = DBMSelection.HighPower;
                     else if (!s.UserDBM || SensorFrequencyUtil.isFCC(restrictions) && tisf.ActiveSensors.Count() > 2)
-                        s.PowerSelector = SensorFrequencyUtil.IsHighPowerFrequencyBand(SensorFrequencyUtil.getFrequencyBandRegion(s.SensorType)) ? DBMSelection.FullPower20dBm : DBMSelection.LowPower13dBm;
+                        s.PowerSelector = SensorFrequencyUtil.IsHighPowerFrequencyBand(SensorFrequencyUtil.getFrequencyBandRegion(s.SensorType)) ? DBMSelection.HighPower : DBMSelection.LowPower;
 
                     return;
                 }
-                s.PowerSelector = SensorFrequencyUtil.IsHighPowerFrequencyBand(SensorFrequencyUtil.getFrequencyBandRegion(s.SensorType)) ? DBMSelection.FullPower20dBm : DBMSelection.LowPower13dBm;
+                s.PowerSelector = SensorFrequencyUtil.IsHighPowerFrequencyBand(SensorFrequencyUtil.getFrequencyBandRegion(s.SensorType)) ? DBMSelection.HighPower : DBMSelection.LowPower;
 
                 // The PRF is written only on the low-power path. The 20 dBm branch above returns
                 // before reaching it.
@@ -2851,7 +2844,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
             if (SensorFrequencyUtil.isFCC(restrictions) && tisf.ActiveSensors.Count() > 2 &&
                 UnitItem.IsHighPower(s.DBM))
             {
-                s.PowerSelector = SensorFrequencyUtil.IsHighPowerFrequencyBand(SensorFrequencyUtil.getFrequencyBandRegion(s.SensorType)) ? DBMSelection.FullPower20dBm : DBMSelection.LowPower13dBm;
+                s.PowerSelector = SensorFrequencyUtil.IsHighPowerFrequencyBand(SensorFrequencyUtil.getFrequencyBandRegion(s.SensorType)) ? DBMSelection.HighPower : DBMSelection.LowPower;
                 if (3 == s.FrequencyBand)
                     s.FrequencyBand = 2;
             }
@@ -2906,7 +2899,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
 
                 if (SetAndCheckFB(s, FBs, FWConfigID, forceOverManual, forceOverManual))
                 {
-                    s.PowerSelector = DBMSelection.LowPower13dBm;
+                    s.PowerSelector = DBMSelection.LowPower;
                     return true;
                 }
             }
@@ -2920,7 +2913,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
 
                 if (SetAndCheckFB(s, FBs, FWConfigID, forceOverManual, forceOverManual))
                 {
-                    s.PowerSelector = DBMSelection.LowPower13dBm;
+                    s.PowerSelector = DBMSelection.LowPower;
                     return true;
                 }
             }
@@ -2934,7 +2927,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
 
                 if (SetAndCheckFB(s, FBs, FWConfigID, forceOverManual, forceOverManual))
                 {
-                    s.PowerSelector = DBMSelection.LowPower13dBm;
+                    s.PowerSelector = DBMSelection.LowPower;
                     return true;
                 }
             }
@@ -2948,7 +2941,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                     FBs = SensorFrequencyUtil.getFBFullPower(restrictions, s.UnitItem, FWConfigID).ToList();
                     if (SetAndCheckFB(s, FBs, FWConfigID, forceOverManual, forceOverManual))
                     {
-                        s.PowerSelector = DBMSelection.FullPower20dBm;
+                        s.PowerSelector = DBMSelection.HighPower;
                         return true;
                     }
                 }
@@ -2958,7 +2951,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
             FBs = SensorFrequencyUtil.getFB(restrictions, s.UnitItem, FWConfigID).ToList();
             if (SetAndCheckFB(s, FBs, FWConfigID, forceOverManual, forceOverManual))
             {
-                s.PowerSelector = DBMSelection.LowPower13dBm;
+                s.PowerSelector = DBMSelection.LowPower;
                 return true;
             }
 
@@ -3175,7 +3168,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
 
             SensorSettings selected = Selector.SelectedItem as SensorSettings;
             int FBOld = selected?.FrequencyBand ?? 2;
-            bool dbmOld = UnitItem.IsHighPower(selected?.DBM ?? UnitItem.PowerSelector2DBM(DBMSelection.LowPower13dBm));
+            bool dbmOld = UnitItem.IsHighPower(selected?.DBM ?? UnitItem.PowerSelector2DBM(DBMSelection.LowPower));
             List<string> sensorsChanged = new List<string>();
             string info = string.Empty;
 
@@ -3418,11 +3411,11 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
         /// </summary>
         public static ActionUtil.Action IsSensorSetAllowed(IDictionary<UnitItem, OpposedUnits> Units, List<string> Restrictions)
         {
-            ActionUtil.Action a24 = IsSensorSetAllowedBand24(getUnitSubSet(Units, SensorFrequencyUtil.FrequencyBandRegion.FrequencyBand_2_4GHz), Restrictions);
+            ActionUtil.Action a24 = IsSensorSetAllowedBand24(getUnitSubSet(Units, SensorFrequencyUtil.FrequencyBandRegion.Band24GHz), Restrictions);
             if (ActionUtil.Action.NotAllowed == a24)
                 return a24;
 
-            ActionUtil.Action a76 = IsSensorSetAllowedBand24(getUnitSubSet(Units, SensorFrequencyUtil.FrequencyBandRegion.FrequencyBand_76_77GHz), Restrictions);
+            ActionUtil.Action a76 = IsSensorSetAllowedBand24(getUnitSubSet(Units, SensorFrequencyUtil.FrequencyBandRegion.Band76GHz), Restrictions);
             switch (a76)
             {
                 case ActionUtil.Action.NotAllowed:

@@ -4,9 +4,7 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 
 using SmartFrame.App.Settings.Module.View;
-using SmartFrame.App.Settings.Resource;
 using SmartFrame.Basic;
-using SmartFrame.Modules.Device.Sensor;
 using SmartFrame.Modules.View.TMConfigurator;
 using SmartFrame.Modules.View.TMEMConfigurator.TISF;
 using SmartFrame.WPF.Controls;
@@ -197,7 +195,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
       }
       updateCheckBoxes();
       if (StatisticsSettings != null)
-        RaiseUndoRedoEvent(StatisticsSettings, UndoRedoEventArgs.UndoRedoCommands.Execute, SmartFrame.WPF.Controls.Properties.Resources.str_New + " " + SmartFrameConfigurator.Properties.Resources.grpStatisticFeaturesActivation);
+        RaiseUndoRedoEvent(StatisticsSettings, UndoRedoEventArgs.UndoRedoCommands.COMMIT, SmartFrame.WPF.Controls.Properties.Resources.str_New + " " + SmartFrameConfigurator.Properties.Resources.grpStatisticFeaturesActivation);
     }
 
     StatisticsFeatures allowedFeatures = StatisticsFeatures.ALL_FEATURES;
@@ -406,7 +404,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
       // UsedVirtualClasses is dropped, so the settings never hold classes the sensor cannot
       // report.
       StatisticsSettings.VehicleClassesBits = objClass & ClassMapping.UsedVirtualClasses;
-      RaiseUndoRedoEvent(StatisticsSettings, UndoRedoEventArgs.UndoRedoCommands.Execute, SmartFrame.WPF.Controls.Properties.Resources.str_New + " " + Properties.Resources.IWTriggerPoint_ObjectClasses);
+      RaiseUndoRedoEvent(StatisticsSettings, UndoRedoEventArgs.UndoRedoCommands.COMMIT, SmartFrame.WPF.Controls.Properties.Resources.str_New + " " + Properties.Resources.IWTriggerPoint_ObjectClasses);
     }
 
     public void setObjectClassesCheckedState()

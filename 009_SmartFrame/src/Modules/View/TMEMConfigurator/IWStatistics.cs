@@ -80,11 +80,11 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
             sStatisticsCombinedZones.StatisticsSettings = new StatisticsSettings() { VehicleClassesBits = StatisticsSettings.DefaultVehicleClassMask };
             spCustomContent.Children.Add(sStatisticsCombinedZones);
 
-            KeyText = Resources.str_IWStatistics_KeyText;
-            Title = Resources.str_IWStatistics_Title;
-            Subtitle = Resources.str_IWStatistics_Subtitle;
-            AddBtn.ToolTip = string.Format(Resources.IWTriggers_TT_Create, Resources.str_StatisticsElement);
-            RemoveBtn.ToolTip = string.Format(Resources.IWTriggers_TT_Delete, Resources.str_StatisticsElement);
+            KeyText = Properties.Resources.str_IWStatistics_KeyText;
+            Title = Properties.Resources.str_IWStatistics_Title;
+            Subtitle = Properties.Resources.str_IWStatistics_Subtitle;
+            AddBtn.ToolTip = string.Format(Resources.IWTriggers_TT_Create, Properties.Resources.str_StatisticsElement);
+            RemoveBtn.ToolTip = string.Format(Resources.IWTriggers_TT_Delete, Properties.Resources.str_StatisticsElement);
             // Slider and value limits are set alike, giving a range of 0 to 3600.
             ReportInterval.Slider.Minimum = 0;
             ReportInterval.Slider.Maximum = 3600;
@@ -219,7 +219,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                     var counts = string.Empty;
                     foreach(var a in removedStatistics)
                         counts += string.Concat(string.IsNullOrEmpty(counts) ? string.Empty : ", ", a.ToString());
-                    Root.RaiseUndoRedoEvent(UndoRedoEventArgs.UndoRedoCommands.UserRequest, $"{WPF.Controls.Properties.Resources.str_removed} {removedStatistics.Count} [{counts}] {Resources.str_StatisticsElement}");
+                    Root.RaiseUndoRedoEvent(UndoRedoEventArgs.UndoRedoCommands.COMMIT, $"{WPF.Controls.Properties.Properties.Resources.str_removed} {removedStatistics.Count} [{counts}] {Properties.Resources.str_StatisticsElement}");
                 }
                 ResetZoneGroup();
                 setSelectionVisibility();
@@ -280,7 +280,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                     var names = string.Empty;
                     foreach (var a in addedStatistics)
                         names += string.Concat(string.IsNullOrEmpty(names) ? string.Empty : ", ", a.ToString());
-                    Root.RaiseUndoRedoEvent(UndoRedoEventArgs.UndoRedoCommands.UserRequest, $"{WPF.Controls.Properties.Resources.str_New} {addedStatistics.Count} [{names}] {Resources.str_StatisticsElement}");
+                    Root.RaiseUndoRedoEvent(UndoRedoEventArgs.UndoRedoCommands.COMMIT, $"{WPF.Controls.Properties.Properties.Resources.str_New} {addedStatistics.Count} [{names}] {Properties.Resources.str_StatisticsElement}");
                 }
                 // after adding non existing statistics we need to update the object classes that applys to this statistics element
                 // we do so by updating the maximum settings of StatisticsSettings in the Mask
@@ -450,7 +450,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                 if (object.Equals(activeSTS, sStatisticsCombined))
                 {
                     AddBtn.Visibility = Visibility.Collapsed;
-                    Description = string.Format(Resources.IW_Triggers_WarningMixedSelection, Resources.str_Statistics);
+                    Description = string.Format(Resources.IW_Triggers_WarningMixedSelection, Properties.Resources.str_Statistics);
                     return;
                 }
                 // Sensor data is reset before reading it, so the zone lookup below sees the
@@ -691,7 +691,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
         /// <summary>
         /// Uses the "all" caption when more than one sensor was loaded.
         /// </summary>
-        protected override string getUndoInfo(List<SensorSettings> sList) => $"{LoadBtn.TopRowText} {Resources.str_StatisticsElement} {(1 < sList.Count ? LoadAllBtn.BottomRowText : LoadBtn.BottomRowText)}";
+        protected override string getUndoInfo(List<SensorSettings> sList) => $"{LoadBtn.TopRowText} {Properties.Resources.str_StatisticsElement} {(1 < sList.Count ? LoadAllBtn.BottomRowText : LoadBtn.BottomRowText)}";
         #endregion
     }
     // pure maintenance page

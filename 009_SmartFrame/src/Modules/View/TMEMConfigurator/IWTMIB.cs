@@ -19,7 +19,6 @@ namespace SmartFrame.Modules.View.TMEMConfigurator {
     using SmartFrame.App.Manager;
     using SmartFrame.Modules.View.TMEMConfigurator.ControlProxies;
     using System.ComponentModel;
-    using SmartFrame.Adornment;
     using System.CodeDom;
 
     public partial class IWTMIB : WizardPage, IDragDropAnchor {
@@ -289,7 +288,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator {
         private void ShowHelp_ErrorHook(object sender, System.IO.ErrorEventArgs e) {
             var videoMissing = e.GetException() as System.IO.FileNotFoundException;
             var message = videoMissing is not null ? string.Format(Properties.Resources.str_ShowHelp_VideoFileNotFound, videoMissing.FileName) : e.GetException().Message;
-            ErrorManager.Instance.HandleError(message, SwitchLevel.ShowErrorDialog);
+            ErrorManager.Instance.HandleError(message, SwitchLevel.Error);
         }
 
         #endregion

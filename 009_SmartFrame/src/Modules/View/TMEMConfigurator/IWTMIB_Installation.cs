@@ -1,10 +1,8 @@
 using System;
-using SmartFrame.WPF.InputDevices.XEM;
 using SmartFrame.WPF.Controls;
 using System.Windows;
 using System.Windows.Threading;
 using Microsoft.DirectX.Direct3D;
-using DataPro_Commander;
 
 namespace SmartFrame.Modules.View.TMEMConfigurator
 {

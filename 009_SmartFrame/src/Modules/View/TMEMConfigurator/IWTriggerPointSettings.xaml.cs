@@ -429,7 +429,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
 
             TriggerPointSettings.SpeedDir = tbDirection.IsChecked.Value ? 1 : 0;
             if (TriggerPointSettings != null)
-                RaiseUndoRedoEvent(TriggerPointSettings, UndoRedoEventArgs.UndoRedoCommands.AddNew, SmartFrame.WPF.Controls.Properties.Resources.str_New + " " + Properties.Resources.polygonType_Direction);
+                RaiseUndoRedoEvent(TriggerPointSettings, UndoRedoEventArgs.UndoRedoCommands.COMMIT, SmartFrame.WPF.Controls.Properties.Resources.str_New + " " + Properties.Resources.polygonType_Direction);
         }
 
         private void OntbTriggerSettingCheckedChanged(object sender, RoutedEventArgs e)
@@ -496,7 +496,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
 
                 tisf.ActivateBIUForSensorRelays(sensorKey, value);
 
-                RaiseUndoRedoEvent(TriggerPointSettings, UndoRedoEventArgs.UndoRedoCommands.AddNew, SmartFrame.WPF.Controls.Properties.Resources.str_New + " " + SmartFrame.WPF.Controls.Properties.Resources.str_Assignment + ": " + Properties.Resources.ctxMenu_TWRelays);
+                RaiseUndoRedoEvent(TriggerPointSettings, UndoRedoEventArgs.UndoRedoCommands.COMMIT, SmartFrame.WPF.Controls.Properties.Resources.str_New + " " + SmartFrame.WPF.Controls.Properties.Resources.str_Assignment + ": " + Properties.Resources.ctxMenu_TWRelays);
             }
         }
 
@@ -680,7 +680,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
             enableObjectClassEventHandling = true;
 
             if (TriggerPointSettings != null)
-                RaiseUndoRedoEvent(TriggerPointSettings, UndoRedoEventArgs.UndoRedoCommands.AddNew,
+                RaiseUndoRedoEvent(TriggerPointSettings, UndoRedoEventArgs.UndoRedoCommands.COMMIT,
                                    SmartFrame.WPF.Controls.Properties.Resources.str_New + " " + Properties.Resources.IWTriggerPoint_ObjectClasses);
         }
 
@@ -767,7 +767,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                     // unchanged.
                     TriggerPointSettings.BitsToVehicleClassListAndTriggerApp(TriggerPointSettings.GetPersistanceBitsClasses(classes) | TriggerPointSettings.GetBitsApp(app));
                     AdjustToApplication(app);
-                    RaiseUndoRedoEvent(TriggerPointSettings, UndoRedoEventArgs.UndoRedoCommands.AddNew, SmartFrame.WPF.Controls.Properties.Resources.str_New + " " + SmartFrame.WPF.Controls.Properties.Resources.str_Assignment + ": " + Properties.Resources.IWTriggerPoint_FunctionPrefx);
+                    RaiseUndoRedoEvent(TriggerPointSettings, UndoRedoEventArgs.UndoRedoCommands.COMMIT, SmartFrame.WPF.Controls.Properties.Resources.str_New + " " + SmartFrame.WPF.Controls.Properties.Resources.str_Assignment + ": " + Properties.Resources.IWTriggerPoint_FunctionPrefx);
                 }
             }
             catch { }
@@ -939,7 +939,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
             }
 
             if (!String.IsNullOrEmpty(message))
-                RaiseUndoRedoEvent(TriggerPointSettings, UndoRedoEventArgs.UndoRedoCommands.AddNew, SmartFrame.WPF.Controls.Properties.Resources.str_New + " " + message);
+                RaiseUndoRedoEvent(TriggerPointSettings, UndoRedoEventArgs.UndoRedoCommands.COMMIT, SmartFrame.WPF.Controls.Properties.Resources.str_New + " " + message);
         }
 
         private void RaiseUndoRedoEvent(object sender, UndoRedoEventArgs.UndoRedoCommands command, String description)
@@ -973,7 +973,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                 TriggerPointSettings.WDMinMileage = offset;
 
                 var text = Properties.Resources.IWTriggerPoint_MinMileage + " " + HMIUnitConverter.distanceConverter.ConvertToString(offset);
-                RaiseUndoRedoEvent(TriggerPointSettings, UndoRedoEventArgs.UndoRedoCommands.AddNew,
+                RaiseUndoRedoEvent(TriggerPointSettings, UndoRedoEventArgs.UndoRedoCommands.COMMIT,
                     SmartFrame.WPF.Controls.Properties.Resources.str_New + " " + text);
             }
             else
@@ -984,7 +984,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                 TriggerPointSettings.RangeOffsetMin = offset;
 
                 string message = Properties.Resources.IWTriggerPoint_RangeOffset + " " + HMIUnitConverter.lengthHeightConverter.ConvertToString(offset);
-                RaiseUndoRedoEvent(TriggerPointSettings, UndoRedoEventArgs.UndoRedoCommands.AddNew,
+                RaiseUndoRedoEvent(TriggerPointSettings, UndoRedoEventArgs.UndoRedoCommands.COMMIT,
                     SmartFrame.WPF.Controls.Properties.Resources.str_New + " " + message);
             }
         }
@@ -1001,7 +1001,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
             TriggerPointSettings.QueueMaxSpeed = maxSpeed;
 
             string message = Properties.Resources.IWTriggerPoint_QueueMaxSpeedHeader + " " + HMIUnitConverter.speedConverterMSOnly.ConvertToString(maxSpeed);
-            RaiseUndoRedoEvent(TriggerPointSettings, UndoRedoEventArgs.UndoRedoCommands.AddNew,
+            RaiseUndoRedoEvent(TriggerPointSettings, UndoRedoEventArgs.UndoRedoCommands.COMMIT,
                 SmartFrame.WPF.Controls.Properties.Resources.str_New + " " + message);
         }
 
@@ -1016,7 +1016,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
             TriggerPointSettings.QueueMinLength = minLength;
 
             string message = Properties.Resources.IWTriggerPoint_QueueMinLengthHeader + " " + HMIUnitConverter.distanceConverter.ConvertToString(minLength);
-            RaiseUndoRedoEvent(TriggerPointSettings, UndoRedoEventArgs.UndoRedoCommands.AddNew,
+            RaiseUndoRedoEvent(TriggerPointSettings, UndoRedoEventArgs.UndoRedoCommands.COMMIT,
                 SmartFrame.WPF.Controls.Properties.Resources.str_New + " " + message);
         }
 
@@ -1031,7 +1031,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
             TriggerPointSettings.WDMaxHeadingDifference = offset;
 
             var text = Properties.Resources.IWTriggerPoint_MaxHeadingDiff + " " + HMIUnitConverter.angleConverterCoarseDeg.ConvertToString(offset);
-            RaiseUndoRedoEvent(TriggerPointSettings, UndoRedoEventArgs.UndoRedoCommands.AddNew,
+            RaiseUndoRedoEvent(TriggerPointSettings, UndoRedoEventArgs.UndoRedoCommands.COMMIT,
                 SmartFrame.WPF.Controls.Properties.Resources.str_New + " " + text);
         }
     }

@@ -10,6 +10,7 @@ using System.Linq;
 using System.Collections.Generic;
 using System.ComponentModel;
 using Vector = System.Windows.Vector;
+using LaneSettings = SmartFrame.Modules.View.TMEMConfigurator.TISF.LaneSettings;
 
 namespace SmartFrame.Modules.View.TMEMConfigurator
 {
@@ -87,14 +88,14 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                     if (ls.ShowLeftBorder)
                     {
                         PointF nextPoint = PointCalc.getPointF(cs.points[i] - lotPoint);
-                        Line2D l2dA = new Line2D(LineTypes.Full, nextL, nextPoint, color);
+                        Line2D l2dA = new Line2D(LineTypes.Lane, nextL, nextPoint, color);
                         l2Ds.Add(l2dA);
                         nextL = nextPoint;
                     }
                     if (ls.ShowRightBorder)
                     {
                         PointF nextPoint = PointCalc.getPointF(cs.points[i] + lotPoint);
-                        Line2D l2dB = new Line2D(LineTypes.Full, nextR, nextPoint, color);
+                        Line2D l2dB = new Line2D(LineTypes.Lane, nextR, nextPoint, color);
                         l2Ds.Add(l2dB);
                         nextR = nextPoint;
                     }
@@ -107,11 +108,11 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                 double from = cs.Length/4, to;
                 // Both-direction lanes get double-headed arrows; otherwise a reversed lane or a
                 // swapped segment flips the arrow, and both together cancel out.
-                ArrowLineTypes alty = ls.TrafficDirectionType == LaneSettings.LaneTrafficDirectionType.BothDirections ? ArrowLineTypes.ArrowFwBw : ls.DirectionReversed ^ cs.Swapped ? ArrowLineTypes.ArrowBw : ArrowLineTypes.ArrowFw;
-                Line2D.AddLine2D(cs.points.getSubsegment(from - arrowLength, from + arrowLength), LineTypes.Full, alty, color, 2.5f, l2Ds);
+                ArrowLineTypes alty = ls.TrafficDirectionType == LaneSettings.LaneTrafficDirectionType.BothDirections ? ArrowLineTypes.BothEndArrows : ls.DirectionReversed ^ cs.Swapped ? ArrowLineTypes.StartOnlyArrow : ArrowLineTypes.EndOnlyArrow;
+                Line2D.AddLine2D(cs.points.getSubsegment(from - arrowLength, from + arrowLength), LineTypes.Lane, alty, color, 2.5f, l2Ds);
                 // Moves the second arrow from one quarter to three quarters of the segment length.
                 from *= 3;
-                Line2D.AddLine2D(cs.points.getSubsegment(from - arrowLength, from + arrowLength), LineTypes.Full, alty, color, 2.5f, l2Ds);
+                Line2D.AddLine2D(cs.points.getSubsegment(from - arrowLength, from + arrowLength), LineTypes.Lane, alty, color, 2.5f, l2Ds);
             }
             // Assumes the segment dictionary holds key 0; the count check above ensures it is not
             // empty.
@@ -119,7 +120,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
             // The name is placed just beyond the left border, 1.1 times the half width from the
             // first point.
             Vector v = VectorCalc.getNormalOnSegment(0, first.points) * (w * 1.1);
-            String2D s2D = new String2D(LineTypes.Full, PointCalc.getPointF(first.points[0] - v), ls.HMIName, color);
+            String2D s2D = new String2D(LineTypes.Lane, PointCalc.getPointF(first.points[0] - v), ls.HMIName, color);
             s2Ds.Add(s2D);
             // Spacings of 10 or less are ignored, keeping marker count bounded.
             if (Settings.DistanceStringDrawingActive && Settings.DistanceStringDrawingSpace > 10) UpdateDistanceStrings(ls, s2Ds, l2Ds);
@@ -170,13 +171,13 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                         PointF splP = PointCalc.getPointF(middle - normal);
                         PointF splN = PointCalc.getPointF(middle + normal);
 
-                        Line2D moveLine = new Line2D(LineTypes.Wide, ArrowLineTypes.None, Settings.LaneColor, 0.75F, splP, splN); // make the marker line
+                        Line2D moveLine = new Line2D(LineTypes.Lane, ArrowLineTypes.None, Settings.LaneColor, 0.75F, splP, splN); // make the marker line
                         lineList.Add(moveLine);
                         if (needsUnit)
                         {
                             // The label sits at the left end of the marker when left distances are
                             // shown, otherwise at the right end.
-                            String2D moveText = new String2D(LineTypes.Wide, ls.ShowLeftDistance ? splP : splN,
+                            String2D moveText = new String2D(LineTypes.Lane, ls.ShowLeftDistance ? splP : splN,
                                 HMIUnitConverter.distanceConverter.ConvertToString(distance) + HMIUnitConverter.distanceConverter.UnitText,
                                 Settings.LaneColor); // make a label for the into which side the string goes
                             stringList.Add(moveText);

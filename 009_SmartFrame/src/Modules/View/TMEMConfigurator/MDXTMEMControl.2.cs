@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
-using SmartFrame.Generic.Graphics;
 using SmartFrame.Generic.Interfaces.DX3D;
 using SmartFrame.WPF.Controls;
 using SmartFrame.App.Manager;
@@ -21,56 +20,6 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
         //
         ////////////////////////////////////////////////////////////////
 
-        public sf.View.TMEMConfiguratorSettings Settings { get; set; }
-
-        ContextMenu MainContextMenu;
-        MenuItem cmiMainContextMenuStyle;
-        MenuItem cmiSensorBeams;
-        MenuItem cmiSensorBeamsLegend;
-        MenuItem cmiGuideLines;
-        MenuItem cmiAlarmZone;
-        MenuItem cmiCameraRanges;
-        MenuItem cmiRadarBarriers;
-        MenuItem cmiShowObjects;
-        MenuItem cmiShowObjectsOCSpecified;
-        MenuItem cmiShowObjectsSensorSpecified;
-        MenuItem cmiShowObjectsProjected;
-        MenuItem cmiShowIDAtObjects;
-        MenuItem cmiShowSpeedAtObjects;
-        MenuItem cmiShowCrashBarriers;
-        MenuItem cmiShowLanes;
-        MenuItem cmiShowMeasLines;
-        MenuItem cmiShowRangeLines;
-        MenuItem cmiShowPolygons;
-        MenuItem cmiShowStatisticRects;
-        MenuItem cmiShowRelays;
-        MenuItem cmiShowTriggerPointRanges;
-        MenuItem cmiShowTMIBs;
-        MenuItem cmiShowCameras;
-        MenuItem cmiBackground;
-        MenuItem cmiMap;
-        MenuItem cmiOverlay;
-        MenuItem cmiShowGrid;
-        MenuItem cmiShowNorthArrow;
-        MenuItem cmiShowXYCenter;
-        MenuItem cmiShowRuler;
-        MenuItem cmiShowAngleRuler;
-        MenuItem cmiShowOrientationTool;
-        MenuItem cmiShowPowerMeter;
-        MenuItem cmiSaveScreenToFile;
-        MenuItem cmiCopyScreenToClipboard;
-        MenuItem cmiResetView;
-        MenuItem cmiTopology;
-
-        MenuItem[] cmiBeamVisibility;
-        SliderWithPrefix BeamOpacitySlider;
-        ComboBox BeamDrawingMode;
-        MenuItem cmiShowTail;
-        SliderWithPrefix TailDurationSlider;
-        SliderWithPrefix TailOpacitySlider;
-        SliderWithPrefix TailPersistencySlider;
-        SliderWithPrefix TailZoomSlider;
-        MenuItem cmiShowTailDot;
 
         /// <summary>
         /// Order matters here: every item that goes into a submenu has to exist before the parent

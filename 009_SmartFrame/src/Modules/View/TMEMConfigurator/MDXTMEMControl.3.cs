@@ -510,14 +510,14 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                     return settings.ShowSensors;
                 case LineTypes.Polygon:
                     return settings.ShowPolygons;
-                case LineTypes.StatisticRect:
+                case LineTypes.StatisticsDisplay:
                     // Statistic rectangle lines need both their own flag and the rectangles flag.
                     return settings.ShowStatisticRectLines && settings.ShowStatisticRects;
-                case LineTypes.Relay:
+                case LineTypes.TriggerPoint:
                     return settings.ShowRelays;
                 case LineTypes.Camera:
                     return settings.ShowCameras;
-                case LineTypes.TriggerPointRange:
+                case LineTypes.TriggerPointRanges:
                     return settings.ShowTriggerPointRanges;
                 case LineTypes.ScaleDrawing:
                     return settings.ShowScaleDrawing;
@@ -629,25 +629,25 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                         // on lines which end lane recordin a lane ending symbol has to be drawn - maby line stops
                         switch (line2D.ArrowLineType)
                         {
-                            case ArrowLineTypes.NoLineArrow:
+                            case ArrowLineTypes.NoArrows:
                                 break;
-                            case ArrowLineTypes.arrowLineEndArrow:
+                            case ArrowLineTypes.EndOnlyArrow:
                                 lineLast = CreateArrow(tempLine, true);
                                 linesToDrawByWidth.Add(lineLast);
                                 break;
-                            case ArrowLineTypes.arrowLineStartArrow:
+                            case ArrowLineTypes.StartOnlyArrow:
                                 lineLast = CreateArrow(tempLine, false);
                                 linesToDrawByWidth.Add(lineLast);
                                 break;
-                            case ArrowLineTypes.bothArrowTypes:
+                            case ArrowLineTypes.BothEndArrows:
                                 var arrowEnd = CreateArrow(tempLine, true);
                                 linesToDrawByWidth.Add(arrowEnd);
                                 var arrowStart = CreateArrow(tempLine, false);
                                 linesToDrawByWidth.Add(arrowStart);
                                 break;
-                            case ArrowLineTypes.LineStop:
+                            case ArrowLineTypes.EndOnlyStop:
                                 break;
-                            case ArrowLineTypes.bothLineStops:
+                            case ArrowLineTypes.BothEndStops:
                                 lineLast = CreateLineStop(tempLine, true);
                                 linesToDrawByWidth.Add(lineLast);
                                 break;

@@ -9,23 +9,17 @@ using System.ComponentModel;
 using SmartFrame.Modules.View.TargetDraw;
 using SmartFrame.Modules.View.TMEMConfigurator.TISF;
 using TMIB = SmartFrame.Modules.View.TMEMConfigurator.TISF.TMIBSettings;
-using ZONE = SmartFrame.Modules.View.TMEMConfigurator.TISF.ZoneSettings;
 using LANE = SmartFrame.Modules.View.TMEMConfigurator.TISF.LaneSettings;
-using POLY = SmartFrame.Modules.View.TMEMConfigurator.TISF.PolygonSettings;
-using SmartFrame.Modules.View.TMEMConfigurator.Renderer;
 using SmartFrame.Basic;
 using SmartFrame.Util;
 using SmartFrame.Generic.Interfaces.DX3D;
 using SmartFrame.Generic.Interfaces;
 using System.IO;
-using AScope;
 using System.Drawing;
 using System.Collections.Generic;
-using SmartFrame.App.AScope;
 using SmartFrame.App.Manager;
 using SmartFrame.Forms.Docking;
 using SmartFrame.WPF.Controls;
-using SmartFrame.Modules.View.TMEMConfigurator.Util;
 using SFProperties = SmartFrame.Modules.View.TMEMConfigurator.Properties;
 using SmartFrame.Modules.View.TMEMConfigurator.Properties;
 using System.Linq;
@@ -94,10 +88,10 @@ namespace SmartFrame.Modules.View.TMEMConfigurator {
       // than add to it.
       lineList.Clear();
 
-      Line2D unitLine1 = new Line2D(LineTypes.AuxiliaryLine, ArrowLineTypes.Normal);
-      Line2D unitLine2 = new Line2D(LineTypes.AuxiliaryLine, ArrowLineTypes.Normal);
-      Line2D unitLine3 = new Line2D(LineTypes.AuxiliaryLine, ArrowLineTypes.Normal);
-      Line2D unitLine4 = new Line2D(LineTypes.AuxiliaryLine, ArrowLineTypes.Normal);
+      Line2D unitLine1 = new Line2D(LineTypes.ScaleDrawing, ArrowLineTypes.Normal);
+      Line2D unitLine2 = new Line2D(LineTypes.ScaleDrawing, ArrowLineTypes.Normal);
+      Line2D unitLine3 = new Line2D(LineTypes.ScaleDrawing, ArrowLineTypes.Normal);
+      Line2D unitLine4 = new Line2D(LineTypes.ScaleDrawing, ArrowLineTypes.Normal);
       unitLine3.StartPoint = new PointF(end2d.X, end2d.Y);
       // Each axis is drawn as two segments meeting at its midpoint.
       unitLine3.EndPoint = new PointF(end2d.X, end2d.Y + (end2d2.Y - end2d.Y) / 2.0f);
@@ -117,9 +111,9 @@ namespace SmartFrame.Modules.View.TMEMConfigurator {
 
       stringList.Clear();
 
-      String2D scaleString1 = new String2D(LineTypes.AuxiliaryLine, new PointF(unitLine4.EndPoint.X - 0.15f, unitLine4.EndPoint.Y + 0.2f), horDist.ToString() + (" [" + ((ShortDistanceTypeConverter)HMIUnitConverter.distanceConverter).UnitText + "]"));
+      String2D scaleString1 = new String2D(LineTypes.ScaleDrawing, new PointF(unitLine4.EndPoint.X - 0.15f, unitLine4.EndPoint.Y + 0.2f), horDist.ToString() + (" [" + ((ShortDistanceTypeConverter)HMIUnitConverter.distanceConverter).UnitText + "]"));
       stringList.Add(scaleString1);
-      String2D scaleString2 = new String2D(LineTypes.AuxiliaryLine, new PointF(unitLine2.EndPoint.X - 0.05f, unitLine2.EndPoint.Y - 0.2f), vertDist.ToString() + (" [" + ((ShortDistanceTypeConverter)HMIUnitConverter.distanceConverter).UnitText + "]"));
+      String2D scaleString2 = new String2D(LineTypes.ScaleDrawing, new PointF(unitLine2.EndPoint.X - 0.05f, unitLine2.EndPoint.Y - 0.2f), vertDist.ToString() + (" [" + ((ShortDistanceTypeConverter)HMIUnitConverter.distanceConverter).UnitText + "]"));
       stringList.Add(scaleString2);
 
       UpdateStrings(this, stringList);
@@ -186,7 +180,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator {
     /// <summary>
     /// Types are matched exactly, so a subclass of a settings type yields null.
     /// </summary>
-    public Renderer.RenderControl GetRenderControl(Type type) {
+    public RenderControl GetRenderControl(Type type) {
       if(typeof(TMEMConfigurator.TISF.TriggerSettings) == type) {
         return triggerRenderer;
       }
@@ -527,7 +521,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator {
             newTexture.Dispose();
           }
           newTexture = null;
-          ErrorManager.Instance.HandleError(TargetDraw.Properties.Resources.BGI_InvalidFormat, SwitchLevel.Feature);
+          ErrorManager.Instance.HandleError(TargetDraw.Properties.Resources.BGI_InvalidFormat, SwitchLevel.Warning);
         }
       }
       catch(Exception ex) {

@@ -7,7 +7,6 @@ using System.Windows.Media.Imaging;
 using Microsoft.DirectX;
 using Microsoft.DirectX.Direct3D;
 using SmartFrame.Generic.DX3D;
-using SmartFrame.Utils;
 using SmartFrame.Modules.View.TargetDraw;
 using SmartFrame.Generic.Interfaces;
 using SmartFrame.Generic.Interfaces.DX3D;
@@ -20,9 +19,7 @@ using SmartFrame.Modules.View.TMEMConfigurator.TISF;
 using SmartFrame.Modules.View.TMConfigurator.Settings;
 using SmartFrame.Modules.DataPro.Commander;
 using SmartFrame.App.Settings.Module.View;
-using SmartFrame.Generic.Gadgets;
 using SmartFrame.Generic.ControlProxies;
-using SmartFrame.WPF.Controls.PageMouseInfo;
 
 namespace SmartFrame.Modules.View.TMEMConfigurator
 {

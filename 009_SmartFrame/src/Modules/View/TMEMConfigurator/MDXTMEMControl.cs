@@ -11,33 +11,23 @@ using SmartFrame.Basic;
 using SmartFrame.App.Settings;
 using SmartFrame.App.Settings.Module.View;
 using SmartFrame.App.Manager;
-using SmartFrame.DAL.SpecConfig;
 using SmartFrame.Generic;
 using SmartFrame.Generic.Interfaces;
-using SmartFrame.Generic.GraphicPrimitives;
 using SmartFrame.Generic.ControlProxies;
-using SmartFrame.Generic.ControlDisplaySettings;
 using SmartFrame.WPF.Controls;
 using SmartFrame.Modules.View.TargetDraw;
 
 using SmartFrame.Modules.View.TMEMConfigurator.Helper;
-using SmartFrame.Modules.View.TMEMConfigurator.Tools;
 using SmartFrame.Modules.View.TMEMConfigurator.ContextMenus;
 using SmartFrame.Modules.View.TMEMConfigurator.ControlProxies;
 using SmartFrame.Modules.DataPro.Interpretation;
-using SmartFrame.Modules.View.TMEMConfigurator.Rendering;
 using SmartFrame.Modules.View.TMEMConfigurator.Properties;
 
 using SmartFrame.Generic.Interfaces.DX3D;
-using SmartFrame.Generic.GraphicResources;
-using SmartFrame.Basic.Events;
 using SmartFrame.Basic.CANSpec;
-using SmartFrame.Modules.GenericControls.Maps.Base;
-using SmartFrame.Modules.GenericControls.Maps.MapWindowControl;
 using SmartFrame.Generics.Manager;
-using SmartFrame.Modules.View.TMEMConfigurator.ControlProxies.DeviceProxies;
-using SmartFrame.Basic.Extensions;
 using GMap.NET.ObjectModel;
+using WPFHostControl = SmartFrame.Modules.View.TMEMConfigurator.ContextMenus.WPFHostControl;
 
 #pragma warning disable 0169 // discretion : warning CS0169: The field is never used
 

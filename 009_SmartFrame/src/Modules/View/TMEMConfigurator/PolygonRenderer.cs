@@ -34,16 +34,16 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
             Line2D l2D;
             for (int i = 0; i < ps.PointList.Count - 1; i++)
             {
-                l2D = new Line2D(LineTypes.Advanced, ps.PointList[i], ps.PointList[i + 1], ps.Color);
+                l2D = new Line2D(LineTypes.Polygon, ps.PointList[i], ps.PointList[i + 1], ps.Color);
                 l2Ds.Add(l2D);
             }
             // The closing edge joins the last point back to the first.
-            l2Ds.Add(new Line2D(LineTypes.Advanced, ps.PointList[ps.PointList.Count - 1], ps.PointList[0], ps.Color));
+            l2Ds.Add(new Line2D(LineTypes.Polygon, ps.PointList[ps.PointList.Count - 1], ps.PointList[0], ps.Color));
 
             var posString = ps.PointList[0];
             // The name is shifted 3 units left and up from the first corner.
             posString.X -= 3; posString.Y -= 3;
-            String2D s2D = new String2D(LineTypes.Advanced, posString, ps.HMIName, ps.Color);
+            String2D s2D = new String2D(LineTypes.Polygon, posString, ps.HMIName, ps.Color);
             s2Ds.Add(s2D);
 
             RenderControl.UpdateLines(ps, l2Ds);

@@ -147,12 +147,12 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
             var LP = VectorCalc.getParallel(P, width);
             var RP = VectorCalc.getParallel(P, -width);
 
-            Line2D.AddLine2D(LP, LineTypes.straight, ArrowLineTypes.None, color, 8, list);
-            Line2D.AddLine2D(RP, LineTypes.straight, ArrowLineTypes.None, color, 8, list);
+            Line2D.AddLine2D(LP, LineTypes.TriggerPoint, ArrowLineTypes.None, color, 8, list);
+            Line2D.AddLine2D(RP, LineTypes.TriggerPoint, ArrowLineTypes.None, color, 8, list);
 
             int idx = P.Length - 1;
             // Closes the far end of the bar between the two side lines.
-            list.Add(new Line2D(LineTypes.straight, RP[idx].getPointF(), LP[idx].getPointF(), color) { Width = 8 });
+            list.Add(new Line2D(LineTypes.TriggerPoint, RP[idx].getPointF(), LP[idx].getPointF(), color) { Width = 8 });
 
             return list;
         }

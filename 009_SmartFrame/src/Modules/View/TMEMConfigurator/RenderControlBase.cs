@@ -5,9 +5,7 @@ using System.Linq;
 using SmartFrame.App.Settings.Module.View;
 using SmartFrame.App.Settings;
 using SmartFrame.Basic;
-using SmartFrame.Controls.MDXControl;
 using System.Windows.Forms;
-using SmartFrameDX;
 
 namespace SmartFrame.Modules.View.TMEMConfigurator
 {
@@ -44,7 +42,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
     /// Holds links to the Control that uses the Renderers and to the Settings object used by the Renderers.
     /// Implements mechanisms for setting up and changing and removing overlay items like lines and strings on the TMEM canvas
     /// </summary>
-    public class RenderControlBase : SmartFrame.Modules.View.RenderControl, IDisposable
+    public class RenderControlBase : SmartFrame.Modules.View.TMEMConfigurator.RenderControl, IDisposable
     {
         protected IMDXRenderer RenderControl;
         protected TMEMConfiguratorSettings Settings

@@ -17,18 +17,16 @@ using SmartFrame.Basic;
 using SmartFrame.Basic.CANSpec;
 using SmartFrame.Util;
 using SmartFrame.Generic;
-using SmartFrame.Generic.MDX;
 using SmartFrame.Modules.View.TMConfigurator.MDXControl;
-using SmartFrame.Modules.View.SensorAdjustment.UserControls;
 using SmartFrame.Modules.DataPro.Commander;
 using SmartFrame.Modules.DataPro.Interpretation;
-using SmartFrame.Modules.DataPro.Commander.RetryHelpers;
 using SmartFrame.Modules.View.TMEMConfigurator.ControlProxies;
 using SmartFrame.Modules.View.TMEMConfigurator.ContextMenus;
 using SmartFrame.Modules.View.TMEMConfigurator.TISF;
 using System.Runtime.Remoting.Channels;
 using System.Windows.Documents;
 using System.Windows.Controls.Primitives;
+using WPFHostControl = SmartFrame.Modules.View.TMEMConfigurator.ContextMenus.WPFHostControl;
 
 namespace SmartFrame.Modules.View.TMEMConfigurator
 {
@@ -89,7 +87,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
         public SensorRenderer(MDXTMEMControl master) : base(master)
         {
             // Subscribes to the singleton's temperature updates for this renderer's lifetime.
-            Modules.View.SensorAdjustment.UserControls.CompassUpdater.Instance.SensorModCtrlDataChanged +=
+            CompassUpdater.Instance.SensorModCtrlDataChanged +=
                 Instance_SensorModCtrlDataChanged;
         }
 
@@ -334,7 +332,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
         public void Update(TISF.SensorSettings s)
         {
             List<String2D> StringObject = new List<String2D>();
-            String2D strObj = new String2D(LineTypes.LineOnly, new PointF((float)s.Position.X, (float)s.Position.Y),
+            String2D strObj = new String2D(LineTypes.Sensor, new PointF((float)s.Position.X, (float)s.Position.Y),
                 s.HMIName, Settings.SensorColor, 8);
             StringObject.Add(strObj);
             RenderControl.UpdateStrings(s, StringObject);
@@ -609,7 +607,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
             }
         }
 
-        private void Instance_SensorModCtrlDataChanged(object sender, Modules.View.SensorAdjustment.UserControls.SensorModCtrlDataEventArgs e)
+        private void Instance_SensorModCtrlDataChanged(object sender, SensorModCtrlDataEventArgs e)
         {
             // Temperature is shown with one decimal place, and only for a key known to the current
             // settings.

@@ -267,7 +267,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                     // UNDEFINED on either side suppresses WrongBandwidth. Both the expected and
                     // the detected setters evaluate the same condition, so the result does not
                     // depend on which one is set first.
-                    SetErrorState((Bandwidth != DetectedBandwidth && DetectedBandwidth != Bandwidth.UNDEFINED && Bandwidth != Bandwidth.UNDEFINED), DeviceErrorStates.WrongBandwidth); //Update identity error
+                    SetErrorState((Bandwidth != DetectedBandwidth && DetectedBandwidth != Bandwidth.Unknown && Bandwidth != Bandwidth.Unknown), DeviceErrorStates.WrongBandwidth); //Update identity error
                 }
             }
         }
@@ -282,7 +282,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                 {
                     detectedBandwidth = value;
                     NotifyPropertyChanged(nameof(DetectedBandwidth));
-                    SetErrorState((Bandwidth != DetectedBandwidth && DetectedBandwidth != Bandwidth.UNDEFINED && Bandwidth != Bandwidth.UNDEFINED), DeviceErrorStates.WrongBandwidth); //Update identity error
+                    SetErrorState((Bandwidth != DetectedBandwidth && DetectedBandwidth != Bandwidth.Unknown && Bandwidth != Bandwidth.Unknown), DeviceErrorStates.WrongBandwidth); //Update identity error
                 }
             }
         }
@@ -559,7 +559,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                 if (DetectedDBM == 0)
                     return false; //Needs LH-Unit state
 
-                if (Unit.IsFamilyUMRR_0C_11(DetectedUnitType) && DetectedBandwidth == Bandwidth.UNDEFINED)
+                if (Unit.IsFamilyUMRR_0C_11(DetectedUnitType) && DetectedBandwidth == Bandwidth.Unknown)
                     return false; //Needs bandwidth
 
                 if (SoftwareInfo.configuration == -1)
@@ -592,7 +592,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
             if (DetectedDBM == 0)
                 appendixList.Add(Resources.str_DBM);
 
-            if (Unit.IsFamilyUMRR_0C_11(DetectedUnitType) && DetectedBandwidth == Bandwidth.UNDEFINED)
+            if (Unit.IsFamilyUMRR_0C_11(DetectedUnitType) && DetectedBandwidth == Bandwidth.Unknown)
                 appendixList.Add(Resources.str_Bandwidth);
 
             //Not for QS
@@ -622,7 +622,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
             return string.Format("{0}{1}{2}", name, busAndID, incompleteList);
         }
 
-        public override IDeviceHWInfo ToDeviceInfo(UnitType? overrideType = null)
+        public override IDeviceSWInfo ToDeviceInfo(UnitType? overrideType = null)
         {
             // The stored Key is preferred as identifier. Without a key (-1) the device serial is
             // used instead, cast through uint to int.

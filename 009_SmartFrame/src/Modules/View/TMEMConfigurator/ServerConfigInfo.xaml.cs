@@ -126,7 +126,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
             // A missing file is reported with its name; any other error with its message.
             string info = (fnfe != null ? string.Format(SmartFrame.Modules.View.TMEMConfigurator.Properties.Resources.str_ShowHelp_VideoFileNotFound, fnfe.FileName) : e.GetException().Message);
 
-            ErrorManager.Instance.HandleError(info, SwitchLevel.Middle);
+            ErrorManager.Instance.HandleError(info, SwitchLevel.Warning);
         }
 
         #endregion

@@ -1,3 +1,4 @@
+using SmartFrame.Modules.View.TMConfigurator.Controls.StatisticsDisplay;
 namespace SmartFrame.Modules.View.TMEMConfigurator
 {
     using System;
@@ -11,17 +12,11 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
     using SmartFrame.Basic;
     using SmartFrame.Generic;
     using SmartFrame.App.Settings.Module.View;
-    using View.TMConfigurator;
-    using View.TMConfigurator.Controls.StatisticsDisplay;
-    using View.SMSCommand;
-    using View.TMConfigurator.MDXControl;
     using TISF;
     using SmartFrame.App.Module.IO;
-    using SmartFrame.App.DocumentExport;
     using SmartFrame.Util;
     using SmartFrame.Basic.CANSpec;
     using DataPro.Commander;
-    using HW.Modules.MoxaOnCell.SMSInterface;
     using SmartFrameConfigurator;
     using Point = System.Windows.Point;
 
@@ -71,7 +66,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
         /// A single command object is reused for every frame sent out. SendOutStatisticFrame
         /// replaces its parameter list each time.
         /// </summary>
-        private SFCommand statisticFrameCommand = new SFCommand(SFCommandSwitch.SendStatisticFrame);
+        private SFCommand statisticFrameCommand = new SFCommand(SFCommandSwitch.TMCStatisticFrame);
 
         private Dictionary<StatisticsSettings, StatisticsDisplayRectControl> StatisticsDisplayRectList = new Dictionary<StatisticsSettings, StatisticsDisplayRectControl>();
 
@@ -402,7 +397,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                         case StatisticItems.Volume: val = InterpretedCANData.GetSignalValue(targetSignals, "Volume_Count"); break;
                         case StatisticItems.Occupancy: val = InterpretedCANData.GetSignalValue(targetSignals, "Occupancy"); break;
                         case StatisticItems.AverageSpeed: val = InterpretedCANData.GetSignalValue(targetSignals, "AverageSpeed"); break;
-                        case StatisticItems.PercentileSpeed: val = InterpretedCANData.GetSignalValue(targetSignals, "85th_speed", "85th_perc_Speed"); break;
+                        case StatisticItems.Speed85Percentile: val = InterpretedCANData.GetSignalValue(targetSignals, "85th_speed", "85th_perc_Speed"); break;
                         case StatisticItems.Headway: val = InterpretedCANData.GetSignalValue(targetSignals, "Headway"); break;
                         case StatisticItems.Gap: val = InterpretedCANData.GetSignalValue(targetSignals, "Gap"); break;
                     }
@@ -806,7 +801,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
             }
             if (CalcUtil.IsMaskSet(visibleFeatures, 32))
             {
-                visibleColumns.Add(StatisticItems.PercentileSpeed);
+                visibleColumns.Add(StatisticItems.Speed85Percentile);
             }
 
             return visibleColumns;
@@ -1054,7 +1049,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                             // per class pass. Speeds are converted from the frame's unit into that
                             // display unit.
                             if ((false == isDisplaySpeedOrAvgSpeed && item == StatisticItems.AverageSpeed) ||
-                                (false == isDisplayPercentile && item == StatisticItems.PercentileSpeed))
+                                (false == isDisplayPercentile && item == StatisticItems.Speed85Percentile))
                             {
 
                                 string label = (item == StatisticItems.AverageSpeed) ? SmartFrameConfigurator.Properties.Resources.stringStatisticItemsAvgSpeed : SmartFrameConfigurator.Properties.Resources.stringStatisticItemsSpeed85Percentile;
@@ -1064,12 +1059,12 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                                 {
                                     isDisplaySpeedOrAvgSpeed = true;
                                 }
-                                if (item == StatisticItems.PercentileSpeed)
+                                if (item == StatisticItems.Speed85Percentile)
                                 {
                                     isDisplayPercentile = true;
                                 }
                             }
-                            if (item == StatisticItems.AverageSpeed || item == StatisticItems.PercentileSpeed)
+                            if (item == StatisticItems.AverageSpeed || item == StatisticItems.Speed85Percentile)
                             {
                                 double speed = Convert.ToDouble(statisticsData[vehicleClass, iLane, iMeasLine, (int)item]);
                                 rC.UpdateCellValue(1 + columnIdx, rowIdx, HMIUnitConverter.convertSpeedValue(speed, kmh, HMIUnitConverter.speedHourConverter.Unit));

@@ -1,10 +1,7 @@
 using System;
 using System.IO.Compression;
 using System.Windows;
-using DataPro_Commander;
-using SmartFrame.Core;
 using SmartFrame.WPF.Controls;
-using SmartFrame.WPF.GenericControls;
 
 namespace SmartFrame.Modules.View.TMEMConfigurator
 {

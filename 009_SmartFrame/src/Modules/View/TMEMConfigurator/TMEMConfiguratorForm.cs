@@ -8,7 +8,6 @@ using System.Threading;
 using System.Windows.Forms;
 using SmartFrame.App.Forms;
 using SmartFrame.App.Forms.Controller;
-using SmartFrame.App.Forms.Wizard.Configuration;
 using SmartFrame.App.Manager;
 using SmartFrame.App.Settings;
 using SmartFrame.App.Settings.Module.App;
@@ -23,10 +22,9 @@ using SmartFrame.Modules.View.TMEMConfigurator.Helper;
 using SmartFrame.Modules.View.TMEMConfigurator.Properties;
 using SmartFrame.Modules.View.TMEMConfigurator.TISF;
 using SmartFrame.Modules.View.TMConfigurator;
-using SmartFrame.Modules.View.TMConfigurator.CANSpec;
 using SmartFrame.Modules.View.TMConfigurator.Settings;
-using SmartFrame.Utilities;
 using SmartFrame.WPF.Controls;
+using SensorPosition = SmartFrame.Modules.View.TargetDraw.SensorPosition;
 
 namespace SmartFrame.Modules.View.TMEMConfigurator
 {

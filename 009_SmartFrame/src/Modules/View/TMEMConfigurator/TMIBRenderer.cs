@@ -15,6 +15,7 @@ using SmartFrame.Basic;
 using SmartFrame.Generic;
 using SmartFrame.Generic.Interfaces;
 using SmartFrame.Modules.View.TMEMConfigurator.Helper;
+using WPFHostControl = SmartFrame.Modules.View.TMEMConfigurator.ContextMenus.WPFHostControl;
 
 
 namespace SmartFrame.Modules.View.TMEMConfigurator
@@ -100,27 +101,27 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
             Vector unit_u = new Vector(-2, 0);
 
             List<Line2D> lineList = new List<Line2D>();
-            lineList.Add(new Line2D(LineTypes.Intrinsic, PointCalc.getPointF(tmib.Position), PointCalc.getPointF(tmib.Position - unit_u - 2 * unit_v), c) { Width = 3 });
-            lineList.Add(new Line2D(LineTypes.Intrinsic, PointCalc.getPointF(tmib.Position - unit_u - 2 * unit_v), PointCalc.getPointF(tmib.Position - 2 * unit_u - 2 * unit_v), c) { Width = 3 });
-            lineList.Add(new Line2D(LineTypes.Intrinsic, PointCalc.getPointF(tmib.Position - 2 * unit_u - 2 * unit_v), PointCalc.getPointF(tmib.Position - 2 * unit_u + 2 * unit_v), c) { Width = 3 });
-            lineList.Add(new Line2D(LineTypes.Intrinsic, PointCalc.getPointF(tmib.Position - 2 * unit_u + 2 * unit_v), PointCalc.getPointF(tmib.Position - unit_u + 2 * unit_v), c) { Width = 3 });
-            lineList.Add(new Line2D(LineTypes.Intrinsic, PointCalc.getPointF(tmib.Position), PointCalc.getPointF(tmib.Position - unit_u + 2 * unit_v), c) { Width = 3 });
+            lineList.Add(new Line2D(LineTypes.TMIB, PointCalc.getPointF(tmib.Position), PointCalc.getPointF(tmib.Position - unit_u - 2 * unit_v), c) { Width = 3 });
+            lineList.Add(new Line2D(LineTypes.TMIB, PointCalc.getPointF(tmib.Position - unit_u - 2 * unit_v), PointCalc.getPointF(tmib.Position - 2 * unit_u - 2 * unit_v), c) { Width = 3 });
+            lineList.Add(new Line2D(LineTypes.TMIB, PointCalc.getPointF(tmib.Position - 2 * unit_u - 2 * unit_v), PointCalc.getPointF(tmib.Position - 2 * unit_u + 2 * unit_v), c) { Width = 3 });
+            lineList.Add(new Line2D(LineTypes.TMIB, PointCalc.getPointF(tmib.Position - 2 * unit_u + 2 * unit_v), PointCalc.getPointF(tmib.Position - unit_u + 2 * unit_v), c) { Width = 3 });
+            lineList.Add(new Line2D(LineTypes.TMIB, PointCalc.getPointF(tmib.Position), PointCalc.getPointF(tmib.Position - unit_u + 2 * unit_v), c) { Width = 3 });
 
             // Four short pins stick out 1 unit past the far edge, spaced 2 units apart at offsets
             // -3, -1, +1 and +3 along the board.
-            lineList.Add(new Line2D(LineTypes.Intrinsic,    PointCalc.getPointF(tmib.Position - 2 * unit_u - 1.5 * unit_v),
+            lineList.Add(new Line2D(LineTypes.TMIB,    PointCalc.getPointF(tmib.Position - 2 * unit_u - 1.5 * unit_v),
                                                             PointCalc.getPointF(tmib.Position - 2.5 * unit_u - 1.5 * unit_v), c));
-            lineList.Add(new Line2D(LineTypes.Intrinsic,    PointCalc.getPointF(tmib.Position - 2 * unit_u - 0.5 * unit_v),
+            lineList.Add(new Line2D(LineTypes.TMIB,    PointCalc.getPointF(tmib.Position - 2 * unit_u - 0.5 * unit_v),
                                                             PointCalc.getPointF(tmib.Position - 2.5 * unit_u - 0.5 * unit_v), c));
-            lineList.Add(new Line2D(LineTypes.Intrinsic,    PointCalc.getPointF(tmib.Position - 2 * unit_u + 0.5 * unit_v),
+            lineList.Add(new Line2D(LineTypes.TMIB,    PointCalc.getPointF(tmib.Position - 2 * unit_u + 0.5 * unit_v),
                                                             PointCalc.getPointF(tmib.Position - 2.5 * unit_u + 0.5 * unit_v), c));
-            lineList.Add(new Line2D(LineTypes.Intrinsic,    PointCalc.getPointF(tmib.Position - 2 * unit_u + 1.5 * unit_v),
+            lineList.Add(new Line2D(LineTypes.TMIB,    PointCalc.getPointF(tmib.Position - 2 * unit_u + 1.5 * unit_v),
                                                             PointCalc.getPointF(tmib.Position - 2.5 * unit_u + 1.5 * unit_v), c));
 
 
             List<String2D> strList = new List<String2D>();
             PointF tisfPos = PointCalc.getPointF(tmib.Position - unit_v * 0.5);
-            strList.Add(new String2D(LineTypes.Intrinsic, tisfPos, tmib.HMIName, c));
+            strList.Add(new String2D(LineTypes.TMIB, tisfPos, tmib.HMIName, c));
 
 
             // Registering in LineObjects and StringObjects marks the board as drawn, so the
@@ -182,7 +183,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
 
                         WPFHostControl wpfPopup = new WPFHostControl(TMEMControl.owningForm, new TMIBPopup(ts, TMEMControl));
                         // The name is shortened to at most 25 visible characters for the header.
-                        wpfPopup.Header = ts.HMIName.ToVisibleString(25) as String;
+                        wpfPopup.Header = SmartFrame.Basic.ParseUtil.ToVisibleString(ts.HMIName, 25) as String;
                         wpfPopup.canMinimize = false;
                         PopupList[ts] = wpfPopup;
                     }

@@ -69,7 +69,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
 
             LaneSelectCtrl.AutoUpdate = true;
             LaneSelectCtrl.NormalState = ControlPoint.States.Highlighted;
-            LaneSelectCtrl.SelectedState = ControlPoint.States.Selected;
+            LaneSelectCtrl.SelectedState = ControlPoint.States.Highlighted;
 
             CoordCtrl = new CoordinateSystemProxy(TMEMControl);
             CoordCtrl.Execute += CoordCtrl_Execute;

@@ -1,5 +1,4 @@
 using System;
-using SmartFrame.Modules.HW.Interfaces;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Media3D;
@@ -7,20 +6,10 @@ using System.Windows.Interop;
 using SmartFrame.WPF.Controls;
 using SmartFrame.Modules.View.TMEMConfigurator.ControlProxies;
 using SmartFrame.Modules.View.TMEMConfigurator.TISF;
-using cfgHW_Bridges;
-using cfgOutputLib;
-using DS = DataPro_ModuleLib.DataStructures;
 using SFDS = System.Windows.Data;
-using SFCBF = SmartFrame.Controls.BoundField;
-using SFECV = SmartFrame.Modules.Engines.Calibration2DView;
-using SFOSMC = SmartFrame.Modules.Map.OSM.OSMCanvas;
-using SFDXU = SmartFrame.DX3D.DXUtils;
-using SFHW = SmartFrame.Modules.HW.OnCell;
-using ARTHW = SmartFrame.Formats.ART;
-using View3D;
 namespace SmartFrame.Modules.View.TMEMConfigurator
 {
-    public class TWCoordinateSystem_Maintenance : View.TMEMConfigurator.TWCoordinateSystem
+    public class TWCoordinateSystem_Maintenance : TWCoordinateSystem
     {
         public override System.Type Buddy(SmartFrame.WPF.Controls.IWizardConfigMode configMode)
         {
@@ -42,7 +31,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
         }
     }
 
-    public class TWCoordinateSystem_Installation : View.TMEMConfigurator.TWCoordinateSystem
+    public class TWCoordinateSystem_Installation : TWCoordinateSystem
     {
         public override System.Type Buddy(SmartFrame.WPF.Controls.IWizardConfigMode configMode)
         {

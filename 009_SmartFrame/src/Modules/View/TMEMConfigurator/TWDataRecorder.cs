@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Printing;
 using System.Windows;
 using SmartFrame.WPF.Controls;
 using SmartFrame.Modules.View.DataRecorder;
@@ -12,12 +11,12 @@ using SmartFrame.Modules.View.TMEMConfigurator.Helper;
 using SmartFrame.App.Manager.Helper;
 using SmartFrame.Modules.DataPro.Interpretation;
 using SmartFrame.Basic.CANSpec;
-using LogSupport;
 using System.ComponentModel;
 using System.Threading;
 using System.Windows.Threading;
 using SmartFrame.Basic;
 
+using SmartFrame.Modules.View.RALBETOCommand;
 namespace SmartFrame.Modules.View.TMEMConfigurator
 {
     #region Data Recorder Tool

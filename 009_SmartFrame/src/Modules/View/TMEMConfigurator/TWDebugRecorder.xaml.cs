@@ -9,9 +9,7 @@ using SmartFrame.Generic.Interfaces;
 using SmartFrame.Modules.View.DebugRecorder;
 using SmartFrame.Modules.View.TMEMConfigurator.ContextMenus;
 using SmartFrame.Modules.View.TMEMConfigurator.ControlProxies;
-using SmartFrame.Modules.View.TMEMConfigurator.ExtensionMethods;
 using SmartFrame.Modules.View.TMEMConfigurator.TISF;
-using SmartFrame.Modules.View.TMEMConfigurator.Wrapper;
 using SmartFrame.App.Forms;
 using SmartFrame.WPF.Controls;
 using Forms = System.Windows.Forms;
@@ -144,7 +142,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
             }
         }
 
-        private void CameraCtrl_Execute(object sender, Forms.MouseEventArgs e)
+        private void CameraCtrl_Execute(object sender, System.Windows.Forms.MouseEventArgs e)
         {
             
             if (e is VideoOverlayProxy.Data)
@@ -253,7 +251,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
             SetupOverlay = null;
         }
 
-        private void AddCameraCtrl_Execute(object sender, Forms.MouseEventArgs e)
+        private void AddCameraCtrl_Execute(object sender, System.Windows.Forms.MouseEventArgs e)
         {
             if (e is CameraAddProxy.Data && (e as CameraAddProxy.Data).action == CameraAddProxy.Action.Drop)
                 Addcamera();

@@ -7,7 +7,6 @@ using SmartFrame.App.Settings.Module;
 using SmartFrame.Generic.DX3D;
 using SmartFrame.Generic.Interfaces;
 using SmartFrame.Modules.View.TMEMConfigurator.ControlProxies;
-using SmartFrame.Modules.View.TMEMConfigurator.CoordLines;
 using SmartFrame.Modules.View.TMEMConfigurator.TISF;
 using SmartFrame.Modules.View.TargetDraw;
 using SmartFrame.Util;

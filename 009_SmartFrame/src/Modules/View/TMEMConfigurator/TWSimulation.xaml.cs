@@ -15,31 +15,25 @@ using SmartFrame.Util;
 using SmartFrame.Basic;
 using SmartFrame.App.Forms.Controller;
 using SmartFrame.App.Settings.Module.View;
-using SmartFrame.App.Images;
 using SmartFrame.Generic;
 using SmartFrame.Generic.TypeConverters;
-using MinProApp.ProVersion;
 using SmartFrame.Generic.Interfaces;
 using SmartFrame.Generic.ControlProxies;
-using SmartFrame.Modules.Interpretation;
 using SmartFrame.Modules.DataPro.Commander;
 using SmartFrame.Modules.View.TargetDraw;
 using SmartFrame.Modules.View.TMConfigurator;
 using SmartFrame.Modules.View.DebugRecorder;
-using SmartFrame.Modules.View.SensorAdjustment;
-using SmartFrame.Modules.View.DataRecorder.XMLContent;
 using SmartFrame.Modules.View.TMEMConfigurator.Helper;
 using SmartFrame.Modules.View.TMEMConfigurator.Properties;
 using SmartFrame.Modules.View.TMEMConfigurator.TISF;
 using SmartFrame.Modules.View.TMEMConfigurator.ControlProxies;
 using SmartFrame.WPF.Controls;
-using SmartFrame.WPF.Controls.Basic;
-using SmartFrame.WPF.Controls.Basic.WizardPage;
-using SmartFrame.WPF.Controls.ResourcesHelper;
+using static SmartFrame.WPF.Controls.ResourcesHelper;
 #region DiagnosticsOn
 #if DIAGNOSTICS_ON
 using System.Diagnostics;
 using SmartFrame.Generic.SupportClasses;
+using LaneSettings = SmartFrame.Modules.View.TMEMConfigurator.TISF.LaneSettings;
 #endif
 #endregion
 

@@ -11,7 +11,6 @@ using SmartFrame.App.Manager;
 using SmartFrame.App.Manager.Helper;
 using SmartFrame.App.Settings.Module.View;
 using SmartFrame.Generic.ControlProxies;
-using SmartFrame.Modules.View.TMEMConfigurator.SFCode.Properties;
 using SmartFrame.Modules.View.TMEMConfigurator.AutoDetect;
 using SmartFrame.Modules.View.TMEMConfigurator.AutoDetect.Controls;
 using SmartFrame.Modules.View.TMEMConfigurator.ControlProxies;
@@ -19,7 +18,6 @@ using SmartFrame.Modules.View.TMEMConfigurator.Helper;
 using SmartFrame.Modules.View.TMEMConfigurator.TISF;
 using SmartFrame.WPF.Controls;
 using SmartFrame.App.Forms.Controller;
-using SmartFrame.Modules.View.TMEMConfigurator.InstallationWizard.SensorTopology;
 
 namespace SmartFrame.Modules.View.TMEMConfigurator {
   /// <summary>
@@ -147,7 +145,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator {
         // first.
         init();
 
-        comHelper.CANBaudrate = CANConnectionSettings.CANBaudrates.Baud500kbit;
+        comHelper.CANBaudrate = CANConnectionSettings.CANBaudrates._500k;
 
         if (!tisf.IsDiscoveryMode) {
           comHelper.reinitAllDevices();
@@ -434,7 +432,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator {
 
       string hint = ex != null ? string.Format(SmartFrame.Modules.View.TMEMConfigurator.Properties.Resources.str_ShowHelp_VideoFileNotFound, ex.FileName) : e.GetException().Message;
 
-      ErrorManager.Instance.HandleError(hint, SwitchLevel.TRACEWARN);
+      ErrorManager.Instance.HandleError(hint, SwitchLevel.Warning);
     }
 
     #endregion

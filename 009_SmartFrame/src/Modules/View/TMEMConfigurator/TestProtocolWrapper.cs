@@ -151,7 +151,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
         public bool HasValidConnection { get { return DetectedDeviceID != -1 && DetectedBus != -1; } }
 
 
-        public virtual IDeviceHWInfo ToDeviceInfo(UnitType? overrideType = null)
+        public virtual IDeviceSWInfo ToDeviceInfo(UnitType? overrideType = null)
         {
             // With Key -1 the serial becomes the identifier, cast to int. overrideType replaces
             // the detected type when given.

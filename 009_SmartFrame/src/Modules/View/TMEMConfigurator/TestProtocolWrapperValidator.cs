@@ -11,6 +11,7 @@ using System.Linq;
 using System.Resources;
 using System.Text;
 
+using SmartFrame.Modules.View.TMConfigurator;
 namespace SmartFrame.Modules.View.TMEMConfigurator
 {
     /// <summary>
@@ -478,10 +479,10 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                 // second is its opposite.
                 switch (wrapper.DetectedBandwidth)
                 {
-                    case Bandwidth.High:
+                    case Bandwidth._150MHz:
                         sb.Append(string.Format(Resources.str_TestBandwidthNotMatch, wrapper.Name, Resources.str_High, Resources.str_Low));
                         break;
-                    case Bandwidth.Low:
+                    case Bandwidth._75MHz:
                         sb.Append(string.Format(Resources.str_TestBandwidthNotMatch, wrapper.Name, Resources.str_Low, Resources.str_High));
                         break;
                 }

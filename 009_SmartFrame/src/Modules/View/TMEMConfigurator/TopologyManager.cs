@@ -4,12 +4,11 @@ using SmartFrame.App.Manager;
 using SmartFrame.App.Manager.Helper;
 using SmartFrame.App.Settings.Module.View;
 using SmartFrame.Basic;
-using SmartFrame.Hardware.MoxaOnCell;
 using SmartFrame.Modules.View.DataRecorder;
 using SmartFrame.Modules.View.TMEMConfigurator.AutoDetect;
 using SmartFrame.Modules.View.TMEMConfigurator.Helper;
 using SmartFrame.Modules.View.TMEMConfigurator.TISF;
-using SmartFrame.UnitConnections;
+using static SmartFrame.UnitConnections;
 using SmartFrame.WPF.Controls;
 using System;
 using System.Collections.Generic;
@@ -25,7 +24,6 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
-using TD;
 
 namespace SmartFrame.Modules.View.TMEMConfigurator
 {
@@ -796,7 +794,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                     }
                     if (tmibSetting.IsComHub)
                     {
-                        ConnectionManager.PaintItWhite(tmibSetting.SerialNumberAsUint, CommunicationType.UDPTMIB);
+                        ConnectionManager.PaintItWhite(tmibSetting.SerialNumberAsUint, App.Forms.Connection.CommunicationType.UDPClient);
                     }
                 }
                 ComHelper.ActiveDevices = activeDevices;

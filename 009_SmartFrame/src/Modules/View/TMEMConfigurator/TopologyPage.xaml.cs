@@ -75,9 +75,9 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
 
             InitializeComponent();
 
-            KeyText    = Resources.str_IWCTopology_KeyText;
-            Title      = Resources.str_IWCTopology_Title;
-            Subtitle   = Resources.str_IWCTopology_Subtitle;
+            KeyText    = Properties.Resources.str_IWCTopology_KeyText;
+            Title      = Properties.Resources.str_IWCTopology_Title;
+            Subtitle   = Properties.Resources.str_IWCTopology_Subtitle;
 
             ShowHelp.FileName = EMCONSTS.VIDEOFILENAME_TOPOLOGY;
             ShowHelp.ActionHook += ShowHelp_ActionHook;
@@ -277,7 +277,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
             AutoDetectControl.TMIBList.Visibility = (showTMIBList || showV4) && !ProtectionHelper.Instance.IsSyvilinCustomer() ? Visibility.Visible : Visibility.Collapsed;
             // The same header is written to both lists, depending only on whether a v3 unit is
             // listed.
-            TopologySetup.TMIBList.Header = AutoDetectControl.TMIBList.Header = showTMIBList ? Resources.str_TMIBsMoxas : Resources.str_Moxas;
+            TopologySetup.TMIBList.Header = AutoDetectControl.TMIBList.Header = showTMIBList ? Properties.Resources.str_TMIBsMoxas : Properties.Resources.str_Moxas;
         }
 
         
@@ -324,9 +324,9 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
             // A missing video file gets a message naming the file; any other error is reported
             // with its own message.
             var ex = e.GetException() as FileNotFoundException;
-            var error = (ex != null) ? string.Format(Resources.str_ShowHelp_VideoFileNotFound, ex.FileName) : e.GetException().Message;
+            var error = (ex != null) ? string.Format(Properties.Resources.str_ShowHelp_VideoFileNotFound, ex.FileName) : e.GetException().Message;
 
-            ErrorManager.Instance.HandleError(error, SwitchLevel.Application);
+            ErrorManager.Instance.HandleError(error, SwitchLevel.Error);
         }
 
         private void OnStartAutoDetectClicked(object sender, RoutedEventArgs e)

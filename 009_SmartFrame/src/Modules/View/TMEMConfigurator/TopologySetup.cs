@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Windows.Data;
 using SmartFrame.Modules.View.TMEMConfigurator.TISF;
 using System.Windows.Input;
-using REST_API.TMAPI;
 using SmartFrame.App.Manager.Helper;
 
 namespace SmartFrame.Modules.View.TMEMConfigurator

@@ -76,7 +76,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
 
             if (FontToLines == null)
             {
-                FontToLines = new FontByLines(LineTypes.straight);
+                FontToLines = new FontByLines(LineTypes.TriggerPoint);
                 FontToLines.LineWidth = 1.8f;
             }
 
@@ -142,14 +142,14 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
             var LP = VectorCalc.getParallel(P, cWidth);
             var RP = VectorCalc.getParallel(P, -cWidth);
 
-            Line2D.AddLine2D(LP, LineTypes.straight, ArrowLineTypes.None, this.color, 2, list);
-            Line2D.AddLine2D(RP, LineTypes.straight, ArrowLineTypes.None, this.color, 2, list);
+            Line2D.AddLine2D(LP, LineTypes.TriggerPoint, ArrowLineTypes.None, this.color, 2, list);
+            Line2D.AddLine2D(RP, LineTypes.TriggerPoint, ArrowLineTypes.None, this.color, 2, list);
             // The two crossings draw the diagonals of the frame between the side lines.
-            Line2D.AddLine2D(VectorCalc.getCrossing(RP, LP), LineTypes.straight, ArrowLineTypes.None, this.color, 1, list);
-            Line2D.AddLine2D(VectorCalc.getCrossing(LP, RP), LineTypes.straight, ArrowLineTypes.None, this.color, 1, list);
-            list.Add(new Line2D(LineTypes.straight, RP[0].getPointF(), LP[0].getPointF(), this.color) { Width = 2 }); 
+            Line2D.AddLine2D(VectorCalc.getCrossing(RP, LP), LineTypes.TriggerPoint, ArrowLineTypes.None, this.color, 1, list);
+            Line2D.AddLine2D(VectorCalc.getCrossing(LP, RP), LineTypes.TriggerPoint, ArrowLineTypes.None, this.color, 1, list);
+            list.Add(new Line2D(LineTypes.TriggerPoint, RP[0].getPointF(), LP[0].getPointF(), this.color) { Width = 2 }); 
             int idx = P.Length - 1;
-            list.Add(new Line2D(LineTypes.straight, RP[idx].getPointF(), LP[idx].getPointF(), this.color) { Width = 2 }); 
+            list.Add(new Line2D(LineTypes.TriggerPoint, RP[idx].getPointF(), LP[idx].getPointF(), this.color) { Width = 2 }); 
 
             if(owner.TriggerPointSettings.PredefinedTriggerApp == PredefinedTriggerApps.SingleQueueLengthControl)
             {
@@ -167,11 +167,11 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                     // Scales the direction vector from getPointAt to the zone width for the
                     // crosswise base line.
                     mLine2 *= width;
-                    list.Add(new Line2D(LineTypes.straight, (mPoint2 + mLine2).getPointF(), (mPoint2 - mLine2).getPointF(), settings.QueueLengthLimitColor) { Width = 2.5f });
+                    list.Add(new Line2D(LineTypes.TriggerPoint, (mPoint2 + mLine2).getPointF(), (mPoint2 - mLine2).getPointF(), settings.QueueLengthLimitColor) { Width = 2.5f });
                     // The two lines from mPoint to the base ends form the arrow head pointing back
                     // toward the zone start.
-                    list.Add(new Line2D(LineTypes.straight, mPoint.getPointF(), (mPoint2 - mLine2).getPointF(), settings.QueueLengthLimitColor) { Width = 2.5f });
-                    list.Add(new Line2D(LineTypes.straight, mPoint.getPointF(), (mPoint2 + mLine2).getPointF(), settings.QueueLengthLimitColor) { Width = 2.5f });
+                    list.Add(new Line2D(LineTypes.TriggerPoint, mPoint.getPointF(), (mPoint2 - mLine2).getPointF(), settings.QueueLengthLimitColor) { Width = 2.5f });
+                    list.Add(new Line2D(LineTypes.TriggerPoint, mPoint.getPointF(), (mPoint2 + mLine2).getPointF(), settings.QueueLengthLimitColor) { Width = 2.5f });
                 }
             }
 

@@ -14,7 +14,6 @@ using SmartFrame.Modules.View.TMEMConfigurator.ContextMenus;
 using SmartFrame.Basic;
 using SmartFrame.Generic;
 using SmartFrame.Basic.CANSpec;
-using SmartFrame.Modules.View.TMEMConfigurator.CANInterface;
 using SmartFrame.Generic.ControlProxies;
 
 

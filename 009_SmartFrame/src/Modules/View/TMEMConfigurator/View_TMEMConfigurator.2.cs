@@ -1,9 +1,7 @@
 using SmartFrame.Basic;
 using SmartFrame.Generics.Manager;
 using SmartFrame.Modules.DataPro.Commander;
-using SmartFrame.Modules.DataPro.Commander.ActionRequest;
 using SmartFrame.Modules.DataPro.Interpretation;
-using SmartFrame.Modules.IO;
 using System;
 using System.Data;
 using System.Collections.Generic;
@@ -16,11 +14,9 @@ using SmartFrame.App.Module.IO;
 using SmartFrame.App.Forms;
 using SmartFrame.WPF.Controls;
 using SmartFrame.App.Manager;
-using SmartFrame.App.Util;
 
 using Microsoft.Win32;
 using Microsoft.DirectX.Direct3D;
-using SmartFrame.Modules.GenericsDX3D;
 using Microsoft.DirectX;
 using System.Threading;
 

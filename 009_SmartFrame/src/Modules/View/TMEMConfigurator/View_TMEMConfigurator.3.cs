@@ -7,11 +7,6 @@ using SmartFrame.Modules.View.TMEMConfigurator.AutoDetect;
 using SmartFrame.Modules.View.TMEMConfigurator.ControlProxies;
 using SmartFrame.Modules.View.TMEMConfigurator.Helper;
 using SmartFrame.Modules.View.TMEMConfigurator.TISF;
-using SmartFrame.Modules.View.TMEMConfigurator.UndoRedoInterface;
-using SmartFrame.Modules.View.TMEMConfigurator.Utilities;
-using SmartFrame.Modules.View.TMEMConfigurator.VideoOverlays;
-using SmartFrame.Modules.View.TMEMConfigurator.Visualization;
-using SmartFrame.Modules.View.TMEMConfigurator.Wizard;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -20,6 +15,7 @@ using System.Windows;
 using System.Windows.Forms;
 using System.Xml.Serialization;
 
+using SensorPosition = SmartFrame.Modules.View.TargetDraw.SensorPosition;
 namespace SmartFrame.Modules.View.TMEMConfigurator
 {
     public partial class View_TMEMConfigurator : TargetDraw.View_TargetDraw, Modules.DataPro.Commander.IDeviceFoster, ISettingsLoader, IOriginator<TISFSettings>, App.Module.IViewTMEMConfigurator, App.Module.IModuleIdentifier, INotifyPropertyChanged, App.Module.IGetSetParam, IDisposable, ICamSubscriber, ICamStatusInfoSubscriber, WPF.Controls.IWizardMaster
@@ -245,7 +241,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
             {
                 // Any failure is shown to the user as a warning instead of escaping the menu click
                 // handler.
-                SmartFrame.App.Manager.ErrorManager.Instance.HandleException(ex, App.Manager.SwitchLevel.WARN_USER);
+                SmartFrame.App.Manager.ErrorManager.Instance.HandleException(ex, App.Manager.SwitchLevel.Warning);
             }
         }
 
@@ -503,7 +499,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
 
         internal Basic.ActionSynchronizer PageSync { get; private set; } = new Basic.ActionSynchronizer();
 
-        private App.Module.IO.SFCommand bitStatesOutputCommand = new App.Module.IO.SFCommand(App.Module.IO.SFCommandSwitch.Command_SendBitStates);
+        private App.Module.IO.SFCommand bitStatesOutputCommand = new App.Module.IO.SFCommand(App.Module.IO.SFCommandSwitch.BitStateOutput);
 
         private object RESTrequesterGate = new object();
 
@@ -769,7 +765,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
             }
             catch (Exception ex)
             {
-                App.Manager.ErrorManager.Instance.HandleException(ex, App.Manager.SwitchLevel.WARN_INTERNAL);
+                App.Manager.ErrorManager.Instance.HandleException(ex, App.Manager.SwitchLevel.Warning);
             }
         }
 
@@ -788,7 +784,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
 
                     if (filePath != null && System.IO.File.Exists(filePath))
                     {
-                        var tisfFilePath = filePath.GetCompleteFileNameWithoutExtension() + SMSFiles.EXT_TISF;
+                        var tisfFilePath = SmartFrame.Basic.FileUtil.GetCompleteFileNameWithoutExtension(filePath) + SMSFiles.EXT_TISF;
 
                         if (tisfFilePath != null && System.IO.File.Exists(tisfFilePath))
                         {
@@ -853,7 +849,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
         {
             try
             { 
-                App.Module.IO.SFCommand command = new App.Module.IO.SFCommand(App.Module.IO.SFCommandSwitch.Command_SetSensorPositions);
+                App.Module.IO.SFCommand command = new App.Module.IO.SFCommand(App.Module.IO.SFCommandSwitch.CHANGE_SENSOR_POSITION);
                 command.Parameters.Add(sensorPositions);
                 command.Parameters.Add(useGlobalCoordinates);
                 commandOutput.RaiseNewDataEvent(new App.Module.IO.DataEventArgs(command));

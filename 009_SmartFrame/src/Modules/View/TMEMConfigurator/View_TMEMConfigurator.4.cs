@@ -15,23 +15,17 @@ using SmartFrame.App.Module.IO;
 using SmartFrame.App.Settings;
 using SmartFrame.Basic;
 using SmartFrame.Basic.Download;
-using SmartFrame.Device;
 using SmartFrame.Generics;
 using SmartFrame.Generics.Manager;
-using SmartFrame.Generics.Utility;
 using SmartFrame.Modules.DataPro.Commander;
 using SmartFrame.Modules.View.TMEMConfigurator.Helper;
 using SmartFrame.Modules.View.TMEMConfigurator.TISF;
-using SmartFrame.Modules.View.TMEMConfigurator.Tooltip;
 using SmartFrame.Modules.View.TMConfigurator;
 using SmartFrame.Modules.View.TargetDraw;
 using SmartFrame.WPF.Controls;
 using SmartFrame.App.Settings.Module.View;
-using SmartFrame.Modules.View.TMEMConfigurator.Models.CAN;
-using SmartFrame.Modules.View.TMEMConfigurator.Models.Map;
-using SmartFrame.Modules.View.TMEMConfigurator.Models.SMS;
-using SmartFrame.Modules.View.TMEMConfigurator.SMS;
 using SmartFrame.Modules.View.TMConfigurator.Settings;
+using TMIBSettings = SmartFrame.Modules.View.TMEMConfigurator.TISF.TMIBSettings;
 
 
 namespace SmartFrame.Modules.View.TMEMConfigurator {
@@ -327,7 +321,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator {
             int RS485ID = sRS485ID.Equals(string.Empty) ? 0 : Unit.DeviceID(sRS485ID);
             int CanID = 0;
             // initialize default value.
-            CommunicationType communicationType = CommunicationType.None;
+            CommunicationType communicationType = CommunicationType.NONE;
             UnitType sensorType = UnitType.NonSpecified;
             UnitType tmibType = UnitType.NonSpecified;
 
@@ -480,7 +474,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator {
             UndoRedoContext.IsPerformingUndoRedo = false;
             return oldMemento;
          } catch (Exception e) {
-            ErrorManager.Instance.HandleException("Error while performing Undo/Redo.", e, SwitchLevel.None, true);
+            ErrorManager.Instance.HandleException("Error while performing Undo/Redo.", e, SwitchLevel.Off, true);
             return null;
          }
       }
@@ -523,22 +517,22 @@ namespace SmartFrame.Modules.View.TMEMConfigurator {
                   case UndoRedoEventArgs.UndoRedoCommands.Undo:
                      UndoRedoCaretaker.Undo();
                      break;
-                  case UndoRedoEventArgs.UndoRedoCommands.UndoMultipe:
+                  case UndoRedoEventArgs.UndoRedoCommands.UNDO_MULTIPLE:
                      UndoRedoCaretaker.UndoMultiple(args.Steps);
                      break;
                   case UndoRedoEventArgs.UndoRedoCommands.Redo:
                      UndoRedoCaretaker.Redo();
                      break;
-                  case UndoRedoEventArgs.UndoRedoCommands.RedoMultiple:
+                  case UndoRedoEventArgs.UndoRedoCommands.REDO_MULTIPLE:
                      UndoRedoCaretaker.RedoMultiple(args.Steps);
                      break;
-                  case UndoRedoEventArgs.UndoRedoCommands.Commit:
+                  case UndoRedoEventArgs.UndoRedoCommands.COMMIT:
                      UndoRedoCaretaker.Commit(args.Description);
                      break;
-                  case UndoRedoEventArgs.UndoRedoCommands.Reset:
+                  case UndoRedoEventArgs.UndoRedoCommands.RESET:
                      UndoRedoCaretaker.Reset();
                      break;
-                  case UndoRedoEventArgs.UndoRedoCommands.Rollback:
+                  case UndoRedoEventArgs.UndoRedoCommands.ROLLBACK:
                      UndoRedoCaretaker.Rollback();
                      break;
                   default:
@@ -548,9 +542,9 @@ namespace SmartFrame.Modules.View.TMEMConfigurator {
                UpdateWizardUndoRedoButtons();
             }
          } catch (UndoRedoException ex) {
-            ErrorManager.Instance.HandleException(ex, SwitchLevel.None);
+            ErrorManager.Instance.HandleException(ex, SwitchLevel.Off);
          } catch (Exception ex) {
-            ErrorManager.Instance.HandleException(string.Format("Unexpected exception executing Undo/Redo command {0}", args.Command), ex, SwitchLevel.None, true);
+            ErrorManager.Instance.HandleException(string.Format("Unexpected exception executing Undo/Redo command {0}", args.Command), ex, SwitchLevel.Off, true);
          }
       }
       private void UpdateWizardUndoRedoButtons() {

@@ -1,10 +1,8 @@
 using Newtonsoft.Json;
 using SmartFrame.App;
 using SmartFrame.App.Manager;
-using SmartFrame.App.MessageEvent;
 using SmartFrame.App.Module;
 using SmartFrame.App.Module.IO;
-using SmartFrame.App.Module.Manager;
 using SmartFrame.App.Settings;
 using SmartFrame.App.Settings.Module;
 using SmartFrame.App.Settings.Module.View;
@@ -13,18 +11,9 @@ using SmartFrame.Basic.CANSpec;
 using SmartFrame.Modules.DataPro.Commander;
 using SmartFrame.Modules.DataPro.Interpretation;
 using SmartFrame.Modules.HW.MoxaOnCell;
-using SmartFrame.Modules.HW.SensorAdjustment;
-using SmartFrame.Modules.View.DataRecorder.XMLClasses;
 using SmartFrame.Modules.View.TargetDraw;
 using SmartFrame.Modules.View.TMEMConfigurator.ControlProxies;
-using SmartFrame.Modules.View.TMEMConfigurator.MessageEventSenderProxies;
-using SmartFrame.Modules.View.TMEMConfigurator.Settings;
 using SmartFrame.Modules.View.TMEMConfigurator.TISF;
-using SmartFrame.Modules.View.TMEMConfigurator.TISF.I16949_conditions;
-using SmartFrame.Modules.View.TMEMConfigurator.TISF.Polygone;
-using SmartFrame.Modules.View.TMEMConfigurator.Tracking;
-using SmartFrame.Services;
-using SmartFrame.Services.Manager;
 using SmartFrame.WPF.Controls;
 using System;
 using System.Collections.Generic;
@@ -36,6 +25,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Application = System.Windows.Application;
+using LaneSettings = SmartFrame.Modules.View.TMEMConfigurator.TISF.LaneSettings;
 
 namespace SmartFrame.Modules.View.TMEMConfigurator
 {

@@ -42,7 +42,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                 }
                 catch (System.Exception exc)
                 {
-                    ErrorManager.Instance.HandleException(exc, SmartFrame.App.Manager.SwitchLevel.appUserMessage);
+                    ErrorManager.Instance.HandleException(exc, SmartFrame.App.Manager.SwitchLevel.Error);
                 }
             }
 

@@ -1,11 +1,8 @@
 using SmartFrame.Basic;
 using SmartFrame.Basic.CANSpec;
 using SmartFrame.Generics;
-using SmartFrame.Modules.DataPro.Com;
 using SmartFrame.Modules.DataPro.Commander;
 using SmartFrame.Modules.DataPro.Interpretation;
-using SmartFrame.Modules.IO.HW.Temperature;
-using SmartFrame.Modules.SensorAdjustment;
 using SmartFrame.App;
 using SmartFrame.App.Manager;
 using SmartFrame.App.Module;
@@ -17,33 +14,21 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Windows.Input;
-using SmartFrame.App.Services;
-using SmartFrame.App.UI;
 using System.Windows;
-using SmartFrame.Basic.Overlays;
-using SmartFrame.Basic.App;
 using SmartFrame.Generics.Manager;
 using MessageBox = SmartFrame.WPF.Controls.MessageBox;
-using SmartFrame.Modules.DataPro.Commander.CAN;
-using SmartFrame.App.Enums;
 using SmartFrame.App.Forms;
 using SmartFrame.App.Forms.Connection;
-using SmartFrame.App.Forms.Module;
 using System.ComponentModel;
 using SmartFrame.Modules.View.TMEMConfigurator.TISF;
 using SmartFrame.Modules.View.TMEMConfigurator.Helper;
 using SmartFrame.Modules.View.TMEMConfigurator.Properties;
-using Miscellaneous = SmartFrame.Basic.CANSpec.Miscellaneous;
-using SensorMisalignmentEnumeration = SmartFrame.Modules.View.TMEMConfigurator.TISF.SensorMisalignmentEnumeration;
 using TISFSettings = SmartFrame.Modules.View.TMEMConfigurator.TISF.TISFSettings;
 using SensorSettings = SmartFrame.Modules.View.TMEMConfigurator.TISF.SensorSettings;
 using TMIBSettings = SmartFrame.Modules.View.TMEMConfigurator.TISF.TMIBSettings;
-using SmartFrame.Basic.App.UI;
-using SmartFrame.Basic.DataPro.TISF;
-using SmartFrame.Modules.Services;
-using SmartFrame.Modules.SensorAdjustment.Helper;
 using System.Windows.Controls;
 using System.Windows.Forms;
+using StatusBatchHelper = SmartFrame.Modules.DataPro.Commander.StatusBatchHelper;
 
 namespace SmartFrame.Modules.View.TMEMConfigurator
 {

@@ -7,18 +7,11 @@ using System.Windows.Threading;
 
 using SmartFrame;
 using SmartFrame.Basic;
-using SmartFrame.Configuration;
-using SmartFrame.Configuration.Controls;
-using SmartFrame.Appl;
 using SmartFrame.WPF.Controls;
 using SmartFrame.Modules.View.TMEMConfigurator.TISF;
-using SmartFrame.Modules.Sensor.Templates;
-using SmartFrame.Modules.Analysis.Statistics;
 using GMap.NET.WindowsPresentation;
 using GMap.NET;
 
-using MoxaOnCell.Types;
-using SmartFrame.Modules.SMSEthernet.Support;
 
 namespace SmartFrame.Modules.View.TMEMConfigurator {
     public class IWTriggers_Maintenance : IWTriggers {

@@ -4,7 +4,6 @@ using SmartFrame.Generics.Manager;
 using SmartFrame.Modules.View.TMEMConfigurator.ControlProxies;
 using SmartFrame.Modules.View.TMEMConfigurator.TISF;
 using SmartFrame.Util;
-using SmartFrame.Excepts;
 using SmartFrame.Basic;
 using SmartFrame.WPF.Controls;
 using System;

@@ -1,10 +1,8 @@
 using SmartFrame.App.Settings;
 using SmartFrame.Basic;
-using SmartFrame.Generics.Typedefs;
 using SmartFrame.Generic;
 using SmartFrame.App;
 using SmartFrame.Modules.View.TMEMConfigurator.TISF;
-using SmartFrame.Basic.Acquisition.TextReader;
 using SmartFrame.App.Module.IO;
 using SmartFrame.WPF.Controls;
 using SmartFrame.Modules.DataPro.Commander;
@@ -18,45 +16,27 @@ using System.Runtime.Remoting.Channels;
 using System.Text;
 using System.Windows.Forms;
 using SmartFrame.Modules.View.TMEMConfigurator.ControlProxies;
-using SmartFrame.App.Armour.Status;
-using SmartFrame.App.Goals;
 using SmartFrame.Basic.CANSpec;
 using SmartFrame.App.Settings.Module;
 using SmartFrame.App.Settings.Module.View;
 using Microsoft.DirectX;
 
-using SmartFrameSettingsEditor = SmartFrame.Generics.Typedefs.SmartFrameSettingsEditor;
 using IGetValue = SmartFrame.Basic.CANSpec.IGetValue;
 using System.Net.Http;
-using SmartFrame.Basic.SMSInterfaceUtils;
-using SmartFrame.App.Reporting.Reference;
+using static SmartFrame.Basic.SMSInterfaceUtils;
 using SmartFrame.Basic.CANSpecUtils.RRStatus;
-using static SmartFrame.Basic.VersionUtil;
 using System.Threading;
 using System.Drawing.Imaging;
 using System.Drawing.Drawing2D;
 using SmartFrame.Basic.HttpClient.Interfaces;
-using SmartFrame.WPF.Controls.MessageBox.Contracts;
 using SmartFrame.Modules.DataPro.Interpretation;
 using SmartFrame.Modules.View.TMEMConfigurator.Properties;
-using SmartFrame.Basic.AOI;
-using SmartFrame.Modules.DataPro.Diagnostics;
 using SmartFrame.Modules.View.DataRecorder;
-using SmartFrame.Basic.Serialization;
-using SmartFrame.WPF.Controls.Model;
 using SmartFrame.App.Module;
-using SmartFrame.WPF.Controls.Interfaces;
 using SmartFrame.Modules.View.TMEMConfigurator.Helper;
-using SmartFrame.Modules.Model.Peripherals.Serial;
-using SmartFrame.Basic.Calc;
-using SmartFrame.Basic.Timing;
-using SmartFrame.Modules.Model.DevTool;
-using SmartFrame.Modules.Remote;
 using SmartFrame.Modules.View.SMSCommand;
 using SmartFrame.Generics.Manager;
 using SmartFrame.App.Module.HW;
-using SmartFrame.Generics.Wizard.Slide;
-using SmartFrame.Generics.ErrorResponse;
 
 namespace SmartFrame.Modules.View.TMEMConfigurator  //use this namespace to avoid name colission!!
 {

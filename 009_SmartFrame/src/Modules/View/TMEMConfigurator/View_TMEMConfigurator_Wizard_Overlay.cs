@@ -6,7 +6,6 @@ using SmartFrame.Generic.ControlProxies;
 using SmartFrame.Generic.Interfaces;
 using SmartFrame.Modules.View.TMEMConfigurator.ControlProxies;
 using SmartFrame.Modules.View.TMEMConfigurator.TISF;
-using SmartFrame.Modules.View.TMEMConfigurator.Wizard;
 using System;
 using System.Collections.Generic;
 using System.Windows;
@@ -231,9 +230,9 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
             adjustCtrl.initDX3D(Master.form.MDXControl);
             extentCtrl.initDX3D(TMEMControl);
 
-            SetFile(tisf.Location.Overlay.ImageFile.GetAbsolutePath());
+            SetFile(SmartFrame.Basic.FileUtil.GetAbsolutePath(tisf.Location.Overlay.ImageFile));
             if (isFileProvider)
-                searchControl.Input.Text = currentFile.RelativePath();
+                searchControl.Input.Text = SmartFrame.Basic.FileUtil.RelativePath(currentFile);
             ShowHelp.FileName = Helper.EMCONSTS.VIDEOFILENAME_OVERLAY;
             base.OnPageEnter();
 

@@ -11,6 +11,7 @@ using SmartFrame.Basic;
 using SmartFrame.Modules.View.TMEMConfigurator.ControlProxies;
 using SmartFrame.Modules.View.TMEMConfigurator.TISF;
 using SmartFrame.WPF.Controls;
+using LaneSettings = SmartFrame.Modules.View.TMEMConfigurator.TISF.LaneSettings;
 
 namespace SmartFrame.Modules.View.TMEMConfigurator
 {
@@ -164,7 +165,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
             
             // Passing noUndoRedoEvent records the change without raising an undo/redo entry.
             if (!noUndoRedoEvent.Equals(UndoRedoInfo) && Owner != null)
-                Owner.RaiseUndoRedoEvent(UndoRedoEventArgs.UndoRedoCommands.Do, masterName + ": " + UndoRedoInfo);
+                Owner.RaiseUndoRedoEvent(UndoRedoEventArgs.UndoRedoCommands.COMMIT, masterName + ": " + UndoRedoInfo);
         }
 
         public string SaveToFile {

@@ -84,13 +84,13 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
             // Zones with a lane number above 0 get a thicker outline.
             float w = zs.Lane > 0 ? 3f : 2f;
 
-            Line2D.AddLine2D(LP, LineTypes.straight, ArrowLineTypes.None, c, w, list);
-            Line2D.AddLine2D(RP, LineTypes.straight, ArrowLineTypes.None, c, w, list);
+            Line2D.AddLine2D(LP, LineTypes.Loop, ArrowLineTypes.None, c, w, list);
+            Line2D.AddLine2D(RP, LineTypes.Loop, ArrowLineTypes.None, c, w, list);
 
-            list.Add(new Line2D(LineTypes.straight, RP[0].getPointF(), LP[0].getPointF(), c) { Width = w });
+            list.Add(new Line2D(LineTypes.Loop, RP[0].getPointF(), LP[0].getPointF(), c) { Width = w });
 
             int idx = P.Length - 1;
-            list.Add(new Line2D(LineTypes.straight, RP[idx].getPointF(), LP[idx].getPointF(), c) { Width = w });
+            list.Add(new Line2D(LineTypes.Loop, RP[idx].getPointF(), LP[idx].getPointF(), c) { Width = w });
 
             var laenge = VectorCalc.getLength(P);
             // Mark half length is an eighth of the zone or four times the half width, whichever is
@@ -104,15 +104,15 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                 if (l > laenge / 3)
                     l = laenge / 3;
                 laenge = laenge / 2;
-                Line2D.AddLine2D(VectorCalc.getSubsegment(P, laenge - l, laenge + l), LineTypes.straight, glt, c, 2.5f, list);
+                Line2D.AddLine2D(VectorCalc.getSubsegment(P, laenge - l, laenge + l), LineTypes.Loop, glt, c, 2.5f, list);
             }
             else
             {
                 // Long zones get two marks, centred at a quarter and three quarters of the length.
                 laenge = laenge / 4;
-                Line2D.AddLine2D(VectorCalc.getSubsegment(P, laenge - l, laenge + l), LineTypes.straight, glt, c, 2.5f, list);
+                Line2D.AddLine2D(VectorCalc.getSubsegment(P, laenge - l, laenge + l), LineTypes.Loop, glt, c, 2.5f, list);
                 laenge = laenge * 3;
-                Line2D.AddLine2D(VectorCalc.getSubsegment(P, laenge - l, laenge + l), LineTypes.straight, glt, c, 2.5f, list);
+                Line2D.AddLine2D(VectorCalc.getSubsegment(P, laenge - l, laenge + l), LineTypes.Loop, glt, c, 2.5f, list);
             }
 
 
@@ -120,7 +120,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
             // so the label sits below the first corner whatever the map rotation.
             Vector vec = trafo.ScreenToWorld(trafo.WorldToScreen(RP[0]) + new Vector(0, 1)) - RP[0];
             vec.Normalize();
-            String2D s = new String2D(LineTypes.straight, (RP[0] + vec * 0.3).getPointF(), getDescription(zs), c, 8);
+            String2D s = new String2D(LineTypes.Loop, (RP[0] + vec * 0.3).getPointF(), getDescription(zs), c, 8);
             list2.Add(s);
 
             this.RenderControl.UpdateLines(zs, list);

@@ -20,11 +20,12 @@ using System.Windows.Media.Media3D;
 using System.Threading;
 using System.Windows.Controls.Primitives;
 using System.ComponentModel;
-using SmartFrame.Basic.UndoRedoEventArgs;
+using static SmartFrame.Basic.UndoRedoEventArgs;
 using SmartFrame.Modules.View.TMEMConfigurator.TISF;
 using System.Windows.Forms;
 using System.Security.Policy;
 using SmartFrame.Generic.Interfaces;
+using LaneSettings = SmartFrame.Modules.View.TMEMConfigurator.TISF.LaneSettings;
 
 namespace SmartFrame.Modules.View.TMEMConfigurator
 {
@@ -711,7 +712,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                 if (Context.Sensors.Count == 1)
                     CommitChange(Context.Sensors[0], new CompareTISFResult(), UndoRedoEventArgs.GetDecoratedUndoRedoInfo(WizPageParent, UndoRedoInfo));
                 else
-                    Root.RaiseUndoRedoEvent(UndoRedoCommands.AddTransaction, UndoRedoEventArgs.GetDecoratedUndoRedoInfo(WizPageParent, UndoRedoInfo));
+                    Root.RaiseUndoRedoEvent(UndoRedoEventArgs.UndoRedoCommands.COMMIT, UndoRedoEventArgs.GetDecoratedUndoRedoInfo(WizPageParent, UndoRedoInfo));
 
             }
             BatchBackgroundWorker.OnWorkCompleted(txtInfo, SmartFrame.WPF.Controls.Properties.Resources.btnLoadText, Result);

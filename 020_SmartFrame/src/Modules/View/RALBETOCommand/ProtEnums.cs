@@ -21,7 +21,9 @@ namespace SmartFrame.Modules.View.RALBETOCommand
         /// Optional callback a handler can invoke with the command's result; it may be left null.
         /// </summary>
         public CommandResultDelegate HandleCommandResult;
-        public enum CommandType { NONE = 0, SAVE_TO_EEPROM_DSP = 1, UAT_SAVE_TO_EEPROM_COPROCESSOR = 2};
+        public enum CommandType { NONE = 0, SAVE_TO_EEPROM_DSP = 1, UAT_SAVE_TO_EEPROM_COPROCESSOR = 2,
+            // Name the data recorder view (part 034) uses: its recorder lives in the co-processor.
+            Save = UAT_SAVE_TO_EEPROM_COPROCESSOR };
     }
 
     /// <summary>
@@ -143,6 +145,14 @@ namespace SmartFrame.Modules.View.RALBETOCommand
                 default:
                     break;
             }
+        }
+
+        /// <summary>
+        /// A write without read-back (part 034).
+        /// </summary>
+        public SingleUATCommandEventArgs(int deviceID, int busNr, int action, int parameter, int value)
+            : this(deviceID, busNr, action, parameter, value, ReadWriteModes.Write, true)
+        {
         }
 
         /// <summary>

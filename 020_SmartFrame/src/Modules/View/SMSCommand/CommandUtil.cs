@@ -61,7 +61,14 @@ namespace SmartFrame.Modules.View.SMSCommand
             VerAperture,
             RollAngle,
             Mount_Radar_Angel_INThorizonPlane,
-            Store
+            Store,
+            // Names part 053 (TMConfigurator alignment) uses.
+            X = XPos,
+            Y = YPos,
+            Height = ZPosGround,
+            Ori = XYOri,
+            Elevation = XZOri,
+            Roll = YZOri
         };
 
         #endregion

@@ -59,6 +59,8 @@ namespace SmartFrame.Modules.View.SMSCommand
 
 		// Names other versions of this enum use; the last ones are types those versions add.
 		F_Int = Int,
+		// Name the 3D position view (part 035) sends its UAT values with.
+		UAT = Int,
 		Integer = Int,
 		F_Float = VirtualFloat,
 		Float = VirtualFloat,
@@ -83,7 +85,29 @@ namespace SmartFrame.Modules.View.SMSCommand
 		Unit = 21,
 		Bus = 22,
 		range = 23,
-		Dec = Int
+		Dec = Int,
+		// Names the commander views use (parts 025 and 047): the format selection and the type labels.
+		FLOAT32_TC = Int,
+		FLOAT32_IEEE = IEEE754Float,
+		UINT32 = uint32,
+		INT8 = int8,
+		UINT8 = uint8,
+		INT16 = int16,
+		UINT16 = uint16,
+		S8 = int8,
+		S16 = int16,
+		S32 = int32,
+		U8 = uint8,
+		U16 = uint16,
+		U32 = uint32,
+		S64 = int64,
+		U64 = uint64,
+		F32 = f32,
+		FL = VirtualFloat,
+		D64 = f64,
+		// Names the traffic configurator (part 053) uses.
+		Int32 = int32,
+		UByte = uint8
 	}
 
 	[ResourceManagerName("SmartFrame.Modules.View.SMSCommand.Properties.Resources")]
@@ -117,7 +141,47 @@ namespace SmartFrame.Modules.View.SMSCommand
 		ReadRS485 = ParameterWrite,
 		// Names the CAN recorder (part 021) uses: a read with indices, an action the device does not answer.
 		ReadIndexed = ParameterRead,
-		NoReturnMessageExpected = 12
+		NoReturnMessageExpected = 12,
+		// Kinds the TMEM configurator (part 009) names.
+		Assignment = 13,
+		COMMAND = 14,
+		DaemonQuery = 15,
+		DaemonSetting = 16,
+		EXECUTE_NORESPONSE = 17,
+		G = 18,
+		GET = 19,
+		GET_REQUEST = 20,
+		GET_RESPONSE = 21,
+		GetUAT = 22,
+		GetUATFromNVM = 23,
+		None = 24,
+		QUERY = 25,
+		Query = 26,
+		READ_ONLY = 27,
+		READ_WRITE = 28,
+		Request = 29,
+		RequestParameter = 30,
+		SET = 31,
+		SET_AND_QUERY = 32,
+		SET_REQUEST = 33,
+		Set = 34,
+		SetUAT = 35,
+		SetUATToNVM = 36,
+		TRIGGER = 37,
+		TRIGGER_RESPONSE = 38,
+		TYPE_16BIT = 39,
+		UATGetExt = 40,
+		UATRead = 41,
+		UATReadAck = 42,
+		UATSet = 43,
+		UATSetExt = 44,
+		UATWriteAck = 45,
+		WriteConfiguration = 46,
+		WriteToolCommand = 47,
+		read = 48,
+		smGet = 49,
+		smSet = 50,
+		write = 51
 	}
 
 	[ResourceManagerName("SmartFrame.Modules.View.SMSCommand.Properties.Resources")]
@@ -137,7 +201,10 @@ namespace SmartFrame.Modules.View.SMSCommand
 		SMS = 4,
 		UATv0 = -1,
 		V0 = UATv0,
-		V3 = UATv3
+		V3 = UATv3,
+		// Names the sequence editor uses (part 025) for the formats with two and four indices.
+		V2t = UATv2,
+		V2tm = UATv4
 	}
 
 	[ResourceManagerName("SmartFrame.Modules.View.SMSCommand.Properties.Resources")]
@@ -163,6 +230,23 @@ namespace SmartFrame.Modules.View.SMSCommand
 		SignatureRequest = 3,
 		Detect = 4,
 		undefined = -1,
-		isWrite = Write
+		isWrite = Write,
+		// The three states of the commander views' read/write toggle (parts 025 and 047);
+		// Auto and None leave the mode open.
+		ALWAYS = ReadOnly,
+		AUTO = Write,
+		NEVER = WriteRead,
+		Off = ReadOnly,
+		Auto = undefined,
+		Check = ReadOnly,
+		ReadWrite = WriteRead,
+		None = undefined,
+		// Names the traffic configurator (part 053) uses: send and read back, send only, read.
+		AsyncRead = WriteRead,
+		AsyncWrite = Write,
+		Track = ReadOnly,
+		Get = ReadOnly,
+		// Name the data recorder view (part 034) uses for a read that is not kept.
+		ReadSingleVolatile = ReadOnly
 	}
 }

@@ -737,8 +737,9 @@ namespace SmartFrame.Modules.File.CANDataSink {
 
             SendCommands(true, true);
 
-            // For an internal record the header is rewritten as on restart.
-            return OnRecordBeginInternal(fs, CANDSSettings.IsInternalRecord);
+            // For an internal record the header is rewritten as on restart; so is it for a file
+            // opened without a pre-record (NEW_RECORD_FILE), which is still empty.
+            return OnRecordBeginInternal(fs, CANDSSettings.IsInternalRecord || 0 == fs.Position);
         }
 
         private bool OnRecordBeginInternal(FileStream fs, bool restart = false) {

@@ -63,6 +63,7 @@ namespace SmartFrame.App.Manager
         LowCritical = Warning,
         Critical = Error,
         WARNING = Warning,
+        warning = Warning,
         ShowMsgBox = Error,
         ShowDebugText = Verbose,
         SwitchApplication = GetFromConfiguration,
@@ -118,5 +119,20 @@ namespace SmartFrame.App.Manager
         ErrorOk = Error,
         ConfigShowFail = Warning,
         ConfigShowFailAcknowledge = Error,
+        BlockLocal = Warning,
+        // Names the log analyzer uses (part 028); Unknown takes the entries of no own colour.
+        STOPERROR = StopError,
+        DEBUG = Verbose,
+        Debugging = Verbose,
+        Unknown = Verbose,
+        // Name the file splitter uses (part 052) for errors shown to the user.
+        View = Error,
+        // Name the data recorder view (part 034) uses for an error the user must see.
+        DisableApp = Error,
+        // Names part 016 (traffic configurator) uses.
+        ReportToUser = Error,
+        Work = Info,
+        DETAILED_INFO = Verbose,
+        ERR_DEVELOPING_CAUGHT = Warning,
     }
 }

@@ -316,18 +316,17 @@ namespace SmartFrame.Modules.File.ASCDataSource
                 // Example: 50 percent of a 2000000 byte file gives position 1000000.
                 long targetPosition = (long)(fs.Length * percentage / 100.0f);
                 relativeHostTimeShift = 0;
-                // Picks the first recorded position at or after the target, falling back to the
-                // last entry, so the running sum matches the frame found by the backward read
-                // below.
+                // Picks the last recorded position at or before the target, so the running sum
+                // matches the frame found by the backward read below (a line the target cuts
+                // does not parse; the frame before it does).
                 for (int i = 0; i < relativeLookupTable.Count; i++)
                 {
                     RelativeLookupRecord record = relativeLookupTable[i];
-                    if (record.streamPosition >= targetPosition ||
-                        i == relativeLookupTable.Count - 1)
+                    if (record.streamPosition > targetPosition)
                     {
-                        relativeHostTimeShift = record.hostTimeShift;
                         break;
                     }
+                    relativeHostTimeShift = record.hostTimeShift;
                 }
                 sr.BaseStream.Position = targetPosition;
 
@@ -356,6 +355,8 @@ namespace SmartFrame.Modules.File.ASCDataSource
         {
             // Replay resumes 16 bytes in; GetFileInfo rejects files shorter than 16 bytes.
             fs.Position = 0 + 16;
+            // The reader follows the stream the worker reopened, as in InitReplayCustom.
+            sr = new ExStringReader(fs);
             fileCurrentTime = 0;
 
             canDataSource.RaiseNewDataEvent(new DataEventArgs(0, SyncType.Automatic));

@@ -919,6 +919,18 @@ else
                 case CameraDirectionChange.Right:
                     MoveCameraDirection(ref camDirection, camLocation, new Vector3(directionDiff, 0, 0));
                     break;
+                case CameraDirectionChange.Diagonalup_Left:
+                    MoveCameraDirection(ref camDirection, camLocation, new Vector3(-directionDiff, -directionDiff, 0));
+                    break;
+                case CameraDirectionChange.Diagonalup_Right:
+                    MoveCameraDirection(ref camDirection, camLocation, new Vector3(directionDiff, -directionDiff, 0));
+                    break;
+                case CameraDirectionChange.Diagonaldown_Left:
+                    MoveCameraDirection(ref camDirection, camLocation, new Vector3(-directionDiff, directionDiff, 0));
+                    break;
+                case CameraDirectionChange.Diagonaldown_Right:
+                    MoveCameraDirection(ref camDirection, camLocation, new Vector3(directionDiff, directionDiff, 0));
+                    break;
             }
         }
         public void MoveCameraDirection(ref Vector3 camDirection, Vector3 camLocation, Vector3 diff)

@@ -533,7 +533,16 @@ namespace SmartFrame.Modules.View.TargetDraw
             Left,
             Right,
             Up,
-            Down
+            Down,
+            LookDown,
+            LookUp,
+            TurnRight,
+            TurnLeft,
+            // Numpad moves of the traffic configurator (part 053).
+            Diagonalup_Left,
+            Diagonalup_Right,
+            Diagonaldown_Left,
+            Diagonaldown_Right
         }
 
         public delegate string TooltipTargetTextEventHandler(object sender, TargetToDraw targets);

@@ -300,7 +300,7 @@ namespace SmartFrame.Modules.View.TargetDraw
         /// <summary>
         /// The check states are brought up to date each time the menu opens.
         /// </summary>
-        private void ContextMenuStrip_Opening(object sender, CancelEventArgs e)
+        protected virtual void ContextMenuStrip_Opening(object sender, CancelEventArgs e)
         {
             UpdateContextMenuItems();
         }

@@ -18,6 +18,7 @@ using SmartFrame.App.Forms;
 using System.Threading.Tasks;
 using SmartFrame.App.Module.IO;
 using SmartFrame.Modules.DataPro.UMRR.Helper;
+using DisplayType = SmartFrame.App.Settings.Module.View.DisplayTypes;
 
 
 namespace SmartFrame.Modules.View.TargetDraw

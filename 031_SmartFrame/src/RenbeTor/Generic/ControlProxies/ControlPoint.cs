@@ -85,7 +85,9 @@ namespace SmartFrame.Generic.ControlProxies
         /// <summary>
         /// 状態の種類
         /// </summary>
-        public enum States { Open, Highlighted, Selectable, Fixed, Reference, Hidden, Normal, MouseOver };
+        public enum States { Open, Highlighted, Selectable, Fixed, Reference, Hidden, Normal, MouseOver,
+            // States the TMEM configurator (part 009) gives its points.
+            activated, Assignment, ControlPointState, Disabled, Dragged, Finished, Home, Inactive, LightBlue, Orange, Red, Shadows, SnormalMove, SselectedMove, Touched, SelectedIdle };
 
         /// <summary>
         /// コンストラクタ

@@ -9,6 +9,11 @@ namespace SmartFrame.Generic.Interfaces
         Base,
         /// <summary>   An enum constant representing the selected option.   </summary>
         Selected,
+        // Layers the TMEM configurator (part 009) draws on, below MaxLayer so they are rendered.
+        VisualLayer1,
+        VisualLayer2,
+        VisualLayer3,
+        OverObjects,
         /// <summary>   An enum constant representing the maximum layer option.   </summary>
         MaxLayer,
     }

@@ -394,6 +394,19 @@ namespace SmartFrame.App.Forms.Connection
       UMRRMode = UMRR,
       TMIBv2Mode = TMIBv2,
       UDPMode = UDP,
+      // Proxy modes the TMEM configurator (part 009) sets.
+      [EnumMember]
+      Undefined = 5,
+      [EnumMember]
+      Alone = 6,
+      [EnumMember]
+      Mixed = 7,
+      [EnumMember]
+      NoProxy = 8,
+      [EnumMember]
+      Slave = 9,
+      [EnumMember]
+      TCPClient = 10,
     }
 
     private NetworkAddress networkAddress;

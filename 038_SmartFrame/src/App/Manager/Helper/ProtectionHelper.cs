@@ -34,5 +34,31 @@ namespace SmartFrame.App.Manager.Helper
         /// have.
         /// </summary>
         public bool isRegisteredUS => false;
+
+        /// <summary>
+        /// A customer registration (the TMEM configurator hides device lists for it) is a kind of
+        /// full registration, which this installation does not have.
+        /// </summary>
+        public bool IsSyvilinCustomer() => false;
+
+        /// <summary>
+        /// Virtual devices are a feature of a full registration.
+        /// </summary>
+        public bool VirtualDeviceSupported() => Verified;
+
+        /// <summary>
+        /// Country restrictions a registration can carry.
+        /// </summary>
+        public enum RegisterRestrictions
+        {
+            None,
+            RestrictAccess,
+        }
+
+        /// <summary>
+        /// The country restriction of the registration; an unregistered installation has no
+        /// country code registered, so none.
+        /// </summary>
+        public RegisterRestrictions RegisteredCountryCode => RegisterRestrictions.None;
     }
 }

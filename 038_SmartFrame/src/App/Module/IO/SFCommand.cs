@@ -109,6 +109,23 @@ namespace SmartFrame.App.Module.IO
         NEW_CANSPEC = CMD_NEW_SPEC_LOADED,
         // [0] beam colours, [1] radar barriers, [2] alarm zones, [3] alarms, [4] camera ranges.
         SEND_COMMAND_TO_THE_VIEW = NewAlarmAnalyzerResultsForTargetDraw,
+        // Parts 025 and 047: the commander views query the commander (repository operations,
+        // sends) and read or write its parameters.
+        SMSManager = StartManagerSwitch,
+        SMSParameter = SetParameter,
+        // The traffic configurator (parts 016, 053): asks a view for its devices (results: true
+        // and the device list, or false and a message); passes on a statistic frame it got.
+        ReadDevices = 900,
+        TMCStatisticFrame = 901,
+        // The traffic statistic viewer (part 014) shows one per-vehicle record: [0] sensor ID,
+        // [1] ms, [2] s, [3] object number, [4] object ID, [5] lane, [6] measuring line,
+        // [7] class (ints), [8] speed in km/h (float); optional [9] bus, [10] heading, [11] lane
+        // shown, [12] object length, [13] sensor key.
+        TrafficManagement_HandlePerVehicleCountData,
+        // The TMEM configurator (part 009): commands it takes from other modules, and its standby
+        // and raw vehicle count requests.
+        RecordData, Sync, RequestSMSDownloadParameters, IsWizardStillOpen, ResetDeviceProxies, BatchSMSCommand,
+        Standby, VehicleCount_RawData,
     }
 
     /// <summary>

@@ -9,6 +9,8 @@ namespace SmartFrame.App.Module.IO
         {
             Get,
             Set,
+            Read = Get,
+            Write = Set,
         }
     }
 }

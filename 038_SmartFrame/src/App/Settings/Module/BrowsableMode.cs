@@ -41,5 +41,12 @@ namespace SmartFrame.App.Settings.Module
         // Names the download view (part 037) uses; shown like ShowRO.
         eConditional = Always,
         ReadOnlyWithOpenFileButton = Always,
+        // Names the data recorder view (part 034) uses.
+        Category = Always,
+        DefaultBrowsable = Always,
+        // Names the TMEM configurator (part 009) uses.
+        Normal = Always,
+        Hidden = Never,
+        DevMode = AdvancedOnly,
     }
 }

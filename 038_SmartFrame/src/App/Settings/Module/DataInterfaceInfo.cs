@@ -58,6 +58,12 @@ namespace SmartFrame.App.Settings.Module
             // Names View_SMSCommand uses.
             ReceiveData = Input,
             SendData = Output,
+            // Names the sequence commander uses (part 025).
+            Incomming = Input,
+            Outgoing = Output,
+            // Names the CAN sender uses (part 047) for its command input and output.
+            tcp = Input,
+            udp = Output,
             // Name the download view uses for a command input.
             COMMAND_INPUT = Input,
             // The command input of File_Video (part 033).
@@ -73,6 +79,12 @@ namespace SmartFrame.App.Settings.Module
             // Names the target view uses (part 029): its data and command inputs, its command output.
             DataInput = Input,
             Event = Output,
+            // Names the data recorder and 3D position views use (parts 034, 035): their interpreted
+            // data input, then their command output.
+            ClipComm = Input,
+            BreakoutBox = Output,
+            CAN_1 = Input,
+            CAN_0 = Output,
         }
 
         private static readonly Random random = new Random();

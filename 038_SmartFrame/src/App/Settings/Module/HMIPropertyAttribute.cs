@@ -141,6 +141,17 @@ namespace SmartFrame.App.Settings.Module
         }
 
         /// <summary>
+        /// Object kinds part 016 names; each is shown like BrowsableMode.Always.
+        /// </summary>
+        public enum eObjType { NORMAL, REFERENCE, CATEGORIZED_MULTINODE }
+
+        public HMIPropertyAttribute(eObjType objType, Type settingsType, string categoryName,
+            [CallerMemberName] string group = "", [CallerMemberName] string propertyName = "")
+            : this(BrowsableMode.Always, settingsType, categoryName, group, propertyName)
+        {
+        }
+
+        /// <summary>
         /// Form with a display name key (HMIName) and a description key of its own.
         /// </summary>
         public HMIPropertyAttribute(Type ifcType, string HMIGroup, string HMIName, string HMIDescription,

@@ -122,6 +122,22 @@ namespace SmartFrame.App.Settings.Module
         {
         }
 
+        /// <summary>
+        /// Called before settings are imported into this object.
+        /// </summary>
+        public virtual void OnImportEntry()
+        {
+        }
+
+        /// <summary>
+        /// Receives the imported entries and returns the list to use; null, or this default (the
+        /// imported list itself), lets the imported list replace the present one.
+        /// </summary>
+        public virtual Dictionary<string, object> OnImportMerge(Dictionary<string, object> importedList)
+        {
+            return importedList;
+        }
+
         public ModuleSettings(SerializationInfo info, StreamingContext context) : base(info, context)
         {
         }

@@ -1,7 +1,6 @@
 using SmartFrame.App.Forms.Controller;
 using SmartFrame.App.Manager;
 using SmartFrame.App.Module;
-using SmartFrame.App.Module.Controller;
 using SmartFrame.App.Module.View;
 using SmartFrame.App.Properties;
 using SmartFrame.App.Settings;

@@ -1,4 +1,4 @@
-using SmartFrame.App.Control;
+using SmartFrame.App.Controls;
 using SmartFrame.App.Manager;
 using SmartFrame.App.Module;
 using SmartFrame.App.Settings.Module.File;

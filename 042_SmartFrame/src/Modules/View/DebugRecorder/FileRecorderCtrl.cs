@@ -4,7 +4,7 @@ namespace SmartFrame.Modules.View.DebugRecorder
     using System.ComponentModel;
     using System.Windows;
 
-    using SmartFrame.App.Control;
+    using SmartFrame.App.Controls;
     using SmartFrame.App.Manager;
     using SmartFrame.App.Module;
     using SmartFrame.App.Settings.Module.File;

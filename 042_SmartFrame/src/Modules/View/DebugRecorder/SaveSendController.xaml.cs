@@ -17,6 +17,7 @@ using System.Diagnostics;
 using System.Reflection;
 using System.Windows.Input;
 using SmartFrame.WPF.Controls.Properties;
+using Resources = SmartFrame.WPF.Controls.Properties.Resources;
 
 namespace SmartFrame.Modules.View.DebugRecorder
 {

@@ -201,11 +201,110 @@ namespace SmartFrame.WPF.Controls.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to success.
+        /// </summary>
+        public static string str_success {
+            get {
+                return ResourceManager.GetString("str_success", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to failed.
+        /// </summary>
+        public static string str_failed {
+            get {
+                return ResourceManager.GetString("str_failed", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to none.
+        /// </summary>
+        public static string str_none {
+            get {
+                return ResourceManager.GetString("str_none", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Do not show this message again.
         /// </summary>
         public static string str_DoNotShowAgain {
             get {
                 return ResourceManager.GetString("str_DoNotShowAgain", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Azimuth.
+        /// </summary>
+        public static string str_Azimuth {
+            get {
+                return ResourceManager.GetString("str_Azimuth", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Elevation.
+        /// </summary>
+        public static string str_Elevation {
+            get {
+                return ResourceManager.GetString("str_Elevation", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Roll.
+        /// </summary>
+        public static string str_Roll {
+            get {
+                return ResourceManager.GetString("str_Roll", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Upside down.
+        /// </summary>
+        public static string str_UpsideDown {
+            get {
+                return ResourceManager.GetString("str_UpsideDown", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Cancel.
+        /// </summary>
+        public static string btnCancelText {
+            get {
+                return ResourceManager.GetString("btnCancelText", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Attachments.
+        /// </summary>
+        public static string str_eMailDialog_AttachmentsPrefix {
+            get {
+                return ResourceManager.GetString("str_eMailDialog_AttachmentsPrefix", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to SmartFrame user.
+        /// </summary>
+        public static string str_eMailDialog_DefaultName {
+            get {
+                return ResourceManager.GetString("str_eMailDialog_DefaultName", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Please describe the problem here..
+        /// </summary>
+        public static string str_eMailDialog_EnterMessage {
+            get {
+                return ResourceManager.GetString("str_eMailDialog_EnterMessage", resourceCulture);
             }
         }
         
@@ -904,6 +1003,294 @@ namespace SmartFrame.WPF.Controls.Properties {
             get {
                 object obj = ResourceManager.GetObject("imgVan", resourceCulture);
                 return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Alt.
+        /// </summary>
+        public static string KeyStr_Alt {
+            get {
+                return ResourceManager.GetString("KeyStr_Alt", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to click.
+        /// </summary>
+        public static string KeyStr_Click {
+            get {
+                return ResourceManager.GetString("KeyStr_Click", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Ctrl.
+        /// </summary>
+        public static string KeyStr_Ctrl {
+            get {
+                return ResourceManager.GetString("KeyStr_Ctrl", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to double-click.
+        /// </summary>
+        public static string KeyStr_DoubleClick {
+            get {
+                return ResourceManager.GetString("KeyStr_DoubleClick", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to drag.
+        /// </summary>
+        public static string KeyStr_Drag {
+            get {
+                return ResourceManager.GetString("KeyStr_Drag", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Left mouse button.
+        /// </summary>
+        public static string KeyStr_MouseLeft {
+            get {
+                return ResourceManager.GetString("KeyStr_MouseLeft", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Middle mouse button.
+        /// </summary>
+        public static string KeyStr_MouseMiddle {
+            get {
+                return ResourceManager.GetString("KeyStr_MouseMiddle", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Right mouse button.
+        /// </summary>
+        public static string KeyStr_MouseRight {
+            get {
+                return ResourceManager.GetString("KeyStr_MouseRight", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Mouse wheel.
+        /// </summary>
+        public static string KeyStr_MouseWheel {
+            get {
+                return ResourceManager.GetString("KeyStr_MouseWheel", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Shift.
+        /// </summary>
+        public static string KeyStr_Shift {
+            get {
+                return ResourceManager.GetString("KeyStr_Shift", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Open existing TISF file.
+        /// </summary>
+        public static string OpenExistingTISFDialog_Title {
+            get {
+                return ResourceManager.GetString("OpenExistingTISFDialog_Title", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Apply.
+        /// </summary>
+        public static string btnApplyText {
+            get {
+                return ResourceManager.GetString("btnApplyText", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Load.
+        /// </summary>
+        public static string btnLoadText {
+            get {
+                return ResourceManager.GetString("btnLoadText", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Activated.
+        /// </summary>
+        public static string str_Activated {
+            get {
+                return ResourceManager.GetString("str_Activated", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Any.
+        /// </summary>
+        public static string str_Any {
+            get {
+                return ResourceManager.GetString("str_Any", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Assignment.
+        /// </summary>
+        public static string str_Assignment {
+            get {
+                return ResourceManager.GetString("str_Assignment", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Changed.
+        /// </summary>
+        public static string str_Changed {
+            get {
+                return ResourceManager.GetString("str_Changed", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Color.
+        /// </summary>
+        public static string str_Color {
+            get {
+                return ResourceManager.GetString("str_Color", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Deactivated.
+        /// </summary>
+        public static string str_Deactivated {
+            get {
+                return ResourceManager.GetString("str_Deactivated", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Details.
+        /// </summary>
+        public static string str_Details {
+            get {
+                return ResourceManager.GetString("str_Details", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Get, then all.
+        /// </summary>
+        public static string str_GetThenAll {
+            get {
+                return ResourceManager.GetString("str_GetThenAll", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Height.
+        /// </summary>
+        public static string str_Height {
+            get {
+                return ResourceManager.GetString("str_Height", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The configuration has not been saved. Continue anyway?.
+        /// </summary>
+        public static string str_IW_MbNoSave {
+            get {
+                return ResourceManager.GetString("str_IW_MbNoSave", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to New.
+        /// </summary>
+        public static string str_New {
+            get {
+                return ResourceManager.GetString("str_New", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Node.
+        /// </summary>
+        public static string str_Node {
+            get {
+                return ResourceManager.GetString("str_Node", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Nodes.
+        /// </summary>
+        public static string str_Nodes {
+            get {
+                return ResourceManager.GetString("str_Nodes", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to No..
+        /// </summary>
+        public static string str_NumberShort {
+            get {
+                return ResourceManager.GetString("str_NumberShort", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to length.
+        /// </summary>
+        public static string str_length {
+            get {
+                return ResourceManager.GetString("str_length", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to removed.
+        /// </summary>
+        public static string str_removed {
+            get {
+                return ResourceManager.GetString("str_removed", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to succeeded.
+        /// </summary>
+        public static string str_succeeded {
+            get {
+                return ResourceManager.GetString("str_succeeded", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to unknown.
+        /// </summary>
+        public static string str_unknown {
+            get {
+                return ResourceManager.GetString("str_unknown", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to width.
+        /// </summary>
+        public static string str_width {
+            get {
+                return ResourceManager.GetString("str_width", resourceCulture);
             }
         }
     }

@@ -15,12 +15,12 @@ namespace SmartFrame.App.Settings.Module.View
     [Serializable]
     public class LanesCoverageTest : CoverageTest
     {
-        public static Dictionary<SensorBeamTypes, int> AdjustDefaultMaxNumberRecommendedLanes(Dictionary<SensorBeamTypes, int> refDefinition)
+        public static Dictionary<SmartFrame.SensorBeamTypes, int> AdjustDefaultMaxNumberRecommendedLanes(Dictionary<SmartFrame.SensorBeamTypes, int> refDefinition)
         {
             // Fills gaps in place and returns the same instance, so callers holding the stored map
             // see the added keys. Keys already present, including ones not in the supported list,
             // are left untouched.
-            foreach(SensorBeamTypes type in TMEMConfiguratorSettings.SupportedAntennaTypes)
+            foreach(SmartFrame.SensorBeamTypes type in TMEMConfiguratorSettings.SupportedAntennaTypes)
                 if (!refDefinition.ContainsKey(type))
                     refDefinition[type] = int.MaxValue;
             return refDefinition;
@@ -30,50 +30,50 @@ namespace SmartFrame.App.Settings.Module.View
         /// Factory for the lane limits used when nothing is stored yet. Types set to int.MaxValue
         /// have no lane cap; a value of 3 or 6 is the highest recommended lane count for that beam.
         /// </summary>
-        public static Dictionary<SensorBeamTypes, int> CreateDefaultMaxNumberRecommendedLanes()
+        public static Dictionary<SmartFrame.SensorBeamTypes, int> CreateDefaultMaxNumberRecommendedLanes()
         {
-            return new Dictionary<SensorBeamTypes, int>
+            return new Dictionary<SmartFrame.SensorBeamTypes, int>
             {
-                {SensorBeamTypes.Eti_MM_AD, 3},
-                {SensorBeamTypes.Eti_MM_AS, 3},
-                {SensorBeamTypes.Eti_MM_AD230, 3},
-                {SensorBeamTypes.Eti_MMW_AS, 3},
-                {SensorBeamTypes.Eti_MM_AD_Buch, 3},
-                {SensorBeamTypes.Eti_MM_ASTM2, 3},
-                {SensorBeamTypes.EtiMerge_NARROW, 6},
-                {SensorBeamTypes.EtiMerge_INT_XWide, 6},
-                {SensorBeamTypes.EtiMerge_TRA_XSlim, 6},
-                {SensorBeamTypes.EtiMerge_TRA_SlimPlus, 6},
-                {SensorBeamTypes.EtiMerge_B2, 6},
-                {SensorBeamTypes.EtiMerge_TRA_M2, 6},
-                {SensorBeamTypes.EtiMerge_INT_XSlim, 3},
-                {SensorBeamTypes.EtiMerge_INT_Pro, 6},
-                {SensorBeamTypes.EtiMerge_LANE_10, int.MaxValue},
-                {SensorBeamTypes.EtiMerge_LANE_20, int.MaxValue},
-                {SensorBeamTypes.EtiMerge_LANE_40, int.MaxValue},
-                {SensorBeamTypes.EtiMerge_LANE_80, int.MaxValue},
-                {SensorBeamTypes.EtiMerge_LANE_3dB, int.MaxValue},
-                {SensorBeamTypes.EtiMerge_LANE_6dB, int.MaxValue},
-                {SensorBeamTypes.EtiMerge_LANE_9dB, int.MaxValue},
-                {SensorBeamTypes.EtiMerge_LANE_XXwide, 6},
-                {SensorBeamTypes.EtiMerge_B5, int.MaxValue},
-                {SensorBeamTypes.EtiMerge_B6, int.MaxValue},
-                {SensorBeamTypes.EtiMerge_BT, 6},
-                {SensorBeamTypes.EtiMerge_B4, int.MaxValue},
-                {SensorBeamTypes.EtiMerge_B3, int.MaxValue},
-                {SensorBeamTypes.EtiMerge_JAM, int.MaxValue},
-                {SensorBeamTypes.EtiMerge_TEM, int.MaxValue},
-                {SensorBeamTypes.EtiMerge_BLUETOOTH, int.MaxValue},
-                {SensorBeamTypes.EtiMerge_PERI, 6},
-                {SensorBeamTypes.EtiMerge_PERISC1, int.MaxValue},
-                {SensorBeamTypes.EtiMerge_PERIST1, int.MaxValue},
-                {SensorBeamTypes.EtiMerge_ARRAY_SC1, int.MaxValue},
-                {SensorBeamTypes.EtiMerge_ARRAY_8, int.MaxValue},
-                {SensorBeamTypes.EtiMerge_QT_IEEE_MULTI, 6},
-                {SensorBeamTypes.EtiMerge_ARRAY_HOV12, int.MaxValue},
-                {SensorBeamTypes.EtiMerge_HOV20, int.MaxValue},
-                {SensorBeamTypes.EtiMerge_HOV30, 6},
-                {SensorBeamTypes.EtiMerge_HOV40, int.MaxValue},
+                {SmartFrame.SensorBeamTypes.Eti_MM_AD, 3},
+                {SmartFrame.SensorBeamTypes.Eti_MM_AS, 3},
+                {SmartFrame.SensorBeamTypes.Eti_MM_AD230, 3},
+                {SmartFrame.SensorBeamTypes.Eti_MMW_AS, 3},
+                {SmartFrame.SensorBeamTypes.Eti_MM_AD_Buch, 3},
+                {SmartFrame.SensorBeamTypes.Eti_MM_ASTM2, 3},
+                {SmartFrame.SensorBeamTypes.EtiMerge_NARROW, 6},
+                {SmartFrame.SensorBeamTypes.EtiMerge_INT_XWide, 6},
+                {SmartFrame.SensorBeamTypes.EtiMerge_TRA_XSlim, 6},
+                {SmartFrame.SensorBeamTypes.EtiMerge_TRA_SlimPlus, 6},
+                {SmartFrame.SensorBeamTypes.EtiMerge_B2, 6},
+                {SmartFrame.SensorBeamTypes.EtiMerge_TRA_M2, 6},
+                {SmartFrame.SensorBeamTypes.EtiMerge_INT_XSlim, 3},
+                {SmartFrame.SensorBeamTypes.EtiMerge_INT_Pro, 6},
+                {SmartFrame.SensorBeamTypes.EtiMerge_LANE_10, int.MaxValue},
+                {SmartFrame.SensorBeamTypes.EtiMerge_LANE_20, int.MaxValue},
+                {SmartFrame.SensorBeamTypes.EtiMerge_LANE_40, int.MaxValue},
+                {SmartFrame.SensorBeamTypes.EtiMerge_LANE_80, int.MaxValue},
+                {SmartFrame.SensorBeamTypes.EtiMerge_LANE_3dB, int.MaxValue},
+                {SmartFrame.SensorBeamTypes.EtiMerge_LANE_6dB, int.MaxValue},
+                {SmartFrame.SensorBeamTypes.EtiMerge_LANE_9dB, int.MaxValue},
+                {SmartFrame.SensorBeamTypes.EtiMerge_LANE_XXwide, 6},
+                {SmartFrame.SensorBeamTypes.EtiMerge_B5, int.MaxValue},
+                {SmartFrame.SensorBeamTypes.EtiMerge_B6, int.MaxValue},
+                {SmartFrame.SensorBeamTypes.EtiMerge_BT, 6},
+                {SmartFrame.SensorBeamTypes.EtiMerge_B4, int.MaxValue},
+                {SmartFrame.SensorBeamTypes.EtiMerge_B3, int.MaxValue},
+                {SmartFrame.SensorBeamTypes.EtiMerge_JAM, int.MaxValue},
+                {SmartFrame.SensorBeamTypes.EtiMerge_TEM, int.MaxValue},
+                {SmartFrame.SensorBeamTypes.EtiMerge_BLUETOOTH, int.MaxValue},
+                {SmartFrame.SensorBeamTypes.EtiMerge_PERI, 6},
+                {SmartFrame.SensorBeamTypes.EtiMerge_PERISC1, int.MaxValue},
+                {SmartFrame.SensorBeamTypes.EtiMerge_PERIST1, int.MaxValue},
+                {SmartFrame.SensorBeamTypes.EtiMerge_ARRAY_SC1, int.MaxValue},
+                {SmartFrame.SensorBeamTypes.EtiMerge_ARRAY_8, int.MaxValue},
+                {SmartFrame.SensorBeamTypes.EtiMerge_QT_IEEE_MULTI, 6},
+                {SmartFrame.SensorBeamTypes.EtiMerge_ARRAY_HOV12, int.MaxValue},
+                {SmartFrame.SensorBeamTypes.EtiMerge_HOV20, int.MaxValue},
+                {SmartFrame.SensorBeamTypes.EtiMerge_HOV30, 6},
+                {SmartFrame.SensorBeamTypes.EtiMerge_HOV40, int.MaxValue},
             };
         }
 
@@ -82,15 +82,15 @@ namespace SmartFrame.App.Settings.Module.View
         /// be edited; the key set comes from the defaults plus the supported-type fill-in.
         /// </summary>
         [Category("Parameter")]
-        [System.ComponentModel.Editor(typeof(GenericDictionaryEditorNoAdd<SensorBeamTypes, int>), typeof(System.Drawing.Design.UITypeEditor))]
+        [System.ComponentModel.Editor(typeof(GenericDictionaryEditorNoAdd<SmartFrame.SensorBeamTypes, int>), typeof(System.Drawing.Design.UITypeEditor))]
         [GenericDictionaryEditor(Title = "Maximum number of Recommended Lanes", KeyDisplayName = "SensorBeamType", ValueDisplayName = "MaxNumberRecommendedLanes", DisplayTextFormat = GenericDictionaryEditorAttribute.DisplayTextFormats.KeyValue, KeyAttributeProviderType = typeof(ReadOnlyAttributeProvider))]
-        public Dictionary<SensorBeamTypes, int> MaxNumberRecommendedLanes
+        public Dictionary<SmartFrame.SensorBeamTypes, int> MaxNumberRecommendedLanes
         {
             get 
             { 
                 // The default map is built only when the key has no stored value, so a saved map,
                 // even a partial one, replaces the whole default set rather than merging with it.
-                var rv = base.get<Dictionary<SensorBeamTypes, int>>("MaxNumberRecommendedLanes", delegate
+                var rv = base.get<Dictionary<SmartFrame.SensorBeamTypes, int>>("MaxNumberRecommendedLanes", delegate
                 {
                     return CreateDefaultMaxNumberRecommendedLanes();
                 });
@@ -113,7 +113,7 @@ namespace SmartFrame.App.Settings.Module.View
         /// </summary>
         public override object[] GetMethodParameters() { return new object[] { MaxNumberRecommendedLanes }; }
         public LanesCoverageTest() { }
-        public LanesCoverageTest(Dictionary<SensorBeamTypes, int> maxNumberRecommendedLanes) { this.MaxNumberRecommendedLanes = maxNumberRecommendedLanes; }
+        public LanesCoverageTest(Dictionary<SmartFrame.SensorBeamTypes, int> maxNumberRecommendedLanes) { this.MaxNumberRecommendedLanes = maxNumberRecommendedLanes; }
         /// <summary>
         /// Deserialization constructor; stored values are restored by the base class, so no
         /// defaults are applied here.
@@ -244,9 +244,9 @@ namespace SmartFrame.App.Settings.Module.View
         /// CountingZoneLimits holding the class defaults: approaching 20 to 90 and receding 50 to
         /// 120.
         /// </summary>
-        public static Dictionary<SensorBeamTypes, CountingZoneLimits> AdjustDefaultCountiongZoneLimits(Dictionary<SensorBeamTypes, CountingZoneLimits> refDefinition)
+        public static Dictionary<SmartFrame.SensorBeamTypes, CountingZoneLimits> AdjustDefaultCountiongZoneLimits(Dictionary<SmartFrame.SensorBeamTypes, CountingZoneLimits> refDefinition)
         {
-            foreach (SensorBeamTypes type in TMEMConfiguratorSettings.SupportedAntennaTypes)
+            foreach (SmartFrame.SensorBeamTypes type in TMEMConfiguratorSettings.SupportedAntennaTypes)
                 if (!refDefinition.ContainsKey(type))
                     refDefinition[type] = new CountingZoneLimits();
             return refDefinition;
@@ -256,57 +256,57 @@ namespace SmartFrame.App.Settings.Module.View
         /// Factory for the per-beam distance defaults. Only the approaching and receding ranges are
         /// set; zone length 10 to 40 and both minimum lengths of 10 keep their class defaults.
         /// </summary>
-        public static Dictionary<SensorBeamTypes, CountingZoneLimits> CreateDefaultCountingZoneLimits()
+        public static Dictionary<SmartFrame.SensorBeamTypes, CountingZoneLimits> CreateDefaultCountingZoneLimits()
         {
-            return new Dictionary<SensorBeamTypes, CountingZoneLimits>
+            return new Dictionary<SmartFrame.SensorBeamTypes, CountingZoneLimits>
             {
-                {SensorBeamTypes.EtiMerge_INT_Pro, new CountingZoneLimits() { DistanceLimitsApproaching = new DistanceLimits(40, 100), DistanceLimitsRecedinging = new DistanceLimits(70, 180) } },
-                {SensorBeamTypes.EtiMerge_INT_XSlim, new CountingZoneLimits() { DistanceLimitsApproaching = new DistanceLimits(30, 100), DistanceLimitsRecedinging = new DistanceLimits(70, 140) } },
-                {SensorBeamTypes.EtiMerge_INT_XWide, new CountingZoneLimits() { DistanceLimitsApproaching = new DistanceLimits(20, 90), DistanceLimitsRecedinging = new DistanceLimits(70, 120) } },
-                {SensorBeamTypes.EtiMerge_TRA_XSlim, new CountingZoneLimits() { DistanceLimitsApproaching = new DistanceLimits(20, 90), DistanceLimitsRecedinging = new DistanceLimits(70, 120) } },
-                {SensorBeamTypes.EtiMerge_TRA_SlimPlus, new CountingZoneLimits() { DistanceLimitsApproaching = new DistanceLimits(20, 90), DistanceLimitsRecedinging = new DistanceLimits(70, 120) } },
-                {SensorBeamTypes.EtiMerge_B2, new CountingZoneLimits() { DistanceLimitsApproaching = new DistanceLimits(20, 90), DistanceLimitsRecedinging = new DistanceLimits(70, 120) } },
-                {SensorBeamTypes.EtiMerge_TRA_M2, new CountingZoneLimits() { DistanceLimitsApproaching = new DistanceLimits(20, 90), DistanceLimitsRecedinging = new DistanceLimits(70, 120) } },
-                {SensorBeamTypes.EtiMerge_NARROW, new CountingZoneLimits() { DistanceLimitsApproaching = new DistanceLimits(20, 50), DistanceLimitsRecedinging = new DistanceLimits(50, 90) } },
-                {SensorBeamTypes.Eti_MM_AD, new CountingZoneLimits() { DistanceLimitsApproaching = new DistanceLimits(20, 50), DistanceLimitsRecedinging = new DistanceLimits(50, 110) } },
-                {SensorBeamTypes.Eti_MM_AS, new CountingZoneLimits() { DistanceLimitsApproaching = new DistanceLimits(20, 50), DistanceLimitsRecedinging = new DistanceLimits(50, 110) } },
-                {SensorBeamTypes.Eti_MM_AD230, new CountingZoneLimits() { DistanceLimitsApproaching = new DistanceLimits(20, 50), DistanceLimitsRecedinging = new DistanceLimits(50, 110) } },
-                {SensorBeamTypes.Eti_MMW_AS, new CountingZoneLimits() { DistanceLimitsApproaching = new DistanceLimits(20, 50), DistanceLimitsRecedinging = new DistanceLimits(50, 110) } },
-                {SensorBeamTypes.Eti_MM_AD_Buch, new CountingZoneLimits() { DistanceLimitsApproaching = new DistanceLimits(20, 50), DistanceLimitsRecedinging = new DistanceLimits(50, 110) } },
-                {SensorBeamTypes.Eti_MM_ASTM2, new CountingZoneLimits() { DistanceLimitsApproaching = new DistanceLimits(20, 50), DistanceLimitsRecedinging = new DistanceLimits(50, 110) } },
-                {SensorBeamTypes.EtiMerge_LANE_10, new CountingZoneLimits() { DistanceLimitsApproaching = new DistanceLimits(20, 90), DistanceLimitsRecedinging = new DistanceLimits(70, 130) } },
-                {SensorBeamTypes.EtiMerge_LANE_20, new CountingZoneLimits() { DistanceLimitsApproaching = new DistanceLimits(20, 90), DistanceLimitsRecedinging = new DistanceLimits(70, 130) } },
-                {SensorBeamTypes.EtiMerge_LANE_40, new CountingZoneLimits() { DistanceLimitsApproaching = new DistanceLimits(20, 90), DistanceLimitsRecedinging = new DistanceLimits(70, 130) } },
-                {SensorBeamTypes.EtiMerge_LANE_80, new CountingZoneLimits() { DistanceLimitsApproaching = new DistanceLimits(20, 90), DistanceLimitsRecedinging = new DistanceLimits(70, 130) } },
-                {SensorBeamTypes.EtiMerge_LANE_3dB, new CountingZoneLimits() { DistanceLimitsApproaching = new DistanceLimits(20, 50), DistanceLimitsRecedinging = new DistanceLimits(50, 110) } },
-                {SensorBeamTypes.EtiMerge_LANE_6dB, new CountingZoneLimits() { DistanceLimitsApproaching = new DistanceLimits(20, 90), DistanceLimitsRecedinging = new DistanceLimits(70, 100) } },
-                {SensorBeamTypes.EtiMerge_LANE_9dB, new CountingZoneLimits() { DistanceLimitsApproaching = new DistanceLimits(20, 90), DistanceLimitsRecedinging = new DistanceLimits(70, 100) } },
-                {SensorBeamTypes.EtiMerge_LANE_XXwide, new CountingZoneLimits() { DistanceLimitsApproaching = new DistanceLimits(40, 120), DistanceLimitsRecedinging = new DistanceLimits(90, 250) } },
-                {SensorBeamTypes.EtiMerge_B5, new CountingZoneLimits() { DistanceLimitsApproaching = new DistanceLimits(20, 60), DistanceLimitsRecedinging = new DistanceLimits(40, 80) } },
-                {SensorBeamTypes.EtiMerge_B6, new CountingZoneLimits() { DistanceLimitsApproaching = new DistanceLimits(40, 120), DistanceLimitsRecedinging = new DistanceLimits(90, 190) } },
-                {SensorBeamTypes.EtiMerge_BT, new CountingZoneLimits() { DistanceLimitsApproaching = new DistanceLimits(40, 120), DistanceLimitsRecedinging = new DistanceLimits(90, 250) } },
-                {SensorBeamTypes.EtiMerge_B4, new CountingZoneLimits() { DistanceLimitsApproaching = new DistanceLimits(20, 50), DistanceLimitsRecedinging = new DistanceLimits(50, 110) } },
-                {SensorBeamTypes.EtiMerge_B3, new CountingZoneLimits() { DistanceLimitsApproaching = new DistanceLimits(20, 40), DistanceLimitsRecedinging = new DistanceLimits(25, 50) } },
-                {SensorBeamTypes.EtiMerge_JAM, new CountingZoneLimits() { DistanceLimitsApproaching = new DistanceLimits(20, 60), DistanceLimitsRecedinging = new DistanceLimits(40, 80) } },
-                {SensorBeamTypes.EtiMerge_TEM, new CountingZoneLimits() { DistanceLimitsApproaching = new DistanceLimits(20, 60), DistanceLimitsRecedinging = new DistanceLimits(40, 80) } },
-                {SensorBeamTypes.EtiMerge_BLUETOOTH, new CountingZoneLimits() { DistanceLimitsApproaching = new DistanceLimits(40, 120), DistanceLimitsRecedinging = new DistanceLimits(90, 190) } },
-                {SensorBeamTypes.EtiMerge_PERI, new CountingZoneLimits() { DistanceLimitsApproaching = new DistanceLimits(40, 120), DistanceLimitsRecedinging = new DistanceLimits(90, 250) } },
-                {SensorBeamTypes.EtiMerge_PERISC1, new CountingZoneLimits() { DistanceLimitsApproaching = new DistanceLimits(20, 50), DistanceLimitsRecedinging = new DistanceLimits(50, 110) } },
-                {SensorBeamTypes.EtiMerge_PERIST1, new CountingZoneLimits() { DistanceLimitsApproaching = new DistanceLimits(20, 40), DistanceLimitsRecedinging = new DistanceLimits(25, 50) } },
-                {SensorBeamTypes.EtiMerge_ARRAY_SC1, new CountingZoneLimits() { DistanceLimitsApproaching = new DistanceLimits(20, 60), DistanceLimitsRecedinging = new DistanceLimits(40, 80) } },
-                {SensorBeamTypes.EtiMerge_ARRAY_8, new CountingZoneLimits() { DistanceLimitsApproaching = new DistanceLimits(40, 120), DistanceLimitsRecedinging = new DistanceLimits(90, 190) } },
-                {SensorBeamTypes.EtiMerge_QT_IEEE_MULTI, new CountingZoneLimits() { DistanceLimitsApproaching = new DistanceLimits(40, 120), DistanceLimitsRecedinging = new DistanceLimits(90, 250) } },
-                {SensorBeamTypes.EtiMerge_ARRAY_HOV12, new CountingZoneLimits() { DistanceLimitsApproaching = new DistanceLimits(20, 50), DistanceLimitsRecedinging = new DistanceLimits(50, 110) } },
-                {SensorBeamTypes.EtiMerge_HOV20, new CountingZoneLimits() { DistanceLimitsApproaching = new DistanceLimits(20, 40), DistanceLimitsRecedinging = new DistanceLimits(25, 50) } },
-                {SensorBeamTypes.EtiMerge_HOV30, new CountingZoneLimits() { DistanceLimitsApproaching = new DistanceLimits(40, 120), DistanceLimitsRecedinging = new DistanceLimits(90, 250) } },
-                {SensorBeamTypes.EtiMerge_HOV40, new CountingZoneLimits() { DistanceLimitsApproaching = new DistanceLimits(20, 50), DistanceLimitsRecedinging = new DistanceLimits(50, 110) } }
+                {SmartFrame.SensorBeamTypes.EtiMerge_INT_Pro, new CountingZoneLimits() { DistanceLimitsApproaching = new DistanceLimits(40, 100), DistanceLimitsRecedinging = new DistanceLimits(70, 180) } },
+                {SmartFrame.SensorBeamTypes.EtiMerge_INT_XSlim, new CountingZoneLimits() { DistanceLimitsApproaching = new DistanceLimits(30, 100), DistanceLimitsRecedinging = new DistanceLimits(70, 140) } },
+                {SmartFrame.SensorBeamTypes.EtiMerge_INT_XWide, new CountingZoneLimits() { DistanceLimitsApproaching = new DistanceLimits(20, 90), DistanceLimitsRecedinging = new DistanceLimits(70, 120) } },
+                {SmartFrame.SensorBeamTypes.EtiMerge_TRA_XSlim, new CountingZoneLimits() { DistanceLimitsApproaching = new DistanceLimits(20, 90), DistanceLimitsRecedinging = new DistanceLimits(70, 120) } },
+                {SmartFrame.SensorBeamTypes.EtiMerge_TRA_SlimPlus, new CountingZoneLimits() { DistanceLimitsApproaching = new DistanceLimits(20, 90), DistanceLimitsRecedinging = new DistanceLimits(70, 120) } },
+                {SmartFrame.SensorBeamTypes.EtiMerge_B2, new CountingZoneLimits() { DistanceLimitsApproaching = new DistanceLimits(20, 90), DistanceLimitsRecedinging = new DistanceLimits(70, 120) } },
+                {SmartFrame.SensorBeamTypes.EtiMerge_TRA_M2, new CountingZoneLimits() { DistanceLimitsApproaching = new DistanceLimits(20, 90), DistanceLimitsRecedinging = new DistanceLimits(70, 120) } },
+                {SmartFrame.SensorBeamTypes.EtiMerge_NARROW, new CountingZoneLimits() { DistanceLimitsApproaching = new DistanceLimits(20, 50), DistanceLimitsRecedinging = new DistanceLimits(50, 90) } },
+                {SmartFrame.SensorBeamTypes.Eti_MM_AD, new CountingZoneLimits() { DistanceLimitsApproaching = new DistanceLimits(20, 50), DistanceLimitsRecedinging = new DistanceLimits(50, 110) } },
+                {SmartFrame.SensorBeamTypes.Eti_MM_AS, new CountingZoneLimits() { DistanceLimitsApproaching = new DistanceLimits(20, 50), DistanceLimitsRecedinging = new DistanceLimits(50, 110) } },
+                {SmartFrame.SensorBeamTypes.Eti_MM_AD230, new CountingZoneLimits() { DistanceLimitsApproaching = new DistanceLimits(20, 50), DistanceLimitsRecedinging = new DistanceLimits(50, 110) } },
+                {SmartFrame.SensorBeamTypes.Eti_MMW_AS, new CountingZoneLimits() { DistanceLimitsApproaching = new DistanceLimits(20, 50), DistanceLimitsRecedinging = new DistanceLimits(50, 110) } },
+                {SmartFrame.SensorBeamTypes.Eti_MM_AD_Buch, new CountingZoneLimits() { DistanceLimitsApproaching = new DistanceLimits(20, 50), DistanceLimitsRecedinging = new DistanceLimits(50, 110) } },
+                {SmartFrame.SensorBeamTypes.Eti_MM_ASTM2, new CountingZoneLimits() { DistanceLimitsApproaching = new DistanceLimits(20, 50), DistanceLimitsRecedinging = new DistanceLimits(50, 110) } },
+                {SmartFrame.SensorBeamTypes.EtiMerge_LANE_10, new CountingZoneLimits() { DistanceLimitsApproaching = new DistanceLimits(20, 90), DistanceLimitsRecedinging = new DistanceLimits(70, 130) } },
+                {SmartFrame.SensorBeamTypes.EtiMerge_LANE_20, new CountingZoneLimits() { DistanceLimitsApproaching = new DistanceLimits(20, 90), DistanceLimitsRecedinging = new DistanceLimits(70, 130) } },
+                {SmartFrame.SensorBeamTypes.EtiMerge_LANE_40, new CountingZoneLimits() { DistanceLimitsApproaching = new DistanceLimits(20, 90), DistanceLimitsRecedinging = new DistanceLimits(70, 130) } },
+                {SmartFrame.SensorBeamTypes.EtiMerge_LANE_80, new CountingZoneLimits() { DistanceLimitsApproaching = new DistanceLimits(20, 90), DistanceLimitsRecedinging = new DistanceLimits(70, 130) } },
+                {SmartFrame.SensorBeamTypes.EtiMerge_LANE_3dB, new CountingZoneLimits() { DistanceLimitsApproaching = new DistanceLimits(20, 50), DistanceLimitsRecedinging = new DistanceLimits(50, 110) } },
+                {SmartFrame.SensorBeamTypes.EtiMerge_LANE_6dB, new CountingZoneLimits() { DistanceLimitsApproaching = new DistanceLimits(20, 90), DistanceLimitsRecedinging = new DistanceLimits(70, 100) } },
+                {SmartFrame.SensorBeamTypes.EtiMerge_LANE_9dB, new CountingZoneLimits() { DistanceLimitsApproaching = new DistanceLimits(20, 90), DistanceLimitsRecedinging = new DistanceLimits(70, 100) } },
+                {SmartFrame.SensorBeamTypes.EtiMerge_LANE_XXwide, new CountingZoneLimits() { DistanceLimitsApproaching = new DistanceLimits(40, 120), DistanceLimitsRecedinging = new DistanceLimits(90, 250) } },
+                {SmartFrame.SensorBeamTypes.EtiMerge_B5, new CountingZoneLimits() { DistanceLimitsApproaching = new DistanceLimits(20, 60), DistanceLimitsRecedinging = new DistanceLimits(40, 80) } },
+                {SmartFrame.SensorBeamTypes.EtiMerge_B6, new CountingZoneLimits() { DistanceLimitsApproaching = new DistanceLimits(40, 120), DistanceLimitsRecedinging = new DistanceLimits(90, 190) } },
+                {SmartFrame.SensorBeamTypes.EtiMerge_BT, new CountingZoneLimits() { DistanceLimitsApproaching = new DistanceLimits(40, 120), DistanceLimitsRecedinging = new DistanceLimits(90, 250) } },
+                {SmartFrame.SensorBeamTypes.EtiMerge_B4, new CountingZoneLimits() { DistanceLimitsApproaching = new DistanceLimits(20, 50), DistanceLimitsRecedinging = new DistanceLimits(50, 110) } },
+                {SmartFrame.SensorBeamTypes.EtiMerge_B3, new CountingZoneLimits() { DistanceLimitsApproaching = new DistanceLimits(20, 40), DistanceLimitsRecedinging = new DistanceLimits(25, 50) } },
+                {SmartFrame.SensorBeamTypes.EtiMerge_JAM, new CountingZoneLimits() { DistanceLimitsApproaching = new DistanceLimits(20, 60), DistanceLimitsRecedinging = new DistanceLimits(40, 80) } },
+                {SmartFrame.SensorBeamTypes.EtiMerge_TEM, new CountingZoneLimits() { DistanceLimitsApproaching = new DistanceLimits(20, 60), DistanceLimitsRecedinging = new DistanceLimits(40, 80) } },
+                {SmartFrame.SensorBeamTypes.EtiMerge_BLUETOOTH, new CountingZoneLimits() { DistanceLimitsApproaching = new DistanceLimits(40, 120), DistanceLimitsRecedinging = new DistanceLimits(90, 190) } },
+                {SmartFrame.SensorBeamTypes.EtiMerge_PERI, new CountingZoneLimits() { DistanceLimitsApproaching = new DistanceLimits(40, 120), DistanceLimitsRecedinging = new DistanceLimits(90, 250) } },
+                {SmartFrame.SensorBeamTypes.EtiMerge_PERISC1, new CountingZoneLimits() { DistanceLimitsApproaching = new DistanceLimits(20, 50), DistanceLimitsRecedinging = new DistanceLimits(50, 110) } },
+                {SmartFrame.SensorBeamTypes.EtiMerge_PERIST1, new CountingZoneLimits() { DistanceLimitsApproaching = new DistanceLimits(20, 40), DistanceLimitsRecedinging = new DistanceLimits(25, 50) } },
+                {SmartFrame.SensorBeamTypes.EtiMerge_ARRAY_SC1, new CountingZoneLimits() { DistanceLimitsApproaching = new DistanceLimits(20, 60), DistanceLimitsRecedinging = new DistanceLimits(40, 80) } },
+                {SmartFrame.SensorBeamTypes.EtiMerge_ARRAY_8, new CountingZoneLimits() { DistanceLimitsApproaching = new DistanceLimits(40, 120), DistanceLimitsRecedinging = new DistanceLimits(90, 190) } },
+                {SmartFrame.SensorBeamTypes.EtiMerge_QT_IEEE_MULTI, new CountingZoneLimits() { DistanceLimitsApproaching = new DistanceLimits(40, 120), DistanceLimitsRecedinging = new DistanceLimits(90, 250) } },
+                {SmartFrame.SensorBeamTypes.EtiMerge_ARRAY_HOV12, new CountingZoneLimits() { DistanceLimitsApproaching = new DistanceLimits(20, 50), DistanceLimitsRecedinging = new DistanceLimits(50, 110) } },
+                {SmartFrame.SensorBeamTypes.EtiMerge_HOV20, new CountingZoneLimits() { DistanceLimitsApproaching = new DistanceLimits(20, 40), DistanceLimitsRecedinging = new DistanceLimits(25, 50) } },
+                {SmartFrame.SensorBeamTypes.EtiMerge_HOV30, new CountingZoneLimits() { DistanceLimitsApproaching = new DistanceLimits(40, 120), DistanceLimitsRecedinging = new DistanceLimits(90, 250) } },
+                {SmartFrame.SensorBeamTypes.EtiMerge_HOV40, new CountingZoneLimits() { DistanceLimitsApproaching = new DistanceLimits(20, 50), DistanceLimitsRecedinging = new DistanceLimits(50, 110) } }
             };
         }
 
         [Category("Parameter")]
-        [System.ComponentModel.Editor(typeof(GenericDictionaryEditorNoAdd<SensorBeamTypes, CountingZoneLimits>), typeof(System.Drawing.Design.UITypeEditor))]
+        [System.ComponentModel.Editor(typeof(GenericDictionaryEditorNoAdd<SmartFrame.SensorBeamTypes, CountingZoneLimits>), typeof(System.Drawing.Design.UITypeEditor))]
         [GenericDictionaryEditor(Title = "Counting Zone Limits", KeyDisplayName = "Sensor Type", ValueDisplayName = "Counting Zone Limits", DisplayTextFormat = GenericDictionaryEditorAttribute.DisplayTextFormats.KeyValue, ValueConverterType = typeof(System.ComponentModel.ExpandableObjectConverter), KeyAttributeProviderType = typeof(ReadOnlyAttributeProvider))]
-        public Dictionary<SensorBeamTypes, CountingZoneLimits> CountingZoneCoverageLimits
+        public Dictionary<SmartFrame.SensorBeamTypes, CountingZoneLimits> CountingZoneCoverageLimits
         {
             // The default map is built only when nothing is stored; the fill-in then runs on every
             // read, whether the map is stored or new.
@@ -325,7 +325,7 @@ namespace SmartFrame.App.Settings.Module.View
         /// The passed map is stored as given; missing supported types are filled in only on the
         /// next read.
         /// </summary>
-        public CountingZoneCoverageTest(Dictionary<SensorBeamTypes, CountingZoneLimits> limits) { CountingZoneCoverageLimits = limits; }
+        public CountingZoneCoverageTest(Dictionary<SmartFrame.SensorBeamTypes, CountingZoneLimits> limits) { CountingZoneCoverageLimits = limits; }
         public CountingZoneCoverageTest(SerializationInfo info, StreamingContext context) : base(info, context) { }
     }
 

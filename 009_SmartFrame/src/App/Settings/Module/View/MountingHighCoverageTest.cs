@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Runtime.Serialization;
 using SmartFrame.App.Settings;
 using Evvaro.Design;
-using Infrastructure.Diagnostics;
 using System.Collections.Generic;
 using SmartFrame.Util;
 using SmartFrame.Generic.TypeConverters;
@@ -18,7 +17,7 @@ namespace SmartFrame.App.Settings.Module.View
         /// Missing supported types get 1/2/8/10, meaning limit 1, warning 2, warning 8 and limit
         /// 10. Entries already present are kept, and the dictionary is changed in place.
         /// </summary>
-        public static Dictionary<SensorBeamTypes, MountingHeightLimits> AdjustDefaultMountingHighLimits(Dictionary<SensorBeamTypes, MountingHeightLimits> refDefinition)
+        public static Dictionary<SmartFrame.SensorBeamTypes, MountingHeightLimits> AdjustDefaultMountingHighLimits(Dictionary<SmartFrame.SensorBeamTypes, MountingHeightLimits> refDefinition)
         {
             foreach (var sensortype in TMEMConfiguratorSettings.SupportedAntennaTypes)
             {
@@ -29,18 +28,18 @@ namespace SmartFrame.App.Settings.Module.View
         }
 
         [Category("Parameter")]
-        [Editor(typeof(Evvaro.Design.GenericDictionaryEditorNoAdd<SensorBeamTypes, MountingHeightLimits>), typeof(UITypeEditor))]
+        [Editor(typeof(Evvaro.Design.GenericDictionaryEditorNoAdd<SmartFrame.SensorBeamTypes, MountingHeightLimits>), typeof(UITypeEditor))]
         [GenericDictionaryEditor(Title = "Mounting Height Limits",
             KeyDisplayName = "Sensor Type",
             ValueDisplayName = "Height Limits",
             DisplayTextFormat = GenericDictionaryEditorAttribute.DisplayTextFormats.ValuesOnly,
             ValueConverterType = typeof(ExpandableObjectConverter),
             KeyAttributeProviderType = typeof(ReadOnlyAttributeProvider))]
-        public Dictionary<SensorBeamTypes, MountingHeightLimits> MountingHeightCoverageLimits
+        public Dictionary<SmartFrame.SensorBeamTypes, MountingHeightLimits> MountingHeightCoverageLimits
         {
             // Unlike the other tests there is no per-model table. The fallback is empty, so until
             // values are edited, every supported type uses the 1/2/8/10 top-up.
-            get { return AdjustDefaultMountingHighLimits(GetValue(() => new Dictionary<SensorBeamTypes, MountingHeightLimits>())); }
+            get { return AdjustDefaultMountingHighLimits(GetValue(() => new Dictionary<SmartFrame.SensorBeamTypes, MountingHeightLimits>())); }
             set { SetValue(value); }
         }
 
@@ -61,7 +60,7 @@ namespace SmartFrame.App.Settings.Module.View
         {
         }
 
-        public MountingHighCoverageTest(Dictionary<SensorBeamTypes, MountingHeightLimits> Limits)
+        public MountingHighCoverageTest(Dictionary<SmartFrame.SensorBeamTypes, MountingHeightLimits> Limits)
         {
             MountingHeightCoverageLimits = Limits;
         }

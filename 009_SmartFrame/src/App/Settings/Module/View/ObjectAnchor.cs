@@ -13,9 +13,9 @@ namespace SmartFrame.App.Settings.Module.View
         /// Shows in the property grid under "Misc"; the default crosswise anchor is TMIB.
         /// </summary>
         [HMIProperty(SmartFrame.App.Settings.Module.BrowsableMode.Always, typeof(SensorDrawingSettings), "Misc", "AnchorCrosswise", "ObjectAnchorCrosswise")]
-        public SmartFrame.Modules.View.TMEMConfigurator.ObjectAnchorCrosswiseModes AnchorCrosswise
+        public SmartFrame.App.Settings.Module.View.ObjectAnchorCrosswiseModes AnchorCrosswise
         {
-            get { return GetValue(() => SmartFrame.Modules.View.TMEMConfigurator.ObjectAnchorCrosswiseModes.TMIB); }
+            get { return GetValue(() => SmartFrame.App.Settings.Module.View.ObjectAnchorCrosswiseModes.TMIB); }
             set { SetValue(value, "AnchorCrosswise"); }
         }
 
@@ -23,9 +23,9 @@ namespace SmartFrame.App.Settings.Module.View
         /// The default lengthwise anchor is Left.
         /// </summary>
         [HMIProperty(SmartFrame.App.Settings.Module.BrowsableMode.Always, typeof(SensorDrawingSettings), "Misc", "AnchorLengthwise", "ObjectAnchorLengthwise")]
-        public SmartFrame.Modules.View.TMEMConfigurator.ObjectAnchorLengthwiseModes AnchorLengthwise
+        public SmartFrame.App.Settings.Module.View.ObjectAnchorLengthwiseModes AnchorLengthwise
         {
-            get { return GetValue(() => SmartFrame.Modules.View.TMEMConfigurator.ObjectAnchorLengthwiseModes.Left); }
+            get { return GetValue(() => SmartFrame.App.Settings.Module.View.ObjectAnchorLengthwiseModes.Left); }
             set { SetValue(value, "AnchorLengthwise"); }
         }
 
@@ -34,9 +34,9 @@ namespace SmartFrame.App.Settings.Module.View
         /// crosswise second.
         /// </summary>
         [Browsable(false)]
-        public Tuple<SmartFrame.Modules.View.TMEMConfigurator.ObjectAnchorLengthwiseModes, SmartFrame.Modules.View.TMEMConfigurator.ObjectAnchorCrosswiseModes> Anchor
+        public Tuple<SmartFrame.App.Settings.Module.View.ObjectAnchorLengthwiseModes, SmartFrame.App.Settings.Module.View.ObjectAnchorCrosswiseModes> Anchor
         {
-            get { return new Tuple<SmartFrame.Modules.View.TMEMConfigurator.ObjectAnchorLengthwiseModes, SmartFrame.Modules.View.TMEMConfigurator.ObjectAnchorCrosswiseModes>(AnchorLengthwise, AnchorCrosswise); }
+            get { return new Tuple<SmartFrame.App.Settings.Module.View.ObjectAnchorLengthwiseModes, SmartFrame.App.Settings.Module.View.ObjectAnchorCrosswiseModes>(AnchorLengthwise, AnchorCrosswise); }
         }
 
         public ObjectAnchor()
@@ -55,7 +55,7 @@ namespace SmartFrame.App.Settings.Module.View
         /// </summary>
         public override string ToString()
         {
-            return string.Format("L: {0}  C: {1}", new ResourceEnumConverter(typeof(SmartFrame.Modules.View.TMEMConfigurator.ObjectAnchorLengthwiseModes)).ConvertToString(AnchorLengthwise), new ResourceEnumConverter(typeof(SmartFrame.Modules.View.TMEMConfigurator.ObjectAnchorCrosswiseModes)).ConvertToString(AnchorCrosswise));
+            return string.Format("L: {0}  C: {1}", new ResourceEnumConverter(typeof(SmartFrame.App.Settings.Module.View.ObjectAnchorLengthwiseModes)).ConvertToString(AnchorLengthwise), new ResourceEnumConverter(typeof(SmartFrame.App.Settings.Module.View.ObjectAnchorCrosswiseModes)).ConvertToString(AnchorCrosswise));
         }
     }
 }

@@ -7,19 +7,15 @@ using System.Drawing.Design;
 using Microsoft.Win32;
 using SmartFrame;
 using SmartFrame.App.Settings.Module;
-using SmartFrame.UIElements.TextboxWithSuggestions;
 using System.Globalization;
 using SmartFrame.Modules.View.TMConfigurator; 
 using SmartFrame.Modules.View.TMConfigurator.Settings;
 using SmartFrame.Basic;
 using SmartFrame.App.Settings;
 using SmartFrame.App.Settings.Module.App;
-using SmartFrame.Generics.NumericUpDown;
 using SmartFrame.Util;
 using SmartFrame.Modules.View.TargetDraw;
-using DataPro.Interpretation;
-using DataPro.Interpretation.Objects;
-using SmartFrame.SensorAdjustment.Analyzer;
+using static SmartFrame.SensorAdjustment.Analyzer;
 using SmartFrame.App;
 using SmartFrame.Modules.View.TMEMConfigurator;
 using SmartFrame.Modules.View.TMEMConfigurator.TISF;
@@ -28,6 +24,7 @@ using System.Windows.Forms;
 using SmartFrame.App.Manager;
 using SmartFrame.App.Manager.Helper;
 using SmartFrame.Modules.View.DataRecorder;
+using TMIBSettings = SmartFrame.Modules.View.TMEMConfigurator.TISF.TMIBSettings;
  
 namespace SmartFrame.App.Settings.Module.View
 {
@@ -45,66 +42,66 @@ namespace SmartFrame.App.Settings.Module.View
 		private const string StatisticsCategory = "Statistics";
         private const string ComHubColorsCategory = "ComHubColors";
 
-		public static List<SensorBeamTypes> SupportedAntennaTypes
+		public static List<SmartFrame.SensorBeamTypes> SupportedAntennaTypes
 		{
 			get
 			{
-				return new List<SensorBeamTypes>
+				return new List<SmartFrame.SensorBeamTypes>
 				{
-					SensorBeamTypes.SFS76_SensorRadom,
-					SensorBeamTypes.SFS76LRR521_SensorHousing,
-					SensorBeamTypes.SFS77LRR521_SensorHousing,
-					SensorBeamTypes.SFS76PCAEGIS_AEGISHousing,
-					SensorBeamTypes.SFS77PCAEGIS_AEGISHousing,
-					SensorBeamTypes.SFS77_SensorRadom,
-					SensorBeamTypes.SFS05_Radom,
-					SensorBeamTypes.SFS05_IPHousing,
-					SensorBeamTypes.SFS05PCAEGIS_AEGISHousing,
-					SensorBeamTypes.SFS77LRR781_Radom,
-					SensorBeamTypes.SFS77_IPHousing,
-					SensorBeamTypes.SFS76_IPHousing,
-					SensorBeamTypes.SFS77LRR521_IPHousing,
-					SensorBeamTypes.SFS77LRR781_IPHousing,
-					SensorBeamTypes.SFS76LRR521_IPHousing,
-					SensorBeamTypes.SFS77LRR531_IPHousing,
-					SensorBeamTypes.SFS05LRR521_IPHousing,
-					SensorBeamTypes.SFS05LRR531_IPHousing,
-					SensorBeamTypes.SFS05LRR781_IPHousing,
-					SensorBeamTypes.SFS76LRR781_IPHousing,
-					SensorBeamTypes.SFS77LRR781_SensorHousing,
-					SensorBeamTypes.SFS05LRR781_SensorHousing,
-					SensorBeamTypes.SFS05LRR781_Radom,
-					SensorBeamTypes.SFS05LRR521_SensorHousing,
-					SensorBeamTypes.SFS05LRR531_SensorHousing,
-					SensorBeamTypes.SFS77LRR531_SensorHousing,
-					SensorBeamTypes.SFS76LRR781_SensorHousing,
-					SensorBeamTypes.SFS77LRR781_PCAEGIS_AEGISHousing,
-					SensorBeamTypes.SFS05LRR781_PCAEGIS_AEGISHousing,
-					SensorBeamTypes.SFS76LRR781_PCAEGIS_AEGISHousing
+					SmartFrame.SensorBeamTypes.SFS76_SensorRadom,
+					SmartFrame.SensorBeamTypes.SFS76LRR521_SensorHousing,
+					SmartFrame.SensorBeamTypes.SFS77LRR521_SensorHousing,
+					SmartFrame.SensorBeamTypes.SFS76PCAEGIS_AEGISHousing,
+					SmartFrame.SensorBeamTypes.SFS77PCAEGIS_AEGISHousing,
+					SmartFrame.SensorBeamTypes.SFS77_SensorRadom,
+					SmartFrame.SensorBeamTypes.SFS05_Radom,
+					SmartFrame.SensorBeamTypes.SFS05_IPHousing,
+					SmartFrame.SensorBeamTypes.SFS05PCAEGIS_AEGISHousing,
+					SmartFrame.SensorBeamTypes.SFS77LRR781_Radom,
+					SmartFrame.SensorBeamTypes.SFS77_IPHousing,
+					SmartFrame.SensorBeamTypes.SFS76_IPHousing,
+					SmartFrame.SensorBeamTypes.SFS77LRR521_IPHousing,
+					SmartFrame.SensorBeamTypes.SFS77LRR781_IPHousing,
+					SmartFrame.SensorBeamTypes.SFS76LRR521_IPHousing,
+					SmartFrame.SensorBeamTypes.SFS77LRR531_IPHousing,
+					SmartFrame.SensorBeamTypes.SFS05LRR521_IPHousing,
+					SmartFrame.SensorBeamTypes.SFS05LRR531_IPHousing,
+					SmartFrame.SensorBeamTypes.SFS05LRR781_IPHousing,
+					SmartFrame.SensorBeamTypes.SFS76LRR781_IPHousing,
+					SmartFrame.SensorBeamTypes.SFS77LRR781_SensorHousing,
+					SmartFrame.SensorBeamTypes.SFS05LRR781_SensorHousing,
+					SmartFrame.SensorBeamTypes.SFS05LRR781_Radom,
+					SmartFrame.SensorBeamTypes.SFS05LRR521_SensorHousing,
+					SmartFrame.SensorBeamTypes.SFS05LRR531_SensorHousing,
+					SmartFrame.SensorBeamTypes.SFS77LRR531_SensorHousing,
+					SmartFrame.SensorBeamTypes.SFS76LRR781_SensorHousing,
+					SmartFrame.SensorBeamTypes.SFS77LRR781_PCAEGIS_AEGISHousing,
+					SmartFrame.SensorBeamTypes.SFS05LRR781_PCAEGIS_AEGISHousing,
+					SmartFrame.SensorBeamTypes.SFS76LRR781_PCAEGIS_AEGISHousing
 				};
 			}
 		}
 
-		public static List<SensorBeamTypes> SupportedGUIAntennaTypes
+		public static List<SmartFrame.SensorBeamTypes> SupportedGUIAntennaTypes
 		{
 			get
 			{
-				return new List<SensorBeamTypes>
+				return new List<SmartFrame.SensorBeamTypes>
 				{
-					SensorBeamTypes.SFS76_SensorRadom,
-					SensorBeamTypes.SFS77_SensorRadom,
-					SensorBeamTypes.SFS76_IPHousing,
-					SensorBeamTypes.SFS77LRR521_IPHousing,
-					SensorBeamTypes.SFS05LRR781_IPHousing,
-					SensorBeamTypes.SFS05LRR781_Radom
+					SmartFrame.SensorBeamTypes.SFS76_SensorRadom,
+					SmartFrame.SensorBeamTypes.SFS77_SensorRadom,
+					SmartFrame.SensorBeamTypes.SFS76_IPHousing,
+					SmartFrame.SensorBeamTypes.SFS77LRR521_IPHousing,
+					SmartFrame.SensorBeamTypes.SFS05LRR781_IPHousing,
+					SmartFrame.SensorBeamTypes.SFS05LRR781_Radom
 				};
 			}
 		}
 
-		public static bool IsSupportedBeamType(SensorBeamTypes type)
+		public static bool IsSupportedBeamType(SmartFrame.SensorBeamTypes type)
 		{
 			// Check for adapted list of supported Beamtypes provided by brand
-			List<SensorBeamTypes> supportedBeamTypes = Properties.Brand.ImportObject("BeamSelectorTypes") as List<SensorBeamTypes>;
+			List<SmartFrame.SensorBeamTypes> supportedBeamTypes = Properties.Brand.ImportObject("BeamSelectorTypes") as List<SmartFrame.SensorBeamTypes>;
 			// A brand can override the supported beam list. Without one, SupportedAntennaTypes is
 			// used.
 			if(supportedBeamTypes == null)
@@ -122,7 +119,7 @@ namespace SmartFrame.App.Settings.Module.View
 			{
 				List<SensorHMIType> supportedBeams = new List<SensorHMIType>();
 				// Check for adapted list of supported Beamtypes provided by brand
-				List<SensorBeamTypes> brandedList = Properties.Brand.ImportObject("BeamSelectorTypes") as List<SensorBeamTypes>;
+				List<SmartFrame.SensorBeamTypes> brandedList = Properties.Brand.ImportObject("BeamSelectorTypes") as List<SmartFrame.SensorBeamTypes>;
 				if (brandedList == null)
 				{
 					brandedList = SupportedAntennaTypes; // take the normal ones as default
@@ -131,10 +128,10 @@ namespace SmartFrame.App.Settings.Module.View
 				// brand is edited in place by Remove.
 				if (!SensorFrequencyUtil.EnableUseBand76)
 				{
-					brandedList.Remove(SensorBeamTypes.SFS76_IPHousing);
-					brandedList.Remove(SensorBeamTypes.SFS77_IPHousing);
+					brandedList.Remove(SmartFrame.SensorBeamTypes.SFS76_IPHousing);
+					brandedList.Remove(SmartFrame.SensorBeamTypes.SFS77_IPHousing);
 				}
-				foreach (SensorBeamTypes beam in brandedList)
+				foreach (SmartFrame.SensorBeamTypes beam in brandedList)
 				{
 					supportedBeams.Add(new SensorHMIType()
 					{
@@ -151,18 +148,18 @@ namespace SmartFrame.App.Settings.Module.View
 			{
 				List<SensorHMIType> supportedBeams = new List<SensorHMIType>();
 				// Check for adapted list of supported Beamtypes provided by brand
-				List<SensorBeamTypes> brandedList = Properties.Brand.ImportObject("BeamGUISelectorTypes") as List<SensorBeamTypes>;
+				List<SmartFrame.SensorBeamTypes> brandedList = Properties.Brand.ImportObject("BeamGUISelectorTypes") as List<SmartFrame.SensorBeamTypes>;
 				if (brandedList == null)
 				{
 					brandedList = SupportedGUIAntennaTypes; // take the normal ones as default
 				}
 				if (!SensorFrequencyUtil.EnableUseBand76)
 				{
-					brandedList.Remove(SensorBeamTypes.SFS76_IPHousing);
-					brandedList.Remove(SensorBeamTypes.SFS77_IPHousing);
+					brandedList.Remove(SmartFrame.SensorBeamTypes.SFS76_IPHousing);
+					brandedList.Remove(SmartFrame.SensorBeamTypes.SFS77_IPHousing);
 				}
                 
-                foreach (SensorBeamTypes beam in brandedList)
+                foreach (SmartFrame.SensorBeamTypes beam in brandedList)
 				{
 					supportedBeams.Add(new SensorHMIType()
 					{
@@ -1286,9 +1283,9 @@ namespace SmartFrame.App.Settings.Module.View
 			set { base.SupportedTrackingGeneration = TMConfiguratorSettings.SupportedTrackingGenerations.Gen3; }
 		}
 		[Browsable(false)]
-		public override TMConfiguratorSettings.TMCModes TMCMode
+		public override TMCModes TMCMode
 		{
-			get { return TMConfiguratorSettings.TMCModes.ET_E1; }
+			get { return TMCModes.ET_E1; }
 			set { }
 		}
 		[HMIPropertyAttribute(BrowsableMode.Hidden, typeof(TargetDrawSettings), "Object Drawing", "RotateObjectByVelocityVector", "RotateObjectByVelocityVector")]

@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Runtime.Serialization;
 using SmartFrame.App.Settings;
 using Evvaro.Design;
-using Infrastructure.Diagnostics;
 using System.Collections.Generic;
 using SmartFrame.Util;
 using SmartFrame.Generic.TypeConverters;
@@ -14,7 +13,7 @@ namespace SmartFrame.App.Settings.Module.View
     [Serializable]
     public class TrafficAngleCoverageTest : CoverageTest
     {
-        public static Dictionary<SensorBeamTypes, TrafficAngleLimits> AdjustDefaultTrafficAngleLimits(Dictionary<SensorBeamTypes, TrafficAngleLimits> refDefinition)
+        public static Dictionary<SmartFrame.SensorBeamTypes, TrafficAngleLimits> AdjustDefaultTrafficAngleLimits(Dictionary<SmartFrame.SensorBeamTypes, TrafficAngleLimits> refDefinition)
         {
             // Every supported antenna type missing from the dictionary gets 23/35, so the check
             // can look up any supported type without a missing key. Entries already present,
@@ -35,62 +34,62 @@ namespace SmartFrame.App.Settings.Module.View
         /// and (35.0, 45.0) means warning 35 and limit 45. Each call builds a new dictionary, so no
         /// two instances share the defaults.
         /// </summary>
-        public static Dictionary<SensorBeamTypes, TrafficAngleLimits> CreateDefaultTrafficAngleLimits()
+        public static Dictionary<SmartFrame.SensorBeamTypes, TrafficAngleLimits> CreateDefaultTrafficAngleLimits()
         { 
-            return new Dictionary<SensorBeamTypes, TrafficAngleLimits>()
+            return new Dictionary<SmartFrame.SensorBeamTypes, TrafficAngleLimits>()
             {
-                {SensorBeamTypes.RS300DH_HSR_787_Fine,new TrafficAngleLimits()},
-                {SensorBeamTypes.SmartMicro_DRVEGRD169_Trailer_2T2R_28GHz,new TrafficAngleLimits(35.0, 45.0)},
-                {SensorBeamTypes.SmartMicro_DRVEGRD169_Trailer_2T2RP_26GHz,new TrafficAngleLimits()},
-                {SensorBeamTypes.SmartMicro_TRXEGRC177_2T2R_28GHz ,new TrafficAngleLimits(35.0, 45.0)},
-                {SensorBeamTypes.SmartMicro_TRXEGRC177_2T2RP_26GHz ,new TrafficAngleLimits(35.0, 45.0)},
-                {SensorBeamTypes.SmartMicro_DRVEGRC176_Trailer_2T2R_28GHz ,new TrafficAngleLimits(35.0, 45.0)},
-                {SensorBeamTypes.SmartMicro_SRRComboHD14_67deg ,new TrafficAngleLimits(35.0, 45.0)},
-                {SensorBeamTypes.RS300DH_HSR_787_Fine_Slim ,new TrafficAngleLimits(35.0, 45.0)},
-                {SensorBeamTypes.RS150D_HSR_567_Fine_Slim ,new TrafficAngleLimits()},
-                {SensorBeamTypes.RS150D_HSR_567_Fine ,new TrafficAngleLimits()},
-                {SensorBeamTypes.SmartMicro_SRRComboHD14_32deg ,new TrafficAngleLimits()},
-                {SensorBeamTypes.RS150D_HSR_567 ,new TrafficAngleLimits()},
-                {SensorBeamTypes.RS300DH_HSR_787 ,new TrafficAngleLimits()},
-                {SensorBeamTypes.ARS430 ,new TrafficAngleLimits()},
-                {SensorBeamTypes.KBPAlternateFrequency ,new TrafficAngleLimits(35.0, 45.0)},
-                {SensorBeamTypes.Hikvision_6mmLens5MP ,new TrafficAngleLimits(35.0, 45.0)},
-                {SensorBeamTypes.Hikvision_FSD341_6mmLens5MP ,new TrafficAngleLimits(35.0, 45.0)},
-                {SensorBeamTypes.Hikvision_2FG_Facility ,new TrafficAngleLimits(35.0, 45.0)},
-                {SensorBeamTypes.SmartMicro_SRR_DRVEGRD169 ,new TrafficAngleLimits(35.0, 45.0)},
-                {SensorBeamTypes.SmartMicro_SRR_DRVEGRD169SR ,new TrafficAngleLimits(35.0, 45.0)},
-                {SensorBeamTypes.SmartMicro_TRXEGRD167_DRVEGRC349RR ,new TrafficAngleLimits(35.0, 45.0)},
-                {SensorBeamTypes.RS400DH_HSR_870 ,new TrafficAngleLimits()},
-                {SensorBeamTypes.RS400DH_HSR_870_Fine ,new TrafficAngleLimits()},
-                {SensorBeamTypes.RS400_HSR_157 ,new TrafficAngleLimits()},
-                {SensorBeamTypes.RS400_HSR_157_Fine ,new TrafficAngleLimits()},
-                {SensorBeamTypes.RS400_HSR_157_Trailer ,new TrafficAngleLimits()},
-                {SensorBeamTypes.RS400CD_CSR_058 ,new TrafficAngleLimits()},
-                {SensorBeamTypes.KBPAlternateFrequencyRplus ,new TrafficAngleLimits()},
-                {SensorBeamTypes.KBPShortRangeN75 ,new TrafficAngleLimits()},
-                {SensorBeamTypes.KBPShortRangeN75RPlus ,new TrafficAngleLimits()},
-                {SensorBeamTypes.RS300DH_HSR_787_VRW ,new TrafficAngleLimits()},
-                {SensorBeamTypes.RS300DH_HSR_787_Adjusted ,new TrafficAngleLimits()},
-                {SensorBeamTypes.SmartMicro_DRVEGRD169_2T2R_28GHz ,new TrafficAngleLimits()},
-                {SensorBeamTypes.Hirain_HRR100 ,new TrafficAngleLimits()},
-                {SensorBeamTypes.Hirain_HRR150 ,new TrafficAngleLimits()},
-                {SensorBeamTypes.Hirain_HRR150_MOD ,new TrafficAngleLimits()},
-                {SensorBeamTypes.Hirain_HRR300 ,new TrafficAngleLimits()},
-                {SensorBeamTypes.Hirain_HRR350_EU ,new TrafficAngleLimits()},
-                {SensorBeamTypes.Hirain_HRR750 ,new TrafficAngleLimits()},
-                {SensorBeamTypes.ARS408_SR_27Deg_Steer ,new TrafficAngleLimits()},
+                {SmartFrame.SensorBeamTypes.RS300DH_HSR_787_Fine,new TrafficAngleLimits()},
+                {SmartFrame.SensorBeamTypes.SmartMicro_DRVEGRD169_Trailer_2T2R_28GHz,new TrafficAngleLimits(35.0, 45.0)},
+                {SmartFrame.SensorBeamTypes.SmartMicro_DRVEGRD169_Trailer_2T2RP_26GHz,new TrafficAngleLimits()},
+                {SmartFrame.SensorBeamTypes.SmartMicro_TRXEGRC177_2T2R_28GHz ,new TrafficAngleLimits(35.0, 45.0)},
+                {SmartFrame.SensorBeamTypes.SmartMicro_TRXEGRC177_2T2RP_26GHz ,new TrafficAngleLimits(35.0, 45.0)},
+                {SmartFrame.SensorBeamTypes.SmartMicro_DRVEGRC176_Trailer_2T2R_28GHz ,new TrafficAngleLimits(35.0, 45.0)},
+                {SmartFrame.SensorBeamTypes.SmartMicro_SRRComboHD14_67deg ,new TrafficAngleLimits(35.0, 45.0)},
+                {SmartFrame.SensorBeamTypes.RS300DH_HSR_787_Fine_Slim ,new TrafficAngleLimits(35.0, 45.0)},
+                {SmartFrame.SensorBeamTypes.RS150D_HSR_567_Fine_Slim ,new TrafficAngleLimits()},
+                {SmartFrame.SensorBeamTypes.RS150D_HSR_567_Fine ,new TrafficAngleLimits()},
+                {SmartFrame.SensorBeamTypes.SmartMicro_SRRComboHD14_32deg ,new TrafficAngleLimits()},
+                {SmartFrame.SensorBeamTypes.RS150D_HSR_567 ,new TrafficAngleLimits()},
+                {SmartFrame.SensorBeamTypes.RS300DH_HSR_787 ,new TrafficAngleLimits()},
+                {SmartFrame.SensorBeamTypes.ARS430 ,new TrafficAngleLimits()},
+                {SmartFrame.SensorBeamTypes.KBPAlternateFrequency ,new TrafficAngleLimits(35.0, 45.0)},
+                {SmartFrame.SensorBeamTypes.Hikvision_6mmLens5MP ,new TrafficAngleLimits(35.0, 45.0)},
+                {SmartFrame.SensorBeamTypes.Hikvision_FSD341_6mmLens5MP ,new TrafficAngleLimits(35.0, 45.0)},
+                {SmartFrame.SensorBeamTypes.Hikvision_2FG_Facility ,new TrafficAngleLimits(35.0, 45.0)},
+                {SmartFrame.SensorBeamTypes.SmartMicro_SRR_DRVEGRD169 ,new TrafficAngleLimits(35.0, 45.0)},
+                {SmartFrame.SensorBeamTypes.SmartMicro_SRR_DRVEGRD169SR ,new TrafficAngleLimits(35.0, 45.0)},
+                {SmartFrame.SensorBeamTypes.SmartMicro_TRXEGRD167_DRVEGRC349RR ,new TrafficAngleLimits(35.0, 45.0)},
+                {SmartFrame.SensorBeamTypes.RS400DH_HSR_870 ,new TrafficAngleLimits()},
+                {SmartFrame.SensorBeamTypes.RS400DH_HSR_870_Fine ,new TrafficAngleLimits()},
+                {SmartFrame.SensorBeamTypes.RS400_HSR_157 ,new TrafficAngleLimits()},
+                {SmartFrame.SensorBeamTypes.RS400_HSR_157_Fine ,new TrafficAngleLimits()},
+                {SmartFrame.SensorBeamTypes.RS400_HSR_157_Trailer ,new TrafficAngleLimits()},
+                {SmartFrame.SensorBeamTypes.RS400CD_CSR_058 ,new TrafficAngleLimits()},
+                {SmartFrame.SensorBeamTypes.KBPAlternateFrequencyRplus ,new TrafficAngleLimits()},
+                {SmartFrame.SensorBeamTypes.KBPShortRangeN75 ,new TrafficAngleLimits()},
+                {SmartFrame.SensorBeamTypes.KBPShortRangeN75RPlus ,new TrafficAngleLimits()},
+                {SmartFrame.SensorBeamTypes.RS300DH_HSR_787_VRW ,new TrafficAngleLimits()},
+                {SmartFrame.SensorBeamTypes.RS300DH_HSR_787_Adjusted ,new TrafficAngleLimits()},
+                {SmartFrame.SensorBeamTypes.SmartMicro_DRVEGRD169_2T2R_28GHz ,new TrafficAngleLimits()},
+                {SmartFrame.SensorBeamTypes.Hirain_HRR100 ,new TrafficAngleLimits()},
+                {SmartFrame.SensorBeamTypes.Hirain_HRR150 ,new TrafficAngleLimits()},
+                {SmartFrame.SensorBeamTypes.Hirain_HRR150_MOD ,new TrafficAngleLimits()},
+                {SmartFrame.SensorBeamTypes.Hirain_HRR300 ,new TrafficAngleLimits()},
+                {SmartFrame.SensorBeamTypes.Hirain_HRR350_EU ,new TrafficAngleLimits()},
+                {SmartFrame.SensorBeamTypes.Hirain_HRR750 ,new TrafficAngleLimits()},
+                {SmartFrame.SensorBeamTypes.ARS408_SR_27Deg_Steer ,new TrafficAngleLimits()},
             };
         }
 
         [Category("Parameter")]
-        [Editor(typeof(Evvaro.Design.GenericDictionaryEditorNoAdd<SensorBeamTypes, TrafficAngleLimits>), typeof(UITypeEditor))]
+        [Editor(typeof(Evvaro.Design.GenericDictionaryEditorNoAdd<SmartFrame.SensorBeamTypes, TrafficAngleLimits>), typeof(UITypeEditor))]
         [GenericDictionaryEditor(Title = "Traffic-Beam Angle Limits",
             KeyDisplayName = "Sensor Type",
             ValueDisplayName = "Angle Limits",
             DisplayTextFormat = GenericDictionaryEditorAttribute.DisplayTextFormats.ValuesOnly,
             ValueConverterType = typeof(ExpandableObjectConverter),
             KeyAttributeProviderType = typeof(ReadOnlyAttributeProvider))]
-        public Dictionary<SensorBeamTypes, TrafficAngleLimits> TrafficAngleCoverageLimits
+        public Dictionary<SmartFrame.SensorBeamTypes, TrafficAngleLimits> TrafficAngleCoverageLimits
         {
             // The stored dictionary, or a new default one, is topped up on every read. Because the
             // editor cannot add entries, a newly supported sensor type shows up here only through
@@ -121,7 +120,7 @@ namespace SmartFrame.App.Settings.Module.View
         /// The passed dictionary is stored as given. Missing types are filled in only on the next
         /// read.
         /// </summary>
-        public TrafficAngleCoverageTest(Dictionary<SensorBeamTypes, TrafficAngleLimits> limits)
+        public TrafficAngleCoverageTest(Dictionary<SmartFrame.SensorBeamTypes, TrafficAngleLimits> limits)
         {
             TrafficAngleCoverageLimits = limits;
         }

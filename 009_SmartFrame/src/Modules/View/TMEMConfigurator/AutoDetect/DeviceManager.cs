@@ -11,7 +11,6 @@ using SmartFrame.Basic;
 using SmartFrame.Basic.CANSpec;
 using SmartFrame.Modules.DataPro.Commander;
 using SmartFrame.Modules.HW.MoxaOnCell;
-using SmartFrame.Modules.HW.REST;
 using SmartFrame.Modules.View.TMEMConfigurator.AutoDetect.Controls;
 using SmartFrame.Modules.View.TMEMConfigurator.AutoDetect.Worker;
 using SmartFrame.Modules.View.TMEMConfigurator.Helper;
@@ -19,6 +18,7 @@ using SmartFrame.Modules.View.TMEMConfigurator.Properties;
 using SmartFrame.Modules.View.TMEMConfigurator.TISF;
 using SmartFrame.WPF.Controls;
 
+using SmartFrame.Modules.HW.REST;
 namespace SmartFrame.Modules.View.TMEMConfigurator.AutoDetect
 {
   /// <summary>
@@ -219,7 +219,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.AutoDetect
       {
         if (Master?.communicationHelper != null && Master.settings.TISF.Configuration.workingMode == TISFConfiguration.WorkingMode.SuperEasyMode)
           Master.communicationHelper.UseSMSEthernet = true;
-        ConnectionManager.ResetBlackList(CommunicationType.All);
+        ConnectionManager.ResetBlackList();
       }
 
       // Forces the throttled box check to run on the next pass.
@@ -305,7 +305,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.AutoDetect
     {
       switch (Unit.ID2ClientType(e.ClientID))
       {
-        case Unit.ClientIDTypes.Sensor:
+        case Unit.ClientIDTypes.UMRR:
           OnSensorAliveEvent(e.Status, e.ClientID, e.Bus);
           break;
         case Unit.ClientIDTypes.ComHUB_Serial:

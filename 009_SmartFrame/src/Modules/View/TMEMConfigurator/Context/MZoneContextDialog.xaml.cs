@@ -1,9 +1,5 @@
-using SmartFrame.App.Log;
-using SmartFrame.Modules.View.TMEMConfigurator.CommonDialogs;
 using SmartFrame.Modules.View.TMEMConfigurator.ControlProxies;
-using SmartFrame.Modules.View.TMEMConfigurator.Interfaces;
 using SmartFrame.Modules.View.TMEMConfigurator.TISF;
-using SmartFrame.Modules.View.TMEMConfigurator.TISF.Base;
 using SmartFrame.Util;
 using System;
 using System.ComponentModel;

@@ -69,7 +69,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ContextMenus
                 case SensorStatusProxy.Action.Remove:
                     // Invoke blocks the caller until the state is set, whereas the other cases
                     // only post the update.
-                    this.dfState.Dispatcher.Invoke(new Action(delegate { dfState.State = SmartFrame.WPF.Controls.DataFlowStateControl.DataFlowControlStates.Disconnected; }));
+                    this.dfState.Dispatcher.Invoke(new Action(delegate { dfState.State = SmartFrame.WPF.Controls.DataFlowStateControl.DataFlowControlStates.NOT_OK; }));
                     break;
                 case SensorStatusProxy.Action.Property:
                     if (data.propertyName != null && data.propertyName.Equals("DataFlowState"))
@@ -83,7 +83,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ContextMenus
             // No status entry, or no master or proxy, is shown as Disconnected.
             SensorStatusWrapper w = this.Master?.SensorStatusProxy?.getSensorStatus(camera.Key);
             if (w == null)
-                dfState.State = SmartFrame.WPF.Controls.DataFlowStateControl.DataFlowControlStates.Disconnected;
+                dfState.State = SmartFrame.WPF.Controls.DataFlowStateControl.DataFlowControlStates.NOT_OK;
             else
                 dfState.State = w.DataFlowState;
         }

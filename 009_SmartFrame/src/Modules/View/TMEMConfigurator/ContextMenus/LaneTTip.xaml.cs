@@ -1,6 +1,4 @@
-using SmartFrame.App.Log;
 using SmartFrame.App.Settings;
-using SmartFrame.Generic.Binding;
 using SmartFrame.Modules.View.TMEMConfigurator.Properties;
 using SmartFrame.Modules.View.TMEMConfigurator.TISF;
 using SmartFrame.Util;

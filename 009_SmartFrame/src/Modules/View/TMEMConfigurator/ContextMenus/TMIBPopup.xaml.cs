@@ -268,7 +268,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ContextMenus
                         {
                             dfState.Dispatcher.Invoke(new Action(() =>
                                 {
-                                    sDFSC[sensors[args.sensor.DeviceKey]].State = DataFlowStateControl.DataFlowControlStates.ParsingProtocol;
+                                    sDFSC[sensors[args.sensor.DeviceKey]].State = DataFlowStateControl.DataFlowControlStates.OK;
                                 })
                             );
                         }
@@ -390,7 +390,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ContextMenus
                 if (sensors.ContainsKey(key))
                 {
                     SensorStatusWrapper sensorWrapper = Master?.SensorStatusProxy?.getSensorStatus(key);
-                    sDFSC[sensors[key]].State = sensorWrapper?.DataFlowState ?? DataFlowStateControl.DataFlowControlStates.ParsingProtocol;
+                    sDFSC[sensors[key]].State = sensorWrapper?.DataFlowState ?? DataFlowStateControl.DataFlowControlStates.OK;
                 }
             }
         }
@@ -420,7 +420,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ContextMenus
 
             dfState.Dispatcher.Invoke(new Action(() =>
             {
-                dfState.State = wrapper != null ? wrapper.DataFlowState : DataFlowStateControl.DataFlowControlStates.ParsingProtocol;
+                dfState.State = wrapper != null ? wrapper.DataFlowState : DataFlowStateControl.DataFlowControlStates.OK;
             }));
 
             txtRTC.Dispatcher.Invoke(updatePopUp);

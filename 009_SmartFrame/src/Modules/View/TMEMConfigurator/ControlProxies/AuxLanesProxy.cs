@@ -7,7 +7,6 @@ using DictionaryStringString = System.Collections.Generic.Dictionary<string, str
 
 using SmartFrame.Generic.ControlProxies;
 using WinF = System.Windows.Forms;
-using SmartFrame.Generic.ControlProxies.Overlay;
 using STM = System.Windows.Media.Media3D;
 using SW = System.Windows;
 using SD = System.Drawing;
@@ -23,7 +22,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
   {
     public AuxLanesProxy(MDXTMEMControl master)
         : base(master)
-    { NormalState = ControlPoint.States.Visible; }
+    { NormalState = ControlPoint.States.Normal; }
 
     public bool hasAny { get { return 0 < Lanes.Count; } }
 
@@ -132,7 +131,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
       // Unlike the select proxy, ids without a graph are ignored here.
       if (!LaneProxies.ContainsKey( id))
         return;
-      if(NormalState ==ControlPoint.States.Invisible)
+      if(NormalState ==ControlPoint.States.Hidden)
       {
         Hide(id);
       }

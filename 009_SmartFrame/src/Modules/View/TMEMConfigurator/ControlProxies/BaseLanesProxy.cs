@@ -14,7 +14,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
     {
         public BaseLanesProxy(MDXTMEMControl master) : base(master)
         {
-            SelectedState = ControlPoint.States.Selected;
+            SelectedState = ControlPoint.States.Highlighted;
             NormalState = ControlPoint.States.Normal;
         }
 

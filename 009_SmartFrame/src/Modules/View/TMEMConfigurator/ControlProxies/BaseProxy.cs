@@ -1,5 +1,3 @@
-using SmartFrame.Components;
-using SmartFrame.Generic.Controls;
 using SmartFrame.Generic.ControlProxies;
 using SmartFrame.Generic.DX3D;
 using SmartFrame.Generic.Interfaces;

@@ -4,7 +4,6 @@ using System.Linq;
 using SmartFrame.Generic.ControlProxies;
 using SmartFrame.Util;
 using SmartFrame.App;
-using SmartFrame.App.Interfaces;
 using System.Windows.Forms;
 using System.Windows;
 using SmartFrame.Generic.Interfaces;

@@ -1,4 +1,3 @@
-using SmartFrame.Generic.Controls;
 using SmartFrame.Generic.ControlProxies;
 using SmartFrame.Generic.DX3D;
 using SmartFrame.Modules.View.TMEMConfigurator.ControlProxies;
@@ -217,7 +216,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
             {
                 cp.point = orgPosition;
                 // Idle marks the icon as waiting at its rest spot.
-                cp.state = ControlPoint.States.Idle;
+                cp.state = ControlPoint.States.Normal;
             }
         }
 

@@ -3,11 +3,8 @@ using System.Windows;
 using System.Windows.Forms;
 using System.Windows.Media;
 using System.Collections.Generic;
-using SmartFrame.Generic.Recording;
 using SmartFrame.Generic.Interfaces;
 using SmartFrame.Generic.ControlProxies;
-using SmartFrame.Generic.ControlProxies.FrameControls;
-using SmartFrame.App.Environment.Planning.Elements;
 using SmartFrame.App.Settings;
 
 namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
@@ -59,7 +56,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
 
         private DrawableProxy newCamera;
         private DrawableProxy cameraFOVCtrl;
-        private DrawableProxy arrow = new DrawableProxy(new RotateArrow(ControlPoint.getPenBrush(ControlPoint.States.selected)));
+        private DrawableProxy arrow = new DrawableProxy(new RotateArrow(ControlPoint.getPenBrush(ControlPoint.States.Highlighted)));
         private ImageControl cameraImageControl = new ImageControl(Properties.Resources.Camera);
         private Graph cameraFOVGraph = new Graph();
         private double oldBearing = double.NaN;
@@ -80,7 +77,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
             // 2 are the left and right ray ends. Both segments start at the apex.
             for (int i = 0; i < 3; i++)
             {
-                ControlPoint cp = new ControlPoint() { state = SmartFrame.Generic.ControlProxies.ControlPoint.States.selected };
+                ControlPoint cp = new ControlPoint() { state = SmartFrame.Generic.ControlProxies.ControlPoint.States.Highlighted };
                 cameraFOVGraph.addCP(i, cp);
             }
             cameraFOVGraph.addSeg(0, 0, 1);

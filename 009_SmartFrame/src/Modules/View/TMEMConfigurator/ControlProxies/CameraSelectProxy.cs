@@ -1,4 +1,3 @@
-using SmartFrame.Generic.Controls;
 using SmartFrame.Generic.ControlProxies;
 using SmartFrame.Generic.DX3D;
 using SmartFrame.Modules.View.TMEMConfigurator.ControlProxies;
@@ -25,7 +24,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
         {
             Cameras = new DrawableProxy(cameraProxies);
             drawables.Add(Cameras);
-            SelectedState = ControlPoint.States.Selected;
+            SelectedState = ControlPoint.States.Highlighted;
             NormalState = ControlPoint.States.Normal;
             AutoUpdate = true;
         }

@@ -8,8 +8,6 @@ using System.Windows;
 using System.Windows.Input;
 
 using SmartFrame.Basic;
-using SmartFrame.Basic.Interfaces;
-using SmartFrame.Exceptions;
 using SmartFrame.Generic.ControlProxies;
 using SmartFrame.Generic.Interfaces;
 using SmartFrame.Modules.View.TMEMConfigurator.AutoDetect;

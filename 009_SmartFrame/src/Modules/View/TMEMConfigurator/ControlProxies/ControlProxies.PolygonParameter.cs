@@ -13,6 +13,7 @@ using SmartFrame.Modules.View.TMEMConfigurator.TISF;
 using SmartFrame.Modules.View.TMEMConfigurator.Properties;
 using PointF = System.Windows.Point;
 using Keys = System.Windows.Forms.Keys;
+using Resources = SmartFrame.Modules.View.TMEMConfigurator.Properties.Resources;
 
 namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
 {

@@ -231,7 +231,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
                         {
                             if (obj is MDXTMEMControl.DX3DCoverage)
                             {
-                                (obj as DX3DBaseObject).layer = IsSelected ? DX3DLayers.PrimarySelected : DX3DLayers.Normal;
+                                (obj as DX3DBaseObject).layer = IsSelected ? DX3DLayers.Selected : DX3DLayers.Base;
                             }
                             if (obj is DX3DLine)
                             {
@@ -319,7 +319,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
             Point begin = SensorAt;
 
             dx3dLine.color = DrawingMediaConverter.ColorFromBrush(getPenBrush(), pen2D.Color);
-            dx3dLine.layer = IsSelected ? DX3DLayers.PrimarySelected : DX3DLayers.Normal;
+            dx3dLine.layer = IsSelected ? DX3DLayers.Selected : DX3DLayers.Base;
             dx3dLine.width = IsSelected ? 3.5f : 1.5f;
 
             // Both ends are pulled in by 9 pixels (DPI-scaled) so the line starts outside the
@@ -358,7 +358,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
             }
             MDXTMEMControl.DX3DCoverage dx3d = new MDXTMEMControl.DX3DCoverage();
             dx3d.issue = this;
-            dx3d.layer = DX3DLayers.Normal;
+            dx3d.layer = DX3DLayers.Base;
             dx3d.ResetVertices(true);
 
             if (isAOI)

@@ -41,7 +41,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
         public SensorFrequencyUtil.ConfigRegion SensorConfiguredForRegion { get; set; } = SensorFrequencyUtil.ConfigRegion.None;
 
         CommunicationState state = CommunicationState.ERROR;
-        DataFlowStateControl.DataFlowControlStates dataFlowState = DataFlowStateControl.DataFlowControlStates.Timeout;
+        DataFlowStateControl.DataFlowControlStates dataFlowState = DataFlowStateControl.DataFlowControlStates.NOT_OK;
         /// <summary>
         /// Starts at int.MinValue, so a wrapper that has never ticked should report as not alive.
         /// </summary>
@@ -71,7 +71,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
                     dataFlowState = value;
                     // Leaving DataFlow clears the firmware and region data, so stale configuration
                     // is never shown for a silent device.
-                    if (dataFlowState != DataFlowStateControl.DataFlowControlStates.DataFlow)
+                    if (dataFlowState != DataFlowStateControl.DataFlowControlStates.OK)
                     {
                         FWConfiguration = 0;
                         SensorConfiguredForRegion = SensorFrequencyUtil.ConfigRegion.None;
@@ -111,7 +111,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
             // The stored tick is 200 ahead of the reported one, which gives the device an extra
             // 200 before the 1200 alive window runs out.
             LastTick = at + 200;
-            DataFlowState = DataFlowStateControl.DataFlowControlStates.DataFlow;
+            DataFlowState = DataFlowStateControl.DataFlowControlStates.OK;
             // IsAlive is computed and has no setter, so listeners are told of its change by hand.
             NotifyPropertyChanged("IsAlive");
         }
@@ -128,7 +128,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
 
         public virtual void forceDataFlowAndFlagTimeout()
         {
-            DataFlowState = DataFlowStateControl.DataFlowControlStates.Timeout;
+            DataFlowState = DataFlowStateControl.DataFlowControlStates.NOT_OK;
         }
     }
 }

@@ -13,7 +13,6 @@ using SmartFrame.Generic;
 using SmartFrame.Generic.Interfaces;
 using SmartFrame.Generic.ControlProxies;
 using SmartFrame.Modules.View.DataRecorder;
-using SmartFrame.Modules.SensorAdjustment.RTPro;
 using SmartFrame.Modules.View.TargetDraw;
 using SmartFrame.Util;
 using SmartFrame.Modules.View.TMEMConfigurator.ContextMenus;
@@ -80,7 +79,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
             }
         }
 
-        RotateArrow middleArrowStub = new RotateArrow(ControlPoint.getPenBrush(ControlPoint.States.Selected));
+        RotateArrow middleArrowStub = new RotateArrow(ControlPoint.getPenBrush(ControlPoint.States.Highlighted));
         public bool CanRotate
         {
             get
@@ -302,9 +301,9 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
                 middleArrow.Rotation.Angle = BaseAngle.Rad2Deg(TMEMControl.CurrentViewOrientationAngle) - TMEMControl.Settings.TISF.Location.Map.Orientation;
                 middleArrow.isDirty = true;
             }
-            scaleRibbonControl.p1.state = ImageP1 ? ControlPoint.States.Finished : ControlPoint.States.Default;
+            scaleRibbonControl.p1.state = ImageP1 ? ControlPoint.States.Finished : ControlPoint.States.Normal;
             scaleRibbonControl.p1.point = TMEMControl.WorldToScreen(ImageToWorld(ImageRefP1));
-            scaleRibbonControl.p2.state = ImageP2 ? ControlPoint.States.Finished : ControlPoint.States.Default;
+            scaleRibbonControl.p2.state = ImageP2 ? ControlPoint.States.Finished : ControlPoint.States.Normal;
             scaleRibbonControl.p2.point = TMEMControl.WorldToScreen(ImageToWorld(ImageRefP2));
 
             bool allDefined = ImageP1 && ImageP2;

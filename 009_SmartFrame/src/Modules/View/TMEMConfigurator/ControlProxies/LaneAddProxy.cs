@@ -447,7 +447,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
                         c.point = new Point((offsetX - offsetW) * dpiScaling, offsetY0 * dpiScaling);
                         break;
                 }
-                c.state = ControlPoint.States.None;
+                c.state = ControlPoint.States.Normal;
             }
         }
 

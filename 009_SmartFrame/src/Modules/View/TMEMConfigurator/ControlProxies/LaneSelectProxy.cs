@@ -7,7 +7,6 @@ using IDictionaryStringString = System.Collections.Generic.IDictionary<string, s
 using DictionaryStringString = System.Collections.Generic.Dictionary<string, string>;
 
 using SmartFrame.Generic.ControlProxies;
-using SmartFrame.Generic.ControlProxies.Overlay;
 using STM = System.Windows.Media.Media3D;
 using SW = System.Windows;
 using SD = System.Drawing;
@@ -112,7 +111,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
     /// </summary>
     protected override void Update(int id)
     {
-      if (SelectedState == ControlPoint.States.Invisible && id == Selected)
+      if (SelectedState == ControlPoint.States.Hidden && id == Selected)
       {
         Hide(id);
       }
@@ -178,7 +177,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
         ControlPoint cp = graph.getCP(set_node.Key);
         // On the selected lane only the first node takes the selected state, unless the selected
         // state is Visible, in which case every node takes it.
-        cp.state = (set_node.Key == indexNeighbour || SelectedState == ControlPoint.States.Visible) && Selected == id ? SelectedState : NormalState;
+        cp.state = (set_node.Key == indexNeighbour || SelectedState == ControlPoint.States.Normal) && Selected == id ? SelectedState : NormalState;
         cp.point = this.TMEMControl.WorldToScreen(PointCalc.getPoint(set_node.Position));
       }
 

@@ -6,12 +6,12 @@ using Microsoft.DirectX;
 using Microsoft.DirectX.Direct3D;
 using SmartFrame.Basic;
 using SmartFrame.Generic;
-using SmartFrame.Generic.Conversions;
 using SmartFrame.Generic.DX3D;
 using SmartFrame.Generic.Interfaces;
 using SmartFrame.WPF.Controls;
 using WDI = System.Windows.Interop;
 
+using SmartFrame.Generic.ControlProxies;
 namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies {
    /// <summary>
    /// Button bar of mode switches drawn as DirectX text sprites at Position; each button is 25 by

@@ -30,7 +30,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies {
          Shape = shape;
          foreach (Point pt in Shape.Shape.Points) {
             Add(new ControlPoint {
-               state = ControlPoint.States.UnSelectedVisible
+               state = ControlPoint.States.Normal
             });
          }
       }
@@ -40,12 +40,12 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies {
       protected override Color LineColor {
          get {
             switch (Shape.Type) {
-            case ShapeTypes.Unknown: return Color.Salmon;
+            case ShapeTypes.None: return Color.Salmon;
             case ShapeTypes.Entry: return Color.Red;
             case ShapeTypes.Exit: return Color.Orange;
             case ShapeTypes.Genesis: return Color.Green;
             case ShapeTypes.Lane: return Color.Yellow;
-            case ShapeTypes.MergedLane: return Color.Turquoise;
+            case ShapeTypes.Merged: return Color.Turquoise;
             case ShapeTypes.Path: return Color.White;
             case ShapeTypes.Sink: return Color.Blue;
             case ShapeTypes.Rnd: return RndCol;
@@ -56,12 +56,12 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies {
       protected override float PenThickness {
          get {
             switch (Shape.Type) {
-            case ShapeTypes.Unknown: return 1f;
+            case ShapeTypes.None: return 1f;
             case ShapeTypes.Entry: return 2f;
             case ShapeTypes.Exit: return 7f;
             case ShapeTypes.Genesis: return 2f;
             case ShapeTypes.Lane: return 7f;
-            case ShapeTypes.MergedLane: return 2f;
+            case ShapeTypes.Merged: return 2f;
             case ShapeTypes.Path: return 7f;
             case ShapeTypes.Sink: return 5f;
             case ShapeTypes.Rnd: return 7f;
@@ -85,9 +85,9 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies {
             Point World = data.GeoTrafo.GeoToWorld(Geo);
             cp.point = control.WorldToScreen(World);
             if (IsVisible) {
-               cp.state = IsSelected ? ControlPoint.States.Selected : ControlPoint.States.UnSelectedVisible;
+               cp.state = IsSelected ? ControlPoint.States.Highlighted : ControlPoint.States.Normal;
             } else {
-               cp.state = ControlPoint.States.HiddenUnSelected;
+               cp.state = ControlPoint.States.Hidden;
             }
             i++;
          }

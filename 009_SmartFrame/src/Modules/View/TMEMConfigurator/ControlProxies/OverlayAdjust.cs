@@ -135,10 +135,10 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
 			if (TMEMControl?.Settings?.TISF == null)
 				return;
 
-			scaleRibbonControl.p1.state = ImageP1 ? ControlPoint.States.Locked : ControlPoint.States.Normal;
+			scaleRibbonControl.p1.state = ImageP1 ? ControlPoint.States.Fixed : ControlPoint.States.Normal;
 			scaleRibbonControl.p1.point = TMEMControl.WorldToScreen(ImageToWorld(ImageRefP1));
 
-			scaleRibbonControl.p2.state = ImageP2 ? ControlPoint.States.Locked : ControlPoint.States.Normal;
+			scaleRibbonControl.p2.state = ImageP2 ? ControlPoint.States.Fixed : ControlPoint.States.Normal;
 			scaleRibbonControl.p2.point = TMEMControl.WorldToScreen(ImageToWorld(ImageRefP2));
 
 			scaleRibbonControl.isDirty = true;

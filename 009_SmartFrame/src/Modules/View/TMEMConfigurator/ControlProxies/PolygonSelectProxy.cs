@@ -18,7 +18,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
         #region Constructor
         public PolygonSelectProxy(MDXTMEMControl master) : base(master)
         {
-            SelectedState = SmartFrame.Generic.ControlProxies.ControlPoint.States.Selected;
+            SelectedState = SmartFrame.Generic.ControlProxies.ControlPoint.States.Highlighted;
             NormalState = SmartFrame.Generic.ControlProxies.ControlPoint.States.Inactive;
         }
         #endregion
@@ -147,7 +147,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
         /// </summary>
         private void Update(int id)
         {
-            if (SelectedState.Equals(SmartFrame.Generic.ControlProxies.ControlPoint.States.ForceHide) &&
+            if (SelectedState.Equals(SmartFrame.Generic.ControlProxies.ControlPoint.States.Hidden) &&
                 id == Selected)
             {
                 Hide(id);

@@ -9,7 +9,6 @@ using System.Windows.Media.Media3D;
 using WinForms = System.Windows.Forms;
 
 using SmartFrame.Generic.Interfaces;
-using SmartFrame.Generic.DX3D.Visual;
 using SmartFrame.Generic.ControlProxies;
 using SmartFrame.WPF.Controls;
 using SmartFrame.Modules.View.TMEMConfigurator.TISF;
@@ -117,7 +116,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
             try
             {
                 // Normal state marks the point as having no sensor linked.
-                CP.state = null == sensor ? ControlPoint.States.normal : ControlPoint.States.activated;
+                CP.state = null == sensor ? ControlPoint.States.Normal : ControlPoint.States.activated;
                 CP.isDirty = true;
 
                 double x = 30;

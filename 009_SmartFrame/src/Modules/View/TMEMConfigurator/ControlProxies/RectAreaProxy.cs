@@ -86,7 +86,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
 		// middle, 6 BottomLeft, 7 left middle.
 		for (int i = 0; i < 8; ++i)
 		{
-			PolygonCtrl.Add(new GCP.ControlPoint() { state = GCP.ControlPoint.States.Idle });
+			PolygonCtrl.Add(new GCP.ControlPoint() { state = GCP.ControlPoint.States.Normal });
 		}
 		//
 		DrawPlane = new GCP.DrawableProxy(SelectPlane);

@@ -8,7 +8,6 @@ using WinForms = System.Windows.Forms;
 
 using SmartFrame.Generic;
 using SmartFrame.Generic.Interfaces;
-using SmartFrame.Generic.DX3D.Visual;
 using SmartFrame.Generic.ControlProxies;
 using SmartFrame.WPF.Controls;
 

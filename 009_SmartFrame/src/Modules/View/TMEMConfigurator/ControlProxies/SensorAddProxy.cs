@@ -16,6 +16,7 @@ using Size = System.Windows.Size;
 
 #endregion
 
+using SmartFrame.Modules.View.TMConfigurator;
 namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
 {
     /// <summary>
@@ -481,7 +482,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
                 var cp = BeamTypesSel.getCP(idActive);
                 if (null != cp)
                 {
-                    cp.state = ControlPoint.States.Hover + 1;
+                    cp.state = ControlPoint.States.MouseOver + 1;
                 }
 
                 return true;

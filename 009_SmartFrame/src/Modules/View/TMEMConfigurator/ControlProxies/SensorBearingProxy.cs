@@ -17,9 +17,9 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
             Select, SetPosition,
             Reset, Idle
         }
-        public class Data : Forms.MouseEventArgs
+        public class Data : System.Windows.Forms.MouseEventArgs
         {
-            public Data(int id, Forms.MouseEventArgs ma)
+            public Data(int id, System.Windows.Forms.MouseEventArgs ma)
                 : base(ma.Button, ma.Clicks, ma.X, ma.Y, ma.Delta)
             {
                 reaction = Action.Idle;
@@ -104,7 +104,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
             }
             return SFG.ControlPoint.NoHit;
         }
-        public override bool HandleMouseMove(Forms.MouseEventArgs e)
+        public override bool HandleMouseMove(System.Windows.Forms.MouseEventArgs e)
         {
             if (SFG.ControlPoint.NoHit == movingHotSpot) return base.HandleMouseMove(e);
             // Moves the handle on screen at once, before the host applies the new world position.
@@ -115,7 +115,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
             RequestExecute(d);
             return true;
         }
-        public override bool HandleMouseDown(Forms.MouseEventArgs e)
+        public override bool HandleMouseDown(System.Windows.Forms.MouseEventArgs e)
         {
             Windows.Point atPoint = new Windows.Point(e.X, e.Y);
             int nHit = getHit(atPoint, TMEMControl);

@@ -7,7 +7,6 @@ using System.Windows.Media;
 
 using SmartFrame.Generic.ControlProxies;
 using SmartFrame.Basic;
-using SmartFrame.WPFCommon;
 using SmartFrame.WPF.Controls;
 using SmartFrame.Generic.Interfaces;
 

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Windows;
 using System.Windows.Forms;
-using SmartFrame.App.Interfaces;
 using SmartFrame.Generic.ControlProxies;
 using SmartFrame.Generic.Interfaces;
 using SmartFrame.Modules.View.TMEMConfigurator.Properties;
@@ -73,10 +72,10 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
             // same set.
             Sensors = new DrawablesProxy(sensorProxies);
             drawables.Add(Sensors);
-            SelectedState = ControlPoint.States.Hover;
+            SelectedState = ControlPoint.States.MouseOver;
             // The states are chosen so that unselected sensors are drawn one state above Hover and
             // the selected one at Hover.
-            NormalState = ControlPoint.States.Hover+1;
+            NormalState = ControlPoint.States.MouseOver+1;
             AutoUpdate = true;
         }
 

@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Linq;
 using SmartFrame.App.Forms.Connection;
 using SmartFrame.Basic;
-using SmartFrame.Guide.Clients;
 using SmartFrame.Generic.DX3D;
 using SmartFrame.Generic.ControlProxies;
 using SmartFrame.Modules.View.TMEMConfigurator.TISF;
@@ -18,6 +17,7 @@ using SmartFrame.Modules.DataPro.Commander;
 using SmartFrame.Modules.DataPro.Interpretation;
 using System.Threading;
 
+using CANSpec = SmartFrame.Basic.CANSpec;
 namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
 {
     public partial class SensorStatusProxy : BaseProxy, IDisposable
@@ -395,10 +395,10 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
         {            
             switch (Unit.ID2ClientType(e.ClientID))
             {
-                case Unit.ClientIDTypes.SENSOR:
+                case Unit.ClientIDTypes.UMRR:
                     OnSensorAliveEvent(e.Status, e.ClientID, e.Bus);
                     break;
-                case Unit.ClientIDTypes.TMIBV2:
+                case Unit.ClientIDTypes.TMIB:
                     OnTMIBv2AliveEvent(e.Status, e.SerialNumber, e.Bus);
                     break;
             }
@@ -430,13 +430,13 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
                     TMIBStatusWrapper tmibStatus = tmibStates[key];
                     // Error states are checked first, then transitional ones; only a status with
                     // neither goes on to be read as Connected or Disconnected.
-                    if(status == ConnectionState.Unknown || status.HasFlag(ConnectionState.DriverNotAvailable) || status.HasFlag(ConnectionState.InitializationFailed))
+                    if(status == ConnectionState.NONE || status.HasFlag(ConnectionState.DriverNotAvailable) || status.HasFlag(ConnectionState.ERROR))
                         tmibStatus.State = CommunicationState.ERROR;
-                    else if(status.HasFlag(ConnectionState.Initializing) || status.HasFlag(ConnectionState.Closing))
+                    else if(status.HasFlag(ConnectionState.Connecting) || status.HasFlag(ConnectionState.Disconnecting))
                         tmibStatus.State = CommunicationState.INITIALIZED;
                     else
                         tmibStatus.State = status.HasFlag(ConnectionState.Connected) ? CommunicationState.CONNECTED : CommunicationState.DISCONNECTED;
-                    tmibStatus.DataFlowState = status.HasFlag(ConnectionState.Connected) && !status.HasFlag(ConnectionState.DriverNotAvailable) ? DataFlowStateControl.DataFlowControlStates.GREEN : DataFlowStateControl.DataFlowControlStates.RED;
+                    tmibStatus.DataFlowState = status.HasFlag(ConnectionState.Connected) && !status.HasFlag(ConnectionState.DriverNotAvailable) ? DataFlowStateControl.DataFlowControlStates.OK : DataFlowStateControl.DataFlowControlStates.NOT_OK;
                     if (status.HasFlag(ConnectionState.Connected))
                         tmibStatus.updateTick(Environment.TickCount);
                     tmibStatus.forceAliveCheck();
@@ -590,7 +590,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
                     return;
                 SensorStatusWrapper sensor = sensorStates[sensorKey];
                 sensor.UpdateTrackedObjectsTick();
-                sensor.TrackedObjects = FlagStateControl.FlagStates.FLAG_UNKNOWN;
+                sensor.TrackedObjects = FlagStateControl.FlagStates.FLAG_NOT_DEFINED;
                 //error_flag
                 string hash = sensor.GetFlagsHash(message.InterpretationType, "errorFlag");
                 // A flag value of -1 means the signal was absent. Only a present value records
@@ -599,7 +599,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
                 if (errorFlag != -1) //Only use complete flags
                     sensor.SetFlagsFrom(hash);
                 if (errorFlag != -1)
-                    sensor.Error = errorFlag == 0 ? FlagStateControl.FlagStates.ERROR_GREEN : FlagStateControl.FlagStates.ERROR_RED;
+                    sensor.Error = errorFlag == 0 ? FlagStateControl.FlagStates.ERROR_FLAG_NOT_SET : FlagStateControl.FlagStates.ERROR_FLAG_SET;
                 else if (sensor.HasFlags(hash))
                     sensor.Error = FlagStateControl.FlagStates.FLAG_YELLOW;
                 //inference
@@ -607,7 +607,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
                 if (interferenceFlag != -1) //Only use complete flags
                     sensor.SetFlagsFrom(hash);
                 if (interferenceFlag != -1)
-                    sensor.Interference = interferenceFlag == 0 ? FlagStateControl.FlagStates.INTERFERENCE_GREEN : FlagStateControl.FlagStates.INTERFERENCE_RED;
+                    sensor.Interference = interferenceFlag == 0 ? FlagStateControl.FlagStates.INTERFERENCE_FLAG_NOT_SET : FlagStateControl.FlagStates.INTERFERENCE_FLAG_SET;
                 else if (sensor.HasFlags(hash))
                     sensor.Interference = FlagStateControl.FlagStates.FLAG_YELLOW;
                 //blind
@@ -615,7 +615,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
                 if (blindFlag != -1) //Only use complete flags
                     sensor.SetFlagsFrom(hash);
                 if (blindFlag != -1)
-                    sensor.Blind = blindFlag == 0 ? FlagStateControl.FlagStates.BLIND_GREEN : FlagStateControl.FlagStates.BLIND_RED;
+                    sensor.Blind = blindFlag == 0 ? FlagStateControl.FlagStates.BLIND_FLAG_NOT_SET : FlagStateControl.FlagStates.BLIND_FLAG_SET;
                 else if (sensor.HasFlags(hash))
                     sensor.Blind = FlagStateControl.FlagStates.FLAG_YELLOW;
                 //rain
@@ -623,7 +623,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
                 if (rainFlag != -1) //Only use complete flags
                     sensor.SetFlagsFrom(hash);
                 if (rainFlag != -1)
-                    sensor.Rain = rainFlag == 0 ? FlagStateControl.FlagStates.RAIN_GREEN : FlagStateControl.FlagStates.RAIN_RED;
+                    sensor.Rain = rainFlag == 0 ? FlagStateControl.FlagStates.RAIN_FLAG_NOT_SET : FlagStateControl.FlagStates.RAIN_FLAG_SET;
                 else if (sensor.HasFlags(hash))
                     sensor.Rain = FlagStateControl.FlagStates.FLAG_YELLOW;
             }

@@ -1,6 +1,5 @@
 using SmartFrame.Basic;
 using SmartFrame.Modules.View.TMEMConfigurator.Helper;
-using SmartFrame.Modules.View.TMEMConfigurator.Models;
 using SmartFrame.WPF.Controls;
 using System;
 using System.Collections.Generic;
@@ -405,7 +404,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
         }
 
 
-        FlagStateControl.FlagStates interference = FlagStateControl.FlagStates.INTERFERENCE_OFF;
+        FlagStateControl.FlagStates interference = FlagStateControl.FlagStates.INTERFERENCE_FLAG_NOT_RECEIVED;
         public FlagStateControl.FlagStates Interference
         {
             get
@@ -421,7 +420,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
                 }
             }
         }
-        FlagStateControl.FlagStates error = FlagStateControl.FlagStates.ERROR_OFF;
+        FlagStateControl.FlagStates error = FlagStateControl.FlagStates.ERROR_FLAG_NOT_RECEIVED;
         public FlagStateControl.FlagStates Error
         {
             get
@@ -437,7 +436,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
                 }
             }
         }
-        FlagStateControl.FlagStates blind = FlagStateControl.FlagStates.BLIND_OFF;
+        FlagStateControl.FlagStates blind = FlagStateControl.FlagStates.BLIND_FLAG_NOT_RECEIVED;
         public FlagStateControl.FlagStates Blind
         {
             get
@@ -453,7 +452,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
                 }
             }
         }
-        FlagStateControl.FlagStates rain = FlagStateControl.FlagStates.RAIN_OFF;
+        FlagStateControl.FlagStates rain = FlagStateControl.FlagStates.RAIN_FLAG_NOT_RECEIVED;
         public FlagStateControl.FlagStates Rain
         {
             get
@@ -545,13 +544,13 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
 
         private void ResetFlagsState()
         {
-            Error = FlagStateControl.FlagStates.ERROR_OFF;
-            Interference = FlagStateControl.FlagStates.INTERFERENCE_OFF;
-            Blind = FlagStateControl.FlagStates.BLIND_OFF;
-            Rain = FlagStateControl.FlagStates.RAIN_OFF;
+            Error = FlagStateControl.FlagStates.ERROR_FLAG_NOT_RECEIVED;
+            Interference = FlagStateControl.FlagStates.INTERFERENCE_FLAG_NOT_RECEIVED;
+            Blind = FlagStateControl.FlagStates.BLIND_FLAG_NOT_RECEIVED;
+            Rain = FlagStateControl.FlagStates.RAIN_FLAG_NOT_RECEIVED;
             // A device that has never delivered data gets the short-off tracking state instead of
             // plain off.
-            TrackedObjects = DataFlowState == DataFlowStateControl.DataFlowControlStates.UNINITIALIZED ?
+            TrackedObjects = DataFlowState == DataFlowStateControl.DataFlowControlStates.NOT_AVAILABLE ?
                 FlagStateControl.FlagStates.TRACKING_SHORTOFF : FlagStateControl.FlagStates.TRACKING_OFF;
             messageInterpretationTypeWithFlags.Clear();
         }

@@ -1,5 +1,4 @@
 using SmartFrame.Basic;
-using SmartFrame.Modules.View.TMEMConfigurator.Models;
 using SmartFrame.WPF.Controls;
 using System.Collections.Generic;
 using System.Windows;
@@ -88,7 +87,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
             }
         }
 
-        FlagStateControl.FlagStates combinedSensorStatus = FlagStateControl.FlagStates.COMMUNICATION_OK;
+        FlagStateControl.FlagStates combinedSensorStatus = FlagStateControl.FlagStates.OK;
         public FlagStateControl.FlagStates CombinedSensorStatus
         {
             get

@@ -1,4 +1,3 @@
-using SmartFrame.Basic.Extensions;
 using SmartFrame.Generic.ControlProxies;
 using SmartFrame.Generic.Interfaces;
 using SmartFrame.Modules.View.TMEMConfigurator.Helper;

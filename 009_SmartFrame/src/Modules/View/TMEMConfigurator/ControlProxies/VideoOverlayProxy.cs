@@ -10,17 +10,9 @@ using SmartFrame.App;
 using SmartFrame.App.Settings;
 using SmartFrame.Basic;
 using SmartFrame.Generic;
-using SmartFrame.Generic.CommonControlData;
 using SmartFrame.Generic.ControlProxies;
-using SmartFrame.Generic.Data;
 using SmartFrame.Generic.DX3D;
 using SmartFrame.Generic.Interfaces;
-using SmartFrame.Generic.Settings;
-using SmartFrame.Modules.Base.SetMeasureProcedures;
-using SmartFrame.Presentation;
-using SmartFrame.Presentation.Data.DataProcessing;
-using SmartFrame.Presentation.Data.StaticData;
-using SmartFrame.Presentation.DataProcessing.ProcessingData;
 using Microsoft.DirectX;
 using SmartFrame.Modules.View.TargetDraw;
 using SmartFrame.Modules.View.TMEMConfigurator;
@@ -33,6 +25,11 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
     /// </summary>
     public class VideoOverlayProxy : BaseProxy
     {
+        /// <summary>
+        /// What a drag moves: the arrow's hit codes (0 move, 1 rotate), then the two view-angle handles.
+        /// </summary>
+        private enum Movement { Position = 0, Direction = 1, FieldOfViewL = 2, FieldOfViewR = 3 }
+
         /// <summary>
         /// The graph has three points. Point 0 sits at the camera and points 1 and 2 are the
         /// view-angle handles, joined to point 0 by two segments.

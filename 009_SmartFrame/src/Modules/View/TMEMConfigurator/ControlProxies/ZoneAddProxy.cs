@@ -379,7 +379,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
                         break;
                 }
 
-                p.state = ControlPoint.States.Idle;
+                p.state = ControlPoint.States.Normal;
             }
         }
     }

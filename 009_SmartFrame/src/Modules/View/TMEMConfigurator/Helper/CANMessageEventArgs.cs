@@ -1,7 +1,7 @@
 using SmartFrame.Modules.DataPro.Interpretation;
-using SmartFrame.Modules.DataPro.Interpretation.Messages;
 using System;
 
+using SmartFrame.Basic.CANSpec;
 namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
 {
     public class CANMessageEventArgs : EventArgs

@@ -3,19 +3,8 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using SmartFrame.Basic;
-using SmartFrame.Modules.Sensor;
-using SmartFrame.Framework.GeoMapping;
-using SmartFrame.Basic.XML;
-using SmartFrame.Modules.Language;
-using SmartFrame.Modules.View.HardwareHandler;
-using SmartFrame.Modules.View.TMEMConfigurator.UserInterface.TMEMConfigurator_EN;
-using SmartFrame.Modules.View.TMEMConfigurator.UserInterface.TMEMConfigurator_DE;
-using SmartFrame.Modules.View.TMEMConfigurator.Commands;
-using SmartFrame.Modules.View.TMEMConfigurator.HW;
-using SmartFrame.Framework.Service;
 using double4 = System.Collections.Generic.KeyValuePair<int, double>;
 using uint4 = System.Collections.Generic.KeyValuePair<int, uint>;
-using SmartFrame.Modules.View.TrafficController;
 using SmartFrame.Modules.View.TMEMConfigurator.TISF;
 
 namespace SmartFrame.Modules.View.TMEMConfigurator.Helper

@@ -6,10 +6,8 @@ using SmartFrame.Basic;
 using SmartFrame.Generic.TypeConverters;
 using SmartFrame.Modules.View.TMEMConfigurator.AutoDetect.Controls;
 using SmartFrame.Modules.View.TMEMConfigurator.TISF;
-using SmartFrame.Modules.HW.RS485;
 using SmartFrame.Modules.HW.MoxaOnCell;
 using SmartFrame.Modules.HW.SMSEthernet;
-using SmartFrame.Modules.HW.REST;
 using SmartFrame.WPF.Controls;
 using System;
 using System.Collections.Generic;
@@ -284,8 +282,8 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
         /// </summary>
         public CANConnectionSettings.CANBaudrates GetNextCanBaudrate()
         {
-            return (CANBaudrate == CANConnectionSettings.CANBaudrates.CAN_BAUD_250K) ?
-                CANConnectionSettings.CANBaudrates.CAN_BAUD_500K : CANConnectionSettings.CANBaudrates.CAN_BAUD_250K;
+            return (CANBaudrate == CANConnectionSettings.CANBaudrates._250k) ?
+                CANConnectionSettings.CANBaudrates._500k : CANConnectionSettings.CANBaudrates._250k;
         }
 
         [Obsolete("Use COMPorts")]
@@ -363,13 +361,13 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
         /// subset for sensors, capped at 921600.
         /// </summary>
         public static ObservableList<RS485ConnectionSettings.RS485Baudrates> AvailableRS485Baudrates
-        = new ObservableList<RS485ConnectionSettings.RS485Baudrates>() { RS485ConnectionSettings.RS485Baudrates.RS485_BAUD_115200, RS485ConnectionSettings.RS485Baudrates.RS485_BAUD_460800,
-            RS485ConnectionSettings.RS485Baudrates.RS485_BAUD_921600, RS485ConnectionSettings.RS485Baudrates.RS485_BAUD_2_0M, RS485ConnectionSettings.RS485Baudrates.RS485_BAUD_3_0M,
-            RS485ConnectionSettings.RS485Baudrates.RS485_BAUD_4_0M, RS485ConnectionSettings.RS485Baudrates.RS485_BAUD_5_0M, RS485ConnectionSettings.RS485Baudrates.RS485_BAUD_6_0M };
+        = new ObservableList<RS485ConnectionSettings.RS485Baudrates>() { RS485ConnectionSettings.RS485Baudrates._115200, RS485ConnectionSettings.RS485Baudrates._460800,
+            RS485ConnectionSettings.RS485Baudrates._921600, RS485ConnectionSettings.RS485Baudrates._2000000, RS485ConnectionSettings.RS485Baudrates._3000000,
+            RS485ConnectionSettings.RS485Baudrates._4000000, RS485ConnectionSettings.RS485Baudrates._5000000, RS485ConnectionSettings.RS485Baudrates._6000000 };
 
         public static ObservableList<RS485ConnectionSettings.RS485Baudrates> AvailableRS485Baudrates_Sensor
-        = new ObservableList<RS485ConnectionSettings.RS485Baudrates>() { RS485ConnectionSettings.RS485Baudrates.RS485_BAUD_115200, RS485ConnectionSettings.RS485Baudrates.RS485_BAUD_460800,
-            RS485ConnectionSettings.RS485Baudrates.RS485_BAUD_921600 };
+        = new ObservableList<RS485ConnectionSettings.RS485Baudrates>() { RS485ConnectionSettings.RS485Baudrates._115200, RS485ConnectionSettings.RS485Baudrates._460800,
+            RS485ConnectionSettings.RS485Baudrates._921600 };
 
         public List<string> AvailableCOMPorts => ConnectionManager.GetAvailableComPorts();
 
@@ -1018,7 +1016,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                         // An exception costs only the current pass and the loop continues. The
                         // outer catch only ends the worker silently if exception handling itself
                         // throws.
-                        ErrorManager.Instance.HandleException(ex, SwitchLevel.PRODUCTIVE);
+                        ErrorManager.Instance.HandleException(ex, SwitchLevel.Info);
                     }
                 }
             }
@@ -1096,7 +1094,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
         public LabelStates calcLabelState(DeviceType device)
         {
             if (device == DeviceType.UNDEFINED || device == DeviceType.VIRTUAL)
-                return LabelStates.Unknown;
+                return LabelStates.NOT_AVAILABLE;
             // UNDEFINED and VIRTUAL never reach the lookup. Any other type must have been added to
             // DeviceStates in the constructor.
             return this.calcLabelState(this.DeviceStates[device]);
@@ -1109,19 +1107,19 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
         /// </summary>
         public LabelStates calcLabelState(ConnectionState state)
         {
-            if ((state & ConnectionState.Fail) != 0)
-                return LabelStates.HardwareError;
+            if ((state & ConnectionState.ERROR) != 0)
+                return LabelStates.COMMUNICATION_ERROR;
             if (state == ConnectionState.Disconnected
                 || (state & ConnectionState.Disconnecting) != 0
                 || (state & ConnectionState.Connected) == 0
                 || (state & ConnectionState.Connecting) == 0)
-                return LabelStates.Disconnected;
+                return LabelStates.COMMUNICATION_NOMESSAGES;
 
             if ((state & ConnectionState.Working) != 0)
-                return LabelStates.Busy;
+                return LabelStates.COMMUNICATION_INIT;
             else if (state.HasFlag(ConnectionState.Suspended))
-                return LabelStates.Warning;
-            return LabelStates.Ok;
+                return LabelStates.COMMUNICATION_SUSPENDED;
+            return LabelStates.OK;
         }
 
         /// <summary>
@@ -1474,7 +1472,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
             foreach (var COMPort in COMPorts)
             {
                 // A port without a stored baud rate falls back to 115200.
-                var baudrate = RS485ConnectionSettings.RS485Baudrates.RS485_BAUD_115200;
+                var baudrate = RS485ConnectionSettings.RS485Baudrates._115200;
                 if (this.rs485ComPortBaudrates.ContainsKey(COMPort))
                     baudrate = this.rs485ComPortBaudrates[COMPort].BaudRate;
                 rs485ComPortBaudrates.Add(new RS485ConnectionSettings.RS485ComPortHelper(COMPort, baudrate, false));
@@ -1699,7 +1697,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
             foreach (var server in Master.DeviceManager.Servers)
             {
                 // Only active REST servers that were last reported reachable are added.
-                if (server.IsActive && server.UnitType == UnitType.UMRR_96_T153_T_REST && server.IsReachable == FlagStateControl.FlagStates.Ok)
+                if (server.IsActive && server.UnitType == UnitType.UMRR_96_T153_T_REST && server.IsReachable == FlagStateControl.FlagStates.OK)
                     addRESTDevice(settings.Clients, server);
             }
             return settings;

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using SmartFrame.Modules.View.TMEMConfigurator.TISF;
 using SmartFrame.Basic;
-using SmartFrame.Modules.View.TMEMConfigurator.InstallationWizard.Communication.DiscoveryControls;
 using SmartFrame.WPF.Controls;
 using System.Windows;
 

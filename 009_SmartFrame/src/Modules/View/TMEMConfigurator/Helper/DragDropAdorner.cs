@@ -1,4 +1,3 @@
-using SmartFrame.Modules.View.TMEMConfigurator.LaneWizard;
 using System;
 using System.Globalization;
 using System.Windows;

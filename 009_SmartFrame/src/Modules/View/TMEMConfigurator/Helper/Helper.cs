@@ -1,7 +1,6 @@
 using SmartFrame.Modules.View.TMEMConfigurator.ControlProxies;
 using SmartFrame.App.Module.IO;
 using SmartFrame.Basic;
-using SmartFrame.Modules.View.CANFreeMessage;
 using SmartFrame.Modules.View.SMSCommand;
 using System;
 using System.Collections.Generic;
@@ -12,13 +11,11 @@ using System.Net.NetworkInformation;
 using System.Text.RegularExpressions;
 using SmartFrame.Modules.View.TMEMConfigurator.TISF;
 using SmartFrame.Modules.View.TMEMConfigurator;
-using SmartFrame.Modules.View.TMEMConfigurator.Winforms;
 using SmartFrame.App.Forms.Connection;
 using System.Windows.Interop;
 using SmartFrame.App.Manager;
-using System.ComponentModel.DataAnnotations;
-using SmartFrame.Basic.UndoRedo;
 
+using SmartFrame.Modules.View.CANFreeMessage;
 namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
 {
     public static class CommunicationHelperExtensions
@@ -221,9 +218,9 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
             this.CommandOutput = output;
         }
 
-        public void SendFreeMessage(CANFreeMessage message)
+        public void SendFreeMessage(SmartFrame.Modules.View.CANFreeMessage.CANFreeMessage message)
         {
-            SFCommand command = new SFCommand(SFCommandSwitch.SMS_FreeCANMessage);
+            SFCommand command = new SFCommand(SFCommandSwitch.CAN_SEND_FREE_MESSAGE);
             command.Parameters.Add(message);
             // After Dispose, or with a null output, the command is built but silently discarded.
             if (CommandOutput != null)

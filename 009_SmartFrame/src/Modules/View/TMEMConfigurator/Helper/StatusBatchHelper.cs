@@ -5,17 +5,17 @@ using System.Threading;
 using System.Threading.Tasks;
 
 using SmartFrame.App.Settings.Module.View;
-using SmartFrame.App.Settings.Module.View.TMConfiguratorSettings;
+using static SmartFrame.App.Settings.Module.View.TMConfiguratorSettings;
 using SmartFrame.Basic;
 using SmartFrame.Basic.CANSpec;
 using SmartFrame.Basic.CANSpecUtils;
 using SmartFrame.Basic.CANSpecUtils.RRStatus;
 using SmartFrame.Modules.DataPro.Interpretation;
 using SmartFrame.Modules.View.SMSCommand;
-using SmartFrame.Modules.View.SMSCommand.Batch;
 
 using SmartFrame.App.Manager.Helper;
 
+using SmartFrame.Modules.DataPro.Commander;
 namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
 {
     public class StatusBatchHelper
@@ -154,7 +154,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
         }
 
 
-        public IStatusResult GetStatus(IDeviceHWInfo deviceInfo, InterpretationTypes interType, object caller = null)
+        public IStatusResult GetStatus(IDeviceSWInfo deviceInfo, InterpretationTypes interType, object caller = null)
         {
             var requestAction = GetRequestAction(interType);
             if (requestAction == null)
@@ -230,7 +230,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
             return request.Result;
         }
         
-        public async Task<IStatusResult> GetStatusAsync(IDeviceHWInfo deviceInfo, InterpretationTypes interType, object caller = null)
+        public async Task<IStatusResult> GetStatusAsync(IDeviceSWInfo deviceInfo, InterpretationTypes interType, object caller = null)
         {
             var requestAction = GetRequestAction(interType);
             if (requestAction == null)
@@ -288,7 +288,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
             return request.Result;
         }
 
-        private Action<IDeviceHWInfo> GetRequestAction(InterpretationTypes interType)
+        private Action<IDeviceSWInfo> GetRequestAction(InterpretationTypes interType)
         {
             switch (interType)
             {
@@ -332,7 +332,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
             return null;
         }
 
-        private void RequestHWInfo(IDeviceHWInfo deviceInfo)
+        private void RequestHWInfo(IDeviceSWInfo deviceInfo)
         {
             // Only the UMRR_RR family is read parameter by parameter; other families fall back to
             // a firmware and serial number update on the batch helper.
@@ -341,7 +341,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
             else
             { BatchHelper.UpdateFWandSNr(deviceInfo.BusNr, deviceInfo.DeviceID); }
         }
-        private void RequestSWInfo(IDeviceHWInfo deviceInfo)
+        private void RequestSWInfo(IDeviceSWInfo deviceInfo)
         {
             if (deviceInfo.UnitType.IsFamilyUMRR_RR())
             { GetResultByAttributes(deviceInfo, new SoftwareInfo(), InterpretationTypes.SWInfo, (ulong)0x1800f); }
@@ -349,7 +349,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
             { BatchHelper.UpdateFWandSNr(deviceInfo.BusNr, deviceInfo.DeviceID); }
         }
 
-        private void RequestSensorPosition(IDeviceHWInfo deviceInfo)
+        private void RequestSensorPosition(IDeviceSWInfo deviceInfo)
         {
             try
             {
@@ -367,7 +367,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
             }
         }
 
-        private void RequestSplinesV2InfoData(IDeviceHWInfo deviceInfo)
+        private void RequestSplinesV2InfoData(IDeviceSWInfo deviceInfo)
         {
             if (deviceInfo.UnitType.IsFamilyUMRR_RR())
             { GetResultByAttributes(deviceInfo, new SplineStatus(), InterpretationTypes.RAT_STATUS); }
@@ -375,73 +375,73 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
             { HandleResult(new ErrorStatusResult(deviceInfo, InterpretationTypes.RAT_STATUS, string.Format("Spline status not supported for {0}.", deviceInfo.UnitType))); }
 
         }
-        private void RequestSplineStatusVersion(IDeviceHWInfo deviceInfo)
+        private void RequestSplineStatusVersion(IDeviceSWInfo deviceInfo)
         {
             if (deviceInfo.UnitType.IsFamilyUMRR_RR())
             { GetResultByAttributes(deviceInfo, new SplineStatus(), InterpretationTypes.SplineVersion, (ulong)0x01); }
             else { RequestSplinesV2InfoData(deviceInfo); };
         }
-        private void RequestSplineStatusParam(IDeviceHWInfo deviceInfo)
+        private void RequestSplineStatusParam(IDeviceSWInfo deviceInfo)
         {
             if (deviceInfo.UnitType.IsFamilyUMRR_RR())
             { GetResultByAttributes(deviceInfo, new SplineStatus(), InterpretationTypes.SplineStatus_Par, (ulong)0x3e); }
             else { RequestSplinesV2InfoData(deviceInfo); };
         }
 
-        private void RequestPolygonInfoData(IDeviceHWInfo deviceInfo)
+        private void RequestPolygonInfoData(IDeviceSWInfo deviceInfo)
         {
             if (deviceInfo.UnitType.IsFamilyUMRR_RR())
             { GetResultByAttributes(deviceInfo, new PolygonStatus(), InterpretationTypes.POLY_STATUS); }
             else
             { HandleResult(new ErrorStatusResult(deviceInfo, InterpretationTypes.POLY_STATUS, string.Format("Polygon status not supported for {0}.", deviceInfo.UnitType))); }
         }
-        private void RequestPolygonVersion(IDeviceHWInfo deviceInfo)
+        private void RequestPolygonVersion(IDeviceSWInfo deviceInfo)
         {
             if (deviceInfo.UnitType.IsFamilyUMRR_RR())
             { GetResultByAttributes(deviceInfo, new PolygonStatus(), InterpretationTypes.PolygonVersion, (ulong)0x01); }
             else { RequestPolygonInfoData(deviceInfo); }
         }
-        private void RequestPolygonParam(IDeviceHWInfo deviceInfo)
+        private void RequestPolygonParam(IDeviceSWInfo deviceInfo)
         {
             if (deviceInfo.UnitType.IsFamilyUMRR_RR())
             { GetResultByAttributes(deviceInfo, new PolygonStatus(), InterpretationTypes.PolygonParameter, (ulong)0x06); }
             else { RequestPolygonInfoData(deviceInfo); }
         }
-        private void RequestPolygonStatus(IDeviceHWInfo deviceInfo)
+        private void RequestPolygonStatus(IDeviceSWInfo deviceInfo)
         {
             if (deviceInfo.UnitType.IsFamilyUMRR_RR())
             { GetResultByAttributes(deviceInfo, new PolygonStatus(), InterpretationTypes.PolygonStatus, (ulong)0x18); }
             else { RequestPolygonInfoData(deviceInfo); }
         }
-        private void RequestAppTMVersion(IDeviceHWInfo deviceInfo)
+        private void RequestAppTMVersion(IDeviceSWInfo deviceInfo)
         {
             // For other families nothing is sent, so GetStatus for these types only ends by
             // timeout.
             if (deviceInfo.UnitType.IsFamilyUMRR_RR())
             { GetResultByAttributes(deviceInfo, new AppTMStatus(), InterpretationTypes.AppTMVersion); }
         }
-        private void RequestAppTMVersionMM(IDeviceHWInfo deviceInfo)
+        private void RequestAppTMVersionMM(IDeviceSWInfo deviceInfo)
         {
             if (deviceInfo.UnitType.IsFamilyUMRR_RR())
             { GetResultByAttributes(deviceInfo, new AppTMStatus(), InterpretationTypes.AppTMVersionMM, (ulong)0x03); }
         }
-        private void RequestTRKVersion(IDeviceHWInfo deviceInfo)
+        private void RequestTRKVersion(IDeviceSWInfo deviceInfo)
         {
             if (deviceInfo.UnitType.IsFamilyUMRR_RR())
             { GetResultByAttributes(deviceInfo, new TrackingStatus(), InterpretationTypes.TrkVersion); }
         }
-        private void RequestTRKVersionMM(IDeviceHWInfo deviceInfo)
+        private void RequestTRKVersionMM(IDeviceSWInfo deviceInfo)
         {
             if (deviceInfo.UnitType.IsFamilyUMRR_RR())
             { GetResultByAttributes(deviceInfo, new TrackingStatus(), InterpretationTypes.TrkVersionMM, (ulong)0x03); }
         }
 
-        private void GetResultByAttributes(IDeviceHWInfo deviceInfo, IDeviceStatus source, InterpretationTypes interType)
+        private void GetResultByAttributes(IDeviceSWInfo deviceInfo, IDeviceStatus source, InterpretationTypes interType)
         {
             GetResultByAttributes(deviceInfo, source, interType, ulong.MaxValue);
         }
 
-        private void GetResultByAttributes(IDeviceHWInfo deviceInfo, IDeviceStatus source, InterpretationTypes interType, ulong mask)
+        private void GetResultByAttributes(IDeviceSWInfo deviceInfo, IDeviceStatus source, InterpretationTypes interType, ulong mask)
         {
             try
             {
@@ -1248,7 +1248,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
             QueryResultByAttributes(sr.DeviceInfo, sr.InterpretationType, sr.Mask, BatchInstruction.GetInstructions(source));
         }
 
-        private void QueryResultByAttributes(IDeviceHWInfo deviceInfo, InterpretationTypes interType, ulong mask, List<BatchInstruction> parameter)
+        private void QueryResultByAttributes(IDeviceSWInfo deviceInfo, InterpretationTypes interType, ulong mask, List<BatchInstruction> parameter)
         {
             // A zero mask adds no device batch at all, so an empty entry is never sent.
             if (mask == 0) return;
@@ -1268,7 +1268,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
             return GetStatusResultByAttributes(sr.DeviceInfo, sr.InterpretationType, sr.Mask, source, BatchInstruction.GetInstructions(source));
         }
 
-        private IStatusResult GetStatusResultByAttributes(IDeviceHWInfo deviceInfo, InterpretationTypes interType, ulong mask, IDeviceStatus source, List<BatchInstruction> parameter)
+        private IStatusResult GetStatusResultByAttributes(IDeviceSWInfo deviceInfo, InterpretationTypes interType, ulong mask, IDeviceStatus source, List<BatchInstruction> parameter)
         {
             var value = new StatusResult<IDeviceStatus>(deviceInfo, interType, source);
             foreach (var p in parameter)

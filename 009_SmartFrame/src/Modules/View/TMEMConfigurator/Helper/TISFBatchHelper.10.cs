@@ -15,17 +15,6 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
     {
         #region helper functions
 
-        enum TriggerApplications
-        {
-            None,
-            Custom,
-            ETA,
-            SpeedTrigger,
-            PresenceDetection,
-            WrongDirection,
-            FullDetection,
-            QueueLength
-        }
         /// <summary>
         /// Maps the sensor-side application onto the value written to the device. CustomExit,
         /// CustomWithSpeedFilter and FullCustom all collapse to Custom, and
@@ -43,7 +32,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                 case PredefinedTriggerApps.ETA: return TriggerApplications.ETA;
                 case PredefinedTriggerApps.PresenceDetection: 
                 case PredefinedTriggerApps.FullDetection_EntrySurveillance: return TriggerApplications.PresenceDetection;
-                case PredefinedTriggerApps.QueueLength: return TriggerApplications.QueueLength;
+                case PredefinedTriggerApps.QueueLengthMeasurement: return TriggerApplications.QueueLength;
                 case PredefinedTriggerApps.SpeedTrigger: return TriggerApplications.SpeedTrigger;
                 case PredefinedTriggerApps.WrongDirection: return TriggerApplications.WrongDirection;
             }
@@ -63,7 +52,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                 case TriggerApplications.ETA: return PredefinedTriggerApps.ETA;
                 case TriggerApplications.PresenceDetection:
                 case TriggerApplications.FullDetection: return PredefinedTriggerApps.PresenceDetection;
-                case TriggerApplications.QueueLength: return PredefinedTriggerApps.QueueLength;
+                case TriggerApplications.QueueLength: return PredefinedTriggerApps.QueueLengthMeasurement;
                 case TriggerApplications.SpeedTrigger: return PredefinedTriggerApps.SpeedTrigger;
                 case TriggerApplications.WrongDirection: return PredefinedTriggerApps.WrongDirection;
             }
@@ -118,7 +107,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                 // A zone with no trigger, no relay, or a queue length app the sensor cannot run is
                 // written as application None only. No other parameters are sent for it, which is
                 // enough to disable it on the device.
-                if ( ts == null || ts.TriggerPointSettings.AssignedToRelay < 0 || PredefinedTriggerApps.QueueLength == ts.TriggerPointSettings.PredefinedTriggerApp && !TMEMControl.CanSetQueueLengthApp(ss.Key))
+                if ( ts == null || ts.TriggerPointSettings.AssignedToRelay < 0 || PredefinedTriggerApps.QueueLengthMeasurement == ts.TriggerPointSettings.PredefinedTriggerApp && !TMEMControl.CanSetQueueLengthApp(ss.Key))
                 { batch.AddUATEntry(3018, 1, Convert.ToUInt16(TriggerApplications.None), MessageType.Write, (ushort)z, 0, false, 0, DevInfo.UserIfcID.Value); }
                 else
                 {
@@ -146,7 +135,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                     // Parameter 10 is shared. For queue length it holds QueueMaxSpeed unconverted,
                     // and for every other app it holds SpeedMax in m/s. The read path checks the
                     // app before interpreting it.
-                    if (PredefinedTriggerApps.QueueLength == tps.PredefinedTriggerApp)
+                    if (PredefinedTriggerApps.QueueLengthMeasurement == tps.PredefinedTriggerApp)
                     {
                         batch.AddUATEntry(3018, 20, ts.TriggerPointSettings.QueueMinLength, MessageType.Write, (ushort) z, 0, false, 0, DevInfo.UserIfcID.Value);
                         batch.AddUATEntry(3018, 10, tps.QueueMaxSpeed, MessageType.Write, (ushort) z, 0, false, 0, DevInfo.UserIfcID.Value);
@@ -266,23 +255,23 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                     // When parameter 1 is not received, the value is taken as None. This removes
                     // the existing trigger, so a failed read clears the zone's trigger rather than
                     // keeping it.
-                    TriggerApplications auswahl = (TriggerApplications)(BatchHelper.GetReceivedUATParameterValue(DevInfo.BusNr, DevInfo.DeviceID, 3018, 1, out readval, (ushort)z, 0, DevInfo, 0, (SMSInterfaceUtils.InterfaceID)DevInfo.UserIfcID.Value) ? Convert.ToInt32(readval) : 0);
+                    TriggerApplications auswahl = (TriggerApplications)(BatchHelper.GetReceivedUATParameterValue(DevInfo.BusNr, DevInfo.DeviceID, 3018, 1, ref readval, (ushort)z, 0, DevInfo, 0, (SMSInterfaceUtils.InterfaceID)DevInfo.UserIfcID.Value) ? Convert.ToInt32(readval) : 0);
                     if (auswahl == TriggerApplications.None)
                     {
                         if ( ts != null ) { Master.removeTrigger(ts.Key); }
                         continue;
                     }
                     tps.PredefinedTriggerApp = getPredefinedApp(auswahl);
-                    int classesbits = (BatchHelper.GetReceivedUATParameterValue(DevInfo.BusNr, DevInfo.DeviceID, 3018, 11, out readval, (ushort)z, 0, DevInfo, 0, (SMSInterfaceUtils.InterfaceID)DevInfo.UserIfcID.Value) ? Convert.ToInt32(readval) : 0);
+                    int classesbits = (BatchHelper.GetReceivedUATParameterValue(DevInfo.BusNr, DevInfo.DeviceID, 3018, 11, ref readval, (ushort)z, 0, DevInfo, 0, (SMSInterfaceUtils.InterfaceID)DevInfo.UserIfcID.Value) ? Convert.ToInt32(readval) : 0);
                     // Device class bits are translated back to the virtual numbering. Without a
                     // mapping, the raw bits are used as they are.
                     tps.VehicleClassesBits = classmapping?.VirtualMap(Convert.ToUInt16(classesbits)) ?? classesbits;
                     tps.BitsToVehicleClassList(TriggerPointSettings.GetPersistanceBitsClasses(tps.VehicleClassesBits));
                     // The relay is clamped to 0..64. A missing value becomes 0.
-                    tps.AssignedToRelay = (BatchHelper.GetReceivedUATParameterValue(DevInfo.BusNr, DevInfo.DeviceID, 3018, 2, out readval, (ushort)z, 0, DevInfo, 0, (SMSInterfaceUtils.InterfaceID)DevInfo.UserIfcID.Value) ? Math.Min(64, Math.Max(0, Convert.ToInt32(readval))) : 0);
+                    tps.AssignedToRelay = (BatchHelper.GetReceivedUATParameterValue(DevInfo.BusNr, DevInfo.DeviceID, 3018, 2, ref readval, (ushort)z, 0, DevInfo, 0, (SMSInterfaceUtils.InterfaceID)DevInfo.UserIfcID.Value) ? Math.Min(64, Math.Max(0, Convert.ToInt32(readval))) : 0);
 
                     
-                    if (PredefinedTriggerApps.QueueLength == tsN.TriggerPointSettings.PredefinedTriggerApp)
+                    if (PredefinedTriggerApps.QueueLengthMeasurement == tsN.TriggerPointSettings.PredefinedTriggerApp)
                     {
                         tps.QueueMinLength =
                             BatchHelper.GetReceivedUATParameterValue(DevInfo.BusNr, DevInfo.DeviceID, 3018, 20,
@@ -295,8 +284,8 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                                 ? Convert.ToSingle(readval)
                                 : tps.QueueMaxSpeed;
                     } else {
-                        tps.SpeedMin = (BatchHelper.GetReceivedUATParameterValue(DevInfo.BusNr, DevInfo.DeviceID, 3018, 9, out readval, (ushort)z, 0, DevInfo, 0, (SMSInterfaceUtils.InterfaceID)DevInfo.UserIfcID.Value) ? Convert.ToSingle(readval) * 3.6f : tps.SpeedMin);
-                        tps.SpeedMax = (BatchHelper.GetReceivedUATParameterValue(DevInfo.BusNr, DevInfo.DeviceID, 3018, 10, out readval, (ushort)z, 0, DevInfo, 0, (SMSInterfaceUtils.InterfaceID)DevInfo.UserIfcID.Value) ? Convert.ToSingle(readval) * 3.6f : tps.SpeedMax);
+                        tps.SpeedMin = (BatchHelper.GetReceivedUATParameterValue(DevInfo.BusNr, DevInfo.DeviceID, 3018, 9, ref readval, (ushort)z, 0, DevInfo, 0, (SMSInterfaceUtils.InterfaceID)DevInfo.UserIfcID.Value) ? Convert.ToSingle(readval) * 3.6f : tps.SpeedMin);
+                        tps.SpeedMax = (BatchHelper.GetReceivedUATParameterValue(DevInfo.BusNr, DevInfo.DeviceID, 3018, 10, ref readval, (ushort)z, 0, DevInfo, 0, (SMSInterfaceUtils.InterfaceID)DevInfo.UserIfcID.Value) ? Convert.ToSingle(readval) * 3.6f : tps.SpeedMax);
                     }
                     // These fields are not stored on the device, so they are reset to fixed
                     // defaults on every load. Only custom and ETA apps then get their time offsets
@@ -306,8 +295,8 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                     tps.TimeOffsetMax = tps.TimeOffsetMin = 0;
                     if (tps.isCustomOrETA)
                     {
-                        tps.TimeOffsetMin = (BatchHelper.GetReceivedUATParameterValue(DevInfo.BusNr, DevInfo.DeviceID, 3018, 7, out readval, (ushort)z, 0, DevInfo, 0, (SMSInterfaceUtils.InterfaceID)DevInfo.UserIfcID.Value) ? Convert.ToSingle(readval) : 0);
-                        tps.TimeOffsetMax = (BatchHelper.GetReceivedUATParameterValue(DevInfo.BusNr, DevInfo.DeviceID, 3018, 8, out readval, (ushort)z, 0, DevInfo, 0, (SMSInterfaceUtils.InterfaceID)DevInfo.UserIfcID.Value) ? Convert.ToSingle(readval) : 0);
+                        tps.TimeOffsetMin = (BatchHelper.GetReceivedUATParameterValue(DevInfo.BusNr, DevInfo.DeviceID, 3018, 7, ref readval, (ushort)z, 0, DevInfo, 0, (SMSInterfaceUtils.InterfaceID)DevInfo.UserIfcID.Value) ? Convert.ToSingle(readval) : 0);
+                        tps.TimeOffsetMax = (BatchHelper.GetReceivedUATParameterValue(DevInfo.BusNr, DevInfo.DeviceID, 3018, 8, ref readval, (ushort)z, 0, DevInfo, 0, (SMSInterfaceUtils.InterfaceID)DevInfo.UserIfcID.Value) ? Convert.ToSingle(readval) : 0);
                         Point[] npV1 = zs.getNodes(tisf, Master.settings.TISFConfiguration);
                         double npLen = VectorCalc.getLength(npV1);
                         // The range offset is derived only for zones longer than 0.25, and only
@@ -318,7 +307,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                             double refx = (readx ? Convert.ToDouble ( readval ) : npV1[0].X);
                             // Uses the single & so that parameter 6 is looked up even when X
                             // failed, while ready still needs both.
-                            bool ready = readx & BatchHelper.GetReceivedUATParameterValue( DevInfo.BusNr, DevInfo.DeviceID, 3018, 6, out readval, (ushort) z, 0, DevInfo, 0, (SMSInterfaceUtils.InterfaceID) DevInfo.UserIfcID.Value );
+                            bool ready = readx & BatchHelper.GetReceivedUATParameterValue( DevInfo.BusNr, DevInfo.DeviceID, 3018, 6, ref readval, (ushort) z, 0, DevInfo, 0, (SMSInterfaceUtils.InterfaceID) DevInfo.UserIfcID.Value );
                             double refy = (ready ? Convert.ToDouble ( readval ) : npV1[0].Y);
                             if ( ready )
                             {
@@ -329,14 +318,14 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                             }
                         }
                     }
-                    tps.WDMinMileage = (BatchHelper.GetReceivedUATParameterValue(DevInfo.BusNr, DevInfo.DeviceID, 3018, 18, out readval, (ushort)z, 0, DevInfo, 0, (SMSInterfaceUtils.InterfaceID)DevInfo.UserIfcID.Value) ? Convert.ToSingle(readval) : tps.WDMinMileage);
-                    tps.WDMaxHeadingDifference = (BatchHelper.GetReceivedUATParameterValue(DevInfo.BusNr, DevInfo.DeviceID, 3018, 19, out readval, (ushort)z, 0, DevInfo, 0, (SMSInterfaceUtils.InterfaceID)DevInfo.UserIfcID.Value) ? Convert.ToSingle(readval) : tps.WDMaxHeadingDifference);
-                    tsN.RelayPulseSettings.PulseCurveType = (BatchHelper.GetReceivedUATParameterValue(DevInfo.BusNr, DevInfo.DeviceID, 3018, 14, out readval, (ushort)z, 0, DevInfo, 0, (SMSInterfaceUtils.InterfaceID)DevInfo.UserIfcID.Value) ? (Convert.ToInt32(readval) == 0 ? RelayPulseSettings.PulseCurveTypes.OnOff : RelayPulseSettings.PulseCurveTypes.PulseFunction) : RelayPulseSettings.PulseCurveTypes.OnOff);
-                    tsN.RelayPulseSettings.Delay = (BatchHelper.GetReceivedUATParameterValue(DevInfo.BusNr, DevInfo.DeviceID, 3018, 17, out readval, (ushort)z, 0, DevInfo, 0, (SMSInterfaceUtils.InterfaceID)DevInfo.UserIfcID.Value) ? (Convert.ToInt32(readval))/1000f : 0f);
-                    tsN.RelayPulseSettings.Extension = (BatchHelper.GetReceivedUATParameterValue(DevInfo.BusNr, DevInfo.DeviceID, 3018, 16, out readval, (ushort)z, 0, DevInfo, 0, (SMSInterfaceUtils.InterfaceID)DevInfo.UserIfcID.Value) ? (Convert.ToInt32(readval))/1000f : 0f);
+                    tps.WDMinMileage = (BatchHelper.GetReceivedUATParameterValue(DevInfo.BusNr, DevInfo.DeviceID, 3018, 18, ref readval, (ushort)z, 0, DevInfo, 0, (SMSInterfaceUtils.InterfaceID)DevInfo.UserIfcID.Value) ? Convert.ToSingle(readval) : tps.WDMinMileage);
+                    tps.WDMaxHeadingDifference = (BatchHelper.GetReceivedUATParameterValue(DevInfo.BusNr, DevInfo.DeviceID, 3018, 19, ref readval, (ushort)z, 0, DevInfo, 0, (SMSInterfaceUtils.InterfaceID)DevInfo.UserIfcID.Value) ? Convert.ToSingle(readval) : tps.WDMaxHeadingDifference);
+                    tsN.RelayPulseSettings.PulseCurveType = (BatchHelper.GetReceivedUATParameterValue(DevInfo.BusNr, DevInfo.DeviceID, 3018, 14, ref readval, (ushort)z, 0, DevInfo, 0, (SMSInterfaceUtils.InterfaceID)DevInfo.UserIfcID.Value) ? (Convert.ToInt32(readval) == 0 ? RelayPulseSettings.PulseCurveTypes.OnOff : RelayPulseSettings.PulseCurveTypes.PulseFunction) : RelayPulseSettings.PulseCurveTypes.OnOff);
+                    tsN.RelayPulseSettings.Delay = (BatchHelper.GetReceivedUATParameterValue(DevInfo.BusNr, DevInfo.DeviceID, 3018, 17, ref readval, (ushort)z, 0, DevInfo, 0, (SMSInterfaceUtils.InterfaceID)DevInfo.UserIfcID.Value) ? (Convert.ToInt32(readval))/1000f : 0f);
+                    tsN.RelayPulseSettings.Extension = (BatchHelper.GetReceivedUATParameterValue(DevInfo.BusNr, DevInfo.DeviceID, 3018, 16, ref readval, (ushort)z, 0, DevInfo, 0, (SMSInterfaceUtils.InterfaceID)DevInfo.UserIfcID.Value) ? (Convert.ToInt32(readval))/1000f : 0f);
                     // The pulse duration is read only for PulseFunction. With OnOff it is 0
                     // whatever the device holds.
-                    tsN.RelayPulseSettings.PulseDuration = (tsN.RelayPulseSettings.PulseCurveType == RelayPulseSettings.PulseCurveTypes.PulseFunction && BatchHelper.GetReceivedUATParameterValue(DevInfo.BusNr, DevInfo.DeviceID, 3018, 15, out readval, (ushort)z, 0, DevInfo, 0, (SMSInterfaceUtils.InterfaceID)DevInfo.UserIfcID.Value)) ? (Convert.ToInt32(readval))/1000f : 0f;
+                    tsN.RelayPulseSettings.PulseDuration = (tsN.RelayPulseSettings.PulseCurveType == RelayPulseSettings.PulseCurveTypes.PulseFunction && BatchHelper.GetReceivedUATParameterValue(DevInfo.BusNr, DevInfo.DeviceID, 3018, 15, ref readval, (ushort)z, 0, DevInfo, 0, (SMSInterfaceUtils.InterfaceID)DevInfo.UserIfcID.Value)) ? (Convert.ToInt32(readval))/1000f : 0f;
 
                     // A zone with no matching trigger gets a new one with the next free key. It is
                     // bound to this sensor and zone, with Lane -1.

@@ -1,32 +1,14 @@
 using SmartFrame.Basic;
-using SmartFrame.Basic.Enum;
-using SmartFrame.Basic.SysExtensions;
 using SmartFrame.App;
 using SmartFrame.App.Manager;
-using SmartFrame.Generics.Extensions;
 using SmartFrame.Modules.DataPro.Commander;
-using SmartFrame.Modules.DataPro.Commander.Extensions;
 using SmartFrame.Modules.DataPro.Interpretation;
-using SmartFrame.Modules.DataRecorder;
-using SmartFrame.Modules.DebugRecorder.Settings;
-using SmartFrame.Modules.HW.GenericControls;
-using SmartFrame.Modules.HW.Moxa;
-using SmartFrame.Modules.HW.RS485;
 using SmartFrame.Modules.HW.SMSEthernet;
-using SmartFrame.Modules.Sensor3DPosition;
-using SmartFrame.Modules.Sensor3DPosition.Configuration;
-using SmartFrame.Modules.View.GMap.NET.WindowsPresentation;
-using SmartFrame.Modules.View.SensorAdjustment;
-using SmartFrame.Modules.View.SensorAdjustment.AngleMeasurement;
-using SmartFrame.Modules.View.SensorAdjustment.Helper;
 using SmartFrame.Modules.View.SMSCommand;
 using SmartFrame.Modules.View.TargetDraw;
 using SmartFrame.Modules.View.TMConfigurator.Settings;
-using SmartFrame.Modules.View.TMConfigurator.Settings.Get;
-using SmartFrame.Modules.View.TMConfigurator.Settings.Set;
 using SmartFrame.Modules.View.TMEMConfigurator.Helper;
 using SmartFrame.Modules.View.TMEMConfigurator.Properties;
-using SmartFrame.Modules.View.TMEMConfigurator.Structs;
 using SmartFrame.Modules.View.TMEMConfigurator.TISF;
 using System;
 using System.Diagnostics;
@@ -297,7 +279,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
 			// different default multi cast address possible from C2U: 224.0.0.183 -> 239.144.0.0 ab TISF 6.0
 			if ( !NetworkUtil.IsValidMulticastAddress( ges.MCGAddressNew.AsIPAddress ) ) // takes the internal ipAddress - not just octet4
 			{
-				string tx = Properties.Resources.str_InvalidMulticastAddress.Args( ges.MCGAddressNew.AsIPAddress, "239.144.0.0" );
+				string tx = string.Format(Properties.Resources.str_InvalidMulticastAddress, ges.MCGAddressNew.AsIPAddress, "239.144.0.0" );
 				LogFileManager.Instance.WriteToLogFile( tx, SwitchLevel.Warning );
 				return;
 			}

@@ -1,6 +1,5 @@
 using SmartFrame.App.Manager;
 using SmartFrame.Basic;
-using SmartFrame.Commons.SmartIO;
 using SmartFrame.Modules.DataPro.Commander;
 using SmartFrame.Modules.View.SMSCommand;
 using SmartFrame.Modules.View.TMEMConfigurator.TISF;
@@ -8,8 +7,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
-using DataPro.Configurator.Library;
-using SmartFrame.Basic.SMSInterfaceUtils;
+using static SmartFrame.Basic.SMSInterfaceUtils;
 using SmartFrame.Modules.DataPro.Interpretation;
 
 namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
@@ -23,12 +21,12 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
             // The address and port are read with device ID 0, but the target settings use
             // SWInfo.DeviceID. res is reused, so each branch reads it only after its own call
             // succeeds.
-            if (BatchHelper.GetReceivedUATParameterValue(SWInfo.BusNr, 0, 2000, 231, ref res, SWInfo: SWInfo, userIfcID: 0, interfaceID: InterfaceID.IOMoxa))
+            if (BatchHelper.GetReceivedUATParameterValue(SWInfo.BusNr, 0, 2000, 231, ref res, 0, 0, SWInfo, 0, InterfaceID.IOMoxa))
             {
                 setNetworkAddressFromResult(s, res);
             }
 
-            if (BatchHelper.GetReceivedUATParameterValue(SWInfo.BusNr, 0, 2000, 232, ref res, SWInfo: SWInfo, userIfcID: 0, interfaceID: InterfaceID.IOMoxa))
+            if (BatchHelper.GetReceivedUATParameterValue(SWInfo.BusNr, 0, 2000, 232, ref res, 0, 0, SWInfo, 0, InterfaceID.IOMoxa))
             {
                 s.Port = Convert.ToUInt16(res);
             }
@@ -37,17 +35,17 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
             // the settings keep their earlier values.
             if (this.needsTargetDeviceID(SWInfo))
             {
-                if (BatchHelper.GetReceivedUATParameterValue(SWInfo.BusNr, SWInfo.DeviceID, 2000, 220, ref res, SWInfo: SWInfo, userIfcID: 0, interfaceID: InterfaceID.IOMoxa))
+                if (BatchHelper.GetReceivedUATParameterValue(SWInfo.BusNr, SWInfo.DeviceID, 2000, 220, ref res, 0, 0, SWInfo, 0, InterfaceID.IOMoxa))
                 {
                     s.TargetDeviceID = Convert.ToUInt32(res);
                 }
 
-                if (BatchHelper.GetReceivedUATParameterValue(SWInfo.BusNr, SWInfo.DeviceID, 2026, 1 /*IP address*/, ref res, SWInfo: SWInfo, userIfcID: 801, interfaceID: InterfaceID.IOMoxa))
+                if (BatchHelper.GetReceivedUATParameterValue(SWInfo.BusNr, SWInfo.DeviceID, 2026, 1 /*IP address*/, ref res, 0, 0, SWInfo, 801, InterfaceID.IOMoxa))
                 {
                     s.TargetIPAddress = IPFromResult(res);
                 }
 
-                if (BatchHelper.GetReceivedUATParameterValue(SWInfo.BusNr, SWInfo.DeviceID, 2026, 2 /*port*/, ref res, SWInfo: SWInfo, userIfcID: 801, interfaceID: InterfaceID.IOMoxa))
+                if (BatchHelper.GetReceivedUATParameterValue(SWInfo.BusNr, SWInfo.DeviceID, 2026, 2 /*port*/, ref res, 0, 0, SWInfo, 801, InterfaceID.IOMoxa))
                 {
                     s.TargetPort = Convert.ToUInt16(res);
                 }
@@ -76,28 +74,28 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                 // non-short-circuit & keeps statusOK false once any read fails. Octets read before
                 // the failure still land in IPAddByte, but NetworkAddress is set only when all
                 // four succeeded.
-                statusOK = statusOK & BatchHelper.GetReceivedUATParameterValue(SWInfo.BusNr, 0, 2021, 0, ref resBit, SWInfo: SWInfo,
+                statusOK = statusOK & BatchHelper.GetReceivedUATParameterValue(SWInfo.BusNr, 0, 2021, 0, ref resBit, 0, 0, SWInfo,
                     userIfcID:userIfcId, interfaceID:interfaceID);
                 if (statusOK)
                 {
                     IPAddByte[0] = Convert.ToByte( resBit);
                 }
 
-                statusOK = statusOK & BatchHelper.GetReceivedUATParameterValue(SWInfo.BusNr, 0, 2021, 1, ref resBit, SWInfo: SWInfo,
+                statusOK = statusOK & BatchHelper.GetReceivedUATParameterValue(SWInfo.BusNr, 0, 2021, 1, ref resBit, 0, 0, SWInfo,
                     userIfcID:userIfcId, interfaceID:interfaceID);
                 if (statusOK)
                 {
                     IPAddByte[1] = Convert.ToByte( resBit);
                 }
 
-                statusOK = statusOK & BatchHelper.GetReceivedUATParameterValue(SWInfo.BusNr, 0, 2021, 2, ref resBit, SWInfo: SWInfo,
+                statusOK = statusOK & BatchHelper.GetReceivedUATParameterValue(SWInfo.BusNr, 0, 2021, 2, ref resBit, 0, 0, SWInfo,
                     userIfcID:userIfcId, interfaceID:interfaceID);
                 if (statusOK)
                 {
                     IPAddByte[2] = Convert.ToByte( resBit);
                 }
 
-                statusOK = statusOK & BatchHelper.GetReceivedUATParameterValue(SWInfo.BusNr, 0, 2021, 3, ref resBit, SWInfo: SWInfo,
+                statusOK = statusOK & BatchHelper.GetReceivedUATParameterValue(SWInfo.BusNr, 0, 2021, 3, ref resBit, 0, 0, SWInfo,
                     userIfcID:userIfcId, interfaceID:interfaceID);
                 if (statusOK)
                 {
@@ -136,7 +134,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
             loadEthernetBatchRR_12v601_A4_GetValues(SWInfo, s);
 
             object res = null;
-            if (BatchHelper.GetReceivedUATParameterValue(SWInfo.BusNr, 0, 2021, 16/*indx*/, ref res, SWInfo: SWInfo, userIfcID: userIfcId, interfaceID: interfaceID))
+            if (BatchHelper.GetReceivedUATParameterValue(SWInfo.BusNr, 0, 2021, 16/*indx*/, ref res, 0, 0, SWInfo, userIfcId, interfaceID))
             {
                 s.TargetDeviceID = Convert.ToUInt32(res);
             }
@@ -663,11 +661,11 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
             if (proxy?.PolygonStatus()?.SupportsPolygonsV2 == true && !useWithSMv3)
             {
                 haveValue =
-                    BatchHelper.GetReceivedUATParameterValue(swInfo.BusNr, swInfo.DeviceID, 303, 1, ref valueReceived, SWInfo: swInfo,
+                    BatchHelper.GetReceivedUATParameterValue(swInfo.BusNr, swInfo.DeviceID, 303, 1, ref valueReceived, 0, 0, swInfo,
                         userIfcID: 0, interfaceID: (InterfaceID)swInfo.UserIfcID.Value);
                 settings.GeneralTrackFlag = haveValue ? Convert.ToUInt32(valueReceived) : PolygonSettings.DefaultInSpeedTrackFlags;
                 haveValue =
-                    BatchHelper.GetReceivedUATParameterValue(swInfo.BusNr, swInfo.DeviceID, 303, 2, ref valueReceived, SWInfo: swInfo,
+                    BatchHelper.GetReceivedUATParameterValue(swInfo.BusNr, swInfo.DeviceID, 303, 2, ref valueReceived, 0, 0, swInfo,
                         userIfcID: 0, interfaceID: (InterfaceID)swInfo.UserIfcID.Value);
                 settings.GeneralTargetFlag = haveValue ? Convert.ToUInt32(valueReceived) : PolygonSettings.DefaultTargetFlags;
 
@@ -678,13 +676,13 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                 haveValue =
                     BatchHelper.GetReceivedUATParameterValue(swInfo.BusNr, swInfo.DeviceID,
                     2043, 1,
-                        ref valueReceived, SWInfo: swInfo,
+                        ref valueReceived, 0, 0, swInfo,
                         userIfcID: 1000, interfaceID: (InterfaceID)swInfo.UserIfcID.Value);
                 settings.GeneralTrackFlagSMv3 = haveValue ? Convert.ToUInt32(valueReceived) : PolygonSettings.DefaultTrackFlagsSMv3;
                 haveValue =
                     BatchHelper.GetReceivedUATParameterValue(swInfo.BusNr, swInfo.DeviceID, 
                     2043, 2, 
-                        ref valueReceived, SWInfo: swInfo,
+                        ref valueReceived, 0, 0, swInfo,
                         userIfcID: 1000, interfaceID: (InterfaceID)swInfo.UserIfcID.Value);
                 settings.GeneralRadarDetectionFlagSMv3 = haveValue ? Convert.ToUInt32(valueReceived) : PolygonSettings.DefaultRadarDetectionFlagsSMv3;
                 PolygonVersionConverter.ConvertFlagsFromSMv3(settings);

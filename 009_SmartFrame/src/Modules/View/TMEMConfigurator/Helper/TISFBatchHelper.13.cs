@@ -3,17 +3,12 @@ using System.Collections.Generic;
 using System.Linq;
 using SmartFrame.App.Manager;
 using SmartFrame.Basic;
-using SmartFrame.Basic.Geometry;
 using SmartFrame.Modules.DataPro.Commander;
 using SmartFrame.Modules.DataPro.Interpretation;
-using SmartFrame.Modules.DataPro.Interpretation.BlocksUtils;
-using SmartFrame.Modules.View.SensorAdjustment;
 using SmartFrame.Modules.View.TMEMConfigurator.Properties;
 using SmartFrame.Modules.View.TMEMConfigurator.TISF;
 using SmartFrame.Modules.View.SMSCommand;
-using SmartFrame.Modules.View.TMEMConfigurator.TISF.TISFBatchReqResult;
 using IfcID = SmartFrame.Basic.SMSInterfaceUtils.InterfaceID;
-using IFConst = SmartFrame.Basic.SMSInterfaceUtils.Constants;
 
 namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
 {

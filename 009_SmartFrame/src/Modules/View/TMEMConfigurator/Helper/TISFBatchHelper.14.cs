@@ -2,18 +2,16 @@ using System;
 using SmartFrame;
 using SmartFrame.App.Manager;
 using SmartFrame.App.Module;
-using SmartFrame.Basic.SMSInterfaceUtils;
+using static SmartFrame.Basic.SMSInterfaceUtils;
 using SmartFrame.Modules.DataPro.Commander;
-using SmartFrame.Modules.View.CANFreeMessage;
 using SmartFrame.Modules.View.SMSCommand;
 using SmartFrame.Modules.View.TMEMConfigurator.TISF;
 using SmartFrame.Modules.View.DataRecorder;
-using SmartFrame.Utils;
 using SmartFrame.Modules.View.TMEMConfigurator.Properties;
-using SmartFrame.App.Modules.DataPro.Commander;
 using SmartFrame.App.Settings.Module.View;
 using System.Threading;
 
+using SmartFrame.Modules.View.RALBETOCommand.Batch;
 namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
 {
     public partial class TISFBatchHelper : IDisposable
@@ -23,39 +21,39 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
         /// to 2032, while mode 4 instead sets 2028 to 1 with 2032 cleared, so at most one of the
         /// two is non-zero.
         /// </summary>
-        public void SetSimulationUMRR12Ufc10(ICALData.IDeviceSWInfo SWInfo, int mode)
+        public void SetSimulationUMRR12Ufc10(IDeviceSWInfo SWInfo, int mode)
         {
             switch (mode)
             {
                 default:
                 case 0:
                     {
-                        BatchHelper?.BatchSingleUATAction(SWInfo.BusNr, SWInfo.DeviceID, 2032, 0, 0, MessageType.DaemonQuery, 0, 0, SWInfo, 1000);
-                        BatchHelper?.BatchSingleUATAction(SWInfo.BusNr, SWInfo.DeviceID, 2028, 0, 0, MessageType.DaemonQuery, 0, 0, SWInfo, 1000);
+                        BatchHelper?.BatchSingleUATAction(SWInfo.BusNr, SWInfo.DeviceID, 2032, 0, 0, MessageType.DaemonQuery, 0, 0, SWInfo, 1000, (InterfaceID)SWInfo.UserIfcID.Value);
+                        BatchHelper?.BatchSingleUATAction(SWInfo.BusNr, SWInfo.DeviceID, 2028, 0, 0, MessageType.DaemonQuery, 0, 0, SWInfo, 1000, (InterfaceID)SWInfo.UserIfcID.Value);
                         break;
                     }
                 case 1:
                     {
-                        BatchHelper?.BatchSingleUATAction(SWInfo.BusNr, SWInfo.DeviceID, 2032, 0, 3, MessageType.DaemonQuery, 0, 0, SWInfo, 1000);
-                        BatchHelper?.BatchSingleUATAction(SWInfo.BusNr, SWInfo.DeviceID, 2028, 0, 0, MessageType.DaemonQuery, 0, 0, SWInfo, 1000);
+                        BatchHelper?.BatchSingleUATAction(SWInfo.BusNr, SWInfo.DeviceID, 2032, 0, 3, MessageType.DaemonQuery, 0, 0, SWInfo, 1000, (InterfaceID)SWInfo.UserIfcID.Value);
+                        BatchHelper?.BatchSingleUATAction(SWInfo.BusNr, SWInfo.DeviceID, 2028, 0, 0, MessageType.DaemonQuery, 0, 0, SWInfo, 1000, (InterfaceID)SWInfo.UserIfcID.Value);
                         break;
                     }
                 case 2:
                     {
-                        BatchHelper?.BatchSingleUATAction(SWInfo.BusNr, SWInfo.DeviceID, 2032, 0, 1, MessageType.DaemonQuery, 0, 0, SWInfo, 1000);
-                        BatchHelper?.BatchSingleUATAction(SWInfo.BusNr, SWInfo.DeviceID, 2028, 0, 0, MessageType.DaemonQuery, 0, 0, SWInfo, 1000); 
+                        BatchHelper?.BatchSingleUATAction(SWInfo.BusNr, SWInfo.DeviceID, 2032, 0, 1, MessageType.DaemonQuery, 0, 0, SWInfo, 1000, (InterfaceID)SWInfo.UserIfcID.Value);
+                        BatchHelper?.BatchSingleUATAction(SWInfo.BusNr, SWInfo.DeviceID, 2028, 0, 0, MessageType.DaemonQuery, 0, 0, SWInfo, 1000, (InterfaceID)SWInfo.UserIfcID.Value); 
                         break;
                     }
                 case 3:
                     {
-                        BatchHelper?.BatchSingleUATAction(SWInfo.BusNr, SWInfo.DeviceID, 2032, 0, 4, MessageType.DaemonQuery, 0, 0, SWInfo, 1000);
-                        BatchHelper?.BatchSingleUATAction(SWInfo.BusNr, SWInfo.DeviceID, 2028, 0, 0, MessageType.DaemonQuery, 0, 0, SWInfo, 1000);
+                        BatchHelper?.BatchSingleUATAction(SWInfo.BusNr, SWInfo.DeviceID, 2032, 0, 4, MessageType.DaemonQuery, 0, 0, SWInfo, 1000, (InterfaceID)SWInfo.UserIfcID.Value);
+                        BatchHelper?.BatchSingleUATAction(SWInfo.BusNr, SWInfo.DeviceID, 2028, 0, 0, MessageType.DaemonQuery, 0, 0, SWInfo, 1000, (InterfaceID)SWInfo.UserIfcID.Value);
                         break;
                     }
                 case 4:
                     {
-                        BatchHelper?.BatchSingleUATAction(SWInfo.BusNr, SWInfo.DeviceID, 2032, 0, 0, MessageType.DaemonQuery, 0, 0, SWInfo, 1000);
-                        BatchHelper?.BatchSingleUATAction(SWInfo.BusNr, SWInfo.DeviceID, 2028, 0, 1, MessageType.DaemonQuery, 0, 0, SWInfo, 1000); 
+                        BatchHelper?.BatchSingleUATAction(SWInfo.BusNr, SWInfo.DeviceID, 2032, 0, 0, MessageType.DaemonQuery, 0, 0, SWInfo, 1000, (InterfaceID)SWInfo.UserIfcID.Value);
+                        BatchHelper?.BatchSingleUATAction(SWInfo.BusNr, SWInfo.DeviceID, 2028, 0, 1, MessageType.DaemonQuery, 0, 0, SWInfo, 1000, (InterfaceID)SWInfo.UserIfcID.Value); 
                         break;
                     }
             }
@@ -86,11 +84,11 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
             // The display is changed before the sensor lookup, so it is switched even when the
             // device proxy or its SWInfo turns out to be null and no mode is sent.
             setTargetDisplay(sKey, mode != 0);
-            ICALData.IDeviceSWInfo SWInfo = Master.GetDeviceProxy(sKey)?.SWInfo();
+            IDeviceSWInfo SWInfo = Master.GetDeviceProxy(sKey)?.SWInfo();
             setTargetSimulation(SWInfo, mode);
         }
 
-        private void setTargetSimulation(ICALData.IDeviceSWInfo SWInfo, int mode)
+        private void setTargetSimulation(IDeviceSWInfo SWInfo, int mode)
         {
             if (SWInfo == null)
                 return;
@@ -139,7 +137,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
         /// <summary>
         /// Item2 of the send data holds the settings to write to the sensor.
         /// </summary>
-        private string sendTargetSimSettings(Tuple<ICALData.IDeviceSWInfo, SensorCompleteData,SensorCompleteData> sData, int mode)
+        private string sendTargetSimSettings(Tuple<IDeviceSWInfo, SensorCompleteData,SensorCompleteData> sData, int mode)
         {
             return SendTargetSimSettingsIfc(sData.Item1, sData.Item2.sensorSettings, mode);
         }
@@ -156,7 +154,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
         /// Fill uses Item2 of the send data but GetValues reads into Item3 of the load data, so the
         /// two calls work on different tuples.
         /// </summary>
-        private string loadTargetSimSettings_Fill(Tuple<ICALData.IDeviceSWInfo, SensorCompleteData,SensorCompleteData> sData, int mode)
+        private string loadTargetSimSettings_Fill(Tuple<IDeviceSWInfo, SensorCompleteData,SensorCompleteData> sData, int mode)
         {
             return LoadTargetSimSettingsIfc_Fill(sData.Item2, sData.Item1, mode);
         }
@@ -173,12 +171,12 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
             return loadTargetSimSettings_GetValues(sData, mode);
         }
 
-        private string loadTargetSimSettings_GetValues(Tuple<ICALData.IDeviceSWInfo, SensorCompleteData,SensorCompleteData> sData, int mode)
+        private string loadTargetSimSettings_GetValues(Tuple<IDeviceSWInfo, SensorCompleteData,SensorCompleteData> sData, int mode)
         {
             return LoadTargetSimSettingsIfc_GetValues(sData.Item3, sData.Item1, mode);
         }
 
-        private void setTargetSimulationIfc(ICALData.IDeviceSWInfo SWInfo, int mode)
+        private void setTargetSimulationIfc(IDeviceSWInfo SWInfo, int mode)
         {
             // Sensors without a known user interface id are silently left unchanged, and an id
             // outside the four handled cases also does nothing.
@@ -294,7 +292,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
         /// The suffixes 11, 12, A4 and A7 map to ufc1218, ufc1054, ufc1216 and ufc1200 in that
         /// order; all three dispatchers must keep the same mapping.
         /// </summary>
-        public string SendTargetSimSettingsIfc(ICALData.IDeviceSWInfo SWInfo, SensorSettings s, int mode = 0)
+        public string SendTargetSimSettingsIfc(IDeviceSWInfo SWInfo, SensorSettings s, int mode = 0)
         {
             if (SWInfo != null && SWInfo.UserIfcID.IsDefined)
             {
@@ -314,7 +312,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
 
         }
 
-        public string LoadTargetSimSettingsIfc_Fill(SensorCompleteData scd, ICALData.IDeviceSWInfo SWInfo, int mode = 0)
+        public string LoadTargetSimSettingsIfc_Fill(SensorCompleteData scd, IDeviceSWInfo SWInfo, int mode = 0)
         {
             if (SWInfo != null && SWInfo.UserIfcID.IsDefined)
             {
@@ -333,7 +331,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
             return Resources.errInvalidSensorInterface;
         }
 
-        public string LoadTargetSimSettingsIfc_GetValues(SensorCompleteData scd, ICALData.IDeviceSWInfo SWInfo, int mode = 0)
+        public string LoadTargetSimSettingsIfc_GetValues(SensorCompleteData scd, IDeviceSWInfo SWInfo, int mode = 0)
         {
             if (SWInfo != null && SWInfo.UserIfcID.IsDefined)
             {
@@ -352,7 +350,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
             return Resources.errInvalidSensorInterface;
         }
 
-        private string sendTargetSimSettings12(ICALData.IDeviceSWInfo SWInfo, SensorSettings s, int mode)
+        private string sendTargetSimSettings12(IDeviceSWInfo SWInfo, SensorSettings s, int mode)
         {
             // All writes for one call go into a single batch that is queued only once the mode is
             // known to be valid.
@@ -392,7 +390,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
             BatchHelper.AddDeviceBatch(db);
             return string.Empty;
         }
-        private string loadTargetSimSettings12_Fill(ICALData.IDeviceSWInfo SWInfo, SensorCompleteData scd, int mode)
+        private string loadTargetSimSettings12_Fill(IDeviceSWInfo SWInfo, SensorCompleteData scd, int mode)
         {
             DeviceBatch db = new DeviceBatch(SWInfo);
             switch (mode)
@@ -428,7 +426,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
             return string.Empty;
         }
 
-        private string loadTargetSimSettings12_GetValues(ICALData.IDeviceSWInfo SWInfo, SensorCompleteData scd, int mode)
+        private string loadTargetSimSettings12_GetValues(IDeviceSWInfo SWInfo, SensorCompleteData scd, int mode)
         {
             // Mode 0 joins the errors of all three reads with newlines, so one failing group does
             // not hide the others.
@@ -470,7 +468,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
         {
             loadTargetSettings_12_A4_A7_Fill(batch, 700, InterfaceID.ufc1054);
         }
-        private string loadTargetSettings12_GetValues(ICALData.IDeviceSWInfo SWInfo, SensorSettings s)
+        private string loadTargetSettings12_GetValues(IDeviceSWInfo SWInfo, SensorSettings s)
         {
             return loadTargetSettings_12_A4_A7_GetValues(SWInfo, s, 700, InterfaceID.ufc1054);
         }
@@ -485,7 +483,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
         {
             loadRCubeSettings_12_A4_A7_Fill(batch, 700, InterfaceID.ufc1054);
         }
-        private string loadRCubeSettings12_GetValues(ICALData.IDeviceSWInfo SWInfo, SensorSettings s)
+        private string loadRCubeSettings12_GetValues(IDeviceSWInfo SWInfo, SensorSettings s)
         {
             return loadRCubeSettings_12_A4_A7_GetValues(SWInfo, s, 700, InterfaceID.ufc1054);
         }

@@ -1,4 +1,3 @@
-using SmartFrame.App.Generics;
 using SmartFrame.App.Manager;
 using SmartFrame.Basic;
 using SmartFrame.Modules.DataPro.Commander;
@@ -8,6 +7,7 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 
+using SmartFrame.Modules.View.RALBETOCommand.Batch;
 namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
 {
     public partial class TISFBatchHelper : IDisposable

@@ -1,13 +1,8 @@
 using SmartFrame.Basic;
 using SmartFrame.Modules.DataPro.Commander;
-using SmartFrame.Modules.View.DataRecorder.Tags;
 using SmartFrame.Modules.View.SMSCommand;
 using SmartFrame.Modules.View.TargetDraw;
-using SmartFrame.Modules.View.TMEMConfigurator.Commands;
-using SmartFrame.Modules.View.TMEMConfigurator.DataSource;
-using SmartFrame.Modules.View.TMEMConfigurator.Settings;
 using SmartFrame.Modules.View.TMEMConfigurator.TISF;
-using SmartFrame.Modules.View.TMEMConfigurator.UserInterface;
 using System;
 using System.Windows.Media.Media3D;
 
@@ -157,6 +152,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
             WrongDirection = 0x0003,
             ETA = 0x0004,
             QueueLength = 0x0005,
+            FullDetection = 0x0006,
             Custom = 0x0008,
         }
         public enum SimulationMode

@@ -1,5 +1,5 @@
 using SmartFrame.App.Manager;
-using SmartFrame.Basic.SMSInterfaceUtils;
+using static SmartFrame.Basic.SMSInterfaceUtils;
 using SmartFrame.Modules.DataPro.Commander;
 using SmartFrame.Modules.View.SMSCommand;
 using SmartFrame.Modules.View.TMEMConfigurator.TISF;
@@ -405,7 +405,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                     {
                         // Connection failures are reported through ErrorManager, not through the
                         // return value.
-                        ErrorManager.Instance.HandleError(cam.Settings.HMIName + " : No Connection to Camera !", SwitchLevel.Notify);
+                        ErrorManager.Instance.HandleError(cam.Settings.HMIName + " : No Connection to Camera !", SwitchLevel.Info);
                     }
                 }
             }

@@ -4,7 +4,6 @@ using System.Threading;
 using SmartFrame.Basic;
 using SmartFrame.Modules.DataPro.Commander;
 using SmartFrame.Modules.View.SMSCommand;
-using SmartFrame.Modules.View.TMEMConfigurator.OSM;
 using SmartFrame.Modules.View.TMEMConfigurator.TISF;
 using InterfaceID = SmartFrame.Basic.SMSInterfaceUtils.InterfaceID;
 
@@ -218,7 +217,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper {
               // The lookup must use the same bus, sensor ID, module, parameter and version as the
               // queued request or no answer is found. A missing answer leaves p null, and
               // Convert.ToInt32(null) gives 0.
-              BatchHelper.GetReceivedUATParameterValue(SWInfo.BusNr, s.SensorID, 2000, 13, ref p, 0, ModuleMessageOffset: 0, SWInfo, tmVersion, (InterfaceID)SWInfo.UserIfcID.Value);
+              BatchHelper.GetReceivedUATParameterValue(SWInfo.BusNr, s.SensorID, 2000, 13, ref p, 0, 0, SWInfo, tmVersion, (InterfaceID)SWInfo.UserIfcID.Value);
               return Convert.ToInt32(p);
 
           }
@@ -290,7 +289,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper {
               object p = null;
               int tmVersion = getTMUserIfcVersion(SWInfo);
               if (tmVersion == 0) return 0;
-              BatchHelper.GetReceivedUATParameterValue(SWInfo.BusNr, s.SensorID, 2000, 13, ref p, 0, ModuleMessageOffset: 0, SWInfo, tmVersion, (InterfaceID)SWInfo.UserIfcID.Value);
+              BatchHelper.GetReceivedUATParameterValue(SWInfo.BusNr, s.SensorID, 2000, 13, ref p, 0, 0, SWInfo, tmVersion, (InterfaceID)SWInfo.UserIfcID.Value);
               return Convert.ToInt32(p);
 
           }

@@ -9,11 +9,7 @@ using SmartFrame.Modules.DataPro.Commander;
 using SmartFrame.Basic;
 using SmartFrame.Modules.View.TMEMConfigurator.TISF;
 using SmartFrame.Modules.DataPro.Interpretation;
-using static SmartFrame.Generic.MessageUtil;
-using static SmartFrame.Modules.View.TMConfigurator.Controls.Lanes.LaneEdit;
-using static SmartFrame.Modules.View.TMConfigurator.Controls.Zones.DetectionZoneControl;
 using SmartFrame.Modules.View.TMConfigurator.Controls.Lanes;
-using static SmartFrame.Modules.View.TMConfigurator.Controls.Lanes.DwgDevice;
 using SmartFrame.Module­s.View.TMEMConfigurator.Helper;
 
 namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
@@ -50,17 +46,6 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
 
     private Dictionary<int, List<object>> busDevices = new Dictionary<int, List<object>>();
     private Dictionary<int, int> readStoreModes = new Dictionary<int, int>();
-
-    /// <summary>
-    /// Bit flags, so All is 7 and several positions can be combined.
-    /// </summary>
-    public enum SensorPostionsFlags
-    {
-      Base = 1,
-      Local = 2,
-      Global = 4,
-      All = Base | Local | Global,
-    }
 
     public SensorPostionsFlags SensorPostionsToHandle = SensorPostionsFlags.All;
 

@@ -2,9 +2,7 @@ using SmartFrame.App.Manager;
 using SmartFrame.Basic;
 using SmartFrame.Generic;
 using SmartFrame.Modules.DataPro.Commander;
-using SmartFrame.Modules.DataPro.Configurator;
 using SmartFrame.Modules.DataPro.Interpretation;
-using SmartFrame.Modules.DataPro.Interpretation.Parameter;
 using SmartFrame.Modules.View.SMSCommand;
 using SmartFrame.Modules.View.TMEMConfigurator.Properties;
 using SmartFrame.Modules.View.TMEMConfigurator.TISF;
@@ -58,7 +56,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
             {
                 // Parameter 306, sub 4, holds the valid-lanes bitmask. It is widened to 64 bits so
                 // that IsBitSet can test every lane index below MaxNumber.
-                if (BatchHelper.GetReceivedUATParameterValue(bus, detectorUID, (UInt16)306, 4, out value1, 0, 0, device, 0, (SMSInterfaceUtils.InterfaceID)((IVersionDevice)device).UserIfcID.Value))
+                if (BatchHelper.GetReceivedUATParameterValue(bus, detectorUID, (UInt16)306, 4, ref value1, 0, 0, device, 0, (SMSInterfaceUtils.InterfaceID)((IVersionDevice)device).UserIfcID.Value))
                     splineStatusTag.ValidBitmask = Convert.ToUInt64(Convert.ToUInt32(value1));
 
                 for (ushort i = 0; i < splineStatusTag.MaxNumber; i++)
@@ -66,7 +64,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                     // Node 0 X of parameter 301 must already have been received and be below 2047.
                     // Otherwise the lane counts as unused and no further reads are queued for it.
                     if (CalcUtil.IsBitSet(splineStatusTag.ValidBitmask, i)
-                        && BatchHelper.GetReceivedUATParameterValue(bus, detectorUID, (UInt16)301, 0, out value1, i, 0, device, 0, (SMSInterfaceUtils.InterfaceID)((IVersionDevice)device).UserIfcID.Value)
+                        && BatchHelper.GetReceivedUATParameterValue(bus, detectorUID, (UInt16)301, 0, ref value1, i, 0, device, 0, (SMSInterfaceUtils.InterfaceID)((IVersionDevice)device).UserIfcID.Value)
                         && IsValidCtrlPoint(Convert.ToSingle(value1)))
                     {
                         // Sub-parameters 0 to 5 of 302 are the per-lane attributes.

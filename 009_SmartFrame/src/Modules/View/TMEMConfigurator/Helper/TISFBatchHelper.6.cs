@@ -1,7 +1,6 @@
-using Generic;
 using SmartFrame.Basic;
 using SmartFrame.Basic.CANSpec;
-using SmartFrame.Basic.SMSInterfaceUtils;
+using static SmartFrame.Basic.SMSInterfaceUtils;
 using SmartFrame.Generic;
 using SmartFrame.Modules.DataPro.Commander;
 using SmartFrame.Modules.DataPro.Interpretation;
@@ -44,7 +43,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                 // The zone's point count must already have been received. Without it the zone
                 // layout cannot be built, so loading is aborted.
                 if (!BatchHelper.GetReceivedUATParameterValue(bus, sensorkey, 3018, 0, ref val, (ushort)j, 0, swInfo,
-                   idx0: 0, luIfID: (InterfaceID)((IVersionDevice)swInfo).UserIfcID.Value))
+                   fromVersion: 0, ifcID: (InterfaceID)((IVersionDevice)swInfo).UserIfcID.Value))
                 {
                     throw new Exception(string.Format(Resources.err_CorruptedZoneStructure, ss.HMIName));
                 }
@@ -93,7 +92,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                 ZoneSettings zone = scd.ZoneSettings[j] as ZoneSettings;
 
                 if (BatchHelper.GetReceivedUATParameterValue(bus, sensorkey, 3018, 4, ref val, (ushort)j, 0, swInfo,
-                    idx0: 0, luIfID: (InterfaceID)((IVersionDevice)swInfo).UserIfcID.Value))
+                    fromVersion: 0, ifcID: (InterfaceID)((IVersionDevice)swInfo).UserIfcID.Value))
                 {
                     zone.Width = Convert.ToSingle(val);
                 }
@@ -102,12 +101,12 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                     float fx = float.NaN;
                     float fy = float.NaN;
                     if (BatchHelper.GetReceivedUATParameterValue(bus, sensorkey, 3019, 0, ref val, (ushort)j, (ushort)i, swInfo,
-                        idx0: 0, luIfID: (InterfaceID)((IVersionDevice)swInfo).UserIfcID.Value))
+                        fromVersion: 0, ifcID: (InterfaceID)((IVersionDevice)swInfo).UserIfcID.Value))
                     {
                         fx = Convert.ToSingle(val);
                     }
                     if (BatchHelper.GetReceivedUATParameterValue(bus, sensorkey, 3019, 1, ref val, (ushort)j, (ushort)i, swInfo,
-                        idx0: 0, luIfID: (InterfaceID)((IVersionDevice)swInfo).UserIfcID.Value))
+                        fromVersion: 0, ifcID: (InterfaceID)((IVersionDevice)swInfo).UserIfcID.Value))
                     {
                         fy = Convert.ToSingle(val);
                     }
@@ -270,7 +269,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                     bus, key, 303,
                     0, 0, MessageType.Get,
                     0, 0, swInfo,
-                    idx0: 0,
+                    fromVersion: 0,
                     luIfID: (InterfaceID)((IVersionDevice)swInfo).UserIfcID.Value);
 
             // Jetzt resultat von PolygonStatus auswerten
@@ -283,7 +282,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                         bus, key, 304,
                         0, 0, MessageType.Get,
                         (ushort)i, 0, swInfo,
-                        idx0: 0, luIfID: (InterfaceID)((IVersionDevice)swInfo).UserIfcID.Value);
+                        fromVersion: 0, ifcID: (InterfaceID)((IVersionDevice)swInfo).UserIfcID.Value);
                 }
             }
         }
@@ -341,7 +340,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
 
                 // Anzahl der Punkte anfordern
                 int maxPointsOnPolygon = 0;
-                if (BatchHelper.GetReceivedUATParameterValue(bus, key, 304, 0, ref value, (ushort)i, 0, swInfo, idx0: 0, luIfID: (InterfaceID)((IVersionDevice)swInfo).UserIfcID.Value))
+                if (BatchHelper.GetReceivedUATParameterValue(bus, key, 304, 0, ref value, (ushort)i, 0, swInfo, fromVersion: 0, ifcID: (InterfaceID)((IVersionDevice)swInfo).UserIfcID.Value))
                 {
                     maxPointsOnPolygon = Convert.ToInt32(value);
                 }
@@ -356,42 +355,42 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                     bus, key, 304,
                     1, 0, MessageType.Get,
                     (ushort)i, 0, swInfo,
-                    idx0: 0, luIfID: (InterfaceID)((IVersionDevice)swInfo).UserIfcID.Value);
+                    fromVersion: 0, ifcID: (InterfaceID)((IVersionDevice)swInfo).UserIfcID.Value);
 
                 BatchHelper.AddUATToBatch(
                     bus, key, 304,
                     2, 0f, MessageType.Get,
                     (ushort)i, 0, swInfo,
-                    idx0: 0, luIfID: (InterfaceID)((IVersionDevice)swInfo).UserIfcID.Value);
+                    fromVersion: 0, ifcID: (InterfaceID)((IVersionDevice)swInfo).UserIfcID.Value);
 
                 BatchHelper.AddUATToBatch(
                     bus, key, 304,
                     3, 0f, MessageType.Get,
                     (ushort)i, 0, swInfo,
-                    idx0: 0, luIfID: (InterfaceID)((IVersionDevice)swInfo).UserIfcID.Value);
+                    fromVersion: 0, ifcID: (InterfaceID)((IVersionDevice)swInfo).UserIfcID.Value);
 
                 BatchHelper.AddUATToBatch(
                     bus, key, 304,
                     4, 0f, MessageType.Get,
                     (ushort)i, 0, swInfo,
-                    idx0: 0, luIfID: (InterfaceID)((IVersionDevice)swInfo).UserIfcID.Value);
+                    fromVersion: 0, ifcID: (InterfaceID)((IVersionDevice)swInfo).UserIfcID.Value);
 
                 BatchHelper.AddUATToBatch(
                     bus, key, 304,
                     5, 0f, MessageType.Get,
                     (ushort)i, 0, swInfo,
-                    idx0: 0, luIfID: (InterfaceID)((IVersionDevice)swInfo).UserIfcID.Value);
+                    fromVersion: 0, ifcID: (InterfaceID)((IVersionDevice)swInfo).UserIfcID.Value);
 
                 BatchHelper.AddUATToBatch(
                     bus, key, 304,
                     6, 0, MessageType.Get,
                     (ushort)i, 0, swInfo,
-                    idx0: 0, luIfID: (InterfaceID)((IVersionDevice)swInfo).UserIfcID.Value);
+                    fromVersion: 0, ifcID: (InterfaceID)((IVersionDevice)swInfo).UserIfcID.Value);
                 BatchHelper.AddUATToBatch(
                     bus, key, 304,
                     7, 0, MessageType.Get,
                     (ushort)i, 0, swInfo,
-                    idx0: 0, luIfID: (InterfaceID)((IVersionDevice)swInfo).UserIfcID.Value);
+                    fromVersion: 0, ifcID: (InterfaceID)((IVersionDevice)swInfo).UserIfcID.Value);
 
                 // SW2 normal flags
 
@@ -401,13 +400,13 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                         bus, key, 304,
                         8, 0, MessageType.Get,
                         (ushort)i, 0, swInfo,
-                        idx0: 0, luIfID: (InterfaceID)((IVersionDevice)swInfo).UserIfcID.Value);
+                        fromVersion: 0, ifcID: (InterfaceID)((IVersionDevice)swInfo).UserIfcID.Value);
 
                     BatchHelper.AddUATToBatch(
                         bus, key, 304,
                         9, 0, MessageType.Get,
                         (ushort)i, 0, swInfo,
-                        idx0: 0, luIfID: (InterfaceID)((IVersionDevice)swInfo).UserIfcID.Value);
+                        fromVersion: 0, ifcID: (InterfaceID)((IVersionDevice)swInfo).UserIfcID.Value);
                 }
                 else
                 {
@@ -417,7 +416,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                         bus, key, 2009,
                         8, 0, MessageType.Get,
                         (ushort)i, 0, swInfo,
-                        idx0: 0, luIfID: (InterfaceID)((IVersionDevice)swInfo).UserIfcID.Value);
+                        fromVersion: 0, ifcID: (InterfaceID)((IVersionDevice)swInfo).UserIfcID.Value);
                 }
 
                 // The number of placeholder points set here decides how many points GetValues
@@ -430,13 +429,13 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                         bus, key, 305,
                         0, 0f, MessageType.Get,
                         (ushort)i, (ushort)j, swInfo,
-                        idx0: 0, luIfID: (InterfaceID)((IVersionDevice)swInfo).UserIfcID.Value);
+                        fromVersion: 0, ifcID: (InterfaceID)((IVersionDevice)swInfo).UserIfcID.Value);
 
                     BatchHelper.AddUATToBatch(
                         bus, key, 305,
                         1, 0f, MessageType.Get,
                         (ushort)i, (ushort)j, swInfo,
-                        idx0: 0, luIfID: (InterfaceID)((IVersionDevice)swInfo).UserIfcID.Value);
+                        fromVersion: 0, ifcID: (InterfaceID)((IVersionDevice)swInfo).UserIfcID.Value);
                 }
             }
         }
@@ -486,26 +485,26 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                 if (polygon.PointList.Count <= 2 || i >= psStatus.Status.Count || psStatus.Status[i] == PolygonStatusType.NotDefined)
                     continue;
 
-                bool isvalid = BatchHelper.GetReceivedUATParameterValue(bus, key, 304, 1, ref value, (ushort)i, 0, swInfo, idx0: 0, luIfID: (InterfaceID)((IVersionDevice)swInfo).UserIfcID.Value);
+                bool isvalid = BatchHelper.GetReceivedUATParameterValue(bus, key, 304, 1, ref value, (ushort)i, 0, swInfo, fromVersion: 0, ifcID: (InterfaceID)((IVersionDevice)swInfo).UserIfcID.Value);
                 newIndizes[i] = (isvalid == true) ? Convert.ToInt32(value) : -1;
 
                 // A missing speed limit falls back to the PolygonSettings default.
-                double xMin = Convert.ToDouble(BatchHelper.GetReceivedUATParameterValue(bus, key, 304, 2, ref value, (ushort)i, 0, swInfo, idx0: 0, luIfID: (InterfaceID)((IVersionDevice)swInfo).UserIfcID.Value) ? (float)value : PolygonSettings.DefaultSpeedXMin);
-                double xMax = Convert.ToDouble(BatchHelper.GetReceivedUATParameterValue(bus, key, 304, 3, ref value, (ushort)i, 0, swInfo, idx0: 0, luIfID: (InterfaceID)((IVersionDevice)swInfo).UserIfcID.Value) ? (float)value : PolygonSettings.DefaultSpeedXMax);
-                double yMin = Convert.ToDouble(BatchHelper.GetReceivedUATParameterValue(bus, key, 304, 4, ref value, (ushort)i, 0, swInfo, idx0: 0, luIfID: (InterfaceID)((IVersionDevice)swInfo).UserIfcID.Value) ? (float)value : PolygonSettings.DefaultSpeedYMin);
-                double yMax = Convert.ToDouble(BatchHelper.GetReceivedUATParameterValue(bus, key, 304, 5, ref value, (ushort)i, 0, swInfo, idx0: 0, luIfID: (InterfaceID)((IVersionDevice)swInfo).UserIfcID.Value) ? (float)value : PolygonSettings.DefaultSpeedYMax);
+                double xMin = Convert.ToDouble(BatchHelper.GetReceivedUATParameterValue(bus, key, 304, 2, ref value, (ushort)i, 0, swInfo, fromVersion: 0, ifcID: (InterfaceID)((IVersionDevice)swInfo).UserIfcID.Value) ? (float)value : PolygonSettings.DefaultSpeedXMin);
+                double xMax = Convert.ToDouble(BatchHelper.GetReceivedUATParameterValue(bus, key, 304, 3, ref value, (ushort)i, 0, swInfo, fromVersion: 0, ifcID: (InterfaceID)((IVersionDevice)swInfo).UserIfcID.Value) ? (float)value : PolygonSettings.DefaultSpeedXMax);
+                double yMin = Convert.ToDouble(BatchHelper.GetReceivedUATParameterValue(bus, key, 304, 4, ref value, (ushort)i, 0, swInfo, fromVersion: 0, ifcID: (InterfaceID)((IVersionDevice)swInfo).UserIfcID.Value) ? (float)value : PolygonSettings.DefaultSpeedYMin);
+                double yMax = Convert.ToDouble(BatchHelper.GetReceivedUATParameterValue(bus, key, 304, 5, ref value, (ushort)i, 0, swInfo, fromVersion: 0, ifcID: (InterfaceID)((IVersionDevice)swInfo).UserIfcID.Value) ? (float)value : PolygonSettings.DefaultSpeedYMax);
 
                 if (usesUAT == false)
                 {
                     // SW2
 
-                    isvalid = BatchHelper.GetReceivedUATParameterValue(bus, key, 304, 7, ref value, (ushort)i, 0, swInfo, idx0: 0, luIfID: (InterfaceID)((IVersionDevice)swInfo).UserIfcID.Value);
+                    isvalid = BatchHelper.GetReceivedUATParameterValue(bus, key, 304, 7, ref value, (ushort)i, 0, swInfo, fromVersion: 0, ifcID: (InterfaceID)((IVersionDevice)swInfo).UserIfcID.Value);
                     polygon.PolygonTrackFlagsInSpeedRange = (isvalid == true) ? Convert.ToUInt32(value) : PolygonSettings.DefaultInSpeedTrackFlags;
 
-                    isvalid = BatchHelper.GetReceivedUATParameterValue(bus, key, 304, 8, ref value, (ushort)i, 0, swInfo, idx0: 0, luIfID: (InterfaceID)((IVersionDevice)swInfo).UserIfcID.Value);
+                    isvalid = BatchHelper.GetReceivedUATParameterValue(bus, key, 304, 8, ref value, (ushort)i, 0, swInfo, fromVersion: 0, ifcID: (InterfaceID)((IVersionDevice)swInfo).UserIfcID.Value);
                     polygon.PolygonTrackFlagsOutOfSpeedRange = (isvalid == true) ? Convert.ToUInt32(value) : PolygonSettings.DefaultOutSpeedTrackFlags;
 
-                    isvalid = BatchHelper.GetReceivedUATParameterValue(bus, key, 304, 9, ref value, (ushort)i, 0, swInfo, idx0: 0, luIfID: (InterfaceID)((IVersionDevice)swInfo).UserIfcID.Value);
+                    isvalid = BatchHelper.GetReceivedUATParameterValue(bus, key, 304, 9, ref value, (ushort)i, 0, swInfo, fromVersion: 0, ifcID: (InterfaceID)((IVersionDevice)swInfo).UserIfcID.Value);
                     polygon.PolygonTargetFlags = (isvalid == true) ? Convert.ToUInt32(value) : PolygonSettings.DefaultTargetFlags;
                   
                     // Convert SW2 versions
@@ -515,10 +514,10 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                 {
                     // SW3
 
-                    isvalid = BatchHelper.GetReceivedUATParameterValue(bus, key, 304, 7, ref value, (ushort)i, 0, swInfo, idx0: 0, luIfID: (InterfaceID)((IVersionDevice)swInfo).UserIfcID.Value);
+                    isvalid = BatchHelper.GetReceivedUATParameterValue(bus, key, 304, 7, ref value, (ushort)i, 0, swInfo, fromVersion: 0, ifcID: (InterfaceID)((IVersionDevice)swInfo).UserIfcID.Value);
                     polygon.PolygonTrackFlagsInSpeedRangeSMv3 = (isvalid == true) ? Convert.ToUInt32(value) : PolygonSettings.DefaultTrackFlagsSMv3;
 
-                    isvalid = BatchHelper.GetReceivedUATParameterValue(bus, key, 2009, 8, ref value, (ushort)i, 0, swInfo, idx0: 0, luIfID: (InterfaceID)((IVersionDevice)swInfo).UserIfcID.Value);
+                    isvalid = BatchHelper.GetReceivedUATParameterValue(bus, key, 2009, 8, ref value, (ushort)i, 0, swInfo, fromVersion: 0, ifcID: (InterfaceID)((IVersionDevice)swInfo).UserIfcID.Value);
                     polygon.PolygonRadarDetectionFlagsSMv3 = (isvalid == true) ? Convert.ToUInt32(value) : PolygonSettings.DefaultRadarDetectionFlagsSMv3;
                 
                     // Convert SW3 versions
@@ -578,11 +577,11 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
 
                 for (int j = 0; j < polygon.PointList.Count; j++)
                 {
-                    if (BatchHelper.GetReceivedUATParameterValue(bus, key, 305, 0, ref value, (ushort)i, (ushort)j, swInfo, idx0: 0, luIfID: (InterfaceID)((IVersionDevice)swInfo).UserIfcID.Value))
+                    if (BatchHelper.GetReceivedUATParameterValue(bus, key, 305, 0, ref value, (ushort)i, (ushort)j, swInfo, fromVersion: 0, ifcID: (InterfaceID)((IVersionDevice)swInfo).UserIfcID.Value))
                     {
                         fx = Convert.ToSingle(value);
                     }
-                    if (BatchHelper.GetReceivedUATParameterValue(bus, key, 305, 1, ref value, (ushort)i, (ushort)j, swInfo, idx0: 0, luIfID: (InterfaceID)((IVersionDevice)swInfo).UserIfcID.Value))
+                    if (BatchHelper.GetReceivedUATParameterValue(bus, key, 305, 1, ref value, (ushort)i, (ushort)j, swInfo, fromVersion: 0, ifcID: (InterfaceID)((IVersionDevice)swInfo).UserIfcID.Value))
                     {
                         fy = Convert.ToSingle(value);
                     }

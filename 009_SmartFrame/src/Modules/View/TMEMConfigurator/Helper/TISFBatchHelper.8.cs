@@ -13,27 +13,27 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
             var sensor = scd.sensorSettings;
             var sensorID = sensor.SensorID;
             var bus = scd.bus;
-            var outputsLowUint = BatchHelper.GetReceivedUATUInt(bus, sensorID, 3017, 24, 0, 0, SWInfo, 0, SWInfo.UserIfcID.Value);
-            var outputsHighUint = BatchHelper.GetReceivedUATUInt(bus, sensorID, 3017, 25, 0, 0, SWInfo, 0, SWInfo.UserIfcID.Value);
+            var outputsLowUint = BatchHelper.GetReceivedUATUInt(bus, sensorID, 3017, 24, 0, 0, SWInfo, 0, (InterfaceID)SWInfo.UserIfcID.Value);
+            var outputsHighUint = BatchHelper.GetReceivedUATUInt(bus, sensorID, 3017, 25, 0, 0, SWInfo, 0, (InterfaceID)SWInfo.UserIfcID.Value);
             // Each half of the fail-safe output mask falls back to uint.MaxValue when not
             // received, so a missing half reads as all 32 of its outputs active; with neither half
             // received the result is ulong.MaxValue. The high word is shifted into bits 32..63
             // before adding the low word, e.g. high 0x1, low 0x4 gives 0x1_0000_0004.
             sensor.OutputsActiveFS = (Convert.ToUInt64(outputsHighUint.GetValueOrDefault(uint.MaxValue)) << 32) + Convert.ToUInt64(outputsLowUint.GetValueOrDefault(uint.MaxValue));
-            sensor.FSMode = Convert.ToByte(BatchHelper.GetReceivedUATUInt(bus, sensorID, 3017, 22, 0, 0, SWInfo, 0, SWInfo.UserIfcID.Value).GetValueOrDefault(17));
-            sensor.FSHysteresis = Convert.ToUInt16(BatchHelper.GetReceivedUATUInt(bus, sensorID, 3017, 31, 0, 0, SWInfo, 0, SWInfo.UserIfcID.Value).GetValueOrDefault(30));
-            sensor.FSInterferenceThreshold = Convert.ToUInt32(BatchHelper.GetReceivedUATUInt(bus, sensorID, 3017, 30, 0, 0, SWInfo, 0, SWInfo.UserIfcID.Value).GetValueOrDefault(300));
-            sensor.FSInterferenceDelay = Convert.ToUInt16(BatchHelper.GetReceivedUATUInt(bus, sensorID, 3017, 32, 0, 0, SWInfo, 0, SWInfo.UserIfcID.Value).GetValueOrDefault(10));
-            sensor.FSBlindDelay = Convert.ToUInt16(BatchHelper.GetReceivedUATUInt(bus, sensorID, 3017, 33, 0, 0, SWInfo, 0, SWInfo.UserIfcID.Value).GetValueOrDefault(100));
+            sensor.FSMode = Convert.ToByte(BatchHelper.GetReceivedUATUInt(bus, sensorID, 3017, 22, 0, 0, SWInfo, 0, (InterfaceID)SWInfo.UserIfcID.Value).GetValueOrDefault(17));
+            sensor.FSHysteresis = Convert.ToUInt16(BatchHelper.GetReceivedUATUInt(bus, sensorID, 3017, 31, 0, 0, SWInfo, 0, (InterfaceID)SWInfo.UserIfcID.Value).GetValueOrDefault(30));
+            sensor.FSInterferenceThreshold = Convert.ToUInt32(BatchHelper.GetReceivedUATUInt(bus, sensorID, 3017, 30, 0, 0, SWInfo, 0, (InterfaceID)SWInfo.UserIfcID.Value).GetValueOrDefault(300));
+            sensor.FSInterferenceDelay = Convert.ToUInt16(BatchHelper.GetReceivedUATUInt(bus, sensorID, 3017, 32, 0, 0, SWInfo, 0, (InterfaceID)SWInfo.UserIfcID.Value).GetValueOrDefault(10));
+            sensor.FSBlindDelay = Convert.ToUInt16(BatchHelper.GetReceivedUATUInt(bus, sensorID, 3017, 33, 0, 0, SWInfo, 0, (InterfaceID)SWInfo.UserIfcID.Value).GetValueOrDefault(100));
             // The received rain level is capped at 6; with no value received it defaults to 5.
             // Convert.ToUInt16 throws OverflowException for a received value above 65535, before
             // the cap applies.
-            sensor.FSRainThreshold = Math.Min((ushort)6, Convert.ToUInt16(BatchHelper.GetReceivedUATUInt(bus, sensorID, 3052, 2, 0, 0, SWInfo, 0, SWInfo.UserIfcID.Value).GetValueOrDefault(5)));
+            sensor.FSRainThreshold = Math.Min((ushort)6, Convert.ToUInt16(BatchHelper.GetReceivedUATUInt(bus, sensorID, 3052, 2, 0, 0, SWInfo, 0, (InterfaceID)SWInfo.UserIfcID.Value).GetValueOrDefault(5)));
 
             // The second rain threshold is read as a float from a different parameter group
             // (2000/389) than the first rain level (3052/2); 30.0 is used when nothing was
             // received.
-            var rain2 = Convert.ToDouble(BatchHelper.GetReceivedUATFloat(bus, sensorID, 2000, 389, 0, 0, SWInfo, 0, SWInfo.UserIfcID.Value).GetValueOrDefault(30.0f));
+            var rain2 = Convert.ToDouble(BatchHelper.GetReceivedUATFloat(bus, sensorID, 2000, 389, 0, 0, SWInfo, 0, (InterfaceID)SWInfo.UserIfcID.Value).GetValueOrDefault(30.0f));
             // Convert.ToUInt16 on a double rounds to the nearest integer (halves to even), so 29.5
             // becomes 30 and 30.5 becomes 30; a negative value or one above 65535 throws
             // OverflowException instead of being clamped.
@@ -251,17 +251,17 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                 var freq = SensorFrequencyUtil.FreqBand2WFModeFShift_12(sensor.FrequencyBand);
 
                 // send values to device
-                BatchHelper?.AddUATToBatch(bus, sensorID, 3016, 1, freq.Item1, MessageType.READ_WRITE, SWInfo, 0, SWInfo.UserIfcID.Value);
-                BatchHelper?.AddUATToBatch(bus, sensorID, 3016, 10, freq.Item2, MessageType.READ_WRITE, SWInfo, 0, SWInfo.UserIfcID.Value);
-                BatchHelper?.AddUATToBatch(bus, sensorID, 3016, 7, Convert.ToInt32(sensor.PowerSelector), MessageType.READ_WRITE, SWInfo, 0, SWInfo.UserIfcID.Value);
-                BatchHelper?.AddUATToBatch(bus, sensorID, 3016, 4, sensor.PRFSetID, MessageType.READ_WRITE, SWInfo, 0, SWInfo.UserIfcID.Value);
+                BatchHelper?.AddUATToBatch(bus, sensorID, 3016, 1, freq.Item1, MessageType.READ_WRITE, SWInfo, 0, (InterfaceID)SWInfo.UserIfcID.Value);
+                BatchHelper?.AddUATToBatch(bus, sensorID, 3016, 10, freq.Item2, MessageType.READ_WRITE, SWInfo, 0, (InterfaceID)SWInfo.UserIfcID.Value);
+                BatchHelper?.AddUATToBatch(bus, sensorID, 3016, 7, Convert.ToInt32(sensor.PowerSelector), MessageType.READ_WRITE, SWInfo, 0, (InterfaceID)SWInfo.UserIfcID.Value);
+                BatchHelper?.AddUATToBatch(bus, sensorID, 3016, 4, sensor.PRFSetID, MessageType.READ_WRITE, SWInfo, 0, (InterfaceID)SWInfo.UserIfcID.Value);
             }
             else
             {
                 // send values to device
-                BatchHelper.AddUATToBatch(bus, sensorID, 2000, 100, sensor.FrequencyBand, MessageType.READ_WRITE, SWInfo, 0, SWInfo.UserIfcID.Value);
-                BatchHelper.AddUATToBatch(bus, sensorID, 2000, 101, sensor.PRFSetID, MessageType.READ_WRITE, SWInfo, 0, SWInfo.UserIfcID.Value);
-                BatchHelper.AddUATToBatch(bus, sensorID, 2000, 104, Convert.ToInt32(sensor.PowerSelector), MessageType.READ_WRITE, SWInfo, 0, SWInfo.UserIfcID.Value);
+                BatchHelper.AddUATToBatch(bus, sensorID, 2000, 100, sensor.FrequencyBand, MessageType.READ_WRITE, SWInfo, 0, (InterfaceID)SWInfo.UserIfcID.Value);
+                BatchHelper.AddUATToBatch(bus, sensorID, 2000, 101, sensor.PRFSetID, MessageType.READ_WRITE, SWInfo, 0, (InterfaceID)SWInfo.UserIfcID.Value);
+                BatchHelper.AddUATToBatch(bus, sensorID, 2000, 104, Convert.ToInt32(sensor.PowerSelector), MessageType.READ_WRITE, SWInfo, 0, (InterfaceID)SWInfo.UserIfcID.Value);
             }
         }
 
@@ -325,17 +325,17 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
             if (!useFrequencyBand)
             {
                 // read current values from device
-                BatchHelper?.AddUATToBatch(bus, sensorID, 3016, 1, 0, MessageType.READ_ONLY, SWInfo, 0, SWInfo.UserIfcID.Value);
-                BatchHelper?.AddUATToBatch(bus, sensorID, 3016, 10, 0, MessageType.READ_ONLY, SWInfo, 0, SWInfo.UserIfcID.Value);
-                BatchHelper?.AddUATToBatch(bus, sensorID, 3016, 7, 0, MessageType.READ_ONLY, SWInfo, 0, SWInfo.UserIfcID.Value);
-                BatchHelper?.AddUATToBatch(bus, sensorID, 3016, 4, 0, MessageType.READ_ONLY, SWInfo, 0, SWInfo.UserIfcID.Value);
+                BatchHelper?.AddUATToBatch(bus, sensorID, 3016, 1, 0, MessageType.READ_ONLY, SWInfo, 0, (InterfaceID)SWInfo.UserIfcID.Value);
+                BatchHelper?.AddUATToBatch(bus, sensorID, 3016, 10, 0, MessageType.READ_ONLY, SWInfo, 0, (InterfaceID)SWInfo.UserIfcID.Value);
+                BatchHelper?.AddUATToBatch(bus, sensorID, 3016, 7, 0, MessageType.READ_ONLY, SWInfo, 0, (InterfaceID)SWInfo.UserIfcID.Value);
+                BatchHelper?.AddUATToBatch(bus, sensorID, 3016, 4, 0, MessageType.READ_ONLY, SWInfo, 0, (InterfaceID)SWInfo.UserIfcID.Value);
             }
             else
             {
                 // read current values from device
-                BatchHelper.AddUATToBatch(bus, sensorID, 2000, 100, 0, MessageType.READ_ONLY, SWInfo, 0, SWInfo.UserIfcID.Value);
-                BatchHelper.AddUATToBatch(bus, sensorID, 2000, 101, 0, MessageType.READ_ONLY, SWInfo, 0, SWInfo.UserIfcID.Value);
-                BatchHelper.AddUATToBatch(bus, sensorID, 2000, 104, 0, MessageType.READ_ONLY, SWInfo, 0, SWInfo.UserIfcID.Value);
+                BatchHelper.AddUATToBatch(bus, sensorID, 2000, 100, 0, MessageType.READ_ONLY, SWInfo, 0, (InterfaceID)SWInfo.UserIfcID.Value);
+                BatchHelper.AddUATToBatch(bus, sensorID, 2000, 101, 0, MessageType.READ_ONLY, SWInfo, 0, (InterfaceID)SWInfo.UserIfcID.Value);
+                BatchHelper.AddUATToBatch(bus, sensorID, 2000, 104, 0, MessageType.READ_ONLY, SWInfo, 0, (InterfaceID)SWInfo.UserIfcID.Value);
             }
         }
 
@@ -370,7 +370,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
             object value = 0;
             // Zone count defaults to 0 when no answer arrived; a negative received value also
             // yields no zones since the loop does not run.
-            var zones = BatchHelper.GetReceivedUATParameterValue(bus, sensorID, 3017, 0, ref value, 0, 0, SWInfo, 0, SWInfo.UserIfcID.Value) ? Convert.ToInt32(value) : 0;
+            var zones = BatchHelper.GetReceivedUATParameterValue(bus, sensorID, 3017, 0, ref value, 0, 0, SWInfo, 0, (InterfaceID)SWInfo.UserIfcID.Value) ? Convert.ToInt32(value) : 0;
             for (int idx = 0; idx < zones; ++idx)
                 data.ZoneSettings.Add(new TISF.ZoneSettings());
         }
@@ -420,7 +420,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
 
             object val = 0;
             // Answers are looked up with sensor ID 0 rather than sensor.SensorID.
-            if (BatchHelper.GetReceivedUATParameterValue(bus, 0, 2000, 100, ref val, 0, 0, SWInfo, 0, SWInfo.UserIfcID.Value))
+            if (BatchHelper.GetReceivedUATParameterValue(bus, 0, 2000, 100, ref val, 0, 0, SWInfo, 0, (InterfaceID)SWInfo.UserIfcID.Value))
             {
                 // The received band is clamped to 0..7 and only accepted when SensorFrequencyUtil
                 // returns a positive frequency for it, so an unusable band keeps the previous
@@ -436,7 +436,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                             // For XM APD beams a band above 3 selects the wider bandwidth and the
                             // KA beam type; bands 0..3 select the narrow bandwidth and the K beam
                             // type.
-                            sensor.Bandwidth = 3 < sensor.FrequencyBand ? Bandwidth.XM_V1_150 : Bandwidth.XM_V1_75;
+                            sensor.Bandwidth = 3 < sensor.FrequencyBand ? Bandwidth._150MHz : Bandwidth._75MHz;
                             sensor.SensorType = 3 < sensor.FrequencyBand ? SensorBeamTypes.XM_V1_APD_KA : SensorBeamTypes.XM_V1_APD_K;
                             break;
 
@@ -444,28 +444,28 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                         case SensorBeamTypes.SM_V2_Closerange:
                         case SensorBeamTypes.IGX_100R:
                         case SensorBeamTypes.IB_100R:
-                            sensor.Bandwidth = Bandwidth.XM_V1_75;
+                            sensor.Bandwidth = Bandwidth._75MHz;
                             break;
 
                         case SensorBeamTypes.IBG_100R:
                         case SensorBeamTypes.IBG_100R_F2:
-                            sensor.Bandwidth = Bandwidth.XM_V1_150;
+                            sensor.Bandwidth = Bandwidth._150MHz;
                             break;
 
                         case SensorBeamTypes.SM_V3_ISM_1000:
                         case SensorBeamTypes.SM_V3_ISM_1000_HF:
-                            sensor.Bandwidth = Bandwidth.XM_V1_150;
+                            sensor.Bandwidth = Bandwidth._150MHz;
                             break;
 
                         case SensorBeamTypes.SM_V3_RS_200:
                         case SensorBeamTypes.SM_V3_RS_200_HF:
-                            sensor.Bandwidth = Bandwidth.XM_V1_75;
+                            sensor.Bandwidth = Bandwidth._75MHz;
                             break;
                     }
                 }
             }
 
-            if (BatchHelper.GetReceivedUATParameterValue(bus, 0, 2000, 101, ref val, 0, 0, SWInfo, 0, SWInfo.UserIfcID.Value))
+            if (BatchHelper.GetReceivedUATParameterValue(bus, 0, 2000, 101, ref val, 0, 0, SWInfo, 0, (InterfaceID)SWInfo.UserIfcID.Value))
             {
                 int prfID = Convert.ToInt32(val);
                 // Only pulse set 0 or 1 is accepted; any other value keeps the current setting.
@@ -473,7 +473,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                     sensor.PRFSetID = prfID;
             }
 
-            if (BatchHelper.GetReceivedUATParameterValue(bus, 0, 2000, 104, ref val, 0, 0, SWInfo, 0, SWInfo.UserIfcID.Value))
+            if (BatchHelper.GetReceivedUATParameterValue(bus, 0, 2000, 104, ref val, 0, 0, SWInfo, 0, (InterfaceID)SWInfo.UserIfcID.Value))
                 sensor.PowerSelector = (DBMSelection)Convert.ToInt32(val);
         }
         void loadSensorFrequencySettings_GetValue_12(SensorSettings sensor, int bus)
@@ -492,14 +492,14 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
             object val = 0;
             object val1 = 0;
 
-            if (BatchHelper.GetReceivedUATParameterValue(bus, 0, 3016, 7, ref val, 0, 0, SWInfo, 0, SWInfo.UserIfcID.Value))
+            if (BatchHelper.GetReceivedUATParameterValue(bus, 0, 3016, 7, ref val, 0, 0, SWInfo, 0, (InterfaceID)SWInfo.UserIfcID.Value))
                 sensor.PowerSelector = (DBMSelection)Convert.ToInt32(val);
 
             // The band is derived only when both the shift (3016/10) and waveform mode (3016/1)
             // were received, because the conversion needs both.
-            if (BatchHelper?.GetReceivedUATParameterValue(bus, 0, 3016, 10, ref val, 0, 0, SWInfo, 0, SWInfo.UserIfcID.Value) ?? false)
+            if (BatchHelper?.GetReceivedUATParameterValue(bus, 0, 3016, 10, ref val, 0, 0, SWInfo, 0, (InterfaceID)SWInfo.UserIfcID.Value) ?? false)
             {
-                if (BatchHelper?.GetReceivedUATParameterValue(bus, 0, 3016, 1, ref val1, 0, 0, SWInfo, 0, SWInfo.UserIfcID.Value) ?? false)
+                if (BatchHelper?.GetReceivedUATParameterValue(bus, 0, 3016, 1, ref val1, 0, 0, SWInfo, 0, (InterfaceID)SWInfo.UserIfcID.Value) ?? false)
                 {
                     uint wfMode = Convert.ToUInt32(val1);
                     sensor.FrequencyBand = SensorFrequencyUtil.WFModeFShift2FreqBand_12(wfMode, Convert.ToUInt32(val));
@@ -533,18 +533,18 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                         case 2:
                         case 5:
                         case 6:
-                            sensor.Bandwidth = Bandwidth.XM_V1_75;
+                            sensor.Bandwidth = Bandwidth._75MHz;
                             break;
 
                         case 3:
                         case 4:
-                            sensor.Bandwidth = Bandwidth.XM_V1_150;
+                            sensor.Bandwidth = Bandwidth._150MHz;
                             break;
                     }
                 }
             }
 
-            if (BatchHelper.GetReceivedUATParameterValue(bus, 0, 3016, 4, ref val, 0, 0, SWInfo, 0, SWInfo.UserIfcID.Value))
+            if (BatchHelper.GetReceivedUATParameterValue(bus, 0, 3016, 4, ref val, 0, 0, SWInfo, 0, (InterfaceID)SWInfo.UserIfcID.Value))
             {
                 int prfID = Convert.ToInt32(val);
                 if ((prfID >= 0) && (prfID <= 1))

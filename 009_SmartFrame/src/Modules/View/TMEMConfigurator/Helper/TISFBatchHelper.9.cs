@@ -27,10 +27,10 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
             // Parameter 104 is read before the band here, unlike in the other variants. This means
             // PowerSelector is already updated by the time the band is processed, but the band
             // logic reads sensor.DBM, not PowerSelector.
-            if (BatchHelper.GetReceivedUATParameterValue(bus, 0, 2000, 104, out value, 0, 0, device, MeasurementDomain.RealWorld, device.UserIfcID.Value))
+            if (BatchHelper.GetReceivedUATParameterValue(bus, 0, 2000, 104, ref value, 0, 0, device, 0, (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)device.UserIfcID.Value))
                 sensor.PowerSelector = (DBMSelection)Convert.ToInt32(value);
 
-            if (BatchHelper.GetReceivedUATParameterValue(bus, 0, 2000, 100, out value, 0, 0, device, MeasurementDomain.RealWorld, device.UserIfcID.Value))
+            if (BatchHelper.GetReceivedUATParameterValue(bus, 0, 2000, 100, ref value, 0, 0, device, 0, (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)device.UserIfcID.Value))
             {
                 // tMax is the highest band index accepted. It defaults to 4 and is lowered for the
                 // two listed beam types.
@@ -62,7 +62,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                     // Bands 0..2 get 75 MHz bandwidth and bands 3 and above get 150 MHz. Bandwidth
                     // is set before SensorType is rewritten below, so it is based on the type the
                     // sensor had on entry.
-                    sensor.Bandwidth = 2 < sensor.FrequencyBand ? Bandwidth.Bandwidth150M : Bandwidth.Bandwidth75M;
+                    sensor.Bandwidth = 2 < sensor.FrequencyBand ? Bandwidth._150MHz : Bandwidth._75MHz;
                     // Because t is clamped to tMax of at most 4, the case labels 5 and 6 can never
                     // be reached from this method.
                     switch (t)
@@ -90,7 +90,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                 }
             }
 
-            if (BatchHelper.GetReceivedUATParameterValue(bus, 0, 2000, 101, out value, 0, 0, device, MeasurementDomain.RealWorld, device.UserIfcID.Value))
+            if (BatchHelper.GetReceivedUATParameterValue(bus, 0, 2000, 101, ref value, 0, 0, device, 0, (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)device.UserIfcID.Value))
             {
                 int x = Convert.ToInt32(value);
                 // Only repetition set IDs 0 and 1 are accepted. Any other reply leaves PRFSetID
@@ -108,7 +108,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                 return;
 
             object value = 0;
-            if (BatchHelper.GetReceivedUATParameterValue(bus, 0, 2000, 100, out value, 0, 0, device, MeasurementDomain.RealWorld, device.UserIfcID.Value))
+            if (BatchHelper.GetReceivedUATParameterValue(bus, 0, 2000, 100, ref value, 0, 0, device, 0, (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)device.UserIfcID.Value))
             {
                 // Negative replies become 0 and replies above 7 become 7 before the frequency
                 // check.
@@ -120,20 +120,20 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                     {
                         // In this variant the 150 MHz threshold is band index 4 and above, not 3
                         // as in the 12_6 variant.
-                        sensor.Bandwidth = 3 < sensor.FrequencyBand ? Bandwidth.Bandwidth150M : Bandwidth.Bandwidth75M;
+                        sensor.Bandwidth = 3 < sensor.FrequencyBand ? Bandwidth._150MHz : Bandwidth._75MHz;
                         sensor.SensorType = SensorBeamTypes.ENUM_25_08_12_123_8;    // UNIT_ITEM_ENUM_VALUES_UNIT_ITEM_FREQUENCY_TYPE_F72_TO_76GHZ_MMWAVE
                     }
                 }
             }
 
-            if (BatchHelper.GetReceivedUATParameterValue(bus, 0, 2000, 101, out value, 0, 0, device, MeasurementDomain.RealWorld, device.UserIfcID.Value))
+            if (BatchHelper.GetReceivedUATParameterValue(bus, 0, 2000, 101, ref value, 0, 0, device, 0, (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)device.UserIfcID.Value))
             {
                 int x = Convert.ToInt32(value);
                 if (0 <= x && x <= 1)
                     sensor.PRFSetID = x;
             }
 
-            if (BatchHelper.GetReceivedUATParameterValue(bus, 0, 2000, 104, out value, 0, 0, device, MeasurementDomain.RealWorld, device.UserIfcID.Value))
+            if (BatchHelper.GetReceivedUATParameterValue(bus, 0, 2000, 104, ref value, 0, 0, device, 0, (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)device.UserIfcID.Value))
                 sensor.PowerSelector = (DBMSelection)Convert.ToInt32(value);
         }
 
@@ -146,7 +146,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                 return;
 
             object value = 0;
-            if (BatchHelper.GetReceivedUATParameterValue(bus, 0, 2000, 100, out value, 0, 0, device, MeasurementDomain.RealWorld, device.UserIfcID.Value))
+            if (BatchHelper.GetReceivedUATParameterValue(bus, 0, 2000, 100, ref value, 0, 0, device, 0, (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)device.UserIfcID.Value))
             {
                 int t = Math.Min(7, Math.Max(0, Convert.ToInt32(value)));
                 if (0 < SensorFrequencyUtil.Frequency(t, sensor.SensorType, sensor.UnitItem))
@@ -156,7 +156,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                     {
                         case SensorBeamTypes.ENUM_25_04_52_153_6:   // UNIT_ITEM_ENUM_VALUES_UNIT_ITEM_FREQUENCY_TYPE_F77_TO_81GHZ_MMWAVE
                         case SensorBeamTypes.ENUM_25_05_52_153_6:   // UNIT_ITEM_ENUM_VALUES_UNIT_ITEM_FREQUENCY_TYPE_F76_TO_77GHZ_MMWAVE
-                            sensor.Bandwidth = 3 < sensor.FrequencyBand ? Bandwidth.Bandwidth150M : Bandwidth.Bandwidth75M;
+                            sensor.Bandwidth = 3 < sensor.FrequencyBand ? Bandwidth._150MHz : Bandwidth._75MHz;
                             // The band index also selects the beam type: bands 4 and above map to
                             // ENUM_25_04_52_153_6, and bands 0..3 map to ENUM_25_05_52_153_6.
                             sensor.SensorType = 3 < sensor.FrequencyBand ? SensorBeamTypes.ENUM_25_04_52_153_6 : SensorBeamTypes.ENUM_25_05_52_153_6;    // UNIT_ITEM_ENUM_VALUES_UNIT_ITEM_FREQUENCY_TYPE_F77_TO_81GHZ_MMWAVE : UNIT_ITEM_ENUM_VALUES_UNIT_ITEM_FREQUENCY_TYPE_F76_TO_77GHZ_MMWAVE
@@ -167,14 +167,14 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                 }
             }
 
-            if (BatchHelper.GetReceivedUATParameterValue(bus, 0, 2000, 101, out value, 0, 0, device, MeasurementDomain.RealWorld, device.UserIfcID.Value))
+            if (BatchHelper.GetReceivedUATParameterValue(bus, 0, 2000, 101, ref value, 0, 0, device, 0, (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)device.UserIfcID.Value))
             {
                 int x = Convert.ToInt32(value);
                 if (0 <= x && x <= 1)
                     sensor.PRFSetID = x;
             }
 
-            if (BatchHelper.GetReceivedUATParameterValue(bus, 0, 2000, 104, out value, 0, 0, device, MeasurementDomain.RealWorld, device.UserIfcID.Value))
+            if (BatchHelper.GetReceivedUATParameterValue(bus, 0, 2000, 104, ref value, 0, 0, device, 0, (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)device.UserIfcID.Value))
                 sensor.PowerSelector = (DBMSelection)Convert.ToInt32(value);
         }
 
@@ -186,7 +186,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                 return;
 
             object value = 0;
-            if (BatchHelper.GetReceivedUATParameterValue(bus, 0, 2000, 100, out value, 0, 0, device, MeasurementDomain.RealWorld, device.UserIfcID.Value))
+            if (BatchHelper.GetReceivedUATParameterValue(bus, 0, 2000, 100, ref value, 0, 0, device, 0, (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)device.UserIfcID.Value))
             {
                 // This family accepts band indices 0..15, where the A1 and 9D variants accept only
                 // 0..7.
@@ -197,7 +197,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                     switch (SensorBeamUtil.ReferenceBeamType(sensor.SensorType))
                     {
                         case SensorBeamTypes.ENUM_26_47_52_153_6SM:   // UNIT_ITEM_ENUM_VALUES_UNIT_ITEM_FREQUENCY_TYPE_F77_TO_81GHZ_MMWAVE
-                            sensor.Bandwidth = 3 < sensor.FrequencyBand ? Bandwidth.Bandwidth150M : Bandwidth.Bandwidth75M;
+                            sensor.Bandwidth = 3 < sensor.FrequencyBand ? Bandwidth._150MHz : Bandwidth._75MHz;
                             break;
                         default:
                             break;
@@ -205,14 +205,14 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                 }
             }
 
-            if (BatchHelper.GetReceivedUATParameterValue(bus, 0, 2000, 101, out value, 0, 0, device, MeasurementDomain.RealWorld, device.UserIfcID.Value))
+            if (BatchHelper.GetReceivedUATParameterValue(bus, 0, 2000, 101, ref value, 0, 0, device, 0, (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)device.UserIfcID.Value))
             {
                 int x = Convert.ToInt32(value);
                 if (0 <= x && x <= 1)
                     sensor.PRFSetID = x;
             }
 
-            if (BatchHelper.GetReceivedUATParameterValue(bus, 0, 2000, 104, out value, 0, 0, device, MeasurementDomain.RealWorld, device.UserIfcID.Value))
+            if (BatchHelper.GetReceivedUATParameterValue(bus, 0, 2000, 104, ref value, 0, 0, device, 0, (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)device.UserIfcID.Value))
                 sensor.PowerSelector = (DBMSelection)Convert.ToInt32(value);
         }
 
@@ -224,7 +224,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                 return;
 
             object value = 0;
-            if (BatchHelper.GetReceivedUATParameterValue(bus, 0, 2000, 100, out value, 0, 0, device, MeasurementDomain.RealWorld, device.UserIfcID.Value))
+            if (BatchHelper.GetReceivedUATParameterValue(bus, 0, 2000, 100, ref value, 0, 0, device, 0, (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)device.UserIfcID.Value))
             {
                 int t = Math.Min(15, Math.Max(0, Convert.ToInt32(value)));
                 if (0 < SensorFrequencyUtil.Frequency(t, sensor.SensorType, sensor.UnitItem))
@@ -240,14 +240,14 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                 }
             }
 
-            if (BatchHelper.GetReceivedUATParameterValue(bus, 0, 2000, 101, out value, 0, 0, device, MeasurementDomain.RealWorld, device.UserIfcID.Value))
+            if (BatchHelper.GetReceivedUATParameterValue(bus, 0, 2000, 101, ref value, 0, 0, device, 0, (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)device.UserIfcID.Value))
             {
                 int x = Convert.ToInt32(value);
                 if (0 <= x && x <= 1)
                     sensor.PRFSetID = x;
             }
 
-            if (BatchHelper.GetReceivedUATParameterValue(bus, 0, 2000, 104, out value, 0, 0, device, MeasurementDomain.RealWorld, device.UserIfcID.Value))
+            if (BatchHelper.GetReceivedUATParameterValue(bus, 0, 2000, 104, ref value, 0, 0, device, 0, (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)device.UserIfcID.Value))
                 sensor.PowerSelector = (DBMSelection)Convert.ToInt32(value);
         }
 
@@ -274,7 +274,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
 
             // Position output is requested only for sensors that are known, reachable and active.
             // Measurement zones depend on the sensor position.
-            BatchHelper.startSensorPositionOutputV2(tisf.Bus(sensor), sensor.SensorID, SWInfo, 0, SWInfo.UserIfcID.Value);
+            BatchHelper.startSensorPositionOutputV2(tisf.Bus(sensor), sensor.SensorID, SWInfo, 0, (InterfaceID)SWInfo.UserIfcID.Value);
         }
 
         public bool DeaktivateSensorStatusInfo(

@@ -6,7 +6,6 @@ using SmartFrame.Basic;
 using SmartFrame.Modules.DataPro.Commander;
 using SmartFrame.Modules.View.DataRecorder;
 using SmartFrame.Modules.View.SMSCommand;
-using SmartFrame.Modules.View.TMEMConfigurator.HW;
 using SmartFrame.Modules.View.TMEMConfigurator.TISF;
 
 namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
@@ -181,14 +180,14 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                 case SMSInterfaceUtils.InterfaceID.RDIX_SI when VersionUtil.IsVersion(sendData.Item1, 600):
                     if (VersionUtil.IsVersion(sendData.Item1, 1000)) return string.Empty;
                     // A failed lookup is treated like a missing reply and reported below.
-                    if (!BatchHelper.GetReceivedUATParameterValue(sendData.Item1.BusNr, sendData.Item1.DeviceID, 2004, 126, out value, 0, 0, sendData.Item1, 600, SMSInterfaceUtils.InterfaceID.RDIX_SI)) value = null;
+                    if (!BatchHelper.GetReceivedUATParameterValue(sendData.Item1.BusNr, sendData.Item1.DeviceID, 2004, 126, ref value, 0, 0, sendData.Item1, 600, SMSInterfaceUtils.InterfaceID.RDIX_SI)) value = null;
                     break;
                 case SMSInterfaceUtils.InterfaceID.CCU3_Aurix:
                     if (VersionUtil.IsVersion(sendData.Item1, 500)) return string.Empty;
-                    if (!BatchHelper.GetReceivedUATParameterValue(sendData.Item1.BusNr, sendData.Item1.DeviceID, 2004, 126, out value, 0, 0, sendData.Item1, 200, SMSInterfaceUtils.InterfaceID.CCU3_Aurix)) value = null;
+                    if (!BatchHelper.GetReceivedUATParameterValue(sendData.Item1.BusNr, sendData.Item1.DeviceID, 2004, 126, ref value, 0, 0, sendData.Item1, 200, SMSInterfaceUtils.InterfaceID.CCU3_Aurix)) value = null;
                     break;
                 case SMSInterfaceUtils.InterfaceID.N95:
-                    if (!BatchHelper.GetReceivedUATParameterValue(sendData.Item1.BusNr, sendData.Item1.DeviceID, 214, 14, out value, 0, 0, sendData.Item1, 600, SMSInterfaceUtils.InterfaceID.N95)) value = null;
+                    if (!BatchHelper.GetReceivedUATParameterValue(sendData.Item1.BusNr, sendData.Item1.DeviceID, 214, 14, ref value, 0, 0, sendData.Item1, 600, SMSInterfaceUtils.InterfaceID.N95)) value = null;
                     break;
                 case SMSInterfaceUtils.InterfaceID.RMCP2:
                     return string.Empty;
@@ -196,7 +195,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                     switch (sendData?.Item1.UnitType)
                     {
                         case UnitType.TISF_Sensor:
-                            if (!BatchHelper.GetReceivedUATParameterValue(sendData.Item1.BusNr, sendData.Item1.DeviceID, 214, 14, out value, 0, 0, sendData.Item1, 0, SMSInterfaceUtils.InterfaceID.N95)) value = null;
+                            if (!BatchHelper.GetReceivedUATParameterValue(sendData.Item1.BusNr, sendData.Item1.DeviceID, 214, 14, ref value, 0, 0, sendData.Item1, 0, SMSInterfaceUtils.InterfaceID.N95)) value = null;
                             break;
                         default:
                             return string.Format(Properties.Resources.BGW_InvalidDeviceInfo, SensorSettings.DefaultNamePrefix + sKey) + Environment.NewLine;
@@ -295,22 +294,22 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
             switch ((SMSInterfaceUtils.InterfaceID)(sendData?.Item1.UserIfcID.IsDefined == true ? sendData.Item1.UserIfcID.Value : -1))
             {
                 case SMSInterfaceUtils.InterfaceID.RDIX_SI when VersionUtil.IsVersion(sendData.Item1, 600):
-                    if (!BatchHelper.GetReceivedUATParameterValue(sendData.Item1.BusNr, sendData.Item1.DeviceID, 2004, 127, out value, 0, 0, sendData.Item1, 600, SMSInterfaceUtils.InterfaceID.RDIX_SI)) value = null;
+                    if (!BatchHelper.GetReceivedUATParameterValue(sendData.Item1.BusNr, sendData.Item1.DeviceID, 2004, 127, ref value, 0, 0, sendData.Item1, 600, SMSInterfaceUtils.InterfaceID.RDIX_SI)) value = null;
                     break;
                 case SMSInterfaceUtils.InterfaceID.CCU3_Aurix:
-                    if (!BatchHelper.GetReceivedUATParameterValue(sendData.Item1.BusNr, sendData.Item1.DeviceID, 2004, 127, out value, 0, 0, sendData.Item1, 200, SMSInterfaceUtils.InterfaceID.CCU3_Aurix)) value = null;
+                    if (!BatchHelper.GetReceivedUATParameterValue(sendData.Item1.BusNr, sendData.Item1.DeviceID, 2004, 127, ref value, 0, 0, sendData.Item1, 200, SMSInterfaceUtils.InterfaceID.CCU3_Aurix)) value = null;
                     break;
                 case SMSInterfaceUtils.InterfaceID.N95:
-                    if (!BatchHelper.GetReceivedUATParameterValue(sendData.Item1.BusNr, sendData.Item1.DeviceID, 214, 54, out value, 0, 0, sendData.Item1, 600, SMSInterfaceUtils.InterfaceID.N95)) value = null;
+                    if (!BatchHelper.GetReceivedUATParameterValue(sendData.Item1.BusNr, sendData.Item1.DeviceID, 214, 54, ref value, 0, 0, sendData.Item1, 600, SMSInterfaceUtils.InterfaceID.N95)) value = null;
                     break;
                 case SMSInterfaceUtils.InterfaceID.RMCP2:
-                    if (!BatchHelper.GetReceivedUATParameterValue(sendData.Item1.BusNr, sendData.Item1.DeviceID, 2037, 0, out value, 0, 0, sendData.Item1, 100, SMSInterfaceUtils.InterfaceID.RMCP2)) value = null;
+                    if (!BatchHelper.GetReceivedUATParameterValue(sendData.Item1.BusNr, sendData.Item1.DeviceID, 2037, 0, ref value, 0, 0, sendData.Item1, 100, SMSInterfaceUtils.InterfaceID.RMCP2)) value = null;
                     break;
                 default:
                     switch (sendData?.Item1.UnitType)
                     {
                         case UnitType.TISF_Sensor:
-                            if (!BatchHelper.GetReceivedUATParameterValue(sendData.Item1.BusNr, sendData.Item1.DeviceID, 214, 54, out value, 0, 0, sendData.Item1, 0, SMSInterfaceUtils.InterfaceID.N95)) value = null;
+                            if (!BatchHelper.GetReceivedUATParameterValue(sendData.Item1.BusNr, sendData.Item1.DeviceID, 214, 54, ref value, 0, 0, sendData.Item1, 0, SMSInterfaceUtils.InterfaceID.N95)) value = null;
                             break;
                         default:
                             return string.Format(Properties.Resources.BGW_InvalidDeviceInfo, SensorSettings.DefaultNamePrefix + sKey) + Environment.NewLine;

@@ -45,7 +45,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
         /// </summary>
         public void UpdateDeviceParameter(
             IDictionary<IUpdateByIGetValue,
-            Tuple<IDeviceHWInfo, ICollection<Tuple<InterpretationTypes, UInt64>>>>
+            Tuple<IDeviceSWInfo, ICollection<Tuple<InterpretationTypes, UInt64>>>>
             order,
             long timeOut = 2000)
         {
@@ -65,7 +65,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                 // target assigned to it.
                 foreach (IUpdateByIGetValue updateTarget in order.Keys)
                 {
-                    IDeviceHWInfo device = order[updateTarget].Item1;
+                    IDeviceSWInfo device = order[updateTarget].Item1;
                     ICollection<Tuple<InterpretationTypes, UInt64>>
                        keyinfos = order[updateTarget].Item2;
 

@@ -1,9 +1,7 @@
 using SmartFrame.App.Settings.Module.View;
 using SmartFrame.Basic;
 using SmartFrame.Generic;
-using SmartFrame.Generic.Interfaces.HMIUtil;
-using SmartFrame.Modules.API.BasicTypes;
-using SmartFrame.Modules.Configurator.TISF;
+using static SmartFrame.Generic.Interfaces.HMIUtil;
 using SmartFrame.Modules.DataPro.Commander;
 using SmartFrame.Modules.View.SMSCommand;
 using SmartFrame.Modules.View.TMEMConfigurator.TISF;
@@ -106,10 +104,10 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
             int deviceid = ss.SensorID;
 
             object result = 0;
-            bool ret = BatchHelper.GetReceivedUATParameterValue(bus, deviceid, 3017, 1, out result, 0, 0, SWInfo, 0, SWInfo.UserIfcID.Value);
+            bool ret = BatchHelper.GetReceivedUATParameterValue(bus, deviceid, 3017, 1, ref result, 0, 0, SWInfo, 0, (InterfaceID)SWInfo.UserIfcID.Value);
             ss.ActiveStatisticsFeatures = ret ? (StatisticsFeatures)StatisticsSettings.getFeatures(Convert.ToInt32(result)) : (StatisticsFeatures)StatisticsSettings.defaultStatisticsFlags;
 
-            ret = BatchHelper.GetReceivedUATParameterValue(bus, deviceid, 3017, 4, out result, 0, 0, SWInfo, 0, SWInfo.UserIfcID.Value);
+            ret = BatchHelper.GetReceivedUATParameterValue(bus, deviceid, 3017, 4, ref result, 0, 0, SWInfo, 0, (InterfaceID)SWInfo.UserIfcID.Value);
             ss.ReportInterval = ret ? Convert.ToSingle(result) : StatisticsSettings.defaultReportInterval;
         }
         /// <summary>
@@ -154,7 +152,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
             if (SWInfo == null)
                 return;
 
-            bool ret = BatchHelper.GetReceivedUATParameterValue(SWInfo.BusNr, SWInfo.DeviceID, 3017, 2, out result, 0, 0, SWInfo, 0, SWInfo.UserIfcID.Value);
+            bool ret = BatchHelper.GetReceivedUATParameterValue(SWInfo.BusNr, SWInfo.DeviceID, 3017, 2, ref result, 0, 0, SWInfo, 0, (InterfaceID)SWInfo.UserIfcID.Value);
             ss.ActiveTriggerFeatures = ret ? (TriggerFeatures)TriggerSettings.getFeatures(Convert.ToInt32(result)) : (TriggerFeatures)TriggerSettings.defaultTriggerFlags;
         }
 
@@ -410,13 +408,13 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
             // This only queues writes. The caller must start the batch.
             if (SWInfo.IsVersion(300, int.MaxValue))
             {
-                BatchHelper.AddWriteUATToBatch(SWInfo.BusNr, SWInfo.DeviceID, 2000, 200, this.getOutputControlTargetListValue(SWInfo, activate), 0, 0, SWInfo, 0, SWInfo.UserIfcID.Value);
+                BatchHelper.AddWriteUATToBatch(SWInfo.BusNr, SWInfo.DeviceID, 2000, 200, this.getOutputControlTargetListValue(SWInfo, activate), 0, 0, SWInfo, 0, (InterfaceID)SWInfo.UserIfcID.Value);
                 if (activate)
-                    BatchHelper.AddWriteUATToBatch(SWInfo.BusNr, SWInfo.DeviceID, 2000, 210, 64, 0, 0, SWInfo, 0, SWInfo.UserIfcID.Value);
+                    BatchHelper.AddWriteUATToBatch(SWInfo.BusNr, SWInfo.DeviceID, 2000, 210, 64, 0, 0, SWInfo, 0, (InterfaceID)SWInfo.UserIfcID.Value);
             }
             else
             {
-                BatchHelper.AddWriteUATToBatch(SWInfo.BusNr, SWInfo.DeviceID, 2000, 210, (activate ? 64 : 0), 0, 0, SWInfo, 0, SWInfo.UserIfcID.Value);
+                BatchHelper.AddWriteUATToBatch(SWInfo.BusNr, SWInfo.DeviceID, 2000, 210, (activate ? 64 : 0), 0, 0, SWInfo, 0, (InterfaceID)SWInfo.UserIfcID.Value);
             }
         }
         internal void setDebugDirect(TISF.SensorSettings[] sensors, bool activate)
@@ -507,13 +505,13 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
 
                 if (SWInfo.IsVersion(300, int.MaxValue))
                 {
-                    BatchHelper.AddWriteUATToBatch(SWInfo.BusNr, SWInfo.DeviceID, 2000, 201, (activate ? 1 : 0), 0, 0, SWInfo, 0, SWInfo.UserIfcID.Value);
+                    BatchHelper.AddWriteUATToBatch(SWInfo.BusNr, SWInfo.DeviceID, 2000, 201, (activate ? 1 : 0), 0, 0, SWInfo, 0, (InterfaceID)SWInfo.UserIfcID.Value);
                     if (activate)
-                        BatchHelper.AddWriteUATToBatch(SWInfo.BusNr, SWInfo.DeviceID, 2000, 211, 32, 0, 0, SWInfo, 0, SWInfo.UserIfcID.Value);
+                        BatchHelper.AddWriteUATToBatch(SWInfo.BusNr, SWInfo.DeviceID, 2000, 211, 32, 0, 0, SWInfo, 0, (InterfaceID)SWInfo.UserIfcID.Value);
                 }
                 else
                 {
-                    BatchHelper.AddWriteUATToBatch(SWInfo.BusNr, SWInfo.DeviceID, 2000, 211, (activate ? 32 : 0), 0, 0, SWInfo, 0, SWInfo.UserIfcID.Value);
+                    BatchHelper.AddWriteUATToBatch(SWInfo.BusNr, SWInfo.DeviceID, 2000, 211, (activate ? 32 : 0), 0, 0, SWInfo, 0, (InterfaceID)SWInfo.UserIfcID.Value);
                 }
             }
         }
@@ -533,7 +531,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                 return;
 
             // Only queued. Spline tracking is 1 when on and 0 when off.
-            BatchHelper.AddUATToBatch(bus, deviceid, 214, 54, data, MessageType.write, SWInfo, 0, SWInfo.UserIfcID.Value);
+            BatchHelper.AddUATToBatch(bus, deviceid, 214, 54, data, MessageType.write, SWInfo, 0, (InterfaceID)SWInfo.UserIfcID.Value);
         }
         private class entity
         {

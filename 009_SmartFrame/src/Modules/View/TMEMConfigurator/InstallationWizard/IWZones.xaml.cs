@@ -15,7 +15,6 @@ using System.Windows.Media;
 using System.Runtime.CompilerServices;
 using System.Windows.Threading;
 using SmartFrame.App.Manager;
-using SmartFrame.App.UserInterface;
 using SmartFrame.Generic.ControlProxies;
 using SmartFrame.Generic.Interfaces;
 using SmartFrame.Generic;
@@ -25,6 +24,7 @@ using SmartFrame.Modules.View.TMEMConfigurator.TISF;
 using SmartFrame.App.Settings.Module.View;
 using SmartFrame.Modules.DataPro.Commander;
 using SmartFrame.Util;
+using LaneSettings = SmartFrame.Modules.View.TMEMConfigurator.TISF.LaneSettings;
 
 namespace SmartFrame.Modules.View.TMEMConfigurator.InstallationWizard
 {

@@ -1,15 +1,9 @@
 using Newtonsoft.Json;
 using SmartFrame.App;
-using SmartFrame.Modules.View.DataRecorder.HWTools;
-using SmartFrame.Modules.View.SensorAdjustment;
 using SmartFrame.Modules.View.TMEMConfigurator;
 using SmartFrame.Modules.View.TMEMConfigurator.InstallationWizard;
-using SmartFrame.Modules.View.TMEMConfigurator.LaneOverview;
-using SmartFrame.Modules.View.TMEMConfigurator.LaneWizard;
 using SmartFrame.Modules.View.TMEMConfigurator.TISF;
-using SmartFrame.UserHelp;
 using SmartFrame.WPF.Controls;
-using SmartFrame.WPF.Converters;
 using System;
 using System.Windows;
 

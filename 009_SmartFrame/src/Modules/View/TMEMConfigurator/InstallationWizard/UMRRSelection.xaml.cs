@@ -9,6 +9,7 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
 
+using SmartFrame.Modules.View.TMConfigurator;
 namespace SmartFrame.Modules.View.TMEMConfigurator.InstallationWizard
 {
     /// <summary>

@@ -1,11 +1,9 @@
-using SensorAdjustment;
 using SmartFrame.Basic;
 using SmartFrame.Generic;
 using SmartFrame.Generic.Interfaces;
 using SmartFrame.Generic.TypeConverters;
 using SmartFrame.Generics.Manager;
 using SmartFrame.App.Settings;
-using SmartFrame.Modules.View.Configurator.Helper;
 using SmartFrame.App.Properties;
 using System;
 using System.Linq;

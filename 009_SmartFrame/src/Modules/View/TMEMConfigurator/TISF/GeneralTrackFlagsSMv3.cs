@@ -1,5 +1,4 @@
 using System;
-using SmartFrame.Resources;
 
 namespace SmartFrame.Modules.View.TMEMConfigurator.TISF
 {

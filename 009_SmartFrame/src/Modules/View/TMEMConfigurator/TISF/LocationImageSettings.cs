@@ -143,7 +143,8 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.TISF
         /// Once written, the embedded bytes are released again so they do not stay in memory with
         /// the settings.
         /// </summary>
-        public override void OnSerialized(System.Runtime.Serialization.StreamingContext context)
+        [System.Runtime.Serialization.OnSerialized]
+        public void OnSerialized(System.Runtime.Serialization.StreamingContext context)
         {
             this.CleanImage();
         }

@@ -1,6 +1,5 @@
 using System.ComponentModel;
 using SmartFrame.Basic;
-using SmartFrame.Resources;
 
 namespace SmartFrame.Modules.View.TMEMConfigurator.TISF
 {

@@ -1,4 +1,3 @@
-using SmartFrame.Resources;
  
 namespace SmartFrame.Modules.View.TMEMConfigurator.TISF
 {

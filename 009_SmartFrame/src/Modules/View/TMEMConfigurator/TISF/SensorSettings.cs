@@ -20,6 +20,7 @@ using SmartFrame.Modules.View.TMEMConfigurator.Helper;
 using SmartFrame.Modules.View.TMEMConfigurator.Properties;
 using SmartFrame.Util;
 using SmartFrame.WPF.Controls;
+using Resources = SmartFrame.Modules.View.TMEMConfigurator.Properties.Resources;
 
 #endregion
 
@@ -247,17 +248,17 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.TISF
                     case SensorBeamTypes.MRB_1_7:
                     case SensorBeamTypes.SRB_1_7:
                     case SensorBeamTypes.UFOV_1_7:
-                        Bandwidth = Bandwidth.MHz150;
+                        Bandwidth = Bandwidth._150MHz;
                         break;
 
                     case SensorBeamTypes.MRB_1_9:
                     case SensorBeamTypes.MRB_1_11:
                     case SensorBeamTypes.SRB_1_11:
-                        Bandwidth = Bandwidth.MHz300;
+                        Bandwidth = Bandwidth._300MHz;
                         break;
 
                     case SensorBeamTypes.MFOV_1_9:
-                        Bandwidth = Bandwidth.MHz150;
+                        Bandwidth = Bandwidth._150MHz;
                         break;
 
                     case SensorBeamTypes.FOV_1_5:
@@ -266,114 +267,114 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.TISF
                     case SensorBeamTypes.MFOV_1_8:
                     case SensorBeamTypes.MFOV_1_5:
                     case SensorBeamTypes.MFOV_2_8:
-                        Bandwidth = Bandwidth.MHz150;
+                        Bandwidth = Bandwidth._150MHz;
                         break;
 
                     case SensorBeamTypes.FOV_1_3:
                     case SensorBeamTypes.FOV_1_6:
                     case SensorBeamTypes.dbk_1_5_3:
                     case SensorBeamTypes.dbk_1_5_6:
-                        Bandwidth = Bandwidth.MHz300;
+                        Bandwidth = Bandwidth._300MHz;
                         break;
 
                     case SensorBeamTypes.FOV_2_13:
                         PowerSelector = DBMSelection.HighPower;
-                        Bandwidth     = Bandwidth.MHz300;
+                        Bandwidth     = Bandwidth._300MHz;
                         break;
 
                     case SensorBeamTypes.FOV_2_14:
                         PowerSelector = DBMSelection.HighPower;
-                        Bandwidth     = Bandwidth.MHz150;
+                        Bandwidth     = Bandwidth._150MHz;
                         break;
 
                     case SensorBeamTypes.dbk_1_5_8:
                         PowerSelector = DBMSelection.HighPower;
-                        Bandwidth     = Bandwidth.MHz300;
+                        Bandwidth     = Bandwidth._300MHz;
                         break;
 
                     case SensorBeamTypes.LUX_1_7:
                         PowerSelector = DBMSelection.HighPower;
-                        Bandwidth     = Bandwidth.MHz150;
+                        Bandwidth     = Bandwidth._150MHz;
                         break;
 
                     case SensorBeamTypes.ftb_1_3_3:
                         PowerSelector = DBMSelection.HighPower;
-                        Bandwidth     = Bandwidth.MHz150;
+                        Bandwidth     = Bandwidth._150MHz;
                         break;
 
                     case SensorBeamTypes.ftb_FND_3:
                         PowerSelector = DBMSelection.HighPower;
-                        Bandwidth     = Bandwidth.MHz300;
+                        Bandwidth     = Bandwidth._300MHz;
                         break;
 
                     case SensorBeamTypes.ftb_FND_6:
                         PowerSelector = DBMSelection.HighPower;
-                        Bandwidth     = Bandwidth.MHz300;
+                        Bandwidth     = Bandwidth._300MHz;
                         break;
 
                     case SensorBeamTypes.dbk_1_5_10:
                         PowerSelector = DBMSelection.HighPower;
-                        Bandwidth     = Bandwidth.MHz300;
+                        Bandwidth     = Bandwidth._300MHz;
                         break;
 
                     case SensorBeamTypes.ftb_FND_10:
                         PowerSelector = DBMSelection.HighPower;
-                        Bandwidth     = Bandwidth.MHz300;
+                        Bandwidth     = Bandwidth._300MHz;
                         break;
 
                     case SensorBeamTypes.ftb_2_2_3:
                         PowerSelector = DBMSelection.HighPower;
-                        Bandwidth     = Bandwidth.MHz150;
+                        Bandwidth     = Bandwidth._150MHz;
                         break;
 
                     case SensorBeamTypes.ftb_3_4_3:
                         PowerSelector = DBMSelection.HighPower;
-                        Bandwidth     = Bandwidth.MHz150;
+                        Bandwidth     = Bandwidth._150MHz;
                         break;
 
                     case SensorBeamTypes.ftb_MFOV_2_2_FND_3:
                         PowerSelector = DBMSelection.HighPower;
-                        Bandwidth     = Bandwidth.MHz300;
+                        Bandwidth     = Bandwidth._300MHz;
                         break;
 
                     case SensorBeamTypes.ftb_MFOV_2_2_FND_6:
                         PowerSelector = DBMSelection.HighPower;
-                        Bandwidth     = Bandwidth.MHz300;
+                        Bandwidth     = Bandwidth._300MHz;
                         break;
 
                     case SensorBeamTypes.ftb_MFOV_2_2_FND_10:
                         PowerSelector = DBMSelection.HighPower;
-                        Bandwidth     = Bandwidth.MHz300;
+                        Bandwidth     = Bandwidth._300MHz;
                         break;
 
                     case SensorBeamTypes.ftb_MFOV_2_2_3:
                         PowerSelector = DBMSelection.HighPower;
-                        Bandwidth     = Bandwidth.MHz150;
+                        Bandwidth     = Bandwidth._150MHz;
                         break;
 
                     case SensorBeamTypes.ftb_UFOV_2_2_3:
                         PowerSelector = DBMSelection.HighPower;
-                        Bandwidth     = Bandwidth.MHz150;
+                        Bandwidth     = Bandwidth._150MHz;
                         break;
 
                     case SensorBeamTypes.ftb_SRB_1_3_3:
                         PowerSelector = DBMSelection.HighPower;
-                        Bandwidth     = Bandwidth.MHz300;
+                        Bandwidth     = Bandwidth._300MHz;
                         break;
 
                     case SensorBeamTypes.ftb_SRB_1_3_6:
                         PowerSelector = DBMSelection.HighPower;
-                        Bandwidth     = Bandwidth.MHz300;
+                        Bandwidth     = Bandwidth._300MHz;
                         break;
 
                     case SensorBeamTypes.ftb_FND_MRB_3:
                         PowerSelector = DBMSelection.HighPower;
-                        Bandwidth     = Bandwidth.MHz150;
+                        Bandwidth     = Bandwidth._150MHz;
                         break;
 
                     case SensorBeamTypes.ftb_SRB_1_3_10:
                         PowerSelector = DBMSelection.HighPower;
-                        Bandwidth     = Bandwidth.MHz300;
+                        Bandwidth     = Bandwidth._300MHz;
                         break;
 
                     default:
@@ -1607,7 +1608,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.TISF
             // Legacy: Solange bis über GUI (oder besser) immer korrekte Werte für die Streams gesetzt werden können...
             get
             {
-                return GetValue(() => "192.168.11.1".getIPAddress(), "TargetIPAddress");
+                return GetValue(() => SmartFrame.Util.HMIConverter.getIPAddress("192.168.11.1"), "TargetIPAddress");
             }
             set
             {
@@ -1719,7 +1720,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.TISF
             get
             {
                 // A server is identified by its address and port, a client by its serial number.
-                return IsServer ? NetworkUtil.Address2ID(NetworkAddress.AsIPAddress, Port) : SmartFrame.Unit.SN2ID(SerialNumberAsUInt32, SmartFrame.Unit.ClientIDTypes.TM);
+                return IsServer ? NetworkUtil.Address2ID(NetworkAddress.AsIPAddress, Port) : SmartFrame.Unit.SN2ID(SerialNumberAsUInt32, SmartFrame.Unit.ClientIDTypes.UMRR);
             }
         }
 

@@ -1,6 +1,5 @@
 using System;
 using SmartFrame.Basic;
-using SmartFrame.Resources;
 
 
 namespace SmartFrame.Modules.View.TMEMConfigurator.TISF

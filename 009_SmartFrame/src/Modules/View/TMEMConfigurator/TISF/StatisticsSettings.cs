@@ -177,19 +177,19 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.TISF
             switch (f)
             {
                 case StatisticsFeatures.VOLUME:
-                    return Controls.StatisticsDisplay.StatisticItems.VOLUME;
+                    return Controls.StatisticsDisplay.StatisticItems.Volume;
                 case StatisticsFeatures.OCCUPANCY:
-                    return Controls.StatisticsDisplay.StatisticItems.OCCUPANCY;
+                    return Controls.StatisticsDisplay.StatisticItems.Occupancy;
                 case StatisticsFeatures.AVG_SPEED:
-                    return Controls.StatisticsDisplay.StatisticItems.AVG_SPEED;
+                    return Controls.StatisticsDisplay.StatisticItems.AvgSpeed;
                 case StatisticsFeatures.SPEED85PERCENTILE:
-                    return Controls.StatisticsDisplay.StatisticItems.SPEED85PERCENTILE;
+                    return Controls.StatisticsDisplay.StatisticItems.Speed85Percentile;
                 case StatisticsFeatures.HEADWAY:
-                    return Controls.StatisticsDisplay.StatisticItems.HEADWAY;
+                    return Controls.StatisticsDisplay.StatisticItems.Headway;
                 case StatisticsFeatures.GAP:
-                    return Controls.StatisticsDisplay.StatisticItems.GAP;
+                    return Controls.StatisticsDisplay.StatisticItems.Gap;
                 default:
-                    return Controls.StatisticsDisplay.StatisticItems.NONE;
+                    return Controls.StatisticsDisplay.StatisticItems.Unknown;
             }
         }
         /// <summary>
@@ -202,27 +202,27 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.TISF
 
             if ((f & StatisticsFeatures.VOLUME) == StatisticsFeatures.VOLUME)
             {
-                returnValue.Add(Controls.StatisticsDisplay.StatisticItems.VOLUME);
+                returnValue.Add(Controls.StatisticsDisplay.StatisticItems.Volume);
             }
             if ((f & StatisticsFeatures.OCCUPANCY) == StatisticsFeatures.OCCUPANCY)
             {
-                returnValue.Add(Controls.StatisticsDisplay.StatisticItems.OCCUPANCY);
+                returnValue.Add(Controls.StatisticsDisplay.StatisticItems.Occupancy);
             }
             if ((f & StatisticsFeatures.AVG_SPEED) == StatisticsFeatures.AVG_SPEED)
             {
-                returnValue.Add(Controls.StatisticsDisplay.StatisticItems.AVG_SPEED);
+                returnValue.Add(Controls.StatisticsDisplay.StatisticItems.AvgSpeed);
             }
             if ((f & StatisticsFeatures.SPEED85PERCENTILE) == StatisticsFeatures.SPEED85PERCENTILE)
             {
-                returnValue.Add(Controls.StatisticsDisplay.StatisticItems.SPEED85PERCENTILE);
+                returnValue.Add(Controls.StatisticsDisplay.StatisticItems.Speed85Percentile);
             }
             if ((f & StatisticsFeatures.HEADWAY) == StatisticsFeatures.HEADWAY)
             {
-                returnValue.Add(Controls.StatisticsDisplay.StatisticItems.HEADWAY);
+                returnValue.Add(Controls.StatisticsDisplay.StatisticItems.Headway);
             }
             if ((f & StatisticsFeatures.GAP) == StatisticsFeatures.GAP)
             {
-                returnValue.Add(Controls.StatisticsDisplay.StatisticItems.GAP);
+                returnValue.Add(Controls.StatisticsDisplay.StatisticItems.Gap);
             }
             return returnValue;
         }
@@ -231,17 +231,17 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.TISF
         {
             switch (i)
             {
-                case Controls.StatisticsDisplay.StatisticItems.VOLUME:
+                case Controls.StatisticsDisplay.StatisticItems.Volume:
                     return StatisticsFeatures.VOLUME;
-                case Controls.StatisticsDisplay.StatisticItems.OCCUPANCY:
+                case Controls.StatisticsDisplay.StatisticItems.Occupancy:
                     return StatisticsFeatures.OCCUPANCY;
-                case Controls.StatisticsDisplay.StatisticItems.AVG_SPEED:
+                case Controls.StatisticsDisplay.StatisticItems.AvgSpeed:
                     return StatisticsFeatures.AVG_SPEED;
-                case Controls.StatisticsDisplay.StatisticItems.SPEED85PERCENTILE:
+                case Controls.StatisticsDisplay.StatisticItems.Speed85Percentile:
                     return StatisticsFeatures.SPEED85PERCENTILE;
-                case Controls.StatisticsDisplay.StatisticItems.HEADWAY:
+                case Controls.StatisticsDisplay.StatisticItems.Headway:
                     return StatisticsFeatures.HEADWAY;
-                case Controls.StatisticsDisplay.StatisticItems.GAP:
+                case Controls.StatisticsDisplay.StatisticItems.Gap:
                     return StatisticsFeatures.GAP;
                 // An unknown item gives ALL_FEATURES, so the list overload below then selects
                 // every feature.

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using SmartFrame.App.Controls.Settings;
 using SmartFrame.App.Settings;
 using SmartFrame.App.Settings.Module.View;
 using System.Runtime.Serialization;

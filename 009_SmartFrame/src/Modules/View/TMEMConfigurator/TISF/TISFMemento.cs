@@ -1,8 +1,6 @@
 using System;
 using System.Xml.Serialization;
-using SmartFrame.Collections;
 using SmartFrame.Basic;
-using SmartFrame.Attributes;
 
 namespace SmartFrame.Modules.View.TMEMConfigurator.TISF
 {

@@ -12,65 +12,18 @@ using SmartFrame.App.Settings;
 using SmartFrame.App.Settings.Module.View;
 using SmartFrame.Basic;
 using SmartFrame.Generics.Manager;
-using SmartFrame.Generics.Settings;
 using SmartFrame.Modules.View.TargetDraw.Settings;
 using SmartFrame.Modules.View.TMConfigurator.Settings;
 using SmartFrame.Modules.View.TMEMConfigurator.Helper;
 using SmartFrame.Modules.View.TMEMConfigurator.Properties;
 using SmartFrame.WPF.Controls;
-using SensorPosition = SmartFrame.Modules.View.Sensor3DPosition.Settings.Position;
 using TMConfiguratorSettings = SmartFrame.App.Settings.Module.View.TMConfiguratorSettings;
 
 
 namespace SmartFrame.Modules.View.TMEMConfigurator.TISF
 {
-	[Serializable]
-	public class TISFSettings : BaseSettingsSerializable, ICompareSettings<TISFSettings, CompareTISFResult>
+	public partial class TISFSettings : BaseSettingsSerializable, ICompareSettings<TISFSettings, CompareTISFResult>
 	{
-		// just for support of specific TISF ****************************************************
-		public const int MaxZonesNumberPerSensor = 32;
-		public const int MaxPolygonNumberPerSensor = 16;
-		const string str_v2 = "2.4";
-		const string str_v3 = "3.2";
-		// **************************************************************************************
-
-
-		// synchronization stuff
-		public static string PropertySensorSync = "PropertySensorSync";
-
-		[DefaultValue(0)]
-		public int Version { get; set; } // old versions were not versionized -> index 0 not (yet) supported !!!
-
-		public ObservableDictionary<int, SensorSettings> Sensors { get => GetValue(() => new ObservableDictionary<int, SensorSettings>()); set => SetValue(value); }
-
-		public SensorSettings[] ActiveSensors
-		{
-			get
-			{
-				return Sensors.Values.Where(s => s.IsEnabled).ToArray();
-			}
-		}
-
-		public ObservableDictionary<int, TMIBSettings> TMIBs { get => GetValue(() => new ObservableDictionary<int, TMIBSettings>()); set => SetValue(value); }
-
-		public TMIBServerSettings TMIBServer { get => GetValue(() => new TMIBServerSettings()); set => SetValue(value); }
-
-		public ObservableDictionary<int, LaneSettings> Lanes { get => GetValue(() => new ObservableDictionary<int, LaneSettings>()); set => SetValue(value); }
-
-		public ObservableDictionary<int, TriggerSettings> Trigger { get => GetValue(() => new ObservableDictionary<int, TriggerSettings>()); set => SetValue(value); }
-
-		public ObservableDictionary<int, PolygonSettings> Polygons { get => GetValue(() => new ObservableDictionary<int, PolygonSettings>()); set => SetValue(value); }
-
-		public ObservableDictionary<int, StatisticsSettings> Statistics { get => GetValue(() => new ObservableDictionary<int, StatisticsSettings>()); set => SetValue(value); }
-
-		public LocationSettings Location { get => GetValue(() => new LocationSettings()); set => SetValue(value); }
-
-		public ObservableDictionary<int, ZoneSettings> Zones { get => GetValue(() => new ObservableDictionary<int, ZoneSettings>()); set => SetValue(value); }
-
-		public ObservableDictionary<int, CameraSettings> Cameras { get => GetValue(() => new ObservableDictionary<int, CameraSettings>()); set => SetValue(value); }
-
-		public TopologySettings Topology { get => GetValue(() => new TopologySettings()); set => SetValue(value); }
-
 		public void CheckRepairSensorsTMIBConnection()
 		{
 			lock (Sensors)

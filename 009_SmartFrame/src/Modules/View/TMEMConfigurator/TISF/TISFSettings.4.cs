@@ -8,7 +8,6 @@ using SmartFrame.Basic;
 using SmartFrame.App.Manager;
 using SmartFrame.App.Settings.Module;
 using SmartFrame.App.Settings.Module.View;
-using SmartFrame.App.Settings.Module.IO;
 using SmartFrame.App.Forms.Connection;
 using SmartFrame.Modules.View.TMConfigurator.Settings;
 using SmartFrame.Util;
@@ -551,8 +550,8 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.TISF
                     SwitchLevel i = SettingsManager.Instance.AppSettings.ErrorManagerSwitchLevel;
                     // The switch level is raised to WARN only for this message and restored
                     // afterwards so the warning is shown without changing the global setting.
-                    SettingsManager.Instance.AppSettings.ErrorManagerSwitchLevel = SwitchLevel.WARN;
-                    ErrorManager.Instance.HandleError(string.Format(SmartFrame.App.Properties.Resources.warn_LoadingFileSplinePoints, System.Array.Empty<object>()), SwitchLevel.WARN);
+                    SettingsManager.Instance.AppSettings.ErrorManagerSwitchLevel = SwitchLevel.Warning;
+                    ErrorManager.Instance.HandleError(string.Format(SmartFrame.App.Properties.Resources.warn_LoadingFileSplinePoints, System.Array.Empty<object>()), SwitchLevel.Warning);
                     SettingsManager.Instance.AppSettings.ErrorManagerSwitchLevel = i;
                 }
             }

@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using System.Windows;
-using static SmartFrame.Modules.View.TMConfigurator.Lane.TriggerLaneAdapter;
 using Point = System.Windows.Point;
 
 namespace SmartFrame.Modules.View.TMEMConfigurator.TISF

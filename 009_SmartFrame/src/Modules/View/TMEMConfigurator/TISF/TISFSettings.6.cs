@@ -10,7 +10,6 @@ using SmartFrame.App.Settings;
 using System.ComponentModel;
 using System.Collections;
 using SmartFrame.Util;
-using SmartFrame.App.Settings.Converter;
 using System.Windows;
 using SmartFrame.Modules.View.TMConfigurator.Settings;
 using GMap.NET.WindowsPresentation;
@@ -512,10 +511,10 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.TISF
                 // Triggers are copied to a list before scanning, so the loop works on a snapshot.
                 foreach (TriggerSettings ts in (Trigger.Values).ToList())
                     if (ts.Lane == ls.Key)
-                        if (ts.TriggerPointSettings.PredefinedTriggerApp == PredefinedTriggerApps.WrongDirectionDetection)
+                        if (ts.TriggerPointSettings.PredefinedTriggerApp == PredefinedTriggerApps.WrongDirection)
 							return AllowedTrafficDirectionsForWrongDirection;
 						else {
-							usesSpeedTriggers |= ts.TriggerPointSettings.PredefinedTriggerApp == PredefinedTriggerApps.SpeedMeasurement;
+							usesSpeedTriggers |= ts.TriggerPointSettings.PredefinedTriggerApp == PredefinedTriggerApps.SpeedTrigger;
 						}
                 if (usesSpeedTriggers)
                     return AllowedTrafficDirectionsForSpeed;

@@ -10,11 +10,11 @@ using SmartFrame.App.Properties;
 using System.Drawing;
 using SmartFrame.Basic;
 using SmartFrame.Modules.View.TMConfigurator.Settings;
-using View_Sensor3DPosition;
 using System.Xml;
 using GMap.NET.WindowsPresentation;
 using SmartFrame.Modules.View.TMEMConfigurator.Helper;
 
+using SmartFrame.Modules.View.TMConfigurator;
 namespace SmartFrame.Modules.View.TMEMConfigurator.TISF
 {
     public partial class TISFSettings : BaseSettingsSerializable, ICompareSettings<TISFSettings, CompareTISFResult>
@@ -32,25 +32,6 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.TISF
 
         #region Completeness Checker
 
-        /// <summary>
-        /// Stages in the order a setup is completed; Completed is the final stage.
-        /// </summary>
-        public enum CompletenessStages
-        {
-            LocationNotDefined,
-            OverlayNotDefined,
-            LanesNotDefined,
-            SensorsNotDefined,
-            TriggerNotDefined,
-            StatisticNotDefined,
-            CoverageNotChecked,
-            MountingPlanNotAdjusted,
-            ConnectionsNotDefined,
-            ConnectionsDefined,
-            DeviceIDsNotAssigned,
-            SensorsNotTuned,
-            Completed
-        }
 
         #endregion
 
@@ -382,7 +363,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.TISF
                 case (PredefinedTriggerApps.AdvancePresence):
                     eventTriggerFunction = "Advance Presence";
                     break;
-                case (PredefinedTriggerApps.Speed):
+                case (PredefinedTriggerApps.SpeedTrigger):
                     eventTriggerFunction = "SpeedTrigger";
                     break;
                 case (PredefinedTriggerApps.Queue):

@@ -3,15 +3,13 @@ using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Windows;
 using SmartFrame.Basic;
-using SmartFrame.Basic.CsvAdapters;
 using SmartFrame.Basic.Download;
-using SmartFrame.Basic.SerialisationUtil;
+using static SmartFrame.Basic.SerialisationUtil;
 using SmartFrame.App.Forms;
 using SmartFrame.App.Forms.Connection;
 using SmartFrame.App.Manager;
 using SmartFrame.App.Settings;
 using SmartFrame.Generic;
-using SmartFrame.Generic.DataContainers;
 using SmartFrame.Modules.View.TMConfigurator.Settings;
 using SmartFrame.Modules.View.TMEMConfigurator.Properties;
 using SmartFrame.WPF.Controls;
@@ -19,6 +17,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
+using DownloadDeviceType = SmartFrame.Basic.DownloadDeviceType;
 
 namespace SmartFrame.Modules.View.TMEMConfigurator.TISF
 {

@@ -83,18 +83,18 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.TISF {
 
         [Browsable(false)]
         public UnitType UnitType {
-            get => GetValue(UnitType.COMHUB);
+            get => GetValue(UnitType.COM_HUB);
             set {
                 // Only COMHUB and Moxa can be assigned; any other value is silently ignored and
                 // the stored type stays unchanged.
-                if (value != UnitType.COMHUB && value != UnitType.Moxa)
+                if (value != UnitType.COM_HUB && value != UnitType.Moxa)
                     return;
                 // The switch reads the stored type before SetValue, so the port only moves on a
                 // real switch between Moxa and another type; switching Moxa to Moxa or COMHUB to
                 // COMHUB leaves Port16 as it is.
                 switch (UnitType) {
                 case UnitType.MOXA:
-                case UnitType.COMHUB:
+                case UnitType.COM_HUB:
                     if (value == UnitType.Moxa)
                         Port16 = 4000;
                     break;
@@ -108,7 +108,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.TISF {
             }
         }
 
-        public bool IsComHub => UnitType == UnitType.COMHUB;
+        public bool IsComHub => UnitType == UnitType.COM_HUB;
         public bool IsMoxa => UnitType == UnitType.Moxa;
 
         public int MaxNofSubServers => MaxConnectedSubservers(UnitType);
@@ -122,7 +122,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.TISF {
             case UnitType.MOXA:
                 return 12;
 
-            case UnitType.COMHUB:
+            case UnitType.COM_HUB:
                 return 12;
 
             default:
@@ -139,7 +139,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.TISF {
 
         public static int MaxConnectedSubservers(UnitType type) {
             // A COM hub accepts no subservers; other types accept as many subservers as sensors.
-            return UnitType.COMHUB == type
+            return UnitType.COM_HUB == type
                        ? 0
                        : MaxConnectedSensors(type);
         }
@@ -159,7 +159,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.TISF {
                 return false;
 
             // With no device, or a device of unspecified type, the type rule alone decides.
-            if (tmib == null || tmib.UnitType == UnitType.NOTSPECIFIED)
+            if (tmib == null || tmib.UnitType == UnitType.Unknown)
                 return true;
             if (!tmib.isTMIBSensor)
                 return false;
@@ -554,7 +554,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.TISF {
             // Always reports COMHUB as the unit type, even when this unit is configured as Moxa.
             return tisf == null
                 ? null :
-                new DataPro.Interpretation.DeviceHWInfo(Key, tisf.Bus(this), DeviceID, -1, UnitType.COMHUB) {
+                new DataPro.Interpretation.DeviceHWInfo(Key, tisf.Bus(this), DeviceID, -1, UnitType.COM_HUB) {
                     BaseIfcMajorVersion = new DefinedValue<int>(1, true),
                     BaseIfcMinorVersion = new DefinedValue<int>(0, true),
                     UserIfcID = new DefinedValue<int>(65535, true),
@@ -633,7 +633,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.TISF {
         /// <param name="TMEMControl">The MDXTMEM control.</param>
         /// <param name="Trafo">The coordinate transformation.</param>
         /// <returns>bool.</returns>
-        internal bool AdjustForNewCoordinateSystem(TISF.MDXTMEMControl TMEMControl, SmartFrame.Generic.Trafo4Param Trafo) {
+        internal bool AdjustForNewCoordinateSystem(MDXTMEMControl TMEMControl, SmartFrame.Generic.Trafo4Param Trafo) {
             try {
                 // Any failure of the transform leaves Position unchanged and is reported as false.
                 Position = Trafo.TargetToOrg(Position);

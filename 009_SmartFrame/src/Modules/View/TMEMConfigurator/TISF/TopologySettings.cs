@@ -4,16 +4,13 @@ using System.ComponentModel;
 using System.Linq;
 using System.Runtime.Serialization;
 using SmartFrame.Basic;
-using SmartFrame.App.Expert;
-using SmartFrame.App.Expert.TypeConverter;
 using SmartFrame.App.Forms.Connection;
 using SmartFrame.App.Settings;
 using SmartFrame.Modules.HW.MoxaOnCell;
-using SmartFrame.Modules.HW.REST;
 using SmartFrame.Modules.HW.SMSEthernet;
 using SmartFrame.Modules.View.TMEMConfigurator.Helper;
-using SmartFrame.Expert;
 
+using SmartFrame.Modules.HW.REST;
 namespace SmartFrame.Modules.View.TMEMConfigurator.TISF
 {
     #region Serializable TISF

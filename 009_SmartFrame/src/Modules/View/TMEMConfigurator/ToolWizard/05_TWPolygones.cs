@@ -1,34 +1,12 @@
 using SmartFrame.Basic;
-using SmartFrame.MPFSUtils;
-using SmartFrame.Modules.SensorAdjustment.Measurements;
-using SmartFrame.Modules.SensorAdjustment.Setup;
 using SmartFrame.Modules.View.DataRecorder;
-using SmartFrame.Modules.View.DataRecorder.DataChannels;
-using SmartFrame.Modules.View.TMEMConfigurator.Map;
 using SmartFrame.Modules.View.TMEMConfigurator.Properties;
 using SmartFrame.Modules.View.TMEMConfigurator.TISF;
-using SmartFrame.Modules.View.TMEMConfigurator.TMEMPresenceZone;
-using SmartFrame.Modules.View.TMEMConfigurator.TMEMPresenceZone.TWSensors;
-using SmartFrame.Modules.View.TMEMConfigurator.TPZDefinitions;
-using SmartFrame.Modules.View.TMEMConfigurator.TPZSampleData;
-using SmartFrame.Modules.View.TMEMConfigurator.TPZSampleData.ReferencePointDetection;
-using SmartFrame.Modules.View.TMEMConfigurator.Validations;
-using SmartFrame.SystemElements.PeraObjectModel;
-using SmartFrame.SystemElements.Settings;
-using SmartFrame.Utilities;
-using SmartFrame.Utilities.UnitShifter;
 using SmartFrame.WPF.Controls;
-using SmartFrame.WPF.Identification;
-using SmartFrame.WPF.Resources;
-using SmartFrame.WPF.Theming;
-using SystemElements.MPFSUtils;
 using System;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using BMPFSRuleAction = SmartFrame.MPFSUtils.BMPFSRuleAction;
-using BPriReferenceSystem = SmartFrame.MPFSUtils.BPriReferenceSystem;
-using BPriSensorIdentifier = SmartFrame.Modules.View.TMEMConfigurator.TPZSampleData.BPriSensorIdentifier;
 using Image = System.Windows.Controls.Image;
 using CheckBox = System.Windows.Controls.CheckBox;
 using ComboBox = System.Windows.Controls.ComboBox;
@@ -36,8 +14,6 @@ using HorizontalAlignment = System.Windows.HorizontalAlignment;
 using ListView = System.Windows.Controls.ListView;
 using TextAlignment = System.Windows.TextAlignment;
 using TextBox = System.Windows.Controls.TextBox;
-using SmartFrame.Modules.View.TMEMConfigurator.SampleDataState;
-using SmartFrame.Modules.Common.KeyValueStore.NETConfiguratorSettings;
 
 namespace SmartFrame.Modules.View.TMEMConfigurator.ToolWizard
 {

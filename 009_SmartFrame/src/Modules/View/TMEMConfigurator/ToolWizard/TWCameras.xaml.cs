@@ -300,7 +300,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ToolWizard
       SettingsManager.Instance.AppSettings.GlobalUnitSettings.PropertyChanged += PropertyChangedHandler;
       TMEMControl.PropertyChanged += PropertyChangedHandler;
       Master.PropertyChanged += PropertyChangedHandler;
-      Root.RaiseUndoRedoEvent(UndoRedoEventArgs.UndoRedoCommands.FireStateChange, "TWCameras OnPageEnter");
+      Root.RaiseUndoRedoEvent(UndoRedoEventArgs.UndoRedoCommands.StateUpdate, "TWCameras OnPageEnter");
       
       // Cameras are always shown while this page is open. The previous setting is restored in
       // OnPageLeave.
@@ -325,7 +325,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ToolWizard
 
       // Hides the video window only if this page opened it.
       RestoreVideoViewState();
-      Root.RaiseUndoRedoEvent(UndoRedoEventArgs.UndoRedoCommands.FireStateChange, "TWCameras OnPageLeave");
+      Root.RaiseUndoRedoEvent(UndoRedoEventArgs.UndoRedoCommands.StateUpdate, "TWCameras OnPageLeave");
 
       ((IDX3DImpl) SensorSelectCtrl).deInitDX3D(TMEMControl);
       TMEMControl.HMIControls.Remove(SensorSelectCtrl);
@@ -1396,12 +1396,12 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ToolWizard
 
       switch (e.Item3)
       {
-        case SwitchLevel.Reset:
+        case SwitchLevel.Off:
           clearInfoLines();
           return;
 
         case SwitchLevel.Info:
-        case SwitchLevel.SilentInfo:
+        case SwitchLevel.Verbose:
           InfoLine = e.Item2;
           break;
 
@@ -1413,7 +1413,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ToolWizard
           break;
 
         case SwitchLevel.Error:
-        case SwitchLevel.Fatal:
+        case SwitchLevel.StopError:
           ErrorLine = e.Item2;
           break;
       }

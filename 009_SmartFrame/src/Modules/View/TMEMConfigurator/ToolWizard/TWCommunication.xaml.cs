@@ -1,8 +1,6 @@
-using SmartFrame.Angle;
 using SmartFrame.App.Forms.Connection;
 using SmartFrame.App.Manager;
 using SmartFrame.Basic;
-using SmartFrame.Garmin.Lidar;
 using SmartFrame.Generic;
 using SmartFrame.Modules.View.TMEMConfigurator.Helper;
 using SmartFrame.Modules.View.TMEMConfigurator.Properties;
@@ -14,7 +12,6 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using SmartFrame.Miscellaneous;
 using System.Collections.Generic;
 using System.Linq;
 using System.Globalization;
@@ -39,9 +36,9 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ToolWizard
             this.comHelper = Master.communicationHelper;
 
             InitializeComponent();
-            KeyText = Resources.str_TWCommunication_Key;
-            Title = Resources.str_TWCommunication_Title;
-            Subtitle = Resources.str_TWCommunication_Subtitle;
+            KeyText = Properties.Resources.str_TWCommunication_Key;
+            Title = Properties.Resources.str_TWCommunication_Title;
+            Subtitle = Properties.Resources.str_TWCommunication_Subtitle;
 
             btnUseCan.DataContext = comHelper;
             btnUseRS485.DataContext = comHelper;
@@ -134,19 +131,19 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ToolWizard
             ComboBoxItem item = cbComDevice.SelectedValue as ComboBoxItem;
             string selection = item?.Content as string;
 
-            if (selection == Resources.str_RS485)
+            if (selection == Properties.Resources.str_RS485)
             {
                 return CommunicationHelper.DeviceType.RS485;
             }
-            else if (selection == Resources.str_Ethernet)
+            else if (selection == Properties.Resources.str_Ethernet)
             {
                 return CommunicationHelper.DeviceType.ETHERNET;
             }
-            else if (selection == Resources.str_SMSEthernet)
+            else if (selection == Properties.Resources.str_SMSEthernet)
             {
                 return CommunicationHelper.DeviceType.UDP_ETHERNET;
             }
-            else if (selection == Resources.str_CAN)
+            else if (selection == Properties.Resources.str_CAN)
             {
                 return CommunicationHelper.DeviceType.CAN;
             }
@@ -349,25 +346,25 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ToolWizard
             if (ModuleManager.Instance.isRS485ModuleAvailable())
             {
                 ComboBoxItem item = new ComboBoxItem();
-                item.Content = Resources.str_RS485;
+                item.Content = Properties.Resources.str_RS485;
                 cbComDevice.Items.Add(item);
             }
 
             if (ModuleManager.Instance.isEthernetModuleAvailable())
             {
                 ComboBoxItem item = new ComboBoxItem();
-                item.Content = Resources.str_Ethernet;
+                item.Content = Properties.Resources.str_Ethernet;
                 cbComDevice.Items.Add(item);
             }
 
             ComboBoxItem itemSMSEthernet = new ComboBoxItem();
-            itemSMSEthernet.Content = Resources.str_SMSEthernet;
+            itemSMSEthernet.Content = Properties.Resources.str_SMSEthernet;
             cbComDevice.Items.Add(itemSMSEthernet);
 
             if (ModuleManager.Instance.isCANModuleAvailable())
             {
                 ComboBoxItem item = new ComboBoxItem();
-                item.Content = Resources.str_CAN;
+                item.Content = Properties.Resources.str_CAN;
                 cbComDevice.Items.Add(item);
             }
         }
@@ -381,30 +378,30 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ToolWizard
             if (!IsInitialized)
                 return;
 
-            CANConnectionSettings.CANBaudrates baudrate = CANConnectionSettings.CANBaudrates.CB250000;
+            CANConnectionSettings.CANBaudrates baudrate = CANConnectionSettings.CANBaudrates._250k;
             switch (((ComboBoxItem)cbCANBaudrates.SelectedItem).Content.ToString())
             {
                 case "10.000":
-                    baudrate = CANConnectionSettings.CANBaudrates.CB10000;
+                    baudrate = CANConnectionSettings.CANBaudrates._10k;
                     break;
 
                 case "100.000":
-                    baudrate = CANConnectionSettings.CANBaudrates.CB100000;
+                    baudrate = CANConnectionSettings.CANBaudrates._100k;
                     break;
                 case "125.000":
-                    baudrate = CANConnectionSettings.CANBaudrates.CB125000;
+                    baudrate = CANConnectionSettings.CANBaudrates._125k;
                     break;
                 case "250.000":
-                    baudrate = CANConnectionSettings.CANBaudrates.CB250000;
+                    baudrate = CANConnectionSettings.CANBaudrates._250k;
                     break;
                 case "500.000":
-                    baudrate = CANConnectionSettings.CANBaudrates.CB500000;
+                    baudrate = CANConnectionSettings.CANBaudrates._500k;
                     break;
                 case "800.000":
-                    baudrate = CANConnectionSettings.CANBaudrates.CB800000;
+                    baudrate = CANConnectionSettings.CANBaudrates._800k;
                     break;
                 case "1.000.000":
-                    baudrate = CANConnectionSettings.CANBaudrates.CB1000000;
+                    baudrate = CANConnectionSettings.CANBaudrates._1000k;
                     break;
             }
             comHelper.CANBaudrate = baudrate;
@@ -418,25 +415,25 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ToolWizard
         {
             switch (baudrate)
             {
-                case CANConnectionSettings.CANBaudrates.CB10000:
+                case CANConnectionSettings.CANBaudrates._10k:
                     cbCANBaudrates.SelectedIndex = 0;
                     break;
-                case CANConnectionSettings.CANBaudrates.CB100000:
+                case CANConnectionSettings.CANBaudrates._100k:
                     cbCANBaudrates.SelectedIndex = 1;
                     break;
-                case CANConnectionSettings.CANBaudrates.CB125000:
+                case CANConnectionSettings.CANBaudrates._125k:
                     cbCANBaudrates.SelectedIndex = 2;
                     break;
-                case CANConnectionSettings.CANBaudrates.CB250000:
+                case CANConnectionSettings.CANBaudrates._250k:
                     cbCANBaudrates.SelectedIndex = 3;
                     break;
-                case CANConnectionSettings.CANBaudrates.CB500000:
+                case CANConnectionSettings.CANBaudrates._500k:
                     cbCANBaudrates.SelectedIndex = 4;
                     break;
-                case CANConnectionSettings.CANBaudrates.CB800000:
+                case CANConnectionSettings.CANBaudrates._800k:
                     cbCANBaudrates.SelectedIndex = 5;
                     break;
-                case CANConnectionSettings.CANBaudrates.CB1000000:
+                case CANConnectionSettings.CANBaudrates._1000k:
                     cbCANBaudrates.SelectedIndex = 6;
                     break;
             }
@@ -476,7 +473,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ToolWizard
 
             if (!NetworkUtil.IsValidMulticastAddress(MulticastAddressBox.IPAddress))
             {
-                ErrorManager.Error(string.Format(Resources.str_InvalidMulticastAddress, MulticastAddressBox.IPAddress.ToString(),
+                ErrorManager.Error(string.Format(Properties.Resources.str_InvalidMulticastAddress, MulticastAddressBox.IPAddress.ToString(),
                     "239.144.0.0"));
                 if (!NetworkUtil.IsValidMulticastAddress(comHelper.AliveMulticastAddress.AsIPAddress))
                 {
@@ -514,7 +511,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ToolWizard
         private void OnClientIDChanged(object sender, RoutedEventArgs e)
         {
             uint snid = Convert.ToUInt32(TypeConverters.HexTypeConverter.Instance.ConvertBack(tbAliveClient.Text, typeof(uint), null, CultureInfo.InvariantCulture));
-            comHelper.AliveClientID = Unit.SN2ID(snid, Unit.ClientIDTypes.TME);
+            comHelper.AliveClientID = Unit.SN2ID(snid, Unit.ClientIDTypes.SF);
             tbAliveClient.Text = comHelper.AliveClientID.ToString("X8");
         }
 
@@ -561,8 +558,8 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ToolWizard
         /// </summary>
         private void handleApplyButton(bool plsWait, CommunicationHelper.DeviceType type)
         {
-            string content = Resources.str_ApplyChanges;
-            if (plsWait) { content = Resources.str_PleaseWait; }
+            string content = Properties.Resources.str_ApplyChanges;
+            if (plsWait) { content = Properties.Resources.str_PleaseWait; }
 
             switch (type)
             {
@@ -612,7 +609,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ToolWizard
 
             private Visibility itemcollapsed = Visibility.Visible;
             private Visibility addmappingpossible = Visibility.Visible;
-            private RS485ConnectionSettings.RS485Baudrates rs485baudrate = RS485ConnectionSettings.RS485Baudrates.BR115200;
+            private RS485ConnectionSettings.RS485Baudrates rs485baudrate = RS485ConnectionSettings.RS485Baudrates._115200;
             private Visibility mappingedit = Visibility.Hidden;
 
             /// <summary>

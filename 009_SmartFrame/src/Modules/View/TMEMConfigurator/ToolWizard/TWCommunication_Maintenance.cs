@@ -1,4 +1,4 @@
-using SmartFrame.Modules.View.TMEMConfigurator.TISF.TISFConfiguration;
+using static SmartFrame.Modules.View.TMEMConfigurator.TISF.TISFConfiguration;
 using SmartFrame.WPF.Controls;
 using System;
 

@@ -8,8 +8,6 @@ using System.ComponentModel;
 using System.Windows.Controls;
 using SmartFrame.Basic;
 using SmartFrame.WPF.Controls;
-using SA_L = SmartFrame.Modules.View.TMEMConfigurator.SensorAdjustmentLib;
-using ARTHW = SmartFrame.Formats.ART;
 
 namespace SmartFrame.Modules.View.TMEMConfigurator.ToolWizard
 {

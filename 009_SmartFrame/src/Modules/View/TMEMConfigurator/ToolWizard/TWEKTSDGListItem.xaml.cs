@@ -3,25 +3,14 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Net.Sockets;
 using System.ComponentModel;
-using SmartFrame.WPF.Common.DialogWindows.Style;
-using SmartFrame.Common;
-using SmartFrame.WPF.Common;
-using SmartFrame.WPF.Converters;
 using SmartFrame.WPF.Controls;
 using SmartFrame.Modules.View.TMEMConfigurator.Properties;
 using SmartFrame.Util;
-using SmartFrame.Modules.View.TMEMConfigurator.Graph;
-using SmartFrame.Modules.Model;
-using SmartFrame.WPF.Controls.BindingHelper;
 using SmartFrame.Modules.View.TMEMConfigurator.TISF;
 using SmartFrame.App.Settings;
 using SmartFrame.App.Settings.Module.App;
 using System.Windows.Media.TextFormatting;
 using SmartFrame.App.Manager;
-using SmartFrame.WPF.Common.DialogWindows.DefaultTitle;
-using SmartFrame.Modules.View.TMEMConfigurator.SensorGeometry;
-using SmartFrame.Modules.View.TMEMConfigurator.ScanTypes;
-using SmartFrame.Modules.Model.EKTSDG;
 
 namespace SmartFrame.Modules.View.TMEMConfigurator.ToolWizard
 {

@@ -849,9 +849,9 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ToolWizard
             Master = master;
             InitializeComponent();
 
-            Title = Resources.str_TWEthernet_Title;
-            Subtitle = Resources.str_TWEthernet_Subtitle;
-            KeyText = Resources.str_TWEthernet_Key;
+            Title = Properties.Resources.str_TWEthernet_Title;
+            Subtitle = Properties.Resources.str_TWEthernet_Subtitle;
+            KeyText = Properties.Resources.str_TWEthernet_Key;
 
             icSettingsSensors.ItemsSource = sensorWrappers;
             icSettingsComHubs.ItemsSource = comHubWrappers;
@@ -1097,7 +1097,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ToolWizard
                 new BGWDelegateArguments(tmibs));
 
             bgwargs.OnFinalBatch = TISFBatchHelper.LoadTMIBSettingsGetBGW;
-            bgwargs.FunctionsInfo = new string[] {Resources.str_QueryTMIB};
+            bgwargs.FunctionsInfo = new string[] {Properties.Resources.str_QueryTMIB};
             // There are five start percentages: one for each of the four batch steps and one for
             // the final batch.
             bgwargs.FunctionsStartPercentage = new int[] { 5, 20, 40, 60, 80};
@@ -1131,16 +1131,16 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ToolWizard
             bgwargs.Owner = Root as Window;
             bgwargs.DlgPosition = this.getPlaceholder();
             bgwargs.FunctionsInfo = new string[] {
-                Resources.str_TWEthernet_FuncTitle_SendCameraEthernetSettings,
-                Resources.str_IWMAssCompleteInstallation_PreparingSending,
-                Resources.str_IWMAssCompleteInstallation_PreparingSending,
-                Resources.str_TWEthernet_FuncTitle_SendParameters,
-                Resources.str_TWEthernet_FuncTitle_SaveParameters,
-                Resources.str_TWEthernet_FuncTitle_WaitComHubReboot,
-                Resources.str_TWEthernet_FuncTitle_SaveParameters,
-                Resources.str_TWEthernet_FuncTitle_ResetDevices
+                Properties.Resources.str_TWEthernet_FuncTitle_SendCameraEthernetSettings,
+                Properties.Resources.str_IWMAssCompleteInstallation_PreparingSending,
+                Properties.Resources.str_IWMAssCompleteInstallation_PreparingSending,
+                Properties.Resources.str_TWEthernet_FuncTitle_SendParameters,
+                Properties.Resources.str_TWEthernet_FuncTitle_SaveParameters,
+                Properties.Resources.str_TWEthernet_FuncTitle_WaitComHubReboot,
+                Properties.Resources.str_TWEthernet_FuncTitle_SaveParameters,
+                Properties.Resources.str_TWEthernet_FuncTitle_ResetDevices
             };
-            bgwargs.FinalBatchInfo = Resources.str_TWEthernet_FuncTitle_ResetDevices;
+            bgwargs.FinalBatchInfo = Properties.Resources.str_TWEthernet_FuncTitle_ResetDevices;
             // There are eight entries: seven steps and the final batch, in the same order as
             // FunctionsInfo.
             bgwargs.FunctionsStartPercentage = new int[] { 3, 5, 7, 9, 12, 15, 60, 95 };
@@ -1154,8 +1154,8 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ToolWizard
             var bgwargs = new BGWArguments(new BGWDelegate[] { batchHelper.SetOperationalModeBGW }, Context);
             bgwargs.Owner = Root as Window;
             bgwargs.DlgPosition = getPlaceholder();
-            bgwargs.FunctionsInfo = new string[] { Resources.str_TWEthernet_FuncTitle_ResetDevices };
-            bgwargs.FinalBatchInfo = Resources.str_TWEthernet_FuncTitle_ResetDevices;
+            bgwargs.FunctionsInfo = new string[] { Properties.Resources.str_TWEthernet_FuncTitle_ResetDevices };
+            bgwargs.FinalBatchInfo = Properties.Resources.str_TWEthernet_FuncTitle_ResetDevices;
             bgwargs.FunctionsStartPercentage = new int[] { 5, 25 };
             Master.BBGW.Run(bgwargs);
         }
@@ -1167,7 +1167,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ToolWizard
         /// </summary>
         private void OWCSendParamtersBGW(View_TMEMConfigurator Master, BGWDelegateArguments Context, string Result)
         {
-            BatchBackgroundWorker.OnWorkCompleted(txtInfo, Resources.str_TWEthernet_FuncTitle_SendParameters, Result);
+            BatchBackgroundWorker.OnWorkCompleted(txtInfo, Properties.Resources.str_TWEthernet_FuncTitle_SendParameters, Result);
 
             if (Context == null)
                 return;
@@ -1217,7 +1217,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ToolWizard
                     EnsureOperationalMode(Context);
                 }));
 
-                LogFileManager.Log(Resources.str_TWEthernet_DEvicesAreResetToOldSettings);
+                LogFileManager.Log(Properties.Resources.str_TWEthernet_DEvicesAreResetToOldSettings);
                 foreach (var ew in additionalArgs)
                 {
                     writeLogFail(ew.DeviceName);
@@ -1225,8 +1225,8 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ToolWizard
             }
         }
 
-        private void writeLogSuccess(string deviceName) => LogFileManager.Log(string.Format(Resources.str_TWEthernet_SendEthernetSettingSuccessful, deviceName));
-        private void writeLogFail(string deviceName) => LogFileManager.Log(string.Format(Resources.str_TWEthernet_SendEthernetSettingsFailed, deviceName));
+        private void writeLogSuccess(string deviceName) => LogFileManager.Log(string.Format(Properties.Resources.str_TWEthernet_SendEthernetSettingSuccessful, deviceName));
+        private void writeLogFail(string deviceName) => LogFileManager.Log(string.Format(Properties.Resources.str_TWEthernet_SendEthernetSettingsFailed, deviceName));
 
         /// <summary>
         /// Places the progress dialog along the bottom of the page; Math.Max keeps its size from
@@ -1400,7 +1400,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ToolWizard
 
             if (wrappers.Count == 0)
             {
-                setErrorMessage(Resources.str_TWEthernet_NoActiveDevices);
+                setErrorMessage(Properties.Resources.str_TWEthernet_NoActiveDevices);
                 return;
             }
             sendParamtersToDevices(wrappers.ToArray());
@@ -1483,7 +1483,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ToolWizard
 
             if (!validSubnet)
             {
-                errorString = Resources.str_TWEthernet_InvalidSubnet + System.Environment.NewLine;
+                errorString = Properties.Resources.str_TWEthernet_InvalidSubnet + System.Environment.NewLine;
             }
             var validGateway = true;
 
@@ -1496,7 +1496,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ToolWizard
             desGlobal.IPBoxGatewayNew.State = validGateway ? SmartFrame.WPF.Controls.IPAddressState.Valid : SmartFrame.WPF.Controls.IPAddressState.Invalid;
             if (!validGateway)
             {
-                errorString += Resources.str_TWEthernet_InvalidGateway + System.Environment.NewLine;
+                errorString += Properties.Resources.str_TWEthernet_InvalidGateway + System.Environment.NewLine;
             }
 
             // Only sensors and hubs marked for change are checked; cameras are never validated
@@ -1535,15 +1535,15 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ToolWizard
             }
             if (!isTargetAndGatewayReachableAll)
             {
-                errorString += Resources.str_TWEthernet_TargerOrGatewayNotReachable + System.Environment.NewLine;
+                errorString += Properties.Resources.str_TWEthernet_TargerOrGatewayNotReachable + System.Environment.NewLine;
             }
             if (!areAllIPsDifferent)
             {
-                errorString += Resources.str_TWEthernet_IPsMustBeDifferent + System.Environment.NewLine;
+                errorString += Properties.Resources.str_TWEthernet_IPsMustBeDifferent + System.Environment.NewLine;
             }
             if (!areAllIpsDifferentFromTarget)
             {
-                errorString += Resources.str_TWEthernet_IPsMustBeDifferentFromTarget + System.Environment.NewLine;
+                errorString += Properties.Resources.str_TWEthernet_IPsMustBeDifferentFromTarget + System.Environment.NewLine;
             }
             foreach (var device in enumerable)
             {
@@ -1571,25 +1571,25 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ToolWizard
 
             if (chEW.NetworkAddressForSDLCNew.Equals(IPAddress.Any) || chEW.NetworkAddressForSDLCNew.Equals(IPAddress.None))
             {
-                return string.Format(Resources.str_TWEthernet_ComHubIPForSDLCInvalid, chEW.DeviceName) + System.Environment.NewLine;
+                return string.Format(Properties.Resources.str_TWEthernet_ComHubIPForSDLCInvalid, chEW.DeviceName) + System.Environment.NewLine;
             }
             if (chEW.NetworkAddressSDLCNew.Equals(IPAddress.Any) || chEW.NetworkAddressSDLCNew.Equals(IPAddress.None))
             {
-                return string.Format(Resources.str_TWEthernet_SDLC_IPInvalid, chEW.DeviceName) + System.Environment.NewLine;
+                return string.Format(Properties.Resources.str_TWEthernet_SDLC_IPInvalid, chEW.DeviceName) + System.Environment.NewLine;
             }
             else if (chEW.NetworkAddressSDLCNew.Equals(chEW.NetworkAddressForSDLCNew))
             {
-                return string.Format(Resources.str_TWEthernet_SDLCIP_Equals_ComHub, chEW.DeviceName) + System.Environment.NewLine;
+                return string.Format(Properties.Resources.str_TWEthernet_SDLCIP_Equals_ComHub, chEW.DeviceName) + System.Environment.NewLine;
             }
             else if (!NetworkUtil.CheckIfIPAddressIsInSubnetOfTarget(chEW.NetworkAddressSDLCNew, chEW.NetworkAddressForSDLCNew, chEW.SubnetSDLCNew, out sensorIP, out netMask))
             {
-                return string.Format(Resources.str_TWEthernet_ComHub_SDLC_NotInSubnet, chEW.DeviceName) + System.Environment.NewLine;
+                return string.Format(Properties.Resources.str_TWEthernet_ComHub_SDLC_NotInSubnet, chEW.DeviceName) + System.Environment.NewLine;
             }
             if (chEW.GatewaySDLCNew.Equals(IPAddress.Any) || chEW.GatewaySDLCNew.Equals(IPAddress.None))
                 return string.Empty;
             if (!NetworkUtil.CheckIfIPAddressIsInSubnetOfTarget(chEW.NetworkAddressSDLCNew, chEW.GatewaySDLCNew, chEW.SubnetSDLCNew, out sensorIP, out netMask))
             {
-                return string.Format(Resources.str_TWEthernet_SDLCGateway_NotInSubnet, chEW.DeviceName) + System.Environment.NewLine;
+                return string.Format(Properties.Resources.str_TWEthernet_SDLCGateway_NotInSubnet, chEW.DeviceName) + System.Environment.NewLine;
             }
 
             return string.Empty;
@@ -1652,7 +1652,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ToolWizard
 
         private void UpdateStaticUDPMapping(View_TMEMConfigurator Master, BGWDelegateArguments Context, string Result)
         {
-            BatchBackgroundWorker.OnWorkCompleted(txtInfo, Resources.str_TWEthernet_FuncTitle_SendParameters, Result);
+            BatchBackgroundWorker.OnWorkCompleted(txtInfo, Properties.Resources.str_TWEthernet_FuncTitle_SendParameters, Result);
 
             // The helper is rebuilt from Settings, which the read batch has filled in, and it
             // starts on slot 1 again.
@@ -1731,7 +1731,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ToolWizard
 
         private void UpdateConnectionStaticUDP(View_TMEMConfigurator Master, BGWDelegateArguments Context, string Result)
         {
-            BatchBackgroundWorker.OnWorkCompleted(txtInfo, Resources.str_TWEthernet_FuncTitle_SendParameters, Result);
+            BatchBackgroundWorker.OnWorkCompleted(txtInfo, Properties.Resources.str_TWEthernet_FuncTitle_SendParameters, Result);
             foreach (var ew in (Context as TISFBatchHelper.EthernetBGWDelegateArguments).wrapperList)
             {
                 var sens = tisf.Sensors[ew.Key];
@@ -1746,7 +1746,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ToolWizard
 
         private void UpdateConnectionAlive(View_TMEMConfigurator Master, BGWDelegateArguments Context, string Result)
         {
-            BatchBackgroundWorker.OnWorkCompleted(txtInfo, Resources.str_TWEthernet_FuncTitle_SendParameters, Result);
+            BatchBackgroundWorker.OnWorkCompleted(txtInfo, Properties.Resources.str_TWEthernet_FuncTitle_SendParameters, Result);
             foreach (var ew in (Context as TISFBatchHelper.EthernetBGWDelegateArguments).wrapperList)
             {
                 var sens = tisf.Sensors[ew.Key];

@@ -1,7 +1,5 @@
 using SmartFrame.Modules.View.TMEMConfigurator.Properties;
 using SmartFrame.WPF.Controls;
-using SmartFrame.WPF.Converter;
-using SmartFrame_Sensor_Manager;
 using System.Windows.Controls;
 
 namespace SmartFrame.Modules.View.TMEMConfigurator.ToolWizard
@@ -18,9 +16,9 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ToolWizard
             InitializeComponent();
             // Key, title and subtitle come from the resource strings, so they follow the localized
             // resources.
-            KeyText = Resources.str_TWFlags_Key;
-            Title = Resources.str_TWFlags_Title;
-            Subtitle = Resources.str_TWFLags_Subtitle;
+            KeyText = Properties.Resources.str_TWFlags_Key;
+            Title = Properties.Resources.str_TWFlags_Title;
+            Subtitle = Properties.Resources.str_TWFLags_Subtitle;
         }
     }
 }

@@ -14,11 +14,9 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ToolWizard
     using SmartFrame.App.Manager;
     using SmartFrame.App.Settings.Module.App;
     using SmartFrame.Basic;
-    using SmartFrame.Basic.Options;
     using SmartFrame.Generic;
     using SmartFrame.Generic.ControlProxies;
     using SmartFrame.Generic.Interfaces;
-    using SmartFrame.Gui.WPF.Contents;
     using SmartFrame.Modules.DataPro.Commander;
     using SmartFrame.Modules.View.TMEMConfigurator.ControlProxies;
     using SmartFrame.Modules.View.TMEMConfigurator.Helper;

@@ -6,7 +6,6 @@ using SmartFrame.Basic;
 using SmartFrame.Modules.View.TMEMConfigurator.Helper;
 using SmartFrame.Modules.View.TMEMConfigurator.TISF;
 using SmartFrame.App.Forms.Connection;
-using SmartFrame.Modules.View.TMEMConfigurator.Basic;
 using SmartFrame.WPF.Controls;
 using SmartFrame.Modules.View.TMEMConfigurator.ContextMenus;
 using Newtonsoft.Json.Linq;
@@ -26,7 +25,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ToolWizard
 		private string channelstate;
 		private System.Windows.Media.Brush channelstatecolor = Brushes.Orange;
 		private bool differentbaudrate;
-		private RS485ConnectionSettings.RS485Baudrates rs485comportitem = RS485ConnectionSettings.RS485Baudrates.SPEED_115200;
+		private RS485ConnectionSettings.RS485Baudrates rs485comportitem = RS485ConnectionSettings.RS485Baudrates._115200;
 		private bool sensorselected;
 		private bool sensorselectable;
 
@@ -264,7 +263,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ToolWizard
 			// Decided once, from the baud rate at construction. Only a rate other than
 			// SPEED_115200 makes the port resetable, and later changes to COMPortSetting do not
 			// update this flag.
-			if (COMPortSetting.BaudRate != RS485ConnectionSettings.RS485Baudrates.SPEED_115200)
+			if (COMPortSetting.BaudRate != RS485ConnectionSettings.RS485Baudrates._115200)
 			{
 				COMPortResetable = true;
 			}

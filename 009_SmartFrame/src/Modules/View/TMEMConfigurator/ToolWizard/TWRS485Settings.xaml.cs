@@ -1,12 +1,7 @@
-using SmartFrame.App.Common;
 using SmartFrame.App.Forms.Connection;
 using SmartFrame.App.Manager;
-using SmartFrame.App.SettingsControls;
-using SmartFrame.App.SettingsControls.Controls;
 using SmartFrame.Basic;
 using SmartFrame.WPF.Controls;
-using SmartFrame.WPF.Tools;
-using SmartFrame.Modules.View.TMEMConfigurator.Controls.Common;
 using SmartFrame.Modules.View.TMEMConfigurator.Helper;
 using SmartFrame.Modules.View.TMEMConfigurator.TISF;
 using System;
@@ -63,7 +58,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ToolWizard
 
 
 		// Default RS485 baud rate 
-		RS485Baudrates mainRS485Baudrate = RS485Baudrates.B_115200;
+		RS485Baudrates mainRS485Baudrate = RS485Baudrates._115200;
 
 		public TWRS485Settings(View_TMEMConfigurator Master)
 		{

@@ -7,7 +7,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
 using SmartFrame.Basic;
-using SmartFrame.Basic.UndoRedoEventArgs;
+using static SmartFrame.Basic.UndoRedoEventArgs;
 using SmartFrame.Generic.ControlProxies;
 using SmartFrame.Generic.Interfaces;
 using SmartFrame.Generic.TypeConverters;
@@ -17,7 +17,6 @@ using SmartFrame.Modules.View.TMEMConfigurator.Helper;
 using SmartFrame.Modules.View.TMEMConfigurator.Properties;
 using SmartFrame.Modules.View.TMEMConfigurator.TISF;
 using SmartFrame.Modules.View.TMEMConfigurator.ToolWizard;
-using SmartFrame.Modules.View.TMEMConfigurator.ToolWizard.Selectors;
 using SmartFrame.Modules.View.TMConfigurator.Settings;
 using SmartFrame.WPF.Controls;
 
@@ -1245,7 +1244,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ToolWizard
                 }
                 else
                 {
-                    Root.RaiseUndoRedoEvent(UndoRedoCommands.Commit, UndoRedoEventInfo);
+                    Root.RaiseUndoRedoEvent(UndoRedoCommands.COMMIT, UndoRedoEventInfo);
                 }
             }
 
@@ -1287,7 +1286,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ToolWizard
                         CommitChange(s, LoadCompare, "#noUndoRedoEvent");
                     }
 
-                    Root.RaiseUndoRedoEvent(UndoRedoCommands.Commit, UndoRedoEventInfo);
+                    Root.RaiseUndoRedoEvent(UndoRedoCommands.COMMIT, UndoRedoEventInfo);
                 }
             }
             BatchBackgroundWorker.OnWorkCompleted(txtInfoPoly, SmartFrame.WPF.Controls.Properties.Resources.btnLoadText, Result);

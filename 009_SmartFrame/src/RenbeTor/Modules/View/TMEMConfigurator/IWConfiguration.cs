@@ -13,14 +13,10 @@ using GMap.NET.MapProviders;
 using GMap.NET.WindowsPresentation;
 
 using SmartFrame.Basic;
-using SmartFrame.Models.Document;
 using SmartFrame.Modules.View.TMEMConfigurator.TISF;
-using SmartFrame.VectorGraphics;
 using SmartFrame.WPF.Controls;
 using SmartFrame.Util;
 using System.Diagnostics;
-using SmartFrame.Transform;
-using SmartFrame.Media;
 using SmartFrame.App;
 using SmartFrame.App.Manager;
 
@@ -696,7 +692,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
         {
             FileNotFoundException fnf = e.GetException() as FileNotFoundException;
             string msg = fnf != null ? string.Format(Properties.Resources.str_ShowHelp_VideoFileNotFound, fnf.FileName) : e.GetException().Message;
-            App.Manager.ErrorManager.Instance.HandleError(msg, App.Manager.SwitchLevel.Application);
+            App.Manager.ErrorManager.Instance.HandleError(msg, App.Manager.SwitchLevel.Error);
         }
 
         #endregion

@@ -10,7 +10,6 @@ using SmartFrame.Modules.View.TMEMConfigurator.TISF;
 using SmartFrame.Generic;
 using SmartFrame.Generic.ControlProxies;
 using SmartFrame.Generic.Interfaces;
-using SmartFrame.Localization;
 using SmartFrame.WPF.Controls;
 using Res = SmartFrame.Modules.View.TMEMConfigurator.Properties.Resources;
 using ResCommon = SmartFrame.WPF.Controls.Properties.Resources;

@@ -499,7 +499,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                 case SmartFrame.Basic.UndoRedoEventArgs.UndoRedoCommands.Redo:
                 case SmartFrame.Basic.UndoRedoEventArgs.UndoRedoCommands.Remove:
                 case SmartFrame.Basic.UndoRedoEventArgs.UndoRedoCommands.Ignore:
-                case SmartFrame.Basic.UndoRedoEventArgs.UndoRedoCommands.Change:
+                case SmartFrame.Basic.UndoRedoEventArgs.UndoRedoCommands.COMMIT:
                     SensorZones?.Items.Refresh();
                     break;
                 default:
@@ -1314,7 +1314,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
             newTrigger.SettingsList.Clear();
             newTrigger.Key = TISF.TISFSettings.findNextKey(tisf.Trigger.Keys);
             newTrigger.TriggerPointSettings.VehicleClassesBits = ushort.MaxValue;
-            newTrigger.TriggerPointSettings.PredefinedTriggerApp = SmartFrame.Modules.View.TMConfigurator.Settings.PredefinedTriggerApps.trap1;
+            newTrigger.TriggerPointSettings.PredefinedTriggerApp = SmartFrame.Modules.View.TMConfigurator.Settings.PredefinedTriggerApps.ETA;
             newTrigger.TriggerPointSettings.BitsToVehicleClassListAndTriggerApp(newTrigger.TriggerPointSettings.GetObjectClassAndTriggerAppBits());
             //default: prevent statistics on static object class type
             newTrigger.TriggerPointSettings.VehicleClassesToUse.Remove(SmartFrame.Modules.View.TMConfigurator.Controls.StatisticsDisplay.VehicleClasses.staticObjects);
@@ -1731,10 +1731,10 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                 // Every trigger changed by the ETA update is forced to trap1. The visible editor
                 // is switched only when the trigger belongs to the reference zone; change handlers
                 // are paused meanwhile.
-                item.TriggerPointSettings.PredefinedTriggerApp = SmartFrame.Modules.View.TMConfigurator.Settings.PredefinedTriggerApps.trap1; //ETA for uS
+                item.TriggerPointSettings.PredefinedTriggerApp = SmartFrame.Modules.View.TMConfigurator.Settings.PredefinedTriggerApps.ETA; //ETA for uS
                 if (refZone?.Trigger.Contains(item.Key) == true)
                 {
-                    activeTPS?.SelectApp(SmartFrame.Modules.View.TMConfigurator.Settings.PredefinedTriggerApps.trap1);
+                    activeTPS?.SelectApp(SmartFrame.Modules.View.TMConfigurator.Settings.PredefinedTriggerApps.ETA);
                 }
             }
             isCombinedTriggerSettingsHandlerEnabled = true;
@@ -1999,8 +1999,8 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
             }
             if (!tisf.validTriggerKey(ts.Key))
             {
-                tpsTrigger.SelectApp(SmartFrame.Modules.View.TMConfigurator.Settings.PredefinedTriggerApps.trap1);
-                tpsTriggerContext.SelectApp(SmartFrame.Modules.View.TMConfigurator.Settings.PredefinedTriggerApps.trap1);
+                tpsTrigger.SelectApp(SmartFrame.Modules.View.TMConfigurator.Settings.PredefinedTriggerApps.ETA);
+                tpsTriggerContext.SelectApp(SmartFrame.Modules.View.TMConfigurator.Settings.PredefinedTriggerApps.ETA);
             }
             EnabledSettings();
         }
@@ -2308,7 +2308,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                     {
                         str += (string.IsNullOrEmpty(str) ? string.Empty : ", ") + item;
                     }
-                    Root.RaiseUndoRedoEvent(SmartFrame.Basic.UndoRedoEventArgs.UndoRedoCommands.Add,
+                    Root.RaiseUndoRedoEvent(SmartFrame.Basic.UndoRedoEventArgs.UndoRedoCommands.COMMIT,
                         string.Format("{0} {1} [{3}] {2}", SmartFrame.WPF.Controls.Properties.Resources.str_New, changedTrigger.Count, SmartFrame.Modules.View.TMEMConfigurator.Properties.Resources.str_TriggerElement, str));
                 }
                 SensorZones.Items.Refresh();
@@ -2353,7 +2353,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                     {
                         str += (string.IsNullOrEmpty(str) ? string.Empty : ", ") + item;
                     }
-                    Root.RaiseUndoRedoEvent(SmartFrame.Basic.UndoRedoEventArgs.UndoRedoCommands.Add,
+                    Root.RaiseUndoRedoEvent(SmartFrame.Basic.UndoRedoEventArgs.UndoRedoCommands.COMMIT,
                         string.Format("{0} {1} [{3}] {2}", SmartFrame.WPF.Controls.Properties.Resources.str_removed, changedTrigger.Count, SmartFrame.Modules.View.TMEMConfigurator.Properties.Resources.str_TriggerElement, str));
                 }
 
@@ -3048,7 +3048,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                 }
                 else
                 {
-                    Root.RaiseUndoRedoEvent(SmartFrame.Basic.UndoRedoEventArgs.UndoRedoCommands.Add, undoInfo);
+                    Root.RaiseUndoRedoEvent(SmartFrame.Basic.UndoRedoEventArgs.UndoRedoCommands.COMMIT, undoInfo);
                 }
             }
             BatchBackgroundWorker.OnWorkCompleted(BGWInfo, SmartFrame.WPF.Controls.Properties.Resources.btnLoadText, Result);
@@ -3082,7 +3082,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                     {
                         CommitChange(sensor, changed, "#noUndoRedoEvent");
                     }
-                    Root.RaiseUndoRedoEvent(SmartFrame.Basic.UndoRedoEventArgs.UndoRedoCommands.Add, undoInfo);
+                    Root.RaiseUndoRedoEvent(SmartFrame.Basic.UndoRedoEventArgs.UndoRedoCommands.COMMIT, undoInfo);
                 }
             }
             BatchBackgroundWorker.OnWorkCompleted(BGWInfo, SmartFrame.WPF.Controls.Properties.Resources.btnLoadText, Result);

@@ -1,36 +1,20 @@
 using Microsoft.DirectX;
 using Microsoft.DirectX.Direct3D;
 using Newtonsoft.Json;
-using SmartFrame.App.Services;
-using SmartFrame.App.Settings.Module.Service;
-using SmartFrame.App.Settings.Module.TMEM;
-using SmartFrame.App.Settings.Module.Utility;
 using SmartFrame.App.Settings.Module.View;
 using SmartFrame.Generic;
-using SmartFrame.Generic.Data.Serialization;
 using SmartFrame.Generic.DX3D;
-using SmartFrame.Generic.DX3D.Graphics;
-using SmartFrame.Generic.DX3D.Graphics.MDXUtils;
-using SmartFrame.Generic.DX3D.Graphics.MDXUtils3D;
-using SmartFrame.Generic.DX3D.Graphics.Renderers;
 using SmartFrame.Generic.Interfaces;
 using SmartFrame.Generic.Interfaces.DX3D;
-using SmartFrame.Generic.DX3D.Graphics.DX3DObjects;
-using SmartFrame.Generic.Data;
 using SmartFrame.Generic.ControlProxies;
-using SmartFrame.Generic.UI;
 using SmartFrame.Modules.View.TargetDraw;
 using SmartFrame.Modules.View.TMEMConfigurator.ContextMenus;
 using SmartFrame.Modules.View.TMEMConfigurator.ControlProxies;
 using SmartFrame.Modules.View.TMEMConfigurator.TISF;
 using SmartFrame.Modules.View.TMConfigurator.MDXControl;
 using SmartFrame.Modules.View.DebugRecorder;
-using SmartFrame.Modules.View.TargetDraw.Dialogs;
 using SmartFrame.Modules.View.TargetDraw.Controls;
-using SmartFrame.Project;
 using SmartFrame.WPF.Controls;
-using SmartFrame.WPF.GUIHelper.MessageBoxes;
-using SMSEthernet;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -40,14 +24,13 @@ using System.Windows.Controls;
 using System.Windows.Forms;
 using System.Windows.Input;
 using System.Windows.Media;
-using DataPro.Commander;
-using DataPro.Interpretation;
-using OSM;
-using View_DataRecorder.Controls.RenderControls;
 using ContextMenu = System.Windows.Controls.ContextMenu;
 using MenuItem = System.Windows.Controls.MenuItem;
 using ComboBox = System.Windows.Controls.ComboBox;
 using ToolTip = System.Windows.Controls.ToolTip;
+using LaneSettings = SmartFrame.Modules.View.TMEMConfigurator.TISF.LaneSettings;
+using WPFHostControl = SmartFrame.Modules.View.TMEMConfigurator.ContextMenus.WPFHostControl;
+using Blend = Microsoft.DirectX.Direct3D.Blend;
 
 namespace SmartFrame.Modules.View.TMEMConfigurator
 {
@@ -163,8 +146,6 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
 
         #region D3D12 Actions (CTORME)
 
-        internal List<Type> objectTypesToSuppressDefaultContext = new List<Type>();
-        internal List<Object> handledObjects;
 
         #endregion
 
@@ -510,7 +491,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
             // Layers are drawn from `Background` up to, but not including, `Layers`. Each layer
             // renders every type in `RenderingOrder`, so the type order decides stacking within a
             // layer.
-            for (DX3DLayers layer = DX3DLayers.Background; layer < DX3DLayers.Layers; ++layer)
+            for (DX3DLayers layer = DX3DLayers.Base; layer < DX3DLayers.MaxLayer; ++layer)
             {
                 // The depth buffer is cleared before each layer so that a layer is never hidden by
                 // depth values left by a lower layer. Later layers therefore always draw on top.

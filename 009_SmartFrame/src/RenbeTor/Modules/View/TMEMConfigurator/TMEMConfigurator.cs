@@ -15,21 +15,12 @@ using SmartFrame.Basic;
 using SmartFrame.Generics;
 using SmartFrame.Modules.DataPro.Commander;
 using SmartFrame.Modules.DataPro.Interpretation;
-using SmartFrame.App.Generics;
 using SmartFrame.App.Settings.Module.View;
 using SmartFrame.Modules.View.DataRecorder;
-using SmartFrame.Modules.View.SensorAdjustment;
-using SmartFrame.Modules.View.SensorAdjustment.Basic;
 using SmartFrame.Modules.View.TargetDraw;
 using SmartFrame.Modules.View.TMConfigurator.MDXControl;
-using SmartFrame.Modules.View.TMConfigurator.Forms;
 using SmartFrame.Modules.View.TMEMConfigurator.TISF;
-using SmartFrame.Modules.View.TMEMConfigurator.TISF.Messages;
-using SmartFrame.Modules.View.TMEMConfigurator.TISF.Messages.Base;
-using SmartFrame.Modules.View.TMEMConfigurator.TISF.SensorTracking;
-using SmartFrame.Modules.View.TMEMConfigurator.TISFMessages;
 using SmartFrame.Modules.View.TMEMConfigurator.Helper;
-using EM_Config;
 
 using Microsoft.DirectX;
 using Microsoft.DirectX.Direct3D;
@@ -38,10 +29,7 @@ using SmartFrame.Modules.HW.SMSEthernet;
 using SmartFrame.Modules.View.SMSCommand;
 using SmartFrame.WPF.Controls;
 
-using SmartFrame.Modules.View.TargetDraw.Configuration;
-using AzuJsonDotNet.Extensions;
 using System.Windows.Media.Animation;
-using SmartFrame.Modules.View.TMEMConfigurator.SWIFT;
 
 namespace SmartFrame.Modules.View.TMEMConfigurator
 {

@@ -13,30 +13,18 @@ using WindowsFormsIntegration = System.Windows.Forms.Integration;
 
 using SmartFrame.Basic;
 using SmartFrame.Basic.HttpClient.Interfaces;
-using SmartFrame.Basic.REST;
 using SmartFrame.Util;
 using SmartFrame.Generic;
 using SmartFrame.Modules.View.TargetDraw;
 using SmartFrame.Modules.View.TMConfigurator;
 using SmartFrame.App.Settings.Module.View;
-using SmartFrame.App.Forms.Connection.MXPFilter;
 using SmartFrame.WPF.Controls;
-using SmartFrame.WPF.Util;
-using SmartFrame.Modules.View.TMConfigurator.CoverageCalc;
-using SmartFrame.Modules.View.TMConfigurator.Util;
 using SmartFrame.Modules.View.TMConfigurator.Controls.StatisticsDisplay;
 using SmartFrame.App.Forms.Connection;
-using SmartFrame.Modules.View.SensorCmdSender;
 using SmartFrame.Generics;
 using SmartFrame.Modules.View.Sensor3DPosition;
 using SmartFrame.Modules.View.DataRecorder;
 
-using microcom = SmartFrame.App.Forms.MuCoMan;
-using ISFParam = System.Tuple<SmartFrame.App.Module.IO.ExchangeFormat, SmartFrame.App.Module.Process.ExecutionContext>;
-using LpmParam = System.Tuple<SmartFrame.App.Module.IO.ExchangeFormat, SmartFrame.App.Module.Process.ExecutionContext>;
-using CfgParamCT = System.Tuple<System.Collections.Generic.Dictionary<string, SmartFrame.App.Module.IO.ExchangeFormat>, SmartFrame.App.Module.Process.ExecutionContext>;
-using CfgParamWT = System.Tuple<SmartFrame.App.Module.IO.ExchangeFormat, SmartFrame.App.Module.Process.ExecutionContext>;
-using XppParam = System.Tuple<SmartFrame.App.Module.IO.ExchangeFormat, SmartFrame.App.Module.Process.ExecutionContext>;
 
 using System.Diagnostics;
 using System.Windows.Forms;
@@ -378,15 +366,15 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
 			if (level > PedestrianDetectionLevel) {
 				return WPF.Controls.Properties.Resources.str_Any;
 			} else if (level > BikeDetectionLevel + 0.1) {
-				return RenbeTorConfigurator.Properties.Resources.stringVehicleClassesPedestrian;
+				return SmartFrameConfigurator.Properties.Resources.stringVehicleClassesPedestrian;
 			} else if (level > CarDetectionLevel + 0.1) {
-				return RenbeTorConfigurator.Properties.Resources.stringVehicleClassesBike;
+				return SmartFrameConfigurator.Properties.Resources.stringVehicleClassesBike;
 			} else if (level > TruckDetectionLevel + 0.1) {
-				return RenbeTorConfigurator.Properties.Resources.stringVehicleClassesSmallCar;
+				return SmartFrameConfigurator.Properties.Resources.stringVehicleClassesSmallCar;
 			} else if (level > 0.1) {
-				return RenbeTorConfigurator.Properties.Resources.stringVehicleClassesTruck;
+				return SmartFrameConfigurator.Properties.Resources.stringVehicleClassesTruck;
 			} else {
-				return RenbeTorConfigurator.Properties.Resources.stringVehicleClassesUndefined;
+				return SmartFrameConfigurator.Properties.Resources.stringVehicleClassesUndefined;
 			}
 		}
 

@@ -97,6 +97,19 @@ namespace SmartFrame.Modules.View.RALBETOCommand.Batch
         }
 
         /// <summary>
+        /// Adds the entry with its address adjusted from interface version vf to the device's
+        /// version; an address the device's version cannot take is not added.
+        /// </summary>
+        public void AddUATEntry(int section, int parameter, object value, MessageType type, ushort index0, ushort index1,
+            bool isOptional, int vf, SmartFrame.Basic.SMSInterfaceUtils.InterfaceID interfaceID)
+        {
+            if (CommandVersionUtils.AdjustParCallParameter(ref section, ref parameter, ref index0, ref index1, interfaceID, vf, this.Device))
+            {
+                this.AddUATEntry(section, parameter, value, type, index0, index1, isOptional);
+            }
+        }
+
+        /// <summary>
         /// Lazily changes each UAT query's version in place to one the device accepts, so
         /// enumerating twice does the same work again. It throws while enumerating if a version
         /// cannot be mapped.

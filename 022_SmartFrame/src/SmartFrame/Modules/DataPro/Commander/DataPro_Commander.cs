@@ -2902,7 +2902,13 @@ namespace SmartFrame.Modules.DataPro.Commander
             }
         }
 
-        public enum ResultStatus { Idle, Sending, Succeeded, Warning, Failed, NotHandled };
+        public enum ResultStatus { Idle, Sending, Succeeded, Warning, Failed, NotHandled,
+            // Names the commander views (parts 025 and 047) use; "error" is a failure reported with a warning.
+            Sent = Sending, PENDING = Sending, indetermined = Sending,
+            Success = Succeeded, SUCCEEDED = Succeeded, OK = Succeeded,
+            WARNING = Warning, error = Warning,
+            Failure = Failed, ERROR = Failed, fail = Failed,
+            TimeOut = NotHandled + 1, MethodExit };
 
         public class ExecResult
         {

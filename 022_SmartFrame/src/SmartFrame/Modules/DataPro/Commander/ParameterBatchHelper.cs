@@ -1676,6 +1676,12 @@ namespace SmartFrame.Modules.DataPro.Commander
             AddUATParameterQueryToSend(uatPQTS);
         }
 
+        public void AddUATToBatch(int busNr, int deviceID, int action, int parNr, Object value, ReadWriteModes rwMode, DataTypes parDataType, string busString, string deviceString, bool noReadBack, ushort index1, ushort index2, ushort index3, ushort index4, ushort index5, ushort index6, ushort index7, ushort index8)
+        {
+            var uatPQTS = new UATParameterQueryToSend(busNr, deviceID, action, parNr, value, rwMode, parDataType, busString, deviceString, noReadBack, index1, index2, index3, index4, index5, index6, index7, index8);
+            AddUATParameterQueryToSend(uatPQTS);
+        }
+
         #endregion Variant with Index
 
         #region UAT only

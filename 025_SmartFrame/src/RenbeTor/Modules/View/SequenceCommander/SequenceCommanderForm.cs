@@ -5,17 +5,13 @@ using System.Windows;
 using System.Windows.Forms;
 using System.Windows.Forms.Integration;
 
-using SmartFrame.Object.Basics.Arithmetic;
 using SmartFrame.App.Manager;
 using SmartFrame.App.Module;
-using SmartFrame.App.Module.Cmd;
 using SmartFrame.App.Properties;
 using SmartFrame.App.Settings;
 using SmartFrame.App.Settings.Module.View;
 using SmartFrame.WPF.Controls;
-using SmartFrame.WPF.Frames;
 using SmartFrame.Modules.View.SMSCommand;
-using SmartFrame.App.Module.IO.ModuleCommands;
 
 namespace SmartFrame.Modules.View.SequenceCommander
 {

@@ -4,14 +4,10 @@ using SmartFrame.App;
 using SmartFrame.App.Settings;
 using System.ComponentModel;
 using System.Windows.Controls;
-using SmartFrame.App.Protocol;
 using System.Collections;
-using SmartFrame.Modules.View.Diagnostic;
-using SmartFrame.App.Promotion.Generic;
 using SmartFrame.Util;
 using System.Windows;
 using SmartFrame.Generic;
-using SmartFrame.App.Object.Communicate;
 using SmartFrame.App.Settings.Module.DataPro;
 using SmartFrame.Modules.View.SMSCommand;
 

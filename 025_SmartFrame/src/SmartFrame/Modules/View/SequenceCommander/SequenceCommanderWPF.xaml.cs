@@ -6,7 +6,6 @@ using SmartFrame.Basic;
 using SmartFrame.Modules.DataPro.Commander;
 using SmartFrame.Modules.View.SequenceCommander.Controls;
 using SmartFrame.Modules.View.SMSCommand;
-using SmartFrame.Modules.View.SMSCommand.Editors;
 using SmartFrame.WPF.Controls;
 using System;
 using System.Collections.Generic;

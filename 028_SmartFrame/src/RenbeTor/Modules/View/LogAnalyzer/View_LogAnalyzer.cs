@@ -490,7 +490,7 @@ namespace SmartFrame.Modules.View.LogAnalyzer
         }
         public void UpdateView()
         {
-            UpdateViewByTrigger(this, EventArgs.Empty);
+            UpdateView(this, new DataEventArgs(null));
         }
         public void UpdateSettings()
         {

@@ -1,5 +1,4 @@
 using SmartFrame.App.Manager;
-using SmartFrame.WPF.Converter;
 using System.Collections.Generic;
 
 namespace SmartFrame.Modules.View.LogAnalyzer

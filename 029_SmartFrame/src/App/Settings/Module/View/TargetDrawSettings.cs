@@ -23,6 +23,7 @@ namespace SmartFrame.App.Settings.Module.View
     //     Settings for the TargetDraw view.
     [SFPropertyAccessControlAttribute(NotAllowedUserLevels = new SFUserLevel[] { SFUserLevel.PMStandAlone })]
     [Browsable(true)]
+    [Serializable]
     public class TargetDrawSettings : MDX2DFalseColoursFormSettings
     {
         public class HeightFilterEditor : GenericDictionaryEditor<int, HeightDrawingFilter>

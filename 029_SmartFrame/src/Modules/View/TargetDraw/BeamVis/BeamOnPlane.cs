@@ -537,7 +537,9 @@ namespace SmartFrame.Modules.View.TargetDraw.BeamVis
             Plain = 0,
             Thresholds = 1,
             JET = 2,
-            Hollow = 3
+            Hollow = 3,
+            // Name the traffic configurator (part 016) uses for the plain beam drawn over the view.
+            Overlay = Plain
         }
 
         public class BeamOnPlaneDrawingSettings

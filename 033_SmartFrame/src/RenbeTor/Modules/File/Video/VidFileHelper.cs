@@ -66,7 +66,7 @@ namespace SmartFrame.Modules.File.Video
                         firstTS = startClock;
                     }
                     long endTS = 0;
-                    long lastSavedTS = firstTS;
+                    long lastSavedTS = startClock;
                     for(int i=0;i<timestamps.Count;i++) {
                         endTS = startClock + (timestamps[i] - firstTS);
                         // Clamps values so the written clocks never decrease.

@@ -1,4 +1,3 @@
-using SmartFrame.Generics.DataCommander;
 
 namespace SmartFrame.Modules.View.DataRecorder
 {

@@ -1,9 +1,8 @@
 using SmartFrame.App.Settings.Module.View;
 using SmartFrame.App.View;
 using SmartFrame.Basic;
-using SmartFrame.HmiClient;
 using SmartFrame.Modules.DataPro.Commander;
-using SmartFrame.Modules.DataPro.Commander.ConcreteCommands;
+using SmartFrame.Modules.View.RALBETOCommand;
 using SmartFrame.Modules.View.DataRecorder.Properties;
 using System;
 using System.Collections.Generic;

@@ -5,15 +5,13 @@ namespace SmartFrame.Modules.View.DataRecorder
     using System.Linq;
     using System.Windows;
     using System.Windows.Controls;
-    using SmartFrame.App.Detectors;
     using SmartFrame.App.Forms.Controller;
     using SmartFrame.App.Manager;
     using SmartFrame.App.Settings;
     using SmartFrame.App.Settings.Module.View;
     using SmartFrame.Basic;
-    using SmartFrame.Basic.Logging;
     using SmartFrame.Modules.DataPro.Commander;
-    using SmartFrame.Modules.GenericControls.Controls.Buttons;
+    using SmartFrame.Modules.View.RALBETOCommand;
 
     /// <summary>
     /// Interaction logic for DataRecorderWPF.xaml
@@ -146,7 +144,7 @@ namespace SmartFrame.Modules.View.DataRecorder
                 if (item != 555)
                 {
                     // The activate and deactivate commands differ only in their last value.
-                    raiseCommandEvent(new SingleUATCommandEventArgs((int)item, 255, 260, 37, 4127));
+                    raiseCommandEvent(new SingleUATCommandEventArgs(255, (int)item, 260, 37, 4127));
                 }
             }
         }
@@ -163,7 +161,7 @@ namespace SmartFrame.Modules.View.DataRecorder
             {
                 if (item != 555)
                 {
-                    raiseCommandEvent(new SingleUATCommandEventArgs((int)item, 255, 260, 37, 0));
+                    raiseCommandEvent(new SingleUATCommandEventArgs(255, (int)item, 260, 37, 0));
                 }
             }
         }
@@ -314,7 +312,7 @@ namespace SmartFrame.Modules.View.DataRecorder
                 this.setFilter(item, DataRecorderCommandEventArgs.EventType.FILTER_CUSTOM);
             }
             // The start command is raised last, after all filters have been sent.
-            this.raiseCommandEvent(new SingleUATCommandEventArgs(item.BusNr, item.CoProcessorID,
+            this.raiseCommandEvent(new SingleUATCommandEventArgs(item.CoProcessorID, item.BusNr,
                                                                  265,
                                                                  60, 0));
         }
@@ -335,12 +333,12 @@ namespace SmartFrame.Modules.View.DataRecorder
             uint idTo = (uint)(item.UseIDRangeLimit ? (int)(uint)item.IDRangeEnd : (int)2048);
             // Sub-indices 4 to 8 carry the playback limits, and all of them are raised before the
             // start command on the last line.
-            this.raiseCommandEvent(new SingleUATCommandEventArgs(item.BusNr, item.CoProcessorID, 262, 4, fromTimestamp));
-            this.raiseCommandEvent(new SingleUATCommandEventArgs(item.BusNr, item.CoProcessorID, 262, 5, toTimestamp));
-            this.raiseCommandEvent(new SingleUATCommandEventArgs(item.BusNr, item.CoProcessorID, 262, 6, (int)idFrom));
-            this.raiseCommandEvent(new SingleUATCommandEventArgs(item.BusNr, item.CoProcessorID, 262, 7, (int)idTo));
-            this.raiseCommandEvent(new SingleUATCommandEventArgs(item.BusNr, item.CoProcessorID, 262, 8, item.MaxNrMessages));
-            this.raiseCommandEvent(new SingleUATCommandEventArgs(item.BusNr, item.CoProcessorID, 265, 61, 0));
+            this.raiseCommandEvent(new SingleUATCommandEventArgs(item.CoProcessorID, item.BusNr, 262, 4, fromTimestamp));
+            this.raiseCommandEvent(new SingleUATCommandEventArgs(item.CoProcessorID, item.BusNr, 262, 5, toTimestamp));
+            this.raiseCommandEvent(new SingleUATCommandEventArgs(item.CoProcessorID, item.BusNr, 262, 6, (int)idFrom));
+            this.raiseCommandEvent(new SingleUATCommandEventArgs(item.CoProcessorID, item.BusNr, 262, 7, (int)idTo));
+            this.raiseCommandEvent(new SingleUATCommandEventArgs(item.CoProcessorID, item.BusNr, 262, 8, item.MaxNrMessages));
+            this.raiseCommandEvent(new SingleUATCommandEventArgs(item.CoProcessorID, item.BusNr, 265, 61, 0));
         }
 
         private void stop(DataRecorderDevice item)
@@ -351,7 +349,7 @@ namespace SmartFrame.Modules.View.DataRecorder
             }
             item.IsPlayingPending = false;
             item.IsRecordingPending = false;
-            this.raiseCommandEvent(new SingleUATCommandEventArgs(item.BusNr, item.CoProcessorID, 265, 62, 0));
+            this.raiseCommandEvent(new SingleUATCommandEventArgs(item.CoProcessorID, item.BusNr, 265, 62, 0));
         }
 
         private void delete(DataRecorderDevice item)
@@ -360,7 +358,7 @@ namespace SmartFrame.Modules.View.DataRecorder
             {
                 return;
             }
-            this.raiseCommandEvent(new SingleUATCommandEventArgs(item.BusNr, item.CoProcessorID, 265, 63, 0));
+            this.raiseCommandEvent(new SingleUATCommandEventArgs(item.CoProcessorID, item.BusNr, 265, 63, 0));
         }
 
         private int CheckStatisticFilter(DataRecorderDevice item)
@@ -593,13 +591,13 @@ namespace SmartFrame.Modules.View.DataRecorder
             }
             // The order is fixed: first the global active flag, then sub-indices 0 to 4 of the
             // chosen slot (start, continue, enable, filter-continue, zero), and then a Save.
-            this.raiseCommandEvent(new SingleUATCommandEventArgs(item.BusNr, item.CoProcessorID, 260, 50, item.FilterActive ? 1 : 0, rwMode, sendImmediately));
-            this.raiseCommandEvent(new SingleUATCommandEventArgs(item.BusNr, item.CoProcessorID, 268, 0, (int)idStart, rwMode, sendImmediately, filterIndex, (ushort)0, (ushort)0, (ushort)0));
-            this.raiseCommandEvent(new SingleUATCommandEventArgs(item.BusNr, item.CoProcessorID, 268, 0, (int)idContinue, rwMode, sendImmediately, filterIndex, (ushort)1, (ushort)0, (ushort)0));
-            this.raiseCommandEvent(new SingleUATCommandEventArgs(item.BusNr, item.CoProcessorID, 268, 0, setFilter, rwMode, sendImmediately, filterIndex, (ushort)2, (ushort)0, (ushort)0));
-            this.raiseCommandEvent(new SingleUATCommandEventArgs(item.BusNr, item.CoProcessorID, 268, 0, (int)filterContinue, rwMode, sendImmediately, filterIndex, (ushort)3, (ushort)0, (ushort)0));
-            this.raiseCommandEvent(new SingleUATCommandEventArgs(item.BusNr, item.CoProcessorID, 268, 0, 0, rwMode, sendImmediately, filterIndex, (ushort)4, (ushort)0, (ushort)0));
-            this.raiseCommandEvent(new SingleUATCommandEventArgs(item.BusNr, item.CoProcessorID, CommandEventArgs.CommandType.Save));
+            this.raiseCommandEvent(new SingleUATCommandEventArgs(item.CoProcessorID, item.BusNr, 260, 50, item.FilterActive ? 1 : 0, rwMode, sendImmediately));
+            this.raiseCommandEvent(new SingleUATCommandEventArgs(item.CoProcessorID, item.BusNr, 268, 0, (int)idStart, rwMode, sendImmediately, filterIndex, (ushort)0, (ushort)0, (ushort)0));
+            this.raiseCommandEvent(new SingleUATCommandEventArgs(item.CoProcessorID, item.BusNr, 268, 0, (int)idContinue, rwMode, sendImmediately, filterIndex, (ushort)1, (ushort)0, (ushort)0));
+            this.raiseCommandEvent(new SingleUATCommandEventArgs(item.CoProcessorID, item.BusNr, 268, 0, setFilter, rwMode, sendImmediately, filterIndex, (ushort)2, (ushort)0, (ushort)0));
+            this.raiseCommandEvent(new SingleUATCommandEventArgs(item.CoProcessorID, item.BusNr, 268, 0, (int)filterContinue, rwMode, sendImmediately, filterIndex, (ushort)3, (ushort)0, (ushort)0));
+            this.raiseCommandEvent(new SingleUATCommandEventArgs(item.CoProcessorID, item.BusNr, 268, 0, 0, rwMode, sendImmediately, filterIndex, (ushort)4, (ushort)0, (ushort)0));
+            this.raiseCommandEvent(new SingleUATCommandEventArgs(item.CoProcessorID, item.BusNr, CommandEventArgs.CommandType.Save));
         }
 
         private void setRecordTimestamp(DataRecorderDevice item)
@@ -609,8 +607,8 @@ namespace SmartFrame.Modules.View.DataRecorder
                 return;
             }
             // Each of these settings is written and then followed by a Save.
-            this.raiseCommandEvent(new SingleUATCommandEventArgs(item.BusNr, item.CoProcessorID, 262, 0, item.RecordTimestamp ? 1 : 0));
-            this.raiseCommandEvent(new SingleUATCommandEventArgs(item.BusNr, item.CoProcessorID, CommandEventArgs.CommandType.Save));
+            this.raiseCommandEvent(new SingleUATCommandEventArgs(item.CoProcessorID, item.BusNr, 262, 0, item.RecordTimestamp ? 1 : 0));
+            this.raiseCommandEvent(new SingleUATCommandEventArgs(item.CoProcessorID, item.BusNr, CommandEventArgs.CommandType.Save));
         }
 
         private void setEndlessLoop(DataRecorderDevice item)
@@ -620,8 +618,8 @@ namespace SmartFrame.Modules.View.DataRecorder
                 return;
             }
             // The value is inverted: endless loop on sends 0, and off sends 1.
-            this.raiseCommandEvent(new SingleUATCommandEventArgs(item.BusNr, item.CoProcessorID, 262, 2, item.EndlessLoop ? 0 : 1));
-            this.raiseCommandEvent(new SingleUATCommandEventArgs(item.BusNr, item.CoProcessorID, CommandEventArgs.CommandType.Save));
+            this.raiseCommandEvent(new SingleUATCommandEventArgs(item.CoProcessorID, item.BusNr, 262, 2, item.EndlessLoop ? 0 : 1));
+            this.raiseCommandEvent(new SingleUATCommandEventArgs(item.CoProcessorID, item.BusNr, CommandEventArgs.CommandType.Save));
         }
 
         private void setAutostart(DataRecorderDevice item)
@@ -630,8 +628,8 @@ namespace SmartFrame.Modules.View.DataRecorder
             {
                 return;
             }
-            this.raiseCommandEvent(new SingleUATCommandEventArgs(item.BusNr, item.CoProcessorID, 262, 3, item.Autostart ? 1 : 0));
-            this.raiseCommandEvent(new SingleUATCommandEventArgs(item.BusNr, item.CoProcessorID, CommandEventArgs.CommandType.Save));
+            this.raiseCommandEvent(new SingleUATCommandEventArgs(item.CoProcessorID, item.BusNr, 262, 3, item.Autostart ? 1 : 0));
+            this.raiseCommandEvent(new SingleUATCommandEventArgs(item.CoProcessorID, item.BusNr, CommandEventArgs.CommandType.Save));
         }
     }
 }

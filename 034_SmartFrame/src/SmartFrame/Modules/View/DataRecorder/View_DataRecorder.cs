@@ -11,6 +11,7 @@ using SmartFrame.Basic;
 using SmartFrame.Basic.CANSpec;
 using SmartFrame.Modules.DataPro.Commander;
 using SmartFrame.Modules.View.SMSCommand;
+using SmartFrame.Modules.View.RALBETOCommand;
 using SmartFrame.WPF.Controls;
 using System;
 using System.Collections.Generic;
@@ -212,7 +213,7 @@ namespace SmartFrame.Modules.View.DataRecorder
                     // commander's first SFCommand sink only when no such connection exists yet,
                     // and returns true only if a connection was newly made.
                     if (mm.FindConnection(settings.InterfaceInfoList[1].ID, dataInterfaceInfo.ID) == null &&
-                        mm.Connect(settings.InterfaceInfoList[1], dataInterfaceInfo) != null)
+                        mm.Connect(settings.InterfaceInfoList[1].ID, dataInterfaceInfo.ID) != null)
                         return true;
 
                     // Only the first SFCommand sink is considered, even if it is already
@@ -295,8 +296,8 @@ namespace SmartFrame.Modules.View.DataRecorder
                     // The flag is set before queuing so that repeated IsAlive changes while the
                     // request waits in the queue do not queue duplicates.
                     device.TimeOutRequestActive = true;
-                    CommandEventArgs timeObj = new SingleUATCommandEventArgs(device.BusNr,
-                        device.CoProcessorID, 260, 38,
+                    CommandEventArgs timeObj = new SingleUATCommandEventArgs(device.CoProcessorID,
+                        device.BusNr, 260, 38,
                             1, ReadWriteModes.ReadSingleVolatile, false);
                     timeObj.HandleCommandResult += delegate (object o)
                     {
@@ -564,8 +565,8 @@ namespace SmartFrame.Modules.View.DataRecorder
                     {
                         object result = null;
                         int actionID = 0, coPro = 0, paraID = 0, busNr = 0;
-                        ParameterBatchHelperUtils.ParameterQueryToSend.GetActionAndParNrFromQueryID(queryID, ref busNr,
-                            ref coPro, ref actionID, ref paraID);
+                        ParameterBatchHelperUtils.ParameterQueryToSend.GetActionAndParNrFromQueryID(queryID, out busNr,
+                            out coPro, out actionID, out paraID);
 
                         // Action IDs of 260 and above are read from the UAT parameter store; lower
                         // IDs are read from the plain parameter store.

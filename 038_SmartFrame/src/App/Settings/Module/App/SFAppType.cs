@@ -65,5 +65,11 @@ namespace SmartFrame.App.Settings.Module.App
         // App levels File_Video (part 033) shows its overlay export in: replay, record and replay.
         replay,
         both,
+        // App level the traffic configurator (part 053) offers fewer drawing options in.
+        Demo,
+        // App levels the TMEM configurator settings (part 009) hide their 2D-FFT options from.
+        Maps,
+        ServerApp,
+        DataPro,
     }
 }

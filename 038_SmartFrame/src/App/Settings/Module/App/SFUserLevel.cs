@@ -97,5 +97,7 @@ namespace SmartFrame.App.Settings.Module.App
         // Levels parts 026 and 046 name.
         SFUserLevelTechnician,
         Test = TestingUser,
+        // Level part 016 names.
+        DisplayUser = 500,
     }
 }

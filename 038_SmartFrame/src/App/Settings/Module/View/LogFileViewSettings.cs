@@ -53,6 +53,25 @@ namespace SmartFrame.App.Settings.Module.View
             set { SetValue(value, "LogFileIntervall"); }
         }
 
+        /// <summary>
+        /// Order of the log view: newest entry first or last.
+        /// </summary>
+        public bool LogFileMonitorNewestOnTop
+        {
+            get { return GetValue(false); }
+            set { SetValue(value); }
+        }
+
+        /// <summary>
+        /// Rows of the log view (RowCount; -1: no limit).
+        /// </summary>
+        public DataGridControlSettings DataGridControlSettings
+        {
+            get { return GetValue(() => new DataGridControlSettings()); }
+            set { SetValue(value); }
+        }
+
+
         public LogFileViewSettings() : base()
         {
         }

@@ -1,9 +1,11 @@
-using SmartFrame.App.Settings.Data;
+using System;
+using SmartFrame.App.Settings.Module;
 using System.Collections.Generic;
 using System.Drawing;
 
 namespace SmartFrame.App.Settings.Module.View
 {
+    [Serializable]
     public class DebugRecorderSettings : ViewSettings
     {
         public DebugRecorderSettings() : base()

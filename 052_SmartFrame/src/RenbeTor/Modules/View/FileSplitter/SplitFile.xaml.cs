@@ -1438,9 +1438,9 @@ namespace SmartFrame.Modules.View.FileSplitter
                         #region umrr2
                         case (".umrr2"):
                             LogFileManager.Instance.WriteToLogFile(Properties.Resources.logMsgInitialize + " " + Properties.Resources.logMsgUmrr2);
-                            umrr2.FileDescriptor = new byte[DataPro.UMRR.FileDescriptor.SizeOf];
+                            umrr2.FileDescriptor = new byte[Basic.FileDescriptor.SizeOf];
                             umrr2.TimingClockFrequency = new byte[8];
-                            if (fileLength < DataPro.UMRR.FileDescriptor.SizeOf)
+                            if (fileLength < Basic.FileDescriptor.SizeOf)
                             {
                                 throw new System.Exception("Invalid UMRR2-File descriptor");
                             }
@@ -1516,7 +1516,7 @@ namespace SmartFrame.Modules.View.FileSplitter
                                 using (BinaryReader br = new BinaryReader(new FileStream(item, FileMode.Open, FileAccess.Read, FileShare.Read)))
                                 {
                                     br.BaseStream.Seek(0, SeekOrigin.Begin);
-                                    br.Read(umrr2.FileDescriptor, 0, DataPro.UMRR.FileDescriptor.SizeOf);
+                                    br.Read(umrr2.FileDescriptor, 0, Basic.FileDescriptor.SizeOf);
 
                                     br.BaseStream.Seek(fileLength - 32, SeekOrigin.Begin);
                                     br.Read(umrr2.MetadDataBlok, 0, 32);
@@ -1580,7 +1580,7 @@ namespace SmartFrame.Modules.View.FileSplitter
                                     // data is used to build a .vidx with one entry per frame.
                                     if (vidFileInfo.Length == 32) // 16 Byte HEader + 16 byte Trailer
                                     {
-                                        if (VidFileHelper.ReadClockAndFrequency(AVIfilename, ref startClock, ref clockFrequency))
+                                        if (VidFileHelper.ReadClockAndFrequency(AVIfilename, out startClock, out clockFrequency))
                                         {
                                             AVIfilename = CreateValidVidFileFromAVI(item, ".vidx", startClock, clockFrequency);
                                         }

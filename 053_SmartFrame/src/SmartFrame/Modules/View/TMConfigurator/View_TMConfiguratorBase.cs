@@ -3,7 +3,7 @@ namespace SmartFrame.Modules.View.TMConfigurator
     using global::SmartFrame.App.Manager;
     using global::SmartFrame.App.Module;
     using global::SmartFrame.Modules.DataPro.Interpretation;
-    using global::SmartFrame.Modules.Models;
+    using global::SmartFrame.Basic.CANSpec;
     using global::SmartFrame.Modules.View.TargetDraw;
     using System.Collections.Generic;
     using System.Windows.Forms;

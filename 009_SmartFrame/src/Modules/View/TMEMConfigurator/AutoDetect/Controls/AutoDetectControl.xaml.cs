@@ -9,7 +9,6 @@ using SmartFrame.App.Manager;
 using SmartFrame.Basic;
 using SmartFrame.Generics;
 
-using SmartFrame.Modules.View.TMEMConfigurator.ClientTypes;
 using SmartFrame.Modules.View.TMEMConfigurator.Helper;
 using SmartFrame.Modules.View.TMEMConfigurator.TISF;
 

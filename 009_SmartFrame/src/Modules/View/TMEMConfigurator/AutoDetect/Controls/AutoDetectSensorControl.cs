@@ -202,7 +202,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.AutoDetect.Controls
                 {
                     // ConnectionStates holds flag values, so any state with the Connect bit set
                     // counts as connected.
-                    if (0 != ((int)state & (int)App.Forms.Connection.ConnectionState.Connect))
+                    if (0 != ((int)state & (int)App.Forms.Connection.ConnectionState.OPEN))
                     {
                         connected = true;
                         break;
@@ -240,13 +240,13 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.AutoDetect.Controls
                 }
                 else if (conn is App.Forms.Connection.ISMSEthernetConnection || conn is App.Forms.Connection.ISMSEtherentClientConnection || conn is App.Forms.Connection.IUMRRUDPConnection)
                 {
-                    if (availableCommDict.ContainsKey(CommunicationType.SMSEthernet))
+                    if (availableCommDict.ContainsKey(CommunicationType.SMS_ETHERNET))
                     {
-                        availableCommDict[CommunicationType.SMSEthernet] |= !conn.IsConnectionSuspended;
+                        availableCommDict[CommunicationType.SMS_ETHERNET] |= !conn.IsConnectionSuspended;
                     }
                     else
                     {
-                        availableCommDict[CommunicationType.SMSEthernet] = !conn.IsConnectionSuspended;
+                        availableCommDict[CommunicationType.SMS_ETHERNET] = !conn.IsConnectionSuspended;
                     }
                 }
                 else if (conn is App.Forms.Connection.IMoxaOnCellConnection || conn is App.Forms.Connection.IUMRRClientConnection || conn is App.Forms.Connection.IUMRRTMIBClientConnection)

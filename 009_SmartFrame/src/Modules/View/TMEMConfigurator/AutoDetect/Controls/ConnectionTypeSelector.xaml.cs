@@ -28,10 +28,10 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.AutoDetect.Controls
                 case CommunicationType.CAN:
                 case CommunicationType.RS485:
                 case CommunicationType.ETHERNET:
-                case CommunicationType.SMSETHERNET:
+                case CommunicationType.SMS_ETHERNET:
                     break;
                 default:
-                    current = CommunicationType.SMSETHERNET;
+                    current = CommunicationType.SMS_ETHERNET;
                     break;
             }
 
@@ -63,13 +63,13 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.AutoDetect.Controls
             {
                 sel.ethernet.IsEnabled = connections[CommunicationType.ETHERNET];
             }
-            if (!connections.ContainsKey(CommunicationType.SMSETHERNET))
+            if (!connections.ContainsKey(CommunicationType.SMS_ETHERNET))
             {
                 sel.smsethernet.Visibility = Visibility.Collapsed;
             }
             else
             {
-                sel.smsethernet.IsEnabled = connections[CommunicationType.SMSETHERNET];
+                sel.smsethernet.IsEnabled = connections[CommunicationType.SMS_ETHERNET];
             }
 
             switch (current)
@@ -83,7 +83,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.AutoDetect.Controls
                 case CommunicationType.ETHERNET:
                     sel.ethernet.IsChecked = true;
                     break;
-                case CommunicationType.SMSETHERNET:
+                case CommunicationType.SMS_ETHERNET:
                     sel.smsethernet.IsChecked = true;
                     break;
             }
@@ -114,7 +114,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.AutoDetect.Controls
                 }
                 if (smsethernet.IsChecked.HasValue && smsethernet.IsChecked.Value)
                 {
-                    return CommunicationType.SMSETHERNET;
+                    return CommunicationType.SMS_ETHERNET;
                 }
                 if (can.IsChecked.HasValue && can.IsChecked.Value)
                 {

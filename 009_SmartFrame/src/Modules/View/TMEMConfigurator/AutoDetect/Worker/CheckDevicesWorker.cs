@@ -13,14 +13,14 @@ using SmartFrame.Basic;
 using SmartFrame.Basic.CANSpec;
 using SmartFrame.Basic.CANSpecUtils;
 using SmartFrame.Basic.CANSpecUtils.RRStatus;
-using SmartFrame.Basic.SMSInterfaceUtils;
+using static SmartFrame.Basic.SMSInterfaceUtils;
 using SmartFrame.Modules.DataPro.Commander;
 using SmartFrame.Modules.DataPro.Interpretation;
 using SmartFrame.Modules.View.SMSCommand;
 using SmartFrame.Modules.View.TMEMConfigurator.Helper;
 using SmartFrame.Modules.View.TMEMConfigurator.Properties;
 using SmartFrame.Modules.View.TMEMConfigurator.TISF;
-using SmartFrame.Modules.View.TMEMConfigurator.TISF.Helper;
+using StatusBatchHelper = SmartFrame.Modules.View.TMEMConfigurator.Helper.StatusBatchHelper;
 
 namespace SmartFrame.Modules.View.TMEMConfigurator.AutoDetect.Worker
 {
@@ -298,13 +298,13 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.AutoDetect.Worker
         {
           case UnitType.WIB:
             var devWIB = ds.ToDeviceInfo();
-            BatchHelper?.AddUATToBatch(bus, id, 2000, 104, 0, MessageType.TRIGGER_RESPONSE, devWIB, serviceProvider: InterfaceID.WIB);
-            BatchHelper?.AddUATToBatch(bus, id, 2000, 100, 0, MessageType.TRIGGER_RESPONSE, devWIB, serviceProvider: InterfaceID.WIB);
+            BatchHelper?.AddUATToBatch(bus, id, 2000, 104, 0, MessageType.TRIGGER_RESPONSE, devWIB, 0, InterfaceID.WIB);
+            BatchHelper?.AddUATToBatch(bus, id, 2000, 100, 0, MessageType.TRIGGER_RESPONSE, devWIB, 0, InterfaceID.WIB);
             break;
           case UnitType.EIB:
             var confEIB = ds.ToDeviceInfo();
-            BatchHelper?.AddUATToBatch(bus, id, 2000, 104, 0, MessageType.TRIGGER_RESPONSE, confEIB, serviceProvider: InterfaceID.EIB);
-            BatchHelper?.AddUATToBatch(bus, id, 2000, 100, 0, MessageType.TRIGGER_RESPONSE, confEIB, serviceProvider: InterfaceID.EIB);
+            BatchHelper?.AddUATToBatch(bus, id, 2000, 104, 0, MessageType.TRIGGER_RESPONSE, confEIB, 0, InterfaceID.EIB);
+            BatchHelper?.AddUATToBatch(bus, id, 2000, 100, 0, MessageType.TRIGGER_RESPONSE, confEIB, 0, InterfaceID.EIB);
             break;
           case UnitType.MB:
           case UnitType.SB:
@@ -314,8 +314,8 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.AutoDetect.Worker
             // three 3016 parameters.
             if (VersionUtil.IsVersion(devMBSB, 600))
             {
-              BatchHelper?.AddUATToBatch(bus, id, 2000, 104, 0, MessageType.TRIGGER_RESPONSE, devMBSB, serviceProvider: (InterfaceID)devMBSB.UserIfcID.Value);
-              BatchHelper?.AddUATToBatch(bus, id, 2000, 100, 0, MessageType.TRIGGER_RESPONSE, devMBSB, serviceProvider: (InterfaceID)devMBSB.UserIfcID.Value);
+              BatchHelper?.AddUATToBatch(bus, id, 2000, 104, 0, MessageType.TRIGGER_RESPONSE, devMBSB, 0, (InterfaceID)devMBSB.UserIfcID.Value);
+              BatchHelper?.AddUATToBatch(bus, id, 2000, 100, 0, MessageType.TRIGGER_RESPONSE, devMBSB, 0, (InterfaceID)devMBSB.UserIfcID.Value);
             }
             else
             {
@@ -326,13 +326,13 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.AutoDetect.Worker
             break;
           case UnitType.UIB1000:
             var devUIB1000 = ds.ToDeviceInfo();
-            BatchHelper?.AddUATToBatch(bus, id, 2000, 104, 0, MessageType.TRIGGER_RESPONSE, devUIB1000, serviceProvider: (InterfaceID)devUIB1000.UserIfcID.Value);
-            BatchHelper?.AddUATToBatch(bus, id, 2000, 100, 0, MessageType.TRIGGER_RESPONSE, devUIB1000, serviceProvider: (InterfaceID)devUIB1000.UserIfcID.Value);
+            BatchHelper?.AddUATToBatch(bus, id, 2000, 104, 0, MessageType.TRIGGER_RESPONSE, devUIB1000, 0, (InterfaceID)devUIB1000.UserIfcID.Value);
+            BatchHelper?.AddUATToBatch(bus, id, 2000, 100, 0, MessageType.TRIGGER_RESPONSE, devUIB1000, 0, (InterfaceID)devUIB1000.UserIfcID.Value);
             break;
           case UnitType.UIB:
             var devUIB = ds.ToDeviceInfo();
-            BatchHelper?.AddUATToBatch(bus, id, 2000, 104, 0, MessageType.TRIGGER_RESPONSE, devUIB, serviceProvider: InterfaceID.UIBDEFAULT);
-            BatchHelper?.AddUATToBatch(bus, id, 2000, 100, 0, MessageType.TRIGGER_RESPONSE, devUIB, serviceProvider: InterfaceID.UIBDEFAULT);
+            BatchHelper?.AddUATToBatch(bus, id, 2000, 104, 0, MessageType.TRIGGER_RESPONSE, devUIB, 0, InterfaceID.UIBDEFAULT);
+            BatchHelper?.AddUATToBatch(bus, id, 2000, 100, 0, MessageType.TRIGGER_RESPONSE, devUIB, 0, InterfaceID.UIBDEFAULT);
             break;
         }
       }
@@ -386,14 +386,14 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.AutoDetect.Worker
           case UnitType.MB:
             if (VersionUtil.IsVersion(devInfo, 600))
             {
-              if (BatchHelper?.GetReceivedUATParameterValue(bus, id, 2000, 104, out o, 0, 0, devInfo) == true)
+              if (BatchHelper?.GetReceivedUATParameterValue(bus, id, 2000, 104, ref o, 0, 0, devInfo) == true)
               {
                 // A raw value of 0 is passed as 1300 and anything else as 2000, which CheckDBM
                 // maps to 13 and 20.
                 CheckDBM(ds, (Convert.ToInt32(o) == 0 ? 1300 : 2000));
                 anyRead = true;
               }
-              if (BatchHelper?.GetReceivedUATParameterValue(bus, id, 2000, 100, out o, 0, 0, devInfo) == true)
+              if (BatchHelper?.GetReceivedUATParameterValue(bus, id, 2000, 100, ref o, 0, 0, devInfo) == true)
               {
                 anyRead = true;
                 var fShift = Convert.ToInt32(o);
@@ -405,14 +405,14 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.AutoDetect.Worker
             {
               object o1 = null;
 
-              if (BatchHelper?.GetReceivedUATParameterValue(bus, id, 3016, 7, out o, 0, 0, devInfo) == true)
+              if (BatchHelper?.GetReceivedUATParameterValue(bus, id, 3016, 7, ref o, 0, 0, devInfo) == true)
               {
                 CheckDBM(ds, (Convert.ToInt32(o) == 0 ? 1300 : 2000));
                 anyRead = true;
               }
               // The band needs both 3016/10 and 3016/1; if either is missing, band and antenna
               // keep their previous values.
-              if (BatchHelper?.GetReceivedUATParameterValue(bus, id, 3016, 10, out o, 0, 0, devInfo) == true && BatchHelper?.GetReceivedUATParameterValue(bus, id, 3016, 1, out o1, 0, 0, devInfo) == true)
+              if (BatchHelper?.GetReceivedUATParameterValue(bus, id, 3016, 10, ref o, 0, 0, devInfo) == true && BatchHelper?.GetReceivedUATParameterValue(bus, id, 3016, 1, out o1, 0, 0, devInfo) == true)
               {
                 anyRead = true;
                 var f = Convert.ToUInt32(o1);
@@ -423,12 +423,12 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.AutoDetect.Worker
             }
             break;
           case UnitType.EIB:
-            if (BatchHelper?.GetReceivedUATParameterValue(bus, id, 2000, 104, out o, 0, 0, devInfo, serviceProvider: InterfaceID.EIB) == true)
+            if (BatchHelper?.GetReceivedUATParameterValue(bus, id, 2000, 104, ref o, 0, 0, devInfo, 0, InterfaceID.EIB) == true)
             {
               CheckDBM(ds, (Convert.ToInt32(o) == 0 ? 1300 : 2000));
               anyRead = true;
             }
-            if (BatchHelper?.GetReceivedUATParameterValue(bus, id, 2000, 100, out o, 0, 0, devInfo, serviceProvider: InterfaceID.EIB) == true)
+            if (BatchHelper?.GetReceivedUATParameterValue(bus, id, 2000, 100, ref o, 0, 0, devInfo, 0, InterfaceID.EIB) == true)
             {
               anyRead = true;
               var fShift = Convert.ToInt32(o);
@@ -437,12 +437,12 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.AutoDetect.Worker
             }
             break;
           case UnitType.WIB:
-            if (BatchHelper?.GetReceivedUATParameterValue(bus, id, 2000, 104, out o, 0, 0, devInfo, serviceProvider: InterfaceID.WIB) == true)
+            if (BatchHelper?.GetReceivedUATParameterValue(bus, id, 2000, 104, ref o, 0, 0, devInfo, 0, InterfaceID.WIB) == true)
             {
               CheckDBM(ds, (Convert.ToInt32(o) == 0 ? 1300 : 2000));
               anyRead = true;
             }
-            if (BatchHelper?.GetReceivedUATParameterValue(bus, id, 2000, 100, out o, 0, 0, devInfo, serviceProvider: InterfaceID.WIB) == true)
+            if (BatchHelper?.GetReceivedUATParameterValue(bus, id, 2000, 100, ref o, 0, 0, devInfo, 0, InterfaceID.WIB) == true)
             {
               anyRead = true;
               var fShift = Convert.ToInt32(o);
@@ -451,12 +451,12 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.AutoDetect.Worker
             }
             break;
           case UnitType.SB:
-            if (BatchHelper?.GetReceivedUATParameterValue(bus, id, 2000, 104, out o, 0, 0, devInfo) == true)
+            if (BatchHelper?.GetReceivedUATParameterValue(bus, id, 2000, 104, ref o, 0, 0, devInfo) == true)
             {
               CheckDBM(ds, (Convert.ToInt32(o) == 0 ? 1300 : 2000));
               anyRead = true;
             }
-            if (BatchHelper?.GetReceivedUATParameterValue(bus, id, 2000, 100, out o, 0, 0, devInfo) == true)
+            if (BatchHelper?.GetReceivedUATParameterValue(bus, id, 2000, 100, ref o, 0, 0, devInfo) == true)
             {
               anyRead = true;
               var fShift = Convert.ToInt32(o);
@@ -465,12 +465,12 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.AutoDetect.Worker
             }
             break;
           case UnitType.UIB1000:
-            if (BatchHelper?.GetReceivedUATParameterValue(bus, id, 2000, 104, out o, 0, 0, devInfo, serviceProvider: InterfaceID.UIB1000) == true)
+            if (BatchHelper?.GetReceivedUATParameterValue(bus, id, 2000, 104, ref o, 0, 0, devInfo, 0, InterfaceID.UIB1000) == true)
             {
               CheckDBM(ds, (Convert.ToInt32(o) == 0 ? 1300 : 2000));
               anyRead = true;
             }
-            if (BatchHelper?.GetReceivedUATParameterValue(bus, id, 2000, 100, out o, 0, 0, devInfo, serviceProvider: InterfaceID.UIB1000) == true)
+            if (BatchHelper?.GetReceivedUATParameterValue(bus, id, 2000, 100, ref o, 0, 0, devInfo, 0, InterfaceID.UIB1000) == true)
             {
               anyRead = true;
               var fShift = Convert.ToInt32(o);
@@ -479,12 +479,12 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.AutoDetect.Worker
             }
             break;
           case UnitType.UIB:
-            if (BatchHelper?.GetReceivedUATParameterValue(bus, id, 2000, 104, out o, 0, 0, devInfo, serviceProvider: InterfaceID.UIBDEFAULT) == true)
+            if (BatchHelper?.GetReceivedUATParameterValue(bus, id, 2000, 104, ref o, 0, 0, devInfo, 0, InterfaceID.UIBDEFAULT) == true)
             {
               CheckDBM(ds, (Convert.ToInt32(o) == 0 ? 1300 : 2000));
               anyRead = true;
             }
-            if (BatchHelper?.GetReceivedUATParameterValue(bus, id, 2000, 100, out o, 0, 0, devInfo, serviceProvider: InterfaceID.UIBDEFAULT) == true)
+            if (BatchHelper?.GetReceivedUATParameterValue(bus, id, 2000, 100, ref o, 0, 0, devInfo, 0, InterfaceID.UIBDEFAULT) == true)
             {
               anyRead = true;
               var fShift = Convert.ToInt32(o);
@@ -523,13 +523,13 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.AutoDetect.Worker
         switch (ds.DetectedUnitType)
         {
           case UnitType.EIB:
-            BatchHelper.AddUATToBatch(ds.DetectedBus, ds.DetectedDeviceID, 2000, 100, 0, MessageType.TRIGGER_RESPONSE, ds.ToDeviceInfo(), serviceProvider: InterfaceID.EIB);
+            BatchHelper.AddUATToBatch(ds.DetectedBus, ds.DetectedDeviceID, 2000, 100, 0, MessageType.TRIGGER_RESPONSE, ds.ToDeviceInfo(), 0, InterfaceID.EIB);
             break;
           case UnitType.WIB:
-            BatchHelper.AddUATToBatch(ds.DetectedBus, ds.DetectedDeviceID, 2000, 100, 0, MessageType.TRIGGER_RESPONSE, ds.ToDeviceInfo(), serviceProvider: InterfaceID.WIB);
+            BatchHelper.AddUATToBatch(ds.DetectedBus, ds.DetectedDeviceID, 2000, 100, 0, MessageType.TRIGGER_RESPONSE, ds.ToDeviceInfo(), 0, InterfaceID.WIB);
             break;
           case UnitType.UIB1000:
-            BatchHelper.AddUATToBatch(ds.DetectedBus, ds.DetectedDeviceID, 2000, 100, 0, MessageType.TRIGGER_RESPONSE, ds.ToDeviceInfo(), serviceProvider: InterfaceID.UIB1000);
+            BatchHelper.AddUATToBatch(ds.DetectedBus, ds.DetectedDeviceID, 2000, 100, 0, MessageType.TRIGGER_RESPONSE, ds.ToDeviceInfo(), 0, InterfaceID.UIB1000);
             break;
           case UnitType.SB:
           case UnitType.MB:
@@ -540,7 +540,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.AutoDetect.Worker
             break;
 
           case UnitType.UIB:
-            BatchHelper.AddUATToBatch(ds.DetectedBus, ds.DetectedDeviceID, 2000, 100, 0, MessageType.TRIGGER_RESPONSE, ds.ToDeviceInfo(), serviceProvider: InterfaceID.UIBDEFAULT);
+            BatchHelper.AddUATToBatch(ds.DetectedBus, ds.DetectedDeviceID, 2000, 100, 0, MessageType.TRIGGER_RESPONSE, ds.ToDeviceInfo(), 0, InterfaceID.UIBDEFAULT);
             break;
         }
         sensorsToCheck.Add(ds);
@@ -572,28 +572,28 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.AutoDetect.Worker
         switch (ds.DetectedUnitType)
         {
           case UnitType.EIB:
-            reply = BatchHelper.GetReceivedUATParameterValue(ds.DetectedBus, ds.DetectedDeviceID, 2000, 100, out o, 0, 0, ds.ToDeviceInfo(),
-              serviceProvider: InterfaceID.EIB);
+            reply = BatchHelper.GetReceivedUATParameterValue(ds.DetectedBus, ds.DetectedDeviceID, 2000, 100, ref o, 0, 0, ds.ToDeviceInfo(),
+              0, InterfaceID.EIB);
             break;
           case UnitType.WIB:
-            reply = BatchHelper.GetReceivedUATParameterValue(ds.DetectedBus, ds.DetectedDeviceID, 2000, 100, out o, 0, 0, ds.ToDeviceInfo(),
-              serviceProvider: InterfaceID.WIB);
+            reply = BatchHelper.GetReceivedUATParameterValue(ds.DetectedBus, ds.DetectedDeviceID, 2000, 100, ref o, 0, 0, ds.ToDeviceInfo(),
+              0, InterfaceID.WIB);
             break;
           case UnitType.UIB1000:
-            reply = BatchHelper.GetReceivedUATParameterValue(ds.DetectedBus, ds.DetectedDeviceID, 2000, 100, out o, 0, 0, ds.ToDeviceInfo(),
-              serviceProvider: InterfaceID.UIB1000);
+            reply = BatchHelper.GetReceivedUATParameterValue(ds.DetectedBus, ds.DetectedDeviceID, 2000, 100, ref o, 0, 0, ds.ToDeviceInfo(),
+              0, InterfaceID.UIB1000);
             break;
           case UnitType.SB:
           case UnitType.MB:
             var sw = Master.GetExistingDeviceProxy(ds.Key)?.SWInfo();
             if (sw != null && VersionUtil.IsVersion(sw, 600))
-              reply = BatchHelper.GetReceivedUATParameterValue(ds.DetectedBus, ds.DetectedDeviceID, 3042, 22, out o, 0, 0, ds.ToDeviceInfo(), 100, InterfaceID.TM);
+              reply = BatchHelper.GetReceivedUATParameterValue(ds.DetectedBus, ds.DetectedDeviceID, 3042, 22, ref o, 0, 0, ds.ToDeviceInfo(), 100, InterfaceID.TM);
             else
               reply = true;
             break;
           case UnitType.UIB:
-            reply = BatchHelper.GetReceivedUATParameterValue(ds.DetectedBus, ds.DetectedDeviceID, 2000, 100, out o, 0, 0, ds.ToDeviceInfo(),
-              serviceProvider: InterfaceID.UIBDEFAULT);
+            reply = BatchHelper.GetReceivedUATParameterValue(ds.DetectedBus, ds.DetectedDeviceID, 2000, 100, ref o, 0, 0, ds.ToDeviceInfo(),
+              0, InterfaceID.UIBDEFAULT);
             break;
         }
         ds.ReplyReceived(reply);
@@ -693,7 +693,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.AutoDetect.Worker
         if (0 >= regionRestrictions.Count)
           continue;
 
-        if (SensorBeamUtil.FixedBandwidth(s.UnitType, s.SensorType) && s.Bandwidth == Bandwidth.BW_5MHz)
+        if (SensorBeamUtil.FixedBandwidth(s.UnitType, s.SensorType) && s.Bandwidth == Bandwidth._5MHz)
           continue;
 
         var incompatible = !Master.validFrequencySettings(s.Key, regionRestrictions, dS.SoftwareInfo.configuration);
@@ -897,7 +897,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.AutoDetect.Worker
       {
         var state = ComHelper.DeviceStates[devType];
 
-        return state.HasFlag(ConnectionState.BootloaderMode);
+        return state.HasFlag(ConnectionState.Bootloader);
       }
       return false;
     }

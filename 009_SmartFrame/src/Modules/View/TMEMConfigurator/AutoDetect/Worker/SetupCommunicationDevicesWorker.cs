@@ -1,8 +1,7 @@
 using SmartFrame.App.Forms.Connection;
-using SmartFrame.App.Forms.Connection.RS485ConnectionSettings;
+using static SmartFrame.App.Forms.Connection.RS485ConnectionSettings;
 using SmartFrame.App.Manager;
 using SmartFrame.App.Module.IO.Protocol;
-using SmartFrame.App.Services.CAN;
 using SmartFrame.Basic;
 using SmartFrame.Modules.View.TMEMConfigurator;
 using SmartFrame.Modules.View.TMEMConfigurator.Helper;
@@ -371,7 +370,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.AutoDetect.Worker
                 var connectionState = helper.getConnectionStateOfDevice(CommunicationHelper.DeviceType.CAN);
                 // The CAN link is restarted when it has no function or reports an open error;
                 // other states are left as they are.
-                if (connectionState == ConnectionState.NoFunction || connectionState.HasFlag(ConnectionState.ConnectionOpEnRQError) || connectionState.HasFlag(ConnectionState.ConnectionOpenError))
+                if (connectionState == ConnectionState.NONE || connectionState.HasFlag(ConnectionState.ERROR) || connectionState.HasFlag(ConnectionState.ERROR))
                 {
                     helper.CycleCAN();
                 }

@@ -10,6 +10,7 @@ using System.Linq;
 using System.Text;
 using SmartFrame.Modules.DataPro.Commander;
 
+using SmartFrame.Modules.View.TMConfigurator;
 namespace SmartFrame.Modules.View.TMEMConfigurator.AutoDetect
 {
     public partial class AutoDetectValidator

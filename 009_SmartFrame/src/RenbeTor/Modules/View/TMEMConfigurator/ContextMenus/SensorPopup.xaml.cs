@@ -161,7 +161,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ContextMenus
                     // no longer hold the status.
                     case SensorStatusProxy.Action.Remove:
                         dfState.Dispatcher.Invoke(new Action(() => {
-                            dfState.State = DataFlowStateControl.DataFlowControlStates.Uninitialized;
+                            dfState.State = DataFlowStateControl.DataFlowControlStates.NOT_AVAILABLE;
                         }));
                         break;
                     case SensorStatusProxy.Action.Property:
@@ -181,7 +181,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ContextMenus
             // A missing status wrapper shows as Uninitialized.
             SensorStatusWrapper sw = Master?.SensorStatusProxy?.getSensorStatus(sensor.Key);
             if (sw == null)
-                this.dfState.State = DataFlowStateControl.DataFlowControlStates.Uninitialized;
+                this.dfState.State = DataFlowStateControl.DataFlowControlStates.NOT_AVAILABLE;
             else
                 this.dfState.State = sw.DataFlowState;
         }

@@ -49,7 +49,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
             public Action reaction { get; set; }
         }
 
-        RotateArrow arrow = new RotateArrow(ControlPoint.getPenBrush(ControlPoint.States.Lock));
+        RotateArrow arrow = new RotateArrow(ControlPoint.getPenBrush(ControlPoint.States.Fixed));
 
         /// <summary>
         /// Logical access properties

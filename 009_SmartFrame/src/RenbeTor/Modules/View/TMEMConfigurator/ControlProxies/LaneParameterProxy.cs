@@ -991,7 +991,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
       {
         if (null != LaneCtrl.getCP( j ))
         {
-          LaneCtrl.getCP( j ).state = ControlPoint.States.Visible | ControlPoint.States.UnSelectable;
+          LaneCtrl.getCP( j ).state = ControlPoint.States.Normal | ControlPoint.States.UnSelectable;
         }
       }
 

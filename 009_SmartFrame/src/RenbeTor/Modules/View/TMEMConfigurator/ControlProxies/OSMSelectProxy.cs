@@ -126,7 +126,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
                     // Only the number of nodes is taken here; their screen positions are filled in
                     // by UpdateControls.
                     foreach (PointLatLng p in Data.BoundingBox.Polygon)
-                        Selector.Add(new ControlPoint() { state = ControlPoint.States.Lock });
+                        Selector.Add(new ControlPoint() { state = ControlPoint.States.Fixed });
                 }
 
                 // Create selector area
@@ -138,7 +138,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
             }
 
             // Additionally create in any case the magnefier points
-            CenterPoint = new ControlPoint() { state = ControlPoint.States.Lock };
+            CenterPoint = new ControlPoint() { state = ControlPoint.States.Fixed };
             CenterProxy = new DrawableProxy(CenterPoint);
             if (DX3DInitialized)
                 CenterProxy.initDX3D(TMEMControl);
@@ -449,7 +449,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
                     // The node is inserted right after the edge's start, and the selector gets the
                     // same index so both lists stay aligned.
                     Data.BoundingBox.Polygon.Insert(edge + 1, latLong);
-                    Selector.InsertAt(edge + 1, new ControlPoint() { point = position, state = ControlPoint.States.Lock });
+                    Selector.InsertAt(edge + 1, new ControlPoint() { point = position, state = ControlPoint.States.Fixed });
                     Center = Data.CenterOfBoundingBox();
                 }
             }
@@ -477,7 +477,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
                 if (count > 0)
                     Selector.RemoveRange(Data.BoundingBox.Polygon.Count - 1, count);
                 while (count++ < 0)
-                    Selector.Add(new ControlPoint() { state = ControlPoint.States.Lock });
+                    Selector.Add(new ControlPoint() { state = ControlPoint.States.Fixed });
 
                 // Update node position based on OSM
                 for (int ti = 0; ti < Data.BoundingBox.Polygon.Count; ti++)

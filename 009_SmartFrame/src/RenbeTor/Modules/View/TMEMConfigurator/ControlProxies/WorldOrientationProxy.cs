@@ -72,7 +72,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
             // The ribbon's first point sits at the view centre and the second follows Ref; only
             // hot-spot 2 is grabbed by the mouse handling.
             angleBaseControl.p1.state = ControlPoint.States.Home;
-            angleBaseControl.p2.state = ControlPoint.States.Lock;
+            angleBaseControl.p2.state = ControlPoint.States.Fixed;
 
             // Add to the controls
             drawables.Add(anglePointer);

@@ -1,8 +1,7 @@
 using SmartFrame.App.Manager;
 using SmartFrame.Basic;
-using SmartFrame.Basic.CAN;
 using SmartFrame.Basic.CANSpec;
-using SmartFrame.Basic.SMSInterfaceUtils;
+using static SmartFrame.Basic.SMSInterfaceUtils;
 using SmartFrame.Modules.DataPro.Commander;
 using SmartFrame.Modules.DataPro.Interpretation;
 using SmartFrame.Modules.View.SMSCommand;
@@ -227,7 +226,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
             InterfaceID ifID = (InterfaceID)(sw?.UserIfcID ?? -1);
 
             object value = null;
-            if (Master.BatchHelper?.GetReceivedUATParameterValue(bus, deviceID, action, parameter, out value, i1, i2, sw, 0, ifID) ?? false)
+            if (Master.BatchHelper?.GetReceivedUATParameterValue(bus, deviceID, action, parameter, ref value, i1, i2, sw, 0, ifID) ?? false)
             {
                 Output.AppendText($"Value received: {value}");
             }

@@ -1,7 +1,7 @@
 using SmartFrame.App.Manager;
 using SmartFrame.Basic;
 using SmartFrame.Basic.CANSpec;
-using SmartFrame.Basic.SMSInterfaceUtils;
+using static SmartFrame.Basic.SMSInterfaceUtils;
 using SmartFrame.Modules.DataPro.Commander;
 using SmartFrame.Modules.DataPro.Interpretation;
 using SmartFrame.Modules.View.Sensor3DPosition;

@@ -6,30 +6,13 @@ using SmartFrame.Basic;
 using SmartFrame.Generic.Interfaces;
 using SmartFrame.Modules.DataPro.Commander;
 using SmartFrame.Modules.DataPro.Interpretation;
-using SmartFrame.Modules.View.DataRecorder.PropertyGridData;
 using SmartFrame.Modules.View.SMSCommand;
 using SmartFrame.Modules.View.TargetDraw;
 using SmartFrame.Modules.View.TMConfigurator;
 using SmartFrame.Modules.View.TMEMConfigurator.ControlProxies;
 using SmartFrame.Modules.View.TMEMConfigurator.Properties;
 using SmartFrame.Modules.View.TMEMConfigurator.TISF;
-using SmartFrame.Modules.View.TMEMConfigurator.TISF.USM;
-using SmartFrame.Modules.View.TMEMConfigurator.TISF.VehicleLaneData;
-using SmartFrame.Modules.View.TMEMConfigurator.TISF.WeightCorrection;
-using SmartFrame.Modules.View.TMIPControlTab;
-using SmartFrame.Modules.View.TMIPControlTab.Classification;
-using SmartFrame.Modules.View.TMIPControlTab.FlagControl;
-using SmartFrame.Modules.View.TMIPControlTab.GPIODeviceConfig;
-using SmartFrame.Modules.View.TMIPControlTab.GPIODeviceControl;
-using SmartFrame.Modules.View.TMIPControlTab.MDX;
-using SmartFrame.Modules.View.TMIPControlTab.Misc;
-using SmartFrame.Modules.View.TMIPControlTab.SensorList;
-using SmartFrame.Modules.View.TMIPControlTab.SensorNetwork;
-using SmartFrame.Modules.View.TMIPControlTab.UDIConversion;
-using SmartFrame.Basic.ImageConversion;
-using static SmartFrame.Generic.Interfaces.SensorInformation;
 using SmartFrame.Modules.View.DataRecorder;
-using SmartFrame.Modules.View.TrafficLights.TLVersIIIRev11;
 
 namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
 {

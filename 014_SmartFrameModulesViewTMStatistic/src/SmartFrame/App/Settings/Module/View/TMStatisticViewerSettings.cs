@@ -13,8 +13,6 @@ using SmartFrame.App.Settings;
 using SmartFrame.App.Settings.Module;
 using SmartFrame.App.Settings.Module.View;
 using SmartFrame.Basic;
-using SmartFrame.Modules.Basic;
-using SmartFrame.Modules.Basic.Descriptions;
 using SmartFrame.Modules.View.TMConfigurator;
 using SmartFrame.Modules.View.TMConfigurator.Controls.StatisticsDisplay;
 using SmartFrame.Modules.View.TMConfigurator.Settings;
@@ -60,6 +58,7 @@ namespace SmartFrame.App.Settings.Module.View
     }
 
     // ------------------------------------  TMStatisticViewerSettings  -----------
+    [Serializable]
     public class TMStatisticViewerSettings : ViewSettings
     {
         #region properties
@@ -322,7 +321,7 @@ namespace SmartFrame.App.Settings.Module.View
         #region Methods
         protected override void SetInterfaceInfoList()
         {
-            ((List<DataInterfaceInfo>)settingsList["InterfaceInfoList"]).Add(new DataInterfaceInfo(DataInterfaceInfo.InterfaceType.Message));
+            ((List<DataInterfaceInfo>)settingsList["InterfaceInfoList"]).Add(new DataInterfaceInfo(DataInterfaceInfo.InterfaceType.Input));
         }
 
         protected override void SetDLLInfo()

@@ -10,8 +10,8 @@ namespace SmartFrame.App.Settings.Module.View
         public LocalizedBooleanChangeSensorViewConverter() 
         {
             // True maps to the sensor-selection text and false to the start-config text.
-            trueVal = App.Properties.Resources.strAtSensorSelection;
-            falseVal = App.Properties.Resources.strAtStartConfig;
+            trueVal = global::SmartFrame.App.Properties.Resources.strAtSensorSelection;
+            falseVal = global::SmartFrame.App.Properties.Resources.strAtStartConfig;
         }
     }
 }

@@ -1,6 +1,5 @@
 // SmartFrame.App.Settings.Module.View.TMConfigurator.Settings.cs
 using SmartFrame.Basic;
-using SmartFrame.Drawing;
 using SmartFrame.Modules.View.TargetDraw;
 using System;
 using System.Collections.Generic;
@@ -18,7 +17,6 @@ using SmartFrame.App.Settings.Module;
 using SmartFrame.App.Settings.Module.HW;
 using SmartFrame.Modules.DataPro.Interpretation;
 using SmartFrame.Modules.View.TMConfigurator.Settings;
-using SmartFrame.Settings.ObjectDrawing;
 using SmartFrameConfigurator.Properties;
 using SmartFrame.Modules.View.TMConfigurator.Controls;
 using SmartFrame.App.Settings.Module.View;
@@ -29,6 +27,7 @@ using SmartFrame.Basic.CANSpec;
 
 namespace SmartFrame.App.Settings.Module.View
 {
+    [Serializable]
     public class TMConfiguratorSettings : TargetDrawSettings
     {
         // CategoryNames are abused to create a reference list of Json SettingsGroupNames
@@ -81,7 +80,7 @@ namespace SmartFrame.App.Settings.Module.View
             set { SetValue(value); }
         }
 
-        [HMIProperty(HMIPropertyAttribute.eObjType.CATEGORIZED_MULTINODE, typeof(TMConfiguratorSettings), "Misc", "AllowRoll", NotAllowedUserLevels = new App.Settings.Module.App.SFUserLevel[] { App.Settings.Module.App.SFUserLevel.DisplayUser })]
+        [HMIProperty(HMIPropertyAttribute.eObjType.CATEGORIZED_MULTINODE, typeof(TMConfiguratorSettings), "Misc", "AllowRoll", NotAllowedUserLevels = new global::SmartFrame.App.Settings.Module.App.SFUserLevel[] { global::SmartFrame.App.Settings.Module.App.SFUserLevel.DisplayUser })]
         public virtual bool AllowRoll
         {
             get { return GetValue<bool>(false); }
@@ -107,7 +106,7 @@ namespace SmartFrame.App.Settings.Module.View
             get { return GetValue<bool>(false); }
             set { SetValue(value); }
         }
-        [HMIProperty(HMIPropertyAttribute.eObjType.NORMAL, typeof(TMConfiguratorSettings), ComHubCategory, "SaveValuesAfterSending", NotAllowedUserLevels = new App.Settings.Module.App.SFUserLevel[] { App.Settings.Module.App.SFUserLevel.DisplayUser })]
+        [HMIProperty(HMIPropertyAttribute.eObjType.NORMAL, typeof(TMConfiguratorSettings), ComHubCategory, "SaveValuesAfterSending", NotAllowedUserLevels = new global::SmartFrame.App.Settings.Module.App.SFUserLevel[] { global::SmartFrame.App.Settings.Module.App.SFUserLevel.DisplayUser })]
         public bool SaveValuesAfterSending
         {
             get { return GetValue<bool>(true); }
@@ -130,7 +129,7 @@ namespace SmartFrame.App.Settings.Module.View
 
         #region Misc Settings
 
-        [HMIProperty(HMIPropertyAttribute.eObjType.NORMAL, typeof(TMConfiguratorSettings), "Misc", "SupportedTrackingGeneration", NotAllowedUserLevels = new App.Settings.Module.App.SFUserLevel[] { App.Settings.Module.App.SFUserLevel.DisplayUser })]
+        [HMIProperty(HMIPropertyAttribute.eObjType.NORMAL, typeof(TMConfiguratorSettings), "Misc", "SupportedTrackingGeneration", NotAllowedUserLevels = new global::SmartFrame.App.Settings.Module.App.SFUserLevel[] { global::SmartFrame.App.Settings.Module.App.SFUserLevel.DisplayUser })]
         public virtual SupportedTrackingGenerations SupportedTrackingGeneration
         {
             get { return GetValue<SupportedTrackingGenerations>(SupportedTrackingGenerations.Gen1); }
@@ -140,7 +139,12 @@ namespace SmartFrame.App.Settings.Module.View
         public enum SupportedTrackingGenerations
         {
             Gen1,
-            Gen2
+            Gen2,
+            Gen15HO,
+            V4orAbove,
+            TrackingGenerationMTA1 = V4orAbove,
+            // Name the alignment page uses for the first generation only.
+            OnlyFirstGen = Gen1
         }
 
         #endregion Misc Settings
@@ -155,21 +159,21 @@ namespace SmartFrame.App.Settings.Module.View
             set { SetValue(value); }
         }
 
-        [HMIProperty(HMIPropertyAttribute.eObjType.NORMAL, typeof(TMConfiguratorSettings), TMCReadWriteSettingsCategory, "AutoSaveSettings", NotAllowedUserLevels = new App.Settings.Module.App.SFUserLevel[] { App.Settings.Module.App.SFUserLevel.DisplayUser })]
+        [HMIProperty(HMIPropertyAttribute.eObjType.NORMAL, typeof(TMConfiguratorSettings), TMCReadWriteSettingsCategory, "AutoSaveSettings", NotAllowedUserLevels = new global::SmartFrame.App.Settings.Module.App.SFUserLevel[] { global::SmartFrame.App.Settings.Module.App.SFUserLevel.DisplayUser })]
         public bool AutoSaveSettings
         {
             get { return GetValue<bool>(true); }
             set { SetValue(value); }
         }
 
-        [HMIProperty(HMIPropertyAttribute.eObjType.NORMAL, typeof(TMConfiguratorSettings), TMCReadWriteSettingsCategory, "SendQueryRetryInterval", NotAllowedUserLevels = new App.Settings.Module.App.SFUserLevel[] { App.Settings.Module.App.SFUserLevel.DisplayUser })]
+        [HMIProperty(HMIPropertyAttribute.eObjType.NORMAL, typeof(TMConfiguratorSettings), TMCReadWriteSettingsCategory, "SendQueryRetryInterval", NotAllowedUserLevels = new global::SmartFrame.App.Settings.Module.App.SFUserLevel[] { global::SmartFrame.App.Settings.Module.App.SFUserLevel.DisplayUser })]
         public int SendQueryRetryInterval
         {
             get { return GetValue<int>(1500); }
             set { SetValue(value); }
         }
 
-        [HMIProperty(HMIPropertyAttribute.eObjType.CATEGORIZED_MULTINODE, typeof(TMConfiguratorSettings), TMCReadWriteSettingsCategory, "DigitsToCheck", NotAllowedUserLevels = new App.Settings.Module.App.SFUserLevel[] { App.Settings.Module.App.SFUserLevel.DisplayUser })]
+        [HMIProperty(HMIPropertyAttribute.eObjType.CATEGORIZED_MULTINODE, typeof(TMConfiguratorSettings), TMCReadWriteSettingsCategory, "DigitsToCheck", NotAllowedUserLevels = new global::SmartFrame.App.Settings.Module.App.SFUserLevel[] { global::SmartFrame.App.Settings.Module.App.SFUserLevel.DisplayUser })]
         public int DigitsToCheck
         {
             get { return GetValue<int>(3); }
@@ -321,13 +325,20 @@ namespace SmartFrame.App.Settings.Module.View
         }
 
         [Browsable(false)]
+        public bool ShowStopbars
+        {
+            get { return GetValue<bool>(true); }
+            set { SetValue(value); }
+        }
+
+        [Browsable(false)]
         public bool ShowLoops
         {
             get { return GetValue<bool>(true); }
             set { SetValue(value); }
         }
 
-        [HMIProperty(HMIPropertyAttribute.eObjType.NORMAL, typeof(TMConfiguratorSettings), "Misc", "ShowConfiguratorBar", NotAllowedUserLevels = new App.Settings.Module.App.SFUserLevel[] { App.Settings.Module.App.SFUserLevel.DisplayUser })]
+        [HMIProperty(HMIPropertyAttribute.eObjType.NORMAL, typeof(TMConfiguratorSettings), "Misc", "ShowConfiguratorBar", NotAllowedUserLevels = new global::SmartFrame.App.Settings.Module.App.SFUserLevel[] { global::SmartFrame.App.Settings.Module.App.SFUserLevel.DisplayUser })]
         public virtual bool ShowConfiguratorBar
         {
             get { return GetValue<bool>(true); }
@@ -435,6 +446,16 @@ namespace SmartFrame.App.Settings.Module.View
         {
             get { return HW.AutoTimeSyncFormats.UTC; }
             set { }
+        }
+
+        /// <summary>
+        /// Seconds the sensor clock may differ from the PC clock before a sync is sent.
+        /// </summary>
+        [HMIProperty(HMIPropertyAttribute.eObjType.NORMAL, typeof(TMConfiguratorSettings), TMCAutoTimeSyncSettingsCategory, "MinTimeDiffForSendingSync")]
+        public virtual int MinTimeDiffForSendingSync
+        {
+            get { return GetValue<int>(5); }
+            set { SetValue(value); }
         }
         #endregion
 
@@ -864,7 +885,7 @@ namespace SmartFrame.App.Settings.Module.View
                         }
 
                     }
-                    tmib.settingsList.Remove("RelayMappingList");
+                    tmib.SettingsList.Remove("RelayMappingList");
                 }
 
                 if (tmib.SettingsList.ContainsKey("RelayMappingListGPIO"))
@@ -882,7 +903,7 @@ namespace SmartFrame.App.Settings.Module.View
                         }
 
                     }
-                    tmib.settingsList.Remove("RelayMappingListGPIO");
+                    tmib.SettingsList.Remove("RelayMappingListGPIO");
                 }
                 #endregion migrate relay mapping to sensor settings
 
@@ -1137,7 +1158,10 @@ namespace SmartFrame.App.Settings.Module.View
         {
             Meter,
             Foot,
-            Yard
+            Yard,
+            Metre = Meter,
+            Feet = Foot,
+            Yards = Yard
         }
 
         #endregion Select Log File window

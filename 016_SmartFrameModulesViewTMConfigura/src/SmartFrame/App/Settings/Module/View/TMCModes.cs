@@ -9,6 +9,26 @@ namespace SmartFrame.App.Settings.Module.View
         Intersection = 1,
         Statistic = 2,
         Full = 3,
-        ISOSNR = 4
+        ISOSNR = 4,
+        // Names the rest of the tree uses.
+        Calibration = Alignment,
+        Statistics = Statistic,
+        FullConfiguration = Full,
+        Systemtest = 5,
+        TOC,
+        PositionDeterminationStatistic,
+        SensorCalibration,
+        Normal,
+        Tape,
+        TPS,
+        Standard,
+        DisplayOnly,
+        DataPro,
+        Live,
+        Undefined,
+        TMCTrafficAnalysis,
+        TMCConfigureSensor,
+        CREATE,
+        ET_E1
     }
 }

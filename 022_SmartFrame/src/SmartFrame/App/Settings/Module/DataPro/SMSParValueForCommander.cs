@@ -23,6 +23,57 @@ namespace SmartFrame.App.Settings.Module.DataPro
             }
         }
 
+        /// <summary>
+        /// Whether the value is kept as it is (the commander views' fixed-value box).
+        /// </summary>
+        bool valueFixed;
+        public bool ValueFixed
+        {
+            get { return valueFixed; }
+            set
+            {
+                if (valueFixed != value)
+                {
+                    valueFixed = value;
+                    NotifyPropertyChanged(nameof(ValueFixed));
+                }
+            }
+        }
+
+        /// <summary>
+        /// Length and bytes of a free (FD) frame, taken from the command the views edit.
+        /// </summary>
+        int length;
+        public int Length
+        {
+            get { return length; }
+            set
+            {
+                if (length != value)
+                {
+                    length = value;
+                    NotifyPropertyChanged(nameof(Length));
+                }
+            }
+        }
+
+        public byte[] FDData { get; private set; } = new byte[64];
+
+        public void UpdateFD(SMSCommand cmd)
+        {
+            if (cmd?.FDData == null)
+                return;
+            Buffer.BlockCopy(cmd.FDData, 0, FDData, 0, Math.Min(cmd.FDData.Length, FDData.Length));
+            Length = cmd.Length;
+        }
+
+        public void UpdateFDValue(SMSCommand cmd, int index)
+        {
+            if (cmd?.FDData == null || index < 0 || index >= cmd.FDData.Length || index >= FDData.Length)
+                return;
+            FDData[index] = cmd.FDData[index];
+        }
+
         public SMSParValueForCommander() { }
 
         public SMSParValueForCommander(SMSCommand cmd)

@@ -1,12 +1,9 @@
-using SmartFrame.App.ApplicationSettings;
 using SmartFrame.App.Settings.Module.DataPro;
 using SmartFrame.Basic;
 using SmartFrame.Generic.Interfaces;
 using SmartFrame.Modules.DataPro.Commander;
-using SmartFrame.Modules.View.SequenceCommander.Controls.SequenceCommander;
 using SmartFrame.Modules.View.SMSCommand;
 using SmartFrame.WPF.Controls.Behaviours;
-using SmartFrameGenerics;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -155,14 +155,14 @@ namespace SmartFrame.Modules.View.SequenceCommander.Controls
             if (formats.Length == 0)
                 return;
             // Only the first data format is inspected, and it must hold an array of list items.
-            var data = e.Data.GetData(formats[0]) as Modules.View.SequenceCommander.SMSCommandListItem[];
+            var data = e.Data.GetData(formats[0]) as SMSCommandListItem[];
             if (data == null || !data.Any())
                 return;
             foreach (var item in data)
             {
                 // Entering is refused with None when any dragged sequence has the same name as the
                 // sequence being edited. Any other drag is offered as Copy.
-                if (item is Modules.View.SequenceCommander.SequenceListItem && Instance.Sequence.SequenceName == ((SMSSequenceItem)(item as Modules.View.SequenceCommander.SequenceListItem).Instance.Sequence).CommandName)
+                if (item is SequenceListItem && Instance.Sequence.SequenceName == ((SMSSequenceItem)(item as SequenceListItem).Instance.Sequence).CommandName)
                 {
                     e.Effects = DragDropEffects.None;
                     return;
@@ -545,7 +545,7 @@ namespace SmartFrame.Modules.View.SequenceCommander.Controls
         /// compares two. A type below 1, or any other format, never matches. This is how a renamed
         /// copy of an existing command is caught.
         /// </summary>
-        private bool sameQuery(SMSCommand refCmd, SMSCommand cmd)
+        private bool sameQuery(SMSCommand.SMSCommand refCmd, SMSCommand.SMSCommand cmd)
         {
             if (refCmd == null || cmd == null)
                 return false;

@@ -32,8 +32,8 @@ namespace SmartFrame.App.Settings.Module.View
         {
             // The factory supplies an empty dictionary when nothing is stored yet, so callers
             // never receive null here.
-            get { return get<ObservableDictionary<string, SMSSequenceItem>>(new Func<ObservableDictionary<string, SMSSequenceItem>>(() => { return new ObservableDictionary<string, SMSSequenceItem>(); })); }
-            set { set(value); }
+            get { return GetValue<ObservableDictionary<string, SMSSequenceItem>>(new Func<ObservableDictionary<string, SMSSequenceItem>>(() => { return new ObservableDictionary<string, SMSSequenceItem>(); })); }
+            set { SetValue(value); }
         }
 
         

@@ -16,6 +16,7 @@ using SmartFrame.Modules.DataPro.Commander;
 using static SmartFrame.Modules.DataPro.Commander.DataPro_Commander;
 using System.Collections.Specialized;
 using SmartFrame.Util;
+using SmartFrame.App.Settings.Module.View;
 using System.Runtime.CompilerServices;
 using System.Resources;
 
@@ -996,7 +997,7 @@ namespace SmartFrame.Modules.View.SequenceCommander.Controls {
         private void RemoveBtn_Click(object sender, RoutedEventArgs e) {
             if (MasterDialog?.Master == null) { return; }
             // Only an explicit Yes proceeds; No and Cancel both abort.
-            if (MessageBox.Show(Properties.Resources.wrn_DeleteCommands, Properties.Resources.wrn_DeleteCommandsHeader,
+            if (System.Windows.MessageBox.Show(Properties.Resources.wrn_DeleteCommands, Properties.Resources.wrn_DeleteCommandsHeader,
                 MessageBoxButton.YesNoCancel, MessageBoxImage.Warning) != MessageBoxResult.Yes) { return; }
 
             Cursor prevCursor = Window?.Cursor;

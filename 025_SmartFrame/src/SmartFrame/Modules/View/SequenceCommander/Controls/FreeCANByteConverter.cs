@@ -4,16 +4,12 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using SmartFrame.App;
-using SmartFrame.App.Protocol;
-using SmartFrame.App.Object;
-using SmartFrame.App.Object.Communicate;
 using SmartFrame.Util;
 using SmartFrame.Generic;
 using SmartFrame.WPF.Controls;
 using SmartFrame.App.Settings.Module.DataPro;
 using SmartFrame.Modules.View.SMSCommand;
 using System.Windows.Media.Animation;
-using Dialogs;
 using System.Globalization;
 using SmartFrame.Generic.TypeConverters;
 

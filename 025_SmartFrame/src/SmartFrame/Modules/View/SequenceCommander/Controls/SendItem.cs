@@ -3,16 +3,12 @@ using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using SmartFrame.App;
-using SmartFrame.App.Protocol;
-using SmartFrame.App.Object;
-using SmartFrame.App.Object.Communicate;
 using SmartFrame.Util;
 using SmartFrame.Generic;
 using SmartFrame.WPF.Controls;
 using SmartFrame.App.Settings.Module.DataPro;
 using SmartFrame.Modules.View.SMSCommand;
 using System.Windows.Media.Animation;
-using Dialogs;
 
 namespace SmartFrame.Modules.View.SequenceCommander.Controls
    {

@@ -1,3 +1,4 @@
+using SmartFrame.Modules.View.Beams3D;
 using SmartFrame.App.Manager;
 using SmartFrame.App.Properties;
 using SmartFrame.App.Settings.Module.View;

@@ -2,6 +2,7 @@ using Microsoft.DirectX.Direct3D;
 using SmartFrame.App.Manager;
 using SmartFrame.App.Settings.Module;
 using SmartFrame.App.Settings.Module.View;
+using SmartFrame.Modules.View.Beams3D;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;

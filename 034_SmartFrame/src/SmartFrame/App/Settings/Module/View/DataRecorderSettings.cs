@@ -1,15 +1,12 @@
 using SmartFrame.App.Settings;
 using SmartFrame.Basic;
 using SmartFrame.Generic.TypeConverters;
-using SmartFrame.HMI.HMIGraph.HMIPropertyGridAttributes;
-using SmartFrame.HmiClient;
 using SmartFrame.Modules.View.DataRecorder;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Runtime.Serialization;
 using System.Linq;
-using SmartFrame.Modules.Common.Settings.Attributes;
 
 
 using SmartFrame.Modules.View.DataRecorder.Properties;
@@ -22,6 +19,7 @@ namespace SmartFrame.App.Settings.Module.View
     /// Settings of the data recorder view. Values live in the base settings store under string
     /// keys, so a key may be renamed only together with data saved under the old name.
     /// </summary>
+    [Serializable]
     public class DataRecorderSettings : ViewSettings
     {
         public const string FilterSettingsCategory = "FilterSettings";

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 
 namespace SmartFrame.App.Settings.Module.View
 {
+    [System.Serializable]
     public class Sensor3DPositionSettings : ViewSettings
     {
 

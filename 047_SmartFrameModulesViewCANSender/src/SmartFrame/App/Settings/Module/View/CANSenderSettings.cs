@@ -10,8 +10,8 @@ namespace SmartFrame.App.Settings.Module.View {
         [System.ComponentModel.Description("Individual Commands managed in Commander Module"), System.ComponentModel.Browsable(false)]
         public ObservableDictionary<string, SMSSequenceItem> CurrentCommands {
             // The default is an empty dictionary the first time the property is read.
-            get { return get(() => new ObservableDictionary<string, SMSSequenceItem>()); }
-            set { set(value); }
+            get { return GetValue(() => new ObservableDictionary<string, SMSSequenceItem>()); }
+            set { SetValue(value); }
         }
         [System.ComponentModel.DisplayName("Show Edit Dialog")]
         [System.ComponentModel.Description("Allow to redefine CAN messages in repository"), System.ComponentModel.Browsable(true)]

@@ -4,6 +4,7 @@ using SmartFrame.App.Settings;
 
 namespace SmartFrame.App.Settings.Module.View
 {
+  [System.Serializable]
   public class FileSplitterSettings : ViewSettings
   {
     public FileSplitterSettings() : base()

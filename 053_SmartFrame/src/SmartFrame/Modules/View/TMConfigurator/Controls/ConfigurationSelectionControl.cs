@@ -1,3 +1,4 @@
+using SmartFrame.Modules.DataPro.Commander;
 using SmartFrame.App.Controls;
 using SmartFrame.App.Manager;
 using SmartFrame.App.Manager.Helper;
@@ -480,7 +481,7 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls
                     cmbSensor.SelectedIndex = -1;
                 }
 
-                HelperMethods.AutoWidth(cmbSensor);
+                HelperMethods.AutoDropDownWidth(cmbSensor);
                 cmbSensor.SelectedIndexChanged += cmbSensor_SelectedIndexChanged;
                 cmbSensor_SelectedIndexChanged(this, EventArgs.Empty);
             }
@@ -696,7 +697,7 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls
                 bool ret = true;
                 parameterBatchHelper.ProgressBar = sfProgressBar1;
                 parameterBatchHelper.ResetBatch();
-                parameterBatchHelper.ClearReceivedParameterList();
+                parameterBatchHelper.ClearAllReceivedParameter();
 
                 // Tag -1 comes from the "all sensors" menu entry. Only regular sensors get
                 // hardware versions queried; a single TMIB key is not found in SensorSettings and
@@ -1024,7 +1025,7 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls
                 sensorHWData[sss.Key] = new SensorHWParameter();
                 // Queued on the field parameterBatchHelper, not on pBH; both refer to the same
                 // helper in initStatisticsModuleVersion.
-                parameterBatchHelper.AddToBatch(69, 0, 0, ReadWriteModes.Get, DataTypes.UByte, ParameterBatchHelperUtils.Bus(sss.BusNr), sss.BusNr, sss.SensorID.ToString(), sss.SensorID, false);
+                parameterBatchHelper.AddToBatch(sss.BusNr, sss.SensorID, 69, 0, 0, ReadWriteModes.Get, DataTypes.UByte, CommandUtil.Bus(sss.BusNr), sss.SensorID.ToString(), false);
             }
 
             return true;
@@ -1038,7 +1039,7 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls
             foreach (SpecificSensorSettings sss in sensors)
             {
                 SensorHWParameter hWData = getSensorHWData(sss.Key);
-                if (hWData != null && (pBH.GetReceivedParameterValue(69, 0, sss.SensorID, sss.BusNr, ref o)))
+                if (hWData != null && (pBH.GetReceivedParameterValue(sss.BusNr, sss.SensorID, 69, 0, ref o)))
                 {
                     hWData.StatisticsModuleVersion = (int)o;
                     // Only sensors with a statistics module version of 6 or higher are asked for
@@ -1046,7 +1047,7 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls
                     if (6 <= hWData.StatisticsModuleVersion)
                     {
                         ret = true;
-                        parameterBatchHelper.AddToBatch(201, 16, 0, ReadWriteModes.Get, DataTypes.UByte, ParameterBatchHelperUtils.Bus(sss.BusNr), sss.BusNr, sss.SensorID.ToString(), sss.SensorID, false);
+                        parameterBatchHelper.AddToBatch(sss.BusNr, sss.SensorID, 201, 16, 0, ReadWriteModes.Get, DataTypes.UByte, CommandUtil.Bus(sss.BusNr), sss.SensorID.ToString(), false);
                     }
                 }
             }
@@ -1061,7 +1062,7 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls
             foreach (SpecificSensorSettings sss in sensors)
             {
                 SensorHWParameter hWData = getSensorHWData(sss.Key);
-                if ((hWData != null) && (6 <= hWData.StatisticsModuleVersion) && (pBH.GetReceivedParameterValue(201, 16, sss.SensorID, sss.BusNr, ref o)))
+                if ((hWData != null) && (6 <= hWData.StatisticsModuleVersion) && (pBH.GetReceivedParameterValue(sss.BusNr, sss.SensorID, 201, 16, ref o)))
                 {
                     hWData.TrackingModuleVersion = (int)o;
                     // A tracking version of 0 means no tracking module, so the spline-limit query
@@ -1069,7 +1070,7 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls
                     if (0 < hWData.TrackingModuleVersion )
                     {
                         ret = true;
-                        parameterBatchHelper.AddToBatch(100, 0, 0, ReadWriteModes.Get, DataTypes.UByte, ParameterBatchHelperUtils.Bus(sss.BusNr), sss.BusNr, sss.SensorID.ToString(), sss.SensorID, false);
+                        parameterBatchHelper.AddToBatch(sss.BusNr, sss.SensorID, 100, 0, 0, ReadWriteModes.Get, DataTypes.UByte, CommandUtil.Bus(sss.BusNr), sss.SensorID.ToString(), false);
                     }
                 }
             }
@@ -1088,7 +1089,7 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls
                 {
                     // A missing answer keeps the previous MaxNumberOfSplines and makes the method
                     // return false, but processing of the other sensors continues.
-                    if(pBH.GetReceivedParameterValue(100, 0, sss.SensorID, sss.BusNr, ref o))
+                    if(pBH.GetReceivedParameterValue(sss.BusNr, sss.SensorID, 100, 0, ref o))
                     {
                         hWData.MaxNumberOfSplines = (int)o;
                     }
@@ -1143,7 +1144,7 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls
                 {
                     // Received values are cleared in every case so that the main batch phases do
                     // not read stale query answers.
-                    parameterBatchHelper.ClearReceivedParameterList();
+                    parameterBatchHelper.ClearAllReceivedParameter();
                 }
             }
         }

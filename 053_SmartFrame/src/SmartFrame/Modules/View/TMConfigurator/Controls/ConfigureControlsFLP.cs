@@ -1,3 +1,5 @@
+using SmartFrame.Modules.DataPro.Commander;
+using static SmartFrame.Modules.View.SMSCommand.CommandUtil;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -821,7 +823,7 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls
                 // because the helper is shared and another panel may have set its own bar.
                 this.parameterBatchHelper.ProgressBar = this.activationControl.ProgressBar;
                 this.parameterBatchHelper.ResetBatch();
-                this.parameterBatchHelper.ClearReceivedParameterList();
+                this.parameterBatchHelper.ClearAllReceivedParameter();
                 switch (configurationAction)
                 {
                     case ConfigurationActions.Activate:
@@ -1081,17 +1083,17 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls
         {
             this.AddParameterToBatch(canNr, deviceNr, action, parNr, parValue, readOnly, dummy);
             this.StartAndWaitForBatch();
-            this.parameterBatchHelper.GetReceivedParameterValue(action, parNr, deviceNr, canNr, ref returnValue);
+            this.parameterBatchHelper.GetReceivedParameterValue(canNr, deviceNr, action, parNr, ref returnValue);
         }
 
         protected bool GetReceivedUATParameterValue(int busNr, int deviceID, int action, int parNr, ref object returnValue)
         {
-            return this.parameterBatchHelper.GetReceivedUATParameterValue(action, parNr, deviceID, busNr, ref returnValue);
+            return this.parameterBatchHelper.GetReceivedUATParameterValue(busNr, deviceID, action, parNr, ref returnValue);
         }
         protected bool GetReceivedUATParameterValue(int busNr, int deviceID, int action, int parNr, ref object returnValue
             , ushort index1, ushort index2, ushort index3, ushort index4)
         {
-            return this.parameterBatchHelper.GetReceivedUATParameterValue(action, parNr, deviceID, busNr, ref returnValue, index1, index2, index3, index4);
+            return this.parameterBatchHelper.GetReceivedUATParameterValue(busNr, deviceID, action, parNr, ref returnValue, index1, index2, index3, index4);
         }
 
         protected bool GetReceivedParameterValue(int sensorKey, int action, int parNr, ref object returnValue)
@@ -1099,7 +1101,7 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls
             if (!MainSettings.SensorSettings.ContainsKey(sensorKey))
                 return false;
             SpecificSensorSettings sensor = this.MainSettings.SensorSettings[sensorKey];
-            return this.parameterBatchHelper.GetReceivedParameterValue(action, parNr, sensor.SensorID, sensor.BusNr, ref returnValue);
+            return this.parameterBatchHelper.GetReceivedParameterValue(sensor.BusNr, sensor.SensorID, action, parNr, ref returnValue);
         }
 
         [Obsolete("Use GetReceivedParameterValue(int, int, int, ref object)")]
@@ -1108,7 +1110,7 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls
             if (!MainSettings.SensorSettings.ContainsKey(sensorKey))
                 return false;
             SpecificSensorSettings sensor = this.MainSettings.SensorSettings[sensorKey];
-            received = this.parameterBatchHelper.GetReceivedParameterValue(action, parNr, sensor.SensorID, sensor.BusNr, ref returnValue);
+            received = this.parameterBatchHelper.GetReceivedParameterValue(sensor.BusNr, sensor.SensorID, action, parNr, ref returnValue);
             return received;
         }
 
@@ -1181,11 +1183,16 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls
             this.AddParameterToBatch(canNr, deviceNr, action, parNr, parValue, readOnly, dummy, false);
         }
 
+        protected void AddParameterToBatch(int canNr, int deviceNr, int action, int parNr, object parValue)
+        {
+            this.AddParameterToBatch(canNr, deviceNr, action, parNr, parValue, false, string.Empty);
+        }
+
         protected void AddParameterToBatch(int canNr, int deviceNr, int action, int parNr, object parValue, bool readOnly, string dummy, bool noReadBack)
         {
             // Only float values are sent as float. Every other type is sent as Int32.
             DataTypes dataType = (parValue is float) ? DataTypes.Float : DataTypes.Int32;
-            this.parameterBatchHelper.AddToBatch(action, parNr, parValue, GetRWMode(readOnly, noReadBack), dataType, ParameterBatchHelperUtils.Bus(canNr), canNr, this.GetDeviceString(deviceNr), deviceNr, noReadBack);
+            this.parameterBatchHelper.AddToBatch(canNr, deviceNr, action, parNr, parValue, GetRWMode(readOnly, noReadBack), dataType, CommandUtil.Bus(canNr), this.GetDeviceString(deviceNr), noReadBack);
         }
 
         /// <summary>
@@ -1204,38 +1211,38 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls
 
         protected void AddUATParameterToBatch(int canNr, int deviceNr, int action, int parNr, int parValue, bool readOnly, bool noReadBack)
         {
-            this.parameterBatchHelper.AddUATToBatch(action, parNr, parValue, GetRWMode(readOnly, noReadBack), DataTypes.Int32, ParameterBatchHelperUtils.Bus(canNr), canNr, this.GetDeviceString(deviceNr), deviceNr, noReadBack);
+            this.parameterBatchHelper.AddUATToBatch(canNr, deviceNr, action, parNr, parValue, GetRWMode(readOnly, noReadBack), DataTypes.Int32, CommandUtil.Bus(canNr), this.GetDeviceString(deviceNr), noReadBack);
         }
         protected void AddUATParameterToBatch(int canNr, int deviceNr, int action, int parNr, int parValue, bool readOnly, bool noReadBack
             , UInt16 index1, UInt16 index2, UInt16 index3, UInt16 index4)
         {
-            this.parameterBatchHelper.AddUATToBatch(action, parNr, parValue, GetRWMode(readOnly, noReadBack), DataTypes.Int32, ParameterBatchHelperUtils.Bus(canNr), canNr, this.GetDeviceString(deviceNr), deviceNr, noReadBack, index1, index2, index3, index4);
+            this.parameterBatchHelper.AddUATToBatch(canNr, deviceNr, action, parNr, parValue, GetRWMode(readOnly, noReadBack), DataTypes.Int32, CommandUtil.Bus(canNr), this.GetDeviceString(deviceNr), noReadBack, index1, index2, index3, index4);
         }
         protected void AddUATParameterToBatch(int canNr, int deviceNr, int action, int parNr, int parValue, bool readOnly, bool noReadBack
             , UInt16 index1, UInt16 index2, UInt16 index3, UInt16 index4, UInt16 index5, UInt16 index6, UInt16 index7, UInt16 index8)
         {
-            this.parameterBatchHelper.AddUATToBatch(action, parNr, parValue, GetRWMode(readOnly, noReadBack), DataTypes.Int32, ParameterBatchHelperUtils.Bus(canNr), canNr, this.GetDeviceString(deviceNr), deviceNr, noReadBack, index1, index2, index3, index4, index5, index6, index7, index8);
+            this.parameterBatchHelper.AddUATToBatch(canNr, deviceNr, action, parNr, parValue, GetRWMode(readOnly, noReadBack), DataTypes.Int32, CommandUtil.Bus(canNr), this.GetDeviceString(deviceNr), noReadBack, index1, index2, index3, index4, index5, index6, index7, index8);
         }
         protected void AddUATParameterToBatch(int canNr, int deviceNr, int action, int parNr, float parValue, bool readOnly, bool noReadBack)
         {
-            this.parameterBatchHelper.AddUATToBatch(action, parNr, parValue, GetRWMode(readOnly, noReadBack), DataTypes.Float, ParameterBatchHelperUtils.Bus(canNr), canNr, this.GetDeviceString(deviceNr), deviceNr, noReadBack);
+            this.parameterBatchHelper.AddUATToBatch(canNr, deviceNr, action, parNr, parValue, GetRWMode(readOnly, noReadBack), DataTypes.Float, CommandUtil.Bus(canNr), this.GetDeviceString(deviceNr), noReadBack);
         }
         protected void AddUATParameterToBatch(int canNr, int deviceNr, int action, int parNr, float parValue, bool readOnly, bool noReadBack
             , UInt16 index1, UInt16 index2, UInt16 index3, UInt16 index4)
         {
-            this.parameterBatchHelper.AddUATToBatch(action, parNr, parValue, GetRWMode(readOnly, noReadBack), DataTypes.Float, ParameterBatchHelperUtils.Bus(canNr), canNr, this.GetDeviceString(deviceNr), deviceNr, noReadBack, index1, index2, index3, index4);
+            this.parameterBatchHelper.AddUATToBatch(canNr, deviceNr, action, parNr, parValue, GetRWMode(readOnly, noReadBack), DataTypes.Float, CommandUtil.Bus(canNr), this.GetDeviceString(deviceNr), noReadBack, index1, index2, index3, index4);
         }
         protected void AddUATParameterToBatch(int canNr, int deviceNr, int action, int parNr, float parValue, bool readOnly, bool noReadBack
             , UInt16 index1, UInt16 index2, UInt16 index3, UInt16 index4, UInt16 index5, UInt16 index6, UInt16 index7, UInt16 index8)
         {
-            this.parameterBatchHelper.AddUATToBatch(action, parNr, parValue, GetRWMode(readOnly, noReadBack), DataTypes.Float, ParameterBatchHelperUtils.Bus(canNr), canNr, this.GetDeviceString(deviceNr), deviceNr, noReadBack, index1, index2, index3, index4, index5, index6, index7, index8);
+            this.parameterBatchHelper.AddUATToBatch(canNr, deviceNr, action, parNr, parValue, GetRWMode(readOnly, noReadBack), DataTypes.Float, CommandUtil.Bus(canNr), this.GetDeviceString(deviceNr), noReadBack, index1, index2, index3, index4, index5, index6, index7, index8);
         }
 
         protected void AddStartWPSOutputParameterToBatch(int canNr, int deviceNr, int action, int parNr, object parValue)
         {
             ReadWriteModes readWriteMode = ReadWriteModes.AsyncWrite;
             DataTypes dataType = (parValue is float) ? DataTypes.Float : DataTypes.Int32;
-            this.parameterBatchHelper.AddToBatch(action, parNr, parValue, readWriteMode, dataType, ParameterBatchHelperUtils.Bus(canNr), canNr, this.GetDeviceString(deviceNr), deviceNr, false);
+            this.parameterBatchHelper.AddToBatch(canNr, deviceNr, action, parNr, parValue, readWriteMode, dataType, CommandUtil.Bus(canNr), this.GetDeviceString(deviceNr), false);
         }
 
         /// <summary>
@@ -1263,7 +1270,7 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls
         {
             ReadWriteModes rwMode = readOnly ? ReadWriteModes.Track : ReadWriteModes.AsyncRead;
             this.parameterBatchHelper.AddPositionChangeToBatch(posValueType, posValue, 
-                rwMode, ParameterBatchHelperUtils.Bus(canNr), canNr, this.GetDeviceString(deviceNr), deviceNr);
+                rwMode, CommandUtil.Bus(canNr), canNr, this.GetDeviceString(deviceNr), deviceNr);
         }
 
         /// <summary>
@@ -1534,7 +1541,7 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls
                 {
                     // The query answers are cleared so that they do not mix with the parameters
                     // read by the following load.
-                    this.parameterBatchHelper.ClearReceivedParameterList();
+                    this.parameterBatchHelper.ClearAllReceivedParameter();
                 }
             }
             catch

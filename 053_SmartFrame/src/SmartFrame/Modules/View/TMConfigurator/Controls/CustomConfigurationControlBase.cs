@@ -8,9 +8,9 @@ using SmartFrame.App.Settings.Module.View;
 using SmartFrame.Modules.View.TargetDraw;
 using SmartFrame.Modules.View.TMConfigurator.MDXControl;
 using SmartFrame.Modules.View.TMConfigurator.Controls.Relay;
-using SmartFrame.App.Settings.Module.View.TMConfiguratorSettings;
+using static SmartFrame.App.Settings.Module.View.TMConfiguratorSettings;
 using SmartFrame.Modules.View.TMConfigurator.Settings;
-using SmartFrame.Modules.View.TMConfigurator.Settings.Lane;
+using static SmartFrame.Modules.View.TMConfigurator.Settings.Lane;
 using System.Globalization;
 
 namespace SmartFrame.Modules.View.TMConfigurator.Controls

@@ -1,5 +1,4 @@
 using System;
-using TargetDrawNs.Configurator;
 
 namespace SmartFrame.Modules.View.TMConfigurator.MDXControl
 {

@@ -1,6 +1,5 @@
 using Microsoft.DirectX;
 using SmartFrame.Modules.View.TMConfigurator;
-using TargetDrawNs.Configurator;
 
 namespace SmartFrame.Modules.View.TMConfigurator.MDXControl
 {

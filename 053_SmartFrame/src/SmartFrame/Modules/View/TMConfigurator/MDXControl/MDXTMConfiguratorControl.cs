@@ -12,7 +12,7 @@ using SmartFrame.Basic;
 using System.Linq;
 using Font = Microsoft.DirectX.Direct3D.Font;
 using DalraVio.Properties;
-using SmartFrame.Modules.View.TargetDraw.BeamVis.BeamOnPlane;
+using static SmartFrame.Modules.View.TargetDraw.BeamVis.BeamOnPlane;
 using SmartFrame.Modules.View.TMConfigurator.Settings;
 using SmartFrame.App.Manager;
 using SmartFrame.App.Settings.Module.App;
@@ -27,6 +27,10 @@ namespace SmartFrame.Modules.View.TMConfigurator.MDXControl
     public class MDXTMConfiguratorControl : DriveViewMDXControl
     {
         private TMConfiguratorSettings settings;
+
+        private Line line;
+
+        private Dictionary<System.Drawing.Font, Font> dxFonts = new Dictionary<System.Drawing.Font, Font>();
 
         private ToolStripMenuItem cmiShowStopbars;
 
@@ -758,11 +762,11 @@ namespace SmartFrame.Modules.View.TMConfigurator.MDXControl
             if (lineEndCurrentlySelected && ttdLineEnd != null)
             {
                 Vector3 pos = ttdLineEnd.Translation;
-                pos.Project(device.Viewport, transformProjection, transformView, Matrix.Translation(ttdLineEnd.Translation));
+                pos.Project(device.Viewport, Projection, View, Matrix.Translation(ttdLineEnd.Translation));
                 pos.Y += deltaX / settings.ScalingX;
                 pos.X += deltaY / settings.ScalingY;
 
-                pos.Unproject(device.Viewport, transformProjection, transformView, Matrix.Translation(ttdLineEnd.Translation));
+                pos.Unproject(device.Viewport, Projection, View, Matrix.Translation(ttdLineEnd.Translation));
 
                 // Line ends stay on the ground plane: Z is forced to 0.
                 Vector3 point1 = new Vector3(pos.X, pos.Y, 0f);
@@ -1190,7 +1194,7 @@ namespace SmartFrame.Modules.View.TMConfigurator.MDXControl
 
                         //calculate position
                         Vector3 linePosition = new Vector3(0, 0, 0);
-                        linePosition.Project(device.Viewport, transformProjection, transformView, Matrix.Translation(ScaleTranslation(translation)));
+                        linePosition.Project(device.Viewport, Projection, View, Matrix.Translation(ScaleTranslation(translation)));
 
                         // Projected Z of 1 or more means the point is at or beyond the far plane.
                         // It is skipped so text does not show through from behind the camera.
@@ -1304,7 +1308,7 @@ namespace SmartFrame.Modules.View.TMConfigurator.MDXControl
         /// </summary>
         private void RenderLines(Dictionary<float, List<LineToDraw>> linesToDraw)
         {
-            Matrix WorldTransformMatrix = this.GetScaledWorld(false) * transformView * transformProjection;
+            Matrix WorldTransformMatrix = this.GetScaledWorld(false) * View * Projection;
             foreach (var lineWidth in linesToDraw.Keys)
             {
                 try
@@ -1708,6 +1712,14 @@ namespace SmartFrame.Modules.View.TMConfigurator.MDXControl
 
             this.SetUpCameraPosition();
             this.Invalidate();
+        }
+
+        /// <summary>
+        /// Renders the sensor beams anew once the ISO-SNR calculation of their beam types is done.
+        /// </summary>
+        public void RedrawSensorBeams(SmartFrame.Modules.View.View.TargetDraw.ISOSNR.ISOSNRCalc isoSNRCalc)
+        {
+            ForceSensorBeamRenderingReset();
         }
 
         /// <summary>

@@ -237,8 +237,8 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.AutoDetect.Controls
 
             // The CAN choices are fixed to 250 and 500 kbit/s.
             AvailableBaudrates = new ObservableList<CANConnectionSettings.CANBaudrates>();
-            AvailableBaudrates.Add(CANConnectionSettings.CANBaudrates.BAUDRATE_250KBITS);
-            AvailableBaudrates.Add(CANConnectionSettings.CANBaudrates.BAUDRATE_500KBITS);
+            AvailableBaudrates.Add(CANConnectionSettings.CANBaudrates._250k);
+            AvailableBaudrates.Add(CANConnectionSettings.CANBaudrates._500k);
 
             AvailableNetworkAddresses = new ObservableList<NetworkAddress>();
             AvailableNetworkAddressesForUDP = new ObservableList<NetworkAddress>();

@@ -11,7 +11,6 @@ using SmartFrame.Modules.DataPro.Interpretation;
 using SmartFrame.Modules.View.TMConfigurator.Controls.StatisticsDisplay;
 using SmartFrame.Modules.View.TMConfigurator.MDXControl;
 using SmartFrame.Modules.View.TMConfigurator.Settings;
-using SmartFrame.Modules.View.TMConfigurator.Streaming;
 using DalraVio.Properties;
 using SmartFrame.WPF.Controls;
 using System.Threading;
@@ -574,7 +573,7 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls.SensorNetwork
                 this.EnsureDataToDisplaySize(sensorNr);
 
                 // For example, SN 1234 and RF 7 give "1234 RF#7".
-                this.dataToDisplay[sensorNr].SerialNo = string.Format("{0} RF#{1}", sensorData.SN, sensorData.RF);
+                this.dataToDisplay[sensorNr].SerialNo = string.Format("{0} RF#{1}", sensorData.SN, sensorData.hwRFSer);
             }
             if (this.mdxConfigControl.Settings.SensorSettings.ContainsKey(sensorKey))
             {

@@ -1,3 +1,4 @@
+using SmartFrame.Modules.DataPro.Commander;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -413,23 +414,23 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls.SensorNetwork {
 
 
 
-            if (sensor.InterpretationType == InterpretationTypes.T_Countdown) {
+            if (sensor.InterpretationTypeAsEnum == InterpretationTypes.T_Countdown) {
                 // A missing countdown signal is reported as -1.
                 int countdown = Convert.ToInt32(InterpretedCANData.GetSignalValue(sensor.ControlSignals, new string[] { "u12_Countdown" }) ?? -1);
                 configureSensorNetworkControl.UpdateCountDownValue(MainSettings.SensorSettings[deviceNr].SensorNr, countdown);
-            } else if (sensor.InterpretationType == InterpretationTypes.T_FIRMWARETAG) {
+            } else if (sensor.InterpretationTypeAsEnum == InterpretationTypes.T_FIRMWARETAG) {
                 FIRMWARE_TAG ft = new FIRMWARE_TAG();
                 ft.Update(sensor);
                 configureSensorNetworkControl.UpdateFirmwareVersion(MainSettings.SensorSettings[deviceNr].SensorNr, ft.fwVersion);
 
                 //Check expro & config install 
-                if(ft.configuration != -1 && (ProtectionHelper.Instance.isRegisteredUS ^ SensorFrequencyUtil.ConfigRegion.Europe == SensorFrequencyUtil.getConfigRegion(ft.configuration, ft.expro))) {
+                if(ft.configuration != -1 && (ProtectionHelper.Instance.isRegisteredUS ^ SensorFrequencyUtil.ConfigRegion.EU == SensorFrequencyUtil.getConfigRegion(ft.configuration, ft.expro))) {
                     if(!configureSensorNetworkControl.bAcceptInCompatibleFWSW) {
                         configureSensorNetworkControl.bSWHWIncompatible = true;
                         return;
                     }
                 }
-            } else if(sensor.InterpretationType == InterpretationTypes.WPSHardWareInfo_Type) {
+            } else if(sensor.InterpretationTypeAsEnum == InterpretationTypes.WPSHardWareInfo_Type) {
                 //Hardware status information
                 WPS_PDI_HW_TAG hw = new WPS_PDI_HW_TAG();
                 hw.Update(sensor);
@@ -565,12 +566,12 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls.SensorNetwork {
             
             //############## ETH ################
             if (mdxConfigControl.Settings.IsCoProcessorEnabled) {
-                AddUATParameterToBatch(sss.BusNr, sss.CoProcessorID, OPEN_CELL_ETHERNET, ETHERNET_DEVICE_IP, 0, queryOrSet: true, suppressDebug: false);
-                AddUATParameterToBatch(sss.BusNr, sss.CoProcessorID, OPEN_CELL_ETHERNET, ETHERNET_TARGET_IP, 0, queryOrSet: true, suppressDebug: false);
-                AddUATParameterToBatch(sss.BusNr, sss.CoProcessorID, OPEN_CELL_ETHERNET, ETHERNET_DEVICE_SUBNET, 0, queryOrSet: true, suppressDebug: false);
-                AddUATParameterToBatch(sss.BusNr, sss.CoProcessorID, OPEN_CELL_ETHERNET, ETHERNET_DEVICE_GW, 0, queryOrSet: true, suppressDebug: false);
-                AddUATParameterToBatch(sss.BusNr, sss.CoProcessorID, OPEN_CELL_ETHERNET, ETHERNET_CONNECTION_PORT_PASSIVE, 0, queryOrSet: true, suppressDebug: false);
-                AddUATParameterToBatch(sss.BusNr, sss.CoProcessorID, OPEN_CELL_ETHERNET, ETHERNET_IS_SERVER, 0, queryOrSet: true, suppressDebug: false);
+                AddUATParameterToBatch(sss.BusNr, sss.CoProcessorID, OPEN_CELL_ETHERNET, ETHERNET_DEVICE_IP, 0, true, false);
+                AddUATParameterToBatch(sss.BusNr, sss.CoProcessorID, OPEN_CELL_ETHERNET, ETHERNET_TARGET_IP, 0, true, false);
+                AddUATParameterToBatch(sss.BusNr, sss.CoProcessorID, OPEN_CELL_ETHERNET, ETHERNET_DEVICE_SUBNET, 0, true, false);
+                AddUATParameterToBatch(sss.BusNr, sss.CoProcessorID, OPEN_CELL_ETHERNET, ETHERNET_DEVICE_GW, 0, true, false);
+                AddUATParameterToBatch(sss.BusNr, sss.CoProcessorID, OPEN_CELL_ETHERNET, ETHERNET_CONNECTION_PORT_PASSIVE, 0, true, false);
+                AddUATParameterToBatch(sss.BusNr, sss.CoProcessorID, OPEN_CELL_ETHERNET, ETHERNET_IS_SERVER, 0, true, false);
             }
 
             return true;
@@ -660,12 +661,12 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls.SensorNetwork {
 
                 //############## ETH ################
                 if (mdxConfigControl.Settings.IsCoProcessorEnabled) {
-                    AddUATParameterToBatch(sss.BusNr, sss.CoProcessorID, OPEN_CELL_ETHERNET, ETHERNET_DEVICE_IP, SmartFrame.Basic.NetworkUtil.IPToInt(sss.EthernetSettings.DeviceIP), queryOrSet: false, suppressDebug: false);
-                    AddUATParameterToBatch(sss.BusNr, sss.CoProcessorID, OPEN_CELL_ETHERNET, ETHERNET_TARGET_IP, SmartFrame.Basic.NetworkUtil.IPToInt(sss.EthernetSettings.TargetIP), queryOrSet: false, suppressDebug: false);
-                    AddUATParameterToBatch(sss.BusNr, sss.CoProcessorID, OPEN_CELL_ETHERNET, ETHERNET_DEVICE_SUBNET, SmartFrame.Basic.NetworkUtil.IPToInt(sss.EthernetSettings.DeviceSubnet), queryOrSet: false, suppressDebug: false);
-                    AddUATParameterToBatch(sss.BusNr, sss.CoProcessorID, OPEN_CELL_ETHERNET, ETHERNET_DEVICE_GW, SmartFrame.Basic.NetworkUtil.IPToInt(sss.EthernetSettings.DeviceGateway), queryOrSet: false, suppressDebug: false);
-                    AddUATParameterToBatch(sss.BusNr, sss.CoProcessorID, OPEN_CELL_ETHERNET, ETHERNET_CONNECTION_PORT_PASSIVE, (int)sss.EthernetSettings.TargetPort, queryOrSet: false, suppressDebug: false);
-                    AddUATParameterToBatch(sss.BusNr, sss.CoProcessorID, OPEN_CELL_ETHERNET, ETHERNET_IS_SERVER, sss.EthernetSettings.DeviceIsServer ? 1 : 0, queryOrSet: false, suppressDebug: false);
+                    AddUATParameterToBatch(sss.BusNr, sss.CoProcessorID, OPEN_CELL_ETHERNET, ETHERNET_DEVICE_IP, SmartFrame.Basic.NetworkUtil.IPToInt(sss.EthernetSettings.DeviceIP), false, false);
+                    AddUATParameterToBatch(sss.BusNr, sss.CoProcessorID, OPEN_CELL_ETHERNET, ETHERNET_TARGET_IP, SmartFrame.Basic.NetworkUtil.IPToInt(sss.EthernetSettings.TargetIP), false, false);
+                    AddUATParameterToBatch(sss.BusNr, sss.CoProcessorID, OPEN_CELL_ETHERNET, ETHERNET_DEVICE_SUBNET, SmartFrame.Basic.NetworkUtil.IPToInt(sss.EthernetSettings.DeviceSubnet), false, false);
+                    AddUATParameterToBatch(sss.BusNr, sss.CoProcessorID, OPEN_CELL_ETHERNET, ETHERNET_DEVICE_GW, SmartFrame.Basic.NetworkUtil.IPToInt(sss.EthernetSettings.DeviceGateway), false, false);
+                    AddUATParameterToBatch(sss.BusNr, sss.CoProcessorID, OPEN_CELL_ETHERNET, ETHERNET_CONNECTION_PORT_PASSIVE, (int)sss.EthernetSettings.TargetPort, false, false);
+                    AddUATParameterToBatch(sss.BusNr, sss.CoProcessorID, OPEN_CELL_ETHERNET, ETHERNET_IS_SERVER, sss.EthernetSettings.DeviceIsServer ? 1 : 0, false, false);
 
                     // Logs only what was queued, one file per write, named by date, time to the
                     // second, and sensor ID.
@@ -709,7 +710,7 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls.SensorNetwork {
             if (res && MainSettings.IsCoProcessorEnabled) {
                 StartAndWaitForBatch();
                 Thread.Sleep(2000);
-                AddUATParameterToBatch(sss.BusNr, sss.CoProcessorID, OPEN_CELL_POWER_MANAGER, POWER_MANAGER_RESET, 0, queryOrSet: false, suppressDebug: false);
+                AddUATParameterToBatch(sss.BusNr, sss.CoProcessorID, OPEN_CELL_POWER_MANAGER, POWER_MANAGER_RESET, 0, false, false);
             }
 
             return res;
@@ -726,7 +727,7 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls.SensorNetwork {
             if(MainSettings.IsCoProcessorEnabled && configAction == ConfigurationActions.SendToSensor) {
                 //Reset
                 Thread.Sleep(2000);
-                AddUATParameterToBatch(sss.BusNr, sss.CoProcessorID, OPEN_CELL_POWER_MANAGER, POWER_MANAGER_SET, 0, queryOrSet: false, suppressDebug: true);
+                AddUATParameterToBatch(sss.BusNr, sss.CoProcessorID, OPEN_CELL_POWER_MANAGER, POWER_MANAGER_SET, 0, false, true);
                 StartAndWaitForBatch();
             }
         }

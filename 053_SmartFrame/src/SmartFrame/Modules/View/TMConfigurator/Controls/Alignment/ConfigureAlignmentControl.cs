@@ -9,7 +9,7 @@ using SmartFrame.App.Settings.Module.App;
 using SmartFrame.Modules.View.TMConfigurator.Settings;
 using SmartFrame.Modules.View.TMConfigurator.MDXControl;
 using SmartFrame.Modules.View.View.TargetDraw.ISOSNR;
-using SmartFrame.Modules.View.TargetDraw.BeamVis.BeamOnPlane;
+using static SmartFrame.Modules.View.TargetDraw.BeamVis.BeamOnPlane;
 using System.Resources;
 using SmartFrame.Util;
 using SmartFrame.App.Manager;
@@ -290,7 +290,7 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls.Alignment
             // One decimal place and 0.1 steps are used in TPS mode, or whenever more than the
             // first tracking generation is supported. Otherwise the height is edited in whole
             // steps of 1.
-            bool showMeter = (TMCMode == TMCModes.TPS) || (MDXConfigControl.Settings.SupportedTrackingGeneration != SupportedTrackingGenerations.OnlyFirstGen);
+            bool showMeter = (TMCMode == TMCModes.TPS) || (MDXConfigControl.Settings.SupportedTrackingGeneration != TMConfiguratorSettings.SupportedTrackingGenerations.OnlyFirstGen);
             nudSensorHeight.DecimalPlaces = showMeter ? 1 : 0;
             nudSensorHeight.Increment = showMeter ? 0.1m : 1m;
             
@@ -380,7 +380,7 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls.Alignment
                 return;
             }
 
-            ResourceManager rm = HelperMethods.Instance.GetResourceManager(typeof(SensorBeamTypes));
+            ResourceManager rm = SmartFrame.Basic.LocalizationUtil.GetResourceManager(typeof(SensorBeamTypes));
             // remove the event handler
             cmbAntennaType.SelectedIndexChanged -= new System.EventHandler(this.cmbAntennaType_SelectedIndexChanged);
             
@@ -407,7 +407,7 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls.Alignment
                     });
                 }
 
-                speciallyHandledTypes.AddRange(Unit.ListOfForbiddenAntennas);
+                speciallyHandledTypes.AddRange(Unit.ListOfForbiddenAntennas.Cast<object>());
 
                 // At customer user level, the internal and special SFC antenna types are also left
                 // out of the list.
@@ -467,7 +467,7 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls.Alignment
                 return;
             }
 
-            ResourceManager rm = HelperMethods.Instance.GetResourceManager(typeof(BeamOnPlaneDrawModes));
+            ResourceManager rm = SmartFrame.Basic.LocalizationUtil.GetResourceManager(typeof(BeamOnPlaneDrawModes));
             // remove the event handler
             cmbBeamOnPlaneDrawMode.SelectedIndexChanged -= new System.EventHandler(this.cmbBeamOnPlaneDrawMode_SelectedIndexChanged);
 

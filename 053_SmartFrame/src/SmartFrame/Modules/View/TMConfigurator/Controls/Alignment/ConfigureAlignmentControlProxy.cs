@@ -1,14 +1,10 @@
 using System.Windows.Forms;
 using SmartFrame.App.Manager;
 using SmartFrame.App.Manager.Helper;
-using SmartFrame.App.Presenter.Base;
 using SmartFrame.App.Settings.Module.View;
 using SmartFrame.Basic;
-using SmartFrame.Generics.SmartComponents;
-using SmartFrame.Generics.SmartControls;
 using SmartFrame.Modules.DataPro.Interpretation;
 using SmartFrame.Modules.View.TMConfigurator.MDXControl;
-using SmartFrame.Modules.View.TMConfigurator.Properties;
 using SmartFrame.Modules.View.TMConfigurator.Settings;
 
 namespace SmartFrame.Modules.View.TMConfigurator.Controls.Alignment

@@ -1,10 +1,11 @@
+using SmartFrame.Modules.DataPro.Commander;
+using static SmartFrame.Modules.View.SMSCommand.CommandUtil;
+using SmartFrame.Basic.CANSpec;
 using System.ComponentModel;
 using System.Windows.Forms;
 using SmartFrame.App.Manager;
 using SmartFrame.App.Manager.Helper;
 using SmartFrame.App.Settings.Module.View;
-using SmartFrame.Generics.SmartComponents;
-using SmartFrame.Generics.SmartControls;
 using SmartFrame.Modules.View.TMConfigurator.MDXControl;
 using SmartFrame.Modules.View.TMConfigurator.Settings;
 using System;
@@ -13,7 +14,6 @@ using SmartFrame.Basic;
 using System.Collections.Generic;
 using System.Threading;
 using DalraVio.Properties;
-using SmartFrame.Modules.View.TMConfigurator.Properties;
 
 namespace SmartFrame.Modules.View.TMConfigurator.Controls.Alignment
 {
@@ -506,7 +506,7 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls.Alignment
                 return;
 
             AlignmentSettingsPerSensor sensorAlgSettings = MainSettings.SensorSettings[controlID].AlignmentSettings;
-            SensorNetworkSettings sensorSetnSettings = MainSettings.SensorSettings[controlID].SensorNetworkSettings;
+            SensorNetworkSettingsPerSensor sensorSetnSettings = MainSettings.SensorSettings[controlID].SensorNetworkSettings;
             Single zPosF = 0;
             Int32 zPosSign = 0;
             Object val = InterpretedCANData.GetSignalValue(sensor.ControlSignals, "Setup_xy_rotation");
@@ -515,8 +515,8 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls.Alignment
                 sensorAlgSettings.Alignment = Convert.ToSingle(val);
                 if (sensorAlgSettings.Alignment > 180)
                     sensorAlgSettings.Alignment = -1f * (360f - sensorAlgSettings.Alignment);
-                parameterBatchHelper.PositionReceived(sensorNumber, sensor.BusNr, SensorPositionSetupValues.Ori, sensorAlgSettings.Alignment);
-                parameterBatchHelper.PositionReceived(sensorNumber, sensor.BusNr, SensorPositionSetupValues.Ori, (Single)(new NormalizedAngle((double)sensorAlgSettings.Alignment)).Deg);
+                parameterBatchHelper.PositionReceived(sensor.BusNr, sensorNumber, SensorPositionSetupValues.Ori, sensorAlgSettings.Alignment);
+                parameterBatchHelper.PositionReceived(sensor.BusNr, sensorNumber, SensorPositionSetupValues.Ori, (Single)(new NormalizedAngle((double)sensorAlgSettings.Alignment)).Deg);
                 mdxConfigControl.UpdateSensorAlignment(MainSettings.SensorSettings[controlID].SensorNr, sensorAlgSettings.Alignment);
             }
             val = InterpretedCANData.GetSignalValue(sensor.ControlSignals, "Setup_xz_rotation");
@@ -525,8 +525,8 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls.Alignment
                 sensorAlgSettings.Elevation = Convert.ToSingle(val);
                 if (sensorAlgSettings.Elevation > 180)
                     sensorAlgSettings.Elevation = -1f * (360f - sensorAlgSettings.Elevation);
-                parameterBatchHelper.PositionReceived(sensorNumber, sensor.BusNr, SensorPositionSetupValues.Elevation, sensorAlgSettings.Elevation);
-                parameterBatchHelper.PositionReceived(sensorNumber, sensor.BusNr, SensorPositionSetupValues.Elevation, (Single)(new NormalizedAngle((double)sensorAlgSettings.Elevation)).Deg);
+                parameterBatchHelper.PositionReceived(sensor.BusNr, sensorNumber, SensorPositionSetupValues.Elevation, sensorAlgSettings.Elevation);
+                parameterBatchHelper.PositionReceived(sensor.BusNr, sensorNumber, SensorPositionSetupValues.Elevation, (Single)(new NormalizedAngle((double)sensorAlgSettings.Elevation)).Deg);
             }
             val = InterpretedCANData.GetSignalValue(sensor.ControlSignals, "Setup_yz_rotation");
             if (val != null)
@@ -534,12 +534,12 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls.Alignment
                 sensorAlgSettings.Roll = Convert.ToSingle(val);
                 if (sensorAlgSettings.Roll > 180)
                     sensorAlgSettings.Roll = -1f * (360f - sensorAlgSettings.Roll);
-                parameterBatchHelper.PositionReceived(sensorNumber, sensor.BusNr, SensorPositionSetupValues.Roll, sensorAlgSettings.Roll);
-                parameterBatchHelper.PositionReceived(sensorNumber, sensor.BusNr, SensorPositionSetupValues.Roll, (Single)(new NormalizedAngle((double)sensorAlgSettings.Roll)).Deg);
+                parameterBatchHelper.PositionReceived(sensor.BusNr, sensorNumber, SensorPositionSetupValues.Roll, sensorAlgSettings.Roll);
+                parameterBatchHelper.PositionReceived(sensor.BusNr, sensorNumber, SensorPositionSetupValues.Roll, (Single)(new NormalizedAngle((double)sensorAlgSettings.Roll)).Deg);
             }
             // X and Y are always reported as 0, to match what was sent.
-            parameterBatchHelper.PositionReceived(sensorNumber, sensor.BusNr, SensorPositionSetupValues.X, 0);
-            parameterBatchHelper.PositionReceived(sensorNumber, sensor.BusNr, SensorPositionSetupValues.Y, 0);
+            parameterBatchHelper.PositionReceived(sensor.BusNr, sensorNumber, SensorPositionSetupValues.X, 0);
+            parameterBatchHelper.PositionReceived(sensor.BusNr, sensorNumber, SensorPositionSetupValues.Y, 0);
             val = InterpretedCANData.GetSignalValue(sensor.ControlSignals, "Setup_z_pos");
             if (val != null)
             {
@@ -551,7 +551,7 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls.Alignment
                 {
                     zPosSign = Convert.ToInt32(val);
                     sensorAlgSettings.SensorHeightF = zPosSign == 1 ? 0 - zPosF : zPosF;
-                    parameterBatchHelper.PositionReceived(sensorNumber, sensor.BusNr, SensorPositionSetupValues.Height, sensorAlgSettings.SensorHeightF);
+                    parameterBatchHelper.PositionReceived(sensor.BusNr, sensorNumber, SensorPositionSetupValues.Height, sensorAlgSettings.SensorHeightF);
                 }
             }
             // Once every position value has arrived, the view is updated and the 0/42 = 2 request
@@ -559,7 +559,7 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls.Alignment
             if (parameterBatchHelper.AllPositionsSet)
             {
                 mdxConfigControl.UpdateSensorHeightAndElevation(MainSettings.SensorSettings[controlID].SensorNr, sensorAlgSettings.SensorHeightF, sensorAlgSettings.Elevation, sensorAlgSettings.Roll);
-                parameterBatchHelper.ParameterReceived(sensorNumber, sensor.BusNr, 0, 42, 2, 2, 2f, 1);
+                parameterBatchHelper.ParameterReceived(sensor.BusNr, sensorNumber, 0, 42, 2, 2, 2f, 1);
             }
         }
 

@@ -11,8 +11,6 @@ using SmartFrame.Generic;
 using SmartFrame.Modules.View.TargetDraw;
 using SmartFrame.Modules.View.TMConfigurator.MDXControl;
 using SmartFrame.Modules.View.TMConfigurator.Settings;
-using SmartFrame.Modules.View.TMConfigurator.Settings.SensorSettings;
-using SmartFrame.ServiceObjectsMng.ServiceObjectsLib.ModuleInterfacings.Interfacing;
 using SmartFrameConfigurator.Properties;
 
 namespace SmartFrame.Modules.View.TMConfigurator.Controls.Lanes

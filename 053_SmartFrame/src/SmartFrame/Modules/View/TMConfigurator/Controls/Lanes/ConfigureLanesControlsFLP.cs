@@ -29,7 +29,7 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls.Lanes
         /// </summary>
         private Dictionary<int, int> numberOfLanes = new Dictionary<int, int>();
 
-        public ConfigureLanesControlsFLP(App.Manager.Helper.ParameterBatchHelper parameterBatchHelper, MDXControl.MDXTMConfiguratorControl mdxConfigControl, TMConfiguratorBaseForm tmConfigForm) : base(parameterBatchHelper, mdxConfigControl)
+        public ConfigureLanesControlsFLP(DataPro.Commander.ParameterBatchHelper parameterBatchHelper, MDXControl.MDXTMConfiguratorControl mdxConfigControl, TMConfiguratorBaseForm tmConfigForm) : base(parameterBatchHelper, mdxConfigControl)
         {
             InitializeComponent();
         }
@@ -955,7 +955,7 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls.Lanes
             {
                 Point curvePoint = new Point();
                 Vector curveVector = new Vector();
-                curve.getPointAt(i, ref curvePoint, ref curveVector);
+                curve.getPointAt(i, out curvePoint, out curveVector);
                 Point transform = new Point(cos * curvePoint.X - sin * curvePoint.Y, cos * curvePoint.Y + sin * curvePoint.X) + sensor;
                 Vector newCurveVector = new Vector(cos * curveVector.X - sin * curveVector.Y, cos * curveVector.Y + sin * curveVector.X);
                 double AngleDiff = Vector.AngleBetween((Vector)transform, VectorCalc.getNormal(curveVector));
@@ -965,7 +965,7 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls.Lanes
             }
             Point curvePoint2 = new Point();
             Vector curveVector2 = new Vector();
-            curve.getPointAt(length, ref curvePoint2, ref curveVector2);
+            curve.getPointAt(length, out curvePoint2, out curveVector2);
             Point transform2 = new Point(cos * curvePoint2.X - sin * curvePoint2.Y, cos * curvePoint2.Y + sin * curvePoint2.X) + sensor;
             Vector newCurveVector2 = new Vector(cos * curveVector2.X - sin * curveVector2.Y, cos * curveVector2.Y + sin * curveVector2.X);
             double AngleDiff2 = Vector.AngleBetween((Vector)transform2, VectorCalc.getNormal(curveVector2));
@@ -977,7 +977,7 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls.Lanes
 
         private static double getLaneImportance(AlignmentSettingsPerSensor s, List<Point> pointsOfLane, List<double> diffAngles)
         {
-            return TargetDraw.BeamVis.BeamOnPlane.getLaneImportance(s.SensorHeightF, s.Elevation, s.Roll, s.AntennaType, float.MaxValue, pointsOfLane, diffAngles);
+            return TargetDraw.BeamVis.BeamOnPlane.getLaneImportance(s.SensorHeightF, s.Elevation, s.Roll, s.AntennaType, -1, pointsOfLane, diffAngles);
         }
 
         private SortedDictionary<double, Tuple<int, Lane>> getEvaluationOfLanes(AlignmentSettingsPerSensor s, SensorPosition forSensor)

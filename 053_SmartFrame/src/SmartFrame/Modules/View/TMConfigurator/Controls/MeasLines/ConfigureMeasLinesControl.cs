@@ -674,12 +674,12 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls.MeasLines
                             // MeasPointCheckBox gets the lane index j, meas line i and point index
                             // lanevar. MeasPoint is what indexes StatisticsOffsets together with
                             // MeasLine.
-                            this.tlpCountingZoneOffsets.Controls.Add(new MeasPointCheckBox(j, i, lanevar, false, this.buttonWidth, this.chk_MutliSelectionClick, this.chk_SingleSelectionClick));
+                            this.tlpCountingZoneOffsets.Controls.Add(new MeasPointCheckBox(j, i, lanevar, false, this.buttonWidth, this.chk_MutliSelectionClick, this.chk_SingleSelectionClick, null, string.Empty, false));
                             lanevar++;
                         }
 
                         // A row "All" box: MeasPoint -1 for meas line i.
-                        this.tlpCountingZoneOffsets.Controls.Add(new MeasPointCheckBox(-1, i, -1, true, this.buttonWidth, this.chk_MutliSelectionClick, this.chk_SingleSelectionClick));
+                        this.tlpCountingZoneOffsets.Controls.Add(new MeasPointCheckBox(-1, i, -1, true, this.buttonWidth, this.chk_MutliSelectionClick, this.chk_SingleSelectionClick, null, string.Empty, false));
                     }
 
                     // Runs from -1 to the lane count, giving a blank cell under the row labels,

@@ -1,3 +1,4 @@
+using SmartFrame.Modules.DataPro.Commander;
 using SmartFrame.App.Manager.Helper;
 using SmartFrame.Modules.View.TMConfigurator.MDXControl;
 using SmartFrame.Modules.View.TMConfigurator.Settings;

@@ -1,18 +1,10 @@
-using SmartFrame.App.Settings.AppBase;
 using SmartFrame.App.Settings.Module.View;
-using SmartFrame.Modules.View.TMConfigurator.Controls.MapDraw;
-using SmartFrame.Modules.View.TMConfigurator.Properties;
-using SmartFrame.App.Events;
 using SmartFrame.App.Manager.Helper;
-using SmartFrame.App.Settings.Enum;
 using SmartFrame.Modules.View.TMConfigurator.MDXControl;
 using SmartFrame.Modules.View.TMConfigurator.Settings;
 using System.Windows.Forms;
 using SmartFrame.App.Module.IO;
 using SmartFrame.Modules.DataPro.Interpretation;
-using SmartFrame.App.Console;
-using SmartFrame.App.Sensors;
-using SmartFrame.Modules.View.TMConfigurator.Controls.Filter_Sensitivity;
 using SmartFrame.Modules.View.TMConfigurator;
 
 namespace SmartFrame.Modules.View.TMConfigurator.Controls.StatisticsDisplay

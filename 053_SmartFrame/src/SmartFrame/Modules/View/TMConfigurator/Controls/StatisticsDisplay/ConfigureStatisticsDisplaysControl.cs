@@ -14,7 +14,6 @@ using System.Reflection;
 using System.Diagnostics;
 using System.ComponentModel;
 using SmartFrame.App.Controls;
-using SmartFrame.App.Module.Preprocessing.ImageProcessing;
 using SmartFrame.App.Module.IO;
 using SmartFrame.Basic;
 using SmartFrame.Modules.View.TMConfigurator.Settings;

@@ -1,40 +1,22 @@
+using SmartFrame.Basic.CANSpec;
+using SmartFrame.Modules.DataPro.Commander;
 using System.Collections.Generic;
-using SmartFrame.App.Settings.AppBase;
 using SmartFrame.App.Settings.Module.View;
-using SmartFrame.Modules.View.TMConfigurator.Controls.MapDraw;
-using SmartFrame.Modules.View.TMConfigurator.Properties;
 using System;
-using SmartFrame.App.Events;
 using SmartFrame.App.Manager.Helper;
-using SmartFrame.App.Settings.Enum;
 using SmartFrame.Modules.View.TMConfigurator.MDXControl;
 using SmartFrame.Modules.View.TMConfigurator.Settings;
 using System.Windows.Forms;
 using SmartFrame.App.Module.IO;
 using SmartFrame.Modules.DataPro.Interpretation;
-using SmartFrame.App.Console;
-using SmartFrame.App.Sensors;
-using SmartFrame.Modules.View.TMConfigurator.Controls.Filter_Sensitivity;
-using SmartFrame.Modules.View.TMConfigurator.Settings.ControlElement.Element;
 using SmartFrame.Modules.View.TMConfigurator;
 using SmartFrame.App;
-using SmartFrame.App.Console.View;
-using SmartFrame.App.Enumeration;
 using SmartFrame.App.Manager;
 using SmartFrame.App.Settings;
-using SmartFrame.App.Simulator;
 using DalraVio.Properties;
-using SmartFrame.App.Settings.Appinfo;
 using SmartFrame.App.Settings.Module.HW;
-using SmartFrame.Configurator;
-using SmartFrame.Configurator.Properties;
 using SmartFrame.Modules.View.TMConfigurator.Controls.StatisticsDisplay;
-using SmartFrame.App.Settings.ControlElements;
-using SmartFrame.Modules.View.TMConfigurator.Controls.Misc.Teach;
 using System.ComponentModel;
-using DPUnit;
-using SmartFrame.Modules.View.TMConfigurator.Controls.CountryConfigurator;
-using SmartFrame.Modules.View.TMConfigurator.Controls.DetectionRange;
 
 namespace SmartFrame.Modules.View.TMConfigurator.Controls.StatisticsDisplay
 {
@@ -355,7 +337,7 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls.StatisticsDisplay
         {
 
             //u16_SensorNetwork_ID = u(16) * SensorNetwork, " +
-            int sensorNetworkNr = Convert.ToInt32(sensor.ControlSignals.GetSignalValue("u16_SensorNetwork_ID") ?? -1);
+            int sensorNetworkNr = Convert.ToInt32(InterpretedCANData.GetSignalValue(sensor.ControlSignals, "u16_SensorNetwork_ID") ?? -1);
 
             if (0 > sensorNetworkNr)
                 return;
@@ -369,11 +351,11 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls.StatisticsDisplay
             var statisticsDisplaySettings = MainSettings.SensorSettings[sensorKeyReceived];
 
             //u3_nof_mLines = u(3) * UsedMeasuringLines, " +
-            int nofMLines = Convert.ToInt32(sensor.ControlSignals.GetSignalValue("u3_nof_mLines"));
+            int nofMLines = Convert.ToInt32(InterpretedCANData.GetSignalValue(sensor.ControlSignals, "u3_nof_mLines"));
             //u4_nof_Lanes = u(4) * UsedLanes, " +
-            int nofLanes = Convert.ToInt32(sensor.ControlSignals.GetSignalValue("u4_nof_Lanes"));
+            int nofLanes = Convert.ToInt32(InterpretedCANData.GetSignalValue(sensor.ControlSignals, "u4_nof_Lanes"));
             // u4_nof_Classes = u(4) * UsedVehicleClasses" +
-            int nofClasses = Convert.ToInt32(sensor.ControlSignals.GetSignalValue("u4_nof_Classes"));
+            int nofClasses = Convert.ToInt32(InterpretedCANData.GetSignalValue(sensor.ControlSignals, "u4_nof_Classes"));
             // Limits match the array bounds below: at most 4 measurement lines, 8 lanes and 16
             // classes; zero counts mean an empty frame.
             if ((1 > nofMLines || nofMLines > 4) || (1 > nofClasses || nofClasses > 16) ||
@@ -387,22 +369,22 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls.StatisticsDisplay
             bool isArchivedData = false;
             int dataID = 0;
             //If the xml file was loaded we does have wrong data in the DateTime fields
-            int useKPH = Convert.ToInt32(sensor.ControlSignals.GetSignalValue("u1_Status_use_kph") ?? -1);
-            uint seconds_Signed = Convert.ToUInt32(sensor.ControlSignals.GetSignalValue("u32_Seconds"));
+            int useKPH = Convert.ToInt32(InterpretedCANData.GetSignalValue(sensor.ControlSignals, "u1_Status_use_kph") ?? -1);
+            uint seconds_Signed = Convert.ToUInt32(InterpretedCANData.GetSignalValue(sensor.ControlSignals, "u32_Seconds"));
             // Only the low 20 bits are kept, giving up to 1048575 µs.
-            uint microSeconds_Signed = Convert.ToUInt32(sensor.ControlSignals.GetSignalValue("u31_Micro_Seconds")) &
+            uint microSeconds_Signed = Convert.ToUInt32(InterpretedCANData.GetSignalValue(sensor.ControlSignals, "u31_Micro_Seconds")) &
                                        0xfffff;
 
             DateTime dateTime = DateTime.MinValue;
             // Frames with a data ID carry milliseconds instead of microseconds, plus an archive
             // flag used for missed-frame tracking.
-            if (1 == Convert.ToUInt32(sensor.ControlSignals.GetSignalValue("IsFrameWithDataID")))
+            if (1 == Convert.ToUInt32(InterpretedCANData.GetSignalValue(sensor.ControlSignals, "IsFrameWithDataID")))
             {
                 // Only the low 10 bits are kept, giving up to 1023 ms.
-                millis = Convert.ToUInt32(sensor.ControlSignals.GetSignalValue("MilliSeconds")) & 0x3ff;
+                millis = Convert.ToUInt32(InterpretedCANData.GetSignalValue(sensor.ControlSignals, "MilliSeconds")) & 0x3ff;
                 dateTime = GetDateTime(seconds_Signed, millis, 0);
-                isArchivedData = 1 == Convert.ToUInt32(sensor.ControlSignals.GetSignalValue("IsArchivedData"));
-                dataID = Convert.ToInt32(sensor.ControlSignals.GetSignalValue("DataID"));
+                isArchivedData = 1 == Convert.ToUInt32(InterpretedCANData.GetSignalValue(sensor.ControlSignals, "IsArchivedData"));
+                dataID = Convert.ToInt32(InterpretedCANData.GetSignalValue(sensor.ControlSignals, "DataID"));
                     
                 bool doGetFramesForGivenInterval =
                     missedStatFrameHandler[statisticsDisplaySettings.SensorID, busNr].
@@ -472,18 +454,18 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls.StatisticsDisplay
             foreach (List<Signal> targetSignals in sensor.TargetSignals)
             {
                 //u3_sm_Lane = u(3), tMap sm_Lane
-                int lanes = Convert.ToInt32(targetSignals.GetSignalValue("u3_sm_Lane") ?? -1);
+                int lanes = Convert.ToInt32(InterpretedCANData.GetSignalValue(targetSignals, "u3_sm_Lane") ?? -1);
                 // smInfo.lane
                 if (0 > lanes) break;
                 lanesBits = lanes;
                 // u2_sm_mLine = u(2), tMap sm_mLine
-                int tmp = Convert.ToInt32(targetSignals.GetSignalValue("u2_sm_mLine") ?? -1);
+                int tmp = Convert.ToInt32(InterpretedCANData.GetSignalValue(targetSignals, "u2_sm_mLine") ?? -1);
 
                 // smInfo.mLine
                 if (0 > tmp) break;
                 iMeasLine = tmp;
                 // u3_sm_Class = u(3), tMap sm_Class
-                int iD = Convert.ToInt32(targetSignals.GetSignalValue("u3_sm_Class") ?? -1);
+                int iD = Convert.ToInt32(InterpretedCANData.GetSignalValue(targetSignals, "u3_sm_Class") ?? -1);
 
                 // smInfo.vClass
                 if (0 > iD) break;
@@ -497,29 +479,29 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls.StatisticsDisplay
                     switch (statItem)
                     {
                         case  StatisticItems.VolumeCount:
-                            value = targetSignals.GetSignalValue("u14_sm_Volume");      
+                            value = InterpretedCANData.GetSignalValue(targetSignals, "u14_sm_Volume");      
                             break;
                         case  StatisticItems.Occupancy:
-                            value = targetSignals.GetSignalValue("u14_sm_Occupancy");
+                            value = InterpretedCANData.GetSignalValue(targetSignals, "u14_sm_Occupancy");
                             break;
                         case  StatisticItems.AverageSpeed:
-                            value = targetSignals.GetSignalValue("u16_sm_averageSpeed");
+                            value = InterpretedCANData.GetSignalValue(targetSignals, "u16_sm_averageSpeed");
                             break;
                         case  StatisticItems._85thPercentileSpeed:
-                            value = targetSignals.GetSignalValue("u16_sm_85th_percentileSpeed");
+                            value = InterpretedCANData.GetSignalValue(targetSignals, "u16_sm_85th_percentileSpeed");
                             break;
                         case StatisticItems.Presence:
                              // u1_sm_Presence = u(8), tMap sm_Presence
-                            value = targetSignals.GetSignalValue("u1_sm_Presence");
+                            value = InterpretedCANData.GetSignalValue(targetSignals, "u1_sm_Presence");
                             break;
                         case  StatisticItems.Headway:
-                            value = targetSignals.GetSignalValue("u17_sm_Headway");
+                            value = InterpretedCANData.GetSignalValue(targetSignals, "u17_sm_Headway");
                             break;
                         case StatisticItems.Gap:
-                            value = targetSignals.GetSignalValue("u17_sm_Gap");
+                            value = InterpretedCANData.GetSignalValue(targetSignals, "u17_sm_Gap");
                             break;
                         case StatisticItems.wrongDirection:
-                            value = targetSignals.GetSignalValue("u1_sm_wrongDir");;
+                            value = InterpretedCANData.GetSignalValue(targetSignals, "u1_sm_wrongDir");;
                             break;
                     }
                     // Values are written only inside the fixed limits and the actual array size,
@@ -582,7 +564,7 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls.StatisticsDisplay
         {
 
             //Byte 1-2: u16_SensorNetwork_ID = u(16) * SensorNetwork, " +
-            int sensorNetworkNr = Convert.ToInt32(sensor.ControlSignals.GetSignalValue("u4_SensorNetwork_ID") ?? -1);
+            int sensorNetworkNr = Convert.ToInt32(InterpretedCANData.GetSignalValue(sensor.ControlSignals, "u4_SensorNetwork_ID") ?? -1);
 
             if (0 > sensorNetworkNr)
                 return;
@@ -593,7 +575,7 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls.StatisticsDisplay
                 return;
 
             //Byte  4: u12_Countdown = u(12) *  DROP_COLUMN * (2^2) + u4_SensorNetwork_ID = u(4) * SensorNetwork
-            int countDown = Convert.ToInt32(sensor.ControlSignals.GetSignalValue("u12_Countdown") ?? -1);
+            int countDown = Convert.ToInt32(InterpretedCANData.GetSignalValue(sensor.ControlSignals, "u12_Countdown") ?? -1);
 
             var statisticsDisplaySettings = MainSettings.SensorSettings[sensorKeyReceived];
 
@@ -609,7 +591,7 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls.StatisticsDisplay
             object[,,,] statisticsData = statisticsDataList[statisticsDisplaySettings.SensorNr];
 
             // Byte  5: u8_nof_Lanes = u(8) * UsedLanes, " +
-            int nofLanes = Convert.ToInt32(sensor.ControlSignals.GetSignalValue("u8_nof_Lanes"));
+            int nofLanes = Convert.ToInt32(InterpretedCANData.GetSignalValue(sensor.ControlSignals, "u8_nof_Lanes"));
 
             if ((1 > nofLanes || nofLanes > 8))          
                 return;
@@ -617,7 +599,7 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls.StatisticsDisplay
             foreach (List<Signal> targetSignals in sensor.TargetSignals)
             {
                 //Byte  8: u8_mLine = u(8) * MeasurementLine, " +
-                int iMeasLine = Convert.ToInt32(targetSignals.GetSignalValue("u8_mLine") ?? -1);
+                int iMeasLine = Convert.ToInt32(InterpretedCANData.GetSignalValue(targetSignals, "u8_mLine") ?? -1);
 
                 if (0 > iMeasLine) break;
 
@@ -651,7 +633,7 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls.StatisticsDisplay
         private bool HandleInstantStatisticInfo(string signalString, List<Signal> targetSignals, int vehicleClass, int iStatItem,
             int sensorNr, int iMeasLine, int nrLanes)
         {
-            object value = targetSignals.GetSignalValue(signalString);
+            object value = InterpretedCANData.GetSignalValue(targetSignals, signalString);
             if (null == value) return false;
             return HandleInstantStatisticInfo(vehicleClass, iStatItem, Convert.ToInt32(value), sensorNr, iMeasLine, nrLanes);
         }

@@ -1,0 +1,28 @@
+using System;
+using System.Runtime.Serialization;
+
+namespace SmartFrame.Modules.View.TMStatisticViewer.Settings
+{
+    [Serializable]
+    public class PVRViewerSettings : TMStatViewGridSettings, ISerializable
+    {
+        private AutoExportSettings autoExportSettings = new AutoExportSettings();
+        public AutoExportSettings AutoExportSettings { get { return autoExportSettings; } set { autoExportSettings = value; } }
+
+        public PVRViewerSettings() : base() { }
+        public PVRViewerSettings(SerializationInfo info, StreamingContext context)
+            : base(info, context)
+        {
+            try
+            {
+                autoExportSettings = (AutoExportSettings)info.GetValue("AutoExportSettings", typeof(AutoExportSettings));
+            }
+            catch { }
+        }
+        void ISerializable.GetObjectData(SerializationInfo info, StreamingContext context)
+        {
+            GetObjectData(info, context);
+            info.AddValue("AutoExportSettings", autoExportSettings, typeof(AutoExportSettings));
+        }
+    }
+}
