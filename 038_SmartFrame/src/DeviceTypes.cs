@@ -872,5 +872,8 @@ namespace SmartFrame
         UBB_V3 = 666,
         TCPOnCell_MOXAnPort6210 = 667,
         TCPOnCell_REST = 668,
+        C2A = 669,
+        V3C = 670,
+        C201U = 671,
     }
 }

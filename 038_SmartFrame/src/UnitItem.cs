@@ -18,6 +18,19 @@ namespace SmartFrame
 
         public bool isHighPower => DBM >= 20;
 
+        /// <summary>
+        /// Name and short name of the sensor the item was made from (TMEM configurator, part 009).
+        /// </summary>
+        public string Name { get; set; }
+
+        public string shortName { get; set; }
+
+        public static bool IsHighPower(int dbm) => dbm >= 20;
+
+        public static DBMSelection DBM2PowerSelection(int dbm) => IsHighPower(dbm) ? DBMSelection.HighPower : DBMSelection.LowPower;
+
+        public static int PowerSelector2DBM(DBMSelection selection) => selection == DBMSelection.HighPower ? 20 : 13;
+
         public UnitItem()
         {
         }

@@ -7,7 +7,7 @@ namespace SmartFrame.Basic
     /// <summary>
     /// Lets one owner at a time run a batch of actions; the owner that holds it may enter again.
     /// </summary>
-    public class ActionSynchronizer
+    public class ActionSynchronizer : IDisposable
     {
         /// <summary>
         /// Milliseconds to wait for the synchronizer before giving up.
@@ -36,7 +36,10 @@ namespace SmartFrame.Basic
                     Monitor.Wait(gate, left);
                 }
                 owner = caller;
-                depth++;
+                if (depth++ == 0)
+                {
+                    StopWatch.Restart();
+                }
                 return true;
             }
         }
@@ -54,6 +57,37 @@ namespace SmartFrame.Basic
                     owner = null;
                     Monitor.PulseAll(gate);
                 }
+            }
+        }
+
+        /// <summary>
+        /// How long the current owner has held the synchronizer.
+        /// </summary>
+        public System.Diagnostics.Stopwatch StopWatch { get; } = new System.Diagnostics.Stopwatch();
+
+        public bool HoldsLock(object caller)
+        {
+            lock (gate)
+            {
+                return owner != null && ReferenceEquals(owner, caller);
+            }
+        }
+
+        public Task<bool> EnterAsync(object caller, int timeout, CancellationToken cancelToken = default(CancellationToken), string callerName = null)
+        {
+            return Task.Run(() => Enter(caller, timeout, callerName), cancelToken);
+        }
+
+        /// <summary>
+        /// Frees the synchronizer whoever holds it and wakes the waiting callers.
+        /// </summary>
+        public void Dispose()
+        {
+            lock (gate)
+            {
+                owner = null;
+                depth = 0;
+                Monitor.PulseAll(gate);
             }
         }
 

@@ -120,7 +120,7 @@ namespace SmartFrame.Basic
         }
 
         /** Relative To MainApplicationPath */
-        public static string RelativePath(string path)
+        public static string RelativePath(this string path)
         {
             // Null or empty input is returned as is.
             if (string.IsNullOrEmpty(path))
@@ -184,7 +184,7 @@ namespace SmartFrame.Basic
         /// "C:\" or "\\s" for a share. Any other path is resolved against the entry assembly's
         /// folder, not the current directory.
         /// </summary>
-        public static string GetAbsolutePath(string path)
+        public static string GetAbsolutePath(this string path)
         {
             if (string.IsNullOrEmpty(path))
             {

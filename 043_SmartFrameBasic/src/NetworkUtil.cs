@@ -505,7 +505,7 @@ namespace SmartFrame.Basic
             return new NetworkAddress(IntToIP(ipAddress).ToString());
         }
 
-        public static UInt32 IPToUInt(IPAddress address)
+        public static UInt32 IPToUInt(this IPAddress address)
         {
             return BitConverter.ToUInt32(address.GetAddressBytes().Reverse().ToArray(), 0);
         }

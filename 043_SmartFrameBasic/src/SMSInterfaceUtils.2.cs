@@ -224,6 +224,7 @@ namespace SmartFrame.Basic
             ufc1200 = 342,
             ufc1216 = 343,
             ufc1218 = 344,
+            Cli = 345,
         };
 
         /// <summary>

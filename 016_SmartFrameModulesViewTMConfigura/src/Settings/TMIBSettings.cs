@@ -587,7 +587,9 @@ namespace SmartFrame.Modules.View.TMConfigurator.Settings
             /// Auto_Rotate has the value 10, apart from the page indices 0 to 3, so rotation is not
             /// read as a page number.
             /// </summary>
-            Auto_Rotate = 10
+            Auto_Rotate = 10,
+            // LEDs switched off (TMEM configurator, part 009).
+            OFF = 11
         }
 
         [Browsable(true),

@@ -63,6 +63,9 @@ namespace SmartFrame.Basic.CANSpec
         OnlyCorner = 10,
         OnlyFront = 11,
         UMRR_RR = 12,
+        // TMIB mappings of the TMEM configurator (part 009).
+        ObjectLists = 13,
+        IIDI = 14,
     }
 
     /// <summary>

@@ -21,6 +21,8 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls.StatisticsDisplay
         VehicleClassPedestrian = Pedestrian,
         VehicleClassBike = Bike,
         VehicleClassSmallCar = Car,
-        VehicleClassTruck = Truck
+        VehicleClassTruck = Truck,
+        // Class the TMEM configurator (part 009) takes out of its triggers.
+        staticObjects = 9
     }
 }

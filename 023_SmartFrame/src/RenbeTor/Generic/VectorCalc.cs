@@ -50,7 +50,7 @@ namespace SmartFrame.Generic
 		{
 			return ((p.X - s.X) * ls.X + (p.Y - s.Y) * ls.Y) / ls.LengthSquared;
 		}
-		public static double factorPointOnSegment(Point p, Point s, Point e)
+		public static double factorPointOnSegment(this Point p, Point s, Point e)
 		{
 			Vector v = e - s;
 			return ((p.X - s.X) * v.X + (p.Y - s.Y) * v.Y) / v.LengthSquared;
@@ -443,7 +443,7 @@ namespace SmartFrame.Generic
 			return length;
 		}
 
-		public static Point[] getSubsegment(Point[] s, double min, double max)
+		public static Point[] getSubsegment(this Point[] s, double min, double max)
 		{
 			if (null == s || 0 == s.Length || min >= max)
 				return null;

@@ -38,6 +38,12 @@ namespace SmartFrame.App.Forms
         /// </summary>
         public event Action userLevelChanged;
 
+        /// <summary>
+        /// Asks the modules before a menu function (sender: its menu item) runs; a handler that
+        /// throws vetoes it. The menu of this program has no function a module vetoes yet.
+        /// </summary>
+        public event EventHandler canExecuteFunctionEvent;
+
         private MainForm()
         {
             Text = Resources.title_MainForm;

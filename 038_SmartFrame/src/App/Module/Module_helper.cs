@@ -145,6 +145,9 @@ namespace SmartFrame.App.Module
         Interpretation = NewCANSpecLoaded,
         Interpretion = NewData,
         Message = NewData,
+        // The TMEM configurator (part 009): interpreted frames of a TI bus, and interface definitions.
+        TICANData = 1000,
+        IFDefinitions = 1001,
     }
 
     /// <summary>

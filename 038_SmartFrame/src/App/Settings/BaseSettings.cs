@@ -79,6 +79,19 @@ namespace SmartFrame.App.Settings
         }
 
         /// <summary>
+        /// The value under key, else the one an older version stored under oldKey, passed through
+        /// repair (which turns values of older formats into T); the default when neither is
+        /// stored. The result is kept under key.
+        /// </summary>
+        protected T GetRepairedValue<T>(Func<T> defaultValue, Func<object, T> repair, string oldKey, string key)
+        {
+            object stored;
+            T value = settingsList.TryGetValue(key, out stored) || settingsList.TryGetValue(oldKey, out stored) ? repair(stored) : defaultValue();
+            settingsList[key] = value;
+            return value;
+        }
+
+        /// <summary>
         /// Completes a value in place; true when it changed it.
         /// </summary>
         protected delegate bool ValueUpdater<T>(ref T value);
@@ -198,6 +211,15 @@ namespace SmartFrame.App.Settings
         protected virtual void NotifyPropertyChanged([CallerMemberName] string info = null)
         {
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(info));
+        }
+
+        /// <summary>
+        /// Raises a change of a property of an item these settings hold, with the item as sender
+        /// (the TMEM configurator marks items "IsNew" or "IsRemoving" this way).
+        /// </summary>
+        public void NotifyPropertyChanged(object sender, string info)
+        {
+            PropertyChanged?.Invoke(sender, new PropertyChangedEventArgs(info));
         }
     }
 }

@@ -21,6 +21,18 @@ namespace SmartFrame.App.Settings
         }
 
         /// <summary>
+        /// Copies every stored value to the target (values held by reference are shared); the
+        /// configurators copy presets and undo states this way.
+        /// </summary>
+        public void CopyTo(BaseSettingsSerializable target)
+        {
+            foreach (KeyValuePair<string, object> entry in settingsList)
+            {
+                target.SettingsList[entry.Key] = entry.Value;
+            }
+        }
+
+        /// <summary>
         /// True when the data was written by an older version that stored the values as plain
         /// entries instead of a settings list; the derived class then reads them itself.
         /// </summary>

@@ -48,6 +48,21 @@ namespace SmartFrame.App.View
         }
 
         /// <summary>
+        /// Sets the window title (the text of its tab) from any thread.
+        /// </summary>
+        public void SetTitle(string title)
+        {
+            if (InvokeRequired)
+            {
+                BeginInvoke(new Action(() => Text = title));
+            }
+            else
+            {
+                Text = title;
+            }
+        }
+
+        /// <summary>
         /// The window's context menu; it gets the Settings item when the window loads, and views
         /// add their own items to it.
         /// </summary>

@@ -94,6 +94,18 @@ namespace SmartFrame.Forms.Docking
         /// </summary>
         public bool HideOnClose { get; set; }
 
+        /// <summary>
+        /// Close button of the tab; the main window shows no tabs, so there is none to show.
+        /// </summary>
+        public bool CloseButton { get; set; } = true;
+
+        public bool CloseButtonVisible { get; set; } = true;
+
+        /// <summary>
+        /// With no tabs, a content is the active one while it is on screen.
+        /// </summary>
+        public bool IsActivateTab => Visible;
+
         public bool IsHidden
         {
             get { return !Visible; }

@@ -10,7 +10,7 @@ namespace SmartFrame.WPF.Controls
     {
         public RelayMatrix SourceMatrix { get; private set; }
         public RelayMatrixCell SourceCell { get; private set; }
-        public enum HoverAction { Started, Ended };
+        public enum HoverAction { Started, Ended, Cell };
         public HoverAction Action { get; private set; }
 
         public HoverParameter(RelayMatrix matrix, RelayMatrixCell cell, HoverAction action)

@@ -27,6 +27,7 @@ namespace SmartFrame.WPF.Controls
         bool isClosing { get; set; }
         void RaiseUndoRedoEvent(UndoRedoEventArgs.UndoRedoCommands type, string description);
         IWizardMaster Master { get;  }
+        IWizardConfigMode ConfigMode { get; }
     }
 
     /// <summary>

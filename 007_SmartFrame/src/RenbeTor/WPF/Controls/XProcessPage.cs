@@ -22,7 +22,7 @@ namespace SmartFrame.WPF.Controls
     public enum CellStyles { Rectangle,Circle };
 
     public enum RelayMatrixFunc { Idle, Clear, Default, ShiftLeft, ShiftRight };
-    public enum DefaultRelayMatrixMapping { ALL_FALSE, ALL_TRUE, DIAGONAL, FIRST_ROW, /* part 009 */ ONLY_SENSOR_SYNC, Automatic = DIAGONAL };
+    public enum DefaultRelayMatrixMapping { ALL_FALSE, ALL_TRUE, DIAGONAL, FIRST_ROW, /* part 009 */ ONLY_SENSOR_SYNC, Modulo, Automatic = DIAGONAL };
 
     public enum TextStyles { Normal, Error, Debug };
 

@@ -112,7 +112,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
             set { SetValue(BadConnectionDevicesProperty, value); }
         }
 
-        public static readonly DependencyProperty CommunicationStateProperty = DependencyProperty.Register("CommunicationState", typeof(ActiveCommunicationFlag.CommunicationStates), typeof(IWMAssCompleteInstallation), new PropertyMetadata(ActiveCommunicationFlag.CommunicationStates.Intermitted));
+        public static readonly DependencyProperty CommunicationStateProperty = DependencyProperty.Register("CommunicationState", typeof(ActiveCommunicationFlag.CommunicationStates), typeof(IWMAssCompleteInstallation), new PropertyMetadata(ActiveCommunicationFlag.CommunicationStates.SOME_DEVICE_CONNECTED));
         public ActiveCommunicationFlag.CommunicationStates CommunicationState
         {
             get { return (ActiveCommunicationFlag.CommunicationStates)GetValue(CommunicationStateProperty); }
@@ -279,7 +279,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                     var deadSensors = new List<int>();
                     var deadTMIBs = new List<int>();
                     var connectionState = WaitForAllConnected(sensorsToReinit, tmibsToReinit, deadSensors, deadTMIBs);
-                    if (ActiveCommunicationFlag.CommunicationStates.Connected != connectionState)
+                    if (ActiveCommunicationFlag.CommunicationStates.ALL_DEVICE_CONNECTED != connectionState)
                     {
                         var offenders = string.Empty;
                         foreach (var sensor in deadSensors)
@@ -298,18 +298,18 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
 
                             switch (connectionState)
                             {
-                                case ActiveCommunicationFlag.CommunicationStates.Partially:
+                                case ActiveCommunicationFlag.CommunicationStates.SOME_DEVICE_CONNECTED:
                                     errors.Append(Properties.Resources.str_IWMAssCompleteInstallation_DevicesNotConnected);
                                     break;
 
-                                case ActiveCommunicationFlag.CommunicationStates.NotConnected:
+                                case ActiveCommunicationFlag.CommunicationStates.NO_DEVICE_CONNECTED:
                                     errors.Append(Properties.Resources.str_IWMAssCompleteInstallation_DevicesNotConnected);
                                     break;
 
-                                case ActiveCommunicationFlag.CommunicationStates.Intermitted:
+                                case ActiveCommunicationFlag.CommunicationStates.SOME_DEVICE_CONNECTED:
                                     break;
 
-                                case ActiveCommunicationFlag.CommunicationStates.Connected:
+                                case ActiveCommunicationFlag.CommunicationStates.ALL_DEVICE_CONNECTED:
                                     break;
                             }
                             errors.Append(Environment.NewLine + offenders + Environment.NewLine + Properties.Resources.str_IWMAssCompleteInstallation_CheckConnection);
@@ -670,7 +670,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
         {
             if (Dispatcher.Invoke(() => AreAllDevicesAlive))
             {
-                return ActiveCommunicationFlag.CommunicationStates.Connected;
+                return ActiveCommunicationFlag.CommunicationStates.ALL_DEVICE_CONNECTED;
             }
             Dispatcher.Invoke(() => UpdateMessage = Properties.Resources.str_WaitingForConnections);
 
@@ -713,7 +713,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                 // offline.
                 return CheckCommunicationStatus(this.Master, activeSensors, activeTMIBs, deadSensors, deadTMIBs);
             }
-            return ActiveCommunicationFlag.CommunicationStates.Connected;
+            return ActiveCommunicationFlag.CommunicationStates.ALL_DEVICE_CONNECTED;
         }
 
         /// <summary>
@@ -794,13 +794,13 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                 var spi = dev?.SWInfo();
                 if (spi != null)
                 {
-                    var ntSw = StatusBatchHelper.GetDefaultUpdateMask(InterpretationTypes.WPS_PDI_VERSION_TAG) |
-                                StatusBatchHelper.GetDefaultUpdateMask(InterpretationTypes.WPS_PDI_VERSION_EXTENDED_TAG) |
-                                StatusBatchHelper.GetDefaultUpdateMask(InterpretationTypes.WPS_PDI_HW_TAG);
+                    var ntSw = StatusBatchHelper.GetUpdateMask(InterpretationTypes.WPS_PDI_VERSION_TAG) |
+                                StatusBatchHelper.GetUpdateMask(InterpretationTypes.WPS_PDI_VERSION_EXTENDED_TAG) |
+                                StatusBatchHelper.GetUpdateMask(InterpretationTypes.WPS_PDI_HW_TAG);
 
-                    var ntHw = StatusBatchHelper.GetDefaultUpdateMask(InterpretationTypes.NT_HW_STAT_TAG) |
-                                StatusBatchHelper.GetDefaultUpdateMask(InterpretationTypes.NT_MOXA_STAT_TAG) |
-                                StatusBatchHelper.GetDefaultUpdateMask(InterpretationTypes.TMINTERFACE_STATUS_TAG);
+                    var ntHw = StatusBatchHelper.GetUpdateMask(InterpretationTypes.NT_HW_STAT_TAG) |
+                                StatusBatchHelper.GetUpdateMask(InterpretationTypes.NT_MOXA_STAT_TAG) |
+                                StatusBatchHelper.GetUpdateMask(InterpretationTypes.TMINTERFACE_STATUS_TAG);
 
                     var reqTemplates = new StatusBatchHelper.RequestTemplate[] 
                     {
@@ -808,7 +808,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                         new StatusBatchHelper.RequestTemplate(InterpretationTypes.RVS_NT_DEBUG_TAG_1, ntHw, spi.UserIfcID.Value),
                     };
 
-                    var pending = StatusBatchHelper.GetRequests(Master, spi, reqTemplates);
+                    var pending = SmartFrame.Modules.DataPro.Commander.StatusBatchHelper.GetRequests(Master, spi, reqTemplates);
                     if (pending != null && pending.Any())
                     {
                         foreach (var request in pending)
@@ -1063,7 +1063,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                 Dispatcher.BeginInvoke((Action)(() =>
                 {
                     CommunicationState = CheckCommunicationStatus();
-                    AreAllDevicesAlive = ActiveCommunicationFlag.CommunicationStates.Connected == CommunicationState;
+                    AreAllDevicesAlive = ActiveCommunicationFlag.CommunicationStates.ALL_DEVICE_CONNECTED == CommunicationState;
 
                     // Valid hardware data is invalidated only when idle: during a batch or an
                     // update, connection drops are reported by those flows themselves, so the page
@@ -1152,7 +1152,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
         private ActiveCommunicationFlag.CommunicationStates CheckCommunicationStatus()
         {
             if (null == Master || null == tisf?.Sensors?.Values || null == tisf?.TMIBs?.Values)
-                return ActiveCommunicationFlag.CommunicationStates.NotConnected;
+                return ActiveCommunicationFlag.CommunicationStates.NO_DEVICE_CONNECTED;
 
             return CheckCommunicationStatus(
                 Master, 
@@ -1174,7 +1174,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
         {
             var settings = master?.settings?.TISF;
             if (null == settings)
-                return ActiveCommunicationFlag.CommunicationStates.NotConnected;
+                return ActiveCommunicationFlag.CommunicationStates.NO_DEVICE_CONNECTED;
 
             // The lists are output parameters and are refilled on each call, so retries in
             // CheckAllActiveDeviceAlive report only the last attempt.
@@ -1197,8 +1197,8 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
             }
             var deadCount = deadSensors.Count+deadTMIBs.Count;
             if (0 == deadCount)
-                return ActiveCommunicationFlag.CommunicationStates.Connected;
-            return (deadCount == activeSensors.Count+activeTMIBs.Count) ? ActiveCommunicationFlag.CommunicationStates.NotConnected : ActiveCommunicationFlag.CommunicationStates.Partially;
+                return ActiveCommunicationFlag.CommunicationStates.ALL_DEVICE_CONNECTED;
+            return (deadCount == activeSensors.Count+activeTMIBs.Count) ? ActiveCommunicationFlag.CommunicationStates.NO_DEVICE_CONNECTED : ActiveCommunicationFlag.CommunicationStates.SOME_DEVICE_CONNECTED;
         }
 
         /// <summary>
@@ -1213,7 +1213,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
             for (int i = 0; i < maxTries; i++)
             {
                 var stateCode = CheckCommunicationStatus(Master, activeSensors, activeTMIBs, deadSensors, deadTMIBs);
-                if (ActiveCommunicationFlag.CommunicationStates.Connected == stateCode)
+                if (ActiveCommunicationFlag.CommunicationStates.ALL_DEVICE_CONNECTED == stateCode)
                     return true;
 
                 Thread.Sleep(500);

@@ -233,7 +233,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
 					bool isACCCalibrated = false;
 					bool isCompassAlive = false;
 					bool isCompassImplemented = false;
-					TriState isCompassModulAvailable = TriState.sUndef;
+					TriState isCompassModulAvailable = TriState.UNDEFINED;
 
 					//  isAlive is updated automatically by the SensorStatusProxy
 
@@ -248,7 +248,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
 						validateCompassModulAvailable(sensor, sensorStatus);
 						// Actual angles are shown only once compass availability has been decided
 						// either way.
-						if(sensorStatus.IsCompassModulAvailable != TriState.sUndef)
+						if(sensorStatus.IsCompassModulAvailable != TriState.UNDEFINED)
 						{
 							this.Dispatcher.BeginInvoke(new Action(() => setView_updateCompassActual(sensorStatus)));
 						}
@@ -257,7 +257,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
 
 					// The compass panel also stays visible for a dead sensor so its lost
 					// communication is shown rather than "not supported".
-					setCompassVisible((isCompassModulAvailable == TriState.sTrue) || (!isSensorAlive));
+					setCompassVisible((isCompassModulAvailable == TriState.TRUE) || (!isSensorAlive));
 
 					if (isSensorAlive == false)
 					{
@@ -289,7 +289,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
 						isCalibrationPossible = isCompassImplemented &&
 							isACCCalibrated &&
 							isCompassAlive &&
-							(isCompassModulAvailable == TriState.sTrue);
+							(isCompassModulAvailable == TriState.TRUE);
 					}
 
 					dpcDeviceStatus.Dispatcher.BeginInvoke(new Action(() =>
@@ -350,7 +350,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
 					{
 						if (isCompassImplemented)
 						{
-							if (isCompassModulAvailable != TriState.sTrue)
+							if (isCompassModulAvailable != TriState.TRUE)
 								errorMessage = Properties.Resources.str_IWTopology_NoSupportForAziElevRoll;
 							else if (isACCCalibrated == false)
 								errorMessage = Properties.Resources.str_IWMAssSensorValidation_ACCNotCalibrated;
@@ -431,10 +431,10 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
 			if (sensorStatus == null)
 				return;
 
-			if (sensorStatus.IsCompassModulAvailable == TriState.sUndef)
+			if (sensorStatus.IsCompassModulAvailable == TriState.UNDEFINED)
 			{
 				sensorStatus.IsCompassModulAvailable = checkCompassAvailability(sensor, sensorStatus);
-				if (sensorStatus.IsCompassModulAvailable == TriState.sTrue)
+				if (sensorStatus.IsCompassModulAvailable == TriState.TRUE)
 				{
 					SensorStatusProxy.enableCompassMessageOutput(sensor);
 				}
@@ -447,11 +447,11 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
 				return;
 
 			// Output is turned off only where it was turned on, i.e. availability was sTrue.
-			if (sensorStatus.IsCompassModulAvailable == TriState.sTrue)
+			if (sensorStatus.IsCompassModulAvailable == TriState.TRUE)
 			{
 				SensorStatusProxy.disableCompassMessageOutput(sensor);
 			}
-			sensorStatus.IsCompassModulAvailable = TriState.sUndef;
+			sensorStatus.IsCompassModulAvailable = TriState.UNDEFINED;
 		}
 
 		private void setCompassVisible(bool On)
@@ -497,9 +497,9 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
 		{
 			switch (Math.Abs(State))
 			{
-				case 0: return FlagStates.ok;
-				case 1: return FlagStates.warn;
-				default: return FlagStates.alarm;
+				case 0: return FlagStates.OK;
+				case 1: return FlagStates.ACCEPTABLE;
+				default: return FlagStates.NOT_OK;
 			}
 		}
 
@@ -597,7 +597,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
 
 		private TriState checkCompassAvailability(SensorSettings sensor)
 		{
-			TriState result = TriState.sUndef;
+			TriState result = TriState.UNDEFINED;
 
             // 555 stands for "no TISF settings" and makes the query return undefined.
             int bus = tisf?.Bus(sensor) ?? 555; // dirty hack -> not -1
@@ -615,11 +615,11 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                 // means it does not; anything else leaves it undefined for a later retry.
                 if (BatchHelper?.SendSingleUATQuery(bus, sensor.SensorID, 2003, 25, 0, MessageType.G, ref UATResult, 0, 0, deviceSWInfo, 0, (SMSInterfaceUtils.InterfaceID)deviceSWInfo.UserIfcID.Value) ?? false)
 				{
-					result = TriState.sTrue;
+					result = TriState.TRUE;
 				}
 				else if (UATResult != null && ((string)UATResult).IndexOf("ActionInvalid") >= 0)
 				{
-					result = TriState.sFalse;
+					result = TriState.FALSE;
 				}
 			}
 			catch { }

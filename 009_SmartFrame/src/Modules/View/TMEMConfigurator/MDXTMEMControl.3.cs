@@ -54,7 +54,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                 }
             }
 
-            if (App.Manager.SettingsManager.Instance.AppSettings.ModuleManagerSettings.AppLevel == SmartFrame.App.Settings.Module.App.SFAppType.HostApp)
+            if (App.Manager.SettingsManager.Instance.AppSettings.ModuleManagerSettings.AppLevel == SmartFrame.App.Settings.Module.App.SFAppType.Host)
             {
                 // Keys pan the map in steps of 20. MoveControl goes straight to the base handler,
                 // so arrow keys pan even while a line end is selected.
@@ -106,8 +106,8 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
             // each call moves the map only by the step since the previous call.
             float dx = mouseLocation.X - locationMouseDown.X;
             float dy = mouseLocation.Y - locationMouseDown.Y;
-            locationMouseDown.X = (float)mouseLocation.X;
-            locationMouseDown.Y = (float)mouseLocation.Y;
+            locationMouseDown.X = (int)mouseLocation.X;
+            locationMouseDown.Y = (int)mouseLocation.Y;
 
             // The axes are swapped to match HandlePositionMouseMove, and inverted flips the
             // direction of both.
@@ -229,8 +229,8 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
         {
             float dx = Location.X - locationMouseDown.X;
             float dy = Location.Y - locationMouseDown.Y;
-            locationMouseDown.X = (float)Location.X;
-            locationMouseDown.Y = (float)Location.Y;
+            locationMouseDown.X = (int)Location.X;
+            locationMouseDown.Y = (int)Location.Y;
 
             HandlePositionMouseMove(dy, dx);
         }

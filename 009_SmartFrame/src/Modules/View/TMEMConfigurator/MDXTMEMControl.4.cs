@@ -56,8 +56,8 @@ namespace SmartFrame.Modules.View.TMEMConfigurator {
 
       // The extents are in metres. They are converted to the user's short-distance unit before
       // rounding, so the bar shows round numbers in that unit.
-      conversion_scale_X = HMIUnitConverter.convertLengthValue(conversion_scale_X, HMIUnitConverter.LengthUnits.m, ((ShortDistanceTypeConverter)HMIUnitConverter.distanceConverter).Unit);
-      conversion_scale_Y = HMIUnitConverter.convertLengthValue(conversion_scale_Y, HMIUnitConverter.LengthUnits.m, ((ShortDistanceTypeConverter)HMIUnitConverter.distanceConverter).Unit);
+      conversion_scale_X = (float)HMIUnitConverter.convertLengthValue(conversion_scale_X, HMIUnitConverter.LengthUnits.m, ((ShortDistanceTypeConverter)HMIUnitConverter.distanceConverter).Unit);
+      conversion_scale_Y = (float)HMIUnitConverter.convertLengthValue(conversion_scale_Y, HMIUnitConverter.LengthUnits.m, ((ShortDistanceTypeConverter)HMIUnitConverter.distanceConverter).Unit);
 
       float conv_scale_Height = (float)Math.Sqrt(currentView.cameraUpVector.X * conversion_scale_X / Height * currentView.cameraUpVector.X * conversion_scale_X / Height + currentView.cameraUpVector.Y * conversion_scale_X / Width * currentView.cameraUpVector.Y * conversion_scale_X / Width);
       float conv_scale_Width = (float)Math.Sqrt(currentView.cameraUpVector.X * conversion_scale_Y / Width * currentView.cameraUpVector.X * conversion_scale_Y / Width + currentView.cameraUpVector.Y * conversion_scale_Y / Height * currentView.cameraUpVector.Y * conversion_scale_Y / Height);

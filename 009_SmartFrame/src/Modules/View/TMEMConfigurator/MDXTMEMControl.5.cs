@@ -25,7 +25,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
 {
     public partial class MDXTMEMControl:DriveViewMDXControl, IDX3DRenderer, IControlDX3D, SmartFrame.WPF.Controls.IControlUpdateZOrder, IMDXRenderer, SmartFrame.WPF.Controls.IWizardPageMouseInfo
     {
-        private static Type[] RenderingOrder = new Type[] { typeof(DX3DImage), typeof(DX3DSprite), typeof(DX3DTextWithBackground), typeof(DX3DPolygon), typeof(DX3DLine), typeof(DX3DPoint), typeof(DX3DCoverage), typeof(Generic.DX3DText) };
+        private static Type[] RenderingOrder = new Type[] { typeof(DX3DImage), typeof(DX3DSprite), typeof(DX3DTextWithBackground), typeof(DX3DPolygon), typeof(DX3DLine), typeof(DX3DPoint), typeof(DX3DCoverage), typeof(SmartFrame.Generic.DX3D.DX3DText) };
 
         static internal bool US_ETA = false;
 
@@ -432,7 +432,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                         4, control.Device3D, Usage.WriteOnly, CustomVertex.PositionTextured.Format, Pool.Managed);
                     // The shared quad is ToolTipMMoveThreshold square, starting at (-10,-10)
                     // relative to the translated sensor position.
-                    DX3DImage.SetVertex(new Rectangle(new Point(-10, -10), new Size(ToolTipMMoveThreshold, ToolTipMMoveThreshold)), (float)DX3DPrimitive.ZofLevel(DX3DPrimitive.Levels.SENSOR_COVERAGE), CoverageVertices);
+                    DX3DImage.SetVertex(new Rectangle(new Point(-10, -10), new Size(ToolTipMMoveThreshold, ToolTipMMoveThreshold)), (float)DX3DPrimitive.ZofLevel(DX3DPrimitive.Levels.level3), CoverageVertices);
 
                     CoverageTextures[0] = new Microsoft.DirectX.Direct3D.Texture(control.Device3D, Generic.Properties.Resources.SensorCoverage, Usage.None, Pool.Managed);
 

@@ -20,6 +20,56 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
 {
   public partial class MDXTMEMControl
   {
+    /// <summary>
+    /// The view of the configurator form: creates the tool proxies, the renderers and the
+    /// context menu; the overlay boxes follow when the form is shown.
+    /// </summary>
+    public MDXTMEMControl(TMEMConfiguratorForm owningForm)
+    {
+      this.owningForm = owningForm;
+      MouseHoverProxy = new HoverSelectProxy(this);
+      InfoGraphics = new InfoGraphicsProxy(this);
+      DistanceRuler = new RulerProxy(this);
+      AngleRuler = new AngleRulerProxy(this);
+      PowerMeter = new PowerMeterProxy(this);
+      WorldOrientationTool = new WorldOrientationProxy(this);
+      InitAuxRenderer();
+      InitializeContextMenu();
+      owningForm.Shown += Form_Shown;
+    }
+
+    /// <summary>
+    /// Shows the current settings in the check boxes m_Click writes them from.
+    /// </summary>
+    private void MainContextMenu_Opened(object sender, RoutedEventArgs e)
+    {
+      if (this.settings == null)
+        return;
+      TargetDrawSettings td = this.settings;
+      this.cmiAlarmZone.IsChecked = td.ShowAlarmZones;
+      this.cmiMainContextMenuStyle.IsChecked = this.settings.ContextMenuStandardStyle;
+      this.cmiCameraRanges.IsChecked = td.ShowCameraRanges;
+      this.cmiGuideLines.IsChecked = td.ShowGuideLines;
+      this.cmiRadarBarriers.IsChecked = td.ShowRadarBarriers;
+      this.cmiSensorBeamsLegend.IsChecked = td.ShowSensorBeamsLegend;
+      this.cmiShowCrashBarriers.IsChecked = td.ShowCrashBarriers;
+      this.cmiShowGrid.IsChecked = td.ShowGrid;
+      this.cmiShowNorthArrow.IsChecked = this.settings.ShowNorthArrow;
+      this.cmiShowXYCenter.IsChecked = this.settings.ShowCenter;
+      this.cmiShowTriggerPointRanges.IsChecked = this.settings.ShowTriggerPointRanges;
+      this.cmiShowLanes.IsChecked = td.ShowLanes;
+      this.cmiShowRangeLines.IsChecked = td.ShowRangeLines;
+      this.cmiShowPolygons.IsChecked = td.ShowPolygons;
+      this.cmiShowRuler.IsChecked = DistanceRuler.Active;
+      this.cmiShowAngleRuler.IsChecked = AngleRuler.Active;
+      this.cmiShowOrientationTool.IsChecked = WorldOrientationTool.Active;
+      this.cmiShowPowerMeter.IsChecked = PowerMeter.Active;
+      this.cmiShowMeasLines.IsChecked = this.settings.ShowMeasLines;
+      this.cmiShowRelays.IsChecked = this.settings.ShowRelays;
+      this.cmiShowCameras.IsChecked = this.settings.ShowCameras;
+      this.cmiMap.IsChecked = this.settings.ShowMap;
+    }
+
     private void m_Click(object sender, RoutedEventArgs e)
     {
       // zone context menu entry

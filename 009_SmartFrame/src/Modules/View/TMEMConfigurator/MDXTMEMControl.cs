@@ -48,7 +48,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
 		private void Form_Shown(object sender, EventArgs e)
 		{
 			FlagsAndInfoBox = new MainPopupControl(this);
-			FlagsAndInfoBoxWrapper = new WPFHostControl(owningForm, FlagsAndInfoBox);
+			FlagsAndInfoBoxWrapper = new WPFHostControl(this, FlagsAndInfoBox);
 			FlagsAndInfoBoxWrapper.Header = global::SmartFrame.Modules.View.TMEMConfigurator.Properties.Resources.FlagsAndInfoBoxHeader;
 			FlagsAndInfoBoxWrapper.Visible = true;
 			FlagsAndInfoBoxWrapper.SetLocation(new Point(Size.Width, Size.Height), false);
@@ -66,19 +66,19 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
 			DistanceRuler.Active = true;
 			DistanceRuler.Visible = true;
 			DistanceRuler.initDX3D(this);
-			DistanceRuler.Reset();
+			DistanceRuler.Reset(false);
 			AngleRuler.Active = true;
 			AngleRuler.Visible = true;
 			AngleRuler.initDX3D(this);
-			AngleRuler.Reset();
+			AngleRuler.Reset(false);
 			PowerMeter.Active = true;
 			PowerMeter.Visible = true;
 			PowerMeter.initDX3D(this);
-			PowerMeter.Reset();
+			PowerMeter.Reset(false);
 			WorldOrientationTool.Active = true;
 			WorldOrientationTool.Visible = true;
 			WorldOrientationTool.initDX3D(this);
-			WorldOrientationTool.Reset();
+			WorldOrientationTool.Reset(false);
 
 			HMIControls.Add(WorldOrientationTool);
 			HMIControls.Add(PowerMeter);
@@ -122,35 +122,35 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
 				var ARSActualAvailable = args.Data.TriggerdCANFrame == null || args.Data.TriggerdCANFrame.FileTime != -1;//=refresh frame
 				switch (args.Message.InterpretationType)
 				{
-					case InterpretationTypes.Statistics:
+					case (int)InterpretationTypes.Statistics:
 						// Both statistics formats share one handler and differ only in the field
 						// name that holds the zone count.
 						statisticsRenderer.HandleStatisticsFrameV2V3(args.Message, ARSActualAvailable, "u6_nof_zones", "u4_nof_classes");
                         break;
-                    case InterpretationTypes.Statistics_v7:
+                    case (int)InterpretationTypes.Statistics_v7:
 						statisticsRenderer.HandleStatisticsFrameV2V3(args.Message, ARSActualAvailable, "u8_nof_zones", "u4_nof_classes");
 						break;
-					case InterpretationTypes.StatisticsExtV4:
-					case InterpretationTypes.StatisticsExtV5:
+					case (int)InterpretationTypes.StatisticsExtV4:
+					case (int)InterpretationTypes.StatisticsExtV5:
 						triggerRenderer.UpdateQueues(args.Message);
 						break;
 					// Handled as a full statistics frame first, then as instant statistics.
-					case InterpretationTypes.StatsMSG3V6:
+					case (int)InterpretationTypes.StatsMSG3V6:
 						statisticsRenderer.HandleStatisticsFrameV2V3(args.Message, ARSActualAvailable, "u8_nof_zones", "u4_nof_classes");
 						sensorRenderer.HandleInstantStatistics(args.Message, args.Data.TriggerdCANFrame.Ident);
 						statisticsRenderer.HandleInstantStatisticsFrameV2V3(args.Message);
 						sensorRenderer.UpdateInfoRects(args.Message);
 						break;
-					case InterpretationTypes.InstantStatistics:
+					case (int)InterpretationTypes.InstantStatistics:
 						sensorRenderer.HandleInstantStatistics(args.Message, args.Data.TriggerdCANFrame.Ident);
 						statisticsRenderer.HandleInstantStatisticsFrameV2V3(args.Message);
 						sensorRenderer.UpdateInfoRects(args.Message);
 						break;
-					case InterpretationTypes.SensorInfo:
-					case InterpretationTypes.SensorInfoExt:
+					case (int)InterpretationTypes.SensorInfo:
+					case (int)InterpretationTypes.SensorInfoExt:
 						sensorRenderer.UpdateInfoRects(args.Message);
 						break;
-					case InterpretationTypes.TrackedObject_v7:
+					case (int)InterpretationTypes.TrackedObject_v7:
                         sensorRenderer.HandleTrackedObjects(args.Message, args.Data.TriggerdCANFrame.Ident);
                         break;
 				}
@@ -217,7 +217,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
 		private void settings_PropertyChanged(object sender, PropertyChangedEventArgs e)
 		{
 			// standard code
-			if (e.IsProperty(nameof(ISettings.IsRemoving)))
+			if (e.IsProperty("IsRemoving"))
 			{
 				this.GetRenderControl(sender.GetType())?.Invalidate(sender);
 			}

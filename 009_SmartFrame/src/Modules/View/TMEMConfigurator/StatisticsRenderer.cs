@@ -19,6 +19,9 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
     using DataPro.Commander;
     using SmartFrameConfigurator;
     using Point = System.Windows.Point;
+    using SmartFrame.Modules.View.TMConfigurator.MDXControl;
+    using SmartFrame.Modules.View.SMSCommand;
+    using SmartFrame.Modules.View.TMConfigurator;
 
     /// <summary>
     /// Draws each statistics zone on the map, keeps one floating statistics table per

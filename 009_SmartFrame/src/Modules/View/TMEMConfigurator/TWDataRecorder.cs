@@ -17,6 +17,7 @@ using System.Windows.Threading;
 using SmartFrame.Basic;
 
 using SmartFrame.Modules.View.RALBETOCommand;
+using SmartFrame.Modules.DataPro.Commander;
 namespace SmartFrame.Modules.View.TMEMConfigurator
 {
     #region Data Recorder Tool
@@ -107,7 +108,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                         // can be written back when the page is left. A result that is still -1,
                         // null or not an int means no usable reply came, and the device is then
                         // left untouched.
-                        Master.tisfBatchHelper.SendSingleUATQuery(deviceBUS, sensor.CoProcessorID, 260, 0x25, 0, ReadWriteModes.Read, ref o);
+                        Master.BatchHelper.SendSingleUATQuery(deviceBUS, sensor.CoProcessorID, 260, 0x25, 0, ReadWriteModes.Read, ref o);
                         Thread.Sleep(100); // Give some time to the transaction
 
                         if (o != null && o is int && (int)o != -1)
@@ -119,7 +120,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                             // Writes 4127 to turn on the status broadcasts this page listens for.
                             // The read above must finish first, or the saved value would already
                             // be the overwritten one.
-                            Master.tisfBatchHelper.SendSingleUATQuery(deviceBUS, sensor.CoProcessorID, 260, 0x25, 4127, ReadWriteModes.Write);
+                            Master.BatchHelper.SendSingleUATQuery(deviceBUS, sensor.CoProcessorID, 260, 0x25, 4127, ReadWriteModes.Write);
                             Thread.Sleep(100); // Give some time to the transaction
                         }
                     }
@@ -134,13 +135,13 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                             object o = -1;
                             // TMIB units use their DeviceID where sensors use CoProcessorID; the
                             // read, save and write steps are the same as for sensors.
-                            Master.tisfBatchHelper.SendSingleUATQuery(deviceBUS, (int)realTmib.DeviceID, 260, 0x25, 0, ReadWriteModes.Read, ref o);
+                            Master.BatchHelper.SendSingleUATQuery(deviceBUS, (int)realTmib.DeviceID, 260, 0x25, 0, ReadWriteModes.Read, ref o);
                             Thread.Sleep(100); // Give some time to the transaction
 
                             if (o != null && o is int && (int)o != -1)
                             {
                                 devicesActiveMessagesFlags[realTmib.Key] = (int)o;
-                                Master.tisfBatchHelper.SendSingleUATQuery(deviceBUS, (int)realTmib.DeviceID, 260, 0x25, 4127, ReadWriteModes.Write);
+                                Master.BatchHelper.SendSingleUATQuery(deviceBUS, (int)realTmib.DeviceID, 260, 0x25, 4127, ReadWriteModes.Write);
                                 Thread.Sleep(100); // Give some time to the transaction
                             }
                         }
@@ -149,8 +150,8 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
             }
             catch
             {
-                this.Master.tisfBatchHelper.ResetBatch();
-                this.Master.tisfBatchHelper.ClearReceivedParameterList();
+                this.Master.BatchHelper.ResetBatch();
+                this.Master.BatchHelper.ClearReceivedParameterList();
             }
         }
 
@@ -164,7 +165,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                 if (this.batchBackgroundWorker.IsBusy)
                 {
                     this.batchBackgroundWorker.CancelAsync();
-                    while (Master.tisfBatchHelper.IsActive)
+                    while (Master.BatchHelper.IsActive)
                     {
                         Thread.Sleep(100);
                     }
@@ -193,7 +194,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                     }
                     if (deviceBUS != CommunicationUtils.VirtualChannel)
                     {
-                        Master.tisfBatchHelper.SendSingleUATQuery(deviceBUS, coProcessorID, 260, 0x25, kvp.Value, ReadWriteModes.Write);
+                        Master.BatchHelper.SendSingleUATQuery(deviceBUS, coProcessorID, 260, 0x25, kvp.Value, ReadWriteModes.Write);
                     }
                     Thread.Sleep(100); // Give some time to the transaction
                 }
@@ -203,8 +204,8 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
             }
             catch
             {
-                Master.tisfBatchHelper.ClearReceivedParameterList();
-                Master.tisfBatchHelper.ResetBatch();
+                Master.BatchHelper.ClearReceivedParameterList();
+                Master.BatchHelper.ResetBatch();
             }
             // Remove event for selected devices
             foreach (DataRecorderDevice device in Master.settings.DataRecorderDevices.Values)
@@ -348,7 +349,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
 
                     // The batch helper is also used by other code paths, so a command is taken
                     // from the queue only when the helper is idle.
-                    if (this.batchQueue.Count > 0 && !Master.tisfBatchHelper.IsActive)
+                    if (this.batchQueue.Count > 0 && !Master.BatchHelper.IsActive)
                     {
                         this.HandleBatchCommand(this.batchQueue.Dequeue());
                     }
@@ -362,7 +363,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
         {
             try
             {
-                var batchHelper = Master.tisfBatchHelper;
+                var batchHelper = Master.BatchHelper;
                 bool isWrite = true;
                 long queryID = 0;
 
@@ -425,8 +426,8 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
             finally
             {
                 this.updateOutputQueueCount();
-                Master.tisfBatchHelper.ResetBatch();
-                Master.tisfBatchHelper.ClearReceivedParameterList();
+                Master.BatchHelper.ResetBatch();
+                Master.BatchHelper.ClearReceivedParameterList();
             }
         }
 

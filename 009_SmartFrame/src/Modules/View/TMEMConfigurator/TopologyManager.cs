@@ -897,7 +897,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                 {
                     device.IsSubnetValid = NetworkUtil.CheckIfNetworkAddressIsInSubnetOfTarget(device.NetworkAddress, 
                         ((MoxaOnCellConnectionSettings)(tisf.Topology.MoxaConnectionSettings)).NetworkAddress, 
-                        tisf.TMIBServer.SubnetMask, ref minAddress, ref maxAddress);
+                        tisf.TMIBServer.SubnetMask, out minAddress, out maxAddress);
                     HasInvalidSubnet = HasInvalidSubnet || !device.IsSubnetValid;
                 }
             }

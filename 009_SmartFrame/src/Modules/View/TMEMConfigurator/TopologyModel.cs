@@ -231,7 +231,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                 // UDP and BROADCAST are shown as ETHERNET, so callers never see those two values
                 // here, but TopologyType still returns the stored value unchanged.
                 CommunicationHelper.DeviceType res = this.TISF.Topology.getSensorDevType(Key);
-                if (CommunicationHelper.DeviceType.UDP == res ||
+                if (CommunicationHelper.DeviceType.UDP_ETHERNET == res ||
                     CommunicationHelper.DeviceType.BROADCAST == res)
                     res = CommunicationHelper.DeviceType.ETHERNET;
                 return res;

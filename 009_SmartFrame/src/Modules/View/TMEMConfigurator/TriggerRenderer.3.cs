@@ -159,11 +159,11 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                     // the zone end.
                     var limitpoint = Math.Max(0, Math.Min(VectorCalc.getLength(P), (double) owner.TriggerPointSettings.QueueMinLength)); 
                     Vector mLine = new Vector();
-                    var mPoint = VectorCalc.getPointAt(Math.Max(0, limitpoint - 0.5), P, ref mLine);
+                    var mPoint = VectorCalc.getPointAt(Math.Max(0, limitpoint - 0.5), P, out mLine);
                     Vector mLine2 = new Vector();
                     // Tip and base lie 0.5 apart along the zone; the base sits at least 0.5 in, so
                     // the arrow never points outside the zone start.
-                    var mPoint2 = VectorCalc.getPointAt(Math.Max(0.5, limitpoint), P, ref mLine2);
+                    var mPoint2 = VectorCalc.getPointAt(Math.Max(0.5, limitpoint), P, out mLine2);
                     // Scales the direction vector from getPointAt to the zone width for the
                     // crosswise base line.
                     mLine2 *= width;

@@ -19,6 +19,8 @@ using Microsoft.Win32;
 using Microsoft.DirectX.Direct3D;
 using Microsoft.DirectX;
 using System.Threading;
+using SmartFrame.Basic.CANSpec;
+using InterfaceID = SmartFrame.Basic.SMSInterfaceUtils.InterfaceID;
 
 namespace SmartFrame.Modules.View.TMEMConfigurator
 {
@@ -81,12 +83,12 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                 setter.isTMIBSensor = false;
                 setter.Name = device.HMIName;
                 setter.IsCoProcessorPossible = false;
-                setter.CommunicationType = tisf.Topology.getSensorDevType(device.Key);
+                setter.CommunicationType = (CommunicationType)tisf.Topology.getSensorDevType(device.Key);
                 setter.CoProcessorID = device.CoProcessorID;
             }
             else
             {
-                setter.UnitType = InterfaceUtils.GetUnknown();
+                setter.UnitType = UnitType.Unknown;
                 setter.DeviceID = 0;
                 setter.BusNr = setter.Key;
                 setter.isTMIBSensor = false;
@@ -129,7 +131,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                 }
                 foreach (int key in forSensors)
                 {
-                    Modules.DataPro.Commander.ITMSensor sensor = null;
+                    SmartFrame.ITMSensor sensor = null;
                     if (hwData[key]?.GetInterface(out sensor) == true)
                     {
                         // An undefined protocol flag is treated like a set flag. A sensor whose
@@ -196,7 +198,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                 }
                 foreach (int key in forSensors)
                 {
-                    Modules.DataPro.Commander.ITMSensor sensor = null;
+                    SmartFrame.ITMSensor sensor = null;
                     if (hwData[key]?.GetInterface(out sensor) == true)
                     {
                         if (sensor.IsSMv2.IsDefined == false || sensor.IsSMv2)
@@ -257,12 +259,12 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
             setter.isTMIBSensor = true;
             setter.Name = device.HMIName;
             setter.IsCoProcessorPossible = false;
-            setter.CommunicationType = tisf.Topology.getTMIBDevType(device);
+            setter.CommunicationType = (CommunicationType)tisf.Topology.getTMIBDevType(device);
 
             // Boards are registered twice on the same bus: once for the board protocol, and once
             // for the basic interface at version 2.0.
             InterfaceCommander.Instance.RegisterDevice(setter.BusNr, ApplicationProtocolType.TMIB);
-            InterfaceCommander.Instance.RegisterDevice(setter.BusNr, InterfaceID.Basic, new VERSION_STATUS_TAG { Major = 2, Minor = 0 });
+            InterfaceCommander.Instance.RegisterDevice(setter.BusNr, InterfaceID.ifcBase, new VERSION_STATUS_TAG { Major = 2, Minor = 0 });
             return setter.Proxy;
         }
 
@@ -279,6 +281,14 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
         /// A board counts as replenished only once it reports a defined firmware version greater
         /// than 0. Otherwise the caller gets null.
         /// </summary>
+        /// <summary>
+        /// A sensor is replenished by preparing its interfaces again.
+        /// </summary>
+        private DeviceProxy ReplanishSensor(DeviceProxySetter setter)
+        {
+            return PrepareSensor(setter);
+        }
+
         private DeviceProxy ReplanishTMIB(DeviceProxySetter setter)
         {
             if (!CheckTMIBHWData(PrepareTMIB(setter)))

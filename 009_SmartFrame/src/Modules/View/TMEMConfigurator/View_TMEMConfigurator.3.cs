@@ -423,7 +423,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                         // to repaint.
                         if (EventHelper.IsProperty(e, new string[] { "UnassignedLaneColor", "AssignedAuxLaneColor", "AssignedLaneColor", "ShowLaneAssignment" }))
                         {
-                            form.MDXControl.lanesRenderer.Invalidate();
+                            form.MDXControl.lanesRenderer.Invalidate(null);
                         }
                     }
                     break;
@@ -476,7 +476,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
             var enabled = settings.EnableUseBand76;
             foreach (var region in RegionRestrictions())
             {
-                enabled &= SensorFrequencyUtil.isAllowed(SensorFrequencyUtil.FrequencyBandRegion.Band76, region);
+                enabled &= SensorFrequencyUtil.isAllowed(SensorFrequencyUtil.FrequencyBandRegion.Band76GHz, region);
             }
             SensorFrequencyUtil.EnableUseBand76 = enabled;
         }
@@ -714,13 +714,13 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
 
             switch (e.SyncType)
             {
-                case App.Module.SyncType.CANData:
+                case App.Module.SyncType.NewData:
                 case App.Module.SyncType.TICANData:
                     {
                         commandOutput.RaiseNewDataEvent(e);
                         break;
                     }
-                case App.Module.SyncType.EndFile:
+                case App.Module.SyncType.FileEnd:
                     {
                         syncTypeEndFile(sender, e);
                         break;
@@ -812,16 +812,16 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
 
                         // Interactive mode asks each time. Ticking "don't show again" stores the
                         // answer as a fixed Load or Skip mode.
-                        if (settings.LoadReplaySettings == App.Settings.Module.View.TMConfiguratorSettings.ReplaySettingsControlTypes.Interactive)
+                        if (settings.LoadReplaySettings == App.Settings.Module.View.TMConfiguratorSettings.ReplaySettingsControlTypes.Ask)
                         {
                             var result = confirmDlg.ShowDialog();
                             loadSettings = result == DialogResult.Yes;
 
                             if (confirmDlg.DontShowAgain)
-                                settings.LoadReplaySettings = loadSettings ? App.Settings.Module.View.TMConfiguratorSettings.ReplaySettingsControlTypes.Load : App.Settings.Module.View.TMConfiguratorSettings.ReplaySettingsControlTypes.Skip;
+                                settings.LoadReplaySettings = loadSettings ? App.Settings.Module.View.TMConfiguratorSettings.ReplaySettingsControlTypes.AlwaysLoad : App.Settings.Module.View.TMConfiguratorSettings.ReplaySettingsControlTypes.AlwaysIgnore;
                         }
                         else
-                            loadSettings = (settings.LoadReplaySettings == App.Settings.Module.View.TMConfiguratorSettings.ReplaySettingsControlTypes.Load);
+                            loadSettings = (settings.LoadReplaySettings == App.Settings.Module.View.TMConfiguratorSettings.ReplaySettingsControlTypes.AlwaysLoad);
 
                         if (loadSettings)
                         {
@@ -837,7 +837,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                             settings.VideoOverlayHelper.ForceNewRendering += base.videoOverlayHelper_ForceNewRendering;
                                    
                             App.Module.IO.DataEventArgs args = new App.Module.IO.DataEventArgs(settings.VideoOverlayHelper);
-                            args.SyncType = App.Module.SyncType.VideoOverlayCnfg;
+                            args.SyncType = App.Module.SyncType.VideoOverlayHelper;
                             commandOutput.RaiseNewDataEvent(args);
                         }
                     }

@@ -389,16 +389,16 @@ namespace SmartFrame.Modules.View.TMEMConfigurator {
       /// </summary>
       internal void AddRegionRestrictions(List<string> Restrictions, SensorSettings s)
       {
-         SensorFrequencyUtil.ConfigRegion confReg = SensorFrequencyUtil.ConfigRegion.UNKNOWN;
+         SensorFrequencyUtil.ConfigRegion confReg = SensorFrequencyUtil.ConfigRegion.Unknown;
          // The region the device reports comes first; any exception leaves UNKNOWN.
          try {
             if (tisf.validSensorKey(s.Key))
-               confReg = SensorFrequencyUtil.ConfigRegion.UNKNOWN == confReg ?  (SensorFrequencyUtil.ConfigRegion)getSensorRegionCode(s) : confReg;
+               confReg = SensorFrequencyUtil.ConfigRegion.Unknown == confReg ?  (SensorFrequencyUtil.ConfigRegion)getSensorRegionCode(s) : confReg;
          }  catch {
          }
          // Falls back to the region the status proxy holds.
-         if (SensorFrequencyUtil.ConfigRegion.UNKNOWN == confReg) {
-            confReg = SensorStatusProxy.getSensorStatus(s.Key)?.SensorConfiguredForRegion ?? SensorFrequencyUtil.ConfigRegion.UNKNOWN;
+         if (SensorFrequencyUtil.ConfigRegion.Unknown == confReg) {
+            confReg = SensorStatusProxy.getSensorStatus(s.Key)?.SensorConfiguredForRegion ?? SensorFrequencyUtil.ConfigRegion.Unknown;
          }
          var retCode = SensorFrequencyUtil.getCountryCode(confReg).ToUpper();
          // The code is upper-cased and added once; empty codes are skipped.

@@ -253,7 +253,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
 				// cleared first.
 				settings.SensorSettings[sensorKey].ConnectedSensors.Clear();
 				settings.SensorSettings[sensorKey].ConnectedSensors.Add(tmibKey);
-				settings.SensorSettings[sensorKey].CommunicationType = App.Settings.CommunicationType.MOXA;
+				settings.SensorSettings[sensorKey].CommunicationType = SmartFrame.CommunicationType.eMoxa;
 				settings.SensorSettings[sensorKey].BusNr = tisf.Bus(tisf.Sensors[sensorKey]);
 				tisf.ActivateBIUForSensorRelays(sensorKey, tmibKey);
 				settings.BackupTISF();

@@ -54,7 +54,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
       foreach (SensorSettings sensorSettings in sensorSettingses)
       {
         SensorCompleteData sensorData = form.MDXControl.getSensorData(sensorSettings.Key);
-        SPLINE_STATUS_TAG splineStatus = DeviceProxyUtil.SplineStatus(GetDeviceProxy(sensorSettings.Key));
+        SPLINE_STATUS_TAG splineStatus = SmartFrame.Modules.DataPro.Commander.DeviceProxyUtil.SplineStatus(GetDeviceProxy(sensorSettings.Key));
         // When no spline status is available, 8 is used as the maximum number of auxiliary lanes.
         List<LaneSettings> auxLanes = sensorData.getAuxLanes(settings.TISF, Convert.ToInt32(splineStatus?.MaxNumber ?? 8U));
         laneSettingsList1.AddRange((IEnumerable<LaneSettings>) sensorData.lanes);

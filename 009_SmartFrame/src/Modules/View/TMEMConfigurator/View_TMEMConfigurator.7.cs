@@ -192,11 +192,11 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
             // Upper 24 GHz band rule: at most two 150 MHz sensors, never two 150 MHz together with
             // any 75 MHz one, and at most four sensors of either width in total. All sensors are
             // counted here, whether or not ShallCheckSensor would include them.
-            List<TISF.SensorSettings> sub150 = tisf.Sensors.Values.Where(a => SensorFrequencyUtil.FrequencyBandRegion.Upper24 == SensorFrequencyUtil.getFrequencyBandRegion(a.SensorType)).ToList();
+            List<TISF.SensorSettings> sub150 = tisf.Sensors.Values.Where(a => SensorFrequencyUtil.FrequencyBandRegion.Band24GHz == SensorFrequencyUtil.getFrequencyBandRegion(a.SensorType)).ToList();
             if (sub150.Any())
             {
-                int count150 = sub150.Count(a => SensorFrequencyUtil.Bandwidth.BW150 == a.Bandwidth);
-                int count75 = sub150.Count(a => SensorFrequencyUtil.Bandwidth.BW75 == a.Bandwidth);
+                int count150 = sub150.Count(a => SmartFrame.Bandwidth._150MHz == a.Bandwidth);
+                int count75 = sub150.Count(a => SmartFrame.Bandwidth._75MHz == a.Bandwidth);
                 if (2 < count150)
                     contextOfWizard.CoverageIssues.Add(new MountingIssuesItemSource(
                         string.Format(Properties.Resources.coverage_FBInterferencesUMRR0C_SetupNotSupported, 2, SmartFrame.App.Properties.Resources.enum_Bandwidth__150MHz)) { Crucial = true });
@@ -212,11 +212,11 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
             // Lower 24 GHz band rule: at most two 150 MHz sensors and at most four of either width
             // in total. The mixed 150/75 MHz check of the upper band is not applied here. The list
             // is reused under its old name for this band.
-            sub150 = tisf.Sensors.Values.Where(a => SensorFrequencyUtil.FrequencyBandRegion.Lower24 == SensorFrequencyUtil.getFrequencyBandRegion(a.SensorType)).ToList();
+            sub150 = tisf.Sensors.Values.Where(a => SensorFrequencyUtil.FrequencyBandRegion.Band24GHz == SensorFrequencyUtil.getFrequencyBandRegion(a.SensorType)).ToList();
             if (sub150.Any())
             {
-                int count150 = sub150.Count(a => SensorFrequencyUtil.Bandwidth.BW150 == a.Bandwidth);
-                int count75 = sub150.Count(a => SensorFrequencyUtil.Bandwidth.BW75 == a.Bandwidth);
+                int count150 = sub150.Count(a => SmartFrame.Bandwidth._150MHz == a.Bandwidth);
+                int count75 = sub150.Count(a => SmartFrame.Bandwidth._75MHz == a.Bandwidth);
                 if (2 < count150)
                     contextOfWizard.CoverageIssues.Add(new MountingIssuesItemSource(
                         string.Format(Properties.Resources.coverage_FBInterferencesUMRR0C_SetupNotSupported, 2, SmartFrame.App.Properties.Resources.enum_Bandwidth__150MHz)) { Crucial = true });
@@ -362,11 +362,11 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                 if ((s.Position.Z < heightLimits.MinLimit) ||
                     (s.Position.Z > heightLimits.MaxLimit))
                 {
-                    coverageIssues.Add(new MountingIssuesItemSource(string.Format(Properties.Resources.coverage_MountingHight_Item, s.HMIName, Util.HMIUnitConverter.lengthHeightConverter.ConvertToString(s.Position.Z) + Util.HMIUnitConverter.lengthHeightConverter.UnitText), s) { Crucial = true, Description = string.Format(Properties.Resources.coverage_MountingHeightCrucial_Description, new Util.SensorHMIType() { beam = s.SensorType }.ToString(), Util.HMIUnitConverter.lengthHeightConverter.ConvertToString(heightLimits.MinLimit), Util.HMIUnitConverter.lengthHeightConverter.ConvertToString(heightLimits.MaxLimit), Util.HMIUnitConverter.lengthHeightConverter.UnitTextEmbraced) });
+                    coverageIssues.Add(new MountingIssuesItemSource(string.Format(Properties.Resources.coverage_MountingHight_Item, s.HMIName, Util.HMIUnitConverter.lengthHeightConverter.ConvertToString(s.Position.Z) + Util.HMIUnitConverter.lengthHeightConverter.UnitText), s) { Crucial = true, Description = string.Format(Properties.Resources.coverage_MountingHeightCrucial_Description, new SmartFrame.Modules.View.TMConfigurator.SensorHMIType() { beam = s.SensorType }.ToString(), Util.HMIUnitConverter.lengthHeightConverter.ConvertToString(heightLimits.MinLimit), Util.HMIUnitConverter.lengthHeightConverter.ConvertToString(heightLimits.MaxLimit), Util.HMIUnitConverter.lengthHeightConverter.UnitTextEmbraced) });
                 }
                 else
                 {
-                    coverageIssues.Add(new MountingIssuesItemSource(string.Format(Properties.Resources.coverage_MountingHight_Item, s.HMIName, Util.HMIUnitConverter.lengthHeightConverter.ConvertToString(s.Position.Z) + Util.HMIUnitConverter.lengthHeightConverter.UnitText), s) { Crucial = false, Description = string.Format(Properties.Resources.coverage_MountingHeight_Description, new Util.SensorHMIType() { beam = s.SensorType }.ToString(), Util.HMIUnitConverter.lengthHeightConverter.ConvertToString(heightLimits.MinLimitWarning), Util.HMIUnitConverter.lengthHeightConverter.ConvertToString(heightLimits.MaxLimitWarning), Util.HMIUnitConverter.lengthHeightConverter.UnitTextEmbraced) });
+                    coverageIssues.Add(new MountingIssuesItemSource(string.Format(Properties.Resources.coverage_MountingHight_Item, s.HMIName, Util.HMIUnitConverter.lengthHeightConverter.ConvertToString(s.Position.Z) + Util.HMIUnitConverter.lengthHeightConverter.UnitText), s) { Crucial = false, Description = string.Format(Properties.Resources.coverage_MountingHeight_Description, new SmartFrame.Modules.View.TMConfigurator.SensorHMIType() { beam = s.SensorType }.ToString(), Util.HMIUnitConverter.lengthHeightConverter.ConvertToString(heightLimits.MinLimitWarning), Util.HMIUnitConverter.lengthHeightConverter.ConvertToString(heightLimits.MaxLimitWarning), Util.HMIUnitConverter.lengthHeightConverter.UnitTextEmbraced) });
                 }
 
                 return true;
@@ -425,7 +425,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                 if (s.Elevation < getMinElevation(s, minElevations) || s.Elevation > getMaxElevation(s, maxElevations))
                 {
                     issueToAdd = new MountingIssuesItemSource(string.Format(Properties.Resources.coverage_AngleToGround_Item, s.HMIName, s.Elevation.ToString("F1")), s){ Crucial = false };
-                    issueToAdd.Description = string.Format(Properties.Resources.coverage_AngleToGround_Description, new Util.SensorHMIType() { beam = s.SensorType }.ToString(), getMinElevation(s, minElevations).ToString("F1"), getMaxElevation(s, maxElevations).ToString("F1"));
+                    issueToAdd.Description = string.Format(Properties.Resources.coverage_AngleToGround_Description, new SmartFrame.Modules.View.TMConfigurator.SensorHMIType() { beam = s.SensorType }.ToString(), getMinElevation(s, minElevations).ToString("F1"), getMaxElevation(s, maxElevations).ToString("F1"));
                 }
 
                 if (null == issueToAdd)

@@ -42,11 +42,11 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
     /// </summary>
     private static ICollection<StatusBatchHelper.RequestTemplate> DefHWTemplates = (ICollection<StatusBatchHelper.RequestTemplate> ) new List<StatusBatchHelper.RequestTemplate>()
     {
-      new StatusBatchHelper.RequestTemplate(InterpretationTypes.ApplicationVersion, 31UL),
-      new StatusBatchHelper.RequestTemplate(InterpretationTypes.TMInterfaceStatus, StatusBatchHelper.GetDefaultUpdateMask(InterpretationTypes.TMLaneStatus) | StatusBatchHelper.GetDefaultUpdateMask(InterpretationTypes.TMStatisticStatus) | StatusBatchHelper.GetDefaultUpdateMask(InterpretationTypes.TMEventStatus) | StatusBatchHelper.GetDefaultUpdateMask(InterpretationTypes.TMDetectionStatus) | StatusBatchHelper.GetDefaultUpdateMask(InterpretationTypes.TMOutputStatus) | StatusBatchHelper.GetDefaultUpdateMask(InterpretationTypes.TMZoneStatus) | StatusBatchHelper.GetDefaultUpdateMask(InterpretationTypes.TMConfigStatus)),
-      new StatusBatchHelper.RequestTemplate(InterpretationTypes.BootloaderVersion, 31UL),
-      new StatusBatchHelper.RequestTemplate(InterpretationTypes.SerialNumber, 31UL),
-      new StatusBatchHelper.RequestTemplate(InterpretationTypes.HardwareVersion, 31UL)
+      new StatusBatchHelper.RequestTemplate(InterpretationTypes.ApplicationVersion, 31UL, SmartFrame.Basic.SMSInterfaceUtils.InterfaceID.ifcBase, 0),
+      new StatusBatchHelper.RequestTemplate(InterpretationTypes.TMInterfaceStatus, StatusBatchHelper.GetDefaultUpdateMask(InterpretationTypes.TMLaneStatus) | StatusBatchHelper.GetDefaultUpdateMask(InterpretationTypes.TMStatisticStatus) | StatusBatchHelper.GetDefaultUpdateMask(InterpretationTypes.TMEventStatus) | StatusBatchHelper.GetDefaultUpdateMask(InterpretationTypes.TMDetectionStatus) | StatusBatchHelper.GetDefaultUpdateMask(InterpretationTypes.TMOutputStatus) | StatusBatchHelper.GetDefaultUpdateMask(InterpretationTypes.TMZoneStatus) | StatusBatchHelper.GetDefaultUpdateMask(InterpretationTypes.TMConfigStatus), SmartFrame.Basic.SMSInterfaceUtils.InterfaceID.ifcBase, 0),
+      new StatusBatchHelper.RequestTemplate(InterpretationTypes.BootloaderVersion, 31UL, SmartFrame.Basic.SMSInterfaceUtils.InterfaceID.ifcBase, 0),
+      new StatusBatchHelper.RequestTemplate(InterpretationTypes.SerialNumber, 31UL, SmartFrame.Basic.SMSInterfaceUtils.InterfaceID.ifcBase, 0),
+      new StatusBatchHelper.RequestTemplate(InterpretationTypes.HardwareVersion, 31UL, SmartFrame.Basic.SMSInterfaceUtils.InterfaceID.ifcBase, 0)
     };
     internal static bool isViewer = false;
     private static string[] PositionFields = new string[] { "Angles", "FieldOfView", "Position", "Scaling" };
@@ -138,7 +138,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
           {
             ((TargetDrawSettings) this.settings).BackGroundImageSettings.ImageFile = string.Empty;
             this.settings.TISF = orgSettings.TISF;
-            ((ISettingsLoader) this.settings.TISF).OnDeserialization((object) this.settings.TISF);
+            ((System.Runtime.Serialization.IDeserializationCallback) this.settings.TISF).OnDeserialization((object) this.settings.TISF);
             this.ForceCameras();
             if (this.settings != null)
             {
@@ -190,7 +190,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
       {
         SaveFileDialog saveFileDialog = new SaveFileDialog()
         {
-          DefaultExt = RALBETOFiles.EXT_TISF,
+          DefaultExt = SMSFiles.EXT_TISF,
           Filter = SmartFrame.Modules.View.TMEMConfigurator.TISF.TISFSettings.tisfFilter
         };
         // Preloading the name and folder is best effort; a missing or invalid TISFFile must not
@@ -198,7 +198,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
         try
         {
           saveFileDialog.FileName = Path.GetFileNameWithoutExtension(this.settings.TISFFile);
-          saveFileDialog.Filter = RALBETOFiles.FILTER_SaveTISFAs;
+          saveFileDialog.Filter = SMSFiles.FILTER_SaveTISFAs;
           string directoryName = Path.GetDirectoryName(FileUtil.GetAbsolutePath(this.settings.TISFFile));
           if (Directory.Exists(directoryName))
             saveFileDialog.InitialDirectory = directoryName;
@@ -238,7 +238,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
       {
         OpenFileDialog openFileDialog = new OpenFileDialog()
         {
-          DefaultExt = RALBETOFiles.EXT_TISF,
+          DefaultExt = SMSFiles.EXT_TISF,
           Filter = SmartFrame.Modules.View.TMEMConfigurator.TISF.TISFSettings.tisfFilter
         };
         if (openFileDialog.ShowDialog() != DialogResult.OK)

@@ -13,6 +13,7 @@ using System.Linq;
 using System.Windows;
 
 using PointWin = System.Windows.Point;
+using SensorHMIType = SmartFrame.Modules.View.TMConfigurator.SensorHMIType;
 
 namespace SmartFrame.Modules.View.TMEMConfigurator
 {
@@ -405,8 +406,8 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
             // the reference point and the check point.
             for (Vector aux = default(Vector); num > 0; m += dist)
             {
-                refPoints.Add(VectorCalc.getPointAt(m, nodes, ref aux));
-                checkPoints.Add(VectorCalc.getPointAt(m + checkDistance, nodes, ref aux));
+                refPoints.Add(VectorCalc.getPointAt(m, nodes, out aux));
+                checkPoints.Add(VectorCalc.getPointAt(m + checkDistance, nodes, out aux));
                 num--;
             }
         }

@@ -183,13 +183,13 @@ namespace SmartFrame.Modules.View.TMEMConfigurator  //use this namespace to avoi
             if (e is SensorStatusProxy.Data)
             {
                 SensorStatusProxy.Data data = (SensorStatusProxy.Data)e;
-                if (data.action == SensorStatusProxy.Action.DataChanged && data.sensor != null &&
+                if (data.action == SensorStatusProxy.Action.Property && data.sensor != null &&
                     data.propertyName.Equals("State"))
                 {
                     SensorStatusWrapper sensor = data.sensor;
                     // Only a transition to Alive for a sensor listed in tisf starts a refresh.
                     // TMIBs and unknown keys never start one.
-                    if (sensor.State == DeviceProxy.Status.Alive && tisf.Sensors.ContainsKey(sensor.DeviceKey))
+                    if (sensor.State == CommunicationState.CONNECTED && tisf.Sensors.ContainsKey(sensor.DeviceKey))
                     {
                         lock (delayerLock)
                         {
@@ -355,11 +355,11 @@ namespace SmartFrame.Modules.View.TMEMConfigurator  //use this namespace to avoi
                                     // does not count as a change.
                                     sensorFWConfigurations[count] = device != null ? DeviceProxyUtil.TMStatus(device).FWConfiguration : -1;
                                     sensorStatisticModuleVersions[count] = device != null ? DeviceProxyUtil.TMSensor(device).StatisticModuleVersion.Value : 0;
-                                    sensorInterfaceIDs[count] = device != null ? DeviceProxyUtil.SWInfo(device).UserIfcID.Value : 0;
-                                    sensorInterfaceVersions[count] = VersionUtil.VersionMM(device != null ? DeviceProxyUtil.SWInfo(device).UserIfcMajorVersion.Value : 0, device != null ? DeviceProxyUtil.SWInfo(device).UserIfcMinorVersion.Value : 0);
-                                    sensorTrackingStatusVersions[count] = device != null ? VersionUtil.VersionMM((VERSION_STATUS_TAG)DeviceProxyUtil.TRKVersion(device)) : 0;
-                                    sensorSplineStatusVersions[count] = device != null ? DeviceProxyUtil.SplineStatus(device).Version : 0;
-                                    sensorPolygonStatusVersions[count] = device != null ? DeviceProxyUtil.PolygonStatus(device).Version : 0;
+                                    sensorInterfaceIDs[count] = device != null ? SmartFrame.Modules.DataPro.Commander.DeviceProxyUtil.SWInfo(device).UserIfcID.Value : 0;
+                                    sensorInterfaceVersions[count] = VersionUtil.VersionMM(device != null ? SmartFrame.Modules.DataPro.Commander.DeviceProxyUtil.SWInfo(device).UserIfcMajorVersion.Value : 0, device != null ? SmartFrame.Modules.DataPro.Commander.DeviceProxyUtil.SWInfo(device).UserIfcMinorVersion.Value : 0);
+                                    sensorTrackingStatusVersions[count] = device != null ? VersionUtil.VersionMM((VERSION_STATUS_TAG)SmartFrame.Modules.DataPro.Commander.DeviceProxyUtil.TRKVersion(device)) : 0;
+                                    sensorSplineStatusVersions[count] = device != null ? SmartFrame.Modules.DataPro.Commander.DeviceProxyUtil.SplineStatus(device).Version : 0;
+                                    sensorPolygonStatusVersions[count] = device != null ? SmartFrame.Modules.DataPro.Commander.DeviceProxyUtil.PolygonStatus(device).Version : 0;
                                 }
                             }
                             else if (tisf?.TMIBs.ContainsKey(keycount) == true)
@@ -391,14 +391,14 @@ namespace SmartFrame.Modules.View.TMEMConfigurator  //use this namespace to avoi
                                     if (sensorFWConfigurations[count] != (device != null ? DeviceProxyUtil.TMStatus(device).FWConfiguration : -1))
                                     {
                                         broadcast = true;
-                                        form?.MDXControl?.NotifyPropertyChanged(s, nameof(s.FWConfiguration));
+                                        form?.MDXControl?.NotifyPropertyChanged(s, "FWConfiguration");
                                     }
                                     broadcast |= sensorStatisticModuleVersions[count] != (device != null ? DeviceProxyUtil.TMSensor(device).StatisticModuleVersion.Value : 0);
-                                    broadcast |= sensorInterfaceIDs[count] != (device != null ? DeviceProxyUtil.SWInfo(device).UserIfcID.Value : 0);
-                                    broadcast |= sensorInterfaceVersions[count] != VersionUtil.VersionMM(device != null ? DeviceProxyUtil.SWInfo(device).UserIfcMajorVersion.Value : 0, device != null ? DeviceProxyUtil.SWInfo(device).UserIfcMinorVersion.Value : 0);
-                                    broadcast |= sensorTrackingStatusVersions[count] != (device != null ? VersionUtil.VersionMM((VERSION_STATUS_TAG)DeviceProxyUtil.TRKVersion(device)) : 0);
-                                    broadcast |= sensorSplineStatusVersions[count] != (device != null ? DeviceProxyUtil.SplineStatus(device).Version : 0);
-                                    broadcast |= sensorPolygonStatusVersions[count] != (device != null ? DeviceProxyUtil.PolygonStatus(device).Version : 0);
+                                    broadcast |= sensorInterfaceIDs[count] != (device != null ? SmartFrame.Modules.DataPro.Commander.DeviceProxyUtil.SWInfo(device).UserIfcID.Value : 0);
+                                    broadcast |= sensorInterfaceVersions[count] != VersionUtil.VersionMM(device != null ? SmartFrame.Modules.DataPro.Commander.DeviceProxyUtil.SWInfo(device).UserIfcMajorVersion.Value : 0, device != null ? SmartFrame.Modules.DataPro.Commander.DeviceProxyUtil.SWInfo(device).UserIfcMinorVersion.Value : 0);
+                                    broadcast |= sensorTrackingStatusVersions[count] != (device != null ? VersionUtil.VersionMM((VERSION_STATUS_TAG)SmartFrame.Modules.DataPro.Commander.DeviceProxyUtil.TRKVersion(device)) : 0);
+                                    broadcast |= sensorSplineStatusVersions[count] != (device != null ? SmartFrame.Modules.DataPro.Commander.DeviceProxyUtil.SplineStatus(device).Version : 0);
+                                    broadcast |= sensorPolygonStatusVersions[count] != (device != null ? SmartFrame.Modules.DataPro.Commander.DeviceProxyUtil.PolygonStatus(device).Version : 0);
                                 }
                             }
                         }
@@ -577,7 +577,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator  //use this namespace to avoi
             {
                 return null;
             }
-          return DeviceProxyUtil.SWInfo(device);
+          return SmartFrame.Modules.DataPro.Commander.DeviceProxyUtil.SWInfo(device);
         }
 
 
@@ -653,7 +653,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator  //use this namespace to avoi
         {
             // Both the interface ID and the software version range, which is inclusive of
             // minVersion, must match.
-            return CheckSensorHWData(device, ifcID) && DeviceProxyUtil.SWInfo(device)?.IsVersion(minVersion, maxVersion) == true;
+            return CheckSensorHWData(device, ifcID) && SmartFrame.Modules.DataPro.Commander.DeviceProxyUtil.SWInfo(device)?.IsVersion(minVersion, maxVersion) == true;
         }
 
         internal static bool CheckSensorHWData(DeviceProxy device, params InterfaceID[] ifcIDs)
@@ -666,14 +666,14 @@ namespace SmartFrame.Modules.View.TMEMConfigurator  //use this namespace to avoi
             // This requires a valid user device with a defined interface ID that equals one of
             // ifcIDs. An empty ifcIDs list gives false.
             return sensorVersion?.ValidUserDevice == true && sensorVersion.UserIfcID.IsDefined
-                && ifcIDs.Where(ifcID => sensorVersion.UserIfcID == ifcID).Any();
+                && ifcIDs.Where(ifcID => sensorVersion.UserIfcID.Value == (int)ifcID).Any();
         }
 
         public override DeviceProxy Prepare(DeviceProxySetter setter)
         {
             // States are compared by order. A proxy that is already Existing or beyond is returned
             // unchanged.
-            if (DeviceProxy.Status.Existing <= setter.State(this))
+            if (DeviceProxy.Status.Defined <= setter.State(this))
             {
                 return setter.Proxy;
             }
@@ -684,17 +684,17 @@ namespace SmartFrame.Modules.View.TMEMConfigurator  //use this namespace to avoi
             // The device is defined only while it is below Connected. After that, the user
             // interface status is set and the device is prepared, and it is marked Existing only
             // if every step produced a proxy.
-            if (DeviceProxy.Status.Connected > setter.State(this))
+            if (DeviceProxy.Status.Alive > setter.State(this))
             {
                 proxy = isTMIB ?  DefineTMIB(setter) : DefineSensor(setter);
-                proxy?.Set(this, DeviceProxy.Status.Connected);
+                proxy?.Set(this, DeviceProxy.Status.Alive);
             }
             proxy = DeviceProxy.SetUserIfcStatus(proxy, this);
             if (proxy != null)
             {
                 proxy = isTMIB ? PrepareTMIB(setter) : PrepareSensor(setter);
             }
-            proxy?.Set(this, DeviceProxy.Status.Existing);
+            proxy?.Set(this, DeviceProxy.Status.Defined);
             return proxy;
         }
 

@@ -498,7 +498,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
             if (e is RectAreaProxy.Data)
             {
                 var action = (e as RectAreaProxy.Data).action;
-                if (action == MDXExecutionHandler.EAction.FINISH)
+                if (action == RectAreaProxy.Action.Set)
                     setOverlayExtentFromCtrl();
             }
         }

@@ -22,7 +22,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
     public class WContext
     {
         public View_TMEMConfigurator Master;
-        public enum WorkModes { New, Select };
+        public enum WorkModes { New, Select, Meas };
         public Dictionary<int, CompareTISFResult> Changes = new Dictionary<int, CompareTISFResult>();
         public ObservableList<MountingIssuesItemSource> CoverageIssues = new ObservableList<MountingIssuesItemSource>();
         private string _fileName;

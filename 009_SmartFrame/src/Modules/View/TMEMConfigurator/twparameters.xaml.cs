@@ -427,7 +427,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
 
         void updateFields(TISFBatchHelper.AuxTrackingPar par)
         {
-            if (par.Anchor == ObjectAnchorLengthwiseModes.FacingBehind)
+            if (par.Anchor == ObjectAnchorLengthwiseModes.REAR)
                 rbFacing.IsChecked = true;
             else
                 rbFront.IsChecked = true;
@@ -764,9 +764,9 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                 };
             // Any state other than Front, including neither radio checked, sends FacingBehind.
             if (rbFront.IsChecked.Value == true)
-                Par.Anchor = ObjectAnchorLengthwiseModes.FacingFront;
+                Par.Anchor = ObjectAnchorLengthwiseModes.FRONT;
             else
-                Par.Anchor = ObjectAnchorLengthwiseModes.FacingBehind;
+                Par.Anchor = ObjectAnchorLengthwiseModes.REAR;
 
             var type = GetSensorsForBatch((bool)cbAllSensors.IsChecked);
 

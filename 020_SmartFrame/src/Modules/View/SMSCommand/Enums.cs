@@ -247,6 +247,9 @@ namespace SmartFrame.Modules.View.SMSCommand
 		Track = ReadOnly,
 		Get = ReadOnly,
 		// Name the data recorder view (part 034) uses for a read that is not kept.
-		ReadSingleVolatile = ReadOnly
+		ReadSingleVolatile = ReadOnly,
+		// The TMEM configurator (part 009): execute a command and read back its result or answer.
+		ExecuteAndReturn = 5,
+		ExecuteAndReturnAnswer = 6
 	}
 }

@@ -51,6 +51,9 @@ namespace SmartFrame.App.Module.IO
         Port = PortData,
         // Plain CAN frames (the download view registers Ethernet buses for it).
         CAN = 15,
+        // Devices the TMEM configurator (part 009) registers.
+        TMEM = 16,
+        TMIB = 17,
     }
 
     public enum CANMessageType

@@ -9,5 +9,8 @@ namespace SmartFrame.App.Module.IO
     {
         DeviceType,
         CAN,
+        // Filters of the TMEM configurator (part 009).
+        ActiveOnly,
+        SensorsOnly,
     }
 }

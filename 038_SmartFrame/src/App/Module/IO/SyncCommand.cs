@@ -15,5 +15,7 @@ namespace SmartFrame.App.Module.IO
         RESET_CIRCULAR_COUNTER = FileInfos,
         PlayMessageToTimeStamp = FileInfos + 1,
         DAQPlaySyncFileReset,
+        // The TMEM configurator (part 009): a replay starts, [1] the file replayed.
+        StartReplay,
     }
 }

@@ -60,6 +60,20 @@ namespace SmartFrame.App.Settings.Module
         /// <summary>
         /// Removes the bindings of the owner to these settings.
         /// </summary>
+        /// <summary>
+        /// Removes the bindings of the named properties of the owner (e.g. "Text") to these settings.
+        /// </summary>
+        public void ResetDataBindings(Form owner, System.Collections.Generic.List<string> properties)
+        {
+            for (int i = owner.DataBindings.Count - 1; i >= 0; i--)
+            {
+                if (owner.DataBindings[i].DataSource == this && properties.Contains(owner.DataBindings[i].PropertyName))
+                {
+                    owner.DataBindings.RemoveAt(i);
+                }
+            }
+        }
+
         public void ResetDataBindings(Form owner)
         {
             for (int i = owner.DataBindings.Count - 1; i >= 0; i--)

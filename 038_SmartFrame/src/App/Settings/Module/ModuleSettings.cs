@@ -130,6 +130,13 @@ namespace SmartFrame.App.Settings.Module
         }
 
         /// <summary>
+        /// Called last, once the imported settings are in use (after OnImportCompleted).
+        /// </summary>
+        public virtual void OnImportFinalized()
+        {
+        }
+
+        /// <summary>
         /// Receives the imported entries and returns the list to use; null, or this default (the
         /// imported list itself), lets the imported list replace the present one.
         /// </summary>

@@ -15,7 +15,7 @@ namespace SmartFrame.App.Settings.Module.View
         [HMIProperty(SmartFrame.App.Settings.Module.BrowsableMode.Always, typeof(SensorDrawingSettings), "Misc", "AnchorCrosswise", "ObjectAnchorCrosswise")]
         public SmartFrame.App.Settings.Module.View.ObjectAnchorCrosswiseModes AnchorCrosswise
         {
-            get { return GetValue(() => SmartFrame.App.Settings.Module.View.ObjectAnchorCrosswiseModes.TMIB); }
+            get { return GetValue(() => SmartFrame.App.Settings.Module.View.ObjectAnchorCrosswiseModes.SENSORSIDE); }
             set { SetValue(value, "AnchorCrosswise"); }
         }
 
@@ -25,7 +25,7 @@ namespace SmartFrame.App.Settings.Module.View
         [HMIProperty(SmartFrame.App.Settings.Module.BrowsableMode.Always, typeof(SensorDrawingSettings), "Misc", "AnchorLengthwise", "ObjectAnchorLengthwise")]
         public SmartFrame.App.Settings.Module.View.ObjectAnchorLengthwiseModes AnchorLengthwise
         {
-            get { return GetValue(() => SmartFrame.App.Settings.Module.View.ObjectAnchorLengthwiseModes.Left); }
+            get { return GetValue(() => SmartFrame.App.Settings.Module.View.ObjectAnchorLengthwiseModes.FRONT); }
             set { SetValue(value, "AnchorLengthwise"); }
         }
 

@@ -1279,8 +1279,8 @@ namespace SmartFrame.App.Settings.Module.View
 		[HMIProperty(BrowsableMode.Hidden, typeof(TMConfiguratorSettings), "Misc", "SupportedTrackingGeneration", "SupportedTrackingGeneration")]
 		public override TMConfiguratorSettings.SupportedTrackingGenerations SupportedTrackingGeneration
 		{
-			get { return TMConfiguratorSettings.SupportedTrackingGenerations.Gen3; }
-			set { base.SupportedTrackingGeneration = TMConfiguratorSettings.SupportedTrackingGenerations.Gen3; }
+			get { return TMConfiguratorSettings.SupportedTrackingGenerations.V4orAbove; }
+			set { base.SupportedTrackingGeneration = TMConfiguratorSettings.SupportedTrackingGenerations.V4orAbove; }
 		}
 		[Browsable(false)]
 		public override TMCModes TMCMode
@@ -1519,7 +1519,7 @@ namespace SmartFrame.App.Settings.Module.View
 		{
 			if (info == "TISFSettings")
 			{
-				TISFSettings.Synchronize(this, TISF);
+				TISFSettings.Synchronize(this, TISF, null, false);
 			}
 			base.NotifyPropertyChanged(info);
 		}
@@ -1533,27 +1533,27 @@ namespace SmartFrame.App.Settings.Module.View
 				{
 					{
 						UnitType.Unit, new ObjectAnchor(){
-							AnchorLengthwise = ObjectAnchorLengthwiseModes.ANCHOR_NOSE
+							AnchorLengthwise = ObjectAnchorLengthwiseModes.FRONT
 						}
 					},
 					{
 						UnitType.SFS076, new ObjectAnchor(){
-							AnchorLengthwise = ObjectAnchorLengthwiseModes.ANCHOR_NOSE
+							AnchorLengthwise = ObjectAnchorLengthwiseModes.FRONT
 						}
 					},
 					{
 						UnitType.SFS077, new ObjectAnchor(){
-							AnchorLengthwise = ObjectAnchorLengthwiseModes.ANCHOR_NOSE
+							AnchorLengthwise = ObjectAnchorLengthwiseModes.FRONT
 						}
 					},
 					{
 						UnitType.SFS005, new ObjectAnchor(){
-							AnchorLengthwise = ObjectAnchorLengthwiseModes.ANCHOR_NOSE
+							AnchorLengthwise = ObjectAnchorLengthwiseModes.FRONT
 						}
 					},
 					{
 						UnitType.SFS005LRR, new ObjectAnchor(){
-							AnchorLengthwise = ObjectAnchorLengthwiseModes.ANCHOR_NOSE
+							AnchorLengthwise = ObjectAnchorLengthwiseModes.FRONT
 						}
 					}
 				};

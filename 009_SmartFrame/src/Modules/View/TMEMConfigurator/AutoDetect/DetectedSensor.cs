@@ -119,7 +119,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.AutoDetect
         }
 
 
-        private Helper.CommunicationHelper.DeviceType detectedDeviceType = Helper.CommunicationHelper.DeviceType.UnknownType;
+        private Helper.CommunicationHelper.DeviceType detectedDeviceType = Helper.CommunicationHelper.DeviceType.UNDEFINED;
         public Helper.CommunicationHelper.DeviceType DetectedDeviceType
         {
             get { return detectedDeviceType; }
@@ -355,7 +355,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.AutoDetect
         public override IDeviceSWInfo ToDeviceInfo(UnitType? overrideType = null)
         {
             var proxy = Master?.GetValidDeviceProxy(validProxyKey);
-            IDeviceSWInfo proxyInfo = (proxy != null) ? DeviceProxyUtil.SWInfo(proxy) : null;
+            IDeviceSWInfo proxyInfo = (proxy != null) ? SmartFrame.Modules.DataPro.Commander.DeviceProxyUtil.SWInfo(proxy) : null;
             if (proxyInfo != null)
             {
                 // The detected type is filled in from the proxy only while it is still unknown, so
@@ -381,7 +381,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.AutoDetect
 
             var busUpdateOk = UpdateBus(bus);
             UpdateDeviceID(deviceID);
-            if (DetectedDeviceType == Helper.CommunicationHelper.DeviceType.UnknownType || !IsAlive)
+            if (DetectedDeviceType == Helper.CommunicationHelper.DeviceType.UNDEFINED || !IsAlive)
             {
                 DetectedDeviceType = Helper.CommunicationHelper.GetDeviceTypeOfBus(bus);
             }
@@ -423,7 +423,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.AutoDetect
             var busUpdateOk = UpdateBus(bus);
             // Client-ID replies always carry device ID 0.
             UpdateDeviceID(0);
-            if (DetectedDeviceType == Helper.CommunicationHelper.DeviceType.UnknownType || !IsAlive)
+            if (DetectedDeviceType == Helper.CommunicationHelper.DeviceType.UNDEFINED || !IsAlive)
             {
                 DetectedDeviceType = Helper.CommunicationHelper.GetDeviceTypeOfBus(bus);
             }

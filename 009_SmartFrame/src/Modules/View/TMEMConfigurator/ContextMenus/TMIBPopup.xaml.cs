@@ -188,7 +188,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ContextMenus
             // Each matrix covers 16 loops (4 x 4 cells), so matrix n starts at loop n * 16.
             int offset = index * 16;
 
-            if (args.Action == HoverParameter.HoverAction.Enter)
+            if (args.Action == HoverParameter.HoverAction.Started)
             {
                 toolTipText = Properties.Resources.str_SDLC;
             }
@@ -230,7 +230,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ContextMenus
 
             switch (args.action)
             {
-                case SensorStatusProxy.Action.Updated:
+                case SensorStatusProxy.Action.Property:
                     if (args.propertyName != null && args.propertyName.Equals("DataFlowState"))
                     {
                         if (args.sensor != null)

@@ -57,7 +57,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
             anglePointer.Translation = new TranslateTransform();
             anglePointer.Rotation = new RotateTransform();
 
-            anglePointerControl.Style = SimpleArrow.EndType.double_arrow;
+            anglePointerControl.Style = SimpleArrow.EndType.ArrowOnBoth;
             anglePointerControl.Length = 128;
             anglePointerControl.isDirty = true;
             angleBaseControl.p1.state = ControlPoint.States.activated;

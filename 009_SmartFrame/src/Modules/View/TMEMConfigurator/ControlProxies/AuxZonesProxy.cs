@@ -19,7 +19,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
     /// </summary>
     public class AuxZonesProxy : BaseZonesTypedProxy<Graph>
     {
-        protected override DX3DPrimitive.Levels defLevel { get { return DX3DPrimitive.Levels.TriggerDesignZone; } }
+        protected override DX3DPrimitive.Levels defLevel { get { return DX3DPrimitive.Levels.level5; } }
         public AuxZonesProxy(MDXTMEMControl master) : base(master) { NormalState = ControlPoint.States.Hidden; }
 
         /// <summary>

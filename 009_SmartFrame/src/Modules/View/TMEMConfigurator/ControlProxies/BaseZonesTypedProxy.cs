@@ -15,7 +15,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
         /// <summary>
         /// If no layer is specified, use this one
         /// </summary>
-        protected virtual DX3DPrimitive.Levels defLevel { get { return DX3DPrimitive.Levels.AirPressureMarker; } }
+        protected virtual DX3DPrimitive.Levels defLevel { get { return DX3DPrimitive.Levels.level6; } }
 
         /// <summary>
         /// Dictionary with DX3D graphical representation zone ID mapping.

@@ -186,7 +186,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
                         {
                             PointF sensor = TMEMControl.WorldToScreen(tisf.Sensors[sk].Position2D);
                             if (VectorCalc.distancePointLine(PointCalc.getPoint(at), poly, sensor) * TMEMControl.DpiScalingToUnit < ControlPoint.LockInPointRadius)
-                                return new Dictionary<string, string> { [$"{Resources.KeyStr_MouseLeft} {Resources.KeyStr_Ctrl} {Resources.KeyStr_Alt}"] = Properties.Resources.MHelp_PolyDetachFromSensor };
+                                return new Dictionary<string, string> { [$"{SmartFrame.WPF.Controls.Properties.Resources.KeyStr_MouseLeft} {SmartFrame.WPF.Controls.Properties.Resources.KeyStr_Ctrl} {SmartFrame.WPF.Controls.Properties.Resources.KeyStr_Alt}"] = Properties.Resources.MHelp_PolyDetachFromSensor };
                         }
                 }
                 return null;
@@ -202,8 +202,8 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
 
             return new Dictionary<string, string>
             {
-                [$"{Resources.KeyStr_MouseMiddle} {Resources.KeyStr_Click}"] = string.Empty,
-                [$"{Resources.KeyStr_MouseLeft} {Resources.KeyStr_Ctrl} {Resources.KeyStr_Alt}"] = cmd,
+                [$"{SmartFrame.WPF.Controls.Properties.Resources.KeyStr_MouseMiddle} {SmartFrame.WPF.Controls.Properties.Resources.KeyStr_Click}"] = string.Empty,
+                [$"{SmartFrame.WPF.Controls.Properties.Resources.KeyStr_MouseLeft} {SmartFrame.WPF.Controls.Properties.Resources.KeyStr_Ctrl} {SmartFrame.WPF.Controls.Properties.Resources.KeyStr_Alt}"] = cmd,
             };
         }
 
@@ -215,14 +215,14 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
             if (ControlLineSet.HitObject == hitId)
                 return new Dictionary<string, string>
                 {
-                    [$"{Resources.KeyStr_MouseLeft} {Resources.KeyStr_Drag}"] = Properties.Resources.MHelp_PolyPosition,
-                    [$"{Resources.KeyStr_MouseLeft} {Resources.KeyStr_Alt} {Resources.KeyStr_Drag}"] = Properties.Resources.MHelp_PolyAttachToSensor,
+                    [$"{SmartFrame.WPF.Controls.Properties.Resources.KeyStr_MouseLeft} {SmartFrame.WPF.Controls.Properties.Resources.KeyStr_Drag}"] = Properties.Resources.MHelp_PolyPosition,
+                    [$"{SmartFrame.WPF.Controls.Properties.Resources.KeyStr_MouseLeft} {SmartFrame.WPF.Controls.Properties.Resources.KeyStr_Alt} {SmartFrame.WPF.Controls.Properties.Resources.KeyStr_Drag}"] = Properties.Resources.MHelp_PolyAttachToSensor,
                 };
 
             if (0 <= PolygonCtrl.NodeFromHit(hitId))
                 return new Dictionary<string, string>
                 {
-                    [$"{Resources.KeyStr_MouseLeft} {Resources.KeyStr_Drag}"] = Properties.Resources.MHelp_PolyPointPosition,
+                    [$"{SmartFrame.WPF.Controls.Properties.Resources.KeyStr_MouseLeft} {SmartFrame.WPF.Controls.Properties.Resources.KeyStr_Drag}"] = Properties.Resources.MHelp_PolyPointPosition,
                 };
 
             return null;
@@ -235,7 +235,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
 
             return new Dictionary<string, string>
             {
-                [$"{Resources.KeyStr_MouseLeft} {Resources.KeyStr_DoubleClick}"] = Properties.Resources.MHelp_AddPolyPoint,
+                [$"{SmartFrame.WPF.Controls.Properties.Resources.KeyStr_MouseLeft} {SmartFrame.WPF.Controls.Properties.Resources.KeyStr_DoubleClick}"] = Properties.Resources.MHelp_AddPolyPoint,
             };
         }
 

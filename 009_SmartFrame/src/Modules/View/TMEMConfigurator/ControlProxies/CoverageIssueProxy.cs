@@ -216,7 +216,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
             {
                 return;
             }
-            float Z = (float)DX3DPrimitive.ZofLevel(DX3DPrimitive.Levels.BackgroundMarkingInterior);
+            float Z = (float)DX3DPrimitive.ZofLevel(DX3DPrimitive.Levels.level1);
 
             // When objects already exist, only color, layer and line ends are updated, and only
             // while isDirty is set; the vertex buffers are not rebuilt.
@@ -396,7 +396,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
                                 {
                                     aoie.vertices.Add(new VertexBuffer(typeof(CustomVertex.PositionTextured), aoie.AOIWorldPoints[j].Length,
                                         device, Usage.WriteOnly, CustomVertex.PositionTextured.Format, Pool.Managed));
-                                    MDXTMEMControl.DX3DCoverage.SetVertex(aoie.AOIWorldPoints[j], (float)SmartFrame.Generic.ControlProxies.DX3DPrimitive.ZofLevel(SmartFrame.Generic.ControlProxies.DX3DPrimitive.Levels.BackgroundMarkingInterior), aoie.vertices[j]);
+                                    MDXTMEMControl.DX3DCoverage.SetVertex(aoie.AOIWorldPoints[j], (float)SmartFrame.Generic.ControlProxies.DX3DPrimitive.ZofLevel(SmartFrame.Generic.ControlProxies.DX3DPrimitive.Levels.level1), aoie.vertices[j]);
                                 }
                                 else
                                 {
@@ -411,7 +411,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
             {
                 dx3d.vertices.Add(new VertexBuffer(typeof(CustomVertex.PositionTextured), TargetPolygonWorld.Length,
                     device, Usage.WriteOnly, CustomVertex.PositionTextured.Format, Pool.Managed));
-                MDXTMEMControl.DX3DCoverage.SetVertex(TargetPolygonWorld, (float)SmartFrame.Generic.ControlProxies.DX3DPrimitive.ZofLevel(SmartFrame.Generic.ControlProxies.DX3DPrimitive.Levels.BackgroundMarkingInterior), dx3d.vertices[0]);
+                MDXTMEMControl.DX3DCoverage.SetVertex(TargetPolygonWorld, (float)SmartFrame.Generic.ControlProxies.DX3DPrimitive.ZofLevel(SmartFrame.Generic.ControlProxies.DX3DPrimitive.Levels.level1), dx3d.vertices[0]);
             }
 
             return dx3d;
@@ -762,6 +762,13 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
         {
             Min = m;
             Max = M;
+        }
+
+        /// <summary>
+        /// A new area that starts at one point.
+        /// </summary>
+        public AOIElement(Point m) : this(m, m)
+        {
         }
 
         /// <summary>

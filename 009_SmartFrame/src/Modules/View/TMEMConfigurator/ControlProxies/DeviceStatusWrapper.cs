@@ -38,7 +38,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
 
         // Firmware configuration
         public int FWConfiguration { get; set; }
-        public SensorFrequencyUtil.ConfigRegion SensorConfiguredForRegion { get; set; } = SensorFrequencyUtil.ConfigRegion.None;
+        public SensorFrequencyUtil.ConfigRegion SensorConfiguredForRegion { get; set; } = SensorFrequencyUtil.ConfigRegion.Unknown;
 
         CommunicationState state = CommunicationState.ERROR;
         DataFlowStateControl.DataFlowControlStates dataFlowState = DataFlowStateControl.DataFlowControlStates.NOT_OK;
@@ -74,7 +74,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
                     if (dataFlowState != DataFlowStateControl.DataFlowControlStates.OK)
                     {
                         FWConfiguration = 0;
-                        SensorConfiguredForRegion = SensorFrequencyUtil.ConfigRegion.None;
+                        SensorConfiguredForRegion = SensorFrequencyUtil.ConfigRegion.Unknown;
                     }
 
                     NotifyPropertyChanged("DataFlowState");

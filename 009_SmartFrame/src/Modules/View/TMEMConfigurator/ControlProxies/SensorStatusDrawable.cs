@@ -237,7 +237,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
 
                 // With no wrapper, or no confirmed compass module (unknown counts as absent),
                 // every hint text is blanked.
-                if (SensorStatus == null || SensorStatus.IsCompassModulAvailable != TriState.True)
+                if (SensorStatus == null || SensorStatus.IsCompassModulAvailable != TriState.TRUE)
                 {
                     azimuth.Text = String.Empty;
                     elevation.Text = String.Empty;

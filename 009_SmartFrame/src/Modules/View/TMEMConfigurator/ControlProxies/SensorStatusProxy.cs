@@ -181,7 +181,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
         {
             foreach (SensorStatusWrapper sensor in sensorStates.Values)
             {
-                if (sensor.IsCompassModulAvailable == TriState._true && !sensor.IsCompassCalibrated)
+                if (sensor.IsCompassModulAvailable == TriState.TRUE && !sensor.IsCompassCalibrated)
                     return false;
             }
             // Sensors without a compass module, or whose availability is not known, do not block

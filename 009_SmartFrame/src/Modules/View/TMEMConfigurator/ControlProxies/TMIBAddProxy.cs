@@ -36,12 +36,12 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
 			System.Drawing.Size size = Resources.TMIB_front.Size;
 			size.Width /= 4;
 			size.Height /= 4;
-			ImageTMIB = new DrawableProxy(new ImageControl(new Bitmap(Resources.TMIB_front, size)) { Level = DX3DPrimitive.Levels.LOW });
+			ImageTMIB = new DrawableProxy(new ImageControl(new Bitmap(Resources.TMIB_front, size)) { Level = DX3DPrimitive.Levels.level2 });
 			TMIBHead = new DrawableProxy(new ImageControl(Resources.newTMIB));
 			NewTMIB = new DrawableProxy(PointTMIB);
 
 			PointMoxa = new ControlPoint();
-			ImageMoxa = new DrawableProxy(new ImageControl(Resources.MOXA_48x48) { Level = DX3DPrimitive.Levels.LOW });
+			ImageMoxa = new DrawableProxy(new ImageControl(Resources.MOXA_48x48) { Level = DX3DPrimitive.Levels.level2 });
 			MoxaHead = new DrawableProxy(new ImageControl(Resources.newTMIB));
 			NewMoxa = new DrawableProxy(PointMoxa);
 

@@ -348,8 +348,8 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
             // Falls back to the error text color when the TMIB brush is not a solid brush.
             proxy.Connection.Color = (tmibProxies[tmibKey].TMIB.Color as SolidBrush)?.Color ?? EMCONSTS.PROXY_TEXT_COLOR_ERROR;
             proxy.Connection.State = sensorProxies[sensorKey].IsActive
-                                                 ? ConnectionDrawable.ConnectionDrawableStates.ACTIVE
-                                                 : ConnectionDrawable.ConnectionDrawableStates.INACTIVE;
+                                                 ? ConnectionDrawable.ConnectionDrawableStates.NORMAL
+                                                 : ConnectionDrawable.ConnectionDrawableStates.DICONNECTED;
             // Both ends record the link: the TMIB keeps connection and sensor keys, the sensor
             // keeps the connection and TMIB keys. removeConnection and removeTMIB rely on both
             // sides matching.
@@ -431,8 +431,8 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
             {
                 if (connectionProxies.ContainsKey(connectionKey))
                 {
-                    connectionProxies[connectionKey].Connection.State = isActive ? ConnectionDrawable.ConnectionDrawableStates.ACTIVE
-                                                                                 : ConnectionDrawable.ConnectionDrawableStates.INACTIVE;
+                    connectionProxies[connectionKey].Connection.State = isActive ? ConnectionDrawable.ConnectionDrawableStates.NORMAL
+                                                                                 : ConnectionDrawable.ConnectionDrawableStates.DICONNECTED;
                 }
             }
             tmibProxies[tmibKey].IsVisible = isActive;
@@ -451,8 +451,8 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
             sensorProxies[sensorKey].IsActive = isActive;
             if (!connectionProxies.ContainsKey(connection))
                 return;
-            connectionProxies[connection].Connection.State = isActive ? ConnectionDrawable.ConnectionDrawableStates.ACTIVE
-                                                                 : ConnectionDrawable.ConnectionDrawableStates.INACTIVE;
+            connectionProxies[connection].Connection.State = isActive ? ConnectionDrawable.ConnectionDrawableStates.NORMAL
+                                                                 : ConnectionDrawable.ConnectionDrawableStates.DICONNECTED;
         }
         #endregion
 
@@ -574,8 +574,8 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
                 {
                     proxy.Connection.End.Position = sensorProxies[proxy.Sensor].DisplacedPosition;
                     proxy.Connection.State = sensorProxies[proxy.Sensor].IsActive
-                                                 ? ConnectionDrawable.ConnectionDrawableStates.ACTIVE
-                                                 : ConnectionDrawable.ConnectionDrawableStates.INACTIVE;
+                                                 ? ConnectionDrawable.ConnectionDrawableStates.NORMAL
+                                                 : ConnectionDrawable.ConnectionDrawableStates.DICONNECTED;
                 }
             }
         }
@@ -850,8 +850,8 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
             sensorProxies[sensorKey].Sensor.Color = tmibProxies[drawTMIBID].TMIB.Color;
             proxy.Sensor = sensorKey;
             proxy.Connection.State = sensorProxies[sensorKey].IsActive
-                                         ? ConnectionDrawable.ConnectionDrawableStates.ACTIVE
-                                         : ConnectionDrawable.ConnectionDrawableStates.INACTIVE;
+                                         ? ConnectionDrawable.ConnectionDrawableStates.NORMAL
+                                         : ConnectionDrawable.ConnectionDrawableStates.DICONNECTED;
             sensorProxies[sensorKey].Connection = proxy.Key;
             sensorProxies[sensorKey].TMIB = drawTMIBID;
             tmibProxies[drawTMIBID].Sensors.Add(sensorKey);

@@ -33,6 +33,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
             VIRTUAL,
             UDP_ETHERNET,
             REST,
+            BROADCAST,
         }
 
         /// <summary>

@@ -16,6 +16,7 @@ using SmartFrame.Modules.View.SMSCommand;
 using SmartFrame.App.Manager.Helper;
 
 using SmartFrame.Modules.DataPro.Commander;
+using SmartFrame.Modules.View.RALBETOCommand.Batch;
 namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
 {
     public class StatusBatchHelper
@@ -45,7 +46,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
             {
                
 
-                    return SmartFrame.App.Settings.Module.View.TMConfiguratorSettings.SupportedTrackingGenerations.Fifth;
+                    return SmartFrame.App.Settings.Module.View.TMConfiguratorSettings.SupportedTrackingGenerations.V4orAbove;
                
             }
         }
@@ -854,7 +855,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
             {
                 // The parameter mask depends on the tracking generation: 128 + 8192 = 8320 for the
                 // fifth, otherwise 128 + 4096 = 4224.
-                var parameterMask = 128 + (SupportedTrackingGeneration == SupportedTrackingGenerations.Fifth ? 8192 : 4096);
+                var parameterMask = 128 + (SupportedTrackingGeneration == SupportedTrackingGenerations.V4orAbove ? 8192 : 4096);
                 BatchHelper.AddToBatch(sr.DeviceInfo.BusNr, sr.DeviceInfo.DeviceID, 0, 40 , parameterMask , ReadWriteModes.ExecuteAndReturn);
                 BatchHelper.DefineOptionalParameter(00, 0x28, sr.DeviceInfo.BusNr, sr.DeviceInfo.DeviceID);
             }

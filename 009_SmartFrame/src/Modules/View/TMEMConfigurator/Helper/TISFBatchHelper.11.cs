@@ -134,9 +134,9 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
 			var SWInfo = this.Master.GetDeviceProxy( sKey )?.SWInfo();
 			if ( SWInfo == null ||
 				!SWInfo.UnitType.IsFamilyUnix() ||
-				Constants.UnitTypes.C2A == SWInfo.UnitType ||
-				Constants.UnitTypes.V3C == SWInfo.UnitType ||
-				Constants.UnitTypes.C201U == SWInfo.UnitType ||
+				UnitType.C2A == SWInfo.UnitType ||
+				UnitType.V3C == SWInfo.UnitType ||
+				UnitType.C201U == SWInfo.UnitType ||
 				CommunicationType.Ethernet != SWInfo.CommunicationType )
 				return;
 
@@ -151,11 +151,11 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
 			{
 				// The PORT parameter gets the client ID only for streams routed to the com hub;
 				// otherwise 0 is written to clear it.
-				this.BatchHelper.AddUATToBatch( SWInfo.BusNr, SWInfo.DeviceID, 2025, i, s.StreamsTargets[i].SendToComHub ? clientID : 0, MessageType.Set, PORT, 0, SWInfo, 704/*bereits in 7.04 so konzipiert lt. "Auxiliary Ethernet Commands"*/, (SMSInterfaceUtils.InterfaceID)SWInfo.UserIfcID );
+				this.BatchHelper.AddUATToBatch( SWInfo.BusNr, SWInfo.DeviceID, 2025, i, s.StreamsTargets[i].SendToComHub ? clientID : 0, MessageType.Set, PORT, 0, SWInfo, 704/*bereits in 7.04 so konzipiert lt. "Auxiliary Ethernet Commands"*/, (SMSInterfaceUtils.InterfaceID)SWInfo.UserIfcID.Value );
 				uint trgt = s.StreamsTargets[i].AuxTarget;
 				if ( !this.validTargetID( trgt ) )
 					trgt = 0;
-				this.BatchHelper.AddUATToBatch( SWInfo.BusNr, SWInfo.DeviceID, 2025, i, trgt, MessageType.Set, TARGET, 0, SWInfo, 704/*bereits in 7.04 so konzipiert lt. "Auxiliary Ethernet Commands"*/, (SMSInterfaceUtils.InterfaceID)SWInfo.UserIfcID );
+				this.BatchHelper.AddUATToBatch( SWInfo.BusNr, SWInfo.DeviceID, 2025, i, trgt, MessageType.Set, TARGET, 0, SWInfo, 704/*bereits in 7.04 so konzipiert lt. "Auxiliary Ethernet Commands"*/, (SMSInterfaceUtils.InterfaceID)SWInfo.UserIfcID.Value );
 			}
 		}
 		#endregion

@@ -75,28 +75,28 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                 // the failure still land in IPAddByte, but NetworkAddress is set only when all
                 // four succeeded.
                 statusOK = statusOK & BatchHelper.GetReceivedUATParameterValue(SWInfo.BusNr, 0, 2021, 0, ref resBit, 0, 0, SWInfo,
-                    userIfcID:userIfcId, interfaceID:interfaceID);
+                    fromVersion: userIfcId, ifcID: interfaceID);
                 if (statusOK)
                 {
                     IPAddByte[0] = Convert.ToByte( resBit);
                 }
 
                 statusOK = statusOK & BatchHelper.GetReceivedUATParameterValue(SWInfo.BusNr, 0, 2021, 1, ref resBit, 0, 0, SWInfo,
-                    userIfcID:userIfcId, interfaceID:interfaceID);
+                    fromVersion: userIfcId, ifcID: interfaceID);
                 if (statusOK)
                 {
                     IPAddByte[1] = Convert.ToByte( resBit);
                 }
 
                 statusOK = statusOK & BatchHelper.GetReceivedUATParameterValue(SWInfo.BusNr, 0, 2021, 2, ref resBit, 0, 0, SWInfo,
-                    userIfcID:userIfcId, interfaceID:interfaceID);
+                    fromVersion: userIfcId, ifcID: interfaceID);
                 if (statusOK)
                 {
                     IPAddByte[2] = Convert.ToByte( resBit);
                 }
 
                 statusOK = statusOK & BatchHelper.GetReceivedUATParameterValue(SWInfo.BusNr, 0, 2021, 3, ref resBit, 0, 0, SWInfo,
-                    userIfcID:userIfcId, interfaceID:interfaceID);
+                    fromVersion: userIfcId, ifcID: interfaceID);
                 if (statusOK)
                 {
                     IPAddByte[3] = Convert.ToByte( resBit);
@@ -662,11 +662,11 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
             {
                 haveValue =
                     BatchHelper.GetReceivedUATParameterValue(swInfo.BusNr, swInfo.DeviceID, 303, 1, ref valueReceived, 0, 0, swInfo,
-                        userIfcID: 0, interfaceID: (InterfaceID)swInfo.UserIfcID.Value);
+                        fromVersion: 0, ifcID: (InterfaceID)swInfo.UserIfcID.Value);
                 settings.GeneralTrackFlag = haveValue ? Convert.ToUInt32(valueReceived) : PolygonSettings.DefaultInSpeedTrackFlags;
                 haveValue =
                     BatchHelper.GetReceivedUATParameterValue(swInfo.BusNr, swInfo.DeviceID, 303, 2, ref valueReceived, 0, 0, swInfo,
-                        userIfcID: 0, interfaceID: (InterfaceID)swInfo.UserIfcID.Value);
+                        fromVersion: 0, ifcID: (InterfaceID)swInfo.UserIfcID.Value);
                 settings.GeneralTargetFlag = haveValue ? Convert.ToUInt32(valueReceived) : PolygonSettings.DefaultTargetFlags;
 
                 PolygonVersionConverter.ConvertFlagsToSMv3(settings);
@@ -677,13 +677,13 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                     BatchHelper.GetReceivedUATParameterValue(swInfo.BusNr, swInfo.DeviceID,
                     2043, 1,
                         ref valueReceived, 0, 0, swInfo,
-                        userIfcID: 1000, interfaceID: (InterfaceID)swInfo.UserIfcID.Value);
+                        fromVersion: 1000, ifcID: (InterfaceID)swInfo.UserIfcID.Value);
                 settings.GeneralTrackFlagSMv3 = haveValue ? Convert.ToUInt32(valueReceived) : PolygonSettings.DefaultTrackFlagsSMv3;
                 haveValue =
                     BatchHelper.GetReceivedUATParameterValue(swInfo.BusNr, swInfo.DeviceID, 
                     2043, 2, 
                         ref valueReceived, 0, 0, swInfo,
-                        userIfcID: 1000, interfaceID: (InterfaceID)swInfo.UserIfcID.Value);
+                        fromVersion: 1000, ifcID: (InterfaceID)swInfo.UserIfcID.Value);
                 settings.GeneralRadarDetectionFlagSMv3 = haveValue ? Convert.ToUInt32(valueReceived) : PolygonSettings.DefaultRadarDetectionFlagsSMv3;
                 PolygonVersionConverter.ConvertFlagsFromSMv3(settings);
             }

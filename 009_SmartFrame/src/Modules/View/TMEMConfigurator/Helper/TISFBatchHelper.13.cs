@@ -9,6 +9,7 @@ using SmartFrame.Modules.View.TMEMConfigurator.Properties;
 using SmartFrame.Modules.View.TMEMConfigurator.TISF;
 using SmartFrame.Modules.View.SMSCommand;
 using IfcID = SmartFrame.Basic.SMSInterfaceUtils.InterfaceID;
+using SmartFrame.Modules.View.RALBETOCommand.Batch;
 
 namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
 {

@@ -240,7 +240,8 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                         default:
                             // Unlike the other interfaces this is sent as a query with the result
                             // discarded, with a 700 timeout.
-                            BatchHelper?.BatchSingleUATQuery(SWInfo.BusNr, SWInfo.DeviceID, 2000, 353, mode, MessageType.DaemonQuery, out object _, 0, 0, SWInfo, 700, InterfaceID.ufc1054); // Mode = 1 : Target simulation, mode = 0 : No simulation
+                            object discarded = null;
+                            BatchHelper?.BatchSingleUATQuery(SWInfo.BusNr, SWInfo.DeviceID, 2000, 353, mode, MessageType.DaemonQuery, ref discarded, 0, 0, SWInfo, 700, InterfaceID.ufc1054); // Mode = 1 : Target simulation, mode = 0 : No simulation
                             break;
                     }
                     break;

@@ -252,7 +252,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
             // The device proxy is looked up with the same sensor key, so the data and the target
             // device must share that key.
             var deviceProxy = Master.GetDeviceProxy(sensorKey);
-            sendSensorStatisticsSettingsV2(DeviceProxyUtil.SWInfo(deviceProxy), data);
+            sendSensorStatisticsSettingsV2(SmartFrame.Modules.DataPro.Commander.DeviceProxyUtil.SWInfo(deviceProxy), data);
         }
         #endregion
     }

@@ -5,6 +5,7 @@ using SmartFrame.Modules.View.TargetDraw;
 using SmartFrame.Modules.View.TMEMConfigurator.TISF;
 using System;
 using System.Windows.Media.Media3D;
+using InterfaceID = SmartFrame.Basic.SMSInterfaceUtils.InterfaceID;
 
 namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
 {
@@ -116,7 +117,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                 var anyAck = false;
                 // Waits up to 500 ms outside the lock, so new changes can be marked dirty
                 // meanwhile.
-                BatchHelper.StartAndWaitForBatchWithTimeOut(500,ref anyAck);
+                BatchHelper.StartAndWaitForBatchWithTimeOut(500,out anyAck);
                 IsSending = false;
                 if (!anyAck)
                 {
@@ -141,6 +142,8 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
             /// <summary>
             /// Height, elevation and roll are grouped because they are set together.
             /// </summary>
+            Latitude = 0x0080,
+            Longitude = 0x0100,
             Heigth_Elevation = Heigth | Elevation | Roll,
             All = Elevation | Azimuth | Heigth | X | Y | Roll | CCode
         }

@@ -370,7 +370,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper {
 
          // Asks whether module 2025 message id is available on this device, using the feature
          // version and interface for its unit type.
-         return this.BatchHelper.CheckParameter(swInfo.BusNr, swInfo.DeviceID, ModuleID: 2025, MessageID: id, Value: 0, SendMessageType: MessageType.Request, 1, 0, swInfo, tmVersion, interfaceID);
+         return this.BatchHelper.CheckParameter(swInfo.BusNr, swInfo.DeviceID, 2025, id, 0, MessageType.Request, 1, 0, swInfo, tmVersion, interfaceID);
       }
 
       internal string SendSensorStaticIPMapping_BGW(View_TMEMConfigurator Master, BGWDelegateArguments context) {
@@ -531,7 +531,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper {
             }
          }
          if(BatchHelper.GetReceivedUATParameterValue(SWInfo.BusNr, SWInfo.DeviceID, 2026, 1, ref p, mapNb, 0, SWInfo, tmVersion, ifc)) {
-            s.StaticIPMapping[mapNb].TargetIPAddress = this.IPFromResult(p);
+            s.StaticIPMapping[mapNb].TargetIPAddress = IPFromResult(p);
          }
          if(BatchHelper.GetReceivedUATParameterValue(SWInfo.BusNr, SWInfo.DeviceID, 2026, 2, ref p, mapNb, 0, SWInfo, tmVersion, ifc)) {
             s.StaticIPMapping[mapNb].TargetPort = Convert.ToUInt16(p);

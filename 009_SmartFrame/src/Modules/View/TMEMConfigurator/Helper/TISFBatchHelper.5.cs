@@ -17,6 +17,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
 {
     using ParameterEntryID = UInt16;
     using SubParameterIndex = UInt16;
+    using SmartFrame.Modules.View.RALBETOCommand.Batch;
 
     public partial class TISFBatchHelper : IDisposable
     {
@@ -42,8 +43,8 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
             if (DeviceProxyUtil.IsSMv3(proxy))
                 support3 = true;
 
-            IDeviceSWInfo device = DeviceProxyUtil.SWInfo(proxy);
-            SPLINE_STATUS_TAG splineStatusTag = DeviceProxyUtil.SplineStatus(proxy);
+            IDeviceSWInfo device = SmartFrame.Modules.DataPro.Commander.DeviceProxyUtil.SWInfo(proxy);
+            SPLINE_STATUS_TAG splineStatusTag = SmartFrame.Modules.DataPro.Commander.DeviceProxyUtil.SplineStatus(proxy);
 
             var detector = scdLoad.sensorSettings;
             int detectorUID = detector.SensorID;
@@ -79,7 +80,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                         // Sub-parameter 6 (lane width) is only queued for SMv3 or tracking version
                         // 53 and up. The same condition guards the read in
                         // loadLaneSettingsExt_GetValues, so the two must stay in step.
-                        if (support3 || (DeviceProxyUtil.TrackingDevice(proxy)?.TrackingVersion is IDefinedValue<int> trackingVersion ? (int)trackingVersion : 0) >= 53)
+                        if (support3 || (SmartFrame.Modules.DataPro.Commander.DeviceProxyUtil.TrackingDevice(proxy)?.TrackingVersion is IDefinedValue<int> trackingVersion ? (int)trackingVersion : 0) >= 53)
                             BatchHelper.AddUATToBatch(bus, detectorUID, (UInt16)302, 6, 0, MessageType.smGet, i, 0, device, 0, (SMSInterfaceUtils.InterfaceID)((IVersionDevice)device).UserIfcID.Value);
 
                         // X and Y are queued for every node slot up to MaxNumberOfNodes. Unused
@@ -123,8 +124,8 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                 support3 = true;
 
 
-            IDeviceSWInfo device = DeviceProxyUtil.SWInfo(proxy);
-            SPLINE_STATUS_TAG splineStatusTag = DeviceProxyUtil.SplineStatus(proxy);
+            IDeviceSWInfo device = SmartFrame.Modules.DataPro.Commander.DeviceProxyUtil.SWInfo(proxy);
+            SPLINE_STATUS_TAG splineStatusTag = SmartFrame.Modules.DataPro.Commander.DeviceProxyUtil.SplineStatus(proxy);
 
             // Devices with spline support below version 2 that are not SMv3 are left untouched,
             // and their lanes are not cleared.
@@ -161,7 +162,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                     bus,
                     detectorUID,
                     (ParameterEntryID)301,
-                    0, out value1,
+                    0, ref value1,
                     i, 0,
                     device,
                     0,
@@ -185,7 +186,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                     detectorUID,
                     (ParameterEntryID)302,
                     0,
-                    out value1,
+                    ref value1,
                     i,
                     0,
                     device,
@@ -200,7 +201,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                     detectorUID,
                     (ParameterEntryID)302,
                     1,
-                    out value1,
+                    ref value1,
                     i,
                     0,
                     device,
@@ -215,7 +216,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                     detectorUID,
                     (ParameterEntryID)302,
                     2,
-                    out value1,
+                    ref value1,
                     i,
                     0,
                     device,
@@ -230,7 +231,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                     detectorUID,
                     (ParameterEntryID)302,
                     3,
-                    out value1,
+                    ref value1,
                     i,
                     0,
                     device,
@@ -245,7 +246,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                     detectorUID,
                     (ParameterEntryID)302,
                     4,
-                    out value1,
+                    ref value1,
                     i,
                     0,
                     device,
@@ -262,7 +263,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                     detectorUID,
                     (ParameterEntryID)302,
                     5,
-                    out value1,
+                    ref value1,
                     i,
                     0,
                     device,
@@ -275,14 +276,14 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                 // Width is only read and assigned under the same condition used when queuing.
                 // Otherwise lane.Width keeps its LaneSettings default.
                 if (support3
-                    || (DeviceProxyUtil.TrackingDevice(proxy)?.TrackingVersion is IDefinedValue<int> trackingVersion ? (int)trackingVersion : 0) >= 53)
+                    || (SmartFrame.Modules.DataPro.Commander.DeviceProxyUtil.TrackingDevice(proxy)?.TrackingVersion is IDefinedValue<int> trackingVersion ? (int)trackingVersion : 0) >= 53)
                 {
                     if (BatchHelper.GetReceivedUATParameterValue(
                         bus,
                         detectorUID,
                         (ParameterEntryID)302,
                         6,
-                        out value1,
+                        ref value1,
                         i,
                         (UInt16)0,
                         device,
@@ -298,7 +299,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
 
                 // A set sub-parameter 5 makes the lane oncoming. Every loaded lane is marked
                 // reversed regardless.
-                lane.TrafficType = laneBiDirectional ? LaneSettings.LaneTrafficType.Oncoming : LaneSettings.LaneTrafficType.Normal;
+                lane.TrafficType = laneBiDirectional ? LaneSettings.LaneTrafficType.Oncoming : LaneSettings.LaneTrafficType.NoRestriction;
                 lane.DirectionReversed = true;
 
                 var ctrlPoints = new List<PointF>();
@@ -314,7 +315,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                         detectorUID,
                         (ParameterEntryID)301,
                         0,
-                        out value1,
+                        ref value1,
                         i,
                         j,
                         device,
@@ -334,7 +335,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                         detectorUID,
                         (ParameterEntryID)301,
                         1,
-                        out value1,
+                        ref value1,
                         i,
                         j,
                         device,
@@ -497,7 +498,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
         // send all zone settings to TMEM
         void sendMeasureZoneSettingsV2(DeviceProxy proxy, SensorCompleteData scd)
         {
-            var device = DeviceProxyUtil.SWInfo(proxy); //TM device
+            var device = SmartFrame.Modules.DataPro.Commander.DeviceProxyUtil.SWInfo(proxy); //TM device
             if (device == null)
                 return;
 
@@ -606,7 +607,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
         /// </summary>
         void loadMeasureZoneSettingsV2_PreFill(DeviceProxy proxy, SensorCompleteData scd)
         {
-            var device = DeviceProxyUtil.SWInfo(proxy); //TM device
+            var device = SmartFrame.Modules.DataPro.Commander.DeviceProxyUtil.SWInfo(proxy); //TM device
             if (device == null)
                 return;
 
@@ -633,7 +634,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
         /// </summary>
         void loadMeasureZoneSettingsV2_Fill(DeviceProxy proxy, SensorCompleteData scd)
         {
-            var deviceAdd = DeviceProxyUtil.SWInfo(proxy); //TM device
+            var deviceAdd = SmartFrame.Modules.DataPro.Commander.DeviceProxyUtil.SWInfo(proxy); //TM device
             if (deviceAdd == null)
                 return;
 
@@ -654,7 +655,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                     detectorUID,
                     (UInt16)3018,
                     0,
-                    out value,
+                    ref value,
                     (ushort)zoneKey,
                     0,
                     deviceAdd,
@@ -718,7 +719,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
         /// </summary>
         void loadMeasureZoneSettingsV2_GetValues(DeviceProxy proxy, SensorCompleteData scd)
         {
-            var device = DeviceProxyUtil.SWInfo(proxy); //TM device
+            var device = SmartFrame.Modules.DataPro.Commander.DeviceProxyUtil.SWInfo(proxy); //TM device
             if (device == null)
                 return;
 
@@ -742,7 +743,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                     nodeId,
                     (ushort)3018,
                     4,
-                    out value,
+                    ref value,
                     (ushort)zoneKey,
                     0,
                     device,
@@ -769,7 +770,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                         nodeId,
                         (ushort)3019,
                         0,
-                        out value,
+                        ref value,
                         start,
                         0,
                         device,
@@ -782,7 +783,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                         nodeId,
                         (ushort)3019,
                         1,
-                        out value,
+                        ref value,
                         start,
                         0,
                         device,
@@ -829,7 +830,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
         // send all zone settings to TMEM
         void sendMeasureZoneSettingsV3(DeviceProxy proxy, SensorCompleteData scd)
         {
-            var device = DeviceProxyUtil.SWInfo(proxy); //TM device
+            var device = SmartFrame.Modules.DataPro.Commander.DeviceProxyUtil.SWInfo(proxy); //TM device
             if (device == null)
                 return;
 
@@ -934,7 +935,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
         /// </summary>
         void loadMeasureZoneSettingsV3_PreFill(DeviceProxy proxy, SensorCompleteData scd)
         {
-            var device = DeviceProxyUtil.SWInfo(proxy); //TM device
+            var device = SmartFrame.Modules.DataPro.Commander.DeviceProxyUtil.SWInfo(proxy); //TM device
             if (device == null)
                 return;
 

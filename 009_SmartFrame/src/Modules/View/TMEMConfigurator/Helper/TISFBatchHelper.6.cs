@@ -17,6 +17,7 @@ using System.Runtime.CompilerServices;
 using System.Windows;
 using MessageType = SmartFrame.Modules.View.SMSCommand.MessageType;
 using PolygonStatusType = SmartFrame.Basic.CANSpec.SensorParameter.PolygonStatusType;
+using SmartFrame.Modules.View.RALBETOCommand.Batch;
 
 namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
 {
@@ -59,15 +60,15 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
 
                 // Zone angefordert...
                 batch.AddUATEntry(3018, 4, 0f, MessageType.Get, (ushort)j, 0,
-                    idx0: 0, luIfID: (InterfaceID)((IVersionDevice)swInfo).UserIfcID.Value);
+                    false, 0, (InterfaceID)((IVersionDevice)swInfo).UserIfcID.Value);
 
                 // Punkte der Zonen anfordern...
                 for (int i = 0; i < maxNumberPoints; i++)
                 {
                     batch.AddUATEntry(3019, 0, 0f, MessageType.Get, (ushort)j, (ushort)i,
-                        idx0: 0, luIfID: (InterfaceID)((IVersionDevice)swInfo).UserIfcID.Value);
+                        false, 0, (InterfaceID)((IVersionDevice)swInfo).UserIfcID.Value);
                     batch.AddUATEntry(3019, 1, 0f, MessageType.Get, (ushort)j, (ushort)i,
-                        idx0: 0, luIfID: (InterfaceID)((IVersionDevice)swInfo).UserIfcID.Value);
+                        false, 0, (InterfaceID)((IVersionDevice)swInfo).UserIfcID.Value);
                 }
 
                 // The batch is added inside the zone loop, so the same batch object is registered
@@ -81,7 +82,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
             if (swInfo == null) return;
 
             var ss = scd.sensorSettings;
-            Trafo4Param trafo = (DeviceProxyUtil.UseGlobalCoordinates(ss)) ? null : new Trafo4Param(1, ss.Azimuth, ss.Position.X, ss.Position.Y);
+            Trafo4Param trafo = (DeviceProxyUtil.UseGlobalCoordinates(ss)) ? null : new Trafo4Param(1, ss.Azimuth, ss.Position.X, ss.Position.Y, false);
             int sensorkey = ss.SensorID;
             int bus = scd.bus;
             object val = 0;
@@ -179,11 +180,11 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                         if (queryMaskPolygonStatus == 0)
                             return;
 
-                        var limPolygonStatus = StatusBatchHelper.GetRequests(
+                        var limPolygonStatus = SmartFrame.Modules.DataPro.Commander.StatusBatchHelper.GetRequests(
                             Master,
                             swInfo, new[]
                             {
-                                new StatusBatchHelper.RequestTemplate(
+                                new SmartFrame.Modules.DataPro.Commander.StatusBatchHelper.RequestTemplate(
                                     InterpretationTypes.PolygonStatus,
                                     queryMaskPolygonStatus,
                                     (InterfaceID)((IVersionDevice) swInfo).UserIfcID.Value,
@@ -270,13 +271,13 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                     0, 0, MessageType.Get,
                     0, 0, swInfo,
                     fromVersion: 0,
-                    luIfID: (InterfaceID)((IVersionDevice)swInfo).UserIfcID.Value);
+                    ifcID: (InterfaceID)((IVersionDevice)swInfo).UserIfcID.Value);
 
             // Jetzt resultat von PolygonStatus auswerten
             for (int i = 0; i < psStatus.MaxNumber; i++)
             {
                 // Settings are requested only for polygons the sensor reports as defined.
-                if (psStatus.Status[i] != PolygonStatusType.NotDefined)
+                if (psStatus.Status[i] != PolygonStatusType.NotConfigured)
                 {
                     BatchHelper.AddUATToBatch(
                         bus, key, 304,
@@ -335,7 +336,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
 
                 // Undefined polygons stay as empty placeholders with no points. GetValues skips
                 // them and they are removed at the end.
-                if (i >= psStatus.Status.Count || psStatus.Status[i] == PolygonStatusType.NotDefined)
+                if (i >= psStatus.Status.Count || psStatus.Status[i] == PolygonStatusType.NotConfigured)
                     continue;
 
                 // Anzahl der Punkte anfordern
@@ -474,7 +475,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
             // For each list position this holds the sensor's polygon index, or -1 if the polygon
             // is not used.
             var newIndizes = new int[scd.polygons.Count];
-            var trafo = new Trafo4Param(1, ss.Azimuth, 0, 0);
+            var trafo = new Trafo4Param(1, ss.Azimuth, 0, 0, false);
 
             for (int i = 0; i < scd.polygons.Count; i++)
             {
@@ -482,7 +483,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                 newIndizes[i] = -1;
 
                 // Jetzt resultat von PolygonStatus auswerten wenn es denn gültige Daten mit mind. 3 Punkten gibt
-                if (polygon.PointList.Count <= 2 || i >= psStatus.Status.Count || psStatus.Status[i] == PolygonStatusType.NotDefined)
+                if (polygon.PointList.Count <= 2 || i >= psStatus.Status.Count || psStatus.Status[i] == PolygonStatusType.NotConfigured)
                     continue;
 
                 bool isvalid = BatchHelper.GetReceivedUATParameterValue(bus, key, 304, 1, ref value, (ushort)i, 0, swInfo, fromVersion: 0, ifcID: (InterfaceID)((IVersionDevice)swInfo).UserIfcID.Value);

@@ -10,6 +10,7 @@ using SmartFrame.Modules.DataPro.Interpretation;
 using SmartFrame.Modules.View.SMSCommand;
 using SmartFrame.Modules.View.TMEMConfigurator.Properties;
 using SmartFrame.Modules.View.TMEMConfigurator.TISF;
+using SmartFrame.Modules.View.RALBETOCommand.Batch;
 
 namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
 {
@@ -92,7 +93,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
             int i = 0;
             foreach (var polygon in scd.polygons)
             {
-                var polygonSettingsOfType = TISFSettings.PolygonDataOfType(polygon);
+                TISFSettings.PolygonDataOfType(polygon);
 
                 float speedXMin = float.MaxValue;
                 float speedYMin = float.MaxValue;

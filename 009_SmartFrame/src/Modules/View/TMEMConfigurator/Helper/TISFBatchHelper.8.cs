@@ -5,6 +5,8 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
     using SmartFrame.Modules.View.SMSCommand;
     using SmartFrame.Modules.View.TMEMConfigurator.TISF;
     using System;
+    using SmartFrame.Modules.View.RALBETOCommand.Batch;
+    using InterfaceID = SmartFrame.Basic.SMSInterfaceUtils.InterfaceID;
 
     public partial class TISFBatchHelper : IDisposable
     {
@@ -65,9 +67,9 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
             // The activation flag and both mask words go in one batch so the device receives them
             // together.
             var batch = new DeviceBatch(SWInfo);
-            batch.AddUATEntry(3017, 3, active, MessageType.READ_WRITE, 0, 0, false, 0, SWInfo.UserIfcID.Value);
-            batch.AddUATEntry(3017, 19, doMaskLow, MessageType.READ_WRITE, 0, 0, false, 0, SWInfo.UserIfcID.Value);
-            batch.AddUATEntry(3017, 20, doMaskHigh, MessageType.READ_WRITE, 0, 0, false, 0, SWInfo.UserIfcID.Value);
+            batch.AddUATEntry(3017, 3, active, MessageType.READ_WRITE, 0, 0, false, 0, (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)SWInfo.UserIfcID.Value);
+            batch.AddUATEntry(3017, 19, doMaskLow, MessageType.READ_WRITE, 0, 0, false, 0, (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)SWInfo.UserIfcID.Value);
+            batch.AddUATEntry(3017, 20, doMaskHigh, MessageType.READ_WRITE, 0, 0, false, 0, (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)SWInfo.UserIfcID.Value);
             BatchHelper.AddDeviceBatch(batch);
 
             return string.Empty;
@@ -84,7 +86,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
             if (triple == null)
                 return false;
 
-            return ParameterBatchHelper.IsSupported(3052, 2, null, MessageType.READ_WRITE, DataTypes.UAT_UINT_T, 0, 0, triple.Item1, 600, SMSInterfaceUtils.InterfaceID.IR700);
+            return ParameterBatchHelper.IsSupported(3052, 2, null, MessageType.READ_WRITE, DataTypes.uint32, 0, 0, triple.Item1, 600, SMSInterfaceUtils.InterfaceID.IR700);
         }
 
         /// <summary>
@@ -97,7 +99,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
             if (triple == null)
                 return false;
 
-            return ParameterBatchHelper.IsSupported(2000, 389, null, MessageType.READ_WRITE, DataTypes.UAT_UINT_T, 0, 0, triple.Item1, 800, SMSInterfaceUtils.InterfaceID.FS18z);
+            return ParameterBatchHelper.IsSupported(2000, 389, null, MessageType.READ_WRITE, DataTypes.uint32, 0, 0, triple.Item1, 800, SMSInterfaceUtils.InterfaceID.FS18z);
         }
 
         public void sendSwitchToConfigMode(int sensorKey)
@@ -197,7 +199,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
 
             var batch = new DeviceBatch(SWInfo);
             // Only the zone count is written; the individual zone settings are not sent here.
-            batch.AddUATEntry(3017, 0, data.ZoneSettings.Count, MessageType.READ_WRITE, 0, 0, false, 0, SWInfo.UserIfcID.Value);
+            batch.AddUATEntry(3017, 0, data.ZoneSettings.Count, MessageType.READ_WRITE, 0, 0, false, 0, (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)SWInfo.UserIfcID.Value);
             BatchHelper.AddDeviceBatch(batch);
         }
 
@@ -279,7 +281,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
             var batch = new DeviceBatch(SWInfo);
             // Requests the zone count (3017/0) read-only; the answer is picked up later by
             // loadSensorSettings_GetValues.
-            batch.AddUATEntry(3017, 0, 0, MessageType.READ_ONLY, 0, 0, false, 0, SWInfo.UserIfcID.Value);
+            batch.AddUATEntry(3017, 0, 0, MessageType.READ_ONLY, 0, 0, false, 0, (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)SWInfo.UserIfcID.Value);
             BatchHelper.AddDeviceBatch(batch);
             loadSensorFrequencySettings_PreFill(sensorKey);
         }

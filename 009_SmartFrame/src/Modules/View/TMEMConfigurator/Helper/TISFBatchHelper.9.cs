@@ -4,6 +4,7 @@ using SmartFrame.Modules.View.SMSCommand;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using InterfaceID = SmartFrame.Basic.SMSInterfaceUtils.InterfaceID;
 
 namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
 {
@@ -419,7 +420,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
             // save.
             if (null != SWInfo && 555 != SWInfo.BusNr)
                 BatchHelper.AddUATToBatch(SWInfo.BusNr, SWInfo.DeviceID, 1000, 344, uint.MaxValue,
-                    Helper.Settings.MessageTypeRequestAndDirectResponse, SWInfo, 0, SWInfo.UserIfcID.Value);
+                    MessageType.Request, SWInfo, 0, (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)SWInfo.UserIfcID.Value);
         }
 
         private void saveParametersInDeviceV2(IDeviceSWInfo device, bool waitForEEPROM)
@@ -447,7 +448,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
 
             IDefinedValue<int> tracking(DeviceProxy proxy)
             {
-                var v = DeviceProxyUtil.TrackingDevice(proxy)?.TrackingVersion;
+                var v = SmartFrame.Modules.DataPro.Commander.DeviceProxyUtil.TrackingDevice(proxy)?.TrackingVersion;
                 return (v == null) ? new DefinedValue<int>(0, true) : v;
             }
 
@@ -507,12 +508,12 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                 return;
 
             TimeSpan now = DateTime.UtcNow - SmartFrame.Basic.DateTimeUtil.UTCStart;
-            var batchHelper = new SmartFrame.Modules.DataPro.Commander.DeviceBatch(DeviceProxyUtil.SWInfo(proxy));
+            var batchHelper = new SmartFrame.Modules.View.RALBETOCommand.Batch.DeviceBatch(SmartFrame.Modules.DataPro.Commander.DeviceProxyUtil.SWInfo(proxy));
             // Sends the sensor's clock as whole seconds since DateTimeUtil.UTCStart, computed from
             // UtcNow. Any fraction of a second is dropped by Convert.ToInt32, which rounds to the
             // nearest value.
             batchHelper.
-                AddUATEntry(1000, 347, Convert.ToInt32(now.TotalSeconds), Helper.Settings.MessageTypeRequestAndDirectResponse, 0, 0, false, 0, DeviceProxyUtil.SWInfo(proxy).UserIfcID.Value)
+                AddUATEntry(1000, 347, Convert.ToInt32(now.TotalSeconds), MessageType.Request, 0, 0, false, 0, (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)SmartFrame.Modules.DataPro.Commander.DeviceProxyUtil.SWInfo(proxy).UserIfcID.Value)
                 ;
             BatchHelper.AddDeviceBatch(batchHelper);
         }
@@ -713,7 +714,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
 
             }
 
-            BatchHelper.AddUATToBatch(SWInfo.BusNr, SWInfo.DeviceID, 2020, valueToSend, 0, Helper.Settings.MessageTypeRequestAndDirectResponse, SWInfo, 600, SmartFrame.Basic.SMSInterfaceUtils.InterfaceID.Operational);
+            BatchHelper.AddUATToBatch(SWInfo.BusNr, SWInfo.DeviceID, 2020, valueToSend, 0, MessageType.Request, SWInfo, 600, SmartFrame.Basic.SMSInterfaceUtils.InterfaceID.Operational);
             return true;
         }
 

@@ -33,7 +33,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
         /// </summary>
         /// <param name="master"></param>
         public TISFStatusBatchHelper(View_TMEMConfigurator master) :
-         base(master?.tisfBatchHelper)
+         base(master?.BatchHelper)
         {
             // The base class receives the master's batch helper before this line runs, or null
             // when the master is null.
@@ -126,7 +126,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
         /// <summary>通信ヘルパーの参照を保持するプロパティ。</summary>
         protected CommunicationHelper ComHelper => Master?.communicationHelper;
         /// <summary>バッチヘルパーの参照を保持するプロパティ。</summary>
-        protected TISFBatchHelper BatchHelper => Master?.tisfBatchHelper;
+        protected SmartFrame.Modules.DataPro.Commander.ParameterBatchHelper BatchHelper => Master?.BatchHelper;
         //---------------------------------------------------------------------
         /// <summary>
         /// 初期化付きの新しいインスタンスを生成するコンストラクタ。
@@ -166,7 +166,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
         /// <summary>通信ヘルパーの参照を保持するプロパティ。</summary>
         protected CommunicationHelper ComHelper => Master?.communicationHelper;
         /// <summary>バッチヘルパーの参照を保持するプロパティ。</summary>
-        protected TISFBatchHelper BatchHelper => Master?.tisfBatchHelper;
+        protected SmartFrame.Modules.DataPro.Commander.ParameterBatchHelper BatchHelper => Master?.BatchHelper;
 
         /// <summary>操作終了状態である場合にtrue</summary>
         public bool IsIdle { get; set; }
@@ -233,7 +233,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
         /// <summary>通信ヘルパーの参照を保持するプロパティ。</summary>
         protected CommunicationHelper ComHelper => Master?.communicationHelper;
         /// <summary>バッチヘルパーの参照を保持するプロパティ。</summary>
-        protected TISFBatchHelper BatchHelper => Master?.tisfBatchHelper;
+        protected SmartFrame.Modules.DataPro.Commander.ParameterBatchHelper BatchHelper => Master?.BatchHelper;
         /// <summary>ReceiveInfoHelperの参照を保持するプロパティ。</summary>
         protected StatusBatchHelper StatusHelper => Master?.StatusHelper;
         /// <summary>TISF設定の参照を保持するプロパティ。</summary>

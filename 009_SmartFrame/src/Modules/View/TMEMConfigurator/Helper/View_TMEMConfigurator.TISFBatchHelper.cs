@@ -11,6 +11,8 @@ using System.Linq;
 using System.Threading;
 using System.Windows;
 using System.Windows.Media.Media3D;
+using SmartFrame.Modules.View.RALBETOCommand.Batch;
+using InterfaceID = SmartFrame.Basic.SMSInterfaceUtils.InterfaceID;
 
 namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
 {
@@ -54,7 +56,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
             // interval is left unchanged on the device.
             if (ss.Statistics.Count == 0)
             {
-                db.AddUATEntry(3017, 1, 0, MessageType.write, 0, 0, false, 0, SWInfo.UserIfcID.Value);
+                db.AddUATEntry(3017, 1, 0, MessageType.write, 0, 0, false, 0, (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)SWInfo.UserIfcID.Value);
             }
             else
             {
@@ -66,8 +68,8 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                     flags |= (int)tisf.Statistics[a].ActiveStatisticsFeatures;
                 }
 
-                db.AddUATEntry(3017, 1, flags, MessageType.write, 0, 0, false, 0, SWInfo.UserIfcID.Value);
-                db.AddUATEntry(3017, 4, ss.ReportInterval, MessageType.write, 0, 0, false, 0, SWInfo.UserIfcID.Value);
+                db.AddUATEntry(3017, 1, flags, MessageType.write, 0, 0, false, 0, (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)SWInfo.UserIfcID.Value);
+                db.AddUATEntry(3017, 4, ss.ReportInterval, MessageType.write, 0, 0, false, 0, (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)SWInfo.UserIfcID.Value);
             }
             BatchHelper.AddDeviceBatch(db);
         }
@@ -82,10 +84,10 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
             TISF.SensorSettings ss = scd.sensorSettings;
             DeviceBatch db = new DeviceBatch(SWInfo);
 
-            db.AddUATEntry(3017, 1, 0, MessageType.read, 0, 0, false, 0, SWInfo.UserIfcID.Value);
+            db.AddUATEntry(3017, 1, 0, MessageType.read, 0, 0, false, 0, (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)SWInfo.UserIfcID.Value);
             // The placeholder is 0f rather than 0, so this entry is typed as a float, like the
             // report interval sent by sendSensorStatisticsSettingsV2.
-            db.AddUATEntry(3017, 4, 0f, MessageType.read, 0, 0, false, 0, SWInfo.UserIfcID.Value);
+            db.AddUATEntry(3017, 4, 0f, MessageType.read, 0, 0, false, 0, (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)SWInfo.UserIfcID.Value);
 
             BatchHelper.AddDeviceBatch(db);
         }
@@ -124,7 +126,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
 
             DeviceBatch db = new DeviceBatch(SWInfo);
 
-            db.AddUATEntry(3017, 2, ss.Triggers.Count == 0 ? 0 : 255, MessageType.write, 0, 0, false, 0, SWInfo.UserIfcID.Value);
+            db.AddUATEntry(3017, 2, ss.Triggers.Count == 0 ? 0 : 255, MessageType.write, 0, 0, false, 0, (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)SWInfo.UserIfcID.Value);
             BatchHelper.AddDeviceBatch(db);
         }
         public void loadSensorTriggerSettingsV2_Fill(SensorCompleteData scd)
@@ -137,7 +139,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
 
             DeviceBatch db = new DeviceBatch(SWInfo);
 
-            db.AddUATEntry(3017, 2, 0, MessageType.read, 0, 0, false, 0, SWInfo.UserIfcID.Value);
+            db.AddUATEntry(3017, 2, 0, MessageType.read, 0, 0, false, 0, (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)SWInfo.UserIfcID.Value);
             BatchHelper.AddDeviceBatch(db);
         }
         /// <summary>
@@ -214,7 +216,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
             {
                 return new AuxTrackingPar()
                 {
-                    Anchor = ObjectAnchorLengthwiseModes.Centroid,
+                    Anchor = ObjectAnchorLengthwiseModes.CENTER,
                     MaxHoldTime = 180.0f,
                     CenterOnLine = true
                 };
@@ -442,9 +444,9 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
         {
             if (SWInfo.IsVersion(300, int.MaxValue))
             {
-                BatchHelper.SendSingleUATQuery(SWInfo.BusNr, SWInfo.DeviceID, 2000, 200, this.getOutputControlTargetListValue(SWInfo, activate), MessageType.write, 0, 0, SWInfo, 0, SWInfo.UserIfcID.Value);
+                BatchHelper.SendSingleUATQuery(SWInfo.BusNr, SWInfo.DeviceID, 2000, 200, this.getOutputControlTargetListValue(SWInfo, activate), MessageType.write, 0, 0, SWInfo, 0, (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)SWInfo.UserIfcID.Value);
             }
-            BatchHelper.SendSingleUATQuery(SWInfo.BusNr, SWInfo.DeviceID, 2000, 210, (activate ? 64 : 0), MessageType.write, 0, 0, SWInfo, 0, SWInfo.UserIfcID.Value);
+            BatchHelper.SendSingleUATQuery(SWInfo.BusNr, SWInfo.DeviceID, 2000, 210, (activate ? 64 : 0), MessageType.write, 0, 0, SWInfo, 0, (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)SWInfo.UserIfcID.Value);
         }
         /// <summary>
         /// Deactivating always gives 0. Activating gives 1, except for SensorAndonOSPS20E at
@@ -552,23 +554,23 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
         /// <summary>
         /// The final placeholder index is 13, so the format call must supply at least 14 arguments.
         /// </summary>
-        private static string logFormat_2G = View.TMEMConfigurator.Properties.Resources.str_TWEthernet_LogFormat_ChangeSettings + Environment.NewLine +
-                                                    View.TMEMConfigurator.Properties.Resources.str_TWEthernet_LogFormat_IDBus + Environment.NewLine +
-                                                    View.TMEMConfigurator.Properties.Resources.str_TWEthernet_LogFormat_IPAddress + Environment.NewLine +
-                                                    View.TMEMConfigurator.Properties.Resources.str_TWEthernet_LogFormat_Subnet + Environment.NewLine +
-                                                    View.TMEMConfigurator.Properties.Resources.str_TWEthernet_LogFormat_Gateway + Environment.NewLine +
-                                                    View.TMEMConfigurator.Properties.Resources.str_TWEthernet_LogFormat_TargetIP + Environment.NewLine +
-                                                    View.TMEMConfigurator.Properties.Resources.str_TWEthernet_LogFormat_TargetPort + Environment.NewLine +
+        private static string logFormat_2G = Properties.Resources.str_TWEthernet_LogFormat_ChangeSettings + Environment.NewLine +
+                                                    Properties.Resources.str_TWEthernet_LogFormat_IDBus + Environment.NewLine +
+                                                    Properties.Resources.str_TWEthernet_LogFormat_IPAddress + Environment.NewLine +
+                                                    Properties.Resources.str_TWEthernet_LogFormat_Subnet + Environment.NewLine +
+                                                    Properties.Resources.str_TWEthernet_LogFormat_Gateway + Environment.NewLine +
+                                                    Properties.Resources.str_TWEthernet_LogFormat_TargetIP + Environment.NewLine +
+                                                    Properties.Resources.str_TWEthernet_LogFormat_TargetPort + Environment.NewLine +
                                                     "Device is server: {13}";
 
-        private static string logFormat_RR = View.TMEMConfigurator.Properties.Resources.str_TWEthernet_LogFormat_ChangeSettings + Environment.NewLine +
-                                                   View.TMEMConfigurator.Properties.Resources.str_TWEthernet_LogFormat_IDBus + Environment.NewLine +
-                                                   View.TMEMConfigurator.Properties.Resources.str_TWEthernet_LogFormat_IPAddress + Environment.NewLine +
-                                                   View.TMEMConfigurator.Properties.Resources.str_TWEthernet_LogFormat_Port + Environment.NewLine +
-                                                   View.TMEMConfigurator.Properties.Resources.str_TWEthernet_LogFormat_TargetClientID + Environment.NewLine +
-                                                   View.TMEMConfigurator.Properties.Resources.str_TWEthernet_LogFormat_Subnet + Environment.NewLine +
-                                                   View.TMEMConfigurator.Properties.Resources.str_TWEthernet_LogFormat_Gateway + Environment.NewLine +
-                                                   View.TMEMConfigurator.Properties.Resources.str_Device + ": " + View.TMEMConfigurator.Properties.Resources.str_ethMode_UDP;
+        private static string logFormat_RR = Properties.Resources.str_TWEthernet_LogFormat_ChangeSettings + Environment.NewLine +
+                                                   Properties.Resources.str_TWEthernet_LogFormat_IDBus + Environment.NewLine +
+                                                   Properties.Resources.str_TWEthernet_LogFormat_IPAddress + Environment.NewLine +
+                                                   Properties.Resources.str_TWEthernet_LogFormat_Port + Environment.NewLine +
+                                                   Properties.Resources.str_TWEthernet_LogFormat_TargetClientID + Environment.NewLine +
+                                                   Properties.Resources.str_TWEthernet_LogFormat_Subnet + Environment.NewLine +
+                                                   Properties.Resources.str_TWEthernet_LogFormat_Gateway + Environment.NewLine +
+                                                   Properties.Resources.str_Device + ": " + Properties.Resources.str_ethMode_UDP;
 
         internal class ComHubRebootContext : WaitConditionContext
         {

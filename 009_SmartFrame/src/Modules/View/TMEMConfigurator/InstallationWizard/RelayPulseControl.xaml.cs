@@ -146,7 +146,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.InstallationWizard
 
                 if (this.rbtnPresenceTriggering.Equals(sender))
                 {
-                    RelayPulseSettings.PulseCurveType = RelayPulseSettings.PulseCurveTypes.PresenceTriggering;
+                    RelayPulseSettings.PulseCurveType = RelayPulseSettings.PulseCurveTypes.HoldingPulse;
                 }
                 else if (this.rbtnSinglePulse.Equals(sender))
                 {
@@ -155,8 +155,8 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.InstallationWizard
                 else
                 {
                     // Also reached for any sender other than the first two buttons.
-                    RelayPulseSettings.PulseCurveType = (this.RelaySettings != null) ? RelayPulseSettings.PulseCurveTypes.PulseFunction :
-                                                                   RelayPulseSettings.PulseCurveTypes.PresenceTriggering;
+                    RelayPulseSettings.PulseCurveType = (this.RelaySettings != null) ? RelayPulseSettings.PulseCurveTypes.SinglePulse :
+                                                                   RelayPulseSettings.PulseCurveTypes.HoldingPulse;
 
                 }
                 this.UpdatePulseParControls();
@@ -197,10 +197,10 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.InstallationWizard
                     case RelayPulseSettings.PulseCurveTypes.SinglePulse:
                         rbtnSinglePulse.IsChecked = true;
                         break;
-                    case RelayPulseSettings.PulseCurveTypes.PresenceTriggering:
+                    case RelayPulseSettings.PulseCurveTypes.HoldingPulse:
                         rbtnPresenceTriggering.IsChecked = true;
                         break;
-                    case RelayPulseSettings.PulseCurveTypes.PulseFunction:
+                    case RelayPulseSettings.PulseCurveTypes.SinglePulse:
                         if (this.RelaySettings != null) rbtnPulseFunction.IsChecked = true;
                         else rbtnPresenceTriggering.IsChecked = true;
                         break;

@@ -242,7 +242,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.TISF
         [System.ComponentModel.Browsable(false)]
         public CamModels Make
         {
-            get { return GetValue<CamModels>(); }
+            get { return GetValue(default(CamModels)); }
             set { SetValue(value); }
         }
         [System.ComponentModel.Browsable(false)]
@@ -591,7 +591,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.TISF
             bool hasModifiedValue = false;
             // Position counts as modified only when it moves more than 0.5, but it is always
             // overwritten, so small drifts are taken over without being reported.
-            if ((CameraPosition.Position - s.Position).Length > 0.5)
+            if (((System.Windows.Media.Media3D.Vector3D)(CameraPosition.Position - s.Position)).Length > 0.5)
             {
                 hasModifiedValue = true;
             }

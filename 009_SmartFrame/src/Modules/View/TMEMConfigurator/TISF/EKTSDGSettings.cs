@@ -18,14 +18,14 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.TISF
         [Browsable(false)]
         new public bool IsActive
         {
-            get { return GetValue<bool>(); }
+            get { return GetValue(default(bool)); }
             set { SetValue(value); }
         }
 
         [Browsable(false)]
         public UInt16 SpeedFilter
         {
-            get { return GetValue<UInt16>(); }
+            get { return GetValue(default(UInt16)); }
             set { SetValue(value); }
         }
 

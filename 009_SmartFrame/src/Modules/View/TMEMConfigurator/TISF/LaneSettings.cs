@@ -1,3 +1,4 @@
+using SmartFrame.Generic;
 using SmartFrame.Basic;
 using SmartFrame.App.Settings;
 using System;
@@ -122,6 +123,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.TISF
         {
             NoRestriction,
             NoCars,
+            Oncoming,
         }
         public enum LaneTrafficDirectionType
         {

@@ -21,7 +21,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.TISF
         [Browsable(false)]
         public bool DrawTargets
         {
-            get { return GetValue<bool>(); }
+            get { return GetValue(default(bool)); }
             set { SetValue(value); }
         }
 

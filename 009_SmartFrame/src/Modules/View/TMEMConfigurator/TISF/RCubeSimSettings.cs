@@ -13,7 +13,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.TISF
         [Browsable(false)]
         public bool IsMovingTarget
         {
-            get { return GetValue<bool>(); }
+            get { return GetValue(default(bool)); }
             set { SetValue(value); }
         }
 

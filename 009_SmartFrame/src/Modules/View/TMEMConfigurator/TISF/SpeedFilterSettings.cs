@@ -45,35 +45,35 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.TISF
         [Browsable(false)]
         public FilterLogLevels LogLevel
         {
-            get { return GetValue<FilterLogLevels>(); }
+            get { return GetValue(default(FilterLogLevels)); }
             set { SetValue(value); }
         }
 
         [Browsable(false)]
         public FilterLogCores LogCores
         {
-            get { return GetValue<FilterLogCores>(); }
+            get { return GetValue(default(FilterLogCores)); }
             set { SetValue(value); }
         }
 
         [Browsable(false)]
         public FilterLogServices LogService
         {
-            get { return GetValue<FilterLogServices>(); }
+            get { return GetValue(default(FilterLogServices)); }
             set { SetValue(value); }
         }
 
         [Browsable(false)]
         public UInt32 Time
         {
-            get { return GetValue<UInt32>(); }
+            get { return GetValue(default(UInt32)); }
             set { SetValue(value); }
         }
 
         [Browsable(false)]
         public UInt32 TimeRange
         {
-            get { return GetValue<UInt32>(); }
+            get { return GetValue(default(UInt32)); }
             set { SetValue(value); }
         }
 

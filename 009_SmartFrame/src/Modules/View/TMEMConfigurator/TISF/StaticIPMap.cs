@@ -27,7 +27,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.TISF
         [Browsable(false)]
         public bool MapActive
         {
-            get { return GetValue<bool>(); }
+            get { return GetValue(default(bool)); }
             set { SetValue(value); }
         }
 

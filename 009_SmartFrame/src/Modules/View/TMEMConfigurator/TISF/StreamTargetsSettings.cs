@@ -24,14 +24,14 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.TISF
         [Browsable(false)]
         public bool SendToComHub
         {
-            get { return GetValue<bool>(); }
+            get { return GetValue(default(bool)); }
             set { SetValue(value); }
         }
 
         [Browsable(false)]
         public UInt32 AuxTarget
         {
-            get { return GetValue<UInt32>(); }
+            get { return GetValue(default(UInt32)); }
             set { SetValue(value); }
         }
 
@@ -46,7 +46,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.TISF
         [Browsable(false)]
         public UInt16 AuxTargetPort
         {
-            get { return GetValue<UInt16>(); }
+            get { return GetValue(default(UInt16)); }
             set { SetValue(value); }
         }
 

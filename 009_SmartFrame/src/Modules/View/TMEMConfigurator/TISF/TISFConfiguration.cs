@@ -225,6 +225,11 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.TISF
             SuperEasyMode = 1,
             ArterialManagement = 2,
             Enforcement = 3,
+            // Modes the other pages of this configurator name.
+            Configuration = 4,
+            Production = 5,
+            Railway = 6,
+            Road = 7,
         }
 
 

@@ -808,7 +808,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.TISF
 			}
 			if (control.Settings.SensorDrawing[s.SensorNr].SensorBeamType != tisfSensSetting.SensorType && forceSensorBeamRecalc)
 			{
-				control.ForceRecalculateSensorBeam(s.SensorNr, toClear: true); // force recalculation of sensor beam (memorized nodes have to be updated !!!)
+				control.ForceRecalculateSensorBeam(s.SensorNr, RedoIfInCalc: true); // force recalculation of sensor beam (memorized nodes have to be updated !!!)
 			}
 			control.Settings.SensorDrawing[s.SensorNr].SensorBeamType = tisfSensSetting.SensorType;
 

@@ -155,7 +155,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.TISF
                     // a reversed lane point forward again.
                     l.DirGoing = ls.DirectionReversed ^ ls.Segments[j].Swapped;
                     l.BiDirectional = ls.BiDirectional;
-                    l.TrafficType = (LaneSettings.LaneTrafficType.NoCars == ls.TrafficType) ? Lane.LaneTrafficType.OnlyJamEvent : Lane.LaneTrafficType.All;
+                    l.TrafficType = (LaneSettings.LaneTrafficType.NoCars == ls.TrafficType) ? Lane.LaneTrafficType.NoCars : Lane.LaneTrafficType.NoRestriction;
                     l.XPos = lsPoints[0].X;
                     l.YPos = lsPoints[0].Y;
                     // Length is taken from the X of the last point in sensor-relative coordinates,
@@ -196,7 +196,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.TISF
             ls.DirectionNotDefined = l.DirectionNotDefined;
             ls.DirectionReversed = l.DirGoing;
             ls.BiDirectional = l.BiDirectional;
-            ls.TrafficType = (Lane.LaneTrafficType.OnlyJamEvent == l.TrafficType) ? LaneSettings.LaneTrafficType.NoCars : LaneSettings.LaneTrafficType.All;
+            ls.TrafficType = (Lane.LaneTrafficType.NoCars == l.TrafficType) ? LaneSettings.LaneTrafficType.NoCars : LaneSettings.LaneTrafficType.NoRestriction;
 
             // TMEM presumes a single lane as a single segment, only
             var lsPoints = new List<PointF>();

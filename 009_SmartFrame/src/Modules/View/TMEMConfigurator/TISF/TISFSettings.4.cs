@@ -255,7 +255,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.TISF
         #region BGI/LocationImage
         public static void Synchronize(BackGroundImageSettings BGI, LocationImageSettings LocationImage)
         {
-            BGI.PositionType = BackGroundImageSettings.BGIPositionsTypes.CORNER;
+            BGI.PositionType = BackGroundImageSettings.BGIPositionsTypes.BottomRight;
             string absPath = FileUtil.GetAbsolutePath(LocationImage.ImageFile);
             BGI.RelativeImagePath = true;
             // Paths are compared in absolute form so a relative and an absolute spelling of the
@@ -500,7 +500,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.TISF
             settings.EnableMultipleSensorSettings = true;
             settings.IsCoProcessorEnabled = false;
             settings.ShowTMIBTab = tisf.TMIBs.Count() > 0;
-            settings.SupportedTrackingGeneration = TMConfiguratorSettings.SupportedTrackingGenerations.SDLC;
+            settings.SupportedTrackingGeneration = TMConfiguratorSettings.SupportedTrackingGenerations.Gen1;
             settings.TMCMode = TMCModes.CREATE; ;
             ((TargetDrawSettings)settings).SensorDrawing = new List<SensorDrawingSettings>(((TargetDrawSettings)source).SensorDrawing);
             settings.UsePersistenceDurationPreset = source.UsePersistenceDurationPreset;

@@ -48,7 +48,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.TISF
             Point[] ls = zs.Nodes;
             // Parallel lines yield no intersection, so the zone is left unchanged and the trigger
             // counts as not adjusted.
-            if (!VectorCalc.getLineIntersection(ls[0], ls[1], AbsolutePosition, sz, out sz)) return false;
+            if (!VectorCalc.getLineIntersection(ls[0], ls[1], AbsolutePosition, sz, ref sz)) return false;
             // The zone is shifted, not reshaped: every node moves by the same offset that carries
             // node 0 onto the intersection point.
             sensorDir = sz - ls[0];

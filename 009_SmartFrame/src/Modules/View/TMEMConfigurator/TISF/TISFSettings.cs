@@ -17,7 +17,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
-using DownloadDeviceType = SmartFrame.Basic.DownloadDeviceType;
+using DownloadDeviceType = SmartFrame.Basic.Download.DownloadDeviceType;
 
 namespace SmartFrame.Modules.View.TMEMConfigurator.TISF
 {
@@ -633,7 +633,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.TISF
                 if (File.Exists(toFile))
                     File.Delete(toFile);
 
-                ErrorManager.Instance.HandleException(String.Format(SmartFrame.App.Properties.Resources.err_SavingFile, toFile), ex);
+                ErrorManager.Instance.HandleException(String.Format(SmartFrame.App.Properties.Resources.err_SavingFile, toFile), ex, SwitchLevel.Error);
                 try
                 {
                     // Check if assembly localtion has directory
@@ -845,7 +845,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.TISF
                         s.IsActive &&
                         Unit.IsFamilyUnix(s.UnitType))
                     {
-                        Result.Add(new EthernetDownloadServer(s.HMIName, DownloadDeviceType.SENSOR, s.Key, s.NetworkAddress));
+                        Result.Add(new EthernetDownloadServer(s.HMIName, DownloadDeviceType.DSP, s.Key, s.NetworkAddress));
                     }
                 }
             }
@@ -863,7 +863,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.TISF
                                 if (Unit.IsFamilyUnix(ss.UnitType) &&            // SMS/Sensor type
                                     s.SN == ss.SerialNumberAsUInt32)  // camera is part is it?
                                     {
-                                        Result.Add(new EthernetDownloadServer(s.HMIName, DownloadDeviceType.CAMERA, s.Key, ethaddr));
+                                        Result.Add(new EthernetDownloadServer(s.HMIName, DownloadDeviceType.Camera, s.Key, ethaddr));
                                     }
                             }
                     }

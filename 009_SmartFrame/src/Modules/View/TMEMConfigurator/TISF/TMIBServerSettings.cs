@@ -18,14 +18,14 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.TISF
         public IPAddress SubnetMask
         {
             // The default comes from TMIBSettings when no mask has been stored.
-            get { return GetValue(() => TMIBSettings.DefSubnetMask); }
+            get { return GetValue(() => SmartFrame.Modules.View.TMConfigurator.Settings.TMIBSettings.DefSubnetMask); }
             set { SetValue(value); }
         }
 
         [System.ComponentModel.Browsable(false)]
         public IPAddress Gateway
         {
-            get { return GetValue(() => TMIBSettings.DefGateway); }
+            get { return GetValue(() => SmartFrame.Modules.View.TMConfigurator.Settings.TMIBSettings.DefGateway); }
             set { SetValue(value); }
         }
 

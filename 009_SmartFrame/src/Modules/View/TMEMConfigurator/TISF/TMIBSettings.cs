@@ -93,7 +93,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.TISF {
                 // real switch between Moxa and another type; switching Moxa to Moxa or COMHUB to
                 // COMHUB leaves Port16 as it is.
                 switch (UnitType) {
-                case UnitType.MOXA:
+                case UnitType.MOXA_NPORT:
                 case UnitType.COM_HUB:
                     if (value == UnitType.Moxa)
                         Port16 = 4000;
@@ -119,7 +119,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.TISF {
             case UnitType.Moxa:
                 return 4;
 
-            case UnitType.MOXA:
+            case UnitType.MOXA_NPORT:
                 return 12;
 
             case UnitType.COM_HUB:

@@ -40,7 +40,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.TISF
         [Browsable(false)]
         public UInt16 TargetListPortIdx
         {
-            get { return GetValue<UInt16>(); }
+            get { return GetValue(default(UInt16)); }
             set { SetValue(value); }
         }
 
@@ -83,7 +83,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.TISF
         public float Noise
         {
             // Noise and VarSpeed default to zero, unlike the other simulation values.
-            get { return GetValue<float>(); }
+            get { return GetValue(default(float)); }
             set { SetValue(value); }
         }
 
@@ -125,7 +125,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.TISF
         [Browsable(false)]
         public float VarSpeed
         {
-            get { return GetValue<float>(); }
+            get { return GetValue(default(float)); }
             set { SetValue(value); }
         }
 
@@ -136,7 +136,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.TISF
         [TypeConverter(typeof(UInt32HexTypeConverter))]
         public UInt32 TargetFlags
         {
-            get { return GetValue<UInt32>(); }
+            get { return GetValue(default(UInt32)); }
             set { SetValue(value); }
         }
 

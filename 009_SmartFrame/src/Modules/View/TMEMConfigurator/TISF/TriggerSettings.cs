@@ -92,7 +92,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.TISF
             tpSettings = new TriggerPointSettings();
             // Bicycle must be removed before the bits are rebuilt, so the round trip through the
             // bit mask drops any class the mask cannot express.
-            tpSettings.VehicleClassesToUse.Remove(TMConfigurator.Controls.StatisticsDisplay.VehicleClasses.Bicycle);
+            tpSettings.VehicleClassesToUse.Remove(TMConfigurator.Controls.StatisticsDisplay.VehicleClasses.Bike);
             // remove unsupported classes
             tpSettings.BitsToVehicleClassListAndTriggerApp(tpSettings.GetObjectClassAndTriggerAppBits());
             // define background
@@ -115,7 +115,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.TISF
         {
             return new RelayPulseSettings()
             {
-                PulseCurveType = RelayPulseSettings.PulseCurveTypes.Digital,
+                PulseCurveType = RelayPulseSettings.PulseCurveTypes.HoldingPulse,
                 PulseDuration = 1f,
                 PulsePeriod = 2f,
                 PulseDelay = 0f,

@@ -510,7 +510,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ToolWizard
         /// </summary>
         private void OnClientIDChanged(object sender, RoutedEventArgs e)
         {
-            uint snid = Convert.ToUInt32(TypeConverters.HexTypeConverter.Instance.ConvertBack(tbAliveClient.Text, typeof(uint), null, CultureInfo.InvariantCulture));
+            uint snid = Convert.ToUInt32(SmartFrame.Generic.TypeConverters.HexTypeConverter.Instance.ConvertBack(tbAliveClient.Text, typeof(uint), null, CultureInfo.InvariantCulture));
             comHelper.AliveClientID = Unit.SN2ID(snid, Unit.ClientIDTypes.SF);
             tbAliveClient.Text = comHelper.AliveClientID.ToString("X8");
         }

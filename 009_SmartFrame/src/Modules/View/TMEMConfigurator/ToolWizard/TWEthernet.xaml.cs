@@ -1479,7 +1479,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ToolWizard
             var netMask = default(IPAddress);
             var errorString = string.Empty;
             var validSubnet = NetworkUtil.CheckIfSubnetIsValid(GlobalEthernetSettings.SubnetNew);
-            desGlobal.IPBoxSubnetNew.State = validSubnet ? SmartFrame.WPF.Controls.IPAddressState.Valid : SmartFrame.WPF.Controls.IPAddressState.Invalid;
+            desGlobal.IPBoxSubnetNew.State = validSubnet ? SmartFrame.WPF.Controls.IPAddressState.OK : SmartFrame.WPF.Controls.IPAddressState.ERROR;
 
             if (!validSubnet)
             {
@@ -1493,7 +1493,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ToolWizard
                 validGateway = !NetworkUtil.CheckIfIPAddressIsBroadcast(GlobalEthernetSettings.GatewayNew, GlobalEthernetSettings.SubnetNew) &&
                                !NetworkUtil.CheckIfIPAddressIsZero(GlobalEthernetSettings.GatewayNew, GlobalEthernetSettings.SubnetNew);
             }
-            desGlobal.IPBoxGatewayNew.State = validGateway ? SmartFrame.WPF.Controls.IPAddressState.Valid : SmartFrame.WPF.Controls.IPAddressState.Invalid;
+            desGlobal.IPBoxGatewayNew.State = validGateway ? SmartFrame.WPF.Controls.IPAddressState.OK : SmartFrame.WPF.Controls.IPAddressState.ERROR;
             if (!validGateway)
             {
                 errorString += Properties.Resources.str_TWEthernet_InvalidGateway + System.Environment.NewLine;

@@ -315,6 +315,31 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
         #region DX3D - DX3DRenderer
 
         /// <summary>
+        /// Creates one renderer per kind of DX3D object and registers its Render as the engine
+        /// for that kind; the overlay tools need them before their initDX3D.
+        /// </summary>
+        private void InitializeDX3DRenderer()
+        {
+            disposeDX3dRenderer();
+            dx3DLines = new DX3DLineRenderer(this, this);
+            dx3DText = new DX3DTextRenderer(this, this);
+            dx3DPolygon = new DX3DPolygonRenderer(this, this);
+            dx3DImage = new DX3DImageRenderer(this, this);
+            dx3DSprite = new DX3DSpriteRenderer(this, this);
+            dx3DTextB = new DX3DTextWithBackgroundRenderer(this, this);
+            dx3DPoint = new DX3DPointRenderer(this, this);
+            dx3DCoverage = new DX3DCoverageRenderer(this, this);
+            DX3D_RenderEngine[typeof(DX3DLine)] = dx3DLines.Render;
+            DX3D_RenderEngine[typeof(DX3DText)] = dx3DText.Render;
+            DX3D_RenderEngine[typeof(DX3DPolygon)] = dx3DPolygon.Render;
+            DX3D_RenderEngine[typeof(DX3DImage)] = dx3DImage.Render;
+            DX3D_RenderEngine[typeof(DX3DSprite)] = dx3DSprite.Render;
+            DX3D_RenderEngine[typeof(DX3DTextWithBackground)] = dx3DTextB.Render;
+            DX3D_RenderEngine[typeof(DX3DPoint)] = dx3DPoint.Render;
+            DX3D_RenderEngine[typeof(DX3DCoverage)] = dx3DCoverage.Render;
+        }
+
+        /// <summary>
         /// Every renderer is disposed and set to null so that a repeated call is harmless.
         /// </summary>
         private void disposeDX3dRenderer()

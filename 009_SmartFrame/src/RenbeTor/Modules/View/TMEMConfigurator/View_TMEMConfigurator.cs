@@ -35,6 +35,7 @@ using System.Windows.Documents;
 using ColorVector = System.Windows.Vector;
 
 using SmartFrame.Modules.View.TMEMConfigurator.TISF;
+using TriggerPointSettings = SmartFrame.Modules.View.TMConfigurator.Settings.TriggerPointSettings;
 
 namespace SmartFrame.Modules.View.TMEMConfigurator
 {
@@ -478,7 +479,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
 				App.Module.IO.Protocol.RESTProtocolHeader RESTProtocol = SmartFrame.App.Module.IO.Protocol.RESTProtocolHeader.Create() as App.Module.IO.Protocol.RESTProtocolHeader;
 				RESTProtocol.Result = 200;
 				// Blank or whitespace data sends a GET, anything else a PUT.
-				RESTProtocol.Type = String.IsNullOrWhiteSpace(data)  ? SmartFrame.Basic.HttpClient.Interfaces.RequestType.get : SmartFrame.Basic.HttpClient.Interfaces.RequestType.put;
+				RESTProtocol.Type = String.IsNullOrWhiteSpace(data)  ? SmartFrame.Basic.HttpClient.Interfaces.RequestType.Get : SmartFrame.Basic.HttpClient.Interfaces.RequestType.PUT_ASYNC;
 				RESTProtocol.Channel = 1;
 				RESTProtocol.Section = capability;
 

@@ -878,6 +878,8 @@ namespace SmartFrame.Modules.DataPro.Commander
             }
         }
 
+        public void ClearReceivedParameterList() => clearReceivedParameterList();
+
         private void clearReceivedParameterList()
         {
             lock (receivedParameterLock)

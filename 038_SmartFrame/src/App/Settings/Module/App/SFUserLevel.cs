@@ -99,5 +99,10 @@ namespace SmartFrame.App.Settings.Module.App
         Test = TestingUser,
         // Level part 016 names.
         DisplayUser = 500,
+        // Levels the TMEM configurator (part 009) tells apart.
+        Installer,
+        SFConstruction,
+        Sales,
+        Unregistered,
     }
 }

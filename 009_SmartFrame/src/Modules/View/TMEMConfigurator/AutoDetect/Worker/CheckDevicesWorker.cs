@@ -102,7 +102,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.AutoDetect.Worker
             }
             // Pauses 3000 ms between passes while operating; when not operating the loop goes
             // straight back to the idle or cancel check.
-            if (IsOperating) await Delay(3000);
+            if (IsOperating) await Task.Delay(3000);
           }
         }
       }
@@ -178,16 +178,16 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.AutoDetect.Worker
             s.OriginalValues.WPS = new DefinedValue<int>(0, true);
 
           typeRequests.Add(new Tuple<uint, StatusRequest>(s.DeviceSerial, new StatusRequest(s.ToDeviceInfo(UnitType.UIB), InterpretationTypes.IT_PDIInfo, typeof(PDIInfo), InterfaceID.UIBDEFAULT, activeMask: 16ul)));
-          typeRequests.Add(new Tuple<uint, StatusRequest>(s.DeviceSerial, new StatusRequest(s.ToDeviceInfo(UnitType.MB), InterpretationTypes.IT_TMInterfaceInfo, typeof(TMInterfaceInfo), activeMask: StatusBatchHelper.GetDefaultUpdateMask(InterpretationTypes.IT_TMInterfaceConfig))));
-          typeRequests.Add(new Tuple<uint, StatusRequest>(s.DeviceSerial, new StatusRequest(s.ToDeviceInfo(UnitType.WIB), InterpretationTypes.IT_TMInterfaceInfo, typeof(TMInterfaceInfo), InterfaceID.WIB, activeMask: StatusBatchHelper.GetDefaultUpdateMask(InterpretationTypes.IT_TMInterfaceConfig))));
-          typeRequests.Add(new Tuple<uint, StatusRequest>(s.DeviceSerial, new StatusRequest(s.ToDeviceInfo(UnitType.EIB), InterpretationTypes.IT_TMInterfaceInfo, typeof(TMInterfaceInfo), InterfaceID.EIB, activeMask: StatusBatchHelper.GetDefaultUpdateMask(InterpretationTypes.IT_TMInterfaceConfig))));
+          typeRequests.Add(new Tuple<uint, StatusRequest>(s.DeviceSerial, new StatusRequest(s.ToDeviceInfo(UnitType.MB), InterpretationTypes.IT_TMInterfaceInfo, typeof(TMInterfaceInfo), activeMask: StatusBatchHelper.GetUpdateMask(InterpretationTypes.IT_TMInterfaceConfig))));
+          typeRequests.Add(new Tuple<uint, StatusRequest>(s.DeviceSerial, new StatusRequest(s.ToDeviceInfo(UnitType.WIB), InterpretationTypes.IT_TMInterfaceInfo, typeof(TMInterfaceInfo), InterfaceID.WIB, activeMask: StatusBatchHelper.GetUpdateMask(InterpretationTypes.IT_TMInterfaceConfig))));
+          typeRequests.Add(new Tuple<uint, StatusRequest>(s.DeviceSerial, new StatusRequest(s.ToDeviceInfo(UnitType.EIB), InterpretationTypes.IT_TMInterfaceInfo, typeof(TMInterfaceInfo), InterfaceID.EIB, activeMask: StatusBatchHelper.GetUpdateMask(InterpretationTypes.IT_TMInterfaceConfig))));
         }
         else
         {
           var defaultDevice = s.ToDeviceInfo();
           var dev = Master?.GetValidDeviceProxy(s.validProxyKey);
           var pdiMask = 4096ul;
-          var tmMask = StatusBatchHelper.GetDefaultUpdateMask(InterpretationTypes.IT_InfoRequest) | StatusBatchHelper.GetDefaultUpdateMask(InterpretationTypes.IT_UserConfiguration) | StatusBatchHelper.GetDefaultUpdateMask(InterpretationTypes.IT_InApplicationTiming) | StatusBatchHelper.GetDefaultUpdateMask(InterpretationTypes.IT_TEMID) | StatusBatchHelper.GetDefaultUpdateMask(InterpretationTypes.IT_ExtendedSystemSpecs) | StatusBatchHelper.GetDefaultUpdateMask(InterpretationTypes.IT_InApplicationExtendedTiming);
+          var tmMask = StatusBatchHelper.GetUpdateMask(InterpretationTypes.IT_InfoRequest) | StatusBatchHelper.GetUpdateMask(InterpretationTypes.IT_UserConfiguration) | StatusBatchHelper.GetUpdateMask(InterpretationTypes.IT_InApplicationTiming) | StatusBatchHelper.GetUpdateMask(InterpretationTypes.IT_TEMID) | StatusBatchHelper.GetUpdateMask(InterpretationTypes.IT_ExtendedSystemSpecs) | StatusBatchHelper.GetUpdateMask(InterpretationTypes.IT_InApplicationExtendedTiming);
 
           if (dev != null)
           {
@@ -722,7 +722,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.AutoDetect.Worker
           // Firmware is invalid when exactly one of these holds: the installation is registered
           // for the US, or the sensor is configured for the US region; configuration -1 is never
           // flagged.
-          swInvalid = dS.SoftwareInfo.configuration != -1 && (ProtectionHelper.Instance.isRegisteredUS ^ (dS.SoftwareInfo.SensorConfiguredForRegion == SensorFrequencyUtil.ConfigRegion.CONFIG_REGION_USA));
+          swInvalid = dS.SoftwareInfo.configuration != -1 && (ProtectionHelper.Instance.isRegisteredUS ^ (dS.SoftwareInfo.SensorConfiguredForRegion == SensorFrequencyUtil.ConfigRegion.US));
 
           ThreadUtils.Report(Progress, new CheckDevicesProgress(dS, DeviceErrorStates.WrongFirmware, swInvalid));
           if (swInvalid)

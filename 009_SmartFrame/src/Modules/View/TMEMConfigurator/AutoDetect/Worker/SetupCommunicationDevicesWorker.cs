@@ -84,12 +84,12 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.AutoDetect.Worker
                                     await Task.WhenAny(new Task[] { FindCOMPortBaudRateAsync(port_testing, false) });
                                     // Extra pause after probing so the ports are not reopened and
                                     // retested right away.
-                                    await Delay(2000);
+                                    await Task.Delay(2000);
                                 }
 
                             }
                         }
-                        await Delay(1000);
+                        await Task.Delay(1000);
                         continue;
                     }
 
@@ -105,7 +105,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.AutoDetect.Worker
                     }
                     
                     ComHelper.AutoDetectStatus = Resources.str_AutoDetectStatus_Waiting;
-                    await Delay(10000);
+                    await Task.Delay(10000);
                 } catch {; }
             }
             return true;

@@ -173,8 +173,8 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.AutoDetect
                 TISF.SensorSettings sensor = null;
                 // The planned sensor is looked up first by the detected key and then by the
                 // assigned sensor key, so a sensor found under another key can still be compared.
-                if (tisf.Sensors.TryGetValueNotNull(sns.Key, ref sensor)
-                    || tisf.Sensors.TryGetValueNotNull(sns.AssignedSensorKey, ref sensor))
+                if (tisf.Sensors.TryGetValueNotNull(sns.Key, out sensor)
+                    || tisf.Sensors.TryGetValueNotNull(sns.AssignedSensorKey, out sensor))
                 {
                     // Antenna types are compared by their reference beam type, so variants that
                     // share a reference beam are not reported.
@@ -209,7 +209,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.AutoDetect
                     foreach (var sns in sensorsWithWrongUnitType)
                     {
                         TISF.SensorSettings sensor = null;
-                        if (tisf.Sensors.TryGetValueNotNull( sns.Key, ref sensor))
+                        if (tisf.Sensors.TryGetValueNotNull( sns.Key, out sensor))
                         {
                             // A flagged sensor with no planned entry under its key is left out
                             // without notice.
@@ -229,7 +229,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.AutoDetect
                     foreach (var tmib in tmiWithWrongUnitType)
                     {
                         TMIBSettings tm = null;
-                        if (tisf.TMIBs.TryGetValueNotNull(tmib.Key, ref tm))
+                        if (tisf.TMIBs.TryGetValueNotNull(tmib.Key, out tm))
                         {
                             message.AppendLine(string.Format(Resources.str_IWTestProtocol_ExpectedDetected, tmib.DeviceSerial.ToString("X"), tmib.Name
                                                            , tm.UnitType.GetLocalizedString()
@@ -346,7 +346,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.AutoDetect
             foreach (var sns in devicesWithWrongFB)
             {
                 TISF.SensorSettings sensor = null;
-                if (tisf.Sensors.TryGetValueNotNull(sns.Key, ref sensor))
+                if (tisf.Sensors.TryGetValueNotNull(sns.Key, out sensor))
                 {
                     // The sensor's own region is taken out, along with empty codes, so the message
                     // lists only the other regions the band is meant for.

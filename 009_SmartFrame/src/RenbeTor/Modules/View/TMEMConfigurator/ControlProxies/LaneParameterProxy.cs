@@ -901,17 +901,17 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
       switch (s.TrafficDirectionType)
       {
         case LaneSettings.LaneTrafficDirectionType.BothDirections:
-          ChangeDirCtrl.Style = SimpleArrow.EndType.Both;
+          ChangeDirCtrl.Style = SimpleArrow.EndType.ArrowOnBoth;
           break;
 
         case LaneSettings.LaneTrafficDirectionType.ToEndPoint:
         case LaneSettings.LaneTrafficDirectionType.ToEndPointBD:
-          ChangeDirCtrl.Style = SimpleArrow.EndType.End;
+          ChangeDirCtrl.Style = SimpleArrow.EndType.ArrowOnEnd;
           break;
 
         case LaneSettings.LaneTrafficDirectionType.ToStartPoint:
         case LaneSettings.LaneTrafficDirectionType.ToStartPointBD:
-          ChangeDirCtrl.Style = SimpleArrow.EndType.Start;
+          ChangeDirCtrl.Style = SimpleArrow.EndType.ArrowOnStart;
           break;
       }
       DrawDirArrow.isDirty = true;

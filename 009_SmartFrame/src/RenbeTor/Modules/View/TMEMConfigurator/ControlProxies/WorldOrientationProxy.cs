@@ -65,7 +65,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
             // before UpdateControls writes Translation.X and Translation.Y.
             anglePointer.Translation = new TranslateTransform();
             anglePointer.Rotation = new RotateTransform();
-            anglePointerControl.Style = SimpleArrow.EndType.OnlyFilledEnd;
+            anglePointerControl.Style = SimpleArrow.EndType.ArrowOnEnd;
             anglePointerControl.Length = defLength;
             anglePointerControl.isDirty = true;
 

@@ -13,6 +13,7 @@ using SmartFrame.Modules.View.TMEMConfigurator.ControlProxies;
 using SmartFrame.Modules.View.TMEMConfigurator.Properties;
 using SmartFrame.Modules.View.TMEMConfigurator.TISF;
 using SmartFrame.Modules.View.DataRecorder;
+using SmartFrame.Modules.View.RALBETOCommand.Batch;
 
 namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
 {
@@ -86,7 +87,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
             IDeviceSWInfo SWInfo = Master.GetDeviceProxy(ss.Key)?.SWInfo();
             loadSensorStatisticsSettingsV2_GetValues(SWInfo, scd);
 
-            if (ss.ActiveStatisticsFeatures == DectectionSensorStatisticsFeature.NONE)
+            if (ss.ActiveStatisticsFeatures == StatisticsFeatures.NONE)
                 return;
 
             if (SWInfo == null)
@@ -110,7 +111,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
         public void loadStatisticsSettingsV2_CommitValues(SensorCompleteData scd, SensorCompleteData scdLoad) 
         {
             SensorSettings ss = scd.sensorSettings;
-            if (ss.ActiveStatisticsFeatures == DectectionSensorStatisticsFeature.NONE)
+            if (ss.ActiveStatisticsFeatures == StatisticsFeatures.NONE)
                 return;
 
             IDeviceSWInfo SWInfo = Master.GetDeviceProxy(ss.Key)?.SWInfo();

@@ -1161,7 +1161,9 @@ namespace SmartFrame.App.Settings.Module.View
             Yard,
             Metre = Meter,
             Feet = Foot,
-            Yards = Yard
+            Yards = Yard,
+            // The global unit of the program (TMEM configurator, part 009).
+            Default = 3
         }
 
         #endregion Select Log File window
