@@ -46,9 +46,6 @@ namespace SmartFrame
         Sensor = 13,
         // Links of the TMEM configurator (part 009).
         RESERVED = 14,
-        CDMA = 15,
-        MoxaSensor = 16,
-        UDPSensor = 17,
         XBeneV3 = 18,
     }
 

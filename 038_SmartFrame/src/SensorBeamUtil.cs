@@ -55,6 +55,14 @@ namespace SmartFrame
         /// <summary>
         /// Beams whose shape follows the frequency band: those with a waveform in their name.
         /// </summary>
+        /// <summary>
+        /// A transmit power for messages, e.g. "20 dBm".
+        /// </summary>
+        public static string DBMasString(int dbm)
+        {
+            return string.Format("{0} dBm", dbm);
+        }
+
         public static bool VolatileAntennaType(SensorBeamTypes beamType)
         {
             return beamType.ToString().Split('_').Any(part => part.StartsWith("W") && PowerOrWaveform.IsMatch(part));

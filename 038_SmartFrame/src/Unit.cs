@@ -64,6 +64,45 @@ namespace SmartFrame
             return (ClientIDTypes)(clientID & 0xFF000000);
         }
 
+        /// <summary>
+        /// The serial number of a device known by its address: the last three bytes of its IPv4
+        /// address, as in IP2ID.
+        /// </summary>
+        public static uint IP2SN(System.Net.IPAddress ip)
+        {
+            return ID2SN(IP2ID(ip, ClientIDTypes.Undefined));
+        }
+
+        public static uint IP2SN(SmartFrame.Basic.NetworkAddress address)
+        {
+            return IP2SN(address.AsIPAddress);
+        }
+
+        /// <summary>
+        /// The CAN specification subtype of a unit type: its sensor family, the TMIB one, or any.
+        /// </summary>
+        public static SmartFrame.Basic.CANSpec.CANSpecInterfaceSubType CANSpecIfc(UnitType type)
+        {
+            switch (type)
+            {
+                case UnitType.UMRR_0A:
+                case UnitType.UMRR_0F:
+                    return SmartFrame.Basic.CANSpec.CANSpecInterfaceSubType.SENSOR_0A_F;
+                case UnitType.UMRR_0C:
+                    return SmartFrame.Basic.CANSpec.CANSpecInterfaceSubType.SENSOR_0C;
+                case UnitType.UMRR_11:
+                    return SmartFrame.Basic.CANSpec.CANSpecInterfaceSubType.SENSOR_11;
+                case UnitType.UMRR_9:
+                    return SmartFrame.Basic.CANSpec.CANSpecInterfaceSubType.SENSOR_09;
+                case UnitType.TMIB:
+                case UnitType.TMIB_V2:
+                case UnitType.TMIB_V3:
+                    return SmartFrame.Basic.CANSpec.CANSpecInterfaceSubType.CANSpecTMIB;
+                default:
+                    return SmartFrame.Basic.CANSpec.CANSpecInterfaceSubType.ANY;
+            }
+        }
+
         public static uint SN2ID(uint serialNumber, ClientIDTypes type)
         {
             return (uint)type | ID2SN(serialNumber);

@@ -208,7 +208,7 @@ namespace SmartFrame.Basic
         /// <summary>
         /// Falls back to fileName itself when no existing file is found.
         /// </summary>
-        public static string GetExistingFileName(string fileName, string refFile)
+        public static string GetExistingFileName(this string fileName, string refFile)
         {
             string s = GetExistingFileNameIfAny(fileName, refFile);
             return s == null ? fileName : s;

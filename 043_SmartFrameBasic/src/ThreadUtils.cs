@@ -60,7 +60,7 @@ namespace SmartFrame.Basic
             return TimeoutReached(unchecked((int)timeoutTime));
         }
 
-        public static void Report<T>(IProgress<T> progress, T value)
+        public static void Report<T>(this IProgress<T> progress, T value)
         {
             progress?.Report(value);
         }

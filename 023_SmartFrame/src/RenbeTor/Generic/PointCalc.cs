@@ -16,7 +16,7 @@ namespace SmartFrame.Generic
 		/// <summary>
 		/// The cast truncates toward zero rather than rounding, so -0.5 becomes 0.
 		/// </summary>
-		public static System.Drawing.Point getDrawingPoint(Point p)
+		public static System.Drawing.Point getDrawingPoint(this Point p)
 		{
 			return new((int)p.X, (int)p.Y);
 		}
@@ -24,7 +24,7 @@ namespace SmartFrame.Generic
 		{
 			return new(p.X, p.Y);
 		}
-		public static Point getPoint(System.Drawing.Point p)
+		public static Point getPoint(this System.Drawing.Point p)
 		{
 			return new(p.X, p.Y);
 		}

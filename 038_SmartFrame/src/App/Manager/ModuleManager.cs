@@ -338,6 +338,16 @@ namespace SmartFrame.App.Manager
         }
 
         /// <summary>
+        /// Whether a loaded module serves RS485, CAN or Ethernet (Moxa, SMS Ethernet) devices.
+        /// </summary>
+        public bool isRS485ModuleAvailable() => Modules.Any(m => m is SmartFrame.App.Forms.Connection.IRS485Connection);
+
+        public bool isCANModuleAvailable() => Modules.Any(m => m is SmartFrame.App.Forms.Connection.ICANConnection);
+
+        public bool isEthernetModuleAvailable() => Modules.Any(m => m is SmartFrame.App.Forms.Connection.IMoxaOnCellConnection
+            || m is SmartFrame.App.Forms.Connection.ISMSEthernetConnection);
+
+        /// <summary>
         /// The desktop's connection from the source pin to the sink pin, or null.
         /// </summary>
         public ModuleConnection FindConnection(int dataSourceID, int dataSinkID)

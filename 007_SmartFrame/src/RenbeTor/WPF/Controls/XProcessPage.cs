@@ -19,12 +19,12 @@ namespace SmartFrame.WPF.Controls
     /// An unset value is NORMAL, the first member.
     /// </summary>
     public enum IPAddressState { NORMAL, OK, ERROR };
-    public enum CellStyles { Rectangle,Circle };
+    public enum CellStyles { Rectangle,Circle, /* part 009 */ Colored };
 
     public enum RelayMatrixFunc { Idle, Clear, Default, ShiftLeft, ShiftRight };
     public enum DefaultRelayMatrixMapping { ALL_FALSE, ALL_TRUE, DIAGONAL, FIRST_ROW, /* part 009 */ ONLY_SENSOR_SYNC, Modulo, Automatic = DIAGONAL };
 
-    public enum TextStyles { Normal, Error, Debug };
+    public enum TextStyles { Normal, Error, Debug, /* part 009 */ StandardMissingInformation };
 
     /// <summary>
     /// Values follow declaration order with no explicit numbers (COMMUNICATION_SUSPENDED = 17).

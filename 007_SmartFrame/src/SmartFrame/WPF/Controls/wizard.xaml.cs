@@ -28,6 +28,17 @@ namespace SmartFrame.WPF.Controls
         public IWizardMaster Master { get; }
         public IWizardConfigMode ConfigMode { get; private set; }
 
+        /// <summary>
+        /// Makes a WinForms window (any Control) the owner of this wizard window.
+        /// </summary>
+        public void setOwner(object owner)
+        {
+            if (owner is System.Windows.Forms.Control control)
+            {
+                new System.Windows.Interop.WindowInteropHelper(this).Owner = control.Handle;
+            }
+        }
+
         public Wizard(string title, IWizardMaster Master)
         {
             InitializeComponent();

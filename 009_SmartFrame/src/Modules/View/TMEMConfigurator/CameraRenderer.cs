@@ -198,7 +198,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                 // Only these properties affect the symbol or the popup; other camera property
                 // changes are ignored.
                 if (
-                    EventHelper.IsProperty<PropertyChangedEventArgs>(e, new string[] { "IsActive", "HMIName", "Name", "IsAssigned", "NetworkAddress"})
+                    EventHelper.IsProperty(e, new string[] { "IsActive", "HMIName", "Name", "IsAssigned", "NetworkAddress"})
                     )
                     this.Invalidate(sender);
                 return;
@@ -238,7 +238,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                 {
                     if (!PopupList.ContainsKey(cs))
                     {
-                        WPFHostControl fhc = new WPFHostControl(TMEMControl.owningForm, new CameraPopup(TMEMControl.owningForm.Master, cs));
+                        WPFHostControl fhc = new WPFHostControl(TMEMControl, new CameraPopup(TMEMControl.owningForm.Master, cs));
                         // The header is limited to 24 visible characters.
                         fhc.Header = ParseUtil.ToVisibleString(cs.HMIName, 24);
                         fhc.canMinimize = false;

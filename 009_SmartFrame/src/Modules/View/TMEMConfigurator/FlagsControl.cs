@@ -150,7 +150,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                 return;
             }
 
-            if (data.action == SmartFrame.Generic.Interfaces.EDrawingAction.PROPERTY_CHANGED)
+            if (data.action == SensorStatusProxy.Action.Property)
             {
                 // Tick and liveness properties change often, so they refresh the states at most
                 // once per 5000 ms.

@@ -1790,7 +1790,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator {
             }
             try {
                 if (tisf.validLaneKey(key)) {
-                    if (ZoneFlag != App.Settings.Module.View.TMEMConfiguratorSettings.ZonePopulationModes.Off) TakeoverZones(tisf.Lanes[key], s);
+                    if (ZoneFlag != App.Settings.Module.View.TMEMConfiguratorSettings.ZonePopulationModes.Disabled) TakeoverZones(tisf.Lanes[key], s);
                     CommitChange(tisf.Lanes[key], new CompareTISFResult() { HasEqualSensors = false }, SmartFrame.WPF.Controls.Properties.Resources.str_New + " " + Properties.Resources.str_Lane);
                     fillExistingLanes(key);
                 }

@@ -24,7 +24,7 @@ using SmartFrame.Modules.View.TMEMConfigurator.Properties;
 using SmartFrame.Modules.View.TMEMConfigurator.TISF;
 using SmartFrame.WPF.Controls;
 using static System.String;
-using StatusBatchHelper = SmartFrame.Modules.View.TMEMConfigurator.Helper.StatusBatchHelper;
+using StatusBatchHelper = SmartFrame.Modules.DataPro.Commander.StatusBatchHelper;
 
 namespace SmartFrame.Modules.View.TMEMConfigurator
 {
@@ -306,7 +306,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                                     errors.Append(Properties.Resources.str_IWMAssCompleteInstallation_DevicesNotConnected);
                                     break;
 
-                                case ActiveCommunicationFlag.CommunicationStates.SOME_DEVICE_CONNECTED:
+                                case ActiveCommunicationFlag.CommunicationStates.NOT_DEFINED:
                                     break;
 
                                 case ActiveCommunicationFlag.CommunicationStates.ALL_DEVICE_CONNECTED:
@@ -458,7 +458,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
 
                 // resetBeforeStart discards earlier queued entries; the queued sensor batches
                 // created above are part of this start.
-                if (!this.BatchHelper.StartBatch(resetBeforeStart: true))
+                if (!this.BatchHelper.StartBatch(true))
                 {
                     EndWork(Properties.Resources.str_IWMAssCompleteInstallation_BatchFailed);
                     return;
@@ -794,18 +794,18 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                 var spi = dev?.SWInfo();
                 if (spi != null)
                 {
-                    var ntSw = StatusBatchHelper.GetUpdateMask(InterpretationTypes.WPS_PDI_VERSION_TAG) |
-                                StatusBatchHelper.GetUpdateMask(InterpretationTypes.WPS_PDI_VERSION_EXTENDED_TAG) |
-                                StatusBatchHelper.GetUpdateMask(InterpretationTypes.WPS_PDI_HW_TAG);
+                    var ntSw = StatusBatchHelper.GetDefaultUpdateMask(InterpretationTypes.WPS_PDI_VERSION_TAG) |
+                                StatusBatchHelper.GetDefaultUpdateMask(InterpretationTypes.WPS_PDI_VERSION_EXTENDED_TAG) |
+                                StatusBatchHelper.GetDefaultUpdateMask(InterpretationTypes.WPS_PDI_HW_TAG);
 
-                    var ntHw = StatusBatchHelper.GetUpdateMask(InterpretationTypes.NT_HW_STAT_TAG) |
-                                StatusBatchHelper.GetUpdateMask(InterpretationTypes.NT_MOXA_STAT_TAG) |
-                                StatusBatchHelper.GetUpdateMask(InterpretationTypes.TMINTERFACE_STATUS_TAG);
+                    var ntHw = StatusBatchHelper.GetDefaultUpdateMask(InterpretationTypes.NT_HW_STAT_TAG) |
+                                StatusBatchHelper.GetDefaultUpdateMask(InterpretationTypes.NT_MOXA_STAT_TAG) |
+                                StatusBatchHelper.GetDefaultUpdateMask(InterpretationTypes.TMINTERFACE_STATUS_TAG);
 
                     var reqTemplates = new StatusBatchHelper.RequestTemplate[] 
                     {
-                        new StatusBatchHelper.RequestTemplate(InterpretationTypes.RVS_NT_DEBUG_TAG, ntSw, spi.UserIfcID.Value),
-                        new StatusBatchHelper.RequestTemplate(InterpretationTypes.RVS_NT_DEBUG_TAG_1, ntHw, spi.UserIfcID.Value),
+                        new StatusBatchHelper.RequestTemplate(InterpretationTypes.RVS_NT_DEBUG_TAG, ntSw, (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)spi.UserIfcID.Value),
+                        new StatusBatchHelper.RequestTemplate(InterpretationTypes.RVS_NT_DEBUG_TAG_1, ntHw, (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)spi.UserIfcID.Value),
                     };
 
                     var pending = SmartFrame.Modules.DataPro.Commander.StatusBatchHelper.GetRequests(Master, spi, reqTemplates);
@@ -822,7 +822,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
             if (!requests.Any())
                 return true;
 
-            this.Master.StatusHelper.UpdateRequests(requests.Keys, totalWaitTimeMs: 2000, retryWaitTimeMs: 500, expires: -1, sender: this);
+            this.Master.StatusHelper.UpdateRequests(requests.Keys, 2000, 500, -1, this);
 
             var deadSensors = new List<SensorSettings>();
             var invalidSensors = new StringBuilder();
@@ -1054,8 +1054,8 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
             // bursts of device state events trigger at most one status recheck per 500 ms; the UI
             // update is queued with BeginInvoke because this handler is not on the dispatcher
             // thread.
-            if (data.action == SensorStatusProxy.Data.Action.stateChanged &&
-                data.propertyName.Equals(nameof(data.IsAlive)) &&
+            if (data.action == SensorStatusProxy.Action.Property &&
+                data.propertyName.Equals("IsAlive") &&
                 Basic.ThreadUtils.TimeoutOccured(ref lastTick, 500))
             {
                 lastTick = Environment.TickCount;
@@ -1261,7 +1261,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                         var cs = this.Master.GetDeviceProxy(sensor.Key)?.TMStatus();
                         if (cs != null)
                         {
-                            countryCode = SensorFrequencyUtil.getCountryCode(cs.RegionCode);
+                            countryCode = SensorFrequencyUtil.getCountryCode((SensorFrequencyUtil.ConfigRegion)cs.RegionCode);
                             // The detected country and the empty code are dropped so the "valid"
                             // list shows only the other allowed regions.
                             regionRestrictions.Remove(countryCode);
@@ -1330,7 +1330,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                         Trafo4Param trafo2Org = null;
                         if(!sensor.UseGlobalCoordinates())
                         {
-                            trafo2Org = new Trafo4Param(1, sensor.Azimuth, sensor.Position.X, sensor.Position.Y);
+                            trafo2Org = new Trafo4Param(1, sensor.Azimuth, sensor.Position.X, sensor.Position.Y, false);
                         }
 
                         // Reset for each sensor so a distance from the previous one does not

@@ -883,7 +883,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
             if (sensors == null || sensors.Count == 0)
                 return false;
             Evaluator.resetAll();
-            Evaluator.Settings[Analyzer.AnalyzerTyp.Parameter] = TMEMControl.Settings.AnalyzerSettings;
+            Evaluator.Settings[Analyzer.AnalyzerTyp.other] = TMEMControl.Settings.AnalyzerSettings;
 
             foreach (SensorSettings s in sensors)
             {
@@ -1251,11 +1251,11 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
         private SensorSettings getSensor(SmartFrame.Basic.CANSpec.Sensor message)
         {
             // ggf Id anpassen
-            if (!TMEMControl.isValidSensorPosition(message.SensorNr))
+            if (!TMEMControl.isValidSensorPosition((int)message.SensorNr))
                 return null;
             // The message carries a sensor position number, which is mapped to the settings key
             // through UMMRID.
-            int id = TMEMControl.SensorPositions[message.SensorNr].UMMRID;
+            int id = TMEMControl.SensorPositions[(int)message.SensorNr].UMMRID;
             if (!TMEMControl.Settings.TISF.validSensorKey(id))
                 return null;
             return TMEMControl.Settings.TISF.Sensors[id];

@@ -83,8 +83,8 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
             KeyText = Properties.Resources.str_IWStatistics_KeyText;
             Title = Properties.Resources.str_IWStatistics_Title;
             Subtitle = Properties.Resources.str_IWStatistics_Subtitle;
-            AddBtn.ToolTip = string.Format(Resources.IWTriggers_TT_Create, Properties.Resources.str_StatisticsElement);
-            RemoveBtn.ToolTip = string.Format(Resources.IWTriggers_TT_Delete, Properties.Resources.str_StatisticsElement);
+            AddBtn.ToolTip = string.Format(Properties.Resources.IWTriggers_TT_Create, Properties.Resources.str_StatisticsElement);
+            RemoveBtn.ToolTip = string.Format(Properties.Resources.IWTriggers_TT_Delete, Properties.Resources.str_StatisticsElement);
             // Slider and value limits are set alike, giving a range of 0 to 3600.
             ReportInterval.Slider.Minimum = 0;
             ReportInterval.Slider.Maximum = 3600;
@@ -219,7 +219,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                     var counts = string.Empty;
                     foreach(var a in removedStatistics)
                         counts += string.Concat(string.IsNullOrEmpty(counts) ? string.Empty : ", ", a.ToString());
-                    Root.RaiseUndoRedoEvent(UndoRedoEventArgs.UndoRedoCommands.COMMIT, $"{WPF.Controls.Properties.Properties.Resources.str_removed} {removedStatistics.Count} [{counts}] {Properties.Resources.str_StatisticsElement}");
+                    Root.RaiseUndoRedoEvent(UndoRedoEventArgs.UndoRedoCommands.COMMIT, $"{WPF.Controls.Properties.Resources.str_removed} {removedStatistics.Count} [{counts}] {Properties.Resources.str_StatisticsElement}");
                 }
                 ResetZoneGroup();
                 setSelectionVisibility();
@@ -280,7 +280,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                     var names = string.Empty;
                     foreach (var a in addedStatistics)
                         names += string.Concat(string.IsNullOrEmpty(names) ? string.Empty : ", ", a.ToString());
-                    Root.RaiseUndoRedoEvent(UndoRedoEventArgs.UndoRedoCommands.COMMIT, $"{WPF.Controls.Properties.Properties.Resources.str_New} {addedStatistics.Count} [{names}] {Properties.Resources.str_StatisticsElement}");
+                    Root.RaiseUndoRedoEvent(UndoRedoEventArgs.UndoRedoCommands.COMMIT, $"{WPF.Controls.Properties.Resources.str_New} {addedStatistics.Count} [{names}] {Properties.Resources.str_StatisticsElement}");
                 }
                 // after adding non existing statistics we need to update the object classes that applys to this statistics element
                 // we do so by updating the maximum settings of StatisticsSettings in the Mask
@@ -450,7 +450,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                 if (object.Equals(activeSTS, sStatisticsCombined))
                 {
                     AddBtn.Visibility = Visibility.Collapsed;
-                    Description = string.Format(Resources.IW_Triggers_WarningMixedSelection, Properties.Resources.str_Statistics);
+                    Description = string.Format(Properties.Resources.IW_Triggers_WarningMixedSelection, Properties.Resources.str_Statistics);
                     return;
                 }
                 // Sensor data is reset before reading it, so the zone lookup below sees the
@@ -495,12 +495,12 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                     }
                     else
                     {
-                        Description = string.Format(Resources.IWTrigger_ErrorUndefinedZone, ZoneSettings.DefaultNamePrefix + App.Settings.Module.View.TMConfiguratorSettings.SuffixFromKey(nS.MeasLine));
+                        Description = string.Format(Properties.Resources.IWTrigger_ErrorUndefinedZone, ZoneSettings.DefaultNamePrefix + App.Settings.Module.View.TMConfiguratorSettings.SuffixFromKey(nS.MeasLine));
                     }
                 }
                 else
                 {
-                    Description = string.Format(Resources.IWTrigger_ErrorUndefinedSensor, SensorSettings.DefaultNamePrefix + nS.Sensor.ToString());
+                    Description = string.Format(Properties.Resources.IWTrigger_ErrorUndefinedSensor, SensorSettings.DefaultNamePrefix + nS.Sensor.ToString());
                 };
                 AddBtn.Visibility = bEnabled ? Visibility.Visible : Visibility.Collapsed;
             }
@@ -545,7 +545,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
             Master.removeStatistics(key);
             fillExisting(-1);
             TMEMControl.resetSensorData(SelectedSensorKey);
-            Master.UpdateLaneAssignment();
+            Master.UpdateLaneAssignment(null, null);
             SensorZones.Items.Refresh();
             return true;
         }

@@ -143,7 +143,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator {
                     return NavigationStatus.Excluded;
                 }
                 if (tisf.TMIBs.Values.Count(a => a.UnitType != UnitType.Radar && a.IsActive) == 0) {
-                    if (isToolWizard || !Master.useTMIB || tisf.Configuration.workingMode != WorkingMode.STEERING) {
+                    if (isToolWizard || !Master.useTMIB || tisf.Configuration.workingMode != TISF.TISFConfiguration.WorkingMode.ArterialManagement) {
                         return NavigationStatus.Excluded;
                     }
                 }
@@ -176,7 +176,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator {
             window.AllowDrop = true;
             window.DragOver += OnWindowDragOver;
             ProxyManager.SelectionChanged += ProxyManager_SelectionChanged;
-            ProxyManager.Init(true, Master.useTMIB, isExternal: false);
+            ProxyManager.Init(true, Master.useTMIB, false);
             Sensors = tisf.Sensors;
             TMIBs = tisf.TMIBs;
             if (Parent is not null && Parent is ScrollViewer) {
@@ -261,7 +261,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator {
         /// Remove shows and Add is hidden.
         /// </summary>
         private void UpdateBtnState() {
-            RemoveBtn.Visibility = tisf.TMIBs.Count > Master.settings.MinTMIBNumber && tisf.Configuration.workingMode == WorkingMode.STEERING ? Visibility.Visible : Visibility.Collapsed;
+            RemoveBtn.Visibility = tisf.TMIBs.Count > Master.settings.MinTMIBNumber && tisf.Configuration.workingMode == TISF.TISFConfiguration.WorkingMode.ArterialManagement ? Visibility.Visible : Visibility.Collapsed;
             AddBtn.Visibility = tisf.TMIBs.Count < Master.settings.MaxTMIBNumber ? Visibility.Visible : Visibility.Collapsed;
         }
 

@@ -343,7 +343,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                 // Texture index layout: 0 normal, 1 critical, +2 when selected. Area textures use
                 // 4 (yellow) or 5 (red), +2 for the selected alpha-190 variants, +4 for the
                 // striped variants.
-                bool WithLimit = issue.issue.Issue.Status >= IssueProxy.StatusID.Critical;
+                bool WithLimit = issue.issue.Issue.Status >= 2;
                 int texID = WithLimit ? 1 : 0;
                 if (issue.issue.IsSelected)
                     texID += 2;

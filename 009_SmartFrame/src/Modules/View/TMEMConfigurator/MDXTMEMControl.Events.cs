@@ -441,7 +441,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
       (this.cmiMap.Header as SlideControl).Slider.Value = this.tisf.Location.Map.Opacity * 100;
       // In Cross working mode the slider is labelled as map opacity; otherwise it is labelled as
       // background opacity.
-      if (this.tisf.Configuration.workingMode == DeviceConfiguration.Working_Mode.Cross)
+      if (this.tisf.Configuration.workingMode == TISF.TISFConfiguration.WorkingMode.Cross)
         (this.cmiMap.Header as SlideControl).Prefix.Content = Properties.Resources.str_Map + " " + Properties.Resources.str_Opacity + ":";
       else
         (this.cmiMap.Header as SlideControl).Prefix.Content = Properties.Resources.str_IWBackground_KeyText + " " + Properties.Resources.str_Opacity + ":";
@@ -631,7 +631,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
       // An empty hit list leaves reaction untouched, so another control can still respond.
       if (mouseData.items.Count == 0) return;      
 
-      if (mouseData.action == HoverSelectProxy.Action.ShowToolTip)
+      if (mouseData.action == HoverSelectProxy.Action.Hover)
       {
         this.ShowToolTip(mouseData.items, e.Location);
         mouseData.reaction = HoverSelectProxy.Action.Handled;
@@ -711,7 +711,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
       }
     }
 
-    List<Type> objectTypesToSuppressDefaultContext =
+    internal List<Type> objectTypesToSuppressDefaultContext =
       new List<Type> (
       new Type[] { typeof(CrashTestBarrierSettings), typeof(RadarBarrierSettings) });
 

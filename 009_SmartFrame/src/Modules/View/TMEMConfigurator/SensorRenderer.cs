@@ -253,7 +253,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
             if (source == null) return;
             var SensorData = new WPS_PDI_HW_TAG();
             SensorData.Update(source);
-            TMEMControl.Master?.Update(sKey, source);
+            TMEMControl.Master?.Update(sKey, source, ulong.MaxValue);
             Update_WPS_PDI_TM_HW_TAG(SensorData, sensorNr);
         }
 
@@ -277,14 +277,14 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
             // For an SMv2 sensor the stored SMVersion packs major and minor as major*10+minor, so
             // 12 splits into major 1 and minor 2; otherwise major is fixed at 1 and the whole
             // value is the minor.
-            double majorVersion = fullData.IsSMv2 ? Math.Floor(fullData.SMVersion / 10) : 1;
+            double majorVersion = fullData.IsSMv2 ? Math.Floor(fullData.SMVersion / 10.0) : 1;
             double minorVersion = fullData.IsSMv2 ? fullData.SMVersion - 10 * majorVersion : fullData.SMVersion;
 
             //major/minor version are homogenous at this point: 1.02 toString shows 1.02 --> 1.0.2
             SWData.SMVersion = majorVersion + (minorVersion / 100);
             
             SWData.Update(source);
-            TMEMControl.Master?.Update(s.Key, source);
+            TMEMControl.Master?.Update(s.Key, source, ulong.MaxValue);
             Update_TM_SW_TAG(SWData, s);
         }
 
@@ -487,7 +487,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                     {
                         // Templates take the interface id reported by the device proxy; without a
                         // proxy they keep their default interface.
-                        foreach (var it in templates) it.InterfaceID = (SMSInterfaceUtils.InterfaceID)SwInfoHere.UserIfcID;
+                        foreach (var it in templates) it.InterfaceID = (SMSInterfaceUtils.InterfaceID)SwInfoHere.UserIfcID.Value;
                         (SensorData as WPS_PDI_HW_TAG).Update(prox?.TMStatus());
                     }
 
@@ -503,7 +503,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                     templates = new List<StatusBatchHelper.RequestTemplate>(templatesSWInfo);
                     if (prox != null)
                     {
-                        foreach (var it in templates) it.InterfaceID = (SMSInterfaceUtils.InterfaceID)SwInfoHere.UserIfcID;
+                        foreach (var it in templates) it.InterfaceID = (SMSInterfaceUtils.InterfaceID)SwInfoHere.UserIfcID.Value;
                     }
 
                     SensorData = new FIRMWARE_TAG();
@@ -575,7 +575,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
 
         protected override void Settings_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (e.PropertyName.Equals(nameof(Settings.TISFSettings)))
+            if (e.PropertyName.Equals("TISFSettings"))
             {
                 UpdatePopups();
             }
@@ -597,7 +597,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                 {
                     // Attaching a sensor first synchronizes it, then raises the combined
                     // attached-and-synced notice so listeners see synchronized data.
-                    TISFSettings.SynchronizeSensor(TMEMControl, tisf, s.Key);
+                    TISFSettings.SynchronizeSensor(TMEMControl, tisf, s.Key, true);
                     TMEMControl.NotifyPropertyChanged(sender, TISFSettings.PropertySensorAttachedAndSync);
                 }
                 else if (e.PropertyName.Equals(nameof(TISF.SensorSettings.HMIName)) && PopupList.ContainsKey(s))
@@ -653,7 +653,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                 {
                     if (!PopupList.ContainsKey(s))
                     {
-                        WPFHostControl whc = new WPFHostControl((System.Windows.Forms.Form)TMEMControl.owningForm,
+                        WPFHostControl whc = new WPFHostControl(TMEMControl,
                             new SensorPopup(TMEMControl.owningForm.Master, s));
                         whc.Header = ParseUtil.ToVisibleString(s.HMIName, 24);
                         whc.canMinimize = false;

@@ -99,7 +99,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
             // one, and Sensor must then be set.
             if (SelectedWrapper != null)
             {
-                Sensor.SerialNumberAsUint = SelectedWrapper.DeviceSerial;                
+                Sensor.SerialNumberAsUInt32 = SelectedWrapper.DeviceSerial;                
             }               
         }
     }

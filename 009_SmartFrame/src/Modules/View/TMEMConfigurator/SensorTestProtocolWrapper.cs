@@ -526,7 +526,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
             Bus = bus;
             Key = sensor.Key;
             CoProcessorID = sensor.CoProcessorID;
-            DeviceSerial = sensor.SerialNumberAsUint;
+            DeviceSerial = sensor.SerialNumberAsUInt32;
             Name = sensor.HMIName;
             IsActive = sensor.IsActive;
 
@@ -565,7 +565,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                 if (SoftwareInfo.configuration == -1)
                     return false; //Needs configuration
 
-                if (!OriginalValues.TrackingActive.isDefined || OriginalValues.TrackingActive.value != 1)
+                if (!OriginalValues.TrackingActive.IsDefined || OriginalValues.TrackingActive.Value != 1)
                     return false; //Needs active tracking
 
                 if (DetectedUnitType == UnitType.TypeIIIPlus && SoftwareInfo.SMVersion <= 1.0)
@@ -601,7 +601,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
 
             // These two conditions are not exact mirrors of IsDetectionComplete, which uses value
             // != 1 and SMVersion <= 1.0.
-            if (!OriginalValues.TrackingActive.isDefined || OriginalValues.TrackingActive.value == 0)
+            if (!OriginalValues.TrackingActive.IsDefined || OriginalValues.TrackingActive.Value == 0)
                 appendixList.Add(Resources.str_Tracking);
 
             if (DetectedUnitType == UnitType.TypeIIIPlus && SoftwareInfo.SMVersion == 1.0)

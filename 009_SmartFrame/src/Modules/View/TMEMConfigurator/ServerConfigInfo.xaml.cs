@@ -48,7 +48,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
             if (configMode is ToolsMode)
             {
                 // Maintenance Mode?
-                if(Master.contextIW.EMWorkingMode == EMMode.Maintenance)
+                if(Master.contextIW.EMWorkingMode == TISF.TISFConfiguration.WorkingMode.Maintenance)
                 {
                     return typeof(IWCommunicationTopology_Maintenance);
                 }

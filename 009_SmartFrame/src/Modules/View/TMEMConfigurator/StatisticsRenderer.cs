@@ -186,13 +186,13 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
             Point[] p_oben = VectorCalc.getParallel(Nodes, w * 1.05);
             Point[] p_unten = VectorCalc.getParallel(Nodes, -w * 1.05);
 
-            Line2D.AddLine2D(p_oben, LineTypes.Single, ArrowLineTypes.NoArrow, clr, 1, lines);
-            Line2D.AddLine2D(p_unten, LineTypes.Single, ArrowLineTypes.NoArrow, clr,1, lines);
+            Line2D.AddLine2D(p_oben, LineTypes.StatisticsDisplay, ArrowLineTypes.NoArrows, clr, 1, lines);
+            Line2D.AddLine2D(p_unten, LineTypes.StatisticsDisplay, ArrowLineTypes.NoArrows, clr,1, lines);
             // End caps join the two side lines at the first node and the last node, closing the
             // outline.
-            lines.Add(new Line2D(LineTypes.Single, ArrowLineTypes.NoArrow, clr, 1.5f, p_unten[0].getPointF(), p_oben[0].getPointF()));
+            lines.Add(new Line2D(LineTypes.StatisticsDisplay, ArrowLineTypes.NoArrows, clr, 1.5f, p_unten[0].getPointF(), p_oben[0].getPointF()));
             int iMax = Nodes.Length - 1;
-            lines.Add(new Line2D(LineTypes.Single, ArrowLineTypes.NoArrow, clr, 1.5f, p_unten[iMax].getPointF(), p_oben[iMax].getPointF()));
+            lines.Add(new Line2D(LineTypes.StatisticsDisplay, ArrowLineTypes.NoArrows, clr, 1.5f, p_unten[iMax].getPointF(), p_oben[iMax].getPointF()));
             int yDisplacement = 0;
             // Counts the statistics with a smaller key on the same zone, so that labels for the
             // same zone stack instead of overlapping. For example, two earlier statistics give an
@@ -207,7 +207,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
             // The offset is applied in screen pixels, so the label keeps a fixed screen distance
             // from the first node at any zoom level.
             Point p = TMEMControl.ScreenToWorld(TMEMControl.WorldToScreen(Nodes[0]) + new Vector(-40, 17 + yDisplacement * 12));
-            strings.Add(new String2D(LineTypes.Single, p.getPointF(), nH, clr, 8));
+            strings.Add(new String2D(LineTypes.StatisticsDisplay, p.getPointF(), nH, clr, 8));
 
             // The dashed leader line from the zone to its table is drawn only while the table is
             // visible. Turning the table setting off hides the table rather than removing it.
@@ -223,7 +223,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                     // The table location is relative to the form, so the map control's top offset
                     // is subtracted before converting to world coordinates.
                     Vector3 p3 = TMEMControl.ScreenToWorld(rC.Location.X, rC.Location.Y - TMEMControl.Location.Y);
-                    lines.Add(new Line2D(LineTypes.Dash, Nodes[0].getPointF(), new PointF(p3.X, p3.Y), Color.DarkGray) { Width = 1 });
+                    lines.Add(new Line2D(LineTypes.StatisticsDisplay, Nodes[0].getPointF(), new PointF(p3.X, p3.Y), Color.DarkGray) { Width = 1 });
                 }
             }
             RenderControl.UpdateLines(s, lines);

@@ -181,7 +181,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                     if (!PopupList.ContainsKey(ts))
                     {
 
-                        WPFHostControl wpfPopup = new WPFHostControl(TMEMControl.owningForm, new TMIBPopup(ts, TMEMControl));
+                        WPFHostControl wpfPopup = new WPFHostControl(TMEMControl, new TMIBPopup(ts, TMEMControl));
                         // The name is shortened to at most 25 visible characters for the header.
                         wpfPopup.Header = SmartFrame.Basic.ParseUtil.ToVisibleString(ts.HMIName, 25) as String;
                         wpfPopup.canMinimize = false;
@@ -391,7 +391,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
             }
             if (!tmibList.Any())
                 return;
-            BGWArguments bbgw = new BGWArguments(new BGWDelegate(TISFBatchHelper.LoadComHubIDFillBGW),
+            BGWArguments bbgw = new BGWArguments(new[] { new BGWDelegate(TISFBatchHelper.LoadComHubIDFillBGW) },
                                                      new BGWDelegateArguments(tmibList.ToArray()));
             bbgw.OnFinalBatch = new BGWDelegate(TISFBatchHelper.LoadComHubIDGetBGW);
             TMEMControl.Master.BBGW.Run(bbgw);

@@ -256,7 +256,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
             {
                 // TMIBv2 units get no device entry here, so the removal pass below drops any one
                 // left from before.
-                if (tmibSetings.IsTMIBv2)
+                if (tmibSetings.UnitType == UnitType.TMIB_V2)
                 {
                     continue; // No support for TMIBv2
                 }
@@ -299,7 +299,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
         /// Status messages update the shared device dictionary that the view is bound to. Message
         /// types not listed in the switch are ignored.
         /// </summary>
-        private void OnCANMessageReceived(object sender, CANMessageEventArgs args)
+        private void OnCANMessageReceived(object sender, IntrpretedMessageEventArgs args)
         {
             InterpretedCANData data = args.Data;
             // The lookup assumes TriggeredSensorID is a valid index or key into SensorList.

@@ -181,7 +181,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
 
                             SetupOverlay.WindowStartupLocation = WindowStartupLocation.Manual;
 
-                            System.Windows.Forms.Screen[] screens = Forms.Screen.AllScreens;
+                            System.Windows.Forms.Screen[] screens = System.Windows.Forms.Screen.AllScreens;
                             // ScreenIndex must be a valid index into AllScreens or this throws;
                             // workingArea is read but not used for placement.
                             var workingArea = screens[_event.ScreenIndex].WorkingArea;

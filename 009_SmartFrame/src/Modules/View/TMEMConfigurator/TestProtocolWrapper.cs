@@ -289,7 +289,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
         {
             // Keys must be unique across wrappers. ToDictionary throws ArgumentException on
             // duplicates, e.g. two wrappers with Key -1.
-            return wrapper.Values.ToDictionary(a => a.Key, b => b.OriginalValues.SensorCount.value);
+            return wrapper.Values.ToDictionary(a => a.Key, b => b.OriginalValues.SensorCount.Value);
         }
     }
 }

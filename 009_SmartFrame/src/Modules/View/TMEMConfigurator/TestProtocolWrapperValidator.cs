@@ -356,7 +356,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
             foreach (var wrapper in wrongWrapper)
             {
                 // find sensor by serial of wrapper
-                var sensor = tisf.Sensors.Values.FirstOrDefault(a => a.SerialNumberAsUint == wrapper.DeviceSerial);
+                var sensor = tisf.Sensors.Values.FirstOrDefault(a => a.SerialNumberAsUInt32 == wrapper.DeviceSerial);
                 // Only sensors found in the settings by serial and detecting at most 17 can be
                 // excused. Any wrapper failing this test is dropped from the result, so it
                 // produces no wrong-power line.
@@ -526,10 +526,10 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
 
             StringBuilder sb = new StringBuilder();
 
-            var missingSensorSerials = tisf.Sensors.Values.Where(a => a.IsActive && (a.SerialNumberAsUint == 0)).Select(b => b.HMIName);
+            var missingSensorSerials = tisf.Sensors.Values.Where(a => a.IsActive && (a.SerialNumberAsUInt32 == 0)).Select(b => b.HMIName);
             // Moxa TMIBs are exempt and only active devices are listed. A serial of 0 counts as
             // missing.
-            var missingTMIBSerials = tisf.TMIBs.Values.Where(a => !a.IsMoxa && a.IsActive && (a.SerialNumberAsUint == 0)).Select(b => b.HMIName);
+            var missingTMIBSerials = tisf.TMIBs.Values.Where(a => !a.IsMoxa && a.IsActive && (a.SerialNumberAsUInt32 == 0)).Select(b => b.HMIName);
 
             if (missingSensorSerials.Count() + missingTMIBSerials.Count() > 0)
             {

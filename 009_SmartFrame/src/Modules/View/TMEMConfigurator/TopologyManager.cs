@@ -27,6 +27,8 @@ using System.Windows.Threading;
 
 namespace SmartFrame.Modules.View.TMEMConfigurator
 {
+    using CommunicationType = SmartFrame.App.Forms.Connection.CommunicationType;
+    using SmartFrame.Modules.DataPro.Commander;
     /// <summary>
     /// Manages device topology, including sensors, TMIBs, and network configurations.
     /// Handles topology validation, drag-and-drop, error reporting, and synchronization with system settings.
@@ -709,7 +711,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
             }
             else
             {
-                CommunicationType type = ts.DeviceType;
+                CommunicationType type = ts.DeviceType.ToCommunicationType();
                 if (CommunicationType.MoxaSensor == type)
                 {
                     // A sensor typed as MoxaSensor becomes UDPSensor when its TMIB key is unknown
@@ -794,7 +796,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                     }
                     if (tmibSetting.IsComHub)
                     {
-                        ConnectionManager.PaintItWhite(tmibSetting.SerialNumberAsUint, App.Forms.Connection.CommunicationType.UDPClient);
+                        ConnectionManager.PaintItWhite(tmibSetting.SerialNumberAsUint, CommunicationType.UDPTMIB);
                     }
                 }
                 ComHelper.ActiveDevices = activeDevices;
@@ -948,7 +950,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                         {
                             break;
                         }
-                        else if (device2.DeviceType == CommunicationHelper.DeviceType.ETHERNET && device1.NetworkAddress.IsSameAddress(device2.NetworkAddress) && !IsMoxaConnection(device1, device2))
+                        else if (device2.DeviceType == CommunicationHelper.DeviceType.ETHERNET && NetworkAddress.IsSameAddress(device1.NetworkAddress, device2.NetworkAddress) && !IsMoxaConnection(device1, device2))
                         {
                             // Two sensors on Moxa hubs may share an IP address, but only if their
                             // ports differ. Any other shared address is reported as a duplicate

@@ -117,7 +117,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                 ShowHelp.Visibility = (Master.settings.ShowWizardHelp && ShowHelp.ValidHelp) ? Visibility.Visible : Visibility.Collapsed;
                 (Root as Wizard).ContextHelp += OnContextHelp;
 
-                ProxyManager.Init();
+                ProxyManager.Init(true, true, true);
                 ProxyManager.TMIBChanged += ProxyManager_TMIBChanged;
                 ProxyManager.ConnectionChanged += ProxyManager_ConnectionChanged;
                 ProxyManager.IsActiveChanged += ProxyManager_IsActiveChanged;
@@ -392,13 +392,13 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
 
             // if somehow a sensor gets detected that is yet to be assigned you can't create the detected devices:
             if (DeviceManager.DetectedSensors.Count > 0 && tisf.Sensors.Count == 0)
-                msg.AppendLine(Resources.wrn_SensorDetectedButNotConfigured);
+                msg.AppendLine(Properties.Resources.wrn_SensorDetectedButNotConfigured);
 
             if (DeviceManager.DetectedTMIBs.Count > 0 && tisf.TMIBs.Count == 0)
-                msg.AppendLine(Resources.wrn_TMIBDetectedButNotConfigured);
+                msg.AppendLine(Properties.Resources.wrn_TMIBDetectedButNotConfigured);
 
             if(DeviceManager.CheckAssignedSensorKeysForConflicts())
-                msg.AppendLine(Resources.errInvalidKeyAssignment);
+                msg.AppendLine(Properties.Resources.errInvalidKeyAssignment);
 
             AutoDetectControl.ErrorMessage = msg.ToString();
         }

@@ -340,7 +340,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator {
                if (sensor != null) {
                   // The indexer throws unless the sensor has a topology mapping; addSensor always
                   // creates one.
-                  communicationType = settings.TISF.Topology.SensorToDeviceMapping[sensor.Key].ToCommunicationType();
+                  communicationType = (CommunicationType)settings.TISF.Topology.SensorToDeviceMapping[sensor.Key];
                   sensorType = sensor.UnitType;
                   success = true;
                   // A TMIB value of -1 means the sensor has no TMIB.

@@ -159,9 +159,9 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                 sensorKeys.Add(-1);
             }
 
-            foreach (SensorSettings s in Master.settings.TISF.Sensors.Values)
-                if (sensorKeys.Contains(-1) || sensorKeys.Contains(s.Key))
-                    CommitChange(s, change);
+            foreach (SensorSettings sensor in Master.settings.TISF.Sensors.Values)
+                if (sensorKeys.Contains(-1) || sensorKeys.Contains(sensor.Key))
+                    CommitChange(sensor, change);
             
             // Passing noUndoRedoEvent records the change without raising an undo/redo entry.
             if (!noUndoRedoEvent.Equals(UndoRedoInfo) && Owner != null)
@@ -222,7 +222,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
         {
             if (originalSettings == null || Master.settings == null)
                 return false;
-            CompareSettingsResult res = originalSettings.TISF.CompareSettings(Master.settings.TISF);
+            CompareTISFResult res = originalSettings.TISF.CompareSettings(Master.settings.TISF);
             return !res.AreAllSettingsEqual;
         }
 

@@ -132,7 +132,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
 
         protected override void Settings_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
-            if (sender is TMEMConfiguratorSettings)
+            if (sender is SmartFrame.App.Settings.Module.View.TMEMConfiguratorSettings)
             {
                 // Any change of a zone colour setting redraws all zones.
                 if (e.PropertyName == "MLineColorStatistics" || e.PropertyName == "MLineColorStopbar" || e.PropertyName == "MLineColorAdvanced" || e.PropertyName == "MLineColorNotAssigned" || e.PropertyName == "MLineColorCombi")

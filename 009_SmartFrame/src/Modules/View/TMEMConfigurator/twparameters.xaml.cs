@@ -137,7 +137,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
             if (!(e is ControlProxies.SensorSelectProxy.Data)) return;
             var ev = e as ControlProxies.SensorSelectProxy.Data;
 
-            if (ev.action == SensorSelectProxy.Data.eActionType.Selected)
+            if (ev.action == SensorSelectProxy.Action.Select)
                 if (TMEMControl.Settings.TISF.validSensorKey(ev.key))
                 {
                     cbDevice.SelectedItem = TMEMControl.Settings.TISF.Sensors[ev.key];
@@ -153,7 +153,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
         {
             // The progress dialog is placed near the bottom of the page, horizontally centred on
             // the root.
-            return new Rect(new System.Windows.Point(Root.ActualWidth / 2 - 75, ActualHeight - 35), new System.Windows.Size(ActualWidth-6, 80));
+            return new Rect(new System.Windows.Point((Root as System.Windows.FrameworkElement).ActualWidth / 2 - 75, ActualHeight - 35), new System.Windows.Size(ActualWidth-6, 80));
         }
 
         private void ButtonLoad_Click(object sender, RoutedEventArgs e)
@@ -706,13 +706,13 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
         {
             if (Context != null)
             {
-                var UndoRedoInfo = Properties.Resources.str_GetThenAll + " " + Properties.Resources.str_SensorElement;
+                var UndoRedoInfo = SmartFrame.WPF.Controls.Properties.Resources.str_GetThenAll + " " + Properties.Resources.str_SensorElement;
                 // A single sensor gets one commit with the undo info; several sensors are grouped
                 // into one undo transaction instead.
                 if (Context.Sensors.Count == 1)
-                    CommitChange(Context.Sensors[0], new CompareTISFResult(), UndoRedoEventArgs.GetDecoratedUndoRedoInfo(WizPageParent, UndoRedoInfo));
+                    CommitChange(Context.Sensors[0], new CompareTISFResult(), Title + ": " + UndoRedoInfo);
                 else
-                    Root.RaiseUndoRedoEvent(UndoRedoEventArgs.UndoRedoCommands.COMMIT, UndoRedoEventArgs.GetDecoratedUndoRedoInfo(WizPageParent, UndoRedoInfo));
+                    Root.RaiseUndoRedoEvent(UndoRedoEventArgs.UndoRedoCommands.COMMIT, Title + ": " + UndoRedoInfo);
 
             }
             BatchBackgroundWorker.OnWorkCompleted(txtInfo, SmartFrame.WPF.Controls.Properties.Resources.btnLoadText, Result);

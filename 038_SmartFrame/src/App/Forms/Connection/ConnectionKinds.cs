@@ -20,6 +20,13 @@ namespace SmartFrame.App.Forms.Connection
         Moxa = ETHERNET,
         SmartFrame = SMS_ETHERNET,
         UDPClient = SMS_ETHERNET,
+        // Kinds the TMEM configurator (part 009) blocks serials for: sensors behind a Moxa, sensors
+        // and TMIBs reached by UDP.
+        MoxaSensor = 9,
+        UDPSensor = 10,
+        UDPTMIB = 11,
+        // Devices reached through a Moxa gateway (cellular link).
+        CDMA = 12,
     }
 
     /// <summary>

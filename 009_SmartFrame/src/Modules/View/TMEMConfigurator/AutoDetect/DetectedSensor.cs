@@ -558,9 +558,9 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.AutoDetect
 
     public class OriginalSensorValues : OriginalDeviceValues
     {
-        public DefinedValue<int> WPS { get; set; } = new DefinedValue<int>();
+        public DefinedValue<int> WPS { get; set; } = new DefinedValue<int>(0, false);
 
-        public DefinedValue<int> CoProStatus { get; set; } = new DefinedValue<int>();
+        public DefinedValue<int> CoProStatus { get; set; } = new DefinedValue<int>(0, false);
 
         public OriginalSensorValues() { }
     }

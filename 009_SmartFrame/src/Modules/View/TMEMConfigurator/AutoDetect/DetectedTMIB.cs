@@ -175,8 +175,8 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.AutoDetect
     {
         public OriginalTMIBValues() { }
 
-        public DefinedValue<int> SensorOutput { get; set; } = new DefinedValue<int>();
+        public DefinedValue<int> SensorOutput { get; set; } = new DefinedValue<int>(0, false);
 
-        public DefinedValue<int> SensorCount { get; set; } = new DefinedValue<int>();
+        public DefinedValue<int> SensorCount { get; set; } = new DefinedValue<int>(0, false);
     }
 }

@@ -114,8 +114,8 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
                 // The protractor drawable is not removed here and stays in the list.
                 drawables.Remove(angleBase);
                 drawables.Remove(anglePointer);
-                TMEMControl.update(angleBase);
-                TMEMControl.update(anglePointer);
+                TMEMControl.update(angleBase, null);
+                TMEMControl.update(anglePointer, null);
                 return;
             }
 

@@ -171,7 +171,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
 
                         // Example: displaced position (100, 50) with the base offset (-45, -15)
                         // puts the sprite's corner at (55, 35) before DPI scaling.
-                        oSprite.Position = Util.getVector(new Point(DisplacedPosition.X + imgOffset.X, DisplacedPosition.Y + imgOffset.Y), 0.0, DpiScaling);
+                        oSprite.Position = SmartFrame.Generic.Interfaces.DX3D.Util.getVector(new Point(DisplacedPosition.X + imgOffset.X, DisplacedPosition.Y + imgOffset.Y), 0.0, DpiScaling);
                         // Inactive devices keep their sprite but draw it fully transparent.
                         oSprite.Color = wrapper.IsActive ? EMCONSTS.PROXY_SPRITE_COLOR_KEEPORIGINAL : EMCONSTS.PROXY_SPRITE_COLOR_TRANSPARENT_0;
                     }

@@ -341,12 +341,12 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
             // two in place.
             if (dx3dLine.nodeChains.Count == 0)
             {
-                dx3dLine.nodeChains.Add(new List<Vector3>{Util.getVector(begin,level,1), Util.getVector(end,level,1)});
+                dx3dLine.nodeChains.Add(new List<Vector3>{SmartFrame.Generic.Interfaces.DX3D.Util.getVector(begin,level,1), SmartFrame.Generic.Interfaces.DX3D.Util.getVector(end,level,1)});
             }
             else
             {
-                dx3dLine.nodeChains[0][0] = Util.getVector(begin, level, 1);
-                dx3dLine.nodeChains[0][1] = Util.getVector(end, level, 1);
+                dx3dLine.nodeChains[0][0] = SmartFrame.Generic.Interfaces.DX3D.Util.getVector(begin, level, 1);
+                dx3dLine.nodeChains[0][1] = SmartFrame.Generic.Interfaces.DX3D.Util.getVector(end, level, 1);
             }
             return true;
         }

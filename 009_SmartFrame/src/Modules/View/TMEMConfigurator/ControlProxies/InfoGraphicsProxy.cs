@@ -17,7 +17,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
     internal sealed class InfoGraphicsProxy : BaseProxy
     {
         private DrawableProxy Center;
-        private DrawableProxy northArrow = new DrawableProxy(NorthArrow.Default);
+        private DrawableProxy northArrow = new DrawableProxy(SmartFrame.Generic.ControlProxies.NorthArrow.Default);
         private NullPoint XYCross = new NullPoint();
 
         #region initialization
@@ -65,7 +65,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
                     else
                     {
                         drawables.Remove(northArrow);
-                        TMEMControl.update(NorthArrow.Default, null);
+                        TMEMControl.update(SmartFrame.Generic.ControlProxies.NorthArrow.Default, null);
                     }
                 }
             }

@@ -116,7 +116,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
 
                 northArrow.Rotation.Angle = newBearing;
                 northArrow.isDirty = true;
-                RequestExecute();
+                RequestExecute(null);
                 TMEMControl.Invalidate();
                 return true;
             }
@@ -145,7 +145,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
                     // until the next mouse down.
                     oldBearing = double.NaN;
                     northArrow.isDirty = true;
-                    RequestExecute();
+                    RequestExecute(null);
                     TMEMControl.Invalidate();
                     return true;
                 }

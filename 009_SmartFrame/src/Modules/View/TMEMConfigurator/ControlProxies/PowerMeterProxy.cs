@@ -100,7 +100,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
                 sensor = null;
                 deInitDX3D(TMEMControl);
                 drawables.Remove(MPointProxy);
-                TMEMControl.update(MPointProxy);
+                TMEMControl.update(MPointProxy, null);
             }
             // With a sensor the point starts on the sensor's own position, otherwise left of the
             // view centre.

@@ -114,8 +114,8 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
                 drawables.Remove(ruler);
                 // Updating after removal lets the control drop the ribbon and ruler from the
                 // scene.
-                TMEMControl.update(scaleRibbon);
-                TMEMControl.update(ruler);
+                TMEMControl.update(scaleRibbon, null);
+                TMEMControl.update(ruler, null);
             }
             // Handles start 256 pixels apart, centred on the control, e.g. 400 and 656 on a
             // 1056-pixel-wide view.

@@ -63,7 +63,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
         {
             // A non-negative index means the point falls on the rectangle; a negative one means a
             // miss.
-            int i = rectangle.getHit(new System.Windows.Point(e.X, e.Y));
+            int i = rectangle.getHit(new System.Windows.Point(e.X, e.Y), null);
             if (i >= 0)
             {
                 // Selectable must be set before the first hit, or this line throws.
@@ -91,7 +91,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
         {
             // Dragging only ends when the button is released over the rectangle; a release outside
             // leaves MouseIsDragging set.
-            int i = rectangle.getHit(new System.Windows.Point(e.X, e.Y));
+            int i = rectangle.getHit(new System.Windows.Point(e.X, e.Y), null);
             if (i >= 0)
             {
                 MouseIsDragging = false;

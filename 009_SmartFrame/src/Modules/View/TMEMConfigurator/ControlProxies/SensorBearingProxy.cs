@@ -131,7 +131,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
                 Selected = ns;
                 return true;
             }
-            if (Forms.MouseButtons.Left == e.Button)
+            if (System.Windows.Forms.MouseButtons.Left == e.Button)
             {
                 d.action = Action.Select;
                 RequestExecute(d);

@@ -142,8 +142,8 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
                     displacement.color = Color.FromArgb(100, EMCONSTS.PROXY_COLOR_DISPLACEMENT);
                     displacement.nodeChains = new List<List<Vector3>>();
                     List<Vector3> nodes = new List<Vector3>();
-                    nodes.Add(Util.getVector(Position));
-                    nodes.Add(Util.getVector(DisplacedPosition));
+                    nodes.Add(SmartFrame.Generic.Interfaces.DX3D.Util.getVector(Position));
+                    nodes.Add(SmartFrame.Generic.Interfaces.DX3D.Util.getVector(DisplacedPosition));
                     displacement.nodeChains.Add(nodes);
 
                     dot.Sprite = new Sprite(renderer.DX3Ddevice);
@@ -214,8 +214,8 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
                 if (displacement != null)
                 {
                     List<Vector3> nodes = displacement.nodeChains[0];
-                    nodes[0] = Util.getVector(Position, 0.0, relativeScale);
-                    nodes[1] = Util.getVector(DisplacedPosition, 0.0, relativeScale);
+                    nodes[0] = SmartFrame.Generic.Interfaces.DX3D.Util.getVector(Position, 0.0, relativeScale);
+                    nodes[1] = SmartFrame.Generic.Interfaces.DX3D.Util.getVector(DisplacedPosition, 0.0, relativeScale);
                 }
 
                 DX3DSprite dot = list[1] as DX3DSprite;
@@ -263,14 +263,14 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
                         elevation.Color = calcColor(checkElevation);
                         // The row++ stacks the lines 12 px apart, before scaling: elevation at +7,
                         // roll at +19.
-                        elevation.Position = Util.getDrawingPoint(DisplacedPosition.X + TEXTOFFSET_X, DisplacedPosition.Y + TEXTOFFSET_Y + 12 * row++, relativeScale);
+                        elevation.Position = SmartFrame.Generic.Interfaces.DX3D.Util.getDrawingPoint(DisplacedPosition.X + TEXTOFFSET_X, DisplacedPosition.Y + TEXTOFFSET_Y + 12 * row++, relativeScale);
                     }
 
                     if (roll != null)
                     {
                         roll.Text = calcString(messageRoll);
                         roll.Color = calcColor(checkRoll);
-                        roll.Position = Util.getDrawingPoint(DisplacedPosition.X + TEXTOFFSET_X, DisplacedPosition.Y + TEXTOFFSET_Y + 12 * row++, relativeScale);
+                        roll.Position = SmartFrame.Generic.Interfaces.DX3D.Util.getDrawingPoint(DisplacedPosition.X + TEXTOFFSET_X, DisplacedPosition.Y + TEXTOFFSET_Y + 12 * row++, relativeScale);
                     }
 
                     string message = messageElevation + "\n" + messageRoll;
@@ -286,7 +286,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
                             message = messageCalibrate;
                         }
                         textcalibrate.Text = messageCalibrate;
-                        textcalibrate.Position = Util.getDrawingPoint(DisplacedPosition.X + TEXTOFFSET_X, DisplacedPosition.Y + TEXTOFFSET_Y, relativeScale);
+                        textcalibrate.Position = SmartFrame.Generic.Interfaces.DX3D.Util.getDrawingPoint(DisplacedPosition.X + TEXTOFFSET_X, DisplacedPosition.Y + TEXTOFFSET_Y, relativeScale);
                     }
 
                     if (text != null)

@@ -18,6 +18,7 @@ using SmartFrame.Modules.DataPro.Interpretation;
 using System.Threading;
 
 using CANSpec = SmartFrame.Basic.CANSpec;
+using SmartFrame.App.Module.IO;
 namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
 {
     public partial class SensorStatusProxy : BaseProxy, IDisposable
@@ -518,7 +519,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
             //Message incoming
             CANSpec.Sensor message = args.Message;
             uint ident = args.Data.TriggerdCANFrame.Ident;
-            CANData data = args.Data;
+            var data = args.Data;
             switch ((CANSpec.InterpretationTypes)message.InterpretationType)
             {
                 case CANSpec.InterpretationTypes.TRACKED_OBJECTS:

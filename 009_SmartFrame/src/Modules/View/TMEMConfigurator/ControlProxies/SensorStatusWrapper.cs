@@ -342,7 +342,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
         /// 4 rows of 16 columns give relays 0 to 63. Relay i sits at row i/16, column i%16, so
         /// relay 17 is at [1,1].
         /// </summary>
-        MappingMatrix sensorRelays = new MappingMatrix(16, 4);
+        MappingMatrix sensorRelays = new MappingMatrix(16, 4, DefaultRelayMatrixMapping.ALL_FALSE);
         /// <summary>
         /// Represents enabled relays by index.
         /// Relays with index 0-63 are stored left to right, top to bottom

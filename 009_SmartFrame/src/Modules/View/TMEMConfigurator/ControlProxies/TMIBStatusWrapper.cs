@@ -134,7 +134,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
         /// Four separate 4x4 matrices, one per list slot. Replacing the list notifies, but changing
         /// a cell does not.
         /// </summary>
-        List<MappingMatrix> ts2_SDLC = new List<MappingMatrix> { new MappingMatrix(4, 4), new MappingMatrix(4, 4), new MappingMatrix(4, 4), new MappingMatrix(4, 4) };
+        List<MappingMatrix> ts2_SDLC = new List<MappingMatrix> { new MappingMatrix(4, 4, DefaultRelayMatrixMapping.ALL_FALSE), new MappingMatrix(4, 4, DefaultRelayMatrixMapping.ALL_FALSE), new MappingMatrix(4, 4, DefaultRelayMatrixMapping.ALL_FALSE), new MappingMatrix(4, 4, DefaultRelayMatrixMapping.ALL_FALSE) };
         public List<MappingMatrix> TS2_SDLC
         {
             get => ts2_SDLC;

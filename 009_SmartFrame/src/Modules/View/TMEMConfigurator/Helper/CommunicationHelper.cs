@@ -15,6 +15,8 @@ using System.ComponentModel;
 using System.Linq;
 using System.Net;
 using System.Threading;
+using SmartFrame.Modules.HW.RS485;
+using SmartFrame.Modules.HW.REST;
 
 
 namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
@@ -1546,7 +1548,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                     if (tmib.IsServer && devices.Any(a => a.NetworkAddress == tmib.NetworkAddress.ToString() && a.Port == s.Port))
                         return;
                     var server = new MoxaAsServerSettings(tmib.NetworkAddress.ToString(), tmib.IsServer ? s.Port : -1, !tmib.IsServer, s.SensorID, tisf.Bus(s), s.SerialNumberAsUInt32);
-                    server.Mode = tmib.IsComHub ? global::SmartFrame.App.Settings.Module.HW.Modes.TCPCOMHUB : global::SmartFrame.App.Settings.Module.HW.Modes.TCPServer;
+                    server.Mode = tmib.IsComHub ? global::SmartFrame.App.Settings.Module.HW.Modes.TMIBv2Mode : global::SmartFrame.App.Settings.Module.HW.Modes.Server;
                     server.CANSpecSubType = Unit.CANSpecIfc(s.UnitType);
                     devices.Add(server);
                 }
@@ -1557,7 +1559,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
             if (devices.Any(a => a.NetworkAddress == s.NetworkAddress.ToString() && a.Port == s.Port))
                 return;
             var client = new MoxaAsServerSettings(s.NetworkAddress.ToString(), s.IsServer ? s.Port : -1, !s.IsServer, s.SensorID, tisf.Bus(s), s.SerialNumberAsUInt32);
-            client.Mode = global::SmartFrame.App.Settings.Module.HW.Modes.TCPClient;
+            client.Mode = global::SmartFrame.App.Settings.Module.HW.Modes.UMRRMode;
             client.CANSpecSubType = Unit.CANSpecIfc(s.UnitType);
             devices.Add(client);
         }
@@ -1567,7 +1569,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
             // No duplicate check is made here, so each qualifying TMIB adds exactly one COMHUB
             // entry.
             var server = new MoxaAsServerSettings(t.NetworkAddress.ToString(), t.IsServer ? t.Port : -1, !t.IsServer, (int)t.DeviceID, tisf.Bus(t), t.SerialNumberAsUint);
-            server.Mode = SmartFrame.App.Settings.Module.HW.Modes.TCPCOMHUB;
+            server.Mode = SmartFrame.App.Settings.Module.HW.Modes.TMIBv2Mode;
             server.CANSpecSubType = Unit.CANSpecIfc(t.UnitType);
             devices.Add(server);
         }
@@ -1592,13 +1594,13 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                 case UnitType.UMRR_11_REST:
                 case UnitType.UMRR_96_T153_REST:
                 case UnitType.UMRR_0C_REST:
-                    settings.Mode = SmartFrame.App.Settings.Module.HW.Modes.TCPClient;
+                    settings.Mode = SmartFrame.App.Settings.Module.HW.Modes.UMRRMode;
                     break;
                 case UnitType.TMIB_MOXA_COMHUB:
-                    settings.Mode = SmartFrame.App.Settings.Module.HW.Modes.TCPCOMHUB;
+                    settings.Mode = SmartFrame.App.Settings.Module.HW.Modes.TMIBv2Mode;
                     break;
                 default:
-                    settings.Mode = SmartFrame.App.Settings.Module.HW.Modes.TCPServer;
+                    settings.Mode = SmartFrame.App.Settings.Module.HW.Modes.Server;
                     break;
             }
             settings.CANSpecSubType = Unit.CANSpecIfc(server.UnitType);
@@ -1655,7 +1657,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                 addr = s.NetworkAddress.AsIPAddress.ToString();
             }
             var settings = new MoxaAsServerSettings(addr, port, !s.IsServer, 0, tisf.Bus(s), s.SerialNumberAsUInt32);
-            settings.Mode = global::SmartFrame.App.Settings.Module.HW.Modes.UDPClient;
+            settings.Mode = global::SmartFrame.App.Settings.Module.HW.Modes.Client;
             settings.ClientID = s.ClientID;
             settings.CANSpecSubType = Unit.CANSpecIfc(s.UnitType);
             devices.Add(settings);
@@ -1664,7 +1666,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
         private void addUDPDevice(List<MoxaAsServerSettings> devices, SmartFrame.Modules.View.TMEMConfigurator.TISF.TMIBSettings t)
         {
             var settings = new MoxaAsServerSettings(Unit.SN2ID(t.SerialNumberAsUint, Unit.ClientIDTypes.TMIB), tisf.Bus(t), t.SerialNumberAsUint, string.Empty, 0);
-            settings.Mode = global::SmartFrame.App.Settings.Module.HW.Modes.UDPClient;
+            settings.Mode = global::SmartFrame.App.Settings.Module.HW.Modes.Client;
             settings.CANSpecSubType = Unit.CANSpecIfc(t.UnitType);
             devices.Add(settings);
         }
@@ -1681,7 +1683,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
             if (devices.Any(a => a.Channel == bus))
                 bus = (devices.Count > 0 ? devices.Max(a => a.Channel) + 1 : 1);
             var settings = new MoxaAsServerSettings(server.Address.Addr, (int)server.Port, false, 0, bus, SerialId);
-            settings.Mode = global::SmartFrame.App.Settings.Module.HW.Modes.UDPClient;
+            settings.Mode = global::SmartFrame.App.Settings.Module.HW.Modes.Client;
             settings.ClientID = clientId;
             settings.CANSpecSubType = Unit.CANSpecIfc(server.UnitType);
             devices.Add(settings);

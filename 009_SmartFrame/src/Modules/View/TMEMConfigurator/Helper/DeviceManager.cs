@@ -155,11 +155,11 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                 {
                     // Serial 0 means no serial was planned. Such sensors are skipped so they do
                     // not collide on key 0.
-                    if (sensor.SerialNumberAsUint != 0)
+                    if (sensor.SerialNumberAsUInt32 != 0)
                     {
-                        DetectedSensors[sensor.SerialNumberAsUint] = new SensorTestProtocolWrapper(sensor, tisf.Bus(sensor));
-                        if (!DetectedSensorSerials.Contains(sensor.SerialNumberAsUint))
-                            DetectedSensorSerials.Add(sensor.SerialNumberAsUint);
+                        DetectedSensors[sensor.SerialNumberAsUInt32] = new SensorTestProtocolWrapper(sensor, tisf.Bus(sensor));
+                        if (!DetectedSensorSerials.Contains(sensor.SerialNumberAsUInt32))
+                            DetectedSensorSerials.Add(sensor.SerialNumberAsUInt32);
                     }
                 }
                 foreach (var tmib in tisf.TMIBs.Values.ToList())
@@ -935,8 +935,8 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
             }
 
             // Evaluated before the serial is overwritten on the next line.
-            var assignmentChange2 = sensor.SerialNumberAsUint != wrapper.DeviceSerial;
-            sensor.SerialNumberAsUint = wrapper.DeviceSerial;
+            var assignmentChange2 = sensor.SerialNumberAsUInt32 != wrapper.DeviceSerial;
+            sensor.SerialNumberAsUInt32 = wrapper.DeviceSerial;
 
             if (tisf?.Sensors.ContainsKey(sensor.Key) ?? false)
             {
@@ -1267,13 +1267,13 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
             // A score of 0 is also what makes AssignDetectedSensor copy the UDP network address
             // into the planned sensor. So in single sensor mode every planned sensor counts as an
             // exact match.
-            if (wrapper.DeviceSerial == sensor.SerialNumberAsUint || wrapper.Key == sensor.Key)
+            if (wrapper.DeviceSerial == sensor.SerialNumberAsUInt32 || wrapper.Key == sensor.Key)
                 return 0;
             if (tisf?.IsAnySingleSensorMode ?? false)
                 return 0;
             if (wrapper.DetectedUnitType == UnitType.Unknown)
                 return double.MaxValue;
-            if (!tisf.IsDiscoveryMode && sensor.SerialNumberAsUint == 0)
+            if (!tisf.IsDiscoveryMode && sensor.SerialNumberAsUInt32 == 0)
                 return double.MaxValue;
 
             double dist = 0;
@@ -1283,11 +1283,11 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
             // not detected at all. Then +5 for a unit type mismatch, +2 for a device ID mismatch
             // and +2 for a beam type mismatch. For example, an undetected planned serial with the
             // same unit type but another ID scores 1 + 2 = 3.
-            if (sensor.SerialNumberAsUint != 0)
+            if (sensor.SerialNumberAsUInt32 != 0)
             {
-                if (DetectedSensors.ContainsKey(sensor.SerialNumberAsUint))
+                if (DetectedSensors.ContainsKey(sensor.SerialNumberAsUInt32))
                 {
-                    if (DetectedSensors[sensor.SerialNumberAsUint].Key != -1)
+                    if (DetectedSensors[sensor.SerialNumberAsUInt32].Key != -1)
                         dist += 10000;
                 }
                 else
@@ -1558,9 +1558,9 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
             if (Master?.settings?.TISF == null) return;
             foreach (var sensor in tisf.Sensors.Values.ToList())
             {
-                if (DetectedSensors.ContainsKey(sensor.SerialNumberAsUint))
+                if (DetectedSensors.ContainsKey(sensor.SerialNumberAsUInt32))
                 {
-                    var wrapper = DetectedSensors[sensor.SerialNumberAsUint];
+                    var wrapper = DetectedSensors[sensor.SerialNumberAsUInt32];
                     sensor.Bandwidth = wrapper.DetectedBandwidth;
                     wrapper.Bandwidth = wrapper.DetectedBandwidth;
                     sensor.DBM = wrapper.DetectedDBM;

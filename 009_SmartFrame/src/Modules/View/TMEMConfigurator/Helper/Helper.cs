@@ -21,17 +21,35 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
     public static class CommunicationHelperExtensions
     {
         /// <summary>
-        /// No mapping happens here; this relies on an implicit conversion between the two types.
-        /// The same applies to ToDeviceType.
+        /// The kind of link of a device type, by name (UDP_ETHERNET is SMS_ETHERNET); BROADCAST and
+        /// UNDEFINED have none. ToDeviceType is the reverse.
         /// </summary>
-        public static CommunicationType ToCommunicationType(this CommunicationHelper.DeviceType source)
+        public static SmartFrame.App.Forms.Connection.CommunicationType ToCommunicationType(this CommunicationHelper.DeviceType source)
         {
-            return source;
+            switch (source)
+            {
+                case CommunicationHelper.DeviceType.CAN: return SmartFrame.App.Forms.Connection.CommunicationType.CAN;
+                case CommunicationHelper.DeviceType.RS485: return SmartFrame.App.Forms.Connection.CommunicationType.RS485;
+                case CommunicationHelper.DeviceType.ETHERNET: return SmartFrame.App.Forms.Connection.CommunicationType.ETHERNET;
+                case CommunicationHelper.DeviceType.VIRTUAL: return SmartFrame.App.Forms.Connection.CommunicationType.VIRTUAL;
+                case CommunicationHelper.DeviceType.UDP_ETHERNET: return SmartFrame.App.Forms.Connection.CommunicationType.SMS_ETHERNET;
+                case CommunicationHelper.DeviceType.REST: return SmartFrame.App.Forms.Connection.CommunicationType.REST;
+                default: return SmartFrame.App.Forms.Connection.CommunicationType.UNDEFINED;
+            }
         }
 
-        public static CommunicationHelper.DeviceType ToDeviceType(this CommunicationType source)
+        public static CommunicationHelper.DeviceType ToDeviceType(this SmartFrame.App.Forms.Connection.CommunicationType source)
         {
-            return source;
+            switch (source)
+            {
+                case SmartFrame.App.Forms.Connection.CommunicationType.CAN: return CommunicationHelper.DeviceType.CAN;
+                case SmartFrame.App.Forms.Connection.CommunicationType.RS485: return CommunicationHelper.DeviceType.RS485;
+                case SmartFrame.App.Forms.Connection.CommunicationType.ETHERNET: return CommunicationHelper.DeviceType.ETHERNET;
+                case SmartFrame.App.Forms.Connection.CommunicationType.VIRTUAL: return CommunicationHelper.DeviceType.VIRTUAL;
+                case SmartFrame.App.Forms.Connection.CommunicationType.SMS_ETHERNET: return CommunicationHelper.DeviceType.UDP_ETHERNET;
+                case SmartFrame.App.Forms.Connection.CommunicationType.REST: return CommunicationHelper.DeviceType.REST;
+                default: return CommunicationHelper.DeviceType.UNDEFINED;
+            }
         }
     }
 
@@ -234,7 +252,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
         /// </summary>
         public void SendFreeMessage(int busNr, string ident, string[] data)
         {
-            CANFreeMessage freeMessage = new CANFreeMessage();
+            SmartFrame.Modules.View.CANFreeMessage.CANFreeMessage freeMessage = new SmartFrame.Modules.View.CANFreeMessage.CANFreeMessage();
             freeMessage.CANNumber = CommandUtil.Bus(busNr);
             freeMessage.Identifier = ident;
             freeMessage.DataBytes = data;

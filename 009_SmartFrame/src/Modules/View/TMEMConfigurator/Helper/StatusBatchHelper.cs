@@ -140,7 +140,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
             // ToDictionary throws on duplicate signal names, so a channel with two signals of the
             // same name cannot be turned into a result.
             var signals = channel.Signals.ToDictionary((IInterpretedSignal a) => a.Name, (IInterpretedSignal b) => b);
-            return new InterpretedStatusResult(channel.Bus, (int)channel.Source, channel.InterpretationType, signals);
+            return new InterpretedStatusResult(channel.Bus, (int)channel.Source, channel.InterpretationType, null, signals);
         }
 
         private InterpretedStatusResult HandleStatus(CANMessageEventArgs args)
@@ -151,7 +151,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                 return null;
             ushort id = CANSpecMapping.IdentToID(args.Data.TriggerdCANFrame.Ident);
             var signals = args.Message.ControlSignals.ToDictionary((Signal a) => a.Name, (Signal b) => (IInterpretedSignal)b);
-            return new InterpretedStatusResult(args.Message.BusNr, id, (InterpretationTypes)args.Message.InterpretationType, signals);
+            return new InterpretedStatusResult(args.Message.BusNr, id, (InterpretationTypes)args.Message.InterpretationType, null, signals);
         }
 
 
@@ -170,7 +170,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                 return null;
 
             // ulong.MaxValue as mask means every parameter bit of the status is wanted.
-            var request = new StatusRequest(deviceInfo, interType, ulong.MaxValue);
+            var request = new StatusRequest(deviceInfo, interType, SmartFrame.Modules.DataPro.Commander.StatusBatchHelper.GetDefaultRequestDataType(interType), (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)deviceInfo.UserIfcID.Value, 0, ulong.MaxValue);
             try
             {
                 lock (bufferLock)
@@ -237,7 +237,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
             if (requestAction == null)
                 return null;
 
-            var request = new StatusRequest(deviceInfo, interType, ulong.MaxValue);
+            var request = new StatusRequest(deviceInfo, interType, SmartFrame.Modules.DataPro.Commander.StatusBatchHelper.GetDefaultRequestDataType(interType), (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)deviceInfo.UserIfcID.Value, 0, ulong.MaxValue);
             lock (bufferLock)
             {
                 BufferedRequests.Add(request);
@@ -355,7 +355,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
             try
             {
                 if (deviceInfo.UnitType.IsFamilyUMRR_RR())
-                { BatchHelper.startSensorPositionOutputV2(deviceInfo.BusNr, deviceInfo.DeviceID); }
+                { BatchHelper.startSensorPositionOutputV2(deviceInfo.BusNr, deviceInfo.DeviceID, deviceInfo, 0, (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)deviceInfo.UserIfcID.Value); }
                 else
                 { BatchHelper.startSensorPositionOutput(deviceInfo.BusNr, deviceInfo.DeviceID); }
 
@@ -1259,7 +1259,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                 // A parameter is added only when the bit with its parameter number is set in the
                 // mask.
                 if (CalcUtil.IsBitSet(mask, p.Parameter))
-                    deviceBatch.AddUATEntry(p.Section, p.Parameter, p.EmptyValue);
+                    deviceBatch.AddUATEntry(p.Section, p.Parameter, p.EmptyValue, ReadWriteModes.Read, false);
             }
             BatchHelper.AddDeviceBatch(deviceBatch);
         }
@@ -1271,7 +1271,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
 
         private IStatusResult GetStatusResultByAttributes(IDeviceSWInfo deviceInfo, InterpretationTypes interType, ulong mask, IDeviceStatus source, List<BatchInstruction> parameter)
         {
-            var value = new StatusResult<IDeviceStatus>(deviceInfo, interType, source);
+            var value = new StatusResult<IDeviceStatus>(deviceInfo, interType, source.GetType(), (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)deviceInfo.UserIfcID.Value, 0, source);
             foreach (var p in parameter)
             {
                 if (CalcUtil.IsBitSet(mask, p.Parameter))
@@ -1279,7 +1279,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                     Object buffer = null;
                     // Any unreceived parameter discards the whole result, so partial results are
                     // never returned.
-                    if (!BatchHelper.GetReceivedUATParameterValue(deviceInfo.BusNr, deviceInfo.DeviceID, p.Section, p.Parameter, ref buffer, 0, 0, deviceInfo))
+                    if (!BatchHelper.GetReceivedUATParameterValue(deviceInfo.BusNr, deviceInfo.DeviceID, p.Section, p.Parameter, ref buffer, 0, 0, deviceInfo, 0, (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)deviceInfo.UserIfcID.Value))
                         return null;
                     value.Parameter.SetValue(p.Name, buffer);
                 }

@@ -79,7 +79,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                             requests[new StatusRequest(
                                         device,
                                         info.Item1,
-                                        info.Item2)] = updateTarget;
+                                        SmartFrame.Modules.DataPro.Commander.StatusBatchHelper.GetDefaultRequestDataType(info.Item1), SmartFrame.Basic.SMSInterfaceUtils.InterfaceID.ifcBase, 0, info.Item2)] = updateTarget;
                         }
                     }
                 }
@@ -93,7 +93,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
 
                 // Results are applied while holding the lock on the master's sensor hardware data,
                 // so the updates do not interleave with other code that locks the same object.
-                lock (Master.sensorHWData)
+                lock (Master)
                 {
                     foreach (var request in requests.Keys)
                     {
@@ -235,7 +235,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
         /// <summary>バッチヘルパーの参照を保持するプロパティ。</summary>
         protected SmartFrame.Modules.DataPro.Commander.ParameterBatchHelper BatchHelper => Master?.BatchHelper;
         /// <summary>ReceiveInfoHelperの参照を保持するプロパティ。</summary>
-        protected StatusBatchHelper StatusHelper => Master?.StatusHelper;
+        protected SmartFrame.Modules.DataPro.Commander.StatusBatchHelper StatusHelper => Master?.StatusHelper;
         /// <summary>TISF設定の参照を保持するプロパティ。</summary>
         protected TISF.TISFSettings tisf => Master?.settings?.TISF;
         /// <summary>操作終了状態である場合にtrueを返すプロパティ。</summary>

@@ -107,10 +107,10 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
 
             object result = 0;
             bool ret = BatchHelper.GetReceivedUATParameterValue(bus, deviceid, 3017, 1, ref result, 0, 0, SWInfo, 0, (InterfaceID)SWInfo.UserIfcID.Value);
-            ss.ActiveStatisticsFeatures = ret ? (StatisticsFeatures)StatisticsSettings.getFeatures(Convert.ToInt32(result)) : (StatisticsFeatures)StatisticsSettings.defaultStatisticsFlags;
+            ss.ActiveStatisticsFeatures = ret ? (StatisticsFeatures)StatisticsSettings.getFeatures(Convert.ToInt32(result)) : StatisticsFeatures.ALL_FEATURES;
 
             ret = BatchHelper.GetReceivedUATParameterValue(bus, deviceid, 3017, 4, ref result, 0, 0, SWInfo, 0, (InterfaceID)SWInfo.UserIfcID.Value);
-            ss.ReportInterval = ret ? Convert.ToSingle(result) : StatisticsSettings.defaultReportInterval;
+            ss.ReportInterval = ret ? Convert.ToSingle(result) : 300f;
         }
         /// <summary>
         /// Triggers are all-or-nothing on the device: any configured trigger writes 255 (all bits),
@@ -155,7 +155,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                 return;
 
             bool ret = BatchHelper.GetReceivedUATParameterValue(SWInfo.BusNr, SWInfo.DeviceID, 3017, 2, ref result, 0, 0, SWInfo, 0, (InterfaceID)SWInfo.UserIfcID.Value);
-            ss.ActiveTriggerFeatures = ret ? (TriggerFeatures)TriggerSettings.getFeatures(Convert.ToInt32(result)) : (TriggerFeatures)TriggerSettings.defaultTriggerFlags;
+            ss.ActiveTriggerFeatures = ret ? (TriggerFeatures)TriggerSettings.getFeatures(Convert.ToInt32(result)) : TriggerFeatures.ALL_FEATURES;
         }
 
         public void sendSensorEKTSDGSettings(int sensorKey)
@@ -458,7 +458,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
             int targetListValue = 0;
             if (activate)
             {
-                if (SWInfo.UnitType == UnitType.SensorAndonOSPS20E && SWInfo.VersionMM().IsVersion(800, int.MaxValue))
+                if (SWInfo.UnitType == UnitType.SensorAndonOSPS20E && SWInfo.IsVersion(800, int.MaxValue))
                     targetListValue = (SWInfo.CommunicationType == CommunicationType.XBeneV3) ? 1 : 2;
                 else
                     targetListValue = 1;
@@ -634,6 +634,12 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
             }
             public BGWArguments bgwArguments { get; set; }
             public GlobalEthernetSettings globalEthernetSettings { get; private set; }
+
+            public EthernetBGWDelegateArguments(EthernetWrapper[] wrappers, GlobalEthernetSettings globalEthernetSettings)
+                : base(wrappers)
+            {
+                this.globalEthernetSettings = globalEthernetSettings;
+            }
             /// <summary>
             /// Cast throws InvalidCastException if BatchDevices holds anything that is not an
             /// EthernetWrapper.

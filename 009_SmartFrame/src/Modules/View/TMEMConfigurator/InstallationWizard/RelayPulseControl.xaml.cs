@@ -155,7 +155,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.InstallationWizard
                 else
                 {
                     // Also reached for any sender other than the first two buttons.
-                    RelayPulseSettings.PulseCurveType = (this.RelaySettings != null) ? RelayPulseSettings.PulseCurveTypes.SinglePulse :
+                    RelayPulseSettings.PulseCurveType = (this.RelaySettings != null) ? RelayPulseSettings.PulseCurveTypes.MultiPulse :
                                                                    RelayPulseSettings.PulseCurveTypes.HoldingPulse;
 
                 }
@@ -200,7 +200,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.InstallationWizard
                     case RelayPulseSettings.PulseCurveTypes.HoldingPulse:
                         rbtnPresenceTriggering.IsChecked = true;
                         break;
-                    case RelayPulseSettings.PulseCurveTypes.SinglePulse:
+                    case RelayPulseSettings.PulseCurveTypes.MultiPulse:
                         if (this.RelaySettings != null) rbtnPulseFunction.IsChecked = true;
                         else rbtnPresenceTriggering.IsChecked = true;
                         break;

@@ -230,6 +230,9 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.TISF
             Production = 5,
             Railway = 6,
             Road = 7,
+            Cross = 8,
+            Maintenance = 9,
+            RS422 = 10,
         }
 
 

@@ -795,7 +795,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.TISF
 			s.CoProcessorID = tisfSensSetting.CoProcessorID;
 			s.BusNr = tisf.Bus(tisf.Sensors[key]);
 			s.UnitType = tisfSensSetting.UnitType;
-			s.CommunicationType = tisf.TMIBs.ContainsKey(tisfSensSetting.TMIB) ? CommunicationType.USB : tisf.Topology.getSensorDevType(key).ToCommunicationType();
+			s.CommunicationType = tisf.TMIBs.ContainsKey(tisfSensSetting.TMIB) ? CommunicationType.USB : (CommunicationType)tisf.Topology.getSensorDevType(key);
 			s.Name = tisfSensSetting.HMIName;
 
 			control.UpdateSensorPosition(s.SensorNr, (float)tisfSensSetting.Position.X, (float)tisfSensSetting.Position.Y, tisfSensSetting.Angle);

@@ -1370,7 +1370,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ToolWizard
     {
       UpdateChannelList(true);
       lvCameras.SelectedItem = cam;
-      Master.ForceCameraOrder();
+      Master.ForceCameraOrder(0);
     }
 
     #endregion

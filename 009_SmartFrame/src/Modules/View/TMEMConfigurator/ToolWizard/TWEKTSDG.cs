@@ -162,7 +162,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ToolWizard
             {
                 switch (data.action)
                 {
-                    case SmartFrame.Modules.View.TMEMConfigurator.ControlProxies.SensorSelectProxy.ActionType.Selected:
+                    case SmartFrame.Modules.View.TMEMConfigurator.ControlProxies.SensorSelectProxy.Action.Select:
                         Select(data.key);
                         break;
                 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using SmartFrame.Modules.View.TMEMConfigurator.TISF;
+using SmartFrame.Util;
 
 namespace SmartFrame.Modules.View.TMEMConfigurator.ToolWizard
 {

@@ -915,7 +915,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ToolWizard
             desMCast.DataContext = GlobalEthernetSettings;
 
             // The target label is shown only when the multicast row is visible.
-            desTarget.DeviceName = desMCast.Visibility == Visibility.Visible ? Resources.lbl_TargetHostAddress : string.Empty;
+            desTarget.DeviceName = desMCast.Visibility == Visibility.Visible ? Properties.Resources.lbl_TargetHostAddress : string.Empty;
 
             Master.SensorStatusProxy.reinitDeviceStates();
 

@@ -15,7 +15,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ToolWizard
             {
                 // Only the RS422 working mode leads to the topology page; every other working mode
                 // goes straight to the test-protocol page.
-                if (Master.contextIW.EMWorkingMode == EMWorkingModeEnum.RS422)
+                if (Master.contextIW.EMWorkingMode == TISF.TISFConfiguration.WorkingMode.RS422)
                     return typeof(IWCommunicationTopology_Installation);
                 else
                 {

@@ -810,7 +810,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ToolWizard
 				if (comHelper.rs485ComPortBaudrates.ContainsKey(comport))
 				{
 					// An existing port is set to B_115200. A later Load sets the real rate.
-					RS485Baudrates bdr = RS485Baudrates.B_115200; //just use max baud - will be changed by load setting
+					RS485Baudrates bdr = RS485Baudrates._115200; //just use max baud - will be changed by load setting
 					comHelper.rs485ComPortBaudrates[comport] = new RS485ConnectionSettings.RS485ComPortHelper(comport, bdr, true);
 				}
 				else

@@ -141,7 +141,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ToolWizard
 			// Both renderers raise into this handler. Sensors are matched by SensorNr and TMIBs by
 			// DeviceID; the first match wins, and non-Data actions are ignored.
 			SensorRenderer.HMIExecutorDisplayData displayDataSensor = e as SensorRenderer.HMIExecutorDisplayData;
-			if (displayDataSensor != null && displayDataSensor.action == SensorRenderer.HMIExecutorDisplayData.DataType.Data)
+			if (displayDataSensor != null && displayDataSensor.action == SensorRenderer.HMIExecutorData.Action.DisplayData)
 			{
 				foreach (TWRTCListItem i in SensorList.Items)
 				{
@@ -157,7 +157,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ToolWizard
 			else
 			{
 				TMIBRenderer.HMIExecutorDisplayData displayDataTMIB = e as TMIBRenderer.HMIExecutorDisplayData;
-				if (displayDataTMIB != null && displayDataTMIB.action == TMIBRenderer.HMIExecutorDisplayData.DataType.Data)
+				if (displayDataTMIB != null && displayDataTMIB.action == TMIBRenderer.HMIExecutorData.Action.DisplayData)
 				{
 					foreach (TWRTCListItem i in TMIBList.Items)
 					{

@@ -544,7 +544,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
             {
                 searchControl.Prefix.Content = isFileProvider ? Properties.Resources.IWConfigurationSearchFile : string.Empty;
                 searchControl.InvalidateVisual();
-                ((Root as Wizard).updateButtons());
+                (Root as Wizard).updateButtons();
             }
             // Hidden for file and no-provider because neither one uses the tile cache.
             ResetCache.Visibility = (isFileProvider) || (isNoProvider)? Visibility.Hidden : Visibility.Visible;

@@ -442,7 +442,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                 {
                     if ((i % 16) == 0)
                         mask = rmActiveRelays.Matrix.getRowAsUInt16(i / 16, 0);
-                    if (CalcUtil.IsBitSet<UInt32>(Convert.ToUInt32(mask), i % 16))
+                    if (CalcUtil.IsBitSet(Convert.ToUInt32(mask), i % 16))
                         orderedMask |= (1ul << i);
                 }
 
@@ -691,7 +691,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
             {
                 if ((i % 16) == 0)
                     mask = rm.Matrix.getRowAsUInt16(i / 16, 0);
-                if (CalcUtil.IsBitSet<UInt32>(Convert.ToUInt32(mask), i % 16))
+                if (CalcUtil.IsBitSet(Convert.ToUInt32(mask), i % 16))
                     orderedMask |= (1ul << i);
             }
             return orderedMask;
@@ -920,7 +920,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                 ObservableList<bool> col = new ObservableList<bool>();
                 for (int c = 0; c < 16; c++)
                 {
-                    col.Add(CalcUtil.IsBitSet<UInt64>(s.OutputsActiveFS, (row * 16 + c)));
+                    col.Add(CalcUtil.IsBitSet(s.OutputsActiveFS, (row * 16 + c)));
                 }
                 m.Add(col);
             }

@@ -626,7 +626,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
             }
             switch (data.action)
             {
-                case Generic.Interfaces.HMIExecutionArgs.Action.Select:
+                case ControlProxies.SensorSelectProxy.Action.Select:
                     for (int i = 0; i < SensorSelector.Items.Count; i++)
                     {
                         if (data.key == ((SensorSelector.Items[i] as TMEMConfigurator.TISF.SensorSettings)?.Key ?? -1))
@@ -1170,7 +1170,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
             {
                 return;
             }
-            if (data.action == Generic.Interfaces.HMIExecutionArgs.Action.Select)
+            if (data.action == ControlProxies.RectSelectProxy.Action.SelectAux)
             {
                 ZoneItemSource selected = null, first = null;
                 foreach (object item in data.items)
@@ -1219,7 +1219,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                     var zoneItem = getZoneItemSource(zone.Key);
                     if (zoneItem != null)
                     {
-                        if (data.action == Generic.Interfaces.HMIExecutionArgs.Action.Select)
+                        if (data.action == ControlProxies.RectSelectProxy.Action.SelectAux)
                         {
                             if (!SensorZones.SelectedItems.Contains(zoneItem))
                             {
@@ -1277,7 +1277,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                 ts = tisf.Trigger[oldKey];
                 TISF.LaneSettings ReferenceLane = LaneOfItem(ts);
                 tisf.checkUpdateTrafficDirectionTypes(ReferenceLane);
-                Master.UpdateLaneAssignment(ReferenceLane);
+                Master.UpdateLaneAssignment(ReferenceLane, null);
             }
             SensorZones.Items.Refresh();
         }
@@ -1295,7 +1295,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
 
             Master.removeTrigger(key);
             fillExisting(-1);
-            Master.UpdateLaneAssignment(null);
+            Master.UpdateLaneAssignment(null, null);
             SensorZones.Items.Refresh();
             return true;
         }

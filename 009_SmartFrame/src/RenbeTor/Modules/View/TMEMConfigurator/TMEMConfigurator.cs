@@ -73,7 +73,8 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
         CONNECTED,
         ERROR,
         OPEN,
-        INITIALIZED
+        INITIALIZED,
+        DISCONNECTED
     }
 
     /// <summary>

@@ -83,7 +83,7 @@ namespace SmartFrame.Modules.DataPro.Commander
             /// <param name="mask">The mask indicating the status values requested (bits) for the given type.</param>
             /// <param name="ifcID">The interface ID to be used in the requests.</param>
             /// <param name="forVersion">The interface version to be used in the requests. Negative values identify a version check that is performed right before a result is fetched from the device.</param>
-            public RequestTemplate(InterpretationTypes type, ulong mask, SmartFrame.Basic.SMSInterfaceUtils.InterfaceID ifcID, int forVersion)
+            public RequestTemplate(InterpretationTypes type, ulong mask, SmartFrame.Basic.SMSInterfaceUtils.InterfaceID ifcID = SmartFrame.Basic.SMSInterfaceUtils.InterfaceID.ifcBase, int forVersion = 0)
             {
                 Type = type;
                 Mask = mask;

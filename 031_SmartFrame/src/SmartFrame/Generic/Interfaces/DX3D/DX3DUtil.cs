@@ -35,9 +35,14 @@ namespace SmartFrame.Generic.Interfaces.DX3D
       /// <summary>
       /// Scales only X and Y to pixels; Z is passed through unscaled.
       /// </summary>
-      public static Vector3 getVector(this Point p, double Z, double dpiScalingToPixel)
+      public static Vector3 getVector(this Point p, double Z = 0.0, double dpiScalingToPixel = 1.0)
       {
          return new Vector3((float)(p.X * dpiScalingToPixel), (float)(p.Y * dpiScalingToPixel), (float)Z);
+      }
+
+      public static Vector3 getVector(this Point p, double Z, SmartFrame.Generic.Interfaces.IDpiScaling dpiScaling)
+      {
+         return getVector(p, Z, dpiScaling?.DpiScalingToPixel ?? 1.0);
       }
 
       public static Point getPoint(double X, double Y, double dpiScalingToPixel)

@@ -14,6 +14,8 @@ using Res = SmartFrame.Modules.View.TMEMConfigurator.Properties.Resources;
 
 namespace SmartFrame.Modules.View.TMEMConfigurator.AutoDetect.Controls
 {
+    using CommunicationType = SmartFrame.App.Forms.Connection.CommunicationType;
+    using SmartFrame.Modules.View.TMEMConfigurator.Helper;
     public partial class AutoDetectSensorControl : UserControl
     {
        /// <summary>
@@ -262,7 +264,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.AutoDetect.Controls
                 }
             }
 
-            var selector = ConnectionTypeSelector.Create(DetectedSensor.DetectedDeviceType, availableCommDict, Window.GetWindow(this));
+            var selector = ConnectionTypeSelector.Create(DetectedSensor.DetectedDeviceType.ToCommunicationType(), availableCommDict, Window.GetWindow(this));
             // start select forcibly
             selector.ShowDialog();
             // Only a dialog closed with true applies a choice; cancel or close changes nothing.

@@ -231,7 +231,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.AutoDetect.Controls
             {
                 // On a board with isRelay64Version set, the incomplete-detection text is wrapped
                 // in the fetching-parameter message; otherwise it is shown as it is.
-                string detectionString = DetectedTMIB.GetIncompleteDetectionString();
+                string detectionString = DetectedTMIB.GetIncompleteDetectionString(true, true);
                 (e.OriginalSource as Label).ToolTip = DetectedTMIB.TMIBStatus.isRelay64Version ? string.Format(Properties.Resources.str_FetchingRequiredParameter, detectionString) : detectionString;
             }
         }

@@ -4,6 +4,7 @@ using System.Windows.Controls;
 
 namespace SmartFrame.Modules.View.TMEMConfigurator.AutoDetect.Controls
 {
+    using CommunicationType = SmartFrame.App.Forms.Connection.CommunicationType;
     /// <summary>
     /// Interaction logic for ConnectionTypeSelector.xaml
     /// </summary>
@@ -120,7 +121,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.AutoDetect.Controls
                 {
                     return CommunicationType.CAN;
                 }
-                return CommunicationType.NONE;
+                return CommunicationType.UNDEFINED;
             }
         }
 

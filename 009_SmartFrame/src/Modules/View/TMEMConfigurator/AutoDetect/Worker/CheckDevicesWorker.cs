@@ -20,7 +20,7 @@ using SmartFrame.Modules.View.SMSCommand;
 using SmartFrame.Modules.View.TMEMConfigurator.Helper;
 using SmartFrame.Modules.View.TMEMConfigurator.Properties;
 using SmartFrame.Modules.View.TMEMConfigurator.TISF;
-using StatusBatchHelper = SmartFrame.Modules.View.TMEMConfigurator.Helper.StatusBatchHelper;
+using StatusBatchHelper = SmartFrame.Modules.DataPro.Commander.StatusBatchHelper;
 
 namespace SmartFrame.Modules.View.TMEMConfigurator.AutoDetect.Worker
 {
@@ -167,7 +167,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.AutoDetect.Worker
         if (s.IsDetectionComplete || !s.HasValidConnection || ConnectionInBootloader(s))
           continue;
 
-        var ifcId = Unit.GetIfc(s.DetectedUnitType);
+        var ifcId = Unit.GetPossibleIfc(s.DetectedUnitType).FirstOrDefault();
         additionalRequests[s.DeviceSerial] = new List<StatusRequest>();
 
         // With an unknown type, the same serial is probed as UIB, MB, WIB and EIB; only the
@@ -177,17 +177,17 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.AutoDetect.Worker
           if (!s.OriginalValues.WPS.IsDefined)
             s.OriginalValues.WPS = new DefinedValue<int>(0, true);
 
-          typeRequests.Add(new Tuple<uint, StatusRequest>(s.DeviceSerial, new StatusRequest(s.ToDeviceInfo(UnitType.UIB), InterpretationTypes.IT_PDIInfo, typeof(PDIInfo), InterfaceID.UIBDEFAULT, activeMask: 16ul)));
-          typeRequests.Add(new Tuple<uint, StatusRequest>(s.DeviceSerial, new StatusRequest(s.ToDeviceInfo(UnitType.MB), InterpretationTypes.IT_TMInterfaceInfo, typeof(TMInterfaceInfo), activeMask: StatusBatchHelper.GetUpdateMask(InterpretationTypes.IT_TMInterfaceConfig))));
-          typeRequests.Add(new Tuple<uint, StatusRequest>(s.DeviceSerial, new StatusRequest(s.ToDeviceInfo(UnitType.WIB), InterpretationTypes.IT_TMInterfaceInfo, typeof(TMInterfaceInfo), InterfaceID.WIB, activeMask: StatusBatchHelper.GetUpdateMask(InterpretationTypes.IT_TMInterfaceConfig))));
-          typeRequests.Add(new Tuple<uint, StatusRequest>(s.DeviceSerial, new StatusRequest(s.ToDeviceInfo(UnitType.EIB), InterpretationTypes.IT_TMInterfaceInfo, typeof(TMInterfaceInfo), InterfaceID.EIB, activeMask: StatusBatchHelper.GetUpdateMask(InterpretationTypes.IT_TMInterfaceConfig))));
+          typeRequests.Add(new Tuple<uint, StatusRequest>(s.DeviceSerial, new StatusRequest(s.ToDeviceInfo(UnitType.UIB), InterpretationTypes.IT_PDIInfo, typeof(PDIInfo), InterfaceID.UIBDEFAULT, 0, 16ul)));
+          typeRequests.Add(new Tuple<uint, StatusRequest>(s.DeviceSerial, new StatusRequest(s.ToDeviceInfo(UnitType.MB), InterpretationTypes.IT_TMInterfaceInfo, typeof(TMInterfaceInfo), InterfaceID.ifcBase, 0, StatusBatchHelper.GetDefaultUpdateMask(InterpretationTypes.IT_TMInterfaceConfig))));
+          typeRequests.Add(new Tuple<uint, StatusRequest>(s.DeviceSerial, new StatusRequest(s.ToDeviceInfo(UnitType.WIB), InterpretationTypes.IT_TMInterfaceInfo, typeof(TMInterfaceInfo), InterfaceID.WIB, 0, StatusBatchHelper.GetDefaultUpdateMask(InterpretationTypes.IT_TMInterfaceConfig))));
+          typeRequests.Add(new Tuple<uint, StatusRequest>(s.DeviceSerial, new StatusRequest(s.ToDeviceInfo(UnitType.EIB), InterpretationTypes.IT_TMInterfaceInfo, typeof(TMInterfaceInfo), InterfaceID.EIB, 0, StatusBatchHelper.GetDefaultUpdateMask(InterpretationTypes.IT_TMInterfaceConfig))));
         }
         else
         {
           var defaultDevice = s.ToDeviceInfo();
           var dev = Master?.GetValidDeviceProxy(s.validProxyKey);
           var pdiMask = 4096ul;
-          var tmMask = StatusBatchHelper.GetUpdateMask(InterpretationTypes.IT_InfoRequest) | StatusBatchHelper.GetUpdateMask(InterpretationTypes.IT_UserConfiguration) | StatusBatchHelper.GetUpdateMask(InterpretationTypes.IT_InApplicationTiming) | StatusBatchHelper.GetUpdateMask(InterpretationTypes.IT_TEMID) | StatusBatchHelper.GetUpdateMask(InterpretationTypes.IT_ExtendedSystemSpecs) | StatusBatchHelper.GetUpdateMask(InterpretationTypes.IT_InApplicationExtendedTiming);
+          var tmMask = StatusBatchHelper.GetDefaultUpdateMask(InterpretationTypes.IT_InfoRequest) | StatusBatchHelper.GetDefaultUpdateMask(InterpretationTypes.IT_UserConfiguration) | StatusBatchHelper.GetDefaultUpdateMask(InterpretationTypes.IT_InApplicationTiming) | StatusBatchHelper.GetDefaultUpdateMask(InterpretationTypes.IT_TEMID) | StatusBatchHelper.GetDefaultUpdateMask(InterpretationTypes.IT_ExtendedSystemSpecs) | StatusBatchHelper.GetDefaultUpdateMask(InterpretationTypes.IT_InApplicationExtendedTiming);
 
           if (dev != null)
           {
@@ -199,13 +199,13 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.AutoDetect.Worker
           }
 
           if (0 != pdiMask)
-            additionalRequests[s.DeviceSerial].Add(new StatusRequest(defaultDevice, InterpretationTypes.IT_PDIInfo, typeof(PDIInfo), ifcId, activeMask: pdiMask));
+            additionalRequests[s.DeviceSerial].Add(new StatusRequest(defaultDevice, InterpretationTypes.IT_PDIInfo, typeof(PDIInfo), ifcId, 0, pdiMask));
           if (0 != tmMask)
-            additionalRequests[s.DeviceSerial].Add(new StatusRequest(defaultDevice, InterpretationTypes.IT_TMInterfaceInfo, typeof(TMInterfaceInfo), ifcId, activeMask: tmMask));
+            additionalRequests[s.DeviceSerial].Add(new StatusRequest(defaultDevice, InterpretationTypes.IT_TMInterfaceInfo, typeof(TMInterfaceInfo), ifcId, 0, tmMask));
 
           // Requests only the bits of 283 that are not yet initialized; with no proxy all of them
           // are requested.
-          additionalRequests[s.DeviceSerial].Add(new StatusRequest(defaultDevice, InterpretationTypes.IT_InterfaceInfo, typeof(TMInterfaceInfo), ifcId, activeMask: ~(dev?.TMStatus()?.InitializedFields ?? 0) & 283ul));
+          additionalRequests[s.DeviceSerial].Add(new StatusRequest(defaultDevice, InterpretationTypes.IT_InterfaceInfo, typeof(TMInterfaceInfo), ifcId, 0, ~(dev?.TMStatus()?.InitializedFields ?? 0) & 283ul));
         }
       }
 
@@ -238,7 +238,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.AutoDetect.Worker
 
       if (additionalRequests.Count > 0)
       {
-        await (StatusHelper?.UpdateRequestsAsync(additionalRequests.Values.SelectMany(a => a), 2000, 500, ignoreInterval: this) ?? Task.FromResult(false));
+        await (StatusHelper?.UpdateRequestsAsync(additionalRequests.Values.SelectMany(a => a), 2000, 500, caller: this) ?? Task.FromResult(false));
 
         foreach (var s in DetectedSensors.Values)
         {
@@ -319,9 +319,9 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.AutoDetect.Worker
             }
             else
             {
-              BatchHelper?.AddUATToBatch(bus, id, 3016, 1, 0, MessageType.TRIGGER_RESPONSE, devMBSB);
-              BatchHelper?.AddUATToBatch(bus, id, 3016, 10, 0, MessageType.TRIGGER_RESPONSE, devMBSB);
-              BatchHelper?.AddUATToBatch(bus, id, 3016, 7, 0, MessageType.TRIGGER_RESPONSE, devMBSB);
+              BatchHelper?.AddUATToBatch(bus, id, 3016, 1, 0, MessageType.TRIGGER_RESPONSE, devMBSB, 0, (InterfaceID)devMBSB.UserIfcID.Value);
+              BatchHelper?.AddUATToBatch(bus, id, 3016, 10, 0, MessageType.TRIGGER_RESPONSE, devMBSB, 0, (InterfaceID)devMBSB.UserIfcID.Value);
+              BatchHelper?.AddUATToBatch(bus, id, 3016, 7, 0, MessageType.TRIGGER_RESPONSE, devMBSB, 0, (InterfaceID)devMBSB.UserIfcID.Value);
             }
             break;
           case UnitType.UIB1000:
@@ -386,14 +386,14 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.AutoDetect.Worker
           case UnitType.MB:
             if (VersionUtil.IsVersion(devInfo, 600))
             {
-              if (BatchHelper?.GetReceivedUATParameterValue(bus, id, 2000, 104, ref o, 0, 0, devInfo) == true)
+              if (BatchHelper?.GetReceivedUATParameterValue(bus, id, 2000, 104, ref o, 0, 0, devInfo, 0, (InterfaceID)devInfo.UserIfcID.Value) == true)
               {
                 // A raw value of 0 is passed as 1300 and anything else as 2000, which CheckDBM
                 // maps to 13 and 20.
                 CheckDBM(ds, (Convert.ToInt32(o) == 0 ? 1300 : 2000));
                 anyRead = true;
               }
-              if (BatchHelper?.GetReceivedUATParameterValue(bus, id, 2000, 100, ref o, 0, 0, devInfo) == true)
+              if (BatchHelper?.GetReceivedUATParameterValue(bus, id, 2000, 100, ref o, 0, 0, devInfo, 0, (InterfaceID)devInfo.UserIfcID.Value) == true)
               {
                 anyRead = true;
                 var fShift = Convert.ToInt32(o);
@@ -405,14 +405,14 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.AutoDetect.Worker
             {
               object o1 = null;
 
-              if (BatchHelper?.GetReceivedUATParameterValue(bus, id, 3016, 7, ref o, 0, 0, devInfo) == true)
+              if (BatchHelper?.GetReceivedUATParameterValue(bus, id, 3016, 7, ref o, 0, 0, devInfo, 0, (InterfaceID)devInfo.UserIfcID.Value) == true)
               {
                 CheckDBM(ds, (Convert.ToInt32(o) == 0 ? 1300 : 2000));
                 anyRead = true;
               }
               // The band needs both 3016/10 and 3016/1; if either is missing, band and antenna
               // keep their previous values.
-              if (BatchHelper?.GetReceivedUATParameterValue(bus, id, 3016, 10, ref o, 0, 0, devInfo) == true && BatchHelper?.GetReceivedUATParameterValue(bus, id, 3016, 1, out o1, 0, 0, devInfo) == true)
+              if (BatchHelper?.GetReceivedUATParameterValue(bus, id, 3016, 10, ref o, 0, 0, devInfo, 0, (InterfaceID)devInfo.UserIfcID.Value) == true && BatchHelper?.GetReceivedUATParameterValue(bus, id, 3016, 1, ref o1, 0, 0, devInfo, 0, (InterfaceID)devInfo.UserIfcID.Value) == true)
               {
                 anyRead = true;
                 var f = Convert.ToUInt32(o1);
@@ -451,12 +451,12 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.AutoDetect.Worker
             }
             break;
           case UnitType.SB:
-            if (BatchHelper?.GetReceivedUATParameterValue(bus, id, 2000, 104, ref o, 0, 0, devInfo) == true)
+            if (BatchHelper?.GetReceivedUATParameterValue(bus, id, 2000, 104, ref o, 0, 0, devInfo, 0, (InterfaceID)devInfo.UserIfcID.Value) == true)
             {
               CheckDBM(ds, (Convert.ToInt32(o) == 0 ? 1300 : 2000));
               anyRead = true;
             }
-            if (BatchHelper?.GetReceivedUATParameterValue(bus, id, 2000, 100, ref o, 0, 0, devInfo) == true)
+            if (BatchHelper?.GetReceivedUATParameterValue(bus, id, 2000, 100, ref o, 0, 0, devInfo, 0, (InterfaceID)devInfo.UserIfcID.Value) == true)
             {
               anyRead = true;
               var fShift = Convert.ToInt32(o);

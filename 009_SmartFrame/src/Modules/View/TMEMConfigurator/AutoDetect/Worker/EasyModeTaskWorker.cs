@@ -1,7 +1,7 @@
 using SmartFrame.Basic;
 using SmartFrame.Modules.DataPro.Commander;
 using SmartFrame.Modules.View.TMEMConfigurator.Helper;
-using StatusBatchHelper = SmartFrame.Modules.View.TMEMConfigurator.Helper.StatusBatchHelper;
+using StatusBatchHelper = SmartFrame.Modules.DataPro.Commander.StatusBatchHelper;
 
 namespace SmartFrame.Modules.View.TMEMConfigurator.AutoDetect.Worker
 {

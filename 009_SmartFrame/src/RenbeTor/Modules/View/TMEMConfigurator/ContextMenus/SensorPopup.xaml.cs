@@ -35,7 +35,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ContextMenus
             InitializeComponent();
             lblSensorPitch.Content = Properties.Resources.lblSensorPopup_Pitch + " [" + HMIUnitConverter.angleConverterDeg.UnitText + "]";
             lblSensorRoll.Content = Properties.Resources.lblSensorPopup_Roll + " [" + HMIUnitConverter.angleConverterDeg.UnitText + "]";
-            lblSensorTemp.Content = Properties.Resources.lblSensorPopup_Temp + " [" + CANSpecHelper.DataUnitToString(DataUnit.dbm_m2) + "]";
+            lblSensorTemp.Content = Properties.Resources.lblSensorPopup_Temp + " [" + CANSpecHelper.DataUnitToString(DataUnit._degC) + "]";
             // Both subscriptions are made here and no handler is removed in this class, so the
             // handlers stay attached for as long as the proxy and settings live.
             Master.SensorStatusProxy.Execute += SensorStatusProxy_Execute;

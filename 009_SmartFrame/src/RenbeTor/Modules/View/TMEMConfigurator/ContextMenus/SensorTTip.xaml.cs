@@ -27,7 +27,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ContextMenus
 
             // Exactly one of the two power labels is visible; any value other than m20dBm shows
             // lb13.
-            if (DBMSelection.m20dBm == s.PowerSelector)
+            if (DBMSelection.HighPower == s.PowerSelector)
             {
                 this.lb20.Visibility = System.Windows.Visibility.Visible;
                 this.lb13.Visibility = System.Windows.Visibility.Hidden;
@@ -40,7 +40,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ContextMenus
 
             // The band label combines the raw band value with the frequency looked up from band,
             // unit type and sensor type.
-            lbfb.Content = $"{Properties.Resources.str_WaveForm}{s.FrequencyBand} ({Properties.Resources.str_FrequencyBand}{SensorFrequencyUtil.FI(s.FrequencyBand, s.UnitType, s.SensorType)})";
+            lbfb.Content = $"{Properties.Resources.str_WaveForm}{s.FrequencyBand} ({Properties.Resources.str_FrequencyBand}{SensorFrequencyUtil.FI(s.FrequencyBand, s.UnitType, s.SensorType, s.SensorID)})";
 
             txtType.Text = SensorAddProxy.getHMIType(s.SensorType).ToString();
         }

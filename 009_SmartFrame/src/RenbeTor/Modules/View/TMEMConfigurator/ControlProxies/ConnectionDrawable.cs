@@ -139,8 +139,8 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
                 if (line != null)
                 {
                     List<Vector3> points = line.nodeChains[0];
-                    points[0] = Util.getVector(Start.Position);
-                    points[1] = Util.getVector(End.Position);
+                    points[0] = SmartFrame.Generic.Interfaces.DX3D.Util.getVector(Start.Position);
+                    points[1] = SmartFrame.Generic.Interfaces.DX3D.Util.getVector(End.Position);
 
                     // A switched-off link is drawn at alpha 50 of 255 instead of being hidden, so
                     // it stays visible and clickable.

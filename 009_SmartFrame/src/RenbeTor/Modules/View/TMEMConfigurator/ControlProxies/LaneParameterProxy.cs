@@ -778,7 +778,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
         // Remove returns false for nodes that have no control point yet, so only new nodes are
         // created. What is left in the set afterwards has no node any more.
         if (!toRemove.Remove( p.Key ))
-          LaneCtrl.createCP( p.Key ).state = ControlPoint.States.UnSelectable;
+          LaneCtrl.createCP( p.Key ).state = ControlPoint.States.Fixed;
       }
 
       foreach (int cpId in toRemove)
@@ -819,13 +819,13 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
       if (null == cPoint)
       {
         cPoint = LaneCtrl.createCP( leftMarkerId );
-        cPoint.state = ControlPoint.States.UnSelectable;
+        cPoint.state = ControlPoint.States.Fixed;
       }
       cPoint = LaneCtrl.getCP( rightMarkerId );
       if (null == cPoint)
       {
         cPoint = LaneCtrl.createCP( rightMarkerId );
-        cPoint.state = ControlPoint.States.UnSelectable;
+        cPoint.state = ControlPoint.States.Fixed;
       }
 
       if (allowAddLanes)
@@ -983,7 +983,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
         j--;
       }
 
-      LaneRenderer.CalcLane calcedLane = TMEMControl.lanesRenderer.getCalculatedLane( s );
+      CalculatedLane calcedLane = TMEMControl.lanesRenderer.getCalculatedLane( s );
 
       // Every marker id from splitLaneId down to just above addMLineId is shown but cannot be
       // selected.
@@ -991,7 +991,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
       {
         if (null != LaneCtrl.getCP( j ))
         {
-          LaneCtrl.getCP( j ).state = ControlPoint.States.Normal | ControlPoint.States.UnSelectable;
+          LaneCtrl.getCP( j ).state = ControlPoint.States.Normal | ControlPoint.States.Fixed;
         }
       }
 

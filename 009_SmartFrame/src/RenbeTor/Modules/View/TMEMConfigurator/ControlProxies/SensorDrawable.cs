@@ -136,7 +136,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
                 // Alpha 100 of 255 draws the displacement line semi-transparent.
                 line.color = System.Drawing.Color.FromArgb(100, EMCONSTS.PROXY_COLOR_DISPLACEMENT);
                 line.nodeChains = new List<List<Vector3>>();
-                line.nodeChains.Add(new List<Vector3>() { Util.getVector(Position), Util.getVector(DisplacedPosition) });
+                line.nodeChains.Add(new List<Vector3>() { SmartFrame.Generic.Interfaces.DX3D.Util.getVector(Position), SmartFrame.Generic.Interfaces.DX3D.Util.getVector(DisplacedPosition) });
 
 
                 dotCircle.Sprite = new Sprite(renderer.DX3Ddevice);
@@ -175,7 +175,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
                 {
                     // The label offset is given in unscaled units and converted to pixels, e.g. 10
                     // at a scale of 1.5 puts it 15 pixels right of the dot.
-                    text.Position = Util.getVector(new Point(DisplacedPosition.X + NAME_OFFSET_X * pixel, DisplacedPosition.Y + NAME_OFFSET_Y * pixel), unit: unit);
+                    text.Position = SmartFrame.Generic.Interfaces.DX3D.Util.getVector(new Point(DisplacedPosition.X + NAME_OFFSET_X * pixel, DisplacedPosition.Y + NAME_OFFSET_Y * pixel), 0.0, unit);
                 }
 
                 SmartFrame.Generic.DX3D.DX3DLine line = objects[1] as SmartFrame.Generic.DX3D.DX3DLine;
@@ -183,14 +183,14 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
                 {
                     List<Vector3> points = line.nodeChains[0];
                     // Line points are written without unit conversion, unlike the label and dot.
-                    points[0] = Util.getVector(Position);
-                    points[1] = Util.getVector(DisplacedPosition);
+                    points[0] = SmartFrame.Generic.Interfaces.DX3D.Util.getVector(Position);
+                    points[1] = SmartFrame.Generic.Interfaces.DX3D.Util.getVector(DisplacedPosition);
                 }
 
                 DX3DSprite dotCircle = objects[2] as DX3DSprite;
                 if (dotCircle != null)
                 {
-                    dotCircle.Position = Util.getVector(new Point(DisplacedPosition.X - (dotCircle.Size.Width / 2), DisplacedPosition.Y - (dotCircle.Size.Width / 2)), unit: unit);
+                    dotCircle.Position = SmartFrame.Generic.Interfaces.DX3D.Util.getVector(new Point(DisplacedPosition.X - (dotCircle.Size.Width / 2), DisplacedPosition.Y - (dotCircle.Size.Width / 2)), 0.0, unit);
 
                     SolidBrush sBrush = Color as SolidBrush;
                     if (sBrush != null)

@@ -199,7 +199,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
             // The arguments given as -1 are not taken from any selection; only the bus, device ID
             // and unit type come from the inputs above.
             DeviceHWInfo activeDevice = new DeviceHWInfo(-1, bus, deviceID, -1, selectedUnit);
-            requests.Add(new StatusRequest(activeDevice, selectedStatus, StatusBatchHelper.GetDefaultRequestDataType(selectedStatus), ifc, 0, StatusBatchHelper.GetUpdateMask(selectedStatus)));
+            requests.Add(new StatusRequest(activeDevice, selectedStatus, SmartFrame.Modules.DataPro.Commander.StatusBatchHelper.GetDefaultRequestDataType(selectedStatus), ifc, 0, SmartFrame.Modules.DataPro.Commander.StatusBatchHelper.GetDefaultUpdateMask(selectedStatus)));
 
             // Sends a single request. The results are printed in request order once the update
             // call returns.
