@@ -232,7 +232,8 @@ namespace SmartFrame.Tests.View_TMStatisticViewer
             for (int i = 0; i < 30 && rows.Count < 2; i++)
             {
                 Thread.Sleep(100);
-                rows = Rows(control, cols);
+                // the rows are added from the export's worker: a read that meets an insert is repeated
+                try { rows = Rows(control, cols); } catch (InvalidOperationException) { }
             }
             Assert.Equal(new[] { "? 44 90 90.0 NaN", "1 42 72.5 72.5 4.6" }, rows);
 

@@ -45,7 +45,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
         /// <summary>
         /// Resource manager needed for the unit type helper method dor conversion of unit type to string.
         /// </summary>
-        private ResourceManager RMUnitTypes { get; } = HelperMethods.Instance.GetResourceManager(typeof(SensorBeamTypes));
+        private ResourceManager RMUnitTypes { get; } = SmartFrame.Basic.LocalizationUtil.GetResourceManager(typeof(SensorBeamTypes));
 
         #endregion Properties
 

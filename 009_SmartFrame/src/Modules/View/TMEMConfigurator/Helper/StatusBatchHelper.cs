@@ -340,14 +340,14 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
             if (deviceInfo.UnitType.IsFamilyUMRR_RR())
             { GetResultByAttributes(deviceInfo, new PDIInfo(), InterpretationTypes.PDIInfo, (ulong)0x10de); }
             else
-            { BatchHelper.UpdateFWandSNr(deviceInfo.BusNr, deviceInfo.DeviceID); }
+            { BatchHelper.signalSensorsToSendSerial(deviceInfo.BusNr, deviceInfo.DeviceID, true); }
         }
         private void RequestSWInfo(IDeviceSWInfo deviceInfo)
         {
             if (deviceInfo.UnitType.IsFamilyUMRR_RR())
             { GetResultByAttributes(deviceInfo, new SoftwareInfo(), InterpretationTypes.SWInfo, (ulong)0x1800f); }
             else
-            { BatchHelper.UpdateFWandSNr(deviceInfo.BusNr, deviceInfo.DeviceID); }
+            { BatchHelper.signalSensorsToSendSerial(deviceInfo.BusNr, deviceInfo.DeviceID, true); }
         }
 
         private void RequestSensorPosition(IDeviceSWInfo deviceInfo)
