@@ -3,26 +3,14 @@ using System.Runtime.Serialization;
 
 namespace SmartFrame.Modules.View.TMStatisticViewer.Settings
 {
+    /// <summary>
+    /// The per-vehicle grid keeps what the statistic message grid keeps: its columns and its auto export.
+    /// </summary>
     [Serializable]
-    public class PVRViewerSettings : TMStatViewGridSettings, ISerializable
+    public class PVRViewerSettings : StatMessageViewerSettings
     {
-        private AutoExportSettings autoExportSettings = new AutoExportSettings();
-        public AutoExportSettings AutoExportSettings { get { return autoExportSettings; } set { autoExportSettings = value; } }
-
         public PVRViewerSettings() : base() { }
         public PVRViewerSettings(SerializationInfo info, StreamingContext context)
-            : base(info, context)
-        {
-            try
-            {
-                autoExportSettings = (AutoExportSettings)info.GetValue("AutoExportSettings", typeof(AutoExportSettings));
-            }
-            catch { }
-        }
-        void ISerializable.GetObjectData(SerializationInfo info, StreamingContext context)
-        {
-            GetObjectData(info, context);
-            info.AddValue("AutoExportSettings", autoExportSettings, typeof(AutoExportSettings));
-        }
+            : base(info, context) { }
     }
 }
