@@ -116,23 +116,7 @@ namespace SmartFrame.Tests.View_DataRecorder
             var own = new DataRecorderSettings();
             own.Devices.Add(3, new DataRecorderDevice(3) { BusNr = 1, CoProcessorID = 52, FilterStatistics = true, EndlessLoop = true });
             own.FiltersPerUnit[UnitType.UMRR_11].ObjectStartID = 0x520;
-            string desktop = Path.GetTempFileName();
-            var list = SettingsManager.Instance.AppSettings.ModuleManagerSettings.ModuleSettingsList;
-            list.Add(own);
-            ModuleSettings loaded;
-            try
-            {
-                Assert.True(SettingsManager.Instance.SaveDesktop(desktop));
-                Assert.True(SettingsManager.Instance.LoadDesktop(desktop));
-            }
-            finally
-            {
-                list = SettingsManager.Instance.AppSettings.ModuleManagerSettings.ModuleSettingsList;
-                loaded = list.Last();
-                list.Remove(loaded);
-                list.Remove(own);
-                File.Delete(desktop);
-            }
+            ModuleSettings loaded = DesktopRoundTrip.SaveAndLoad(own);
 
             Assert.Equal("View_DataRecorder.dll", Path.GetFileName(loaded.AssemblyName.Replace('\\', '/')));
             var restored = new DataRecorderSettings(loaded);

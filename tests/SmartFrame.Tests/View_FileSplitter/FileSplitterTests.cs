@@ -25,23 +25,7 @@ namespace SmartFrame.Tests.View_FileSplitter
         public void TheDesktopKeepsTheView()
         {
             var own = new FileSplitterSettings();
-            string desktop = Path.GetTempFileName();
-            var list = SettingsManager.Instance.AppSettings.ModuleManagerSettings.ModuleSettingsList;
-            list.Add(own);
-            ModuleSettings loaded;
-            try
-            {
-                Assert.True(SettingsManager.Instance.SaveDesktop(desktop));
-                Assert.True(SettingsManager.Instance.LoadDesktop(desktop));
-            }
-            finally
-            {
-                list = SettingsManager.Instance.AppSettings.ModuleManagerSettings.ModuleSettingsList;
-                loaded = list.Last();
-                list.Remove(loaded);
-                list.Remove(own);
-                File.Delete(desktop);
-            }
+            ModuleSettings loaded = DesktopRoundTrip.SaveAndLoad(own);
             Assert.Equal("View_FileSplitter.dll", Path.GetFileName(loaded.AssemblyName.Replace('\\', '/')));
             Assert.Equal("${ModuleName}", new FileSplitterSettings(loaded).Name);
         }

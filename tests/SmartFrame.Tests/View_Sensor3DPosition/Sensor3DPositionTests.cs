@@ -48,23 +48,7 @@ namespace SmartFrame.Tests.View_Sensor3DPosition
         public void TheDesktopKeepsTheView()
         {
             var own = new Sensor3DPositionSettings();
-            string desktop = Path.GetTempFileName();
-            var list = SettingsManager.Instance.AppSettings.ModuleManagerSettings.ModuleSettingsList;
-            list.Add(own);
-            ModuleSettings loaded;
-            try
-            {
-                Assert.True(SettingsManager.Instance.SaveDesktop(desktop));
-                Assert.True(SettingsManager.Instance.LoadDesktop(desktop));
-            }
-            finally
-            {
-                list = SettingsManager.Instance.AppSettings.ModuleManagerSettings.ModuleSettingsList;
-                loaded = list.Last();
-                list.Remove(loaded);
-                list.Remove(own);
-                File.Delete(desktop);
-            }
+            ModuleSettings loaded = DesktopRoundTrip.SaveAndLoad(own);
             Assert.Equal("View_Sensor3DPosition.dll", Path.GetFileName(loaded.AssemblyName.Replace('\\', '/')));
             // interpreted data in, commands out
             var restored = new Sensor3DPositionSettings(loaded);

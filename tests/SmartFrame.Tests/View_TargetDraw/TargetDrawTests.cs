@@ -38,23 +38,7 @@ namespace SmartFrame.Tests.View_TargetDraw
         public void TheDesktopKeepsTheViewSettings()
         {
             var own = new TargetDrawSettings { GridCellWidth = 25f, ShowPolygons = false, CameraLocation = new Vector3(1, 2, 3) };
-            string desktop = Path.GetTempFileName();
-            var list = SettingsManager.Instance.AppSettings.ModuleManagerSettings.ModuleSettingsList;
-            list.Add(own);
-            ModuleSettings loaded;
-            try
-            {
-                Assert.True(SettingsManager.Instance.SaveDesktop(desktop));
-                Assert.True(SettingsManager.Instance.LoadDesktop(desktop));
-            }
-            finally
-            {
-                list = SettingsManager.Instance.AppSettings.ModuleManagerSettings.ModuleSettingsList;
-                loaded = list.Last();
-                list.Remove(loaded);
-                list.Remove(own);
-                File.Delete(desktop);
-            }
+            ModuleSettings loaded = DesktopRoundTrip.SaveAndLoad(own);
 
             // the module manager finds the assembly by name and rebuilds the settings class from it
             Assert.Equal("View_TargetDraw.dll", Path.GetFileName(loaded.AssemblyName.Replace('\\', '/')));
