@@ -18,6 +18,14 @@ namespace SmartFrame.Modules.View.TMConfigurator
         /// </summary>
         public static int VirtualClassVersion = 2;
 
+        /// <summary>
+        /// Virtual class IDs; 0 is the class of unclassified objects.
+        /// </summary>
+        public enum virtualClasses
+        {
+            eUnknown = 0
+        }
+
         public static SensorObjectClassMapping MappingToVersion1 = null;
 
         protected UInt16 usedEmbedded = 0;

@@ -872,5 +872,6 @@ namespace SmartFrame
         C2A = 669,
         V3C = 670,
         C201U = 671,
+        Camera = 672,
     }
 }

@@ -63,6 +63,29 @@ namespace SmartFrame
             return string.Format("{0} dBm", dbm);
         }
 
+        /// <summary>
+        /// Default mounting of a sensor: the elevation and height (m) a new sensor gets, the same
+        /// for every beam type (the defaults of the TMEM sensor settings).
+        /// </summary>
+        public static float getDefElevation(SensorBeamTypes beamType)
+        {
+            return -3f;
+        }
+
+        public static float getDefMountingHeight(SensorBeamTypes beamType)
+        {
+            return 6f;
+        }
+
+        /// <summary>
+        /// True where the bandwidth is not selectable: only the UMRR-0C-11 family reports and
+        /// switches its bandwidth.
+        /// </summary>
+        public static bool FixedBandwidth(UnitType unitType, SensorBeamTypes beamType)
+        {
+            return !Unit.IsFamilyUMRR_0C_11(unitType);
+        }
+
         public static bool VolatileAntennaType(SensorBeamTypes beamType)
         {
             return beamType.ToString().Split('_').Any(part => part.StartsWith("W") && PowerOrWaveform.IsMatch(part));

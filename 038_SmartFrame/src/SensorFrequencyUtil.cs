@@ -192,6 +192,23 @@ namespace SmartFrame
         /// </summary>
         public static bool EnableUseBand76 = false;
 
+        /// <summary>
+        /// The beam types of a unit's frequency table; null for units without one.
+        /// </summary>
+        internal static SensorBeamTypes[] BeamTypesOf(UnitType type)
+        {
+            switch (type)
+            {
+                case UnitType.UMRR_11: return _beamTypes11;
+                case UnitType.UMRR_12: return _beamTypes12;
+                case UnitType.UMRR_9D: return _beamTypes9D;
+                case UnitType.UMRR_A1: return _beamTypesA1;
+                case UnitType.UMRR_A4: return _beamTypesA4;
+                case UnitType.UMRR_A7: return _beamTypesA7;
+                default: return null;
+            }
+        }
+
 
         /// <summary>
         /// Entries are upper-case two-letter codes. A List lookup is linear, and repeated entries

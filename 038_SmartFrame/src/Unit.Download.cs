@@ -70,6 +70,26 @@ namespace SmartFrame
             return addressBitWidth == 0 || addressBitWidth == 8 || addressBitWidth == 16 || addressBitWidth == 32;
         }
 
+        private List<SensorBeamTypes> validBeamTypes;
+
+        /// <summary>
+        /// The beam (reference) types the unit carries: those of its frequency table, else every
+        /// beam type but Unknown and the forbidden entries.
+        /// </summary>
+        public List<SensorBeamTypes> ValidBeamTypes
+        {
+            get
+            {
+                return validBeamTypes ?? (validBeamTypes = (SensorFrequencyUtil.BeamTypesOf(Type) ?? Enum.GetValues(typeof(SensorBeamTypes)).Cast<SensorBeamTypes>()
+                    .Where(t => t != SensorBeamTypes.Unknown && !ListOfForbiddenAntennas.Contains(t))).Distinct().ToList());
+            }
+        }
+
+        public bool validBeamType(SensorBeamTypes beamType)
+        {
+            return ValidBeamTypes.Contains(beamType.ReferenceBeamType());
+        }
+
         public bool IsFamilyUMRR_0C_11()
         {
             return IsFamilyUMRR_0C_11(Type);

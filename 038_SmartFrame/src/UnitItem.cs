@@ -25,6 +25,12 @@ namespace SmartFrame
 
         public string shortName { get; set; }
 
+        public DBMSelection PowerSelector
+        {
+            get => DBM2PowerSelection(DBM);
+            set => DBM = PowerSelector2DBM(value);
+        }
+
         public static bool IsHighPower(int dbm) => dbm >= 20;
 
         public static DBMSelection DBM2PowerSelection(int dbm) => IsHighPower(dbm) ? DBMSelection.HighPower : DBMSelection.LowPower;

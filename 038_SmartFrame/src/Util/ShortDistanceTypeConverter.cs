@@ -5,8 +5,10 @@ namespace SmartFrame.Util
     /// <summary>
     /// Lengths and heights in metres, as text.
     /// </summary>
-    public class ShortDistanceTypeConverter : DoubleConverter
+    public class ShortDistanceTypeConverter : DoubleConverter, HMIConverter.IUnitFormatProvider
     {
+        public string FormatString => "{0:0.00}";
+
         /// <summary>
         /// The views' length unit (part 009): values are kept in metres and shown in this unit.
         /// </summary>

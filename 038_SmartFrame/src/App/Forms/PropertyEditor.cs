@@ -76,6 +76,23 @@ namespace SmartFrame.App.Forms
         }
 
         /// <summary>
+        /// Lets the user pick the file (in the folder of path, if given) and reads it as
+        /// LoadDictionaryFromFile does; null when the user cancels.
+        /// </summary>
+        public static System.Collections.Generic.Dictionary<string, object> AskLoadDictionaryFromFile(string path, Settings.Module.ModuleSettings settings)
+        {
+            using (OpenFileDialog dialog = new OpenFileDialog())
+            {
+                string folder = string.IsNullOrWhiteSpace(path) ? null : System.IO.Path.GetDirectoryName(path);
+                if (System.IO.Directory.Exists(folder))
+                {
+                    dialog.InitialDirectory = folder;
+                }
+                return dialog.ShowDialog() == DialogResult.OK ? LoadDictionaryFromFile(dialog.FileName, settings) : null;
+            }
+        }
+
+        /// <summary>
         /// This dialog has no import and export buttons, so there is nothing to switch.
         /// </summary>
         public void EnableImportExport(bool enable)

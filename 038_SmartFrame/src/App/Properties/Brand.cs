@@ -1,4 +1,7 @@
+using System;
+using System.Collections.Generic;
 using System.Drawing;
+using System.Linq;
 using System.Text.RegularExpressions;
 
 namespace SmartFrame.App.Properties
@@ -41,6 +44,17 @@ namespace SmartFrame.App.Properties
         public static object ImportObject(string name)
         {
             return null;
+        }
+
+        /// <summary>
+        /// The unit types the brand offers for a beam type, the preferred first; this brand names
+        /// none, so every unit type that carries the beam, those with a frequency table for it first.
+        /// </summary>
+        public static List<UnitType> UnitTypesOfBeam(SensorBeamTypes beam)
+        {
+            return Enum.GetValues(typeof(UnitType)).Cast<UnitType>().Distinct()
+                .Where(t => t != UnitType.Unknown && Unit.getUnit(t).validBeamType(beam))
+                .OrderBy(t => SensorFrequencyUtil.BeamTypesOf(t) == null).ToList();
         }
 
         /// <summary>

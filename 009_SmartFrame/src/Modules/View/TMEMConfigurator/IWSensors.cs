@@ -32,6 +32,7 @@ using SmartFrame.Modules.View.TMEMConfigurator.TISF;
 using SmartFrame.Util;
 using SmartFrame.WPF.Controls;
 
+using SensorHMIType = SmartFrame.Modules.View.TMConfigurator.SensorHMIType;
 using UnitConvert = SmartFrame.Util.HMIUnitConverter;
 using UnitFormatProvider = SmartFrame.Util.HMIUnitConverter;
 
@@ -99,7 +100,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
             SensorSelectCtrl.Execute += new HMIExecutionHandler(SensorSelectCtrl_Execute);
             SensorSelectCtrl.Visible = true;
             SensorSelectCtrl.Active = true;
-            SensorSelectCtrl.SelectedState = ControlPoint.States.ACTIVE | ControlPoint.States.ATTACHED | ControlPoint.States.VISIBLE;
+            SensorSelectCtrl.SelectedState = ControlPoint.States.Highlighted;
             GeoCoord.IsEnabled = false;
 
             // Daten
@@ -275,7 +276,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
 
             TMEMControl.Invalidate();
 
-            Root.RaiseUndoRedoEvent(UndoRedoEventArgs.UndoRedoCommands.Save, "IWSensors OnPageEnter");
+            Root.RaiseUndoRedoEvent(UndoRedoEventArgs.UndoRedoCommands.RESET, "IWSensors OnPageEnter");
             AutoDetectControl.TMIBList.Visibility = Master.useTMIB && !ProtectionHelper.Instance.IsSyvilinCustomer()
                 ? Visibility.Visible
                 : Visibility.Collapsed;
@@ -343,7 +344,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
 
             Master.form.ForceInterpreterToReloadCANSpec();
             TMEMControl.Invalidate();
-            Root.RaiseUndoRedoEvent(UndoRedoEventArgs.UndoRedoCommands.Save, "IWSensors OnPageLeave");
+            Root.RaiseUndoRedoEvent(UndoRedoEventArgs.UndoRedoCommands.RESET, "IWSensors OnPageLeave");
 
             base.OnPageLeave();
         }
@@ -1178,7 +1179,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
         {
             Master.contextOfWizard.CommitChange(s, change, UndoRedoInfo);
             UpdateTWButtonsState();
-            Master.UpdateLaneAssignment();
+            Master.UpdateLaneAssignment(null, null);
         }
         #endregion
 
@@ -1496,7 +1497,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
 
                 Point3D pos = tisf.Sensors[selectedSensor].Position;
                 tisf.Sensors[selectedSensor].Position = new Point3D(pos.X, pos.Y, z);
-                TISFSettings.SynchronizeSensor(TMEMControl, TMEMControl.Settings.TISF, selectedSensor);
+                TISFSettings.SynchronizeSensor(TMEMControl, TMEMControl.Settings.TISF, selectedSensor, true);
                 TMEMControl.Invalidate();
 
                 CommitChange(new CompareTISFResult { HasEqualSensors = false }, SmartFrame.WPF.Controls.Properties.Resources.str_New + " " + SmartFrame.WPF.Controls.Properties.Resources.str_Height + " " + UnitFormatProvider.lengthHeightConverter.ConvertToString(tisf.Sensors[selectedSensor].Position.Z) + " " + UnitConvert.lengthHeightConverter.UnitText);
@@ -1534,7 +1535,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                     return;
 
                 tisf.Sensors[selectedSensor].Elevation = (float)elevation;
-                TISFSettings.SynchronizeSensor(TMEMControl, TMEMControl.Settings.TISF, selectedSensor);
+                TISFSettings.SynchronizeSensor(TMEMControl, TMEMControl.Settings.TISF, selectedSensor, true);
                 TMEMControl.Invalidate();
 
                 CommitChange(new CompareTISFResult { HasEqualSensors = false }, SmartFrame.WPF.Controls.Properties.Resources.str_New + " " + SmartFrame.WPF.Controls.Properties.Resources.str_Elevation + " " + tisf.Sensors[selectedSensor].Elevation.ToString("F1") + SmartFrame.Util.HMIUnitConverter.angleConverterDeg.UnitText);
@@ -1898,7 +1899,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
         {
             // The supported unit types on the auto-detect server are refreshed before the null
             // check on TMEMControl, so this also happens after the page is disposed.
-            if (e.IsProperty(nameof(tisf.EnableUseTMIBv3)))
+            if (e.IsProperty(nameof(Master.settings.EnableUseTMIBv3)))
             {
                 AutoDetectServerControl.UpdateSupportedUnitTypes(Master);
             }
@@ -2028,7 +2029,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                                ? string.Format(Properties.Resources.str_ShowHelp_VideoFileNotFound, (e.GetException() as System.IO.FileNotFoundException).FileName)
                                : e.GetException().Message;
 
-            ErrorManager.Instance.HandleError(messageText, SwitchLevel.MESSAGEBOX);
+            ErrorManager.Instance.HandleError(messageText, SwitchLevel.MessageBox);
         }
 
 
@@ -2080,7 +2081,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
 
         private void AdjustPowerSettings(SensorSettings s, UnitType uType, SensorBeamTypes sbType)
         {
-            int newDBM = SensorFrequencyUtil.getDefDBM(sbType);
+            int newDBM = SensorFrequencyUtil.getDefDBM(sbType, Master.getSensorConfiguration(s));
             // 76 GHz beam types keep their default power. Other types drop to 13 dBm on bands
             // without full power.
             if (SensorBeamTypes.Standard_76 != sbType && SensorBeamTypes.Extended_76 != sbType &&
@@ -2351,7 +2352,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
             }
             catch (Exception ex)
             {
-                LogManager.Instance.AddLogEntry("OnStartAutoDetectClicked() failed!\n" + ex.Message, SwitchLevel.MESSAGEBOX, null, false);
+                LogManager.Instance.AddLogEntry("OnStartAutoDetectClicked() failed!\n" + ex.Message, SwitchLevel.MessageBox, null, false);
             }
         }
 
@@ -2507,7 +2508,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                 FBItem fbItem = new FBItem
                 {
                     FrequencyBand = u.FB,
-                    FB = SensorFrequencyUtil.FI(u.FB, u.UnitType, u.Type)
+                    FB = SensorFrequencyUtil.FI(u.FB, u.UnitType, u.Type, s.SensorID)
                 };
 
                 Tuple<double, double> minmax = SensorFrequencyUtil.MinMaxFrequency(u);

@@ -118,7 +118,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                 new Binding
                 {
                     ElementName = "root",
-                    Converter = HMIUnitConverter.speedHourConverterKMH,
+                    Converter = new SpeedValueConverter(HMIUnitConverter.speedHourConverterKMH),
                     Path = new PropertyPath("LowerValue"),
                     Mode = BindingMode.TwoWay
                 });
@@ -126,7 +126,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                 new Binding
                 {
                     ElementName = "root",
-                    Converter = HMIUnitConverter.speedHourConverterKMH,
+                    Converter = new SpeedValueConverter(HMIUnitConverter.speedHourConverterKMH),
                     Path = new PropertyPath("UpperValue"),
                     Mode = BindingMode.TwoWay
                 });

@@ -702,6 +702,13 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
 				registeredCANInterpreter.Settings.ForceReloadCANSpec = true;
 		}
 
+		/// <summary>
+		/// The program holds no CAN history window, so the command is not answered here.
+		/// </summary>
+		internal void CANHistoryWindow(SmartFrame.App.Module.IO.SFCommand sfCommand)
+		{
+		}
+
 		public ICANSpecMapping CANSpecMapping { get; private set; }
 
 		/// <summary>

@@ -212,8 +212,8 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
 			this.Speed6.Value = (Double)sensor.SimObjectSpeedPerLane[6];
 			this.Speed7.Value = (Double)sensor.SimObjectSpeedPerLane[7];
 
-			List<LaneSettings> lanes = new List<LaneSettings>(scd.lanes);
-			lanes.AddRange(scd.getAuxLanes(tisf));
+			List<TISF.LaneSettings> lanes = new List<TISF.LaneSettings>(scd.lanes);
+			lanes.AddRange(scd.getAuxLanes(tisf, 8));
 			this.Lane0.ToolTip = (0 < lanes.Count) ? lanes[0].HMIName : null;
 			this.Lane1.ToolTip = (1 < lanes.Count) ? lanes[1].HMIName : null;
 			this.Lane2.ToolTip = (2 < lanes.Count) ? lanes[2].HMIName : null;
@@ -340,10 +340,10 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
 		private void UpdateSensorData_RCubePage(SensorCompleteData scd, IDeviceSWInfo SWInfo)
 		{
 			Boolean bValidDevice = SWInfo != null && SWInfo.UserIfcID.IsDefined;
-			Boolean bDeveloper = bValidDevice && (SWInfo.UserIfcID.Value == (Int32)AppUserIfcId.Developer_Developer && VersionUtil.VersionMM(SWInfo) >= 700);
-			Boolean bPerformanceI = bValidDevice && (SWInfo.UserIfcID.Value == (Int32)AppUserIfcId.Performance_I && VersionUtil.VersionMM(SWInfo) >= 600);
-			Boolean bPerformanceII = bValidDevice && (SWInfo.UserIfcID.Value == (Int32)AppUserIfcId.PerformanceII_I && VersionUtil.VersionMM(SWInfo) >= 200);
-			Boolean bmMPSv2_9 = bValidDevice && (SWInfo.UserIfcID.Value == (Int32)AppUserIfcId.mMPSv2_9 && VersionUtil.VersionMM(SWInfo) >= 100);
+			Boolean bDeveloper = bValidDevice && (SWInfo.UserIfcID.Value == (Int32)SMSInterfaceUtils.InterfaceID.ufc1054 && VersionUtil.VersionMM(SWInfo) >= 700);
+			Boolean bPerformanceI = bValidDevice && (SWInfo.UserIfcID.Value == (Int32)SMSInterfaceUtils.InterfaceID.ufc1218 && VersionUtil.VersionMM(SWInfo) >= 600);
+			Boolean bPerformanceII = bValidDevice && (SWInfo.UserIfcID.Value == (Int32)SMSInterfaceUtils.InterfaceID.ufc1216 && VersionUtil.VersionMM(SWInfo) >= 200);
+			Boolean bmMPSv2_9 = bValidDevice && (SWInfo.UserIfcID.Value == (Int32)SMSInterfaceUtils.InterfaceID.ufc1200 && VersionUtil.VersionMM(SWInfo) >= 100);
 			this.TabRCube.IsEnabled = !bValidDevice || (bPerformanceI || bPerformanceII || bDeveloper || bmMPSv2_9);
 
 			RCubeSimSettings sim = scd?.sensorSettings?.RCubeSimulation;
@@ -402,10 +402,10 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
 		private void UpdateSensorData_TargetsPage(SensorCompleteData scd, IDeviceSWInfo SWInfo)
 		{
 			Boolean bValidDevice = SWInfo != null && SWInfo.UserIfcID.IsDefined;
-			Boolean bDeveloper = bValidDevice && (SWInfo.UserIfcID.Value == (Int32)AppUserIfcId.Developer_Developer && VersionUtil.VersionMM(SWInfo) >= 700);
-			Boolean bPerformanceI = bValidDevice && (SWInfo.UserIfcID.Value == (Int32)AppUserIfcId.Performance_I && VersionUtil.VersionMM(SWInfo) >= 600);
-			Boolean bPerformanceII = bValidDevice && (SWInfo.UserIfcID.Value == (Int32)AppUserIfcId.PerformanceII_I && VersionUtil.VersionMM(SWInfo) >= 200);
-			Boolean bmMPSv2_9 = bValidDevice && (SWInfo.UserIfcID.Value == (Int32)AppUserIfcId.mMPSv2_9 && VersionUtil.VersionMM(SWInfo) >= 100);
+			Boolean bDeveloper = bValidDevice && (SWInfo.UserIfcID.Value == (Int32)SMSInterfaceUtils.InterfaceID.ufc1054 && VersionUtil.VersionMM(SWInfo) >= 700);
+			Boolean bPerformanceI = bValidDevice && (SWInfo.UserIfcID.Value == (Int32)SMSInterfaceUtils.InterfaceID.ufc1218 && VersionUtil.VersionMM(SWInfo) >= 600);
+			Boolean bPerformanceII = bValidDevice && (SWInfo.UserIfcID.Value == (Int32)SMSInterfaceUtils.InterfaceID.ufc1216 && VersionUtil.VersionMM(SWInfo) >= 200);
+			Boolean bmMPSv2_9 = bValidDevice && (SWInfo.UserIfcID.Value == (Int32)SMSInterfaceUtils.InterfaceID.ufc1200 && VersionUtil.VersionMM(SWInfo) >= 100);
 			this.TabTargets.IsEnabled = !bValidDevice || (bPerformanceI || bPerformanceII || bDeveloper || bmMPSv2_9);
 
 			TargetSimSettings sim = scd?.sensorSettings?.TargetSimulation;
@@ -554,10 +554,10 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
 		private void UpdateSensorData_FilterPage(SensorCompleteData scd, IDeviceSWInfo SWInfo)
 		{
 			Boolean bValidDevice = SWInfo != null && SWInfo.UserIfcID.IsDefined;
-			Boolean bDeveloper = bValidDevice && (SWInfo.UserIfcID.Value == (Int32)AppUserIfcId.Developer_Developer && VersionUtil.VersionMM(SWInfo) >= 700);
-			Boolean bPerformanceI = bValidDevice && (SWInfo.UserIfcID.Value == (Int32)AppUserIfcId.Performance_I && VersionUtil.VersionMM(SWInfo) >= 600);
-			Boolean bPerformanceII = bValidDevice && (SWInfo.UserIfcID.Value == (Int32)AppUserIfcId.PerformanceII_I && VersionUtil.VersionMM(SWInfo) >= 200);
-			Boolean bmMPSv2_9 = bValidDevice && (SWInfo.UserIfcID.Value == (Int32)AppUserIfcId.mMPSv2_9 && VersionUtil.VersionMM(SWInfo) >= 100);
+			Boolean bDeveloper = bValidDevice && (SWInfo.UserIfcID.Value == (Int32)SMSInterfaceUtils.InterfaceID.ufc1054 && VersionUtil.VersionMM(SWInfo) >= 700);
+			Boolean bPerformanceI = bValidDevice && (SWInfo.UserIfcID.Value == (Int32)SMSInterfaceUtils.InterfaceID.ufc1218 && VersionUtil.VersionMM(SWInfo) >= 600);
+			Boolean bPerformanceII = bValidDevice && (SWInfo.UserIfcID.Value == (Int32)SMSInterfaceUtils.InterfaceID.ufc1216 && VersionUtil.VersionMM(SWInfo) >= 200);
+			Boolean bmMPSv2_9 = bValidDevice && (SWInfo.UserIfcID.Value == (Int32)SMSInterfaceUtils.InterfaceID.ufc1200 && VersionUtil.VersionMM(SWInfo) >= 100);
 			this.TabFilter.IsEnabled = !bValidDevice || (bPerformanceI || bPerformanceII || bDeveloper || bmMPSv2_9);
 
 			SpeedFilterSettings fSettings = scd?.sensorSettings?.FilterSettings;
@@ -783,7 +783,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
         {
             if (!(e is SensorSelectProxy.Data data))
                 return;
-			if ((SensorSelectProxy.SensorSelectAction.Select == data.action) && this.TMEMControl.Settings.TISF.validSensorKey(data.key))
+			if ((SensorSelectProxy.Action.Select == data.action) && this.TMEMControl.Settings.TISF.validSensorKey(data.key))
 			{
 				this.cbDevice.SelectedItem = this.TMEMControl.Settings.TISF.Sensors[data.key];
 				this.SensorSelectCtrl.Selected = data.key;

@@ -686,6 +686,26 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
             return sb.ToString();
         }
 
+        /// <summary>
+        /// Lists the active sensors and TMIBs flagged with features this program does not support.
+        /// </summary>
+        private string CheckForUnsupportedFeatures(IDictionary<uint, SensorTestProtocolWrapper> detectedSensors, IDictionary<uint, TMIBTestProtocolWrapper> detectedTMIBs)
+        {
+            StringBuilder sb = new StringBuilder();
+
+            var sensors = detectedSensors.Values.Where(a => a.IsActive && a.ErrorStates.HasFlag(DeviceErrorStates.UnsupportedFeatures));
+            var tmibs = detectedTMIBs.Values.Where(a => a.IsActive && a.ErrorStates.HasFlag(DeviceErrorStates.UnsupportedFeatures));
+
+            if (sensors.Any() || tmibs.Any())
+            {
+                sb.AppendLine(Resources.str_UnsupportedFeaturesDetected);
+                sb.AppendLineIfNotEmpty(string.Join(", ", sensors.Select(a => a.Name)));
+                sb.AppendLineIfNotEmpty(string.Join(", ", tmibs.Select(a => a.Name)));
+            }
+
+            return sb.ToString();
+        }
+
         #region Extern called
 
         /// <summary>

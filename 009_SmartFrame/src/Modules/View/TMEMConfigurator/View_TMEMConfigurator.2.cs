@@ -541,7 +541,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                 }
                 // A missing or blank path makes the property editor ask the user for a file,
                 // instead of reading one directly.
-                var settingsDict = string.IsNullOrWhiteSpace(filename) || !File.Exists(filename) ? PropertyEditor.AskLoadDictionaryFromFile(filename, this) as Dictionary<string, object> : PropertyEditor.LoadDictionaryFromFile(filename, this) as Dictionary<string, object>;
+                var settingsDict = string.IsNullOrWhiteSpace(filename) || !File.Exists(filename) ? PropertyEditor.AskLoadDictionaryFromFile(filename, null) as Dictionary<string, object> : PropertyEditor.LoadDictionaryFromFile(filename, null) as Dictionary<string, object>;
                 TISF.TISFSettings loadedSettings = null;
                 if (settingsDict != null && settingsDict.ContainsKey("TISFSettings"))
                 {
@@ -580,7 +580,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
             try
             {
                 StartWait();
-                Dictionary<string, object> settingsDict = string.IsNullOrWhiteSpace(filename) || !File.Exists(filename) ? PropertyEditor.AskLoadDictionaryFromFile(filename, this) as Dictionary<string, object> : PropertyEditor.LoadDictionaryFromFile(filename, this) as Dictionary<string, object>;
+                Dictionary<string, object> settingsDict = string.IsNullOrWhiteSpace(filename) || !File.Exists(filename) ? PropertyEditor.AskLoadDictionaryFromFile(filename, null) as Dictionary<string, object> : PropertyEditor.LoadDictionaryFromFile(filename, null) as Dictionary<string, object>;
                 if (settingsDict != null)
                 {
                     // The converted settings are held until a later commit or load merges them

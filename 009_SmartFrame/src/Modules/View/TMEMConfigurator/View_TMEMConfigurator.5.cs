@@ -78,7 +78,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
 			// them.
 			SFCommand logC = new SFCommand(SFCommandSwitch.VehicleCount_RawData);
 			DataEventArgs de = null;
-			foreach (var targetSignal in sensor.Targets)
+			foreach (var targetSignal in sensor.TargetSignals)
 			{
 				try
 				{

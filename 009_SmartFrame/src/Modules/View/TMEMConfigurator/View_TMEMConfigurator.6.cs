@@ -446,7 +446,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
         if (camera == null)
           return false;
         Generics.Manager.CamManager instance = Generics.Manager.CamManager.Instance;
-        CameraSettings cameraSettings = tisf.FindCamera((Generics.Manager.ICamData) camData);
+        CameraSettings cameraSettings = tisf.FindCamera((Generics.Manager.ICamItem) camData);
         if (cameraSettings != null)
         {
           // The camera is already known under some key. The manager entries are then rebuilt so

@@ -649,6 +649,15 @@ namespace SmartFrame.Modules.View.TMEMConfigurator  //use this namespace to avoi
             return DeviceProxyUtil.IsSMv2(device);
         }
 
+        /// <summary>
+        /// The hardware data of a sensor; null until the hardware check has read its region.
+        /// </summary>
+        internal TISFBatchHelper.SensorHWParameter getSensorHWData(int key)
+        {
+            var status = GetDeviceProxy(key).TMStatus();
+            return status != null && status.InitializedFields.IsBitSet(63) ? new TISFBatchHelper.SensorHWParameter { TMStatus = status } : null;
+        }
+
         internal static bool CheckSensorHWData(DeviceProxy device, InterfaceID ifcID, int minVersion, int maxVersion = int.MaxValue)
         {
             // Both the interface ID and the software version range, which is inclusive of

@@ -16,7 +16,7 @@ using ConnectionFlags = SmartFrame.App.Forms.Connection.ConnectionState;
 namespace SmartFrame.Modules.HW.MoxaOnCell
 {
     using CommunicationType = SmartFrame.App.Forms.Connection.CommunicationType;
-    public abstract class MoxaClient : IEthernetClientConnection
+    public abstract class MoxaClient : IEthernetClientConnection, IMoxaClientConnection
     {
         #region static
 

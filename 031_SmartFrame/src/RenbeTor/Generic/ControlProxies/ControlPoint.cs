@@ -87,7 +87,7 @@ namespace SmartFrame.Generic.ControlProxies
         /// </summary>
         public enum States { Open, Highlighted, Selectable, Fixed, Reference, Hidden, Normal, MouseOver,
             // States the TMEM configurator (part 009) gives its points.
-            activated, Assignment, ControlPointState, Disabled, Dragged, Finished, Home, Inactive, LightBlue, Orange, Red, Shadows, SnormalMove, SselectedMove, Touched, SelectedIdle };
+            activated, Assignment, ControlPointState, Disabled, Dragged, Finished, Home, Inactive, LightBlue, Orange, Red, Shadows, SnormalMove, SselectedMove, Touched, SelectedIdle, A };
 
         /// <summary>
         /// コンストラクタ

@@ -60,7 +60,7 @@ namespace SmartFrame.App.Forms.Connection
     /// <summary>
     /// Connection of a client that reaches its devices through a Moxa server.
     /// </summary>
-    public interface IMoxaClientConnection : IConnection
+    public interface IMoxaClientConnection : IConnection, IEthernetClient
     {
     }
 

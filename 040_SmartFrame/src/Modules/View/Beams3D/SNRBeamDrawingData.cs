@@ -3,11 +3,11 @@ using SmartFrame.App.Settings.Module.Beams3D;
 using SmartFrame.App.Settings.Module.Beams3D.Settings;
 using SmartFrame.App.Settings.Module.View;
 using SmartFrame.Basic;
-using SmartFrame.Graphics;
 using SmartFrame.Modules.View.Beams3D.MDXControl;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using ISOSNRDrawingSettings = SmartFrame.App.Settings.Module.Beams3D.Settings.ISOSNRDrawingSettings;
 
 namespace SmartFrame.Modules.View.Beams3D
 {

@@ -241,7 +241,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ContextMenus
             // ParentForm must not be null here; the call throws if the control is not on a form.
             foreach (Control control in ParentForm.Controls)
                 if (control is MDXTMEMControl)
-                    (control as MDXTMEMControl).UpdateFrontItems();
+                    (control as MDXTMEMControl).UpdateControlsZOrder();
         }
         #endregion
 

@@ -119,7 +119,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
         {
             get
             {
-                var bs = Brand.ImportResource("BeamSelector") as Bitmap;
+                var bs = Brand.ImportObject("BeamSelector") as Bitmap;
                 if (bs != null)
                 {
                     return bs;

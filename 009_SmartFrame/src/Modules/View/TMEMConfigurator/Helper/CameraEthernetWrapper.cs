@@ -64,7 +64,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
         public void CameraSelectableCheck()
         {
             // Only an active camera unit that reports a firmware version can be selected.
-            if (Settings.IsActive == true && UnitType == HW.UnitType.Camera && Settings.FirmwareVersion != String.Empty)
+            if (Settings.IsActive == true && UnitType == UnitType.Camera && Settings.FirmwareVersion != String.Empty)
             {
                 camSelectable = true;
             }

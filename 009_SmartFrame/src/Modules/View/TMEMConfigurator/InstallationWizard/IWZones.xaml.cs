@@ -97,8 +97,8 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.InstallationWizard
             ZoneSelectCtrl.Execute += new SmartFrame.Generic.Interfaces.HMIExecutionHandler(ZoneSelectCtrl_Execute);
 			ZoneSelectCtrl.Visible = true;
             ZoneSelectCtrl.Active = true;
-            ZoneSelectCtrl.SelectedState = ControlPoint.States.Hover;
-            ZoneSelectCtrl.NormalState = ControlPoint.States.Hover;
+            ZoneSelectCtrl.SelectedState = ControlPoint.States.MouseOver;
+            ZoneSelectCtrl.NormalState = ControlPoint.States.MouseOver;
 
             AuxZonesCtrl = new AuxZonesProxy(TMEMControl);
             AuxZonesCtrl.NormalState = ControlPoint.States.Normal;
@@ -122,8 +122,8 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.InstallationWizard
             LaneSelectCtrl.Visible = true;
             LaneSelectCtrl.Active = true;
             LaneSelectCtrl.AutoUpdate = true;
-            LaneSelectCtrl.NormalState = ControlPoint.States.Hover;
-            LaneSelectCtrl.SelectedState = ControlPoint.States.Selected;
+            LaneSelectCtrl.NormalState = ControlPoint.States.MouseOver;
+            LaneSelectCtrl.SelectedState = ControlPoint.States.Highlighted;
 
             if(isToolWizard)
             {
@@ -314,7 +314,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.InstallationWizard
             GroupSelectCtrl.initDX3D(TMEMControl);
             TMEMControl.HMIControls.Add(GroupSelectCtrl);
 
-			btnPopulate.Visibility = ((ZoneFlag == TMEMConfiguratorSettings.ZonePopulationModes.NoZone) ? Visibility.Collapsed : Visibility.Visible);
+			btnPopulate.Visibility = ((ZoneFlag == TMEMConfiguratorSettings.ZonePopulationModes.Disabled) ? Visibility.Collapsed : Visibility.Visible);
 
             if (isToolWizard)
             {
@@ -354,7 +354,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.InstallationWizard
 
             // A save point is raised on enter and on leave so edits made on this page form their
             // own undo range.
-            Root.RaiseUndoRedoEvent(SmartFrame.Basic.UndoRedoEventArgs.UndoRedoCommands.Save, "IWZones OnPageEnter");
+            Root.RaiseUndoRedoEvent(SmartFrame.Basic.UndoRedoEventArgs.UndoRedoCommands.RESET, "IWZones OnPageEnter");
 
             // The selection is reset to -1 first so that setting index 0 always raises
             // SelectionChanged and refreshes the sensor buttons.
@@ -394,7 +394,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.InstallationWizard
 
             (this.Root as SmartFrame.WPF.Controls.Wizard).ContextHelp -= this.IWZones_ContextHelp;
 
-            Root.RaiseUndoRedoEvent(SmartFrame.Basic.UndoRedoEventArgs.UndoRedoCommands.Save, "IWZones OnPageLeave");
+            Root.RaiseUndoRedoEvent(SmartFrame.Basic.UndoRedoEventArgs.UndoRedoCommands.RESET, "IWZones OnPageLeave");
 
             if (SensorSelectCtrl != null)
             {
@@ -544,7 +544,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.InstallationWizard
                                 else
                                 {
                                     newZone.PointList.Add(l[0].Key.getPointF());
-                                    Vector vn = l[0].Value.getNormal();
+                                    Vector vn = VectorCalc.getNormal(l[0].Value);
                                     newZone.PointList.Add((l[0].Key + ((cl.lane.DirectionReversed) ? vn : -vn) * ZoneAddProxy.defLengthOfNewZone).getPointF());
                                 }
                         } 
@@ -583,7 +583,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.InstallationWizard
             if (args == null || args.items == null)
                 return;
 
-            if(RectSelectProxy.Action.Select == args.action)
+            if(RectSelectProxy.Action.SelectAux == args.action)
             {
                 int firsLaneKey = -1;
                 int secondLaneKey = -1;
@@ -635,7 +635,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.InstallationWizard
                 ZoneSettings zs = item as ZoneSettings;
                 if(zs != null)
                 {
-                    if (args.action == RectSelectProxy.Action.Select)
+                    if (args.action == RectSelectProxy.Action.SelectAux)
                     {
                         if (!lbZones.SelectedItems.Contains(zs))
                             lbZones.SelectedItems.Add(zs);
@@ -654,7 +654,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.InstallationWizard
                 LaneSettings ls = item as LaneSettings;
                 if (ls != null)
                 {
-                    if (args.action == RectSelectProxy.Action.Select)
+                    if (args.action == RectSelectProxy.Action.SelectAux)
                         AuxLanesCtrl.AddLane(ls.Key);
                     else
                         AuxLanesCtrl.DelLane(ls.Key);
@@ -1693,7 +1693,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.InstallationWizard
             if (TMEMControl == null)
                 return;
             if (tisf.validZoneKey(selectedZone))
-                Root.RaiseUndoRedoEvent(SmartFrame.Basic.UndoRedoEventArgs.UndoRedoCommands.Edit, tisf.Zones[selectedZone].HMIName + " " + SmartFrame.WPF.Controls.Properties.Resources.str_New + " " + Properties.Resources.str_Name);
+                Root.RaiseUndoRedoEvent(SmartFrame.Basic.UndoRedoEventArgs.UndoRedoCommands.COMMIT, tisf.Zones[selectedZone].HMIName + " " + SmartFrame.WPF.Controls.Properties.Resources.str_New + " " + Properties.Resources.str_Name);
             TMEMControl.zonesRenderer.Invalidate(lbZones.SelectedItem);
             TMEMControl.Invalidate();
         }
@@ -1848,7 +1848,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.InstallationWizard
             }
             else if (e.PropertyName == "ZonePopulationMode")
             {
-                btnPopulate.Visibility = ((ZoneFlag == TMEMConfiguratorSettings.ZonePopulationModes.NoZone) ? Visibility.Collapsed : Visibility.Visible);
+                btnPopulate.Visibility = ((ZoneFlag == TMEMConfiguratorSettings.ZonePopulationModes.Disabled) ? Visibility.Collapsed : Visibility.Visible);
             }
         }
 
@@ -1938,7 +1938,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.InstallationWizard
         {
             FileNotFoundException fnf = e.GetException() as FileNotFoundException;
             string Message = (fnf != null) ? string.Format(Properties.Resources.str_ShowHelp_VideoFileNotFound, fnf.FileName) : e.GetException().Message;
-            ErrorManager.Instance.HandleError(Message, SmartFrame.App.Manager.SwitchLevel.BackloopMessageShouldBeDisplayed);
+            ErrorManager.Instance.HandleError(Message, SmartFrame.App.Manager.SwitchLevel.Error);
         }
         #endregion
 
@@ -2084,7 +2084,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.InstallationWizard
             if( Context.Sensors.Count == 1)
                 CommitChange(Context.Sensors[0], new CompareTISFResult() { HasEqualMeasureZones = false }, undoredoinfo);
             else
-                Root.RaiseUndoRedoEvent(UndoRedoEventArgs.UndoRedoCommands.Edit, undoredoinfo);
+                Root.RaiseUndoRedoEvent(UndoRedoEventArgs.UndoRedoCommands.COMMIT, undoredoinfo);
 
         }
 
@@ -2134,7 +2134,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.InstallationWizard
                 {
                     foreach (TriggerSettings changedTrigger in changedTriggerList)
                     {
-                        changedTrigger.TriggerPointSettings.PredefinedTriggerApp = TMConfigurator.Settings.PredefinedTriggerApps.SingleVehiclePresenceDetection_ETA;
+                        changedTrigger.TriggerPointSettings.PredefinedTriggerApp = TMConfigurator.Settings.PredefinedTriggerApps.PresenceDetection;
                     }
                     string str_USA = SmartFrameConfigurator.Properties.Resources.prefixUSOneTimeCalc + SmartFrameConfigurator.Properties.Resources.stringPredefinedTriggerAppsETA;
                     string str_USB = SmartFrameConfigurator.Properties.Resources.stringPredefinedTriggerAppsPresenceDetection;

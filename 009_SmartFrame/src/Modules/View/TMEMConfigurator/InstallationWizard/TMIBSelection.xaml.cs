@@ -84,7 +84,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.InstallationWizard
             // Each BIU owns a block of 16 input columns, so BIU 2 covers columns 32 to 47.
             int offset_in = biu * 16;
             if (set)
-                TMIB.MappingMatrixTS2.SetDefaultMapping(DefaultRelayMatrixMapping.FullLine, 0, 1, offset_in, 16);
+                TMIB.MappingMatrixTS2.SetDefaultMapping(DefaultRelayMatrixMapping.ALL_TRUE, 0, 1, offset_in, 16);
             else
                 TMIB.MappingMatrixTS2.ClearMatrix(0, 1, offset_in, 16);
         }

@@ -80,7 +80,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ToolWizard
 					NotifySpeed();
 				}
 			}
-			else if (sender is UnitSettings)
+			else if (sender is GlobalUnitSettings)
 			{
 				// A unit change only affects the speed text and unit label.
 				NotifySpeed();

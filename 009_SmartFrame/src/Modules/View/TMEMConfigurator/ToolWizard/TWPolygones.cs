@@ -112,12 +112,12 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ToolWizard
             this.SensorPolygons.ItemsSource = this.PolyList;
             // The speed texts bind to LowerValue/UpperValue through the hourly speed unit
             // converter. The Y range of the RRV slider (below) uses degrees instead.
-            this.rsXSpeed.LowerValueTxt.SetBinding(TextBox.TextProperty, new Binding { ElementName = "root", Converter = HMIUnitConverter.speedHourConverter, Path = new PropertyPath("LowerValue"), Mode = BindingMode.TwoWay });
-            this.rsXSpeed.UpperValueTxt.SetBinding(TextBox.TextProperty, new Binding { ElementName = "root", Converter = HMIUnitConverter.speedHourConverter, Path = new PropertyPath("UpperValue"), Mode = BindingMode.TwoWay });
-            this.rsYSpeed.LowerValueTxt.SetBinding(TextBox.TextProperty, new Binding { ElementName = "root", Converter = HMIUnitConverter.speedHourConverter, Path = new PropertyPath("LowerValue"), Mode = BindingMode.TwoWay });
-            this.rsYSpeed.UpperValueTxt.SetBinding(TextBox.TextProperty, new Binding { ElementName = "root", Converter = HMIUnitConverter.speedHourConverter, Path = new PropertyPath("UpperValue"), Mode = BindingMode.TwoWay });
-            this.rsXSpeed_RRV.LowerValueTxt.SetBinding(TextBox.TextProperty, new Binding { ElementName = "root", Converter = HMIUnitConverter.speedHourConverter, Path = new PropertyPath("LowerValue"), Mode = BindingMode.TwoWay });
-            this.rsXSpeed_RRV.UpperValueTxt.SetBinding(TextBox.TextProperty, new Binding { ElementName = "root", Converter = HMIUnitConverter.speedHourConverter, Path = new PropertyPath("UpperValue"), Mode = BindingMode.TwoWay });
+            this.rsXSpeed.LowerValueTxt.SetBinding(TextBox.TextProperty, new Binding { ElementName = "root", Converter = new SpeedValueConverter(HMIUnitConverter.speedHourConverter), Path = new PropertyPath("LowerValue"), Mode = BindingMode.TwoWay });
+            this.rsXSpeed.UpperValueTxt.SetBinding(TextBox.TextProperty, new Binding { ElementName = "root", Converter = new SpeedValueConverter(HMIUnitConverter.speedHourConverter), Path = new PropertyPath("UpperValue"), Mode = BindingMode.TwoWay });
+            this.rsYSpeed.LowerValueTxt.SetBinding(TextBox.TextProperty, new Binding { ElementName = "root", Converter = new SpeedValueConverter(HMIUnitConverter.speedHourConverter), Path = new PropertyPath("LowerValue"), Mode = BindingMode.TwoWay });
+            this.rsYSpeed.UpperValueTxt.SetBinding(TextBox.TextProperty, new Binding { ElementName = "root", Converter = new SpeedValueConverter(HMIUnitConverter.speedHourConverter), Path = new PropertyPath("UpperValue"), Mode = BindingMode.TwoWay });
+            this.rsXSpeed_RRV.LowerValueTxt.SetBinding(TextBox.TextProperty, new Binding { ElementName = "root", Converter = new SpeedValueConverter(HMIUnitConverter.speedHourConverter), Path = new PropertyPath("LowerValue"), Mode = BindingMode.TwoWay });
+            this.rsXSpeed_RRV.UpperValueTxt.SetBinding(TextBox.TextProperty, new Binding { ElementName = "root", Converter = new SpeedValueConverter(HMIUnitConverter.speedHourConverter), Path = new PropertyPath("UpperValue"), Mode = BindingMode.TwoWay });
             this.rsYSpeed_RRV.LowerValueTxt.SetBinding(TextBox.TextProperty, new Binding { ElementName = "root", Converter = HMIUnitConverter.angleConverterDeg, Path = new PropertyPath("LowerValue"), Mode = BindingMode.TwoWay });
             this.rsYSpeed_RRV.UpperValueTxt.SetBinding(TextBox.TextProperty, new Binding { ElementName = "root", Converter = HMIUnitConverter.angleConverterDeg, Path = new PropertyPath("UpperValue"), Mode = BindingMode.TwoWay });
 
@@ -416,7 +416,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ToolWizard
                 switch (SettingsManager.Instance.AppSettings.ModuleManagerSettings.UserLevelRunTime)
                 {
                     case SFUserLevel.IVL:
-                    case SFUserLevel.PowerUser:
+                    case SFUserLevel.POWERUSER:
                     case SFUserLevel.Expert:
                     case SFUserLevel.ClientSpecific:
                         return false;
@@ -487,7 +487,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ToolWizard
             this.SensorColumn.Visible = 1 < this.SensorList.Count;
 
             // this update may make a change to the undo/redo manager, so clear this change.
-            this.Root.RaiseUndoRedoEvent(UndoRedoEventArgs.UndoRedoCommands.Begin, "TWPolygons OnPageEnter");
+            this.Root.RaiseUndoRedoEvent(UndoRedoEventArgs.UndoRedoCommands.RESET, "TWPolygons OnPageEnter");
 
             // With a single sensor, every polygon not yet attached is attached to it and recorded
             // as an automatic assignment.
@@ -570,9 +570,9 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ToolWizard
             {
                 (this.Parent as ScrollViewer).VerticalScrollBarVisibility = ScrollBarVisibility.Auto;
             }
-            // An undo/redo Begin is raised before the controls are removed and settings are
+            // An undo/redo reset is raised before the controls are removed and settings are
             // synchronized, as on page entry.
-            this.Root.RaiseUndoRedoEvent(UndoRedoEventArgs.UndoRedoCommands.Begin, "TWPolygons OnPageLeave");
+            this.Root.RaiseUndoRedoEvent(UndoRedoEventArgs.UndoRedoCommands.RESET, "TWPolygons OnPageLeave");
             this.SensorSelectCtrl.deInitDX3D(this.TMEMControl);
             this.TMEMControl.HMIControls.Remove(this.SensorSelectCtrl);
             this.PolygonSelectCtrl.deInitDX3D(this.TMEMControl);
@@ -1516,8 +1516,8 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ToolWizard
             this.ResetInfo();
             if (this.tisf.validPolygonKey(this.selectedPolygon))
             {
-                // A name edit only raises Forget instead of a commit.
-                this.Root.RaiseUndoRedoEvent(UndoRedoEventArgs.UndoRedoCommands.Forget, this.tisf.Polygons[this.selectedPolygon].HMIName + " " + SmartFrame.WPF.Controls.Properties.Resources.str_New + " " + Properties.Resources.str_Name);
+                // A name edit is committed under its own description.
+                this.Root.RaiseUndoRedoEvent(UndoRedoEventArgs.UndoRedoCommands.COMMIT, this.tisf.Polygons[this.selectedPolygon].HMIName + " " + SmartFrame.WPF.Controls.Properties.Resources.str_New + " " + Properties.Resources.str_Name);
             }
             this.TMEMControl.polygonRenderer.Invalidate(this.lbPolygons.SelectedItem);
             this.TMEMControl.Invalidate();
@@ -1557,8 +1557,8 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ToolWizard
                 return;
             }
             ps.Color = this.colorPicker.DrawingColor;
-            // A colour change raises Forget instead of a commit, like the name edit.
-            this.Root.RaiseUndoRedoEvent(UndoRedoEventArgs.UndoRedoCommands.Forget, ps.HMIName + " " + SmartFrame.WPF.Controls.Properties.Resources.str_New + " " + SmartFrame.WPF.Controls.Properties.Resources.str_Color);
+            // A colour change is committed like the name edit.
+            this.Root.RaiseUndoRedoEvent(UndoRedoEventArgs.UndoRedoCommands.COMMIT, ps.HMIName + " " + SmartFrame.WPF.Controls.Properties.Resources.str_New + " " + SmartFrame.WPF.Controls.Properties.Resources.str_Color);
             this.TMEMControl.polygonRenderer.Invalidate(ps);
         }
 
@@ -2257,15 +2257,15 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ToolWizard
                 return;
             }
             string changeStr = SmartFrame.WPF.Controls.Properties.Resources.btnLoadText + " " + Properties.Resources.str_TWPolygones_Key;
-            // A single-sensor load is committed against that sensor. Multi-sensor loads only raise
-            // Forget.
+            // A single-sensor load is committed against that sensor. Multi-sensor loads raise one
+            // plain commit.
             if (1 == Context.Sensors.Count)
             {
                 this.CommitChange(Context.Sensors[0], new CompareTISFResult() { HasEqualPolygones = false }, changeStr);
             }
             else
             {
-                Root.RaiseUndoRedoEvent(UndoRedoEventArgs.UndoRedoCommands.Forget, changeStr);
+                Root.RaiseUndoRedoEvent(UndoRedoEventArgs.UndoRedoCommands.COMMIT, changeStr);
             }
         }
 

@@ -213,7 +213,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ToolWizard
                 SensorSelectProxy.Data data = e as SensorSelectProxy.Data;
                 switch (data.action)
                 {
-                    case SensorSelectProxy.enAction.Select:
+                    case SensorSelectProxy.Action.Select:
                         Select(data.key);
                         break;
                 }
@@ -552,17 +552,17 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ToolWizard
                 
                 // The query sends the new TargetDeviceID. The following action is skipped on
                 // CommunicationUtils.VirtualChannel, and it only runs when the query succeeded.
-                if (!Master.tisfBatchHelper.BatchSingleUATQuery(tisf.Bus(sensor), sensor.SensorID, 2000,
+                if (!Master.BatchHelper.BatchSingleUATQuery(tisf.Bus(sensor), sensor.SensorID, 2000,
                     220, (uint)sensor.TargetDeviceID, MessageType.GET_RESPONSE,
-                    ref queryResult))
+                    ref queryResult, 0, 0, null, 0, 0))
                 {
                     AssResultInfo = Properties.Resources.str_IWMAssCompleteInstallation_CommunicationError;
                 }
                 else if (CommunicationUtils.VirtualChannel != bus &&
-                    !Master.tisfBatchHelper.BatchSingleUATAction(bus, sensor.SensorID, 1000, 
+                    !Master.BatchHelper.BatchSingleUATAction(bus, sensor.SensorID, 1000, 
                  344, 
                  uint.MaxValue,
-                 MessageType.SET_REQUEST))
+                 MessageType.SET_REQUEST, 0, 0, null, 0, 0))
                     AssResultInfo = Properties.Resources.str_IWMAssCompleteInstallation_CommunicationError;
                 // An empty AssResultInfo reports success.
                 BatchBackgroundWorker.OnWorkCompleted(BGWInfo, String.Format("{0} {1}", btnSaveTarget.Content, Properties.Resources.TWSensor_TargetIDBoxHeader), AssResultInfo);
@@ -601,9 +601,9 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ToolWizard
                 String AssResultInfo = String.Empty;
                 object queryResult = null;
                 
-                if (Master.tisfBatchHelper.BatchSingleUATQuery(tisf.Bus(sensor), sensor.SensorID, 2000,
+                if (Master.BatchHelper.BatchSingleUATQuery(tisf.Bus(sensor), sensor.SensorID, 2000,
                     220, 0,
-                    MessageType.GET_REQUEST, ref queryResult))
+                    MessageType.GET_REQUEST, ref queryResult, 0, 0, null, 0, 0))
                 {
                     // Shows the loaded ID at once. No undo step is recorded for it.
                     sensor.TargetDeviceID = Convert.ToUInt32(queryResult);
@@ -734,7 +734,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ToolWizard
                         QueryCheckSensorFixedParametersBGW,
                         LoadCheckSensorFixedParametersBGW,
                         ApplySensorSettingsBGW,
-                        IWTMIB.ApplyTMIBSettingsBGW,
+                        TISFBatchHelper.ApplyTMIBSettingsBGW,
                         DeactivateDebugBGW
                     },
                     new BGWDelegateArguments(devices));
@@ -789,7 +789,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ToolWizard
             {
                 foreach (SensorSettings s in sList)
                 {
-                    Master.tisfBatchHelper.ReinitPolygons(s.Key);
+                    Master.tisfBatchHelper.sendPolygonSettings(s.Key);
                 }
             }
             catch (Exception e)
@@ -872,7 +872,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ToolWizard
             {
                 foreach (SensorSettings s in sList)
                 {
-                    Master.tisfBatchHelper.createSensorCheckFreqQueryBatch(s.Key);
+                    Master.tisfBatchHelper.loadSensorFrequencySettings_PreFill(s.Key);
                 }
             }
             catch (Exception e)
@@ -901,7 +901,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ToolWizard
                     // Inactive sensors in the list are not checked.
                     if (s.IsActive)
                     {
-                        Master.tisfBatchHelper.SensorCheckFreqQueryBatch_GetValues(s.Key);
+                        Master.tisfBatchHelper.loadSensorFrequencySettings_GetValue(s.Key);
 
                         if (!Master.validFrequencySettings(s.Key, Master.RegionRestrictions(s)))
                         {

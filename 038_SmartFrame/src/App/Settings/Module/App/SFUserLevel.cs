@@ -104,5 +104,8 @@ namespace SmartFrame.App.Settings.Module.App
         SFConstruction,
         Sales,
         Unregistered,
+        ServiceProUs,
+        IVL,
+        ClientSpecific,
     }
 }

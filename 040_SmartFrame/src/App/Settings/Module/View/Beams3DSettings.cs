@@ -10,10 +10,8 @@ namespace SmartFrame.App.Settings.Module.View
 	using SmartFrame.Basic;
 	using SmartFrame.Modules.View.Beams3D;
 	using SmartFrame.Modules.View.Beams3D.MDXControl;
-	using SmartFrame.Modules.View.Beams3D.Settings;
 	using SmartFrame.Modules.View.TMConfigurator.Settings;
 	using SmartFrame.Modules.View.TMEMConfigurator.TISF;
-	using SmartFrame.Modules.View.WorkArea.TargetDrawingDX3d.Settings;
 
 	public class Beams3DSettings : TMEMConfiguratorSettings
 	{
@@ -28,7 +26,7 @@ namespace SmartFrame.App.Settings.Module.View
 			set { this.SetValue (value); }
 		}
 
-		[HMIPropertyAttribute(BrowsableMode.Expert, typeof(Beams3DSettings), "Misc", "ClippingMinLimit", "ClippingMinLimit")]
+		[HMIPropertyAttribute(BrowsableMode.AdvancedOnly, typeof(Beams3DSettings), "Misc", "ClippingMinLimit", "ClippingMinLimit")]
 		public float ClippingMinLimit
 		{
 			// The defaults give a symmetric range of -15 to 15.
@@ -36,7 +34,7 @@ namespace SmartFrame.App.Settings.Module.View
 			set { this.SetValue (value); }
 		}
 
-		[HMIPropertyAttribute(BrowsableMode.Expert, typeof(Beams3DSettings), "Misc", "ClippingMaxLimit", "ClippingMaxLimit")]
+		[HMIPropertyAttribute(BrowsableMode.AdvancedOnly, typeof(Beams3DSettings), "Misc", "ClippingMaxLimit", "ClippingMaxLimit")]
 		public float ClippingMaxLimit
 		{
 			get { return this.GetValue (15f); }
@@ -50,7 +48,7 @@ namespace SmartFrame.App.Settings.Module.View
 			set { this.SetValue (value); }
 		}
 
-		[HMIPropertyAttribute(BrowsableMode.Expert, typeof(Beams3DSettings), "Misc", "MaxCamHeight", "MaxCamHeight")]
+		[HMIPropertyAttribute(BrowsableMode.AdvancedOnly, typeof(Beams3DSettings), "Misc", "MaxCamHeight", "MaxCamHeight")]
 		public float MaxCamHeight
 		{
 			get { return this.GetValue (5000f); }
@@ -72,7 +70,7 @@ namespace SmartFrame.App.Settings.Module.View
 			set { }
 		}
 
-		[HMIPropertyAttribute(BrowsableMode.Expert, typeof(Beams3DSettings), "LaneAssignment", "LanesColor", "LanesColor", CategorySettingsType = typeof(TMEMConfiguratorSettings))]
+		[HMIPropertyAttribute(BrowsableMode.AdvancedOnly, typeof(Beams3DSettings), "LaneAssignment", "LanesColor", "LanesColor", CategorySettingsType = typeof(TMEMConfiguratorSettings))]
 		public Color LanesColor
 		{
 			// Alias that reads and writes the inherited LaneColor, so both names share one value.
@@ -95,7 +93,7 @@ namespace SmartFrame.App.Settings.Module.View
 		}
 
 		[Serializable, Browsable(false)]
-		public class SensorData : App.Settings.Module.View.SensorData
+		public class SensorData : SmartFrame.App.Settings.Module.View.SensorData
 		{
 			public SensorData(SensorSettings sensor)
 			{

@@ -9,12 +9,8 @@ using System.Windows.Media.TextFormatting;
 using System.Text.RegularExpressions;
 using SmartFrame.Generic.TypeConverters;
 using SmartFrame.Modules.View.Beams3D.MDXControl;
-using SmartFrame.Modules.View.Beams3D.Settings;
-using SmartFrame.Modules.View.Beams3D.Properties;
 using SmartFrame.App.Manager;
-using SmartFrame.WPF.Windows;
 using SmartFrame.Util;
-using SmartFrame.Factories;
 
 namespace SmartFrame.Modules.View.Beams3D.Controls
 {

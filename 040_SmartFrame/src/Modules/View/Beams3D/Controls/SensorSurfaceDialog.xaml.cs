@@ -18,7 +18,6 @@ using SmartFrame.Modules.View.Beams3D.MDXControl;
 using SmartFrame.Util;
 using System.Windows.Controls.Primitives;
 using System.Text.RegularExpressions;
-using SmartFrame.Utils.Functions;
 
 namespace SmartFrame.Modules.View.Beams3D.Controls
 {

@@ -8,9 +8,7 @@ using SmartFrame.App.Settings;
 using SmartFrame.App.Settings.Module.View;
 using SmartFrame.Basic;
 using SmartFrame.Generic;
-using SmartFrame.Modules.View.Beams3D.Settings;
 
-using static SmartFrame.Modules.View.Beams3D.Settings.ViewBeams3DSettings;
 
 namespace SmartFrame.Modules.View.Beams3D.MDXControl
 {

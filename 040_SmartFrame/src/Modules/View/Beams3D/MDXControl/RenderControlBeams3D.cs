@@ -1,12 +1,9 @@
 using Microsoft.DirectX.Direct3D;
 
-using SmartFrame.App.Debugging;
 using SmartFrame.App.Settings.Module.View;
 using SmartFrame.Basic;
-using SmartFrame.Modules.View.Beams3D.Settings;
 using SmartFrame.Generic;
 
-using static SmartFrame.Modules.View.Beams3D.Settings.ViewBeams3DSettings;
 
 using SmartFrame.Modules.View.TMEMConfigurator;
 

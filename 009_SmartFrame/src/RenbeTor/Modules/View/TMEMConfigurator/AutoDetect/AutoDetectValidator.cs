@@ -555,6 +555,26 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.AutoDetect
             return message.ToString();
         }
 
+        /// <summary>
+        /// Lists the active sensors and TMIBs flagged with features this program does not support.
+        /// </summary>
+        private string CheckForUnsupportedFeatures(IDictionary<uint, DetectedSensor> detectedSensors, IDictionary<uint, DetectedTMIB> detectedTMIBs)
+        {
+            StringBuilder sb = new StringBuilder();
+
+            var sensors = detectedSensors.Values.Where(a => a.IsActive && a.ErrorStates.HasFlag(DeviceErrorStates.UnsupportedFeatures));
+            var tmibs = detectedTMIBs.Values.Where(a => a.IsActive && a.ErrorStates.HasFlag(DeviceErrorStates.UnsupportedFeatures));
+
+            if (sensors.Any() || tmibs.Any())
+            {
+                sb.AppendLine(Resources.str_UnsupportedFeaturesDetected);
+                sb.AppendLineIfNotEmpty(string.Join(", ", sensors.Select(a => a.Name)));
+                sb.AppendLineIfNotEmpty(string.Join(", ", tmibs.Select(a => a.Name)));
+            }
+
+            return sb.ToString();
+        }
+
         public static string CheckForIncompleteDetection(IDictionary<uint, DetectedSensor> detectedSensors, IDictionary<uint, DetectedTMIB> detectedTMIBs, bool withBusAndID)
         {
             var message = new StringBuilder();

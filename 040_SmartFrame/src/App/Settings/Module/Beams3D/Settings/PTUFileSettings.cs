@@ -14,7 +14,7 @@ namespace SmartFrame.App.Settings.Module.Beams3D.Settings
         /// Only the first entry is read when a 3D elevation file is used; otherwise all entries
         /// feed the azimuth plane.
         /// </summary>
-        [HMIPropertyAttribute(BrowsableMode.Expanded, typeof(PTUFileSettings), "Misc", "AzimuthFiles", "AzimuthFiles")]
+        [HMIPropertyAttribute(BrowsableMode.Always, typeof(PTUFileSettings), "Misc", "AzimuthFiles", "AzimuthFiles")]
         public ObservableList<string> AzimuthFiles
         {
             get
@@ -30,7 +30,7 @@ namespace SmartFrame.App.Settings.Module.Beams3D.Settings
         /// <summary>
         /// If this is empty or cannot be read, the elevation plane falls back to a flat pattern.
         /// </summary>
-        [HMIPropertyAttribute(BrowsableMode.Expanded, typeof(PTUFileSettings), "Misc", "ElevationFiles", "ElevationFiles")]
+        [HMIPropertyAttribute(BrowsableMode.Always, typeof(PTUFileSettings), "Misc", "ElevationFiles", "ElevationFiles")]
         public ObservableList<string> ElevationFiles
         {
             get
@@ -46,7 +46,7 @@ namespace SmartFrame.App.Settings.Module.Beams3D.Settings
         /// <summary>
         /// Passed to the table reader for the azimuth files only.
         /// </summary>
-        [HMIPropertyAttribute(BrowsableMode.Expanded, typeof(PTUFileSettings), "Misc", "AzimuthCorrection", "AzimuthCorrection")]
+        [HMIPropertyAttribute(BrowsableMode.Always, typeof(PTUFileSettings), "Misc", "AzimuthCorrection", "AzimuthCorrection")]
         public float AzimuthCorrection
         {
             get
@@ -62,7 +62,7 @@ namespace SmartFrame.App.Settings.Module.Beams3D.Settings
         /// <summary>
         /// Passed to the table reader for the elevation files only.
         /// </summary>
-        [HMIPropertyAttribute(BrowsableMode.Expanded, typeof(PTUFileSettings), "Misc", "ElevationCorrection", "ElevationCorrection")]
+        [HMIPropertyAttribute(BrowsableMode.Always, typeof(PTUFileSettings), "Misc", "ElevationCorrection", "ElevationCorrection")]
         public float ElevationCorrection
         {
             get

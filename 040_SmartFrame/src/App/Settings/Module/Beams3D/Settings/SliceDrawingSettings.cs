@@ -18,7 +18,7 @@ namespace SmartFrame.App.Settings.Module.Beams3D.Settings
         /// Height of the slice; SNRSliceResultsForDrawing rebuilds the slice surface when this
         /// changes.
         /// </summary>
-        [HMIPropertyAttribute(BrowsableMode.Expanded, typeof(SliceDrawingSettings), "Misc", "ZPos", "ZPos")]
+        [HMIPropertyAttribute(BrowsableMode.Always, typeof(SliceDrawingSettings), "Misc", "ZPos", "ZPos")]
         public float ZPos
         {
             get
@@ -35,7 +35,7 @@ namespace SmartFrame.App.Settings.Module.Beams3D.Settings
         /// Opacity of the slice, 0 to 255; a change is pushed straight to an existing surface
         /// without a rebuild.
         /// </summary>
-        [HMIPropertyAttribute(BrowsableMode.Expanded, typeof(SliceDrawingSettings), "Misc", "AlphaValue", "AlphaValue")]
+        [HMIPropertyAttribute(BrowsableMode.Always, typeof(SliceDrawingSettings), "Misc", "AlphaValue", "AlphaValue")]
         public byte AlphaValue
         {
             get
@@ -52,7 +52,7 @@ namespace SmartFrame.App.Settings.Module.Beams3D.Settings
         /// <summary>
         /// Changing this marks the slice surface for a rebuild.
         /// </summary>
-        [HMIPropertyAttribute(BrowsableMode.Expanded, typeof(SliceDrawingSettings), "Misc", "SNRClipping", "SNRClipping")]
+        [HMIPropertyAttribute(BrowsableMode.Always, typeof(SliceDrawingSettings), "Misc", "SNRClipping", "SNRClipping")]
         public float SNRClipping
         {
             get
@@ -66,7 +66,7 @@ namespace SmartFrame.App.Settings.Module.Beams3D.Settings
         }
 
 
-        [HMIPropertyAttribute(BrowsableMode.Expanded, typeof(SliceDrawingSettings), "Misc", "DoDraw", "DoDraw")]
+        [HMIPropertyAttribute(BrowsableMode.Always, typeof(SliceDrawingSettings), "Misc", "DoDraw", "DoDraw")]
         public bool DoDraw
         {
             get
@@ -82,7 +82,7 @@ namespace SmartFrame.App.Settings.Module.Beams3D.Settings
         /// <summary>
         /// Only used when DrawMode is monochrome; a change rebuilds the surface only in that mode.
         /// </summary>
-        [HMIPropertyAttribute(BrowsableMode.Expanded, typeof(SliceDrawingSettings), "Misc", "PlainColor", "PlainColor")]
+        [HMIPropertyAttribute(BrowsableMode.Always, typeof(SliceDrawingSettings), "Misc", "PlainColor", "PlainColor")]
         public Color PlainColor
         {
             get
@@ -95,7 +95,7 @@ namespace SmartFrame.App.Settings.Module.Beams3D.Settings
             }
         }
 
-        [HMIPropertyAttribute(BrowsableMode.Expanded, typeof(SliceDrawingSettings), "Misc", "DrawMode", "DrawMode")]
+        [HMIPropertyAttribute(BrowsableMode.Always, typeof(SliceDrawingSettings), "Misc", "DrawMode", "DrawMode")]
         public BeamDrawingSettings.DrawModes DrawMode
         {
             get
@@ -108,7 +108,7 @@ namespace SmartFrame.App.Settings.Module.Beams3D.Settings
             }
         }
 
-        [HMIPropertyAttribute(BrowsableMode.Expanded, typeof(SliceDrawingSettings), "Misc", "RangeMode", "RangeMode")]
+        [HMIPropertyAttribute(BrowsableMode.Always, typeof(SliceDrawingSettings), "Misc", "RangeMode", "RangeMode")]
         public BeamDrawingSettings.RangeModes RangeMode
         {
             get
@@ -125,7 +125,7 @@ namespace SmartFrame.App.Settings.Module.Beams3D.Settings
         /// Same list as Thresholds, exposed as IList; it has no setter, so assign Thresholds
         /// instead.
         /// </summary>
-        [HMIPropertyAttribute(BrowsableMode.Expanded, typeof(SliceDrawingSettings), "Misc", "ThresholdSettings", "ThresholdSettings")]
+        [HMIPropertyAttribute(BrowsableMode.Always, typeof(SliceDrawingSettings), "Misc", "ThresholdSettings", "ThresholdSettings")]
         public IList<ThresholdDrawingSettings> ThresholdSettings
         {
             get
@@ -138,7 +138,7 @@ namespace SmartFrame.App.Settings.Module.Beams3D.Settings
         /// Falls back to BeamDrawingSettings.DefThresholds until a list is set. Changes raised by
         /// this list mark the slice surface dirty.
         /// </summary>
-        [HMIPropertyAttribute(BrowsableMode.Expanded, typeof(SliceDrawingSettings), "Misc", "Thresholds", "Thresholds")]
+        [HMIPropertyAttribute(BrowsableMode.Always, typeof(SliceDrawingSettings), "Misc", "Thresholds", "Thresholds")]
         public ObservableList<ThresholdDrawingSettings> Thresholds
         {
             get
