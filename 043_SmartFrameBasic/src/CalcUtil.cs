@@ -13,6 +13,11 @@ namespace SmartFrame.Basic
     public static class CalcUtil
     {
         #region FloatUtils
+        /// <summary>
+        /// Default tolerance for positions in metres (a height change of the beam view counts beyond it).
+        /// </summary>
+        public const double Tolerance = 0.1;
+
         public static bool IsEqual(this double value, double other, double eps = 1e-6)
         {
             return isEqual(value, other, eps);

@@ -124,6 +124,20 @@ namespace SmartFrame.App.Settings
             }
         }
 
+        /// <summary>
+        /// Changes the object reports are reported by these settings too (as Forward does for stored
+        /// values); Unregister ends it.
+        /// </summary>
+        protected void RegisterForwardingPropertyNotification(INotifyPropertyChanged origin)
+        {
+            Forward(origin);
+        }
+
+        protected void UnregisterForwardingPropertyNotification(INotifyPropertyChanged origin)
+        {
+            origin.PropertyChanged -= ForwardPropertyChanged;
+        }
+
         private void ForwardPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             PropertyChanged?.Invoke(sender, e);

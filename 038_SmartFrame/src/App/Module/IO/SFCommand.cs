@@ -126,6 +126,9 @@ namespace SmartFrame.App.Module.IO
         // and raw vehicle count requests.
         RecordData, Sync, RequestSMSDownloadParameters, IsWizardStillOpen, ResetDeviceProxies, BatchSMSCommand,
         Standby, VehicleCount_RawData,
+        // The beam view (part 040) sends the reference body cut to its table view: [0] and [1]
+        // unused (null), [2] the reference body settings, [3] the levels per radius, angle, height.
+        View_Beams3DTable_SetData,
     }
 
     /// <summary>

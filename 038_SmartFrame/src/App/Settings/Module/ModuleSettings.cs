@@ -92,10 +92,18 @@ namespace SmartFrame.App.Settings.Module
         /// <summary>
         /// Hides a property from the property grid (see MaskedAttributes).
         /// </summary>
-        protected void MaskAttribute(string name)
+        public void MaskAttribute(string name)
         {
             if (!MaskedAttributes.Contains(name))
                 MaskedAttributes.Add(name);
+        }
+
+        /// <summary>
+        /// Shows a property masked before again.
+        /// </summary>
+        public void UnmaskAttribute(string name)
+        {
+            MaskedAttributes.Remove(name);
         }
 
         /// <summary>

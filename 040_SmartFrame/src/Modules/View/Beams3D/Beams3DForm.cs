@@ -1,6 +1,7 @@
 using Microsoft.DirectX;
 using SmartFrame.App.Settings.Module.View;
 using SmartFrame.Basic.CANSpec;
+using SensorPosition = SmartFrame.Modules.View.TargetDraw.SensorPosition;
 using SmartFrame.Generic.DX3D;
 using SmartFrame.Generic.Interfaces.DX3D;
 using SmartFrame.Modules.DataPro.Interpretation;
@@ -198,7 +199,7 @@ namespace SmartFrame.Modules.View.Beams3D
             {
                 foreach (SensorDrawingSettings s in Settings.SensorDrawing)
                 {
-                    s.SensorBeamType = SensorBeamTypes.DO_NOT_DRAW;
+                    s.SensorBeamType = SensorBeamTypes.None;
                     s.BeamAngle = 0;
                 }
             }
@@ -267,11 +268,11 @@ namespace SmartFrame.Modules.View.Beams3D
             // be rebuilt.
             for (int i = 0; i < Math.Max(sensorBeamTypes.Count, Settings.SensorDrawing.Count); i++)
             {
-                SensorBeamTypes n = sensorBeamTypes.Count > i ? sensorBeamTypes[i] : SensorBeamTypes.DO_NOT_DRAW;
-                SensorBeamTypes a = Settings.SensorDrawing.Count > i ? Settings.SensorDrawing[i].SensorBeamType : SensorBeamTypes.DO_NOT_DRAW; 
+                SensorBeamTypes n = sensorBeamTypes.Count > i ? sensorBeamTypes[i] : SensorBeamTypes.None;
+                SensorBeamTypes a = Settings.SensorDrawing.Count > i ? Settings.SensorDrawing[i].SensorBeamType : SensorBeamTypes.None; 
                 if (a != n)
                 {
-                    this.mdxControl.ForceRecalculateSensorBeam(i, forceReloadFile: true);
+                    this.mdxControl.ForceRecalculateSensorBeam(i, true);
                 }
             }
             // Same for positions: a missing old or new position counts as a change.
@@ -281,7 +282,7 @@ namespace SmartFrame.Modules.View.Beams3D
                 SensorPosition n = this.mdxControl.SensorPositions.ContainsKey(i) ? this.mdxControl.SensorPositions[i] : null;
                 if (n == null || o == null || !n.Equals(o))
                 {
-                    this.mdxControl.ForceRecalculateSensorBeam(i, forceReloadFile: true);
+                    this.mdxControl.ForceRecalculateSensorBeam(i, true);
                 }
             }
             // Adds the preset names on every call; nothing here clears the combo box first, so
@@ -304,7 +305,7 @@ namespace SmartFrame.Modules.View.Beams3D
             Settings.SensorDrawing[iSensor].BeamLength = 0;
             if (this.mdxControl.isUsedByTMC)
             {
-                Settings.SensorDrawing[iSensor].SensorBeamType = SensorBeamTypes.DO_NOT_DRAW;
+                Settings.SensorDrawing[iSensor].SensorBeamType = SensorBeamTypes.None;
             }      
             Settings.SensorDrawing[iSensor].ShowSensorNumber = false;
             Settings.SensorDrawing[iSensor].ShowSensorName = false;
@@ -345,7 +346,7 @@ namespace SmartFrame.Modules.View.Beams3D
             Settings.SensorDrawing[iSensor].CustomNumberSettings.NumberFont = Settings.SensorDrawing[iSensor].ObjectNumberSettings.NumberFont;
             if (this.mdxControl.isUsedByTMC)
             {
-                Settings.SensorDrawing[iSensor].SensorBeamType = SensorBeamTypes.DO_NOT_DRAW;
+                Settings.SensorDrawing[iSensor].SensorBeamType = SensorBeamTypes.None;
             }
             (Settings as TMConfiguratorSettings).addNewSensor(iSensor, sensor, false);
         }

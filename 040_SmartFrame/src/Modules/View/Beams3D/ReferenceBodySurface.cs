@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.Drawing;
 using SmartFrame.Basic;
 using SmartFrame.Generic;
+using SmartFrame.Modules.View.Beams3D.Settings;
 using Microsoft.DirectX;
 using Microsoft.DirectX.Direct3D;
 

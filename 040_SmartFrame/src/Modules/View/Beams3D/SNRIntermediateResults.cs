@@ -23,7 +23,7 @@ namespace SmartFrame.Modules.View.Beams3D
         /// <summary>
         /// Any failure during the first update yields null instead of an exception.
         /// </summary>
-        public static SNRIntermediateResults Create(SensorBeamTypes type, Beams3DSettings settings)
+        public static SNRIntermediateResults Create(SmartFrame.SensorBeamTypes type, Beams3DSettings settings)
         {
             try
             {
@@ -41,7 +41,7 @@ namespace SmartFrame.Modules.View.Beams3D
         /// BeamChanged only when the parameters or plane levels differ, or when there was no
         /// previous data.
         /// </summary>
-        public void Update(SensorBeamTypes type, Beams3DSettings settings)
+        public void Update(SmartFrame.SensorBeamTypes type, Beams3DSettings settings)
         {
             lock (this)
             {
@@ -117,7 +117,7 @@ namespace SmartFrame.Modules.View.Beams3D
             }
         }
 
-        private Elevation3DFileReader getElevation3DFile(SensorBeamTypes sensorType, Beams3DSettings settings)
+        private Elevation3DFileReader getElevation3DFile(SmartFrame.SensorBeamTypes sensorType, Beams3DSettings settings)
         {
             try
             {
@@ -162,11 +162,11 @@ namespace SmartFrame.Modules.View.Beams3D
             var k = Math.Pow(Math.Pow(Math.Pow(10, AntennaPars.SNRAtRange * 0.1) * r4, 0.25), 2);
             if (elevation)
             {
-                Util.getBeamData(angles, levels, k, ref levelsEl);
+                Util.getBeamData(angles, levels, k, out levelsEl);
                 return;
             }
 
-            Util.getBeamData(angles, levels, k, ref levelsAz);
+            Util.getBeamData(angles, levels, k, out levelsAz);
         }
     }
 }

@@ -106,7 +106,7 @@ namespace SmartFrame.Modules.View.Beams3D
                 case nameof(settings.PlainColor):
                     // A colour change only matters in monochrome mode, and it never clears a
                     // pending rebuild.
-                    dirty |= settings.DrawMode == BeamDrawingSettings.DrawModes.monochrome;
+                    dirty |= settings.DrawMode == BeamDrawingSettings.DrawModes.PlainAlpha;
                     break;
             }
         }

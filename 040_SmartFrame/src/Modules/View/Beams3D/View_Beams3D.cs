@@ -55,7 +55,7 @@ namespace SmartFrame.Modules.View.Beams3D
         /// </summary>
         protected override void dataInterface_GotNewDataEvent(object sender, DataEventArgs e)
         {
-            if (e.SyncType == SyncType.Fast_Sync)
+            if (e.SyncType == SyncType.RegisterCANInterpreter)
             {
                 form.internalRegisterCANInterpreter(e.NewData);
             }
@@ -86,7 +86,7 @@ namespace SmartFrame.Modules.View.Beams3D
             tsmiItem.Tag = new MenuItemHandling(
                 MenuSwitch.ON,
                 MenuSwitch.OFF,
-                MenuCategory.View
+                (int)MenuSwitch.View
             );
             tsmiList.Add(tsmiItem);
         }
@@ -101,7 +101,7 @@ namespace SmartFrame.Modules.View.Beams3D
 
                 // Only the first parameter of a SettingsChanged command is passed on to the
                 // control.
-                if (command.Command == SFCommandSwitch.SettingsChanged && (command.Parameters as List<object>).Any())
+                if (command.Command == SFCommandSwitch.SETTINGS_CHANGED && (command.Parameters as List<object>).Any())
                 {
                     form?.mdxControl?.HandleSettingsChanged((command.Parameters as List<object>)[0]);
                 }

@@ -28,7 +28,12 @@ namespace SmartFrame.App.Settings.Module.View
             Thresholds,
             Rainbow,
             RainbowContours,
-            Contours
+            Contours,
+            // Modes of the beam view (part 040) slice: no slice, the maximum over elevation at each
+            // azimuth, the level at the beam.
+            None,
+            MaxAtAzimuthPerElevation,
+            MaxAtBeam
         }
 
         /// <summary>

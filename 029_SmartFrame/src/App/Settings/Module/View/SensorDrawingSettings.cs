@@ -720,5 +720,15 @@ namespace SmartFrame.App.Settings.Module.View
 			ObjectIDSettings.NumberColor = Color.Green;
 			SensorNumberSettings.NumberColor = Color.Yellow;
 		}
+
+		/// <summary>
+		/// A new entry holding the same values (nested settings are shared, as CopyTo does).
+		/// </summary>
+		public SensorDrawingSettings Clone()
+		{
+			SensorDrawingSettings clone = new SensorDrawingSettings();
+			CopyTo(clone);
+			return clone;
+		}
 	}
 }

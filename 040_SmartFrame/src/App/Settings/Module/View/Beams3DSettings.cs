@@ -10,6 +10,7 @@ namespace SmartFrame.App.Settings.Module.View
 	using SmartFrame.Basic;
 	using SmartFrame.Modules.View.Beams3D;
 	using SmartFrame.Modules.View.Beams3D.MDXControl;
+	using SmartFrame.Modules.View.Beams3D.Settings;
 	using SmartFrame.Modules.View.TMConfigurator.Settings;
 	using SmartFrame.Modules.View.TMEMConfigurator.TISF;
 
@@ -79,9 +80,9 @@ namespace SmartFrame.App.Settings.Module.View
 		}
 
 		[HMIPropertyAttribute(BrowsableMode.Always, typeof(Beams3DSettings), "Misc", "PTUFiles", "PTUFiles")]
-		public ObservableDictionary<SensorBeamTypes, PTUFileSettings> PTUFiles
+		public ObservableDictionary<SmartFrame.SensorBeamTypes, PTUFileSettings> PTUFiles
 		{
-			get { return this.GetValue (() => new ObservableDictionary<SensorBeamTypes, PTUFileSettings> ()); }
+			get { return this.GetValue (() => new ObservableDictionary<SmartFrame.SensorBeamTypes, PTUFileSettings> ()); }
 			set { this.SetValue (value); }
 		}
 
@@ -138,12 +139,12 @@ namespace SmartFrame.App.Settings.Module.View
 			return UsedSensors [sensorID];
 		}
 
-		internal bool Uses3DElevationFile(SensorBeamTypes type)
+		internal bool Uses3DElevationFile(SmartFrame.SensorBeamTypes type)
 		{
 			// USB sensors never use a 3D elevation file. For other types, only the first azimuth
 			// file is checked, and it counts only if its name contains "3D". An empty file list
 			// gives false.
-			return (type != SensorBeamTypes.USB) && PTUFiles.ContainsKey (type) && (PTUFiles [type].AzimuthFiles.Count > 0) && PTUFiles [type].AzimuthFiles [0].Contains ("3D");
+			return (type != SmartFrame.SensorBeamTypes.None) && PTUFiles.ContainsKey (type) && (PTUFiles [type].AzimuthFiles.Count > 0) && PTUFiles [type].AzimuthFiles [0].Contains ("3D");
 		}
 
 		public SNRSettings GetSNRSettings(int sensorID)
@@ -158,7 +159,7 @@ namespace SmartFrame.App.Settings.Module.View
 		public Elevation3DFileReader GetPTU3DReader(int sensorID)
 		{
 			// An unknown sensor ID falls back to USB, so the method returns null for it.
-			var sensorType = GetSensorData (sensorID)?.Type ?? SensorBeamTypes.USB;
+			var sensorType = GetSensorData (sensorID)?.Type ?? SmartFrame.SensorBeamTypes.None;
 			if (!Uses3DElevationFile (sensorType))
 				return null;
 
@@ -484,16 +485,16 @@ namespace SmartFrame.App.Settings.Module.Beams3D.Settings
 			switch (mdt)
 			{
 			case MeshDrawingTypes.DrawPoints:
-				return SurfaceRenderMode.Mesh_DrawPoints;
+				return SurfaceRenderMode.PointsOnSolid;
 			case MeshDrawingTypes.DrawWireFrame:
-				return SurfaceRenderMode.Mesh_DrawWireFrame;
+				return SurfaceRenderMode.WireFrameOnSolid;
 			case MeshDrawingTypes.DrawPointsOnly:
-				return SurfaceRenderMode.Mesh_DrawPointsOnly;
+				return SurfaceRenderMode.PointsOnly;
 			case MeshDrawingTypes.DrawWireFrameOnly:
-				return SurfaceRenderMode.Mesh_DrawWireFrameOnly;
+				return SurfaceRenderMode.WireFrameOnly;
 			// Covers None and any undefined enum value.
 			default:
-				return SurfaceRenderMode.Mesh_DrawNone;
+				return SurfaceRenderMode.Solid;
 			}
 		}
 

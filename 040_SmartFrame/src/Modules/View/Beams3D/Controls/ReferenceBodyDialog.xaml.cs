@@ -9,6 +9,7 @@ using System.Windows.Media.TextFormatting;
 using System.Text.RegularExpressions;
 using SmartFrame.Generic.TypeConverters;
 using SmartFrame.Modules.View.Beams3D.MDXControl;
+using SmartFrame.Modules.View.Beams3D.Settings;
 using SmartFrame.App.Manager;
 using SmartFrame.Util;
 

@@ -219,7 +219,7 @@ namespace SmartFrame.Modules.View.Beams3D.Controls
             // label is left empty.
             SensorData sensor = Key >= 0 ? Control.settings.GetSensorData(Key) : null;
 
-            lblBeamType.Content = SensorHMITypeWithPower.Translate(sensor?.Type ?? 0);
+            lblBeamType.Content = new TMConfigurator.SensorHMITypeWithPower { beam = sensor?.Type ?? 0 }.ToString();
             // The format is "(X; Y; Z) pitch°", with the coordinates in the display length unit
             // and the pitch in degrees.
             lblPosition.Content = sensor != null ? $"({HMIUnitConverter.lengthHeightConverter.ConvertToString(sensor.Position.X)}; {HMIUnitConverter.lengthHeightConverter.ConvertToString(sensor.Position.Y)}; {HMIUnitConverter.lengthHeightConverter.ConvertToString(sensor.Position.Z)}) {HMIUnitConverter.angleConverterDeg.ConvertToString(sensor.Orientation.Pitch)}°" : "";
@@ -370,7 +370,7 @@ namespace SmartFrame.Modules.View.Beams3D.Controls
 
             // A new iso-surface goes into the sensor's list first and then gets its item, keeping
             // the list and the UI in the same order.
-            var settings = new ISOSNRDrawingSettings();
+            var settings = new SmartFrame.App.Settings.Module.Beams3D.Settings.ISOSNRDrawingSettings();
 
             CurrentData.Settings.DrawingSettingsList.Add(settings);
 

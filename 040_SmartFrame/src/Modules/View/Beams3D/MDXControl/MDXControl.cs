@@ -13,6 +13,7 @@ using SmartFrame.Generic.Interfaces;
 using SmartFrame.Generic.Interfaces.DX3D;
 using SmartFrame.Modules.DataPro.Interpretation;
 using SmartFrame.Modules.View.Beams3D.Controls;
+using SmartFrame.Modules.View.Beams3D.Settings;
 using SmartFrame.Modules.View.TargetDraw;
 using SmartFrame.Modules.View.TMEMConfigurator;
 using SmartFrame.Modules.View.TMEMConfigurator.Helper;
@@ -619,6 +620,16 @@ namespace SmartFrame.Modules.View.Beams3D.MDXControl
             }
         }
 
+        /// <summary>
+        /// Shows the current settings in the check boxes before the menu opens.
+        /// </summary>
+        private void MainContextMenu_Opened(object sender, RoutedEventArgs e)
+        {
+            if (settings == null)
+                return;
+            UpdateContextMenu();
+        }
+
         private void UpdateContextMenu()
         {
             cmiMainContextMenuStyle.IsChecked = settings.ContextMenuStandardStyle;
@@ -1016,7 +1027,7 @@ namespace SmartFrame.Modules.View.Beams3D.MDXControl
 
         internal SNRIntermediateResults GetRefData(SensorBeamTypes type)
         {
-            if (type == SensorBeamTypes.NoBeam)
+            if (type == SensorBeamTypes.None)
                 return null;
 
             // intermediateResults is locked because results can be requested from rendering and
@@ -1037,12 +1048,12 @@ namespace SmartFrame.Modules.View.Beams3D.MDXControl
 
         internal SNRIntermediateResults GetRefData(int sensorID)
         {
-            return GetRefData(settings.GetSensorData(sensorID)?.Type ?? SensorBeamTypes.NoBeam);
+            return GetRefData(settings.GetSensorData(sensorID)?.Type ?? SensorBeamTypes.None);
         }
 
         internal bool UpdateRefData(SensorBeamTypes type)
         {
-            if (type == SensorBeamTypes.NoBeam)
+            if (type == SensorBeamTypes.None)
                 return false;
 
             lock (intermediateResults)
@@ -1056,7 +1067,7 @@ namespace SmartFrame.Modules.View.Beams3D.MDXControl
 
         internal bool UpdateRefData(int sensorID)
         {
-            return UpdateRefData(settings.GetSensorData(sensorID)?.Type ?? SensorBeamTypes.NoBeam);
+            return UpdateRefData(settings.GetSensorData(sensorID)?.Type ?? SensorBeamTypes.None);
         }
 
         private void _UpdateSensorAlignment(int sensorNr, float alignment)
@@ -1280,7 +1291,7 @@ namespace SmartFrame.Modules.View.Beams3D.MDXControl
 
                 // A sensor with no beam, or with a usage type of 10 or more, is removed instead of
                 // being written to the TISF.
-                if ( (drawSensor.SensorBeamType == SensorBeamTypes.NoBeam ) || (drawSensor.UsageType >= 10) )
+                if ( (drawSensor.SensorBeamType == SensorBeamTypes.None ) || (drawSensor.UsageType >= 10) )
                 {
                     removeSensor(key);
                 }
@@ -1543,6 +1554,29 @@ namespace SmartFrame.Modules.View.Beams3D.MDXControl
         private DX3DTextWithBackgroundRenderer dx3DTextB;
         private DX3DPointRenderer dx3DPoint;
 
+        /// <summary>
+        /// Creates one renderer per kind of DX3D object and registers its Render as the engine
+        /// for that kind.
+        /// </summary>
+        private void InitializeDX3DRenderer()
+        {
+            disposeDX3dRenderer();
+            dx3DLines = new DX3DLineRenderer(this, this);
+            dx3DText = new DX3DTextRenderer(this, this);
+            dx3DPolygon = new DX3DPolygonRenderer(this, this);
+            dx3DImage = new DX3DImageRenderer(this, this);
+            dx3DSprite = new DX3DSpriteRenderer(this, this);
+            dx3DTextB = new DX3DTextWithBackgroundRenderer(this, this);
+            dx3DPoint = new DX3DPointRenderer(this, this);
+            DX3D_RenderEngine[typeof(DX3DLine)] = dx3DLines.Render;
+            DX3D_RenderEngine[typeof(DX3DText)] = dx3DText.Render;
+            DX3D_RenderEngine[typeof(DX3DPolygon)] = dx3DPolygon.Render;
+            DX3D_RenderEngine[typeof(DX3DImage)] = dx3DImage.Render;
+            DX3D_RenderEngine[typeof(DX3DSprite)] = dx3DSprite.Render;
+            DX3D_RenderEngine[typeof(DX3DTextWithBackground)] = dx3DTextB.Render;
+            DX3D_RenderEngine[typeof(DX3DPoint)] = dx3DPoint.Render;
+        }
+
         private void disposeDX3dRenderer()
         {
             DX3D_RenderEngine?.Clear();
@@ -1739,7 +1773,7 @@ namespace SmartFrame.Modules.View.Beams3D.MDXControl
             Trafo4Param locationTransformation = new Trafo4Param(upperLeft, ScreenToWorld(upperLeft), lowerRight, ScreenToWorld(lowerRight), true);
             ToWorld = locationTransformation.getDX3DMatrix();
 
-            for (DX3DLayers i = 0; i < DX3DLayers.DX3DLayerCount; i++)
+            for (DX3DLayers i = 0; i < DX3DLayers.MaxLayer; i++)
             {
                 // The depth buffer is cleared before each layer, so every layer draws over the
                 // previous one whatever its depth.
@@ -1954,7 +1988,7 @@ namespace SmartFrame.Modules.View.Beams3D.MDXControl
         {
             try {
                 if (itemSettings is TMEMConfigurator.TISF.LaneSettings)
-                    return (itemSettings as TMEMConfigurator.TISF.LaneSettings).TrafficType == TMEMConfigurator.TISF.LaneSettings.LaneTrafficType.Bike ? Settings.BikeLaneColor : Settings.LaneColor;
+                    return (itemSettings as TMEMConfigurator.TISF.LaneSettings).TrafficType == TMEMConfigurator.TISF.LaneSettings.LaneTrafficType.NoCars ? Settings.BikeLaneColor : Settings.LaneColor;
             } catch { }
             return System.Drawing.SystemColors.ControlText;
         }
@@ -2036,7 +2070,7 @@ namespace SmartFrame.Modules.View.Beams3D.MDXControl
             {
                 case LineTypes.MeasLine:
                     return settings.ShowMeasLines;
-                case LineTypes.Range:
+                case LineTypes.RangeLine:
                     return settings.ShowRangeLines;
                 case LineTypes.Loop:
                     return settings.ShowLoops;
@@ -2046,14 +2080,14 @@ namespace SmartFrame.Modules.View.Beams3D.MDXControl
                     return settings.ShowSensors;
                 case LineTypes.Polygon:
                     return settings.ShowPolygons;
-                case LineTypes.Statistic:
+                case LineTypes.StatisticsDisplay:
                     // Statistic lines need both the line option and the rectangle option to be on.
                     return settings.ShowStatisticRectLines && settings.ShowStatisticRects;
-                case LineTypes.Relay:
+                case LineTypes.TriggerPoint:
                     return settings.ShowRelays;
                 case LineTypes.Camera:
                     return settings.ShowCameras;
-                case LineTypes.TriggerPoints:
+                case LineTypes.TriggerPointRanges:
                     return settings.ShowTriggerPointRanges;
                 case LineTypes.ScaleDrawing:
                     return settings.ShowScaleDrawing;
@@ -2175,27 +2209,27 @@ namespace SmartFrame.Modules.View.Beams3D.MDXControl
                         LineToDraw arrowLeft, arrowRight, stopLine = null;
                         switch (line.ArrowLineType)
                         {
-                            case ArrowLineTypes.NoArrow:
+                            case ArrowLineTypes.NoArrows:
                                 break;
 
-                            case ArrowLineTypes.EndArrow:
+                            case ArrowLineTypes.EndOnlyArrow:
                                 arrowLeft = CreateArrow(newLine, true);
                                 lineList.Add(arrowLeft);
                                 break;
 
-                            case ArrowLineTypes.StartArrow:
+                            case ArrowLineTypes.StartOnlyArrow:
                                 arrowRight = CreateArrow(newLine, false);
                                 lineList.Add(arrowRight);
                                 break;
 
-                            case ArrowLineTypes.StartAndEndArrow:
+                            case ArrowLineTypes.BothEndArrows:
                                 LineToDraw arrowLeft2 = CreateArrow(newLine, true);
                                 lineList.Add(arrowLeft2);
                                 LineToDraw arrowRight2 = CreateArrow(newLine, false);
                                 lineList.Add(arrowRight2);
                                 break;
 
-                            case ArrowLineTypes.StopLineAtEnd:
+                            case ArrowLineTypes.EndOnlyStop:
                                 stopLine = CreateLineStop(newLine, true);
                                 lineList.Add(stopLine);
                                 break;

@@ -8,6 +8,7 @@ using SmartFrame.App.Settings;
 using SmartFrame.App.Settings.Module.View;
 using SmartFrame.Basic;
 using SmartFrame.Generic;
+using SmartFrame.Modules.View.Beams3D.Settings;
 
 
 namespace SmartFrame.Modules.View.Beams3D.MDXControl
@@ -96,7 +97,7 @@ namespace SmartFrame.Modules.View.Beams3D.MDXControl
             // Min blending keeps the smaller of source and destination per channel, giving the
             // see-through look.
             device.RenderState.AlphaBlendOperation = BlendOperation.Min;
-            referenceBody.Render(device, SurfaceRenderMode.FlatShading);
+            referenceBody.Render(device, SurfaceRenderMode.Solid);
 
             // Blending is turned off afterwards so later draws on the same device are not blended.
             device.RenderState.AlphaBlendEnable = false;

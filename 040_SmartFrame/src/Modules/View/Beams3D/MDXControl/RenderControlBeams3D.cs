@@ -2,6 +2,7 @@ using Microsoft.DirectX.Direct3D;
 
 using SmartFrame.App.Settings.Module.View;
 using SmartFrame.Basic;
+using SmartFrame.Modules.View.Beams3D.Settings;
 using SmartFrame.Generic;
 
 

@@ -51,7 +51,7 @@ namespace SmartFrame.App.Settings.Module.Beams3D.Settings
         {
             get
             {
-                return GetValue(0);
+                return GetValue(0f);
             }
             set
             {
@@ -67,7 +67,7 @@ namespace SmartFrame.App.Settings.Module.Beams3D.Settings
         {
             get
             {
-                return GetValue(0);
+                return GetValue(0f);
             }
             set
             {

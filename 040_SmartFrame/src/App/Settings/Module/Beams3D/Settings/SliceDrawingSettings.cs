@@ -100,7 +100,7 @@ namespace SmartFrame.App.Settings.Module.Beams3D.Settings
         {
             get
             {
-                return GetValue(() => BeamDrawingSettings.DrawModes.cTable);
+                return GetValue(() => BeamDrawingSettings.DrawModes.Thresholds);
             }
             set
             {
@@ -113,7 +113,7 @@ namespace SmartFrame.App.Settings.Module.Beams3D.Settings
         {
             get
             {
-                return GetValue(() => BeamDrawingSettings.RangeModes.dBRelMax);
+                return GetValue(() => BeamDrawingSettings.RangeModes.Both);
             }
             set
             {

@@ -1,0 +1,65 @@
+using System.Collections.Generic;
+using System.Linq;
+using SmartFrame.App;
+using SmartFrame.App.Manager;
+using SmartFrame.App.Settings.Module.View;
+using SmartFrame.Modules.View.TMConfigurator.Controls.Lanes;
+using SmartFrame.Modules.View.TMConfigurator.Settings;
+using Xunit;
+using Limits = SmartFrame.App.Settings.Module.View.MountingHighCoverageTest.MountingHeightLimits;
+
+namespace SmartFrame.Tests.View_TMEMConfigurator
+{
+    /// <summary>
+    /// The traffic site configurator (part 009) below its view. Its site model (TISF sensors,
+    /// lanes, zones) and its settings' serialisation need WPF assemblies Mono lacks, so only the
+    /// rules that stay clear of them run here.
+    /// </summary>
+    [Collection("App")]
+    public class TMEMConfiguratorTests
+    {
+        public TMEMConfiguratorTests()
+        {
+            Program.IsHeadless = true;
+            ErrorManager.IsHeadless = true;
+            LogFileManager.IsHeadless = true;
+        }
+
+        /// <summary>
+        /// A settings list of the older configurator (a sensor with lanes, no site data) handed to
+        /// the import is refused: the module's own settings come back.
+        /// </summary>
+        [Fact]
+        public void ALegacyConfiguratorListWithoutSiteDataIsRefusedOnImport()
+        {
+            var legacy = new TMConfiguratorSettings();
+            var sensor = new SpecificSensorSettings(1) { SensorID = 3, UnitType = UnitType.UMRR_11 };
+            sensor.LaneSettings.LaneList.Add(new Lane(5, 1.5f, 3.5f, 120));
+            legacy.SensorSettings.Add(1, sensor);
+            var settings = new TMEMConfiguratorSettings { TISFFile = "site.tisf" };
+
+            var merged = settings.OnImportMerge(new Dictionary<string, object>(legacy.SettingsList));
+
+            Assert.Same(settings.SettingsList, merged);
+            Assert.Equal("site.tisf", merged["TISFFile"]);
+        }
+
+        /// <summary>
+        /// The mounting height check gets the limits set for a sensor type and 1/2/8/10 for every
+        /// other supported type.
+        /// </summary>
+        [Fact]
+        public void TheMountingHeightCheckGetsSetLimitsAndDefaultsForTheOtherTypes()
+        {
+            var own = new Limits(3, 4, 7, 8);
+            var test = new MountingHighCoverageTest(new Dictionary<SensorBeamTypes, Limits> { { SensorBeamTypes.SFS77_SensorRadom, own } });
+
+            Assert.Equal("CheckMountingHeight", test.GetMethodName());
+            var limits = (Dictionary<SensorBeamTypes, Limits>)test.GetMethodParameters().Single();
+            Assert.Same(own, limits[SensorBeamTypes.SFS77_SensorRadom]);
+            Assert.Equal(TMEMConfiguratorSettings.SupportedAntennaTypes.OrderBy(t => t), limits.Keys.OrderBy(t => t));
+            var other = limits[SensorBeamTypes.SFS05_Radom];
+            Assert.Equal(new[] { 1d, 2d, 8d, 10d }, new[] { other.MinLimit, other.MinLimitWarning, other.MaxLimitWarning, other.MaxLimit });
+        }
+    }
+}
