@@ -145,23 +145,7 @@ namespace SmartFrame.Tests.View_SMSCommand
             Assert.Equal("99", own.PreDefinedCommands.Single().ParValue);
             Assert.Equal("99", other.CurrentCommand.ParValue);
 
-            string desktop = Path.GetTempFileName();
-            ModuleSettings loaded;
-            var list = SettingsManager.Instance.AppSettings.ModuleManagerSettings.ModuleSettingsList;
-            list.Add(own);
-            try
-            {
-                Assert.True(SettingsManager.Instance.SaveDesktop(desktop));
-                Assert.True(SettingsManager.Instance.LoadDesktop(desktop));
-            }
-            finally
-            {
-                list = SettingsManager.Instance.AppSettings.ModuleManagerSettings.ModuleSettingsList;
-                loaded = list.Last();
-                list.Remove(loaded);
-                list.Remove(own);
-                File.Delete(desktop);
-            }
+            ModuleSettings loaded = DesktopRoundTrip.SaveAndLoad(own);
             view.Window.Close();
             view.Dispose();
             Start(loaded);

@@ -48,25 +48,7 @@ namespace SmartFrame.Tests.View_TMConfigurator
             sensor.LaneSettings.LaneList.Add(new Lane(5, 5f, 3.75f, 80));
             settings.SensorSettings.Add(0, sensor);
 
-            string desktop = Path.GetTempFileName();
-            var list = SettingsManager.Instance.AppSettings.ModuleManagerSettings.ModuleSettingsList;
-            list.Add(settings);
-            ModuleSettings loaded;
-            try
-            {
-                Assert.True(SettingsManager.Instance.SaveDesktop(desktop));
-                Assert.True(SettingsManager.Instance.LoadDesktop(desktop));
-            }
-            finally
-            {
-                list = SettingsManager.Instance.AppSettings.ModuleManagerSettings.ModuleSettingsList;
-                loaded = list.Last();
-                list.Remove(loaded);
-                list.Remove(settings);
-                File.Delete(desktop);
-            }
-
-            var restored = new TMConfiguratorSettings(loaded);
+            var restored = new TMConfiguratorSettings(DesktopRoundTrip.SaveAndLoad(settings));
             var back = restored.SensorSettings[0];
             Assert.Equal(new[] { 3, 2 }, new[] { back.SensorID, back.BusNr });
             Assert.Equal(new[] { 1.5f, 5f }, back.LaneSettings.LaneList.Select(l => l.YPos));

@@ -129,23 +129,7 @@ namespace SmartFrame.Tests.View_TMStatisticViewer
             var entry = new TMStatisticViewerSettings();
             entry.StatisticMessageGridSettings.AutoExportSettings.StoringFolder = dir;
             entry.StatisticMessageGridSettings.AutoExportSettings.Active = true;
-            string desktop = Path.Combine(dir, "viewer.dtsf");
-            var list = SettingsManager.Instance.AppSettings.ModuleManagerSettings.ModuleSettingsList;
-            list.Add(entry);
-            ModuleSettings loaded;
-            try
-            {
-                Assert.True(SettingsManager.Instance.SaveDesktop(desktop));
-                Assert.True(SettingsManager.Instance.LoadDesktop(desktop));
-            }
-            finally
-            {
-                list = SettingsManager.Instance.AppSettings.ModuleManagerSettings.ModuleSettingsList;
-                loaded = list.Last();
-                list.Remove(loaded);
-                list.Remove(entry);
-            }
-            Create(new TMStatisticViewerSettings(loaded));
+            Create(new TMStatisticViewerSettings(DesktopRoundTrip.SaveAndLoad(entry)));
 
             Send(SFCommandSwitch.TMCStatisticFrame, Frame(100, 1700000000, 12, 3));
             Send(SFCommandSwitch.TMCStatisticFrame, Frame(101, 1700000060, 10, 5));
