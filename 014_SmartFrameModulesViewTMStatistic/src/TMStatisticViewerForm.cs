@@ -26,7 +26,7 @@ namespace SmartFrame.Modules.View.TMStatisticViewer
         /// Fallback mapping returned for every sensor while no class manager has arrived or it has
         /// no answer for the ID.
         /// </summary>
-        private static SensorObjectClassMapping defClassMapping = SensorObjectClassMapping.Create(UnitType.Invalid, -1);
+        private static SensorObjectClassMapping defClassMapping = SensorObjectClassMapping.Create(UnitType.Unknown, -1);
         private ObjectClassManager ClassManager;
 
         public object Settings

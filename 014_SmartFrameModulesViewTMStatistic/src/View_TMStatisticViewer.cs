@@ -73,7 +73,7 @@ namespace SmartFrame.Modules.View.TMStatisticViewer
 
             switch (e.SyncType)
             {
-                case SyncType.FileName:
+                case SyncType.NewFile:
                     if (e.NewData is string)
                     {
                         form.HandleNewFile(e.NewData);

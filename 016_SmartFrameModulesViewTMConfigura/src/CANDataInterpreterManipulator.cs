@@ -66,7 +66,7 @@ namespace SmartFrame.Modules.View.TMConfigurator
         {
             switch (subType)
             {
-                case CANSpecInterfaceSubType.General:
+                case CANSpecInterfaceSubType.ANY:
                     return true;
                 case CANSpecInterfaceSubType.OnlyCorner:
                     return unitType == UnitType.SRR || unitType == UnitType.SRR_24G || unitType == UnitType.SRR_DSP || unitType == UnitType.SRR_2xx;
@@ -149,7 +149,7 @@ namespace SmartFrame.Modules.View.TMConfigurator
             }
             foreach (SpecificSensorSettings sensorSettings in settings.TMIBSensorSettings.Values)
             {
-                originMap.AddTMIBMapping(sensorSettings, UnitType.Coprocessor == sensorSettings.UnitType ? CANSpecInterfaceSubType.UMRR_RR : CANSpecInterfaceSubType.General);
+                originMap.AddTMIBMapping(sensorSettings, UnitType.Coprocessor == sensorSettings.UnitType ? CANSpecInterfaceSubType.UMRR_RR : CANSpecInterfaceSubType.ANY);
             }
             return originMap;
         }

@@ -268,7 +268,7 @@ namespace SmartFrame.Modules.DataPro.Interpretation
 
             catch (Exception ex)
             {
-                SmartFrame.App.Manager.ErrorManager.Instance.HandleException(ex, SwitchLevel.LowCritical, false);
+                SmartFrame.App.Manager.ErrorManager.Instance.HandleException(ex, SwitchLevel.Warning, false);
                 return false;
             }
             return true;
@@ -285,7 +285,7 @@ namespace SmartFrame.Modules.DataPro.Interpretation
             string validFileName = getValidCANSpecFileName(fileName);
             if (validFileName == null)
             {
-                ErrorManager.Warning(Resources.wrn_CANSpecnotfound + fileName, SwitchLevel.Low);
+                ErrorManager.Warning(Resources.wrn_CANSpecnotfound + fileName, SwitchLevel.Info);
                 string defaultNORVOLIN = checkForFallbackCANSpec();
                 // The fallback is only offered interactively. In silent mode a missing file simply
                 // returns null.
@@ -306,7 +306,7 @@ namespace SmartFrame.Modules.DataPro.Interpretation
             // Only .norvolin files are accepted, with case ignored, the fallback file included.
             if (!validFileName.EndsWith(".norvolin", StringComparison.OrdinalIgnoreCase))
             {
-                ErrorManager.Error(string.Format("{0}: {1}", Resources.err_InvalidCANSpecFormat, validFileName), silent ? SwitchLevel.Low : SwitchLevel.LowCritical);
+                ErrorManager.Error(string.Format("{0}: {1}", Resources.err_InvalidCANSpecFormat, validFileName), silent ? SwitchLevel.Info : SwitchLevel.Warning);
                 return null;
             }
             fileName = validFileName;
@@ -464,7 +464,7 @@ namespace SmartFrame.Modules.DataPro.Interpretation
 
             if (CANSpecVersion < 2000)
             {//can spec definiton too old
-                ErrorManager.Instance.HandleError(string.Format(Resources.error_VersionOfCSDToOld, CANSpecVersion), SwitchLevel.LowCritical);
+                ErrorManager.Instance.HandleError(string.Format(Resources.error_VersionOfCSDToOld, CANSpecVersion), SwitchLevel.Warning);
                 return null;
             }
             return NORVOLINFile.Create(Buffer, useExactVersionOnly);
@@ -646,7 +646,7 @@ namespace SmartFrame.Modules.DataPro.Interpretation
                                     {
                                         messageMask.Signals.Add(signalMask);
 
-                                        if (signalMask.DataType == DataType.ModSignal)
+                                        if (signalMask.DataType == DataType.SP_MODE)
                                         {
                                             messageMask.ModsigSignals.Add(signalMask);
                                             // After a mode signal, no further masks of this signal
@@ -659,20 +659,20 @@ namespace SmartFrame.Modules.DataPro.Interpretation
                                         switch (messageMask.MessageType)
                                         {
                                             //If the actual msg is recognized as a ChannelFrame...
-                                            case ObjectType.ChannelFrame:
+                                            case ObjectType.CHANNEL:
                                                 //add the signal and its value to appropriate channellist
                                                 interpretedDataInProcess.ChannelList.Add(signal);
                                                 break;
 
                                             //If the actual msg is recognized as a Sensor (e.g. UFCP / VROD)...
-                                            case ObjectType.Sensor:
+                                            case ObjectType.CONTROL:
 
                                                 interpretedDataInProcess.SensorList[(int)sensor.SensorNr].ControlSignals.Add(signal);
 
                                                 break;
 
                                             //If the actual msg is recognized as a TargetFrame...
-                                            case ObjectType.Target:
+                                            case ObjectType.TARGET:
 
                                                 #region Create a target dummy
 
@@ -724,7 +724,7 @@ namespace SmartFrame.Modules.DataPro.Interpretation
                                     readSensorDefinition.HeaderMessageMask = messageMask;
                                 }
 
-                                if (messageMask.MessageType == ObjectType.Sensor)
+                                if (messageMask.MessageType == ObjectType.CONTROL)
                                 {
                                     readSensorDefinition.LastHeaderMessageMask = messageMask;
                                 }
@@ -783,8 +783,8 @@ namespace SmartFrame.Modules.DataPro.Interpretation
 
                 switch (signalMask.ListCounterUsage)
                 {
-                    case ListCounterUsageType.ConstantInSignalList:
-                    case ListCounterUsageType.VariableInSignalName:
+                    case ListCounterUsageType.UseForBitPositionName:
+                    case ListCounterUsageType.UseForBytePositionName:
                         {
                             signalMask.Name += string.Format("_{0}", i);
                             signalMask.AliasName += string.Format("_{0}", i);
@@ -884,7 +884,7 @@ namespace SmartFrame.Modules.DataPro.Interpretation
                         try
                         {
                             //Handle special CAN messages (currently only CAN-FD messages with variable dataformat that can be transmitted as either motorola or intel format)
-                            if (messageMask.MessageFormat == DataFormat.Variable)
+                            if (messageMask.MessageFormat == DataFormat.VOLATILE)
                             {
                                 //The bodyByteOrder of the corresponding sensor determines the dataformat to use for interpretation
                                 uint bodyByteOrder = 0;
@@ -897,7 +897,7 @@ namespace SmartFrame.Modules.DataPro.Interpretation
                                 }
                                 catch
                                 { }
-                                messageMask.VolatileFormat = ((short)bodyByteOrder == 1) ? DataFormat.Motorola : DataFormat.Intel;
+                                messageMask.VolatileFormat = ((short)bodyByteOrder == 1) ? DataFormat.MOTOROLA : DataFormat.INTEL;
 
                                 //If signal data needs to be shifted search for start bytes first without shifting
                                 if (messageMask.ListDataOffset == 0 && !messageMask.VerifyModeSignal(dataItem.Data, messageMask.VolatileFormat))
@@ -1000,7 +1000,7 @@ namespace SmartFrame.Modules.DataPro.Interpretation
                                     }
 
                                     //Toggling mode check frame completeness
-                                    if (triggerMode == ChannelTriggerMode.Toggling)
+                                    if (triggerMode == ChannelTriggerMode.ChannelComplete)
                                     {
                                         this.interpretedDataInProcess.SensorList[(int)messageMask.SensorNr].IsFresh = false;
 
@@ -1024,7 +1024,7 @@ namespace SmartFrame.Modules.DataPro.Interpretation
 
                                     int newTriggeredSensorID = 0;
 
-                                    bool checkTriggertMessageID = (messageMask.MessageType == ObjectType.Sensor) && (messageMask.ListItemCounter == 0) ?
+                                    bool checkTriggertMessageID = (messageMask.MessageType == ObjectType.CONTROL) && (messageMask.ListItemCounter == 0) ?
                                         this.checkForTriggerMessage(messageMask, messageMask.HeaderMaskOfSensor,
                                             caliMessage.SignalList, dataItem, ref newTriggeredSensorID) : false;
 
@@ -1080,14 +1080,14 @@ namespace SmartFrame.Modules.DataPro.Interpretation
                             messageMask.ListItemCounter = 0;
                             // Variable-format masks are reset to Intel as the default for the next
                             // frame.
-                            messageMask.VolatileFormat = DataFormat.Intel;  //Always sets default for fixed-size messages
+                            messageMask.VolatileFormat = DataFormat.INTEL;  //Always sets default for fixed-size messages
                         }
                     }       //FOREACH (MessageInterpretationMask messageMask in messageMaskList)
                 }       //LOCK
             }       //TRY
             catch (Exception ex)
             {
-                ErrorManager.Instance.HandleException(ex, SwitchLevel.Low);
+                ErrorManager.Instance.HandleException(ex, SwitchLevel.Info);
                 return false;
             }
             return needInterpretedData;
@@ -1248,7 +1248,7 @@ namespace SmartFrame.Modules.DataPro.Interpretation
             switch (messageMask.MessageType)
             {
                 //update channel and target list
-                case ObjectType.ChannelFrame:
+                case ObjectType.CHANNEL:
                     updateChannelList(signalList, HostTime, HostTimeFreq);
                     newChannelFrame = true;
                     lastChannelFrameSignals.Clear();
@@ -1257,16 +1257,16 @@ namespace SmartFrame.Modules.DataPro.Interpretation
                     break;
 
                 //update target list
-                case ObjectType.Target:
+                case ObjectType.TARGET:
                     updateTargetList(messageMask, signalList, HostTime, HostTimeFreq);
                     break;
 
                 //update sensor status list
-                case ObjectType.Sensor:
+                case ObjectType.CONTROL:
                     updateSensorList(messageMask, signalList, triggeredSensorID, HostTime, HostTimeFreq);
                     break;
                 //nothing to do here
-                case ObjectType.All:
+                case ObjectType.RESULT:
                 default:
                     break;
             }
@@ -1622,7 +1622,7 @@ namespace SmartFrame.Modules.DataPro.Interpretation
         private void checkTargetListForCompletness(Sensor sensor, int ItemFileTimeVal)
         {
             //If there is no Beep mode or WriteToLogFile is disabled her we are done. No need to present any warning message for the rest
-            if (settings.PlayBeep == InterpretationSettings.PlayBeepOptions.Disabled && settings.WriteToLogFile == false)
+            if (settings.PlayBeep == InterpretationSettings.PlayBeepOptions.Off && settings.WriteToLogFile == false)
             {
                 return;
             }
@@ -1645,7 +1645,7 @@ namespace SmartFrame.Modules.DataPro.Interpretation
                             FileTimeStr = " FileTime: " + ItemFileTimeVal.ToString();
 
                         ErrorManager.Instance.HandleError("Incomplete TargetList (" + TargetNrMissingStr + "), Sensor " +
-                                    sensor.SensorName + FileTimeStr, SwitchLevel.Low);
+                                    sensor.SensorName + FileTimeStr, SwitchLevel.Info);
                     }
 
                 }
@@ -1677,7 +1677,7 @@ namespace SmartFrame.Modules.DataPro.Interpretation
                                 FileTimeStr = " FileTime: " + ItemFileTimeVal.ToString();
 
                             ErrorManager.Instance.HandleError("Incomplete TargetList (" + MessageNrMisDataLoss + "), Sensor " +
-                                sensor.SensorName + FileTimeStr, SwitchLevel.Low);
+                                sensor.SensorName + FileTimeStr, SwitchLevel.Info);
                         }
 
                     }
@@ -1725,7 +1725,7 @@ namespace SmartFrame.Modules.DataPro.Interpretation
 
                             for (int i = 0; i < signalList.Count; ++i)
                             {
-                                if (signalList[i].DataType == DataType.ModSignal
+                                if (signalList[i].DataType == DataType.SP_MODE
                                     && Convert.ToInt32(signalList[i].Value) == Convert.ToInt32(newFrameTriggerMessage.Signals[i].ConstantValue))
                                 {
                                     ++ModsigFound;
@@ -1856,7 +1856,7 @@ namespace SmartFrame.Modules.DataPro.Interpretation
 
             foreach (ReadSensorDefinition readSensorDefinition in this.readSensorDefinitionList)
             {
-                CANSpecInterfaceSubType subtype = (this.Interfaces.ContainsKey(readSensorDefinition.InterfaceID)) ? this.Interfaces[readSensorDefinition.InterfaceID].Subtype : CANSpecInterfaceSubType.CAN;
+                CANSpecInterfaceSubType subtype = (this.Interfaces.ContainsKey(readSensorDefinition.InterfaceID)) ? this.Interfaces[readSensorDefinition.InterfaceID].Subtype : CANSpecInterfaceSubType.ANY;
                 int deviceID = readSensorDefinition.DeviceID;
 
                 // Normalizes DeviceID before rebasing. -1 becomes 0, 53 becomes 1 (53 - 52), 49
@@ -1941,7 +1941,7 @@ namespace SmartFrame.Modules.DataPro.Interpretation
             }
             catch (Exception ex)
             {
-                ErrorManager.Exception(ex, SwitchLevel.LowCritical);
+                ErrorManager.Exception(ex, SwitchLevel.Warning);
             }
             return sensorIDList;
         }
@@ -2348,8 +2348,8 @@ namespace SmartFrame.Modules.DataPro.Interpretation
             //iterate through all mask signals to save them to the signaltable
             foreach (var signalMask in messageMask.Signals)
             {
-                if ((ListCounterUsageType.VariableInSignalName == signalMask.ListCounterUsage
-                     || ListCounterUsageType.ConstantInSignalList == signalMask.ListCounterUsage))
+                if ((ListCounterUsageType.UseForBytePositionName == signalMask.ListCounterUsage
+                     || ListCounterUsageType.UseForBitPositionName == signalMask.ListCounterUsage))
                 {
                     // A list signal is only filled on its own list item. On other items its slot
                     // is skipped but still counted, so signalNum stays aligned with the mask
@@ -2369,16 +2369,16 @@ namespace SmartFrame.Modules.DataPro.Interpretation
                 switch (signalMask.DataType)
                 {
                     case DataType.Unknown:
-                    case DataType.Float:
+                    case DataType.SP_FLOAT:
                     case DataType.Bool:
-                    case DataType.UInt8:
-                    case DataType.Int8:
-                    case DataType.UInt16:
-                    case DataType.Int16:
-                    case DataType.UInt32:
-                    case DataType.Int32:
-                    case DataType.UInt64:
-                    case DataType.Int64:
+                    case DataType.SP_UINT8:
+                    case DataType.SP_INT8:
+                    case DataType.SP_UINT16:
+                    case DataType.SP_INT16:
+                    case DataType.SP_UINTEGER:
+                    case DataType.SP_INTEGER:
+                    case DataType.SP_UINT64:
+                    case DataType.SP_INT64:
 
                         // UseIDBits reads the value from the identifier bytes, and UseHeaderBits
                         // from the unshifted frame. All other signals read the shifted workdata.
@@ -2393,7 +2393,7 @@ namespace SmartFrame.Modules.DataPro.Interpretation
                         }
                         break;
 
-                    case DataType.ModSignal:
+                    case DataType.SP_MODE:
                         try
                         {
                             if (signal.Name == "Modsig_u16_udt_index")
@@ -2408,7 +2408,7 @@ namespace SmartFrame.Modules.DataPro.Interpretation
                         result = false;
                         break;
 
-                    case DataType.Char:
+                    case DataType.SP_STRING:
                         signal.Value = Convert.ToChar(signalMask.GetSignalValue(signalMask.UseHeaderBits ? item.Data : data));
                         break;
 
@@ -2789,7 +2789,7 @@ namespace SmartFrame.Modules.DataPro.Interpretation
 
                 ErrorManager.Instance.HandleError(
                     string.Format(Resources.error_WrongUATResponseCRC, uatVersion, calculatedCRCsString, "0x" + receivedCRC.ToString("X4")),
-                    SwitchLevel.Low
+                    SwitchLevel.Info
                 );
 
                 return false;

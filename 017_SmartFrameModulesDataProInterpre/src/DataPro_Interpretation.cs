@@ -200,7 +200,7 @@ namespace SmartFrame.Modules.DataPro.Interpretation
             }
             catch (Exception ex)
             {
-                ErrorManager.Instance.HandleException(ex, SwitchLevel.ERROR, false);
+                ErrorManager.Instance.HandleException(ex, SwitchLevel.Error, false);
             }
         }
 
@@ -212,7 +212,7 @@ namespace SmartFrame.Modules.DataPro.Interpretation
         /// One shared argument object is reused for every forwarded frame to avoid an allocation
         /// per frame.
         /// </summary>
-        DataEventArgs dataEventArgsData = new DataEventArgs(null, SyncType.ACQUIRE_NEW_DATA);
+        DataEventArgs dataEventArgsData = new DataEventArgs(null, SyncType.NewData);
              
         /// <summary>
         /// Runs for every item from the input sink. Reset-type sync commands clear all interpreter
@@ -222,8 +222,8 @@ namespace SmartFrame.Modules.DataPro.Interpretation
         {
             try
             {
-                if (e.SyncType == SyncType.INVALIDATE_DATA_BEFORE || e.SyncType == SyncType.DELETE_OLDER_DATA ||
-                    e.SyncType == SyncType.INVALIDATE_DATA_AFTER || e.SyncType == SyncType.STORE_DATA_FROM_FILE)
+                if (e.SyncType == SyncType.JumpTo || e.SyncType == SyncType.NewFile ||
+                    e.SyncType == SyncType.PlayBackTo || e.SyncType == SyncType.StartReplay)
                 {
                     // forward Command to Data Output!
                     // reset the interpreters.
@@ -248,35 +248,35 @@ namespace SmartFrame.Modules.DataPro.Interpretation
                 // In instant mode nothing is decoded here; the event only reports DATA_PROCESSED
                 // when the last decode produced a complete frame, which throttles the upstream
                 // stream.
-                if (e.SyncType != SyncType.PROFILING &&
-                   settings.DataProcessingTrigger == UpdateViewBy.INSTANTLY)
+                if (e.SyncType != SyncType.NewDataSilent &&
+                   settings.DataProcessingTrigger == UpdateViewBy.UpdateTimer)
                 {
                     // regulage the DataStream!
                     if (newFrame)
                     {
-                        e.SyncAwnser = SyncAwnserType.DATA_PROCESSED;
+                        e.SyncAwnser = SyncAwnserType.NewFrame;
                     }
                     return;
                 }
 
-                if (e.SyncType == SyncType.ACQUIRE_NEW_DATA ||
-                    e.SyncType == SyncType.PROFILING)
+                if (e.SyncType == SyncType.NewData ||
+                    e.SyncType == SyncType.NewDataSilent)
                 {
                     if (e.NewData is SFDataItem)
                     {
-                        var silent = (e.SyncType == SyncType.PROFILING);
+                        var silent = (e.SyncType == SyncType.NewDataSilent);
 
                         // Warns once per trigger configuration; OnFrameTriggerSensorChanged clears
                         // the flag.
                         if (settings.TriggerFrameBySensorsList.Count == 0 && !noTriggerFrameErrorShown)
                         {
-                            ErrorManager.Instance.HandleError(((ModuleSettings)settings).Name + "\n" + Resources.error_NoTriggeringSensor, SwitchLevel.ERROR);
+                            ErrorManager.Instance.HandleError(((ModuleSettings)settings).Name + "\n" + Resources.error_NoTriggeringSensor, SwitchLevel.Error);
                             this.noTriggerFrameErrorShown = true;
                         }
 
                         if (InterpreteNewData(silent, e.NewData as SFDataItem))
                         {
-                            e.SyncAwnser = SyncAwnserType.DATA_PROCESSED;
+                            e.SyncAwnser = SyncAwnserType.NewFrame;
                         }
                     }
                 }
@@ -287,7 +287,7 @@ namespace SmartFrame.Modules.DataPro.Interpretation
             }
             catch (Exception ex)
             {
-                ErrorManager.Instance.HandleException(ex, SwitchLevel.WARNING);
+                ErrorManager.Instance.HandleException(ex, SwitchLevel.Warning);
             }
         }
 
@@ -364,7 +364,7 @@ namespace SmartFrame.Modules.DataPro.Interpretation
                         // The handler is set again on each decoded set so that edits made in a
                         // view go back to this module.
                         wps.SendEventHandler = new SendWPSEventHandler(SendWorkParameterSet);
-                        this.dataOutput.RaiseNewDataEvent(new DataEventArgs(wps, SyncType.INFORM_WPS_AVAILABLE));
+                        this.dataOutput.RaiseNewDataEvent(new DataEventArgs(wps, SyncType.NewWPSData));
                     }
                 }
 
@@ -412,7 +412,7 @@ namespace SmartFrame.Modules.DataPro.Interpretation
                 if (newFrame && !silent)
                 {
                     canInterpreter.InterpretedData.FileTime = tmpData.FileTime;
-                    dataOutput.InsertData(canInterpreter.InterpretedData, SyncType.ACQUIRE_NEW_DATA);
+                    dataOutput.InsertData(canInterpreter.InterpretedData, SyncType.NewData);
                     newFrameCounter++;
                 }
             }
@@ -502,7 +502,7 @@ namespace SmartFrame.Modules.DataPro.Interpretation
 
         private void CommandOutput_PinConnectionEvent(object sender, DataEventArgs e)
         {
-            if (ModuleManager.Instance.State == ModuleManager.AppState.STOP)
+            if (ModuleManager.Instance.State == ModuleManager.AppState.Stopped)
             { 
                 this.CommitNewCSdFile();
             }
@@ -525,7 +525,7 @@ namespace SmartFrame.Modules.DataPro.Interpretation
                 }
                 insideLoadCSDFile = true;
 
-                this.dataOutput.RaiseNewDataEvent(new DataEventArgs(this.canInterpreter, SyncType.BEFORE_LOADING_NEW_CAN_SPEC));
+                this.dataOutput.RaiseNewDataEvent(new DataEventArgs(this.canInterpreter, SyncType.RegisterCANInterpreter));
                 if (!string.IsNullOrWhiteSpace(settings.CANSpecificationFile))
                 {
                     newSpecLoaded = canInterpreter.LoadCSDFile(doManipulateGenericSensors, silent);
@@ -554,20 +554,20 @@ namespace SmartFrame.Modules.DataPro.Interpretation
         /// </summary>
         private void CommitNewCSdFile()
         {
-            dataOutput.InsertData(canInterpreter.InterpretedData, SyncType.NEW_CAN_SPEC_LOADED);
-            this.dataOutput.RaiseNewDataEvent(new DataEventArgs(this.canInterpreter.DataInterpreter, SyncType.NEW_CAN_SPEC_LOADED));
+            dataOutput.InsertData(canInterpreter.InterpretedData, SyncType.NewCANSpecLoaded);
+            this.dataOutput.RaiseNewDataEvent(new DataEventArgs(this.canInterpreter.DataInterpreter, SyncType.NewCANSpecLoaded));
             if (canInterpreter?.CompleteSensorList?.SensorList?.Count > 0)
             {
                 // The type of the first sensor stands for the whole specification; -1 stays when
                 // there are no sensors.
                 singleValueHelper.CanSpecType = canInterpreter.CompleteSensorList.SensorList[0].InterpretationType;
             }
-            dataOutput.RaiseNewDataEvent(new DataEventArgs(singleValueHelper, SyncType.SET_SINGLE_VALUE_CAN_SPEC_TYPE));
-            this.dataOutput.RaiseNewDataEvent(new DataEventArgs(this.wpsIntepreter, SyncType.WPS_INTERPRETATION_UPDATED));
+            dataOutput.RaiseNewDataEvent(new DataEventArgs(singleValueHelper, SyncType.SetSingleValueHelper));
+            this.dataOutput.RaiseNewDataEvent(new DataEventArgs(this.wpsIntepreter, SyncType.RegisterWPSInterpreter));
 
             SpecMapping = canInterpreter.GetCANSpecIdentifierMapping() as NORVOLINFileMapping; // store it here for use in the command.
             var newArgs = new DataEventArgs(null);
-            SFCommand cmd = new SFCommand(SFCommandSwitch.CMD_NEW_SPEC_LOADED);
+            SFCommand cmd = new SFCommand(SFCommandSwitch.SetCANSpecIDMapping);
 
             // Receivers read the parameters by position, so this order must stay fixed; the device
             // pool is optional as the fourth entry.

@@ -23,7 +23,7 @@ namespace SmartFrame.Modules.DataPro.Interpretation {
     /// </summary>
     public bool isTMIBSensor => DeviceID.IsInRange(48, 51);
 
-    public UnitType UnitType { get; private set; } = UnitType.unknVendorUnit;
+    public UnitType UnitType { get; private set; } = UnitType.Unknown;
 
     /// <summary>
     /// A device counts as valid only when both versions are defined and at least one of them is

@@ -205,7 +205,7 @@ namespace SmartFrame.Modules.DataPro.Interpretation {
         return;
       // -1 means no target device, so the Target part is left out of the line.
       string targetDevString = targetDeviceID != -1 ? ", Target" + targetDeviceID.ToString().PadLeft(3) : string.Empty;
-      App.Manager.LogFileManager.Log(msg + " " + parString + " " + (uat ? "UAT" : " ") + " Response Bus " + busNr.ToString().PadLeft(6) + ", Dev" + devId.ToString().PadLeft(3) + targetDevString + ", Act" + action.ToString().PadLeft(5) + ", Par " + parNr.ToString().PadLeft(3) + " type " + parType.ToString().PadLeft(4), App.Manager.SwitchLevel.V2);
+      App.Manager.LogFileManager.Log(msg + " " + parString + " " + (uat ? "UAT" : " ") + " Response Bus " + busNr.ToString().PadLeft(6) + ", Dev" + devId.ToString().PadLeft(3) + targetDevString + ", Act" + action.ToString().PadLeft(5) + ", Par " + parNr.ToString().PadLeft(3) + " type " + parType.ToString().PadLeft(4), App.Manager.SwitchLevel.Verbose);
     }
 
     /// <summary>
@@ -412,14 +412,14 @@ namespace SmartFrame.Modules.DataPro.Interpretation {
 
           // Newer frames carry a Response signal that is mapped to a result code, while older ones
           // carry the raw Result.
-          SMSInterfaceUtils.UATResultCode result = SMSInterfaceUtils.UATResultCode.UAT_FAILURE;
+          SMSInterfaceUtils.UATResultCode result = SMSInterfaceUtils.UATResultCode.Unknown;
           var responseSignal = target.GetSignal("Response");
           if (responseSignal is not null)
             result = SMSInterfaceUtils.GetUATResult((SMSInterfaceUtils.Responses)responseSignal.GetValue<int>("Response"));
           else
             result = (SMSInterfaceUtils.UATResultCode)target.GetValue<int>("Result");
           
-          SMSInterfaceUtils.UATDataTypes parType = SMSInterfaceUtils.UATDataTypes.UAT_PT_UNKNOWN;
+          SMSInterfaceUtils.UATDataTypes parType = SMSInterfaceUtils.UATDataTypes.invalid;
           var dataTypeSignal = target.GetSignal("DataType");
           if (dataTypeSignal is not null)
             parType = SMSInterfaceUtils.DataTypes2UATDataTypes((SMSInterfaceUtils.DataTypes)dataTypeSignal.GetValue<int>("DataType"));
@@ -446,33 +446,33 @@ namespace SmartFrame.Modules.DataPro.Interpretation {
       object retValue = null;
       IInterpretedSignal valSig = null;
       switch (parType) {
-      case SMSInterfaceUtils.UATDataTypes.UAT_PT_SIGNED_INT8: {
+      case SMSInterfaceUtils.UATDataTypes.int8: {
         return target.GetSignal("sbyteVal")?.GetValue<sbyte>("sbyteVal");
       }
-      case SMSInterfaceUtils.UATDataTypes.UAT_PT_UNSIGNED_INT8: {
+      case SMSInterfaceUtils.UATDataTypes.uint8: {
         return target.GetSignal("byteVal")?.GetValue<byte>("byteVal");
       }
-      case SMSInterfaceUtils.UATDataTypes.UAT_PT_SIGNED_INT16:
-      case SMSInterfaceUtils.UATDataTypes.UAT_PT_UNSIGNED_INT16: {
+      case SMSInterfaceUtils.UATDataTypes.int16:
+      case SMSInterfaceUtils.UATDataTypes.uint16: {
         valSig = target.GetSignal("ushortVal");
         if (valSig == null)                    
           return null;
         ushort valShort = valSig.GetValue<ushort>("ushortVal");
-        if (SMSInterfaceUtils.UATDataTypes.UAT_PT_UNSIGNED_INT16 == parType)
+        if (SMSInterfaceUtils.UATDataTypes.uint16 == parType)
           return valShort;
         return valShort.ChangeType(typeof(short));
       }
-      case SMSInterfaceUtils.UATDataTypes.UAT_PT_SIGNED_INT64:
-      case SMSInterfaceUtils.UATDataTypes.UAT_PT_UNSIGNED_INT64:
-      case SMSInterfaceUtils.UATDataTypes.UAT_PT_DOUBLE: {
+      case SMSInterfaceUtils.UATDataTypes.int64:
+      case SMSInterfaceUtils.UATDataTypes.uint64:
+      case SMSInterfaceUtils.UATDataTypes.f64: {
         valSig = target.GetSignal("ulongVal");
         if (valSig == null)
           return null;        
         ulong valULong = valSig.GetValue<ulong>("ulongVal");
-        if (SMSInterfaceUtils.UATDataTypes.UAT_PT_UNSIGNED_INT64 == parType)
+        if (SMSInterfaceUtils.UATDataTypes.uint64 == parType)
           return valULong;
         // The 64-bit raw value becomes a double, a long or a ulong depending on the declared type.
-        return valULong.ChangeType(SMSInterfaceUtils.UATDataTypes.UAT_PT_DOUBLE == parType ? typeof(double) : typeof(long));
+        return valULong.ChangeType(SMSInterfaceUtils.UATDataTypes.f64 == parType ? typeof(double) : typeof(long));
       }
       default: {
         valSig = target.GetSignal("uintVal");
@@ -481,17 +481,17 @@ namespace SmartFrame.Modules.DataPro.Interpretation {
           // For types that are not listed here, a present uintVal leaves the result null, so no
           // callback runs.
           switch (parType) {
-          case SMSInterfaceUtils.UATDataTypes.UAT_PT_FLOAT:
+          case SMSInterfaceUtils.UATDataTypes.IEEE754Float:
             retValue = valUint.ChangeType(typeof(float));
             break;
-          case SMSInterfaceUtils.UATDataTypes.UAT_PT_SIGNED_INT32:
+          case SMSInterfaceUtils.UATDataTypes.Int:
             retValue = valUint.ChangeType(typeof(int));
             break;
-          case SMSInterfaceUtils.UATDataTypes.UAT_PT_UNSIGNED_INT32:
+          case SMSInterfaceUtils.UATDataTypes.uint32:
             retValue = valUint;
             break;
           }
-        } else if (parType == SMSInterfaceUtils.UATDataTypes.UAT_PT_SIGNED_INT32) {
+        } else if (parType == SMSInterfaceUtils.UATDataTypes.Int) {
           retValue = target.GetValue<int>("intVal");
         } else {
           retValue = target.GetValue<float>("floatVal");

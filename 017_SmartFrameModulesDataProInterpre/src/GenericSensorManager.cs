@@ -244,12 +244,12 @@ namespace SmartFrame.Modules.DataPro.Interpretation
     {
       switch (rsd.CopyMode)
       {
-        case CANSpecCopyModes.CopyPerBusIndex:
+        case CANSpecCopyModes.PerBus:
           // Per-bus copies get the bus number as a suffix, for example "Radar" on bus 2 becomes
           // "Radar_CH2".
           return rsd.SensorName + "_CH" + ID2Ch.Value;
-        case CANSpecCopyModes.CopyPerLocalID:
-        case CANSpecCopyModes.CopyPerBusAndLocalID:
+        case CANSpecCopyModes.PerSensor:
+        case CANSpecCopyModes.PerTMIB:
           // Per-ID copies replace every '0' in the name with the local ID, or append "_ID" plus
           // the ID. Example: "Obj0" with ID 3 becomes "Obj3", and "Radar" becomes "Radar_ID3".
           return rsd.SensorName.Contains("0") ? rsd.SensorName.Replace("0", ID2Ch.Key.ToString()) : rsd.SensorName + "_ID" + ID2Ch.Key;
@@ -451,10 +451,10 @@ namespace SmartFrame.Modules.DataPro.Interpretation
         DefinedValue<uint> protocolMMVal = new DefinedValue<uint>(0u, false);
         DefinedValue<int> appInterfaceID = new DefinedValue<int>(0, false);
 
-        App.Module.IO.ApplicationProtocolType proto = ((sensorMapping as App.Module.IO.IProtocolUser) == null) ? App.Module.IO.ApplicationProtocolType.Unknown : ((App.Module.IO.IProtocolUser)sensorMapping).DataProtocol;
+        App.Module.IO.ApplicationProtocolType proto = ((sensorMapping as App.Module.IO.IProtocolUser) == null) ? App.Module.IO.ApplicationProtocolType.Undefined : ((App.Module.IO.IProtocolUser)sensorMapping).DataProtocol;
         // The result is ComProLine or not, and it is marked defined only when the protocol is
         // known.
-        DefinedValue<bool> isPortProto = new DefinedValue<bool>(App.Module.IO.ApplicationProtocolType.ComProLine == proto, App.Module.IO.ApplicationProtocolType.Unknown != proto);
+        DefinedValue<bool> isPortProto = new DefinedValue<bool>(App.Module.IO.ApplicationProtocolType.PortData == proto, App.Module.IO.ApplicationProtocolType.Undefined != proto);
 
         if (sensorMapping is IVersionDevice)
         {

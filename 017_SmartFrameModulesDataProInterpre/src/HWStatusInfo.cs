@@ -238,10 +238,10 @@ namespace SmartFrame.Modules.DataPro.Interpretation
                     else if (InitializedFields.IsBitSet(31) && InitializedFields.IsBitSet(32) && InitializedFields.IsBitSet(10) && InitializedFields.IsBitSet(7))
                     {
                         UnitType unitType = Unit.getUnitType(ProductGeneration);
-                        if (!unitType.Equals(UnitType.UNKNOWN) && !InitializedFields.IsBitSet(8))
+                        if (!unitType.Equals(UnitType.Unknown) && !InitializedFields.IsBitSet(8))
                         {
                             SensorBeamTypes beamType = (SensorBeamTypes)new SmartFrame.Util.BeamTypeConverter().ConvertFrom(AntennaType);
-                            if (!beamType.Equals(SensorBeamTypes.UNDEFINED))
+                            if (!beamType.Equals(SensorBeamTypes.Unknown))
                             {
                                 int fwConfiguration = FWConfiguration;
                                 // AdjustFWConfiguration gets a copy, and FWConfiguration and bit 8
@@ -325,7 +325,7 @@ namespace SmartFrame.Modules.DataPro.Interpretation
                         SensorFrequencyUtil.ConfigRegion confRegion = fw.SensorConfiguredForRegion;
                         // Bit 63 is set only for a defined region, but RegionCode takes the value
                         // either way.
-                        if (SensorFrequencyUtil.ConfigRegion.ConfigUndef != confRegion)
+                        if (SensorFrequencyUtil.ConfigRegion.Unknown != confRegion)
                         { // the logic says unknown is undef
                             InitializedFields = InitializedFields.SetBit(63);
                         }

@@ -59,7 +59,7 @@ namespace SmartFrame.Modules.DataPro.Interpretation
 
         protected virtual void dataInterface_GotNewDataEvent(object sender, DataEventArgs e)
         {
-            if (SyncType.SET_SINGLE_VALUE_CAN_SPEC_TYPE == e.SyncType)
+            if (SyncType.SetSingleValueHelper == e.SyncType)
             {
                 singleValueHelper = e.NewData as SingleValueHelper;
             }
@@ -69,7 +69,7 @@ namespace SmartFrame.Modules.DataPro.Interpretation
                 // The view is rebuilt from a clone for the first frame and for every new
                 // specification, so later live frames do not change the layout source.
                 if ((null == this.interpretedCANDataForInit) ||
-                    (e.SyncType == SyncType.NEW_CAN_SPEC_LOADED) ||
+                    (e.SyncType == SyncType.NewCANSpecLoaded) ||
                     (e.NewData as InterpretedCANData).NewCANSpecLoaded)
                 {
                     this.interpretedCANDataForInit = (e.NewData as InterpretedCANData).Clone() as InterpretedCANData;
@@ -77,7 +77,7 @@ namespace SmartFrame.Modules.DataPro.Interpretation
                     this.doViewReinit = true;
                 }
 
-                if ((e.SyncType == SyncType.NEW_CAN_SPEC_LOADED) ||
+                if ((e.SyncType == SyncType.NewCANSpecLoaded) ||
                     (e.NewData as InterpretedCANData).IsCompletedSensorList ||
                     (e.NewData as InterpretedCANData).NewCANSpecLoaded)
                 {
@@ -95,13 +95,13 @@ namespace SmartFrame.Modules.DataPro.Interpretation
                 this.ForceDoUpdate = oldForceDoUpdate;
             }
 
-            if (e.SyncType == SyncType.ACQUIRE_NEW_DATA)
+            if (e.SyncType == SyncType.NewData)
             {
                 this.UpdateData(e.NewData);
             }
             // In instant mode only the data is updated, not the view, so the CPU is not kept busy
             // drawing.
-            if (((IOModuleSettings)this.Settings).DataProcessingTrigger == UpdateViewBy.INSTANTLY)
+            if (((IOModuleSettings)this.Settings).DataProcessingTrigger == UpdateViewBy.UpdateTimer)
             {
                 // NOT updating the View, when Data is processed instantly -> otherwise the CPU will be busy with drawing
                 return;

@@ -31,7 +31,7 @@ namespace SmartFrame.Modules.DataPro.Interpretation
         {
             // Only bus and device ID are known here; the other device fields are set to -1 and
             // UNKNOWN, so Matches compares bus and ID only.
-            DeviceInfo = new DeviceHWInfo(-1, bus, deviceID, -1, UnitType.UNKNOWN);
+            DeviceInfo = new DeviceHWInfo(-1, bus, deviceID, -1, UnitType.Unknown);
             InterpretationType = interType;
             RequestType = requestType;
             Values = values;

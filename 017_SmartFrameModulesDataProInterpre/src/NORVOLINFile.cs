@@ -37,14 +37,14 @@ namespace SmartFrame.Modules.DataPro.Interpretation
                       Version,
                       2000,
                       2100),
-                      SwitchLevel.Critical);
+                      SwitchLevel.Error);
                   return false;
               }
               else if (0 < versionStatus)
               {
                   ErrorManager.Instance.HandleError(
                       string.Format(Resources.str_FutureCANSpec, Version, 2018),
-                      useExactVersionOnly ? SwitchLevel.Critical : SwitchLevel.Warning);
+                      useExactVersionOnly ? SwitchLevel.Error : SwitchLevel.Warning);
                   // A newer file is only warned about unless exact versions are required, and then
                   // it is rejected.
                   if (useExactVersionOnly)
@@ -58,7 +58,7 @@ namespace SmartFrame.Modules.DataPro.Interpretation
 
         protected override void HandleException(Exception ex)
         {
-              ErrorManager.Exception(ex, SwitchLevel.Critical);
+              ErrorManager.Exception(ex, SwitchLevel.Error);
         }
 
         protected override string AdjustChannelName(string name)

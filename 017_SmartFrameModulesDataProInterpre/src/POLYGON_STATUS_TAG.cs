@@ -34,7 +34,7 @@ namespace SmartFrame.Modules.DataPro.Interpretation
         {
               get
               {
-                  return Status.Count(a => a != PolygonStatusType.NotConfigured);
+                  return Status.Count(a => a != PolygonStatusType.Inactive);
               }
         }
 

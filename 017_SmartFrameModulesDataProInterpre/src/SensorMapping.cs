@@ -82,7 +82,7 @@ namespace SmartFrame.Modules.DataPro.Interpretation
         /// When the device does not implement IProtocolUser, the protocol is reported as unknown
         /// instead of null.
         /// </summary>
-        public ApplicationProtocolType DataProtocol => (hwDevice as IProtocolUser)?.DataProtocol ?? ApplicationProtocolType.unknown;
+        public ApplicationProtocolType DataProtocol => (hwDevice as IProtocolUser)?.DataProtocol ?? ApplicationProtocolType.Undefined;
 
         public SensorMapping(IDevice device, CANSpecInterfaceSubType subtype) : base(device, subtype) { this.hwDevice = device; }
     }

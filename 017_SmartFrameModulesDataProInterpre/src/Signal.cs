@@ -172,10 +172,10 @@ namespace SmartFrame.Modules.DataPro.Interpretation
         {
             switch (type)
             {
-                case DataType.Float:
-                case DataType.Float32:
+                case DataType.SP_FLOAT:
+                case DataType.SP_IEEE754FLOAT:
                     return 0f;
-                case DataType.String:
+                case DataType.SP_STRING:
                     return string.Empty;
                 case DataType.DWord:
                     return 0u;

@@ -168,7 +168,7 @@ namespace SmartFrame.Modules.DataPro.Interpretation
             // The second name passed to GetValue is an alternative field name for the same value.
             tmibID = Convert.ToInt32(source.GetValue("TMIB_ID", "TMIB_ID") ?? -1);
             SerialNb = Convert.ToInt32(source.GetValue("TMIB_Product_Number", "Product_Number") ?? -1);
-            // A missing firmware version becomes 0, and GetUnitType maps 0 to UnitType.Invalid.
+            // A missing firmware version becomes 0, and GetUnitType maps 0 to UnitType.Unknown.
             FWVersion = Convert.ToSingle(source.GetValue("Firmware_Version") ?? (float)0f);
             ATXVer = Convert.ToInt32(source.GetValue("SW_Version_ATX") ?? -1);
             int year = Convert.ToInt32(source.GetValue("Year") ?? -1);
@@ -274,12 +274,12 @@ namespace SmartFrame.Modules.DataPro.Interpretation
         public static UnitType GetUnitType(int firmwareVersion)
         {
             if (0 == firmwareVersion)
-                return UnitType.Invalid;
+                return UnitType.Unknown;
 
             if (TMIB_STATUS_TAG.MIN_TMIBv1Version <= firmwareVersion)
-                return UnitType.TMIB_UMRRv2_A123;
+                return UnitType.TMIB_V2;
 
-            return UnitType.TMIB_UMRRv1;
+            return UnitType.TMIB;
         }
 
         /// <summary>

@@ -304,11 +304,11 @@ namespace SmartFrame.Modules.DataPro.Interpretation
         {
             switch (type)
             {
-                case UnitType.UMRR_90T:
-                case UnitType.UMRR_11_BPLUS:
-                case UnitType.UMRR_11E:
-                case UnitType.UMRR_0C_BPLUS:
-                case UnitType.UMRR_0E:
+                case UnitType.UMRR_A1:
+                case UnitType.UMRR_11:
+                case UnitType.UMRR_12:
+                case UnitType.UMRR_A4:
+                case UnitType.UMRR_A7:
                     {
                         var region = SensorConfiguredForRegion;
                         var appID = AppID;
@@ -559,19 +559,19 @@ namespace SmartFrame.Modules.DataPro.Interpretation
             switch (productGeneration)
             {
                 case 17:
-                    expro = Convert.ToInt32(Unit.EXPROCode.UMRR_11_PB);
+                    expro = Convert.ToInt32(Unit.EXPROCode.UMRR_11);
                     break;
                 case 18:
-                    expro = Convert.ToInt32(Unit.EXPROCode.UMRR_11_B5G);
+                    expro = Convert.ToInt32(Unit.EXPROCode.UMRR_12);
                     break;
                 case 161:
-                    expro = Convert.ToInt32(Unit.EXPROCode.UMRR_90T);
+                    expro = Convert.ToInt32(Unit.EXPROCode.UMRR_A1);
                     break;
                 case 164:
-                    expro = Convert.ToInt32(Unit.EXPROCode.AERO);
+                    expro = Convert.ToInt32(Unit.EXPROCode.UMRR_A4);
                     break;
                 case 167:
-                    expro = Convert.ToInt32(Unit.EXPROCode.UMRR_0x_120);
+                    expro = Convert.ToInt32(Unit.EXPROCode.UMRR_A7);
                     break;
             }
 

@@ -1434,7 +1434,7 @@ namespace SmartFrame.Modules.DataPro.Interpretation
                     tempUDTIndices.ObjectNumber = Convert.ToInt32(s.Value);
                 }
 
-                else if (s.DataType != DataType.Float)
+                else if (s.DataType != DataType.SP_FLOAT)
                 {
                     continue;
                 }
@@ -1567,7 +1567,7 @@ namespace SmartFrame.Modules.DataPro.Interpretation
 
                     foreach (Signal s in signalList)
                     {
-                        if (s.DataType == DataType.Float)
+                        if (s.DataType == DataType.SP_FLOAT)
                         {
                             continue;
                         }
@@ -1657,7 +1657,7 @@ namespace SmartFrame.Modules.DataPro.Interpretation
 
                 foreach (Signal s in signalList)
                 {
-                    if (s.DataType == DataType.Float)
+                    if (s.DataType == DataType.SP_FLOAT)
                     {
                         continue;
                     }
@@ -1717,7 +1717,7 @@ namespace SmartFrame.Modules.DataPro.Interpretation
                 string strBiasRMS = "ai16_bias_rms_chip" + tempUDTIndices.Chip.ToString() + "_chan" + tempUDTIndices.Channel.ToString();
                 foreach (Signal s in signalList)
                 {
-                    if (s.DataType == DataType.Float)
+                    if (s.DataType == DataType.SP_FLOAT)
                     {
                         continue;
                     }
@@ -1786,7 +1786,7 @@ namespace SmartFrame.Modules.DataPro.Interpretation
                 string strFiltdacpos = "af_filt_dacpos_chip" + tempUDTIndices.Chip.ToString();
                 foreach (Signal s in signalList)
                 {
-                    if (s.DataType == DataType.Float)
+                    if (s.DataType == DataType.SP_FLOAT)
                     {
                         continue;
                     }
@@ -1928,7 +1928,7 @@ namespace SmartFrame.Modules.DataPro.Interpretation
                 string temp3 = "ai16_pegeloffset_stabwn_chip" + tempUDTIndices.Chip.ToString() + "_chan" + tempUDTIndices.Channel.ToString();
                 foreach (Signal s in signalList)
                 {
-                    if (s.DataType == DataType.Float)
+                    if (s.DataType == DataType.SP_FLOAT)
                     {
                         continue;
                     }
@@ -1980,7 +1980,7 @@ namespace SmartFrame.Modules.DataPro.Interpretation
                 string strNoiseMax = "au16_max_noise_chip" + tempUDTIndices.Chip.ToString() + "_chan" + tempUDTIndices.Channel.ToString();
                 foreach (Signal s in signalList)
                 {
-                    if (s.DataType == DataType.Float)
+                    if (s.DataType == DataType.SP_FLOAT)
                     {
                         continue;
                     }
@@ -2034,7 +2034,7 @@ namespace SmartFrame.Modules.DataPro.Interpretation
                         string temp2 = "ai16_target_phase_chip" + tempUDTIndices.Chip.ToString() + "_tgt" + tempUDTIndices.Target.ToString() + "_f" + tempUDTIndices.Freq.ToString() + "_chan" + tempUDTIndices.Channel.ToString();
                         foreach (Signal s in signalList)
                         {
-                            if (s.DataType == DataType.Float)
+                            if (s.DataType == DataType.SP_FLOAT)
                             {
                                 continue;
                             }
@@ -2087,7 +2087,7 @@ namespace SmartFrame.Modules.DataPro.Interpretation
                         string temp3 = "ai16_target_valid_chip" + tempUDTIndices.Chip.ToString() + "_tgt" + tempUDTIndices.Target.ToString();
                         foreach (Signal s in signalList)
                         {
-                            if (s.DataType == DataType.Float)
+                            if (s.DataType == DataType.SP_FLOAT)
                             {
                                 continue;
                             }
@@ -2167,7 +2167,7 @@ namespace SmartFrame.Modules.DataPro.Interpretation
             int i32FoundDimensions = 0;
             foreach (Signal s in list)
             {
-                if (s.DataType == DataType.Float)
+                if (s.DataType == DataType.SP_FLOAT)
                 {
                     continue;
                 }
@@ -2198,7 +2198,7 @@ namespace SmartFrame.Modules.DataPro.Interpretation
             int i32FoundDimensions = 0;
             foreach (Signal s in list)
             {
-                if (s.DataType == DataType.Float)
+                if (s.DataType == DataType.SP_FLOAT)
                 {
                     continue;
                 }

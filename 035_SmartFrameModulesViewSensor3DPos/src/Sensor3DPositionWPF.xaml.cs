@@ -41,7 +41,7 @@ namespace SmartFrame.Modules.View.Sensor3DPosition
             {
                 artHorizont.Reset();
                 artHorizont.Update(false);
-                okCalibrationState.CurrentState = LabelStates.NA;
+                okCalibrationState.CurrentState = LabelStates.NOT_AVAILABLE;
                 tbCount.Text = Properties.Resources.str_NotAvailable;
                 tbFitError.Text = Properties.Resources.str_NotAvailable;
                 pbCalibration.Visibility = Visibility.Hidden;

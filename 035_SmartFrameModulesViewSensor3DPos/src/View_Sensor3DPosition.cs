@@ -105,7 +105,7 @@ namespace SmartFrame.Modules.View.Sensor3DPosition
                 {
                     if (MM.FindConnection(this.settings.InterfaceInfoList[1].ID, dInfo.ID) == null)
                     {
-                        if (MM.Connect(this.settings.InterfaceInfoList[1], dInfo, ModuleConnection.ConnectionType.sync) != null)
+                        if (MM.Connect(this.settings.InterfaceInfoList[1], dInfo, ModuleConnection.ConnectionType.Data) != null)
                             return true;
                     }
                     break;
@@ -132,7 +132,7 @@ namespace SmartFrame.Modules.View.Sensor3DPosition
         {
             tsmiList = new List<ToolStripMenuItem>();
             ToolStripMenuItem ts_1 = new ToolStripMenuItem();
-            ts_1.Tag = new MenuItemHandling(MenuSwitch.SwitchViewVisibility, MenuSwitch.SwitchViewVisibility, 0);
+            ts_1.Tag = new MenuItemHandling(MenuSwitch.View, MenuSwitch.View, 0);
             this.tsmiList.Add(ts_1);
         }
         private void dataInterface_GotNewDataEvent(object sender, DataEventArgs e)
@@ -140,13 +140,13 @@ namespace SmartFrame.Modules.View.Sensor3DPosition
             // Interpretation sync delivers a new sensor specification, which rebuilds the list.
             // Message sync delivers single frames, which are routed by the triggering sensor's
             // interpretation type.
-            if (e.SyncType == SyncType.Interpretation && e.NewData is InterpretedCANData)
+            if (e.SyncType == SyncType.NewCANSpecLoaded && e.NewData is InterpretedCANData)
             {
                 InterpretedCANData ivData = e.NewData as InterpretedCANData;
                 handleNewCANSpec(ivData);
 
             }
-            else if (e.SyncType == SyncType.Message && e.NewData is InterpretedCANData)
+            else if (e.SyncType == SyncType.NewData && e.NewData is InterpretedCANData)
             {
                 InterpretedCANData ivData = e.NewData as InterpretedCANData;
                 if (ivData.TriggeredSensorID >= 0)
@@ -385,7 +385,7 @@ namespace SmartFrame.Modules.View.Sensor3DPosition
             // Each command is queued, run and then the batch is cleared, so only one UAT command
             // is ever in flight per call. BatchHelper is null when no hardware manager is
             // available, and this call would then throw.
-            this.BatchHelper.AddUATToBatch(busNr, deviceID, action, parameter, value, ReadWriteModes.ReadWrite, DataTypes.UAT, CommandUtil.Bus(busNr), deviceID.ToString(), true);
+            this.BatchHelper.AddUATToBatch(busNr, deviceID, action, parameter, value, ReadWriteModes.WriteRead, DataTypes.Int, CommandUtil.Bus(busNr), deviceID.ToString(), true);
             this.BatchHelper.StartBatch(true);
             this.BatchHelper.ResetBatch();
         }

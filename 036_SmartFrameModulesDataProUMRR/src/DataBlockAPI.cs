@@ -726,7 +726,7 @@ namespace SmartFrame.Modules.DataPro.UMRR
                             {
                                 // Module port descriptors route the payload to MDP. Other sensor
                                 // payloads go to detection input.
-                                dllReturn = dllSetDataUSArray(pInterface, detection_input.u16_datablock, BlockDescriptor.IsModulePortDescriptor(detection_input.s_datablock_descriptor) ? UMRROutputDataTypes.MDP : UMRROutputDataTypes.DetectionInputData, inputSizeBD, (int)detection_input.s_datablock_descriptor.blocksize);
+                                dllReturn = dllSetDataUSArray(pInterface, detection_input.u16_datablock, BlockDescriptor.IsModulePortDescriptor(detection_input.s_datablock_descriptor) ? UMRROutputDataTypes.SwPortData : UMRROutputDataTypes.DetectionInputData, inputSizeBD, (int)detection_input.s_datablock_descriptor.blocksize);
                             }
                         }
                     }
@@ -775,7 +775,7 @@ namespace SmartFrame.Modules.DataPro.UMRR
                     // Marks the load as failed, so callers can see the library is in an unknown
                     // state.
                     dllLoadFailed = true;
-                    ErrorManager.Instance.HandleException(ex, SwitchLevel.ERROR);
+                    ErrorManager.Instance.HandleException(ex, SwitchLevel.Error);
                     return -1;
                 }
                 finally
@@ -883,7 +883,7 @@ namespace SmartFrame.Modules.DataPro.UMRR
                 catch (Exception ex)
                 {
                     dllLoadFailed = true;
-                    ErrorManager.Instance.HandleException(ex, SwitchLevel.ERROR);
+                    ErrorManager.Instance.HandleException(ex, SwitchLevel.Error);
                     return false;
                 }
             }
@@ -1866,7 +1866,7 @@ namespace SmartFrame.Modules.DataPro.UMRR
             }
             catch (Exception e)
             {
-                ErrorManager.Instance.HandleError("Could not create field info (" + "fieldname: " + fieldname + ")\nException: " + e.Message, SwitchLevel.ERROR);
+                ErrorManager.Instance.HandleError("Could not create field info (" + "fieldname: " + fieldname + ")\nException: " + e.Message, SwitchLevel.Error);
             }
 
 

@@ -125,7 +125,7 @@ namespace SmartFrame.Modules.DataPro.UMRR
         {
             base.InitModule();
             // send initial SensorID-Message
-            umrrDataOutput.RaiseNewDataEvent(new DataEventArgs(settings.SensorID, SyncType.HeaderInit));
+            umrrDataOutput.RaiseNewDataEvent(new DataEventArgs(settings.SensorID, SyncType.StartMonitoring));
 
             return true;
         }
@@ -141,7 +141,7 @@ namespace SmartFrame.Modules.DataPro.UMRR
             switch (e.PropertyName)
             {
                 case "SensorID":
-                    umrrDataOutput.RaiseNewDataEvent(new DataEventArgs(settings.SensorID, SyncType.HeaderInit));
+                    umrrDataOutput.RaiseNewDataEvent(new DataEventArgs(settings.SensorID, SyncType.StartMonitoring));
                     break;
 
                 case "NetworkID":
@@ -166,8 +166,8 @@ namespace SmartFrame.Modules.DataPro.UMRR
         {
             switch (e.SyncType)
             {
-                case SyncType.NoSync:
-                case SyncType.HeaderInit:
+                case SyncType.NewFile:
+                case SyncType.StartMonitoring:
                 case SyncType.KnockOut:
                     // Waits up to 10 s for a running process to finish before the native library
                     // is reinitialised for a new replay.
@@ -190,7 +190,7 @@ namespace SmartFrame.Modules.DataPro.UMRR
                     break;
 
                 case SyncType.StartFrame:
-                case SyncType.Reset:
+                case SyncType.PlayBackTo:
                     canDataToProcessList.Clear();
                     commandsToProcessList.Clear();
 
@@ -300,14 +300,14 @@ namespace SmartFrame.Modules.DataPro.UMRR
 
             if (Controller.Instance.Recording && settings.DoNotProcessWhileRecording)
                 return; //while recording there is no need for realtime dataprocessing...
-            if (settings.DataProcessingTrigger == UpdateViewBy.Timer)
+            if (settings.DataProcessingTrigger == UpdateViewBy.UpdateTimer)
                 return;
-            if (e.SyncType == SyncType.DataSync)
+            if (e.SyncType == SyncType.NewData)
             {
                 lock (bgwLock)
                 {
                     if (HandleUMRRData(e.NewData as DETECTION_INPUT))
-                        e.SyncAwnser = SyncAwnserType.SyncProcessed;
+                        e.SyncAwnser = SyncAwnserType.NewFrame;
                 }
             }
             else
@@ -324,7 +324,7 @@ namespace SmartFrame.Modules.DataPro.UMRR
 
             // Non-data sync events reset the state, and the item is still checked as possible CAN
             // input afterwards.
-            if (e.SyncType != SyncType.DataSync)
+            if (e.SyncType != SyncType.NewData)
             {
                 common_GotNewDataEvent(e);
             }
@@ -352,7 +352,7 @@ namespace SmartFrame.Modules.DataPro.UMRR
                 // taken them over and calls Set.
                 mreCANDataToProcessList.Reset();
                 HelperMethods.Instance.CheckForInvokationAndRunBGW(backgroundWorker, canInput);
-                e.SyncAwnser = SyncAwnserType.SyncProcessed;
+                e.SyncAwnser = SyncAwnserType.NewFrame;
             }
             else
             {
@@ -975,13 +975,13 @@ namespace SmartFrame.Modules.DataPro.UMRR
                 commandsToProcessList.Add(cd);
 
                 string message = "Tracking_Par_OK: " + settings.Name + ": Parameter received: " + paramMessage;
-                LogFileManager.Instance.WriteToLogFile(message, SwitchLevel.Low);
+                LogFileManager.Instance.WriteToLogFile(message, SwitchLevel.Info);
             }
             catch (Exception ex)
             {
-                ErrorManager.Instance.HandleException(ex, SwitchLevel.Medium);
+                ErrorManager.Instance.HandleException(ex, SwitchLevel.Warning);
                 string message = "Tracking_Par_F: " + settings.Name + ": Error receiving Parameter: " + paramMessage;
-                LogFileManager.Instance.WriteToLogFile(message, SwitchLevel.Low);
+                LogFileManager.Instance.WriteToLogFile(message, SwitchLevel.Info);
                 return false;
             }
             return true;

@@ -6,6 +6,5 @@ namespace SmartFrame.Modules.DataPro.UMRR
     public enum MetaDataTypes : int
     {
         ModulePortSequenceDescriptorType,
-        META_DATA_TYPE_MODULE_PORT = ModulePortSequenceDescriptorType,
     }
 }

@@ -16,12 +16,6 @@ namespace SmartFrame.Modules.DataPro.UMRR
         DetectionDataExtTargets,
         LaboratoryData,
         SwPortData,
-        CANFD,
-        // Names other versions of this enum use: module port (SW-port) data, and the outputs.
-        MDP = SwPortData,
-        DetectionOutput = DetectionData,
-        PLLOutput = PLLData,
-        TrackingOutput = TrackingData,
-        DetectionOutputFor2DFFT = DetectionData2DFFT
+        CANFD
     };
 }

@@ -30,12 +30,6 @@ namespace SmartFrame
         SMS_ETHERNET = 5,
         REST = 6,
         // Names the download view (part 037) uses, and the links it adds.
-        NONE = UNDEFINED,
-        Ethernet = ETHERNET,
-        eInvalid = UNDEFINED,
-        eCAN = CAN,
-        eRS485 = RS485,
-        eSMSEthernetClient = SMS_ETHERNET,
         SPIDER = 7,
         UAT = 8,
         UEthernet = 9,
@@ -105,7 +99,6 @@ namespace SmartFrame
     public enum SensorBeamTypes
     {
         Unknown = 0,
-        UNDEFINED = Unknown,
         AntennaType29 = 1,
         AntennaType29_13 = 2,
         AntennaType30 = 3,
@@ -374,9 +367,6 @@ namespace SmartFrame
         SFCR_Aldevo,
         SFCR_Norrelio,
         SFCR_Generic,
-        UNKNOWN = Unknown,
-        Undefined = Unknown,
-        None = NONE,
         // Beam types the TMEM configurator (part 009) names.
         ARS408_SR_27Deg_Steer = 258,
         ARS430 = 259,
@@ -546,7 +536,6 @@ namespace SmartFrame
         Standard_24_Old = 423,
         Standard_76 = 424,
         UFOV_1_7 = 425,
-        Undefinited = Unknown,
         Wide80 = 426,
         WideDynamic_24 = 427,
         WideDynamic_24_Old = 428,
@@ -573,7 +562,6 @@ namespace SmartFrame
         ftb_SRB_1_3_3 = 449,
         ftb_SRB_1_3_6 = 450,
         ftb_UFOV_2_2_3 = 451,
-        undefined = Unknown,
     }
 
     /// <summary>
@@ -612,27 +600,9 @@ namespace SmartFrame
         UMRR_A1 = 161,
         UMRR_A7 = 167,
         // Names other versions of this enum use.
-        UNKNOWN = Unknown,
-        unknVendorUnit = Unknown,
-        Invalid = Unknown,
-        TMIB_UMRRv1 = TMIB,
-        TMIB_UMRRv2_A123 = TMIB_V2,
-        UMRR_11_BPLUS = UMRR_11,
-        UMRR_11E = UMRR_12,
-        UMRR_90T = UMRR_A1,
-        UMRR_0C_BPLUS = UMRR_A4,
-        UMRR_0E = UMRR_A7,
         CEM = 200,
         ASSWL = 201,
-        Undefined = Unknown,
         // Name the target view uses (part 029) for a device of unknown type.
-        NONE = Unknown,
-        TM11 = UMRR_11,
-        TMA4 = UMRR_A4,
-        TMA7 = UMRR_A7,
-        antipedrestraint = UMRR_A4,
-        airbag = UMRR_A7,
-        RadarIPS2_RIO = UMRR_A1,
         DataPro = 300,
         MQB = 301,
         MQBCIP = 302,
@@ -654,14 +624,6 @@ namespace SmartFrame
         S_DatabusType_APPENDIX_5 = 329,
         S_DatabusType_LSS_REMOTE = 330,
         // Units the download view (part 037) names; values from 400 on.
-        unknown = Unknown,
-        UNDEFINED = Unknown,
-        RevCBumper = Bumper,
-        TMIBV2 = TMIB_V2,
-        MOXA = Moxa,
-        COM_Radio = COM_HUB,
-        COM = COM_HUB,
-        uRADAR_2020_UMRR = UMRR_12,
         TrackingController = 400,
         QB = 401,
         SMSV = 402,
@@ -711,8 +673,6 @@ namespace SmartFrame
         Mars = 500,
         RR2021Type1 = 501,
         R17Type2 = 502,
-        RR164Type2 = UMRR_A4,
-        RR167Type1 = UMRR_A7,
         // Unit the data recorder view (part 034) gives a wider object filter range.
         CrossDomain = 510,
         // Units the traffic configurator (parts 016, 053) and the statistic viewer (014) tell apart.
@@ -738,7 +698,6 @@ namespace SmartFrame
         UMRR_ZEW_50M,
         TMIB_ZEN,
         TMIB_ZEW,
-        None = Unknown,
         // Unit types the TMEM configurator (part 009) names.
         ADMIndAdapter = 542,
         ALIVESTICK = 543,
@@ -854,7 +813,6 @@ namespace SmartFrame
         tisf_005_014_029 = 653,
         tisf_100 = 654,
         u8_TMIB_eCOM_HUB_N32 = 655,
-        undefined = Unknown,
         // More unit types of the TMEM configurator (part 009).
         A040 = 656,
         HVROI = 657,

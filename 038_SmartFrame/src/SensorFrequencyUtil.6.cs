@@ -119,9 +119,8 @@ namespace SmartFrame
         public enum ConfigRegion
         {
             Unknown = -1,
-            ConfigUndef = Unknown,
             EU = 0,
-            China = 1, CN = 1,
+            China = 1,
             US = 2,
             Turkey = 3,
             /// <summary>

@@ -253,7 +253,7 @@ namespace SmartFrame
         //CH Switzerland
 
         private static Dictionary<ConfigRegion, ConfigPermission> Permissions = new Dictionary<ConfigRegion, ConfigPermission>() {
-            {  ConfigRegion.CN, new ConfigPermission() { Allowed = (beamType) => {
+            {  ConfigRegion.China, new ConfigPermission() { Allowed = (beamType) => {
                 // In CN, only the type 44 and 45 WF1 and WF2 families are allowed at all, and only
                 // while Band76 holds.
                 switch (beamType)

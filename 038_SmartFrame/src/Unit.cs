@@ -53,7 +53,6 @@ namespace SmartFrame
             Master = 0x01000000,
             UMRR = 0x02000000,
             TMIB = 0x03000000,
-            Client = SF,
             // Client types the TMEM configurator (part 009) gives a COM hub and the HMI.
             ComHUB_Serial = 0x07000000,
             HMIPREMIUM = 0x08000000,
@@ -152,12 +151,6 @@ namespace SmartFrame
             UMRR_A1 = 0xA1,
             UMRR_A4 = 0xA4,
             UMRR_A7 = 0xA7,
-            // Names other versions of this enum use.
-            UMRR_11_PB = UMRR_11,
-            UMRR_11_B5G = UMRR_12,
-            UMRR_90T = UMRR_A1,
-            AERO = UMRR_A4,
-            UMRR_0x_120 = UMRR_A7,
         }
 
         /// <summary>

@@ -203,7 +203,7 @@ namespace SmartFrame.Basic
                     result = this.DownloadFile(targetPath, tmpFileName);
 
                     if (result == FileWebClientResult.OK)
-                        result = FilesAreEqual(sourcePath, tmpFileName) ? FileWebClientResult.OK : FileWebClientResult.UPLOAD_FILECORRUPTED;
+                        result = FilesAreEqual(sourcePath, tmpFileName) ? FileWebClientResult.OK : FileWebClientResult.UPLOAD_ERROR_FILESNOTEQUAL;
                 }
                 return result;
             }

@@ -21,7 +21,6 @@ namespace SmartFrame.Basic
         /// </summary>
         UPLOAD_ERROR_FILEDOESNOTEXIST,
         UPLOAD_ERROR_FILESNOTEQUAL,
-        UPLOAD_FILECORRUPTED = UPLOAD_ERROR_FILESNOTEQUAL,
 
         DELETE_FILE_ERROR,
 
@@ -30,7 +29,6 @@ namespace SmartFrame.Basic
         LIST_DIRECTORY_ERROR,
         // Names the download executors (part 037) use: success, and a file or directory that
         // cannot be reached.
-        success = OK,
         file_unavailable,
         directory_unavailable
     }

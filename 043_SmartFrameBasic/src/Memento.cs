@@ -441,11 +441,6 @@ namespace SmartFrame.Basic
             // Commands the TMEM configurator (part 009) raises that change no history.
             No, Remove, Ignore, StateUpdate,
 
-            // The same commands under the names other versions of this enum use.
-            Undo = UNDO,
-            UndoSteps = UNDO_MULTIPLE,
-            Redo = REDO,
-            RedoSteps = REDO_MULTIPLE
         }
 
         /// <summary>

@@ -21,9 +21,7 @@ namespace SmartFrame.Basic
             PB,
             EB,
             ZB,
-            YB,
-            BIN_SIZE = bytes,
-            BinaryMagnitude = bytes
+            YB
         }
 
       

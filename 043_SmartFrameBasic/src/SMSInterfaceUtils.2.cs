@@ -27,20 +27,6 @@ namespace SmartFrame.Basic
             Reserved_7 = 0xFF,
 
             // Names other versions of this enum use; the last four are requests those versions add.
-            None = Invalid,
-            Set = Param_Set_Parameter,
-            SetRequest = Param_Set_Parameter,
-            PARAMETER_WRITE = Param_Set_Parameter,
-            WriteRequestBIT = Param_Set_Parameter,
-            Get = Param_Get_Parameter,
-            GetRequest = Param_Get_Parameter,
-            PARAMETER_READ = Param_Get_Parameter,
-            ReadRequestBIT = Param_Get_Parameter,
-            DataRequest = Status_Get_Status,
-            ReadSignalsRequestBIT = Status_Get_Status,
-            CtrlRequest = Cmd,
-            COMMAND_WRITE = Cmd,
-            WriteSignalsRequestBIT = Cmd,
             GetReply = 6,
             ConfigItem = 7,
             PARAMETER_WRITEREAD = 8,
@@ -70,14 +56,6 @@ namespace SmartFrame.Basic
             Err_AccessLevel = 14,
 
             // Names other versions of this enum use; the last two are answers those versions add.
-            Void = NoResponse,
-            OK = Succes,
-            CommandFailed = Err,
-            ProceduralError = Err_Request,
-            NotSupported = Err_ID,
-            ValueUnderFlow = Err_Min,
-            ValueOverFlow = Err_Max,
-            WrongValueType = Err_Type,
             ValueOutOfRange = 15,
             DataTypeChanged = 16
         }
@@ -146,18 +124,6 @@ namespace SmartFrame.Basic
             ifcComHub = 65535,
 
             // Names other versions of this enum use; the rest are interfaces those versions add.
-            Unknown = ifcUndefined,
-            TM = ifcTM,
-            EOL = ifcEOL,
-            BootLoader = ifcBootLoader,
-            Automotive1 = ifcAutomotive_11,
-            Automotive2 = ifcAutomotive,
-            Automotive3 = ifcAutomotive_11_mse,
-            Automotive4 = ifcAutomotive_96_coll,
-            TM11 = ifcTM_11,
-            TMA4 = ifcTM_A4,
-            TMA7 = ifcTM_A7,
-            COMHub = ifcComHub,
             Control = 100,
             Data = 101,
             UMWIN = 102,
@@ -195,7 +161,6 @@ namespace SmartFrame.Basic
             IR700 = 314,
             ISM1000 = 315,
             N95 = 316,
-            NONE = ifcUndefined,
             Operational = 317,
             RDIX_SI = 318,
             RMCP2 = 319,
@@ -464,12 +429,8 @@ namespace SmartFrame.Basic
             InstrErr_NoResponse = 1000,
             InstrErr_Signature = 1013,
             InstrErr_Protection = 1006,
-            UAT_FAILURE = Unknown,
 
             // Names other versions of this enum use; None (no answer yet) and the Exception codes are new.
-            Success = OK,
-            WrongCRC1 = CRCError,
-            WrongCRC2 = CRCErrorSF,
             None = -1,
             Exception_Processing = 26,
             Exception_InvalidReceiver = 27,
@@ -498,33 +459,6 @@ namespace SmartFrame.Basic
             int32 = Int,
             invalid = 0xFF,
 
-            // Names other versions of this enum use.
-            UAT_PT_SIGNED_INT32 = Int,
-            UAT_PT_FLOAT = IEEE754Float,
-            UAT_PT_SIGNED_INT8 = int8,
-            UAT_PT_UNSIGNED_INT8 = uint8,
-            UAT_PT_SIGNED_INT16 = int16,
-            UAT_PT_UNSIGNED_INT16 = uint16,
-            UAT_PT_UNSIGNED_INT32 = uint32,
-            UAT_PT_SIGNED_INT64 = int64,
-            UAT_PT_UNSIGNED_INT64 = uint64,
-            UAT_PT_DOUBLE = f64,
-            UAT_PT_UNKNOWN = invalid,
-            UAT_Int8 = int8,
-            UAT_UInt8 = uint8,
-            UAT_Int16 = int16,
-            UAT_UInt16 = uint16,
-            UAT_Int32 = Int,
-            UAT_UInt32 = uint32,
-            UAT_Int64 = int64,
-            UAT_UInt64 = uint64,
-            UAT_Float32 = IEEE754Float,
-            UAT_Float64 = f64,
-            UAT_Float = VirtualFloat,
-            Float = IEEE754Float,
-            Double = f64,
-            sint8 = int8,
-            sint32 = Int,
             // Types other versions of this enum add.
             DoubleAsFloat = 18,
             fine_position = 19,
@@ -550,27 +484,7 @@ namespace SmartFrame.Basic
             /// </summary>
             INSTR_I64 = 15,
             INSTR_U64 = 16,
-            INSTR_F64 = 17,
-
-            // The same codes under the names other versions of this enum use.
-            i8Type = INSTR_I8,
-            u8Type = INSTR_U8,
-            i16Type = INSTR_I16,
-            u16Type = INSTR_U16,
-            i32Type = INSTR_I32,
-            u32Type = INSTR_U32,
-            f32Type = INSTR_F32,
-            i64Type = INSTR_I64,
-            u64Type = INSTR_U64,
-            f64Type = INSTR_F64,
-            ASCII_TYPE_DATASHEET_INT8 = INSTR_I8,
-            ASCII_TYPE_DATASHEET_UINT8 = INSTR_U8,
-            ASCII_TYPE_DATASHEET_INT16 = INSTR_I16,
-            ASCII_TYPE_DATASHEET_UINT16 = INSTR_U16,
-            ASCII_TYPE_DATASHEET_INT32 = INSTR_I32,
-            ASCII_TYPE_DATASHEET_UINT32 = INSTR_U32,
-            ASCII_TYPE_DATASHEET_INT64 = INSTR_I64,
-            ASCII_TYPE_DATASHEET_UINT64 = INSTR_U64
+            INSTR_F64 = 17
         }
     }
 }

@@ -437,20 +437,20 @@ namespace SmartFrame.Modules.View.CANSender
         {
             Modules.DataPro.Commander.DataPro_Commander.NamedResult current = new Modules.DataPro.Commander.DataPro_Commander.NamedResult() { Name = "Delivered", Result = new DataPro_Commander.ExecResult() };
 
-            current.Result.Status = succeeded ? DataPro_Commander.ResultStatus.SUCCEEDED : DataPro_Commander.ResultStatus.ERROR;
+            current.Result.Status = succeeded ? DataPro_Commander.ResultStatus.Succeeded : DataPro_Commander.ResultStatus.Failed;
             string InfoPar = resultPar as string ?? string.Empty;
             // A failure with no text falls back to the generic send-error message.
             current.Result.Info = succeeded ? InfoPar : (string.IsNullOrWhiteSpace(InfoPar) ? Modules.View.SequenceCommander.Properties.Resources.errSendingError : InfoPar);
             View_SequenceCommander.adjustNamedResult(current, finalResult);
             // An ERROR in the final result always wins over the delivery status.
-            if (finalResult.Result.Status == DataPro_Commander.ResultStatus.ERROR)
+            if (finalResult.Result.Status == DataPro_Commander.ResultStatus.Failed)
             {
-                current.Result.Status = DataPro_Commander.ResultStatus.ERROR;
+                current.Result.Status = DataPro_Commander.ResultStatus.Failed;
             }
 
             switch (current.Result.Status)
             {
-                case DataPro_Commander.ResultStatus.SUCCEEDED:
+                case DataPro_Commander.ResultStatus.Succeeded:
                     {
                         // Success text is shown in the normal colour; warnings and errors use the
                         // red error line.
@@ -458,7 +458,7 @@ namespace SmartFrame.Modules.View.CANSender
                         this.Warning(InfoPar);
                         break;
                     }
-                case DataPro_Commander.ResultStatus.WARNING:
+                case DataPro_Commander.ResultStatus.Warning:
                     {
                         InfoPar = Modules.View.SequenceCommander.Properties.Resources.wrnSendingWarning + System.Environment.NewLine + current.Result.Info;
                         this.ErrorInfo(InfoPar);

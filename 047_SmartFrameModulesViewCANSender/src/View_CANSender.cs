@@ -68,17 +68,17 @@ namespace SmartFrame.Modules.View.CANSender
                     SequenceCommanderEditItem item = this.form.wpfControl.findItem(name, true);
                     switch (seqCode)
                     {
-                        case SMSCommandSequenceOp.return_identifier:
+                        case SMSCommandSequenceOp.ListNamedCommand:
                             {
                                 // Invoked on the WPF thread because this handler may run on
                                 // another thread.
                                 this.form.wpfControl.Dispatcher.Invoke(new Action(() => { this.form.wpfControl.InitializeData(); }));
                                 break;
                             }
-                        case SMSCommandSequenceOp.create_command_entry:
-                        case SMSCommandSequenceOp.update_command_entry:
+                        case SMSCommandSequenceOp.AddNamedCommand:
+                        case SMSCommandSequenceOp.UpdateNamedCommand:
                             {
-                                if (seqCode == SMSCommandSequenceOp.create_command_entry && !string.IsNullOrWhiteSpace(name) && item == null)
+                                if (seqCode == SMSCommandSequenceOp.AddNamedCommand && !string.IsNullOrWhiteSpace(name) && item == null)
                                 {
                                     // A create request for an unknown name adds a new free command
                                     // locally.
@@ -93,7 +93,7 @@ namespace SmartFrame.Modules.View.CANSender
                                 }
                                 break;
                             }
-                        case SMSCommandSequenceOp.remove_command_entry:
+                        case SMSCommandSequenceOp.RemoveNamedCommand:
                             {
                                 // A removal only shows a warning; the entry itself stays in the
                                 // list.
@@ -125,7 +125,7 @@ namespace SmartFrame.Modules.View.CANSender
             if (rwMode != null)
             {
                 // Any given mode is replaced by a fixed READ mode.
-                parList.Add(new SMSRWModeForCommander(true, SmartFrame.Modules.View.SMSCommand.ReadWriteModes.READ));
+                parList.Add(new SMSRWModeForCommander(true, SmartFrame.Modules.View.SMSCommand.ReadWriteModes.ReadOnly));
             }
             if (ParValue != null) { parList.Add(ParValue); }
 
@@ -144,9 +144,9 @@ namespace SmartFrame.Modules.View.CANSender
                 // Switching to send mode changes button visibility until the send ends.
                 this.form.wpfControl.Dispatcher.Invoke(new Action(() => { this.form.wpfControl.IsNotInSendCommand = false; }));
 
-                Tuple<bool, object> result = this.SendQuery(SMSCommandSequenceOp.send_command_entry, parList);
+                Tuple<bool, object> result = this.SendQuery(SMSCommandSequenceOp.SendNamedCommand, parList);
 
-                this.form.wpfControl.Dispatcher.Invoke(new Action(() => { this.form.wpfControl.NotifyPropertyChanged(new Tuple<SMSCommandSequenceOp, object, Tuple<bool, object>>(SMSCommandSequenceOp.send_command_entry, o, result), "CommanderResult"); }));
+                this.form.wpfControl.Dispatcher.Invoke(new Action(() => { this.form.wpfControl.NotifyPropertyChanged(new Tuple<SMSCommandSequenceOp, object, Tuple<bool, object>>(SMSCommandSequenceOp.SendNamedCommand, o, result), "CommanderResult"); }));
 
                 return result.Item1;
             }

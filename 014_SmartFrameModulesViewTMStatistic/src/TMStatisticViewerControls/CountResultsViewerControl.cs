@@ -292,9 +292,9 @@ namespace SmartFrame.Modules.View.TMStatisticViewer.TMStatisticViewerControls
                                 // A null OverallCount leaves the cell at its existing value; a
                                 // fresh cell stays at 0.
                                 if (((object[,,,])dataToDisplay.StatisticsData)[classIndex, laneIndex,
-                                    mlIndex, Convert.ToInt32(StatisticItems.OverallCount)] != null )
+                                    mlIndex, Convert.ToInt32(StatisticItems.Volume)] != null )
                                     backBufferSensor[mlIndex][laneIndex][classIndex] += Convert.ToInt32(((object[,,,])dataToDisplay.StatisticsData)[classIndex, laneIndex,
-                                        mlIndex, Convert.ToInt32(StatisticItems.OverallCount)]);
+                                        mlIndex, Convert.ToInt32(StatisticItems.Volume)]);
                             }
                         }
                     }
@@ -329,9 +329,9 @@ namespace SmartFrame.Modules.View.TMStatisticViewer.TMStatisticViewerControls
                                     backBufferSensor[mlIndex][laneIndex][classIndex] = 0;
 
                                 if (((object[,,,])dataToDisplay.StatisticsData)[classIndex, laneIndex,
-                                    mlIndex, Convert.ToInt32(StatisticItems.OverallCount)] != null)
+                                    mlIndex, Convert.ToInt32(StatisticItems.Volume)] != null)
                                     backBufferSensor[mlIndex][laneIndex][classIndex] = Convert.ToInt32(((object[,,,])dataToDisplay.StatisticsData)[classIndex, laneIndex,
-                                        mlIndex, Convert.ToInt32(StatisticItems.OverallCount)]);
+                                        mlIndex, Convert.ToInt32(StatisticItems.Volume)]);
                             }
                         }
                     }

@@ -652,7 +652,7 @@ namespace SmartFrame.Modules.View.TMStatisticViewer.TMStatisticViewerControls
                 {
                     sum += backBuffer[i].CalculateSize();
                 }
-                LogFileManager.Instance.WriteToLogFile("DebugPrint, PerVehicleCountViewer, BackBufferSize: " + sum + " (" + backBuffer.Count + ")", SwitchLevel.Debug);
+                LogFileManager.Instance.WriteToLogFile("DebugPrint, PerVehicleCountViewer, BackBufferSize: " + sum + " (" + backBuffer.Count + ")", SwitchLevel.Verbose);
             }
         }
 

@@ -65,15 +65,15 @@ namespace SmartFrame.Modules.View.TMStatisticViewer.TMStatisticViewerControls
             this.flpControls.Controls.Add(grpManualExport);
             this.flpControls.Controls.Add(grpAutoExport);
 
-            this.statItemColMap.Add(StatisticItems.AverageSpeed, StatMsgGridColumns.AvgSpeed);
-            this.statItemColMap.Add(StatisticItems.Speed85PercentileMeter, StatMsgGridColumns.Speed85PercentileMS);
-            this.statItemColMap.Add(StatisticItems.Speed85PercentileKph, StatMsgGridColumns.Speed85PercentileUnitSpeed);
-            this.statItemColMap.Add(StatisticItems.Space, StatMsgGridColumns.Gap);
+            this.statItemColMap.Add(StatisticItems.AvgSpeed, StatMsgGridColumns.AvgSpeed);
+            this.statItemColMap.Add(StatisticItems.Speed85PercentileMS, StatMsgGridColumns.Speed85PercentileMS);
+            this.statItemColMap.Add(StatisticItems.Speed85PercentileUnitSpeed, StatMsgGridColumns.Speed85PercentileUnitSpeed);
+            this.statItemColMap.Add(StatisticItems.Gap, StatMsgGridColumns.Gap);
             this.statItemColMap.Add(StatisticItems.Headway, StatMsgGridColumns.Headway);
             this.statItemColMap.Add(StatisticItems.Occupancy, StatMsgGridColumns.Occupancy);
-            this.statItemColMap.Add(StatisticItems.Speed85PercentileNative, StatMsgGridColumns.Speed85Percentile);
-            this.statItemColMap.Add(StatisticItems.AverageSpeedMeter, StatMsgGridColumns.AvgSpeedMS);
-            this.statItemColMap.Add(StatisticItems.AverageSpeedKph, StatMsgGridColumns.AvgSpeedUnitSpeed);
+            this.statItemColMap.Add(StatisticItems.Speed85Percentile, StatMsgGridColumns.Speed85Percentile);
+            this.statItemColMap.Add(StatisticItems.AvgSpeedMS, StatMsgGridColumns.AvgSpeedMS);
+            this.statItemColMap.Add(StatisticItems.AvgSpeedUnitSpeed, StatMsgGridColumns.AvgSpeedUnitSpeed);
             this.statItemColMap.Add(StatisticItems.Volume, StatMsgGridColumns.Volume);
 
             autoExportTimer.Tick += new EventHandler(autoExportTimer_Tick);
@@ -232,7 +232,7 @@ namespace SmartFrame.Modules.View.TMStatisticViewer.TMStatisticViewerControls
             }
             catch (Exception ex)
             {
-                SmartFrame.App.Manager.ErrorManager.Instance.HandleException(ex, SwitchLevel.SwitchLevel2);
+                SmartFrame.App.Manager.ErrorManager.Instance.HandleException(ex, SwitchLevel.Warning);
                 // A failed manual export switches off the per-vehicle auto export setting, not the
                 // statistic one.
                 this.settings.PerVehicleGridSettings.AutoExportSettings.Active = false;
@@ -328,31 +328,31 @@ namespace SmartFrame.Modules.View.TMStatisticViewer.TMStatisticViewerControls
                             if (this.ExportData(StatMsgGridColumns.Headway))
                                 outputLine.Append(dataToDisplay.StatisticsData[nClassIdx, nLaneIdx, nMLineIdx, Convert.ToInt32(StatisticItems.Headway)]?.ToString() + splitString);
                             if (this.ExportData(StatMsgGridColumns.Speed85Percentile))
-                                outputLine.Append(dataToDisplay.StatisticsData[nClassIdx, nLaneIdx, nMLineIdx, Convert.ToInt32(StatisticItems.Speed85PercentileNative)]?.ToString() + splitString);
+                                outputLine.Append(dataToDisplay.StatisticsData[nClassIdx, nLaneIdx, nMLineIdx, Convert.ToInt32(StatisticItems.Speed85Percentile)]?.ToString() + splitString);
                             if (this.ExportData(StatMsgGridColumns.Speed85PercentileMS))
                             {
-                                double speed = Convert.ToDouble(dataToDisplay.StatisticsData[nClassIdx, nLaneIdx, nMLineIdx, Convert.ToInt32(StatisticItems.Speed85PercentileNative)]);
+                                double speed = Convert.ToDouble(dataToDisplay.StatisticsData[nClassIdx, nLaneIdx, nMLineIdx, Convert.ToInt32(StatisticItems.Speed85Percentile)]);
                                 outputLine.Append(HMIUnitConverter.convertSpeedValue(speed, unit, HMIUnitConverter.SpeedUnits.MeterSecond).ToString("F1") + splitString);
                             }
                             if (this.ExportData(StatMsgGridColumns.Speed85PercentileUnitSpeed))
                             {
-                                double speed = Convert.ToDouble(dataToDisplay.StatisticsData[nClassIdx, nLaneIdx, nMLineIdx, Convert.ToInt32(StatisticItems.Speed85PercentileNative)]);
+                                double speed = Convert.ToDouble(dataToDisplay.StatisticsData[nClassIdx, nLaneIdx, nMLineIdx, Convert.ToInt32(StatisticItems.Speed85Percentile)]);
                                 outputLine.Append(HMIUnitConverter.convertSpeedValue(speed, unit, HMIUnitConverter.speedHourConverter.Unit).ToString("F1") + splitString);
                             }
                             if (this.ExportData(StatMsgGridColumns.AvgSpeed))
-                                outputLine.Append(dataToDisplay.StatisticsData[nClassIdx, nLaneIdx, nMLineIdx, Convert.ToInt32(StatisticItems.AverageSpeed)]?.ToString() + splitString);
+                                outputLine.Append(dataToDisplay.StatisticsData[nClassIdx, nLaneIdx, nMLineIdx, Convert.ToInt32(StatisticItems.AvgSpeed)]?.ToString() + splitString);
                             if (this.ExportData(StatMsgGridColumns.AvgSpeedMS))
                             {
-                                double speed = Convert.ToDouble(dataToDisplay.StatisticsData[nClassIdx, nLaneIdx, nMLineIdx, Convert.ToInt32(StatisticItems.AverageSpeed)]);
+                                double speed = Convert.ToDouble(dataToDisplay.StatisticsData[nClassIdx, nLaneIdx, nMLineIdx, Convert.ToInt32(StatisticItems.AvgSpeed)]);
                                 outputLine.Append(HMIUnitConverter.convertSpeedValue(speed, unit, HMIUnitConverter.SpeedUnits.MeterSecond).ToString("F1") + splitString);
                             }
                             if (this.ExportData(StatMsgGridColumns.AvgSpeedUnitSpeed))
                             {
-                                double speed = Convert.ToDouble(dataToDisplay.StatisticsData[nClassIdx, nLaneIdx, nMLineIdx, Convert.ToInt32(StatisticItems.AverageSpeed)]);
+                                double speed = Convert.ToDouble(dataToDisplay.StatisticsData[nClassIdx, nLaneIdx, nMLineIdx, Convert.ToInt32(StatisticItems.AvgSpeed)]);
                                 outputLine.Append(HMIUnitConverter.convertSpeedValue(speed, unit, HMIUnitConverter.speedHourConverter.Unit).ToString("F1") + splitString);
                             }
                             if (this.ExportData(StatMsgGridColumns.Gap))
-                                outputLine.Append(dataToDisplay.StatisticsData[nClassIdx, nLaneIdx, nMLineIdx, Convert.ToInt32(StatisticItems.Space)]?.ToString() + splitString);
+                                outputLine.Append(dataToDisplay.StatisticsData[nClassIdx, nLaneIdx, nMLineIdx, Convert.ToInt32(StatisticItems.Gap)]?.ToString() + splitString);
                             if (this.ExportData(StatMsgGridColumns.Volume))
                                 outputLine.Append(dataToDisplay.StatisticsData[nClassIdx, nLaneIdx, nMLineIdx, Convert.ToInt32(StatisticItems.Volume)]?.ToString() + splitString);
                             if (this.ExportData(StatMsgGridColumns.Occupancy))
@@ -428,7 +428,7 @@ namespace SmartFrame.Modules.View.TMStatisticViewer.TMStatisticViewerControls
             // name; that throws, and the worker's catch handler disables export.
             if (this.settings.StatisticMessageGridSettings.AutoExportSettings.StoringFolder == string.Empty)
             {
-                ErrorManager.Instance.HandleError(SmartFrame.Modules.View.TMStatisticViewer.Properties.Resources.stringNoExportFolderSet, SwitchLevel.SwitchLevel2);
+                ErrorManager.Instance.HandleError(SmartFrame.Modules.View.TMStatisticViewer.Properties.Resources.stringNoExportFolderSet, SwitchLevel.Warning);
                 settings.StatisticMessageGridSettings.AutoExportSettings.Active = false;
                 this.DeactivateAutoExport();
                 return;
@@ -576,7 +576,7 @@ namespace SmartFrame.Modules.View.TMStatisticViewer.TMStatisticViewerControls
                 // reported. If the UI thread is waiting on a lock this worker holds, this can
                 // stall.
                 this.Invoke(new DisableExportInvokeDelegate(DisableExport));
-                ErrorManager.Instance.HandleException(ex, SwitchLevel.SwitchLevel2);
+                ErrorManager.Instance.HandleException(ex, SwitchLevel.Warning);
             }
             finally
             {
@@ -642,7 +642,7 @@ namespace SmartFrame.Modules.View.TMStatisticViewer.TMStatisticViewerControls
                 for (int i = 0; i < backBuffer.Count; i++)
                     lSize += backBuffer[i].CalculateSize();
 
-                LogFileManager.Instance.WriteToLogFile("DebugPrint, StatMessageViewer, BackBufferSize: " + lSize.ToString() + " (" + backBuffer.Count.ToString() + ")", SwitchLevel.SwitchLevel3);
+                LogFileManager.Instance.WriteToLogFile("DebugPrint, StatMessageViewer, BackBufferSize: " + lSize.ToString() + " (" + backBuffer.Count.ToString() + ")", SwitchLevel.Error);
             }
             #endregion
         }
@@ -794,13 +794,13 @@ namespace SmartFrame.Modules.View.TMStatisticViewer.TMStatisticViewerControls
                                         this.grid[Convert.ToInt32(StatMsgGridColumns.ML), lineCounter].Value = mlLoop;
                                         this.grid[Convert.ToInt32(StatMsgGridColumns.Class), lineCounter].Value = vehClsLoop;
                                         this.grid[Convert.ToInt32(StatMsgGridColumns.Headway), lineCounter].Value = dataToDisplay.StatisticsData[vehClsLoop, lLoop, mlLoop, Convert.ToInt32(StatisticItems.Headway)];
-                                        this.grid[Convert.ToInt32(StatMsgGridColumns.Speed85Percentile), lineCounter].Value = dataToDisplay.StatisticsData[vehClsLoop, lLoop, mlLoop, Convert.ToInt32(StatisticItems.Speed85PercentileNative)];
-                                        this.grid[Convert.ToInt32(StatMsgGridColumns.Speed85PercentileMS), lineCounter].Value = string.Format( "{0:F1}", HMIUnitConverter.convertSpeedValue(Convert.ToDouble(dataToDisplay.StatisticsData[vehClsLoop, lLoop, mlLoop, Convert.ToInt32(StatisticItems.Speed85PercentileNative)]), unit, HMIUnitConverter.SpeedUnits.MeterSecond) );
-                                        this.grid[Convert.ToInt32(StatMsgGridColumns.Speed85PercentileUnitSpeed), lineCounter].Value = string.Format("{0:F1}", HMIUnitConverter.convertSpeedValue(Convert.ToDouble(dataToDisplay.StatisticsData[vehClsLoop, lLoop, mlLoop, Convert.ToInt32(StatisticItems.Speed85PercentileNative)]), unit, HMIUnitConverter.speedHourConverter.Unit));
-                                        this.grid[Convert.ToInt32(StatMsgGridColumns.AvgSpeed), lineCounter].Value = dataToDisplay.StatisticsData[vehClsLoop, lLoop, mlLoop, Convert.ToInt32(StatisticItems.AverageSpeed)];
-                                        this.grid[Convert.ToInt32(StatMsgGridColumns.AvgSpeedMS), lineCounter].Value = string.Format("{0:F1}", HMIUnitConverter.convertSpeedValue(Convert.ToDouble(dataToDisplay.StatisticsData[vehClsLoop, lLoop, mlLoop, Convert.ToInt32(StatisticItems.AverageSpeed)]), unit, HMIUnitConverter.SpeedUnits.MeterSecond));
-                                        this.grid[Convert.ToInt32(StatMsgGridColumns.AvgSpeedUnitSpeed), lineCounter].Value = string.Format("{0:F1}", HMIUnitConverter.convertSpeedValue(Convert.ToDouble(dataToDisplay.StatisticsData[vehClsLoop, lLoop, mlLoop, Convert.ToInt32(StatisticItems.AverageSpeed)]), unit, HMIUnitConverter.speedHourConverter.Unit));
-                                        this.grid[Convert.ToInt32(StatMsgGridColumns.Gap), lineCounter].Value = dataToDisplay.StatisticsData[vehClsLoop, lLoop, mlLoop, Convert.ToInt32(StatisticItems.Space)];
+                                        this.grid[Convert.ToInt32(StatMsgGridColumns.Speed85Percentile), lineCounter].Value = dataToDisplay.StatisticsData[vehClsLoop, lLoop, mlLoop, Convert.ToInt32(StatisticItems.Speed85Percentile)];
+                                        this.grid[Convert.ToInt32(StatMsgGridColumns.Speed85PercentileMS), lineCounter].Value = string.Format( "{0:F1}", HMIUnitConverter.convertSpeedValue(Convert.ToDouble(dataToDisplay.StatisticsData[vehClsLoop, lLoop, mlLoop, Convert.ToInt32(StatisticItems.Speed85Percentile)]), unit, HMIUnitConverter.SpeedUnits.MeterSecond) );
+                                        this.grid[Convert.ToInt32(StatMsgGridColumns.Speed85PercentileUnitSpeed), lineCounter].Value = string.Format("{0:F1}", HMIUnitConverter.convertSpeedValue(Convert.ToDouble(dataToDisplay.StatisticsData[vehClsLoop, lLoop, mlLoop, Convert.ToInt32(StatisticItems.Speed85Percentile)]), unit, HMIUnitConverter.speedHourConverter.Unit));
+                                        this.grid[Convert.ToInt32(StatMsgGridColumns.AvgSpeed), lineCounter].Value = dataToDisplay.StatisticsData[vehClsLoop, lLoop, mlLoop, Convert.ToInt32(StatisticItems.AvgSpeed)];
+                                        this.grid[Convert.ToInt32(StatMsgGridColumns.AvgSpeedMS), lineCounter].Value = string.Format("{0:F1}", HMIUnitConverter.convertSpeedValue(Convert.ToDouble(dataToDisplay.StatisticsData[vehClsLoop, lLoop, mlLoop, Convert.ToInt32(StatisticItems.AvgSpeed)]), unit, HMIUnitConverter.SpeedUnits.MeterSecond));
+                                        this.grid[Convert.ToInt32(StatMsgGridColumns.AvgSpeedUnitSpeed), lineCounter].Value = string.Format("{0:F1}", HMIUnitConverter.convertSpeedValue(Convert.ToDouble(dataToDisplay.StatisticsData[vehClsLoop, lLoop, mlLoop, Convert.ToInt32(StatisticItems.AvgSpeed)]), unit, HMIUnitConverter.speedHourConverter.Unit));
+                                        this.grid[Convert.ToInt32(StatMsgGridColumns.Gap), lineCounter].Value = dataToDisplay.StatisticsData[vehClsLoop, lLoop, mlLoop, Convert.ToInt32(StatisticItems.Gap)];
                                         this.grid[Convert.ToInt32(StatMsgGridColumns.Volume), lineCounter].Value = dataToDisplay.StatisticsData[vehClsLoop, lLoop, mlLoop, Convert.ToInt32(StatisticItems.Volume)];
                                         this.grid[Convert.ToInt32(StatMsgGridColumns.Occupancy), lineCounter].Value = dataToDisplay.StatisticsData[vehClsLoop, lLoop, mlLoop, Convert.ToInt32(StatisticItems.Occupancy)];
                                         this.grid[Convert.ToInt32(StatMsgGridColumns.MeasZone), lineCounter].Value = TMConfiguratorSettings.SuffixFromKey(mLine);
@@ -1010,7 +1010,7 @@ namespace SmartFrame.Modules.View.TMStatisticViewer.TMStatisticViewerControls
             if (this.settings.StatisticMessageGridSettings.AutoExportSettings.StoringFolder == string.Empty && this.chkAutoExportActive.Checked)
             {
                 this.chkAutoExportActive.Checked = false;
-                ErrorManager.Instance.HandleError(SmartFrame.Modules.View.TMStatisticViewer.Properties.Resources.stringNoExportFolderSet, SwitchLevel.SwitchLevel2);
+                ErrorManager.Instance.HandleError(SmartFrame.Modules.View.TMStatisticViewer.Properties.Resources.stringNoExportFolderSet, SwitchLevel.Warning);
                 return;
             }
 

@@ -14,17 +14,5 @@ namespace SmartFrame.Modules.View.TMConfigurator.MDXControl
         StartOnlyStop,
         // Zone crossing mark of the TMEM configurator (part 009).
         Crossing1,
-        // Names the 3D control and the configuration pages use.
-        NONE = NoArrows,
-        None = NoArrows,
-        Normal = NoArrows,
-        ARROW_LINE_END = EndOnlyArrow,
-        ARROW_LINE_START = StartOnlyArrow,
-        ARROW_LINE_END_ARROW_LINE_START = BothEndArrows,
-        LINE_END = EndOnlyStop,
-        StartAndEnd = BothEndArrows,
-        EndPoint = EndOnlyArrow,
-        MidPointToEnd = EndOnlyArrow,
-        MidPointToStart = StartOnlyArrow
     }
 }

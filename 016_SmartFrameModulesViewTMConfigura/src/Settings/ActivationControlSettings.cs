@@ -52,7 +52,7 @@ namespace SmartFrame.Modules.View.TMConfigurator.Settings
             {
                 // A missing or malformed entry is reported, and the object is still constructed
                 // with the default value.
-                App.Manager.ErrorManager.Instance.HandleException(ex, App.Manager.SwitchLevel.ERROR);
+                App.Manager.ErrorManager.Instance.HandleException(ex, App.Manager.SwitchLevel.Error);
             }
         }
 

@@ -80,7 +80,7 @@ namespace SmartFrame.Modules.View.TMConfigurator.Settings
         [Browsable(false)]
         public TargetDraw.BeamVis.BeamOnPlane.BeamOnPlaneDrawModes BeamOnPlaneDrawMode
         {
-            get { return GetValue<TargetDraw.BeamVis.BeamOnPlane.BeamOnPlaneDrawModes>(TargetDraw.BeamVis.BeamOnPlane.BeamOnPlaneDrawModes.Overlay); }
+            get { return GetValue<TargetDraw.BeamVis.BeamOnPlane.BeamOnPlaneDrawModes>(TargetDraw.BeamVis.BeamOnPlane.BeamOnPlaneDrawModes.Plain); }
             set { SetValue(value);  }
         }
 

@@ -62,7 +62,7 @@ namespace SmartFrame.Modules.View.TMConfigurator.Settings
             {
                 // Load errors are reported without rethrowing, so a damaged entry does not stop
                 // the whole project from opening.
-                ErrorManager.Instance.HandleException(ex, SwitchLevel.Basic, false);
+                ErrorManager.Instance.HandleException(ex, SwitchLevel.Info, false);
             }
         }
         #endregion

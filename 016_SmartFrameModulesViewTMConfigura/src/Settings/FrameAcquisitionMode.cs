@@ -8,15 +8,6 @@ namespace SmartFrame.Modules.View.TMConfigurator.Settings
         GetLastFrame,
         GetFrameAtGivenTime,
         GetFramesAtGivenInterval,
-        CancelGettingFrames,
-        // Names the statistics page and its panel use.
-        LatestFrame = GetLastFrame,
-        LastStatisticFrame = GetLastFrame,
-        FrameAtGivenTime = GetFrameAtGivenTime,
-        StatFrameAtGivenTime = GetFrameAtGivenTime,
-        FrameAtGivenTimeInterval = GetFramesAtGivenInterval,
-        StatFramesForInterval = GetFramesAtGivenInterval,
-        FrameAtGivenTimeInterval_Cancel = CancelGettingFrames,
-        CancelLastAcquisition = CancelGettingFrames
+        CancelGettingFrames
     }
 }

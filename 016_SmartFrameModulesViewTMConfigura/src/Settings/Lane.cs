@@ -20,10 +20,6 @@ namespace SmartFrame.Modules.View.TMConfigurator.Settings
         {
             NoRestriction,
             NoCars,
-            // Names the lane page uses: a car lane, a bicycle lane.
-            RegularLane = NoRestriction,
-            Car = NoRestriction,
-            Bicycle = NoCars,
         }
 
         public enum LaneTrafficDirectionType : int
@@ -32,16 +28,7 @@ namespace SmartFrame.Modules.View.TMConfigurator.Settings
             ToEndPoint,
             BothDirections,
             ToStartPointBD,
-            ToEndPointBD,
-            // Names the configuration pages use: Same/Forward run with the lane (to its end point).
-            Same = ToEndPoint,
-            Forward = ToEndPoint,
-            Opposite = ToStartPoint,
-            SameBothOld = ToEndPointBD,
-            OppositeBothOld = ToStartPointBD,
-            Random = BothDirections,
-            Bidirectional = BothDirections,
-            BiDirectional = BothDirections
+            ToEndPointBD
         }
 
         /// <summary>
@@ -260,8 +247,8 @@ namespace SmartFrame.Modules.View.TMConfigurator.Settings
 
                         // The switch level is raised only for this warning and then set back.
                         SwitchLevel tSwitchLevel = SettingsManager.Instance.AppSettings.ErrorManagerSwitchLevel;
-                        SettingsManager.Instance.AppSettings.ErrorManagerSwitchLevel = SwitchLevel.Basic;
-                        ErrorManager.Instance.HandleError(String.Format(Resources.warn_LoadingFileSplinePoints), SwitchLevel.Basic);
+                        SettingsManager.Instance.AppSettings.ErrorManagerSwitchLevel = SwitchLevel.Info;
+                        ErrorManager.Instance.HandleError(String.Format(Resources.warn_LoadingFileSplinePoints), SwitchLevel.Info);
                         SettingsManager.Instance.AppSettings.ErrorManagerSwitchLevel = tSwitchLevel;
                     }
                 }
@@ -360,7 +347,7 @@ namespace SmartFrame.Modules.View.TMConfigurator.Settings
             }
             catch (Exception ex)
             {
-                ErrorManager.Instance.HandleException(ex, SwitchLevel.Basic, false);
+                ErrorManager.Instance.HandleException(ex, SwitchLevel.Info, false);
             }
         }
         #endregion

@@ -237,7 +237,7 @@ namespace SmartFrame.Modules.View.TMConfigurator.Settings
             }
             catch (Exception ex)
             {
-                ErrorManager.Instance.HandleException(ex, SwitchLevel.Basic, false);
+                ErrorManager.Instance.HandleException(ex, SwitchLevel.Info, false);
             }
 
         }

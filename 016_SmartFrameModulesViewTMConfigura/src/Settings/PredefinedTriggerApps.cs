@@ -16,6 +16,5 @@ namespace SmartFrame.Modules.View.TMConfigurator.Settings
         // Apps of the TMEM configurator (part 009).
         None, CustomExit, CustomWithSpeedFilter, FullCustom, FullDetection_EntrySurveillance, AdvancePresence, Queue, WDETA,
         SpeedRestriction, SingleQueueLengthControl, TaggingQueueLengthMeasurement, TaggingWrongDirection, DirectionalTrigger, SBO, PALM_TREE, TripwireAntipole,
-        BasketGoalWrongDirection = WrongDirection
     }
 }

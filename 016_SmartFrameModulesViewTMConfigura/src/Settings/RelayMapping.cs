@@ -437,7 +437,7 @@ namespace SmartFrame.Modules.View.TMConfigurator.Settings
         {
             // The matrix is built bits by relays, but the copy below runs relays over i and bits
             // over j.
-            MappingMatrix toReturn = new MappingMatrix(rm.NofBits, rm.NofRelays, DefaultRelayMatrixMapping.Automatic);
+            MappingMatrix toReturn = new MappingMatrix(rm.NofBits, rm.NofRelays, DefaultRelayMatrixMapping.DIAGONAL);
             // Integer division; for example 64 bits gives 16 and 30 bits gives 7.
             toReturn.AlternatingCount = rm.NofBits / 4;
             for (int i = 0; i < rm.NofRelays; i++)

@@ -173,12 +173,7 @@ namespace SmartFrame.Modules.DataPro.UMRR.Helper
             VehicleDataModelData,
             VehicleDataParameter,
             PC_STG_CELL,
-            DETECTION_OUTPUT_TrackingGenCycle,
-            // Names the StructExplorer (part 008) uses.
-            DetectionOutput = DETECTION_OUTPUT,
-            PllOutput = PLLOUTPUT,
-            TrackingOutput = TrackingOUTPUT,
-            DetOutputFor2DFFT = DetectionOutputFor2DFFT,
+            DETECTION_OUTPUT_TrackingGenCycle
         }
 
         /// <summary>

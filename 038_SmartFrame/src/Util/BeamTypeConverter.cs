@@ -17,7 +17,7 @@ namespace SmartFrame.Util
             string name = "AntennaType" + Convert.ToUInt32(value);
             return Enum.GetValues(typeof(SensorBeamTypes)).Cast<SensorBeamTypes>()
                 .Where(t => t.ToString() == name || t.ToString().StartsWith(name + "_"))
-                .DefaultIfEmpty(SensorBeamTypes.UNDEFINED).First();
+                .DefaultIfEmpty(SensorBeamTypes.Unknown).First();
         }
     }
 }

@@ -32,14 +32,6 @@ namespace SmartFrame.Util
             MeterSecond,
             KiloMeterHour,
             MilesPerHour,
-            mps = MeterSecond,
-            // Names the TMEM configurator (part 009) uses.
-            MPS = MeterSecond,
-            MpS = MeterSecond,
-            KMH = KiloMeterHour,
-            KmH = KiloMeterHour,
-            MPH = MilesPerHour,
-            MpH = MilesPerHour,
         }
 
         /// <summary>
@@ -50,11 +42,6 @@ namespace SmartFrame.Util
             Metre,
             Feet,
             Millimeter,
-            meter = Metre,
-            m = Metre,
-            Meter = Metre,
-            ft = Feet,
-            SMM = Millimeter,
         }
 
         /// <summary>

@@ -12,11 +12,7 @@ namespace SmartFrame.Basic.CANSpec
         MOTOROLA = 1,
         LITTLE_ENDIAN = 0,
         BIG_ENDIAN = 1,
-        VOLATILE = 2,
-        DF_INTEL = INTEL,
-        Intel = INTEL,
-        Motorola = MOTOROLA,
-        Variable = VOLATILE
+        VOLATILE = 2
     }
 
     /// <summary>
@@ -43,30 +39,11 @@ namespace SmartFrame.Basic.CANSpec
         SP_UINT64 = 12,
 
         // Names other versions of this enum use.
-        Int32 = SP_INTEGER,
-        Float = SP_FLOAT,
-        Char = SP_STRING,
-        UInt32 = SP_UINTEGER,
-        ModSignal = SP_MODE,
-        Int8 = SP_INT8,
-        Int16 = SP_INT16,
-        Int64 = SP_INT64,
-        UInt8 = SP_UINT8,
-        UInt16 = SP_UINT16,
-        UInt64 = SP_UINT64,
         Unknown = -1,
         Bool = 13,
         // Names the grid views use.
-        String = SP_STRING,
-        Float32 = SP_IEEE754FLOAT,
-        SInt8 = SP_INT8,
-        SInt16 = SP_INT16,
-        SInt32 = SP_INTEGER,
-        SInt64 = SP_INT64,
         UFixed16 = 14,
         SFixed22 = 15,
-        // Name the CSV export uses.
-        Float64 = SP_IEEE754DOUBLE,
     }
 
     /// <summary>
@@ -111,49 +88,12 @@ namespace SmartFrame.Basic.CANSpec
         _x = 33,
 
         // The same codes under the names other versions of this enum use.
-        m = _m,
-        km = _km,
-        sec = _s,
-        msec = _ms,
-        nsec = _ns,
-        mikros = _mi_s,
-        mpersec = _m_per_s,
-        kmperh = _km_per_h,
-        deg_div_sec = _deg_per_s,
-        rad_div_sec = _rad_per_s,
-        deg = _deg,
-        rad = _rad,
-        dB = _dB,
-        g = _g,
-        dBm = _dBm,
-        Hz = _Hz,
-        kHz = _kHz,
-        MHz = _MHz,
-        GHz = _GHz,
-        V = _V,
-        degC = _degC,
-        pct = _percent,
-        mpersqsec = _m_per_s_sq,
-        radsqr = _rad_sq,
-        degsqr = _deg_sq,
-        msqr = _m_sq,
-        W = _W,
-        mW = _mW,
-        met_p2_per_p_sec2 = _m_sq_per_s_sq,
-        A = _A,
-        mA = _mA,
-        Rest = _x,
-        Seconds = _s,
-        Milliseconds = _ms,
         TIME_SEC = 34,
         EPOCH_TIME_MILI_SEC = 35,
         EPOCH_TIME_NANO_SEC = 36,
         EPOCH_TIME_PICO_SEC = 37,
         // Flags shown in hex by the grid views.
         StatusFlags = 38,
-        // Names the target view uses (part 029).
-        MeterPerSecond = _m_per_s,
-        Radian = _rad,
     }
 
     /// <summary>
@@ -163,7 +103,6 @@ namespace SmartFrame.Basic.CANSpec
     {
         Legacy = 0,
         ChannelComplete = 1,
-        Toggling = ChannelComplete,
     }
 
     static public class CoproParameter

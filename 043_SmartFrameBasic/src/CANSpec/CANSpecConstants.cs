@@ -14,9 +14,6 @@ namespace SmartFrame.Basic.CANSpec
         PerTMIB = 3,
 
         // Names other versions of this enum use.
-        CopyPerBusIndex = PerBus,
-        CopyPerLocalID = PerSensor,
-        CopyPerBusAndLocalID = PerTMIB,
         CopyPerCANChannel = 4
     }
 
@@ -49,17 +46,12 @@ namespace SmartFrame.Basic.CANSpec
         [EnumMember]
         SENSOR_09 = 5,
 
-        CAN = ANY,
         // Names other versions of this enum use: a subtype not (yet) known.
-        Unknown = ANY,
-        Default = ANY,
-        STANDARD = ANY,
         ESR21_MSR24_CR2 = 6,
         ESR22_MSR25_CR3 = 7,
         CANSpecTMIB = 8,
         OSW = 9,
         // Sub types the traffic configurator (part 016) maps unit types to; General takes any.
-        General = ANY,
         OnlyCorner = 10,
         OnlyFront = 11,
         UMRR_RR = 12,

@@ -190,7 +190,6 @@ namespace SmartFrame.Basic.CANSpec
         BASE_INTERFACE_INFO = 111,
         // The base and user interface version status: the names IVersionDeviceSupport and
         // SMSDeviceManager use for what StatusBatchHelper queries as BASE_/USER_INTERFACE_INFO.
-        BASISVERS = BASE_INTERFACE_INFO,
         BLOCKAGE_FAULT_INFO_1_14 = 113,
         BLOCKAGE_FAULT_INFO_V2 = 114,
         BLOCKAGE_FAULT_INFO_V3 = 115,
@@ -276,10 +275,7 @@ namespace SmartFrame.Basic.CANSpec
         IT_TMInterfaceInfo = 195,
         IT_UserConfiguration = 196,
         // SMSDeviceManager's names for the status types StatusBatchHelper queries.
-        I_APPTM_STATUS = DPM_APP_STATUS_INFO,
-        I_BASEINTERFACE_INFO = BASE_INTERFACE_INFO,
         I_TELEMOTION_INFO = 199,
-        I_TM_INTERFACE_INFO = DATA_TM_VERSION_INFO,
         I_USERINTERFACE_INFO = USER_INTERFACE_INFO,
         InstallationStatus = 202,
         InstantStatistics = 203,
@@ -553,17 +549,7 @@ namespace SmartFrame.Basic.CANSpec
         /// <summary>
         /// D-Tracker track type uses for output of railway object identification
         /// </summary>
-        RAILWAY,
-
-        // Names other versions of this enum use.
-        All = RESULT,
-        Target = TARGET,
-        ChannelFrame = CHANNEL,
-        Sensor = CONTROL,
-        // Names the CSV export uses.
-        Channel = CHANNEL,
-        Control = CONTROL,
-        ObjectList = TARGET,
+        RAILWAY
     }
 
     /// <summary>
@@ -602,9 +588,6 @@ namespace SmartFrame.Basic.CANSpec
         UseForConstValue        = 6,
         UseForBytePositionName  = 7,
         UseForBitPositionName   = 8,
-        NOT_AVAILABLE           = DoNotUse,
-        VariableInSignalName    = UseForBytePositionName,
-        ConstantInSignalList    = UseForBitPositionName,
     }
     #endregion CAN Specification ENUMs V6.2
 

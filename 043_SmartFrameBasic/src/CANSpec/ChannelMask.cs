@@ -88,7 +88,7 @@ namespace SmartFrame.Basic.CANSpec
                         }
                         // For port data items the byte order is read from byte 20 of the data;
                         // other items default to Intel order.
-                        DataFormat usedEndian = data is PortDataItem ? (DataFormat)((PortDataItem)data).Data[20] : DataFormat.DF_INTEL;
+                        DataFormat usedEndian = data is PortDataItem ? (DataFormat)((PortDataItem)data).Data[20] : DataFormat.INTEL;
 
                         var interpretedMessage = message.Interprete(data, deviceID, usedEndian);
                         interpretedChannel.AddMessage(interpretedMessage, message.Type);

@@ -1420,7 +1420,7 @@ namespace SmartFrame.Basic.CANSpec
             // Files before 2008 carry no correction or list counter fields, so neutral defaults
             // are used.
             signal.DataCorrection = Version < 2008 ? 0.0f : getNextFloat();
-            signal.ListCounterUsage = Version < 2008 ? ListCounterUsageType.NOT_AVAILABLE : (ListCounterUsageType)getNextShort();
+            signal.ListCounterUsage = Version < 2008 ? ListCounterUsageType.DoNotUse : (ListCounterUsageType)getNextShort();
 
             signal.UsedHeaderBits = Version >= 2013 ? getNextBool() : false;
 

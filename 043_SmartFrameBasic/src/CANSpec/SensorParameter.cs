@@ -286,7 +286,6 @@ namespace SmartFrame.Basic.CANSpec
             Invalid = 0x1,
             TempInactive = 0x2,
             Active = 0xF,
-            NotConfigured = Inactive,
         }
         #endregion Enums
     }

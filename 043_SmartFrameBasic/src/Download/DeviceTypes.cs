@@ -7,7 +7,6 @@ namespace SmartFrame.Basic.Download
   {
     Unknown,
     // A meta file that names no device type (part 037).
-    None = Unknown,
     SENSOR,
     COM_HUB,
     CAMERA,

@@ -12,10 +12,6 @@ namespace SmartFrame.Basic.Download
     Camera,
     COMHub,
     // Names the download view (part 037) uses, and the destinations it adds.
-    NotSpecified = Unknown,
-    CoPro = Copro,
-    Mono = Copro,
-    COMHubServer = COMHub,
     TRUGRD = 6,
     GrDS = 7,
     TDAX = 8,

@@ -19,8 +19,7 @@ namespace SmartFrame.Basic.Protocol
   public enum MessageTypes : byte
   {
     Diagnostics = 0,
-    RemoteDiagnostics = 1,
-    Normal = 0
+    RemoteDiagnostics = 1
   }
   
   public enum TargetAddressTypes : byte

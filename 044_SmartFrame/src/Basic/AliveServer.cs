@@ -152,7 +152,7 @@ namespace SmartFrame.Basic
 
             if (server.AliveMessage != null)
             {
-                server.Adapter.SendData(server.AliveMessage.convertToByteListWithoutCRC(), ApplicationProtocolType.aliveProtocol, OHI, 1);
+                server.Adapter.SendData(server.AliveMessage.convertToByteListWithoutCRC(), ApplicationProtocolType.Alive, OHI, 1);
             }
         }
 
@@ -217,7 +217,7 @@ namespace SmartFrame.Basic
                 if (!(rcvData is AliveDataItem aliveData)) { return; }
                 // Client heartbeats are never forwarded; Master heartbeats only when NotifySFAlive
                 // is set; other types pass straight through.
-                if ((int)ClientIDTypes.Client == (int)ID2ClientType(aliveData.ClientID))
+                if ((int)ClientIDTypes.SF == (int)ID2ClientType(aliveData.ClientID))
                 {
                     return; // a client needs no notification !!
                 }

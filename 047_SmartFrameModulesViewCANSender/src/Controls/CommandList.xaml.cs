@@ -135,7 +135,7 @@ namespace SmartFrame.Modules.View.CANSender.Controls {
             bool sendInfo = false;
             if (null == tpl) { return; }
             // Only SETL results are reported; every other operation is ignored.
-            if (SMSCommandSequenceOp.SETL == tpl.Item1) {
+            if (SMSCommandSequenceOp.SendNamedCommand == tpl.Item1) {
                 sendInfo = true;
             } else
                 return;

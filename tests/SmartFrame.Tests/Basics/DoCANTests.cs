@@ -22,7 +22,7 @@ namespace SmartFrame.Tests.Basics
             new DoCANController { AddressingType = DoCANAddressingTypes.Normal, CANIdentMapping = Helper.CreateDefaultCANIdentMapping() };
 
         static WriteDataByIdentifier Write(int recordLength) =>
-            new WriteDataByIdentifier { DataIdentifier = DataIdentifier.ECU_SERIAL_NUMBER, DataRecord = Enumerable.Range(1, recordLength).Select(i => (byte)i).ToArray(), TargetAddress = 1, Bus = 1 };
+            new WriteDataByIdentifier { DataIdentifier = DataIdentifier.ECU_SerialNumber, DataRecord = Enumerable.Range(1, recordLength).Select(i => (byte)i).ToArray(), TargetAddress = 1, Bus = 1 };
 
         /// <summary>
         /// The raw CAN frames the tester sends for a service, in bus order.

@@ -51,13 +51,13 @@ namespace SmartFrame.Tests.Basics
         }
 
         byte[] ReadSerialNumber() =>
-            ((IReadDataByIdentifierPositiveResponse)tester.RequestService(Read(DataIdentifier.ECU_SERIAL_NUMBER), null)).Data.Single().Item2;
+            ((IReadDataByIdentifierPositiveResponse)tester.RequestService(Read(DataIdentifier.ECU_SerialNumber), null)).Data.Single().Item2;
 
         [Fact]
         public void WritesAndReadsBackADataIdentifier()
         {
             byte[] serial = Encoding.ASCII.GetBytes("SF-00000000004711");
-            var write = new WriteDataByIdentifier { DataIdentifier = DataIdentifier.ECU_SERIAL_NUMBER, DataRecord = serial, TargetAddress = 1, Bus = 1 };
+            var write = new WriteDataByIdentifier { DataIdentifier = DataIdentifier.ECU_SerialNumber, DataRecord = serial, TargetAddress = 1, Bus = 1 };
 
             Assert.Equal(ServiceIDs.WriteDataByIdentifierPositiveResponse, tester.RequestService(write, null).ServiceID);
             Assert.Equal(serial, ReadSerialNumber());
@@ -79,7 +79,7 @@ namespace SmartFrame.Tests.Basics
             tester.Timing.P2_Client = 100;
             ecu.IsServerEnabled = false;
 
-            Assert.Throws<RequestTimeoutException>(() => tester.RequestService(Read(DataIdentifier.ECU_SERIAL_NUMBER), null));
+            Assert.Throws<RequestTimeoutException>(() => tester.RequestService(Read(DataIdentifier.ECU_SerialNumber), null));
         }
     }
 }

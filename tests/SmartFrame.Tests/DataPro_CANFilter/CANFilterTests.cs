@@ -86,9 +86,9 @@ namespace SmartFrame.Tests.DataPro_CANFilter
             SettingsManager.Instance.AppSettings.ModuleManagerSettings.ModuleSettingsList.RemoveAll(s => s.AssemblyName == saved.AssemblyName);
 
             CANData original = new CANData(1) { CAN = 1, Ident = 0x100 };
-            Assert.Equal(SyncAwnserType.PROCESSED, Send(1, 0, original));
+            Assert.Equal(SyncAwnserType.NewFrame, Send(1, 0, original));
             Assert.Equal(SyncAwnserType.NoAwnser, Send(1, 0x200));
-            Assert.Equal(SyncAwnserType.PROCESSED, Send(2, 0x100));
+            Assert.Equal(SyncAwnserType.NewFrame, Send(2, 0x100));
             Send(2, 0x300);
 
             // Routes are applied last to first; each copy is a CANData of its own.
@@ -155,14 +155,14 @@ namespace SmartFrame.Tests.DataPro_CANFilter
             CANFilterSettings plain = (CANFilterSettings)module.Settings;
             plain.ApplyRouter = false;
             CANData frame = new CANData(1) { CAN = 1, Ident = 5 };
-            Assert.Equal(SyncAwnserType.PROCESSED, Send(1, 0, frame));
+            Assert.Equal(SyncAwnserType.NewFrame, Send(1, 0, frame));
             Assert.Same(frame, output.Single().NewData);
 
             // A monitoring start is passed on as the same event, even with a filter that would drop it.
             output.Clear();
             plain.ApplyFilter = true;
             plain.FilterIDs = "1";
-            DataEventArgs restart = new DataEventArgs(frame, SyncType.Restart);
+            DataEventArgs restart = new DataEventArgs(frame, SyncType.StartMonitoring);
             frames.RaiseNewDataEvent(restart);
             Assert.Same(restart, output.Single());
         }

@@ -126,11 +126,11 @@ namespace SmartFrame.Tests.DataPro_Commander
         /// </summary>
         void Answer(byte device, params Tuple<ushort, byte, uint>[] objects)
         {
-            sensorFrames.RaiseNewDataEvent(new DataEventArgs(new SFDataItem { CAN = 555, Ident = 0x3FC, DataLength = 4, Data = new byte[] { device, (byte)objects.Length, 0, 0 } }, SyncType.ACQUIRE_NEW_DATA));
+            sensorFrames.RaiseNewDataEvent(new DataEventArgs(new SFDataItem { CAN = 555, Ident = 0x3FC, DataLength = 4, Data = new byte[] { device, (byte)objects.Length, 0, 0 } }, SyncType.NewData));
             for (int i = 0; i < objects.Length; i++)
             {
                 var data = new byte[] { (byte)i, (byte)objects[i].Item1, (byte)(objects[i].Item1 >> 8), objects[i].Item2 }.Concat(BitConverter.GetBytes(objects[i].Item3)).ToArray();
-                sensorFrames.RaiseNewDataEvent(new DataEventArgs(new SFDataItem { CAN = 555, Ident = 0x3FD, DataLength = 8, Data = data }, SyncType.ACQUIRE_NEW_DATA));
+                sensorFrames.RaiseNewDataEvent(new DataEventArgs(new SFDataItem { CAN = 555, Ident = 0x3FD, DataLength = 8, Data = data }, SyncType.NewData));
             }
         }
 
@@ -143,12 +143,12 @@ namespace SmartFrame.Tests.DataPro_Commander
             var command = new SFCommand(SFCommandSwitch.StartManagerSwitch);
             command.Parameters.Add(op);
             command.Parameters.AddRange(parameters);
-            commands.RaiseNewDataEvent(new DataEventArgs(command, SyncType.Sender));
+            commands.RaiseNewDataEvent(new DataEventArgs(command, SyncType.SFCommand));
             return command.Results;
         }
 
         static SMSCommand V4Read(string name, string parameter) =>
-            new SMSCommand { CommandName = name, CANNumber = "$CAN", DeviceNumber = "$SENSORID", ParAction = "300", ParNumber = parameter, ParValue = "0", Format = DataTypes.int32, SendAsUAT = true, UATFormatVersion = UATFormatVersions.UATv3, MessageType = MessageType.SMS_GET_REPLY, ParReadWrite = ReadWriteModes.READ };
+            new SMSCommand { CommandName = name, CANNumber = "$CAN", DeviceNumber = "$SENSORID", ParAction = "300", ParNumber = parameter, ParValue = "0", Format = DataTypes.int32, SendAsUAT = true, UATFormatVersion = UATFormatVersions.UATv3, MessageType = MessageType.ParameterRead, ParReadWrite = ReadWriteModes.ReadOnly };
 
         /// <summary>
         /// The values reported for the instructions sent, in the order sent, from the nested
@@ -176,7 +176,7 @@ namespace SmartFrame.Tests.DataPro_Commander
             var command = new SFCommand(SFCommandSwitch.SetParameter);
             command.Parameters.Add(SMSModuleParameterDef.Op.Get);
             command.Parameters.Add("SMSDeviceManager");
-            commands.RaiseNewDataEvent(new DataEventArgs(command, SyncType.Sender));
+            commands.RaiseNewDataEvent(new DataEventArgs(command, SyncType.SFCommand));
             Assert.Equal(true, command.Results[0]);
             return ((SMSDeviceManager)command.Results[1]).StatusBatch.BatchHelper;
         }
@@ -216,7 +216,7 @@ namespace SmartFrame.Tests.DataPro_Commander
         {
             var commander = Start();
             StartInterpretation(commander);
-            var read = new SMSCommand { CommandName = "Gain", CANNumber = "$CAN", DeviceNumber = "$SENSORID", ParAction = "300", ParNumber = "7", ParValue = "0", Format = DataTypes.int32, SendAsUAT = true, UATFormatVersion = UATFormatVersions.UATv3, MessageType = MessageType.SMS_GET_REPLY, ParReadWrite = ReadWriteModes.READ };
+            var read = new SMSCommand { CommandName = "Gain", CANNumber = "$CAN", DeviceNumber = "$SENSORID", ParAction = "300", ParNumber = "7", ParValue = "0", Format = DataTypes.int32, SendAsUAT = true, UATFormatVersion = UATFormatVersions.UATv3, MessageType = MessageType.ParameterRead, ParReadWrite = ReadWriteModes.ReadOnly };
             sensor = f => { if (f.Ident == 1019 && f.Data[2] == 2) Answer(0, Value(300, 7, 1234)); };
 
             var results = Manage(SMSCommandSequenceOp.Send, read);
@@ -260,7 +260,7 @@ namespace SmartFrame.Tests.DataPro_Commander
             int answers = 0;
             sensor = f => { if (f.Ident == 1019 && f.Data[2] == 2) Answer(0, Value(300, 9, ++answers == 1 ? 6u : 5u)); };
 
-            helper.AddUATToBatch(555, 0, 300, 9, 5, MessageType.Write, null, 0, unchecked((SMSInterfaceUtils.InterfaceID)(-1)));
+            helper.AddUATToBatch(555, 0, 300, 9, 5, MessageType.ParameterWrite, null, 0, unchecked((SMSInterfaceUtils.InterfaceID)(-1)));
             bool timedOut;
             Assert.True(helper.StartAndWaitForBatchWithTimeOut(5000, out timedOut));
 
@@ -277,15 +277,15 @@ namespace SmartFrame.Tests.DataPro_Commander
             Start(new ModuleSettings { SettingsList = desktop.SettingsList });
             var helper = BatchHelper();
             Assert.Equal(1, helper.DigitsToCheck);
-            Assert.True(helper.CheckValue(MessageType.Write, SMSInterfaceUtils.UATDataTypes.UAT_Float32, "1.2345", 1.2365f));
+            Assert.True(helper.CheckValue(MessageType.ParameterWrite, SMSInterfaceUtils.UATDataTypes.IEEE754Float, "1.2345", 1.2365f));
 
             helper.DigitsToCheck = 3;
-            Assert.True(helper.CheckValue(MessageType.Write, SMSInterfaceUtils.UATDataTypes.UAT_Float32, "1.2345", 1.2349f));
-            Assert.False(helper.CheckValue(MessageType.Write, SMSInterfaceUtils.UATDataTypes.UAT_Float32, "1.2345", 1.2365f));
+            Assert.True(helper.CheckValue(MessageType.ParameterWrite, SMSInterfaceUtils.UATDataTypes.IEEE754Float, "1.2345", 1.2349f));
+            Assert.False(helper.CheckValue(MessageType.ParameterWrite, SMSInterfaceUtils.UATDataTypes.IEEE754Float, "1.2345", 1.2365f));
             // integers are compared in the width of their type; reads are not checked
-            Assert.True(helper.CheckValue(MessageType.Write, SMSInterfaceUtils.UATDataTypes.UAT_UInt8, -1, 255));
-            Assert.False(helper.CheckValue(MessageType.Write, SMSInterfaceUtils.UATDataTypes.UAT_UInt16, 0x10001, 2));
-            Assert.True(helper.CheckValue(MessageType.Read, SMSInterfaceUtils.UATDataTypes.UAT_Float32, "1.2345", 9f));
+            Assert.True(helper.CheckValue(MessageType.ParameterWrite, SMSInterfaceUtils.UATDataTypes.uint8, -1, 255));
+            Assert.False(helper.CheckValue(MessageType.ParameterWrite, SMSInterfaceUtils.UATDataTypes.uint16, 0x10001, 2));
+            Assert.True(helper.CheckValue(MessageType.ParameterRead, SMSInterfaceUtils.UATDataTypes.IEEE754Float, "1.2345", 9f));
         }
 
         /// <summary>
@@ -302,7 +302,7 @@ namespace SmartFrame.Tests.DataPro_Commander
             Manage(SMSCommandSequenceOp.AddNamedSequence, "Both", "Gain", "Offset");
             var spec = new SFCommand(SFCommandSwitch.SendCANSpec);
             spec.Parameters.AddRange(new object[] { true, null, null, new List<Tuple<int, int, int>> { Tuple.Create(0, 555, 3) } });
-            commands.RaiseNewDataEvent(new DataEventArgs(spec, SyncType.Sender));
+            commands.RaiseNewDataEvent(new DataEventArgs(spec, SyncType.SFCommand));
             sensor = f => { if (f.Ident == 1019 && f.Data[2] == 4) Answer(3, Value(300, 7, 11), Value(300, 8, 22)); };
 
             var results = Manage(SMSCommandSequenceOp.SendNamedSequence, "Both", new SMSCommandTarget("$CAN", "3"));
@@ -374,9 +374,9 @@ namespace SmartFrame.Tests.DataPro_Commander
             var gain = settings.NamedCommands["Gain|300|12"];
             Assert.Equal(new[] { "300", "7", "5" }, new[] { gain.ParAction, gain.ParNumber, gain.ParValue });
             Assert.Equal(UATFormatVersions.UATv3, gain.UATFormatVersion);
-            Assert.Equal(MessageType.SMS_REPLY, gain.MessageType);
+            Assert.Equal(MessageType.ParameterWriteRead, gain.MessageType);
             Assert.Equal(DataTypes.uint32, gain.Format);
-            Assert.Equal(MessageType.SMS_GET_REPLY, settings.NamedCommands["Range|300|12"].MessageType);
+            Assert.Equal(MessageType.ParameterRead, settings.NamedCommands["Range|300|12"].MessageType);
             Assert.Equal(MessageType.SMS_SET, settings.NamedCommands["Reset"].MessageType);
             Assert.True(settings.NamedCommands["Reset"].ValueFixed);
             Assert.Equal(false, Manage(SMSCommandSequenceOp.ImportSequencesFromFile, Path.Combine(dir, "missing.scf"))[0]);
@@ -405,12 +405,12 @@ namespace SmartFrame.Tests.DataPro_Commander
         void SendsAndParses()
         {
             var register = new SFCommand(SFCommandSwitch.RegisterProtocol);
-            register.Parameters.AddRange(new object[] { 43, (int)ApplicationProtocolType.REST });
-            commands.RaiseNewDataEvent(new DataEventArgs(register, SyncType.Sender));
+            register.Parameters.AddRange(new object[] { 43, (int)ApplicationProtocolType.RESTMsg });
+            commands.RaiseNewDataEvent(new DataEventArgs(register, SyncType.SFCommand));
             Assert.Equal(new object[] { true }, register.Results);
             InterfaceCommander.Instance.RegisterDevice(43, SMSInterfaceUtils.InterfaceID.ifcTM_A4, new VERSION_STATUS_TAG { Major = 1, Minor = 2, Patch = 3 });
 
-            var read = new App.Module.IO.Protocol.InstructionBody { Request = SMSInterfaceUtils.RequestTypes.GetRequest, Section = 300, ID = 7 };
+            var read = new App.Module.IO.Protocol.InstructionBody { Request = SMSInterfaceUtils.RequestTypes.Param_Get_Parameter, Section = 300, ID = 7 };
             read.SetValue(5u, SMSInterfaceUtils.DataTypes.INSTR_U32);
             var header = App.Module.IO.Protocol.PortDataProtocolHeader.Create(null);
             header.MajorVersion = 2;
@@ -420,7 +420,7 @@ namespace SmartFrame.Tests.DataPro_Commander
             var port = new PortDataItem((int)header.TotalSize) { Data = new App.Module.IO.Protocol.ProtocolMessage(header, body).convertToByteList(false, false).ToArray(), PortID = 46, CAN = 43 };
 
             var rest = Assert.Single(RESTManager.GetRESTMessage(port));
-            Assert.Equal(new object[] { Basic.HttpClient.Interfaces.RequestType.Post, "radar", 43 }, new object[] { rest.Header.Type, rest.Header.Section, rest.Header.Channel });
+            Assert.Equal(new object[] { Basic.HttpClient.Interfaces.RequestType.POST_ASYNC, "radar", 43 }, new object[] { rest.Header.Type, rest.Header.Section, rest.Header.Channel });
             Assert.Equal("{\"Gain\":\"0x00000005\"}", ((App.Module.IO.Protocol.RESTProtocolBody)rest.Body).Content);
 
             App.Module.IO.RESTProtocolAdapter.RESTProtocolMessage Answer(ushort status, string json)
@@ -435,10 +435,10 @@ namespace SmartFrame.Tests.DataPro_Commander
                 RESTManager.GetSFData(answer).SelectMany(d => App.Module.IO.Protocol.PortDataProtocolMessage_046.Create(d).Body.Instructions).Where(i => i.ID == 7).Select(i => i.Response).ToArray();
 
             Assert.Empty(Failed(Answer(200, "{\"Gain\":\"0x2A\"}")));
-            Assert.Equal(new[] { SMSInterfaceUtils.Responses.WrongValueType }, Failed(Answer(200, "{\"Gain\":\" \"}")));
+            Assert.Equal(new[] { SMSInterfaceUtils.Responses.Err_Type }, Failed(Answer(200, "{\"Gain\":\" \"}")));
             // HTTP codes the definition maps fail the instruction as a procedural error, others as not supported
-            Assert.Equal(new[] { SMSInterfaceUtils.Responses.ProceduralError }, Failed(Answer(404, null)));
-            Assert.Equal(new[] { SMSInterfaceUtils.Responses.NotSupported }, Failed(Answer(500, null)));
+            Assert.Equal(new[] { SMSInterfaceUtils.Responses.Err_Request }, Failed(Answer(404, null)));
+            Assert.Equal(new[] { SMSInterfaceUtils.Responses.Err_ID }, Failed(Answer(500, null)));
         }
 
         /// <summary>
@@ -460,7 +460,7 @@ namespace SmartFrame.Tests.DataPro_Commander
                 { CommandUtil.SensorPositionSetupValues.RollAngle, 1.25f },
                 { CommandUtil.SensorPositionSetupValues.Mount_Radar_Angel_INThorizonPlane, 90f },
             });
-            commands.RaiseNewDataEvent(new DataEventArgs(command, SyncType.Sender));
+            commands.RaiseNewDataEvent(new DataEventArgs(command, SyncType.SFCommand));
 
             Assert.Equal(new object[] { true }, command.Results);
             var sent = new[] { Frame(), Frame(), Frame() };
@@ -511,7 +511,7 @@ namespace SmartFrame.Tests.DataPro_Commander
                 var command = new SFCommand(SFCommandSwitch.SetParameter);
                 command.Parameters.Add(SMSModuleParameterDef.Op.Get);
                 command.Parameters.Add("SMSDeviceManager");
-                commands.RaiseNewDataEvent(new DataEventArgs(command, SyncType.Sender));
+                commands.RaiseNewDataEvent(new DataEventArgs(command, SyncType.SFCommand));
                 return command.Results[1];
             }))();
             const int key = 55501;
@@ -521,7 +521,7 @@ namespace SmartFrame.Tests.DataPro_Commander
                 var device = manager.GetValidDeviceData(foster, key);
                 var sw = device.SWInfo();
                 Assert.False(sw.ValidBaseDevice);
-                var type = InterpretationTypes.I_BASEINTERFACE_INFO;
+                var type = InterpretationTypes.BASE_INTERFACE_INFO;
                 var mask = CalcUtil.ResetMask(StatusBatchHelper.GetDefaultUpdateMask(type), device.GetMaskOfInitializedQueries(type));
                 var request = new Modules.DataPro.Interpretation.StatusRequest(sw, type, typeof(Basic.CANSpecUtils.RRStatus.BaseInterfaceInfo), SMSInterfaceUtils.InterfaceID.I_INTF_NMT_INIT, 100, mask);
                 sensor = f => { if (f.Ident == 1019 && f.Data[2] == 4) Answer(0, Value(3042, 20, 2), Value(3042, 21, 5)); };

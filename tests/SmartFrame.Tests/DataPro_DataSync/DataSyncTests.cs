@@ -198,7 +198,7 @@ namespace SmartFrame.Tests.DataPro_DataSync
         [Fact]
         public void OtherEventsPassUnchangedMarkersAndBrokenBlocksAreDroppedAndReplayIsRefused()
         {
-            DataEventArgs file = new DataEventArgs("/tmp/x.raw", SyncType.File);
+            DataEventArgs file = new DataEventArgs("/tmp/x.raw", SyncType.NewFile);
             blocks.RaiseNewDataEvent(file);
             lock (output) Assert.Same(file, output.Single());
             lock (output) output.Clear();

@@ -127,7 +127,7 @@ namespace SmartFrame.Tests.DataPro_Interpretation
         }
 
         void Push(int bus, uint ident, params byte[] data) =>
-            frames.RaiseNewDataEvent(new DataEventArgs(new SFDataItem { CAN = bus, Ident = ident, DataLength = data.Length, Data = data, FileTime = 3723004 }, SyncType.ACQUIRE_NEW_DATA));
+            frames.RaiseNewDataEvent(new DataEventArgs(new SFDataItem { CAN = bus, Ident = ident, DataLength = data.Length, Data = data, FileTime = 3723004 }, SyncType.NewData));
 
         /// <summary>
         /// One radar cycle: header with two targets, then target 0 (10 m, 1 m/s) and target 1
@@ -153,11 +153,11 @@ namespace SmartFrame.Tests.DataPro_Interpretation
             string path = RadarSpec();
             var settings = (InterpretationSettings)Start(path).Settings;
 
-            var command = Assert.Single(commands, c => c.Command == SFCommandSwitch.CMD_NEW_SPEC_LOADED);
+            var command = Assert.Single(commands, c => c.Command == SFCommandSwitch.SetCANSpecIDMapping);
             Assert.Equal("Radar", Assert.Single(command.GetParameter<InterpretedCANData>(0).SensorList).SensorName);
             Assert.IsType<NORVOLINFileMapping>(command.Parameters[1]);
             Assert.IsAssignableFrom<IDataInterpreter>(command.Parameters[2]);
-            Assert.Contains(output, e => e.SyncType == SyncType.NEW_CAN_SPEC_LOADED && e.NewData is InterpretedCANData);
+            Assert.Contains(output, e => e.SyncType == SyncType.NewCANSpecLoaded && e.NewData is InterpretedCANData);
             Assert.Equal(path, settings.ValidCANSpecificationFile);
             Assert.Equal(new[] { "Radar" }, settings.SensorList);
         }
@@ -205,13 +205,13 @@ namespace SmartFrame.Tests.DataPro_Interpretation
                 counts.Add(Completed().Count);
             }
             Assert.Equal(new[] { 0, 0, 1, 2 }, counts);
-            Assert.DoesNotContain(output, e => e.SyncType == SyncType.ACQUIRE_NEW_DATA && e.NewData is InterpretedCANData d && !d.IsCompletedSensorList);
+            Assert.DoesNotContain(output, e => e.SyncType == SyncType.NewData && e.NewData is InterpretedCANData d && !d.IsCompletedSensorList);
         }
 
         [Fact]
         public void SensorsOfBusZeroAreCopiedForEachBusTheirFramesComeFrom()
         {
-            Start(RadarSpec(bus: 0, trigger: ChannelTriggerMode.Toggling));
+            Start(RadarSpec(bus: 0, trigger: ChannelTriggerMode.ChannelComplete));
             PushCycle(2, 1);
             PushCycle(2, 2);
             PushCycle(3, 7);
@@ -225,7 +225,7 @@ namespace SmartFrame.Tests.DataPro_Interpretation
         [Fact]
         public void GenericSensorSettingsCopyTheSensorWithShiftedIdentifiers()
         {
-            string path = RadarSpec(copyMode: CANSpecCopyModes.CopyPerLocalID);
+            string path = RadarSpec(copyMode: CANSpecCopyModes.PerSensor);
             var settings = (InterpretationSettings)Start(path, s =>
             {
                 s.EnableGenericSensorSettingsList = true;
@@ -296,10 +296,10 @@ namespace SmartFrame.Tests.DataPro_Interpretation
             Push(1, 0x700, 0x4B, 0x75, 0, 6, 0);
             Push(1, 0x700, 0x4A, 0x75, 1, 7, 1);       // task 1, error flag 0
             Push(1, 0x700, 0x4B, 0x75, 1, 8, 0);
-            Assert.DoesNotContain(output, e => e.SyncType == SyncType.INFORM_WPS_AVAILABLE);
+            Assert.DoesNotContain(output, e => e.SyncType == SyncType.NewWPSData);
             Push(1, 0x700, 0x49, 0x75, 2, 1);          // the next head closes the set
 
-            var wps = (WorkParameterSets)Assert.Single(output, e => e.SyncType == SyncType.INFORM_WPS_AVAILABLE).NewData;
+            var wps = (WorkParameterSets)Assert.Single(output, e => e.SyncType == SyncType.NewWPSData).NewData;
             var tasks = wps.MeasData.GeneralStellarisTaskStatus;
             Assert.Equal(2u, tasks.u32NofTasks);
             Assert.Equal(new uint[] { 5, 7 }, tasks.Messages.Values.Select(m => m.u32Nof_data_Queue_low));
@@ -312,7 +312,7 @@ namespace SmartFrame.Tests.DataPro_Interpretation
             settings.WorkparsetIdentifier = "0x701";
             Push(1, 0x700, 0x49, 0x75, 2, 1);
             Push(1, 0x700, 0x49, 0x75, 2, 1);
-            Assert.DoesNotContain(output, e => e.SyncType == SyncType.INFORM_WPS_AVAILABLE);
+            Assert.DoesNotContain(output, e => e.SyncType == SyncType.NewWPSData);
         }
 
         [Fact]

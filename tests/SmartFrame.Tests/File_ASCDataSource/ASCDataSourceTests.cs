@@ -52,7 +52,7 @@ namespace SmartFrame.Tests.File_ASCDataSource
                 {
                     played.Add(frame);
                 }
-                else if (e.SyncType == SyncType.FileTime)
+                else if (e.SyncType == SyncType.Data)
                 {
                     fileTimes.Add(Convert.ToInt64(e.NewData));
                 }

@@ -117,7 +117,7 @@ namespace SmartFrame.Tests.File_CANDataSink
         {
             string file = Umrr2.TempFile("sync.dr2");
             Sink sink = NewSink(file);
-            Command(sink, SFCommandSwitch.INIT_SYNC, SyncCommand.RESET_CIRCULAR_COUNTER, "played.dr2", 1000000L, 500000L);
+            Command(sink, SFCommandSwitch.SendDAQData, SyncCommand.FileInfos, "played.dr2", 1000000L, 500000L);
             CanFiles.Record(sink, new[] { CanFiles.Frame<CANData>(1, 1, 500000, 1) });
 
             CanFiles.ReadDr2(file, out long frequency, out _);
@@ -158,7 +158,7 @@ namespace SmartFrame.Tests.File_CANDataSink
             CanFiles.Record(sink, new[] { CanFiles.Frame<CANData>(1, 1, 1, 1) });
 
             // Command 9 is beyond the list and left out; each goes to the bus and device it names.
-            List<SFCommand> batch = sent.Where(c => c.Command == SFCommandSwitch.SEND_COMMAND_BATCH).ToList();
+            List<SFCommand> batch = sent.Where(c => c.Command == SFCommandSwitch.SendBatch).ToList();
             Assert.Equal(new[] { 4, 0, 2, 3 }, batch.Select(c => commands.IndexOf((SMSCommandToSend)c.Parameters[0])));
             Assert.All(batch, c => Assert.Equal(new object[] { 2, 3 }, c.Parameters.Skip(1)));
 
@@ -166,7 +166,7 @@ namespace SmartFrame.Tests.File_CANDataSink
             settings.SendRecordCommands = "Missing";
             sink.FileName = Umrr2.TempFile("missing.dr2");
             CanFiles.Record(sink, new[] { CanFiles.Frame<CANData>(1, 1, 1, 1) });
-            Assert.DoesNotContain(sent, c => c.Command == SFCommandSwitch.SEND_COMMAND_BATCH);
+            Assert.DoesNotContain(sent, c => c.Command == SFCommandSwitch.SendBatch);
         }
     }
 }

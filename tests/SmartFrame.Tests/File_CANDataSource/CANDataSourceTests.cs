@@ -52,7 +52,7 @@ namespace SmartFrame.Tests.File_CANDataSource
                     played.Add(item);
                     playedAt.Add(clock.ElapsedMilliseconds);
                 }
-                else if (e.SyncType == SyncType.FileTimeTick)
+                else if (e.SyncType == SyncType.Data)
                 {
                     fileTimes.Add(Convert.ToInt64(e.NewData));
                 }
@@ -96,8 +96,8 @@ namespace SmartFrame.Tests.File_CANDataSource
             string file = Umrr2.TempFile("rec.drx");
             Sink sink = Umrr2.Create<Sink>(new CANDataSinkSettings { NextRecordFileName = file, RecordingFileFormat = CANDataSinkSettings.FileFormat.DRX });
             modules.Add(sink);
-            SFCommand sync = new SFCommand(SFCommandSwitch.INIT_SYNC);
-            sync.Parameters.AddRange(new object[] { SyncCommand.InitDAQPlayInfo, "asc", 1000000L, 0L });
+            SFCommand sync = new SFCommand(SFCommandSwitch.SendDAQData);
+            sync.Parameters.AddRange(new object[] { SyncCommand.FileInfos, "asc", 1000000L, 0L });
             ((DataSink)sink.DataInterfaces[2]).OnNewDataEvent(null, new DataEventArgs(sync));
             byte[] fd = Enumerable.Range(0, 16).Select(i => (byte)i).ToArray();
             CanFiles.Record(sink, new SFDataItem[]
@@ -123,7 +123,7 @@ namespace SmartFrame.Tests.File_CANDataSource
             Assert.Equal(new long[] { 0, 250000, 750000 }, fileTimes.Take(3));
             Assert.InRange(playedAt[2], 750, 3000);
             SFCommand infos = commands.First(c => c.Parameters.Count == 4);
-            Assert.Equal(new object[] { SyncCommand.InitDAQPlayInfo, file, 1000000L, 500000L }, infos.Parameters);
+            Assert.Equal(new object[] { SyncCommand.FileInfos, file, 1000000L, 500000L }, infos.Parameters);
         }
 
         [Fact]
@@ -166,7 +166,7 @@ namespace SmartFrame.Tests.File_CANDataSource
         public void AutoRouting_PutsTheRecordedChannelsOnTheFreeBusesAndKeepsTheRestWhenNoneIsLeft()
         {
             string file = WriteDr2(1000000, 0, 10, 20, 30, 40);
-            Source source = NewSource(null, new CANDataSourceSettings { AutoRouter = AutoRouteMode.Auto });
+            Source source = NewSource(null, new CANDataSourceSettings { AutoRouter = AutoRouteMode.On });
             ((DataSource)source.DataInterfaces[1]).NewDataEvent += (s, e) =>
             {
                 if (e.NewData is SFCommand request && request.Command == SFCommandSwitch.RequestDevices)

@@ -79,7 +79,7 @@ namespace SmartFrame.Tests.HW_CAN
         {
             var command = new SFCommand(SFCommandSwitch.HW_CAN);
             command.Parameters.AddRange(parameters);
-            commandSource.RaiseNewDataEvent(new DataEventArgs(command, SyncType.Sender));
+            commandSource.RaiseNewDataEvent(new DataEventArgs(command, SyncType.SFCommand));
             return command.Results;
         }
 
@@ -149,7 +149,7 @@ namespace SmartFrame.Tests.HW_CAN
             Assert.Equal(new object[] { true, 3, 1, 500000u, 2, 500000u, 3, 500000u }, Command(SFCommandSwitchHWCAN.GetCurrentBaudrates));
             Assert.Equal("BTR0BTR1=0x4067", PCANBasic.Initialized[PCANBasic.PCAN_USBBUS1]);
 
-            Assert.Equal(new object[] { true }, Command(SFCommandSwitchHWCAN.SetDirectBaudrate, 2, PredefinedTimings.Baudrate250k));
+            Assert.Equal(new object[] { true }, Command(SFCommandSwitchHWCAN.SetDirectBaudrate, 2, PredefinedTimings.baud250k_2_3_8_7));
             Assert.Equal(new object[] { true }, Command(SFCommandSwitchHWCAN.SetDirectBaudrate, 3, CANBase.AutoBaudrateConfigEnum.baud1000k_1_2_4_3));
             Assert.Equal(new object[] { true, 3, 1, 500000u, 2, 250000u, 3, 1000000u }, Command(SFCommandSwitchHWCAN.GetCurrentBaudrates));
             // The adapters were set up again with the new bit rates.
@@ -160,28 +160,28 @@ namespace SmartFrame.Tests.HW_CAN
         [Fact]
         public void BadBaudrateCommandsAreAnsweredWithTheReason()
         {
-            Assert.Equal("Timing could not be set, unkown predefined timing.", Command(SFCommandSwitchHWCAN.SetDirectBaudrate, 1, PredefinedTimings.CUSTOM).Last());
-            Assert.Equal("SetBaudrate() CAN 7 is no valid number.", Command(SFCommandSwitchHWCAN.SetDirectBaudrate, 7, PredefinedTimings.Baudrate250k).Last());
-            Assert.Equal(new object[] { false, "Command parameters not correct" }, Command(SFCommandSwitchHWCAN.SetDirectBaudrate, "1", PredefinedTimings.Baudrate250k));
+            Assert.Equal("Timing could not be set, unkown predefined timing.", Command(SFCommandSwitchHWCAN.SetDirectBaudrate, 1, PredefinedTimings.Custom).Last());
+            Assert.Equal("SetBaudrate() CAN 7 is no valid number.", Command(SFCommandSwitchHWCAN.SetDirectBaudrate, 7, PredefinedTimings.baud250k_2_3_8_7).Last());
+            Assert.Equal(new object[] { false, "Command parameters not correct" }, Command(SFCommandSwitchHWCAN.SetDirectBaudrate, "1", PredefinedTimings.baud250k_2_3_8_7));
             Assert.Equal(new object[] { false, "Command parameters not correct" }, Command(SFCommandSwitchHWCAN.ClearSpecialAutoDetectBaudrates, 1));
 
             var other = new SFCommand(SFCommandSwitch.DataReceived);
             other.Parameters.Add(SFCommandSwitchHWCAN.GetCurrentBaudrates);
-            commandSource.RaiseNewDataEvent(new DataEventArgs(other, SyncType.Sender));
+            commandSource.RaiseNewDataEvent(new DataEventArgs(other, SyncType.SFCommand));
             Assert.Empty(other.Results);
         }
 
         [Fact]
         public void AutoDetectBaudratesAreLimitedToTheKnownTimings()
         {
-            var results = Command(SFCommandSwitchHWCAN.SetSpecialAutoDetectBaudrates, new List<PredefinedTimings> { PredefinedTimings.Baudrate250k, PredefinedTimings.Baud500k });
+            var results = Command(SFCommandSwitchHWCAN.SetSpecialAutoDetectBaudrates, new List<PredefinedTimings> { PredefinedTimings.baud250k_2_3_8_7, PredefinedTimings.Baud500k });
             Assert.Equal(false, results[0]);
             Assert.Equal(nameof(PredefinedTimings.Baud500k), results.Last());
-            Assert.Equal(new List<PredefinedTimings> { PredefinedTimings.Baudrate250k }, CANBase.SpecialAutoTimings);
+            Assert.Equal(new List<PredefinedTimings> { PredefinedTimings.baud250k_2_3_8_7 }, CANBase.SpecialAutoTimings);
 
             Assert.Equal(new object[] { true }, Command(SFCommandSwitchHWCAN.SetSpecialAutoDetectBaudrates,
                 new List<CANBase.AutoBaudrateConfigEnum> { CANBase.AutoBaudrateConfigEnum.baud125k_4_2_8_7 }));
-            Assert.Equal(new List<PredefinedTimings> { PredefinedTimings.Baudrate125k }, CANBase.SpecialAutoTimings);
+            Assert.Equal(new List<PredefinedTimings> { PredefinedTimings.baud125k_4_2_8_7 }, CANBase.SpecialAutoTimings);
 
             Assert.Equal(new object[] { true }, Command(SFCommandSwitchHWCAN.ClearSpecialAutoDetectBaudrates));
             Assert.Empty(CANBase.SpecialAutoTimings);

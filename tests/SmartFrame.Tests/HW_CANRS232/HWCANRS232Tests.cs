@@ -77,7 +77,7 @@ namespace SmartFrame.Tests.HW_CANRS232
         {
             Assert.False((bool)module.GetType().GetField("initSuccessfull", Any).GetValue(module));
             var connection = (IRS485Connection)Interface;
-            Assert.Equal(ConnectionState.Error, connection.ConnectionStates[0]);
+            Assert.Equal(ConnectionState.ERROR, connection.ConnectionStates[0]);
             Assert.Equal(3, connection.ChannelIndex);
             Assert.Contains(connection, ConnectionManager.Instance.Connections);
             Assert.Empty(module.HWStatus.CANBusNumberList);
@@ -160,7 +160,7 @@ namespace SmartFrame.Tests.HW_CANRS232
             // a statistics recalc drops duplicates, a flashing message clears the queue first
             frameSource.InsertData(null, SyncType.StatisticsRecalc);
             Assert.Single(queue());
-            frameSource.InsertData(new CANData(0) { CAN = 3, Ident = 0x3F4, CanMessageType = CANMessageType.FlashingMessage });
+            frameSource.InsertData(new CANData(0) { CAN = 3, Ident = 0x3F4, CanMessageType = CANMessageType.SetToDownload });
             Assert.Equal(0x3F4u, queue().Single().Ident);
             frameSource.InsertData(null, SyncType.ClearingStatisticsData);
             Assert.Empty(queue());

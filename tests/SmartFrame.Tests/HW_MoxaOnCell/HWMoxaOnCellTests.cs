@@ -161,7 +161,7 @@ namespace SmartFrame.Tests.HW_MoxaOnCell
         {
             SFCommand cmd = new SFCommand(command);
             cmd.Parameters.Add(parameter);
-            commands.RaiseNewDataEvent(new DataEventArgs(cmd, SyncType.Command));
+            commands.RaiseNewDataEvent(new DataEventArgs(cmd, SyncType.SFCommand));
             return cmd.Results;
         }
 

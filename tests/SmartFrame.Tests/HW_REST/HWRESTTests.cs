@@ -80,11 +80,11 @@ namespace SmartFrame.Tests.HW_REST
             SynchronizationContext.SetSynchronizationContext(null);
             var cmd = new SFCommand(command);
             cmd.Parameters.AddRange(parameters);
-            commandSource.RaiseNewDataEvent(new DataEventArgs(cmd, SyncType.Command));
+            commandSource.RaiseNewDataEvent(new DataEventArgs(cmd, SyncType.SFCommand));
             return cmd.Results;
         }
 
-        bool IsAlive() => module.ConnectionStates[0].HasFlag(ConnectionState.connected | ConnectionState.initialized);
+        bool IsAlive() => module.ConnectionStates[0].HasFlag(ConnectionState.OPEN | ConnectionState.INITIALIZED);
 
         [Fact]
         public void AConfiguredDeviceThatAnswersPingsShowsAlive()
@@ -93,8 +93,8 @@ namespace SmartFrame.Tests.HW_REST
             Assert.NotNull(client);
             Assert.Equal(1, client.Channel);
             Assert.True(SpinWait.SpinUntil(IsAlive, 5000), "the module did not see the device alive");
-            Assert.True(client.ConnectionStates[0].HasFlag(ConnectionState.Alive | ConnectionState.Working));
-            Assert.Contains(aliveNotices, n => n.ClientID == RESTClient.GetKey(IPAddress.Loopback) && n.Status.HasFlag(ConnectionState.Alive));
+            Assert.True(client.ConnectionStates[0].HasFlag(ConnectionState.INITIALIZED | ConnectionState.EXPECT_DATA));
+            Assert.Contains(aliveNotices, n => n.ClientID == RESTClient.GetKey(IPAddress.Loopback) && n.Status.HasFlag(ConnectionState.INITIALIZED));
         }
 
         [Fact]
@@ -107,7 +107,7 @@ namespace SmartFrame.Tests.HW_REST
             Thread.Sleep(2500);
             module.UpdateHWStatus();
             Assert.True(silent.ConnectionStates[0].HasFlag(ConnectionState.Offline));
-            Assert.False(silent.ConnectionStates[0].HasFlag(ConnectionState.Alive));
+            Assert.False(silent.ConnectionStates[0].HasFlag(ConnectionState.INITIALIZED));
         }
 
         [Fact]
@@ -144,15 +144,15 @@ namespace SmartFrame.Tests.HW_REST
         [Fact]
         public void RestartAndMappingCommandsAreAnswered()
         {
-            Assert.Equal(new object[] { true }, Command(SFCommandSwitch.opRestart, SFCommandSwitchHWMoxaOnCell.NEW));
+            Assert.Equal(new object[] { true }, Command(SFCommandSwitch.opRestart, SFCommandSwitchHWMoxaOnCell.ReInit));
             Assert.True(SpinWait.SpinUntil(IsAlive, 5000));
             // Init restarts only a module that is not initialized; this one is, so it answers at once.
-            Assert.Equal(new object[] { true }, Command(SFCommandSwitch.opRestart, SFCommandSwitchHWMoxaOnCell.Init));
+            Assert.Equal(new object[] { true }, Command(SFCommandSwitch.opRestart, SFCommandSwitchHWMoxaOnCell.IsConnected));
             Assert.Equal(new object[] { false, "Command unknown!" }, Command(SFCommandSwitch.opRestart, SFCommandSwitchHWMoxaOnCell.CreateClient));
-            Assert.Empty(Command(SFCommandSwitch.HW_CAN, SFCommandSwitchHWMoxaOnCell.NEW));
+            Assert.Empty(Command(SFCommandSwitch.HW_CAN, SFCommandSwitchHWMoxaOnCell.ReInit));
 
             var mapping = new NORVOLINFileMapping();
-            Assert.Empty(Command(SFCommandSwitch.opSetCANspecMapping, null, mapping));
+            Assert.Empty(Command(SFCommandSwitch.SetCANSpecIDMapping, null, mapping));
             Assert.Same(mapping, settings.CANSpecIDMapping);
         }
 
@@ -211,7 +211,7 @@ namespace SmartFrame.Tests.HW_REST
                     var answers = new Answers();
                     server.Register(answers, client.Key);
 
-                    byte[] request = Message(RequestType.Post, "info", "{\"a\":1}");
+                    byte[] request = Message(RequestType.POST_ASYNC, "info", "{\"a\":1}");
                     Assert.Equal(0, server.SendDataRequest(request, request.Length, client));
                     server.Start();
                     Assert.Equal(request.Length, server.SendDataRequest(request, request.Length, client));
@@ -220,10 +220,10 @@ namespace SmartFrame.Tests.HW_REST
 
                     Assert.True(answers.Received.TryTake(out byte[] back, 5000), "no answer came back");
                     var header = RESTProtocolHeader.Create(back);
-                    Assert.Equal(new object[] { (ushort)200, RequestType.Post, "api/info" }, new object[] { header.Result, header.Type, header.Section });
+                    Assert.Equal(new object[] { (ushort)200, RequestType.POST_ASYNC, "api/info" }, new object[] { header.Result, header.Type, header.Section });
                     Assert.Equal("{\"serial\":\"42\"}", ((RESTProtocolBody)RESTProtocolBody.Create(back.Skip(header.HeaderLength))).Content);
 
-                    request = Message(RequestType.Get, "nothing", "");
+                    request = Message(RequestType.GET_ASYNC, "nothing", "");
                     server.SendDataRequest(request, request.Length, client);
                     Assert.True(answers.Received.TryTake(out back, 5000));
                     Assert.Equal((ushort)404, RESTProtocolHeader.Create(back).Result);

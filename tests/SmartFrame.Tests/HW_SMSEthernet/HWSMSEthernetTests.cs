@@ -180,11 +180,11 @@ namespace SmartFrame.Tests.HW_SMSEthernet
         public void OwnHeartbeatOpensTheModuleAndOnlyDevicesGetClientsWhileDuplicateIDsAreReported()
         {
             Assert.True(module.Notify(Alive(settings.AliveClientID, settings.UDPUATInPort)));
-            for (int wait = 0; wait < 40 && !module.ConnectionStates[0].HasFlag(ConnectionState.Opened); wait++)
+            for (int wait = 0; wait < 40 && !module.ConnectionStates[0].HasFlag(ConnectionState.OPEN); wait++)
             {
                 Thread.Sleep(50);
             }
-            Assert.True(module.ConnectionStates[0].HasFlag(ConnectionState.Opened));
+            Assert.True(module.ConnectionStates[0].HasFlag(ConnectionState.OPEN));
 
             // Another SmartFrame (own client type), an alive server, and one with our own ID at
             // another address: none gets a client, the last is reported.
@@ -207,9 +207,9 @@ namespace SmartFrame.Tests.HW_SMSEthernet
         {
             // The command reopens the module: its workers start again on this thread.
             SynchronizationContext.SetSynchronizationContext(null);
-            SFCommand create = new SFCommand(SFCommandSwitch.ReInit);
+            SFCommand create = new SFCommand(SFCommandSwitch.opRestart);
             create.Parameters.AddRange(new object[] { (int)SFCommandSwitchHWMoxaOnCell.CreateClient, 0, 7, 0x02000456u, 0x456u, "127.0.0.1", DevicePort });
-            commands.RaiseNewDataEvent(new DataEventArgs(create, SyncType.Configuration));
+            commands.RaiseNewDataEvent(new DataEventArgs(create, SyncType.SFCommand));
             Assert.Equal(new object[] { true }, create.Results);
             UDPClient client = Clients().Single();
             Assert.Equal(7, client.Channel);
@@ -217,9 +217,9 @@ namespace SmartFrame.Tests.HW_SMSEthernet
             input.InsertData(Message(0x3F2, 7, 2, 0, 0, 6));
             Assert.Equal(0x3F2u, SMSTransportProtocolAdapter.PayloadToCANData(ReceiveAtDevice().Payload).Single().Ident);
 
-            SFCommand wrong = new SFCommand(SFCommandSwitch.ReInit);
+            SFCommand wrong = new SFCommand(SFCommandSwitch.opRestart);
             wrong.Parameters.AddRange(new object[] { (int)SFCommandSwitchHWMoxaOnCell.CreateClient, 0, 7, 0x02000456, 0x456u, "127.0.0.1", DevicePort });
-            commands.RaiseNewDataEvent(new DataEventArgs(wrong, SyncType.Configuration));
+            commands.RaiseNewDataEvent(new DataEventArgs(wrong, SyncType.SFCommand));
             Assert.Equal(new object[] { false, "Can't create Client" }, wrong.Results);
         }
     }

@@ -126,7 +126,7 @@ namespace SmartFrame.Tests.SmartFrameApp
 
             sensor.GetStream().Write(frame, 0, 20);
             Assert.True(SpinWait.SpinUntil(() => { lock (events) return events.Contains("frame"); }, 5000), "no data while monitoring");
-            Assert.Contains(SyncType.Restart, events.OfType<SyncType>());
+            Assert.Contains(SyncType.StartMonitoring, events.OfType<SyncType>());
 
             ControllerCore.Instance.StopMonitoring();
             Assert.False(ControllerCore.Instance.Monitoring);
@@ -136,6 +136,36 @@ namespace SmartFrame.Tests.SmartFrameApp
             Thread.Sleep(500);
             sensor.Close();
             lock (events) Assert.DoesNotContain("frame", events);
+        }
+
+        [Fact]
+        public void EachLogLevelIsWrittenAndShownUnderItsOwnName()
+        {
+            string file = Path.GetTempFileName();
+            string oldFile = LogFileOutput.LogFileName;
+            SwitchLevel oldLevel = LogFileOutput.CurrentLevel;
+            var view = new SmartFrame.App.Modules.View_LogFile { CurrentLevel = SwitchLevel.Verbose };
+            try
+            {
+                LogFileOutput.LogFileName = file;
+                LogFileOutput.CurrentLevel = SwitchLevel.Verbose;
+                for (int level = 0; level <= 4; level++)
+                {
+                    LogManager.Instance.AddLogEntry("entry " + level, (SwitchLevel)level);
+                }
+                string[] shown = view.Form.Controls.OfType<System.Windows.Forms.ListBox>().Single().Items.Cast<string>().ToArray();
+                Assert.Equal(new[] { "Verbose: entry 0", "Info: entry 1", "Warning: entry 2", "Error: entry 3", "StopError: entry 4" },
+                    shown.Select(line => line.Substring(line.IndexOf(' ') + 1)));
+                string[] written = File.ReadAllLines(file).Where(line => line.Contains(", entry ")).ToArray();
+                Assert.Equal(new[] { "Verbose", "Info", "Warning", "Error", "Stop Error" }, written.Select(line => line.Substring(0, line.IndexOf(','))));
+            }
+            finally
+            {
+                view.Dispose();
+                LogFileOutput.LogFileName = oldFile;
+                LogFileOutput.CurrentLevel = oldLevel;
+                File.Delete(file);
+            }
         }
 
         [Fact]

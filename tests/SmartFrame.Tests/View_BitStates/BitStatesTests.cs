@@ -70,7 +70,7 @@ namespace SmartFrame.Tests.View_BitStates
         {
             own.NrOfBits = BitStatesSettings.PossibleNrOfBits.Bits_8;
             Start();
-            Send(SFCommandSwitch.D_BitState, (byte)0xA5, 2);
+            Send(SFCommandSwitch.BitStateOutput, (byte)0xA5, 2);
 
             Assert.Equal(new[] { "7:On:ON", "6:Off:OFF", "5:On:ON", "4:Off:OFF", "3:Off:OFF", "2:On:ON", "1:Off:OFF", "0:On:ON" }, Lamps());
             var lamp = view.Window.Controls.OfType<StateControl>().Single(c => c.BitState.StateControlID == 7);
@@ -82,8 +82,8 @@ namespace SmartFrame.Tests.View_BitStates
         public void OtherWindowsAreIgnoredAndTheWindowQueryIsAnsweredTogether()
         {
             Start();
-            Send(SFCommandSwitch.D_BitState, (short)1, 2);
-            Send(SFCommandSwitch.D_BitState, (short)2, 3);
+            Send(SFCommandSwitch.BitStateOutput, (short)1, 2);
+            Send(SFCommandSwitch.BitStateOutput, (short)2, 3);
             Assert.Equal("0:On:ON", Lamps().Last());
 
             Assert.Equal(new object[] { false }, Send(SFCommandSwitch.D_GetBitStateFromWindowIndex, 3).Results);
@@ -100,13 +100,13 @@ namespace SmartFrame.Tests.View_BitStates
             own.NrOfBits = BitStatesSettings.PossibleNrOfBits.Auto;
             own.BitOrder = BitStatesSettings.BitOrderAlignments.LSB;
             Start();
-            Send(SFCommandSwitch.D_BitState, (ushort)0x8001, 2);
+            Send(SFCommandSwitch.BitStateOutput, (ushort)0x8001, 2);
             Assert.Equal(16, Lamps().Count);
             Assert.Equal(new[] { "0:On:ON", "1:Off:OFF" }, Lamps().Take(2));
             Assert.Equal("15:On:ON", Lamps().Last());
 
             // 64-bit values show their low 32 bits
-            Send(SFCommandSwitch.D_BitState, 0x1_0000_0002L, 2);
+            Send(SFCommandSwitch.BitStateOutput, 0x1_0000_0002L, 2);
             Assert.Equal(32, Lamps().Count);
             Assert.Equal(new[] { "0:Off:OFF", "1:On:ON" }, Lamps().Take(2));
         }
@@ -116,8 +116,8 @@ namespace SmartFrame.Tests.View_BitStates
         {
             own.NrOfBits = BitStatesSettings.PossibleNrOfBits.Bits_8;
             Start();
-            Send(SFCommandSwitch.D_BitState, (byte)3, 2);
-            Send(SFCommandSwitch.D_BitState, "on", 2);
+            Send(SFCommandSwitch.BitStateOutput, (byte)3, 2);
+            Send(SFCommandSwitch.BitStateOutput, "on", 2);
 
             Assert.Contains(log, l => l.Level == SwitchLevel.Error);
             Assert.Equal(new[] { "1:On:ON", "0:On:ON" }, Lamps().Skip(6));

@@ -132,7 +132,7 @@ namespace SmartFrame.Tests.View_CANFreeMessage
             foreach (var frame in new[] { (1, 0x1Au), (1, 0x1Bu), (2, 0x1Au) })
             {
                 CANData data = new CANData(3) { CAN = frame.Item1, Ident = frame.Item2, Data = new byte[] { 1, 2, 3, 0, 0, 0, 0, 0 } };
-                frames.RaiseNewDataEvent(new DataEventArgs(data, SyncType.WITHOUT_SEND_ANSWER));
+                frames.RaiseNewDataEvent(new DataEventArgs(data, SyncType.NewData));
             }
             var answered = new DataEventArgs(new CANData(1) { CAN = 1, Ident = 0x1A }, SyncType.WITH_SEND_ANSWER);
             frames.RaiseNewDataEvent(answered);
@@ -140,7 +140,7 @@ namespace SmartFrame.Tests.View_CANFreeMessage
             frames.RaiseNewDataEvent(new DataEventArgs(null, SyncType.FileEnd));
 
             Assert.Equal(new[] { "CAN1 0x1A [2] AA-BB", "CAN1 0x1B [3] 01-02-03", "CAN2 0x1A [3] 01-02-03", "CAN1 0x1A [2] AA-BB" }, sent.Select(Frame));
-            Assert.Equal(SyncAwnserType.SYNC_OK, answered.SyncAwnser);
+            Assert.Equal(SyncAwnserType.NewFrame, answered.SyncAwnser);
             Assert.Equal(SyncType.FileEnd, passed.Last().SyncType);
         }
 

@@ -42,7 +42,7 @@ namespace SmartFrame.Tests.View_CANSender
             public Sender() : base(new PlainForm()) { }
             public PlainForm Form => form;
             public override bool sendNamedCommand(object o, SMSCommandTarget target, SMSRWModeForCommander rwMode, object ParValue, int? newTO = null) =>
-                SendQuery(SMSCommandSequenceOp.send_command_entry, new List<object> { o, target, new SMSRWModeForCommander(true, ReadWriteModes.READ) }).Item1;
+                SendQuery(SMSCommandSequenceOp.SendNamedCommand, new List<object> { o, target, new SMSRWModeForCommander(true, ReadWriteModes.ReadOnly) }).Item1;
             public override IList<string> getSequenceList() => throw new NotImplementedException();
             public override SMSCommandSequence getNamedSequence(string name) => throw new NotImplementedException();
             public override bool updateNamedSequence(SMSCommandSequence seq, bool isNew) => throw new NotImplementedException();
@@ -82,7 +82,7 @@ namespace SmartFrame.Tests.View_CANSender
             // the loaded CAN specification names device 3 on the virtual bus 555
             var spec = new SFCommand(SFCommandSwitch.SendCANSpec);
             spec.Parameters.AddRange(new object[] { true, null, null, new List<Tuple<int, int, int>> { Tuple.Create(0, 555, 3) } });
-            ((DataSink)commander.DataInterfaces[2]).OnNewDataEvent(this, new DataEventArgs(spec, SyncType.Sender));
+            ((DataSink)commander.DataInterfaces[2]).OnNewDataEvent(this, new DataEventArgs(spec, SyncType.SFCommand));
 
             var view = new Sender { Settings = new CANSenderSettings(new ModuleSettings()) };
             modules.Add(view);

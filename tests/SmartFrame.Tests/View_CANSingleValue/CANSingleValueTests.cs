@@ -43,9 +43,9 @@ namespace SmartFrame.Tests.View_CANSingleValue
         /// <summary>
         /// A window for bytes 0-1 of 0x123 on bus 1 in 0.1 steps, with min/max.
         /// </summary>
-        CANSingleValueFormSettings Raw(DataFormat format = DataFormat.Intel, byte startByte = 0, byte endByte = 1)
+        CANSingleValueFormSettings Raw(DataFormat format = DataFormat.INTEL, byte startByte = 0, byte endByte = 1)
         {
-            var window = new CANSingleValueFormSettings { InputSwitch = CANSingleValueFormSettings.InputSwitches.InputCAN, ShowMinMax = true };
+            var window = new CANSingleValueFormSettings { InputSwitch = CANSingleValueFormSettings.InputSwitches.CAN, ShowMinMax = true };
             window.MiniCANSpecSettings.Identifier = "0x123";
             window.MiniCANSpecSettings.StartByte = startByte;
             window.MiniCANSpecSettings.EndByte = endByte;
@@ -99,7 +99,7 @@ namespace SmartFrame.Tests.View_CANSingleValue
         public void OtherBusesIdentifiersShortFramesAndOtherModesAreLeftOut()
         {
             Raw();
-            var gated = Raw(DataFormat.Motorola, 1, 0);
+            var gated = Raw(DataFormat.MOTOROLA, 1, 0);
             gated.MiniCANSpecSettings.CheckModeSignal = true;
             gated.MiniCANSpecSettings.ModeSignalStartByte = 2;
             gated.MiniCANSpecSettings.ModeSignalEndByte = 2;

@@ -65,7 +65,7 @@ namespace SmartFrame.Tests.View_CSVExport
         CheckBox ExportActive => (CheckBox)form.Controls["chkExportActiv"];
 
         void Push(long hostTime, uint ident, params byte[] data) =>
-            frames.RaiseNewDataEvent(new DataEventArgs(new SFDataItem { CAN = 1, Ident = ident, DataLength = data.Length, Data = data, HostTime = hostTime, HostTimeFreq = 1000 }, SyncType.ACQUIRE_NEW_DATA));
+            frames.RaiseNewDataEvent(new DataEventArgs(new SFDataItem { CAN = 1, Ident = ident, DataLength = data.Length, Data = data, HostTime = hostTime, HostTimeFreq = 1000 }, SyncType.NewData));
 
         /// <summary>
         /// Status (two targets), target 0 (10 m, 1 m/s, 80 %), target 1 (20 m, -1 m/s, 90 %), channel (12 V).

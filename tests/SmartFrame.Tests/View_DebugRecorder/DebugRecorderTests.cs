@@ -91,8 +91,8 @@ namespace SmartFrame.Tests.View_DebugRecorder
                 ((IFileBase)row).FileName = Path.ChangeExtension(dest, row.FileExtension);
             }
             ControllerCore.Instance.StartRecording();
-            Umrr2.Until(() => raw.SyncAndGet(RecordStates.RECORD_IS_RUNNING) && can.SyncAndGet(RecordStates.RECORD_IS_RUNNING), 3000);
-            Assert.False(off.SyncAndGet(RecordStates.RECORD_IS_RUNNING));
+            Umrr2.Until(() => raw.SyncAndGet(RecordStates.RecordLoop) && can.SyncAndGet(RecordStates.RecordLoop), 3000);
+            Assert.False(off.SyncAndGet(RecordStates.RecordLoop));
             Assert.False(raw.NotRecording);
             ControllerCore.Instance.StopRecording();
             Umrr2.Until(() => raw.SyncAndGet(RecordStates.Closed) && can.SyncAndGet(RecordStates.Closed), 3000);

@@ -85,7 +85,7 @@ namespace SmartFrame.Tests.View_ICANDataOsci
             grid.ClearSelection();
             grid.CurrentCell = grid.Rows[0].Cells[1];
             ((Button)form.Controls.Find("btnXValue", true)[0]).PerformClick();
-            Assert.Equal(StructExplorerForm.XAxisPlot.ChirpNr, settings.X_axis_Plot);
+            Assert.Equal(StructExplorerForm.XAxisPlot.Value, settings.X_axis_Plot);
             Assert.Equal("Radar.Cycle", settings.X_axis);
 
             feed.Cycle(3);

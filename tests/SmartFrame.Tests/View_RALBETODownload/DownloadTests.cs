@@ -210,7 +210,7 @@ namespace SmartFrame.Tests.View_RALBETODownload
             Assert.Equal("SMSDownloadExecutor", view.CreateExecutor(555).GetType().Name);
             own.UnitType = Unit.getUnit(UnitType.UDS_COMPATIBLE).Name;
             Assert.Equal("UDSDownloadExecutor", view.CreateExecutor(555).GetType().Name);
-            own.UnitType = Unit.getUnit(UnitType.COM_Radio).Name;
+            own.UnitType = Unit.getUnit(UnitType.COM_HUB).Name;
             Assert.Equal("CancelException", Assert.ThrowsAny<Exception>(() => view.CreateExecutor(1)).GetType().Name);
         }
 

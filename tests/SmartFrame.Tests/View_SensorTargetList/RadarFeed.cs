@@ -111,7 +111,7 @@ namespace SmartFrame.Tests.View_SensorTargetList
         public void Start() => Interpretation.InitModule();
 
         public void Push(uint ident, params byte[] data) =>
-            frames.RaiseNewDataEvent(new DataEventArgs(new SFDataItem { CAN = 1, Ident = ident, DataLength = data.Length, Data = data }, SyncType.ACQUIRE_NEW_DATA));
+            frames.RaiseNewDataEvent(new DataEventArgs(new SFDataItem { CAN = 1, Ident = ident, DataLength = data.Length, Data = data }, SyncType.NewData));
 
         /// <summary>
         /// One radar cycle: status, target 0 (10 m, 1 m/s, 80 %), target 1 (20 m, -1 m/s, 90 %) if

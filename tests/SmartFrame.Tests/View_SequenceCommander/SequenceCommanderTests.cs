@@ -53,12 +53,12 @@ namespace SmartFrame.Tests.View_SequenceCommander
         {
             var responses = new List<Tuple<string, ReadWriteModes, object>>
             {
-                Tuple.Create("Gain", ReadWriteModes.READ, (object)new Tuple<long, object>(1, 5)),
-                Tuple.Create("Both", ReadWriteModes.READ, (object)new List<Tuple<string, ReadWriteModes, object>>
+                Tuple.Create("Gain", ReadWriteModes.ReadOnly, (object)new Tuple<long, object>(1, 5)),
+                Tuple.Create("Both", ReadWriteModes.ReadOnly, (object)new List<Tuple<string, ReadWriteModes, object>>
                 {
-                    Tuple.Create("Offset", ReadWriteModes.READ, (object)"no device"),
-                    Tuple.Create("Reset", ReadWriteModes.WRITE, (object)null),
-                    Tuple.Create("Range", ReadWriteModes.READ, (object)new Tuple<long, object>(2, null)),
+                    Tuple.Create("Offset", ReadWriteModes.ReadOnly, (object)"no device"),
+                    Tuple.Create("Reset", ReadWriteModes.Write, (object)null),
+                    Tuple.Create("Range", ReadWriteModes.ReadOnly, (object)new Tuple<long, object>(2, null)),
                 }),
             };
             var results = new Dictionary<string, NamedResult>();

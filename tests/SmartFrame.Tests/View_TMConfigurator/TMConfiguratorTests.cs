@@ -147,7 +147,7 @@ namespace SmartFrame.Tests.View_TMConfigurator
             output.NewDataEvent += (s, e) =>
             {
                 var command = e.NewData as SFCommand;
-                if (command != null && command.Command == SFCommandSwitch.SendCommand)
+                if (command != null && command.Command == SFCommandSwitch.SendSMS)
                 {
                     sent.Enqueue((SMSCommand)command.Parameters[0]);
                     command.Results.Add(true);

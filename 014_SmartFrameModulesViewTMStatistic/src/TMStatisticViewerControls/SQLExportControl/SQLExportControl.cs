@@ -435,11 +435,11 @@ namespace SmartFrame.Modules.View.TMStatisticViewer.TMStatisticViewerControls.SQ
                                         ZoneName = SmartFrame.App.Settings.Module.View.TMConfiguratorSettings.SuffixFromKey(y),
                                         SensorClass = Convert.ToByte(sensorObjInfo.EmbeddedClass(cl)),
                                         HeadWay = Convert.ToSingle(((object[,,,])dataToDisplay.StatisticsData)[cl, lane, mline, Convert.ToInt32(SmartFrame.Modules.View.TMConfigurator.Controls.StatisticsDisplay.StatisticItems.Headway)] ?? 0),
-                                        Speed85Perc = Convert.ToSingle(((object[,,,])dataToDisplay.StatisticsData)[cl, lane, mline, Convert.ToInt32(SmartFrame.Modules.View.TMConfigurator.Controls.StatisticsDisplay.StatisticItems.Perc85)] ?? 0),
-                                        SpeedAvg = Convert.ToSingle(((object[,,,])dataToDisplay.StatisticsData)[cl, lane, mline, Convert.ToInt32(SmartFrame.Modules.View.TMConfigurator.Controls.StatisticsDisplay.StatisticItems.Avg)] ?? 0),
+                                        Speed85Perc = Convert.ToSingle(((object[,,,])dataToDisplay.StatisticsData)[cl, lane, mline, Convert.ToInt32(SmartFrame.Modules.View.TMConfigurator.Controls.StatisticsDisplay.StatisticItems.Speed85Percentile)] ?? 0),
+                                        SpeedAvg = Convert.ToSingle(((object[,,,])dataToDisplay.StatisticsData)[cl, lane, mline, Convert.ToInt32(SmartFrame.Modules.View.TMConfigurator.Controls.StatisticsDisplay.StatisticItems.AvgSpeed)] ?? 0),
                                         Gap = Convert.ToSingle(((object[,,,])dataToDisplay.StatisticsData)[cl, lane, mline, Convert.ToInt32(SmartFrame.Modules.View.TMConfigurator.Controls.StatisticsDisplay.StatisticItems.Gap)] ?? 0),
                                         Volume = Convert.ToInt32(((object[,,,])dataToDisplay.StatisticsData)[cl, lane, mline, Convert.ToInt32(SmartFrame.Modules.View.TMConfigurator.Controls.StatisticsDisplay.StatisticItems.Volume)] ?? 0),
-                                        Occupancy = Convert.ToSingle(((object[,,,])dataToDisplay.StatisticsData)[cl, lane, mline, Convert.ToInt32(SmartFrame.Modules.View.TMConfigurator.Controls.StatisticsDisplay.StatisticItems.Occ)] ?? 0)
+                                        Occupancy = Convert.ToSingle(((object[,,,])dataToDisplay.StatisticsData)[cl, lane, mline, Convert.ToInt32(SmartFrame.Modules.View.TMConfigurator.Controls.StatisticsDisplay.StatisticItems.Occupancy)] ?? 0)
                                     };
 
                                     messages.InsertOnSubmit(message);

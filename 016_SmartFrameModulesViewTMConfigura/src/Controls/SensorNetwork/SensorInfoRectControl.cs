@@ -22,8 +22,8 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls.SensorNetwork
         public string ModelNo { get; set; }
         public SensorBeamTypes ExpectedBeamType { get; set; }
         public SensorBeamTypes DetectedBeamType { get; set; }
-        public UnitType ExpectedUnitType { get; set; } = UnitType.None;
-        public UnitType DetectedUnitType { get; set; } = UnitType.None;
+        public UnitType ExpectedUnitType { get; set; } = UnitType.Unknown;
+        public UnitType DetectedUnitType { get; set; } = UnitType.Unknown;
     }
 
 

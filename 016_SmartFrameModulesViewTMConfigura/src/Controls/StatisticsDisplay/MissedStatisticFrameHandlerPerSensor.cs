@@ -184,7 +184,7 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls.StatisticsDisplay
                     break;
             }
 
-            LogFileManager.Log(logString, SwitchLevel.DETAILED_INFO);
+            LogFileManager.Log(logString, SwitchLevel.Verbose);
         }
 
         public bool CheckForFramesToAquire()

@@ -18,21 +18,6 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls.StatisticsDisplay
         Speed85PercentileUnitSpeed,
         Speed85PercentileMS,
         // Names of the statistics frame items and of the statistic viewer (014).
-        Presence = VehiclePresence,
-        wrongDirection = WrongDir,
-        VolumeCount = Volume,
-        OverallCount = Volume,
-        Space = Gap,
-        Occ = Occupancy,
-        AverageSpeed = AvgSpeed,
-        Avg = AvgSpeed,
-        AverageSpeedMeter = AvgSpeedMS,
-        AverageSpeedKph = AvgSpeedUnitSpeed,
-        _85thPercentileSpeed = Speed85Percentile,
-        Speed85PercentileNative = Speed85Percentile,
-        Perc85 = Speed85Percentile,
-        Speed85PercentileMeter = Speed85PercentileMS,
-        Speed85PercentileKph = Speed85PercentileUnitSpeed,
         Vehicles = 12,
         Unknown = 13
     }

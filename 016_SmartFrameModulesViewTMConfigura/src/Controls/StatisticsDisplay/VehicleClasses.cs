@@ -16,12 +16,6 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls.StatisticsDisplay
         Truck,
         ShortTruck = Truck,
         LongTruck,
-        // Names the statistics page uses.
-        VehicleClassUndefined = Undefined,
-        VehicleClassPedestrian = Pedestrian,
-        VehicleClassBike = Bike,
-        VehicleClassSmallCar = Car,
-        VehicleClassTruck = Truck,
         // Class the TMEM configurator (part 009) takes out of its triggers.
         staticObjects = 9
     }

@@ -11,9 +11,7 @@ namespace SmartFrame.Generic
 		[Flags]
 		public enum RectPos
 		{
-			Left = 0, Right = 1, Top = 0, Bottom = 32,
-			// names other parts use; getLocation reads only the Right and Bottom bits
-			topCenter = Top, bottomCenter = Bottom, unten_mitte = Bottom, OutRight = Right
+			Left = 0, Right = 1, Top = 0, Bottom = 32
 		}
 
 		public static Point getLocation(Rectangle currRect, Rectangle limitingRect, RectPos VisibilityMode)

@@ -28,8 +28,7 @@ namespace SmartFrame.Generic
 
         public enum ListType
         {
-            WhiteList, BlackList, UseAny,
-            Include = WhiteList, Exclude = BlackList, USE = WhiteList
+            WhiteList, BlackList, UseAny
         }
 
         public enum FilterType

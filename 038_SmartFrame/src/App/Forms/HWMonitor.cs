@@ -212,7 +212,7 @@ namespace SmartFrame.App.Forms
                 catch (Exception ex)
                 {
                     // Exceptions are reported to ErrorManager and not passed back to the caller.
-                    ErrorManager.Instance.HandleException(ex, SwitchLevel.Function);
+                    ErrorManager.Instance.HandleException(ex, SwitchLevel.Verbose);
                 }
             }
         }

@@ -25,9 +25,6 @@ namespace SmartFrame.App.Manager
             Map4,
             // The ramp the StructExplorer (part 008) colours its curves with: black, purple, red, yellow.
             GnuPlot,
-            // The beam colouring ramp, whose alpha gradient follows the Red ramp.
-            Map1 = Red,
-            ColorMap1 = Red,
         }
 
         /// <summary>

@@ -198,7 +198,7 @@ namespace SmartFrame.App.Manager
 
             // Only this overload and the resource-format overload count errors; the forceWriting
             // overloads never touch errorCounter, and nothing resets it.
-            if (switchLevel >= SwitchLevel.ERROR_ON)
+            if (switchLevel >= SwitchLevel.Error)
             {
                 errorCounter++;
             }
@@ -211,7 +211,7 @@ namespace SmartFrame.App.Manager
             try
             {
                     LogManager.Instance.AddLogEntry(switchLevel, DateTime.Now, false, info, rm, FormatName, parameter);
-                    if (switchLevel >= SwitchLevel.ERROR_ON)
+                    if (switchLevel >= SwitchLevel.Error)
                     {
                         errorCounter++;
                     }
@@ -238,7 +238,7 @@ namespace SmartFrame.App.Manager
 
         public static void Log(string message)
         {
-            Instance.WriteToLogFile(message, SwitchLevel.ALWAYS_ON);
+            Instance.WriteToLogFile(message, SwitchLevel.Off);
         }
 
         public static void Log(string message, SwitchLevel switchLevel)
@@ -246,14 +246,14 @@ namespace SmartFrame.App.Manager
             Instance.WriteToLogFile(message, switchLevel);
         }
         
-        public static void LogDebug(string message, SwitchLevel switchlevel = SwitchLevel.ALWAYS_ON)
+        public static void LogDebug(string message, SwitchLevel switchlevel = SwitchLevel.Off)
         {
         }
 
 
 		public static void Log(ResourceManager rm, string FormatName, params object[] parameter) 
 		{ 
-			Instance.WriteToLogFile(SwitchLevel.ALWAYS_ON, null, rm, FormatName, parameter);
+			Instance.WriteToLogFile(SwitchLevel.Off, null, rm, FormatName, parameter);
 		}
  
         public static void Log(SwitchLevel level, ResourceManager rm, string FormatName, params object[] parameter)

@@ -31,9 +31,6 @@ namespace SmartFrame.App.Manager
             Stopped,
             Exiting,
             Quitting,
-            STOP = Stopped,
-            Ready = Running,
-            running = Running,
         }
 
         private static ModuleManager instance;
@@ -133,7 +130,7 @@ namespace SmartFrame.App.Manager
                 }
                 catch (Exception exc)
                 {
-                    LogManager.Log("Not a module assembly: " + file + " (" + exc.Message + ")", SwitchLevel.Debug);
+                    LogManager.Log("Not a module assembly: " + file + " (" + exc.Message + ")", SwitchLevel.Verbose);
                 }
             }
         }

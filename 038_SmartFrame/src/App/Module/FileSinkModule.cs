@@ -95,7 +95,7 @@ namespace SmartFrame.App.Module
 			}
 			catch (Exception exception)
 			{
-				ErrorManager.Instance.HandleException(exception, SwitchLevel.Medium);
+				ErrorManager.Instance.HandleException(exception, SwitchLevel.Warning);
 				result = false;
 			}
 			return HandleRes(result, RecordStates.PreRecordBegin, RecordStates.PreRecordFailed);
@@ -113,7 +113,7 @@ namespace SmartFrame.App.Module
 			}
 			catch (Exception exception)
 			{
-				ErrorManager.Instance.HandleException(exception, SwitchLevel.Medium);
+				ErrorManager.Instance.HandleException(exception, SwitchLevel.Warning);
 				Thread.Sleep(1000);
 			}
 			return false;
@@ -127,7 +127,7 @@ namespace SmartFrame.App.Module
 			}
 			catch (Exception exception)
 			{
-				ErrorManager.Instance.HandleException(exception, SwitchLevel.Medium);
+				ErrorManager.Instance.HandleException(exception, SwitchLevel.Warning);
 				Thread.Sleep(1000);
 				return false;
 			}
@@ -144,7 +144,7 @@ namespace SmartFrame.App.Module
 			}
 			catch (Exception exception)
 			{
-				ErrorManager.Instance.HandleException(exception, SwitchLevel.Medium);
+				ErrorManager.Instance.HandleException(exception, SwitchLevel.Warning);
 				Thread.Sleep(1000);
 			}
 		}
@@ -227,7 +227,7 @@ namespace SmartFrame.App.Module
 							break;
 						case RecordStates.RecordBegin:
 							UpdateContinuousRecordingStart();
-							LogFileManager.Instance.WriteToLogFile(base.FSSettings.Name + ": Start saving data to " + base.FileName, SwitchLevel.High);
+							LogFileManager.Instance.WriteToLogFile(base.FSSettings.Name + ": Start saving data to " + base.FileName, SwitchLevel.Warning);
 							if (!OnRecordBegin(ref fs))
 							{
 								nextState = RecordStates.RecordFailed;
@@ -250,7 +250,7 @@ namespace SmartFrame.App.Module
 						case RecordStates.RecordStop:
 							StoppedCustom(fs);
 							CloseFile(ref fs);
-							LogFileManager.Instance.WriteToLogFile(base.FSSettings.Name + ": Saving data to " + base.FileName + " stopped.", SwitchLevel.High);
+							LogFileManager.Instance.WriteToLogFile(base.FSSettings.Name + ": Saving data to " + base.FileName + " stopped.", SwitchLevel.Warning);
 							fileCreate = false;
 							nextState = RecordStates.Stopped;
 							break;
@@ -284,14 +284,14 @@ namespace SmartFrame.App.Module
 					}
 					catch (Exception exception)
 					{
-						ErrorManager.Instance.HandleException(exception, SwitchLevel.Medium, true);
+						ErrorManager.Instance.HandleException(exception, SwitchLevel.Warning, true);
 						Thread.Sleep(1000);
 						errorCount++;
 						// errorCount is never reset after a good pass. The 11th exception of the
 						// run forces Stopped and starts the count again.
 						if (errorCount > 10)
 						{
-							ErrorManager.Instance.HandleError(string.Format(global::SmartFrame.App.Properties.Resources.error_ErrorCounterToHigh, base.FSSettings.Name), SwitchLevel.Medium);
+							ErrorManager.Instance.HandleError(string.Format(global::SmartFrame.App.Properties.Resources.error_ErrorCounterToHigh, base.FSSettings.Name), SwitchLevel.Warning);
 							errorCount = 0;
 							RecordState = RecordStates.Stopped;
 						}

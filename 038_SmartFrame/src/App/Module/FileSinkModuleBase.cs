@@ -138,7 +138,7 @@ namespace SmartFrame.App.Module
             }
             catch (Exception ex)
             {
-                ErrorManager.Instance.HandleException(ex, SwitchLevel.MessageBox);
+                ErrorManager.Instance.HandleException(ex, SwitchLevel.Error);
                 return (false);
             }
         }
@@ -212,7 +212,7 @@ namespace SmartFrame.App.Module
                 }
                 catch (Exception ex)
                 {
-                    ErrorManager.Instance.HandleException(ex, SwitchLevel.ErrorOutput, false);
+                    ErrorManager.Instance.HandleException(ex, SwitchLevel.Error, false);
                     return (false);
                 }
             }

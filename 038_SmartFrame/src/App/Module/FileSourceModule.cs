@@ -310,7 +310,7 @@ namespace SmartFrame.App.Module
                     lastReplayState = replayState;
                 // From Idle or StoppedByError the file must be opened first. InitReplay runs, then
                 // moves on to the jump through lastReplayState.
-                if (replayState == ReplayStates.Idle || replayState == ReplayStates.StoppedByError)
+                if (replayState == ReplayStates.NotYetLoaded || replayState == ReplayStates.StoppedByError)
                 {
                     replayState = ReplayStates.InitReplay;
                     lastReplayState = ReplayStates.JumpToPercentage;
@@ -345,7 +345,7 @@ namespace SmartFrame.App.Module
             firstTime = true;
             if (forward)
             {
-                if (replayState == ReplayStates.Idle || replayState == ReplayStates.Stopped)
+                if (replayState == ReplayStates.NotYetLoaded || replayState == ReplayStates.Stopped)
                 {
                     replayState = ReplayStates.InitReplay;
                     lastReplayState = ReplayStates.PlayForward;
@@ -355,7 +355,7 @@ namespace SmartFrame.App.Module
             }
             else
             {
-                if (replayState == ReplayStates.Idle || replayState == ReplayStates.Stopped)
+                if (replayState == ReplayStates.NotYetLoaded || replayState == ReplayStates.Stopped)
                 {
                     replayState = ReplayStates.InitReplay;
                     lastReplayState = ReplayStates.PlayBackward;
@@ -449,7 +449,7 @@ namespace SmartFrame.App.Module
                 return;
             // IsActivated is updated even when replay is already idle.
             timingHelper.IsActivated = settings.PlayerActivated;
-            if (replayState == ReplayStates.Idle)//already stopped
+            if (replayState == ReplayStates.NotYetLoaded)//already stopped
                 return;
             // The worker rewinds the file and then moves to Stopped.
             replayState = ReplayStates.ResetFile;

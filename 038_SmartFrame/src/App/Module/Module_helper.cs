@@ -13,13 +13,7 @@ namespace SmartFrame.App.Module
     {
         Off = 0,
         On,
-        Manual,
-        // Names part 046 uses.
-        OFF = Off,
-        Auto = On,
-        Custom = Manual,
-        // Name the debug recorder uses (part 042).
-        ManualFixedRouting = Manual,
+        Manual
     }
 
     /// <summary>
@@ -55,33 +49,8 @@ namespace SmartFrame.App.Module
         CANReplayStep,
         CANSimulationStep,
         Logging,
-        SYNC = SFCommand,
-        GetQueueLength = CheckTXQueueLength,
-        Sender = SFCommand,
-        // Names other versions of this enum use.
-        ACQUIRE_NEW_DATA = NewData,
-        PROFILING = NewDataSilent,
-        INFORM_WPS_AVAILABLE = NewWPSData,
-        NEW_CAN_SPEC_LOADED = NewCANSpecLoaded,
-        SET_SINGLE_VALUE_CAN_SPEC_TYPE = SetSingleValueHelper,
-        SingleValueOut = SetSingleValueHelper,
-        SINGLEVALUEHELPER = SetSingleValueHelper,
-        WPS_INTERPRETATION_UPDATED = RegisterWPSInterpreter,
-        BEFORE_LOADING_NEW_CAN_SPEC = RegisterCANInterpreter,
-        INVALIDATE_DATA_BEFORE = JumpTo,
-        INVALIDATE_DATA_AFTER = PlayBackTo,
-        DELETE_OLDER_DATA = NewFile,
-        STORE_DATA_FROM_FILE = StartReplay,
-        Restart = StartMonitoring,
-        HWData = StartMonitoring,
-        Init = StartMonitoring,
-        Monitor = NewData,
-        Command = SFCommand,
-        clear = ClearTXQueue,
         // Names File_RawDataSource uses: the loaded file is announced, consumers drop data after
         // the new position, data was played (file time), a step ended, the display is cleared.
-        File = NewFile,
-        Rewind = PlayBackTo,
         Data = Logging + 1,
         Stepped,
         Cleandisplay,
@@ -89,27 +58,11 @@ namespace SmartFrame.App.Module
         // Names the gateway modules (HW_MoxaOnCell, HW_SMSEthernet) use: SyncAsync asks the
         // senders to drop repeated messages from their send buffers, SyncSync to empty them.
         SyncAsync,
-        SyncSync = ClearTXQueue,
-        ProcessReadDataFinished = SyncAsync,
-        // Names DataPro_CANFilter and DataPro_DataSync use for data items (live blocks carry
-        // their meta information).
-        SENDER_SYNCED = NewData,
-        RECEIVER_SYNCED = NewDataSilent,
-        MappedWithMetaInformation = NewData,
-        TableBegin = ClearTXQueue,
-        WriteProcessdata = None,
-        Configuration = SFCommand,
-        NotSpecified = None,
         // Names View_CANFreeMessage uses: frames as the hardware sends them, and frames whose
         // sender waits for the answer.
-        WITHOUT_SEND_ANSWER = NewData,
         WITH_SEND_ANSWER = SyncAsync + 1,
         // Names DataPro_UMRR uses: data events, the start of a stream (live: Init, file: NewFile),
         // going back in the stream; KnockOut and StartFrame reset its processing.
-        DataSync = NewData,
-        HeaderInit = Init,
-        NoSync = NewFile,
-        Reset = PlayBackTo,
         KnockOut = WITH_SEND_ANSWER + 1,
         StartFrame,
         // Names View_SMSCommand uses: a request for the value a read returns (and for assigning
@@ -119,32 +72,12 @@ namespace SmartFrame.App.Module
         // Names the CAN players use (parts 026, 046): the loaded file is announced, its first time
         // stamp, the file time played (in us), consumers drop data after the new position, the
         // display is cleared at reset, file end and error.
-        FileName = NewFile,
-        Replay = NewFile,
         FileStartTimeStamp = RequestReturnAssign + 1,
-        FileTimeTick = Data,
-        FileTime = Data,
-        FileHostTimeStampCurrent = Data,
-        ReplayGoingBackwards = PlayBackTo,
-        ReplayClearInitializeBuffers = Cleandisplay,
-        Automatic = Cleandisplay,
         // Names File_Video uses (part 033): the name of the file being recorded, a SFCommand,
         // the video overlay helper the target view sends.
         recordingFileName = FileStartTimeStamp + 1,
         Other,
         VideoOverlayHelper,
-        // Names the target view uses (part 029): a recording was opened, monitoring started, data
-        // of the current position; SCROLL hands the video overlay helper on.
-        RECORD_OPENED = NewFile,
-        MONITOR = StartMonitoring,
-        CURRENT_DATA = NewData,
-        SCROLL = VideoOverlayHelper,
-        // Names the data recorder and 3D position views use (parts 034, 035): a new CAN
-        // specification, and each interpreted frame.
-        OnCANSpec = NewCANSpecLoaded,
-        Interpretation = NewCANSpecLoaded,
-        Interpretion = NewData,
-        Message = NewData,
         // The TMEM configurator (part 009): interpreted frames of a TI bus, and interface definitions.
         TICANData = 1000,
         IFDefinitions = 1001,
@@ -159,21 +92,9 @@ namespace SmartFrame.App.Module
         NoAwnser,
         NewFrame,
         ErrorOccured,
-        DATA_PROCESSED = NewFrame,
-        PROCESSED = NewFrame,
-        OK = NewFrame,
-        Error = ErrorOccured,
-        Nok = ErrorOccured,
-        SYNC_OK = OK,
-        SyncProcessed = PROCESSED,
-        // Names View_SMSCommand uses: no answer yet, the answer comes later, the sending was
-        // cancelled (explicit, as counting on from an alias repeats a value).
-        NoneType = NoAwnser,
+        // Names View_SMSCommand uses: the answer comes later, the sending was cancelled.
         LateAnswer = ErrorOccured + 1,
         Canceled,
-        // Names the CAN player uses (part 046): no answer, a consumer completed a frame.
-        Non = NoAwnser,
-        SyncCompleted = NewFrame,
     }
 
     /// <summary>
@@ -200,13 +121,6 @@ namespace SmartFrame.App.Module
         RecordStop,         // finaly stop Record loop
         Invalid,
         PAUSE_TRIGGERED,    // recording waits for its trigger
-        // Names the CAN recorder uses (part 021): a start or a stop is being carried out, the
-        // record runs.
-        StartingRecordAction = RecordBegin,
-        StoppingRecordAction = RecordStop,
-        StartingRecord = RecordLoop,
-        // Name the debug recorder uses (part 042) for a recorder that writes.
-        RECORD_IS_RUNNING = RecordLoop,
     }
 
     /// <summary>
@@ -231,19 +145,6 @@ namespace SmartFrame.App.Module
         ErrorChoosingFile,  // if user has canceled processing of choosing a new file
         SendNewFileEvent,   // is send to other player
         RepeatReplay,       // ReplayToEnd reached, indicates an automatic repetation of playing file, initReplay could be neccesary to call
-        Idle = NotYetLoaded,
-        Unsynced = Paused,  // paused after a step or jump, not yet in sync with the other players
-        RPLStopped = Stopped,
-        // Names File_Video uses (part 033); its sync jump is a jump to time.
-        nil = NotYetLoaded,
-        Ready = ReadyToPlay,
-        Replaying = PlayForward,
-        Jump = JumpToTime,
-        Exiting = Exit,
-        // Names the debug recorder uses (part 042).
-        REPLAY_IS_RUNNING = PlayForward,
-        REPLAY_IS_PAUSED = Paused,
-        REPLAY_IS_STOPPED = Stopped,
     }
 
     /// <summary>
@@ -256,20 +157,10 @@ namespace SmartFrame.App.Module
         UpdateTimer,
         Both,
         None,
-        REFRESH_TIME = UpdateTimer,
-        NoUpdate = None,
-        DEFAULT = NewDataEvent,
-        INSTANTLY = UpdateTimer,
-        DataAcquisition = NewDataEvent,
-        WITH_TIMER = UpdateTimer,
         // The CSV export writes when the interpretation sends its data (part 006).
         Catalog = None + 1,
         // The CAN grid runs its logic itself (part 054).
         Custom,
-        // Names DataPro_UMRR uses: process on the timer, or on each complete data event.
-        Timer = UpdateTimer,
-        Complete = NewDataEvent,
-        DataArrival = NewDataEvent,
     }
 
     /// <summary>
@@ -305,71 +196,14 @@ namespace SmartFrame.App.Module
         SettingsFile,
         SettingsHW,
 
-        // Names the views of interpreted data use for the View menu and its submenu.
-        ViewVisible = View,
-        ShowSingle = View,
-        ActiveVisible = View,
-        ON = View,
-        FilteringEnabled = ViewInterpreted,
-        ViewEnabled = ViewInterpreted,
-        DikServer = ViewInterpreted,
-        OFF = ViewInterpreted,
-        // Menu and submenu of the bit, CSV export and free message views (parts 005, 006, 030).
-        Visible = View,
-        Enabled = ViewInterpreted,
-        DataViewModules = View,
-        DataExportModules = ViewInterpreted,
-        All = View,
-        // Menu and submenu of the osci (part 011).
-        CONTROL = View,
-        PLOTMODULE = ViewInterpreted,
-        // Menu and submenu of the command and download views (parts 020, 037): View, CAN data.
-        CheckedAndLinked = View,
-        MODULE_NOT_READY = View,
-
         // items a file player or recorder holds that are in no main menu
         Unused = 100,
         DontCare,
         Disabled,
         HIDE,
         NONE,
-        // Names the CAN players and recorder use (parts 021, 026, 046) for such items.
-        ShowInDataChannelMenu = Unused,
-        NoSwitch = Unused,
-        DoNotShowInChannelList = Disabled,
-        Separator = Disabled,
-        MENU_RESET_CIRCULAR_COUNTER = HIDE,
-        MENU_NONE = NONE,
-        // Names File_Video uses (part 033): its window menu items and the file type labels of its
-        // player and recorder stay out of the main menus.
-        createNew = Unused,
-        doNothing = DontCare,
-        doNothingIfNotSeparated = Unused,
-        Off = Unused,
-        Full = Disabled,
-        Recording = HIDE,
-        ConnectedAndConfigured = NONE,
-        // Name the target view uses (part 029) for its item that is in no main menu.
-        DESELECT = DontCare,
-        // Names the sequence commander uses (part 025) for its hidden window item.
-        Hide = HIDE,
-        Snapshot = DontCare,
-        // Names the log analyzer and the debug recorder use (parts 028, 042) for their item that
-        // is in no main menu.
-        Always = DontCare,
-        TabController = DontCare,
-        DottedLine = Separator,
-        Checked = DontCare,
-        // Menu and submenu of the data recorder and 3D position views (parts 034, 035): View,
-        // interpreted data / CAN data; the file splitter (part 052) is a tool with no submenu.
-        Views = View,
-        Start = ViewInterpreted,
-        SwitchViewVisibility = View,
-        OneTimeEnable = Tools,
-        KeepOpen = NoSubMenu,
         // Main menu and submenu of the traffic configurator (part 053); the program has no such menu.
         TMC = 5,
-        TMIBMenu = 5,
     }
 
     /// <summary>

@@ -16,13 +16,7 @@ namespace SmartFrame.App.Settings
     {
         public enum ConnectionType 
         {
-            Data, Sync,
-            // Names other versions of this enum use.
-            Standard = Data,
-            Back = Data,
-            DataIO = Data,
-            // Name the 3D position view (part 035) joins its command output to the commander with.
-            sync = Data
+            Data, Sync
         }
         #region properties
         private int dataSourceID;

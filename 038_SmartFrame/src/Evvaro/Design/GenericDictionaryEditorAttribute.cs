@@ -35,9 +35,7 @@ namespace Evvaro.Design
             KeyValue,
             ValueOnly,
             // Names part 009 uses.
-            ValuesOnly = ValueOnly,
             KeyOnly,
-            KeyBased = KeyValue,
         }
     }
 }

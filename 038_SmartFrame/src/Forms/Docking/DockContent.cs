@@ -13,8 +13,6 @@ namespace SmartFrame.Forms.Docking
         Float,
         Document,
         // Names parts 006 and 030 use; the main window takes no auto-hide side.
-        Floating = Float,
-        Docked = Document,
         DockLeftAutoHide,
         DockRightAutoHide,
         // Names the target view uses (part 029): not placed yet, and dockable but not placed.

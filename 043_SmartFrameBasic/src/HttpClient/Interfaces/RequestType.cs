@@ -7,8 +7,6 @@ namespace SmartFrame.Basic.HttpClient.Interfaces
     POST_ASYNC,
     DELETE_ASYNC,
     // Names other versions of this enum use.
-    Get = GET_ASYNC,
-    Post = POST_ASYNC,
     /// <summary>
     /// Set to 127, apart from the supported values 0 to 3.
     /// </summary>

@@ -14,7 +14,7 @@ namespace SmartFrame.Basic.Protocol.DoCAN
         /// The default applies when the parameterless constructor is used, for example during
         /// deserialization.
         /// </summary>
-        private MessageTypes _messageType = MessageTypes.Normal;
+        private MessageTypes _messageType = MessageTypes.Diagnostics;
         private byte _sourceAddress;
         private byte _targetAddress;
         private byte _remoteAddress;
@@ -94,7 +94,7 @@ namespace SmartFrame.Basic.Protocol.DoCAN
         /// The remote address defaults to 0x00 and the message type to Normal.
         /// </summary>
         public CANIdentMapping(uint canIdent, byte sourceAddress, byte targetAddress)
-            : this(canIdent, sourceAddress, targetAddress, 0x00, MessageTypes.Normal)
+            : this(canIdent, sourceAddress, targetAddress, 0x00, MessageTypes.Diagnostics)
         {
 
         }

@@ -152,8 +152,7 @@ namespace SmartFrame.Basic.Protocol.UDS
     ShifterLeverNotInPark = 0x90,
     TorqueConverterClutchLocked = 0x91,
     VoltageTooHigh = 0x92,
-    VoltageTooLow = 0x93,
-    ResponsePending = 0x78
+    VoltageTooLow = 0x93
   }
 
   public enum ReportType : int
@@ -193,18 +192,14 @@ namespace SmartFrame.Basic.Protocol.UDS
     KeyOffOnReset = 0x02,
     SoftReset = 0x03,
     EnableRapidPowerShutDown = 0x04,
-    DisableRapidPowerShutDown = 0x05,
-    hardReset = 0x01,
-    KeyOn_Off_Reset = 0x02
+    DisableRapidPowerShutDown = 0x05
   }
 
   public enum RoutineControlTypes : byte
   {
     StartRoutine = 0x01,
     StopRoutine = 0x02,
-    RequestRoutineResults = 0x03,
-    startRoutine = 0x01,
-    RequestResults = 0x03
+    RequestRoutineResults = 0x03
   }
 
   public enum RoutineIdentifiers : ushort
@@ -216,9 +211,6 @@ namespace SmartFrame.Basic.Protocol.UDS
     CheckProgrammingDependencies = 0xFF01,
     EraseMirrorMemoryDTCs = 0xFF02,
     Custom = 0xFFFF,
-    CheckSoftwareInegrity = 0xDFFF,
-    ApplicationIntegrityCheck = 0xDFFF,
-    ApplicationCompatibilityCheck = 0xFF01,
     PostTransferActivation = 0xFF03
   }
 
@@ -238,8 +230,7 @@ namespace SmartFrame.Basic.Protocol.UDS
     SELDATROProgrammingSendKey = 0x06,
     SELDATROImmobilizerSendKey = 0x0A,
     SELDATROSupplierRequestSeed = 0x61,
-    SELDATROSupplierSendKy = 0x62,
-    extdProgrammingSessionSecurityLevel27 = 0x05
+    SELDATROSupplierSendKy = 0x62
   }
 
   public enum ServiceIDs : byte
@@ -300,8 +291,7 @@ namespace SmartFrame.Basic.Protocol.UDS
     /// <summary>
     /// This is a mask, not a real service; OR it with a request ID to get the positive reply ID.
     /// </summary>
-    PositiveResponseMask = 0x40,
-    NRC = 0x7F
+    PositiveResponseMask = 0x40
   }
 
   public enum UDSImplementations : int

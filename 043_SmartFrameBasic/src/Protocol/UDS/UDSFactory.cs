@@ -264,14 +264,14 @@ namespace SmartFrame.Basic.Protocol.UDS
         public static readonly List<RoutineControlTypes> DefaultSupportedRoutineControlTypes = new List<RoutineControlTypes> {
             RoutineControlTypes.StartRoutine,
             RoutineControlTypes.StopRoutine,
-            RoutineControlTypes.RequestResults
+            RoutineControlTypes.RequestRoutineResults
         };
 
         /// <summary>
         /// Default supported UDS routine identifier.
         /// </summary>
         public static readonly List<RoutineIdentifiers> DefaultSupportedRoutineIdentifier = new List<RoutineIdentifiers> {
-           RoutineIdentifiers.CheckSoftwareInegrity,
+           RoutineIdentifiers.CheckProgrammIntegrity,
            RoutineIdentifiers.EraseMemory,
            RoutineIdentifiers.PostTransferActivation 
         };
@@ -281,7 +281,7 @@ namespace SmartFrame.Basic.Protocol.UDS
         /// </summary>
         public static readonly List<ResetTypes> DefaultSupportedResetTypes = new List<ResetTypes> {
             ResetTypes.HardReset,
-            ResetTypes.KeyOn_Off_Reset,
+            ResetTypes.KeyOffOnReset,
             ResetTypes.SoftReset,
             ResetTypes.EnableRapidPowerShutDown,
             ResetTypes.DisableRapidPowerShutDown
@@ -298,7 +298,7 @@ namespace SmartFrame.Basic.Protocol.UDS
         /// Default supported UDS data identifier.
         /// </summary>
         public static readonly List<DataIdentifier> DefaultSupportedDataIdentifer = new List<DataIdentifier> {
-            DataIdentifier.ECU_SERIAL_NUMBER,
+            DataIdentifier.ECU_SerialNumber,
             DataIdentifier.APPLICATION_DATA_IDENTIFICATION
         };
 
@@ -353,7 +353,7 @@ namespace SmartFrame.Basic.Protocol.UDS
         /// </summary>
         public static readonly Dictionary<DataIdentifier, int> DefaultDataLength = new Dictionary<DataIdentifier, int>
         {
-            { DataIdentifier.ECU_SERIAL_NUMBER, 0x11  }
+            { DataIdentifier.ECU_SerialNumber, 0x11  }
         };
 
         /// <summary>
@@ -362,7 +362,7 @@ namespace SmartFrame.Basic.Protocol.UDS
         public static readonly Dictionary<DataIdentifier, DataFormat> DataIdentifierFormatGeneric
          = new Dictionary<DataIdentifier, DataFormat>
          {
-             [DataIdentifier.ECU_SERIAL_NUMBER]= DataFormat.ASCII
+             [DataIdentifier.ECU_SerialNumber]= DataFormat.ASCII
          };
 
         /// <summary>

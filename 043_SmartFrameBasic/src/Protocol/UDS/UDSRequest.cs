@@ -23,8 +23,7 @@ namespace SmartFrame.Basic.Protocol.UDS
     /// <summary>
     /// Tells the receiver that a 0x78 pending reply arrived and it should keep waiting.
     /// </summary>
-    ResponsePending = 8,
-    TimeOut = 1
+    ResponsePending = 8
   }
 
   /// <summary>

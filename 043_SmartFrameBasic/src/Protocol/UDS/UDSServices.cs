@@ -43,9 +43,6 @@ namespace SmartFrame.Basic.Protocol.UDS
     LED_Control = 0xD002,
     Custom = 0xFFFF,
     APPLICATION_DATA_IDENTIFICATION = 0xF182,
-    ECU_SERIAL_NUMBER = 0xF18C,
-    ECUPartNumber = 0xF187,
-    ECUSerialNumber = 0xF18C,
     ECUType = 0xF197
   }
 
@@ -62,7 +59,6 @@ namespace SmartFrame.Basic.Protocol.UDS
 
     DevelopmentSession = 0x40,
     SupplierDiagnosticsSession = 0x60,
-    programmingSession = 0x02,
     OBDProgrammingSession = 0x05
   }
 

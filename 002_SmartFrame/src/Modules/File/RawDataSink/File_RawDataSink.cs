@@ -430,7 +430,7 @@ namespace SmartFrame.Modules.File.RawDataSink
 
             if (fileWriter != null)
             {
-                WriteMetaDataDescriptor(fs, MetaDataTypes.META_DATA_TYPE_MODULE_PORT);
+                WriteMetaDataDescriptor(fs, MetaDataTypes.ModulePortSequenceDescriptorType);
                 CleanSensorData();
 
                 DisposeWriter();
@@ -652,7 +652,7 @@ namespace SmartFrame.Modules.File.RawDataSink
             // summary block is written and the writer closed before the next file begins.
             if (currentCycle == null && SwitchFileOnNextCycle)
             {
-                WriteMetaDataDescriptor(fs, MetaDataTypes.META_DATA_TYPE_MODULE_PORT);
+                WriteMetaDataDescriptor(fs, MetaDataTypes.ModulePortSequenceDescriptorType);
                 DisposeWriter();
                 base.CloseFile(ref fs);
                 SwitchFileOnNextCycle = false;
@@ -937,7 +937,7 @@ namespace SmartFrame.Modules.File.RawDataSink
                 oldPos = fs.Position;
                 MetaDataDescriptor mdd = new MetaDataDescriptor()
                 {
-                    Type = Convert.ToUInt16(MetaDataTypes.META_DATA_TYPE_MODULE_PORT),
+                    Type = Convert.ToUInt16(MetaDataTypes.ModulePortSequenceDescriptorType),
                     Version = 1,
                     PayloadOffset = 0,
                     PayloadSize = Convert.ToUInt16(ModulePortSequenceDescriptorHeader.SizeOf + ModulePortSequenceDescriptor.SizeOf * SensorsOfFile.Count),
@@ -1110,7 +1110,7 @@ namespace SmartFrame.Modules.File.RawDataSink
                 }
                 catch
                 {
-                    ErrorManager.Instance.HandleError(Resources.error_chooseValidScenario, SwitchLevel.MAX_VALUE);
+                    ErrorManager.Instance.HandleError(Resources.error_chooseValidScenario, SwitchLevel.Off);
                     return;
                 }
                 if (boStart == true && selectedCommandScenario.SendBeforeRecord == true)
@@ -1138,7 +1138,7 @@ namespace SmartFrame.Modules.File.RawDataSink
             }
             catch (Exception ex)
             {
-                ErrorManager.Instance.HandleException(ex, SwitchLevel.MAX_VALUE);
+                ErrorManager.Instance.HandleException(ex, SwitchLevel.Off);
             }
         }
 
@@ -1151,7 +1151,7 @@ namespace SmartFrame.Modules.File.RawDataSink
             }
             catch
             {
-                ErrorManager.Instance.HandleError(Resources.error_chooseValidScenario, SwitchLevel.MAX_VALUE);
+                ErrorManager.Instance.HandleError(Resources.error_chooseValidScenario, SwitchLevel.Off);
                 return;
             }
             SendCommands(selectedCommandScenario.CommandToSendCyclic);

@@ -193,7 +193,7 @@ namespace SmartFrame.Modules.HW.LAN
 
             ConnectionName = "LAN";
             ConnectionStates = new List<ConnectionState>();
-            ConnectionStates.Add(ConnectionState.Unconnected);
+            ConnectionStates.Add(ConnectionState.NONE);
             NumberOfChannels = 0;
         }
 
@@ -566,7 +566,7 @@ namespace SmartFrame.Modules.HW.LAN
             catch (Exception exp)
             {
                 // On failure, nothing is added to serverSocketList and false is returned.
-                SmartFrame.App.Manager.ErrorManager.Instance.HandleException(exp, SwitchLevel.OnAndShow, false);
+                SmartFrame.App.Manager.ErrorManager.Instance.HandleException(exp, SwitchLevel.Error, false);
                 return false;
             }
 
@@ -670,7 +670,7 @@ namespace SmartFrame.Modules.HW.LAN
                                                 addedLanInterface.ClientSocket = newClient;
                                                 addedLanInterface.ConnectionState = LANConnectionStates.Connected;
 
-                                                LogFileManager.Instance.WriteToLogFile(string.Format(SmartFrame.Modules.HW.LAN.Properties.Resources.string_Connected, addedLanInterface.IPAddressString), SwitchLevel.OnAndAsk);
+                                                LogFileManager.Instance.WriteToLogFile(string.Format(SmartFrame.Modules.HW.LAN.Properties.Resources.string_Connected, addedLanInterface.IPAddressString), SwitchLevel.Info);
                                                 // Gives the new socket a short pause before client
                                                 // monitoring is started.
                                                 Thread.Sleep(50);
@@ -691,7 +691,7 @@ namespace SmartFrame.Modules.HW.LAN
                 }
                 catch (Exception exp)
                 {
-                    SmartFrame.App.Manager.ErrorManager.Instance.HandleException(exp, SwitchLevel.OnAndKeep, false);
+                    SmartFrame.App.Manager.ErrorManager.Instance.HandleException(exp, SwitchLevel.Warning, false);
                     // Closes a socket that was accepted but not stored, so the connection is not
                     // left open.
                     if (newClient != null)
@@ -708,7 +708,7 @@ namespace SmartFrame.Modules.HW.LAN
         public override void StartMonitoring()
         {
             // Signals a restart to the modules downstream before any new data arrives.
-            this.canDataOutput.RaiseNewDataEvent(new DataEventArgs(0, SyncType.Restart));
+            this.canDataOutput.RaiseNewDataEvent(new DataEventArgs(0, SyncType.StartMonitoring));
 
             foreach (SingleLANInterface lanInterface in lanInterfaceList)
             {
@@ -845,7 +845,7 @@ namespace SmartFrame.Modules.HW.LAN
                     }
                     catch (Exception exp)
                     {
-                        SmartFrame.App.Manager.ErrorManager.Instance.HandleException(exp, SwitchLevel.OnAndKeep);
+                        SmartFrame.App.Manager.ErrorManager.Instance.HandleException(exp, SwitchLevel.Warning);
                     }
                 }
 

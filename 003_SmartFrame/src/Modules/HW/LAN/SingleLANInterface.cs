@@ -102,7 +102,7 @@ namespace SmartFrame.Modules.HW.LAN
             this.connectionState = LANConnectionStates.NotConnected;
             this.ioWorker.DoWork += new DoWorkEventHandler(this.ioWorker_DoWork);
             this.ioWorker.WorkerSupportsCancellation = true;
-            this.IConnectionState = ConnectionStateFlags.NotConnected;
+            this.IConnectionState = ConnectionStateFlags.NONE;
         }
 
         #endregion
@@ -183,7 +183,7 @@ namespace SmartFrame.Modules.HW.LAN
                     this.socket.SendTimeout = 50;
                     this.noDataCounter = 0;
                     this.connectionState = LANConnectionStates.Connected;
-                    this.IConnectionState |= ConnectionStateFlags.LinkConnection;
+                    this.IConnectionState |= ConnectionStateFlags.OPEN;
                 }
 
                 // The setter may be called again for a new socket while the worker still runs; the
@@ -286,7 +286,7 @@ namespace SmartFrame.Modules.HW.LAN
             // and exits, and the ClientSocket setter restarts it once a socket arrives.
             if (this.connectionState != LANConnectionStates.Connected || this.socket == null)
             {
-                this.IConnectionState |= ConnectionStateFlags.Error;
+                this.IConnectionState |= ConnectionStateFlags.ERROR;
                 return;
             }
 
@@ -312,7 +312,7 @@ namespace SmartFrame.Modules.HW.LAN
                         if ((err.ErrorCode != 10060) && (err.ErrorCode != 10035))
                         {
                             this.connectionState = LANConnectionStates.ConnectionLost;
-                            this.IConnectionState |= ConnectionStateFlags.Error;
+                            this.IConnectionState |= ConnectionStateFlags.ERROR;
                         }
                     }
 
@@ -385,7 +385,7 @@ namespace SmartFrame.Modules.HW.LAN
                 catch (Exception ex)
                 {
                     ErrorManager.Instance.HandleException(ex, SwitchLevel.Warning, false);
-                    this.IConnectionState |= ConnectionStateFlags.Error;
+                    this.IConnectionState |= ConnectionStateFlags.ERROR;
                 }
             }
         }
@@ -461,7 +461,7 @@ namespace SmartFrame.Modules.HW.LAN
                         if (this.socket != null)
                         {
                             this.socket.Send(this.sendCANBuffer, nrOffBytesToSend, System.Net.Sockets.SocketFlags.None);
-                            this.IConnectionState &= ~(ConnectionStateFlags.Error);
+                            this.IConnectionState &= ~(ConnectionStateFlags.ERROR);
                         }
                     }                    
                 }
@@ -476,7 +476,7 @@ namespace SmartFrame.Modules.HW.LAN
 
                     if (err.ErrorCode != 10054)
                     {
-                        this.IConnectionState |= ConnectionStateFlags.Error;
+                        this.IConnectionState |= ConnectionStateFlags.ERROR;
 
                         throw err;
                     }
@@ -628,8 +628,8 @@ namespace SmartFrame.Modules.HW.LAN
                     this.socket.Shutdown(SocketShutdown.Both);
                     this.socket.Close();
                     this.socket = null;
-                    this.IConnectionState &= ~(ConnectionStateFlags.LinkConnection);
-                    this.IConnectionState &= ~(ConnectionStateFlags.DeviceConnection);
+                    this.IConnectionState &= ~(ConnectionStateFlags.OPEN);
+                    this.IConnectionState &= ~(ConnectionStateFlags.INITIALIZED);
                 }
             }
         }

@@ -95,7 +95,7 @@ namespace SmartFrame.Modules.HW.RS485
         {
             if (!SerialPort.GetPortNames().Contains(this.PortStatus.COMPort))
             {
-                this.PortStatus.State |= ConnectionState.ConnectError;
+                this.PortStatus.State |= ConnectionState.ERROR;
                 return;
             }
 
@@ -124,7 +124,7 @@ namespace SmartFrame.Modules.HW.RS485
 
                 // The flags are set before Open is called. If Open throws, the catch below clears
                 // Connected and Alive again through setErrorCommunicationState.
-                this.PortStatus.State |= ConnectionState.Connected;
+                this.PortStatus.State |= ConnectionState.OPEN;
                 // ReceiveTimeout stays set until a data item arrives once a device serial is
                 // known, or until bytes are read.
                 this.PortStatus.State |= ConnectionState.ReceiveTimeout;
@@ -136,14 +136,14 @@ namespace SmartFrame.Modules.HW.RS485
                 hasLock = false;
                 ConnectionManager.RegisterConnection(this);
 
-                this.PortStatus.State |= ConnectionState.Alive;
-                this.PortStatus.State &= ~ConnectionState.ConnectError;
+                this.PortStatus.State |= ConnectionState.INITIALIZED;
+                this.PortStatus.State &= ~ConnectionState.ERROR;
             }
             catch (Exception ex)
             {
                 this.setErrorCommunicationState(ex);
                 // This keeps only the ConnectError bit and clears every other state flag.
-                this.PortStatus.State &= ConnectionState.ConnectError;
+                this.PortStatus.State &= ConnectionState.ERROR;
                 return;
             }
             finally
@@ -158,7 +158,7 @@ namespace SmartFrame.Modules.HW.RS485
             // This is reached only after a successful open. Early returns from the try block (port
             // missing or already open) never start a second receive thread.
             this.cancelReceive = false;
-            AdapterManager?.HandleDuplexMode(RS485ConnectionSettings.RS485DuplexModes.HalfDuplex);
+            AdapterManager?.HandleDuplexMode(RS485ConnectionSettings.RS485DuplexModes.HALF_DUPLEX);
             this.receiveThread = new System.Threading.Thread(this.receiveDataViaInterface);
             this.receiveThread.Name = "HW_RS485 RX via Interface";
             this.receiveThread.Start();
@@ -167,9 +167,9 @@ namespace SmartFrame.Modules.HW.RS485
         private void setErrorCommunicationState(Exception ex = null)
         {
             //update state information
-            this.PortStatus.State &= ~ConnectionState.Connected;
-            this.PortStatus.State &= ~ConnectionState.Alive;
-            this.PortStatus.State |= ConnectionState.ConnectError;
+            this.PortStatus.State &= ~ConnectionState.OPEN;
+            this.PortStatus.State &= ~ConnectionState.INITIALIZED;
+            this.PortStatus.State |= ConnectionState.ERROR;
 
             //log exception
             if (ex != null)
@@ -209,7 +209,7 @@ namespace SmartFrame.Modules.HW.RS485
             }
 
             // This overwrites all flags. Suspension is the only state that survives a close.
-            this.PortStatus.State = (this.IsConnectionSuspended) ? ConnectionState.Suspended : ConnectionState.Disconnected;
+            this.PortStatus.State = (this.IsConnectionSuspended) ? ConnectionState.SUSPENDED : ConnectionState.NONE;
 
             // The receive loop checks this only between iterations. If it is blocked waiting for
             // monitoring, it keeps waiting until the handle is set.
@@ -379,7 +379,7 @@ namespace SmartFrame.Modules.HW.RS485
             // PortStatus is assigned by its initializer and never set to null in this class.
             if ((this.PortStatus != null))
             {
-                this.PortStatus.State |= ConnectionState.Suspended;
+                this.PortStatus.State |= ConnectionState.SUSPENDED;
             }
         }
 
@@ -388,7 +388,7 @@ namespace SmartFrame.Modules.HW.RS485
             this.IsConnectionSuspended = false;
             if ((this.PortStatus != null))
             {
-                this.PortStatus.State &= (~ConnectionState.Suspended);
+                this.PortStatus.State &= (~ConnectionState.SUSPENDED);
             }
         }
 
@@ -438,12 +438,12 @@ namespace SmartFrame.Modules.HW.RS485
             if (CommunicationUtils.IsSmartcoreMessage(dataItem.Ident))
             {
                 this.LastSmartcoreMessageTick = Environment.TickCount;
-                this.PortStatus.State |= ConnectionState.Stream;
+                this.PortStatus.State |= ConnectionState.SMARTCORE_DATA_RECEIVED;
             }
 
             if (ThreadUtils.TimeoutOccured(this.LastSmartcoreMessageTick, CommunicationUtils.SMARTCORE_MESSAGE_TIMEOUT))
             {
-                this.PortStatus.State &= ~ConnectionState.Stream;
+                this.PortStatus.State &= ~ConnectionState.SMARTCORE_DATA_RECEIVED;
             }        
 
             // A blacklisted device suspends itself. After that, no further items are passed to
@@ -469,7 +469,7 @@ namespace SmartFrame.Modules.HW.RS485
                     (this.PortStatus.DeviceSerial == 0) 
                     ? string.Empty 
                     : string.Format(" [0x{0:X8}]", this.PortStatus.DeviceSerial));
-                SmartFrame.App.Manager.LogManager.Instance.AddLogEntry(logEntry, SwitchLevel.Detailed);
+                SmartFrame.App.Manager.LogManager.Instance.AddLogEntry(logEntry, SwitchLevel.Verbose);
                 // Log items end processing here. They never take part in serial detection or
                 // device validation.
                 return;
@@ -581,7 +581,7 @@ namespace SmartFrame.Modules.HW.RS485
                 (Settings.DeviceMapping.FirstOrDefault(a => a.Serial == serial) == null || force))
             {
                 // Alive is added to the reported flags regardless of the current state.
-                ConnectionState statusFlags = ConnectionState.Alive | this.PortStatus.State;
+                ConnectionState statusFlags = ConnectionState.INITIALIZED | this.PortStatus.State;
                 ConnectionManager.Instance.NotifyAliveConnectionStatus(this,
                     new ConnectionManager.AliveConnectionStatusEventArgs(this.PortStatus.DeviceSerial, statusFlags, this.PortStatus.ChannelIndex));
             }
@@ -591,7 +591,7 @@ namespace SmartFrame.Modules.HW.RS485
         {
             // Outgoing data is dropped unless the port is Alive, not suspended, and not
             // blacklisted.
-            if (((this.PortStatus.State & ConnectionState.Alive) != ConnectionState.Alive)
+            if (((this.PortStatus.State & ConnectionState.INITIALIZED) != ConnectionState.INITIALIZED)
                 || this.IsConnectionSuspended || ConnectionManager.IsBlack(this.DeviceSerial, CommunicationType.Smartcore))
             {
                 return;
@@ -606,7 +606,7 @@ namespace SmartFrame.Modules.HW.RS485
                 return;
             }
 
-            if (dataItem is App.Module.IO.CANData && (dataItem as App.Module.IO.CANData).CanMessageType == CANMessageType.CFG)
+            if (dataItem is App.Module.IO.CANData && (dataItem as App.Module.IO.CANData).CanMessageType == CANMessageType.SetToDownload)
             {
                 // A CFG message first discards any queued transmit data, so the configuration goes
                 // out without older messages ahead of it.
@@ -642,7 +642,7 @@ namespace SmartFrame.Modules.HW.RS485
                 {
                     // If the port is closed, nothing is written, but true is still returned.
                     serialPort.Write(data, 0, data.Length);
-                    state &= ~ConnectionState.ConnectError;
+                    state &= ~ConnectionState.ERROR;
                 }
 
                 ReleaseLock(1);
@@ -654,7 +654,7 @@ namespace SmartFrame.Modules.HW.RS485
             catch (Exception ex)
             {
                 ErrorManager.Instance.HandleException(Resources.str_Exception_SendViaHWInterfaceFailed, ex, SwitchLevel.Verbose, true);
-                this.PortStatus.State |= ConnectionState.ConnectError;
+                this.PortStatus.State |= ConnectionState.ERROR;
             }
             finally
             {
@@ -731,7 +731,7 @@ namespace SmartFrame.Modules.HW.RS485
                         System.Array.Copy(data, buf, size);
                         this.AdapterManager.Receive(buf);
                         lastReceiveTick = Environment.TickCount;
-                        this.PortStatus.State &= ~ConnectionState.ConnectError;
+                        this.PortStatus.State &= ~ConnectionState.ERROR;
                     }
                     else
                     {
@@ -750,7 +750,7 @@ namespace SmartFrame.Modules.HW.RS485
                 }
                 catch (Exception)
                 {
-                    this.PortStatus.State |= ConnectionState.ConnectError;
+                    this.PortStatus.State |= ConnectionState.ERROR;
                 }
                 finally
                 {
@@ -843,7 +843,7 @@ namespace SmartFrame.Modules.HW.RS485
                     foreach (var port in sd.SerialPorts)
                     {
                         // Only ports flagged Alive are listed as buses.
-                        if (port.State.HasFlag(ConnectionState.Alive))
+                        if (port.State.HasFlag(ConnectionState.INITIALIZED))
                         {
                             this.AddCANBus((uint)port.ChannelIndex, "RS485 " + port.COMPort);
                         }

@@ -29,7 +29,7 @@ namespace SmartFrame.Modules.HW.RS485
                     NotifyPropertyChanged(nameof(State));
 
                     //reset device serial when device is not communicating
-                    if(state.HasFlag(ConnectionState.CommunicationError)) 
+                    if(state.HasFlag(ConnectionState.ERROR)) 
                         DeviceSerial = 0;
                 }
             }
@@ -93,7 +93,7 @@ namespace SmartFrame.Modules.HW.RS485
         /// <summary>
         /// Shows 115200 until a value is set.
         /// </summary>
-        private RS485ConnectionSettings.RS485Baudrates baudrate = RS485ConnectionSettings.RS485Baudrates.Baudrate115200;
+        private RS485ConnectionSettings.RS485Baudrates baudrate = RS485ConnectionSettings.RS485Baudrates._115200;
         public RS485ConnectionSettings.RS485Baudrates Baudrate
         {
             get

@@ -49,7 +49,7 @@ namespace SmartFrame.Modules.View.BitStates
       this.tsmiList = new System.Collections.Generic.List<ToolStripMenuItem>();
 
       ToolStripMenuItem tsmi1 = new ToolStripMenuItem();
-      tsmi1.Tag = new MenuItemHandling(MenuSwitch.Visible, MenuSwitch.Enabled, 0);
+      tsmi1.Tag = new MenuItemHandling(MenuSwitch.View, MenuSwitch.ViewInterpreted, 0);
 
       this.tsmiList.Add(tsmi1);
     }
@@ -73,7 +73,7 @@ namespace SmartFrame.Modules.View.BitStates
           newData.Results[0] = results | isSelected;
         }
       }
-      else if ((newData.Command == SFCommandSwitch.D_BitState) && (newData.Parameters.Count > 1) && (newData.Parameters[1] is int))
+      else if ((newData.Command == SFCommandSwitch.BitStateOutput) && (newData.Parameters.Count > 1) && (newData.Parameters[1] is int))
       {
         // Bit data for another window index is ignored, and no repaint is done.
         if ((int)newData.Parameters[1] != (int)settings.WindowIndex)
@@ -101,7 +101,7 @@ namespace SmartFrame.Modules.View.BitStates
       }
       catch (Exception ex)
       {
-        ErrorManager.Instance.HandleException(ex, SwitchLevel.Modul);
+        ErrorManager.Instance.HandleException(ex, SwitchLevel.Error);
       }
     }
 

@@ -304,7 +304,7 @@ namespace SmartFrame.Modules.View.CSVExport
             }
             catch (Exception ex)
             {
-                ErrorManager.Instance.HandleException(ex, SwitchLevel.ApplicationError);
+                ErrorManager.Instance.HandleException(ex, SwitchLevel.Error);
             }
 
         }
@@ -487,7 +487,7 @@ namespace SmartFrame.Modules.View.CSVExport
                 }
                 else
                 {
-                    ErrorManager.Instance.HandleException(ex, SwitchLevel.ApplicationError);
+                    ErrorManager.Instance.HandleException(ex, SwitchLevel.Error);
                 }
             }
         }
@@ -750,7 +750,7 @@ namespace SmartFrame.Modules.View.CSVExport
             }
             catch (Exception ex)
             {
-                ErrorManager.Instance.HandleException(ex, SwitchLevel.ApplicationError);
+                ErrorManager.Instance.HandleException(ex, SwitchLevel.Error);
             }
         }
 
@@ -918,7 +918,7 @@ namespace SmartFrame.Modules.View.CSVExport
                     // Don't write the first data set if there are already corresponding object lists
                     if (needsToWriteExportLine && !(firstFrame))
                     {
-                        WriteExportLine(channel.HostTime, channel.HostTimeFreq, channel, channel.ControlSignals, ObjectType.Control, sbChannels);
+                        WriteExportLine(channel.HostTime, channel.HostTimeFreq, channel, channel.ControlSignals, ObjectType.CONTROL, sbChannels);
                     }
 
                 }
@@ -961,7 +961,7 @@ namespace SmartFrame.Modules.View.CSVExport
                                 {
                                     targetObjectTime = new Tuple<long, long>(0, 0);
                                 }
-                                WriteExportLine(targetObjectTime.Item1, targetObjectTime.Item2, channel, item, ObjectType.ObjectList, sbChannels);
+                                WriteExportLine(targetObjectTime.Item1, targetObjectTime.Item2, channel, item, ObjectType.TARGET, sbChannels);
                                 jj++;
                             }
                         }
@@ -1007,7 +1007,7 @@ namespace SmartFrame.Modules.View.CSVExport
             // the incoming list. If every column would be the empty value, no line is written.
             if (UpdateChannelsBuilder(data.ChannelList))
             {
-                WriteExportLine(data.ChannelHostTime, data.ChannelHostTimeFreq, channel, data.ChannelList, ObjectType.Channel, sbChannels);
+                WriteExportLine(data.ChannelHostTime, data.ChannelHostTimeFreq, channel, data.ChannelList, ObjectType.CHANNEL, sbChannels);
             }
         }
 
@@ -1039,7 +1039,7 @@ namespace SmartFrame.Modules.View.CSVExport
                         {
                             if (entry2.Value is double)
                             {
-                                if (DataType.Float64 == entry2.DataType)
+                                if (DataType.SP_IEEE754DOUBLE == entry2.DataType)
                                 {
                                     sbChannels.Append(System.Convert.ToDouble(entry2.Value).ToString(System.Globalization.CultureInfo.InvariantCulture));
                                 }
@@ -1100,7 +1100,7 @@ namespace SmartFrame.Modules.View.CSVExport
             {
                 // Control and object-list lines put the position of the sensor in the settings
                 // grid here, while channel lines put the sensor's SensorNr.
-                if (messageType != ObjectType.Channel)
+                if (messageType != ObjectType.CHANNEL)
                 {
                     sbExportLine.Append(exportHelper.ExportSensorNumbers[sensor.SensorName]);
                 }
@@ -1132,7 +1132,7 @@ namespace SmartFrame.Modules.View.CSVExport
                             {
                                 if (signal.Value is double)
                                 {
-                                    if (DataType.Float64 == signal.DataType)
+                                    if (DataType.SP_IEEE754DOUBLE == signal.DataType)
                                     {
                                         sbExportLine.Append(System.Convert.ToDouble(signal.Value).ToString(System.Globalization.CultureInfo.InvariantCulture));
                                     }
@@ -1154,7 +1154,7 @@ namespace SmartFrame.Modules.View.CSVExport
                         sbExportLine.Append(exportHelper.ExportSensors[sensorName][0]);
                     }
                 }
-                if (messageType != ObjectType.ObjectList || (messageType == ObjectType.ObjectList && sensor.SensorName != sensorName))
+                if (messageType != ObjectType.TARGET || (messageType == ObjectType.TARGET && sensor.SensorName != sensorName))
                 {
                     sbExportLine.Append(exportHelper.ExportSensors[sensorName][1]);
                 }
@@ -1182,7 +1182,7 @@ namespace SmartFrame.Modules.View.CSVExport
                                 {
                                     if (signal.Value is double)
                                     {
-                                        if (DataType.Float64 == signal.DataType)
+                                        if (DataType.SP_IEEE754DOUBLE == signal.DataType)
                                         {
                                             sbExportLine.Append(System.Convert.ToDouble(signal.Value).ToString(System.Globalization.CultureInfo.InvariantCulture));
                                         }

@@ -80,7 +80,7 @@ namespace SmartFrame.Modules.View.CSVExport
             this.tsmiList = new List<ToolStripMenuItem>();
 
             ToolStripMenuItem tsmiDisplay = new ToolStripMenuItem();
-            tsmiDisplay.Tag = new SF.MenuItemHandling(SF.MenuSwitch.DataViewModules, SF.MenuSwitch.DataExportModules);
+            tsmiDisplay.Tag = new SF.MenuItemHandling(SF.MenuSwitch.View, SF.MenuSwitch.ViewInterpreted);
             this.tsmiList.Add(tsmiDisplay);
         }
         void commandInterface_GotNewDataEvent(object sender, SFIO.DataEventArgs e)
@@ -120,7 +120,7 @@ namespace SmartFrame.Modules.View.CSVExport
 
                     this.form.NewCANFile(newCommand.Parameters[0]);
                     break;
-                case SFIO.SFCommandSwitch.StartExport:
+                case SFIO.SFCommandSwitch.DataReceived:
                     // Two parameter layouts are accepted, (Sensor, signal list) or (interpreted
                     // data, Sensor); any other layout starts no export.
                     if (newCommand.ValidateParameter(typeof(SFCAN.Sensor), typeof(List<SFCAN.Signal>)))
@@ -128,7 +128,7 @@ namespace SmartFrame.Modules.View.CSVExport
                     else if (newCommand.ValidateParameter(typeof(SFCAN.InterpretedCANData),typeof(SFCAN.Sensor)))
                         this.form.DoExport(newCommand.Parameters[0] as SFCAN.InterpretedCANData, newCommand.Parameters[1] as SFCAN.Sensor);
                     break;
-                case SFIO.SFCommandSwitch.SetCSDFileName:
+                case SFIO.SFCommandSwitch.SetCANSpecIDMapping:
                     // Unlike the other file-name commands, this one expects interpreted CAN data
                     // rather than a path string.
                     if (newCommand.Parameters.Count < 1 || !(newCommand.Parameters[0] is SFCAN.InterpretedCANData))

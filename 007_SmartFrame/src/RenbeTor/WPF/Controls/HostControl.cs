@@ -97,7 +97,7 @@ namespace SmartFrame.WPF.Controls {
             // for null.
             Rectangle rectTemp = new Rectangle(locationTemp, this.ClientRectangle.Size);
             this.Location = RectCalc.getLocation(rectTemp, this.Parent.ClientRectangle,
-                RectCalc.RectPos.topCenter|RectCalc.RectPos.bottomCenter);
+                RectCalc.RectPos.Top|RectCalc.RectPos.Bottom);
         }
 
         void parentResized_EventHandler(object sender, EventArgs e) {

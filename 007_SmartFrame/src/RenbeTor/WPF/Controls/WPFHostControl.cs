@@ -234,7 +234,7 @@ namespace SmartFrame.WPF.Controls
             this.Location = SmartFrame.Generic.RectCalc.getLocation(
                 new Rectangle(locationTemp, this.ClientRectangle.Size),
                 this.Parent.ClientRectangle,
-                SmartFrame.Generic.RectCalc.RectPos.unten_mitte);
+                SmartFrame.Generic.RectCalc.RectPos.Bottom);
             // Only user moves are stored, so resize handlers return to the last spot the user
             // chose and never to a computed one.
             if (isUser == true)

@@ -22,7 +22,7 @@ namespace SmartFrame.WPF.Controls
     public enum CellStyles { Rectangle,Circle, /* part 009 */ Colored };
 
     public enum RelayMatrixFunc { Idle, Clear, Default, ShiftLeft, ShiftRight };
-    public enum DefaultRelayMatrixMapping { ALL_FALSE, ALL_TRUE, DIAGONAL, FIRST_ROW, /* part 009 */ ONLY_SENSOR_SYNC, Modulo, Automatic = DIAGONAL };
+    public enum DefaultRelayMatrixMapping { ALL_FALSE, ALL_TRUE, DIAGONAL, FIRST_ROW, /* part 009 */ ONLY_SENSOR_SYNC, Modulo };
 
     public enum TextStyles { Normal, Error, Debug, /* part 009 */ StandardMissingInformation };
 
@@ -49,9 +49,7 @@ namespace SmartFrame.WPF.Controls
         COMMUNICATION_SMARTCORE,
         MOVE_UP,
         MOVE_DOWN,
-        COMMUNICATION_SUSPENDED,
-        // Name the 3D position view (part 035) uses.
-        NA = NOT_AVAILABLE
+        COMMUNICATION_SUSPENDED
     };
 
     /// <summary>

@@ -383,14 +383,14 @@ namespace SmartFrame.WPF.Controls
         private void RedoBtn_Click(object sender, RoutedEventArgs e)
         {
             AppHelpers.StartWait();
-            RaiseUndoRedoEvent(UndoRedoEventArgs.UndoRedoCommands.Redo, "Wizard btnRedo clicked");
+            RaiseUndoRedoEvent(UndoRedoEventArgs.UndoRedoCommands.REDO, "Wizard btnRedo clicked");
             AppHelpers.EndWait();
         }
 
         private void UndoBtn_Click(object sender, RoutedEventArgs e)
         {
             AppHelpers.StartWait();
-            RaiseUndoRedoEvent(UndoRedoEventArgs.UndoRedoCommands.Undo, "Wizard btnUndo clicked");
+            RaiseUndoRedoEvent(UndoRedoEventArgs.UndoRedoCommands.UNDO, "Wizard btnUndo clicked");
             AppHelpers.EndWait();
         }
 
@@ -858,7 +858,7 @@ namespace SmartFrame.WPF.Controls
             int steps = (int)(e.OriginalSource as MenuItem).Tag;
             if (steps == -1) return;
             // Both context menus share this handler, so the sender decides the direction.
-            UndoRedoEventArgs.UndoRedoCommands command = (sender == cmUndo) ? UndoRedoEventArgs.UndoRedoCommands.UndoSteps : UndoRedoEventArgs.UndoRedoCommands.RedoSteps;
+            UndoRedoEventArgs.UndoRedoCommands command = (sender == cmUndo) ? UndoRedoEventArgs.UndoRedoCommands.UNDO_MULTIPLE : UndoRedoEventArgs.UndoRedoCommands.REDO_MULTIPLE;
 
             RaiseUndoRedoEvent(command, "Wizard Button ContextMenu clicked", steps + 1);
         }

@@ -27,13 +27,13 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
         }
 
         /// <summary>
-        /// Connection state of the device; it defaults to ConnectionState.None.
+        /// Connection state of the device; it defaults to ConnectionState.NONE.
         /// </summary>
         public static readonly DependencyProperty StateProperty = DependencyProperty.Register(
             "State",
             typeof(ConnectionState),
             typeof(CommunicationDeviceStatus),
-            new PropertyMetadata(ConnectionState.None));
+            new PropertyMetadata(ConnectionState.NONE));
 
         public ConnectionState State
         {

@@ -2029,7 +2029,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                                ? string.Format(Properties.Resources.str_ShowHelp_VideoFileNotFound, (e.GetException() as System.IO.FileNotFoundException).FileName)
                                : e.GetException().Message;
 
-            ErrorManager.Instance.HandleError(messageText, SwitchLevel.MessageBox);
+            ErrorManager.Instance.HandleError(messageText, SwitchLevel.Error);
         }
 
 
@@ -2352,7 +2352,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
             }
             catch (Exception ex)
             {
-                LogManager.Instance.AddLogEntry("OnStartAutoDetectClicked() failed!\n" + ex.Message, SwitchLevel.MessageBox, null, false);
+                LogManager.Instance.AddLogEntry("OnStartAutoDetectClicked() failed!\n" + ex.Message, SwitchLevel.Error, null, false);
             }
         }
 
@@ -3482,7 +3482,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                 {SensorBeamTypes.FCC_Wide_24_76, new List<UnitItem>() },
 
                 // fake nodes
-                {SensorBeamTypes.Undefinited, new List<UnitItem>() }
+                {SensorBeamTypes.Unknown, new List<UnitItem>() }
             };
 
             foreach (var u in Units.Keys)
@@ -3516,7 +3516,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                 if (typed.ContainsKey(type))
                     typed[type].Add(u);
                 else
-                    typed[SensorBeamTypes.Undefinited].Add(u);
+                    typed[SensorBeamTypes.Unknown].Add(u);
             }
 
             ActionUtil.Action a24ButFCC = IsSensorSetAllowedBand24ButFCC(Units, typed, Restrictions);
@@ -3646,7 +3646,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                 {SensorBeamTypes.Extended_76, new List<UnitItem>() },
 
                 // fake nodes
-                {SensorBeamTypes.Undefinited, new List<UnitItem>() }
+                {SensorBeamTypes.Unknown, new List<UnitItem>() }
             };
 
             foreach (var u in Units.Keys)
@@ -3656,7 +3656,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                 if (typed.ContainsKey(type))
                     typed[type].Add(u);
                 else
-                    typed[SensorBeamTypes.Undefinited].Add(u);
+                    typed[SensorBeamTypes.Unknown].Add(u);
             }
 
             // Limits for the 76 GHz region are at most two Extended_76 units and at most eight

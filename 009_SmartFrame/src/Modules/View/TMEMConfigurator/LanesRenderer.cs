@@ -171,7 +171,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                         PointF splP = PointCalc.getPointF(middle - normal);
                         PointF splN = PointCalc.getPointF(middle + normal);
 
-                        Line2D moveLine = new Line2D(LineTypes.Lane, ArrowLineTypes.None, Settings.LaneColor, 0.75F, splP, splN); // make the marker line
+                        Line2D moveLine = new Line2D(LineTypes.Lane, ArrowLineTypes.NoArrows, Settings.LaneColor, 0.75F, splP, splN); // make the marker line
                         lineList.Add(moveLine);
                         if (needsUnit)
                         {

@@ -56,8 +56,8 @@ namespace SmartFrame.Modules.View.TMEMConfigurator {
 
       // The extents are in metres. They are converted to the user's short-distance unit before
       // rounding, so the bar shows round numbers in that unit.
-      conversion_scale_X = (float)HMIUnitConverter.convertLengthValue(conversion_scale_X, HMIUnitConverter.LengthUnits.m, ((ShortDistanceTypeConverter)HMIUnitConverter.distanceConverter).Unit);
-      conversion_scale_Y = (float)HMIUnitConverter.convertLengthValue(conversion_scale_Y, HMIUnitConverter.LengthUnits.m, ((ShortDistanceTypeConverter)HMIUnitConverter.distanceConverter).Unit);
+      conversion_scale_X = (float)HMIUnitConverter.convertLengthValue(conversion_scale_X, HMIUnitConverter.LengthUnits.Metre, ((ShortDistanceTypeConverter)HMIUnitConverter.distanceConverter).Unit);
+      conversion_scale_Y = (float)HMIUnitConverter.convertLengthValue(conversion_scale_Y, HMIUnitConverter.LengthUnits.Metre, ((ShortDistanceTypeConverter)HMIUnitConverter.distanceConverter).Unit);
 
       float conv_scale_Height = (float)Math.Sqrt(currentView.cameraUpVector.X * conversion_scale_X / Height * currentView.cameraUpVector.X * conversion_scale_X / Height + currentView.cameraUpVector.Y * conversion_scale_X / Width * currentView.cameraUpVector.Y * conversion_scale_X / Width);
       float conv_scale_Width = (float)Math.Sqrt(currentView.cameraUpVector.X * conversion_scale_Y / Width * currentView.cameraUpVector.X * conversion_scale_Y / Width + currentView.cameraUpVector.Y * conversion_scale_Y / Height * currentView.cameraUpVector.Y * conversion_scale_Y / Height);
@@ -88,10 +88,10 @@ namespace SmartFrame.Modules.View.TMEMConfigurator {
       // than add to it.
       lineList.Clear();
 
-      Line2D unitLine1 = new Line2D(LineTypes.ScaleDrawing, ArrowLineTypes.Normal);
-      Line2D unitLine2 = new Line2D(LineTypes.ScaleDrawing, ArrowLineTypes.Normal);
-      Line2D unitLine3 = new Line2D(LineTypes.ScaleDrawing, ArrowLineTypes.Normal);
-      Line2D unitLine4 = new Line2D(LineTypes.ScaleDrawing, ArrowLineTypes.Normal);
+      Line2D unitLine1 = new Line2D(LineTypes.ScaleDrawing, ArrowLineTypes.NoArrows);
+      Line2D unitLine2 = new Line2D(LineTypes.ScaleDrawing, ArrowLineTypes.NoArrows);
+      Line2D unitLine3 = new Line2D(LineTypes.ScaleDrawing, ArrowLineTypes.NoArrows);
+      Line2D unitLine4 = new Line2D(LineTypes.ScaleDrawing, ArrowLineTypes.NoArrows);
       unitLine3.StartPoint = new PointF(end2d.X, end2d.Y);
       // Each axis is drawn as two segments meeting at its midpoint.
       unitLine3.EndPoint = new PointF(end2d.X, end2d.Y + (end2d2.Y - end2d.Y) / 2.0f);

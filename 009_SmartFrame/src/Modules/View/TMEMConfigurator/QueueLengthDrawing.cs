@@ -147,8 +147,8 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
             var LP = VectorCalc.getParallel(P, width);
             var RP = VectorCalc.getParallel(P, -width);
 
-            Line2D.AddLine2D(LP, LineTypes.TriggerPoint, ArrowLineTypes.None, color, 8, list);
-            Line2D.AddLine2D(RP, LineTypes.TriggerPoint, ArrowLineTypes.None, color, 8, list);
+            Line2D.AddLine2D(LP, LineTypes.TriggerPoint, ArrowLineTypes.NoArrows, color, 8, list);
+            Line2D.AddLine2D(RP, LineTypes.TriggerPoint, ArrowLineTypes.NoArrows, color, 8, list);
 
             int idx = P.Length - 1;
             // Closes the far end of the bar between the two side lines.

@@ -20,7 +20,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
     {
         #region SVS Protocol
 
-        private SensorBeamTypes detectedAntenna = SensorBeamTypes.undefined;
+        private SensorBeamTypes detectedAntenna = SensorBeamTypes.Unknown;
         /// <summary>
         /// FUM: Gibt die aktuell detektierte Antennen-Version des HSS-Sensors im Testprotokoll wieder.
         /// QS: Zeigt die vom Gerät gemeldete Antennen-Version des HSS-Sensors an.
@@ -462,7 +462,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
 
             // The beam type is adjusted by the detected power, so the result depends on
             // DetectedDBM already being known.
-            if (HWInfos.beamType != SensorBeamTypes.undefined)
+            if (HWInfos.beamType != SensorBeamTypes.Unknown)
                 DetectedAntenna = HWInfos.AdjustedBeamType(DetectedDBM);
 
             // Zero fields in the message leave previously detected serials untouched.
@@ -475,7 +475,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
             if (HWInfos.hwSer != 0)
                 DeviceSerial = HWInfos.hwSer;
 
-            if (HWInfos.unitType != UnitType.NONE)
+            if (HWInfos.unitType != UnitType.Unknown)
             {
                 DetectedUnitType = HWInfos.unitType;
             }
@@ -553,7 +553,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                 if (Unit.HasCoProcessor(DetectedUnitType) && DetectedCoProcessorID == -1)
                     return false; //Need Coproc-ID
 
-                if (DetectedAntenna == SensorBeamTypes.undefined)
+                if (DetectedAntenna == SensorBeamTypes.Unknown)
                     return false; //Need beamtype
 
                 if (DetectedDBM == 0)
@@ -586,7 +586,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                 appendixList.Add(Resources.str_CoProcessor_ID);
 
             //Important for QS
-            if (DetectedAntenna == SensorBeamTypes.undefined)
+            if (DetectedAntenna == SensorBeamTypes.Unknown)
                 appendixList.Add(Resources.str_BeamType);
 
             if (DetectedDBM == 0)

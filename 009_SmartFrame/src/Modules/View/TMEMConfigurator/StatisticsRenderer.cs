@@ -399,7 +399,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                     {
                         case StatisticItems.Volume: val = InterpretedCANData.GetSignalValue(targetSignals, "Volume_Count"); break;
                         case StatisticItems.Occupancy: val = InterpretedCANData.GetSignalValue(targetSignals, "Occupancy"); break;
-                        case StatisticItems.AverageSpeed: val = InterpretedCANData.GetSignalValue(targetSignals, "AverageSpeed"); break;
+                        case StatisticItems.AvgSpeed: val = InterpretedCANData.GetSignalValue(targetSignals, "AverageSpeed"); break;
                         case StatisticItems.Speed85Percentile: val = InterpretedCANData.GetSignalValue(targetSignals, "85th_speed", "85th_perc_Speed"); break;
                         case StatisticItems.Headway: val = InterpretedCANData.GetSignalValue(targetSignals, "Headway"); break;
                         case StatisticItems.Gap: val = InterpretedCANData.GetSignalValue(targetSignals, "Gap"); break;
@@ -800,7 +800,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
             }
             if (CalcUtil.IsMaskSet(visibleFeatures, 2))
             {
-                visibleColumns.Add(StatisticItems.AverageSpeed);
+                visibleColumns.Add(StatisticItems.AvgSpeed);
             }
             if (CalcUtil.IsMaskSet(visibleFeatures, 32))
             {
@@ -1026,7 +1026,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                 return;
             }
             // A negative UseKPH means m/s, 1 means km/h, and any other value means mph.
-            HMIUnitConverter.SpeedUnits kmh = (0 > Data.UseKPH) ? HMIUnitConverter.SpeedUnits.MpS : ((1 == Data.UseKPH) ? HMIUnitConverter.SpeedUnits.KmH : HMIUnitConverter.SpeedUnits.MpH);
+            HMIUnitConverter.SpeedUnits kmh = (0 > Data.UseKPH) ? HMIUnitConverter.SpeedUnits.MeterSecond : ((1 == Data.UseKPH) ? HMIUnitConverter.SpeedUnits.KiloMeterHour : HMIUnitConverter.SpeedUnits.MilesPerHour);
             int columnIdx = 0;
             for (int vehicleClass = 0; vehicleClass < Data.NrClasses; vehicleClass++)
             {
@@ -1051,14 +1051,14 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                             // Each speed row gets its label, with the current display unit, once
                             // per class pass. Speeds are converted from the frame's unit into that
                             // display unit.
-                            if ((false == isDisplaySpeedOrAvgSpeed && item == StatisticItems.AverageSpeed) ||
+                            if ((false == isDisplaySpeedOrAvgSpeed && item == StatisticItems.AvgSpeed) ||
                                 (false == isDisplayPercentile && item == StatisticItems.Speed85Percentile))
                             {
 
-                                string label = (item == StatisticItems.AverageSpeed) ? SmartFrameConfigurator.Properties.Resources.stringStatisticItemsAvgSpeed : SmartFrameConfigurator.Properties.Resources.stringStatisticItemsSpeed85Percentile;
+                                string label = (item == StatisticItems.AvgSpeed) ? SmartFrameConfigurator.Properties.Resources.stringStatisticItemsAvgSpeed : SmartFrameConfigurator.Properties.Resources.stringStatisticItemsSpeed85Percentile;
                                 label = label + " " + HMIUnitConverter.speedHourConverter.UnitText;
                                 rC.UpdateCellValue(0, rowIdx, label);
-                                if(item == StatisticItems.AverageSpeed)
+                                if(item == StatisticItems.AvgSpeed)
                                 {
                                     isDisplaySpeedOrAvgSpeed = true;
                                 }
@@ -1067,7 +1067,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                                     isDisplayPercentile = true;
                                 }
                             }
-                            if (item == StatisticItems.AverageSpeed || item == StatisticItems.Speed85Percentile)
+                            if (item == StatisticItems.AvgSpeed || item == StatisticItems.Speed85Percentile)
                             {
                                 double speed = Convert.ToDouble(statisticsData[vehicleClass, iLane, iMeasLine, (int)item]);
                                 rC.UpdateCellValue(1 + columnIdx, rowIdx, HMIUnitConverter.convertSpeedValue(speed, kmh, HMIUnitConverter.speedHourConverter.Unit));

@@ -502,8 +502,8 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
 			// None, so a sensor that is added or removed also forces a beam recalculation.
 			for ( int i = 0 ; i < Math.Max( oldSensorBeamTypes.Count , settings.SensorDrawing.Count ) ; i++ )
 			{
-				var t1 = oldSensorBeamTypes.Count > i ? oldSensorBeamTypes[i] : SensorBeamTypes.None;
-				var t2 = settings.SensorDrawing.Count > i ? settings.SensorDrawing[i].SensorBeamType : SensorBeamTypes.None;
+				var t1 = oldSensorBeamTypes.Count > i ? oldSensorBeamTypes[i] : SensorBeamTypes.NONE;
+				var t2 = settings.SensorDrawing.Count > i ? settings.SensorDrawing[i].SensorBeamType : SensorBeamTypes.NONE;
 				if ( t2 != t1 )
 				{
 					MDXControl.ForceRecalculateSensorBeam( i , true );
@@ -531,7 +531,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
 		{
 			foreach ( SensorDrawingSettings setting in settings.SensorDrawing )
 			{
-				setting.SensorBeamType = SensorBeamTypes.None;
+				setting.SensorBeamType = SensorBeamTypes.NONE;
 				setting.BeamAngle = 0;
 			}
 			// Sensor numbers at or beyond the drawing list size are skipped, so only sensors that
@@ -560,7 +560,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
 			base.HandleUMRRSensor( iSensor , sensor );
 			settings.SensorDrawing[iSensor].BeamAngle = 0;
 			settings.SensorDrawing[iSensor].BeamLength = 0;
-			settings.SensorDrawing[iSensor].SensorBeamType = SensorBeamTypes.None;
+			settings.SensorDrawing[iSensor].SensorBeamType = SensorBeamTypes.NONE;
 			settings.SensorDrawing[iSensor].ShowSensorNumber = false;
 			settings.SensorDrawing[iSensor].ShowSensorName = false;
 			settings.SensorDrawing[iSensor].ShowVelocityVector = true;
@@ -597,7 +597,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
 			settings.SensorDrawing[iSensor].CustomNumberSettings.NumberColor = settings.SensorDrawing[iSensor].TargetColor;
 			settings.SensorDrawing[iSensor].CustomNumberSettings.ShowNumber = settings.ShowSpeedAtObjects;
 			settings.SensorDrawing[iSensor].CustomNumberSettings.NumberFont = settings.SensorDrawing[iSensor].ObjectNumberSettings.NumberFont;
-			settings.SensorDrawing[iSensor].SensorBeamType = SensorBeamTypes.None;
+			settings.SensorDrawing[iSensor].SensorBeamType = SensorBeamTypes.NONE;
 			settings.addNewSensor( iSensor , sensor , false ); // add to settings if not present
 		}
 
@@ -616,7 +616,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
 			settings.SensorDrawing[iSensor].ShowVelocityVector = false;
 			settings.SensorDrawing[iSensor].BeamLength = 0;
 			settings.SensorDrawing[iSensor].DrawTargets = false;
-			settings.SensorDrawing[iSensor].SensorBeamType = SensorBeamTypes.None;
+			settings.SensorDrawing[iSensor].SensorBeamType = SensorBeamTypes.NONE;
 			settings.SensorDrawing[iSensor].ShowSensorName = false;
 			settings.SensorDrawing[iSensor].ShowSensorNumber = false;
 			ResetSensorName( iSensor );

@@ -108,7 +108,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                         // can be written back when the page is left. A result that is still -1,
                         // null or not an int means no usable reply came, and the device is then
                         // left untouched.
-                        Master.BatchHelper.SendSingleUATQuery(deviceBUS, sensor.CoProcessorID, 260, 0x25, 0, ReadWriteModes.Read, ref o);
+                        Master.BatchHelper.SendSingleUATQuery(deviceBUS, sensor.CoProcessorID, 260, 0x25, 0, ReadWriteModes.ReadOnly, ref o);
                         Thread.Sleep(100); // Give some time to the transaction
 
                         if (o != null && o is int && (int)o != -1)
@@ -135,7 +135,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                             object o = -1;
                             // TMIB units use their DeviceID where sensors use CoProcessorID; the
                             // read, save and write steps are the same as for sensors.
-                            Master.BatchHelper.SendSingleUATQuery(deviceBUS, (int)realTmib.DeviceID, 260, 0x25, 0, ReadWriteModes.Read, ref o);
+                            Master.BatchHelper.SendSingleUATQuery(deviceBUS, (int)realTmib.DeviceID, 260, 0x25, 0, ReadWriteModes.ReadOnly, ref o);
                             Thread.Sleep(100); // Give some time to the transaction
 
                             if (o != null && o is int && (int)o != -1)
@@ -443,7 +443,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                     device.IsAliveTimeout == -1 && device.TimeOutRequestActive == false)
                 {
                     device.TimeOutRequestActive = true;
-                    var commandEvent = new SingleUATCommandEventArgs(device.CoProcessorID, device.BusNr, 260, 0x26, 1, ReadWriteModes.Read, false);
+                    var commandEvent = new SingleUATCommandEventArgs(device.CoProcessorID, device.BusNr, 260, 0x26, 1, ReadWriteModes.ReadOnly, false);
                     commandEvent.HandleCommandResult += (o) =>
                     {
                         try

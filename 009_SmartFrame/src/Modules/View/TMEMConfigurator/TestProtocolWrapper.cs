@@ -41,7 +41,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                 SetErrorState(detectedDeviceID != -1 && detectedDeviceID != DeviceID, DeviceErrorStates.WrongID);
                 NotifyPropertyChanged(nameof(DetectedDeviceID)); } }
 
-        private UnitType detectedUnitType = UnitType.undefined;
+        private UnitType detectedUnitType = UnitType.Unknown;
         public UnitType DetectedUnitType { get { return detectedUnitType; } set { if (detectedUnitType != value) { detectedUnitType = value; NotifyPropertyChanged(nameof(DetectedUnitType)); } } }
 
         private int bus = -1;
@@ -133,7 +133,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                 errors.Add(Properties.Resources.str_Device_ID);
             if (DetectedBus == -1)
                 errors.Add(Properties.Resources.str_Bus);
-            if (DetectedUnitType == UnitType.undefined)
+            if (DetectedUnitType == UnitType.Unknown)
                 errors.Add(Properties.Resources.str_Type);
             if (DeviceSerial == 0)
                 errors.Add(Properties.Resources.str_Serial);
@@ -146,7 +146,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
 
         public virtual bool IDsMatch { get { return DeviceID == DetectedDeviceID; } }
 
-        public virtual bool IsDetectionComplete { get { return HasValidConnection && DetectedUnitType != UnitType.undefined && DeviceSerial != 0; } }
+        public virtual bool IsDetectionComplete { get { return HasValidConnection && DetectedUnitType != UnitType.Unknown && DeviceSerial != 0; } }
 
         public bool HasValidConnection { get { return DetectedDeviceID != -1 && DetectedBus != -1; } }
 
@@ -264,7 +264,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
             SetErrorState(TMIBStatus.IsInternalFirmwareVersion, DeviceErrorStates.WrongFirmware);
             // A type already known (Moxa, channel constructor or V2 info) is kept over the type
             // from the status.
-            if (DetectedUnitType == UnitType.undefined)
+            if (DetectedUnitType == UnitType.Unknown)
                 DetectedUnitType = TMIBStatus.UnitType;
 
         }
@@ -279,7 +279,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
         private void UpdateTMIBv2Infos()
         {
             // The first V2 info types an undefined device as ADMIndAdapter.
-            if (DetectedUnitType == UnitType.undefined)
+            if (DetectedUnitType == UnitType.Unknown)
                 DetectedUnitType = UnitType.ADMIndAdapter;
 
             UpdateLastReceivedV2InfoTick();

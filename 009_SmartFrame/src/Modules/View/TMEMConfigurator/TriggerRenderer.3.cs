@@ -142,11 +142,11 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
             var LP = VectorCalc.getParallel(P, cWidth);
             var RP = VectorCalc.getParallel(P, -cWidth);
 
-            Line2D.AddLine2D(LP, LineTypes.TriggerPoint, ArrowLineTypes.None, this.color, 2, list);
-            Line2D.AddLine2D(RP, LineTypes.TriggerPoint, ArrowLineTypes.None, this.color, 2, list);
+            Line2D.AddLine2D(LP, LineTypes.TriggerPoint, ArrowLineTypes.NoArrows, this.color, 2, list);
+            Line2D.AddLine2D(RP, LineTypes.TriggerPoint, ArrowLineTypes.NoArrows, this.color, 2, list);
             // The two crossings draw the diagonals of the frame between the side lines.
-            Line2D.AddLine2D(VectorCalc.getCrossing(RP, LP), LineTypes.TriggerPoint, ArrowLineTypes.None, this.color, 1, list);
-            Line2D.AddLine2D(VectorCalc.getCrossing(LP, RP), LineTypes.TriggerPoint, ArrowLineTypes.None, this.color, 1, list);
+            Line2D.AddLine2D(VectorCalc.getCrossing(RP, LP), LineTypes.TriggerPoint, ArrowLineTypes.NoArrows, this.color, 1, list);
+            Line2D.AddLine2D(VectorCalc.getCrossing(LP, RP), LineTypes.TriggerPoint, ArrowLineTypes.NoArrows, this.color, 1, list);
             list.Add(new Line2D(LineTypes.TriggerPoint, RP[0].getPointF(), LP[0].getPointF(), this.color) { Width = 2 }); 
             int idx = P.Length - 1;
             list.Add(new Line2D(LineTypes.TriggerPoint, RP[idx].getPointF(), LP[idx].getPointF(), this.color) { Width = 2 }); 

@@ -357,7 +357,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                         case App.Settings.Module.View.TMConfiguratorSettings.UnitsOfLength.Meter:
                             SmartFrame.App.Manager.SettingsManager.Instance.AppSettings.GlobalUnitSettings.GlobalLengthUnit = SmartFrame.App.Settings.Module.App.LengthUnit.Meter;
                             break;
-                        case App.Settings.Module.View.TMConfiguratorSettings.UnitsOfLength.Feet:
+                        case App.Settings.Module.View.TMConfiguratorSettings.UnitsOfLength.Foot:
                             SmartFrame.App.Manager.SettingsManager.Instance.AppSettings.GlobalUnitSettings.GlobalLengthUnit = SmartFrame.App.Settings.Module.App.LengthUnit.Feet;
                             break;
                         case App.Settings.Module.View.TMConfiguratorSettings.UnitsOfLength.Default:
@@ -447,7 +447,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                         settings.UnitOfLength = App.Settings.Module.View.TMConfiguratorSettings.UnitsOfLength.Meter;
                         break;
                     case SmartFrame.App.Settings.Module.App.LengthUnit.Feet:
-                        settings.UnitOfLength = App.Settings.Module.View.TMConfiguratorSettings.UnitsOfLength.Feet;
+                        settings.UnitOfLength = App.Settings.Module.View.TMConfiguratorSettings.UnitsOfLength.Foot;
                         break;
                     case SmartFrame.App.Settings.Module.App.LengthUnit.Default:
                         settings.UnitOfLength = App.Settings.Module.View.TMConfiguratorSettings.UnitsOfLength.Default;

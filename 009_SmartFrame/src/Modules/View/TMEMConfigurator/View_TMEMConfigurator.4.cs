@@ -321,7 +321,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator {
             int RS485ID = sRS485ID.Equals(string.Empty) ? 0 : Unit.DeviceID(sRS485ID);
             int CanID = 0;
             // initialize default value.
-            CommunicationType communicationType = CommunicationType.NONE;
+            CommunicationType communicationType = CommunicationType.UNDEFINED;
             UnitType sensorType = UnitType.NonSpecified;
             UnitType tmibType = UnitType.NonSpecified;
 
@@ -514,13 +514,13 @@ namespace SmartFrame.Modules.View.TMEMConfigurator {
             }
             if (UndoRedoCaretaker != null) {
                switch (args.Command) {
-                  case UndoRedoEventArgs.UndoRedoCommands.Undo:
+                  case UndoRedoEventArgs.UndoRedoCommands.UNDO:
                      UndoRedoCaretaker.Undo();
                      break;
                   case UndoRedoEventArgs.UndoRedoCommands.UNDO_MULTIPLE:
                      UndoRedoCaretaker.UndoMultiple(args.Steps);
                      break;
-                  case UndoRedoEventArgs.UndoRedoCommands.Redo:
+                  case UndoRedoEventArgs.UndoRedoCommands.REDO:
                      UndoRedoCaretaker.Redo();
                      break;
                   case UndoRedoEventArgs.UndoRedoCommands.REDO_MULTIPLE:

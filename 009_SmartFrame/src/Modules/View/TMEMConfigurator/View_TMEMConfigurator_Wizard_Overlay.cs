@@ -486,7 +486,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                         }
                         catch
                         {
-                            ErrorManager.Instance.HandleError(Modules.View.TargetDraw.Properties.Resources.BGI_InvalidFormat, SwitchLevel.MessageBox);
+                            ErrorManager.Instance.HandleError(Modules.View.TargetDraw.Properties.Resources.BGI_InvalidFormat, SwitchLevel.Error);
                         }
                     }
                 }

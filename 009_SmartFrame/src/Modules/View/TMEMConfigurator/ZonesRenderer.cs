@@ -84,8 +84,8 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
             // Zones with a lane number above 0 get a thicker outline.
             float w = zs.Lane > 0 ? 3f : 2f;
 
-            Line2D.AddLine2D(LP, LineTypes.Loop, ArrowLineTypes.None, c, w, list);
-            Line2D.AddLine2D(RP, LineTypes.Loop, ArrowLineTypes.None, c, w, list);
+            Line2D.AddLine2D(LP, LineTypes.Loop, ArrowLineTypes.NoArrows, c, w, list);
+            Line2D.AddLine2D(RP, LineTypes.Loop, ArrowLineTypes.NoArrows, c, w, list);
 
             list.Add(new Line2D(LineTypes.Loop, RP[0].getPointF(), LP[0].getPointF(), c) { Width = w });
 

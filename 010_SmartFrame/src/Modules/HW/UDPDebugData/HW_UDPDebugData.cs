@@ -402,7 +402,7 @@ namespace SmartFrame.Modules.HW.UDPDebugData
                                 continue;
                             }
                             break;
-                        case UDPDebugDataSettings.Protocol.SMSDebugData:
+                        case UDPDebugDataSettings.Protocol.RALBETODebugData:
                             oldSM = true;
                             break;
                         default:
@@ -739,7 +739,7 @@ namespace SmartFrame.Modules.HW.UDPDebugData
 
         private void UpdateCycles(DETECTION_INPUT di, UDPDebugDataSettings.Protocol protocol)
         {
-            if (protocol == UDPDebugDataSettings.Protocol.SMSDebugData)
+            if (protocol == UDPDebugDataSettings.Protocol.RALBETODebugData)
             {
                 Int64 newNb = Convert.ToInt64(BlockDescriptor.getFrameCounter(di.u16_datablock));
                 // A negative CurrentFrameNb means no frame yet, so the first frame adds no cycle.
@@ -856,12 +856,12 @@ namespace SmartFrame.Modules.HW.UDPDebugData
                 }
                 else if (currentStatus == UDPDebugDataStates.Wait || currentStatus == UDPDebugDataStates.ConnectionOK)
                 {
-                    HWStatusData.State = ConnectionState.Disconnected;
+                    HWStatusData.State = ConnectionState.NONE;
                     HWStatusData.Message = currentStatus.ToString();
                 }
                 else if (currentStatus == UDPDebugDataStates.GettingData)
                 {
-                    HWStatusData.State = ConnectionState.Connected;
+                    HWStatusData.State = ConnectionState.OPEN;
                     HWStatusData.Message = String.Empty;
                     UpdateRate(TotalBytes);
                 }
@@ -899,7 +899,7 @@ namespace SmartFrame.Modules.HW.UDPDebugData
         }
         public override void StartMonitoring()
         {
-            umrrDataOutput.RaiseNewDataEvent(new DataEventArgs(0, SyncType.HWData));
+            umrrDataOutput.RaiseNewDataEvent(new DataEventArgs(0, SyncType.StartMonitoring));
             currentStatus = UDPDebugDataStates.StartDataAquistion;
             RunBGW();
         }

@@ -90,7 +90,7 @@ namespace SmartFrame.Modules.HW.UDPDebugData
                         case UDPDebugDataSettings.Protocol.SFDebugV2:
                             retVal = CopySFDebugV2Data(currentDataMessage, receivedBytes);
                             break;
-                        case UDPDebugDataSettings.Protocol.SMSDebugData:
+                        case UDPDebugDataSettings.Protocol.RALBETODebugData:
                             retVal = CopySMSDebugData(currentDataMessage, receivedBytes);
                             break;
                     }
@@ -122,7 +122,7 @@ namespace SmartFrame.Modules.HW.UDPDebugData
                 {
                     if (FirstByte == (byte)SMSTPStartPattern)
                     {
-                        Protocol = UDPDebugDataSettings.Protocol.SMSDebugData;
+                        Protocol = UDPDebugDataSettings.Protocol.RALBETODebugData;
                     }
                     else
                     {
@@ -131,7 +131,7 @@ namespace SmartFrame.Modules.HW.UDPDebugData
                 }
                 switch (Protocol)
                 {
-                    case UDPDebugDataSettings.Protocol.SMSDebugData:
+                    case UDPDebugDataSettings.Protocol.RALBETODebugData:
                         if (FirstByte != (byte)SMSTPStartPattern || SMTSPAppByte != SMSTPDebugDataApp || ((SMSTPFlagByte & 0x01) == 0) || SMSTPLen < 14)
                         {
                             throw new System.IO.InvalidDataException();
@@ -235,7 +235,7 @@ namespace SmartFrame.Modules.HW.UDPDebugData
                         return s.Receive(tmpBuf, 0, 65506, SocketFlags.None);
                     case UDPDebugDataSettings.Protocol.SFDebug:
                         return s.Receive(tmpBuf, receiveIndexCounter, nrOfBytesPerCompletePacket, SocketFlags.None);
-                    case UDPDebugDataSettings.Protocol.SMSDebugData:
+                    case UDPDebugDataSettings.Protocol.RALBETODebugData:
                         return s.Receive(tmpBuf, 0, 65506, SocketFlags.None);
                 }
                 return s.Receive(tmpBuf, 0, 65506, SocketFlags.None);
@@ -324,7 +324,7 @@ namespace SmartFrame.Modules.HW.UDPDebugData
 
                         if (this.receiveDataIndexCounter != this.nrOfBytesPerMessage)
                         {                         
-                            SmartFrame.App.Manager.ErrorManager.Instance.HandleError("Number of bytes per packet doesn't match number of received", SmartFrame.App.Manager.SwitchLevel.SwitchLevel2);
+                            SmartFrame.App.Manager.ErrorManager.Instance.HandleError("Number of bytes per packet doesn't match number of received", SmartFrame.App.Manager.SwitchLevel.Warning);
                         }
                         else
                         {
@@ -392,7 +392,7 @@ namespace SmartFrame.Modules.HW.UDPDebugData
                     }
                     if (this.receiveDataIndexCounter != msglen )
                     {
-                        SmartFrame.App.Manager.ErrorManager.Instance.HandleError("Number of bytes per packet doesn't match number of received", SmartFrame.App.Manager.SwitchLevel.SwitchLevel2);
+                        SmartFrame.App.Manager.ErrorManager.Instance.HandleError("Number of bytes per packet doesn't match number of received", SmartFrame.App.Manager.SwitchLevel.Warning);
                     }
                     else
                     {
@@ -552,17 +552,17 @@ namespace SmartFrame.Modules.HW.UDPDebugData
                                 var timePassed = Environment.TickCount - this.lastReceivedDataTimeStamp;
                                 if (timePassed > 200)
                                 {
-                                    this.connectionState |= ConnectionState.DataStalled;
+                                    this.connectionState |= ConnectionState.ReceiveTimeout;
                                 }
                                 else
                                 {
-                                    this.connectionState &= ~ConnectionState.DataStalled;
+                                    this.connectionState &= ~ConnectionState.ReceiveTimeout;
 
                                 }
 
                                 if (timePassed > (Parent?.settings?.TimeOutToBreak ?? 0))
                                 {
-                                    this.connectionState |= ConnectionState.Unavailable;
+                                    this.connectionState |= ConnectionState.NOMESSAGES;
                                 }
 
                                 if (oldState != this.connectionState)
@@ -716,14 +716,14 @@ namespace SmartFrame.Modules.HW.UDPDebugData
                         udpClient = new UdpClient(localEndPoint);
                         udpClient.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReceiveBuffer, Settings.RXBufferSize);
                         udpClient.Client.Blocking = false;
-                        ConnectionState = ConnectionState.PartialOnline | ConnectionState.OFFLINEPossible;
+                        ConnectionState = ConnectionState.INITIALIZED | ConnectionState.OFFLINEPossible;
                     }
                 }
             }
             catch (Exception e)
             {
                 this.Disconnect();
-                ErrorManager.Instance.HandleException(e, SwitchLevel.SwitchLevel2, false);
+                ErrorManager.Instance.HandleException(e, SwitchLevel.Warning, false);
                 return false;
             }
 
@@ -767,7 +767,7 @@ namespace SmartFrame.Modules.HW.UDPDebugData
         {
             this.doExit = false;
             this.initReceiveWorker(receiveBGW.CancellationPending);
-            ConnectionState = ConnectionState.PartialOnline | ConnectionState.OFFLINEPossible;
+            ConnectionState = ConnectionState.INITIALIZED | ConnectionState.OFFLINEPossible;
 
             if (!IsRunning)
             {
@@ -858,7 +858,7 @@ namespace SmartFrame.Modules.HW.UDPDebugData
             {
                 if (udpClient?.Client == null)
                 {
-                    ConnectionState |= SmartFrame.App.Forms.Connection.ConnectionState.Unavailable;
+                    ConnectionState |= SmartFrame.App.Forms.Connection.ConnectionState.NOMESSAGES;
                     return;
                 }
 
@@ -870,7 +870,7 @@ namespace SmartFrame.Modules.HW.UDPDebugData
                     {
                         if (udpClient?.Client == null)
                         {
-                            ConnectionState |= SmartFrame.App.Forms.Connection.ConnectionState.Unavailable;
+                            ConnectionState |= SmartFrame.App.Forms.Connection.ConnectionState.NOMESSAGES;
                             return;
                         }
 
@@ -880,7 +880,7 @@ namespace SmartFrame.Modules.HW.UDPDebugData
                         Socket.Select(clientList, null, null, 2000000); // 2s time out just to be safe
                         if (clientList.Count == 0)
                         {
-                            ConnectionState |= SmartFrame.App.Forms.Connection.ConnectionState.Unavailable;
+                            ConnectionState |= SmartFrame.App.Forms.Connection.ConnectionState.NOMESSAGES;
                             return;
                         }
 
@@ -910,7 +910,7 @@ namespace SmartFrame.Modules.HW.UDPDebugData
                             Parent.CommitFilledBuffer(currentDataMessage);
                             currentDataMessage = null;
                             DeviceState.Cycles++;
-                            ConnectionState &= ~SmartFrame.App.Forms.Connection.ConnectionState.Unavailable;
+                            ConnectionState &= ~SmartFrame.App.Forms.Connection.ConnectionState.NOMESSAGES;
                         }
 
                         DeviceState.LostPackets = receiveState.lostPackets;
@@ -918,13 +918,13 @@ namespace SmartFrame.Modules.HW.UDPDebugData
                     catch (System.IO.InvalidDataException)
                     {
                         // ignore and continue receiving in that case (vopt, debugdata)
-                        SmartFrame.App.Manager.ErrorManager.Instance.HandleError(this.Name + ": Invalid Data Format", SwitchLevel.SwitchLevel3);
-                        ConnectionState |= SmartFrame.App.Forms.Connection.ConnectionState.Unavailable;
+                        SmartFrame.App.Manager.ErrorManager.Instance.HandleError(this.Name + ": Invalid Data Format", SwitchLevel.Error);
+                        ConnectionState |= SmartFrame.App.Forms.Connection.ConnectionState.NOMESSAGES;
                     }
 
                     catch (Exception ex)
                     {
-                        SmartFrame.App.Manager.ErrorManager.Instance.HandleException(ex, SwitchLevel.SwitchLevel2);
+                        SmartFrame.App.Manager.ErrorManager.Instance.HandleException(ex, SwitchLevel.Warning);
                         receiveState.incompletePacket = true;
                     }
                 }

@@ -78,7 +78,7 @@ namespace SmartFrame.Modules.View.ICANDataOsci
             {
                 // In time mode the curves get the current elapsed time as their last X value, so a
                 // restart continues at the correct time position.
-                if (settings.X_axis_Plot != StructExplorerForm.XAxisPlot.ChirpNr)
+                if (settings.X_axis_Plot != StructExplorerForm.XAxisPlot.Value)
                 {
                     // Elapsed seconds since the form's start time, measured in UTC and reduced by
                     // timeBase.
@@ -103,7 +103,7 @@ namespace SmartFrame.Modules.View.ICANDataOsci
             tsmiList = new List<ToolStripMenuItem>();
             //plot view
             ToolStripMenuItem tsmi = new ToolStripMenuItem();
-            tsmi.Tag = new MenuItemHandling(MenuSwitch.CONTROL, MenuSwitch.PLOTMODULE, 0);
+            tsmi.Tag = new MenuItemHandling(MenuSwitch.View, MenuSwitch.ViewInterpreted, 0);
             tsmiList.Add(tsmi);
         }
         #endregion
@@ -113,7 +113,7 @@ namespace SmartFrame.Modules.View.ICANDataOsci
         {
             // A SingleValueHelper arrives on the data sink as an ordinary item and is kept apart
             // from plot data.
-            if (e.SyncType == SyncType.SINGLEVALUEHELPER)
+            if (e.SyncType == SyncType.SetSingleValueHelper)
             {
                 SingleValueHelper tmpHelper = e.NewData as SingleValueHelper;
                 if (tmpHelper == null)
@@ -160,7 +160,7 @@ namespace SmartFrame.Modules.View.ICANDataOsci
 
             // In ChirpNr mode the X value comes from the row named by settings.X_axis rather than
             // from the clock.
-            if (settings.X_axis_Plot == StructExplorerForm.XAxisPlot.ChirpNr)
+            if (settings.X_axis_Plot == StructExplorerForm.XAxisPlot.Value)
             {
                 lock (viewDataLock)
                 {

@@ -53,19 +53,19 @@ namespace SmartFrame.Modules.HW.MoxaOnCell
             switch (mode)
             {
                 case App.Settings.Module.HW.Modes.Normal:
-                    return MoxaOnCellConnectionSettings.Modes.Normal;
+                    return MoxaOnCellConnectionSettings.Modes.NORMAL;
                 case App.Settings.Module.HW.Modes.TMIBMode:
-                    return MoxaOnCellConnectionSettings.Modes.TMIBMode;
+                    return MoxaOnCellConnectionSettings.Modes.TMIB;
                 case App.Settings.Module.HW.Modes.UMRRMode:
-                    return MoxaOnCellConnectionSettings.Modes.UMRRMode;
+                    return MoxaOnCellConnectionSettings.Modes.UMRR;
                 case App.Settings.Module.HW.Modes.TMIBv2Mode:
-                    return MoxaOnCellConnectionSettings.Modes.TMIBv2Mode;
+                    return MoxaOnCellConnectionSettings.Modes.TMIBv2;
                 case App.Settings.Module.HW.Modes.UDPMode:
-                    return MoxaOnCellConnectionSettings.Modes.UDPMode;
+                    return MoxaOnCellConnectionSettings.Modes.UDP;
                 // Any mode without a case becomes Normal. A mode added to one enum needs a case in
                 // both overloads, or a round trip turns it into Normal.
                 default:
-                    return MoxaOnCellConnectionSettings.Modes.Normal;
+                    return MoxaOnCellConnectionSettings.Modes.NORMAL;
             }
         }
 
@@ -80,15 +80,15 @@ namespace SmartFrame.Modules.HW.MoxaOnCell
             // and back silently turns the missing one into Normal.
             switch (mode)
             {
-                case MoxaOnCellConnectionSettings.Modes.Normal:
+                case MoxaOnCellConnectionSettings.Modes.NORMAL:
                     return App.Settings.Module.HW.Modes.Normal;
-                case MoxaOnCellConnectionSettings.Modes.TMIBMode:
+                case MoxaOnCellConnectionSettings.Modes.TMIB:
                     return App.Settings.Module.HW.Modes.TMIBMode;
-                case MoxaOnCellConnectionSettings.Modes.UMRRMode:
+                case MoxaOnCellConnectionSettings.Modes.UMRR:
                     return App.Settings.Module.HW.Modes.UMRRMode;
-                case MoxaOnCellConnectionSettings.Modes.TMIBv2Mode:
+                case MoxaOnCellConnectionSettings.Modes.TMIBv2:
                     return App.Settings.Module.HW.Modes.TMIBv2Mode;
-                case MoxaOnCellConnectionSettings.Modes.UDPMode:
+                case MoxaOnCellConnectionSettings.Modes.UDP:
                     return App.Settings.Module.HW.Modes.UDPMode;
                 // Same fallback as above: an unlisted value becomes Normal.
                 default:

@@ -70,7 +70,7 @@ namespace SmartFrame.Modules.HW.MoxaOnCell
       this.bgwEstablishConnections.DoWork += new DoWorkEventHandler (this.bgwEstablishConnections_DoWork);
 
       ConnectionStates = new List<ConnectionState>();
-      ConnectionStates.Add(ConnectionState.Off);
+      ConnectionStates.Add(ConnectionState.NONE);
 
       ConnectionManager.Instance.ConnectionStatesChanged += OnClientConnectionStateChanged;
       ConnectionManager.Instance.BlackListChanged        += BlackListChanged;
@@ -216,7 +216,7 @@ namespace SmartFrame.Modules.HW.MoxaOnCell
     private void commandInput_GotNewDataEvent (
       System.Object sender, DataEventArgs e)
     {
-      if (e.SyncType != SyncType.Command
+      if (e.SyncType != SyncType.SFCommand
           || !(e.NewData is SFCommand))
         return;
 
@@ -254,11 +254,11 @@ namespace SmartFrame.Modules.HW.MoxaOnCell
           // If we have already something connected,
           // then don't try to reinit to many times!
           if ((ConnectionStates[0] 
-                & ConnectionState.Connected)
-                                        != ConnectionState.Connected)
+                & ConnectionState.OPEN)
+                                        != ConnectionState.OPEN)
             ReInitHW();
 
-          if ((ConnectionStates[0] & ConnectionState.Connected) == ConnectionState.Connected)
+          if ((ConnectionStates[0] & ConnectionState.OPEN) == ConnectionState.OPEN)
           {
             cmd.Results.Clear();
             cmd.Results.Add(true);
@@ -466,10 +466,10 @@ namespace SmartFrame.Modules.HW.MoxaOnCell
 
         // The state reflects only the listening socket; remote-server clients set up afterwards
         // report their own state.
-        ConnectionStates[0] = serverWorked ? ConnectionState.Connected
+        ConnectionStates[0] = serverWorked ? ConnectionState.OPEN
                                            : IsConnectionSuspended
-                                               ? ConnectionState.ConnectionPaused
-                                               : ConnectionState.Off;
+                                               ? ConnectionState.SUSPENDED
+                                               : ConnectionState.NONE;
         notifyConnectionStateChanged();
 
         // The connection loop is started once and keeps running across reopenings until CloseHW
@@ -637,7 +637,7 @@ namespace SmartFrame.Modules.HW.MoxaOnCell
                             Resources.MoxaClient_Lost_Connection,
                             client.RemoteEndPoint.Address.ToString(),
                             client.RemoteEndPoint.Port),
-                            SwitchLevel.Debug);
+                            SwitchLevel.Verbose);
 
           // PresetIP clients are disposed and removed here; the Close, Resurrection and state
           // calls after it act on the others, which stay in the list for reconnecting.
@@ -753,7 +753,7 @@ namespace SmartFrame.Modules.HW.MoxaOnCell
         string.Format (Resources.MoxaClient_Successfully_Connected,
                        client.NetworkAddress.ToString(),
                        client.Port.ToString()),
-        SwitchLevel.Debug);
+        SwitchLevel.Verbose);
     }
 
     /// <summary>Infinite update loop of the connections</summary>
@@ -883,7 +883,7 @@ namespace SmartFrame.Modules.HW.MoxaOnCell
             string.Format (Resources.MoxaClient_Successfully_Connected,
                            constructed.RemoteEndPoint.Address.ToString(),
                            constructed.RemoteEndPoint.Port),
-            SwitchLevel.Debug);
+            SwitchLevel.Verbose);
         }
       }
     }
@@ -917,7 +917,7 @@ namespace SmartFrame.Modules.HW.MoxaOnCell
       {
         // The `ConnectionState.ClientConnected` should no be involved here.
         // Otherwise disconnected clients become siblings and will be disposed!
-        if (client.ConnectionMode == ConnectionModes.PresetIP
+        if (client.ConnectionMode == ConnectionModes.MoxaIsTCPClient
             && client.Connected
             && clientEndPoint.Address.Equals(client.RemoteEndPoint.Address))
         {
@@ -936,7 +936,7 @@ namespace SmartFrame.Modules.HW.MoxaOnCell
     {
       // Only PresetIP TCP clients are removed; other clients are kept and handled by reconnect
       // logic instead.
-      if (!(mc is TCPIPClient) || ((TCPIPClient)mc).ConnectionMode != ConnectionModes.PresetIP)
+      if (!(mc is TCPIPClient) || ((TCPIPClient)mc).ConnectionMode != ConnectionModes.MoxaIsTCPClient)
         return;
       RemoveDevice((TCPIPClient)mc);
     }
@@ -981,7 +981,7 @@ namespace SmartFrame.Modules.HW.MoxaOnCell
                           && a.ConnectionStates != null
                           && 0 < a.ConnectionStates.Count
                           && a.ConnectionStates[0]
-                              .HasFlag(ConnectionState.SmartcoreMessage));
+                              .HasFlag(ConnectionState.SMARTCORE_DATA_RECEIVED));
 
         // True when every client reports ClientConnected, and also true when the list is empty.
         allCommunication
@@ -996,13 +996,13 @@ namespace SmartFrame.Modules.HW.MoxaOnCell
       if (anyCommunication)
       {
         LastSmartcoreMessageTick = Environment.TickCount;
-        ConnectionStates[0] |= ConnectionState.SmartcoreMessage;
+        ConnectionStates[0] |= ConnectionState.SMARTCORE_DATA_RECEIVED;
       }
 
       // remove the communication state after a timeout
       if (ThreadUtils.TimeoutOccured(LastSmartcoreMessageTick, CommunicationUtils.SMARTCORE_MESSAGE_TIMEOUT))
       {
-        ConnectionStates[0] &= ~ConnectionState.SmartcoreMessage;
+        ConnectionStates[0] &= ~ConnectionState.SMARTCORE_DATA_RECEIVED;
       }
 
       if (allCommunication)
@@ -1017,10 +1017,10 @@ namespace SmartFrame.Modules.HW.MoxaOnCell
 
     private void BlackListChanged (Dictionary<CommunicationType, List<uint>> sender, EventArgs e)
     {
-      if (sender == null || !sender.ContainsKey(CommunicationType.Moxa))
+      if (sender == null || !sender.ContainsKey(CommunicationType.ETHERNET))
         return;
 
-      ClearClientList(sender[CommunicationType.Moxa]);
+      ClearClientList(sender[CommunicationType.ETHERNET]);
     }
 
     public override void StartMonitoring()
@@ -1157,7 +1157,7 @@ namespace SmartFrame.Modules.HW.MoxaOnCell
               // SuspendConnection here.
               if (ConnectionManager
                     .IsBlack(clientListClone[nr].DetectedSerialID,
-                              CommunicationType.Moxa))
+                              CommunicationType.ETHERNET))
                 clientListClone[nr].SuspendConnection();
 
               int countNrCANData = NrCANDataPerDevice;
@@ -1219,7 +1219,7 @@ namespace SmartFrame.Modules.HW.MoxaOnCell
           foreach (var client in clientList ?? Enumerable.Empty<MoxaClient>())
             client.RemoveSendBufferDuplicates();
         }
-        else if (e.SyncType == SyncType.SyncSync)
+        else if (e.SyncType == SyncType.ClearTXQueue)
         {
           foreach (var client in clientList ?? Enumerable.Empty<MoxaClient>())
             client.ClearOutputBuffer ();
@@ -1233,7 +1233,7 @@ namespace SmartFrame.Modules.HW.MoxaOnCell
 
       var canData = e.NewData as CANData;
       if (canData != null
-           && canData.CanMessageType == CANMessageType.Download)
+           && canData.CanMessageType == CANMessageType.SetToDownload)
       {
         // Remembers the target id of the latest download so the TMIB filter in HandleClientCANData
         // can compare against it.
@@ -1261,7 +1261,7 @@ namespace SmartFrame.Modules.HW.MoxaOnCell
       if ((client.Channel == -1 && data.CAN == (settings.ChannelNrOffset+1))
            || (client.Channel != -1 && data.CAN == (settings.ChannelNrOffset+client.Channel)))
       {
-        if (canData != null && canData.CanMessageType > CANMessageType.None)
+        if (canData != null && canData.CanMessageType > CANMessageType.Undefined)
         {
           // Filter out messages that aren't for the connected Moxa device
           int id = (client.UMRRID < 0) ? client.NewUMRRID : client.UMRRID;
@@ -1272,7 +1272,7 @@ namespace SmartFrame.Modules.HW.MoxaOnCell
                  && settings.CheckID && id != downloadID) 
             return;
 
-          if (canData.CanMessageType == CANMessageType.Download)
+          if (canData.CanMessageType == CANMessageType.SetToDownload)
           {
             // clear output buffer before adding messages
             client.ClearOutputBuffer();
@@ -1293,7 +1293,7 @@ namespace SmartFrame.Modules.HW.MoxaOnCell
         }
 
         // Always deliver data
-        if (!client.IsConnectionSuspended && !ConnectionManager.IsBlack(client.DetectedSerialID, CommunicationType.Moxa))
+        if (!client.IsConnectionSuspended && !ConnectionManager.IsBlack(client.DetectedSerialID, CommunicationType.ETHERNET))
           client.AddCANMessageToSendBuffer(data.Clone () as SFDataItem);
 
         // Some message require that the send buffer to be empty before continuing
@@ -1302,7 +1302,7 @@ namespace SmartFrame.Modules.HW.MoxaOnCell
 
         // Blocks the caller for up to 25000 ms until the client's send buffer drains or the link
         // drops, so the next message is not queued behind an unanswered one.
-        if (canData.CanMessageType > CANMessageType.None
+        if (canData.CanMessageType > CANMessageType.Undefined
              || canData.CanMessageType == CANMessageType.Error)
         {
           // Wait for the device to handle Moxa errors and TMIB responses
@@ -1467,14 +1467,14 @@ namespace SmartFrame.Modules.HW.MoxaOnCell
     {
       // Suspending drops all clients; ResumeConnection only resumes clients present at that time.
       IsConnectionSuspended = true;
-      ConnectionStates[0] |= ConnectionState.ConnectionPaused;
+      ConnectionStates[0] |= ConnectionState.SUSPENDED;
       ClearClientList ();
     }
 
     public void ResumeConnection ()
     {
       IsConnectionSuspended = false;
-      ConnectionStates[0] &= ~ConnectionState.ConnectionPaused;
+      ConnectionStates[0] &= ~ConnectionState.SUSPENDED;
       lock (clientListLock)
       {
         foreach (var client in clientList)
@@ -1509,7 +1509,7 @@ namespace SmartFrame.Modules.HW.MoxaOnCell
              || settings.Port != this.settings.Port
              || !serverSocketList.Any ())
         {
-          LogFileManager.LogDebug("Full reinit", SwitchLevel.Debug);
+          LogFileManager.LogDebug("Full reinit", SwitchLevel.Verbose);
           RestartConnection (conSettings);
           return;
         }
@@ -1582,7 +1582,7 @@ namespace SmartFrame.Modules.HW.MoxaOnCell
           // close unneeded connections
           foreach (MoxaClient client in clientsToRemove)
           {
-            LogFileManager.LogDebug (string.Format ("Remove {0}:{1}", client.NetworkAddress, client.Port), SwitchLevel.Debug);
+            LogFileManager.LogDebug (string.Format ("Remove {0}:{1}", client.NetworkAddress, client.Port), SwitchLevel.Verbose);
             RemoveDevice (client);
           }
 

@@ -108,13 +108,13 @@ namespace SmartFrame.Modules.HW.MoxaOnCell
                     if (ThreadUtils.TimeoutOccured(ref LastReceivedDataTimeStamp, 10000))
                     {
                         connectionState = MoxaClientConnectionStates.NoData;
-                        ConnectionStates[0] |= ConnectionFlags.NoData;
+                        ConnectionStates[0] |= ConnectionFlags.ReceiveTimeout;
                     }
                     else
                     {
                         connectionState = MoxaClientConnectionStates.Connected;
                         var currentState = ConnectionStates[0];
-                        currentState &= ~ConnectionFlags.NoData;
+                        currentState &= ~ConnectionFlags.ReceiveTimeout;
                         currentState |= ConnectionFlags.ConnectedByIceLog | ConnectionFlags.ConnectedByRead;
                         ConnectionStates[0] = currentState;
                     }
@@ -126,7 +126,7 @@ namespace SmartFrame.Modules.HW.MoxaOnCell
                     {
                         ConnectionStates[0] = IsConnectionSuspended ?
                         ConnectionFlags.AddingFilter :
-                        ConnectionFlags.Undefined;
+                        ConnectionFlags.NONE;
                     }
                 }
 
@@ -243,7 +243,7 @@ namespace SmartFrame.Modules.HW.MoxaOnCell
             // Integer division: diff / 1000 truncates to whole seconds, so 1999 ms counts as 1 s.
             // The 1000 ms guard above keeps the divisor at 1 or more, never 0.
             rateFloat = (float)ReceivedBytes / (diff / 1000);
-            rateString = NetworkUtil.ToPrettySizeString((double)rateFloat, NetworkUtil.SizeSuffixes.BIN_SIZE, showSuffix);
+            rateString = NetworkUtil.ToPrettySizeString((double)rateFloat, NetworkUtil.SizeSuffixes.bytes, showSuffix);
             if (showSuffix)
             {
                 rateString += "/s";
@@ -272,7 +272,7 @@ namespace SmartFrame.Modules.HW.MoxaOnCell
             // Same whole-second truncation as the DSP rate. For example, 3000 bytes over 2500 ms
             // gives 3000 / 2 = 1500 bytes/s.
             rateFloat = (float)ReceivedBytesCoProcessor / (diff / 1000);
-            rateString = NetworkUtil.ToPrettySizeString((double)rateFloat, NetworkUtil.SizeSuffixes.BIN_SIZE, showSuffix);
+            rateString = NetworkUtil.ToPrettySizeString((double)rateFloat, NetworkUtil.SizeSuffixes.bytes, showSuffix);
             if (showSuffix)
             {
                 rateString += "/s";
@@ -374,12 +374,12 @@ namespace SmartFrame.Modules.HW.MoxaOnCell
             if (isInSmartCore)
             {
                 LastSmartcoreMessageTick = Environment.TickCount;
-                ConnectionStates[0] |= ConnectionFlags.ConnectedBySmartCore;
+                ConnectionStates[0] |= ConnectionFlags.SMARTCORE_DATA_RECEIVED;
             }
 
             if (SmartcoreMessageTimedOut)
             {
-                ConnectionStates[0] &= ~ConnectionFlags.ConnectedBySmartCore;
+                ConnectionStates[0] &= ~ConnectionFlags.SMARTCORE_DATA_RECEIVED;
             }
 
             notifyConnectionStateChangeWhenChanged(null);
@@ -461,7 +461,7 @@ namespace SmartFrame.Modules.HW.MoxaOnCell
                     }
                     if (this is UMRRTMIBClient)
                     {
-                        LogFileManager.Log(string.Format(Properties.Resources.string_IDDetected, RemoteEndPoint.Address, RemoteEndPoint.Port, UMRRID) + id2Info, SwitchLevel.FULL);
+                        LogFileManager.Log(string.Format(Properties.Resources.string_IDDetected, RemoteEndPoint.Address, RemoteEndPoint.Port, UMRRID) + id2Info, SwitchLevel.Verbose);
                     }
                 }
             }
@@ -519,12 +519,12 @@ namespace SmartFrame.Modules.HW.MoxaOnCell
                     return id;
                 }
 
-                if (settings.CANSpecIDMapping.IdentToID(canIdent, CANSpecInterfaceSubType.Unknown, ref id))
+                if (settings.CANSpecIDMapping.IdentToID(canIdent, CANSpecInterfaceSubType.ANY, ref id))
                 {
                     return id;
                 }
 
-                if (DetectedSubtype == CANSpecInterfaceSubType.Unknown && settings.CANSpecSubTypeSensors != CANSpecInterfaceSubType.Unknown)
+                if (DetectedSubtype == CANSpecInterfaceSubType.ANY && settings.CANSpecSubTypeSensors != CANSpecInterfaceSubType.ANY)
                 {
                     settings.CANSpecIDMapping.IdentToID(canIdent, settings.CANSpecSubTypeSensors, ref id);
                     return id;
@@ -661,7 +661,7 @@ namespace SmartFrame.Modules.HW.MoxaOnCell
 
         #region public member vars
         public MoxaHWDeviceState DeviceState { get; protected set; }
-        public CANSpecInterfaceSubType CANSpecSubType { get; set; } = CANSpecInterfaceSubType.Unknown;
+        public CANSpecInterfaceSubType CANSpecSubType { get; set; } = CANSpecInterfaceSubType.ANY;
 
         public CANSpecInterfaceSubType DetectedSubtype
         {
@@ -847,7 +847,7 @@ namespace SmartFrame.Modules.HW.MoxaOnCell
 
         public virtual ConnectionSettings GetConnectionSettings()
         {
-            return new MoxaClientConnectionSettings(settings.ChannelNrOffset, this.NetworkAddress, UMRRID, MoxaOnCellConnectionSettings.Modes.Normal)
+            return new MoxaClientConnectionSettings(settings.ChannelNrOffset, this.NetworkAddress, UMRRID, MoxaOnCellConnectionSettings.Modes.NORMAL)
             {
                 DetectedSerial = DetectedSerialID
             };
@@ -857,7 +857,7 @@ namespace SmartFrame.Modules.HW.MoxaOnCell
 
         #region private methods
 
-        protected virtual CommunicationType ClientCommType => CommunicationType.COM;
+        protected virtual CommunicationType ClientCommType => CommunicationType.RS485;
         protected virtual void CANDataReceived(SFDataItem rcvData)
         {
             try
@@ -871,7 +871,7 @@ namespace SmartFrame.Modules.HW.MoxaOnCell
                 if (rcvData is LogDataItem)
                 {
                     string logMessage = string.Format("CH {0}{2}: {1}", rcvData.CAN, (rcvData as LogDataItem).LogInfo, DetectedSerialID == 0U ? string.Empty : string.Format(" [0x{0:X8}]", DetectedSerialID));
-                    LogManager.Instance.AddLogEntry(logMessage, SwitchLevel.FULL, null, true);
+                    LogManager.Instance.AddLogEntry(logMessage, SwitchLevel.Verbose, null, true);
                     return;
                 }
 
@@ -1051,7 +1051,7 @@ namespace SmartFrame.Modules.HW.MoxaOnCell
                 DetectedSerialID = BitConverter.ToUInt32(data.Data, 4);
                 doDetectSerialNumber = false;
                 SerialNumberDetected = true;
-                ConnectionStates[0] |= ConnectionFlags.ConnectionEstablished;
+                ConnectionStates[0] |= ConnectionFlags.OPEN;
                 notifyConnectionStateChangeWhenChanged(null);
             }
         }
@@ -1068,7 +1068,7 @@ namespace SmartFrame.Modules.HW.MoxaOnCell
             if (settings.CANSpecIDMapping.SerialBitMaks.ContainsKey(data.Ident))
             {
                 ISignalMask signalMask = settings.CANSpecIDMapping.SerialBitMaks[data.Ident];
-                if (signalMask.Matches(data.Data) && signalMask.Subtype != CANSpecInterfaceSubType.Unknown)
+                if (signalMask.Matches(data.Data) && signalMask.Subtype != CANSpecInterfaceSubType.ANY)
                 {
                     DetectedSubtype = signalMask.Subtype;
                     detectSubtype = false;

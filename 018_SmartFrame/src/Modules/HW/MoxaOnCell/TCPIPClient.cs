@@ -141,7 +141,7 @@ namespace SmartFrame.Modules.HW.MoxaOnCell
                     // Both branches, including null, mark the link Connected, so callers have to
                     // change the state themselves after closing.
                     connectionState = MoxaClientConnectionStates.Connected;
-                    ConnectionStates[0] |= ConnState.Connected;
+                    ConnectionStates[0] |= ConnState.OPEN;
                 }
                 // Raised outside the lock so that handlers which take connectionLock cannot
                 // deadlock.
@@ -165,20 +165,20 @@ namespace SmartFrame.Modules.HW.MoxaOnCell
                 switch (ConnectionState)
                 {
                     case MoxaClientConnectionStates.Connected:
-                        DeviceState.State = ConnState.Connected;
+                        DeviceState.State = ConnState.OPEN;
                         break;
                     case MoxaClientConnectionStates.NoData:
-                        DeviceState.State = ConnState.NoData;
+                        DeviceState.State = ConnState.ReceiveTimeout;
                         break;
                     default:
-                        DeviceState.State = ConnState.Disconnected;
+                        DeviceState.State = ConnState.NONE;
                         break;
                 }
 
                 if (IsConnectionSuspended)
-                    DeviceState.State |= ConnState.Suspended;
+                    DeviceState.State |= ConnState.SUSPENDED;
                 else
-                    DeviceState.State &= ~ConnState.Suspended;
+                    DeviceState.State &= ~ConnState.SUSPENDED;
             }
             else
             {
@@ -287,7 +287,7 @@ namespace SmartFrame.Modules.HW.MoxaOnCell
 
             AdapterManager = new RS485ProtocolAdapterManager(sendDataViaInterface, CANDataReceived);
             AdapterManager.CheckForReply = false;
-            AdapterManager.Baudrate = RS485BaudRate.RS485Baud115200;
+            AdapterManager.Baudrate = RS485BaudRate._115200;
             // Block length only applies in TMIB mode; 0 turns blocking off.
             AdapterManager.BlockLength = Mode == Modes.TMIBMode ? settings.BlockLength : 0;
             AdapterManager.AddFillerBytes = fillData;
@@ -575,7 +575,7 @@ namespace SmartFrame.Modules.HW.MoxaOnCell
                                 }
                             }
                         }
-                        ConnectionStates[0] &= ~ConnState.Disconnected;
+                        ConnectionStates[0] &= ~ConnState.NONE;
                         notifyConnectionStateChangeWhenChanged();
                     }
                     catch (SocketException ex)
@@ -585,7 +585,7 @@ namespace SmartFrame.Modules.HW.MoxaOnCell
                         // worker.
                         if (ex.ErrorCode != 10060 && ex.ErrorCode != 10035)
                         {
-                            ConnectionStates[0] |= ConnState.Disconnected;
+                            ConnectionStates[0] |= ConnState.NONE;
                             notifyConnectionStateChangeWhenChanged();
                             if (onlineorSH)
                             {
@@ -634,7 +634,7 @@ namespace SmartFrame.Modules.HW.MoxaOnCell
                 }
                 catch (SocketException ex)
                 {
-                    ConnectionStates[0] |= ConnState.Disconnected;
+                    ConnectionStates[0] |= ConnState.NONE;
                     notifyConnectionStateChangeWhenChanged();
                     if (ex.ErrorCode == 10060 || ex.ErrorCode == 10035)
                     {
@@ -702,7 +702,7 @@ namespace SmartFrame.Modules.HW.MoxaOnCell
                     ClientSocket.Close();
                     // Setting null through the property cancels the worker and stops the adapter.
                     ClientSocket = null;
-                    ConnectionStates[0] &= ~ConnState.Connected;
+                    ConnectionStates[0] &= ~ConnState.OPEN;
                     ConnectionStates[0] &= ~ConnState.Connecting;
                 }
             }

@@ -86,7 +86,7 @@ namespace SmartFrame.Modules.HW.MoxaOnCell
                 sensor.ConnectionName = "ID " + i;
                 // Sub-sensors start out Connected; their NoData flag is later driven by their data
                 // rates.
-                sensor.ConnectionStates[0] |= ConnState.Connected;
+                sensor.ConnectionStates[0] |= ConnState.OPEN;
                 sensorsAtTMIB.Add(sensor);
             }
         }
@@ -111,17 +111,17 @@ namespace SmartFrame.Modules.HW.MoxaOnCell
                         // Zero combined rate means the sensor is silent, so its serial is cleared
                         // and found again when data comes back.
                         if(rate + rate2 > 0)
-                            client.ConnectionStates[0] &= ~ConnState.NoData;
+                            client.ConnectionStates[0] &= ~ConnState.ReceiveTimeout;
                         else
                         {
-                            client.ConnectionStates[0] |= ConnState.NoData;
+                            client.ConnectionStates[0] |= ConnState.ReceiveTimeout;
                             client.DetectedSerialID = 0;
                             state.SerialNumber = 0;
                         }
                         if (IsConnectionSuspended)
-                            client.ConnectionStates[0] |= ConnState.Suspended;
+                            client.ConnectionStates[0] |= ConnState.SUSPENDED;
                         else
-                            client.ConnectionStates[0] &= ~ConnState.Suspended;
+                            client.ConnectionStates[0] &= ~ConnState.SUSPENDED;
 
                         state.State = client.ConnectionStates[0];
                     }
@@ -139,7 +139,7 @@ namespace SmartFrame.Modules.HW.MoxaOnCell
                 if (client.SmartcoreMessageTimedOut)
                     client.HandleSmartcoreFlag(false);
             }
-            var smartcoreIsInList = sensorsAtTMIB.Any(a => a.ConnectionStates[0].HasFlag(ConnState.SmartCore));
+            var smartcoreIsInList = sensorsAtTMIB.Any(a => a.ConnectionStates[0].HasFlag(ConnState.SMARTCORE_DATA_RECEIVED));
             // The TMIB counts as in SmartCore if it is itself or any of its sensors is.
             base.HandleSmartcoreFlag(isInSmartCore | smartcoreIsInList);
         }

@@ -621,7 +621,7 @@ namespace SmartFrame.Modules.DataPro.DataSync
 			}
 			catch (Exception ex)
 			{
-				ErrorManager.Instance.HandleException(ex, SwitchLevel.Basic);
+				ErrorManager.Instance.HandleException(ex, SwitchLevel.Info);
 			}
 		}
 
@@ -631,12 +631,12 @@ namespace SmartFrame.Modules.DataPro.DataSync
 			// and drops the block.
 			if (Controller.Instance.Replaying || Controller.Instance.Pausing)
 			{
-				ErrorManager.Instance.HandleError(string.Format("Please remove module {0} when you replay a data file!", "DataPro_DataSync"), SwitchLevel.Basic);
+				ErrorManager.Instance.HandleError(string.Format("Please remove module {0} when you replay a data file!", "DataPro_DataSync"), SwitchLevel.Info);
 				return;
 			}
 
 			// data from replay, forward again...
-			if (e.SyncType != SyncType.MappedWithMetaInformation) // we forward MetaInformation too
+			if (e.SyncType != SyncType.NewData) // we forward MetaInformation too
 			{
 				umrrDataOutput.RaiseNewDataEvent(e);
 				return;
@@ -1045,7 +1045,7 @@ namespace SmartFrame.Modules.DataPro.DataSync
 				}
 				catch (Exception ex)
 				{
-					ErrorManager.Instance.HandleException(ex, SwitchLevel.Basic);
+					ErrorManager.Instance.HandleException(ex, SwitchLevel.Info);
 				}
 			}
 		}

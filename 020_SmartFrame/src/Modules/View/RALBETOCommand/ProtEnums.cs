@@ -21,9 +21,7 @@ namespace SmartFrame.Modules.View.RALBETOCommand
         /// Optional callback a handler can invoke with the command's result; it may be left null.
         /// </summary>
         public CommandResultDelegate HandleCommandResult;
-        public enum CommandType { NONE = 0, SAVE_TO_EEPROM_DSP = 1, UAT_SAVE_TO_EEPROM_COPROCESSOR = 2,
-            // Name the data recorder view (part 034) uses: its recorder lives in the co-processor.
-            Save = UAT_SAVE_TO_EEPROM_COPROCESSOR };
+        public enum CommandType { NONE = 0, SAVE_TO_EEPROM_DSP = 1, UAT_SAVE_TO_EEPROM_COPROCESSOR = 2,};
     }
 
     /// <summary>

@@ -62,13 +62,6 @@ namespace SmartFrame.Modules.View.SMSCommand
             RollAngle,
             Mount_Radar_Angel_INThorizonPlane,
             Store,
-            // Names part 053 (TMConfigurator alignment) uses.
-            X = XPos,
-            Y = YPos,
-            Height = ZPosGround,
-            Ori = XYOri,
-            Elevation = XZOri,
-            Roll = YZOri
         };
 
         #endregion
@@ -673,7 +666,7 @@ namespace SmartFrame.Modules.View.SMSCommand
             {
                 return false;
             }
-            canDataToSend.CanMessageType = CANMessageType.UnSpecified;
+            canDataToSend.CanMessageType = CANMessageType.Undefined;
 
             canDataToSend.Data[4] = valueBytes[0];
             canDataToSend.Data[5] = valueBytes[1];
@@ -1021,7 +1014,7 @@ out CANData[] canDataMessagesToSend)
 				messages[i].Data[2] = (Byte)(i);
 
 			}
-			messages[messages.Length - 1].CanMessageType = CANMessageType.UATLast;
+			messages[messages.Length - 1].CanMessageType = CANMessageType.UATLastMessage;
 			messages[messages.Length - 1].ForceSendingPause = command.ForceSendingPause;
 			
 			messages[0].Data[3] = (Byte)ConvertUATVersionEnum2Int(command.UATFormatVersion);

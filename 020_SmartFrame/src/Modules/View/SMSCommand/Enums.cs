@@ -22,16 +22,6 @@ namespace SmartFrame.Modules.View.SMSCommand
 		WriteIEEE754Float = 10,
 		ReadIEEE754Float = 11,
 		WriteReadIEEE754Float = 12,
-
-		// Response types of UAT versions 1 to 3 under the names other versions of this enum use.
-		CMD_UAT_UINT8 = WriteInt,
-		CMD_UAT_INT = ReadInt,
-		CMD_UAT_LONG = WriteReadInt,
-		CMD_uat_coarse_position = WriteVirtualFloat,
-		CMD_UAT_FLOAT = ReadVirtualFloat,
-		CMD_UAT_DOUBLE = WriteReadVirtualFloat,
-		CMD_UAT_UINT16 = ReadIEEE754Float,
-		CMD_uat_fine_position = WriteReadIEEE754Float,
 	}
 
 	[ResourceManagerName("SmartFrame.Modules.View.SMSCommand.Properties.Resources")]
@@ -57,57 +47,13 @@ namespace SmartFrame.Modules.View.SMSCommand
 		/// </summary>
 		invalid = 255,
 
-		// Names other versions of this enum use; the last ones are types those versions add.
-		F_Int = Int,
 		// Name the 3D position view (part 035) sends its UAT values with.
-		UAT = Int,
-		Integer = Int,
-		F_Float = VirtualFloat,
-		Float = VirtualFloat,
-		Single = VirtualFloat,
-		FLOAT = IEEE754Float,
-		UAT_Float32 = IEEE754Float,
-		Double = IEEE754Float,
-		ExtendedSingle = f64,
-		Char = int8,
-		CHAR = int8,
-		Byte = uint8,
-		Short = int16,
-		UINT = uint32,
-		UAT_Uint32 = uint32,
-		UnsignedInteger = uint32,
-		Int64 = int64,
-		Long = int64,
-		UnsignedLong = uint64,
 		Boolean = 18,
 		Void = 19,
 		ValueMap = 20,
 		Unit = 21,
 		Bus = 22,
 		range = 23,
-		Dec = Int,
-		// Names the commander views use (parts 025 and 047): the format selection and the type labels.
-		FLOAT32_TC = Int,
-		FLOAT32_IEEE = IEEE754Float,
-		UINT32 = uint32,
-		INT8 = int8,
-		UINT8 = uint8,
-		INT16 = int16,
-		UINT16 = uint16,
-		S8 = int8,
-		S16 = int16,
-		S32 = int32,
-		U8 = uint8,
-		U16 = uint16,
-		U32 = uint32,
-		S64 = int64,
-		U64 = uint64,
-		F32 = f32,
-		FL = VirtualFloat,
-		D64 = f64,
-		// Names the traffic configurator (part 053) uses.
-		Int32 = int32,
-		UByte = uint8
 	}
 
 	[ResourceManagerName("SmartFrame.Modules.View.SMSCommand.Properties.Resources")]
@@ -121,13 +67,6 @@ namespace SmartFrame.Modules.View.SMSCommand
 		ParameterWriteRead  = 4,
 
 		// The same kinds under the names other versions of this enum use, and the kinds they add.
-		SMS_GET = Status,
-		SMS_GET_REPLY = ParameterRead,
-		SMS_REPLY = ParameterWriteRead,
-		Write = ParameterWrite,
-		Read = ParameterRead,
-		Get = Status,
-		UAT_Get_v4 = ParameterRead,
 		Read_With_Reason = 5,
 		Write_With_Reason = 6,
 		Signature = 7,
@@ -135,12 +74,7 @@ namespace SmartFrame.Modules.View.SMSCommand
 		UAT_Question_v4 = 9,
 		SMS_SET = 10,
 		SMS_SET_REPLY = 11,
-		// Names the download (part 037) uses for its UAT reads and the baud rate write.
-		ReadVariable = ParameterRead,
-		eStructRead = ParameterRead,
-		ReadRS485 = ParameterWrite,
 		// Names the CAN recorder (part 021) uses: a read with indices, an action the device does not answer.
-		ReadIndexed = ParameterRead,
 		NoReturnMessageExpected = 12,
 		// Kinds the TMEM configurator (part 009) names.
 		Assignment = 13,
@@ -194,17 +128,8 @@ namespace SmartFrame.Modules.View.SMSCommand
 		UATv4 = 3,
 
 		// Names other versions of this enum use; SMS is the interface (section) format, UATv0 no version yet.
-		V1 = UATv1,
-		V2 = UATv2,
-		V4 = UATv4,
-		UV_40 = UATv4,
 		SMS = 4,
 		UATv0 = -1,
-		V0 = UATv0,
-		V3 = UATv3,
-		// Names the sequence editor uses (part 025) for the formats with two and four indices.
-		V2t = UATv2,
-		V2tm = UATv4
 	}
 
 	[ResourceManagerName("SmartFrame.Modules.View.SMSCommand.Properties.Resources")]
@@ -220,34 +145,9 @@ namespace SmartFrame.Modules.View.SMSCommand
 		ReadOnly = 2,
 
 		// The same modes under the names other versions of this enum use.
-		WRITE = Write,
-		WO = Write,
-		READ_WRITE = WriteRead,
-		RW = WriteRead,
-		READ = ReadOnly,
-		RO = ReadOnly,
-		Read = ReadOnly,
 		SignatureRequest = 3,
 		Detect = 4,
 		undefined = -1,
-		isWrite = Write,
-		// The three states of the commander views' read/write toggle (parts 025 and 047);
-		// Auto and None leave the mode open.
-		ALWAYS = ReadOnly,
-		AUTO = Write,
-		NEVER = WriteRead,
-		Off = ReadOnly,
-		Auto = undefined,
-		Check = ReadOnly,
-		ReadWrite = WriteRead,
-		None = undefined,
-		// Names the traffic configurator (part 053) uses: send and read back, send only, read.
-		AsyncRead = WriteRead,
-		AsyncWrite = Write,
-		Track = ReadOnly,
-		Get = ReadOnly,
-		// Name the data recorder view (part 034) uses for a read that is not kept.
-		ReadSingleVolatile = ReadOnly,
 		// The TMEM configurator (part 009): execute a command and read back its result or answer.
 		ExecuteAndReturn = 5,
 		ExecuteAndReturnAnswer = 6

@@ -2279,11 +2279,11 @@ namespace SmartFrame.Modules.View.SMSCommand
         {
             switch (rt)
             {
-                case SMSInterfaceUtils.RequestTypes.COMMAND_WRITE:
+                case SMSInterfaceUtils.RequestTypes.Cmd:
                     return MessageType.Command;
                 case SMSInterfaceUtils.RequestTypes.PARAMETER_WRITE_READ_AND_NOTIFY:
                     return MessageType.Status;
-                case SMSInterfaceUtils.RequestTypes.PARAMETER_READ:
+                case SMSInterfaceUtils.RequestTypes.Param_Get_Parameter:
                     return MessageType.ParameterRead;
                 case SMSInterfaceUtils.RequestTypes.PARAMETER_WRITEREAD:
                     return MessageType.ParameterWriteRead;
@@ -2301,16 +2301,16 @@ namespace SmartFrame.Modules.View.SMSCommand
             switch (mt)
             {
                 case MessageType.Command:
-                    return SMSInterfaceUtils.RequestTypes.COMMAND_WRITE;
+                    return SMSInterfaceUtils.RequestTypes.Cmd;
                 case MessageType.Status:
                     return SMSInterfaceUtils.RequestTypes.PARAMETER_WRITE_READ_AND_NOTIFY;
                 case MessageType.ParameterRead:
-                    return SMSInterfaceUtils.RequestTypes.PARAMETER_READ;
+                    return SMSInterfaceUtils.RequestTypes.Param_Get_Parameter;
                 case MessageType.ParameterWrite:
                 case MessageType.ParameterWriteRead:
                     return SMSInterfaceUtils.RequestTypes.PARAMETER_WRITEREAD;
             }
-            return SMSInterfaceUtils.RequestTypes.PARAMETER_WRITE;
+            return SMSInterfaceUtils.RequestTypes.Param_Set_Parameter;
         }
 
         /// <summary>
@@ -2332,7 +2332,7 @@ namespace SmartFrame.Modules.View.SMSCommand
                 ib = new InstructionBody();
 
                 ib.Request = SMSCommand.MessageType2Request(this.MessageType);
-                ib.Response = Responses.Void;
+                ib.Response = Responses.NoResponse;
                 // In this format ParAction carries the section number and ParNumber the parameter
                 // ID. Only the first two indices are used.
                 ib.Section = HMIConverter.getValidUInt16(this.ParAction);
@@ -2345,7 +2345,7 @@ namespace SmartFrame.Modules.View.SMSCommand
                 // and UATDataTypes must agree on those numbers.
                 ib.Type = SMSInterfaceUtils.UATDataTypes2DataTypes((UATDataTypes)(byte)this.Format);
 
-                if (Responses.OK != ib.SetValue(this.ParValue, ib.Type, false))
+                if (Responses.Succes != ib.SetValue(this.ParValue, ib.Type, false))
                 {
                     return null;
                 }
@@ -2513,7 +2513,7 @@ namespace SmartFrame.Modules.View.SMSCommand
             if (null != logmgr)
             {
                 string text = this.GetLogString(prefix, cmd, canNr);
-                logmgr.WriteToLogFile(text, SwitchLevel.Basic, true);
+                logmgr.WriteToLogFile(text, SwitchLevel.Info, true);
             }
         }
 

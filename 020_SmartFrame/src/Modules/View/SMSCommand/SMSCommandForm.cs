@@ -100,14 +100,14 @@ namespace SmartFrame.Modules.View.SMSCommand
         protected override void DockStateChangeCustom()
         {
             if (DockState != SmartFrame.Forms.Docking.DockState.Document
-                && DockState != SmartFrame.Forms.Docking.DockState.Floating)
+                && DockState != SmartFrame.Forms.Docking.DockState.Float)
             {
                 AutoSize = false;
                 AutoScroll = true;
                 Update();
             }
             else
-                if (DockState == SmartFrame.Forms.Docking.DockState.Floating)
+                if (DockState == SmartFrame.Forms.Docking.DockState.Float)
             {
                 AutoSize = true;
                 AutoScroll = false;

@@ -82,7 +82,7 @@ namespace SmartFrame.Modules.View.SMSCommand
 
 		private void form_NewCANDataToSend(object sender, DataEventArgs e)
 		{
-			e.SyncAwnser = SyncAwnserType.NoneType;
+			e.SyncAwnser = SyncAwnserType.NoAwnser;
 
 			// Sends a clone, so later edits in the form do not change data already queued, and
 			// stamps it with host time.
@@ -236,8 +236,8 @@ namespace SmartFrame.Modules.View.SMSCommand
 
 			ToolStripMenuItem tsmi = new ToolStripMenuItem();
 
-			tsmi.Tag = new MenuItemHandling(MenuSwitch.CheckedAndLinked,
-				MenuSwitch.CheckedAndLinked, 0);
+			tsmi.Tag = new MenuItemHandling(MenuSwitch.View,
+				MenuSwitch.View, 0);
 
 			tsmiList.Add(tsmi);
 		}

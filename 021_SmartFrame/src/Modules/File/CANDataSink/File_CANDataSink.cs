@@ -60,8 +60,8 @@ namespace SmartFrame.Modules.File.CANDataSink {
         private IDictionary<int, IList<int>> SendCommandReceiverDevices;
         private IDictionary<int, IList<int>> FailedReceiverDevices = new Dictionary<int, IList<int>>();
 
-        private SFCommand sfCommandToSend = new SFCommand(SFCommandSwitch.SEND_COMMAND);
-        private SFCommand sfCommandToBatch = new SFCommand(SFCommandSwitch.SEND_COMMAND_BATCH);
+        private SFCommand sfCommandToSend = new SFCommand(SFCommandSwitch.SendSMS);
+        private SFCommand sfCommandToBatch = new SFCommand(SFCommandSwitch.SendBatch);
         private DataEventArgs commandToSendEventArgs = new DataEventArgs(null);
 
 
@@ -116,8 +116,8 @@ namespace SmartFrame.Modules.File.CANDataSink {
             alternativeFolderFileName = string.Empty;
             FailedReceiverDevices = new Dictionary<int, IList<int>>();
 
-            sfCommandToSend = new SFCommand(SFCommandSwitch.SEND_COMMAND);
-            sfCommandToBatch = new SFCommand(SFCommandSwitch.SEND_COMMAND_BATCH);
+            sfCommandToSend = new SFCommand(SFCommandSwitch.SendSMS);
+            sfCommandToBatch = new SFCommand(SFCommandSwitch.SendBatch);
             commandToSendEventArgs = new DataEventArgs(null);
             timingHelper?.Dispose();
             timingHelper = new RealTimeIO(false);
@@ -272,7 +272,7 @@ namespace SmartFrame.Modules.File.CANDataSink {
 
             if (CANDSSettings.AskForDebugData
                 && (0 < CANDSSettings.ScenariosToSendByRecord.Count)
-                && (CANDSSettings.RecordingTrigger == CANDataSinkSettings.StartRecordTrigger.ExecuteAlways)
+                && (CANDSSettings.RecordingTrigger == CANDataSinkSettings.StartRecordTrigger.Normal)
                 && (CANDSSettings.SendRecordCommands == Resources.sendNoCommands)) {
 
                 // Default offer is the first scenario. Only with several scenarios is a better
@@ -366,7 +366,7 @@ namespace SmartFrame.Modules.File.CANDataSink {
 
             GetFeatureInterface(SWInfo, out int sf, out InterfaceID ifcID);
             int currentDeviceID = SWInfo.DeviceID;
-            BatchHelper.AddUATToBatch(canNr, currentDeviceID, 2200, 0, 0, MessageType.Read, 0, 0, SWInfo, sf, ifcID);
+            BatchHelper.AddUATToBatch(canNr, currentDeviceID, 2200, 0, 0, MessageType.ParameterRead, 0, 0, SWInfo, sf, ifcID);
             BatchHelper.StartBatch(true);
             // Blocks, polling every 5 ms, until the batch finishes. Received values are valid only
             // afterwards.
@@ -400,7 +400,7 @@ namespace SmartFrame.Modules.File.CANDataSink {
             GetFeatureInterface(SWInfo, out int sf, out InterfaceID ifcID);
             int currentDeviceID = SWInfo.DeviceID;
             for (UInt16 num = 0; num < 8; num++) {
-                BatchHelper.AddUATToBatch(canNr, currentDeviceID, 2022, 0, 0, MessageType.ReadIndexed, 0, CommandUtil.Bus(canNr), currentDeviceID.ToString(), num, 0, SWInfo, sf, ifcID);
+                BatchHelper.AddUATToBatch(canNr, currentDeviceID, 2022, 0, 0, MessageType.ParameterRead, 0, CommandUtil.Bus(canNr), currentDeviceID.ToString(), num, 0, SWInfo, sf, ifcID);
             }
             BatchHelper.StartBatch(true);
             while (BatchHelper.IsActive) { Thread.Sleep(5); }
@@ -422,7 +422,7 @@ namespace SmartFrame.Modules.File.CANDataSink {
             }
             string sPortIds = portids.Count != 0 ? string.Join(",", portids) : "-none-";
             string message = string.Format("EPR PortIds2Wait4 - CAN: {0} PortIDs: {1}", canNr, sPortIds);
-            LogManager.Instance.AddLogEntry(message, SwitchLevel.StatusMessage3);
+            LogManager.Instance.AddLogEntry(message, SwitchLevel.Info);
         }
 
         private bool IsStaticPortToWrite(SFDataItem di) {
@@ -492,7 +492,7 @@ namespace SmartFrame.Modules.File.CANDataSink {
             int currentDeviceID = SWInfo.DeviceID;
 
             for (UInt16 num = 0; num < 8; num++) {
-                BatchHelper.AddUATToBatch(canNr, currentDeviceID, 2022, 1, 0, MessageType.ReadIndexed, 0, CommandUtil.Bus(canNr), currentDeviceID.ToString(), num, 0, SWInfo, sf, ifcID);
+                BatchHelper.AddUATToBatch(canNr, currentDeviceID, 2022, 1, 0, MessageType.ParameterRead, 0, CommandUtil.Bus(canNr), currentDeviceID.ToString(), num, 0, SWInfo, sf, ifcID);
             }
             BatchHelper.StartBatch(true);
             while (BatchHelper.IsActive) { Thread.Sleep(5); }
@@ -536,11 +536,11 @@ namespace SmartFrame.Modules.File.CANDataSink {
                     vF = 100;
                     ifcID = InterfaceID.System;
                     return true;
-                case UnitType.RR164Type2:
+                case UnitType.UMRR_A4:
                     vF = 200;
                     ifcID = InterfaceID.TDAX_SlvA;
                     return true;
-                case UnitType.RR167Type1:
+                case UnitType.UMRR_A7:
                     vF = 100;
                     ifcID = InterfaceID.ETH;
                     return true;
@@ -639,8 +639,8 @@ namespace SmartFrame.Modules.File.CANDataSink {
                         }
                     }
                     break;
-                case UnitType.RR164Type2:
-                case UnitType.RR167Type1:
+                case UnitType.UMRR_A4:
+                case UnitType.UMRR_A7:
                     // Read and write access commands are not sent to these unit types and count as
                     // success.
                     if (action == 2020 && (cmd == 12 || cmd == 19)) {
@@ -684,7 +684,7 @@ namespace SmartFrame.Modules.File.CANDataSink {
                     if ((DateTime.Now - lastBufferTS).TotalSeconds < timeoutInSeconds) {
                         return false;
                     }
-                    ErrorManager.Warning(Resources.msg_MissingStaticPorts, SwitchLevel.ErrorLevel3);
+                    ErrorManager.Warning(Resources.msg_MissingStaticPorts, SwitchLevel.Error);
                 }
 
                 // The log tells whether no static data came at all or whether it stopped arriving.
@@ -695,7 +695,7 @@ namespace SmartFrame.Modules.File.CANDataSink {
                 foreach (int CAN in CAN2PortIds2Save.Keys) {
                     msg += string.Format("\nCAN:{0}  Record Ports: {1}", CAN, string.Join(", ", CAN2PortIds2Save[CAN]));
                 }
-                LogManager.Instance.AddLogEntry(msg, SwitchLevel.StatusMessage3);
+                LogManager.Instance.AddLogEntry(msg, SwitchLevel.Info);
 
                 // Switches every prepared device back to execution mode before the before-record
                 // commands are sent.
@@ -949,8 +949,8 @@ namespace SmartFrame.Modules.File.CANDataSink {
             ToolStripMenuItem tsmi2 = new ToolStripMenuItem {
                 Text = "CAN",
                 Size = new System.Drawing.Size(40, 25),
-                Tag = new MenuItemHandling(MenuSwitch.MENU_RESET_CIRCULAR_COUNTER,
-                        MenuSwitch.MENU_NONE, 0)
+                Tag = new MenuItemHandling(MenuSwitch.HIDE,
+                        MenuSwitch.NONE, 0)
             };
             tsmiList.Add(tsmi2);
         }
@@ -965,7 +965,7 @@ namespace SmartFrame.Modules.File.CANDataSink {
                     return;
                 }
                 SFCommand sfCommand = (e.NewData as SFCommand);
-                if (sfCommand.Command == SFCommandSwitch.SET_CAN_DEVICES) {
+                if (sfCommand.Command == SFCommandSwitch.SetCANSpecIDMapping) {
                     if (2 < sfCommand.Parameters.Count) {
                         // With more than three parameters the device list is at index 3, otherwise
                         // at index 2. A value of another type leaves the current list unchanged.
@@ -978,9 +978,9 @@ namespace SmartFrame.Modules.File.CANDataSink {
                     return;
                 }
 
-                if ((SFCommandSwitch.INIT_SYNC == sfCommand.Command) && (sfCommand.Parameters.Count > 3)) {
+                if ((SFCommandSwitch.SendDAQData == sfCommand.Command) && (sfCommand.Parameters.Count > 3)) {
                     if ((sfCommand.Parameters[0] is SyncCommand) &&
-                        ((SyncCommand)sfCommand.Parameters[0] == SyncCommand.RESET_CIRCULAR_COUNTER) &&
+                        ((SyncCommand)sfCommand.Parameters[0] == SyncCommand.FileInfos) &&
                         (sfCommand.Parameters[1] is string) && (sfCommand.Parameters[2] is long) && (sfCommand.Parameters[3] is long)) {
                         OverwriteSourceFrequency((long)sfCommand.Parameters[2]);
                     }
@@ -995,7 +995,7 @@ namespace SmartFrame.Modules.File.CANDataSink {
                         long finaltime = (long)sfCommand.Parameters[2];
                         // The result defaults to false. A silent record is only set up when no
                         // start or stop is in progress.
-                        if (RecordState != RecordStates.StoppingRecordAction && RecordState != RecordStates.StartingRecordAction) {
+                        if (RecordState != RecordStates.RecordStop && RecordState != RecordStates.RecordBegin) {
                             cTimedRecordHelper = new TimedCANRecordClass(filename, creationtime, finaltime, true);
                             sfCommand.Results.Clear();
                             sfCommand.Results.Add(true);
@@ -1004,12 +1004,12 @@ namespace SmartFrame.Modules.File.CANDataSink {
                 } else if (sfCommand.Command == SFCommandSwitch.WAIT_FOR_RECORD_FILE_SILENT) {
                     sfCommand.Results.Clear();
                     sfCommand.Results.Add(false);
-                    if (RecordState == RecordStates.StoppingRecordAction) {
+                    if (RecordState == RecordStates.RecordStop) {
                         SmartFrame.App.Forms.Controller.Controller.Instance.StopRecording();
                     }
                     // Reports true only once recording has started, the helper saw no error, its
                     // start function ran, and the current file name matches its own.
-                    if (RecordState == RecordStates.StartingRecord && !cTimedRecordHelper.BErrorOccured && cTimedRecordHelper.BStartFunctionExecuted && cTimedRecordHelper.CheckforSameFileName(fileName)) {
+                    if (RecordState == RecordStates.RecordLoop && !cTimedRecordHelper.BErrorOccured && cTimedRecordHelper.BStartFunctionExecuted && cTimedRecordHelper.CheckforSameFileName(fileName)) {
                         sfCommand.Results.Clear();
                         sfCommand.Results.Add(true);
                     }
@@ -1030,7 +1030,7 @@ namespace SmartFrame.Modules.File.CANDataSink {
                     StopRecord();
                 }
             } catch (Exception ex) {
-                ErrorManager.Instance.HandleException(ex, SwitchLevel.ErrorLevel3);
+                ErrorManager.Instance.HandleException(ex, SwitchLevel.Error);
             }
         }
 
@@ -1238,7 +1238,7 @@ namespace SmartFrame.Modules.File.CANDataSink {
                     // exception here, which becomes a warning, and nothing is sent.
                     scenariosToSend = CANDSSettings.ScenariosToSendByRecord.Where(t => t.ScenariosName == CANDSSettings.SendRecordCommands).ToList()[0];
                 } catch {
-                    ErrorManager.Instance.HandleError(Resources.error_chooseValidScenario, SwitchLevel.WarningLevel3);
+                    ErrorManager.Instance.HandleError(Resources.error_chooseValidScenario, SwitchLevel.Warning);
                     return;
                 }
                 string sendString = null;
@@ -1266,7 +1266,7 @@ namespace SmartFrame.Modules.File.CANDataSink {
                     SendCommands(sendString);
                 }
             } catch (Exception ex) {
-                ErrorManager.Instance.HandleException(ex, SwitchLevel.WarningLevel3);
+                ErrorManager.Instance.HandleException(ex, SwitchLevel.Warning);
             }
         }
 

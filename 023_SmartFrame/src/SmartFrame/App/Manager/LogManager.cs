@@ -106,8 +106,8 @@ namespace SmartFrame.App.Manager
 
         public static void Log(string message)
         {
-            // Without an explicit level, messages log as Debug and are filtered by CurrentLevel.
-            Instance.AddLogEntry(message, SwitchLevel.Debug);
+            // Without an explicit level, messages log as Verbose and are filtered by CurrentLevel.
+            Instance.AddLogEntry(message, SwitchLevel.Verbose);
         }
 
         public static void Log(string message, SwitchLevel switchLevel)
@@ -117,7 +117,7 @@ namespace SmartFrame.App.Manager
 
         public static void Log(ResourceManager rm, string FormatName, params object[] parameter)
         {
-            Instance.AddLogEntry(SwitchLevel.Debug, null, false, null, rm, FormatName, parameter);
+            Instance.AddLogEntry(SwitchLevel.Verbose, null, false, null, rm, FormatName, parameter);
         }
 
         public static void Log(SwitchLevel switchLevel, ResourceManager rm, string FormatName, params object[] parameter)

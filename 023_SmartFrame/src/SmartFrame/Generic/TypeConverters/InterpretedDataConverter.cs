@@ -39,12 +39,12 @@ namespace SmartFrame.Generic.TypeConverters
           long interpretation = 0;
           switch(inter.DataUnit)
           {
-            case DataUnit.Seconds:
+            case DataUnit._s:
               // Seconds are scaled to milliseconds, so 2.5 becomes 2500; any other unit is taken
               // as milliseconds already.
               t *= 1000;
               break;
-            case DataUnit.Milliseconds:
+            case DataUnit._ms:
               interpretation = System.Convert.ToInt64(t);
               break;
           }
@@ -60,8 +60,8 @@ namespace SmartFrame.Generic.TypeConverters
           // Only a Milliseconds unit shows the ".fff" part; the day field appears only from one
           // full day upward.
           return time.ToString(time.Days > 0 ?
-            (inter.DataUnit == DataUnit.Milliseconds ? TimeWithDaysWithMilliseconds : TimeWithDaysWithoutMilliseconds)
-            : (inter.DataUnit == DataUnit.Milliseconds ? TimeWithoutDaysWithMilliseconds : TimeWithoutDaysWithoutMilliseconds));
+            (inter.DataUnit == DataUnit._ms ? TimeWithDaysWithMilliseconds : TimeWithDaysWithoutMilliseconds)
+            : (inter.DataUnit == DataUnit._ms ? TimeWithoutDaysWithMilliseconds : TimeWithoutDaysWithoutMilliseconds));
         }
         if (IsHexConversionEnabled)
         {

@@ -56,10 +56,10 @@ namespace SmartFrame.Generic.TypeConverters
             long interpretation = 0;
             switch (signal.DataUnit)
             {
-              case DataUnit.Seconds:
+              case DataUnit._s:
                 t *= 1000;
                 break;
-              case DataUnit.Milliseconds:
+              case DataUnit._ms:
                 interpretation = System.Convert.ToInt64(t);
                 break;
             }
@@ -72,8 +72,8 @@ namespace SmartFrame.Generic.TypeConverters
             var time = new TimeSpan(10000 * interpretation);
 
             return time.ToString(time.Days > 0 ?
-              (signal.DataUnit == DataUnit.Milliseconds ? TimeWithDaysWithMilliseconds : TimeWithDaysWithoutMilliseconds)
-              : (signal.DataUnit == DataUnit.Milliseconds ? TimeWithoutDaysWithMilliseconds : TimeWithoutDaysWithoutMilliseconds));
+              (signal.DataUnit == DataUnit._ms ? TimeWithDaysWithMilliseconds : TimeWithDaysWithoutMilliseconds)
+              : (signal.DataUnit == DataUnit._ms ? TimeWithoutDaysWithMilliseconds : TimeWithoutDaysWithoutMilliseconds));
           }
           // Hex takes priority over rounding, but only for value types HexConverter accepts.
           if (isHex && HexConverter.CanConvertFrom(signal.Value.GetType()))
@@ -95,7 +95,7 @@ namespace SmartFrame.Generic.TypeConverters
 
     private bool ConvertTimeUnit(DataUnit unit)
     {
-      return unit == DataUnit.Milliseconds || unit == DataUnit.Seconds;
+      return unit == DataUnit._ms || unit == DataUnit._s;
     }
 
     public object[] ConvertBack(object value, Type[] targetTypes, object parameter, CultureInfo culture)

@@ -12,7 +12,6 @@ namespace SmartFrame.Generics.Manager
     {
         CompositeVideoIn,
         SVideoIn,
-        VIP1 = CompositeVideoIn,
     }
     public interface IAnalogConnection
     {

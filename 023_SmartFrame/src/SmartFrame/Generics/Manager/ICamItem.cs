@@ -15,7 +15,7 @@ namespace SmartFrame.Generics.Manager
         
         HD = 0, FullSize = 1, QuarterSize = 2,
         // names other parts use
-        Unspecified = 3, _NONE = Unspecified, VGA = 4, VGAx2 = 5, CIF = 6, QCIF = 7, Max = 8,
+        Unspecified = 3, VGA = 4, VGAx2 = 5, CIF = 6, QCIF = 7, Max = 8,
     }
     
     /// <summary>

@@ -5,7 +5,6 @@ namespace SmartFrame.Generics.Manager
     public enum Streaming
     {
         Unknown, http, rtsp,
-        NONE = Unknown, HTTP = http, RTSP = rtsp,
         RTSP_UDP, RTSP_TCP, TISF_UDP
     }
     public interface IStreamingConnection

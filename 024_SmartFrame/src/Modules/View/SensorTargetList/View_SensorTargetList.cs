@@ -169,7 +169,7 @@ namespace SmartFrame.Modules.View.SensorTargetList
             
             // assign a save mode and a mode require to show is (eg item shows mode is visible ore mode is not visible)
             // last parm says that the menu item will placed on module menu strip
-            tsmi.Tag = new MenuItemHandling(MenuSwitch.ViewVisible, MenuSwitch.FilteringEnabled, 0);
+            tsmi.Tag = new MenuItemHandling(MenuSwitch.View, MenuSwitch.ViewInterpreted, 0);
             
             //Add to list
             tsmiList.Add(tsmi);
@@ -308,7 +308,7 @@ namespace SmartFrame.Modules.View.SensorTargetList
                             String format = string.Empty;
                             switch (sig.DataType)
                             {
-                                case DataType.Float32:
+                                case DataType.SP_IEEE754FLOAT:
                                     {
                                         // Fixed-point formats are only set when the column does
                                         // not already have an "F" format, so a user-set precision
@@ -342,28 +342,28 @@ namespace SmartFrame.Modules.View.SensorTargetList
                             {
                                 switch (sig.DataType)
                                 {
-                                    case DataType.UInt8:
+                                    case DataType.SP_UINT8:
                                         format = "X1";
                                         break;
-                                    case DataType.UInt16:
+                                    case DataType.SP_UINT16:
                                         format = "X2";
                                         break;
-                                    case DataType.UInt32:
+                                    case DataType.SP_UINTEGER:
                                         format = "X4";
                                         break;
-                                    case DataType.UInt64:
+                                    case DataType.SP_UINT64:
                                         format = "X8";
                                         break;
-                                    case DataType.SInt8:
+                                    case DataType.SP_INT8:
                                         format = "X1";
                                         break;
-                                    case DataType.SInt16:
+                                    case DataType.SP_INT16:
                                         format = "X2";
                                         break;
-                                    case DataType.SInt32:
+                                    case DataType.SP_INTEGER:
                                         format = "X4";
                                         break;
-                                    case DataType.SInt64:
+                                    case DataType.SP_INT64:
                                         format = "X8";
                                         break;
 
@@ -373,14 +373,14 @@ namespace SmartFrame.Modules.View.SensorTargetList
                             {
                                 switch (sig.DataType)
                                 {
-                                    case DataType.UInt8:
-                                    case DataType.UInt16:
-                                    case DataType.UInt32:
-                                    case DataType.UInt64:
-                                    case DataType.SInt8:
-                                    case DataType.SInt16:
-                                    case DataType.SInt32:
-                                    case DataType.SInt64:
+                                    case DataType.SP_UINT8:
+                                    case DataType.SP_UINT16:
+                                    case DataType.SP_UINTEGER:
+                                    case DataType.SP_UINT64:
+                                    case DataType.SP_INT8:
+                                    case DataType.SP_INT16:
+                                    case DataType.SP_INTEGER:
+                                    case DataType.SP_INT64:
                                         format = "G";
                                         break;
                                 }

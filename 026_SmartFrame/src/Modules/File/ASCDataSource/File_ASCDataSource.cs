@@ -140,14 +140,14 @@ namespace SmartFrame.Modules.File.ASCDataSource
             miOpenFile.Text = /* SWITCH_LEVEL: 3*/ "Open .asc File";
             miOpenFile.Click += new EventHandler(this.tsmiOpenFile_Click);
             SFPropertyAccessControlAttribute acAttrOpenFile = new SFPropertyAccessControlAttribute();
-            acAttrOpenFile.NotAllowedUserLevels = new SFUserLevel[] { SFUserLevel.Test };
-            miOpenFile.Tag = new MenuItemHandling(MenuSwitch.NoSwitch, MenuSwitch.DontCare, 0, acAttrOpenFile);
+            acAttrOpenFile.NotAllowedUserLevels = new SFUserLevel[] { SFUserLevel.TestingUser };
+            miOpenFile.Tag = new MenuItemHandling(MenuSwitch.Unused, MenuSwitch.DontCare, 0, acAttrOpenFile);
             this.tsmiList.Add(miOpenFile);
 
             ToolStripMenuItem miSeparator2 = new ToolStripMenuItem();
             miSeparator2.Text = /* SWITCH_LEVEL: 3*/ "ASC";
             miSeparator2.Size = new System.Drawing.Size(40, 25);
-            miSeparator2.Tag = new MenuItemHandling(MenuSwitch.Separator, MenuSwitch.NoSwitch, 0);
+            miSeparator2.Tag = new MenuItemHandling(MenuSwitch.Disabled, MenuSwitch.Unused, 0);
             this.tsmiList.Add(miSeparator2);
         }
 
@@ -257,7 +257,7 @@ namespace SmartFrame.Modules.File.ASCDataSource
 
             // Consumers get the file time in microseconds here, which is why the millisecond value
             // is multiplied by 1000.
-            canDataSource.RaiseNewDataEvent(new DataEventArgs(fileCurrentTime * 1000, SyncType.FileTime));
+            canDataSource.RaiseNewDataEvent(new DataEventArgs(fileCurrentTime * 1000, SyncType.Data));
 
             timingHelper.StepEndTimeStamp = newCANData_HostTime;
             timingHelper.StepEndTime = fileCurrentTime;
@@ -359,7 +359,7 @@ namespace SmartFrame.Modules.File.ASCDataSource
             sr = new ExStringReader(fs);
             fileCurrentTime = 0;
 
-            canDataSource.RaiseNewDataEvent(new DataEventArgs(0, SyncType.Automatic));
+            canDataSource.RaiseNewDataEvent(new DataEventArgs(0, SyncType.Cleandisplay));
             return (int)StandardReturnValues.Ok;
         }
 
@@ -370,7 +370,7 @@ namespace SmartFrame.Modules.File.ASCDataSource
         /// <returns></returns>
         protected override bool PlayedToFileEndCustom(FileStream fs)
         {
-            canDataSource.RaiseNewDataEvent(new DataEventArgs(0, SyncType.Automatic));
+            canDataSource.RaiseNewDataEvent(new DataEventArgs(0, SyncType.Cleandisplay));
             return true;
         }
 
@@ -381,7 +381,7 @@ namespace SmartFrame.Modules.File.ASCDataSource
         /// <returns></returns>
         protected override bool StoppedByErrorCustom(FileStream fs)
         {
-            canDataSource.RaiseNewDataEvent(new DataEventArgs(0, SyncType.Automatic));
+            canDataSource.RaiseNewDataEvent(new DataEventArgs(0, SyncType.Cleandisplay));
             return true;
         }
 
@@ -469,7 +469,7 @@ namespace SmartFrame.Modules.File.ASCDataSource
                     sourceTimingEndStampValue = ((CANData)newCANData).HostTime;
                 else if (newCANData is CANFDData)
                     sourceTimingEndStampValue = ((CANFDData)newCANData).HostTime;
-                canDataSource.RaiseNewDataEvent(new DataEventArgs(this.fileName, SyncType.Replay));
+                canDataSource.RaiseNewDataEvent(new DataEventArgs(this.fileName, SyncType.NewFile));
 
                 // Example: an end of 60500000 and a start of 500000 at 1000000 ticks per second
                 // give a length of 60000 ms.
@@ -482,14 +482,14 @@ namespace SmartFrame.Modules.File.ASCDataSource
             catch (Exception ex)
             {
                 ErrorManager.Instance.HandleException(ex, SwitchLevel.Error);
-                LogFileManager.Instance.WriteToLogFile(settings.Name + ": Could not load " + newFileName, SwitchLevel.Information);
+                LogFileManager.Instance.WriteToLogFile(settings.Name + ": Could not load " + newFileName, SwitchLevel.Info);
 
                 return false;
             }
 
             lastFileName = newFileName;
             lastFileWriteTime = lastWriteTime;
-            LogFileManager.Instance.WriteToLogFile(settings.Name + ": Loaded " + newFileName, SwitchLevel.Information);
+            LogFileManager.Instance.WriteToLogFile(settings.Name + ": Loaded " + newFileName, SwitchLevel.Info);
 
             return true;
         }

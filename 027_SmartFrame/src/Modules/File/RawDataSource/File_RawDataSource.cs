@@ -419,7 +419,7 @@ namespace SmartFrame.Modules.File.RawDataSource
             }
 
             var fileHistMenuBrowsable =
-                         new SFPropertyAccessControlAttribute() { NotAllowedUserLevels = new SFUserLevel[] { SFUserLevel.AdvancedEngineer } };
+                         new SFPropertyAccessControlAttribute() { NotAllowedUserLevels = new SFUserLevel[] { SFUserLevel.Advanced } };
 
             this.tsmiList = new List<ToolStripMenuItem>();
             this.tsmiList.Add(new ToolStripMenuItem() { Name = "UMRRSep", Text = "-", Tag = new MenuItemHandling(MenuSwitch.Unused, MenuSwitch.DontCare, 0, fileHistMenuBrowsable) });
@@ -629,7 +629,7 @@ namespace SmartFrame.Modules.File.RawDataSource
             }
             catch (Exception exc)
             {
-                ErrorManager.Instance.HandleException(exc, SwitchLevel.OnlyConsoleOutput);
+                ErrorManager.Instance.HandleException(exc, SwitchLevel.Verbose);
             }
             finally
             {
@@ -656,7 +656,7 @@ namespace SmartFrame.Modules.File.RawDataSource
         private void triggerNewFile(long cycleFrequency)
         {
             // 1st Notify new files (Display)
-            this.umrrDataOutput.RaiseNewDataEvent(new DataEventArgs(fileName, SyncType.File));
+            this.umrrDataOutput.RaiseNewDataEvent(new DataEventArgs(fileName, SyncType.NewFile));
 
             // 2nd Notify new file parameters (Recorder)
             var fileParameters = new SFCommand(SFCommandSwitch.Unused);
@@ -794,7 +794,7 @@ namespace SmartFrame.Modules.File.RawDataSource
             if (null == this.timingHelper)
             { return true; }
             // 1st Notify new files (Display)
-            this.umrrDataOutput.RaiseNewDataEvent(new DataEventArgs(fileName, SyncType.File));
+            this.umrrDataOutput.RaiseNewDataEvent(new DataEventArgs(fileName, SyncType.NewFile));
 
             // 2nd Notify new file parameters (Recorder)
             var fileParameters = new SFCommand(SFCommandSwitch.Unused);
@@ -950,7 +950,7 @@ namespace SmartFrame.Modules.File.RawDataSource
             }
             catch (Exception exc)
             {
-                ErrorManager.Instance.HandleException(exc, SwitchLevel.OnlyConsoleHiddenTypes);
+                ErrorManager.Instance.HandleException(exc, SwitchLevel.Verbose);
                 return false;
             }
             if (null == this.timingHelper)
@@ -966,7 +966,7 @@ namespace SmartFrame.Modules.File.RawDataSource
             // the new position.
             if (odlFileCurrentTime > fileCurrentTime)
             {
-                this.umrrDataOutput.RaiseNewDataEvent(new DataEventArgs((base.FileCurrentTime * 1000), SyncType.Rewind));
+                this.umrrDataOutput.RaiseNewDataEvent(new DataEventArgs((base.FileCurrentTime * 1000), SyncType.PlayBackTo));
             }
             return true;
         }
@@ -1012,7 +1012,7 @@ namespace SmartFrame.Modules.File.RawDataSource
                         }
                     }
 
-                    replayState = ReplayStates.Unsynced;
+                    replayState = ReplayStates.Paused;
                     // Converts the target time in ms to a file percentage. For example, 2500 of
                     // 10000 ms gives 25. A fileLengthTime of 0 gives infinity, and that goes to
                     // the 100 % branch.
@@ -1295,7 +1295,7 @@ namespace SmartFrame.Modules.File.RawDataSource
         private void Instance_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             // Events are ignored until the application is ready and settings exist.
-            if ((null == this.settings) ||  ModuleManager.Instance.State != ModuleManager.AppState.Ready)
+            if ((null == this.settings) ||  ModuleManager.Instance.State != ModuleManager.AppState.Running)
             {
                 return;
             }
@@ -1303,7 +1303,7 @@ namespace SmartFrame.Modules.File.RawDataSource
             // opened later can pick it up.
             if (e.PropertyName == "State" && !string.IsNullOrEmpty(fileName) && fileName != settings.noFileChoosenString)
             {                
-                this.umrrDataOutput.RaiseNewDataEvent(new DataEventArgs(fileName, SyncType.File));
+                this.umrrDataOutput.RaiseNewDataEvent(new DataEventArgs(fileName, SyncType.NewFile));
             }
         }
 

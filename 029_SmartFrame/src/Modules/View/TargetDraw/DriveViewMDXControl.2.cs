@@ -1165,7 +1165,7 @@ namespace SmartFrame.Modules.View.TargetDraw
             }
             catch
             {
-                ErrorManager.Instance.HandleError(global::SmartFrame.App.Properties.Resources.StringScreenShotError, SwitchLevel.LowPriority);
+                ErrorManager.Instance.HandleError(global::SmartFrame.App.Properties.Resources.StringScreenShotError, SwitchLevel.Verbose);
             }
 
             return null;

@@ -442,7 +442,7 @@ else
             }
             catch (Exception exc)
             {
-                ErrorManager.Instance.HandleException(exc, SwitchLevel.Print);
+                ErrorManager.Instance.HandleException(exc, SwitchLevel.Error);
             }
             return false;
         }

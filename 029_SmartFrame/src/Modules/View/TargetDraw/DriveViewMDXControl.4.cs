@@ -126,7 +126,7 @@ namespace SmartFrame.Modules.View.TargetDraw
 
                 // Birdview gets no own-motion compensation, so trails stay where they were
                 // recorded.
-                var speedAndSpin = settings.DisplayType != DisplayTypes.DriveView_Birdview ?
+                var speedAndSpin = settings.DisplayType != DisplayTypes.DrivingTubeBirdview ?
                     getSpeedAndSpin(umrrSensorID) : new Tuple<float, float>(0, 0);
                 // The shift is only built when speed or yaw rate is non-zero; otherwise it stays
                 // null and the trails are not moved. Both terms scale with the elapsed seconds,
@@ -590,7 +590,7 @@ namespace SmartFrame.Modules.View.TargetDraw
                             if (sizefactor >= 2)
                             {
                                 ErrorManager.Instance.HandleError(Modules.View.TargetDraw.Properties.Resources.BGI_InvalidFormat,
-                                    SwitchLevel.ErrorOk);
+                                    SwitchLevel.Error);
                             }
                         }
                         finally
@@ -624,7 +624,7 @@ namespace SmartFrame.Modules.View.TargetDraw
                 texture?.Dispose();
                 texture = null;
 
-                ErrorManager.Instance.HandleError(Modules.View.TargetDraw.Properties.Resources.BGI_InvalidFormat, SwitchLevel.ErrorOk);
+                ErrorManager.Instance.HandleError(Modules.View.TargetDraw.Properties.Resources.BGI_InvalidFormat, SwitchLevel.Error);
             }
             finally
             {
@@ -773,7 +773,7 @@ namespace SmartFrame.Modules.View.TargetDraw
                         vertexData[0].Tu = 1;
                         vertexData[0].Tv = 1;
                     }
-                    else if (loadedFromWWW || BackGroundImageSettings.BGIPositionsTypes.Center == settings.BackGroundImageSettings.PositionType)
+                    else if (loadedFromWWW || BackGroundImageSettings.BGIPositionsTypes.Mid == settings.BackGroundImageSettings.PositionType)
                     {
                         vertexData[3].Position = new Vector3(height / 2, width / 2, zValue);
                         vertexData[3].Tu = 0;

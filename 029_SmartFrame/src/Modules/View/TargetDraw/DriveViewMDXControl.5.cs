@@ -26,7 +26,7 @@ namespace SmartFrame.Modules.View.TargetDraw
             // Draws only when beam-on-plane is on, the beam is visible, the sensor usage is below
             // Invalid, a beam type is set and its image is loaded; loadedSensorBeamImages is
             // indexed by that beam type further down without another check.
-            if (settings.ShowBeamOnPlane && isSensorBeamVisible(iSensor) && sensorSettings.UsageType < SensorUsageTypes.Invalid && sensorSettings.SensorBeamType != SensorBeamTypes.None && loadedSensorBeamImages.ContainsKey(sensorSettings.SensorBeamType))
+            if (settings.ShowBeamOnPlane && isSensorBeamVisible(iSensor) && sensorSettings.UsageType < SensorUsageTypes.Invalid && sensorSettings.SensorBeamType != SensorBeamTypes.NONE && loadedSensorBeamImages.ContainsKey(sensorSettings.SensorBeamType))
             {
                 // TryEnter instead of lock, so a frame never waits for UpdateBeamOnPlane building
                 // a texture on a worker thread; if the lock is busy this sensor's beam is just
@@ -400,7 +400,7 @@ namespace SmartFrame.Modules.View.TargetDraw
                 // Runs once after a buffer is created, or whenever resetGridRendering is set from
                 // elsewhere.
                 resetGridRendering = false;
-                if (settings.GridType == TargetDrawSettings.GridTypes.Rectangular)
+                if (settings.GridType == TargetDrawSettings.GridTypes.Cartesian)
                 {
                     for (int i = 0; i < gridVertices.Length; i++)
                     {

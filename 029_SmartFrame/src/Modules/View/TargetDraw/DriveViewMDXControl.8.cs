@@ -237,7 +237,7 @@ namespace SmartFrame.Modules.View.TargetDraw
             {
                 // Boxes and spheres that are not 1 x 1 start from the scaled world instead of
                 // identity before their own size is applied.
-                if (meshShape == tt.MeshShapes.BoundingBox || meshShape == tt.MeshShapes.Sphere)
+                if (meshShape == tt.MeshShapes.Box || meshShape == tt.MeshShapes.Sphere)
                 {
                     if (dimensions.Y != 1 || dimensions.X != 1)
                         world = GetScaledWorld(false);

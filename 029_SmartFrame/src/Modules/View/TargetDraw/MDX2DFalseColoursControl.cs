@@ -694,7 +694,7 @@ namespace SmartFrame.Modules.View.TargetDraw
                 }
                 catch (Exception e)
                 {
-                    ErrorManager.Instance.HandleException(e, SwitchLevel.Debug);
+                    ErrorManager.Instance.HandleException(e, SwitchLevel.Verbose);
                 }
                 // The unlock sits outside the inner try, so the surface is released even when
                 // colouring a pixel fails.
@@ -708,7 +708,7 @@ namespace SmartFrame.Modules.View.TargetDraw
             }
             catch (Exception e)
             {
-                ErrorManager.Instance.HandleException(e, SwitchLevel.Debug);
+                ErrorManager.Instance.HandleException(e, SwitchLevel.Verbose);
             }
         }
 

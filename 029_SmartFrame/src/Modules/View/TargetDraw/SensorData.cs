@@ -204,7 +204,7 @@ namespace SmartFrame.App.Settings.Module.View
                 alphaMidValue1 = info.GetByte("AlphaMidValue");
                 alphaEndValue = info.GetByte("AlphaEndValue");                
                 SensorBeamType = SmartFrame.App.Settings.BaseSettingsSerializable.get<SmartFrame.SensorBeamTypes>
-                                    (info, "SensorBeamType", SmartFrame.SensorBeamTypes.Undefined);
+                                    (info, "SensorBeamType", SmartFrame.SensorBeamTypes.Unknown);
                 // added in version 0.38.8603.29253
                 alphaMidValue2 = info.GetByte("AlphaMidValue2"); // exception if not available
                 // Only data with more than seven members can hold CorrectionAngle; older data gets

@@ -352,7 +352,7 @@ namespace SmartFrame.Modules.View.TargetDraw
         /// </summary>
         protected override void DockStateChangeCustom()
         {
-            if (DockState != Forms.Docking.DockState.Floating &&
+            if (DockState != Forms.Docking.DockState.Float &&
                  DockState != Forms.Docking.DockState.Dockable)
             {
                 InitDirectXControl();
@@ -604,14 +604,14 @@ namespace SmartFrame.Modules.View.TargetDraw
                                     speed = Convert.ToSingle(sig.Value);
                                     // A value in m/s is divided by 3.6 here, so m/s input is
                                     // scaled as if it were km/h.
-                                    if (DataUnit.MeterPerSecond == sig.DataUnit)
+                                    if (DataUnit._m_per_s == sig.DataUnit)
                                     {
                                         speed = speed / 3.6f;
                                     }
                                     break;
                                 case ChannelsOfInterrest.Yaw_Rate:
                                     turnrate = Convert.ToSingle(sig.Value);
-                                    if (DataUnit.Radian == sig.DataUnit)
+                                    if (DataUnit._rad == sig.DataUnit)
                                     {
                                         turnrate = Convert.ToSingle(BaseAngle.Rad2Deg(turnrate));
                                     }
@@ -689,7 +689,7 @@ namespace SmartFrame.Modules.View.TargetDraw
                         break;
                     case ChannelsOfInterrest.Speed:
                         speed = Convert.ToSingle(sig.Value);
-                        if (DataUnit.MeterPerSecond == sig.DataUnit)
+                        if (DataUnit._m_per_s == sig.DataUnit)
                         {
                             speed = speed / 3.6f;
                         }
@@ -704,7 +704,7 @@ namespace SmartFrame.Modules.View.TargetDraw
                         if (sig.WasSet)
                         {
                             yawrate = Convert.ToSingle(sig.Value);
-                            if (DataUnit.Radian == sig.DataUnit)
+                            if (DataUnit._rad == sig.DataUnit)
                             {
                                 yawrate = Convert.ToSingle(BaseAngle.Rad2Deg(yawrate));
                             }

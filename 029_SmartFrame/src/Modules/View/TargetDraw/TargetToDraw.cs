@@ -36,8 +36,7 @@ namespace SmartFrame.Modules.View.TargetDraw
 			ShortTruck,
 			SUV,
 			TruckTrailer,
-			Van,
-			BoundingBox = Box
+			Van
 		}
 		
 		public Color Color { get; set; } = Color.Red;
@@ -325,7 +324,7 @@ namespace SmartFrame.Modules.View.TargetDraw
 					//                   has to be defined for all classes, otherwise the sensor given colors are overridden
 					MeshShape = MeshShapes.Sphere; // Change because of LineStrip-object
 				}
-				else if (Style == TargetDrawSettings.TargetDisplayStyles.SimpleObjects)
+				else if (Style == TargetDrawSettings.TargetDisplayStyles.SimpleShapes)
 				{
 					MeshShape = MeshShapes.Box;
 				}

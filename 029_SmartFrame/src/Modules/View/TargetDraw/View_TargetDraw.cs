@@ -71,7 +71,7 @@ namespace SmartFrame.Modules.View.TargetDraw
         {
             // Returning here keeps a proxy that another foster has already brought to PROVIDED or
             // beyond, since any later step would overwrite it.
-            if (setter.State(this) >= DeviceProxy.Status.PROVIDED)
+            if (setter.State(this) >= DeviceProxy.Status.Prepared)
             {
                 // do not overwrite the proxy if device was already provided by someone else
                 return setter.Proxy;
@@ -81,10 +81,10 @@ namespace SmartFrame.Modules.View.TargetDraw
             // Each status level is applied only when the proxy is below it, so a proxy this module
             // already defined is not rebuilt. DefineSensor returns null for keys missing from the
             // CAN spec, and the null-conditional Set then leaves that level unset.
-            if (setter.State(this) < DeviceProxy.Status.DEFINED)
+            if (setter.State(this) < DeviceProxy.Status.Defined)
             {
                 devData = DefineSensor(setter);
-                devData?.Set(this, DeviceProxy.Status.DEFINED);
+                devData?.Set(this, DeviceProxy.Status.Defined);
             }
             if (setter.State(this) < DeviceProxy.Status.LIMITED)
             {
@@ -102,7 +102,7 @@ namespace SmartFrame.Modules.View.TargetDraw
             {
                 devData = setter.Proxy;
             }
-            devData?.Set(this, DeviceProxy.Status.PROVIDED);
+            devData?.Set(this, DeviceProxy.Status.Prepared);
             return devData;
         }
 
@@ -115,9 +115,9 @@ namespace SmartFrame.Modules.View.TargetDraw
         {
             // This only raises the status. A proxy that is already READY or higher keeps its
             // level.
-            if (setter.State(this) < DeviceProxy.Status.READY)
+            if (setter.State(this) < DeviceProxy.Status.Alive)
             {
-                setter.Set(this, DeviceProxy.Status.READY);
+                setter.Set(this, DeviceProxy.Status.Alive);
             }
             return setter.Proxy;
         }
@@ -131,7 +131,7 @@ namespace SmartFrame.Modules.View.TargetDraw
         {
             foreach (int key in proxies.Keys)
             {
-                proxies[key]?.Set(this, DeviceProxy.Status.READY);
+                proxies[key]?.Set(this, DeviceProxy.Status.Alive);
             }
             // Only keys with a non-null proxy are reported back. Null entries are skipped both
             // when setting READY and in the result.
@@ -235,14 +235,14 @@ namespace SmartFrame.Modules.View.TargetDraw
 
         private void setProxy(DeviceProxySetter setter, Tuple<int, int, int> device)
         {
-            setter.UnitType = UnitType.NONE;
+            setter.UnitType = UnitType.Unknown;
             // Item3 becomes the device id and Item2 the bus number. For example, the tuple (5, 2,
             // 7) gives sensor "Sensor_ID5" on bus 2 with device id 7.
             setter.DeviceID = (int)device.Item3;
             setter.BusNr = (int)device.Item2;
             setter.Name = "Sensor_ID" + device.Item1;
             setter.IsCoProcessorPossible = false;
-            setter.CommunicationType = CommunicationType.NONE;
+            setter.CommunicationType = CommunicationType.UNDEFINED;
         }
         #endregion
 
@@ -404,7 +404,7 @@ namespace SmartFrame.Modules.View.TargetDraw
             tsmiList = new List<System.Windows.Forms.ToolStripMenuItem>();
 
             System.Windows.Forms.ToolStripMenuItem popupFileOpenItem = new System.Windows.Forms.ToolStripMenuItem();
-            popupFileOpenItem.Tag = new MenuItemHandling(MenuSwitch.NONE, MenuSwitch.DESELECT, 0);
+            popupFileOpenItem.Tag = new MenuItemHandling(MenuSwitch.NONE, MenuSwitch.DontCare, 0);
             tsmiList.Add(popupFileOpenItem);
         }
 
@@ -456,7 +456,7 @@ namespace SmartFrame.Modules.View.TargetDraw
                     return;
                 }
 
-                if (sfCommand.Command == SFCommandSwitch.NEW_CANSPEC)
+                if (sfCommand.Command == SFCommandSwitch.SetCANSpecIDMapping)
                 {
                     HandleSFCommand_NewCANSPec(sfCommand);
                 }
@@ -477,7 +477,7 @@ namespace SmartFrame.Modules.View.TargetDraw
                         doRedraw = true;
                     }
                 }
-                else if (sfCommand.Command == SFCommandSwitch.SEND_COMMAND_TO_THE_VIEW
+                else if (sfCommand.Command == SFCommandSwitch.NewAlarmAnalyzerResultsForTargetDraw
                     && sfCommand.Parameters.Count >= 1)
                 {
                     form.ProcessAnalyzerOutput(sfCommand.Parameters);
@@ -521,25 +521,25 @@ namespace SmartFrame.Modules.View.TargetDraw
         {
             // Opening a record resets the form's file-dependent state before the replay flags are
             // updated below.
-            if (e.SyncType == SyncType.RECORD_OPENED)
+            if (e.SyncType == SyncType.NewFile)
             {
                 (window as TargetDrawForm).HandleNewFileEvent();
             }
 
-            if(e.SyncType == SyncType.RECORD_OPENED ||
-                e.SyncType == SyncType.MONITOR)
+            if(e.SyncType == SyncType.NewFile ||
+                e.SyncType == SyncType.StartMonitoring)
             {
                 if (settings.VideoOverlayHelper != null && settings.VideoOverlayHelper.SpeedDisplaySettings != null)
                 {
-                    settings.VideoOverlayHelper.SpeedDisplaySettings.IsMonitoring = (e.SyncType == SyncType.MONITOR);
-                    settings.VideoOverlayHelper.SpeedDisplaySettings.IsReplaying = (e.SyncType == SyncType.RECORD_OPENED);
+                    settings.VideoOverlayHelper.SpeedDisplaySettings.IsMonitoring = (e.SyncType == SyncType.StartMonitoring);
+                    settings.VideoOverlayHelper.SpeedDisplaySettings.IsReplaying = (e.SyncType == SyncType.NewFile);
                 }
                 // The overlay helper is pushed on with SCROLL sync so connected modules pick up
                 // the switch between monitoring and replay.
-                this.commandOutput.RaiseNewDataEvent(new DataEventArgs(settings.VideoOverlayHelper, SyncType.SCROLL));
+                this.commandOutput.RaiseNewDataEvent(new DataEventArgs(settings.VideoOverlayHelper, SyncType.VideoOverlayHelper));
             }
 
-            if (e.SyncType == SyncType.CURRENT_DATA &&
+            if (e.SyncType == SyncType.NewData &&
                 e.NewData is InterpretedCANData canData &&
                 settings.VideoOverlayHelper != null && settings.VideoOverlayHelper.SpeedDisplaySettings != null)
             {
@@ -557,7 +557,7 @@ namespace SmartFrame.Modules.View.TargetDraw
         {
             // A forced update is only ever requested for CURRENT_DATA. Every other sync type
             // clears the flag, so a forced update lasts for a single event only.
-            if (e.SyncType == SyncType.CURRENT_DATA && settings.VideoOverlayHelper != null)
+            if (e.SyncType == SyncType.NewData && settings.VideoOverlayHelper != null)
             {
                 bool forcedUpdateNeeded = false;
                 settings.VideoOverlayHelper.RaiseVideoModuleConntectedCheck(ref forcedUpdateNeeded);

@@ -85,13 +85,13 @@ namespace SmartFrame.Modules.View.CANFreeMessage
         {
             // Any state other than docked or floating gets a fixed size with scrolling; floating
             // grows with its content instead.
-            if(DockState != SmartFrame.Forms.Docking.DockState.Docked && DockState != SmartFrame.Forms.Docking.DockState.Floating)
+            if(DockState != SmartFrame.Forms.Docking.DockState.Document && DockState != SmartFrame.Forms.Docking.DockState.Float)
             {
                 AutoSize = false;
                 AutoScroll = true;
                 this.Update();
             }
-            else if(DockState == SmartFrame.Forms.Docking.DockState.Floating)
+            else if(DockState == SmartFrame.Forms.Docking.DockState.Float)
             {
                 this.AutoSize = true;
                 this.AutoScroll = false;
@@ -405,7 +405,7 @@ namespace SmartFrame.Modules.View.CANFreeMessage
             {                
                 if(!smsFreeMessage.ForLoop)
                 {
-                    ErrorManager.Instance.HandleException(ex, SwitchLevel.ERROR);
+                    ErrorManager.Instance.HandleException(ex, SwitchLevel.Error);
                 }
             }
         }

@@ -127,7 +127,7 @@ namespace SmartFrame.Modules.View.CANFreeMessage
         {
             tsmiList = new List<ToolStripMenuItem>();
             ToolStripMenuItem itm = new ToolStripMenuItem();
-            itm.Tag = new MenuItemHandling(MenuSwitch.All, MenuSwitch.All, 0);
+            itm.Tag = new MenuItemHandling(MenuSwitch.View, MenuSwitch.View, 0);
             tsmiList.Add(itm);
           
         }
@@ -140,18 +140,18 @@ namespace SmartFrame.Modules.View.CANFreeMessage
         /// </summary>
         private void dataInput_GotNewDataEvent(object sender, DataEventArgs e)
         {
-            if (this.settings.DataProcessingTrigger == UpdateViewBy.WITH_TIMER)
+            if (this.settings.DataProcessingTrigger == UpdateViewBy.UpdateTimer)
             {
                 // no update from notification if timer has been selected
                 return; 
             }
-            if ((e.SyncType == SyncType.WITHOUT_SEND_ANSWER || e.SyncType == SyncType.WITH_SEND_ANSWER) && e.NewData is CANData)
+            if ((e.SyncType == SyncType.NewData || e.SyncType == SyncType.WITH_SEND_ANSWER) && e.NewData is CANData)
 		    {
                 CANData canData = e.NewData as CANData;
                 form.CheckFormManipulation(canData);
 			    if (1 == dataOutput.InsertData(canData))
 			    {
-				    e.SyncAwnser = SyncAwnserType.SYNC_OK;
+				    e.SyncAwnser = SyncAwnserType.NewFrame;
 			    }
 		    }
             else
@@ -183,7 +183,7 @@ namespace SmartFrame.Modules.View.CANFreeMessage
             }
             catch (Exception ex)
             {
-                ErrorManager.Instance.HandleException(ex, SwitchLevel.WARNING);
+                ErrorManager.Instance.HandleException(ex, SwitchLevel.Warning);
             }
 
         }

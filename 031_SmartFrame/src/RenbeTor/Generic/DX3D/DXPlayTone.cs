@@ -106,7 +106,7 @@ namespace SmartFrame.Generic.DX3D
 				desc.DeferLocation = true;
 			} catch (Exception ex) {
 				createSoundDeviceFailed = true;
-				ErrorManager.Instance.HandleException(ex, SwitchLevel.Silent);
+				ErrorManager.Instance.HandleException(ex, SwitchLevel.Verbose);
 				return false;
 			}
 			

@@ -296,7 +296,7 @@ namespace SmartFrame.Generic.DX3D
 
                             if (errorsPerSecond > 1)
                             {
-                                ErrorManager.Instance.HandleError("It was an error occurred while creating HW-Device. Now it has been created correctly." + errorsPerSecond.ToString() + "errors in the last minute.", SwitchLevel.logging);
+                                ErrorManager.Instance.HandleError("It was an error occurred while creating HW-Device. Now it has been created correctly." + errorsPerSecond.ToString() + "errors in the last minute.", SwitchLevel.Info);
                                 errorsPerSecond = 0;
                             }
 
@@ -319,7 +319,7 @@ namespace SmartFrame.Generic.DX3D
                                         new PresentParameters[] { this.pp });
                                     if (device == null)
                                     {
-                                        ErrorManager.Instance.HandleException(ex, SwitchLevel.StopApplication);
+                                        ErrorManager.Instance.HandleException(ex, SwitchLevel.StopError);
                                         return false;
                                     }
                                     // Failure logging is throttled. A message is written only when
@@ -332,7 +332,7 @@ namespace SmartFrame.Generic.DX3D
                                             DateTime.UtcNow.Minute - lastInitErrorTimestamp.Minute,
                                             DateTime.UtcNow.Second - lastInitErrorTimestamp.Second).Minutes > 0)
                                     {
-                                        ErrorManager.Instance.HandleError("Could not create HW-Device. Is Hardware accelartion deactivated? (CreateFlags:" + createFlags.ToString() + "). " + errorsPerSecond.ToString() + " errors in the last minute.", SwitchLevel.logging);
+                                        ErrorManager.Instance.HandleError("Could not create HW-Device. Is Hardware accelartion deactivated? (CreateFlags:" + createFlags.ToString() + "). " + errorsPerSecond.ToString() + " errors in the last minute.", SwitchLevel.Info);
                                         errorsPerSecond = 0;
                                         this.lastInitErrorTimestamp = DateTime.UtcNow; 
                                     }
@@ -346,7 +346,7 @@ namespace SmartFrame.Generic.DX3D
                                 }
                                 catch (Exception ex1)
                                 {
-                                    ErrorManager.Instance.HandleException(ex1, SwitchLevel.logging);
+                                    ErrorManager.Instance.HandleException(ex1, SwitchLevel.Info);
                                 }
                             }
                         }
@@ -360,7 +360,7 @@ namespace SmartFrame.Generic.DX3D
                                             DateTime.UtcNow.Minute - lastInitErrorTimestamp.Minute,
                                             DateTime.UtcNow.Second - lastInitErrorTimestamp.Second).Minutes > 0)
                     {
-                        ErrorManager.Instance.HandleError("Could not create HW-Device. Is Hardware accelartion deactivated? " + errorsPerSecond.ToString() + " errors in the last minute.", SwitchLevel.logging);
+                        ErrorManager.Instance.HandleError("Could not create HW-Device. Is Hardware accelartion deactivated? " + errorsPerSecond.ToString() + " errors in the last minute.", SwitchLevel.Info);
                         errorsPerSecond = 0;
                         this.lastInitErrorTimestamp = DateTime.UtcNow;
                     }
@@ -375,7 +375,7 @@ namespace SmartFrame.Generic.DX3D
             }
             catch (Exception ex)
             {
-                ErrorManager.Instance.HandleException(ex, SwitchLevel.logging);
+                ErrorManager.Instance.HandleException(ex, SwitchLevel.Info);
             }
             return false;
         }

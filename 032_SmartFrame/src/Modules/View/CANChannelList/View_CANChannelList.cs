@@ -150,7 +150,7 @@ namespace SmartFrame.Modules.View.CANChannelList
             tsmiList = new List<ToolStripMenuItem>();
 
             ToolStripMenuItem tsmi = new ToolStripMenuItem();
-            tsmi.Tag = new MenuItemHandling(MenuSwitch.ShowSingle, MenuSwitch.ViewEnabled, (int)SmartFrameModule.statusState.WAITING_FOR_INPUT);
+            tsmi.Tag = new MenuItemHandling(MenuSwitch.View, MenuSwitch.ViewInterpreted, (int)SmartFrameModule.statusState.WAITING_FOR_INPUT);
             tsmiList.Add(tsmi);
         }
 

@@ -364,7 +364,7 @@ namespace SmartFrame.Modules.View.RALBETODownload
 
                     // UAT is turned off only for a known unit type on CAN via Ethernet, or on CAN
                     // via RS485 with a UMRR_0C_11 family unit. Every other case turns it on.
-                    if ((UnitType.unknown != Unit.getUnit(settings.UnitType).Type) &&
+                    if ((UnitType.Unknown != Unit.getUnit(settings.UnitType).Type) &&
                         (View_RALBETODownload.isCANviaEthernet(settings.CANChannelNr)
                          || (View_RALBETODownload.isCANviaRS485(settings.CANChannelNr)
                              && Unit.getUnit(settings.UnitType).IsFamilyUMRR_0C_11())))
@@ -698,7 +698,7 @@ namespace SmartFrame.Modules.View.RALBETODownload
                             return;
                         }
                     }
-                    this.cmbDeviceType.Text = Unit.getUnit(UnitType.unknown).Name;
+                    this.cmbDeviceType.Text = Unit.getUnit(UnitType.Unknown).Name;
                     this.cmbDeviceType_Validated(null, null);
                 }
             }
@@ -863,7 +863,7 @@ namespace SmartFrame.Modules.View.RALBETODownload
             }
             else if (View_RALBETODownload.isCANviaEthernet(settings.CANChannelNr))
             {
-                if (UnitType.unknown != Unit.getUnit(settings.UnitType).Type)
+                if (UnitType.Unknown != Unit.getUnit(settings.UnitType).Type)
                 {
                     J2SCBox.IsChecked = false;
                 }
@@ -880,7 +880,7 @@ namespace SmartFrame.Modules.View.RALBETODownload
         {
             if (UATBox.IsChecked.Value)
             {
-                if (UnitType.unknown != Unit.getUnit(settings.UnitType).Type)
+                if (UnitType.Unknown != Unit.getUnit(settings.UnitType).Type)
                 {
                     if (View_RALBETODownload.isCANviaEthernet(settings.CANChannelNr)
                         || (View_RALBETODownload.isCANviaRS485(settings.CANChannelNr)

@@ -194,9 +194,9 @@ namespace SmartFrame.Modules.View.RALBETODownload
             this.commandOutput.RaiseNewDataEvent(new DataEventArgs(reqParameters));
             bool success = false;
             string devHex = string.Empty;
-            CommunicationType comType = CommunicationType.NONE;
-            UnitType unitType = UnitType.UNDEFINED;
-            UnitType unitType2 = UnitType.UNDEFINED;
+            CommunicationType comType = CommunicationType.UNDEFINED;
+            UnitType unitType = UnitType.Unknown;
+            UnitType unitType2 = UnitType.Unknown;
             // Count >= 0 is always true, so this check alone would not stop an index error on an
             // empty list; the preset results above keep at least two entries.
             if (reqParameters.Results.Count >= 0 && reqParameters.Results[0] is bool)
@@ -223,13 +223,13 @@ namespace SmartFrame.Modules.View.RALBETODownload
             {
                 unitType2 = (UnitType)reqParameters.Results[4];
             }
-            if (success && comType != CommunicationType.NONE && unitType != UnitType.UNDEFINED)
+            if (success && comType != CommunicationType.UNDEFINED && unitType != UnitType.Unknown)
             {
                 // A device reporting a different unit type than the one selected is refused rather
                 // than sent parameters for the wrong unit.
                 if (Unit.getUnitType(this.settings.UnitType) != unitType)
                 {
-                    ErrorManager.Instance.HandleError(Resources.str_RequestParamters_TypeMismatch + Environment.NewLine + Resources.str_RequestParamters_UsingSettingsParameter, SwitchLevel.MEDIUM);
+                    ErrorManager.Instance.HandleError(Resources.str_RequestParamters_TypeMismatch + Environment.NewLine + Resources.str_RequestParamters_UsingSettingsParameter, SwitchLevel.Warning);
                     return null;
                 }
                 Tuple<UnitType, DownloadPath> key = DownloadParameter.ToParameterTuple(unitType, comType, unitType2);
@@ -238,7 +238,7 @@ namespace SmartFrame.Modules.View.RALBETODownload
                     return this.settings.DeviceDownloadParameter[key];
                 }
             }
-            ErrorManager.Instance.HandleError(Resources.str_RequestParamters_ColudNotGetParamters + Environment.NewLine + Resources.str_RequestParamters_UsingSettingsParameter, SwitchLevel.MEDIUM);
+            ErrorManager.Instance.HandleError(Resources.str_RequestParamters_ColudNotGetParamters + Environment.NewLine + Resources.str_RequestParamters_UsingSettingsParameter, SwitchLevel.Warning);
             return null;
         }
 
@@ -359,7 +359,7 @@ namespace SmartFrame.Modules.View.RALBETODownload
                 DownloadFile file = this.ParseFileSilent(this.settings.FilePath);
                 // The file type, when it can be read, narrows which kinds of destination are
                 // offered; without a file every kind is listed.
-                DownloadDeviceType devTypTMIB = file == null ? DownloadDeviceType.NotSpecified : file.getDevType();
+                DownloadDeviceType devTypTMIB = file == null ? DownloadDeviceType.Unknown : file.getDevType();
 
                 Dictionary<string, DownloadDevice> sendObjs = new Dictionary<string, DownloadDevice>();
 
@@ -371,7 +371,7 @@ namespace SmartFrame.Modules.View.RALBETODownload
                 {
                     foreach (IDevice dev in vectors)
                     {
-                        if ((devTypTMIB == DownloadDeviceType.DSP || devTypTMIB == DownloadDeviceType.TMIB || devTypTMIB == DownloadDeviceType.Mono || devTypTMIB == DownloadDeviceType.TRUGRD) &&
+                        if ((devTypTMIB == DownloadDeviceType.DSP || devTypTMIB == DownloadDeviceType.TMIB || devTypTMIB == DownloadDeviceType.Copro || devTypTMIB == DownloadDeviceType.TRUGRD) &&
                                 !DownloadDeviceTypeHelper.IsValidDeviceID(devTypTMIB, dev.DeviceID))
                             continue;
 
@@ -381,7 +381,7 @@ namespace SmartFrame.Modules.View.RALBETODownload
                         {
                             // A TMIB sensor gets only the TMIB entry; the continue skips the DSP,
                             // TRUGRD and coprocessor entries for it.
-                            if ((devTypTMIB == DownloadDeviceType.TMIB || devTypTMIB == DownloadDeviceType.NotSpecified) && dev.isTMIBSensor)
+                            if ((devTypTMIB == DownloadDeviceType.TMIB || devTypTMIB == DownloadDeviceType.Unknown) && dev.isTMIBSensor)
                             {
                                 DownloadDevice info = new DownloadDevice(dev, DownloadDeviceType.TMIB);
                                 info.DeviceID = dev.DeviceID;
@@ -389,7 +389,7 @@ namespace SmartFrame.Modules.View.RALBETODownload
                                 sendObjs.Add(name, info);
                                 continue;
                             }
-                            if ((devTypTMIB == DownloadDeviceType.DSP || devTypTMIB == DownloadDeviceType.NotSpecified) && 0 <= dev.DeviceID)
+                            if ((devTypTMIB == DownloadDeviceType.DSP || devTypTMIB == DownloadDeviceType.Unknown) && 0 <= dev.DeviceID)
                             {
                                 DownloadDevice info = new DownloadDevice(dev, DownloadDeviceType.DSP);
                                 info.DeviceID = dev.DeviceID;
@@ -400,7 +400,7 @@ namespace SmartFrame.Modules.View.RALBETODownload
                                 string name = String.Format("{0} DSP", dev.Name);
                                 sendObjs.Add(name, info);
                             }
-                            if ((devTypTMIB == DownloadDeviceType.TRUGRD || devTypTMIB == DownloadDeviceType.NotSpecified) &&
+                            if ((devTypTMIB == DownloadDeviceType.TRUGRD || devTypTMIB == DownloadDeviceType.Unknown) &&
                                 0 <= dev.DeviceID && dev.isTMIBSensor)
                             {
                                 DownloadDevice info = new DownloadDevice(dev, DownloadDeviceType.TRUGRD);
@@ -415,16 +415,16 @@ namespace SmartFrame.Modules.View.RALBETODownload
                                 sendObjs.Add(name, info);
 
                             }
-                            if ((devTypTMIB == DownloadDeviceType.Mono || devTypTMIB == DownloadDeviceType.NotSpecified) && dev.IsCoProcessorPossible && 0 < dev.CoProcessorID)
+                            if ((devTypTMIB == DownloadDeviceType.Copro || devTypTMIB == DownloadDeviceType.Unknown) && dev.IsCoProcessorPossible && 0 < dev.CoProcessorID)
                             {
-                                DownloadDevice info = new DownloadDevice(dev, DownloadDeviceType.Mono);
+                                DownloadDevice info = new DownloadDevice(dev, DownloadDeviceType.Copro);
                                 info.DeviceID = dev.CoProcessorID;
                                 string name = String.Format("{0} Copro", dev.Name);
                                 sendObjs.Add(name, info);
                             }
                         }
                     }
-                    if (devTypTMIB == DownloadDeviceType.NotSpecified || devTypTMIB == DownloadDeviceType.GrDS)
+                    if (devTypTMIB == DownloadDeviceType.Unknown || devTypTMIB == DownloadDeviceType.GrDS)
                     {
                         if (eds != null) 
                         { 
@@ -568,7 +568,7 @@ namespace SmartFrame.Modules.View.RALBETODownload
             // Anything below 50 is raised to Replenished; higher states are left as they are.
             if (50 > (int)setter.State(this))
             {
-                setter.Set(this, DeviceProxy.Status.Replenished);
+                setter.Set(this, DeviceProxy.Status.Initialized);
             }
             return setter.Proxy;
         }
@@ -582,7 +582,7 @@ namespace SmartFrame.Modules.View.RALBETODownload
         {
             foreach (int key in proxies.Keys)
             {
-                proxies[key]?.Set(this, DeviceProxy.Status.Replenished);
+                proxies[key]?.Set(this, DeviceProxy.Status.Initialized);
             }
             // Only keys with a non-null proxy count as updated.
             return proxies.Keys.Where(key => proxies[key] != null).ToArray();
@@ -678,7 +678,7 @@ namespace SmartFrame.Modules.View.RALBETODownload
                     if (obj is KeyValuePair<string, DownloadDevice> info)
                     {
                         DownloadDevice dev = info.Value;
-                        if (dev?.DownloadType == DownloadDeviceType.Mono
+                        if (dev?.DownloadType == DownloadDeviceType.Copro
                             && setter.Key == dev.Key)
                         {
                             coProcessorID = dev.DeviceID;
@@ -706,7 +706,7 @@ namespace SmartFrame.Modules.View.RALBETODownload
                 case CommunicationType.USB:
                 case CommunicationType.RS485:
                 default:
-                    InterfaceCommander.Instance.RegisterDevice(setter.BusNr, ApplicationProtocolType.SMS_CAN);
+                    InterfaceCommander.Instance.RegisterDevice(setter.BusNr, ApplicationProtocolType.SMS_CANv2);
                     break;
             }
             return setter.Proxy;
@@ -743,7 +743,7 @@ namespace SmartFrame.Modules.View.RALBETODownload
             if (virtualDev == null)
                 return null;
             // Virtual devices whose ID is a coprocessor ID become Mono destinations.
-            return new DownloadDevice(virtualDev, Unit.IsCoproID(virtualDev.DeviceID) ? DownloadDeviceType.Mono : DownloadDeviceType.DSP);
+            return new DownloadDevice(virtualDev, Unit.IsCoproID(virtualDev.DeviceID) ? DownloadDeviceType.Copro : DownloadDeviceType.DSP);
         }
 
         private void setProxy(DeviceProxySetter setter, DownloadDevice device)
@@ -872,7 +872,7 @@ namespace SmartFrame.Modules.View.RALBETODownload
             this.Executor?.ReceiveCANData(e.NewData as SFDataItem);
             // In timer mode the view refreshes on its own schedule, so only event-triggered mode
             // updates it here.
-            if (((IOModuleSettings)this.settings).DataProcessingTrigger == UpdateViewBy.Timer)
+            if (((IOModuleSettings)this.settings).DataProcessingTrigger == UpdateViewBy.UpdateTimer)
             {
                 return;
             }
@@ -966,7 +966,7 @@ namespace SmartFrame.Modules.View.RALBETODownload
                             if (ModuleManager.Instance.HWMonitor.getDuplicateActiveCANBusNumbers().Contains((uint)bus))
                             {
                                 errorString.AppendLine(Resources.str_ErrorDuplicateCANBusNrs);
-                                ErrorManager.Instance.HandleError(errorString.ToString(), SwitchLevel.HIGH);
+                                ErrorManager.Instance.HandleError(errorString.ToString(), SwitchLevel.Error);
                                 e.Result = false;
                                 return;
                             }
@@ -1035,12 +1035,12 @@ namespace SmartFrame.Modules.View.RALBETODownload
                     string name = this.Executor.Device?.Name ?? DownloadDevice.DummyDownloadDestination.Key;
                     if(!(this.Executor is SmartFrame.Modules.View.SMSDownload.DownloadExecutor.TRUGRDStreamExecutor))
                     {                       
-                        LogFileManager.Instance.WriteToLogFile(String.Format(Resources.LogStartDownload, this.settings.FilePath, this.settings.CANChannelNr, name), SwitchLevel.LOW);
-                        LogFileManager.Instance.WriteToLogFile(downloadParameter.ToStringComplette(), SwitchLevel.LOW);
+                        LogFileManager.Instance.WriteToLogFile(String.Format(Resources.LogStartDownload, this.settings.FilePath, this.settings.CANChannelNr, name), SwitchLevel.Info);
+                        LogFileManager.Instance.WriteToLogFile(downloadParameter.ToStringComplette(), SwitchLevel.Info);
                     }
                     else
                     {
-                        LogFileManager.Instance.WriteToLogFile(String.Format(Resources.LogStartDownload, this.settings.FilePath, "FTP", name), SwitchLevel.LOW);
+                        LogFileManager.Instance.WriteToLogFile(String.Format(Resources.LogStartDownload, this.settings.FilePath, "FTP", name), SwitchLevel.Info);
                     }
                 }
                 #endregion
@@ -1165,7 +1165,7 @@ namespace SmartFrame.Modules.View.RALBETODownload
             catch (DownloadException ex)
             {
                 errorString.AppendLine(ex.Message);
-                ErrorManager.Error(errorString.ToString().TrimEnd(), SwitchLevel.MEDIUM);
+                ErrorManager.Error(errorString.ToString().TrimEnd(), SwitchLevel.Warning);
                 this.backgroundWorker.ReportProgress(0, Resources.DLStatus_DLFailed);
                 this.Executor?.Cancel();
                 e.Result = false;
@@ -1173,7 +1173,7 @@ namespace SmartFrame.Modules.View.RALBETODownload
             catch (Exception ex)
             {
                 errorString.AppendLine(ex.Message);
-                ErrorManager.Instance.HandleException(ex, usedInBatch ? SwitchLevel.MEDIUM : SwitchLevel.HIGH, false);
+                ErrorManager.Instance.HandleException(ex, usedInBatch ? SwitchLevel.Warning : SwitchLevel.Error, false);
                 this.backgroundWorker.ReportProgress(0, Resources.DLStatus_DLFailed);
                 this.Executor?.Cancel();
                 e.Result = false;
@@ -1197,7 +1197,7 @@ namespace SmartFrame.Modules.View.RALBETODownload
                     {
                         errorString.Replace(Environment.NewLine, " - ");
                         errorString.Append(Resources.DLStatus_DLCancelled);
-                        LogFileManager.Instance.WriteToLogFile(errorString.ToString().TrimEnd(), SwitchLevel.LOW);
+                        LogFileManager.Instance.WriteToLogFile(errorString.ToString().TrimEnd(), SwitchLevel.Info);
                         e.Result = false;
                     }
                     // Only set when a failure happened after the baud switch; the sensor is forced
@@ -1267,7 +1267,7 @@ namespace SmartFrame.Modules.View.RALBETODownload
             catch (Exception ex)
             { 
                 this.errorString = Resources.DLError + Resources.DL_ParseFile + ex.Message; 
-                ErrorManager.Instance.HandleError(this.errorString, SwitchLevel.HIGH);
+                ErrorManager.Instance.HandleError(this.errorString, SwitchLevel.Error);
             }
             return null;
         }
@@ -1314,11 +1314,11 @@ namespace SmartFrame.Modules.View.RALBETODownload
         {
             switch (Unit.getUnitType(this.settings.UnitType))
             {
-                case UnitType.COM_Radio:
+                case UnitType.COM_HUB:
                     return this.CreateCOMHubExecutor(bus);
                 case UnitType.UDS_COMPATIBLE:
                     return new UDSDownloadExecutor(this.CommandHelper);
-                case UnitType.uRADAR_2020_UMRR:
+                case UnitType.UMRR_12:
                     return this.CreateUMRR12Executor(bus);
                 default:
                     return new SMSDownloadExecutor(this.CommandHelper);
@@ -1479,7 +1479,7 @@ namespace SmartFrame.Modules.View.RALBETODownload
         {
             this.tsmiList = new List<ToolStripMenuItem>();
             var tsmiItem = new ToolStripMenuItem();
-            tsmiItem.Tag = new MenuItemHandling(MenuSwitch.MODULE_NOT_READY, MenuSwitch.MODULE_NOT_READY);
+            tsmiItem.Tag = new MenuItemHandling(MenuSwitch.View, MenuSwitch.View);
             this.tsmiList.Add(tsmiItem);
         }
 
@@ -1506,7 +1506,7 @@ namespace SmartFrame.Modules.View.RALBETODownload
             {
                 DataInterfaceInfo info = comSett.InterfaceInfoList [c];
 
-                if (info.Type != DataInterfaceInfo.InterfaceType.COMMAND_INPUT)
+                if (info.Type != DataInterfaceInfo.InterfaceType.Input)
                     continue;
 
                 if (!(comModule.DataInterfaces [c] is TDataSink<SFCommand>))
@@ -1615,7 +1615,7 @@ namespace SmartFrame.Modules.View.RALBETODownload
             if (!Device.IsCompatibleMetaFile(meta))
             {
                 return string.Format(Resources.err_MetaFile_InvalidTypeForDevice, Device.DownloadType,
-                    meta.Filename, meta.Type, meta.DeviceType != DeviceTypes.None ? "- ( " + meta.DeviceType.ToString() + " )" : string.Empty);
+                    meta.Filename, meta.Type, meta.DeviceType != DeviceTypes.Unknown ? "- ( " + meta.DeviceType.ToString() + " )" : string.Empty);
             }
 
             // Pure downloads and devices not on a CAN bus (bus 0 or less, or 555 and up) skip the

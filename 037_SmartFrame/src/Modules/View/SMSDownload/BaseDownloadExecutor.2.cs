@@ -124,8 +124,8 @@ namespace SmartFrame.Modules.View.SMSDownload
             RaiseProgressChanged(8, "Read ECU data");
             SmartFrame.Basic.Protocol.UDS.SFCommandUDSRequestReadDataByIdentifier reqReadDataById = new SmartFrame.Basic.Protocol.UDS.SFCommandUDSRequestReadDataByIdentifier();
             reqReadDataById.DataIdentifier.Add(SmartFrame.Basic.Protocol.UDS.DataIdentifier.VIN);
-            reqReadDataById.DataIdentifier.Add(SmartFrame.Basic.Protocol.UDS.DataIdentifier.ECUPartNumber);
-            reqReadDataById.DataIdentifier.Add(SmartFrame.Basic.Protocol.UDS.DataIdentifier.ECUSerialNumber);
+            reqReadDataById.DataIdentifier.Add(SmartFrame.Basic.Protocol.UDS.DataIdentifier.ECU_PartNumber);
+            reqReadDataById.DataIdentifier.Add(SmartFrame.Basic.Protocol.UDS.DataIdentifier.ECU_SerialNumber);
             reqReadDataById.DataIdentifier.Add(SmartFrame.Basic.Protocol.UDS.DataIdentifier.ECUType);
             SmartFrame.Basic.Protocol.UDS.SFCommandUDSResponseReadDataByIdentifier readResponse = SendRequestAndGetResponse(DownloadSteps.PrepareDownload, reqReadDataById) as SmartFrame.Basic.Protocol.UDS.SFCommandUDSResponseReadDataByIdentifier;
             if (readResponse == null)
@@ -153,7 +153,7 @@ namespace SmartFrame.Modules.View.SMSDownload
             {                               
                 RaiseProgressChanged(6, Properties.Resources.str_UDS_SetECUToProgrammingSessionAndSecurityAccess);
                 SmartFrame.Basic.Protocol.UDS.SELDATRO.SMTCSFCommandUDSRequestAccessSecurityLevel access = new SmartFrame.Basic.Protocol.UDS.SELDATRO.SMTCSFCommandUDSRequestAccessSecurityLevel();
-                access.SecurityLevel = SmartFrame.Basic.Protocol.UDS.SecurityAccessTypes.extdProgrammingSessionSecurityLevel27;
+                access.SecurityLevel = SmartFrame.Basic.Protocol.UDS.SecurityAccessTypes.SELDATROProgrammingRequestSeed;
                 access.MaxAttempts = 100;
                 access.Delay = SmartFrame.Basic.Protocol.UDS.SELDATROFactory.DelayBetweenSessionAndSecurity;
                 if (!SendRequestAndWaitForResponse(DownloadSteps.PrepareDownload, access))
@@ -163,7 +163,7 @@ namespace SmartFrame.Modules.View.SMSDownload
             {
                 RaiseProgressChanged(6, Properties.Resources.str_UDS_SetECUToProgrammingSession);
                 SmartFrame.Basic.Protocol.UDS.SFCommandUDSRequestDiagnosticSessionControl reqControl = new SmartFrame.Basic.Protocol.UDS.SFCommandUDSRequestDiagnosticSessionControl();
-                reqControl.SessionType = SmartFrame.Basic.Protocol.UDS.DiagnosticSessionTypes.programmingSession;
+                reqControl.SessionType = SmartFrame.Basic.Protocol.UDS.DiagnosticSessionTypes.ProgrammingSession;
                 // The session is not kept alive here, so the transfer must begin before the unit
                 // leaves the programming session.
                 reqControl.KeepSessionAlive = false;
@@ -172,7 +172,7 @@ namespace SmartFrame.Modules.View.SMSDownload
 
                 RaiseProgressChanged(7, Properties.Resources.str_UDS_AccessingSecurityLevel);
                 SmartFrame.Basic.Protocol.UDS.SFCommandUDSRequestAccessSecurityLevel reqSecurity = new SmartFrame.Basic.Protocol.UDS.SFCommandUDSRequestAccessSecurityLevel();
-                reqSecurity.SecurityLevel = SmartFrame.Basic.Protocol.UDS.SecurityAccessTypes.extdProgrammingSessionSecurityLevel27;
+                reqSecurity.SecurityLevel = SmartFrame.Basic.Protocol.UDS.SecurityAccessTypes.SELDATROProgrammingRequestSeed;
                 if (!SendRequestAndWaitForResponse(DownloadSteps.PrepareDownload, reqSecurity))
                     throw new DownloadException(DownloadSteps.PrepareDownload, Properties.Resources.str_UDS_CouldNotAccessSecurityLevel);
             }
@@ -195,8 +195,8 @@ namespace SmartFrame.Modules.View.SMSDownload
         {
             RaiseProgressChanged(91, Properties.Resources.str_UDS_CheckingSoftwareIntegrity);
             SmartFrame.Basic.Protocol.UDS.SFCommandUDSRequestRoutineControl appIntegrityCheck = new SmartFrame.Basic.Protocol.UDS.SFCommandUDSRequestRoutineControl();
-            appIntegrityCheck.ControlType = SmartFrame.Basic.Protocol.UDS.RoutineControlTypes.startRoutine;
-            appIntegrityCheck.Identifier = SmartFrame.Basic.Protocol.UDS.RoutineIdentifiers.ApplicationIntegrityCheck;
+            appIntegrityCheck.ControlType = SmartFrame.Basic.Protocol.UDS.RoutineControlTypes.StartRoutine;
+            appIntegrityCheck.Identifier = SmartFrame.Basic.Protocol.UDS.RoutineIdentifiers.CheckProgrammIntegrity;
             SmartFrame.Basic.Protocol.UDS.SFCommandUDSResponseRoutineControl appIntegrityCheckResponse = SendRequestAndGetResponse(DownloadSteps.FinishDownload, appIntegrityCheck) as SmartFrame.Basic.Protocol.UDS.SFCommandUDSResponseRoutineControl;
             if (appIntegrityCheckResponse == null)
                 throw new DownloadException(DownloadSteps.FinishDownload, Properties.Resources.str_UDS_CouldNotGetSoftwareIntegrity);
@@ -215,8 +215,8 @@ namespace SmartFrame.Modules.View.SMSDownload
 
             RaiseProgressChanged(93, Properties.Resources.str_UDS_CheckingSoftwareCompatibility);
             SmartFrame.Basic.Protocol.UDS.SFCommandUDSRequestRoutineControl appCompatibilityCheck = new SmartFrame.Basic.Protocol.UDS.SFCommandUDSRequestRoutineControl();
-            appCompatibilityCheck.ControlType = SmartFrame.Basic.Protocol.UDS.RoutineControlTypes.startRoutine;
-            appCompatibilityCheck.Identifier = SmartFrame.Basic.Protocol.UDS.RoutineIdentifiers.ApplicationCompatibilityCheck;
+            appCompatibilityCheck.ControlType = SmartFrame.Basic.Protocol.UDS.RoutineControlTypes.StartRoutine;
+            appCompatibilityCheck.Identifier = SmartFrame.Basic.Protocol.UDS.RoutineIdentifiers.CheckProgrammingDependencies;
             SmartFrame.Basic.Protocol.UDS.SFCommandUDSResponseRoutineControl appCompatibilityResponse = SendRequestAndGetResponse(DownloadSteps.FinishDownload, appCompatibilityCheck) as SmartFrame.Basic.Protocol.UDS.SFCommandUDSResponseRoutineControl;
             if (appCompatibilityResponse == null)
                 throw new DownloadException(DownloadSteps.FinishDownload, Properties.Resources.str_UDS_CouldNotGetSoftwareCompatibility);
@@ -236,7 +236,7 @@ namespace SmartFrame.Modules.View.SMSDownload
             // incompatible image is not restarted.
             RaiseProgressChanged(98, Properties.Resources.str_UDS_ResettingECU);
             SmartFrame.Basic.Protocol.UDS.SFCommandUDSRequestECUReset reqECUReset = new SmartFrame.Basic.Protocol.UDS.SFCommandUDSRequestECUReset();
-            reqECUReset.ResetType = SmartFrame.Basic.Protocol.UDS.ResetTypes.hardReset;
+            reqECUReset.ResetType = SmartFrame.Basic.Protocol.UDS.ResetTypes.HardReset;
             if (!SendRequestAndWaitForResponse(DownloadSteps.FinishDownload, reqECUReset))
                 throw new DownloadException(DownloadSteps.FinishDownload, Properties.Resources.str_UDS_CouldNotResetECU);
 
@@ -257,7 +257,7 @@ namespace SmartFrame.Modules.View.SMSDownload
                 return false;
             // A negative response is wrapped and queued so the waiting loop can raise it as an
             // error. Positive raw responses are not queued here.
-            if (response.ServiceID == SmartFrame.Basic.Protocol.UDS.ServiceIDs.NRC)
+            if (response.ServiceID == SmartFrame.Basic.Protocol.UDS.ServiceIDs.NegativeResponse)
             {
                 SmartFrame.Basic.Protocol.UDS.INegativeResponse negativeResponse = response as SmartFrame.Basic.Protocol.UDS.INegativeResponse;
                 SmartFrame.Basic.Protocol.UDS.SFCommandUDSResponseSuccess sfCommandResponse = new SmartFrame.Basic.Protocol.UDS.SFCommandUDSResponseSuccess(null, negativeResponse);
@@ -285,7 +285,7 @@ namespace SmartFrame.Modules.View.SMSDownload
                     SmartFrame.Basic.Protocol.UDS.SFCommandUDSResponseSuccess sfCommandResponse = new SmartFrame.Basic.Protocol.UDS.SFCommandUDSResponseSuccess(controlResponsePending.SFRequest, controlResponsePending.NegativeResponse);
                     ResponseBuffer.Enqueue(sfCommandResponse);
                     break;
-                case SmartFrame.Basic.Protocol.UDS.SFCommandUDSControlSwitch.TimeOut:
+                case SmartFrame.Basic.Protocol.UDS.SFCommandUDSControlSwitch.Timeout:
                     // Only sets a flag. The waiting loop checks it and throws TimeoutException.
                     CurrentRequestTimedOut = true;
                     break;
@@ -361,7 +361,7 @@ namespace SmartFrame.Modules.View.SMSDownload
                     {
                         if (response.NegativeResponse != null)
                         {
-                            if (response.NegativeResponse.ResponseCode == SmartFrame.Basic.Protocol.UDS.NegativeResponseCodes.ResponsePending)
+                            if (response.NegativeResponse.ResponseCode == SmartFrame.Basic.Protocol.UDS.NegativeResponseCodes.RequestCorrectlyReceived_ResponsePending)
                             {
                                 // A ResponsePending negative response means the unit is still
                                 // working, so the deadline is pushed out by a full AnswerTimeOut

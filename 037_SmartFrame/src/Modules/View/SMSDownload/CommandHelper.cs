@@ -82,10 +82,10 @@ namespace SmartFrame.Modules.View.SMSDownload
 
             DeviceBatch db = new DeviceBatch(info);
             // Indices 0 to 3 of parameter 5002 each return one 32-bit word of the 16-byte hash.
-            db.AddUATEntry(5002, 0, 0, MessageType.eStructRead, 0, 0x0000, true);
-            db.AddUATEntry(5002, 0, 0, MessageType.eStructRead, 1, 0x0000, true);
-            db.AddUATEntry(5002, 0, 0, MessageType.eStructRead, 2, 0x0000, true);
-            db.AddUATEntry(5002, 0, 0, MessageType.eStructRead, 3, 0x0000, true);
+            db.AddUATEntry(5002, 0, 0, MessageType.ParameterRead, 0, 0x0000, true);
+            db.AddUATEntry(5002, 0, 0, MessageType.ParameterRead, 1, 0x0000, true);
+            db.AddUATEntry(5002, 0, 0, MessageType.ParameterRead, 2, 0x0000, true);
+            db.AddUATEntry(5002, 0, 0, MessageType.ParameterRead, 3, 0x0000, true);
             // If the gate cannot be entered, an all-zero array is returned, unlike the null
             // returned on a read failure, so callers can tell the two apart.
             if (!BatchHelper.Synchronizer.Enter(batchGate, ActionSynchronizer.DefaultActionTimeout))
@@ -182,7 +182,7 @@ namespace SmartFrame.Modules.View.SMSDownload
 					return collection.First();
 				}
 			}
-			return CommunicationType.eInvalid;
+			return CommunicationType.UNDEFINED;
 		}
 
 
@@ -194,19 +194,19 @@ namespace SmartFrame.Modules.View.SMSDownload
 		{
 			if (connection == null)
 			{
-				return CommunicationType.eInvalid;
+				return CommunicationType.UNDEFINED;
 			}
 			else if (connection is ICANDeviceConnection)
 			{
-				return CommunicationType.eCAN;
+				return CommunicationType.CAN;
 			}
 			else if (connection is IRS485SerialPortConenction)
 			{
-				return CommunicationType.eRS485;
+				return CommunicationType.RS485;
 			}
 			else if (connection is ISMSEtherentClientConnection)
 			{
-				return CommunicationType.eSMSEthernetClient;
+				return CommunicationType.SMS_ETHERNET;
 			}
 			else if (connection is IMoxaClientConnection)
 			{
@@ -218,15 +218,15 @@ namespace SmartFrame.Modules.View.SMSDownload
 			}
 			else if (connection is ISMSEthernetConnection && withMaster)
 			{
-				return CommunicationType.eSMSEthernetClient;
+				return CommunicationType.SMS_ETHERNET;
 			}
 			else if (connection is ProxyConnection)
 			{
-				return Enum.TryParse((connection as ProxyConnection).Type.ToString(), out CommunicationType type) ? type : CommunicationType.eInvalid;
+				return Enum.TryParse((connection as ProxyConnection).Type.ToString(), out CommunicationType type) ? type : CommunicationType.UNDEFINED;
 			}
 			else
 			{
-				return CommunicationType.eInvalid;
+				return CommunicationType.UNDEFINED;
 			}
 		}
 	}

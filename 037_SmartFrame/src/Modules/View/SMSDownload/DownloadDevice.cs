@@ -49,7 +49,7 @@ namespace SmartFrame.Modules.View.SMSDownload
 			// stays 0.
 			BusNr = 555;
 			UnitType = UnitType.TRUGRD;
-			CommunicationType = CommunicationType.Ethernet;
+			CommunicationType = CommunicationType.ETHERNET;
 			DownloadType = eds.Type;
 			Name = "TRUGRD";
 			serverAddress = eds.Address;

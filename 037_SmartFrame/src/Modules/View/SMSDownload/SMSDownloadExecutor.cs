@@ -184,7 +184,7 @@ namespace SmartFrame.Modules.View.SMSDownload
                 SendindDataPercentage = 40;
             switch (file.getDevType())
             {
-                case DownloadDeviceType.CoPro:
+                case DownloadDeviceType.Copro:
                     // For an unexpected device ID, restricted users can only cancel; other users
                     // are asked, and No is the default answer.
                     if (!DownloadDeviceTypeHelper.IsValidCoproDeviceID(DeviceID))
@@ -262,7 +262,7 @@ namespace SmartFrame.Modules.View.SMSDownload
             byte forSensorViaBumper = 1;
             // RevCBumper is flashed as destination 0 (device on the same bus); all other types go
             // the sensor-via-bumper route (1).
-            if (UnitType.RevCBumper == DeviceType)  // RevCBumper is 5
+            if (UnitType.Bumper == DeviceType)  // RevCBumper is 5
                 forSensorViaBumper = 0;
             try
             {
@@ -307,7 +307,7 @@ namespace SmartFrame.Modules.View.SMSDownload
                 if (IsCanceled)
                     return false;
                 RaiseProgressChanged(10 + SendindDataPercentage + 5, Properties.Resources.DLStatus_DLSuccessfull);
-                SmartFrame.App.Manager.LogFileManager.Instance.WriteToLogFile(DownloadNrStr + Properties.Resources.DLStatus_DLSuccessfull + "SC V0." + smartcoreVersion.ToString(), SwitchLevel.normal);
+                SmartFrame.App.Manager.LogFileManager.Instance.WriteToLogFile(DownloadNrStr + Properties.Resources.DLStatus_DLSuccessfull + "SC V0." + smartcoreVersion.ToString(), SwitchLevel.Info);
                 waitForReset(file);
                 return true;
             }
@@ -349,7 +349,7 @@ namespace SmartFrame.Modules.View.SMSDownload
         /// </summary>
         public void SetRS485BaudRate(int baudrate)
         {
-            SendUATCommand(13, 2000, (uint)baudrate, UATFormatVersions.V3, SmartFrame.Modules.View.SMSCommand.MessageType.ReadRS485);
+            SendUATCommand(13, 2000, (uint)baudrate, UATFormatVersions.UATv3, SmartFrame.Modules.View.SMSCommand.MessageType.ParameterWrite);
         }
 
         /// <summary>
@@ -367,12 +367,12 @@ namespace SmartFrame.Modules.View.SMSDownload
             // V series
             if (UnitType.SMSV == this.DeviceType)
             {
-                this.SendUATCommand(342, 1000, 0, UATFormatVersions.V3);
+                this.SendUATCommand(342, 1000, 0, UATFormatVersions.UATv3);
                 waitTime = 15000;
             }
             else if (UnitType.SMSR == this.DeviceType || 161 == (int)this.DeviceType || 164 == (int)this.DeviceType || 167 == (int)this.DeviceType)
             {
-                this.SendUATCommand(3, 2020, 0, UATFormatVersions.V3);
+                this.SendUATCommand(3, 2020, 0, UATFormatVersions.UATv3);
                 waitTime = 45000;
             }
             if (waitTime > 0)
@@ -564,7 +564,7 @@ namespace SmartFrame.Modules.View.SMSDownload
             }
             catch (Exception innerException)
             {
-                ErrorManager.Instance.HandleError(Properties.Resources.DLError + innerException.Message, SwitchLevel.important);
+                ErrorManager.Instance.HandleError(Properties.Resources.DLError + innerException.Message, SwitchLevel.Error);
             }
 
             return false;
@@ -700,7 +700,7 @@ namespace SmartFrame.Modules.View.SMSDownload
             {
                 foreach (uint canBusNumber in ModuleManager.Instance.HWMonitor.CANBusNumbers)
                 {
-                    SendSMS((int)canBusNumber, ReadReturnValues.ToBumper);
+                    SendSMS((int)canBusNumber, ReadReturnValues.NoResult);
                     // On odd bus numbers that are hardware second bumpers, a message on 0xD170
                     // with bytes 31,31 is sent to turn all devices on.
                     if (canBusNumber % 2 == 1 && ModuleManager.Instance.HWMonitor.CheckIfCANIsSecBumper((int)canBusNumber) != 0)
@@ -708,7 +708,7 @@ namespace SmartFrame.Modules.View.SMSDownload
                         //turn all device on
                         var bumperSMSReset = new App.Module.IO.CANData();
                         bumperSMSReset.CAN = (int)canBusNumber;
-                        bumperSMSReset.ReadReturnValue = (int)ReadReturnValues.ToBumper;
+                        bumperSMSReset.ReadReturnValue = (int)ReadReturnValues.NoResult;
                         bumperSMSReset.Data[0] = 31;
                         bumperSMSReset.Data[1] = 31;
                         bumperSMSReset.Ident = 0xD170;
@@ -730,7 +730,7 @@ namespace SmartFrame.Modules.View.SMSDownload
             }
             catch (Exception e)
             {
-                ErrorManager.Instance.HandleError(Properties.Resources.DLError + Properties.Resources.DLError_SetupDL + e.Message, SwitchLevel.important);
+                ErrorManager.Instance.HandleError(Properties.Resources.DLError + Properties.Resources.DLError_SetupDL + e.Message, SwitchLevel.Error);
                 return false;
             }
             return true;
@@ -799,7 +799,7 @@ namespace SmartFrame.Modules.View.SMSDownload
             }
             catch (Exception e)
             {
-                ErrorManager.Instance.HandleError(DownloadNrStr + Properties.Resources.DLError + e.Message, UsedInBatch ? SwitchLevel.normal2 : SwitchLevel.important);
+                ErrorManager.Instance.HandleError(DownloadNrStr + Properties.Resources.DLError + e.Message, UsedInBatch ? SwitchLevel.Verbose : SwitchLevel.Error);
             }
             return false;
         }
@@ -845,7 +845,7 @@ namespace SmartFrame.Modules.View.SMSDownload
             {
                 if (!IsCanceled)
                 {
-                    ErrorManager.Instance.HandleError(DownloadNrStr + Properties.Resources.DLError + e.Message, UsedInBatch ? SwitchLevel.normal2 : SwitchLevel.important);
+                    ErrorManager.Instance.HandleError(DownloadNrStr + Properties.Resources.DLError + e.Message, UsedInBatch ? SwitchLevel.Verbose : SwitchLevel.Error);
                 }
             }
             return false;
@@ -878,7 +878,7 @@ namespace SmartFrame.Modules.View.SMSDownload
                     // On a retry the progress counter is reset to its value before this block, so
                     // resent messages are not counted twice.
                     sendMessagesSum = lastSendMessagesSum;
-                    App.Manager.LogFileManager.Instance.WriteToLogFile(DownloadNrStr + string.Format(Properties.Resources.DLStatus_ResendingPacket, "0x" + dlBlock.StartAddress.ToString("X"), failedTests, maxTrials), SwitchLevel.normal2);
+                    App.Manager.LogFileManager.Instance.WriteToLogFile(DownloadNrStr + string.Format(Properties.Resources.DLStatus_ResendingPacket, "0x" + dlBlock.StartAddress.ToString("X"), failedTests, maxTrials), SwitchLevel.Verbose);
                     if (AllowBlockSplitting)
                     {
                         // The block is re-sent as smaller pieces either when the last allowed try
@@ -893,7 +893,7 @@ namespace SmartFrame.Modules.View.SMSDownload
                             if (failedTests == maxTrials && dataBlockSize > 64)
                             {
                                 dataBlockSize = dataBlockSize / 2;
-                                App.Manager.LogFileManager.Instance.WriteToLogFile(DownloadNrStr + $"Reducing block size to {dataBlockSize}", SwitchLevel.normal2);
+                                App.Manager.LogFileManager.Instance.WriteToLogFile(DownloadNrStr + $"Reducing block size to {dataBlockSize}", SwitchLevel.Verbose);
                             }
                             foreach (var splitBlock in this.SplitBlockToMaxSize(dlBlock, dataBlockSize, addressBitWidth))
                             {
@@ -1121,7 +1121,7 @@ namespace SmartFrame.Modules.View.SMSDownload
                         }
                         if (spezEcho.Status == DSPStatus.ErrorInDataBlock)
                         {
-                            App.Manager.LogFileManager.Instance.WriteToLogFile(DownloadNrStr + String.Format(Properties.Resources.stringResendBlock, numMessages, spezEcho.dspMessageCount, spezEcho.dspStatus), SwitchLevel.normal, true);
+                            App.Manager.LogFileManager.Instance.WriteToLogFile(DownloadNrStr + String.Format(Properties.Resources.stringResendBlock, numMessages, spezEcho.dspMessageCount, spezEcho.dspStatus), SwitchLevel.Info, true);
                             return false;
                         }
                         if (spezEcho.Status == DSPStatus.BreakInitated)
@@ -1233,7 +1233,7 @@ namespace SmartFrame.Modules.View.SMSDownload
             try
             {
                 var spezEcho = new CanDSPEcho();
-                SendSMS(Bus, ReadReturnValues.ByCAN);
+                SendSMS(Bus, ReadReturnValues.NewData);
 
                 // we should test the device 3 times every sec
                 float decisionTimeFactor = this.UseOlderVersionOfSmartcore ? (float)2 : 0.2f;
@@ -1265,13 +1265,13 @@ namespace SmartFrame.Modules.View.SMSDownload
                                 if (UnitType.SMSV == this.DeviceType)
                                 {
                                     //reset device
-                                    this.SendUATCommand(342, 1000, 0, UATFormatVersions.V3);
+                                    this.SendUATCommand(342, 1000, 0, UATFormatVersions.UATv3);
                                 }
                             }
                             else
                             {
                                 // using UAT 0
-                                this.SendUATCommand(6, mSPerS, 0, UATFormatVersions.V0);
+                                this.SendUATCommand(6, mSPerS, 0, UATFormatVersions.UATv0);
                             }
                         }
                         else
@@ -1287,13 +1287,13 @@ namespace SmartFrame.Modules.View.SMSDownload
                             if (UnitType.SMSV == this.DeviceType)
                             {
                                 //reset device
-                                this.SendUATCommand(342, 1000, 0, UATFormatVersions.V3);
+                                this.SendUATCommand(342, 1000, 0, UATFormatVersions.UATv3);
                             }
                         }
                         else
                         {
                             // using UAT 0
-                            this.SendUATCommand(6, mSPerS, 0, UATFormatVersions.V0);
+                            this.SendUATCommand(6, mSPerS, 0, UATFormatVersions.UATv0);
                         }
                     }
                     else
@@ -1387,7 +1387,7 @@ namespace SmartFrame.Modules.View.SMSDownload
             catch (Exception e)
             {
                 if (!IsCanceled)
-                    ErrorManager.Instance.HandleError(DownloadNrStr + Properties.Resources.DLError + Properties.Resources.DLError_SetupDL + e.Message, UsedInBatch ? SwitchLevel.normal2 : SwitchLevel.important);
+                    ErrorManager.Instance.HandleError(DownloadNrStr + Properties.Resources.DLError + Properties.Resources.DLError_SetupDL + e.Message, UsedInBatch ? SwitchLevel.Verbose : SwitchLevel.Error);
                 return false;
             }
             return true;
@@ -1494,7 +1494,7 @@ namespace SmartFrame.Modules.View.SMSDownload
                 dlMessage.CANTime = (ulong)actualTime;
                 dlMessage.ReadReturnValue = 1;
             }
-            dlMessage.CanMessageType = CANMessageType.Outgoing;
+            dlMessage.CanMessageType = CANMessageType.DownloadDataMessage;
             this.RaiseNewCANData(dlMessage);
         }
 
@@ -1506,17 +1506,17 @@ namespace SmartFrame.Modules.View.SMSDownload
         /// <param name="value"></param>
         /// <param name="uatVersion"></param>
         /// <param name="type"></param>
-        private void SendUATCommand(int parNo, int action, uint value, UATFormatVersions uatVersion, MessageType type = MessageType.ReadVariable)
+        private void SendUATCommand(int parNo, int action, uint value, UATFormatVersions uatVersion, MessageType type = MessageType.ParameterRead)
         {
             // build up command itself
             this.smsCommandToSend.CANNumber = CommunicationUtils.CANNumberString(this.Bus);
             smsCommandToSend.DeviceNumber = DeviceID.ToString();
             smsCommandToSend.ParAction = action.ToString();
             smsCommandToSend.ParNumber = parNo.ToString();
-            smsCommandToSend.ParReadWrite = SmartFrame.Modules.View.SMSCommand.ReadWriteModes.isWrite;
+            smsCommandToSend.ParReadWrite = SmartFrame.Modules.View.SMSCommand.ReadWriteModes.Write;
             smsCommandToSend.MessageType = type;
             smsCommandToSend.ParValue = value.ToString();
-            smsCommandToSend.Format = SmartFrame.Modules.View.SMSCommand.DataTypes.Dec;
+            smsCommandToSend.Format = SmartFrame.Modules.View.SMSCommand.DataTypes.Int;
             smsCommandToSend.SendAsUAT = true;
             smsCommandToSend.UATFormatVersion = uatVersion;
             smsCommandToSend.SetCommandParameterType(-1);
@@ -1574,7 +1574,7 @@ namespace SmartFrame.Modules.View.SMSDownload
                 dlMessage.ReadReturnValue = 1;
             }
             // Only action 6 (the wake/enter request) asks for an acknowledgement.
-            dlMessage.CanMessageType = (action == 6) ? CANMessageType.OutgoingAckRequested : CANMessageType.OutgoingAckNotRequested;
+            dlMessage.CanMessageType = (action == 6) ? CANMessageType.SetToDownload : CANMessageType.DownloadCommand;
             this.RaiseNewCANData(dlMessage);
 
             // only for SmartCoreVersion < 0x2B
@@ -1617,7 +1617,7 @@ namespace SmartFrame.Modules.View.SMSDownload
             smsMessage.Data[6] = 0x48;
             smsMessage.Data[7] = 0x74;
             smsMessage.ReadReturnValue = (int)rrv;
-            smsMessage.CanMessageType = CANMessageType.OutgoingAckRequested;
+            smsMessage.CanMessageType = CANMessageType.SetToDownload;
             this.RaiseNewCANData(smsMessage);
         }
 

@@ -15,8 +15,6 @@ namespace SmartFrame.App.Controls.Selectors
         public enum LabelHeightAligments
         {
             Center,
-            // The name part 033 uses.
-            Middle = Center,
         }
 
         private List<float> values = new List<float>();

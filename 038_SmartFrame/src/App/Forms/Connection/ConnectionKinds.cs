@@ -14,12 +14,6 @@ namespace SmartFrame.App.Forms.Connection
         REST,
         Smartcore,
         T8_20_DCITMIB,
-        // Names other versions of this enum use.
-        RS = RS485,
-        COM = RS485,
-        Moxa = ETHERNET,
-        SmartFrame = SMS_ETHERNET,
-        UDPClient = SMS_ETHERNET,
         // Kinds the TMEM configurator (part 009) blocks serials for: sensors behind a Moxa, sensors
         // and TMIBs reached by UDP.
         MoxaSensor = 9,

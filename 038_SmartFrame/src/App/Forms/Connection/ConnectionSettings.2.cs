@@ -43,14 +43,7 @@ namespace SmartFrame.App.Forms.Connection
       [EnumMember]
       _5000000 = 5000000,
       [EnumMember]
-      _6000000 = 6000000,
-      // Names other versions of this enum use.
-      B115200 = _115200,
-      B460800 = _460800,
-      B921600 = _921600,
-      Baudrate_115200 = _115200,
-      Baudrate115200 = _115200,
-      RS485Baud115200 = _115200,
+      _6000000 = 6000000
     }
 
     [TypeConverter(typeof(ResourceEnumConverter))]
@@ -75,12 +68,6 @@ namespace SmartFrame.App.Forms.Connection
       FULL_DUPLEX = 2,
       [EnumMember]
       AUTO = 3,
-      // Names other versions of this enum use.
-      IsolatedTwoWire = HALF_DUPLEX_LEGACY,
-      HalfDuplex = HALF_DUPLEX,
-      Half = HALF_DUPLEX,
-      FullDuplex = FULL_DUPLEX,
-      Full = FULL_DUPLEX,
     }
 
     [Serializable]
@@ -388,12 +375,6 @@ namespace SmartFrame.App.Forms.Connection
       TMIBv2 = 3,
       [EnumMember]
       UDP = 4,
-      // Names other versions of this enum use.
-      Normal = NORMAL,
-      TMIBMode = TMIB,
-      UMRRMode = UMRR,
-      TMIBv2Mode = TMIBv2,
-      UDPMode = UDP,
       // Proxy modes the TMEM configurator (part 009) sets.
       [EnumMember]
       Undefined = 5,

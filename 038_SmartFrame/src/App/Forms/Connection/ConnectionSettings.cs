@@ -66,14 +66,7 @@ namespace SmartFrame.App.Forms.Connection
             _250k = 250 * 1000,
             _500k = 500 * 1000,
             _800k = 800 * 1000,
-            _1000k = 1000 * 1000,
-            // Names other versions of this enum use.
-            Baud_10k = _10k,
-            Baud_125k = _125k,
-            Baud_250k = _250k,
-            Baud_500k = _500k,
-            Baud_800k = _800k,
-            Baud_1000k = _1000k
+            _1000k = 1000 * 1000
         }
 
         #endregion

@@ -1148,7 +1148,7 @@ namespace SmartFrame.App.Forms.Controller
             }
             catch (System.Exception ex)
             {
-                SmartFrame.App.Manager.ErrorManager.Instance.HandleException(ex, SmartFrame.App.Manager.SwitchLevel.Severe);
+                SmartFrame.App.Manager.ErrorManager.Instance.HandleException(ex, SmartFrame.App.Manager.SwitchLevel.Error);
             }
 
             return true;
@@ -1705,7 +1705,7 @@ namespace SmartFrame.App.Forms.Controller
             }
             catch (System.Exception ex)
             {
-                SmartFrame.App.Manager.ErrorManager.Instance.HandleException(ex, SmartFrame.App.Manager.SwitchLevel.Severe);
+                SmartFrame.App.Manager.ErrorManager.Instance.HandleException(ex, SmartFrame.App.Manager.SwitchLevel.Error);
             }
         }
 
@@ -1861,7 +1861,7 @@ namespace SmartFrame.App.Forms.Controller
                             tw.WriteLine("{0};    Code: {1};    {2}", val, keyCode, KeyEvent(keyCode));
                             tw.Close();
 
-                            SmartFrame.App.Manager.LogFileManager.Instance.WriteToLogFile("Recordevent: " + keyCode.ToString() + " in file: " + evtFile, SmartFrame.App.Manager.SwitchLevel.Debug);
+                            SmartFrame.App.Manager.LogFileManager.Instance.WriteToLogFile("Recordevent: " + keyCode.ToString() + " in file: " + evtFile, SmartFrame.App.Manager.SwitchLevel.Verbose);
                         }
                     }
                 }
@@ -1896,7 +1896,7 @@ namespace SmartFrame.App.Forms.Controller
                             tw.WriteLine(entry);
                             tw.Close();
 
-                            SmartFrame.App.Manager.LogFileManager.Instance.WriteToLogFile("Replay event entry: " + entry + " in file: " + file2, SmartFrame.App.Manager.SwitchLevel.Debug);
+                            SmartFrame.App.Manager.LogFileManager.Instance.WriteToLogFile("Replay event entry: " + entry + " in file: " + file2, SmartFrame.App.Manager.SwitchLevel.Verbose);
                             // Only the first activated player that has a FileSourceModule receives
                             // the replay event.
                             break;

@@ -237,7 +237,7 @@ namespace SmartFrame.App.Forms.Controller
             }
             if (debugTimer)
             {
-                LogManager.Log("Controller timer tick", SwitchLevel.Debug);
+                LogManager.Log("Controller timer tick", SwitchLevel.Verbose);
             }
             foreach (IHWModule hwModule in GetHWModules())
             {

@@ -156,7 +156,7 @@ namespace SmartFrame.App.Forms.Helper
 			// Example: limit 3 with 4 fields ticked reports "4 > 3" and leaves the dialog open.
 			if (MaxNumberSelected >= 0 && ChoosenFieldNames.Count > MaxNumberSelected)
 			{
-				ErrorManager.Instance.HandleError($"Too many selected fields {ChoosenFieldNames.Count} > {MaxNumberSelected} allowed", SwitchLevel.eInfo);
+				ErrorManager.Instance.HandleError($"Too many selected fields {ChoosenFieldNames.Count} > {MaxNumberSelected} allowed", SwitchLevel.Info);
 			}
 			else
 			{

@@ -41,7 +41,7 @@ namespace SmartFrame.App.Module.IO
         }
 
         /// <summary>
-        /// Answers to queries such as SyncType.GetQueueLength: the length found and whether it
+        /// Answers to queries such as SyncType.CheckTXQueueLength: the length found and whether it
         /// could be found.
         /// </summary>
         public int OutputLen { get; set; }

@@ -34,21 +34,11 @@ namespace SmartFrame.App.Module.IO
         PortData = 8,               //unsigned 0x08   Raw Protocol on SDLC interface
         Interview = 9,              //depr TMIB communcation at moxa
         RESTMsg = 99,               //unsigned 0x99   REST message over ethernet, mostly used for SaphirX communication
-        Data_ASCII = RESTMsg,       // the REST messages carry ASCII text
-        Unknown = Undefined,
-        unknown = Undefined,
-        ComProLine = PortData,      // port data on the SDLC line
-        UnknownApplicationProtocol = Undefined,
-        REST = RESTMsg,
-        SMS_CAN = SMS_CANv2,
         SMS_DLL = 10,               // SMS protocol through the device's own DLL
         TMIB14229 = 11,
         GenericCAN2TMIB = 12,
         SMSR994H = 13,
         SMSR994S = 14,
-        // Names the SMS Ethernet module (HW_SMSEthernet) uses.
-        aliveProtocol = Alive,
-        Port = PortData,
         // Plain CAN frames (the download view registers Ethernet buses for it).
         CAN = 15,
         // Devices the TMEM configurator (part 009) registers.
@@ -66,23 +56,10 @@ namespace SmartFrame.App.Module.IO
         SetToDownload = 1,
         DownloadCommand = 2,
         DownloadDataMessage = 3,
-        // Names other versions of this enum use for the message that starts a flashing (it goes out first).
-        FlashingMessage = SetToDownload,
-        CFG = SetToDownload,
-        UATLast = UATLastMessage,
-        UnSpecified = Undefined,
         // Names the gateway modules (HW_MoxaOnCell, HW_SMSEthernet) use: a regular message is
         // None, the download starts with Download, Error and Upload lie below None.
-        None = Undefined,
-        ReceiveSDO = Undefined,
-        Download = SetToDownload,
         Error = -2,
         Upload = -3,
-        // Names the download (part 037) uses: its data messages, the command that sets the
-        // device to download mode (acknowledged) and its other commands.
-        Outgoing = DownloadDataMessage,
-        OutgoingAckRequested = SetToDownload,
-        OutgoingAckNotRequested = DownloadCommand,
     }
 
     #endregion

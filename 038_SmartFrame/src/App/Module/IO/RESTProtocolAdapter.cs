@@ -220,7 +220,7 @@ namespace SmartFrame.App.Module.IO
                             // Any rejected frame is logged here, after its purge count has been
                             // raised, so each skipped frame is logged once.
                             if (false == string.IsNullOrWhiteSpace(str))
-                                LogFileManager.Instance.WriteToLogFile(str, SwitchLevel.ERROR, true);
+                                LogFileManager.Instance.WriteToLogFile(str, SwitchLevel.Error, true);
                         }
                     }
                     // Null slots are counted as well, so they get purged with the rest.
@@ -237,7 +237,7 @@ namespace SmartFrame.App.Module.IO
         {
             // Only ASCII data bodies are converted. Any other type, a null body or a missing
             // converter counts as a receive error.
-            List<SFDataItem> FrameworkMsgs = ApplicationProtocolType.Data_ASCII == (msg?.Body?.ApplicationProtocolType ?? ApplicationProtocolType.Undefined)
+            List<SFDataItem> FrameworkMsgs = ApplicationProtocolType.RESTMsg == (msg?.Body?.ApplicationProtocolType ?? ApplicationProtocolType.Undefined)
                 ? ConvertRESTMsg?.Invoke(msg)
                 : null;
 

@@ -197,7 +197,7 @@ namespace SmartFrame.App.Module.IO
                     return;
                 }
                 CANData canMessage = dataItem as CANData;
-                int pause = (canMessage != null && canMessage.CanMessageType > CANMessageType.None) ? DLCommandSendingPause : CommandSendingPause;
+                int pause = (canMessage != null && canMessage.CanMessageType > CANMessageType.Undefined) ? DLCommandSendingPause : CommandSendingPause;
                 txBuffer.add(new KeyValuePair<byte[], int>(frame.ToArray(), pause));
             }
             startOperating();

@@ -11,7 +11,5 @@ namespace SmartFrame.App.Module.IO
         RTR = 2,
         Overrun = 8,
         CAN_Error = 15,
-        ToBumper = 0,
-        ByCAN = 1,
     }
 }

@@ -13,23 +13,18 @@ namespace SmartFrame.App.Module.IO
         StartTimedRecording,
         HWCANRS232,
         SetCANSpecIDMapping,
-        SetHWCANRS232 = HWCANRS232,
-        CMD_NEW_SPEC_LOADED = SetCANSpecIDMapping,
         CMD_RESET_FILE_POSITION,
         DataReceived,
         HW_CAN,
         opRestart,
-        opSetCANspecMapping = SetCANSpecIDMapping,
         CMD_SET = opRestart + 1,
         Unused,
         SendSMS,
-        SendCommand = SendSMS,
         SendRawMessage,
         SendCANSpec,
         SendBatch,
         StartManagerSwitch,
         SetParameter,
-        Module = SetParameter,
         RegisterProtocol,
         HWMoxaOnCell,
         Close,
@@ -40,18 +35,10 @@ namespace SmartFrame.App.Module.IO
         // An integer shown as lamps: [0] value, [1] window index (View_CANSingleValue sends it,
         // View_BitStates shows it).
         BitStateOutput,
-        D_BitState = BitStateOutput,
         // Array plot data for the osci ([0] sender, [1] y, [2] z, [3] x, [4] run state, [5] z
         // field, [6] x field), sent by the grids.
         Start,
-        ReInit = opRestart,
-        // Interpreted data for the CSV export ([Sensor, List<Signal>] or [InterpretedCANData,
-        // Sensor]), which the interpretation sends as DataReceived.
-        StartExport = DataReceived,
-        // [0] the InterpretedCANData of a newly loaded CAN specification.
-        SetCSDFileName = CMD_NEW_SPEC_LOADED,
-        // Parts 005, 006 and 030; the values go on after Start (the aliases above reset the
-        // count). Asks the bit views whether one has the window index in [0]; each ORs its
+        // Parts 005, 006 and 030: asks the bit views whether one has the window index in [0]; each ORs its
         // answer into Results[0].
         D_GetBitStateFromWindowIndex = Start + 1,
         // [0] path of the file being replayed.
@@ -68,15 +55,11 @@ namespace SmartFrame.App.Module.IO
         // takes the device list of a loaded CAN specification, is started and stopped remotely
         // and takes a player's file infos (INIT_SYNC); the CAN player sends its replay commands
         // (SendDAQData) and asks for the CAN devices.
-        SEND_COMMAND = SendSMS,
-        SEND_COMMAND_BATCH = SendBatch,
-        SET_CAN_DEVICES = CMD_NEW_SPEC_LOADED,
         NEW_RECORD_FILE = SendSequence + 1,
         NEW_RECORD_FILE_SILENT,
         WAIT_FOR_RECORD_FILE_SILENT,
         STOP_RECORD_FILE,
         SendDAQData,
-        INIT_SYNC = SendDAQData,
         RequestDevices,
         // File_Video (part 033): [0] the recording file whose overlay settings are saved beside it.
         SaveRecordingFileRelatedData,
@@ -105,14 +88,6 @@ namespace SmartFrame.App.Module.IO
         ADD_POLYGON_TO_DRAWINGS,
         CHANGE_SENSOR_POSITION,
         SwitchToDataExplorerModule,
-        // [3] the device list of the CAN specification just loaded.
-        NEW_CANSPEC = CMD_NEW_SPEC_LOADED,
-        // [0] beam colours, [1] radar barriers, [2] alarm zones, [3] alarms, [4] camera ranges.
-        SEND_COMMAND_TO_THE_VIEW = NewAlarmAnalyzerResultsForTargetDraw,
-        // Parts 025 and 047: the commander views query the commander (repository operations,
-        // sends) and read or write its parameters.
-        SMSManager = StartManagerSwitch,
-        SMSParameter = SetParameter,
         // The traffic configurator (parts 016, 053): asks a view for its devices (results: true
         // and the device list, or false and a message); passes on a statistic frame it got.
         ReadDevices = 900,

@@ -10,8 +10,5 @@ namespace SmartFrame.App.Module.IO
         SetBaudrate_directly,
         GetConnectionSettings,
         SetConnectionSettings,
-        // Names other versions of this enum use.
-        GetDirektBaudrate = GetCurrentBaudrate,
-        SetDirektBaudrate = SetBaudrate_directly,
     }
 }

@@ -9,9 +9,5 @@ namespace SmartFrame.App.Module.IO
         ReInit,
         IsConnected,
         CreateClient,
-        // Names other versions of this enum use.
-        NEW = ReInit,
-        TryReInit = IsConnected,
-        Init = IsConnected,
     }
 }

@@ -9,8 +9,6 @@ namespace SmartFrame.App.Module.IO
         {
             Get,
             Set,
-            Read = Get,
-            Write = Set,
         }
     }
 }

@@ -105,7 +105,7 @@ namespace SmartFrame.App.Settings
         {
             // NONE is the default, which makes IsValid false until a protocol is chosen directly
             // or through a maker.
-            get { return GetValue(defaultValue: Streaming.NONE); }
+            get { return GetValue(defaultValue: Streaming.Unknown); }
             set
             {
                 // Returning early keeps a repeated assignment of the same protocol from resetting
@@ -229,7 +229,7 @@ namespace SmartFrame.App.Settings
             {
                 // Only the protocol is checked; an empty address, zero port or empty path still
                 // counts as valid here.
-                return Protocol != Streaming.NONE;
+                return Protocol != Streaming.Unknown;
             }
         }
 
@@ -237,7 +237,7 @@ namespace SmartFrame.App.Settings
         /// Store the camera's desired frame size that can be supported by the streaming protocol.
         /// </summary>
         [Browsable(false)]
-        public VideoSizeDefinition Format { get { return VideoSizeDefinition._NONE; } }
+        public VideoSizeDefinition Format { get { return VideoSizeDefinition.Unspecified; } }
 
         /// <summary>
         /// Camera streaming definition.

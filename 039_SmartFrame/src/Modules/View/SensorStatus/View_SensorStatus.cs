@@ -187,7 +187,7 @@ namespace SmartFrame.Modules.View.SensorStatus
       tsmiList = new List<ToolStripMenuItem>();
 
       ToolStripMenuItem tsmi = new ToolStripMenuItem();
-      tsmi.Tag = new MenuItemHandling(MenuSwitch.ON, MenuSwitch.OFF);
+      tsmi.Tag = new MenuItemHandling(MenuSwitch.View, MenuSwitch.ViewInterpreted);
 
       tsmiList.Add(tsmi);
     }
@@ -354,7 +354,7 @@ namespace SmartFrame.Modules.View.SensorStatus
 
             if (sig != null)
             {
-              sig.DataType = DataType.String;
+              sig.DataType = DataType.SP_STRING;
               sig.Value = valueNotSet;
 
               dataGridForm.DataGridControl.BindingSource[i] = sig;
@@ -383,7 +383,7 @@ namespace SmartFrame.Modules.View.SensorStatus
       {
         // With the REFRESH_TIME trigger the redraw is left to the timer; new interpreted data
         // triggers a redraw only in the other modes.
-        if (e.NewData is InterpretedCANData && settings.DataProcessingTrigger != UpdateViewBy.REFRESH_TIME)
+        if (e.NewData is InterpretedCANData && settings.DataProcessingTrigger != UpdateViewBy.UpdateTimer)
         {
           base.Redraw();
         }

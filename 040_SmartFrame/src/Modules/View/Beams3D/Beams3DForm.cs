@@ -199,7 +199,7 @@ namespace SmartFrame.Modules.View.Beams3D
             {
                 foreach (SensorDrawingSettings s in Settings.SensorDrawing)
                 {
-                    s.SensorBeamType = SensorBeamTypes.None;
+                    s.SensorBeamType = SensorBeamTypes.NONE;
                     s.BeamAngle = 0;
                 }
             }
@@ -268,8 +268,8 @@ namespace SmartFrame.Modules.View.Beams3D
             // be rebuilt.
             for (int i = 0; i < Math.Max(sensorBeamTypes.Count, Settings.SensorDrawing.Count); i++)
             {
-                SensorBeamTypes n = sensorBeamTypes.Count > i ? sensorBeamTypes[i] : SensorBeamTypes.None;
-                SensorBeamTypes a = Settings.SensorDrawing.Count > i ? Settings.SensorDrawing[i].SensorBeamType : SensorBeamTypes.None; 
+                SensorBeamTypes n = sensorBeamTypes.Count > i ? sensorBeamTypes[i] : SensorBeamTypes.NONE;
+                SensorBeamTypes a = Settings.SensorDrawing.Count > i ? Settings.SensorDrawing[i].SensorBeamType : SensorBeamTypes.NONE; 
                 if (a != n)
                 {
                     this.mdxControl.ForceRecalculateSensorBeam(i, true);
@@ -305,7 +305,7 @@ namespace SmartFrame.Modules.View.Beams3D
             Settings.SensorDrawing[iSensor].BeamLength = 0;
             if (this.mdxControl.isUsedByTMC)
             {
-                Settings.SensorDrawing[iSensor].SensorBeamType = SensorBeamTypes.None;
+                Settings.SensorDrawing[iSensor].SensorBeamType = SensorBeamTypes.NONE;
             }      
             Settings.SensorDrawing[iSensor].ShowSensorNumber = false;
             Settings.SensorDrawing[iSensor].ShowSensorName = false;
@@ -346,7 +346,7 @@ namespace SmartFrame.Modules.View.Beams3D
             Settings.SensorDrawing[iSensor].CustomNumberSettings.NumberFont = Settings.SensorDrawing[iSensor].ObjectNumberSettings.NumberFont;
             if (this.mdxControl.isUsedByTMC)
             {
-                Settings.SensorDrawing[iSensor].SensorBeamType = SensorBeamTypes.None;
+                Settings.SensorDrawing[iSensor].SensorBeamType = SensorBeamTypes.NONE;
             }
             (Settings as TMConfiguratorSettings).addNewSensor(iSensor, sensor, false);
         }

@@ -84,8 +84,8 @@ namespace SmartFrame.Modules.View.Beams3D
             var tsmiItem = new System.Windows.Forms.ToolStripMenuItem();    // empty
 
             tsmiItem.Tag = new MenuItemHandling(
-                MenuSwitch.ON,
-                MenuSwitch.OFF,
+                MenuSwitch.View,
+                MenuSwitch.ViewInterpreted,
                 (int)MenuSwitch.View
             );
             tsmiList.Add(tsmiItem);

@@ -445,7 +445,7 @@ namespace SmartFrame.Modules.View.DebugRecorder
             get
             {
                 // True if at least one active recorder is running, not all of them as for players.
-                return cc.Recording && 0 < CountModulState(GetFileRecorder(true), RecordStates.RECORD_IS_RUNNING);
+                return cc.Recording && 0 < CountModulState(GetFileRecorder(true), RecordStates.RecordLoop);
             }
         }
 
@@ -819,7 +819,7 @@ namespace SmartFrame.Modules.View.DebugRecorder
             {
                 // With no active players CheckModulState returns true, so an active replay shows
                 // as running.
-                return cc.Replaying && CheckModulState(GetFilePlayer2(true), ReplayStates.REPLAY_IS_RUNNING);
+                return cc.Replaying && CheckModulState(GetFilePlayer2(true), ReplayStates.PlayForward);
             }
         }
 
@@ -854,7 +854,7 @@ namespace SmartFrame.Modules.View.DebugRecorder
             if (ctr != null && ctr.AutoRouting != AutoRouteMode.Off)
             {
                 var lst = ctr.RoutingTbl;
-                if (ctr.AutoRouting == AutoRouteMode.ManualFixedRouting)
+                if (ctr.AutoRouting == AutoRouteMode.Manual)
                 {
                     routingStateColor = Brushes.Green;
                     routingStateTxt = Properties.Resources.str_CANRoutingManual;
@@ -964,8 +964,8 @@ namespace SmartFrame.Modules.View.DebugRecorder
 
         private void UpdateReplaySpeedButtons()
         {
-            var state = cc.Replaying ? ReplayStates.REPLAY_IS_RUNNING :
-                        cc.Pausing ? ReplayStates.REPLAY_IS_PAUSED : ReplayStates.REPLAY_IS_STOPPED;
+            var state = cc.Replaying ? ReplayStates.PlayForward :
+                        cc.Pausing ? ReplayStates.Paused : ReplayStates.Stopped;
 
             var active = GetFilePlayer2(true);
             // Each button is enabled only if every active source allows the change. With no active

@@ -460,7 +460,7 @@ namespace SmartFrame.Modules.View.DebugRecorder
 
                         // The size is taken from FileList, so it is only as current as the last
                         // validation.
-                        string fileSize = " (" + Convert.ToDouble(FileList[file]).ToPrettySizeString( NetworkUtil.SizeSuffixes.BinaryMagnitude, true) + ")";
+                        string fileSize = " (" + Convert.ToDouble(FileList[file]).ToPrettySizeString( NetworkUtil.SizeSuffixes.bytes, true) + ")";
                         attachList += fileSize;
                         msgPrefix  += fileSize;
                     }

@@ -59,7 +59,7 @@ using System;
 
         private bool isOperating = false;
 
-        public override Modes Mode => Modes.RALBETOEthernet;
+        public override Modes Mode => Modes.UDPMode;
 
         /// <summary>
         /// Application protocol of the CAN messages sent to the device.
@@ -147,7 +147,7 @@ using System;
         {
             get
             {
-                return CommunicationType.UDPClient;
+                return CommunicationType.SMS_ETHERNET;
             }
         }
 
@@ -216,7 +216,7 @@ using System;
 
                 // This is true unless both Refused and Alive are set, so the Online branch below
                 // needs both flags at once.
-                var isNotConnected = !RALBETOConnectionState.HasFlag(ConnectionFlags.Refused) || !RALBETOConnectionState.HasFlag(ConnectionFlags.Alive);
+                var isNotConnected = !RALBETOConnectionState.HasFlag(ConnectionFlags.Refused) || !RALBETOConnectionState.HasFlag(ConnectionFlags.INITIALIZED);
 
                 // The order of the checks sets priority: a client-removal timeout beats Pending,
                 // Pending beats Monitored, and the address checks run only when neither is set.
@@ -232,7 +232,7 @@ using System;
                 {
                     if (isNotConnected)
                     {
-                        connectionState = RALBETOConnectionState.HasFlag(ConnectionFlags.Connected) ? MoxaClientConnectionStates.Established : MoxaClientConnectionStates.Offline;
+                        connectionState = RALBETOConnectionState.HasFlag(ConnectionFlags.OPEN) ? MoxaClientConnectionStates.Established : MoxaClientConnectionStates.Offline;
                     }
                     else
                     {
@@ -243,7 +243,7 @@ using System;
                 {
                     connectionState = MoxaClientConnectionStates.Assigned;
                 }
-                else if (!RALBETOConnectionState.HasFlag(ConnectionFlags.Connected))
+                else if (!RALBETOConnectionState.HasFlag(ConnectionFlags.OPEN))
                 {
                     connectionState = MoxaClientConnectionStates.Offline;
                 }
@@ -644,7 +644,7 @@ using System;
             {
                 lock (SenderGate)
                 {
-                    UATUDTAdapter?.SendData(portData.Data.ToList(), ApplicationProtocolType.Port, optHI);
+                    UATUDTAdapter?.SendData(portData.Data.ToList(), ApplicationProtocolType.PortData, optHI);
                 }
             }
             catch
@@ -865,7 +865,7 @@ using System;
                 lock (connectionLock)
                 {
                     RALBETOConnectionState &= ~ConnectionFlags.Monitored;
-                    RALBETOConnectionState &= ~ConnectionFlags.Connected;
+                    RALBETOConnectionState &= ~ConnectionFlags.OPEN;
                 }
                 notifyConnectionStateChangeWhenChanged();
             }
@@ -880,7 +880,7 @@ using System;
             dataBodyToSend = null;
             downloadBodyToSend = null;
 
-            LogFileManager.Instance.WriteToLogFile("UDPClient.StartOperating", SwitchLevel.Debug, true);
+            LogFileManager.Instance.WriteToLogFile("UDPClient.StartOperating", SwitchLevel.Verbose, true);
 
             // isOperating must be true before the sender thread starts, or SendingLoop exits at
             // once.
@@ -916,7 +916,7 @@ using System;
             lock (connectionLock)
             {
                 RALBETOConnectionState &= ~ConnectionFlags.Monitored;
-                RALBETOConnectionState &= ~ConnectionFlags.Connected;
+                RALBETOConnectionState &= ~ConnectionFlags.OPEN;
             }
             notifyConnectionStateChangeWhenChanged();
         }

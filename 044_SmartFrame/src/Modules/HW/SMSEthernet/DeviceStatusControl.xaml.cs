@@ -15,7 +15,7 @@ namespace SmartFrame.Modules.HW.SMSEthernet
         /// Each default below is the value a property reports until something sets it; State starts
         /// as Disconnected.
         /// </summary>
-        public static readonly DependencyProperty StateProperty = DependencyProperty.Register("State", typeof(SmartFrame.App.Forms.Connection.ConnectionState), typeof(DeviceStatusControl), new PropertyMetadata(SmartFrame.App.Forms.Connection.ConnectionState.Disconnected));
+        public static readonly DependencyProperty StateProperty = DependencyProperty.Register("State", typeof(SmartFrame.App.Forms.Connection.ConnectionState), typeof(DeviceStatusControl), new PropertyMetadata(SmartFrame.App.Forms.Connection.ConnectionState.NONE));
         public static readonly DependencyProperty BusProperty = DependencyProperty.Register("Bus", typeof(System.Int32), typeof(DeviceStatusControl), new PropertyMetadata(0));
         public static readonly DependencyProperty NetworkAddressProperty = DependencyProperty.Register("NetworkAddress", typeof(NetworkAddress), typeof(DeviceStatusControl), new PropertyMetadata(NetworkAddress.None));
         /// <summary>

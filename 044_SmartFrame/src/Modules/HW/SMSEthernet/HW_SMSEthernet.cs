@@ -35,8 +35,8 @@ namespace SmartFrame.Modules.HW.SMSEthernet
 	[ModuleSingleInstance]
 	[DataInterfaceDataSource(typeof(SFDataItem))]
 	[DataInterfaceCommandSource(typeof(SFCommand))]
-	[DataInterfaceDataSink(typeof(SFDataItem), SyncType.NotSpecified, 6)]
-	[DataInterfaceCommandSink(typeof(SFCommand), SyncType.NotSpecified, 1)]
+	[DataInterfaceDataSink(typeof(SFDataItem), SyncType.None, 6)]
+	[DataInterfaceCommandSink(typeof(SFCommand), SyncType.None, 1)]
 	[UMRName("SMS_Ethernet")]
 	public class HW_SMSEthernet : HWModule, INotifyAlive, ISMSEthernetConnection
 	{
@@ -173,7 +173,7 @@ namespace SmartFrame.Modules.HW.SMSEthernet
 				}
 				UpdateServerDescription();
 			}
-			else if (settings.Mode == Modes.Bus && EventHelper.IsProperty(e, new[] { "Bus", "SerialNumber" }))
+			else if (settings.Mode == Modes.TMIBv2Mode && EventHelper.IsProperty(e, new[] { "Bus", "SerialNumber" }))
 			{
 				lock (clientListLock)
 				{
@@ -293,7 +293,7 @@ namespace SmartFrame.Modules.HW.SMSEthernet
 
 			ConnectionMonitorThread.WorkerSupportsCancellation = true;
 			ConnectionMonitorThread.DoWork += ConnectionMonitor_DoWork;
-			ConnectionStates = new List<ConnectionState> {ConnectionState.Closed};
+			ConnectionStates = new List<ConnectionState> {ConnectionState.NONE};
 			ConnectionManager.Instance.ConnectionStatesChanged += OnClientConnectionStateChanged;
 			ConnectionManager.Instance.BlackListChanged += BlackListChanged;
 		}
@@ -509,20 +509,20 @@ namespace SmartFrame.Modules.HW.SMSEthernet
 		#region Command Interface
 		private void commandInput_GotNewDataEvent(object sender, DataEventArgs e)
 		{
-			if (e.SyncType != SyncType.Configuration || !(e.NewData is SFCommand))
+			if (e.SyncType != SyncType.SFCommand || !(e.NewData is SFCommand))
 			{
 				return;
 			}
 			SFCommand command = (SFCommand)e.NewData;
 			// Only Close and ReInit commands with at least one parameter are handled; everything
 			// else is ignored.
-			if (command.Command != SFCommandSwitch.Close && command.Command != SFCommandSwitch.ReInit || command.Parameters.Count == 0)
+			if (command.Command != SFCommandSwitch.Close && command.Command != SFCommandSwitch.opRestart || command.Parameters.Count == 0)
 			{
 				return;
 			}
 			// A ReInit carrying a CAN spec mapping as second parameter only updates the mapping
 			// and reports no result.
-			if (command.Command == SFCommandSwitch.ReInit && command.Parameters.Count > 1 && command.Parameters[1] is ICANSpecMapping)
+			if (command.Command == SFCommandSwitch.opRestart && command.Parameters.Count > 1 && command.Parameters[1] is ICANSpecMapping)
 			{
 				settings.CANSpecIDMapping = command.Parameters[1] as ICANSpecMapping;
 			}
@@ -539,13 +539,13 @@ namespace SmartFrame.Modules.HW.SMSEthernet
 						command.Results.Clear();
 						command.Results.Add(true);
 						break;
-					case SFCommandSwitchHWMoxaOnCell.TryReInit:
-						if (!SMSConnectionState.HasFlag(ConnectionState.Opened))
+					case SFCommandSwitchHWMoxaOnCell.IsConnected:
+						if (!SMSConnectionState.HasFlag(ConnectionState.OPEN))
 						{
 							ReInitHW();
 						}
 
-						if (SMSConnectionState.HasFlag(ConnectionState.Opened))
+						if (SMSConnectionState.HasFlag(ConnectionState.OPEN))
 						{
 							command.Results.Clear();
 							command.Results.Add(true);
@@ -582,11 +582,11 @@ namespace SmartFrame.Modules.HW.SMSEthernet
 								Channel = (int)command.Parameters[2],
 								ClientID = (uint)command.Parameters[3],
 								DeviceSerial = (uint)command.Parameters[4],
-								DuplexMode = RS485ConnectionSettings.RS485DuplexModes.Half,
+								DuplexMode = RS485ConnectionSettings.RS485DuplexModes.HALF_DUPLEX,
 								IsClient = true,
 								NetworkAddress = (string)command.Parameters[5],
 								Port = (int)command.Parameters[6],
-								Mode = Modes.Client
+								Mode = Modes.UDPMode
 							};
 							// The hardware is reinitialised before the new client is announced so
 							// it is created on fresh servers.
@@ -729,7 +729,7 @@ namespace SmartFrame.Modules.HW.SMSEthernet
 
 					// Blacklisted serial numbers never get a client; the result is false so the
 					// caller can tell.
-					if (ConnectionManager.IsBlack(Unit.ID2SN(aliveDevice.ClientID), CommunicationType.SmartFrame))
+					if (ConnectionManager.IsBlack(Unit.ID2SN(aliveDevice.ClientID), CommunicationType.SMS_ETHERNET))
 					{
 						return false;
 					}
@@ -775,7 +775,7 @@ namespace SmartFrame.Modules.HW.SMSEthernet
 						return oldClient.Notify(mss);
 					}
 
-					if (ConnectionManager.IsBlack(Unit.ID2SN(mss.ClientID), CommunicationType.SmartFrame))
+					if (ConnectionManager.IsBlack(Unit.ID2SN(mss.ClientID), CommunicationType.SMS_ETHERNET))
 					{
 						return false;
 					}
@@ -822,7 +822,7 @@ namespace SmartFrame.Modules.HW.SMSEthernet
 				return false;
 			}
 
-			if (!Program.IsHeadless && mc.RALBETOConnectionState.HasFlag(ConnectionState.Opened) && !HWStatus.CANBusNumberList.Contains(Convert.ToUInt32((settings.ChannelNrOffset + mc.Channel))))
+			if (!Program.IsHeadless && mc.RALBETOConnectionState.HasFlag(ConnectionState.OPEN) && !HWStatus.CANBusNumberList.Contains(Convert.ToUInt32((settings.ChannelNrOffset + mc.Channel))))
 			{
 				UpdateCANBusNumbers();
 			}
@@ -915,7 +915,7 @@ namespace SmartFrame.Modules.HW.SMSEthernet
 
 				if (clients != null)
 				{
-					HWStatusData.AreAnySensorsConnected = clients.Count(a => a != null && a.Mode == Modes.Client) > 0;
+					HWStatusData.AreAnySensorsConnected = clients.Count(a => a != null && a.Mode == Modes.UDPMode) > 0;
 					foreach (UDPClient mc in clients)
 					{
 						mc?.UpdateHWStatus();
@@ -954,7 +954,7 @@ namespace SmartFrame.Modules.HW.SMSEthernet
 						{
 							// Only servers and opened clients that are connected appear in the bus
 							// list; the channel index is still updated for every client.
-							if (mc.IsServer || mc.RALBETOConnectionState.HasFlag(ConnectionState.Opened))
+							if (mc.IsServer || mc.RALBETOConnectionState.HasFlag(ConnectionState.OPEN))
 							{
 								if (mc.Connected)
 								{
@@ -1023,7 +1023,7 @@ namespace SmartFrame.Modules.HW.SMSEthernet
 				}
 
 				ConnectionManager.Instance.registerConnection(this);
-				SmartFrame.App.Forms.Connection.ConnectionState sTmp = IsConnectionSuspended ? ConnectionState.Suspended : default(ConnectionState);
+				SmartFrame.App.Forms.Connection.ConnectionState sTmp = IsConnectionSuspended ? ConnectionState.SUSPENDED : default(ConnectionState);
 				SMSConnectionState = sTmp;
 				StartAliveManagement();
 				if (!ConnectionMonitorThread.IsBusy)
@@ -1287,11 +1287,11 @@ namespace SmartFrame.Modules.HW.SMSEthernet
 				// was seen within the last 5000 ms.
 				if (anySocketConnected || !ThreadUtils.TimeoutOccured(ref lastOwnAliveTick, AliveDeviceTimeOut))
 				{
-					SMSConnectionState |= ConnectionState.Opened;
+					SMSConnectionState |= ConnectionState.OPEN;
 				}
 				else
 				{
-					SMSConnectionState &= ~ConnectionState.Opened;
+					SMSConnectionState &= ~ConnectionState.OPEN;
 				}
 				notifyConnectionStateChanged();
 				Thread.Sleep(500);
@@ -1342,8 +1342,8 @@ namespace SmartFrame.Modules.HW.SMSEthernet
 				{
 					if (!(client is null))
 					{
-						anyClientInErrorState |= client.RALBETOConnectionState.HasFlag(ConnectionState.Error);
-						anyClientReceivedSmartCoreIdent |= client.RALBETOConnectionState.HasFlag(ConnectionState.Dedicated);
+						anyClientInErrorState |= client.RALBETOConnectionState.HasFlag(ConnectionState.ERROR);
+						anyClientReceivedSmartCoreIdent |= client.RALBETOConnectionState.HasFlag(ConnectionState.SMARTCORE_DATA_RECEIVED);
 					}
 				}
 			}
@@ -1351,7 +1351,7 @@ namespace SmartFrame.Modules.HW.SMSEthernet
 			if (anyClientReceivedSmartCoreIdent)
 			{
 				LastSmartcoreMessageTick = Environment.TickCount;
-				SMSConnectionState |= ConnectionState.Dedicated;
+				SMSConnectionState |= ConnectionState.SMARTCORE_DATA_RECEIVED;
 			}
 			else
 			{
@@ -1360,20 +1360,20 @@ namespace SmartFrame.Modules.HW.SMSEthernet
 				// at long.MaxValue, the initial state before any report.
 				if (ThreadUtils.TimeoutOccured(ref LastSmartcoreMessageTick, CommunicationUtils.SMARTCORE_MESSAGE_TIMEOUT))
 				{
-					SMSConnectionState &= ~ConnectionState.Dedicated;
+					SMSConnectionState &= ~ConnectionState.SMARTCORE_DATA_RECEIVED;
 				}
 			}
 
 			if (anyClientInErrorState)
 			{
 				LastErrorMessageTick = Environment.TickCount;
-				SMSConnectionState |= ConnectionState.Error;
+				SMSConnectionState |= ConnectionState.ERROR;
 			}
 			else
 			{
 				if (ThreadUtils.TimeoutOccured(ref LastErrorMessageTick, CommunicationUtils.SMARTCORE_MESSAGE_TIMEOUT))
 				{
-					SMSConnectionState &= ~ConnectionState.Error;
+					SMSConnectionState &= ~ConnectionState.ERROR;
 				}
 			}
 		}
@@ -1382,11 +1382,11 @@ namespace SmartFrame.Modules.HW.SMSEthernet
 
 		private void BlackListChanged(Dictionary<CommunicationType, List<uint>> sender, System.EventArgs e)
 		{
-			if (sender == null || !sender.ContainsKey(CommunicationType.SmartFrame))
+			if (sender == null || !sender.ContainsKey(CommunicationType.SMS_ETHERNET))
 			{
 				return;
 			}
-			ClearClientList(sender[CommunicationType.SmartFrame]);
+			ClearClientList(sender[CommunicationType.SMS_ETHERNET]);
 		}
 		#endregion
 
@@ -1396,7 +1396,7 @@ namespace SmartFrame.Modules.HW.SMSEthernet
 		/// </summary>
 		public override void StartMonitoring()
 		{
-			dataOutput.RaiseNewDataEvent(new DataEventArgs(0, SyncType.WriteProcessdata));
+			dataOutput.RaiseNewDataEvent(new DataEventArgs(0, SyncType.None));
 			List<UDPClient> clients = null;
 			lock (clientListLock)
 			{
@@ -1620,7 +1620,7 @@ namespace SmartFrame.Modules.HW.SMSEthernet
 			// SFDataItem payloads reach the distribution below.
 			lock (clientListLock)
 			{
-				if (e.SyncType == SyncType.ProcessReadDataFinished)
+				if (e.SyncType == SyncType.SyncAsync)
 				{
 					foreach (UDPClient mc in clientList ?? Enumerable.Empty<UDPClient>())
 					{
@@ -1628,7 +1628,7 @@ namespace SmartFrame.Modules.HW.SMSEthernet
 					}
 					return;
 				}
-				if (e.SyncType == SyncType.TableBegin)
+				if (e.SyncType == SyncType.ClearTXQueue)
 				{
 					foreach (UDPClient mc in clientList ?? Enumerable.Empty<UDPClient>())
 					{
@@ -1647,7 +1647,7 @@ namespace SmartFrame.Modules.HW.SMSEthernet
 			// The download ID is recorded before distribution so HandleClientCANData can filter
 			// that same message by it; it stays set until the next Download message.
 			CANData tryCanData = e.NewData as CANData;
-			if (tryCanData != null && tryCanData.CanMessageType == CANMessageType.Download)
+			if (tryCanData != null && tryCanData.CanMessageType == CANMessageType.SetToDownload)
 			{
 				downloadID = tryCanData.Data[0];
 			}
@@ -1713,19 +1713,19 @@ namespace SmartFrame.Modules.HW.SMSEthernet
 			// Message types above ReceiveSDO are command-like; in server mode with ID checking
 			// they only go to the client whose UMRR ID matches the ID captured from the last
 			// Download message.
-			if (canData.CanMessageType > CANMessageType.ReceiveSDO)
+			if (canData.CanMessageType > CANMessageType.Undefined)
 			{
-				if ((client.Mode == Modes.Server && settings.CheckID) && client.UMRRID != downloadID)
+				if ((client.Mode == Modes.TMIBMode && settings.CheckID) && client.UMRRID != downloadID)
 				{
 					return;
 				}
-				if (canData.CanMessageType == CANMessageType.Download)
+				if (canData.CanMessageType == CANMessageType.SetToDownload)
 				{
 					//invalidate obsolete download commands of this channel
 					client.ClearOutputBuffer();
 				}
 			}
-			else if ((client.Mode == Modes.Server && settings.CheckID) || client?.Mode == Modes.Path)
+			else if ((client.Mode == Modes.TMIBMode && settings.CheckID) || client?.Mode == Modes.UMRRMode)
 			{
 				// Ident 1010 carries a target ID in its first data byte; 255 addresses all
 				// sensors, and a negative client UMRR ID disables the filter, so only a mismatch
@@ -1745,7 +1745,7 @@ namespace SmartFrame.Modules.HW.SMSEthernet
 
 			}
 
-			if (canData.CanMessageType > CANMessageType.ReceiveSDO || canData.CanMessageType == CANMessageType.Upload)
+			if (canData.CanMessageType > CANMessageType.Undefined || canData.CanMessageType == CANMessageType.Upload)
 			{
 				// Download, upload and higher message types block the caller until the client's
 				// send buffer drains, the client disconnects, or 25 seconds pass, so such commands
@@ -1787,7 +1787,7 @@ namespace SmartFrame.Modules.HW.SMSEthernet
 		public void SuspendConnection()
 		{
 			IsConnectionSuspended = true;
-			ConnectionStates![0] |= ConnectionState.Suspended;
+			ConnectionStates![0] |= ConnectionState.SUSPENDED;
 			UDPConnectionManager?.Suspend();
 			// Suspending drops all clients; they are recreated from later alive messages or
 			// configuration.
@@ -1799,7 +1799,7 @@ namespace SmartFrame.Modules.HW.SMSEthernet
 		public void ResumeConnection()
 		{
 			IsConnectionSuspended = false;
-			ConnectionStates![0] &= ~ConnectionState.Suspended;
+			ConnectionStates![0] &= ~ConnectionState.SUSPENDED;
 			UDPConnectionManager?.Resume();
 			lock (clientListLock)
 			{
@@ -1840,7 +1840,7 @@ namespace SmartFrame.Modules.HW.SMSEthernet
 		private void updateConnectionList(List<MoxaAsServerSettings> predefinedConnections)
 		{
 			// Only client-mode entries are kept in the predefined connection list.
-			settings.MoxaConnectionSettingsList = new List<MoxaAsServerSettings>(predefinedConnections.Where(mss => mss.Mode == Modes.Client));
+			settings.MoxaConnectionSettingsList = new List<MoxaAsServerSettings>(predefinedConnections.Where(mss => mss.Mode == Modes.UDPMode));
 		}
 
 		public ConnectionSettings GetConnectionSettings()

@@ -24,7 +24,7 @@ namespace SmartFrame.Modules.HW.CANRS232
         /// This starts equal to the constructor's initial state, so no change event fires until the
         /// state really changes.
         /// </summary>
-        private SmartFrame.App.Forms.Connection.ConnectionState lastConnectionState = SmartFrame.App.Forms.Connection.ConnectionState.NotConnected;
+        private SmartFrame.App.Forms.Connection.ConnectionState lastConnectionState = SmartFrame.App.Forms.Connection.ConnectionState.NONE;
 
         /// <summary>
         /// List containing current RS232 connection state(s).
@@ -84,7 +84,7 @@ namespace SmartFrame.Modules.HW.CANRS232
 
             // create new list that will be filled
             ConnectionStates = new List<SmartFrame.App.Forms.Connection.ConnectionState>();
-            ConnectionStates.Add(SmartFrame.App.Forms.Connection.ConnectionState.NotConnected);
+            ConnectionStates.Add(SmartFrame.App.Forms.Connection.ConnectionState.NONE);
         }
 
         #endregion
@@ -121,9 +121,9 @@ namespace SmartFrame.Modules.HW.CANRS232
             // change, so a missing port leaves the current settings untouched.
             if (!lstPortNames.Contains(comPort))
             {
-                SmartFrame.App.Manager.ErrorManager.Instance.HandleError(Properties.Resources.string_COMPortNA, SmartFrame.App.Manager.SwitchLevel.Minor);
+                SmartFrame.App.Manager.ErrorManager.Instance.HandleError(Properties.Resources.string_COMPortNA, SmartFrame.App.Manager.SwitchLevel.Warning);
                 // set state of Connection automatically evaluated in attribute ConnectionState
-                ConnectionStates[0] = SmartFrame.App.Forms.Connection.ConnectionState.Error;
+                ConnectionStates[0] = SmartFrame.App.Forms.Connection.ConnectionState.ERROR;
 
                 return false;
             }
@@ -145,7 +145,7 @@ namespace SmartFrame.Modules.HW.CANRS232
                     this.OpenPort();
 
                     // set connected in state with online signal
-                    ConnectionStates[0] = SmartFrame.App.Forms.Connection.ConnectionState.Connected | SmartFrame.App.Forms.Connection.ConnectionState.Online;
+                    ConnectionStates[0] = SmartFrame.App.Forms.Connection.ConnectionState.OPEN | SmartFrame.App.Forms.Connection.ConnectionState.EXPECT_DATA;
                     // This restarts the read-timeout reference when the port opens, so the Timeout
                     // flag is measured from this tick value.
                     lastReadTickCount = 0;
@@ -156,7 +156,7 @@ namespace SmartFrame.Modules.HW.CANRS232
                 {
                     // On a failed open the state is replaced with Error alone, so Connected and
                     // Online are cleared.
-                    ConnectionStates[0] = SmartFrame.App.Forms.Connection.ConnectionState.Error;
+                    ConnectionStates[0] = SmartFrame.App.Forms.Connection.ConnectionState.ERROR;
                     notifyConnectionStateChange(null);
                     return false;
                 }
@@ -179,7 +179,7 @@ namespace SmartFrame.Modules.HW.CANRS232
                 this.ClosePort();
               
                 // set Connection as changed. This is done automatically in the attribute ConnectionState 
-                ConnectionStates[0] = SmartFrame.App.Forms.Connection.ConnectionState.NotConnected;
+                ConnectionStates[0] = SmartFrame.App.Forms.Connection.ConnectionState.NONE;
 
                 notifyConnectionStateChange(null);
             }
@@ -329,9 +329,9 @@ namespace SmartFrame.Modules.HW.CANRS232
             // A successful write clears an Error flag left by an earlier failure. Other flags are
             // not touched.
             if (returnValue == CANRS232Errors.NoError)
-                ConnectionStates[0] &= ~SmartFrame.App.Forms.Connection.ConnectionState.Error;
+                ConnectionStates[0] &= ~SmartFrame.App.Forms.Connection.ConnectionState.ERROR;
             else
-                ConnectionStates[0] |= SmartFrame.App.Forms.Connection.ConnectionState.Error;
+                ConnectionStates[0] |= SmartFrame.App.Forms.Connection.ConnectionState.ERROR;
 
             notifyConnectionStateChange(null);
 
@@ -372,7 +372,7 @@ namespace SmartFrame.Modules.HW.CANRS232
                             {
                                 logBytes += tmpByte.ToString("X") + " ";
                             }
-                            LogFileManager.Instance.WriteToLogFile(logBytes, SwitchLevel.Debug_1, true);
+                            LogFileManager.Instance.WriteToLogFile(logBytes, SwitchLevel.Verbose, true);
                         }
 
                         // check CRC
@@ -392,9 +392,9 @@ namespace SmartFrame.Modules.HW.CANRS232
                                 crc,
                                 checkCRC);
 
-                            LogFileManager.Instance.WriteToLogFile(errorText, SwitchLevel.Debug_1, true);
+                            LogFileManager.Instance.WriteToLogFile(errorText, SwitchLevel.Verbose, true);
 
-                            ConnectionStates[0] |= SmartFrame.App.Forms.Connection.ConnectionState.Error;
+                            ConnectionStates[0] |= SmartFrame.App.Forms.Connection.ConnectionState.ERROR;
                             notifyConnectionStateChange(null);
                             return CANRS232Errors.WrongChecksumRead;
                         }
@@ -414,7 +414,7 @@ namespace SmartFrame.Modules.HW.CANRS232
                             // already added to newCANDataList stay in the list.
                             if(data.DataLength > 8)
                             {
-                                ConnectionStates[0] |= SmartFrame.App.Forms.Connection.ConnectionState.Error;
+                                ConnectionStates[0] |= SmartFrame.App.Forms.Connection.ConnectionState.ERROR;
                                 notifyConnectionStateChange(null);
                                 return CANRS232Errors.WrongChecksumRead;
                             }
@@ -433,7 +433,7 @@ namespace SmartFrame.Modules.HW.CANRS232
                                 if (readBytes.Count >= 5)
                                     break;
 
-                                ConnectionStates[0] |= SmartFrame.App.Forms.Connection.ConnectionState.Error;
+                                ConnectionStates[0] |= SmartFrame.App.Forms.Connection.ConnectionState.ERROR;
                                 notifyConnectionStateChange(null);
                                 return CANRS232Errors.IncompleteMessage;
                             }
@@ -447,7 +447,7 @@ namespace SmartFrame.Modules.HW.CANRS232
                             if(CommunicationUtils.IsSmartcoreMessage(data.Ident))
                             {
                                 LastSmartcoreMessageTick = Environment.TickCount;
-                                ConnectionStates[0] |= SmartFrame.App.Forms.Connection.ConnectionState.SmartCoreOnline;
+                                ConnectionStates[0] |= SmartFrame.App.Forms.Connection.ConnectionState.SMARTCORE_DATA_RECEIVED;
                                 notifyConnectionStateChange(null);
                             }
 
@@ -456,7 +456,7 @@ namespace SmartFrame.Modules.HW.CANRS232
                             // only evaluated while reads succeed and contain data.
                             if (ThreadUtils.TimeoutOccured(LastSmartcoreMessageTick, CommunicationUtils.SMARTCORE_MESSAGE_TIMEOUT))
                             {
-                                ConnectionStates[0] &= ~SmartFrame.App.Forms.Connection.ConnectionState.SmartCoreOnline;
+                                ConnectionStates[0] &= ~SmartFrame.App.Forms.Connection.ConnectionState.SMARTCORE_DATA_RECEIVED;
                                 notifyConnectionStateChange(null);
                             }
                         }
@@ -474,7 +474,7 @@ namespace SmartFrame.Modules.HW.CANRS232
                                 logBytes += tmpByte.ToString("X") + " ";
                             }
 
-                            LogFileManager.Instance.WriteToLogFile(logBytes, SwitchLevel.Debug_1, true);
+                            LogFileManager.Instance.WriteToLogFile(logBytes, SwitchLevel.Verbose, true);
                         }
 
                         // A reply is evaluated whenever reply bytes arrive, whether or not a data
@@ -484,8 +484,8 @@ namespace SmartFrame.Modules.HW.CANRS232
 
                     // Any successful read clears both Error and Timeout, including an Error set by
                     // an earlier send.
-                    ConnectionStates[0] &= ~SmartFrame.App.Forms.Connection.ConnectionState.Error;
-                    ConnectionStates[0] &= ~SmartFrame.App.Forms.Connection.ConnectionState.Timeout;
+                    ConnectionStates[0] &= ~SmartFrame.App.Forms.Connection.ConnectionState.ERROR;
+                    ConnectionStates[0] &= ~SmartFrame.App.Forms.Connection.ConnectionState.ReceiveTimeout;
                     notifyConnectionStateChange(null);
 
                     return CANRS232Errors.NoError;
@@ -495,7 +495,7 @@ namespace SmartFrame.Modules.HW.CANRS232
                 // read only returns NoValidDataRead.
                 if(ThreadUtils.TimeoutOccured(lastReadTickCount,5000 ))
                 {
-                    ConnectionStates[0] |= SmartFrame.App.Forms.Connection.ConnectionState.Timeout;
+                    ConnectionStates[0] |= SmartFrame.App.Forms.Connection.ConnectionState.ReceiveTimeout;
                     notifyConnectionStateChange(null);
                 }
 

@@ -544,7 +544,7 @@ namespace SmartFrame.Modules.HW.CANRS232
             if (e.NewData is CANFDData) { return; } // CAN-FD not supported
             if (tmpCandata.CAN != (settings.ChannelNrOffset + 1)) { return; }
             // A flashing message throws away everything still waiting, so it goes out next.
-            if (tmpCandata.CanMessageType == CANMessageType.FlashingMessage)
+            if (tmpCandata.CanMessageType == CANMessageType.SetToDownload)
             {
                 ClearOutputBuffer();
             }
@@ -590,7 +590,7 @@ namespace SmartFrame.Modules.HW.CANRS232
                 }
                 catch (Exception err)
                 {
-                    LogFileManager.Log("HW_CANRS232 - SetProcessorAffinity: " + err.Message, SwitchLevel.Notifications);
+                    LogFileManager.Log("HW_CANRS232 - SetProcessorAffinity: " + err.Message, SwitchLevel.Info);
                 }
             }
 
@@ -775,7 +775,7 @@ namespace SmartFrame.Modules.HW.CANRS232
                                 txErrorLevel++;
                                 ErrorManager.Error(
                                     Properties.Resources.error_NoReply + ": " + Enum.GetName(typeof(CANRS232Errors), replyState),
-                                    SwitchLevel.Notifications);
+                                    SwitchLevel.Info);
 
                                 lastReplyState = replyState;
                                 Thread.Sleep(10);
@@ -795,7 +795,7 @@ namespace SmartFrame.Modules.HW.CANRS232
                 }
                 catch (Exception err)
                 {
-                    ErrorManager.Exception(err, SwitchLevel.Notifications);
+                    ErrorManager.Exception(err, SwitchLevel.Info);
                 }
             }
         }

@@ -61,9 +61,9 @@ namespace SmartFrame.Modules.File.CANDataSource
     {
       if (e.PropertyName == "ForReRecord")
         canDataOutput.MaxBufferSize = settings.ForReRecord ? 10000 : 0;
-      else if (e.PropertyName == "AutoRouter" && settings.AutoRouter == AutoRouteMode.Auto)
+      else if (e.PropertyName == "AutoRouter" && settings.AutoRouter == AutoRouteMode.On)
         ResetAutoRouting();
-      else if (e.PropertyName == "RouteDefinitions" && settings.AutoRouter == AutoRouteMode.Custom)
+      else if (e.PropertyName == "RouteDefinitions" && settings.AutoRouter == AutoRouteMode.Manual)
         ResyncRouteDestinations();
     }
 
@@ -71,7 +71,7 @@ namespace SmartFrame.Modules.File.CANDataSource
     private TDataSource<SFCommand> commandOutput = new TDataSource<SFCommand>();
     private SFCommand command = new SFCommand(SFCommandSwitch.SendDAQData);
     private DataEventArgs dataEventArgsData = new DataEventArgs(null, SyncType.NewData);
-    private DataEventArgs dataEventArgsFileTime = new DataEventArgs(null, SyncType.FileTimeTick);
+    private DataEventArgs dataEventArgsFileTime = new DataEventArgs(null, SyncType.Data);
     private DataEventArgs dataEventArgsPlayToSFCommand = new DataEventArgs(null, SyncType.NewData);
 
     public override string[] FileExtensions { get; } = new[] { SMSFiles.ENDING_DRX, SMSFiles.ENDING_DR2 };
@@ -125,7 +125,7 @@ namespace SmartFrame.Modules.File.CANDataSource
       var sfPropertyAccessControlAttribute = new SFPropertyAccessControlAttribute { NotAllowedUserLevels = new SFUserLevel[] { SFUserLevel.SFUserLevelTechnician } };
       tsmiList = new List<ToolStripMenuItem>
       {
-        new ToolStripMenuItem { Name = "CANSep", Text = "-", Tag = new MenuItemHandling(MenuSwitch.ShowInDataChannelMenu, (MenuSwitch)(~0), 0, sfPropertyAccessControlAttribute) }
+        new ToolStripMenuItem { Name = "CANSep", Text = "-", Tag = new MenuItemHandling(MenuSwitch.Unused, (MenuSwitch)(~0), 0, sfPropertyAccessControlAttribute) }
       };
       if (FileHistoryMenu?.MenuItem != null)
       {
@@ -137,7 +137,7 @@ namespace SmartFrame.Modules.File.CANDataSource
       {
         Name = "OpenFile",
         Text = Properties.Resources.OpenFile,
-        Tag = new MenuItemHandling(MenuSwitch.ShowInDataChannelMenu, (MenuSwitch)(~0), 0, sfPropertyAccessControlAttribute),
+        Tag = new MenuItemHandling(MenuSwitch.Unused, (MenuSwitch)(~0), 0, sfPropertyAccessControlAttribute),
       };
       tsmiOpenFile.Click += tsmiOpenFile_Click;
       tsmiList.Add(tsmiOpenFile);
@@ -146,7 +146,7 @@ namespace SmartFrame.Modules.File.CANDataSource
       {
         Text = "DRX",
         Size = new System.Drawing.Size(40, 25),
-        Tag = new MenuItemHandling(MenuSwitch.DoNotShowInChannelList, MenuSwitch.ShowInDataChannelMenu, 0),
+        Tag = new MenuItemHandling(MenuSwitch.Disabled, MenuSwitch.Unused, 0),
       };
       tsmiList.Add(tsmiDRX);
     }
@@ -219,7 +219,7 @@ namespace SmartFrame.Modules.File.CANDataSource
 
       timingHelper.NextStepEndTimeStamp = sourceTimingBeginStampValue;
 
-      commandOutput.RaiseNewDataEvent(new DataEventArgs(fileName, SyncType.FileName));
+      commandOutput.RaiseNewDataEvent(new DataEventArgs(fileName, SyncType.NewFile));
 
       UpdateRouteDestinations();
 
@@ -257,7 +257,7 @@ namespace SmartFrame.Modules.File.CANDataSource
       if (!settings.ForReRecord)
       {
         canDataOutput.RaiseNewDataEvent(dataEventArgsData);
-        syncCompleted = dataEventArgsData.SyncAwnser == SyncAwnserType.SyncCompleted;
+        syncCompleted = dataEventArgsData.SyncAwnser == SyncAwnserType.NewFrame;
       }
 
       // Moves the pending step end to the current end, then records this message as the next
@@ -271,7 +271,7 @@ namespace SmartFrame.Modules.File.CANDataSource
         timingHelper.NextStepEndTime = fileCurrentTime;
         // The event args object is reused, so the answer has to be reset or the next message would
         // read a stale SyncCompleted.
-        dataEventArgsData.SyncAwnser = SyncAwnserType.Non;
+        dataEventArgsData.SyncAwnser = SyncAwnserType.NoAwnser;
       }
 
       // The file time tick is sent in microseconds, which is milliseconds times 1000.
@@ -341,7 +341,7 @@ namespace SmartFrame.Modules.File.CANDataSource
             timingHelper.NextStepEndTime = fileCurrentTime;
           }
 
-          canDataOutput.RaiseNewDataEvent(new DataEventArgs(fileCurrentTime * 1000, SyncType.FileTimeTick));
+          canDataOutput.RaiseNewDataEvent(new DataEventArgs(fileCurrentTime * 1000, SyncType.Data));
 
           var playCommand = new SFCommand(SFCommandSwitch.SendDAQData);
           playCommand.Parameters.Clear();
@@ -361,7 +361,7 @@ namespace SmartFrame.Modules.File.CANDataSource
         bool endReached = extendedFileFormat ? !StrideMessageBackwardDRX(fs, 2) : fs.Position - 2 * Buffer.Length <= 16;
         if (endReached)
         {
-          replayState = ReplayStates.RPLStopped;
+          replayState = ReplayStates.Stopped;
           return false;
         }
         else if (!extendedFileFormat)
@@ -402,7 +402,7 @@ namespace SmartFrame.Modules.File.CANDataSource
         timingHelper.NextStepEndTimeStamp = hostTimeStamp;
       }
 
-      canDataOutput.RaiseNewDataEvent(new DataEventArgs(fileCurrentTime * 1000, SyncType.FileHostTimeStampCurrent));
+      canDataOutput.RaiseNewDataEvent(new DataEventArgs(fileCurrentTime * 1000, SyncType.Data));
 
       // play the message to the current time stamp
       var playToMessage = new SFCommand(SFCommandSwitch.SendDAQData);
@@ -464,7 +464,7 @@ namespace SmartFrame.Modules.File.CANDataSource
             timingHelper.JumpEnd = false;
           }
 
-          canDataOutput.RaiseNewDataEvent(new DataEventArgs(fileCurrentTime * 1000, SyncType.FileHostTimeStampCurrent));
+          canDataOutput.RaiseNewDataEvent(new DataEventArgs(fileCurrentTime * 1000, SyncType.Data));
 
           // play the message to the current time stamp
           var playToMessage = new SFCommand(SFCommandSwitch.SendDAQData);
@@ -495,7 +495,7 @@ namespace SmartFrame.Modules.File.CANDataSource
           if (ReadMessage(fs, ref dataItem))
           {
             long hostTimeStamp = dataItem.HostTime;
-            canDataOutput.RaiseNewDataEvent(new DataEventArgs(fileCurrentTime * 1000, SyncType.FileHostTimeStampCurrent));
+            canDataOutput.RaiseNewDataEvent(new DataEventArgs(fileCurrentTime * 1000, SyncType.Data));
 
             var playCommand = new SFCommand(SFCommandSwitch.SendDAQData);
             playCommand.Parameters.Clear();
@@ -520,7 +520,7 @@ namespace SmartFrame.Modules.File.CANDataSource
       if (stepped)
         stepped = false;
 
-      canDataOutput.RaiseNewDataEvent(new DataEventArgs(null, SyncType.ReplayGoingBackwards));
+      canDataOutput.RaiseNewDataEvent(new DataEventArgs(null, SyncType.PlayBackTo));
 
       return true;
     }
@@ -575,7 +575,7 @@ namespace SmartFrame.Modules.File.CANDataSource
         }
         RouteDestinations = reds;
         settings.RouteDefinitions = defs;
-        settings.AutoRouter = AutoRouteMode.Custom;
+        settings.AutoRouter = AutoRouteMode.Manual;
         UpdateRouteFromCANConverter();
       }
     }
@@ -644,7 +644,7 @@ namespace SmartFrame.Modules.File.CANDataSource
       }
 
       // when custom mode was set, now try to reparse it for all possible routes
-      if (settings.AutoRouter == AutoRouteMode.Custom)
+      if (settings.AutoRouter == AutoRouteMode.Manual)
         ResyncRouteDestinations();
 
       // update the remaining possible routes
@@ -732,7 +732,7 @@ namespace SmartFrame.Modules.File.CANDataSource
     {
       FirstTimeValidateRouteDestination();
       RouteDestinations.Clear();
-      if (settings.AutoRouter == AutoRouteMode.Auto)
+      if (settings.AutoRouter == AutoRouteMode.On)
       {
         settings.RouteDefinitions.Clear();
         RouteFromCANConverter.Channels.Clear();
@@ -814,7 +814,7 @@ namespace SmartFrame.Modules.File.CANDataSource
       // reset current time
       fileCurrentTime = 0;
 
-      canDataOutput.RaiseNewDataEvent(new DataEventArgs(0, SyncType.ReplayClearInitializeBuffers));
+      canDataOutput.RaiseNewDataEvent(new DataEventArgs(0, SyncType.Cleandisplay));
 
       command.Parameters.Clear();
       command.Parameters.Add(SyncCommand.DAQPlaySyncFileReset);
@@ -828,7 +828,7 @@ namespace SmartFrame.Modules.File.CANDataSource
     protected override bool PlayedToFileEndCustom(FileStream fs)
     {
       // reset current time
-      canDataOutput.RaiseNewDataEvent(new DataEventArgs(0, SyncType.ReplayClearInitializeBuffers));
+      canDataOutput.RaiseNewDataEvent(new DataEventArgs(0, SyncType.Cleandisplay));
       command.Parameters.Clear();
       command.Parameters.Add(SyncCommand.DAQPlaySyncFileReset);
       commandOutput.RaiseNewDataEvent(new DataEventArgs(command));
@@ -840,7 +840,7 @@ namespace SmartFrame.Modules.File.CANDataSource
     protected override bool StoppedByErrorCustom(FileStream fs)
     {
       // reset current time
-      canDataOutput.RaiseNewDataEvent(new DataEventArgs(0, SyncType.ReplayClearInitializeBuffers));
+      canDataOutput.RaiseNewDataEvent(new DataEventArgs(0, SyncType.Cleandisplay));
 
       command.Parameters.Clear();
       command.Parameters.Add(SyncCommand.DAQPlaySyncFileReset);
@@ -943,15 +943,15 @@ namespace SmartFrame.Modules.File.CANDataSource
         }
         else
         {
-          ErrorManager.Error(Properties.Resources.error_FirstMessage, SwitchLevel.Show);
+          ErrorManager.Error(Properties.Resources.error_FirstMessage, SwitchLevel.Error);
         }
 
         /* for compatibility */
-        canDataOutput.RaiseNewDataEvent(new DataEventArgs(fileName, SyncType.FileName));  
+        canDataOutput.RaiseNewDataEvent(new DataEventArgs(fileName, SyncType.NewFile));  
         canDataOutput.RaiseNewDataEvent(new DataEventArgs(timingHelper.SourceTimingBeginStampValue, SyncType.FileStartTimeStamp));
 
         var sfCommand = new SFCommand(SFCommandSwitch.SendDAQData);
-        sfCommand.Parameters.Add(SyncCommand.InitDAQPlayInfo);
+        sfCommand.Parameters.Add(SyncCommand.FileInfos);
         sfCommand.Parameters.Add(fileName);
         sfCommand.Parameters.Add(timingHelper.SourceTimingClockFrequency);
         sfCommand.Parameters.Add(timingHelper.SourceTimingBeginStampValue);
@@ -967,16 +967,16 @@ namespace SmartFrame.Modules.File.CANDataSource
         }
         else
         {
-          ErrorManager.Error(Properties.Resources.error_LastMessage, SwitchLevel.Show);
+          ErrorManager.Error(Properties.Resources.error_LastMessage, SwitchLevel.Error);
         }
 
         fs.Close();
       }
       catch (Exception error)
       {
-        ErrorManager.Exception(error, SwitchLevel.MsgBox);
+        ErrorManager.Exception(error, SwitchLevel.Error);
         LogFileManager.Instance.WriteToLogFile(settings.Name + ": " +
-          Properties.Resources.error_CouldNotLoad + newFileName, SwitchLevel.LogFile);
+          Properties.Resources.error_CouldNotLoad + newFileName, SwitchLevel.Info);
         return false;
       }
 
@@ -1244,7 +1244,7 @@ namespace SmartFrame.Modules.File.CANDataSource
 
     protected override bool SendNewFileEventCustom(FileStream fs)
     {
-      canDataOutput.RaiseNewDataEvent(new DataEventArgs(fileName, SyncType.FileName));
+      canDataOutput.RaiseNewDataEvent(new DataEventArgs(fileName, SyncType.NewFile));
       canDataOutput.RaiseNewDataEvent(new DataEventArgs(timingHelper.SourceTimingBeginStampValue, SyncType.FileStartTimeStamp));
 
       return true;

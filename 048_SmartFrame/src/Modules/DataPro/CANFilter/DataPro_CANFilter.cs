@@ -101,7 +101,7 @@ namespace SmartFrame.Modules.DataPro.CANFilter
         {
             // Only synced SFDataItem messages are processed; any other event goes to the output
             // untouched.
-            if ((e.SyncType == SyncType.SENDER_SYNCED || e.SyncType == SyncType.RECEIVER_SYNCED) && e.NewData is SFDataItem)
+            if ((e.SyncType == SyncType.NewData || e.SyncType == SyncType.NewDataSilent) && e.NewData is SFDataItem)
             {
                 SFDataItem newData = e.NewData as SFDataItem;
 
@@ -126,7 +126,7 @@ namespace SmartFrame.Modules.DataPro.CANFilter
 
                 // Only send the awnser if the data is inserted
                 if (returnVal == 1)
-                    e.SyncAwnser = SyncAwnserType.PROCESSED;
+                    e.SyncAwnser = SyncAwnserType.NewFrame;
 
             }
             else

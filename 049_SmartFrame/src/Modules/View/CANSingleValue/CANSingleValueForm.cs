@@ -39,7 +39,7 @@ namespace SmartFrame.Modules.View.CANSingleValue {
                 }
 
                 // In the viewer level, closing only hides the window instead of disposing it.
-                base.HideOnClose = SettingsManager.Instance.AppSettings.ModuleManagerSettings.AppLevel == SFAppType.Viewer;
+                base.HideOnClose = SettingsManager.Instance.AppSettings.ModuleManagerSettings.AppLevel == SFAppType.viewer;
             }
 
         }
@@ -92,7 +92,7 @@ namespace SmartFrame.Modules.View.CANSingleValue {
             // Only a close by the user asks about removal; closes started by the module manager or
             // the system pass straight through.
             if (e.CloseReason == CloseReason.UserClosing && !closedByModuleManager) {
-                if (SettingsManager.Instance.AppSettings.ModuleManagerSettings.AppLevel == SFAppType.Viewer) {
+                if (SettingsManager.Instance.AppSettings.ModuleManagerSettings.AppLevel == SFAppType.viewer) {
                     //nicht wirklich schliessen
                     IsHidden = true;
                     if (settings != null) { settings.Show = false; }
@@ -221,7 +221,7 @@ namespace SmartFrame.Modules.View.CANSingleValue {
                 lblValue.MinimumSize = new System.Drawing.Size(75, 0);
             }
 
-            if (settings.HorizontalBarDrawing != CANSingleValueFormSettings.HorizontalBarOptions.NoBar) {
+            if (settings.HorizontalBarDrawing != CANSingleValueFormSettings.HorizontalBarOptions.Off) {
                 flpValueControls.Controls.Add(lblHorizontalBar);
                 // The bar height follows the value font size in points, e.g. 20.25 gives 20
                 // pixels.
@@ -266,7 +266,7 @@ namespace SmartFrame.Modules.View.CANSingleValue {
                 RegisterValue(signal.Value, signal.Value);
             }
             catch (Exception e) {
-                ErrorManager.Instance.HandleException(e, SwitchLevel.W12, false);
+                ErrorManager.Instance.HandleException(e, SwitchLevel.Warning, false);
             }
 
             return true;
@@ -328,7 +328,7 @@ namespace SmartFrame.Modules.View.CANSingleValue {
             int endBit_;
             // For Motorola order the 64-bit window is byte-reversed first, so relative byte positions
             // are counted from the other end: relative byte 0 maps to bits 56..63.
-            if (settings.MiniCANSpecSettings.MessageFormat == DataFormat.Motorola) {
+            if (settings.MiniCANSpecSettings.MessageFormat == DataFormat.MOTOROLA) {
                 messageData = InvertByteOrder(messageData);
                 startBit_ = (7 - relStart) * 8 + settings.MiniCANSpecSettings.StartBit;
                 endBit_ = (7 - relEnd) * 8 + settings.MiniCANSpecSettings.EndBit;
@@ -390,7 +390,7 @@ namespace SmartFrame.Modules.View.CANSingleValue {
                     // one; any other step is only logged, the value is still accepted.
                     if (lastIntValue + 1 != intVal) {
                         //ConsistencyCheckFailed = Wert: {0} letzter Wert: {1} aktueller Wert: {2} Differenz: {3}
-                        LogFileManager.Instance.WriteToLogFile(string.Format(Resources.string_ConsistencyCheckFailed, settings.Title, lastIntValue, intVal, (intVal - lastIntValue)), SwitchLevel.W12);
+                        LogFileManager.Instance.WriteToLogFile(string.Format(Resources.string_ConsistencyCheckFailed, settings.Title, lastIntValue, intVal, (intVal - lastIntValue)), SwitchLevel.Warning);
                     }
                 }
                 lastIntValue = Convert.ToInt64(intValue);
@@ -443,7 +443,7 @@ namespace SmartFrame.Modules.View.CANSingleValue {
             }
 
             //display bar           
-            if (settings.HorizontalBarDrawing != CANSingleValueFormSettings.HorizontalBarOptions.NoBar) {
+            if (settings.HorizontalBarDrawing != CANSingleValueFormSettings.HorizontalBarOptions.Off) {
                 float percentage = 0;
                 if (settings.HorizontalBarDrawing == CANSingleValueFormSettings.HorizontalBarOptions.UseEnteredRange) {
                     if (settings.RangeMax - settings.RangeMin != 0) {
@@ -473,7 +473,7 @@ namespace SmartFrame.Modules.View.CANSingleValue {
             lblValue.BackColor = lastFloatValue < settings.RangeMin || lastFloatValue > settings.RangeMax ? settings.BackgroundOutOfRangeColor : settings.BackgroundColor;
 
             // speak audio
-            if (settings.PlayAudioMode == CANSingleValueFormSettings.PlayAudioModes.DoNotPlayAudio || (beeper?.createSoundDeviceFailed ?? true)) { return; }
+            if (settings.PlayAudioMode == CANSingleValueFormSettings.PlayAudioModes.Off || (beeper?.createSoundDeviceFailed ?? true)) { return; }
 
             //prepare speaker
             int currentFrequency = settings.ToneMidFrequency;

@@ -197,7 +197,7 @@ namespace SmartFrame.Modules.View.CANSingleValue
             tsmiNewForm.Font = new Font(tsmiNewForm.Font, FontStyle.Italic);
 
             tsmiView = new ToolStripMenuItem();
-            tsmiView.Tag = new MenuItemHandling(MenuSwitch.ActiveVisible, MenuSwitch.DikServer, (int)WindowFunctionality.ShowDockedWindow);
+            tsmiView.Tag = new MenuItemHandling(MenuSwitch.View, MenuSwitch.ViewInterpreted, (int)WindowFunctionality.ShowDockedWindow);
 
             ((SmartFrameModule)this).TSMIList.Add(tsmiView);
 
@@ -323,7 +323,7 @@ namespace SmartFrame.Modules.View.CANSingleValue
 
             // Forms fed by raw input are updated in ProcessCANData above. This call only triggers
             // the base view update, and it is skipped when the trigger is set to NoUpdate.
-            if (settings.DataProcessingTrigger != UpdateViewBy.NoUpdate)
+            if (settings.DataProcessingTrigger != UpdateViewBy.None)
                 base.UpdateView(this, e);
         }
 
@@ -331,7 +331,7 @@ namespace SmartFrame.Modules.View.CANSingleValue
         {
             // SingleValueOut does not carry measurement data. It hands over the helper whose event
             // asks this view to open a new form for a chosen signal.
-            if (e.SyncType == SyncType.SingleValueOut)
+            if (e.SyncType == SyncType.SetSingleValueHelper)
             {
                 SingleValueHelper newHelper = e.NewData as SingleValueHelper;
 
@@ -373,7 +373,7 @@ namespace SmartFrame.Modules.View.CANSingleValue
                 foreach (CANSingleValueForm singleFormData in singleValueFormList)
                 {
                     // only process incoming command, if job is done here
-                    if (singleFormData.Settings.InputSwitch == CANSingleValueFormSettings.InputSwitches.InputCAN)
+                    if (singleFormData.Settings.InputSwitch == CANSingleValueFormSettings.InputSwitches.CAN)
                     {
                         // update and check if bitstate is tagged
                         if (singleFormData.UpdateCANData(canData))
@@ -391,7 +391,7 @@ namespace SmartFrame.Modules.View.CANSingleValue
             {
                 // An exception from one form ends processing of this message for all forms. It is
                 // reported, and the data event still continues.
-                ErrorManager.Instance.HandleException(e, SwitchLevel.ErrorMessage, false);
+                ErrorManager.Instance.HandleException(e, SwitchLevel.Error, false);
             }
         }
         #endregion

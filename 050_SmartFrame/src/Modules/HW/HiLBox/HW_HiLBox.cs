@@ -315,7 +315,7 @@ namespace SmartFrame.Modules.HW.HiLBox
         {
             // Only Monitor-sync DETECTION_INPUT items are sent to the box. Everything else is
             // ignored.
-            if (e.SyncType != SyncType.Monitor ||
+            if (e.SyncType != SyncType.NewData ||
                 !(e.NewData is DETECTION_INPUT))
                 return;
 
@@ -327,7 +327,7 @@ namespace SmartFrame.Modules.HW.HiLBox
         private void canDataInput_GotNewDataEvent(object sender, DataEventArgs e)
         {
             // CANFDData derives from CANData, so it has to be excluded explicitly.
-            if (e.SyncType != SyncType.Monitor ||
+            if (e.SyncType != SyncType.NewData ||
                 !(e.NewData is CANData) ||
                 e.NewData is CANFDData) //No support for CAN FD on HiLBox
                 return;
@@ -689,8 +689,8 @@ namespace SmartFrame.Modules.HW.HiLBox
         {
             // Sinks get an Init event before any new data, so they can reset before the first
             // frame of this run.
-            canDataOutput.RaiseNewDataEvent(new DataEventArgs(0, SyncType.Init));
-            umrrDataOutput.RaiseNewDataEvent(new DataEventArgs(0, SyncType.Init));
+            canDataOutput.RaiseNewDataEvent(new DataEventArgs(0, SyncType.StartMonitoring));
+            umrrDataOutput.RaiseNewDataEvent(new DataEventArgs(0, SyncType.StartMonitoring));
             currentStatus = HilBoxStates.StartDataAquistion;
             RunBGW();
         }

@@ -120,9 +120,9 @@ namespace SmartFrame.Modules.HW.HiLBox
             pBD = Marshal.AllocHGlobal(inputSizeBD);
 
             // initialize connection state list
-            ConnectionStates = new List<ConnectionState>() { ConnectionState.Disconnected, ConnectionState.Disconnected };
+            ConnectionStates = new List<ConnectionState>() { ConnectionState.NONE, ConnectionState.NONE };
             // Two entries, one per channel, to match NumberOfChannels.
-            LastConnectionStates = new List<ConnectionState>() { ConnectionState.Disconnected , ConnectionState.Disconnected};
+            LastConnectionStates = new List<ConnectionState>() { ConnectionState.NONE , ConnectionState.NONE};
         }
         
 
@@ -150,16 +150,16 @@ namespace SmartFrame.Modules.HW.HiLBox
             if (connected)
             {
                 // A single connect covers both channels, so both share one state.
-                ConnectionStates[0] = ConnectionState.Connected;
-                ConnectionStates[1] = ConnectionState.Connected;
+                ConnectionStates[0] = ConnectionState.OPEN;
+                ConnectionStates[1] = ConnectionState.OPEN;
                 NotifyConnectionStateChange();
                 return true;
             }
             else
             {
                 // A failed connect replaces any earlier flags with Error on both channels.
-                ConnectionStates[0] = ConnectionState.Error;
-                ConnectionStates[1] = ConnectionState.Error;
+                ConnectionStates[0] = ConnectionState.ERROR;
+                ConnectionStates[1] = ConnectionState.ERROR;
                 NotifyConnectionStateChange();
                 return false;
             }
@@ -185,8 +185,8 @@ namespace SmartFrame.Modules.HW.HiLBox
 
             // The state becomes Disconnected even if the native disconnect failed; the return
             // value still reports the failure.
-            ConnectionStates[0] =  ConnectionState.Disconnected;
-            ConnectionStates[1] =  ConnectionState.Disconnected;
+            ConnectionStates[0] =  ConnectionState.NONE;
+            ConnectionStates[1] =  ConnectionState.NONE;
             NotifyConnectionStateChange();
 
             return connectionClosed;
@@ -302,10 +302,10 @@ namespace SmartFrame.Modules.HW.HiLBox
                 {
                     if (sendsucced)
                         // reset the error flag
-                        ConnectionStates[canData.CAN + 1] &= ~ConnectionState.Error;
+                        ConnectionStates[canData.CAN + 1] &= ~ConnectionState.ERROR;
                     else
                         // set the error flag
-                        ConnectionStates[canData.CAN + 1] |= ConnectionState.Error;
+                        ConnectionStates[canData.CAN + 1] |= ConnectionState.ERROR;
                 }
 
                 return sendsucced;
@@ -418,12 +418,12 @@ namespace SmartFrame.Modules.HW.HiLBox
                     // counts also works across Environment.TickCount wrapping.
                     if (Environment.TickCount - lastReceivedMessage[i] > 1000)
                     {
-                        ConnectionStates[i] |= ConnectionState.Warning;
+                        ConnectionStates[i] |= ConnectionState.ReceiveTimeout;
                     }
                     else
                     {
                         // reset warning flag
-                        ConnectionStates[i] &= ~ConnectionState.Warning;
+                        ConnectionStates[i] &= ~ConnectionState.ReceiveTimeout;
                     }
                 }
             }

@@ -59,13 +59,13 @@ namespace SmartFrame.Modules.HW.CAN
                     }
                     catch (Exception ex)
                     {
-                        ErrorManager.Instance.HandleException(ex, SwitchLevel.Critical);
+                        ErrorManager.Instance.HandleException(ex, SwitchLevel.Error);
                         continue;
                     }
                 }
 
                 lawicelChannelData.State &= ~ConnectionState.Pending;
-                lawicelChannelData.State &= ~ConnectionState.Error;
+                lawicelChannelData.State &= ~ConnectionState.ERROR;
             }
         }
 
@@ -79,7 +79,7 @@ namespace SmartFrame.Modules.HW.CAN
                 CloseCANInterface();
             }
 
-            StatusData.State = ConnectionState.NotSet;
+            StatusData.State = ConnectionState.NONE;
             try
             {
                 var s = new StringBuilder(32);
@@ -102,7 +102,7 @@ namespace SmartFrame.Modules.HW.CAN
                 }
                 var channelData = new LawicelChannelData(0, canTiming, AddMessage, TimingHelper);
                 channelData.Name = s.ToString();
-                channelData.State = canTiming != null ? ConnectionState.Available : ConnectionState.Error;
+                channelData.State = canTiming != null ? ConnectionState.OPEN : ConnectionState.ERROR;
                 StatusData.ChannelData.Add(channelData);
 
                 // Adapters are read in the driver's enumeration order, so channel indices follow
@@ -121,12 +121,12 @@ namespace SmartFrame.Modules.HW.CAN
                     {
                         channelData = new LawicelChannelData(i, canTiming, AddMessage, TimingHelper);
                         channelData.Name = s.ToString();
-                        channelData.State = canTiming != null ? ConnectionState.Available : ConnectionState.Error;
+                        channelData.State = canTiming != null ? ConnectionState.OPEN : ConnectionState.ERROR;
                         StatusData.ChannelData.Add(channelData);
                     }
                 }
 
-                StatusData.State |= ConnectionState.Available;
+                StatusData.State |= ConnectionState.OPEN;
                 return true;
             }
             catch (Exception ex)
@@ -156,13 +156,13 @@ namespace SmartFrame.Modules.HW.CAN
         {
             // Only channels that are Available are opened, which excludes channels created without
             // a timing.
-            if (!(channelData is LawicelChannelData lawicelChannel) || !lawicelChannel.State.HasFlag(ConnectionState.Available))
+            if (!(channelData is LawicelChannelData lawicelChannel) || !lawicelChannel.State.HasFlag(ConnectionState.OPEN))
             {
                 return false;
             }
 
             //Check if channel is already initialized
-            if (lawicelChannel.State.HasFlag(ConnectionState.Transmit))
+            if (lawicelChannel.State.HasFlag(ConnectionState.INITIALIZED))
             {
                 CloseChannelLocked(lawicelChannel);
             }
@@ -178,7 +178,7 @@ namespace SmartFrame.Modules.HW.CAN
             lawicelChannel.DeviceHandle = Lawicel.CANUSB.canusb_Open(lawicelChannel.Name, baudrate, 0, 0xffffffff, mask);
             if (lawicelChannel.DeviceHandle > 0)
             {
-                lawicelChannel.State |= ConnectionState.Transmit;
+                lawicelChannel.State |= ConnectionState.INITIALIZED;
                 Lawicel.CANUSB.canusb_setReceiveCallBack(lawicelChannel.DeviceHandle, lawicelChannel.CANCallback);
                 return true;
             }
@@ -196,12 +196,12 @@ namespace SmartFrame.Modules.HW.CAN
             // unknown or unavailable channel and -3 when the channel is not open.
             var lawicelChannel = StatusData.ChannelData.FirstOrDefault(a => a.Index == sendMessage.CAN) as LawicelChannelData;
 
-            if (lawicelChannel == null || !lawicelChannel.State.HasFlag(ConnectionState.Available))
+            if (lawicelChannel == null || !lawicelChannel.State.HasFlag(ConnectionState.OPEN))
             {
                 return -2;
             }
 
-            if (!lawicelChannel.State.HasFlag(ConnectionState.Transmit))
+            if (!lawicelChannel.State.HasFlag(ConnectionState.INITIALIZED))
             {
                 return -3;
             }
@@ -258,7 +258,7 @@ namespace SmartFrame.Modules.HW.CAN
             }
 
             // No Channel left -> mark Status as disconnected
-            StatusData.State &= ~ConnectionState.Transmit;
+            StatusData.State &= ~ConnectionState.INITIALIZED;
             NoDataTimer.Stop();
             NoDataTimer.Elapsed -= receiveTimer_Tick;
         }
@@ -274,8 +274,8 @@ namespace SmartFrame.Modules.HW.CAN
             {
                 return true;
             }
-            lawicelChannel.State &= ~ConnectionState.Transmit;
-            lawicelChannel.State |= ConnectionState.Error;
+            lawicelChannel.State &= ~ConnectionState.INITIALIZED;
+            lawicelChannel.State |= ConnectionState.ERROR;
             ErrorMsg(error, "");
             return false;
         }

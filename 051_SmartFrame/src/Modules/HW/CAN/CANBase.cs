@@ -206,10 +206,10 @@ namespace SmartFrame.Modules.HW.CAN
             IsConnectionSuspended = true;
             if(StatusData != null)
             {
-                StatusData.State |= ConnectionState.Suspended;
+                StatusData.State |= ConnectionState.SUSPENDED;
                 foreach(var channelData in StatusData.ChannelData)
                 {
-                    channelData.State |= ConnectionState.Suspended;
+                    channelData.State |= ConnectionState.SUSPENDED;
                 }
             }
         }
@@ -219,10 +219,10 @@ namespace SmartFrame.Modules.HW.CAN
             IsConnectionSuspended = false;
             if(StatusData != null)
             {
-                StatusData.State &= ~ConnectionState.Suspended;
+                StatusData.State &= ~ConnectionState.SUSPENDED;
                 foreach(var channelData in StatusData.ChannelData)
                 {
-                    channelData.State &= ~ConnectionState.Suspended;
+                    channelData.State &= ~ConnectionState.SUSPENDED;
                 }
             }
         }
@@ -319,13 +319,13 @@ namespace SmartFrame.Modules.HW.CAN
 
                 if(!bRet)
                 {
-                    StatusData.State &= ~ConnectionState.Open;
-                    StatusData.State |= ConnectionState.Error;
+                    StatusData.State &= ~ConnectionState.OPEN;
+                    StatusData.State |= ConnectionState.ERROR;
                     return false;
                 }
 
-                StatusData.State |= ConnectionState.Open;
-                StatusData.State &= ~ConnectionState.Error;
+                StatusData.State |= ConnectionState.OPEN;
+                StatusData.State &= ~ConnectionState.ERROR;
 
                 return true;
             }
@@ -361,13 +361,13 @@ namespace SmartFrame.Modules.HW.CAN
 
                 if(!bRet)
                 {
-                    StatusData.State &= ~ConnectionState.Open;
-                    StatusData.State |= ConnectionState.Error;
+                    StatusData.State &= ~ConnectionState.OPEN;
+                    StatusData.State |= ConnectionState.ERROR;
                 }
                 else
                 {
-                    StatusData.State |= ConnectionState.Open;
-                    StatusData.State &= ~ConnectionState.Error;
+                    StatusData.State |= ConnectionState.OPEN;
+                    StatusData.State &= ~ConnectionState.ERROR;
                 }
 
                 // Rebuilds the shared static timing lists and drops special auto-detect timings
@@ -605,22 +605,22 @@ namespace SmartFrame.Modules.HW.CAN
 
             // The list order is the order auto-detect steps through; the first step from an
             // unknown timing lands on the second entry.
-            PredefinedAutoTimings.Add(PredefinedTimings.Baudrate500k_1);
-            PredefinedAutoTimings.Add(PredefinedTimings.Baudrate1000k);
+            PredefinedAutoTimings.Add(PredefinedTimings.baud500k_1_2_8_7);
+            PredefinedAutoTimings.Add(PredefinedTimings.baud1000k_1_2_4_3);
 
-            PredefinedAutoTimings.Add(PredefinedTimings.Baudrate250k);
+            PredefinedAutoTimings.Add(PredefinedTimings.baud250k_2_3_8_7);
 
-            PredefinedAutoTimings.Add(PredefinedTimings.Baudrate125k);
-            PredefinedAutoTimings.Add(PredefinedTimings.Baudrate100k);
-            PredefinedAutoTimings.Add(PredefinedTimings.Baudrate800k);
-            PredefinedAutoTimings.Add(PredefinedTimings.Baudrate10k);
+            PredefinedAutoTimings.Add(PredefinedTimings.baud125k_4_2_8_7);
+            PredefinedAutoTimings.Add(PredefinedTimings.baud100k_4_4_11_8);
+            PredefinedAutoTimings.Add(PredefinedTimings.baud800k_1_2_6_3);
+            PredefinedAutoTimings.Add(PredefinedTimings.baud10k_32_4_16_8);
         }
         private static void InitDefaultAutoBaudRates()
         {
             DefaultPredefinedAutoTimings.Clear();
-            DefaultPredefinedAutoTimings.Add(PredefinedTimings.Baudrate1000k);
-            DefaultPredefinedAutoTimings.Add(PredefinedTimings.Baudrate500k_1);
-            DefaultPredefinedAutoTimings.Add(PredefinedTimings.Baudrate250k);
+            DefaultPredefinedAutoTimings.Add(PredefinedTimings.baud1000k_1_2_4_3);
+            DefaultPredefinedAutoTimings.Add(PredefinedTimings.baud500k_1_2_8_7);
+            DefaultPredefinedAutoTimings.Add(PredefinedTimings.baud250k_2_3_8_7);
         }
 
         private static void ReInitAutoDetectVariables()
@@ -701,7 +701,7 @@ namespace SmartFrame.Modules.HW.CAN
             lock(interfaceLockHW)
             {
                 // Channels that are not open keep their current timing.
-                if(channelData.State.HasFlag(ConnectionState.Open))
+                if(channelData.State.HasFlag(ConnectionState.OPEN))
                 {
                     // A non-empty special list replaces the full predefined list.
                     var autodetectSettings = SpecialAutoTimings.Count > 0 ? SpecialAutoTimings : PredefinedAutoTimings;
@@ -739,14 +739,14 @@ namespace SmartFrame.Modules.HW.CAN
         {
             switch(baudrate)
             {
-                case CANConnectionSettings.CANBaudrates.Baud_10k: return PredefinedTimings.Baudrate10k;
-                case CANConnectionSettings.CANBaudrates.Baud_125k: return PredefinedTimings.Baudrate125k;
-                case CANConnectionSettings.CANBaudrates.Baud_250k: return PredefinedTimings.Baudrate250k;
-                case CANConnectionSettings.CANBaudrates.Baud_500k: return PredefinedTimings.Baudrate500k_1;
-                case CANConnectionSettings.CANBaudrates.Baud_800k: return PredefinedTimings.Baudrate800k;
-                case CANConnectionSettings.CANBaudrates.Baud_1000k: return PredefinedTimings.Baudrate1000k;
+                case CANConnectionSettings.CANBaudrates._10k: return PredefinedTimings.baud10k_32_4_16_8;
+                case CANConnectionSettings.CANBaudrates._125k: return PredefinedTimings.baud125k_4_2_8_7;
+                case CANConnectionSettings.CANBaudrates._250k: return PredefinedTimings.baud250k_2_3_8_7;
+                case CANConnectionSettings.CANBaudrates._500k: return PredefinedTimings.baud500k_1_2_8_7;
+                case CANConnectionSettings.CANBaudrates._800k: return PredefinedTimings.baud800k_1_2_6_3;
+                case CANConnectionSettings.CANBaudrates._1000k: return PredefinedTimings.baud1000k_1_2_4_3;
                 // Unknown baudrate values fall back to Baudrate500k_1.
-                default: return PredefinedTimings.Baudrate500k_1;
+                default: return PredefinedTimings.baud500k_1_2_8_7;
             }
         }
 

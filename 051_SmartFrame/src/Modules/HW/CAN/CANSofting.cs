@@ -42,7 +42,7 @@ namespace SmartFrame.Modules.HW.CAN
         protected override bool OpenCANInterfaceLocked()
         {
             // State is reset first so a failed open leaves no Open flag from an earlier attempt.
-            StatusData.State = ConnectionState.None;
+            StatusData.State = ConnectionState.NONE;
 
             try
             {
@@ -124,7 +124,7 @@ namespace SmartFrame.Modules.HW.CAN
                         SoftingChannelData cd = new SoftingChannelData(index, false, timing)
                         {
                             Name = GetDeviceTypeString(chd.u32DeviceType),
-                            State = timing != null ? ConnectionState.Open : ConnectionState.Error,
+                            State = timing != null ? ConnectionState.OPEN : ConnectionState.ERROR,
                             Channel = new CANL2dotNET.CANL2Channel(),
                             Snapshot = chd,
                             ShowRXFillLevel = true,
@@ -137,7 +137,7 @@ namespace SmartFrame.Modules.HW.CAN
                     }
                     // The interface is marked Open even when some channels lack a timing or none
                     // were found.
-                    StatusData.State |= ConnectionState.Open;
+                    StatusData.State |= ConnectionState.OPEN;
                     return true;
                 }
             }
@@ -145,12 +145,12 @@ namespace SmartFrame.Modules.HW.CAN
             {
                 // An outdated driver is shown in a message box because the user must update it.
                 // Other failures only go to debug text.
-                ErrorManager.Instance.HandleException(driverException, SwitchLevel.ShowMsgBox, false);
+                ErrorManager.Instance.HandleException(driverException, SwitchLevel.Error, false);
                 ErrorMsg(-1, driverException.Message);
             }
             catch (Exception e)
             {
-                ErrorManager.Instance.HandleException(e, SwitchLevel.ShowDebugText, false);
+                ErrorManager.Instance.HandleException(e, SwitchLevel.Verbose, false);
                 ErrorMsg(-1, e.Message);
             }
 
@@ -188,7 +188,7 @@ namespace SmartFrame.Modules.HW.CAN
         {
             // Only channels that got a timing during open are initialized. Every later step reads
             // channel.Timing, which would be null otherwise.
-            if (!(channelData is SoftingChannelData channel) || !channel.State.HasFlag(ConnectionState.Open))
+            if (!(channelData is SoftingChannelData channel) || !channel.State.HasFlag(ConnectionState.OPEN))
                 return false;
 
 
@@ -248,15 +248,15 @@ namespace SmartFrame.Modules.HW.CAN
             // l2returnCode is always 0 here because the nonzero case already returned above.
             if (l2returnCode == 0)
             {
-                channel.State |= ConnectionState.Active;
+                channel.State |= ConnectionState.INITIALIZED;
             }
             else
             {
                 ErrorMsg(l2returnCode, "CANL2_init_signals: ");
 
                 channel.Channel.INIL2_close_channel();
-                channel.State &= ~ConnectionState.Open;
-                channel.State &= ~ConnectionState.Active;
+                channel.State &= ~ConnectionState.OPEN;
+                channel.State &= ~ConnectionState.INITIALIZED;
                 return false;
             }
             return true;
@@ -268,7 +268,7 @@ namespace SmartFrame.Modules.HW.CAN
         /// </summary>
         protected override bool ReInitializeChannelLocked(CANHWStatusChannelData channelData)
         {
-            if (!(channelData is SoftingChannelData channel) || !channel.State.HasFlag(ConnectionState.Open))
+            if (!(channelData is SoftingChannelData channel) || !channel.State.HasFlag(ConnectionState.OPEN))
                 return false;
 
 
@@ -291,8 +291,8 @@ namespace SmartFrame.Modules.HW.CAN
             if (l2returnCode != 0)
             {
                 channel.Channel.INIL2_close_channel();
-                channel.State &= ~ConnectionState.Open;
-                channel.State &= ~ConnectionState.Active;
+                channel.State &= ~ConnectionState.OPEN;
+                channel.State &= ~ConnectionState.INITIALIZED;
                 return false;
             }
 
@@ -318,10 +318,10 @@ namespace SmartFrame.Modules.HW.CAN
             // Channels are matched by the index given at open time, which starts at 0 for each
             // device and is not offset.
             SoftingChannelData openChannel = StatusData.ChannelData.FirstOrDefault(a => a.Index == sendMessage.CAN) as SoftingChannelData;
-            if (openChannel == null || !openChannel.State.HasFlag(ConnectionState.Open) || !openChannel.State.HasFlag(ConnectionState.Active))
+            if (openChannel == null || !openChannel.State.HasFlag(ConnectionState.OPEN) || !openChannel.State.HasFlag(ConnectionState.INITIALIZED))
                 return -2;
 
-            if (!openChannel.State.HasFlag(ConnectionState.Active))
+            if (!openChannel.State.HasFlag(ConnectionState.INITIALIZED))
                 return -3;
 
             int result = openChannel.Channel.CANL2_send_data(sendMessage.Ident, extended, sendMessage.DataLength, sendMessage.Data);
@@ -353,18 +353,18 @@ namespace SmartFrame.Modules.HW.CAN
             {
                 // Only channels that reached Active are closed and unsubscribed. Channels that are
                 // Open but not Active keep their flags.
-                if (!(chData is SoftingChannelData cd && cd.State.HasFlag(ConnectionState.Active)))
+                if (!(chData is SoftingChannelData cd && cd.State.HasFlag(ConnectionState.INITIALIZED)))
                     continue;
 
                 cd.Channel.CANEvent -= OnCanEvent;
                 cd.Channel.INIL2_close_channel();
-                cd.State &= ~ConnectionState.Open;
-                cd.State &= ~ConnectionState.Active;
+                cd.State &= ~ConnectionState.OPEN;
+                cd.State &= ~ConnectionState.INITIALIZED;
             }
             
             
 
-            StatusData.State &= ~ConnectionState.Active;
+            StatusData.State &= ~ConnectionState.INITIALIZED;
         }
 
         /// <summary>
@@ -433,13 +433,13 @@ namespace SmartFrame.Modules.HW.CAN
                     switch (param.Bus_state)
                     {
                         case 0: // bus active
-                            chnl.State &= ~ConnectionState.Error;
+                            chnl.State &= ~ConnectionState.ERROR;
                             break;
                         case 1: // bus passive
-                            chnl.State |= ConnectionState.Error;
+                            chnl.State |= ConnectionState.ERROR;
                             break;
                         case 2: // busoff
-                            chnl.State |= ConnectionState.Error;
+                            chnl.State |= ConnectionState.ERROR;
                             break;
                         default: // Should never happen
                             break;
@@ -512,7 +512,7 @@ namespace SmartFrame.Modules.HW.CAN
         {
             foreach (CANHWStatusChannelData chd in StatusData.ChannelData)
             {
-                if (!(chd is SoftingChannelData sc)|| !sc.State.HasFlag(ConnectionState.Active))
+                if (!(chd is SoftingChannelData sc)|| !sc.State.HasFlag(ConnectionState.INITIALIZED))
                     continue;
 
                 // Fill levels are percentages of a 270-entry FIFO, for example 135 entries gives

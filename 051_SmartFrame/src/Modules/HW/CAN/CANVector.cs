@@ -58,7 +58,7 @@ namespace SmartFrame.Modules.HW.CAN
         /// </summary>
         protected override bool OpenCANInterfaceLocked()
         {
-            StatusData.State = ConnectionState.NoConnection;
+            StatusData.State = ConnectionState.NONE;
 
             List<int> loadedChannels = new List<int>();
             List<int> notLoadedChannels = new List<int>();
@@ -109,7 +109,7 @@ namespace SmartFrame.Modules.HW.CAN
 
                             // timing is never null here because of the check above, so the channel
                             // always starts in the Open state and gets a receive thread.
-                            vectorChannel.State = timing != null ? ConnectionState.Open : ConnectionState.NotInitialized;
+                            vectorChannel.State = timing != null ? ConnectionState.OPEN : ConnectionState.NotInitialized;
 
                             vectorChannel.ChannelConfig = channelConfig;
                             StatusData.ChannelData.Add(vectorChannel);
@@ -142,7 +142,7 @@ namespace SmartFrame.Modules.HW.CAN
 
                             vectorChannel.ShowRXFillLevel = true;
                             vectorChannel.RXMaxFillLevel = 256;
-                            if (vectorChannel.State.HasFlag(ConnectionState.Open))
+                            if (vectorChannel.State.HasFlag(ConnectionState.OPEN))
                             {
                                 vectorChannel.RXThread = new Thread(() => RXThread(vectorChannel));
                                 vectorChannel.RXThread.Name = "RXThread " + vectorChannel.Name;
@@ -185,16 +185,16 @@ namespace SmartFrame.Modules.HW.CAN
                             "\n " + string.Format(Resources.error_VectorNoChannelFoundInfo1, i, driverConfig.channel[i].hwType, driverConfig.channel[i].transceiverType,
                                 driverConfig.channel[i].transceiverState);
                     }
-                    ErrorManager.Instance.HandleException(new Exception(Resources.error_VectorNoChannelFound + text), SwitchLevel.Local, false);
+                    ErrorManager.Instance.HandleException(new Exception(Resources.error_VectorNoChannelFound + text), SwitchLevel.Warning, false);
 
                     return false;
                 }
-                StatusData.State |= ConnectionState.Open;
+                StatusData.State |= ConnectionState.OPEN;
                 return true;
             }
             catch (Exception e)
             {
-                ErrorManager.Instance.HandleException(e, SwitchLevel.Local, false);
+                ErrorManager.Instance.HandleException(e, SwitchLevel.Warning, false);
             }
 
             return false;
@@ -225,7 +225,7 @@ namespace SmartFrame.Modules.HW.CAN
                 return false;
             }
 
-            if (!vectorChannel.State.HasFlag(ConnectionState.Open))
+            if (!vectorChannel.State.HasFlag(ConnectionState.OPEN))
                 return false;
 
             // Called before any timing value is read, so changes made there to
@@ -242,7 +242,7 @@ namespace SmartFrame.Modules.HW.CAN
             if (vectorChannel.Timing.IsAutoDetectEnabled)
             {
                 vectorChannel.LastReceivedDataTimestamp = Environment.TickCount;
-                vectorChannel.State &= ~ConnectionState.Error;
+                vectorChannel.State &= ~ConnectionState.ERROR;
             }
 
             vectorChannel.LastReceivedDataTimestamp = Environment.TickCount;
@@ -280,13 +280,13 @@ namespace SmartFrame.Modules.HW.CAN
 
             if (setChannelResult == XLDefine.XL_Status.XL_SUCCESS)
             {
-                vectorChannel.State |= ConnectionState.Initialized;
+                vectorChannel.State |= ConnectionState.INITIALIZED;
                 vectorChannel.State &= ~ConnectionState.NotInitialized;
                 return true;
             }
             else
             {
-                vectorChannel.State &= ~ConnectionState.Initialized;
+                vectorChannel.State &= ~ConnectionState.INITIALIZED;
                 vectorChannel.State |= ConnectionState.NotInitialized;
                 return false;
             }
@@ -323,7 +323,7 @@ namespace SmartFrame.Modules.HW.CAN
                 }
 
                 driver.XL_CloseDriver();
-                StatusData.State = ConnectionState.NoConnection;
+                StatusData.State = ConnectionState.NONE;
             }
             catch
             {
@@ -363,7 +363,7 @@ namespace SmartFrame.Modules.HW.CAN
                 return -2;
             
 
-            if (!vectorChannel.State.HasFlag(ConnectionState.Open) || !vectorChannel.State.HasFlag(ConnectionState.Initialized))
+            if (!vectorChannel.State.HasFlag(ConnectionState.OPEN) || !vectorChannel.State.HasFlag(ConnectionState.INITIALIZED))
                 return -2;
 
             XLDefine.XL_Status xlRet = XLDefine.XL_Status.XL_ERROR;
@@ -519,7 +519,7 @@ namespace SmartFrame.Modules.HW.CAN
                     // data receipt and on (re)initialization.
                     if (ThreadUtils.TimeoutOccured(vectorChannel.LastReceivedDataTimestamp, 10000))
                     {
-                        vectorChannel.State |= ConnectionState.Error;
+                        vectorChannel.State |= ConnectionState.ERROR;
                         HandleAutoTiming(vectorChannel);                        
                     }
                 }
@@ -587,9 +587,9 @@ namespace SmartFrame.Modules.HW.CAN
                     }
 
                     if (receiveResult != ReadReturnValues.CAN_Error)
-                        vectorChannel.State &= ~ConnectionState.Error;
+                        vectorChannel.State &= ~ConnectionState.ERROR;
                     else
-                        vectorChannel.State |= ConnectionState.Error;
+                        vectorChannel.State |= ConnectionState.ERROR;
 
                     vectorChannel.State &= ~ConnectionState.NotInitialized;
                     vectorChannel.LastReceivedDataTimestamp = Environment.TickCount;
@@ -647,7 +647,7 @@ namespace SmartFrame.Modules.HW.CAN
                         message.ReadReturnValue = (int)ReadReturnValues.NewData;
 
                         vectorChannel.State &= ~ConnectionState.NotInitialized;
-                        vectorChannel.State &= ~ConnectionState.Error;
+                        vectorChannel.State &= ~ConnectionState.ERROR;
                     }
                     else if ((int)xlCANFDEvent.tag == (int)XLDefine.XL_CANFD_RX_EventTags.XL_CAN_EV_TAG_RX_ERROR)
                     {

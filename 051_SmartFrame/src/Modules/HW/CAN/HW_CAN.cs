@@ -112,7 +112,7 @@ namespace SmartFrame.Modules.HW.CAN
         public List<ConnectionState> ConnectionStates {
             get;
             private set;
-        } = new List<ConnectionState> { ConnectionState.NotConnected };
+        } = new List<ConnectionState> { ConnectionState.NONE };
 
         public HW_CAN() :
             base() {
@@ -166,7 +166,7 @@ namespace SmartFrame.Modules.HW.CAN
         }
 
         private void sfCommandInput_GotNewDataEvent(object sender, DataEventArgs e) {
-            if (e.SyncType == SyncType.Sender && e.NewData is SFCommand)
+            if (e.SyncType == SyncType.SFCommand && e.NewData is SFCommand)
                 ProcessSFCommand(e.NewData as SFCommand);
         }
 
@@ -276,7 +276,7 @@ namespace SmartFrame.Modules.HW.CAN
             if (sfCommand.Parameters.Count == 3 && sfCommand.Parameters[1] is int &&
                 (sfCommand.Parameters[2] is CANBase.AutoBaudrateConfigEnum || sfCommand.Parameters[2] is App.Module.HW.CAN.PredefinedTimings)) {
                 int fullCannelIndex = (int)sfCommand.Parameters[1];
-                App.Module.HW.CAN.PredefinedTimings predefined = App.Module.HW.CAN.PredefinedTimings.CUSTOM;
+                App.Module.HW.CAN.PredefinedTimings predefined = App.Module.HW.CAN.PredefinedTimings.Custom;
 
                 if (sfCommand.Parameters[2] is CANBase.AutoBaudrateConfigEnum) {
                     predefined = CANBase.TranslateBaudrate((CANBase.AutoBaudrateConfigEnum)sfCommand.Parameters[2]);
@@ -401,7 +401,7 @@ namespace SmartFrame.Modules.HW.CAN
                         (HWStatus as CANHWStatus)?.Update(HWInterfaces);
                 }
             } catch (Exception ex) {
-                ErrorManager.Exception(ex, SwitchLevel.SwitchApplication);
+                ErrorManager.Exception(ex, SwitchLevel.Warning);
             }
         }
 
@@ -461,7 +461,7 @@ namespace SmartFrame.Modules.HW.CAN
             if (ModuleManager.Instance.State == ModuleManager.AppState.Quitting)
                 return;
 
-            UpdateState(ConnectionState.NotConnected);
+            UpdateState(ConnectionState.NONE);
             ConnectionManager.RegisterConnection(this);
 
             lock (interfaceLock) {
@@ -491,7 +491,7 @@ namespace SmartFrame.Modules.HW.CAN
             // An empty device list means that no adapter opened; the module state then goes to
             // Error instead of staying NotConnected.
             if (HWInterfaces.DeviceData.Count == 0) {
-                UpdateState(ConnectionState.Error);
+                UpdateState(ConnectionState.ERROR);
             }
         }
 
@@ -578,7 +578,7 @@ namespace SmartFrame.Modules.HW.CAN
                             CANHWStatusChannelData channelData = interfaceData.Value.ChannelData.FirstOrDefault(a => a.FullIndex == sendCanData.CAN);
 
                             // Check if CAN bus reached HW
-                            if (channelData != null && channelData.State.HasFlag(ConnectionState.Connected)) {
+                            if (channelData != null && channelData.State.HasFlag(ConnectionState.OPEN)) {
                                 // Start of CAN bus has index 0 on HW
                                 sendCanData.CAN = channelData.Index;
                                 (interfaceData.Key as CANBase)?.SendMessage(sendCanData);
@@ -644,7 +644,7 @@ namespace SmartFrame.Modules.HW.CAN
                         NewDataHandle?.WaitOne();
                     }
                 } catch (Exception ex) {
-                    ErrorManager.Exception(ex, SwitchLevel.SwitchApplication);
+                    ErrorManager.Exception(ex, SwitchLevel.Warning);
                 }
             }
         }
@@ -714,7 +714,7 @@ namespace SmartFrame.Modules.HW.CAN
 
             IsConnectionSuspended = true;
             // Only the Suspended flag is added; the other state bits stay as they were.
-            UpdateState(ConnectionStates[0] | ConnectionState.Suspended);
+            UpdateState(ConnectionStates[0] | ConnectionState.SUSPENDED);
 
             foreach (ICANDeviceConnection connection in currentDeviceList) {
                 connection.SuspendConnection();
@@ -729,7 +729,7 @@ namespace SmartFrame.Modules.HW.CAN
 
             IsConnectionSuspended = false;
             // Only the Suspended flag is cleared; the other state bits stay as they were.
-            UpdateState(ConnectionStates[0] & ~ConnectionState.Suspended);
+            UpdateState(ConnectionStates[0] & ~ConnectionState.SUSPENDED);
 
             foreach (ICANDeviceConnection connection in currentDeviceList) {
                 connection.ResumeConnection();
@@ -802,7 +802,7 @@ namespace SmartFrame.Modules.HW.CAN
                 ConnectionState state = ConnectionManager.CombineStates(DeviceStates);
 
                 if (IsConnectionSuspended) {
-                    state = state | ConnectionState.Suspended;
+                    state = state | ConnectionState.SUSPENDED;
                 }
                 UpdateState(state);
             }

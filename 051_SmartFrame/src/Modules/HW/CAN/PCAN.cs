@@ -36,7 +36,7 @@ namespace SmartFrame.Modules.HW.CAN
         /// </summary>
         protected override bool OpenCANInterfaceLocked()
         {
-            StatusData.State = ConnectionState.NoConnection;
+            StatusData.State = ConnectionState.NONE;
 
             for (int i = 0; i < MaxUSBChannels; i++)
             {
@@ -61,7 +61,7 @@ namespace SmartFrame.Modules.HW.CAN
                 StatusData.ChannelData.Add(new PCANChannelData(index, handle, (features & PCANBasic.FEATURE_FD_CAPABLE) != 0, timing)
                 {
                     Name = "PCAN-USB " + (i + 1),
-                    State = timing != null ? ConnectionState.Open : ConnectionState.Error
+                    State = timing != null ? ConnectionState.OPEN : ConnectionState.ERROR
                 });
             }
 
@@ -70,7 +70,7 @@ namespace SmartFrame.Modules.HW.CAN
                 return false;
             }
 
-            StatusData.State |= ConnectionState.Open;
+            StatusData.State |= ConnectionState.OPEN;
             isCancelled = false;
             var channels = StatusData.ChannelData.OfType<PCANChannelData>().ToList();
             new Thread(() => RXThread(channels)) { Name = "RXThread PCAN", IsBackground = true }.Start();
@@ -111,17 +111,17 @@ namespace SmartFrame.Modules.HW.CAN
         /// </summary>
         protected override bool InitializeChannelLocked(CANHWStatusChannelData channelData)
         {
-            if (!(channelData is PCANChannelData channel) || !channel.State.HasFlag(ConnectionState.Open))
+            if (!(channelData is PCANChannelData channel) || !channel.State.HasFlag(ConnectionState.OPEN))
             {
                 return false;
             }
 
             HandleTimingSupport(channel);
 
-            if (channel.State.HasFlag(ConnectionState.Initialized))
+            if (channel.State.HasFlag(ConnectionState.INITIALIZED))
             {
                 PCANBasic.Uninitialize(channel.Handle);
-                channel.State &= ~ConnectionState.Initialized;
+                channel.State &= ~ConnectionState.INITIALIZED;
             }
 
             TPCANStatus status = IsFD(channel)
@@ -139,7 +139,7 @@ namespace SmartFrame.Modules.HW.CAN
                 return false;
             }
 
-            channel.State |= ConnectionState.Initialized;
+            channel.State |= ConnectionState.INITIALIZED;
             channel.State &= ~ConnectionState.NotInitialized;
             return true;
         }
@@ -157,7 +157,7 @@ namespace SmartFrame.Modules.HW.CAN
         protected override int SendMessageLocked(CANData sendMessage)
         {
             var channel = StatusData.ChannelData.FirstOrDefault(a => a.Index == sendMessage.CAN) as PCANChannelData;
-            if (channel == null || !channel.State.HasFlag(ConnectionState.Initialized))
+            if (channel == null || !channel.State.HasFlag(ConnectionState.INITIALIZED))
             {
                 return -2;
             }
@@ -204,14 +204,14 @@ namespace SmartFrame.Modules.HW.CAN
             isCancelled = true;
             foreach (var channel in StatusData.ChannelData.OfType<PCANChannelData>())
             {
-                if (channel.State.HasFlag(ConnectionState.Initialized))
+                if (channel.State.HasFlag(ConnectionState.INITIALIZED))
                 {
                     PCANBasic.Uninitialize(channel.Handle);
-                    channel.State &= ~ConnectionState.Initialized;
+                    channel.State &= ~ConnectionState.INITIALIZED;
                 }
                 channel.ReceiveEvent.Set();
             }
-            StatusData.State = ConnectionState.NoConnection;
+            StatusData.State = ConnectionState.NONE;
         }
 
         protected override void GetBufferLevelLocked()
@@ -229,7 +229,7 @@ namespace SmartFrame.Modules.HW.CAN
                 WaitHandle.WaitAny(events, 1000);
                 foreach (var channel in channels)
                 {
-                    while (!isCancelled && channel.State.HasFlag(ConnectionState.Initialized) && Receive(channel))
+                    while (!isCancelled && channel.State.HasFlag(ConnectionState.INITIALIZED) && Receive(channel))
                     {
                     }
                 }

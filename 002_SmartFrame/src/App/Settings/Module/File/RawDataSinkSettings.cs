@@ -23,7 +23,7 @@ namespace SmartFrame.App.Settings.Module.File
         private const string RecordCommandsCategory = "RecordCommands";
         private const string CyclesTimingCategory = "RecordingCyclesTiming";
 
-        [HMIProperty(BrowsableMode.ReadWrite, typeof(RawDataSinkSettings), RecordCommandsCategory, nameof(CommandsToSendByRecord), nameof(CommandsToSendByRecord), TypeConverter = typeof(System.Drawing.Design.UITypeEditor), NotAllowedAppTypes = new SFAppType[] { SFAppType.Server, SFAppType.Healthy, SFAppType.FuncTest, SFAppType.MEVEA }, Editor = typeof(SMSCommandToSendCollectionEditor))]
+        [HMIProperty(BrowsableMode.Always, typeof(RawDataSinkSettings), RecordCommandsCategory, nameof(CommandsToSendByRecord), nameof(CommandsToSendByRecord), TypeConverter = typeof(System.Drawing.Design.UITypeEditor), NotAllowedAppTypes = new SFAppType[] { SFAppType.Server, SFAppType.Healthy, SFAppType.FuncTest, SFAppType.MEVEA }, Editor = typeof(SMSCommandToSendCollectionEditor))]
         [PropertyOrder(43)]
         public List<SMSCommandToSend> CommandsToSendByRecord
         {
@@ -33,7 +33,7 @@ namespace SmartFrame.App.Settings.Module.File
             set => SetValue(value, "CommandsToSendByStartRecord");
         }
 
-        [HMIProperty(BrowsableMode.ReadWrite, typeof(RawDataSinkSettings), RecordCommandsCategory, nameof(ScenariosToSendByRecord), nameof(ScenariosToSendByRecord), TypeConverter = typeof(System.Drawing.Design.UITypeEditor), NotAllowedAppTypes = new SFAppType[] { SFAppType.Server, SFAppType.Healthy, SFAppType.FuncTest, SFAppType.MEVEA }, Editor = typeof(ScenariosCollectionEditor))]
+        [HMIProperty(BrowsableMode.Always, typeof(RawDataSinkSettings), RecordCommandsCategory, nameof(ScenariosToSendByRecord), nameof(ScenariosToSendByRecord), TypeConverter = typeof(System.Drawing.Design.UITypeEditor), NotAllowedAppTypes = new SFAppType[] { SFAppType.Server, SFAppType.Healthy, SFAppType.FuncTest, SFAppType.MEVEA }, Editor = typeof(ScenariosCollectionEditor))]
         [PropertyOrder(44)]
         public List<SMSScenarios> ScenariosToSendByRecord
         {
@@ -59,7 +59,7 @@ namespace SmartFrame.App.Settings.Module.File
             set => SetValue(value, nameof(ScenariosToSendByRecord));
         }
 
-        [HMIProperty(BrowsableMode.ReadWrite, typeof(RawDataSinkSettings), RecordCommandsCategory, nameof(SendRecordCommands), nameof(SendRecordCommands), TypeConverter = typeof(ScenarioNameConverter), NotAllowedAppTypes = new SFAppType[] { SFAppType.Server, SFAppType.Healthy, SFAppType.FuncTest, SFAppType.MEVEA })]
+        [HMIProperty(BrowsableMode.Always, typeof(RawDataSinkSettings), RecordCommandsCategory, nameof(SendRecordCommands), nameof(SendRecordCommands), TypeConverter = typeof(ScenarioNameConverter), NotAllowedAppTypes = new SFAppType[] { SFAppType.Server, SFAppType.Healthy, SFAppType.FuncTest, SFAppType.MEVEA })]
         [PropertyOrder(42)]
         public string SendRecordCommands
         {
@@ -91,7 +91,7 @@ namespace SmartFrame.App.Settings.Module.File
             }
         }
 
-        [HMIProperty(BrowsableMode.ReadWrite, typeof(RawDataSinkSettings), CyclesTimingCategory, nameof(TimeOutForSensorCycle), nameof(TimeOutForSensorCycle))]
+        [HMIProperty(BrowsableMode.Always, typeof(RawDataSinkSettings), CyclesTimingCategory, nameof(TimeOutForSensorCycle), nameof(TimeOutForSensorCycle))]
         [PropertyOrder(50)]
         public uint TimeOutForSensorCycle
         {
@@ -101,7 +101,7 @@ namespace SmartFrame.App.Settings.Module.File
             set => SetValue(((30 < value) ? value : 30), () => TimeOutForSensorCycle);
         }
 
-        [HMIProperty(BrowsableMode.ReadWrite, typeof(RawDataSinkSettings), CyclesTimingCategory, nameof(TimeOutForAuxCycle), nameof(TimeOutForAuxCycle))]
+        [HMIProperty(BrowsableMode.Always, typeof(RawDataSinkSettings), CyclesTimingCategory, nameof(TimeOutForAuxCycle), nameof(TimeOutForAuxCycle))]
         [PropertyOrder(51)]
         public uint TimeOutForAuxCycle
         {
@@ -143,8 +143,8 @@ namespace SmartFrame.App.Settings.Module.File
 
         protected override void SetInterfaceInfoList()
         {
-            ((List<DataInterfaceInfo>)settingsList["InterfaceInfoList"]).Add(new DataInterfaceInfo(DataInterfaceInfo.InterfaceType.DataPro));
-            ((List<DataInterfaceInfo>)settingsList["InterfaceInfoList"]).Add(new DataInterfaceInfo(DataInterfaceInfo.InterfaceType.UMRR));
+            ((List<DataInterfaceInfo>)settingsList["InterfaceInfoList"]).Add(new DataInterfaceInfo(DataInterfaceInfo.InterfaceType.Input));
+            ((List<DataInterfaceInfo>)settingsList["InterfaceInfoList"]).Add(new DataInterfaceInfo(DataInterfaceInfo.InterfaceType.UMRR_Data));
         }
     }
 }

@@ -167,8 +167,8 @@ namespace SmartFrame.App.Settings.Module.HW
         /// </summary>
         protected override void SetInterfaceInfoList()
 		{
-            ((List<DataInterfaceInfo>)settingsList["InterfaceInfoList"]).Add(new DataInterfaceInfo(DataInterfaceInfo.InterfaceType.CANOut));              //Add one CAN interface
-            ((List<DataInterfaceInfo>)settingsList["InterfaceInfoList"]).Add(new DataInterfaceInfo(DataInterfaceInfo.InterfaceType.CANIn));              //Add one CAN interface
+            ((List<DataInterfaceInfo>)settingsList["InterfaceInfoList"]).Add(new DataInterfaceInfo(DataInterfaceInfo.InterfaceType.Output));              //Add one CAN interface
+            ((List<DataInterfaceInfo>)settingsList["InterfaceInfoList"]).Add(new DataInterfaceInfo(DataInterfaceInfo.InterfaceType.Input));              //Add one CAN interface
 		}
 
         #endregion

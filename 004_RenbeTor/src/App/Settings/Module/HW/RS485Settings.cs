@@ -87,7 +87,7 @@ namespace SmartFrame.App.Settings.Module.HW
         [HMIProperty(BrowsableMode.Always, typeof(RS485Settings), ConnectionSettingsCategory, "Baudrate", "Baudrate")]
         public RS485ConnectionSettings.RS485Baudrates Baudrate
         {
-            get { return GetValue<RS485ConnectionSettings.RS485Baudrates>(RS485ConnectionSettings.RS485Baudrates.Baudrate_115200); }
+            get { return GetValue<RS485ConnectionSettings.RS485Baudrates>(RS485ConnectionSettings.RS485Baudrates._115200); }
             set { SetValue(value); }
         }
 
@@ -137,7 +137,7 @@ namespace SmartFrame.App.Settings.Module.HW
 
         [TypeConverter(typeof(ComPortListTypeConverter))]
         [Obsolete("Use ActiveCOMPorts")]
-        [HMIProperty(BrowsableMode.Legacy, typeof(RS485Settings), ConnectionSettingsCategory, "ComPort", "ComPorts")]
+        [HMIProperty(BrowsableMode.Never, typeof(RS485Settings), ConnectionSettingsCategory, "ComPort", "ComPorts")]
         public string ComPorts
         {
             get
@@ -194,7 +194,7 @@ namespace SmartFrame.App.Settings.Module.HW
             set { SetValue(value); }
         }
 
-        [HMIProperty(BrowsableMode.Legacy, typeof(RS485Settings), ConnectionSettingsCategory, "UseSerialAsChannel", "UseSerialAsChannel")]
+        [HMIProperty(BrowsableMode.Never, typeof(RS485Settings), ConnectionSettingsCategory, "UseSerialAsChannel", "UseSerialAsChannel")]
         public bool UseSerialAsChannel
         {
             get { return GetValue<bool>(false); }
@@ -218,7 +218,7 @@ namespace SmartFrame.App.Settings.Module.HW
             "DuplexMode", "DuplexMode", UseTypeLocalization = true)]
         public RS485ConnectionSettings.RS485DuplexModes DuplexMode
         {
-            get { return GetValue<RS485ConnectionSettings.RS485DuplexModes>(RS485ConnectionSettings.RS485DuplexModes.IsolatedTwoWire); }
+            get { return GetValue<RS485ConnectionSettings.RS485DuplexModes>(RS485ConnectionSettings.RS485DuplexModes.HALF_DUPLEX_LEGACY); }
             set { SetValue(value); }
         }
 
@@ -370,7 +370,7 @@ namespace SmartFrame.App.Settings.Module.HW
             [ReadOnly(false)]
             public RS485ConnectionSettings.RS485Baudrates BaudRate
             {
-                get { return GetValue<RS485ConnectionSettings.RS485Baudrates>(RS485ConnectionSettings.RS485Baudrates.Baudrate_115200); }
+                get { return GetValue<RS485ConnectionSettings.RS485Baudrates>(RS485ConnectionSettings.RS485Baudrates._115200); }
                 set { SetValue(value); }
             }
 

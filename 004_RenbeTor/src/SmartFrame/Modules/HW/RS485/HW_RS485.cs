@@ -148,11 +148,11 @@ namespace SmartFrame.Modules.HW.RS485
             {
                 DataInterfaceInfo info = interpreterSettings.InterfaceInfoList[i];
 
-                if (info.Type == DataInterfaceInfo.InterfaceType.Source && interpreter.DataInterfaces[i] is SFCommandSource)
+                if (info.Type == DataInterfaceInfo.InterfaceType.Output && interpreter.DataInterfaces[i] is SFCommandSource)
                 {
                     if (manager.FindConnection(info.ID, this.settings.InterfaceInfoList[2].ID) == null)
                     {
-                        if (manager.Connect(info, this.settings.InterfaceInfoList[2], App.Settings.ModuleConnection.ConnectionType.Standard) != null)
+                        if (manager.Connect(info, this.settings.InterfaceInfoList[2], App.Settings.ModuleConnection.ConnectionType.Data) != null)
                         {
                             return true;
                         }
@@ -351,7 +351,7 @@ namespace SmartFrame.Modules.HW.RS485
                 }
                 else
                 {
-                    ErrorManager.Instance.HandleError(Resources.str_Warning_InitialisationFail, App.Manager.SwitchLevel.GetFromConfiguration);
+                    ErrorManager.Instance.HandleError(Resources.str_Warning_InitialisationFail, App.Manager.SwitchLevel.Warning);
                 }
             }
             else
@@ -484,20 +484,20 @@ namespace SmartFrame.Modules.HW.RS485
             // device that answers at several rates is recorded at 115200.
             if (!string.IsNullOrWhiteSpace(ProtocolUtils.TestCOMPortForInitialisation(COMPortName, 115200)))
             {
-                UpdateComPortSetting(COMPortName, RS485ConnectionSettings.RS485Baudrates.B115200);
+                UpdateComPortSetting(COMPortName, RS485ConnectionSettings.RS485Baudrates._115200);
                 return "115200";
             }
 
             if (!string.IsNullOrWhiteSpace(ProtocolUtils.TestCOMPortForInitialisation(COMPortName, 460800)))
             {
                 //COM-Port gültig: 460800 baud
-                UpdateComPortSetting(COMPortName, RS485ConnectionSettings.RS485Baudrates.B460800);
+                UpdateComPortSetting(COMPortName, RS485ConnectionSettings.RS485Baudrates._460800);
                 return "460800";
             }
             else if (!string.IsNullOrWhiteSpace(ProtocolUtils.TestCOMPortForInitialisation(COMPortName, 921600)))
             {
                 //COM-Port gültig: 921600 baud
-                UpdateComPortSetting(COMPortName, RS485ConnectionSettings.RS485Baudrates.B921600);
+                UpdateComPortSetting(COMPortName, RS485ConnectionSettings.RS485Baudrates._921600);
                 return "921600";
             }
 
@@ -688,7 +688,7 @@ namespace SmartFrame.Modules.HW.RS485
         /// </summary>
         protected override void backgroundWorker1_DoWork(object sender, DoWorkEventArgs e)
         {
-            ErrorManager.Instance.HandleError("This Module shall not start BGW. It uses own thread model.", App.Manager.SwitchLevel.Always);
+            ErrorManager.Instance.HandleError("This Module shall not start BGW. It uses own thread model.", App.Manager.SwitchLevel.Off);
         }
 
         public override void CreateDataInterfaces()
@@ -731,12 +731,12 @@ namespace SmartFrame.Modules.HW.RS485
         {
             // Only the RS entry of the blacklist applies to this module. A null map or a map
             // without that key is ignored.
-            if (sender == null || !sender.ContainsKey(CommunicationType.RS))
+            if (sender == null || !sender.ContainsKey(CommunicationType.RS485))
             {
                 return;
             }
 
-            UpdatePortList(sender[CommunicationType.RS]);
+            UpdatePortList(sender[CommunicationType.RS485]);
         }
 
         /// <summary>
@@ -811,7 +811,7 @@ namespace SmartFrame.Modules.HW.RS485
         {
             // Only synchronous commands are processed, because results are written into the
             // command for the caller to read.
-            if (e.SyncType == SyncType.SYNC && e.NewData is SFCommand command)
+            if (e.SyncType == SyncType.SFCommand && e.NewData is SFCommand command)
             {
                 ProcessSFCommand(command);
             }
@@ -854,7 +854,7 @@ namespace SmartFrame.Modules.HW.RS485
                 return;
             }
 
-            if (!sfCommand.IsCommandSwitch(SFCommandSwitch.SetHWCANRS232))
+            if (!sfCommand.IsCommandSwitch(SFCommandSwitch.HWCANRS232))
             {
                 return;
             }
@@ -880,7 +880,7 @@ namespace SmartFrame.Modules.HW.RS485
             var parameter = (SFCommandSwitchHWCANRS232)sfCommand.Parameters[0];
             switch (parameter)
             {
-                case SFCommandSwitchHWCANRS232.GetDirektBaudrate:
+                case SFCommandSwitchHWCANRS232.GetCurrentBaudrate:
                     sfCommand.Results.Add(1);
                     sfCommand.Results.Add(settings.ChannelNrOffset);
                     sfCommand.Results.Add(settings.Baudrate);
@@ -888,7 +888,7 @@ namespace SmartFrame.Modules.HW.RS485
                     sfCommand.Results[0] = true;
                     return;
 
-                case SFCommandSwitchHWCANRS232.SetDirektBaudrate:
+                case SFCommandSwitchHWCANRS232.SetBaudrate_directly:
                     if (sfCommand.ValidateParameter(1, typeof(int), typeof(RS485ConnectionSettings.RS485Baudrates)))
                     {
                         try
@@ -963,7 +963,7 @@ namespace SmartFrame.Modules.HW.RS485
                     // After a reinit, success is judged only by the first port having the
                     // Initialize flag. With no ports the state falls back to 0 and the command
                     // reports failure.
-                    if (!(Ports.FirstOrDefault()?.PortStatus.State ?? 0).HasFlag(ConnectionState.Initialize))
+                    if (!(Ports.FirstOrDefault()?.PortStatus.State ?? 0).HasFlag(ConnectionState.INITIALIZED))
                     {
                         sfCommand.Results.Add("Reinit HW failed");
                         sfCommand.Results.Add(lastErrorMessage + Environment.NewLine + string.Join(Environment.NewLine, Ports.Select(a => a.LastErrorMessage)));

@@ -109,7 +109,7 @@ namespace SmartFrame.App.Settings.Module.View
 
 		protected override void SetInterfaceInfoList()
 		{
-			((List<DataInterfaceInfo>)settingsList["InterfaceInfoList"]).Add(new DataInterfaceInfo(DataInterfaceInfo.InterfaceType.Sink));
+			((List<DataInterfaceInfo>)settingsList["InterfaceInfoList"]).Add(new DataInterfaceInfo(DataInterfaceInfo.InterfaceType.Input));
 
 		}
 

@@ -148,7 +148,7 @@ namespace SmartFrame.App.Settings.Module.View
     /// <summary>
     /// Folder for automatic filename
     /// </summary>
-    [HMIProperty(BrowsableMode.Visible, typeof(CSVExportSettings), 
+    [HMIProperty(BrowsableMode.Always, typeof(CSVExportSettings), 
         ExportFilenameCategory, "AutomaticFilenameFolder", "AutomaticFilenameFolder", Editor = typeof(ChooseFolderEditor))]
     public string AutomaticFilenameFolder
     {
@@ -169,7 +169,7 @@ namespace SmartFrame.App.Settings.Module.View
     /// <value>
     /// The name of the file.
     /// </value>
-    [HMIProperty(BrowsableMode.Visible, typeof(CSVExportSettings), 
+    [HMIProperty(BrowsableMode.Always, typeof(CSVExportSettings), 
         ExportFilenameCategory, "FileName", "FileName")]
     public string FileName
     {
@@ -191,7 +191,7 @@ namespace SmartFrame.App.Settings.Module.View
     /// <value>
     /// <c>true</c> if [file split enabled]; otherwise, <c>false</c>.
     /// </value>
-    [HMIProperty(BrowsableMode.Visible, typeof(CSVExportSettings), 
+    [HMIProperty(BrowsableMode.Always, typeof(CSVExportSettings), 
         LiveExportFileSplittingCategory, "FileSplitEnabled", "FileSplitEnabled", 
         TypeConverter = typeof(Basic.LocalizedBooleanYesNoConverter))]
     public bool FileSplitEnabled
@@ -210,7 +210,7 @@ namespace SmartFrame.App.Settings.Module.View
     /// <summary>
     /// Gets or sets the file split interval.
     /// </summary>
-    [HMIProperty(BrowsableMode.Visible, typeof(CSVExportSettings), 
+    [HMIProperty(BrowsableMode.Always, typeof(CSVExportSettings), 
         LiveExportFileSplittingCategory, "FileSplitInterval", "FileSplitInterval")]
     public ushort FileSplitInterval
     {
@@ -343,7 +343,7 @@ namespace SmartFrame.App.Settings.Module.View
     /// <summary>
     /// Gets or sets a value indicating whether the datastreaming is available.
     /// </summary>
-    [HMIProperty(BrowsableMode.Visible, typeof(CSVExportSettings), DataStreamingCategory,
+    [HMIProperty(BrowsableMode.Always, typeof(CSVExportSettings), DataStreamingCategory,
         "DataStreamingEnabled", "DataStreamingEnabled", TypeConverter = typeof(Basic.LocalizedBooleanYesNoConverter))]
     public bool DataStreamingEnabled
     {
@@ -361,7 +361,7 @@ namespace SmartFrame.App.Settings.Module.View
     /// <summary>
     /// Gets or sets the DataStreaming port.
     /// </summary>
-    [HMIProperty(BrowsableMode.Visible, typeof(CSVExportSettings), DataStreamingCategory,
+    [HMIProperty(BrowsableMode.Always, typeof(CSVExportSettings), DataStreamingCategory,
         "DataStreamingPort", "DataStreamingPort")]
     public int DataStreamingPort
     {
@@ -380,7 +380,7 @@ namespace SmartFrame.App.Settings.Module.View
     /// <summary>
     /// Gets or sets the DataStreaming IPAddress.
     /// </summary>
-    [HMIProperty(BrowsableMode.Visible, typeof(CSVExportSettings), DataStreamingCategory,
+    [HMIProperty(BrowsableMode.Always, typeof(CSVExportSettings), DataStreamingCategory,
         "DataStreamingAddress", "DataStreamingAddress")]
     public string DataStreamingAddress
     {
@@ -431,7 +431,7 @@ namespace SmartFrame.App.Settings.Module.View
     protected override void SetInterfaceInfoList()
     {
       ((List<DataInterfaceInfo>)settingsList["InterfaceInfoList"]).Add(
-        new DataInterfaceInfo(DataInterfaceInfo.InterfaceType.SFDataControlCSVExport));
+        new DataInterfaceInfo(DataInterfaceInfo.InterfaceType.Input));
     }
 
     /// <summary>

@@ -31,9 +31,7 @@ namespace SmartFrame.Modules.View.StructExplorer
             Time,
             UpdateCounter,
             Value,
-            X_Array,
-            // Name the osci of interpreted data (part 011) uses: x is the value of a chosen signal.
-            ChirpNr = Value
+            X_Array
         }
 
         /// <summary>
@@ -1776,10 +1774,10 @@ namespace SmartFrame.Modules.View.StructExplorer
         {
             switch (structType)
             {
-                case StructExplorerSettings.UMRRDebugDataTypes.PLLOutput: return UMRROutputDataTypes.PLLOutput;
-                case StructExplorerSettings.UMRRDebugDataTypes.TrackingOutput: return UMRROutputDataTypes.TrackingOutput;
-                case StructExplorerSettings.UMRRDebugDataTypes.DetectionOutputFor2DFFT: return UMRROutputDataTypes.DetectionOutputFor2DFFT;
-                default: return UMRROutputDataTypes.DetectionOutput;                                    
+                case StructExplorerSettings.UMRRDebugDataTypes.PLLOutput: return UMRROutputDataTypes.PLLData;
+                case StructExplorerSettings.UMRRDebugDataTypes.TrackingOutput: return UMRROutputDataTypes.TrackingData;
+                case StructExplorerSettings.UMRRDebugDataTypes.DetectionOutputFor2DFFT: return UMRROutputDataTypes.DetectionData2DFFT;
+                default: return UMRROutputDataTypes.DetectionData;                                    
             }
         }
 
@@ -1790,22 +1788,22 @@ namespace SmartFrame.Modules.View.StructExplorer
             {
                 case StructExplorerSettings.UMRRDebugDataTypes.PLLOutput:
                     {
-                        collectionTargets = TargetHelper.Instance.GetDummyTarget(TargetHelper.TargetDummyInstanceEnum.PllOutput);
+                        collectionTargets = TargetHelper.Instance.GetDummyTarget(TargetHelper.TargetDummyInstanceEnum.PLLOUTPUT);
                     }
                     break;
                 case StructExplorerSettings.UMRRDebugDataTypes.TrackingOutput:
                     {
-                        collectionTargets = TargetHelper.Instance.GetDummyTarget(TargetHelper.TargetDummyInstanceEnum.TrackingOutput);
+                        collectionTargets = TargetHelper.Instance.GetDummyTarget(TargetHelper.TargetDummyInstanceEnum.TrackingOUTPUT);
                     }
                     break;
                 case StructExplorerSettings.UMRRDebugDataTypes.DetectionOutputFor2DFFT:
                     {
-                        collectionTargets = TargetHelper.Instance.GetDummyTarget(TargetHelper.TargetDummyInstanceEnum.DetOutputFor2DFFT);
+                        collectionTargets = TargetHelper.Instance.GetDummyTarget(TargetHelper.TargetDummyInstanceEnum.DetectionOutputFor2DFFT);
                     }
                     break;
                 default:
                     {
-                        collectionTargets = TargetHelper.Instance.GetDummyTarget(TargetHelper.TargetDummyInstanceEnum.DetectionOutput);
+                        collectionTargets = TargetHelper.Instance.GetDummyTarget(TargetHelper.TargetDummyInstanceEnum.DETECTION_OUTPUT);
                     }
                     break;
             }

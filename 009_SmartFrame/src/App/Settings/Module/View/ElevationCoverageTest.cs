@@ -147,7 +147,7 @@ namespace SmartFrame.App.Settings.Module.View
         [GenericDictionaryEditor(Title = "Minimum Elevations",
             KeyDisplayName = "SensorBeamType",
             ValueDisplayName = "MinElevation",
-            DisplayTextFormat = GenericDictionaryEditorAttribute.DisplayTextFormats.ValuesOnly,
+            DisplayTextFormat = GenericDictionaryEditorAttribute.DisplayTextFormats.ValueOnly,
             KeyAttributeProviderType = typeof(ReadOnlyAttributeProvider), ValueConverterType = typeof(ShortDistanceTypeConverterCoarse))]
         public Dictionary<SmartFrame.SensorBeamTypes, double> MinElevations
         {
@@ -163,7 +163,7 @@ namespace SmartFrame.App.Settings.Module.View
         [GenericDictionaryEditor(Title = "Maximum Elevations",
             KeyDisplayName = "SensorBeamType",
             ValueDisplayName = "MaxElevation",
-            DisplayTextFormat = GenericDictionaryEditorAttribute.DisplayTextFormats.ValuesOnly,
+            DisplayTextFormat = GenericDictionaryEditorAttribute.DisplayTextFormats.ValueOnly,
             KeyAttributeProviderType = typeof(ReadOnlyAttributeProvider), ValueConverterType = typeof(ShortDistanceTypeConverterCoarse))]
         public Dictionary<SmartFrame.SensorBeamTypes, double> MaxElevations
         {

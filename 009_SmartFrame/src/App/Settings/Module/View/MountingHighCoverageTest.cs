@@ -32,7 +32,7 @@ namespace SmartFrame.App.Settings.Module.View
         [GenericDictionaryEditor(Title = "Mounting Height Limits",
             KeyDisplayName = "Sensor Type",
             ValueDisplayName = "Height Limits",
-            DisplayTextFormat = GenericDictionaryEditorAttribute.DisplayTextFormats.ValuesOnly,
+            DisplayTextFormat = GenericDictionaryEditorAttribute.DisplayTextFormats.ValueOnly,
             ValueConverterType = typeof(ExpandableObjectConverter),
             KeyAttributeProviderType = typeof(ReadOnlyAttributeProvider))]
         public Dictionary<SmartFrame.SensorBeamTypes, MountingHeightLimits> MountingHeightCoverageLimits

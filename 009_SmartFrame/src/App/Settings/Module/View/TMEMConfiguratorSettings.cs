@@ -209,7 +209,7 @@ namespace SmartFrame.App.Settings.Module.View
 			}
 		}
 
-		[HMIPropertyAttribute(BrowsableMode.Normal, typeof(HW.MoxaOnCellSettings), "Misc", "EnableDNSLookup", "EnableDNSLookup")]
+		[HMIPropertyAttribute(BrowsableMode.Always, typeof(HW.MoxaOnCellSettings), "Misc", "EnableDNSLookup", "EnableDNSLookup")]
 		public virtual bool EnableDNSLookup
 		{
 			get { return TISF?.EnableDNSLookup ?? false; }
@@ -222,7 +222,7 @@ namespace SmartFrame.App.Settings.Module.View
 			}
 		}
 
-		[HMIProperty(BrowsableMode.DevMode, typeof(TMEMConfiguratorSettings), ConfigurationCategory, "EnableUseBand76", "EnableUseBand76")]
+		[HMIProperty(BrowsableMode.AdvancedOnly, typeof(TMEMConfiguratorSettings), ConfigurationCategory, "EnableUseBand76", "EnableUseBand76")]
 		public bool EnableUseBand76
 		{
 			// The stored flag is ignored while the installation is registered for the US, so the
@@ -237,14 +237,14 @@ namespace SmartFrame.App.Settings.Module.View
 			}
 		}
 
-		[HMIProperty(BrowsableMode.DevMode, typeof(TMEMConfiguratorSettings), ConfigurationCategory, "EnableUseQueueLengthApp_RR", "EnableUseQueueLengthApp_RR")]
+		[HMIProperty(BrowsableMode.AdvancedOnly, typeof(TMEMConfiguratorSettings), ConfigurationCategory, "EnableUseQueueLengthApp_RR", "EnableUseQueueLengthApp_RR")]
 		public bool EnableUseQueueLengthApp_RR
 		{
 			get { return GetValue(false, "EnableUseQueueLengthApp_RR"); }
 			set { SetValue(value, "EnableUseQueueLengthApp_RR"); }
 		}
 
-		[HMIProperty(BrowsableMode.DevMode, typeof(TMEMConfiguratorSettings), ConfigurationCategory, "EnableUseTMIBv3", "EnableUseTMIBv3")]
+		[HMIProperty(BrowsableMode.AdvancedOnly, typeof(TMEMConfiguratorSettings), ConfigurationCategory, "EnableUseTMIBv3", "EnableUseTMIBv3")]
 		public bool EnableUseTMIBv3
 		{
 			get { return GetValue(false, "EnableUseTMIBv3"); }
@@ -262,25 +262,25 @@ namespace SmartFrame.App.Settings.Module.View
 		internal int MinSensorNumber
 		{ get { return Math.Max(TISFConfiguration.MinSensorNumber, TISF.Configuration.MinSensorNumber); } }
 
-		[HMIPropertyAttribute(BrowsableMode.Normal, typeof(TMEMConfiguratorSettings), SensorLimitsCategory, "MaxZoneDistanceFromOrigin", "MaxZoneDistanceFromOrigin")]
+		[HMIPropertyAttribute(BrowsableMode.Always, typeof(TMEMConfiguratorSettings), SensorLimitsCategory, "MaxZoneDistanceFromOrigin", "MaxZoneDistanceFromOrigin")]
 		public double MaxZoneDistanceFromOrigin
 		{
 			get { return GetValue(1000.0d, "MaxZoneDistanceFromOrigin"); }
 			set { SetValue(value, "MaxZoneDistanceFromOrigin"); }
 		}
-		[HMIPropertyAttribute(BrowsableMode.Normal, typeof(TMEMConfiguratorSettings), SensorLimitsCategory, "MaxSensorDistanceFromOrigin", "MaxSensorDistanceFromOrigin")]
+		[HMIPropertyAttribute(BrowsableMode.Always, typeof(TMEMConfiguratorSettings), SensorLimitsCategory, "MaxSensorDistanceFromOrigin", "MaxSensorDistanceFromOrigin")]
 		public double MaxSensorDistanceFromOrigin
 		{
 			get { return GetValue(300.0d, "MaxSensorDistanceFromOrigin"); }
 			set { SetValue(value, "MaxSensorDistanceFromOrigin"); }
 		}
-		[HMIProperty(BrowsableMode.DevMode, typeof(TMEMConfiguratorSettings), SensorLimitsCategory, "MaxSensorElevationAngle", "MaxSensorElevationAngle")]
+		[HMIProperty(BrowsableMode.AdvancedOnly, typeof(TMEMConfiguratorSettings), SensorLimitsCategory, "MaxSensorElevationAngle", "MaxSensorElevationAngle")]
 		public double	MaxSensorElevationAngle
 		{
 			get { return GetValue(9.0d, "MaxSensorElevationAngle"); }
 			set { SetValue(value, "MaxSensorElevationAngle"); }
 		}
-		[HMIProperty(BrowsableMode.DevMode, typeof(TMEMConfiguratorSettings), SensorLimitsCategory, "MinSensorElevationAngle", "MinSensorElevationAngle")] 
+		[HMIProperty(BrowsableMode.AdvancedOnly, typeof(TMEMConfiguratorSettings), SensorLimitsCategory, "MinSensorElevationAngle", "MinSensorElevationAngle")] 
 		public double MinSensorElevationAngle
 		{
 			get { return GetValue(-12.0d, "MinSensorElevationAngle"); }
@@ -320,14 +320,14 @@ namespace SmartFrame.App.Settings.Module.View
 		{ get { return Math.Max(TISFConfiguration.MinPolygonNumber, TISF.Configuration.MinPolygonNumber); } }
 
 
-		[HMIProperty(BrowsableMode.DevMode, typeof(TMEMConfiguratorSettings), "Configuration", "TISFConfiguration", "TISFConfiguration", TypeConverter = typeof(ExpandableObjectConverter))]
+		[HMIProperty(BrowsableMode.AdvancedOnly, typeof(TMEMConfiguratorSettings), "Configuration", "TISFConfiguration", "TISFConfiguration", TypeConverter = typeof(ExpandableObjectConverter))]
 		public TISFConfiguration TISFConfiguration
 		{
 			get { return GetValue(() => { return new SmartFrame.Modules.View.TMEMConfigurator.TISF.TISFConfiguration(); }, "TISFConfiguration"); }
 			set { SetValue(value, "TISFConfiguration"); }
 		}
 
-		[HMIProperty(BrowsableMode.DevMode, typeof(TMEMConfiguratorSettings), ConfigurationCategory, "InternalConfiguration", "InternalConfiguration")]
+		[HMIProperty(BrowsableMode.AdvancedOnly, typeof(TMEMConfiguratorSettings), ConfigurationCategory, "InternalConfiguration", "InternalConfiguration")]
 		public bool InternalConfiguration
 		{
 			// The internal configuration is never in effect at construction user level, whatever
@@ -336,7 +336,7 @@ namespace SmartFrame.App.Settings.Module.View
 			set { SetValue(value, "InternalConfiguration"); }
 		}
 		
-		[HMIProperty(BrowsableMode.Normal, typeof(TMEMConfiguratorSettings), "Misc", "ZonePopulationMode", "ZonePopulationMode", TypeConverter = typeof(ExpandableObjectConverter))]
+		[HMIProperty(BrowsableMode.Always, typeof(TMEMConfiguratorSettings), "Misc", "ZonePopulationMode", "ZonePopulationMode", TypeConverter = typeof(ExpandableObjectConverter))]
 		public ZonePopulationModes ZonePopulationMode
 		{
 			get { return GetValue(() => { return ZonePopulationModes.ZoneWithAssignment; }, "ZonePopulationMode"); }
@@ -434,28 +434,28 @@ namespace SmartFrame.App.Settings.Module.View
 			set { SetValue(value, "ShowMap"); }
 		}
 
-		[HMIProperty(BrowsableMode.Normal, typeof(TMEMConfiguratorSettings), catOverlay, "OverlayOffsetY", "OverlayOffsetY")]
+		[HMIProperty(BrowsableMode.Always, typeof(TMEMConfiguratorSettings), catOverlay, "OverlayOffsetY", "OverlayOffsetY")]
 		public double OverlayOffsetY
 		{
 			get { return GetValue(300.0d, "OverlayOffsetY"); }
 			set { SetValue(value, "OverlayOffsetY"); }
 		}
 
-		[HMIProperty(BrowsableMode.Normal, typeof(TMEMConfiguratorSettings), catOverlay, "OverlayOffset_Y", "OverlayOffset_Y")]
+		[HMIProperty(BrowsableMode.Always, typeof(TMEMConfiguratorSettings), catOverlay, "OverlayOffset_Y", "OverlayOffset_Y")]
 		public double OverlayOffset_Y
 		{
 			get { return GetValue(300.0d, "OverlayOffset_Y"); }
 			set { SetValue(value, "OverlayOffset_Y"); }
 		}
 
-		[HMIProperty(BrowsableMode.Normal, typeof(TMEMConfiguratorSettings), catOverlay, "OverlayOffsetX", "OverlayOffsetX")]
+		[HMIProperty(BrowsableMode.Always, typeof(TMEMConfiguratorSettings), catOverlay, "OverlayOffsetX", "OverlayOffsetX")]
 		public double OverlayOffsetX
 		{
 			get { return GetValue(300.0d, "OverlayOffsetX"); }
 			set { SetValue(value, "OverlayOffsetX"); }
 		}
 
-		[HMIProperty(BrowsableMode.Normal, typeof(TMEMConfiguratorSettings), catOverlay, "OverlayOffset_X", "OverlayOffset_X")]
+		[HMIProperty(BrowsableMode.Always, typeof(TMEMConfiguratorSettings), catOverlay, "OverlayOffset_X", "OverlayOffset_X")]
 		public double OverlayOffset_X
 		{
 			get { return GetValue(300.0d, "OverlayOffset_X"); }
@@ -498,7 +498,7 @@ namespace SmartFrame.App.Settings.Module.View
 			NotifyPropertyChanged("SensorBeamVisible");
 		}
 
-		[HMIProperty(BrowsableMode.DevMode, typeof(TMEMConfiguratorSettings), "Misc", "IsAutoFBSelectActive", "IsAutoFBSelectActive")]
+		[HMIProperty(BrowsableMode.AdvancedOnly, typeof(TMEMConfiguratorSettings), "Misc", "IsAutoFBSelectActive", "IsAutoFBSelectActive")]
 		public bool IsAutoFBSelectActive
 		{
 			get { return GetValue(true, "IsAutoFBSelectActive"); }
@@ -507,19 +507,19 @@ namespace SmartFrame.App.Settings.Module.View
 
 
 		#region Background Drawing
-		[HMIProperty(BrowsableMode.Normal, typeof(TMEMConfiguratorSettings), "BackgroundDrawing", "SensorColor", "SensorColor", CategorySettingsType = typeof(TargetDrawSettings))]
+		[HMIProperty(BrowsableMode.Always, typeof(TMEMConfiguratorSettings), "BackgroundDrawing", "SensorColor", "SensorColor", CategorySettingsType = typeof(TargetDrawSettings))]
 		public Color SensorColor
 		{
 			get { return GetValue(Color.Yellow, "SensorColor"); }
 			set { SetValue(value, "SensorColor"); }
 		}
-		[HMIProperty(BrowsableMode.Normal, typeof(TMEMConfiguratorSettings), "BackgroundDrawing", "CameraColor", "CameraColor", CategorySettingsType = typeof(TargetDrawSettings))]
+		[HMIProperty(BrowsableMode.Always, typeof(TMEMConfiguratorSettings), "BackgroundDrawing", "CameraColor", "CameraColor", CategorySettingsType = typeof(TargetDrawSettings))]
 		public Color CameraColor
 		{
 			get { return GetValue(Color.Aqua, "CameraColor"); }
 			set { SetValue(value, "CameraColor"); }
 		}
-		[HMIProperty(BrowsableMode.Normal, typeof(TMEMConfiguratorSettings), "BackgroundDrawing", "CameraInactiveColor", "CameraInactiveColor", CategorySettingsType = typeof(TargetDrawSettings))]
+		[HMIProperty(BrowsableMode.Always, typeof(TMEMConfiguratorSettings), "BackgroundDrawing", "CameraInactiveColor", "CameraInactiveColor", CategorySettingsType = typeof(TargetDrawSettings))]
 		public Color CameraInactiveColor
 		{
 			get { return GetValue(Color.Azure, "CameraInactiveColor"); }
@@ -528,7 +528,7 @@ namespace SmartFrame.App.Settings.Module.View
 		#endregion
 
 		#region Table Design
-		[HMIProperty(BrowsableMode.Normal, typeof(TMEMConfiguratorSettings), "Misc", "TWEKTSDGTableStyle", "TWEKTSDGTableStyle")]
+		[HMIProperty(BrowsableMode.Always, typeof(TMEMConfiguratorSettings), "Misc", "TWEKTSDGTableStyle", "TWEKTSDGTableStyle")]
 		public SFDataGridTableStyle TWEKTSDGTableStyle
 		{
             get { return GetValue(() => { return new SFDataGridTableStyle(); }, "TWEKTSDGTableStyle"); }
@@ -612,39 +612,39 @@ namespace SmartFrame.App.Settings.Module.View
 		#endregion
 
 		#region Lane Assignment
-		[HMIPropertyAttribute(BrowsableMode.Normal, typeof(TMEMConfiguratorSettings), LaneAssignmentCat, "AssignedLaneColor", "AssignedLaneColor")]
+		[HMIPropertyAttribute(BrowsableMode.Always, typeof(TMEMConfiguratorSettings), LaneAssignmentCat, "AssignedLaneColor", "AssignedLaneColor")]
 		public Color AssignedLaneColor
 		{
 			get { return GetValue(Color.YellowGreen, "AssignedLaneColor"); }
 			set { SetValue(value, "AssignedLaneColor"); }
 		}
-		[HMIPropertyAttribute(BrowsableMode.Normal, typeof(TMEMConfiguratorSettings), LaneAssignmentCat, "UnassignedLaneColor", "UnassignedLaneColor")]
+		[HMIPropertyAttribute(BrowsableMode.Always, typeof(TMEMConfiguratorSettings), LaneAssignmentCat, "UnassignedLaneColor", "UnassignedLaneColor")]
 		public Color UnassignedLaneColor
 		{ 
 			get { return GetValue(Color.Salmon, "UnassignedLaneColor"); }
 			set { SetValue(value, "UnassignedLaneColor"); }
 		}
 
-		[HMIPropertyAttribute(BrowsableMode.Normal, typeof(TMEMConfiguratorSettings), LaneAssignmentCat, "AssignedAuxLaneColor", "AssignedAuxLaneColor")]
+		[HMIPropertyAttribute(BrowsableMode.Always, typeof(TMEMConfiguratorSettings), LaneAssignmentCat, "AssignedAuxLaneColor", "AssignedAuxLaneColor")]
 		public Color AssignedAuxLaneColor
 		{
 			get { return GetValue(Color.DimGray, "AssignedAuxLaneColor"); }
 			set { SetValue(value, "AssignedAuxLaneColor"); }
 		}
-		[HMIPropertyAttribute(BrowsableMode.Normal, typeof(TMEMConfiguratorSettings), LaneAssignmentCat, "ShowLaneAssignment", "ShowLaneAssignment")]
+		[HMIPropertyAttribute(BrowsableMode.Always, typeof(TMEMConfiguratorSettings), LaneAssignmentCat, "ShowLaneAssignment", "ShowLaneAssignment")]
 		public bool ShowLaneAssignment
 		{
 			get { return GetValue(false, "ShowLaneAssignment"); }
 			set { SetValue(value, "ShowLaneAssignment"); }
 		}
-		[HMIPropertyAttribute(BrowsableMode.Normal, typeof(TMConfiguratorSettings), TMEMConfiguratorSettings.LaneAssignmentCat, "LaneColor", "LaneColor", CategorySettingsType = typeof(TMEMConfiguratorSettings))]
+		[HMIPropertyAttribute(BrowsableMode.Always, typeof(TMConfiguratorSettings), TMEMConfiguratorSettings.LaneAssignmentCat, "LaneColor", "LaneColor", CategorySettingsType = typeof(TMEMConfiguratorSettings))]
 		public override Color LaneColor
 		{
 			get { return base.LaneColor; }
 			set { base.LaneColor = value; }
 		}
 
-		[HMIPropertyAttribute(BrowsableMode.Normal, typeof(TMConfiguratorSettings), TMEMConfiguratorSettings.LaneAssignmentCat, "BikeLaneColor", "BikeLaneColor", CategorySettingsType = typeof(TMEMConfiguratorSettings))]
+		[HMIPropertyAttribute(BrowsableMode.Always, typeof(TMConfiguratorSettings), TMEMConfiguratorSettings.LaneAssignmentCat, "BikeLaneColor", "BikeLaneColor", CategorySettingsType = typeof(TMEMConfiguratorSettings))]
 		public override Color BikeLaneColor
 		{
 			get { return base.BikeLaneColor; }
@@ -654,31 +654,31 @@ namespace SmartFrame.App.Settings.Module.View
 		#endregion
 
 		#region MLine
-		[HMIPropertyAttribute(BrowsableMode.Normal, typeof(TMEMConfiguratorSettings), MLineColorsCategory, "MLineColorNotAssigned", "MLineColorNotAssigned")]
+		[HMIPropertyAttribute(BrowsableMode.Always, typeof(TMEMConfiguratorSettings), MLineColorsCategory, "MLineColorNotAssigned", "MLineColorNotAssigned")]
 		public Color MLineColorNotAssigned
 		{
 			get { return GetValue(Color.DarkGray, "MLineColorNotAssigned"); }
 			set { SetValue(value, "MLineColorNotAssigned"); }
 		}
-		[HMIPropertyAttribute(BrowsableMode.Normal, typeof(TMEMConfiguratorSettings), MLineColorsCategory, "MLineColorStatistics", "MLineColorStatistics")]
+		[HMIPropertyAttribute(BrowsableMode.Always, typeof(TMEMConfiguratorSettings), MLineColorsCategory, "MLineColorStatistics", "MLineColorStatistics")]
 		public Color MLineColorStatistics
 		{
 			get { return GetValue(Color.Aqua, "MLineColorStatistics"); }
 			set { SetValue(value, "MLineColorStatistics"); }
 		}
-		[HMIPropertyAttribute(BrowsableMode.Normal, typeof(TMEMConfiguratorSettings), MLineColorsCategory, "MLineColorStopbar", "MLineColorStopbar")]
+		[HMIPropertyAttribute(BrowsableMode.Always, typeof(TMEMConfiguratorSettings), MLineColorsCategory, "MLineColorStopbar", "MLineColorStopbar")]
 		public Color MLineColorStopbar
 		{
 			get { return GetValue(Color.Violet, "MLineColorStopbar"); }
 			set { SetValue(value, "MLineColorStopbar"); }
 		}
-		[HMIPropertyAttribute(BrowsableMode.Normal, typeof(TMEMConfiguratorSettings), MLineColorsCategory, "MLineColorAdvanced", "MLineColorAdvanced")]
+		[HMIPropertyAttribute(BrowsableMode.Always, typeof(TMEMConfiguratorSettings), MLineColorsCategory, "MLineColorAdvanced", "MLineColorAdvanced")]
 		public Color MLineColorAdvanced
 		{
 			get { return GetValue(Color.LightSteelBlue, "MLineColorAdvanced"); }
 			set { SetValue(value, "MLineColorAdvanced"); }
 		}
-		[HMIPropertyAttribute(BrowsableMode.Normal, typeof(TMEMConfiguratorSettings), MLineColorsCategory, "MLineColorCombi", "MLineColorCombi")]
+		[HMIPropertyAttribute(BrowsableMode.Always, typeof(TMEMConfiguratorSettings), MLineColorsCategory, "MLineColorCombi", "MLineColorCombi")]
 		public Color MLineColorCombi
 		{
 			get { return GetValue(Color.ForestGreen, "MLineColorCombi"); }
@@ -687,43 +687,43 @@ namespace SmartFrame.App.Settings.Module.View
 		#endregion
 
 		#region Trigger
-		[HMIPropertyAttribute(BrowsableMode.Normal, typeof(TMEMConfiguratorSettings), TriggerColorsCategory, "RelayColorActive", "RelayColorActive")]
+		[HMIPropertyAttribute(BrowsableMode.Always, typeof(TMEMConfiguratorSettings), TriggerColorsCategory, "RelayColorActive", "RelayColorActive")]
 		public Color RelayColorActive
 		{
 			get { return GetValue(Color.OrangeRed, "RelayColorActive"); }
 			set { SetValue(value, "RelayColorActive"); }
 		}
-		[HMIPropertyAttribute(BrowsableMode.Normal, typeof(TMEMConfiguratorSettings), TriggerColorsCategory, "RelayColorNotActive", "RelayColorNotActive")]
+		[HMIPropertyAttribute(BrowsableMode.Always, typeof(TMEMConfiguratorSettings), TriggerColorsCategory, "RelayColorNotActive", "RelayColorNotActive")]
 		public Color RelayColorNotActive
 		{
 			get { return GetValue(Color.YellowGreen, "RelayColorNotActive"); }
 			set { SetValue(value, "RelayColorNotActive"); }
 		}
-		[HMIPropertyAttribute(BrowsableMode.Normal, typeof(TMEMConfiguratorSettings), TriggerColorsCategory, "RelayColorUnknown", "RelayColorUnknown")]
+		[HMIPropertyAttribute(BrowsableMode.Always, typeof(TMEMConfiguratorSettings), TriggerColorsCategory, "RelayColorUnknown", "RelayColorUnknown")]
 		public Color RelayColorUnknown
 		{
 			get { return GetValue(Color.Black, "RelayColorUnknown"); }
 			set { SetValue(value, "RelayColorUnknown"); }
 		}
-		[HMIPropertyAttribute(BrowsableMode.Normal, typeof(TMEMConfiguratorSettings), TriggerColorsCategory, "RelayColorNotAssigned", "RelayColorNotAssigned")]
+		[HMIPropertyAttribute(BrowsableMode.Always, typeof(TMEMConfiguratorSettings), TriggerColorsCategory, "RelayColorNotAssigned", "RelayColorNotAssigned")]
 		public Color RelayColorNotAssigned
 		{
 			get { return GetValue(Color.White, "RelayColorNotAssigned"); }
 			set { SetValue(value, "RelayColorNotAssigned"); }
 		}
-		[HMIPropertyAttribute(BrowsableMode.Normal, typeof(TMEMConfiguratorSettings), TriggerColorsCategory, "QueueLengthLimitColor", "QueueLengthLimitColor")]
+		[HMIPropertyAttribute(BrowsableMode.Always, typeof(TMEMConfiguratorSettings), TriggerColorsCategory, "QueueLengthLimitColor", "QueueLengthLimitColor")]
 		public Color QueueLengthLimitColor
 		{
 			get { return GetValue(Color.Black, "QueueLengthLimitColor"); }
 			set { SetValue(value, "QueueLengthLimitColor"); }
 		}
-		[HMIPropertyAttribute(BrowsableMode.Normal, typeof(TMEMConfiguratorSettings), TriggerColorsCategory, "QueueLengthOKColor", "QueueLengthOKColor")]
+		[HMIPropertyAttribute(BrowsableMode.Always, typeof(TMEMConfiguratorSettings), TriggerColorsCategory, "QueueLengthOKColor", "QueueLengthOKColor")]
 		public Color QueueLengthOKColor
 		{
 			get { return GetValue(Color.Lime, "QueueLengthOKColor"); }
 			set { SetValue(value, "QueueLengthOKColor"); }
 		}
-		[HMIPropertyAttribute(BrowsableMode.Normal, typeof(TMEMConfiguratorSettings), TriggerColorsCategory, "QueueLengthExcessColor", "QueueLengthExcessColor")]
+		[HMIPropertyAttribute(BrowsableMode.Always, typeof(TMEMConfiguratorSettings), TriggerColorsCategory, "QueueLengthExcessColor", "QueueLengthExcessColor")]
 		public Color QueueLengthExcessColor
 		{
 			get { return GetValue(Color.Red, "QueueLengthExcessColor"); }
@@ -733,7 +733,7 @@ namespace SmartFrame.App.Settings.Module.View
 
 		#region Statistics
 
-		[HMIPropertyAttribute(BrowsableMode.Normal, typeof(TMEMConfiguratorSettings), StatisticsCategory, "EnableAutoMissedFramesAcquisition", "EnableAutoMissedFramesAcquisition", TypeConverter = typeof(LocalizedBooleanYesNoConverter))]
+		[HMIPropertyAttribute(BrowsableMode.Always, typeof(TMEMConfiguratorSettings), StatisticsCategory, "EnableAutoMissedFramesAcquisition", "EnableAutoMissedFramesAcquisition", TypeConverter = typeof(LocalizedBooleanYesNoConverter))]
 		public override bool EnableAutoMissedFramesAcquisition
 		{
 			get
@@ -745,7 +745,7 @@ namespace SmartFrame.App.Settings.Module.View
 				base.EnableAutoMissedFramesAcquisition = value;
 			}
 		}
-		[HMIPropertyAttribute(BrowsableMode.Normal, typeof(TMConfiguratorSettings), StatisticsCategory, "EnableAutoTimeSync", "EnableAutoTimeSync")]
+		[HMIPropertyAttribute(BrowsableMode.Always, typeof(TMConfiguratorSettings), StatisticsCategory, "EnableAutoTimeSync", "EnableAutoTimeSync")]
 		public override bool EnableAutoTimeSync
 		{
 			get
@@ -758,7 +758,7 @@ namespace SmartFrame.App.Settings.Module.View
 			}
 		}
 
-		[HMIPropertyAttribute(BrowsableMode.Normal, typeof(TMEMConfiguratorSettings), TMEMConfiguratorSettings.StatisticsCategory, "SRCProperties", "SRCProperties")]
+		[HMIPropertyAttribute(BrowsableMode.Always, typeof(TMEMConfiguratorSettings), TMEMConfiguratorSettings.StatisticsCategory, "SRCProperties", "SRCProperties")]
 		public List<StatisticsRectControlSettings> SRCProperties
 		{
 			get { return GetValue(() => { return new List<StatisticsRectControlSettings>(); }, "SRCProperties"); }
@@ -786,25 +786,25 @@ namespace SmartFrame.App.Settings.Module.View
         #endregion
 
         #region ComHubColors
-        [HMIPropertyAttribute(BrowsableMode.Normal, typeof(TMEMConfiguratorSettings), ComHubColorsCategory, "ColorComHub_1", "ColorComHub_1")]
+        [HMIPropertyAttribute(BrowsableMode.Always, typeof(TMEMConfiguratorSettings), ComHubColorsCategory, "ColorComHub_1", "ColorComHub_1")]
         public Color ColorComHub_1
         {
             get { return GetValue(Color.Blue, "ColorComHub_1"); }
             set { SetValue(value, "ColorComHub_1"); }
         }
-        [HMIPropertyAttribute(BrowsableMode.Normal, typeof(TMEMConfiguratorSettings), ComHubColorsCategory, "ColorComHub_2", "ColorComHub_2")]
+        [HMIPropertyAttribute(BrowsableMode.Always, typeof(TMEMConfiguratorSettings), ComHubColorsCategory, "ColorComHub_2", "ColorComHub_2")]
         public Color ColorComHub_2
         {
             get { return GetValue(Color.Green, "ColorComHub_2"); }
             set { SetValue(value, "ColorComHub_2"); }
         }
-        [HMIPropertyAttribute(BrowsableMode.Normal, typeof(TMEMConfiguratorSettings), ComHubColorsCategory, "ColorComHub_3", "ColorComHub_3")]
+        [HMIPropertyAttribute(BrowsableMode.Always, typeof(TMEMConfiguratorSettings), ComHubColorsCategory, "ColorComHub_3", "ColorComHub_3")]
         public Color ColorComHub_3
         {
             get { return GetValue(Color.Wheat, "ColorComHub_3"); }
             set { SetValue(value, "ColorComHub_3"); }
         }
-        [HMIPropertyAttribute(BrowsableMode.Normal, typeof(TMEMConfiguratorSettings), ComHubColorsCategory, "ColorComHub_4", "ColorComHub_4")]
+        [HMIPropertyAttribute(BrowsableMode.Always, typeof(TMEMConfiguratorSettings), ComHubColorsCategory, "ColorComHub_4", "ColorComHub_4")]
         public Color ColorComHub_4
         {
             get { return GetValue(Color.Turquoise, "ColorComHub_4"); }
@@ -876,7 +876,7 @@ namespace SmartFrame.App.Settings.Module.View
 		#endregion
 
 		#region Target Direction Filter
-		[HMIProperty(BrowsableMode.Normal, typeof(DataRecorderSettings), @"FilterSettings", @"FiltersPerUnit", @"FiltersPerUnit", Editor = typeof(GenericDictionaryEditorNoAdd<UnitType, FilterSettings>),
+		[HMIProperty(BrowsableMode.Always, typeof(DataRecorderSettings), @"FilterSettings", @"FiltersPerUnit", @"FiltersPerUnit", Editor = typeof(GenericDictionaryEditorNoAdd<UnitType, FilterSettings>),
 		CategorySettingsType = typeof(TMEMConfiguratorSettings))]
 		[GenericDictionaryEditor(ValueConverterType = typeof(ExpandableObjectConverter), Title = "Filter Settings", KeyDisplayName = "UnitType", ValueDisplayName = "Filter Settings",
 		KeyAttributeProviderType = typeof(ReadOnlyAttributeProvider))]
@@ -889,7 +889,7 @@ namespace SmartFrame.App.Settings.Module.View
 		#endregion
 
 		#region SensorAdjustment
-		[HMIPropertyAttribute(BrowsableMode.Hidden, typeof(TMEMConfiguratorSettings), ConfigurationCategory, "AnalyzerSettings", "AnalyzerSettings", TypeConverter = typeof(ExpandableObjectConverter))]
+		[HMIPropertyAttribute(BrowsableMode.Never, typeof(TMEMConfiguratorSettings), ConfigurationCategory, "AnalyzerSettings", "AnalyzerSettings", TypeConverter = typeof(ExpandableObjectConverter))]
 		public AnalyzerSettings AnalyzerSettings
 		{
 			get { return GetValue(() => { return new AnalyzerSettings();}, "AnalyzerSettings"); }
@@ -977,8 +977,8 @@ namespace SmartFrame.App.Settings.Module.View
 			return configuration;
 		}
 
-		[HMIProperty(BrowsableMode.DevMode, typeof(TMEMConfiguratorSettings), ConfigurationCategory, "CoverageConfigurations", "CoverageConfigurations", Editor = typeof(GenericDictionaryEditorNoAdd<TISFConfiguration.WorkingMode, CoverageConfigurationSettings>))]
-		[GenericDictionaryEditor(Title = "Coverage Configurations", KeyDisplayName = "Working Mode", ValueDisplayName = "Configuration", DisplayTextFormat = GenericDictionaryEditorAttribute.DisplayTextFormats.KeyBased, ValueConverterType = typeof(ExpandableObjectConverter),
+		[HMIProperty(BrowsableMode.AdvancedOnly, typeof(TMEMConfiguratorSettings), ConfigurationCategory, "CoverageConfigurations", "CoverageConfigurations", Editor = typeof(GenericDictionaryEditorNoAdd<TISFConfiguration.WorkingMode, CoverageConfigurationSettings>))]
+		[GenericDictionaryEditor(Title = "Coverage Configurations", KeyDisplayName = "Working Mode", ValueDisplayName = "Configuration", DisplayTextFormat = GenericDictionaryEditorAttribute.DisplayTextFormats.KeyValue, ValueConverterType = typeof(ExpandableObjectConverter),
 		KeyAttributeProviderType = typeof(Evvaro.Design.ReadOnlyAttributeProvider))]
 		public Dictionary<TISFConfiguration.WorkingMode, CoverageConfigurationSettings> CoverageConfigurations
 		{
@@ -1186,7 +1186,7 @@ namespace SmartFrame.App.Settings.Module.View
 			return activeClasses;
 		}
 
-		[HMIPropertyAttribute(BrowsableMode.DevMode, typeof(TargetDrawSettings), "Object Drawing", "UseAnchorFromSDS", "UseAnchorFromSDS")]
+		[HMIPropertyAttribute(BrowsableMode.AdvancedOnly, typeof(TargetDrawSettings), "Object Drawing", "UseAnchorFromSDS", "UseAnchorFromSDS")]
 		public override bool UseAnchorFromSDS
 		{
 			get
@@ -1195,7 +1195,7 @@ namespace SmartFrame.App.Settings.Module.View
 			}
 		}
 
-		[HMIPropertyAttribute(BrowsableMode.DevMode, typeof(TMEMConfiguratorSettings), "Object Drawing", "ObjectAnchorPerUnit", "ObjectAnchorPerUnit", Editor = typeof(ObjectAnchorEditor), 
+		[HMIPropertyAttribute(BrowsableMode.AdvancedOnly, typeof(TMEMConfiguratorSettings), "Object Drawing", "ObjectAnchorPerUnit", "ObjectAnchorPerUnit", Editor = typeof(ObjectAnchorEditor), 
 			CategorySettingsType = typeof(TargetDrawSettings))]
 		[GenericDictionaryEditor(ValueConverterType = typeof(ExpandableObjectConverter), Title = "Anchor Definitions",KeyDisplayName = "UnitType", DisplayTextFormat=  GenericDictionaryEditorAttribute.DisplayTextFormats.KeyOnly, 
 			ValueDisplayName = "Predefined Anchor", KeyAttributeProviderType = typeof(ReadOnlyAttributeProvider))]
@@ -1238,45 +1238,45 @@ namespace SmartFrame.App.Settings.Module.View
 		#endregion
 
 		#region Hidden overrides
-		[HMIProperty(BrowsableMode.Hidden, typeof(TMConfiguratorSettings), "Misc", "EasyMode", "EasyMode")]
+		[HMIProperty(BrowsableMode.Never, typeof(TMConfiguratorSettings), "Misc", "EasyMode", "EasyMode")]
 		public override bool EasyMode
 		{
 			// This module always runs in easy mode, and the setter forces true.
 			get { return true; }
 			set { base.EasyMode = true; }
 		}
-		[HMIProperty(BrowsableMode.Hidden, typeof(TMConfiguratorSettings), "Misc", "DisplayType", "DisplayType")]
+		[HMIProperty(BrowsableMode.Never, typeof(TMConfiguratorSettings), "Misc", "DisplayType", "DisplayType")]
 		public override DisplayTypes DisplayType
 		{
 			get { return DisplayTypes.BEV; }
 		}
-		[HMIProperty(BrowsableMode.Hidden, typeof(TMConfiguratorSettings), "Misc", "ShowConfiguratorBar", "ShowConfiguratorBar")]
+		[HMIProperty(BrowsableMode.Never, typeof(TMConfiguratorSettings), "Misc", "ShowConfiguratorBar", "ShowConfiguratorBar")]
 		public override bool ShowConfiguratorBar
 		{
 			get { return base.ShowConfiguratorBar; }
 			// The setter forwards the value to EasyMode, not to ShowConfiguratorBar.
 			set { base.EasyMode = value; }
 		}
-		[HMIProperty(BrowsableMode.Hidden, typeof(TMConfiguratorSettings), "Misc", "ShowTMIBTab", "ShowTMIBTab")]
+		[HMIProperty(BrowsableMode.Never, typeof(TMConfiguratorSettings), "Misc", "ShowTMIBTab", "ShowTMIBTab")]
 		public override bool ShowTMIBTab
 		{
 			get { return true; }
 			set { base.ShowTMIBTab = true; }
 		}
-		[HMIPropertyAttribute(BrowsableMode.Hidden, typeof(TargetDrawSettings), "3DBeamCalculation", "SlicePlaneZOffset", "SlicePlaneZOffset")]
+		[HMIPropertyAttribute(BrowsableMode.Never, typeof(TargetDrawSettings), "3DBeamCalculation", "SlicePlaneZOffset", "SlicePlaneZOffset")]
 		public override float SlicePlaneZOffset
 		{
 			get { return 0.5f; }
 			set { base.SlicePlaneZOffset = 0.5f; }
 		}
 		
-		[HMIPropertyAttribute(BrowsableMode.Hidden, typeof(TargetDrawSettings), "3DBeamCalculation", "SlicePlaneCellGridSize", "SlicePlaneCellGridSize")]
+		[HMIPropertyAttribute(BrowsableMode.Never, typeof(TargetDrawSettings), "3DBeamCalculation", "SlicePlaneCellGridSize", "SlicePlaneCellGridSize")]
 		public override float SlicePlaneCellGridSize
 		{
 			get { return 0.5f; }
 			set { base.SlicePlaneCellGridSize = 0.5f; }
 		}
-		[HMIProperty(BrowsableMode.Hidden, typeof(TMConfiguratorSettings), "Misc", "SupportedTrackingGeneration", "SupportedTrackingGeneration")]
+		[HMIProperty(BrowsableMode.Never, typeof(TMConfiguratorSettings), "Misc", "SupportedTrackingGeneration", "SupportedTrackingGeneration")]
 		public override TMConfiguratorSettings.SupportedTrackingGenerations SupportedTrackingGeneration
 		{
 			get { return TMConfiguratorSettings.SupportedTrackingGenerations.V4orAbove; }
@@ -1288,7 +1288,7 @@ namespace SmartFrame.App.Settings.Module.View
 			get { return TMCModes.ET_E1; }
 			set { }
 		}
-		[HMIPropertyAttribute(BrowsableMode.Hidden, typeof(TargetDrawSettings), "Object Drawing", "RotateObjectByVelocityVector", "RotateObjectByVelocityVector")]
+		[HMIPropertyAttribute(BrowsableMode.Never, typeof(TargetDrawSettings), "Object Drawing", "RotateObjectByVelocityVector", "RotateObjectByVelocityVector")]
 		public override bool RotateObjectByVelocityVector
 		{
 			get { return true; }
@@ -1364,25 +1364,25 @@ namespace SmartFrame.App.Settings.Module.View
 			NotifyPropertyChanged("TISFSettings");
 		}
 
-		[HMIPropertyAttribute(BrowsableMode.Hidden, typeof(TargetDrawSettings), "Scaling", "ScalingX", "ScalingX")]
+		[HMIPropertyAttribute(BrowsableMode.Never, typeof(TargetDrawSettings), "Scaling", "ScalingX", "ScalingX")]
 		public override float ScalingX
 		{
 			get { return 1.0f; }
 			set { base.ScalingX = 1.0f; }
 		}
-		[HMIPropertyAttribute(BrowsableMode.Hidden, typeof(TargetDrawSettings), "Scaling", "ScalingY", "ScalingY")]
+		[HMIPropertyAttribute(BrowsableMode.Never, typeof(TargetDrawSettings), "Scaling", "ScalingY", "ScalingY")]
 		public override float ScalingY
 		{
 			get { return 1.0f; }
 			set { base.ScalingY = 1.0f; }
 		}
-		[HMIPropertyAttribute(BrowsableMode.Hidden, typeof(TargetDrawSettings), "Scaling", "ScalingZ", "ScalingZ")]
+		[HMIPropertyAttribute(BrowsableMode.Never, typeof(TargetDrawSettings), "Scaling", "ScalingZ", "ScalingZ")]
 		public override float ScalingZ
 		{
 			get { return 1.0f; }
 			set { base.ScalingZ = 1.0f; }
 		}
-		[HMIPropertyAttribute(BrowsableMode.Hidden, typeof(TargetDrawSettings), "2DFFT", "For2DFFT", "For2DFFT", NotAllowedAppTypes = new SFAppType[] { SFAppType.Maps, SFAppType.ServerApp, SFAppType.DataPro }, CategorySettingsType = typeof(TargetDrawSettings))]
+		[HMIPropertyAttribute(BrowsableMode.Never, typeof(TargetDrawSettings), "2DFFT", "For2DFFT", "For2DFFT", NotAllowedAppTypes = new SFAppType[] { SFAppType.Maps, SFAppType.ServerApp, SFAppType.DataPro }, CategorySettingsType = typeof(TargetDrawSettings))]
 		public override bool For2DFFT
 		{
 			get
@@ -1391,7 +1391,7 @@ namespace SmartFrame.App.Settings.Module.View
 			}
 		}
 
-		[HMIPropertyAttribute(BrowsableMode.Hidden, typeof(TargetDrawSettings), "2DFFT", "AllSpeedBins", "AllSpeedBins", NotAllowedAppTypes = new SFAppType[] { SFAppType.Maps, SFAppType.ServerApp, SFAppType.DataPro }, CategorySettingsType = typeof(TargetDrawSettings))]
+		[HMIPropertyAttribute(BrowsableMode.Never, typeof(TargetDrawSettings), "2DFFT", "AllSpeedBins", "AllSpeedBins", NotAllowedAppTypes = new SFAppType[] { SFAppType.Maps, SFAppType.ServerApp, SFAppType.DataPro }, CategorySettingsType = typeof(TargetDrawSettings))]
 		public override bool AllSpeedBins
 		{
 			get
@@ -1401,26 +1401,26 @@ namespace SmartFrame.App.Settings.Module.View
 		}
         #endregion
 
-        [HMIProperty(BrowsableMode.DevMode, typeof(TMEMConfiguratorSettings), ConfigurationCategory, "EvaluateFinetuning", "EvaluateFinetuning")]
+        [HMIProperty(BrowsableMode.AdvancedOnly, typeof(TMEMConfiguratorSettings), ConfigurationCategory, "EvaluateFinetuning", "EvaluateFinetuning")]
         public bool EvaluateFinetuning
         {
             get { return GetValue(false, "EvaluateFinetuning"); }
             set { SetValue(value, "EvaluateFinetuning"); }
         }
-        [HMIPropertyAttribute(BrowsableMode.DevMode, typeof(TMEMConfiguratorSettings), ConfigurationCategory, "ForceLocalCoordinates", "ForceLocalCoordinates")]
+        [HMIPropertyAttribute(BrowsableMode.AdvancedOnly, typeof(TMEMConfiguratorSettings), ConfigurationCategory, "ForceLocalCoordinates", "ForceLocalCoordinates")]
 		public bool ForceLocalCoordinates
 		{
 			get { return GetValue(() => { return false; }, "ForceLocalCoordinates"); }
 			set { SetValue(value, "ForceLocalCoordinates"); }
 		}
 
-		[HMIProperty(BrowsableMode.Normal, typeof(TMEMConfiguratorSettings), "Misc", "ExpandWizardContent", "ExpandWizardContent")]
+		[HMIProperty(BrowsableMode.Always, typeof(TMEMConfiguratorSettings), "Misc", "ExpandWizardContent", "ExpandWizardContent")]
 		public bool ExpandWizardContent
 		{
 			get { return GetValue(false, "ExpandWizardContent"); }
 			set { SetValue(value, "ExpandWizardContent"); }
 		}
-		[HMIProperty(BrowsableMode.DevMode, typeof(TMEMConfiguratorSettings), "Misc", "Is3DViewAllowed", "Is3DViewAllowed")]
+		[HMIProperty(BrowsableMode.AdvancedOnly, typeof(TMEMConfiguratorSettings), "Misc", "Is3DViewAllowed", "Is3DViewAllowed")]
 		public bool Is3DViewAllowed
 		{
 			get { return GetValue(() => { return false; }, "Is3DViewAllowed"); }
@@ -1579,7 +1579,7 @@ namespace SmartFrame.App.Settings.Module.View
 				List<UnitType> allowedTypes = new List<UnitType>();
 				foreach (UnitType actType in Enum.GetValues(typeof(UnitType)))
 				{
-					if (actType == UnitType.Undefined)
+					if (actType == UnitType.Unknown)
 					{
 						continue;
 					}

@@ -86,7 +86,7 @@ namespace SmartFrame.App.Settings.Module.View
         [GenericDictionaryEditor(Title = "Traffic-Beam Angle Limits",
             KeyDisplayName = "Sensor Type",
             ValueDisplayName = "Angle Limits",
-            DisplayTextFormat = GenericDictionaryEditorAttribute.DisplayTextFormats.ValuesOnly,
+            DisplayTextFormat = GenericDictionaryEditorAttribute.DisplayTextFormats.ValueOnly,
             ValueConverterType = typeof(ExpandableObjectConverter),
             KeyAttributeProviderType = typeof(ReadOnlyAttributeProvider))]
         public Dictionary<SmartFrame.SensorBeamTypes, TrafficAngleLimits> TrafficAngleCoverageLimits

@@ -323,7 +323,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.AutoDetect
             {
                 return
                         base.IsDetectionComplete && // overall device info was detected
-                        DetectedAntenna != SensorBeamTypes.None && // Antenna type was detected
+                        DetectedAntenna != SensorBeamTypes.NONE && // Antenna type was detected
                         (!SensorBeamUtil.VolatileAntennaType(DetectedAntenna) || DetectedFreqBand >= 0) && //FreqBand depending on Sensor type
                         DetectedDBM != 0 && // power class was detected
                         SoftwareInfo.configuration != -1 // Firmware info was successfully queried
@@ -334,7 +334,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.AutoDetect
         public override string GetIncompleteDetectionString(bool withPrefix, bool withBusAndID)
         {
             List<string> toDetect = new List<string>();
-            if (DetectedAntenna == SensorBeamTypes.None || (SensorBeamUtil.VolatileAntennaType(DetectedAntenna) && DetectedFreqBand < 0))
+            if (DetectedAntenna == SensorBeamTypes.NONE || (SensorBeamUtil.VolatileAntennaType(DetectedAntenna) && DetectedFreqBand < 0))
                 toDetect.Add(TMEMConfigurator.Properties.Resources.str_BeamType);
             if (DetectedDBM == 0) toDetect.Add(TMEMConfigurator.Properties.Resources.str_DBM);
             if (SoftwareInfo.configuration == -1) toDetect.Add(TMEMConfigurator.Properties.Resources.str_Configuration);
@@ -494,7 +494,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.AutoDetect
             {
                 DeviceSerial = HWInfos.hwSer;
             }
-            if (HWInfos.beamType != SensorBeamTypes.None)
+            if (HWInfos.beamType != SensorBeamTypes.NONE)
             {
                 // The unit type is applied above this line because the antenna adjustment reads
                 // DetectedUnitType.

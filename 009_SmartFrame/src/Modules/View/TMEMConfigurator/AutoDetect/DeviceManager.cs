@@ -322,7 +322,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.AutoDetect
     {
       // A client ID of 0 carries no identity and is ignored.
       if (ClientID == 0) return;
-      if (!status.HasFlag(ConnectionState.Alive)) return;
+      if (!status.HasFlag(ConnectionState.INITIALIZED)) return;
       var needsCANSpecReinit = false;
       var needsEthernetReinit = false;
       var needsRS485Reinit = false;
@@ -594,7 +594,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.AutoDetect
 
       // return the first client that is alive
       foreach (var connection in allConnections)
-        if (connection.ConnectionStates[0].HasFlag(ConnectionState.Alive))
+        if (connection.ConnectionStates[0].HasFlag(ConnectionState.INITIALIZED))
           return connection as MoxaClient;
       return null;
     }
@@ -606,7 +606,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.AutoDetect
 
       // return the first client that is alive
       foreach (var connection in allConnections)
-        if (connection.ConnectionStates[0].HasFlag(ConnectionState.Alive))
+        if (connection.ConnectionStates[0].HasFlag(ConnectionState.INITIALIZED))
           return connection as RESTClient;
       return null;
     }
@@ -1343,7 +1343,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.AutoDetect
       List<IConnection> list = null;
       if (ConnectionManager.Instance.channelMapping.TryGetValueNotNull(detectedSensor.DetectedBus, out list))
       {
-        var connection = list.FirstOrDefault(a => a is IMoxaClientConnection && a.ConnectionStates[0].HasFlag(ConnectionState.Alive))
+        var connection = list.FirstOrDefault(a => a is IMoxaClientConnection && a.ConnectionStates[0].HasFlag(ConnectionState.INITIALIZED))
           as IMoxaClientConnection;
 
         if (connection != null) return connection;
@@ -1367,7 +1367,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.AutoDetect
       List<IConnection> list = null;
       if (ConnectionManager.Instance.channelMapping.TryGetValueNotNull(detectedSensor.DetectedBus, out list))
       {
-        var connection = list.FirstOrDefault(a => a is ISMSEtherentClientConnection && a.ConnectionStates[0].HasFlag(ConnectionState.Alive))
+        var connection = list.FirstOrDefault(a => a is ISMSEtherentClientConnection && a.ConnectionStates[0].HasFlag(ConnectionState.INITIALIZED))
           as ISMSEtherentClientConnection;
 
         if (connection != null) return connection;

@@ -135,7 +135,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ContextMenus
         {
             // The parent must be set, or this line throws; RectCalc fits the rectangle into the
             // parent's client area.
-            this.Location = RectCalc.getLocation(new Rectangle(locationTemp, this.ClientRectangle.Size), this.Parent.ClientRectangle, RectCalc.RectPos.OutRight);
+            this.Location = RectCalc.getLocation(new Rectangle(locationTemp, this.ClientRectangle.Size), this.Parent.ClientRectangle, RectCalc.RectPos.Right);
             if (isUser)
                 this.lastUserSetLocation = this.Location;
         }

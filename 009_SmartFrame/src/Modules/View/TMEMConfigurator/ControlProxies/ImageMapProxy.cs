@@ -164,7 +164,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
             else if (TextChangedIn == scaleInfo.Distance.Input)
             {
                 double distance = HMIConverter.getDouble(scaleInfo.Distance.Input.Text, scaleInfo.distance);
-                scaleInfo.distance = HMIUnitConverter.convertLengthValue(distance, HMIUnitConverter.distanceConverter.Unit, HMIUnitConverter.LengthUnits.Meter);
+                scaleInfo.distance = HMIUnitConverter.convertLengthValue(distance, HMIUnitConverter.distanceConverter.Unit, HMIUnitConverter.LengthUnits.Metre);
             }
 
             TextChangedIn = null;

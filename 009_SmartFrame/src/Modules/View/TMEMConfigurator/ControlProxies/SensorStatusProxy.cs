@@ -414,7 +414,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
                     continue;
                 if (ClientID == tisf.Sensors[key].ClientID)
                 {
-                    if (status.HasFlag(ConnectionState.Connected))
+                    if (status.HasFlag(ConnectionState.OPEN))
                         sensorStates[key].updateTick(Environment.TickCount + 3000); //3sec timeout
                     sensorStates[key].forceAliveCheck();
                 }
@@ -436,9 +436,9 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
                     else if(status.HasFlag(ConnectionState.Connecting) || status.HasFlag(ConnectionState.Disconnecting))
                         tmibStatus.State = CommunicationState.INITIALIZED;
                     else
-                        tmibStatus.State = status.HasFlag(ConnectionState.Connected) ? CommunicationState.CONNECTED : CommunicationState.DISCONNECTED;
-                    tmibStatus.DataFlowState = status.HasFlag(ConnectionState.Connected) && !status.HasFlag(ConnectionState.DriverNotAvailable) ? DataFlowStateControl.DataFlowControlStates.OK : DataFlowStateControl.DataFlowControlStates.NOT_OK;
-                    if (status.HasFlag(ConnectionState.Connected))
+                        tmibStatus.State = status.HasFlag(ConnectionState.OPEN) ? CommunicationState.CONNECTED : CommunicationState.DISCONNECTED;
+                    tmibStatus.DataFlowState = status.HasFlag(ConnectionState.OPEN) && !status.HasFlag(ConnectionState.DriverNotAvailable) ? DataFlowStateControl.DataFlowControlStates.OK : DataFlowStateControl.DataFlowControlStates.NOT_OK;
+                    if (status.HasFlag(ConnectionState.OPEN))
                         tmibStatus.updateTick(Environment.TickCount);
                     tmibStatus.forceAliveCheck();
                     // Only the first TMIB with a matching serial number is updated.

@@ -157,7 +157,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
                         // RefreshAddCtrl has hidden the add control.
                         if (Master.settings.TISF.TMIBs.Count >= Master.settings.TISFConfiguration.MaxTMIBNumber) return;
 
-                        var type = d.Action == TMIBAddProxy.Action.DROP_MOXA ? UnitType.MOXA : UnitType.TMIB_V3_ETHERNET;
+                        var type = d.Action == TMIBAddProxy.Action.DROP_MOXA ? UnitType.Moxa : UnitType.TMIB_V3_ETHERNET;
 						// A drop of the Ethernet unit type is ignored unless EnableUseTMIBv3 is
 						// set; a MOXA drop is not affected by it.
 						if (UnitType.TMIB_V3_ETHERNET == type && !Master.settings.EnableUseTMIBv3) return;

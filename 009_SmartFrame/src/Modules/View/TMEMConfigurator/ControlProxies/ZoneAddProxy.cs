@@ -62,7 +62,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
             {
                 if (!HMIUnitConverter.isMetricSystem)
                 {
-                    return HMIUnitConverter.convertLengthValue(60, HMIUnitConverter.LengthUnits.m, HMIUnitConverter.LengthUnits.ft);
+                    return HMIUnitConverter.convertLengthValue(60, HMIUnitConverter.LengthUnits.Metre, HMIUnitConverter.LengthUnits.Feet);
                 }
                 else
                 {

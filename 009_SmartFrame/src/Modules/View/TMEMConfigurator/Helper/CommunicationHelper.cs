@@ -810,7 +810,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                             // queued here. The worker's periodic scan also skips it.
                             if (connection?.ConnectionStates?.Any() == true   // initial directly starts connection
                                 && ((connection.ConnectionStates[0] & ConnectionState.Connecting) == 0)
-                                && ((connection.ConnectionStates[0] & ConnectionState.Connected) == 0)
+                                && ((connection.ConnectionStates[0] & ConnectionState.OPEN) == 0)
                                 && !devicesToRestart.ContainsKey(devType))
                                 devicesToRestart.Add(devType, Environment.TickCount);
                         }
@@ -912,7 +912,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                 // The loop also exits once the application state becomes STOP, even without
                 // cancellation.
                 while (connectionWorker != null && !connectionWorker.CancellationPending &&
-                       ModuleManager.Instance.State != ModuleManager.AppState.STOP)
+                       ModuleManager.Instance.State != ModuleManager.AppState.Stopped)
                 {
                     try
                     {
@@ -943,7 +943,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                                                     // counts, except for UDP_ETHERNET and REST, because
                                                     // those stay in Working after startup.
                                                     var isDisconnected = ((((ConnectionState)connection.ConnectionStates[0]).HasFlag(ConnectionState.Disconnecting)) // connection is broken
-                                                        || ((((ConnectionState)connection.ConnectionStates[0]).HasFlag(ConnectionState.Working))  // all UDP Connections AND REST are at first connecting after startup
+                                                        || ((((ConnectionState)connection.ConnectionStates[0]).HasFlag(ConnectionState.EXPECT_DATA))  // all UDP Connections AND REST are at first connecting after startup
                                                             && (type != DeviceType.UDP_ETHERNET && type != DeviceType.REST))  // Note: REST Connection is not connected, if no sensor is available - targets are only updated on connect
                                                         || connection.ConnectionStates[0] == 0);  // initial state after some issues, but no internal breakdown of state machin
                                                     if (isDisconnected) {
@@ -988,7 +988,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                                 }
                             }
                             /*Stop worker if module manager is stopped*/
-                            if (ModuleManager.Instance.State == ModuleManager.AppState.STOP)
+                            if (ModuleManager.Instance.State == ModuleManager.AppState.Stopped)
                                 return;
                             // Connections are updated outside the devicesToRestart lock, so a slow
                             // UpdateConnection never blocks reinitDevice callers. Suspension is
@@ -1091,7 +1091,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
         {
             var connection = getConnectionOfType(device);
             if (connection == null || connection.ConnectionStates.Count == 0)
-                return ConnectionState.Disconnected;
+                return ConnectionState.NONE;
             return connection.ConnectionStates[0];
         }
         public LabelStates calcLabelState(DeviceType device)
@@ -1112,15 +1112,15 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
         {
             if ((state & ConnectionState.ERROR) != 0)
                 return LabelStates.COMMUNICATION_ERROR;
-            if (state == ConnectionState.Disconnected
+            if (state == ConnectionState.NONE
                 || (state & ConnectionState.Disconnecting) != 0
-                || (state & ConnectionState.Connected) == 0
+                || (state & ConnectionState.OPEN) == 0
                 || (state & ConnectionState.Connecting) == 0)
                 return LabelStates.COMMUNICATION_NOMESSAGES;
 
-            if ((state & ConnectionState.Working) != 0)
+            if ((state & ConnectionState.EXPECT_DATA) != 0)
                 return LabelStates.COMMUNICATION_INIT;
-            else if (state.HasFlag(ConnectionState.Suspended))
+            else if (state.HasFlag(ConnectionState.SUSPENDED))
                 return LabelStates.COMMUNICATION_SUSPENDED;
             return LabelStates.OK;
         }
@@ -1162,8 +1162,8 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                 if (connection.ConnectionStates == null || connection.ConnectionStates.Count == 0)
                     continue;
                 var state = connection.ConnectionStates[0];
-                if (state.HasFlag(ConnectionState.Connected)
-                    && !state.HasFlag(ConnectionState.Working)
+                if (state.HasFlag(ConnectionState.OPEN)
+                    && !state.HasFlag(ConnectionState.EXPECT_DATA)
                     && !state.HasFlag(ConnectionState.Disconnecting))
                     return true;
             }
@@ -1481,7 +1481,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                 rs485ComPortBaudrates.Add(new RS485ConnectionSettings.RS485ComPortHelper(COMPort, baudrate, false));
             }
 
-            return new RS485ConnectionSettings(offset, RS485Baudrate, COMPorts, true, RS485ConnectionSettings.RS485DuplexModes.Full, deviceMapping, true, rs485ComPortBaudrates);
+            return new RS485ConnectionSettings(offset, RS485Baudrate, COMPorts, true, RS485ConnectionSettings.RS485DuplexModes.FULL_DUPLEX, deviceMapping, true, rs485ComPortBaudrates);
         }
 
         private ConnectionSettings createEthernetSettings(int offset, NetworkAddress address, uint port, MoxaOnCellConnectionSettings.Modes mode)
@@ -1548,7 +1548,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                     if (tmib.IsServer && devices.Any(a => a.NetworkAddress == tmib.NetworkAddress.ToString() && a.Port == s.Port))
                         return;
                     var server = new MoxaAsServerSettings(tmib.NetworkAddress.ToString(), tmib.IsServer ? s.Port : -1, !tmib.IsServer, s.SensorID, tisf.Bus(s), s.SerialNumberAsUInt32);
-                    server.Mode = tmib.IsComHub ? global::SmartFrame.App.Settings.Module.HW.Modes.TMIBv2Mode : global::SmartFrame.App.Settings.Module.HW.Modes.Server;
+                    server.Mode = tmib.IsComHub ? global::SmartFrame.App.Settings.Module.HW.Modes.TMIBv2Mode : global::SmartFrame.App.Settings.Module.HW.Modes.TMIBMode;
                     server.CANSpecSubType = Unit.CANSpecIfc(s.UnitType);
                     devices.Add(server);
                 }
@@ -1600,7 +1600,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                     settings.Mode = SmartFrame.App.Settings.Module.HW.Modes.TMIBv2Mode;
                     break;
                 default:
-                    settings.Mode = SmartFrame.App.Settings.Module.HW.Modes.Server;
+                    settings.Mode = SmartFrame.App.Settings.Module.HW.Modes.TMIBMode;
                     break;
             }
             settings.CANSpecSubType = Unit.CANSpecIfc(server.UnitType);
@@ -1657,7 +1657,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                 addr = s.NetworkAddress.AsIPAddress.ToString();
             }
             var settings = new MoxaAsServerSettings(addr, port, !s.IsServer, 0, tisf.Bus(s), s.SerialNumberAsUInt32);
-            settings.Mode = global::SmartFrame.App.Settings.Module.HW.Modes.Client;
+            settings.Mode = global::SmartFrame.App.Settings.Module.HW.Modes.UDPMode;
             settings.ClientID = s.ClientID;
             settings.CANSpecSubType = Unit.CANSpecIfc(s.UnitType);
             devices.Add(settings);
@@ -1666,7 +1666,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
         private void addUDPDevice(List<MoxaAsServerSettings> devices, SmartFrame.Modules.View.TMEMConfigurator.TISF.TMIBSettings t)
         {
             var settings = new MoxaAsServerSettings(Unit.SN2ID(t.SerialNumberAsUint, Unit.ClientIDTypes.TMIB), tisf.Bus(t), t.SerialNumberAsUint, string.Empty, 0);
-            settings.Mode = global::SmartFrame.App.Settings.Module.HW.Modes.Client;
+            settings.Mode = global::SmartFrame.App.Settings.Module.HW.Modes.UDPMode;
             settings.CANSpecSubType = Unit.CANSpecIfc(t.UnitType);
             devices.Add(settings);
         }
@@ -1683,7 +1683,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
             if (devices.Any(a => a.Channel == bus))
                 bus = (devices.Count > 0 ? devices.Max(a => a.Channel) + 1 : 1);
             var settings = new MoxaAsServerSettings(server.Address.Addr, (int)server.Port, false, 0, bus, SerialId);
-            settings.Mode = global::SmartFrame.App.Settings.Module.HW.Modes.Client;
+            settings.Mode = global::SmartFrame.App.Settings.Module.HW.Modes.UDPMode;
             settings.ClientID = clientId;
             settings.CANSpecSubType = Unit.CANSpecIfc(server.UnitType);
             devices.Add(settings);

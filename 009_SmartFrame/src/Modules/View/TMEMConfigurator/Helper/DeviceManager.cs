@@ -313,7 +313,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
         private void OnSensorAliveEvent(SmartFrame.App.Forms.Connection.ConnectionState status, UInt32 SerialNumber, int Bus)
         {
             // Only connected events count as detection; other states are ignored here.
-            if (!status.HasFlag(SmartFrame.App.Forms.Connection.ConnectionState.Connected))
+            if (!status.HasFlag(SmartFrame.App.Forms.Connection.ConnectionState.OPEN))
                 return;
 
             var needsCANSpecReinit = false;
@@ -1004,7 +1004,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
         {
             if (SmartFrame.Basic.CollectionHelper.TryGetValueNotNull(SmartFrame.App.Forms.Connection.ConnectionManager.Instance.channelMapping, wrapper.DetectedBus, out var list))
             {
-                var c = list.FirstOrDefault(a => a is SmartFrame.App.Forms.Connection.IMoxaClientConnection && a.ConnectionStates[0].HasFlag(SmartFrame.App.Forms.Connection.ConnectionState.Connected)) as SmartFrame.App.Forms.Connection.IMoxaClientConnection;
+                var c = list.FirstOrDefault(a => a is SmartFrame.App.Forms.Connection.IMoxaClientConnection && a.ConnectionStates[0].HasFlag(SmartFrame.App.Forms.Connection.ConnectionState.OPEN)) as SmartFrame.App.Forms.Connection.IMoxaClientConnection;
                 if (c != null)
                     return c;
 
@@ -1021,7 +1021,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
         {
             if (SmartFrame.Basic.CollectionHelper.TryGetValueNotNull(SmartFrame.App.Forms.Connection.ConnectionManager.Instance.channelMapping, wrapper.DetectedBus, out var list))
             {
-                return list.FirstOrDefault(a => a is SmartFrame.App.Forms.Connection.ISMSEtherentClientConnection && a.ConnectionStates[0].HasFlag(SmartFrame.App.Forms.Connection.ConnectionState.Connected)) as SmartFrame.App.Forms.Connection.ISMSEtherentClientConnection;
+                return list.FirstOrDefault(a => a is SmartFrame.App.Forms.Connection.ISMSEtherentClientConnection && a.ConnectionStates[0].HasFlag(SmartFrame.App.Forms.Connection.ConnectionState.OPEN)) as SmartFrame.App.Forms.Connection.ISMSEtherentClientConnection;
             }
             return null;
         }

@@ -542,7 +542,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
         /// </summary>
         private int key = -1;
 
-        private UnitType unitType = UnitType.UNDEFINED;
+        private UnitType unitType = UnitType.Unknown;
         private string deviceName = string.Empty;
         private NetworkAddress addressCurrent = NetworkAddress.None;
         private NetworkAddress addressNew = NetworkAddress.None;

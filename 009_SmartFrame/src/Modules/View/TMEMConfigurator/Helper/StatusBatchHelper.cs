@@ -1259,7 +1259,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                 // A parameter is added only when the bit with its parameter number is set in the
                 // mask.
                 if (CalcUtil.IsBitSet(mask, p.Parameter))
-                    deviceBatch.AddUATEntry(p.Section, p.Parameter, p.EmptyValue, ReadWriteModes.Read, false);
+                    deviceBatch.AddUATEntry(p.Section, p.Parameter, p.EmptyValue, ReadWriteModes.ReadOnly, false);
             }
             BatchHelper.AddDeviceBatch(deviceBatch);
         }

@@ -109,7 +109,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                 // written as application None only. No other parameters are sent for it, which is
                 // enough to disable it on the device.
                 if ( ts == null || ts.TriggerPointSettings.AssignedToRelay < 0 || PredefinedTriggerApps.QueueLengthMeasurement == ts.TriggerPointSettings.PredefinedTriggerApp && !TMEMControl.CanSetQueueLengthApp(ss.Key))
-                { batch.AddUATEntry(3018, 1, Convert.ToUInt16(TriggerApplications.None), MessageType.Write, (ushort)z, 0, false, 0, (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)DevInfo.UserIfcID.Value); }
+                { batch.AddUATEntry(3018, 1, Convert.ToUInt16(TriggerApplications.None), MessageType.ParameterWrite, (ushort)z, 0, false, 0, (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)DevInfo.UserIfcID.Value); }
                 else
                 {
                     TriggerPointSettings tps = ts.TriggerPointSettings;
@@ -118,28 +118,28 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                     // the zone, not even None. The device keeps whatever it had before.
                     if ( relay < 0 ) { continue; }
                     TriggerApplications mode = getV2App(tps.PredefinedTriggerApp);
-                    batch.AddUATEntry(3018, 1, Convert.ToUInt16(mode), MessageType.Write, (ushort)z, 0, false, 0, (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)DevInfo.UserIfcID.Value);
-                    batch.AddUATEntry(3018, 11, classmapping?.EmbeddedMap(Convert.ToUInt16(TriggerPointSettings.GetClassesBits(tps.GetObjectClassAndTriggerAppBits()))) ?? 0, MessageType.Write, (ushort)z, 0, false, 0, (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)DevInfo.UserIfcID.Value);
-                    batch.AddUATEntry(3018, 2, Convert.ToUInt16(relay), MessageType.Write, (ushort)z, 0, false, 0, (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)DevInfo.UserIfcID.Value);
+                    batch.AddUATEntry(3018, 1, Convert.ToUInt16(mode), MessageType.ParameterWrite, (ushort)z, 0, false, 0, (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)DevInfo.UserIfcID.Value);
+                    batch.AddUATEntry(3018, 11, classmapping?.EmbeddedMap(Convert.ToUInt16(TriggerPointSettings.GetClassesBits(tps.GetObjectClassAndTriggerAppBits()))) ?? 0, MessageType.ParameterWrite, (ushort)z, 0, false, 0, (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)DevInfo.UserIfcID.Value);
+                    batch.AddUATEntry(3018, 2, Convert.ToUInt16(relay), MessageType.ParameterWrite, (ushort)z, 0, false, 0, (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)DevInfo.UserIfcID.Value);
                     if ( tps.isCustomOrETA )
                     {
-                        batch.AddUATEntry(3018, 7, tps.TimeOffsetMin, MessageType.Write, (ushort)z, 0, false, 0, (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)DevInfo.UserIfcID.Value);
-                        batch.AddUATEntry(3018, 8, tps.TimeOffsetMax, MessageType.Write, (ushort)z, 0, false, 0, (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)DevInfo.UserIfcID.Value);
+                        batch.AddUATEntry(3018, 7, tps.TimeOffsetMin, MessageType.ParameterWrite, (ushort)z, 0, false, 0, (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)DevInfo.UserIfcID.Value);
+                        batch.AddUATEntry(3018, 8, tps.TimeOffsetMax, MessageType.ParameterWrite, (ushort)z, 0, false, 0, (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)DevInfo.UserIfcID.Value);
 
                         // The first node of the zone is the reference point. On read-back,
                         // RangeOffsetMin is recovered from where this point lies along the zone.
                         Point pointref = zs.getNodes(tisf, Master.settings.TISFConfiguration)[0];
                         if ( t != null ) { pointref = t.TargetToOrg(pointref); }
-                        batch.AddUATEntry(3018, 5, pointref.X, MessageType.Write, (ushort)z, 0, false, 0, (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)DevInfo.UserIfcID.Value);
-                        batch.AddUATEntry(3018, 6, pointref.Y, MessageType.Write, (ushort)z, 0, false, 0, (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)DevInfo.UserIfcID.Value);
+                        batch.AddUATEntry(3018, 5, pointref.X, MessageType.ParameterWrite, (ushort)z, 0, false, 0, (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)DevInfo.UserIfcID.Value);
+                        batch.AddUATEntry(3018, 6, pointref.Y, MessageType.ParameterWrite, (ushort)z, 0, false, 0, (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)DevInfo.UserIfcID.Value);
                     }
                     // Parameter 10 is shared. For queue length it holds QueueMaxSpeed unconverted,
                     // and for every other app it holds SpeedMax in m/s. The read path checks the
                     // app before interpreting it.
                     if (PredefinedTriggerApps.QueueLengthMeasurement == tps.PredefinedTriggerApp)
                     {
-                        batch.AddUATEntry(3018, 20, ts.TriggerPointSettings.QueueMinLength, MessageType.Write, (ushort) z, 0, false, 0, (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)DevInfo.UserIfcID.Value);
-                        batch.AddUATEntry(3018, 10, tps.QueueMaxSpeed, MessageType.Write, (ushort) z, 0, false, 0, (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)DevInfo.UserIfcID.Value);
+                        batch.AddUATEntry(3018, 20, ts.TriggerPointSettings.QueueMinLength, MessageType.ParameterWrite, (ushort) z, 0, false, 0, (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)DevInfo.UserIfcID.Value);
+                        batch.AddUATEntry(3018, 10, tps.QueueMaxSpeed, MessageType.ParameterWrite, (ushort) z, 0, false, 0, (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)DevInfo.UserIfcID.Value);
                     }
                     else
                     {
@@ -148,24 +148,24 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                         // received.
                         if (PredefinedTriggerApps.WrongDirection == tps.PredefinedTriggerApp)
                         {
-                            batch.AddUATEntry(3018, 18, tps.WDMinMileage, MessageType.Write, (ushort) z, 0, false, 0, (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)DevInfo.UserIfcID.Value);
-                            batch.AddUATEntry(3018, 19, tps.WDMaxHeadingDifference, MessageType.Write, (ushort) z, 0, false, 0, (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)DevInfo.UserIfcID.Value);
+                            batch.AddUATEntry(3018, 18, tps.WDMinMileage, MessageType.ParameterWrite, (ushort) z, 0, false, 0, (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)DevInfo.UserIfcID.Value);
+                            batch.AddUATEntry(3018, 19, tps.WDMaxHeadingDifference, MessageType.ParameterWrite, (ushort) z, 0, false, 0, (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)DevInfo.UserIfcID.Value);
                         }
                         // UI speeds are km/h and the device takes m/s. For example, 50 km/h is
                         // sent as about 13.89.
-                        batch.AddUATEntry(3018, 9, tps.SpeedMin/3.6f, MessageType.Write, (ushort)z, 0, false, 0, (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)DevInfo.UserIfcID.Value);
-                        batch.AddUATEntry(3018, 10, tps.SpeedMax/3.6f, MessageType.Write, (ushort)z, 0, false, 0, (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)DevInfo.UserIfcID.Value);
+                        batch.AddUATEntry(3018, 9, tps.SpeedMin/3.6f, MessageType.ParameterWrite, (ushort)z, 0, false, 0, (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)DevInfo.UserIfcID.Value);
+                        batch.AddUATEntry(3018, 10, tps.SpeedMax/3.6f, MessageType.ParameterWrite, (ushort)z, 0, false, 0, (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)DevInfo.UserIfcID.Value);
                     }
 
 
                     // The device takes only a flag: any curve type other than OnOff is sent as 1
                     // and read back as PulseFunction.
-                    batch.AddUATEntry(3018, 14, (ts.RelayPulseSettings.PulseCurveType != RelayPulseSettings.PulseCurveTypes.HoldingPulse) ? 1 : 0, MessageType.Write, (ushort)z, 0, false, 0, (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)DevInfo.UserIfcID.Value);
+                    batch.AddUATEntry(3018, 14, (ts.RelayPulseSettings.PulseCurveType != RelayPulseSettings.PulseCurveTypes.HoldingPulse) ? 1 : 0, MessageType.ParameterWrite, (ushort)z, 0, false, 0, (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)DevInfo.UserIfcID.Value);
                     // Seconds become whole milliseconds, floored. For example, 0.25 s is sent as
                     // 250, and anything below 0.001 s is sent as 0.
-                    batch.AddUATEntry(3018, 17, Convert.ToInt32(Math.Floor(ts.RelayPulseSettings.Delay * 1000)), MessageType.Write, (ushort)z, 0, false, 0, (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)DevInfo.UserIfcID.Value);
-                    batch.AddUATEntry(3018, 15, Convert.ToInt32(Math.Floor(ts.RelayPulseSettings.PulseDuration * 1000)), MessageType.Write, (ushort)z, 0, false, 0, (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)DevInfo.UserIfcID.Value);
-                    batch.AddUATEntry(3018, 16, Convert.ToInt32(Math.Floor(ts.RelayPulseSettings.Extension * 1000)), MessageType.Write, (ushort)z, 0, false, 0, (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)DevInfo.UserIfcID.Value);
+                    batch.AddUATEntry(3018, 17, Convert.ToInt32(Math.Floor(ts.RelayPulseSettings.Delay * 1000)), MessageType.ParameterWrite, (ushort)z, 0, false, 0, (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)DevInfo.UserIfcID.Value);
+                    batch.AddUATEntry(3018, 15, Convert.ToInt32(Math.Floor(ts.RelayPulseSettings.PulseDuration * 1000)), MessageType.ParameterWrite, (ushort)z, 0, false, 0, (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)DevInfo.UserIfcID.Value);
+                    batch.AddUATEntry(3018, 16, Convert.ToInt32(Math.Floor(ts.RelayPulseSettings.Extension * 1000)), MessageType.ParameterWrite, (ushort)z, 0, false, 0, (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)DevInfo.UserIfcID.Value);
                 }
             }
             BatchHelper.AddDeviceBatch(batch);
@@ -196,27 +196,27 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
             for (int z = 0; z < scd.ZoneSettings.Count; z++)
             {
                 ZoneSettings zs = scd.ZoneSettings[z] as ZoneSettings; if (zs == null) { continue; }
-                batch.AddUATEntry(3018, 1, 0, MessageType.Read, (ushort)z, 0, false, 0, (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)DevInfo.UserIfcID.Value);
-                batch.AddUATEntry(3018, 11, 0, MessageType.Read, (ushort)z, 0, false, 0, (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)DevInfo.UserIfcID.Value);
-                batch.AddUATEntry(3018, 2, 0, MessageType.Read, (ushort)z, 0, false, 0, (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)DevInfo.UserIfcID.Value);
-                batch.AddUATEntry(3018, 9, 0f, MessageType.Read, (ushort)z, 0, false, 0, (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)DevInfo.UserIfcID.Value);
-                batch.AddUATEntry(3018, 10, 0f, MessageType.Read, (ushort)z, 0, false, 0, (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)DevInfo.UserIfcID.Value);
-                batch.AddUATEntry(3018, 18, 0f, MessageType.Read, (ushort)z, 0, false, 0, (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)DevInfo.UserIfcID.Value);
-                batch.AddUATEntry(3018, 19, 0f, MessageType.Read, (ushort)z, 0, false, 0, (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)DevInfo.UserIfcID.Value);
-                batch.AddUATEntry(3018, 7, 0f, MessageType.Read, (ushort)z, 0, false, 0, (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)DevInfo.UserIfcID.Value);
-                batch.AddUATEntry(3018, 8, 0f, MessageType.Read, (ushort)z, 0, false, 0, (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)DevInfo.UserIfcID.Value);
-                batch.AddUATEntry(3018, 5, 0f, MessageType.Read, (ushort)z, 0, false, 0, (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)DevInfo.UserIfcID.Value);
-                batch.AddUATEntry(3018, 6, 0f, MessageType.Read, (ushort)z, 0, false, 0, (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)DevInfo.UserIfcID.Value);
-                batch.AddUATEntry(3018, 14, 0, MessageType.Read, (ushort)z, 0, false, 0, (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)DevInfo.UserIfcID.Value);
-                batch.AddUATEntry(3018, 17, 0, MessageType.Read, (ushort)z, 0, false, 0, (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)DevInfo.UserIfcID.Value);
-                batch.AddUATEntry(3018, 15, 0, MessageType.Read, (ushort)z, 0, false, 0, (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)DevInfo.UserIfcID.Value);
-                batch.AddUATEntry(3018, 16, 0, MessageType.Read, (ushort)z, 0, false, 0, (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)DevInfo.UserIfcID.Value);
+                batch.AddUATEntry(3018, 1, 0, MessageType.ParameterRead, (ushort)z, 0, false, 0, (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)DevInfo.UserIfcID.Value);
+                batch.AddUATEntry(3018, 11, 0, MessageType.ParameterRead, (ushort)z, 0, false, 0, (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)DevInfo.UserIfcID.Value);
+                batch.AddUATEntry(3018, 2, 0, MessageType.ParameterRead, (ushort)z, 0, false, 0, (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)DevInfo.UserIfcID.Value);
+                batch.AddUATEntry(3018, 9, 0f, MessageType.ParameterRead, (ushort)z, 0, false, 0, (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)DevInfo.UserIfcID.Value);
+                batch.AddUATEntry(3018, 10, 0f, MessageType.ParameterRead, (ushort)z, 0, false, 0, (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)DevInfo.UserIfcID.Value);
+                batch.AddUATEntry(3018, 18, 0f, MessageType.ParameterRead, (ushort)z, 0, false, 0, (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)DevInfo.UserIfcID.Value);
+                batch.AddUATEntry(3018, 19, 0f, MessageType.ParameterRead, (ushort)z, 0, false, 0, (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)DevInfo.UserIfcID.Value);
+                batch.AddUATEntry(3018, 7, 0f, MessageType.ParameterRead, (ushort)z, 0, false, 0, (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)DevInfo.UserIfcID.Value);
+                batch.AddUATEntry(3018, 8, 0f, MessageType.ParameterRead, (ushort)z, 0, false, 0, (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)DevInfo.UserIfcID.Value);
+                batch.AddUATEntry(3018, 5, 0f, MessageType.ParameterRead, (ushort)z, 0, false, 0, (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)DevInfo.UserIfcID.Value);
+                batch.AddUATEntry(3018, 6, 0f, MessageType.ParameterRead, (ushort)z, 0, false, 0, (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)DevInfo.UserIfcID.Value);
+                batch.AddUATEntry(3018, 14, 0, MessageType.ParameterRead, (ushort)z, 0, false, 0, (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)DevInfo.UserIfcID.Value);
+                batch.AddUATEntry(3018, 17, 0, MessageType.ParameterRead, (ushort)z, 0, false, 0, (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)DevInfo.UserIfcID.Value);
+                batch.AddUATEntry(3018, 15, 0, MessageType.ParameterRead, (ushort)z, 0, false, 0, (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)DevInfo.UserIfcID.Value);
+                batch.AddUATEntry(3018, 16, 0, MessageType.ParameterRead, (ushort)z, 0, false, 0, (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)DevInfo.UserIfcID.Value);
                 // Parameter 20 exists only on sensors that can run queue length. It is requested
                 // only there, and it is declared optional so that a missing answer for it is
                 // tolerated.
                 if (TMEMControl.CanSetQueueLengthApp(ss.Key))
                 {
-                    batch.AddUATEntry ( 3018, 20, 0f, MessageType.Read, (ushort) z, 0, false, 0, (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)DevInfo.UserIfcID.Value );
+                    batch.AddUATEntry ( 3018, 20, 0f, MessageType.ParameterRead, (ushort) z, 0, false, 0, (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)DevInfo.UserIfcID.Value );
                 }
             }
 

@@ -137,7 +137,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
 				UnitType.C2A == SWInfo.UnitType ||
 				UnitType.V3C == SWInfo.UnitType ||
 				UnitType.C201U == SWInfo.UnitType ||
-				CommunicationType.Ethernet != SWInfo.CommunicationType )
+				CommunicationType.ETHERNET != SWInfo.CommunicationType )
 				return;
 
 			// With static IP mapping active, the aux stream targets are not sent at all.
@@ -181,8 +181,8 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
 				// The PORT parameter is requested only when a client ID exists. The GetValues step
 				// applies the same condition, so both sides stay in step.
 				if ( cliendID != 0 )
-					this.BatchHelper.AddUATToBatch( SWInfo.BusNr, SWInfo.DeviceID, cmd, i, 0, MessageType.Get, PORT, 0, SWInfo, ver, ifcID );
-				this.BatchHelper.AddUATToBatch( SWInfo.BusNr, SWInfo.DeviceID, cmd, i, 0, MessageType.Get, TARGET, 0, SWInfo, ver, ifcID );
+					this.BatchHelper.AddUATToBatch( SWInfo.BusNr, SWInfo.DeviceID, cmd, i, 0, MessageType.Status, PORT, 0, SWInfo, ver, ifcID );
+				this.BatchHelper.AddUATToBatch( SWInfo.BusNr, SWInfo.DeviceID, cmd, i, 0, MessageType.Status, TARGET, 0, SWInfo, ver, ifcID );
 			}
 		}
 		#endregion
@@ -464,13 +464,13 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
 			{
 				// These reads mirror the V8 write layout: 231 is the address and 232 the port. 220
 				// and 2026 are read only when a target device ID is supported.
-				BatchHelper.AddUATToBatch( bus, deviceID, 2000, 231, 0, MessageType.Get, SWInfo, 0, SMSInterfaceUtils.InterfaceID.V8 );
-				BatchHelper.AddUATToBatch( bus, deviceID, 2000, 232, 0, MessageType.Get, SWInfo, 0, SMSInterfaceUtils.InterfaceID.V8 );
+				BatchHelper.AddUATToBatch( bus, deviceID, 2000, 231, 0, MessageType.Status, SWInfo, 0, SMSInterfaceUtils.InterfaceID.V8 );
+				BatchHelper.AddUATToBatch( bus, deviceID, 2000, 232, 0, MessageType.Status, SWInfo, 0, SMSInterfaceUtils.InterfaceID.V8 );
 				if ( needsTargetDeviceID( SWInfo ) )
 				{
-					BatchHelper.AddUATToBatch( bus, deviceID, 2000, 220, 0, MessageType.Get, SWInfo, 0, SMSInterfaceUtils.InterfaceID.V8 );
-					BatchHelper.AddUATToBatch( bus, deviceID, 2026, 1, 0, MessageType.Get, SWInfo, 801, SMSInterfaceUtils.InterfaceID.V8 );
-					BatchHelper.AddUATToBatch( bus, deviceID, 2026, 2, 0, MessageType.Get, SWInfo, 801, SMSInterfaceUtils.InterfaceID.V8 );
+					BatchHelper.AddUATToBatch( bus, deviceID, 2000, 220, 0, MessageType.Status, SWInfo, 0, SMSInterfaceUtils.InterfaceID.V8 );
+					BatchHelper.AddUATToBatch( bus, deviceID, 2026, 1, 0, MessageType.Status, SWInfo, 801, SMSInterfaceUtils.InterfaceID.V8 );
+					BatchHelper.AddUATToBatch( bus, deviceID, 2026, 2, 0, MessageType.Status, SWInfo, 801, SMSInterfaceUtils.InterfaceID.V8 );
 				}
 			}
 		}
@@ -484,10 +484,10 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
 				version = 200;
 				interfaceID = SMSInterfaceUtils.InterfaceID.Generic;
 			}
-			BatchHelper.AddUATToBatch( bus, deviceID, 2021, 0, 0, MessageType.Get, SWInfo, version, interfaceID );
-			BatchHelper.AddUATToBatch( bus, deviceID, 2021, 1, 0, MessageType.Get, SWInfo, version, interfaceID );
-			BatchHelper.AddUATToBatch( bus, deviceID, 2021, 2, 0, MessageType.Get, SWInfo, version, interfaceID );
-			BatchHelper.AddUATToBatch( bus, deviceID, 2021, 3, 0, MessageType.Get, SWInfo, version, interfaceID );
+			BatchHelper.AddUATToBatch( bus, deviceID, 2021, 0, 0, MessageType.Status, SWInfo, version, interfaceID );
+			BatchHelper.AddUATToBatch( bus, deviceID, 2021, 1, 0, MessageType.Status, SWInfo, version, interfaceID );
+			BatchHelper.AddUATToBatch( bus, deviceID, 2021, 2, 0, MessageType.Status, SWInfo, version, interfaceID );
+			BatchHelper.AddUATToBatch( bus, deviceID, 2021, 3, 0, MessageType.Status, SWInfo, version, interfaceID );
 		}
 		private void createLoadEthernetBatchRR_12v601_A4_Fill( IDeviceSWInfo SWInfo, int bus, int deviceID )
 		{
@@ -508,7 +508,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
 
 			// Only index 16 is added on top of the 0..3 address reads; mask, broadcast and gateway
 			// are not read back.
-			BatchHelper.AddUATToBatch( bus, deviceID, 2021, 16, 0, MessageType.Get, SWInfo, version, interfaceID );
+			BatchHelper.AddUATToBatch( bus, deviceID, 2021, 16, 0, MessageType.Status, SWInfo, version, interfaceID );
 		}
 		#endregion
 

@@ -310,7 +310,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                         // and its firmware version read.
                         if (checkNewIPCameras((CameraEthernetWrapper)w) != String.Empty)
                         {
-                            ErrorManager.Error(camWrapper.Settings.HMIName + " : Camera found - " + camWrapper.NetworkAddressNew.Addr, SwitchLevel.INFO);
+                            ErrorManager.Error(camWrapper.Settings.HMIName + " : Camera found - " + camWrapper.NetworkAddressNew.Addr, SwitchLevel.Info);
 
                             camWrapper.Settings.NetworkAddress = new NetworkAddress(camWrapper.NetworkAddressNew.Addr);
                             camWrapper.NetworkAddressCurrent = new NetworkAddress(camWrapper.NetworkAddressNew.Addr);
@@ -424,7 +424,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
 
         private static void writeLog(string logMessage)
         {
-            LogFileManager.Instance.WriteToLogFile(logMessage, SwitchLevel.INFO);
+            LogFileManager.Instance.WriteToLogFile(logMessage, SwitchLevel.Info);
         }
 
         #endregion
@@ -465,7 +465,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
             {
                 String msg = String.Format(Properties.Resources.err_InvalidTargetIP,
                         newEthernetAddres, wrapper.DeviceName);
-                LogFileManager.Instance.WriteToLogFile(msg, SwitchLevel.WARNING);
+                LogFileManager.Instance.WriteToLogFile(msg, SwitchLevel.Warning);
                 return null;
             }
 
@@ -479,7 +479,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                 //not in the range, fail the operation
                 String msg = String.Format(Properties.Resources.err_InvalidSourceIPInSubnet,
                     wrapper.NetworkAddressNew, ges.TargetNetworkAddressNew.AsIPAddress, wrapper.DeviceName);
-                LogFileManager.Instance.WriteToLogFile(msg, SwitchLevel.WARNING);
+                LogFileManager.Instance.WriteToLogFile(msg, SwitchLevel.Warning);
                 return null;
             }
             return source;

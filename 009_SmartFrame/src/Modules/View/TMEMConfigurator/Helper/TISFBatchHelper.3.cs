@@ -25,7 +25,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper {
             if(null != currentDevice) {
                // UserIfcID falls back to Unknown when it is not defined, so such devices reach the
                // default branch and are skipped.
-               switch(currentDevice.UserIfcID.IsDefined ? (InterfaceID)currentDevice.UserIfcID.Value : InterfaceID.Unknown) {
+               switch(currentDevice.UserIfcID.IsDefined ? (InterfaceID)currentDevice.UserIfcID.Value : InterfaceID.ifcUndefined) {
                   case InterfaceID.SMUUserIfcType:
                      // SMU devices below version 600 are skipped; the command needs version 600 of
                      // that interface.
@@ -255,7 +255,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper {
 
           // Writes the new baud rate to the parameter the read path uses, so reading after the
           // batch returns the device's answer to this write.
-          this.BatchHelper.AddUATToBatch(bus, sensorid, 2000, 13, baudrate, SmartFrame.Modules.View.SMSCommand.MessageType.Write, currentDevice, tmVersion, (InterfaceID)currentDevice.UserIfcID.Value);
+          this.BatchHelper.AddUATToBatch(bus, sensorid, 2000, 13, baudrate, SmartFrame.Modules.View.SMSCommand.MessageType.ParameterWrite, currentDevice, tmVersion, (InterfaceID)currentDevice.UserIfcID.Value);
       }
 
       public int changeSensorRS485Interface_GetValues(int sKey) 
@@ -583,13 +583,13 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper {
          // An inactive slot is written as ID 0, IP 0 and port 0, which the read path turns back
          // into MapActive = false.
          if(s.StaticIPMapping[mapNb].MapActive) {
-            BatchHelper.AddUATToBatch(SWInfo.BusNr, SWInfo.DeviceID, 2026, 0, s.StaticIPMapping[mapNb].TargetClientID, SmartFrame.Modules.View.SMSCommand.MessageType.Write, mapNb, 0, SWInfo, tmVersion, ifc);
-            BatchHelper.AddUATToBatch(SWInfo.BusNr, SWInfo.DeviceID, 2026, 1, NetworkUtil.IPToUInt(s.StaticIPMapping[mapNb].TargetIPAddress), SmartFrame.Modules.View.SMSCommand.MessageType.Write, mapNb, 0, SWInfo, tmVersion, ifc);
-            BatchHelper.AddUATToBatch(SWInfo.BusNr, SWInfo.DeviceID, 2026, 2, s.StaticIPMapping[mapNb].TargetPort, SmartFrame.Modules.View.SMSCommand.MessageType.Write, mapNb, 0, SWInfo, tmVersion, ifc);
+            BatchHelper.AddUATToBatch(SWInfo.BusNr, SWInfo.DeviceID, 2026, 0, s.StaticIPMapping[mapNb].TargetClientID, SmartFrame.Modules.View.SMSCommand.MessageType.ParameterWrite, mapNb, 0, SWInfo, tmVersion, ifc);
+            BatchHelper.AddUATToBatch(SWInfo.BusNr, SWInfo.DeviceID, 2026, 1, NetworkUtil.IPToUInt(s.StaticIPMapping[mapNb].TargetIPAddress), SmartFrame.Modules.View.SMSCommand.MessageType.ParameterWrite, mapNb, 0, SWInfo, tmVersion, ifc);
+            BatchHelper.AddUATToBatch(SWInfo.BusNr, SWInfo.DeviceID, 2026, 2, s.StaticIPMapping[mapNb].TargetPort, SmartFrame.Modules.View.SMSCommand.MessageType.ParameterWrite, mapNb, 0, SWInfo, tmVersion, ifc);
          } else {
-            BatchHelper.AddUATToBatch(SWInfo.BusNr, SWInfo.DeviceID, 2026, 0, 0, SmartFrame.Modules.View.SMSCommand.MessageType.Write, mapNb, 0, SWInfo, tmVersion, ifc);
-            BatchHelper.AddUATToBatch(SWInfo.BusNr, SWInfo.DeviceID, 2026, 1, 0, SmartFrame.Modules.View.SMSCommand.MessageType.Write, mapNb, 0, SWInfo, tmVersion, ifc);
-            BatchHelper.AddUATToBatch(SWInfo.BusNr, SWInfo.DeviceID, 2026, 2, 0, SmartFrame.Modules.View.SMSCommand.MessageType.Write, mapNb, 0, SWInfo, tmVersion, ifc);
+            BatchHelper.AddUATToBatch(SWInfo.BusNr, SWInfo.DeviceID, 2026, 0, 0, SmartFrame.Modules.View.SMSCommand.MessageType.ParameterWrite, mapNb, 0, SWInfo, tmVersion, ifc);
+            BatchHelper.AddUATToBatch(SWInfo.BusNr, SWInfo.DeviceID, 2026, 1, 0, SmartFrame.Modules.View.SMSCommand.MessageType.ParameterWrite, mapNb, 0, SWInfo, tmVersion, ifc);
+            BatchHelper.AddUATToBatch(SWInfo.BusNr, SWInfo.DeviceID, 2026, 2, 0, SmartFrame.Modules.View.SMSCommand.MessageType.ParameterWrite, mapNb, 0, SWInfo, tmVersion, ifc);
          }
 
 
@@ -599,7 +599,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper {
       private void SendStaticIPMapActivation(IDeviceSWInfo swInfo, SensorSettings s, bool activationVal = true) {
 
          if(GetFeatureInterface(swInfo, out var tmVersion, out var ifc)) {
-            BatchHelper.AddUATToBatch(swInfo.BusNr, swInfo.DeviceID, 2000, 390, (activationVal ? 1 : 0), SmartFrame.Modules.View.SMSCommand.MessageType.Write, 0, 0, swInfo, tmVersion, ifc);
+            BatchHelper.AddUATToBatch(swInfo.BusNr, swInfo.DeviceID, 2000, 390, (activationVal ? 1 : 0), SmartFrame.Modules.View.SMSCommand.MessageType.ParameterWrite, 0, 0, swInfo, tmVersion, ifc);
          }
       }
       #endregion

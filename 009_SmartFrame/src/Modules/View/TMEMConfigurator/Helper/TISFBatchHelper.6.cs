@@ -59,15 +59,15 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                 }
 
                 // Zone angefordert...
-                batch.AddUATEntry(3018, 4, 0f, MessageType.Get, (ushort)j, 0,
+                batch.AddUATEntry(3018, 4, 0f, MessageType.Status, (ushort)j, 0,
                     false, 0, (InterfaceID)((IVersionDevice)swInfo).UserIfcID.Value);
 
                 // Punkte der Zonen anfordern...
                 for (int i = 0; i < maxNumberPoints; i++)
                 {
-                    batch.AddUATEntry(3019, 0, 0f, MessageType.Get, (ushort)j, (ushort)i,
+                    batch.AddUATEntry(3019, 0, 0f, MessageType.Status, (ushort)j, (ushort)i,
                         false, 0, (InterfaceID)((IVersionDevice)swInfo).UserIfcID.Value);
-                    batch.AddUATEntry(3019, 1, 0f, MessageType.Get, (ushort)j, (ushort)i,
+                    batch.AddUATEntry(3019, 1, 0f, MessageType.Status, (ushort)j, (ushort)i,
                         false, 0, (InterfaceID)((IVersionDevice)swInfo).UserIfcID.Value);
                 }
 
@@ -268,7 +268,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
 
             BatchHelper.AddUATToBatch(
                     bus, key, 303,
-                    0, 0, MessageType.Get,
+                    0, 0, MessageType.Status,
                     0, 0, swInfo,
                     fromVersion: 0,
                     ifcID: (InterfaceID)((IVersionDevice)swInfo).UserIfcID.Value);
@@ -277,11 +277,11 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
             for (int i = 0; i < psStatus.MaxNumber; i++)
             {
                 // Settings are requested only for polygons the sensor reports as defined.
-                if (psStatus.Status[i] != PolygonStatusType.NotConfigured)
+                if (psStatus.Status[i] != PolygonStatusType.Inactive)
                 {
                     BatchHelper.AddUATToBatch(
                         bus, key, 304,
-                        0, 0, MessageType.Get,
+                        0, 0, MessageType.Status,
                         (ushort)i, 0, swInfo,
                         fromVersion: 0, ifcID: (InterfaceID)((IVersionDevice)swInfo).UserIfcID.Value);
                 }
@@ -336,7 +336,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
 
                 // Undefined polygons stay as empty placeholders with no points. GetValues skips
                 // them and they are removed at the end.
-                if (i >= psStatus.Status.Count || psStatus.Status[i] == PolygonStatusType.NotConfigured)
+                if (i >= psStatus.Status.Count || psStatus.Status[i] == PolygonStatusType.Inactive)
                     continue;
 
                 // Anzahl der Punkte anfordern
@@ -354,42 +354,42 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
 
                 BatchHelper.AddUATToBatch(
                     bus, key, 304,
-                    1, 0, MessageType.Get,
+                    1, 0, MessageType.Status,
                     (ushort)i, 0, swInfo,
                     fromVersion: 0, ifcID: (InterfaceID)((IVersionDevice)swInfo).UserIfcID.Value);
 
                 BatchHelper.AddUATToBatch(
                     bus, key, 304,
-                    2, 0f, MessageType.Get,
+                    2, 0f, MessageType.Status,
                     (ushort)i, 0, swInfo,
                     fromVersion: 0, ifcID: (InterfaceID)((IVersionDevice)swInfo).UserIfcID.Value);
 
                 BatchHelper.AddUATToBatch(
                     bus, key, 304,
-                    3, 0f, MessageType.Get,
+                    3, 0f, MessageType.Status,
                     (ushort)i, 0, swInfo,
                     fromVersion: 0, ifcID: (InterfaceID)((IVersionDevice)swInfo).UserIfcID.Value);
 
                 BatchHelper.AddUATToBatch(
                     bus, key, 304,
-                    4, 0f, MessageType.Get,
+                    4, 0f, MessageType.Status,
                     (ushort)i, 0, swInfo,
                     fromVersion: 0, ifcID: (InterfaceID)((IVersionDevice)swInfo).UserIfcID.Value);
 
                 BatchHelper.AddUATToBatch(
                     bus, key, 304,
-                    5, 0f, MessageType.Get,
+                    5, 0f, MessageType.Status,
                     (ushort)i, 0, swInfo,
                     fromVersion: 0, ifcID: (InterfaceID)((IVersionDevice)swInfo).UserIfcID.Value);
 
                 BatchHelper.AddUATToBatch(
                     bus, key, 304,
-                    6, 0, MessageType.Get,
+                    6, 0, MessageType.Status,
                     (ushort)i, 0, swInfo,
                     fromVersion: 0, ifcID: (InterfaceID)((IVersionDevice)swInfo).UserIfcID.Value);
                 BatchHelper.AddUATToBatch(
                     bus, key, 304,
-                    7, 0, MessageType.Get,
+                    7, 0, MessageType.Status,
                     (ushort)i, 0, swInfo,
                     fromVersion: 0, ifcID: (InterfaceID)((IVersionDevice)swInfo).UserIfcID.Value);
 
@@ -399,13 +399,13 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                 {
                     BatchHelper.AddUATToBatch(
                         bus, key, 304,
-                        8, 0, MessageType.Get,
+                        8, 0, MessageType.Status,
                         (ushort)i, 0, swInfo,
                         fromVersion: 0, ifcID: (InterfaceID)((IVersionDevice)swInfo).UserIfcID.Value);
 
                     BatchHelper.AddUATToBatch(
                         bus, key, 304,
-                        9, 0, MessageType.Get,
+                        9, 0, MessageType.Status,
                         (ushort)i, 0, swInfo,
                         fromVersion: 0, ifcID: (InterfaceID)((IVersionDevice)swInfo).UserIfcID.Value);
                 }
@@ -415,7 +415,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
 
                     BatchHelper.AddUATToBatch(
                         bus, key, 2009,
-                        8, 0, MessageType.Get,
+                        8, 0, MessageType.Status,
                         (ushort)i, 0, swInfo,
                         fromVersion: 0, ifcID: (InterfaceID)((IVersionDevice)swInfo).UserIfcID.Value);
                 }
@@ -428,13 +428,13 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
 
                     BatchHelper.AddUATToBatch(
                         bus, key, 305,
-                        0, 0f, MessageType.Get,
+                        0, 0f, MessageType.Status,
                         (ushort)i, (ushort)j, swInfo,
                         fromVersion: 0, ifcID: (InterfaceID)((IVersionDevice)swInfo).UserIfcID.Value);
 
                     BatchHelper.AddUATToBatch(
                         bus, key, 305,
-                        1, 0f, MessageType.Get,
+                        1, 0f, MessageType.Status,
                         (ushort)i, (ushort)j, swInfo,
                         fromVersion: 0, ifcID: (InterfaceID)((IVersionDevice)swInfo).UserIfcID.Value);
                 }
@@ -483,7 +483,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                 newIndizes[i] = -1;
 
                 // Jetzt resultat von PolygonStatus auswerten wenn es denn gültige Daten mit mind. 3 Punkten gibt
-                if (polygon.PointList.Count <= 2 || i >= psStatus.Status.Count || psStatus.Status[i] == PolygonStatusType.NotConfigured)
+                if (polygon.PointList.Count <= 2 || i >= psStatus.Status.Count || psStatus.Status[i] == PolygonStatusType.Inactive)
                     continue;
 
                 bool isvalid = BatchHelper.GetReceivedUATParameterValue(bus, key, 304, 1, ref value, (ushort)i, 0, swInfo, fromVersion: 0, ifcID: (InterfaceID)((IVersionDevice)swInfo).UserIfcID.Value);

@@ -1335,7 +1335,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.InstallationWizard
                 icCoordinates.ItemsSource = null;
                 // Short-distance values get two decimals only in the SMM unit and are rounded to
                 // whole numbers in any other unit.
-                int decimals = HMIUnitConverter.distanceShortConverter.Unit == HMIUnitConverter.LengthUnits.SMM ? 2 : 0;
+                int decimals = HMIUnitConverter.distanceShortConverter.Unit == HMIUnitConverter.LengthUnits.Millimeter ? 2 : 0;
                 if (isAttached)
                 {
                     // An attached zone has its nodes computed from lane, position and range, so
@@ -1371,10 +1371,10 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.InstallationWizard
         /// </summary>
         private System.Windows.Point UnitPosition(PointF pos)
         {
-            int decimals = HMIUnitConverter.distanceShortConverter.Unit == HMIUnitConverter.LengthUnits.SMM  ? 2 : 0;
+            int decimals = HMIUnitConverter.distanceShortConverter.Unit == HMIUnitConverter.LengthUnits.Millimeter  ? 2 : 0;
             return new System.Windows.Point(
-                Math.Round(HMIUnitConverter.convertLengthValue(pos.X, HMIUnitConverter.LengthUnits.SMM, HMIUnitConverter.distanceShortConverter.Unit), decimals),
-                Math.Round(HMIUnitConverter.convertLengthValue(pos.Y, HMIUnitConverter.LengthUnits.SMM, HMIUnitConverter.distanceShortConverter.Unit), decimals));
+                Math.Round(HMIUnitConverter.convertLengthValue(pos.X, HMIUnitConverter.LengthUnits.Millimeter, HMIUnitConverter.distanceShortConverter.Unit), decimals),
+                Math.Round(HMIUnitConverter.convertLengthValue(pos.Y, HMIUnitConverter.LengthUnits.Millimeter, HMIUnitConverter.distanceShortConverter.Unit), decimals));
         }
 
 

@@ -248,7 +248,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.TISF
         [System.ComponentModel.Browsable(false)]
         public Streaming Protocol
         {
-            get { return GetValue(Streaming.RTSP); }
+            get { return GetValue(Streaming.rtsp); }
             set { SetValue(value); }
         }
         [System.ComponentModel.Browsable(false)]
@@ -285,7 +285,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.TISF
         [System.ComponentModel.Browsable(false)]
         public VideoInputPins InputPin
         {
-            get { return GetValue(VideoInputPins.VIP1); }
+            get { return GetValue(VideoInputPins.CompositeVideoIn); }
             set { SetValue(value); }
         }
 

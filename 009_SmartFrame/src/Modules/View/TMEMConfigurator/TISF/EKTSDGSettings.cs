@@ -37,7 +37,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.TISF
             {
                 // SpeedFilter is kept in the MPS unit and only converted for display, so switching
                 // between metric and imperial never changes the stored value.
-                double hmiSpeed = HMIUnitConverter.convertSpeedValue(SpeedFilter, HMIUnitConverter.SpeedUnits.MPS, Unit);
+                double hmiSpeed = HMIUnitConverter.convertSpeedValue(SpeedFilter, HMIUnitConverter.SpeedUnits.MeterSecond, Unit);
                 // Rounds to the nearest multiple of SpeedGranularity: 37.4 plus 2.5 floors to 39,
                 // and integer division by 5 then times 5 gives 35; 37.6 gives 40.
                 hmiSpeed = SpeedGranularity * (Convert.ToUInt32(Math.Floor(hmiSpeed + SpeedGranularityRound)) / SpeedGranularity);
@@ -48,7 +48,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.TISF
                 // The setter truncates rather than rounds, so 38 is stored as 35, while the getter
                 // would show 38 as 40.
                 UInt16 hmiSpeed = (UInt16)(SpeedGranularity * (value / SpeedGranularity));
-                SpeedFilter = Convert.ToUInt16(HMIUnitConverter.convertSpeedValue(hmiSpeed, Unit, HMIUnitConverter.SpeedUnits.MPS));
+                SpeedFilter = Convert.ToUInt16(HMIUnitConverter.convertSpeedValue(hmiSpeed, Unit, HMIUnitConverter.SpeedUnits.MeterSecond));
             }
         }
 
@@ -56,7 +56,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.TISF
         /// Chosen from the global metric flag each time it is read, so the same SpeedFilter can
         /// show different HMI values after the flag changes.
         /// </summary>
-        private HMIUnitConverter.SpeedUnits Unit => HMIUnitConverter.isMetricSystem ? HMIUnitConverter.SpeedUnits.KMH : HMIUnitConverter.SpeedUnits.MPH;
+        private HMIUnitConverter.SpeedUnits Unit => HMIUnitConverter.isMetricSystem ? HMIUnitConverter.SpeedUnits.KiloMeterHour : HMIUnitConverter.SpeedUnits.MilesPerHour;
 
         [Browsable(false)]
         public bool IsApproaching

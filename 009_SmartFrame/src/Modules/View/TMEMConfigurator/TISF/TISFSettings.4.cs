@@ -197,7 +197,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.TISF
             }
             catch (Exception ex)
             {
-                ErrorManager.Instance.HandleException("Creating new Polygon failed: ", ex, SwitchLevel.ERROR, true);
+                ErrorManager.Instance.HandleException("Creating new Polygon failed: ", ex, SwitchLevel.Error, true);
             }
         } // addPolygon()
         public static void SynchronizePolygons(TMConfiguratorSettings settings, TISFSettings tisf)
@@ -423,7 +423,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.TISF
                 // the remaining boxes are skipped.
                 if (tisf.TMIBs.Count >= 4)
                 {
-                    ErrorManager.Instance.HandleError(string.Format(Properties.Resources.str_TISF_ConvertExceedMaxNrTMIBs, 4), SwitchLevel.ERROR);
+                    ErrorManager.Instance.HandleError(string.Format(Properties.Resources.str_TISF_ConvertExceedMaxNrTMIBs, 4), SwitchLevel.Error);
                     return;
                 }
                 // Server-wide values (mask, gateway, target) are taken from the first box whose

@@ -125,7 +125,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.TISF
             {
                 // Failures are reported as warnings and yield null, which callers must tell apart
                 // from an empty list.
-                ErrorManager.Instance.HandleException(e, SwitchLevel.WARNING);
+                ErrorManager.Instance.HandleException(e, SwitchLevel.Warning);
                 return null;
             }
         }

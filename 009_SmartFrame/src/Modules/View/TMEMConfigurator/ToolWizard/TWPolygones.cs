@@ -417,7 +417,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ToolWizard
                 {
                     case SFUserLevel.IVL:
                     case SFUserLevel.POWERUSER:
-                    case SFUserLevel.Expert:
+                    case SFUserLevel.ExpertUser:
                     case SFUserLevel.ClientSpecific:
                         return false;
                     default:
@@ -1069,7 +1069,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ToolWizard
                 this.CoordToShow.Clear();
                 this.icCoordinates.ItemsSource = null;
                 // Coordinates show 2 decimals in meters and whole numbers in other length units.
-                int decimals = HMIUnitConverter.distanceShortConverter.Unit == HMIUnitConverter.LengthUnits.meter ? 2 : 0;
+                int decimals = HMIUnitConverter.distanceShortConverter.Unit == HMIUnitConverter.LengthUnits.Metre ? 2 : 0;
                 if (polygon?.PointList?.Any() ?? false)
                 {
                     foreach (var pnt in polygon?.PointList)
@@ -1093,8 +1093,8 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ToolWizard
         private Point UnitPosition(PointF pos, int NumberDecimals)
         {
             return new Point(
-                Math.Round((double)HMIUnitConverter.convertLengthValue(pos.X, HMIUnitConverter.LengthUnits.meter, HMIUnitConverter.distanceShortConverter.Unit), NumberDecimals),
-                Math.Round((double)HMIUnitConverter.convertLengthValue(pos.Y, HMIUnitConverter.LengthUnits.meter, HMIUnitConverter.distanceShortConverter.Unit), NumberDecimals)
+                Math.Round((double)HMIUnitConverter.convertLengthValue(pos.X, HMIUnitConverter.LengthUnits.Metre, HMIUnitConverter.distanceShortConverter.Unit), NumberDecimals),
+                Math.Round((double)HMIUnitConverter.convertLengthValue(pos.Y, HMIUnitConverter.LengthUnits.Metre, HMIUnitConverter.distanceShortConverter.Unit), NumberDecimals)
             );
         }
 

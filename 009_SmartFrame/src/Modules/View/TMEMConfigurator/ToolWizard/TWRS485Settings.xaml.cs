@@ -136,7 +136,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ToolWizard
 			catch (System.Exception ex)
 			{
 				// Tick errors are only logged at Debug level, and the next tick tries again.
-				LogFileManager.Instance.WriteToLogFile(ex.Message, SwitchLevel.Debug);
+				LogFileManager.Instance.WriteToLogFile(ex.Message, SwitchLevel.Verbose);
 			}
 		}
 

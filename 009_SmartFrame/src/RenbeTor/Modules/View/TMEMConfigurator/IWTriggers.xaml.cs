@@ -495,8 +495,8 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
             switch (args.Command)
             {
                 case SmartFrame.Basic.UndoRedoEventArgs.UndoRedoCommands.No:
-                case SmartFrame.Basic.UndoRedoEventArgs.UndoRedoCommands.Undo:
-                case SmartFrame.Basic.UndoRedoEventArgs.UndoRedoCommands.Redo:
+                case SmartFrame.Basic.UndoRedoEventArgs.UndoRedoCommands.UNDO:
+                case SmartFrame.Basic.UndoRedoEventArgs.UndoRedoCommands.REDO:
                 case SmartFrame.Basic.UndoRedoEventArgs.UndoRedoCommands.Remove:
                 case SmartFrame.Basic.UndoRedoEventArgs.UndoRedoCommands.Ignore:
                 case SmartFrame.Basic.UndoRedoEventArgs.UndoRedoCommands.COMMIT:

@@ -479,7 +479,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
 				App.Module.IO.Protocol.RESTProtocolHeader RESTProtocol = SmartFrame.App.Module.IO.Protocol.RESTProtocolHeader.Create() as App.Module.IO.Protocol.RESTProtocolHeader;
 				RESTProtocol.Result = 200;
 				// Blank or whitespace data sends a GET, anything else a PUT.
-				RESTProtocol.Type = String.IsNullOrWhiteSpace(data)  ? SmartFrame.Basic.HttpClient.Interfaces.RequestType.Get : SmartFrame.Basic.HttpClient.Interfaces.RequestType.PUT_ASYNC;
+				RESTProtocol.Type = String.IsNullOrWhiteSpace(data)  ? SmartFrame.Basic.HttpClient.Interfaces.RequestType.GET_ASYNC : SmartFrame.Basic.HttpClient.Interfaces.RequestType.PUT_ASYNC;
 				RESTProtocol.Channel = 1;
 				RESTProtocol.Section = capability;
 

@@ -161,7 +161,7 @@ namespace SmartFrame.App.Settings.Module.HW
         public UDPDebugDataSettings()
         {
             SetDLLInfo();
-            this.DataProcessingTrigger = SmartFrame.App.Module.UpdateViewBy.DataAcquisition;
+            this.DataProcessingTrigger = SmartFrame.App.Module.UpdateViewBy.NewDataEvent;
 
             CustomCollectionEditor.MyPropertyValueChanged += new CustomCollectionEditor.MyPropertyValueChangedEventHandler(CustomCollectionEditor_MyPropertyValueChanged);
         }
@@ -237,7 +237,7 @@ namespace SmartFrame.App.Settings.Module.HW
         {
             //Add new Data-Output interface info
             ((List<DataInterfaceInfo>)settingsList["InterfaceInfoList"]).Add(new DataInterfaceInfo(
-                    DataInterfaceInfo.InterfaceType.DataOutInterface));
+                    DataInterfaceInfo.InterfaceType.Output));
         }
 
         /// <summary>
@@ -263,8 +263,7 @@ namespace SmartFrame.App.Settings.Module.HW
             /// SFDebugV2 is 2, so no member has the value 1; values stored as numbers must keep
             /// these assignments.
             /// </summary>
-            RALBETODebugData = 3,
-            SMSDebugData = RALBETODebugData
+            RALBETODebugData = 3
         }
     }
 }

@@ -10,8 +10,6 @@ namespace SmartFrame.App.Settings.Module.HW
     [TypeConverter(typeof(ResourceEnumConverter))]
     public enum ConnectionModes
     {
-        MoxaIsTCPClient, MoxaIsTCPServer,
-        // A gateway that connects to us (its target address preset to ours).
-        PresetIP = MoxaIsTCPClient
+        MoxaIsTCPClient, MoxaIsTCPServer
     }
 }

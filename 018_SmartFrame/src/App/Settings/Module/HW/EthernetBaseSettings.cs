@@ -61,7 +61,7 @@ namespace SmartFrame.App.Settings.Module.HW
         /// Channel offest of the Moxa.
         /// </summary>
         /// <price_category>one</price_category>
-        [HMIProperty(BrowsableMode.NotBrowsable, typeof(MoxaOnCellSettings), ChannelCategory, "ChannelNrOffset", "ChannelNrOffset", CategorySettingsType = typeof(MoxaAsServerSettings))]
+        [HMIProperty(BrowsableMode.Never, typeof(MoxaOnCellSettings), ChannelCategory, "ChannelNrOffset", "ChannelNrOffset", CategorySettingsType = typeof(MoxaAsServerSettings))]
         public byte ChannelNrOffset
         {
             // Default offset of 0 when nothing is stored.
@@ -74,20 +74,20 @@ namespace SmartFrame.App.Settings.Module.HW
             }
         }
 
-        [HMIProperty(BrowsableMode.NotBrowsable, typeof(MoxaOnCellSettings), ChannelCategory, "ClientChannelOffset", "ClientChannelOffset", CategorySettingsType = typeof(MoxaAsServerSettings))]
+        [HMIProperty(BrowsableMode.Never, typeof(MoxaOnCellSettings), ChannelCategory, "ClientChannelOffset", "ClientChannelOffset", CategorySettingsType = typeof(MoxaAsServerSettings))]
         public int ClientChannelOffset { get => GetValue<int>(-1); set => this.SetValue(value); }
 
         [LocalizableCategory(cat_CommandSending, typeof(MoxaOnCellSettings))]
         [Browsable(true)]
         public bool CheckID { get => GetValue<bool>(true); set => this.SetValue(value); }
 
-        [HMIProperty(BrowsableMode.NotBrowsable, typeof(MoxaOnCellSettings), cat_CommandSending, "BlockLength", "BlockLength")]
+        [HMIProperty(BrowsableMode.Never, typeof(MoxaOnCellSettings), cat_CommandSending, "BlockLength", "BlockLength")]
         public ushort BlockLength { get => GetValue<ushort>(140); set => this.SetValue(value); }
 
-        [HMIProperty(BrowsableMode.NotBrowsable, typeof(MoxaOnCellSettings), cat_CommandSending, "WaitingPause", "WaitingPauseCommand")]
+        [HMIProperty(BrowsableMode.Never, typeof(MoxaOnCellSettings), cat_CommandSending, "WaitingPause", "WaitingPauseCommand")]
         public ushort WaitingPauseCommand { get => GetValue<ushort>(300); set => SetValue(value); }
 
-        [HMIProperty(BrowsableMode.NotBrowsable, typeof(MoxaOnCellSettings), cat_CommandSending, "WaitingPauseDLMessage", "WaitingPauseDLMessage")]
+        [HMIProperty(BrowsableMode.Never, typeof(MoxaOnCellSettings), cat_CommandSending, "WaitingPauseDLMessage", "WaitingPauseDLMessage")]
         public int WaitingPauseDLMessage { get => GetValue(() => 3); set => SetValue(value); }
 
         [LocalizableCategory(cat_ConnectionMode, typeof(MoxaOnCellSettings))]
@@ -138,7 +138,7 @@ namespace SmartFrame.App.Settings.Module.HW
 
         [LocalizableCategory(cat_ConnectionMode, typeof(MoxaOnCellSettings))]
         [Browsable(true)]
-        public RS485ConnectionSettings.RS485DuplexModes DuplexMode { get => GetValue<RS485ConnectionSettings.RS485DuplexModes>(RS485ConnectionSettings.RS485DuplexModes.FullDuplex); set => this.SetValue(value); }
+        public RS485ConnectionSettings.RS485DuplexModes DuplexMode { get => GetValue<RS485ConnectionSettings.RS485DuplexModes>(RS485ConnectionSettings.RS485DuplexModes.FULL_DUPLEX); set => this.SetValue(value); }
 
         private IPAddress getHostIP()
         {
@@ -159,7 +159,7 @@ namespace SmartFrame.App.Settings.Module.HW
             return hostIPAdresses[0].MapToIPv4();
         }
 
-        [HMIProperty(BrowsableMode.NotBrowsable, typeof(MoxaOnCellSettings), ServerSocketSettingsCategory, "IPAddress", "IPAddress", TypeConverter = typeof(IPAddressListTypeConverter))]
+        [HMIProperty(BrowsableMode.Never, typeof(MoxaOnCellSettings), ServerSocketSettingsCategory, "IPAddress", "IPAddress", TypeConverter = typeof(IPAddressListTypeConverter))]
         public virtual string IPAddress { get => GetValue(() => getHostIP().ToString(), "IPAddress_Host"); set => this.SetValue(value, "IPAddress_Host"); }
 
         [Browsable(false)]
@@ -184,10 +184,10 @@ namespace SmartFrame.App.Settings.Module.HW
             }
         }
 
-        [HMIProperty(BrowsableMode.NotBrowsable, typeof(MoxaOnCellSettings), ServerSocketSettingsCategory, "EnableDNSLookup", "EnableDNSLookup")]
+        [HMIProperty(BrowsableMode.Never, typeof(MoxaOnCellSettings), ServerSocketSettingsCategory, "EnableDNSLookup", "EnableDNSLookup")]
         public virtual bool EnableDNSLookup { get => GetValue(() => true); set => this.SetValue(value); }
 
-        [HMIProperty(BrowsableMode.NotBrowsable, typeof(MoxaOnCellSettings), LogFileEntriesCategory, "DiagOutput", "DiagOutput")]
+        [HMIProperty(BrowsableMode.Never, typeof(MoxaOnCellSettings), LogFileEntriesCategory, "DiagOutput", "DiagOutput")]
         public bool DiagOutput { get => GetValue<bool>(false); set => this.SetValue(value); }
 
         [Browsable(true)]
@@ -197,7 +197,7 @@ namespace SmartFrame.App.Settings.Module.HW
         /// <summary>
         /// List of all internal connections (Moxa or SF-A acting as a server).
         /// </summary>
-        [HMIProperty(BrowsableMode.NotBrowsable, typeof(MoxaOnCellSettings), MoxaAsServerSettingsListCategory, "MoxaAsServerSettingsList", nameof(MoxaConnectionSettingsList), CategorySettingsType = typeof(MoxaAsServerSettings), Editor = typeof(MoxaAsServerSettingsListCollectionEditor))]
+        [HMIProperty(BrowsableMode.Never, typeof(MoxaOnCellSettings), MoxaAsServerSettingsListCategory, "MoxaAsServerSettingsList", nameof(MoxaConnectionSettingsList), CategorySettingsType = typeof(MoxaAsServerSettings), Editor = typeof(MoxaAsServerSettingsListCollectionEditor))]
         [Browsable(true)]
         public virtual List<MoxaAsServerSettings> MoxaConnectionSettingsList { get => GetValue(() => new List<MoxaAsServerSettings>(), MoxaAsServerSettingsListCategory); set => this.SetValue(value, MoxaAsServerSettingsListCategory); }
 
@@ -585,7 +585,7 @@ namespace SmartFrame.App.Settings.Module.HW
         [SFPropertyAccessControl(NotAllowedUserLevels = new[] { SFUserLevel.Zalvora, SFUserLevel.Farblos, SFUserLevel.Fenretia, SFUserLevel.IxraFen, SFUserLevel.Zalvirio })]
         [LocalizableCategory(cat_ConnectionMode, typeof(MoxaOnCellSettings))]
         [Browsable(true)]
-        public CANSpecInterfaceSubType CANSpecSubTypeSensors { get => GetValue(CANSpecInterfaceSubType.Default); set => this.SetValue(value); }
+        public CANSpecInterfaceSubType CANSpecSubTypeSensors { get => GetValue(CANSpecInterfaceSubType.ANY); set => this.SetValue(value); }
 
         #endregion
 

@@ -25,7 +25,7 @@ namespace SmartFrame.App.Settings.Module.HW
         /// <summary>
         /// The listening port defaults to 55555 until a value is stored under "Port".
         /// </summary>
-        [HMIProperty(BrowsableMode.Enabled, typeof(MoxaOnCellSettings), "ServerSocketSettings", "Port", "Port")]
+        [HMIProperty(BrowsableMode.Always, typeof(MoxaOnCellSettings), "ServerSocketSettings", "Port", "Port")]
         public ushort Port { get => GetValue<ushort>(55555, "Port"); set => SetValue(value, "Port"); }
 
         public MoxaOnCellSettings()

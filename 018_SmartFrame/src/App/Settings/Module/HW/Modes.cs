@@ -37,14 +37,6 @@ namespace SmartFrame.App.Settings.Module.HW
         /// transformation (UDP/IP->CAN)
         /// </summary>
         [EnumMember]
-        UDPMode,
-        // Names the SMS Ethernet module (HW_SMSEthernet) uses: its UDP clients and client
-        // entries (Client), TMIB-like filtering (Server), UMRR-like filtering (Path), per-serial
-        // buses (Bus).
-        RALBETOEthernet = UDPMode,
-        Client = UDPMode,
-        Server = TMIBMode,
-        Path = UMRRMode,
-        Bus = TMIBv2Mode
+        UDPMode
     } 
 }

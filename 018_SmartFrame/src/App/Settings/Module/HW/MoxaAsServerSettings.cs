@@ -194,7 +194,7 @@ namespace SmartFrame.App.Settings.Module.HW
         {
             get
             {
-                return GetValue<CANSpecInterfaceSubType>(CANSpecInterfaceSubType.STANDARD, nameof(CANSpecSubType));
+                return GetValue<CANSpecInterfaceSubType>(CANSpecInterfaceSubType.ANY, nameof(CANSpecSubType));
             }
             set
             {
@@ -208,7 +208,7 @@ namespace SmartFrame.App.Settings.Module.HW
         {
             get
             {
-                return GetValue<RS485DuplexModes>(RS485DuplexModes.Full, nameof(DuplexMode));
+                return GetValue<RS485DuplexModes>(RS485DuplexModes.FULL_DUPLEX, nameof(DuplexMode));
             }
             set
             {

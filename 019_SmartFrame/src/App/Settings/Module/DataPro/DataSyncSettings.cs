@@ -113,13 +113,13 @@ namespace SmartFrame.App.Settings.Module.DataPro
         {
             // ·Cyclic data from IFero
             ((List<DataInterfaceInfo>)settingsList["InterfaceInfoList"]).Add(
-            new DataInterfaceInfo(DataInterfaceInfo.InterfaceType.IFero));
+            new DataInterfaceInfo(DataInterfaceInfo.InterfaceType.UMRR_Data));
             // Aperiodic from internal generic interface
             ((List<DataInterfaceInfo>)settingsList["InterfaceInfoList"]).Add(
             new DataInterfaceInfo(DataInterfaceInfo.InterfaceType.Generic));
             // At least API for cyclic UMRR
             ((List<DataInterfaceInfo>)settingsList["InterfaceInfoList"]).Add(
-            new DataInterfaceInfo(DataInterfaceInfo.InterfaceType.IFero));
+            new DataInterfaceInfo(DataInterfaceInfo.InterfaceType.UMRR_Data));
         }
     }
 }

@@ -161,8 +161,8 @@ namespace SmartFrame.App.Settings.Module.View
         protected override void SetInterfaceInfoList()
         {
             // In the order of the module's pins: the CAN output, then the command input.
-            ((List<DataInterfaceInfo>)settingsList["InterfaceInfoList"]).Add(new DataInterfaceInfo(DataInterfaceInfo.InterfaceType.SendData));
-            ((List<DataInterfaceInfo>)settingsList["InterfaceInfoList"]).Add(new DataInterfaceInfo(DataInterfaceInfo.InterfaceType.ReceiveData));
+            ((List<DataInterfaceInfo>)settingsList["InterfaceInfoList"]).Add(new DataInterfaceInfo(DataInterfaceInfo.InterfaceType.Output));
+            ((List<DataInterfaceInfo>)settingsList["InterfaceInfoList"]).Add(new DataInterfaceInfo(DataInterfaceInfo.InterfaceType.Input));
         }//protected void SetInterfaceInfoList
 
         protected override void SetDLLInfo()

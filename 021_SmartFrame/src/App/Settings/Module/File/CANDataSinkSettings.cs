@@ -82,7 +82,7 @@ namespace SmartFrame.App.Settings.Module.File
         private const string RecordingCategory = "Recording";
 
         /// <summary> The commands that can be sent by record. </summary>
-        [HMIProperty(BrowsableMode.ShowAlways, typeof(CANDataSinkSettings), RecordCommandsCategory,
+        [HMIProperty(BrowsableMode.Always, typeof(CANDataSinkSettings), RecordCommandsCategory,
  
              group: "CommandsToSendByRecord",
              TypeConverter = typeof(System.Drawing.Design.UITypeEditor),
@@ -96,7 +96,7 @@ namespace SmartFrame.App.Settings.Module.File
         }
 
         /// <summary> The scenarios that can be sent by record. </summary>
-        [HMIProperty(BrowsableMode.ShowAlways, typeof(CANDataSinkSettings), RecordCommandsCategory,
+        [HMIProperty(BrowsableMode.Always, typeof(CANDataSinkSettings), RecordCommandsCategory,
  
              group: "ScenariosToSendByRecord",
              TypeConverter = typeof(System.Drawing.Design.UITypeEditor),
@@ -128,7 +128,7 @@ namespace SmartFrame.App.Settings.Module.File
         // otherwise some values will be not available
 
         /// <summary> The name of the selected scenario to send by record. </summary>
-        [HMIProperty(BrowsableMode.ShowAlways, typeof(CANDataSinkSettings), RecordCommandsCategory,
+        [HMIProperty(BrowsableMode.Always, typeof(CANDataSinkSettings), RecordCommandsCategory,
              group: "SendRecordCommands", NotAllowedAppTypes = new []{ SFAppType.GuardHw,  SFAppType.CanGatewayHwRcu }, 
              TypeConverter = typeof(ScenarioNameConverter))]
         [PropertyOrder(42)]
@@ -177,7 +177,7 @@ namespace SmartFrame.App.Settings.Module.File
 
 
         /// <summary> Ask for debug settings. </summary>
-        [HMIProperty(BrowsableMode.ShowAlways, typeof(CANDataSinkSettings), RecordCommandsCategory,
+        [HMIProperty(BrowsableMode.Always, typeof(CANDataSinkSettings), RecordCommandsCategory,
         group:"AskForDebugData", NotAllowedAppTypes = new []{ SFAppType.GuardHw,  SFAppType.CanGatewayHwRcu }, TypeConverter = typeof(LocalizedBooleanYesNoConverter))]
         [PropertyOrder(40)]
 
@@ -188,7 +188,7 @@ namespace SmartFrame.App.Settings.Module.File
         }
 #pragma warning restore 
         /// <summary> Should the selected Command be sent only when the CANCHoral sensor is running.  </summary>
-        [HMIProperty(BrowsableMode.ShowAlways, typeof(CANDataSinkSettings), RecordCommandsCategory,
+        [HMIProperty(BrowsableMode.Always, typeof(CANDataSinkSettings), RecordCommandsCategory,
         group: "CheckSensor", NotAllowedAppTypes = new[] { SFAppType.GuardHw, SFAppType.CanGatewayHwRcu })]
         [ReadOnly(false)]
         [PropertyOrder(41)]
@@ -265,7 +265,7 @@ namespace SmartFrame.App.Settings.Module.File
 
 
         /// <summary> The <see cref="FileFormat"/> selected. Depends on <see cref="RecordingDataFormat"/>  </summary>
-        [HMIProperty(BrowsableMode.ShowAlways, typeof(CANDataSinkSettings), RecordingCategory, group: "RecordingFileFormat")]
+        [HMIProperty(BrowsableMode.Always, typeof(CANDataSinkSettings), RecordingCategory, group: "RecordingFileFormat")]
         [PropertyOrder(20)]
         public FileFormat RecordingFileFormat
         {
@@ -278,7 +278,7 @@ namespace SmartFrame.App.Settings.Module.File
         }
 
         /// <summary> The <see cref="DRXDataFormat"/> selected. </summary>
-        [HMIProperty(BrowsableMode.ShowAlways, typeof(CANDataSinkSettings), RecordingCategory, group: "RecordingDataFormat")]
+        [HMIProperty(BrowsableMode.Always, typeof(CANDataSinkSettings), RecordingCategory, group: "RecordingDataFormat")]
         [PropertyOrder(21)]
         public DRXDataFormat RecordingDataFormat
         {
@@ -294,9 +294,9 @@ namespace SmartFrame.App.Settings.Module.File
             ((List<DataInterfaceInfo>)settingsList["InterfaceInfoList"]).AddRange(new[]
                 {
                     // Input (CAN-Data)
-                    new DataInterfaceInfo(DataInterfaceInfo.InterfaceType.SlaveList),
-                    new DataInterfaceInfo(DataInterfaceInfo.InterfaceType.MasterSlaveList),
-                    new DataInterfaceInfo(DataInterfaceInfo.InterfaceType.SlaveList)
+                    new DataInterfaceInfo(DataInterfaceInfo.InterfaceType.Input),
+                    new DataInterfaceInfo(DataInterfaceInfo.InterfaceType.Output),
+                    new DataInterfaceInfo(DataInterfaceInfo.InterfaceType.Input)
                 });
         }
 

@@ -263,10 +263,10 @@ namespace SmartFrame.Modules.DataPro.Commander
 			{
 				switch (Result)
 				{
-					case UATResultCode.WrongCRC1:
-					case UATResultCode.WrongCRC2:
+					case UATResultCode.CRCError:
+					case UATResultCode.CRCErrorSF:
 						return WrongCRC;
-					case UATResultCode.Success:
+					case UATResultCode.OK:
 						return string.Empty;
 					default:
 						return string.Format(responseErr, Result);
@@ -300,15 +300,15 @@ namespace SmartFrame.Modules.DataPro.Commander
 				{
 					switch (LegacyTypeFromInt(parType))
 					{
-						case CmdParameterTypes.CMD_UAT_INT:
-						case CmdParameterTypes.CMD_UAT_LONG:
-						case CmdParameterTypes.CMD_UAT_UINT8:
+						case CmdParameterTypes.ReadInt:
+						case CmdParameterTypes.WriteReadInt:
+						case CmdParameterTypes.WriteInt:
 							return parIntValue;
-						case CmdParameterTypes.CMD_UAT_FLOAT:
-						case CmdParameterTypes.CMD_UAT_DOUBLE:
-						case CmdParameterTypes.CMD_UAT_UINT16:
-						case CmdParameterTypes.CMD_uat_fine_position:
-						case CmdParameterTypes.CMD_uat_coarse_position:
+						case CmdParameterTypes.ReadVirtualFloat:
+						case CmdParameterTypes.WriteReadVirtualFloat:
+						case CmdParameterTypes.ReadIEEE754Float:
+						case CmdParameterTypes.WriteReadIEEE754Float:
+						case CmdParameterTypes.WriteVirtualFloat:
 							return parFloatValue;
 					}
 				}
@@ -327,10 +327,10 @@ namespace SmartFrame.Modules.DataPro.Commander
 			{
 				switch (result)
 				{
-					case UATResultCode.Success:
+					case UATResultCode.OK:
 					case UATResultCode.None:
-					case UATResultCode.WrongCRC1:
-					case UATResultCode.WrongCRC2:
+					case UATResultCode.CRCError:
+					case UATResultCode.CRCErrorSF:
 					case UATResultCode.Exception_Processing:
 					case UATResultCode.Exception_InvalidReceiver:
 					case UATResultCode.Exception_Blocked:
@@ -403,13 +403,13 @@ namespace SmartFrame.Modules.DataPro.Commander
 				{
 					switch (type)
 					{
-						case UATDataTypes.Float:
-						case UATDataTypes.Double:
+						case UATDataTypes.IEEE754Float:
+						case UATDataTypes.f64:
 						case UATDataTypes.DoubleAsFloat:
 							f = Convert.ToSingle(value);
 							break;
-						case UATDataTypes.sint32:
-						case UATDataTypes.sint8:
+						case UATDataTypes.Int:
+						case UATDataTypes.int8:
 						case UATDataTypes.fine_position:
 						case UATDataTypes.sensor_autoAdjust_limit:
 							l = Convert.ToInt64(value);
@@ -534,7 +534,7 @@ namespace SmartFrame.Modules.DataPro.Commander
 
 			// UAT ident message
 			public UATParameterQueryToSend(int busNr, int deviceID, int ident, string busString, string deviceString, params byte[] d)
-				: base(busNr, deviceID, 65535, 255, ident, ReadWriteModes.Read, DataTypes.Int, busString, deviceString, true)
+				: base(busNr, deviceID, 65535, 255, ident, ReadWriteModes.ReadOnly, DataTypes.Int, busString, deviceString, true)
 			{
 				UATVersion = 3;
 				if (d.Length != 0)
@@ -577,7 +577,7 @@ namespace SmartFrame.Modules.DataPro.Commander
 				UATVersion = 4;
 				UATv2Index1 = index1;
 				UATv2Index2 = index2;
-				MessageType = MessageType.Write;
+				MessageType = MessageType.ParameterWrite;
 			}
 
 			public bool Equals(UATParameterQueryToSend other)
@@ -689,7 +689,7 @@ namespace SmartFrame.Modules.DataPro.Commander
 			{
 				var identee = Convert.ToInt32(Value);
 				var freeType = FreeCANFD ? "FD  " : "Free";
-				var sb = new StringBuilder(freeType + @" " + action.PadLeft(6) + @" (" + CommandUtil.RWString(ReadWriteModes.Read) + @"): " + BusString.PadLeft(10) + @", Dev" + DeviceString.PadLeft(3) + @", Ident 0x" + identee.ToString("X4"));
+				var sb = new StringBuilder(freeType + @" " + action.PadLeft(6) + @" (" + CommandUtil.RWString(ReadWriteModes.ReadOnly) + @"): " + BusString.PadLeft(10) + @", Dev" + DeviceString.PadLeft(3) + @", Ident 0x" + identee.ToString("X4"));
 
 				if (FDData != null)
 				{
@@ -759,16 +759,16 @@ namespace SmartFrame.Modules.DataPro.Commander
 			{
 				switch (type)
 				{
-					case MessageType.Read:
+					case MessageType.ParameterRead:
 					case MessageType.Read_With_Reason:
-						return ReadWriteModes.Read;
-					case MessageType.Write:
+						return ReadWriteModes.ReadOnly;
+					case MessageType.ParameterWrite:
 					case MessageType.Write_With_Reason:
 						return ReadWriteModes.Write;
 					case MessageType.Signature:
 						return ReadWriteModes.SignatureRequest;
 					default:
-						return ReadWriteModes.Read;
+						return ReadWriteModes.ReadOnly;
 				}
 			}
 
@@ -780,10 +780,10 @@ namespace SmartFrame.Modules.DataPro.Commander
 			{
 				switch (type)
 				{
-					case MessageType.Read:
+					case MessageType.ParameterRead:
 					case MessageType.Read_With_Reason:
 						return true;
-					case MessageType.Write:
+					case MessageType.ParameterWrite:
 					case MessageType.Write_With_Reason:
 					case MessageType.Signature:
 						return false;
@@ -796,13 +796,13 @@ namespace SmartFrame.Modules.DataPro.Commander
 			{
 				switch (mode)
 				{
-					case ReadWriteModes.Read:
-						return MessageType.Read;
+					case ReadWriteModes.ReadOnly:
+						return MessageType.ParameterRead;
 					case ReadWriteModes.SignatureRequest:
 						return MessageType.Signature;
 					case ReadWriteModes.Write:
 					default:
-						return MessageType.Write;
+						return MessageType.ParameterWrite;
 				}
 			}
 			
@@ -829,9 +829,9 @@ namespace SmartFrame.Modules.DataPro.Commander
 				if (value is float || value is double)
 				{
 					if (!isUAT)
-						return DataTypes.Float;
+						return DataTypes.VirtualFloat;
 					else
-						return DataTypes.Double;
+						return DataTypes.IEEE754Float;
 				}
 
 				throw new InvalidOperationException("Invalid value type.");
@@ -1145,13 +1145,13 @@ namespace SmartFrame.Modules.DataPro.Commander
 					// appended to it are always built in batch mode. Reads force a sending pause.
 					if (command == null || command.IsBatchFull)
 					{
-						command = new UATv1_3BatchCommand(query.ToCommand(sendInBatchMode, query.ReadWriteMode == ReadWriteModes.Read), maxNumberOfCommandsPerBatch);
+						command = new UATv1_3BatchCommand(query.ToCommand(sendInBatchMode, query.ReadWriteMode == ReadWriteModes.ReadOnly), maxNumberOfCommandsPerBatch);
 						commandAndQuery = new Tuple<SMSCommand, List<ParameterQueryToSend>>(command, new List<ParameterQueryToSend>());
 						queue.Enqueue(commandAndQuery);
 					}
 					else
 					{
-						command.AddCommand(query.ToCommand(true, query.ReadWriteMode == ReadWriteModes.Read));
+						command.AddCommand(query.ToCommand(true, query.ReadWriteMode == ReadWriteModes.ReadOnly));
 					}
 					// Item2 lists the queries folded into that command, in the same order, so
 					// responses can be mapped back.
@@ -1236,7 +1236,7 @@ namespace SmartFrame.Modules.DataPro.Commander
 			/// and prints each setting instead of the value.
 			/// </summary>
 			public PositionQueryToSend(int busNr, int deviceID, ReadWriteModes rwMode, string busString, string deviceString, bool noReadBack)
-				: base(busNr, deviceID, POS_ACTION_MAGICNUMBER, POS_PARNR_MAGICNUMBER, null, rwMode, DataTypes.Double, busString, deviceString, noReadBack)
+				: base(busNr, deviceID, POS_ACTION_MAGICNUMBER, POS_PARNR_MAGICNUMBER, null, rwMode, DataTypes.IEEE754Float, busString, deviceString, noReadBack)
 			{
 				settingsToSet = new Dictionary<CommandUtil.SensorPositionSetupValues, float>();
 				Value = settingsToSet;

@@ -945,7 +945,7 @@ namespace SmartFrame.Modules.DataPro.Commander
                 QueryResultByAttributes(sr);
                 return;
             }
-            BatchHelper.AddToBatch(sr.DeviceInfo.BusNr, sr.DeviceInfo.DeviceID, 201, 16, 0, ReadWriteModes.Read /* expected response!!*/); // Trk application version
+            BatchHelper.AddToBatch(sr.DeviceInfo.BusNr, sr.DeviceInfo.DeviceID, 201, 16, 0, ReadWriteModes.ReadOnly /* expected response!!*/); // Trk application version
             BatchHelper.DefineOptionalParameter(sr.DeviceInfo.BusNr, sr.DeviceInfo.DeviceID, 201, 16);
         }
 
@@ -960,7 +960,7 @@ namespace SmartFrame.Modules.DataPro.Commander
                 QueryResultByAttributes(sr);
                 return;
             }
-            BatchHelper.AddToBatch(sr.DeviceInfo.BusNr, sr.DeviceInfo.DeviceID, 100, 0, 0, ReadWriteModes.Read /* expected response!!*/); // Slot info
+            BatchHelper.AddToBatch(sr.DeviceInfo.BusNr, sr.DeviceInfo.DeviceID, 100, 0, 0, ReadWriteModes.ReadOnly /* expected response!!*/); // Slot info
             BatchHelper.DefineOptionalParameter(sr.DeviceInfo.BusNr, sr.DeviceInfo.DeviceID, 100, 0);
         }
 
@@ -975,7 +975,7 @@ namespace SmartFrame.Modules.DataPro.Commander
                 QueryResultByAttributes(sr);
                 return;
             }
-            BatchHelper.AddToBatch(sr.DeviceInfo.BusNr, sr.DeviceInfo.DeviceID, 70, 0, 0, ReadWriteModes.Read /* expected response!!*/); // Polygon state info
+            BatchHelper.AddToBatch(sr.DeviceInfo.BusNr, sr.DeviceInfo.DeviceID, 70, 0, 0, ReadWriteModes.ReadOnly /* expected response!!*/); // Polygon state info
             BatchHelper.DefineOptionalParameter(sr.DeviceInfo.BusNr, sr.DeviceInfo.DeviceID, 70, 0);
         }
 
@@ -1177,7 +1177,7 @@ namespace SmartFrame.Modules.DataPro.Commander
                 // rely on how IsBitSet handles them.
                 if (mask.IsBitSet(param.Parameter))
                 {
-                    batch.AddUATEntry(param.Section, param.Parameter, param.EmptyValue, MessageType.Get, (UInt16)0, (UInt16)0, true);
+                    batch.AddUATEntry(param.Section, param.Parameter, param.EmptyValue, MessageType.Status, (UInt16)0, (UInt16)0, true);
                 }
             }
             BatchHelper.AddDeviceBatch(batch);

@@ -15,8 +15,8 @@ namespace SmartFrame.Modules.DataPro.Commander
         {
             switch (type)
             {
-                case DataTypes.Single:
-                case DataTypes.ExtendedSingle:
+                case DataTypes.VirtualFloat:
+                case DataTypes.f64:
                     return true;
             }
             return false;
@@ -29,7 +29,7 @@ namespace SmartFrame.Modules.DataPro.Commander
         {
             switch (type)
             {
-                case DataTypes.Double:
+                case DataTypes.IEEE754Float:
                     return true;
             }
             return false;
@@ -42,10 +42,10 @@ namespace SmartFrame.Modules.DataPro.Commander
         {
             switch (type)
             {
-                case DataTypes.Char:
-                case DataTypes.Short:
-                case DataTypes.Integer:
-                case DataTypes.Long:
+                case DataTypes.int8:
+                case DataTypes.int16:
+                case DataTypes.Int:
+                case DataTypes.int64:
                     return true;
             }
             return false;
@@ -59,9 +59,9 @@ namespace SmartFrame.Modules.DataPro.Commander
             switch (type)
             {
                 case DataTypes.Boolean:
-                case DataTypes.Byte:
-                case DataTypes.UnsignedInteger:
-                case DataTypes.UnsignedLong:
+                case DataTypes.uint8:
+                case DataTypes.uint32:
+                case DataTypes.uint64:
                     return true;
                 default:
                     return false;
@@ -97,10 +97,10 @@ namespace SmartFrame.Modules.DataPro.Commander
                     {
                         switch (toType)
                         {
-                            case DataTypes.Single:
-                            case DataTypes.ExtendedSingle:
+                            case DataTypes.VirtualFloat:
+                            case DataTypes.f64:
                                 return Convert.ToSingle(v);
-                            case DataTypes.Double:
+                            case DataTypes.IEEE754Float:
                                 return Convert.ToDouble(v);
                             default:
                                 // Rounds half up: 2.5 becomes Floor(3.0) = 3, and 2.4 becomes
@@ -145,7 +145,7 @@ namespace SmartFrame.Modules.DataPro.Commander
             {
                 // COMHub is checked before the unit family, so its mapping applies to any device
                 // type, not only UMRR/RR units.
-                if (SMSInterfaceUtils.InterfaceID.COMHub == ifcID)
+                if (SMSInterfaceUtils.InterfaceID.ifcComHub == ifcID)
                 {
                     return CommandVersionUtilsComHub.AdjustParameterValue(section, parNo, v, from, to.VersionMM(), to);
                 }
@@ -159,26 +159,26 @@ namespace SmartFrame.Modules.DataPro.Commander
                             // Control and Data values are sent as they are, with no version
                             // mapping.
                             return v;
-                        case SMSInterfaceUtils.InterfaceID.TM:
+                        case SMSInterfaceUtils.InterfaceID.ifcTM:
                             return CommandVersionUtilsTM.AdjustParameterValue(section, parNo, v, from, to.VersionMM(), to);
-                        case SMSInterfaceUtils.InterfaceID.EOL:
+                        case SMSInterfaceUtils.InterfaceID.ifcEOL:
                             return CommandVersionUtilsEOL.AdjustParameterValue(section, parNo, v, from, to.VersionMM(), to);
-                        case SMSInterfaceUtils.InterfaceID.BootLoader:
+                        case SMSInterfaceUtils.InterfaceID.ifcBootLoader:
                             return CommandVersionUtilsBootLoader.AdjustParameterValue(section, parNo, v, from, to.VersionMM(), to);
-                        case SMSInterfaceUtils.InterfaceID.Automotive1:
-                        case SMSInterfaceUtils.InterfaceID.Automotive2:
-                        case SMSInterfaceUtils.InterfaceID.Automotive3:
-                        case SMSInterfaceUtils.InterfaceID.Automotive4:
+                        case SMSInterfaceUtils.InterfaceID.ifcAutomotive_11:
+                        case SMSInterfaceUtils.InterfaceID.ifcAutomotive:
+                        case SMSInterfaceUtils.InterfaceID.ifcAutomotive_11_mse:
+                        case SMSInterfaceUtils.InterfaceID.ifcAutomotive_96_coll:
                             return CommandVersionUtilsAutomotive.AdjustParameterValue(section, parNo, v, from, to.VersionMM(), to);
-                        case SMSInterfaceUtils.InterfaceID.TM11:
+                        case SMSInterfaceUtils.InterfaceID.ifcTM_11:
                             return CommandVersionUtilsTM11.AdjustParameterValue(section, parNo, v, from, to.VersionMM(), to);
                         case SMSInterfaceUtils.InterfaceID.UMWIN:
                         case SMSInterfaceUtils.InterfaceID.IppTest:
                         case SMSInterfaceUtils.InterfaceID.ComTest:
                             return v;
-                        case SMSInterfaceUtils.InterfaceID.TMA4:
+                        case SMSInterfaceUtils.InterfaceID.ifcTM_A4:
                             return CommandVersionUtilsTMA4.AdjustParameterValue(section, parNo, v, from, to.VersionMM(), to);
-                        case SMSInterfaceUtils.InterfaceID.TMA7:
+                        case SMSInterfaceUtils.InterfaceID.ifcTM_A7:
                             return CommandVersionUtilsTMA7.AdjustParameterValue(section, parNo, v, from, to.VersionMM(), to);
                     }
                 }
@@ -198,7 +198,7 @@ namespace SmartFrame.Modules.DataPro.Commander
             // The same gate as for sending, but the version is tested on the reporting device.
             if (from != null && from.UserIfcMajorVersion.IsDefined && to != from.VersionMM())
             {
-                if (SMSInterfaceUtils.InterfaceID.COMHub == ifcID)
+                if (SMSInterfaceUtils.InterfaceID.ifcComHub == ifcID)
                 {
                     return CommandVersionUtilsComHub.AdjustParameterValue(section, parNo, v, from.VersionMM(), to, from);
                 }
@@ -210,26 +210,26 @@ namespace SmartFrame.Modules.DataPro.Commander
                         case SMSInterfaceUtils.InterfaceID.Control:
                         case SMSInterfaceUtils.InterfaceID.Data:
                             return v;
-                        case SMSInterfaceUtils.InterfaceID.TM:
+                        case SMSInterfaceUtils.InterfaceID.ifcTM:
                             return CommandVersionUtilsTM.AdjustParameterValue(section, parNo, v, from.VersionMM(), to, from);
-                        case SMSInterfaceUtils.InterfaceID.EOL:
+                        case SMSInterfaceUtils.InterfaceID.ifcEOL:
                             return CommandVersionUtilsEOL.AdjustParameterValue(section, parNo, v, from.VersionMM(), to, from);
-                        case SMSInterfaceUtils.InterfaceID.BootLoader:
+                        case SMSInterfaceUtils.InterfaceID.ifcBootLoader:
                             return CommandVersionUtilsBootLoader.AdjustParameterValue(section, parNo, v, from.VersionMM(), to, from);
-                        case SMSInterfaceUtils.InterfaceID.Automotive1:
-                        case SMSInterfaceUtils.InterfaceID.Automotive2:
-                        case SMSInterfaceUtils.InterfaceID.Automotive3:
-                        case SMSInterfaceUtils.InterfaceID.Automotive4:
+                        case SMSInterfaceUtils.InterfaceID.ifcAutomotive_11:
+                        case SMSInterfaceUtils.InterfaceID.ifcAutomotive:
+                        case SMSInterfaceUtils.InterfaceID.ifcAutomotive_11_mse:
+                        case SMSInterfaceUtils.InterfaceID.ifcAutomotive_96_coll:
                             return CommandVersionUtilsAutomotive.AdjustParameterValue(section, parNo, v, from.VersionMM(), to, from);
-                        case SMSInterfaceUtils.InterfaceID.TM11:
+                        case SMSInterfaceUtils.InterfaceID.ifcTM_11:
                             return CommandVersionUtilsTM11.AdjustParameterValue(section, parNo, v, from.VersionMM(), to, from);
                         case SMSInterfaceUtils.InterfaceID.UMWIN:
                         case SMSInterfaceUtils.InterfaceID.IppTest:
                         case SMSInterfaceUtils.InterfaceID.ComTest:
                             return v;
-                        case SMSInterfaceUtils.InterfaceID.TMA4:
+                        case SMSInterfaceUtils.InterfaceID.ifcTM_A4:
                             return CommandVersionUtilsTMA4.AdjustParameterValue(section, parNo, v, from.VersionMM(), to, from);
-                        case SMSInterfaceUtils.InterfaceID.TMA7:
+                        case SMSInterfaceUtils.InterfaceID.ifcTM_A7:
                             return CommandVersionUtilsTMA7.AdjustParameterValue(section, parNo, v, from.VersionMM(), to, from);
                     }
                 }
@@ -246,7 +246,7 @@ namespace SmartFrame.Modules.DataPro.Commander
         {
             if (to != null && to.UserIfcMajorVersion.IsDefined && from != to.VersionMM())
             {
-                if (SMSInterfaceUtils.InterfaceID.COMHub == ifcID)
+                if (SMSInterfaceUtils.InterfaceID.ifcComHub == ifcID)
                 {
                     return CommandVersionUtilsComHub.AdjustParCallParameter(ref section, ref parNo, ref index0, ref index1, from, to);
                 }
@@ -260,26 +260,26 @@ namespace SmartFrame.Modules.DataPro.Commander
                             // Control and Data calls are left unchanged. `break` leads to the
                             // final `return true`.
                             break;
-                        case SMSInterfaceUtils.InterfaceID.TM:
+                        case SMSInterfaceUtils.InterfaceID.ifcTM:
                             return CommandVersionUtilsTM.AdjustParCallParameter(ref section, ref parNo, ref index0, ref index1, from, to);
-                        case SMSInterfaceUtils.InterfaceID.EOL:
+                        case SMSInterfaceUtils.InterfaceID.ifcEOL:
                             return CommandVersionUtilsEOL.AdjustParCallParameter(ref section, ref parNo, ref index0, ref index1, from, to);
-                        case SMSInterfaceUtils.InterfaceID.BootLoader:
+                        case SMSInterfaceUtils.InterfaceID.ifcBootLoader:
                             return CommandVersionUtilsBootLoader.AdjustParCallParameter(ref section, ref parNo, ref index0, ref index1, from, to);
-                        case SMSInterfaceUtils.InterfaceID.Automotive1:
-                        case SMSInterfaceUtils.InterfaceID.Automotive2:
-                        case SMSInterfaceUtils.InterfaceID.Automotive3:
-                        case SMSInterfaceUtils.InterfaceID.Automotive4:
+                        case SMSInterfaceUtils.InterfaceID.ifcAutomotive_11:
+                        case SMSInterfaceUtils.InterfaceID.ifcAutomotive:
+                        case SMSInterfaceUtils.InterfaceID.ifcAutomotive_11_mse:
+                        case SMSInterfaceUtils.InterfaceID.ifcAutomotive_96_coll:
                             return CommandVersionUtilsAutomotive.AdjustParCallParameter(ref section, ref parNo, ref index0, ref index1, from, to);
-                        case SMSInterfaceUtils.InterfaceID.TM11:
+                        case SMSInterfaceUtils.InterfaceID.ifcTM_11:
                             return CommandVersionUtilsTM11.AdjustParCallParameter(ref section, ref parNo, ref index0, ref index1, from, to);
                         case SMSInterfaceUtils.InterfaceID.UMWIN:
                         case SMSInterfaceUtils.InterfaceID.IppTest:
                         case SMSInterfaceUtils.InterfaceID.ComTest:
                             break;
-                        case SMSInterfaceUtils.InterfaceID.TMA4:
+                        case SMSInterfaceUtils.InterfaceID.ifcTM_A4:
                             return CommandVersionUtilsTMA4.AdjustParCallParameter(ref section, ref parNo, ref index0, ref index1, from, to);
-                        case SMSInterfaceUtils.InterfaceID.TMA7:
+                        case SMSInterfaceUtils.InterfaceID.ifcTM_A7:
                             return CommandVersionUtilsTMA7.AdjustParCallParameter(ref section, ref parNo, ref index0, ref index1, from, to);
                     }
                 }
@@ -296,7 +296,7 @@ namespace SmartFrame.Modules.DataPro.Commander
         {
             if (to != null && to.UserIfcMajorVersion.IsDefined && from != to.VersionMM())
             {
-                if (SMSInterfaceUtils.InterfaceID.COMHub == ifcID)
+                if (SMSInterfaceUtils.InterfaceID.ifcComHub == ifcID)
                 {
                     return CommandVersionUtilsComHub.AdjustParCallParameter(ref section, ref parNo, ref mType, ref dType, ref index0, ref index1, from, to);
                 }
@@ -308,26 +308,26 @@ namespace SmartFrame.Modules.DataPro.Commander
                         case SMSInterfaceUtils.InterfaceID.Control:
                         case SMSInterfaceUtils.InterfaceID.Data:
                             break;
-                        case SMSInterfaceUtils.InterfaceID.TM:
+                        case SMSInterfaceUtils.InterfaceID.ifcTM:
                             return CommandVersionUtilsTM.AdjustParCallParameter(ref section, ref parNo, ref mType, ref dType, ref index0, ref index1, from, to);
-                        case SMSInterfaceUtils.InterfaceID.EOL:
+                        case SMSInterfaceUtils.InterfaceID.ifcEOL:
                             return CommandVersionUtilsEOL.AdjustParCallParameter(ref section, ref parNo, ref mType, ref dType, ref index0, ref index1, from, to);
-                        case SMSInterfaceUtils.InterfaceID.BootLoader:
+                        case SMSInterfaceUtils.InterfaceID.ifcBootLoader:
                             return CommandVersionUtilsBootLoader.AdjustParCallParameter(ref section, ref parNo, ref mType, ref dType, ref index0, ref index1, from, to);
-                        case SMSInterfaceUtils.InterfaceID.Automotive1:
-                        case SMSInterfaceUtils.InterfaceID.Automotive2:
-                        case SMSInterfaceUtils.InterfaceID.Automotive3:
-                        case SMSInterfaceUtils.InterfaceID.Automotive4:
+                        case SMSInterfaceUtils.InterfaceID.ifcAutomotive_11:
+                        case SMSInterfaceUtils.InterfaceID.ifcAutomotive:
+                        case SMSInterfaceUtils.InterfaceID.ifcAutomotive_11_mse:
+                        case SMSInterfaceUtils.InterfaceID.ifcAutomotive_96_coll:
                             return CommandVersionUtilsAutomotive.AdjustParCallParameter(ref section, ref parNo, ref mType, ref dType, ref index0, ref index1, from, to);
-                        case SMSInterfaceUtils.InterfaceID.TM11:
+                        case SMSInterfaceUtils.InterfaceID.ifcTM_11:
                             return CommandVersionUtilsTM11.AdjustParCallParameter(ref section, ref parNo, ref mType, ref dType, ref index0, ref index1, from, to);
                         case SMSInterfaceUtils.InterfaceID.UMWIN:
                         case SMSInterfaceUtils.InterfaceID.IppTest:
                         case SMSInterfaceUtils.InterfaceID.ComTest:
                             break;
-                        case SMSInterfaceUtils.InterfaceID.TMA4:
+                        case SMSInterfaceUtils.InterfaceID.ifcTM_A4:
                             return CommandVersionUtilsTMA4.AdjustParCallParameter(ref section, ref parNo, ref mType, ref dType, ref index0, ref index1, from, to);
-                        case SMSInterfaceUtils.InterfaceID.TMA7:
+                        case SMSInterfaceUtils.InterfaceID.ifcTM_A7:
                             return CommandVersionUtilsTMA7.AdjustParCallParameter(ref section, ref parNo, ref mType, ref dType, ref index0, ref index1, from, to);
                     }
                 }
@@ -348,13 +348,13 @@ namespace SmartFrame.Modules.DataPro.Commander
                 {
                     switch (ifcID)
                     {
-                        case SMSInterfaceUtils.InterfaceID.TM:
+                        case SMSInterfaceUtils.InterfaceID.ifcTM:
                             return CommandVersionUtilsTM.AdjustParCallDimension(section, parNo, dim, to);
-                        case SMSInterfaceUtils.InterfaceID.TM11:
+                        case SMSInterfaceUtils.InterfaceID.ifcTM_11:
                             return CommandVersionUtilsTM11.AdjustParCallDimension(section, parNo, dim, to);
-                        case SMSInterfaceUtils.InterfaceID.TMA4:
+                        case SMSInterfaceUtils.InterfaceID.ifcTM_A4:
                             return CommandVersionUtilsTMA4.AdjustParCallDimension(section, parNo, dim, to);
-                        case SMSInterfaceUtils.InterfaceID.TMA7:
+                        case SMSInterfaceUtils.InterfaceID.ifcTM_A7:
                             return CommandVersionUtilsTMA7.AdjustParCallDimension(section, parNo, dim, to);
                     }
                 }
@@ -372,7 +372,7 @@ namespace SmartFrame.Modules.DataPro.Commander
             if (to != null)
             {
                 // COMHub is validated for any unit type, as in the other mappings.
-                if (SMSInterfaceUtils.InterfaceID.COMHub == ifcID)
+                if (SMSInterfaceUtils.InterfaceID.ifcComHub == ifcID)
                 {
                     return CommandVersionUtilsComHub.CheckCallParameter(section, parNo, index0, index1, to);
                 }
@@ -384,26 +384,26 @@ namespace SmartFrame.Modules.DataPro.Commander
                         case SMSInterfaceUtils.InterfaceID.Control:
                         case SMSInterfaceUtils.InterfaceID.Data:
                             break;
-                        case SMSInterfaceUtils.InterfaceID.TM:
+                        case SMSInterfaceUtils.InterfaceID.ifcTM:
                             return CommandVersionUtilsTM.CheckCallParameter(section, parNo, index0, index1, to);
-                        case SMSInterfaceUtils.InterfaceID.EOL:
+                        case SMSInterfaceUtils.InterfaceID.ifcEOL:
                             return CommandVersionUtilsEOL.CheckCallParameter(section, parNo, index0, index1, to);
-                        case SMSInterfaceUtils.InterfaceID.BootLoader:
+                        case SMSInterfaceUtils.InterfaceID.ifcBootLoader:
                             return CommandVersionUtilsBootLoader.CheckCallParameter(section, parNo, index0, index1, to);
-                        case SMSInterfaceUtils.InterfaceID.Automotive1:
-                        case SMSInterfaceUtils.InterfaceID.Automotive2:
-                        case SMSInterfaceUtils.InterfaceID.Automotive3:
-                        case SMSInterfaceUtils.InterfaceID.Automotive4:
+                        case SMSInterfaceUtils.InterfaceID.ifcAutomotive_11:
+                        case SMSInterfaceUtils.InterfaceID.ifcAutomotive:
+                        case SMSInterfaceUtils.InterfaceID.ifcAutomotive_11_mse:
+                        case SMSInterfaceUtils.InterfaceID.ifcAutomotive_96_coll:
                             return CommandVersionUtilsAutomotive.CheckCallParameter(section, parNo, index0, index1, to);
-                        case SMSInterfaceUtils.InterfaceID.TM11:
+                        case SMSInterfaceUtils.InterfaceID.ifcTM_11:
                             return CommandVersionUtilsTM11.CheckCallParameter(section, parNo, index0, index1, to);
                         case SMSInterfaceUtils.InterfaceID.UMWIN:
                         case SMSInterfaceUtils.InterfaceID.IppTest:
                         case SMSInterfaceUtils.InterfaceID.ComTest:
                             break;
-                        case SMSInterfaceUtils.InterfaceID.TMA4:
+                        case SMSInterfaceUtils.InterfaceID.ifcTM_A4:
                             return CommandVersionUtilsTMA4.CheckCallParameter(section, parNo, index0, index1, to);
-                        case SMSInterfaceUtils.InterfaceID.TMA7:
+                        case SMSInterfaceUtils.InterfaceID.ifcTM_A7:
                             return CommandVersionUtilsTMA7.CheckCallParameter(section, parNo, index0, index1, to);
                     }
                 }
@@ -422,13 +422,13 @@ namespace SmartFrame.Modules.DataPro.Commander
         {
             switch (unitType)
             {
-                case UnitType.TM11:
+                case UnitType.UMRR_11:
                     return CommandVersionUtilsTM11.AdjustVersionFeatureLevel(section);
                 case UnitType.TM5_uRR:
                     return CommandVersionUtilsTM.AdjustVersionFeatureLevel(section);
-                case UnitType.TMA4:
+                case UnitType.UMRR_A4:
                     return CommandVersionUtilsTMA4.AdjustVersionFeatureLevel(section);
-                case UnitType.TMA7:
+                case UnitType.UMRR_A7:
                     return CommandVersionUtilsTMA7.AdjustVersionFeatureLevel(section);
             }
             return 0;

@@ -46,19 +46,19 @@ namespace SmartFrame.Modules.DataPro.Commander
                 {
                     switch (parSMSCommand.UATFormatVersion)
                     {
-                        case UATFormatVersions.V1:
+                        case UATFormatVersions.UATv1:
                             if (isQuery)
                                 done = parameterBatchHelper.BatchSingleUATQuery(txSenderID, rxDeviceID, section, ParNo, parSMSCommand.ParValue, parSMSCommand.ParReadWrite, ref objOut, true);
                             else
                                 done = parameterBatchHelper.BatchSingleUATAction(txSenderID, rxDeviceID, section, ParNo, parValue, parSMSCommand.ParReadWrite);
                             break;
-                        case UATFormatVersions.V2:
+                        case UATFormatVersions.UATv2:
                             if (isQuery)
                                 done = parameterBatchHelper.BatchSingleUATQuery(txSenderID, rxDeviceID, section, ParNo, parValue, parSMSCommand.ParReadWrite, ref objOut, parSMSCommand.UATv2Index1, parSMSCommand.UATv2Index2, parSMSCommand.UATv2Index3, parSMSCommand.UATv2Index4, true);
                             else
                                 done = parameterBatchHelper.BatchSingleUATAction(txSenderID, rxDeviceID, section, ParNo, parValue, parSMSCommand.ParReadWrite, parSMSCommand.UATv2Index1, parSMSCommand.UATv2Index2, parSMSCommand.UATv2Index3, parSMSCommand.UATv2Index4);
                             break;
-                        case UATFormatVersions.V4:
+                        case UATFormatVersions.UATv4:
                             // For V4 the device is looked up by the sender id, and its software
                             // info selects the version-specific frame layout.
                             var deviceProxy = SMSDeviceManager.GetDevice(txSenderID);
@@ -73,7 +73,7 @@ namespace SmartFrame.Modules.DataPro.Commander
 
                             // This is an assignment, not a comparison: isQuery is set from the
                             // message type, and for V4 the read/write setting is ignored.
-                            if (isQuery = parSMSCommand.MessageType== MessageType.UAT_Get_v4 || parSMSCommand.MessageType == MessageType.UAT_Print_v4 || parSMSCommand.MessageType == MessageType.UAT_Question_v4)
+                            if (isQuery = parSMSCommand.MessageType== MessageType.ParameterRead || parSMSCommand.MessageType == MessageType.UAT_Print_v4 || parSMSCommand.MessageType == MessageType.UAT_Question_v4)
                                 done = parameterBatchHelper.BatchSingleUATQuery(txSenderID, rxDeviceID, section, ParNo, parValue, parSMSCommand.MessageType, ref objOut, parSMSCommand.UATv2Index1, parSMSCommand.UATv2Index2, deviceSWInfo, deviceSWInfo.VersionMM(), (SMSInterfaceUtils.InterfaceID)deviceSWInfo.UserIfcID.Value , true);
                             else
                                 done = parameterBatchHelper.BatchSingleUATAction(txSenderID, rxDeviceID, section, ParNo, parValue, parSMSCommand.MessageType, parSMSCommand.UATv2Index1, parSMSCommand.UATv2Index2, deviceSWInfo, deviceSWInfo.VersionMM(), (SMSInterfaceUtils.InterfaceID)deviceSWInfo.UserIfcID.Value);
@@ -122,7 +122,7 @@ namespace SmartFrame.Modules.DataPro.Commander
 
             try
             {// ask for Hardware Manager object
-                SFCommand command = new SFCommand(SFCommandSwitch.Module);
+                SFCommand command = new SFCommand(SFCommandSwitch.SetParameter);
                 command.Parameters.Clear();
                 command.Parameters.Add(SMSModuleParameterDef.Op.Get);
                 command.Parameters.Add("SMSDeviceManager");

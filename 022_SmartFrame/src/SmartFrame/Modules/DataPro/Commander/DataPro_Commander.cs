@@ -201,11 +201,11 @@ namespace SmartFrame.Modules.DataPro.Commander
             var ret = false;
             if (CANdata != null && mm.FindConnection(CANdata.ID, this.settings.InterfaceInfoList[0].ID) == null)
             {
-                ret |= mm.Connect(CANdata, this.settings.InterfaceInfoList[0], ConnectionType.DataIO) != null;
+                ret |= mm.Connect(CANdata, this.settings.InterfaceInfoList[0], ConnectionType.Data) != null;
             }
             if (commands != null && mm.FindConnection(commands.ID, this.settings.InterfaceInfoList[2].ID) == null)
             {
-                ret |= mm.Connect(commands, this.settings.InterfaceInfoList[2], ConnectionType.DataIO) != null;
+                ret |= mm.Connect(commands, this.settings.InterfaceInfoList[2], ConnectionType.Data) != null;
             }
             return ret;
         }
@@ -603,7 +603,7 @@ namespace SmartFrame.Modules.DataPro.Commander
             ret.CommandName = cmd.Name;
             ret.ParNumber = cmd.ID.ToString();
             ret.CommandDescription = cmd.Description;
-            ret.Format = DataTypes.UINT;
+            ret.Format = DataTypes.uint32;
             ret.dimension = 0;
             ret.signature = cmd.GetSignature();
             if (string.IsNullOrEmpty(cmd.Argument))
@@ -663,16 +663,16 @@ namespace SmartFrame.Modules.DataPro.Commander
             ret.MessageType = type;
             switch (type)
             {
-                case MessageType.SMS_GET:
-                    ret.ParReadWrite = ReadWriteModes.READ;
+                case MessageType.Status:
+                    ret.ParReadWrite = ReadWriteModes.ReadOnly;
                     ret.RWFixed = true;
                     break;
                 case MessageType.SMS_SET:
-                    ret.ParReadWrite = ReadWriteModes.WRITE;
+                    ret.ParReadWrite = ReadWriteModes.Write;
                     ret.RWFixed = true;
                     break;
                 default:
-                    ret.ParReadWrite = ReadWriteModes.READ_WRITE;
+                    ret.ParReadWrite = ReadWriteModes.WriteRead;
                     ret.RWFixed = false;
                     break;
             }
@@ -703,7 +703,7 @@ namespace SmartFrame.Modules.DataPro.Commander
 
                 var dimensionList = ParamDefinitions.ContainsKey("dimensions") ? (ArrayList)ParamDefinitions["dimensions"] : null;
                 var section = ParseSection(Ifc, ParamDefinitions);
-                var command = this.CreateCommand(section, isStatus ? MessageType.SMS_GET : MessageType.SMS_REPLY, dimensionList);
+                var command = this.CreateCommand(section, isStatus ? MessageType.Status : MessageType.ParameterWriteRead, dimensionList);
                 if (dimensionList != null)
                 {
                     this.paramParse(command, section, dimensionList, parameters, isStatus);
@@ -724,20 +724,20 @@ namespace SmartFrame.Modules.DataPro.Commander
             var id = HMIConverter.getUInt16(parameters["id"].ToString(), 65535);
             var datatype = parameters["type"].ToString();
             command.ParNumber = id.ToString();
-            command.Format = datatype.Contains("f") ? DataTypes.FLOAT : DataTypes.UINT;
+            command.Format = datatype.Contains("f") ? DataTypes.IEEE754Float : DataTypes.uint32;
             var access = !isStatus && parameters.ContainsKey("access") ? parameters["access"].ToString() : "r";
             switch (access)
             {
                 case "rw": // read write command
-                    command.ParReadWrite = ReadWriteModes.READ_WRITE;
+                    command.ParReadWrite = ReadWriteModes.WriteRead;
                     command.RWFixed = false;
                     break;
                 case "w": // write command
-                    command.ParReadWrite = ReadWriteModes.WRITE;
+                    command.ParReadWrite = ReadWriteModes.Write;
                     command.RWFixed = true;
                     break;
                 default: // read command
-                    command.ParReadWrite = ReadWriteModes.READ;
+                    command.ParReadWrite = ReadWriteModes.ReadOnly;
                     command.RWFixed = true;
                     break;
             }
@@ -748,13 +748,13 @@ namespace SmartFrame.Modules.DataPro.Commander
                 {
                     switch (command.ParReadWrite)
                     {
-                        case ReadWriteModes.READ:
-                            command.MessageType = MessageType.SMS_GET_REPLY;
+                        case ReadWriteModes.ReadOnly:
+                            command.MessageType = MessageType.ParameterRead;
                             break;
-                        case ReadWriteModes.READ_WRITE:
-                            command.MessageType = MessageType.SMS_REPLY;
+                        case ReadWriteModes.WriteRead:
+                            command.MessageType = MessageType.ParameterWriteRead;
                             break;
-                        case ReadWriteModes.WRITE:
+                        case ReadWriteModes.Write:
                             command.MessageType = MessageType.SMS_SET_REPLY;
                             break;
                         default:
@@ -1148,19 +1148,19 @@ namespace SmartFrame.Modules.DataPro.Commander
             {
                 command.CANNumber = CommandUtil.Bus(1);
                 sfCommand.Parameters[0] = command;
-                if (command.ParReadWrite == ReadWriteModes.WRITE || command.ParReadWrite == ReadWriteModes.READ_WRITE)
-                    sfCommand.Results.Add(this.SendCommand(command, ReadWriteModes.WRITE));
-                if (command.ParReadWrite == ReadWriteModes.READ || command.ParReadWrite == ReadWriteModes.READ_WRITE)
-                    sfCommand.Results.Add(this.SendCommand(command, ReadWriteModes.READ));
+                if (command.ParReadWrite == ReadWriteModes.Write || command.ParReadWrite == ReadWriteModes.WriteRead)
+                    sfCommand.Results.Add(this.SendCommand(command, ReadWriteModes.Write));
+                if (command.ParReadWrite == ReadWriteModes.ReadOnly || command.ParReadWrite == ReadWriteModes.WriteRead)
+                    sfCommand.Results.Add(this.SendCommand(command, ReadWriteModes.ReadOnly));
 
                 command.CANNumber = CommandUtil.Bus(2);
             }
 
             sfCommand.Parameters[0] = command;
-            if (command.ParReadWrite == ReadWriteModes.WRITE || command.ParReadWrite == ReadWriteModes.READ_WRITE)
-                sfCommand.Results.Add(this.SendCommand(command, ReadWriteModes.WRITE));
-            if (command.ParReadWrite == ReadWriteModes.READ || command.ParReadWrite == ReadWriteModes.READ_WRITE)
-                sfCommand.Results.Add(this.SendCommand(command, ReadWriteModes.READ));
+            if (command.ParReadWrite == ReadWriteModes.Write || command.ParReadWrite == ReadWriteModes.WriteRead)
+                sfCommand.Results.Add(this.SendCommand(command, ReadWriteModes.Write));
+            if (command.ParReadWrite == ReadWriteModes.ReadOnly || command.ParReadWrite == ReadWriteModes.WriteRead)
+                sfCommand.Results.Add(this.SendCommand(command, ReadWriteModes.ReadOnly));
             sfCommand.Results.Add(true);
         }
 
@@ -1212,7 +1212,7 @@ namespace SmartFrame.Modules.DataPro.Commander
         private void HandleSFCommand_SendSMS_Default(SFCommand sfCommand)
         {
             var cmd = sfCommand.Parameters[0] as SMSCommand;
-            if (cmd.ParReadWrite == ReadWriteModes.READ_WRITE)
+            if (cmd.ParReadWrite == ReadWriteModes.WriteRead)
             {
                 int bus = 0;
                 int ch = 0;
@@ -1223,8 +1223,8 @@ namespace SmartFrame.Modules.DataPro.Commander
                 }
                 if (ch == 1)
                 {
-                    sfCommand.Results.Add(this.SendCommand(cmd, ReadWriteModes.WRITE));
-                    sfCommand.Results.Add(this.SendCommand(cmd, ReadWriteModes.READ));
+                    sfCommand.Results.Add(this.SendCommand(cmd, ReadWriteModes.Write));
+                    sfCommand.Results.Add(this.SendCommand(cmd, ReadWriteModes.ReadOnly));
                     return;
                 }
             }
@@ -2253,7 +2253,7 @@ namespace SmartFrame.Modules.DataPro.Commander
             var ret = this.checkBusDeviceMismatch(eI.Target.CANNumber, eI.Target.DeviceNumber);
             if (ret != null)
             {
-                listOfSentLists.Add(new Tuple<string, object, ReadWriteModes>(eI.Name, ret, eI.RWMode.ParReadWrite ?? ReadWriteModes.READ_WRITE));
+                listOfSentLists.Add(new Tuple<string, object, ReadWriteModes>(eI.Name, ret, eI.RWMode.ParReadWrite ?? ReadWriteModes.WriteRead));
                 return ret;
             }
 
@@ -2267,10 +2267,10 @@ namespace SmartFrame.Modules.DataPro.Commander
             if (sSeq != null)
             {
                 var cmdInSeq = new List<Tuple<string, object, ReadWriteModes>>();
-                listOfSentLists.Add(new Tuple<string, object, ReadWriteModes>(sSeq.Name, cmdInSeq, sSeq.RWMode.ParReadWrite ?? ReadWriteModes.READ_WRITE));
+                listOfSentLists.Add(new Tuple<string, object, ReadWriteModes>(sSeq.Name, cmdInSeq, sSeq.RWMode.ParReadWrite ?? ReadWriteModes.WriteRead));
                 return this.AddSequenceToBatch(sSeq.Sequence, eI, CallStack, cmdInSeq);
             }
-            listOfSentLists.Add(new Tuple<string, object, ReadWriteModes>(eI.Name, SFResult_ErrorSendingData, eI.RWMode.ParReadWrite ?? ReadWriteModes.READ_WRITE));
+            listOfSentLists.Add(new Tuple<string, object, ReadWriteModes>(eI.Name, SFResult_ErrorSendingData, eI.RWMode.ParReadWrite ?? ReadWriteModes.WriteRead));
             return SFResult_ErrorSendingData;
         }
 
@@ -2278,7 +2278,7 @@ namespace SmartFrame.Modules.DataPro.Commander
         {
             if (CallStack.Contains(sequence.SequenceName))
             {
-                listOfSentLists.Add(new Tuple<string, object, ReadWriteModes>(sequence.SequenceName, SFResult_InfiniteRecursion, sequence.RWMode.ParReadWrite ?? ReadWriteModes.READ_WRITE));
+                listOfSentLists.Add(new Tuple<string, object, ReadWriteModes>(sequence.SequenceName, SFResult_InfiniteRecursion, sequence.RWMode.ParReadWrite ?? ReadWriteModes.WriteRead));
                 return SFResult_InfiniteRecursion;
             }
             object commands = null;
@@ -2290,7 +2290,7 @@ namespace SmartFrame.Modules.DataPro.Commander
                 var ret = this.checkBusDeviceMismatch(sequence.Target.CANNumber, sequence.Target.DeviceNumber);
                 if (ret != null)
                 {
-                    listOfSentLists.Add(new Tuple<string, object, ReadWriteModes>(sequence.SequenceName, ret, sequence.RWMode.ParReadWrite ?? ReadWriteModes.READ_WRITE));
+                    listOfSentLists.Add(new Tuple<string, object, ReadWriteModes>(sequence.SequenceName, ret, sequence.RWMode.ParReadWrite ?? ReadWriteModes.WriteRead));
                     return ret;
                 }
                 List<Tuple<string, object, ReadWriteModes>> currentList = new List<Tuple<string, object, ReadWriteModes>>();
@@ -2306,7 +2306,7 @@ namespace SmartFrame.Modules.DataPro.Commander
             }            
             finally
             {
-                listOfSentLists.Add(new Tuple<string, object, ReadWriteModes>(sequence.SequenceName, commands, sequence.RWMode.ParReadWrite ?? ReadWriteModes.READ_WRITE));
+                listOfSentLists.Add(new Tuple<string, object, ReadWriteModes>(sequence.SequenceName, commands, sequence.RWMode.ParReadWrite ?? ReadWriteModes.WriteRead));
                 CallStack.Pop();                
             }
             return SFResult_ErrorSendingData;
@@ -2324,15 +2324,15 @@ namespace SmartFrame.Modules.DataPro.Commander
                 if (ret == null)
                 {
                     CANBusNos = Filter.MergeLists(SMSCommandTarget.GetList(command.CANNumber),
-                        CommandUtil.CheckBusDeviceInactive ? new Tuple<ListType, List<int>>(  ListType.Exclude, null) :
-                        new Tuple<ListType, List<int>>(ListType.Include, this.SendCommandReceiverDevices.Keys.ToList()));
+                        CommandUtil.CheckBusDeviceInactive ? new Tuple<ListType, List<int>>(  ListType.BlackList, null) :
+                        new Tuple<ListType, List<int>>(ListType.WhiteList, this.SendCommandReceiverDevices.Keys.ToList()));
                     if (settings.IgnoreInactiveBus &&
                         null == ModuleManager.Instance.FindLoadedModule(typeof(IViewTMEMConfigurator)))
                     {
                         var idx = this.IIBCheck(command.CANNumber);
                         if (idx != -1 &&
                             !CANBusNos.Item2.Contains(idx) && 
-                            CANBusNos.Item1 == ListType.Include)
+                            CANBusNos.Item1 == ListType.WhiteList)
                         {
                             CANBusNos.Item2.Add(idx);
                         }
@@ -2363,7 +2363,7 @@ namespace SmartFrame.Modules.DataPro.Commander
                 var cmdInCAN = new List<Tuple<string, object, ReadWriteModes>>();
                 listOfSentLists.Add(new Tuple<string, object, ReadWriteModes>(command.CommandName, cmdInCAN, command.ParReadWrite));
                 var bNusList = CANBusNos.Item2 ?? new List<int>();
-                if ((!bNusList.Any()) && CANBusNos.Item1 != ListType.Include)
+                if ((!bNusList.Any()) && CANBusNos.Item1 != ListType.WhiteList)
                 {
                     bNusList.Add(1);
                 }
@@ -2383,8 +2383,8 @@ namespace SmartFrame.Modules.DataPro.Commander
         private int IIBCheck(string canNumber)
         {
             var can = SMSCommandTarget.GetList(canNumber);
-            can = new Tuple<ListType, List<int>>(ListType.Exclude, new List<int>());
-            return (can.Item1 == ListType.Include && (can.Item2?.Count() == 1)) ? can.Item2[0] : -1;
+            can = new Tuple<ListType, List<int>>(ListType.BlackList, new List<int>());
+            return (can.Item1 == ListType.WhiteList && (can.Item2?.Count() == 1)) ? can.Item2[0] : -1;
         }
 
         private string AddBusCommandToBatch(int bus, SMSCommand command, List<Tuple<string, object, ReadWriteModes>> listOfSentLists)
@@ -2457,8 +2457,8 @@ namespace SmartFrame.Modules.DataPro.Commander
         {
             var isFD = command.SendAsFD && command.SendAsUAT;
             var isFC = command.SendAsFree && command.SendAsUAT;
-            var readWriteResponse = (isFD || isFC || (command.ParReadWrite == ReadWriteModes.WRITE && !(command.SendAsUAT && command.UATFormatVersion == UATFormatVersions.UATv3)));
-            var readWriteOut = (readWriteResponse) ? ReadWriteModes.WRITE : ReadWriteModes.READ_WRITE;
+            var readWriteResponse = (isFD || isFC || (command.ParReadWrite == ReadWriteModes.Write && !(command.SendAsUAT && command.UATFormatVersion == UATFormatVersions.UATv3)));
+            var readWriteOut = (readWriteResponse) ? ReadWriteModes.Write : ReadWriteModes.WriteRead;
             byte[] data = new byte[command.Length];
             Buffer.BlockCopy(command.FDData, 0, data, 0, command.Length);
             var par1 = HMIConverter.getInt(command.ParAction);
@@ -2485,17 +2485,17 @@ namespace SmartFrame.Modules.DataPro.Commander
                     ParameterBatchHelperUtils.CreateUATID(BusNo, DeviceId, par1, par2, command.signature, command.dimension, command.UATv2Index1, command.UATv2Index2):
                     ParameterBatchHelperUtils.CreateUATID(BusNo, DeviceId, par1, par2, (int)command.UATFormatVersion + 1, command.UATv2Index1, command.UATv2Index2, command.UATv2Index3, command.UATv2Index4, command.UATv3Index5, command.UATv3Index6, command.UATv3Index7, command.UATv3Index8);
 
-                if (command.ParReadWrite == ReadWriteModes.WRITE || command.MessageType == MessageType.SMS_SET_REPLY || command.MessageType == MessageType.SMS_SET)
+                if (command.ParReadWrite == ReadWriteModes.Write || command.MessageType == MessageType.SMS_SET_REPLY || command.MessageType == MessageType.SMS_SET)
                 {
                     var uatRes = resultToCompare as ParameterBatchHelperUtils.UATResponse;
                     if (uatRes != null)
                     {
                         switch (command.Format)
                         {
-                            case DataTypes.CHAR:
+                            case DataTypes.int8:
                                 uatRes.Value = HMIConverter.getInt(command.ParValue);
                                 break;
-                            case DataTypes.UINT:
+                            case DataTypes.uint32:
                                 uatRes.Value = HMIConverter.getUInt32(command.ParValue);
                                 break;
                             default:
@@ -2533,12 +2533,12 @@ namespace SmartFrame.Modules.DataPro.Commander
         {
             switch (mt)
             {
-                case MessageType.SMS_GET:
-                case MessageType.SMS_GET_REPLY:
-                    return rwMode == ReadWriteModes.WRITE;
+                case MessageType.Status:
+                case MessageType.ParameterRead:
+                    return rwMode == ReadWriteModes.Write;
                 case MessageType.SMS_SET:
                 case MessageType.SMS_SET_REPLY:
-                    return rwMode == ReadWriteModes.READ;
+                    return rwMode == ReadWriteModes.ReadOnly;
                 default:
                     return false;
             }
@@ -2546,15 +2546,15 @@ namespace SmartFrame.Modules.DataPro.Commander
 
         private MessageType GetAdjustedMessageTypeForSend(MessageType mt, ReadWriteModes rwMode)
         {
-            if (mt == MessageType.SMS_SET || mt == MessageType.SMS_GET)
+            if (mt == MessageType.SMS_SET || mt == MessageType.Status)
             {
                 return mt;
             }
-            if (rwMode == ReadWriteModes.READ)
+            if (rwMode == ReadWriteModes.ReadOnly)
             {
-                return MessageType.SMS_GET_REPLY;
+                return MessageType.ParameterRead;
             }
-            if (rwMode == ReadWriteModes.WRITE)
+            if (rwMode == ReadWriteModes.Write)
             {
                 return MessageType.SMS_SET_REPLY;
             }
@@ -2574,7 +2574,7 @@ namespace SmartFrame.Modules.DataPro.Commander
                 {
                     var commandToEvaluate = item?.Item2;
                     object res = null;                    
-                    if (commandToEvaluate != null && item.Item3 != ReadWriteModes.WRITE)
+                    if (commandToEvaluate != null && item.Item3 != ReadWriteModes.Write)
                     {
                         if (commandToEvaluate is List<Tuple<string, object, ReadWriteModes>>)
                         {
@@ -2622,7 +2622,7 @@ namespace SmartFrame.Modules.DataPro.Commander
                     {
                         if (commandToEvaluate is List<Tuple<string, object, ReadWriteModes>>)
                         {
-                            res = GetNamedResponses(commandToEvaluate as List<Tuple<string, object, ReadWriteModes>>, item.Item3 == ReadWriteModes.WRITE);
+                            res = GetNamedResponses(commandToEvaluate as List<Tuple<string, object, ReadWriteModes>>, item.Item3 == ReadWriteModes.Write);
                         }
                         else if (commandToEvaluate is long)
                         {
@@ -2822,16 +2822,16 @@ namespace SmartFrame.Modules.DataPro.Commander
             {
                 if (e.NewData is PortDataItem)
                 {
-                    e.SyncAwnser = this.SendPortData(e.NewData as PortDataItem) ? SyncAwnserType.OK : SyncAwnserType.Error;
+                    e.SyncAwnser = this.SendPortData(e.NewData as PortDataItem) ? SyncAwnserType.NewFrame : SyncAwnserType.ErrorOccured;
                 }
                 else
                 {
-                    e.SyncAwnser = this.SendCANData(e.NewData as CANData) ? SyncAwnserType.OK : SyncAwnserType.Error;
+                    e.SyncAwnser = this.SendCANData(e.NewData as CANData) ? SyncAwnserType.NewFrame : SyncAwnserType.ErrorOccured;
                 }
             }
             catch
             {
-                e.SyncAwnser = SyncAwnserType.Error;
+                e.SyncAwnser = SyncAwnserType.ErrorOccured;
             }
         }
 
@@ -2904,10 +2904,6 @@ namespace SmartFrame.Modules.DataPro.Commander
 
         public enum ResultStatus { Idle, Sending, Succeeded, Warning, Failed, NotHandled,
             // Names the commander views (parts 025 and 047) use; "error" is a failure reported with a warning.
-            Sent = Sending, PENDING = Sending, indetermined = Sending,
-            Success = Succeeded, SUCCEEDED = Succeeded, OK = Succeeded,
-            WARNING = Warning, error = Warning,
-            Failure = Failed, ERROR = Failed, fail = Failed,
             TimeOut = NotHandled + 1, MethodExit };
 
         public class ExecResult

@@ -10,15 +10,15 @@ using SmartFrame.Modules.DataPro.Interpretation;
 namespace SmartFrame.Modules.DataPro.Commander
 {
     public class DeviceProxy : IfcDispatcher, IUpdateByStatusResult, IUpdateByIGetValue, IDevice {
-        public enum Status : int { Undefined = 0, Defined = 10, UserIfcSet=20, Prepared = 30, Initialized = 50, NotProcessed = UserIfcSet, Alive = 40,
+        public enum Status : int { Undefined = 0, Defined = 10, UserIfcSet=20, Prepared = 30, Initialized = 50, Alive = 40,
             // Levels the target view (part 029) steps its proxies through; READY stops replenishing.
-            DEFINED = Defined, LIMITED = 15, PROVIDED = Prepared, READY = Alive,
+ LIMITED = 15,
             // The download view (part 037): a proxy it created and has still to define, and one
             // it replenished.
-            Created = 5, Replenished = Initialized };
+            Created = 5};
 
         private Dictionary<Type, object> supportedIfc = new Dictionary<Type,object>();
-        public UnitType UnitType { get; internal set; } = UnitType.Undefined;
+        public UnitType UnitType { get; internal set; } = UnitType.Unknown;
         internal DeviceProxy(int key) {
             this.Key = key;
         }

@@ -99,10 +99,10 @@ namespace SmartFrame.Modules.DataPro.Commander
                     TRKVersion.InitializedFields = TRKVersion.InitializedFields.SetMask(28);
 
                     break;
-                case UnitType.antipedrestraint:
+                case UnitType.UMRR_A4:
                 case UnitType.SAT_A_IDC:
-                case UnitType.airbag:
-                case UnitType.RadarIPS2_RIO:
+                case UnitType.UMRR_A7:
+                case UnitType.UMRR_A1:
                 case UnitType.DataPro:
                 case UnitType.RadarIPS_Lite:
                     // These unit types get version 2.0 and version 2 for polygon and spline, but

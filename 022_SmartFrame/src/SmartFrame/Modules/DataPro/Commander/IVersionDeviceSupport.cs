@@ -274,7 +274,7 @@ namespace SmartFrame.Modules.DataPro.Commander
             InterpretationTypes resultType = ((IStatus)result).InterpretationType.refInterpretationType();
             switch (resultType)
             {
-                case InterpretationTypes.BASISVERS:
+                case InterpretationTypes.BASE_INTERFACE_INFO:
                     // Queries already answered are removed from the mask, so a repeated reply does
                     // not overwrite known values.
                     return BaseIfcStatus.Update(result, (mask & ~GetMaskOfInitializedQueries(resultType)));
@@ -286,17 +286,17 @@ namespace SmartFrame.Modules.DataPro.Commander
                     {
                         Device.UnitType = UnitType.DataPro;
                     }
-                    if (UserIfcStatus.IfcID == 99 && Device.UnitType != UnitType.RadarIPS2_RIO)
+                    if (UserIfcStatus.IfcID == 99 && Device.UnitType != UnitType.UMRR_A1)
                     {
-                        Device.UnitType = UnitType.RadarIPS2_RIO;
+                        Device.UnitType = UnitType.UMRR_A1;
                     }
-                    if (UserIfcStatus.IfcID == 12 && Device.UnitType != UnitType.antipedrestraint)
+                    if (UserIfcStatus.IfcID == 12 && Device.UnitType != UnitType.UMRR_A4)
                     {
-                        Device.UnitType = UnitType.antipedrestraint;
+                        Device.UnitType = UnitType.UMRR_A4;
                     }
-                    if (UserIfcStatus.IfcID == 23 && Device.UnitType != UnitType.airbag)
+                    if (UserIfcStatus.IfcID == 23 && Device.UnitType != UnitType.UMRR_A7)
                     {
-                        Device.UnitType = UnitType.airbag;
+                        Device.UnitType = UnitType.UMRR_A7;
                     }
                     return res;
                 case InterpretationTypes.STRCALCUSERIFCVERS:
@@ -310,15 +310,15 @@ namespace SmartFrame.Modules.DataPro.Commander
                     }
                     if (UserIfcStatus.IfcID == 99)
                     {
-                        Device.UnitType = UnitType.RadarIPS2_RIO;
+                        Device.UnitType = UnitType.UMRR_A1;
                     }
                     if (UserIfcStatus.IfcID == 12)
                     {
-                        Device.UnitType = UnitType.antipedrestraint;
+                        Device.UnitType = UnitType.UMRR_A4;
                     }
                     if (UserIfcStatus.IfcID == 23)
                     {
-                        Device.UnitType = UnitType.airbag;
+                        Device.UnitType = UnitType.UMRR_A7;
                     }
                     return resIfcVers;
                 case InterpretationTypes.CALVERS:
@@ -368,7 +368,7 @@ namespace SmartFrame.Modules.DataPro.Commander
         {
             switch (type)
             {
-                case InterpretationTypes.BASISVERS:
+                case InterpretationTypes.BASE_INTERFACE_INFO:
                     return BaseIfcStatus.GetMaskOfInitializedQueries();
                 case InterpretationTypes.IFCVERS:
                     return UserIfcStatus.GetMaskOfInitializedQueries();
@@ -392,7 +392,7 @@ namespace SmartFrame.Modules.DataPro.Commander
         {
             switch (type)
             {
-                case InterpretationTypes.BASISVERS:
+                case InterpretationTypes.BASE_INTERFACE_INFO:
                     return BaseIfcStatus.InitializedFields;
                 case InterpretationTypes.IFCVERS:
                     return UserIfcStatus.InitializedFields;

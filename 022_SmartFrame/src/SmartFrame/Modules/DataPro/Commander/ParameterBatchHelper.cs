@@ -92,8 +92,8 @@ namespace SmartFrame.Modules.DataPro.Commander
         private object sendReadOutLock = new object();
 
         private DataEventArgs clearTXQueueDataEventArgs = new DataEventArgs(null, SyncType.ClearTXQueue);
-        private DataEventArgs queueLengthDataEventArgs = new DataEventArgs(null, SyncType.GetQueueLength);
-        private SFCommand sfCommandToSend = new SFCommand(SFCommandSwitch.SendCommand);
+        private DataEventArgs queueLengthDataEventArgs = new DataEventArgs(null, SyncType.CheckTXQueueLength);
+        private SFCommand sfCommandToSend = new SFCommand(SFCommandSwitch.SendSMS);
 
         /// <summary>
         /// The number of unanswered send attempts after which an optional query is dropped.
@@ -474,7 +474,7 @@ namespace SmartFrame.Modules.DataPro.Commander
         {
             clearTXQueueDataEventArgs.ResultSuccess = false;
             CommandOutput?.RaiseNewDataEvent(clearTXQueueDataEventArgs);
-            return SyncAwnserType.Nok != clearTXQueueDataEventArgs.SyncAwnser;
+            return SyncAwnserType.ErrorOccured != clearTXQueueDataEventArgs.SyncAwnser;
         }
 
         /// <summary>
@@ -795,7 +795,7 @@ namespace SmartFrame.Modules.DataPro.Commander
 
             CommandOutput.RaiseNewDataEvent(queueLengthDataEventArgs);
 
-            return queueLengthDataEventArgs.SyncAwnser != SyncAwnserType.Nok;
+            return queueLengthDataEventArgs.SyncAwnser != SyncAwnserType.ErrorOccured;
         }
 
         /// <summary>
@@ -930,31 +930,31 @@ namespace SmartFrame.Modules.DataPro.Commander
                 value = (float)(double)value;
             }
 
-            DataTypes type = (value is float) ? DataTypes.F_Float : DataTypes.F_Int;
+            DataTypes type = (value is float) ? DataTypes.VirtualFloat : DataTypes.Int;
 
             AddToBatch(busNr, deviceID, action, parNr, value, GetRWMode(readOnly, noReadBack), type, CommandUtil.Bus(busNr), GetDeviceString(deviceID), noReadBack);
         }
 
         public void AddWriteToBatch(int busNr, int deviceID, int action, int parNr, int value)
         {
-            AddToBatch(busNr, deviceID, action, parNr, value, ReadWriteModes.RW, DataTypes.F_Int, CommandUtil.Bus(busNr), deviceID.ToString(), false);
+            AddToBatch(busNr, deviceID, action, parNr, value, ReadWriteModes.WriteRead, DataTypes.Int, CommandUtil.Bus(busNr), deviceID.ToString(), false);
         }
 
         public void AddWriteToBatch(int busNr, int deviceID, int action, int parNr, float value)
         {
-            AddToBatch(busNr, deviceID, action, parNr, CalcUtil.RoundTo2Decimals(value), ReadWriteModes.RW, DataTypes.F_Float, CommandUtil.Bus(busNr), deviceID.ToString(), false);
+            AddToBatch(busNr, deviceID, action, parNr, CalcUtil.RoundTo2Decimals(value), ReadWriteModes.WriteRead, DataTypes.VirtualFloat, CommandUtil.Bus(busNr), deviceID.ToString(), false);
         }
 
         public void AddToBatch(int busNr, int deviceID, int action, int parNr, int value,
                                 ReadWriteModes mode)
         {
-            AddToBatch(busNr, deviceID, action, parNr, value, mode, DataTypes.F_Int, CommandUtil.Bus(busNr), deviceID.ToString(), (ReadWriteModes.WO == mode));
+            AddToBatch(busNr, deviceID, action, parNr, value, mode, DataTypes.Int, CommandUtil.Bus(busNr), deviceID.ToString(), (ReadWriteModes.Write == mode));
         }
 
         public void AddToBatch(int busNr, int deviceID, int action, int parNr, float value,
                                 ReadWriteModes mode)
         {
-            AddToBatch(busNr, deviceID, action, parNr, CalcUtil.RoundTo2Decimals(value), mode, DataTypes.F_Float, CommandUtil.Bus(busNr), deviceID.ToString(), false);
+            AddToBatch(busNr, deviceID, action, parNr, CalcUtil.RoundTo2Decimals(value), mode, DataTypes.VirtualFloat, CommandUtil.Bus(busNr), deviceID.ToString(), false);
         }
 
         public void AddToBatch(int busNr, int deviceID, int action, int parNr, Object value,
@@ -985,7 +985,7 @@ namespace SmartFrame.Modules.DataPro.Commander
                                                 pqts.Action.ToString().PadLeft(5), pqts.ParNr.ToString().PadLeft(3), 
                                                 pqts.DeviceID.ToString().PadLeft(3), CommandUtil.Bus(pqts.BusNr).PadLeft(10),
                                                 pqts.QueryID, pqts.Value);
-                    LogFileManager.Instance.WriteToLogFile(logString, SwitchLevel.Debug);
+                    LogFileManager.Instance.WriteToLogFile(logString, SwitchLevel.Verbose);
                 }
                 return;
             }
@@ -999,14 +999,14 @@ namespace SmartFrame.Modules.DataPro.Commander
                                                 pqts.Action.ToString().PadLeft(5), pqts.ParNr.ToString().PadLeft(3), 
                                                 pqts.DeviceID.ToString().PadLeft(3), CommandUtil.Bus(pqts.BusNr).PadLeft(10),
                                                 pqts.QueryID, pqts.Value);
-                    LogFileManager.Instance.WriteToLogFile(logString, SwitchLevel.Debug);
+                    LogFileManager.Instance.WriteToLogFile(logString, SwitchLevel.Verbose);
                 }
 
                 parameterQuerysToSend.Add(pqts.QueryID, pqts);
 
                 // Write-only queries get no reply, so they are not counted toward the progress
                 // target.
-                if(ReadWriteModes.WO != pqts.ReadWriteMode)
+                if(ReadWriteModes.Write != pqts.ReadWriteMode)
                     nofParametersToGet++;
             }
         }
@@ -1163,7 +1163,7 @@ namespace SmartFrame.Modules.DataPro.Commander
                                                 deviceID.ToString().PadLeft(3), CommandUtil.Bus(busNr).PadLeft(10), 
                                                 CommandUtil.GetValueString(parIntValue, parFloatValue).PadLeft(35),
                                                 queryID);
-                LogFileManager.Log(logString, SwitchLevel.Debug);
+                LogFileManager.Log(logString, SwitchLevel.Verbose);
             }
 
             lock (receivedParameterLock)
@@ -1228,7 +1228,7 @@ namespace SmartFrame.Modules.DataPro.Commander
                     if (pqts.CheckQueryID(busNr, deviceID, action, parNr))
                     {
                         // RALBETOHwSrv does not support read-back of variability parameter (Bug 343) -> Avoid error "parameter not acknowledged"
-                        if ((ReadWriteModes.RW == pqts.ReadWriteMode) && (parFound != 0))
+                        if ((ReadWriteModes.WriteRead == pqts.ReadWriteMode) && (parFound != 0))
                         {
                             // If a read/write parameter reads back a different value, the query
                             // stays queued so it is sent again on the next read-out tick. The
@@ -1393,9 +1393,9 @@ namespace SmartFrame.Modules.DataPro.Commander
                 parValue = (float)(double)parValue;
             }
 
-            DataTypes type = (parValue is float) ? DataTypes.F_Float : DataTypes.F_Int;
+            DataTypes type = (parValue is float) ? DataTypes.VirtualFloat : DataTypes.Int;
 
-            AddToBatch(busNr, deviceID, action, parNr, parValue, mode, type, CommandUtil.Bus(busNr), deviceID.ToString(), (ReadWriteModes.WO == mode));
+            AddToBatch(busNr, deviceID, action, parNr, parValue, mode, type, CommandUtil.Bus(busNr), deviceID.ToString(), (ReadWriteModes.Write == mode));
             if(isOptional)
             {
                 DefineOptionalParameter(busNr, deviceID, action, parNr);
@@ -1421,9 +1421,9 @@ namespace SmartFrame.Modules.DataPro.Commander
                     parValue = (float)(double)parValue;
                 }
 
-                DataTypes type = (parValue is float) ? DataTypes.F_Float : DataTypes.F_Int;
+                DataTypes type = (parValue is float) ? DataTypes.VirtualFloat : DataTypes.Int;
 
-                AddToBatch(busNr, deviceID, action, parNr, parValue, mode, type, CommandUtil.Bus(busNr), deviceID.ToString(), (ReadWriteModes.WO == mode));
+                AddToBatch(busNr, deviceID, action, parNr, parValue, mode, type, CommandUtil.Bus(busNr), deviceID.ToString(), (ReadWriteModes.Write == mode));
 
                 return StartBatch();
             }
@@ -1438,27 +1438,27 @@ namespace SmartFrame.Modules.DataPro.Commander
         public void signalSensorsToSendSerial(int busNr, bool start)
         {
             // Write-only broadcast to device 255. 0x2000 starts the behavior and 0 stops it.
-            AddToBatch(busNr, 255, 0, 40, start ? 0x2000: 0, ReadWriteModes.WO, DataTypes.F_Int, CommandUtil.Bus(busNr), "255", true);
+            AddToBatch(busNr, 255, 0, 40, start ? 0x2000: 0, ReadWriteModes.Write, DataTypes.Int, CommandUtil.Bus(busNr), "255", true);
             StartAndWaitForBatch();
         }
 
         public void signalSensorsToSendSerial(int busNr, int sensorID, bool start)
         {
-            AddToBatch(busNr, sensorID, 0, 40, start ? 0x2000 : 0, ReadWriteModes.WO, DataTypes.F_Int, CommandUtil.Bus(busNr), sensorID.ToString(), true);
+            AddToBatch(busNr, sensorID, 0, 40, start ? 0x2000 : 0, ReadWriteModes.Write, DataTypes.Int, CommandUtil.Bus(busNr), sensorID.ToString(), true);
             StartAndWaitForBatch();
         }
 
         public void startSensorPositionOutput(int bus, int deviceID)
         {
             AddToBatch(bus, deviceID, 0, 40, 0x0200, false, "Activate WP");
-            AddToBatch(bus, deviceID, 0, 42, 0x0002, ReadWriteModes.WO, DataTypes.F_Int, CommandUtil.Bus(bus), GetDeviceString(deviceID), false);
+            AddToBatch(bus, deviceID, 0, 42, 0x0002, ReadWriteModes.Write, DataTypes.Int, CommandUtil.Bus(bus), GetDeviceString(deviceID), false);
         }
 
         #region Position Set and Get
 
         public void AddWritePosChangeToBatch(int busNr, int deviceID, PositionUtils.SensorPositionSetupValues type, float value)
         {
-            AddPositionChangeToBatch(type, CalcUtil.RoundTo2Decimals(value), ReadWriteModes.RW, CommandUtil.Bus(busNr), busNr, deviceID.ToString(), deviceID);
+            AddPositionChangeToBatch(type, CalcUtil.RoundTo2Decimals(value), ReadWriteModes.WriteRead, CommandUtil.Bus(busNr), busNr, deviceID.ToString(), deviceID);
         }
 
         public void AddPositionChangeToBatch(PositionUtils.SensorPositionSetupValues posValueType, float posValue, ReadWriteModes rwMode, string busString, int busNr, string deviceString, int deviceNr)
@@ -1468,9 +1468,9 @@ namespace SmartFrame.Modules.DataPro.Commander
             // parameter 255, so several values go out together and count once toward progress.
             if (!parameterQuerysToSend.ContainsKey(queryID))
             {
-                parameterQuerysToSend.Add(queryID, new PositionQueryToSend(busNr, deviceNr, rwMode, busString, deviceString, ReadWriteModes.WO == rwMode));
+                parameterQuerysToSend.Add(queryID, new PositionQueryToSend(busNr, deviceNr, rwMode, busString, deviceString, ReadWriteModes.Write == rwMode));
 
-                if(ReadWriteModes.WO != rwMode)
+                if(ReadWriteModes.Write != rwMode)
                     nofParametersToGet++;
             }
 
@@ -1613,17 +1613,17 @@ namespace SmartFrame.Modules.DataPro.Commander
         /// </summary>
         public void AddUATToBatch(int busNr, int deviceID, int action, int parNr, int value, bool readOnly, bool noReadBack)
         {
-            AddUATToBatch(busNr, deviceID, action, parNr, value, GetRWMode(readOnly, noReadBack), DataTypes.F_Int, CommandUtil.Bus(busNr), GetDeviceString(deviceID), noReadBack);
+            AddUATToBatch(busNr, deviceID, action, parNr, value, GetRWMode(readOnly, noReadBack), DataTypes.Int, CommandUtil.Bus(busNr), GetDeviceString(deviceID), noReadBack);
         }
 
         public void AddUATToBatch(int busNr, int deviceID, int action, int parNr, int value, ReadWriteModes mode)
         {
-            AddUATToBatch(busNr, deviceID, action, parNr, value, mode, DataTypes.F_Int, CommandUtil.Bus(busNr), deviceID.ToString(), (ReadWriteModes.WO == mode));
+            AddUATToBatch(busNr, deviceID, action, parNr, value, mode, DataTypes.Int, CommandUtil.Bus(busNr), deviceID.ToString(), (ReadWriteModes.Write == mode));
         }
 
         public void AddUATToBatch(int busNr, int deviceID, int action, int parNr, float value, ReadWriteModes mode)
         {
-            AddUATToBatch(busNr, deviceID, action, parNr, CalcUtil.RoundTo2Decimals(value), mode, DataTypes.UAT_Float32, CommandUtil.Bus(busNr), deviceID.ToString(), (ReadWriteModes.WO == mode));
+            AddUATToBatch(busNr, deviceID, action, parNr, CalcUtil.RoundTo2Decimals(value), mode, DataTypes.IEEE754Float, CommandUtil.Bus(busNr), deviceID.ToString(), (ReadWriteModes.Write == mode));
         }
 
         /// <summary>
@@ -1631,7 +1631,7 @@ namespace SmartFrame.Modules.DataPro.Commander
         /// </summary>
         public void AddWriteUATToBatch(int busNr, int deviceID, int action, int parNr, int value)
         {
-            AddUATToBatch(busNr, deviceID, action, parNr, value, ReadWriteModes.RW, DataTypes.F_Int, CommandUtil.Bus(busNr), deviceID.ToString(), false);
+            AddUATToBatch(busNr, deviceID, action, parNr, value, ReadWriteModes.WriteRead, DataTypes.Int, CommandUtil.Bus(busNr), deviceID.ToString(), false);
         }
 
         /// <summary>
@@ -1639,7 +1639,7 @@ namespace SmartFrame.Modules.DataPro.Commander
         /// </summary>
         public void AddWriteUATToBatch(int busNr, int deviceID, int action, int parNr, float value)
         {
-            AddUATToBatch(busNr, deviceID, action, parNr, CalcUtil.RoundTo2Decimals(value), ReadWriteModes.RW, DataTypes.UAT_Float32, CommandUtil.Bus(busNr), deviceID.ToString(), false);
+            AddUATToBatch(busNr, deviceID, action, parNr, CalcUtil.RoundTo2Decimals(value), ReadWriteModes.WriteRead, DataTypes.IEEE754Float, CommandUtil.Bus(busNr), deviceID.ToString(), false);
         }
 
         public void AddUATToBatch(int busNr, int deviceID, int action, int parNr, Object value,
@@ -1654,22 +1654,22 @@ namespace SmartFrame.Modules.DataPro.Commander
 
         public void AddUATToBatch(int busNr, int deviceID, int action, int parNr, int value, bool readOnly, bool noReadBack, ushort index1, ushort index2, ushort index3, ushort index4)
         {
-            AddUATToBatch(busNr, deviceID, action, parNr, value, GetRWMode(readOnly, noReadBack), DataTypes.F_Int, CommandUtil.Bus(busNr), GetDeviceString(deviceID), noReadBack, index1, index2, index3, index4);
+            AddUATToBatch(busNr, deviceID, action, parNr, value, GetRWMode(readOnly, noReadBack), DataTypes.Int, CommandUtil.Bus(busNr), GetDeviceString(deviceID), noReadBack, index1, index2, index3, index4);
         }
         public void AddUATToBatch(int busNr, int deviceID, int action, int parNr, int value, ReadWriteModes mode, ushort index1, ushort index2, ushort index3, ushort index4)
         {
-            AddUATToBatch(busNr, deviceID, action, parNr, value, mode, DataTypes.F_Int, CommandUtil.Bus(busNr), deviceID.ToString(), (ReadWriteModes.WO == mode), index1, index2, index3, index4);
+            AddUATToBatch(busNr, deviceID, action, parNr, value, mode, DataTypes.Int, CommandUtil.Bus(busNr), deviceID.ToString(), (ReadWriteModes.Write == mode), index1, index2, index3, index4);
         }
         public void AddUATToBatch(int busNr, int deviceID, int action, int parNr, float value, ReadWriteModes mode, ushort index1, ushort index2, ushort index3, ushort index4)
         {
-            AddUATToBatch(busNr, deviceID, action, parNr, value, mode, DataTypes.UAT_Float32, CommandUtil.Bus(busNr), deviceID.ToString(), (ReadWriteModes.WO == mode), index1, index2, index3, index4);
+            AddUATToBatch(busNr, deviceID, action, parNr, value, mode, DataTypes.IEEE754Float, CommandUtil.Bus(busNr), deviceID.ToString(), (ReadWriteModes.Write == mode), index1, index2, index3, index4);
         }
         /// <summary>
         /// Adds a query that is supposed to write data, thus do not read back and handles the queue and progress bar
         /// </summary>
         public void AddWriteUATToBatch(int busNr, int deviceID, int action, int parNr, int value, ushort index1, ushort index2, ushort index3, ushort index4)
         {
-            AddUATToBatch(busNr, deviceID, action, parNr, value, ReadWriteModes.RW, DataTypes.F_Int, CommandUtil.Bus(busNr), deviceID.ToString(), false, index1, index2, index3, index4);
+            AddUATToBatch(busNr, deviceID, action, parNr, value, ReadWriteModes.WriteRead, DataTypes.Int, CommandUtil.Bus(busNr), deviceID.ToString(), false, index1, index2, index3, index4);
         }
 
         public void AddUATToBatch(int busNr, int deviceID, int action, int parNr, Object value, ReadWriteModes rwMode, DataTypes parDataType, string busString, string deviceString, bool noReadBack, ushort index1, ushort index2, ushort index3, ushort index4)
@@ -1719,12 +1719,12 @@ namespace SmartFrame.Modules.DataPro.Commander
                                                     uatPQTS.Action.ToString().PadLeft(5), uatPQTS.ParNr.ToString().PadLeft(3),
                                                     uatPQTS.DeviceID.ToString().PadLeft(3), CommandUtil.Bus(uatPQTS.BusNr).PadLeft(6),
                                                     uatPQTS.QueryID, uatPQTS.Value);
-                    LogFileManager.Instance.WriteToLogFile(logString, SwitchLevel.Debug);
+                    LogFileManager.Instance.WriteToLogFile(logString, SwitchLevel.Verbose);
                 }
 
                 // if par was not batched until now...
 
-                if (ReadWriteModes.WO != uatPQTS.ReadWriteMode)
+                if (ReadWriteModes.Write != uatPQTS.ReadWriteMode)
                     nofParametersToGet++;
             }
         }
@@ -1763,7 +1763,7 @@ namespace SmartFrame.Modules.DataPro.Commander
             if (receivedUATResponse.RetryReasonable)
             { 
                 if ((receivedUATResponse.Result != SMSInterfaceUtils.UATResultCode.OK) ||
-                    ((ReadWriteModes.RW == uatqts.ReadWriteMode) && !CheckValue(parType, uatqts.Value, parIntValue, parFloatValue)))
+                    ((ReadWriteModes.WriteRead == uatqts.ReadWriteMode) && !CheckValue(parType, uatqts.Value, parIntValue, parFloatValue)))
                 {
                     //Resent query
                     return;
@@ -1896,8 +1896,8 @@ namespace SmartFrame.Modules.DataPro.Commander
                     parValue = (float)(double)parValue;
                 }
 
-                DataTypes type = (parValue is float) ? DataTypes.F_Float : DataTypes.F_Int;
-                AddUATToBatch(busNr, deviceID, action, parNr, parValue, mode, type, CommandUtil.Bus(busNr), deviceID.ToString(), (ReadWriteModes.WO == mode));
+                DataTypes type = (parValue is float) ? DataTypes.VirtualFloat : DataTypes.Int;
+                AddUATToBatch(busNr, deviceID, action, parNr, parValue, mode, type, CommandUtil.Bus(busNr), deviceID.ToString(), (ReadWriteModes.Write == mode));
 
                 return StartBatch();
             }
@@ -1917,9 +1917,9 @@ namespace SmartFrame.Modules.DataPro.Commander
                 parValue = (float)(double)parValue;
             }
 
-            DataTypes type = (parValue is float) ? DataTypes.F_Float : DataTypes.F_Int;
+            DataTypes type = (parValue is float) ? DataTypes.VirtualFloat : DataTypes.Int;
 
-            AddUATToBatch(busNr, deviceID, action, parNr, parValue, mode, type, CommandUtil.Bus(busNr), deviceID.ToString(), (ReadWriteModes.WO == mode));
+            AddUATToBatch(busNr, deviceID, action, parNr, parValue, mode, type, CommandUtil.Bus(busNr), deviceID.ToString(), (ReadWriteModes.Write == mode));
             if(isOptional)
             {
                 DefineOptionalParameter(busNr, deviceID, action, parNr);
@@ -1944,8 +1944,8 @@ namespace SmartFrame.Modules.DataPro.Commander
                     parValue = (float)(double)parValue;
                 }
 
-                DataTypes type = (parValue is float) ? DataTypes.F_Float : DataTypes.F_Int;
-                AddUATToBatch(busNr, deviceID, action, parNr, parValue, mode, type, CommandUtil.Bus(busNr), deviceID.ToString(), (ReadWriteModes.WO == mode), index1, index2, index3, index4);
+                DataTypes type = (parValue is float) ? DataTypes.VirtualFloat : DataTypes.Int;
+                AddUATToBatch(busNr, deviceID, action, parNr, parValue, mode, type, CommandUtil.Bus(busNr), deviceID.ToString(), (ReadWriteModes.Write == mode), index1, index2, index3, index4);
 
                 return StartBatch();
             }
@@ -1964,8 +1964,8 @@ namespace SmartFrame.Modules.DataPro.Commander
             {
                 parValue = (float)(double)parValue;
             }
-            DataTypes type = (parValue is float) ? DataTypes.F_Float : DataTypes.F_Int;
-            AddUATToBatch(busNr, deviceID, action, parNr, parValue, mode, type, CommandUtil.Bus(busNr), deviceID.ToString(), (ReadWriteModes.WO == mode), index1, index2, index3, index4);
+            DataTypes type = (parValue is float) ? DataTypes.VirtualFloat : DataTypes.Int;
+            AddUATToBatch(busNr, deviceID, action, parNr, parValue, mode, type, CommandUtil.Bus(busNr), deviceID.ToString(), (ReadWriteModes.Write == mode), index1, index2, index3, index4);
             if(isOptional)
             {
                 DefineOptionalParameter(busNr, deviceID, action, parNr);
@@ -1984,25 +1984,25 @@ namespace SmartFrame.Modules.DataPro.Commander
             int fromVersion, SMSInterfaceUtils.InterfaceID ifcID)
         {
             //UAT V4
-            AddUATToBatch(bus, deviceID, 2000, 50, 0f, MessageType.Read, device, fromVersion, ifcID);
-            AddUATToBatch(bus, deviceID, 2000, 51, 0f, MessageType.Read, device, fromVersion, ifcID);
-            AddUATToBatch(bus, deviceID, 2000, 52, 0f, MessageType.Read, device, fromVersion, ifcID);
-            AddUATToBatch(bus, deviceID, 2000, 53, 0f, MessageType.Read, device, fromVersion, ifcID);
-            AddUATToBatch(bus, deviceID, 2000, 54, 0f, MessageType.Read, device, fromVersion, ifcID);
-            AddUATToBatch(bus, deviceID, 2000, 55, 0f, MessageType.Read, device, fromVersion, ifcID);
+            AddUATToBatch(bus, deviceID, 2000, 50, 0f, MessageType.ParameterRead, device, fromVersion, ifcID);
+            AddUATToBatch(bus, deviceID, 2000, 51, 0f, MessageType.ParameterRead, device, fromVersion, ifcID);
+            AddUATToBatch(bus, deviceID, 2000, 52, 0f, MessageType.ParameterRead, device, fromVersion, ifcID);
+            AddUATToBatch(bus, deviceID, 2000, 53, 0f, MessageType.ParameterRead, device, fromVersion, ifcID);
+            AddUATToBatch(bus, deviceID, 2000, 54, 0f, MessageType.ParameterRead, device, fromVersion, ifcID);
+            AddUATToBatch(bus, deviceID, 2000, 55, 0f, MessageType.ParameterRead, device, fromVersion, ifcID);
         }
 
         ReadWriteModes GetRWMode(bool readOnly, bool noReadBack)
         {
             if (readOnly)
             {
-                return ReadWriteModes.RO;
+                return ReadWriteModes.ReadOnly;
             }
             if (noReadBack)
             {
-                return ReadWriteModes.WO;
+                return ReadWriteModes.Write;
             }
-            return ReadWriteModes.RW;
+            return ReadWriteModes.WriteRead;
         }
 
         string GetDeviceString(int deviceID)
@@ -2096,7 +2096,7 @@ namespace SmartFrame.Modules.DataPro.Commander
         /// <param name="messageType"> Read, Write or Call </param>
         public void AddUATToBatch(int busNr, int deviceID, int action, int parNr, int value, MessageType messageType, IDeviceSWInfo device, int fromVersion, SMSInterfaceUtils.InterfaceID ifcID)
         {
-            AddUATToBatch(busNr, deviceID, action, parNr, value, messageType, DataTypes.F_Int, CommandUtil.Bus(busNr), deviceID.ToString(), 0, 0, device, fromVersion, ifcID);
+            AddUATToBatch(busNr, deviceID, action, parNr, value, messageType, DataTypes.Int, CommandUtil.Bus(busNr), deviceID.ToString(), 0, 0, device, fromVersion, ifcID);
         }
 
         /// <summary>
@@ -2110,12 +2110,12 @@ namespace SmartFrame.Modules.DataPro.Commander
         /// <param name="messageType"> Read, Write or Call </param>
         public void AddUATToBatch(int busNr, int deviceID, int action, int parNr, int value, MessageType messageType, ushort index1, ushort index2, IDeviceSWInfo device, int fromVersion, SMSInterfaceUtils.InterfaceID ifcID)
         {
-            AddUATToBatch(busNr, deviceID, action, parNr, value, messageType, DataTypes.F_Int, CommandUtil.Bus(busNr), deviceID.ToString(), index1, index2, device, fromVersion, ifcID);
+            AddUATToBatch(busNr, deviceID, action, parNr, value, messageType, DataTypes.Int, CommandUtil.Bus(busNr), deviceID.ToString(), index1, index2, device, fromVersion, ifcID);
         }
 
         public void AddUATToBatch(int busNr, int deviceID, int action, int parNr, uint value, MessageType messageType, IDeviceSWInfo device, int fromVersion, SMSInterfaceUtils.InterfaceID ifcID)
         {
-            AddUATToBatch(busNr, deviceID, action, parNr, value, messageType, DataTypes.UAT_Uint32, CommandUtil.Bus(busNr), deviceID.ToString(), 0, 0, device, fromVersion, ifcID);
+            AddUATToBatch(busNr, deviceID, action, parNr, value, messageType, DataTypes.uint32, CommandUtil.Bus(busNr), deviceID.ToString(), 0, 0, device, fromVersion, ifcID);
         }
 
         /// <summary>
@@ -2129,22 +2129,22 @@ namespace SmartFrame.Modules.DataPro.Commander
         /// <param name="messageType"> Read, Write or Call </param>
         public void AddUATToBatch(int busNr, int deviceID, int action, int parNr, uint value, MessageType messageType, ushort index1, ushort index2, IDeviceSWInfo device, int fromVersion, SMSInterfaceUtils.InterfaceID ifcID)
         {
-            AddUATToBatch(busNr, deviceID, action, parNr, value, messageType, DataTypes.UAT_Uint32, CommandUtil.Bus(busNr), deviceID.ToString(), index1, index2, device, fromVersion, ifcID);
+            AddUATToBatch(busNr, deviceID, action, parNr, value, messageType, DataTypes.uint32, CommandUtil.Bus(busNr), deviceID.ToString(), index1, index2, device, fromVersion, ifcID);
         }
 
         public void AddUATToBatch(int busNr, int deviceID, int action, int parNr, float value, MessageType messageType, IDeviceSWInfo device, int fromVersion, SMSInterfaceUtils.InterfaceID ifcID)
         {
-            AddUATToBatch(busNr, deviceID, action, parNr, value, messageType, DataTypes.UAT_Float32, CommandUtil.Bus(busNr), deviceID.ToString(), 0, 0, device, fromVersion, ifcID);
+            AddUATToBatch(busNr, deviceID, action, parNr, value, messageType, DataTypes.IEEE754Float, CommandUtil.Bus(busNr), deviceID.ToString(), 0, 0, device, fromVersion, ifcID);
         }
 
         public void AddUATToBatch(int busNr, int deviceID, int action, int parNr, float value, MessageType messageType, ushort index1, ushort index2, IDeviceSWInfo device, int fromVersion, SMSInterfaceUtils.InterfaceID ifcID)
         {
-            AddUATToBatch(busNr, deviceID, action, parNr, value, messageType, DataTypes.UAT_Float32, CommandUtil.Bus(busNr), deviceID.ToString(), index1, index2, device, fromVersion, ifcID);
+            AddUATToBatch(busNr, deviceID, action, parNr, value, messageType, DataTypes.IEEE754Float, CommandUtil.Bus(busNr), deviceID.ToString(), index1, index2, device, fromVersion, ifcID);
         }
 
         public void AddWriteUATToBatch(int busNr, int deviceID, int action, int parNr, int value, ushort index1, ushort index2, IDeviceSWInfo device, int fromVersion, SMSInterfaceUtils.InterfaceID ifcID)
         {
-            AddUATToBatch(busNr, deviceID, action, parNr, value, MessageType.Write, index1, index2, device, fromVersion, ifcID);
+            AddUATToBatch(busNr, deviceID, action, parNr, value, MessageType.ParameterWrite, index1, index2, device, fromVersion, ifcID);
         }
 
         /// <summary>
@@ -2202,8 +2202,8 @@ namespace SmartFrame.Modules.DataPro.Commander
                 ifcID = (SMSInterfaceUtils.InterfaceID)((IVersionDevice)device).UserIfcID.Value;
             }
 
-            DataTypes parDataType = DataTypes.F_Int;
-            DataTypes requestedParDataType = DataTypes.F_Int;
+            DataTypes parDataType = DataTypes.Int;
+            DataTypes requestedParDataType = DataTypes.Int;
 
             value = CommandVersionUtils.AdjustParameterValueToSend(action, parNr, value, ifcID, fromVersion, device);
             if (!CommandVersionUtils.AdjustParCallParameter(ref action, ref parNr, ref messageType, ref parDataType, ref index1, ref index2, ifcID, fromVersion, device))
@@ -2288,7 +2288,7 @@ namespace SmartFrame.Modules.DataPro.Commander
                     }
 
                     // if par was not batched until now...
-                    if (ReadWriteModes.WO != query.ReadWriteMode)
+                    if (ReadWriteModes.Write != query.ReadWriteMode)
                         nofParametersToGet++;
                 }
             }
@@ -2403,7 +2403,7 @@ namespace SmartFrame.Modules.DataPro.Commander
                 Tuple<int, int> key = ParameterBatchToSend<UATParameterQueryToSend>.CreateKey(busNr, deviceID);
                 // Responses older than UAT 4.0 go to the v1.3 batches. Everything else is matched
                 // against the v4 batches for the same bus and device.
-                if ((uatResponse.UATVersionAsEnum < UATFormatVersions.UV_40) && UATBatches.ContainsKey(key))
+                if ((uatResponse.UATVersionAsEnum < UATFormatVersions.UATv4) && UATBatches.ContainsKey(key))
                 {
                     UpdateUATBatch(key, uatResponse, parType, parIntValue, parFloatValue);
                     return;
@@ -2455,13 +2455,13 @@ namespace SmartFrame.Modules.DataPro.Commander
         {
             switch(type)
             {
-                case SMSInterfaceUtils.UATDataTypes.UAT_Int32:
-                case SMSInterfaceUtils.UATDataTypes.UAT_Float32:
-                case SMSInterfaceUtils.UATDataTypes.UAT_Int8:
-                case SMSInterfaceUtils.UATDataTypes.UAT_UInt8:
-                case SMSInterfaceUtils.UATDataTypes.UAT_Int16:
-                case SMSInterfaceUtils.UATDataTypes.UAT_UInt16:
-                case SMSInterfaceUtils.UATDataTypes.UAT_UInt32:
+                case SMSInterfaceUtils.UATDataTypes.Int:
+                case SMSInterfaceUtils.UATDataTypes.IEEE754Float:
+                case SMSInterfaceUtils.UATDataTypes.int8:
+                case SMSInterfaceUtils.UATDataTypes.uint8:
+                case SMSInterfaceUtils.UATDataTypes.int16:
+                case SMSInterfaceUtils.UATDataTypes.uint16:
+                case SMSInterfaceUtils.UATDataTypes.uint32:
                     {
                         return true;
                     }
@@ -2574,12 +2574,12 @@ namespace SmartFrame.Modules.DataPro.Commander
 
             var uatFormatVersion = default(UATFormatVersions);
 
-            if (!DeviceBatch.TryToCompatibleUATVersion(UATFormatVersions.UV_40, device, ref uatFormatVersion))
+            if (!DeviceBatch.TryToCompatibleUATVersion(UATFormatVersions.UATv4, device, ref uatFormatVersion))
             {
                 return false;
             }
 
-            var response = (UATFormatVersions.UV_40 == uatFormatVersion) ?
+            var response = (UATFormatVersions.UATv4 == uatFormatVersion) ?
                     UATResponse.Create(busNr, deviceID, action, parNr, -1, idx1, idx2) :
                     UATResponse.Create(busNr, deviceID, action, parNr, -1, CommandUtil.ConvertUATVersionEnum2Int(uatFormatVersion), idx1, idx2, 0, 0, 0, 0, 0, 0);
 
@@ -2778,7 +2778,7 @@ namespace SmartFrame.Modules.DataPro.Commander
         {
             try
             {
-                DataTypes parType = (parValue is float) ? DataTypes.F_Float : DataTypes.F_Int;
+                DataTypes parType = (parValue is float) ? DataTypes.VirtualFloat : DataTypes.Int;
 
                 AddUATToBatch(busNr, deviceID, action, parNr, parValue, type, parType, CommandUtil.Bus(busNr), deviceID.ToString(), index1, index2, device, fromVersion, ifcID);
 
@@ -2801,7 +2801,7 @@ namespace SmartFrame.Modules.DataPro.Commander
                 parValue = (float)(double)parValue;
             }
 
-            DataTypes parType = (parValue is float) ? DataTypes.UAT_Float32 : DataTypes.F_Int;
+            DataTypes parType = (parValue is float) ? DataTypes.IEEE754Float : DataTypes.Int;
             var requestedParType = parType;
             parValue = CommandVersionUtils.AdjustParameterValueToSend(action, parNr, parValue, ifcID, fromVersion, device);
             if (!CommandVersionUtils.AdjustParCallParameter(ref action, ref parNr, ref type, ref parType, ref index1, ref index2, ifcID, fromVersion, device))
@@ -2866,7 +2866,7 @@ namespace SmartFrame.Modules.DataPro.Commander
                                                     uatPQTS.Value.ToString().PadLeft(5), 
                                                     uatPQTS.DeviceID.ToString().PadLeft(3), CommandUtil.Bus(uatPQTS.BusNr).PadLeft(6),
                                                     uatPQTS.QueryID);
-                    LogFileManager.Instance.WriteToLogFile(logString, SwitchLevel.Debug);
+                    LogFileManager.Instance.WriteToLogFile(logString, SwitchLevel.Verbose);
                 }
             }
         }
@@ -2911,7 +2911,7 @@ namespace SmartFrame.Modules.DataPro.Commander
                         // Only UAT 4.0 queries go to the v4 batches, and they carry the device's
                         // interface ID when one is defined. All other UAT versions go to the v1.3
                         // batches.
-                        if(uatQuery.UATVersionAsEnum == UATFormatVersions.UV_40)
+                        if(uatQuery.UATVersionAsEnum == UATFormatVersions.UATv4)
                         {
                             AddUATv4ParameterQueryToSend(uatQuery, batch.Device, ((IVersionDevice)batch.Device)?.UserIfcID.IsDefined == true ? (SMSInterfaceUtils.InterfaceID)((IVersionDevice)batch.Device).UserIfcID.Value : unchecked((SMSInterfaceUtils.InterfaceID)(-1)));
                         }
@@ -2943,14 +2943,14 @@ namespace SmartFrame.Modules.DataPro.Commander
         /// </summary>
         private bool CheckValue(int parType, object setValue, int recvParIntValue, float recvParFloatValue)
         {
-            ReadWriteModes mode = ReadWriteModes.RO;
-            DataTypes dataType = DataTypes.F_Int;
+            ReadWriteModes mode = ReadWriteModes.ReadOnly;
+            DataTypes dataType = DataTypes.Int;
             CommandUtil.DecodeParameterType(parType, ref mode, ref dataType);
             // Type codes below 32 are ordinary parameters. Codes from 32 upward are position
             // values offset by 32, matching the encoding in PositionReceived.
             if (parType < 32)
             {
-                if ((ReadWriteModes.RO == mode) || (ReadWriteModes.RW == mode))
+                if ((ReadWriteModes.ReadOnly == mode) || (ReadWriteModes.WriteRead == mode))
                 {
                     return CheckValue(dataType, setValue, recvParIntValue, recvParFloatValue);
                 }
@@ -3008,13 +3008,13 @@ namespace SmartFrame.Modules.DataPro.Commander
             {
                 switch (parDataType)
                 {
-                    case DataTypes.F_Int:
+                    case DataTypes.Int:
                         long setIntValue = (setValue is string) ? HMIConverter.getInt64(setValue as string, 0L) : Convert.ToInt64(setValue);
                         // Only the low 32 bits are compared, so a set value of 0xFFFFFFFF matches
                         // a received int of -1.
                         return (setIntValue & 0x00000000ffffffff) == (Convert.ToInt64(recvParIntValue) & 0x00000000ffffffff);
-                    case DataTypes.F_Float:
-                    case DataTypes.UAT_Float32:
+                    case DataTypes.VirtualFloat:
+                    case DataTypes.IEEE754Float:
                         return AreEqual(setValue, Convert.ToDouble(recvParFloatValue), DigitsToCheck);
                 }
             }
@@ -3027,7 +3027,7 @@ namespace SmartFrame.Modules.DataPro.Commander
         public bool CheckValue(MessageType messageType, SMSInterfaceUtils.UATDataTypes dataType, object setValue, object receivedValue)
         {
             // Only written values are checked. Reads and calls always pass.
-            if (MessageType.Write != messageType)
+            if (MessageType.ParameterWrite != messageType)
             {
                 return true;
             }
@@ -3036,34 +3036,34 @@ namespace SmartFrame.Modules.DataPro.Commander
             {
                 switch (dataType)
                 {
-                    case SMSInterfaceUtils.UATDataTypes.UAT_Float:
-                    case SMSInterfaceUtils.UATDataTypes.UAT_Float32:
-                    case SMSInterfaceUtils.UATDataTypes.UAT_Float64:
+                    case SMSInterfaceUtils.UATDataTypes.VirtualFloat:
+                    case SMSInterfaceUtils.UATDataTypes.IEEE754Float:
+                    case SMSInterfaceUtils.UATDataTypes.f64:
                         return AreEqual(setValue, Convert.ToDouble(receivedValue), DigitsToCheck);
-                    case SMSInterfaceUtils.UATDataTypes.UAT_UInt64:
+                    case SMSInterfaceUtils.UATDataTypes.uint64:
                         return ((setValue is string) ? HMIConverter.getUInt64(setValue as string, 0UL) : Convert.ToUInt64(setValue)) == Convert.ToUInt64(receivedValue);
-                    case SMSInterfaceUtils.UATDataTypes.UAT_Int32:
-                    case SMSInterfaceUtils.UATDataTypes.UAT_Int8:
-                    case SMSInterfaceUtils.UATDataTypes.UAT_UInt8:
-                    case SMSInterfaceUtils.UATDataTypes.UAT_Int16:
-                    case SMSInterfaceUtils.UATDataTypes.UAT_UInt16:
-                    case SMSInterfaceUtils.UATDataTypes.UAT_UInt32:
-                    case SMSInterfaceUtils.UATDataTypes.UAT_Int64:
+                    case SMSInterfaceUtils.UATDataTypes.Int:
+                    case SMSInterfaceUtils.UATDataTypes.int8:
+                    case SMSInterfaceUtils.UATDataTypes.uint8:
+                    case SMSInterfaceUtils.UATDataTypes.int16:
+                    case SMSInterfaceUtils.UATDataTypes.uint16:
+                    case SMSInterfaceUtils.UATDataTypes.uint32:
+                    case SMSInterfaceUtils.UATDataTypes.int64:
                         long setIntValue = (setValue is string) ? HMIConverter.getInt64(setValue as string, 0L) : Convert.ToInt64(setValue);
                         switch (dataType)
                         {
-                            case SMSInterfaceUtils.UATDataTypes.UAT_Int8:
-                            case SMSInterfaceUtils.UATDataTypes.UAT_UInt8:
+                            case SMSInterfaceUtils.UATDataTypes.int8:
+                            case SMSInterfaceUtils.UATDataTypes.uint8:
                                 // The values are masked to the width of the type, so for example a
                                 // set value of -1 matches a received 255 for the 8-bit types.
                                 return (setIntValue & 0xff) == (Convert.ToInt64(receivedValue) & 0xff);
-                            case SMSInterfaceUtils.UATDataTypes.UAT_Int16:
-                            case SMSInterfaceUtils.UATDataTypes.UAT_UInt16:
+                            case SMSInterfaceUtils.UATDataTypes.int16:
+                            case SMSInterfaceUtils.UATDataTypes.uint16:
                                 return (setIntValue & 0xffff) == (Convert.ToInt64(receivedValue) & 0xffff);
-                            case SMSInterfaceUtils.UATDataTypes.UAT_Int32:
-                            case SMSInterfaceUtils.UATDataTypes.UAT_UInt32:
+                            case SMSInterfaceUtils.UATDataTypes.Int:
+                            case SMSInterfaceUtils.UATDataTypes.uint32:
                                 return (setIntValue & 0x00000000ffffffff) == (Convert.ToInt64(receivedValue) & 0x00000000ffffffff);
-                            case SMSInterfaceUtils.UATDataTypes.UAT_Int64:
+                            case SMSInterfaceUtils.UATDataTypes.int64:
                                 return setIntValue == Convert.ToInt64(receivedValue);
                         }
                         break;

@@ -523,12 +523,12 @@ namespace SmartFrame.Modules.DataPro.Commander
         {
             switch(rt)
             {
-                case RequestTypes.GetRequest:
-                case RequestTypes.DataRequest:
-                    return RequestType.Post;
-                case RequestTypes.SetRequest:
-                case RequestTypes.CtrlRequest: 
-                    return RequestType.Get; 
+                case RequestTypes.Param_Get_Parameter:
+                case RequestTypes.Status_Get_Status:
+                    return RequestType.POST_ASYNC;
+                case RequestTypes.Param_Set_Parameter:
+                case RequestTypes.Cmd: 
+                    return RequestType.GET_ASYNC; 
             }
             return (RequestType)127;
         }
@@ -541,10 +541,10 @@ namespace SmartFrame.Modules.DataPro.Commander
         {
             switch (rt)
             {
-                case RequestType.Get: return RequestTypes.SetRequest;
-                case RequestType.Post: return RequestTypes.GetRequest; 
+                case RequestType.GET_ASYNC: return RequestTypes.Param_Set_Parameter;
+                case RequestType.POST_ASYNC: return RequestTypes.Param_Get_Parameter; 
             }
-            return RequestTypes.None; 
+            return RequestTypes.Invalid; 
         }
 
         /// <summary>
@@ -557,9 +557,9 @@ namespace SmartFrame.Modules.DataPro.Commander
             try
             {
                 iB = new InstructionBody();
-                iB.Request = RequestTypes.SetRequest;
+                iB.Request = RequestTypes.Param_Set_Parameter;
                 iB.Type = (DataTypes)iV.DataType;
-                iB.Response = Responses.OK;
+                iB.Response = Responses.Succes;
 
                 if (value is string)
                 {
@@ -585,11 +585,11 @@ namespace SmartFrame.Modules.DataPro.Commander
                                 byte[] ipb = a.GetAddressBytes().Reverse().ToArray();
                                 switch (iB.Type)
                                 {
-                                    case DataTypes.ASCII_TYPE_DATASHEET_INT32:
-                                    case DataTypes.ASCII_TYPE_DATASHEET_INT64: iB.Response = iB.SetValue(BitConverter.ToInt32(ipb, 0), iB.Type); break;
-                                    case DataTypes.ASCII_TYPE_DATASHEET_UINT32:
-                                    case DataTypes.ASCII_TYPE_DATASHEET_UINT64: iB.Response = iB.SetValue(BitConverter.ToUInt32(ipb, 0), iB.Type); break;
-                                    default: iB.Response = Responses.WrongValueType; break;
+                                    case DataTypes.INSTR_I32:
+                                    case DataTypes.INSTR_I64: iB.Response = iB.SetValue(BitConverter.ToInt32(ipb, 0), iB.Type); break;
+                                    case DataTypes.INSTR_U32:
+                                    case DataTypes.INSTR_U64: iB.Response = iB.SetValue(BitConverter.ToUInt32(ipb, 0), iB.Type); break;
+                                    default: iB.Response = Responses.Err_Type; break;
                                 }
                             }
                             else
@@ -602,14 +602,14 @@ namespace SmartFrame.Modules.DataPro.Commander
                             {
                                 if(string.IsNullOrWhiteSpace(value as string))
                                 {
-                                    iB.Response = Responses.WrongValueType;
+                                    iB.Response = Responses.Err_Type;
                                     break;
                                 }
                                 iB.Response = iB.SetValue(Util.HMIConverter.getValidUInt64(value as string), iB.Type);
                             }
                             catch
                             {
-                                iB.Response = Responses.WrongValueType;
+                                iB.Response = Responses.Err_Type;
                             }
                             break;
                         case REST_Format_FIRMWARE_VERSION:
@@ -617,7 +617,7 @@ namespace SmartFrame.Modules.DataPro.Commander
                             {
                                 if (string.IsNullOrWhiteSpace(value as string))
                                 {
-                                    iB.Response = Responses.WrongValueType;
+                                    iB.Response = Responses.Err_Type;
                                     break;
                                 }
 
@@ -638,7 +638,7 @@ namespace SmartFrame.Modules.DataPro.Commander
                             }
                             catch
                             {
-                                iB.Response = Responses.WrongValueType;
+                                iB.Response = Responses.Err_Type;
                             }
                             break;
                         default:
@@ -653,13 +653,13 @@ namespace SmartFrame.Modules.DataPro.Commander
                     int rescode = (int)(System.Net.HttpStatusCode)value;
                     if (!iV.ResponseMapping.ContainsKey(rescode))
                     {   
-                        iB.Response = Responses.NotSupported;
+                        iB.Response = Responses.Err_ID;
                     }
-                    else { iB.Response = Responses.ProceduralError; }
+                    else { iB.Response = Responses.Err_Request; }
                 }
 
                 // Values of any other type leave Response at OK and so also return null.
-                if (Responses.OK == iB.Response) return null;
+                if (Responses.Succes == iB.Response) return null;
 
                 // Convert.ToUInt16 throws for IDs outside 0 to 65535, and the outer catch then
                 // returns null.
@@ -667,7 +667,7 @@ namespace SmartFrame.Modules.DataPro.Commander
                 iB.ID = Convert.ToUInt16(iV.ID);
                 iB.idx0 = 0;
                 iB.idx1 = 0;
-                iB.Dim = InstructionBody.Dimension.SCALAR;
+                iB.Dim = InstructionBody.Dimension.Value;
                 iB.Signature = 0;
                 return iB;
             }
@@ -815,17 +815,17 @@ namespace SmartFrame.Modules.DataPro.Commander
                     int l = 0;
                     switch (instr.Type)
                     {
-                        case DataTypes.ASCII_TYPE_DATASHEET_INT8:
-                        case DataTypes.ASCII_TYPE_DATASHEET_UINT8: l = 2; break;
+                        case DataTypes.INSTR_I8:
+                        case DataTypes.INSTR_U8: l = 2; break;
 
-                        case DataTypes.ASCII_TYPE_DATASHEET_INT16:
-                        case DataTypes.ASCII_TYPE_DATASHEET_UINT16: l = 4; break;
+                        case DataTypes.INSTR_I16:
+                        case DataTypes.INSTR_U16: l = 4; break;
 
-                        case DataTypes.ASCII_TYPE_DATASHEET_INT32:
-                        case DataTypes.ASCII_TYPE_DATASHEET_UINT32: l = 8; break;
+                        case DataTypes.INSTR_I32:
+                        case DataTypes.INSTR_U32: l = 8; break;
 
-                        case DataTypes.ASCII_TYPE_DATASHEET_INT64:
-                        case DataTypes.ASCII_TYPE_DATASHEET_UINT64: l = 16; break;
+                        case DataTypes.INSTR_I64:
+                        case DataTypes.INSTR_U64: l = 16; break;
 
                         default:
                             break;
@@ -861,7 +861,7 @@ namespace SmartFrame.Modules.DataPro.Commander
 
             // A REST Get, which comes from a set or control request, is sent with an empty body.
             // Only Post carries the JSON payload.
-            if (RequestType.Get == requestType)
+            if (RequestType.GET_ASYNC == requestType)
             {
                 rph.PayloadLength = 0;
                 return RESTProtocolMessage.Create(rph, RESTProtocolBody.Create(null));
@@ -890,7 +890,7 @@ namespace SmartFrame.Modules.DataPro.Commander
         public static List<RESTProtocolMessage> GetRESTMessage(SFDataItem sfData)
         {
             List<RESTProtocolMessage> lstMsgs = new List<RESTProtocolMessage>(); 
-            if (ApplicationProtocolType.REST != InterfaceCommander.Instance.GetProtocol(sfData.CAN)) return lstMsgs;
+            if (ApplicationProtocolType.RESTMsg != InterfaceCommander.Instance.GetProtocol(sfData.CAN)) return lstMsgs;
             if(sfData is RESTDataItem) 
             {
                 RESTProtocolMessage rpm = RESTProtocolMessage.Create(sfData as RESTDataItem);

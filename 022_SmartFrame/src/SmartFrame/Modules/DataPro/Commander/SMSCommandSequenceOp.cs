@@ -48,26 +48,6 @@ namespace SmartFrame.Modules.DataPro.Commander
         ExportSequencesToFile = 0xfd,
         ImportSequencesFromFile = 0xfe,
         GetResolvedSequence = 0xff,
-
-        // Names the commander views (parts 025 and 047) use: their queries, the repository
-        // changes the commander announces, and the send whose result they show.
-        GetCommandList = ListNamedCommand,
-        GetCommand = GetNamedCommand,
-        AddCommand = AddNamedCommand,
-        UpdateCommand = UpdateNamedCommand,
-        RemoveCommand = RemoveNamedCommand,
-        ImportCommands = ImportSequencesFromFile,
-        ExportCommands = ExportSequencesToFile,
-        BreakBatch = BreakRunningBatch,
-        return_identifier = ListNamedCommand,
-        create_command_entry = AddNamedCommand,
-        update_command_entry = UpdateNamedCommand,
-        remove_command_entry = RemoveNamedCommand,
-        send_command_entry = SendNamedCommand,
-        SETL = SendNamedCommand,
-        cso_COMMAND = SendNamedCommand,
-        cso_LIST = SendNamedSequence,
-        ResultCenter = SendNamedSequence,
     }
     #endregion
 }

@@ -107,7 +107,7 @@ namespace SmartFrame.Modules.DataPro.Commander
                         return proxy;
                     }
                     var states = HWData[key].State(foster);
-                    if (DeviceProxy.Status.NotProcessed <= states)
+                    if (DeviceProxy.Status.UserIfcSet <= states)
                         return HWData[key];
                     return foster.Prepare(new DeviceProxySetter(HWData[key]));
                 }
@@ -143,8 +143,8 @@ namespace SmartFrame.Modules.DataPro.Commander
             }
         }
         static ICollection<StatusBatchHelper.RequestTemplate> defHWTemplates = new List<StatusBatchHelper.RequestTemplate>() {
-                                new StatusBatchHelper.RequestTemplate(InterpretationTypes.I_BASEINTERFACE_INFO,
-                                        StatusBatchHelper.GetDefaultUpdateMask(InterpretationTypes.I_BASEINTERFACE_INFO), SMSInterfaceUtils.InterfaceID.I_INTF_NMT_INIT, 100),
+                                new StatusBatchHelper.RequestTemplate(InterpretationTypes.BASE_INTERFACE_INFO,
+                                        StatusBatchHelper.GetDefaultUpdateMask(InterpretationTypes.BASE_INTERFACE_INFO), SMSInterfaceUtils.InterfaceID.I_INTF_NMT_INIT, 100),
                                 new StatusBatchHelper.RequestTemplate(InterpretationTypes.I_USERINTERFACE_INFO,
                                         StatusBatchHelper.GetDefaultUpdateMask(InterpretationTypes.I_USERINTERFACE_INFO), SMSInterfaceUtils.InterfaceID.I_INTF_NMT_INIT, 100)
                         };
@@ -542,8 +542,8 @@ namespace SmartFrame.Modules.DataPro.Commander
                             possibleOnly |= InterfaceCommander.Instance.IsRegistered(id);
                     if (possibleOnly)
                     {
-                        requests[new StatusRequest(info, InterpretationTypes.I_BASEINTERFACE_INFO, typeof(RRStatus.BaseInterfaceInfo),
-                                    SMSInterfaceUtils.InterfaceID.I_INTF_NMT_INIT, 100, StatusBatchHelper.GetDefaultUpdateMask(InterpretationTypes.I_BASEINTERFACE_INFO))] = key;
+                        requests[new StatusRequest(info, InterpretationTypes.BASE_INTERFACE_INFO, typeof(RRStatus.BaseInterfaceInfo),
+                                    SMSInterfaceUtils.InterfaceID.I_INTF_NMT_INIT, 100, StatusBatchHelper.GetDefaultUpdateMask(InterpretationTypes.BASE_INTERFACE_INFO))] = key;
                         requests[new StatusRequest(info, InterpretationTypes.I_USERINTERFACE_INFO, typeof(RRStatus.UserInterfaceInfo),
                                     SMSInterfaceUtils.InterfaceID.I_INTF_NMT_INIT, 100, StatusBatchHelper.GetDefaultUpdateMask(InterpretationTypes.I_USERINTERFACE_INFO))] = key;
                     }
@@ -580,9 +580,9 @@ namespace SmartFrame.Modules.DataPro.Commander
                         possibleOnly |= InterfaceCommander.Instance.IsRegistered(id);
                 if (!possibleOnly) continue; // outside application allowed CAN-IDs
 
-                InterfaceCommander.Instance.RegisterDevice(device.BusNr, ApplicationProtocolType.SMS_CAN); // choose CAN interface
-                requests[new StatusRequest(info, InterpretationTypes.I_BASEINTERFACE_INFO, typeof(RRStatus.BaseInterfaceInfo),
-                            SMSInterfaceUtils.InterfaceID.I_INTF_NMT_INIT, 100, StatusBatchHelper.GetDefaultUpdateMask(InterpretationTypes.I_BASEINTERFACE_INFO))] = key;
+                InterfaceCommander.Instance.RegisterDevice(device.BusNr, ApplicationProtocolType.SMS_CANv2); // choose CAN interface
+                requests[new StatusRequest(info, InterpretationTypes.BASE_INTERFACE_INFO, typeof(RRStatus.BaseInterfaceInfo),
+                            SMSInterfaceUtils.InterfaceID.I_INTF_NMT_INIT, 100, StatusBatchHelper.GetDefaultUpdateMask(InterpretationTypes.BASE_INTERFACE_INFO))] = key;
                 requests[new StatusRequest(info, InterpretationTypes.I_USERINTERFACE_INFO, typeof(RRStatus.UserInterfaceInfo),
                             SMSInterfaceUtils.InterfaceID.I_INTF_NMT_INIT, 100, StatusBatchHelper.GetDefaultUpdateMask(InterpretationTypes.I_USERINTERFACE_INFO))] = key;
             }
@@ -610,10 +610,10 @@ namespace SmartFrame.Modules.DataPro.Commander
                 if (UnitType.S_DatabusType_APPLICATION == device.UnitType)
                 {
                     InterfaceCommander.Instance.RegisterDevice(device.BusNr, ApplicationProtocolType.SMS_DLL); // choose DLL approach for unknown devices
-                    requests[new StatusRequest(info, InterpretationTypes.I_APPTM_STATUS, typeof(RRStatus.AppTMStatus),
-                                SMSInterfaceUtils.InterfaceID.I_INTF_TELEMOTION, 0, StatusBatchHelper.GetDefaultUpdateMask(InterpretationTypes.I_APPTM_STATUS))] = key;
-                    requests[new StatusRequest(info, InterpretationTypes.I_TM_INTERFACE_INFO, typeof(RRStatus.TMInterfaceInfo),
-                                SMSInterfaceUtils.InterfaceID.I_INTF_TELEMOTION, 0, StatusBatchHelper.GetDefaultUpdateMask(InterpretationTypes.I_TM_INTERFACE_INFO))] = key;
+                    requests[new StatusRequest(info, InterpretationTypes.DPM_APP_STATUS_INFO, typeof(RRStatus.AppTMStatus),
+                                SMSInterfaceUtils.InterfaceID.I_INTF_TELEMOTION, 0, StatusBatchHelper.GetDefaultUpdateMask(InterpretationTypes.DPM_APP_STATUS_INFO))] = key;
+                    requests[new StatusRequest(info, InterpretationTypes.DATA_TM_VERSION_INFO, typeof(RRStatus.TMInterfaceInfo),
+                                SMSInterfaceUtils.InterfaceID.I_INTF_TELEMOTION, 0, StatusBatchHelper.GetDefaultUpdateMask(InterpretationTypes.DATA_TM_VERSION_INFO))] = key;
                 }
             }
             if (requests.Any())
@@ -642,7 +642,7 @@ namespace SmartFrame.Modules.DataPro.Commander
 
                 if (UnitType.S_DatabusType_USER_PC == device.UnitType)
                 {
-                    requests[new StatusRequest(info, InterpretationTypes.I_APPTM_STATUS, typeof(RRStatus.AppTMStatus),
+                    requests[new StatusRequest(info, InterpretationTypes.DPM_APP_STATUS_INFO, typeof(RRStatus.AppTMStatus),
                                 SMSInterfaceUtils.InterfaceID.I_INTF_NONE, 0, 3ul)] = key;
                 }
             }

@@ -231,7 +231,7 @@ namespace SmartFrame.Modules.DataPro.Commander
                 if (keys == null || !keys.Any())
                     return signatures;
                 DeviceFacade df = getDevice(bus);
-                List<InterfaceID> iFrom = df == null ? new() { InterfaceID.Unknown } : new(df.Interfaces);
+                List<InterfaceID> iFrom = df == null ? new() { InterfaceID.ifcUndefined } : new(df.Interfaces);
                 foreach (InterfaceID ifc in iFrom)
                 {
                     VERSION_STATUS_TAG version = df?.Version(ifc) ?? Abathur;
@@ -263,7 +263,7 @@ namespace SmartFrame.Modules.DataPro.Commander
             {
                 DeviceFacade df = getDevice(bus);
                 if (df == null)
-                    return GetInstructionValues(sectionKey, key, InterfaceID.Unknown, InterfaceCommander.Abathur);
+                    return GetInstructionValues(sectionKey, key, InterfaceID.ifcUndefined, InterfaceCommander.Abathur);
 
                 foreach (InterfaceID ifcID in df.Interfaces)
                 {
@@ -302,7 +302,7 @@ namespace SmartFrame.Modules.DataPro.Commander
             {
                 DeviceFacade df = getDevice(bus);
                 if (df == null)
-                    return GetDimension(sectionKey, InterfaceID.Unknown, InterfaceCommander.Abathur);
+                    return GetDimension(sectionKey, InterfaceID.ifcUndefined, InterfaceCommander.Abathur);
 
                 foreach (InterfaceID ifcID in df.Interfaces)
                 {
@@ -334,7 +334,7 @@ namespace SmartFrame.Modules.DataPro.Commander
                 {
                     case ApplicationProtocolType.SMSR994S:
                     case ApplicationProtocolType.SMSR994H:
-                    case ApplicationProtocolType.REST:
+                    case ApplicationProtocolType.RESTMsg:
                         HWProtocol[bus] = appProtocol;
                         return true;
                 }
@@ -346,7 +346,7 @@ namespace SmartFrame.Modules.DataPro.Commander
         {
             lock (dbGate)
             {
-                return HWProtocol.ContainsKey(bus) ? HWProtocol[bus] : ApplicationProtocolType.UnknownApplicationProtocol;
+                return HWProtocol.ContainsKey(bus) ? HWProtocol[bus] : ApplicationProtocolType.Undefined;
             }
         }
 
@@ -692,7 +692,7 @@ namespace SmartFrame.Modules.DataPro.Commander
                 }
                 catch (Exception ex)
                 {
-                    ErrorManager.Exception(ex, string.Format(SmartFrame.App.Properties.Resources.err_LoadingFile, path), SwitchLevel.ExcError);
+                    ErrorManager.Exception(ex, string.Format(SmartFrame.App.Properties.Resources.err_LoadingFile, path), SwitchLevel.Error);
                 }
             }
             return null;
@@ -780,7 +780,7 @@ namespace SmartFrame.Modules.DataPro.Commander
             {
                 if (File.Exists(path))
                     File.Delete(path);
-                ErrorManager.Exception(ex, string.Format(SmartFrame.App.Properties.Resources.err_SavingFile, path), SwitchLevel.ExcError);
+                ErrorManager.Exception(ex, string.Format(SmartFrame.App.Properties.Resources.err_SavingFile, path), SwitchLevel.Error);
             }
             return false;
         }
@@ -1090,7 +1090,7 @@ namespace SmartFrame.Modules.DataPro.Commander
             public void Clean()
             {
                 interfaces.Clear();
-                Set(InterfaceID.Unknown, Abathur);
+                Set(InterfaceID.ifcUndefined, Abathur);
             }
 
             public void Set(InterfaceID ifcID, VERSION_STATUS_TAG version)

@@ -36,8 +36,8 @@ namespace SmartFrame.App.Settings.Module.View
         /// </summary>
         protected override void SetInterfaceInfoList()
         {
-            ((System.Collections.Generic.List<DataInterfaceInfo>)settingsList["InterfaceInfoList"]).Add(new DataInterfaceInfo(DataInterfaceInfo.InterfaceType.SensorData));
-            ((System.Collections.Generic.List<DataInterfaceInfo>)settingsList["InterfaceInfoList"]).Add(new DataInterfaceInfo(DataInterfaceInfo.InterfaceType.CommandOutput));
+            ((System.Collections.Generic.List<DataInterfaceInfo>)settingsList["InterfaceInfoList"]).Add(new DataInterfaceInfo(DataInterfaceInfo.InterfaceType.Input));
+            ((System.Collections.Generic.List<DataInterfaceInfo>)settingsList["InterfaceInfoList"]).Add(new DataInterfaceInfo(DataInterfaceInfo.InterfaceType.Output));
         }
 
         /// <summary>

@@ -84,7 +84,7 @@ namespace SmartFrame.Modules.View.SequenceCommander
             // visible:sequence; open-in-window:sequence
 			ToolStripMenuItem tsmi = new ToolStripMenuItem()  // Open in window
 			{
-				Tag = new MenuItemHandling(MenuSwitch.Hide, MenuSwitch.Snapshot, MenuSwitchOpen.Dummy)
+				Tag = new MenuItemHandling(MenuSwitch.HIDE, MenuSwitch.DontCare, MenuSwitchOpen.Dummy)
 			};
 			tsmiList.Add(tsmi);
 		}
@@ -135,11 +135,11 @@ namespace SmartFrame.Modules.View.SequenceCommander
 
             switch (sfCommand.Command)
             {
-                case SFCommandSwitch.SMSManager:
+                case SFCommandSwitch.StartManagerSwitch:
                     HandleSFCommand_Manager(sfCommand);
                     break;
 
-                case SFCommandSwitch.SMSParameter:
+                case SFCommandSwitch.SetParameter:
                     HandleSFCommand_Parameter(sfCommand);
                     break;
 
@@ -206,7 +206,7 @@ namespace SmartFrame.Modules.View.SequenceCommander
             }
             try
             {
-                SFCommand command = new SFCommand(SFCommandSwitch.SMSManager);
+                SFCommand command = new SFCommand(SFCommandSwitch.StartManagerSwitch);
                 command.Parameters.Clear();
                 command.Parameters.Add(operation);
 				if (parameters != null)
@@ -237,9 +237,9 @@ namespace SmartFrame.Modules.View.SequenceCommander
             }
             try
             {
-                SFCommand command = new SFCommand(SFCommandSwitch.SMSParameter);
+                SFCommand command = new SFCommand(SFCommandSwitch.SetParameter);
                 command.Parameters.Clear();
-                command.Parameters.Add(SMSModuleParameterDef.Op.Write);
+                command.Parameters.Add(SMSModuleParameterDef.Op.Set);
                 command.Parameters.Add(Name);
 				command.Parameters.Add(parValue);
                 command.Results.Clear();
@@ -263,9 +263,9 @@ namespace SmartFrame.Modules.View.SequenceCommander
             }
             try
             {
-                SFCommand command = new SFCommand(SFCommandSwitch.SMSParameter);
+                SFCommand command = new SFCommand(SFCommandSwitch.SetParameter);
                 command.Parameters.Clear();
-                command.Parameters.Add(SMSModuleParameterDef.Op.Read);
+                command.Parameters.Add(SMSModuleParameterDef.Op.Get);
                 command.Parameters.Add(Name);
                 command.Results.Clear();
                 commandOutput.RaiseNewDataEvent(new DataEventArgs(command));
@@ -286,7 +286,7 @@ namespace SmartFrame.Modules.View.SequenceCommander
 		/// </summary>
 		public IList<string> getCommandList()
 		{
-			Tuple<bool, object> tuple = SendQuery(SMSCommandSequenceOp.GetCommandList, null);
+			Tuple<bool, object> tuple = SendQuery(SMSCommandSequenceOp.ListNamedCommand, null);
 			if (tuple.Item1)
 			{
 				if (tuple.Item2 is IList<string> idName)
@@ -305,7 +305,7 @@ namespace SmartFrame.Modules.View.SequenceCommander
 		/// </summary>
 		public SMSCommand.SMSCommand getNamedCommand(string name)
 		{
-			Tuple<bool, object> tuple = SendQuery(SMSCommandSequenceOp.GetCommand, new List<object> { name });
+			Tuple<bool, object> tuple = SendQuery(SMSCommandSequenceOp.GetNamedCommand, new List<object> { name });
 			if (tuple.Item1)
 			{
 				if (tuple.Item2 is SMSCommand.SMSCommand cmd)
@@ -323,7 +323,7 @@ namespace SmartFrame.Modules.View.SequenceCommander
 		/// </summary>
 		public bool updateNamedCommand(SMSCommand.SMSCommand cmd, bool isNew)
 		{
-			var tuple = SendQuery(isNew ? SMSCommandSequenceOp.AddCommand : SMSCommandSequenceOp.UpdateCommand, new List<object> { cmd });
+			var tuple = SendQuery(isNew ? SMSCommandSequenceOp.AddNamedCommand : SMSCommandSequenceOp.UpdateNamedCommand, new List<object> { cmd });
 			if (tuple.Item1)
 				return true;
 
@@ -333,7 +333,7 @@ namespace SmartFrame.Modules.View.SequenceCommander
 
 		public bool removeNamedCommand(string name)
 		{
-			var tuple = SendQuery(SMSCommandSequenceOp.RemoveCommand, new List<object> { name });
+			var tuple = SendQuery(SMSCommandSequenceOp.RemoveNamedCommand, new List<object> { name });
 			if (tuple.Item1)
 				return true;
 
@@ -352,7 +352,7 @@ namespace SmartFrame.Modules.View.SequenceCommander
 
 		public bool importFromFile(String name)
 		{
-			var tuple = SendQuery(SMSCommandSequenceOp.ImportCommands, new List<object> { name });
+			var tuple = SendQuery(SMSCommandSequenceOp.ImportSequencesFromFile, new List<object> { name });
 			if (tuple.Item1)
 				return true;
 			
@@ -370,7 +370,7 @@ namespace SmartFrame.Modules.View.SequenceCommander
             }
 
             // Third list element is sent as null.
-            var tuple = SendQuery(SMSCommandSequenceOp.ExportCommands, new List<object>{name, commandsToExport, null});
+            var tuple = SendQuery(SMSCommandSequenceOp.ExportSequencesToFile, new List<object>{name, commandsToExport, null});
 			if (tuple.Item1)
 				return true;
 
@@ -383,7 +383,7 @@ namespace SmartFrame.Modules.View.SequenceCommander
 
 		public bool breakBatch()
 		{
-			var tuple = SendQuery(SMSCommandSequenceOp.BreakBatch, null);
+			var tuple = SendQuery(SMSCommandSequenceOp.BreakRunningBatch, null);
 			if (tuple.Item1)
 				return true;
 

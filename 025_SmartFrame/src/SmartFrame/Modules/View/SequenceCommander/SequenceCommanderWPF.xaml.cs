@@ -283,7 +283,7 @@ namespace SmartFrame.Modules.View.SequenceCommander
             {
                 SequenceName = name,
                 Target = new SMSCommandTarget("$CAN", "$SENSORID"),
-                RWMode = new SMSRWModeForCommander(false, ReadWriteModes.Read)
+                RWMode = new SMSRWModeForCommander(false, ReadWriteModes.ReadOnly)
             };
         }
 

@@ -191,7 +191,7 @@ namespace SmartFrame.Modules.View.SequenceCommander
                         current.Result.Status = ResultStatus.Failed;
                         current.Result.Info = error;
                     }
-                    else if (value == null && response.Item2 != ReadWriteModes.WRITE)
+                    else if (value == null && response.Item2 != ReadWriteModes.Write)
                     {
                         current.Result.Status = ResultStatus.Failed;
                         current.Result.Info = string.Format("{0}: {1}", response.Item1, Resources.errNoResponse);

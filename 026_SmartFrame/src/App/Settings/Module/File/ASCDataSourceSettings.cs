@@ -54,7 +54,7 @@ namespace SmartFrame.App.Settings.Module.File
              * the datainterface information list is from the list type of list<DataInterfaceInfo>
              * use the add method to add new datainterface, the parameter is the DataInterfaceInfo.InterfaceType enumBase type
              */
-            ((List<DataInterfaceInfo>)settingsList["InterfaceInfoList"]).Add(new DataInterfaceInfo(DataInterfaceInfo.InterfaceType.can));
+            ((List<DataInterfaceInfo>)settingsList["InterfaceInfoList"]).Add(new DataInterfaceInfo(DataInterfaceInfo.InterfaceType.CAN));
         }
     }
 }

@@ -353,7 +353,7 @@ namespace SmartFrame.Modules.View.LogAnalyzer
             else
             {
                 // Levels without their own brush use the Unknown brush.
-                color = BufferedColors[SwitchLevel.Unknown];
+                color = BufferedColors[SwitchLevel.Verbose];
             }
 
             entry.Brush = color;
@@ -386,7 +386,7 @@ namespace SmartFrame.Modules.View.LogAnalyzer
             BufferedColors[SwitchLevel.Warning] = ColorToBrushConverter.ColorToMediaBrush(settings.WarningColor);
             BufferedColors[SwitchLevel.Error] = ColorToBrushConverter.ColorToMediaBrush(settings.ErrorColor);
             BufferedColors[SwitchLevel.StopError] = ColorToBrushConverter.ColorToMediaBrush(settings.StopErrorColor);
-            BufferedColors[SwitchLevel.Unknown] = ColorToBrushConverter.ColorToMediaBrush(settings.DefaultColor);
+            BufferedColors[SwitchLevel.Verbose] = ColorToBrushConverter.ColorToMediaBrush(settings.DefaultColor);
         }
         public override void CreateDataInterfaces()
         {
@@ -396,7 +396,7 @@ namespace SmartFrame.Modules.View.LogAnalyzer
         {
             tsmiList = new List<System.Windows.Forms.ToolStripMenuItem>
             {
-                new System.Windows.Forms.ToolStripMenuItem{ Tag = new MenuItemHandling(MenuSwitch.Always, MenuSwitch.TabController, 0) },
+                new System.Windows.Forms.ToolStripMenuItem{ Tag = new MenuItemHandling(MenuSwitch.DontCare, MenuSwitch.DontCare, 0) },
             };
         }
 

@@ -33,11 +33,11 @@ namespace SmartFrame.Modules.View.LogAnalyzer
         /// </summary>
         public static readonly List<SwitchLevel> SupportedSwitchLevel = new List<SwitchLevel>
         {
-            SwitchLevel.INFO,
-            SwitchLevel.WARNING,
-            SwitchLevel.ERROR,
-            SwitchLevel.STOPERROR,
-            SwitchLevel.DEBUG,
+            SwitchLevel.Info,
+            SwitchLevel.Warning,
+            SwitchLevel.Error,
+            SwitchLevel.StopError,
+            SwitchLevel.Verbose,
         };
     }
 }

@@ -96,7 +96,7 @@ namespace SmartFrame.App.Settings.Module.View
         public AlphaGradientValueLegendSettings()
         {
             //defaults
-            ColorMap = HelperMethods.ColorMaps.ColorMap1;
+            ColorMap = HelperMethods.ColorMaps.Red;
             // The z range of the legend defaults to 0..50 with full legacy alpha.
             LowLimit = 0;
             HighLimit = 50;

@@ -70,7 +70,7 @@ namespace SmartFrame.App.Settings.Module.View
                 }
                 catch(Exception ex)
                 {
-                    SmartFrame.App.Manager.ErrorManager.Instance.HandleException(ex, SmartFrame.App.Manager.SwitchLevel.ShowAndSave);
+                    SmartFrame.App.Manager.ErrorManager.Instance.HandleException(ex, SmartFrame.App.Manager.SwitchLevel.Error);
                 }
                 NotifyPropertyChanged("BackGroundImage");
             }
@@ -116,7 +116,6 @@ namespace SmartFrame.App.Settings.Module.View
         {
             Mid = 0,
             BottomRight = 1,
-            Center = Mid,
         };
 
         BGIPositionsTypes positionType = BGIPositionsTypes.BottomRight;

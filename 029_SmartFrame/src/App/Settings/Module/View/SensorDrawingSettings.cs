@@ -57,7 +57,7 @@ namespace SmartFrame.App.Settings.Module.View
 		[LocalizableDisplayName(typeof(SensorDrawingSettings), "ObjectNumberSettings")]
 		[SFPropertyAccessControl(NotAllowedUserLevels = new SFUserLevel[]
 		{
-			SFUserLevel.Expert,
+			SFUserLevel.ExpertUser,
 			SFUserLevel.Intermedate,
 			SFUserLevel.NewUser
 		})]
@@ -79,7 +79,7 @@ namespace SmartFrame.App.Settings.Module.View
 		[LocalizableDisplayName(typeof(SensorDrawingSettings), "ObjectIDSettings")]
 		[SFPropertyAccessControl(NotAllowedUserLevels = new SFUserLevel[]
 		{
-			SFUserLevel.Expert,
+			SFUserLevel.ExpertUser,
 			SFUserLevel.Intermedate,
 			SFUserLevel.NewUser
 		})]
@@ -167,7 +167,7 @@ namespace SmartFrame.App.Settings.Module.View
 		[LocalizableDisplayName(typeof(SensorDrawingSettings), "ObjectClassNumberSettings")]
 		[SFPropertyAccessControl(NotAllowedUserLevels = new SFUserLevel[]
 		{
-			SFUserLevel.Expert,
+			SFUserLevel.ExpertUser,
 			SFUserLevel.Intermedate,
 			SFUserLevel.NewUser
 		})]
@@ -256,7 +256,7 @@ namespace SmartFrame.App.Settings.Module.View
 		[LocalizableDisplayName(typeof(SensorDrawingSettings), "AlphaValue")]
 		[SFPropertyAccessControl(NotAllowedUserLevels = new SFUserLevel[]
 		{
-			SFUserLevel.Expert,
+			SFUserLevel.ExpertUser,
 			SFUserLevel.Intermedate,
 			SFUserLevel.NewUser
 		})]
@@ -428,7 +428,7 @@ namespace SmartFrame.App.Settings.Module.View
 		[LocalizableDisplayName(typeof(SensorDrawingSettings), "BeamColor")]
 		[SFPropertyAccessControl(NotAllowedUserLevels = new SFUserLevel[]
 		{
-			SFUserLevel.Expert,
+			SFUserLevel.ExpertUser,
 			SFUserLevel.Intermedate,
 			SFUserLevel.NewUser
 		})]
@@ -548,13 +548,13 @@ namespace SmartFrame.App.Settings.Module.View
 		{
 			get
 			{
-				return GetValue(SmartFrame.SensorBeamTypes.UNKNOWN, "SensorBeamType");
+				return GetValue(SmartFrame.SensorBeamTypes.Unknown, "SensorBeamType");
 			}
 			// A beam type listed in Unit.ListOfForbiddenAntennas is never stored; UNKNOWN is
 			// stored in its place.
 			set
 			{
-				SetValue((!Unit.ListOfForbiddenAntennas.Contains(value)) ? value : SmartFrame.SensorBeamTypes.UNKNOWN);
+				SetValue((!Unit.ListOfForbiddenAntennas.Contains(value)) ? value : SmartFrame.SensorBeamTypes.Unknown);
 			}
 		}
 

@@ -60,7 +60,6 @@ namespace SmartFrame.App.Settings.Module.View
         Beam,
         FREE_VIEWPORT,
         ECGO_VIEWPORT,
-        DriveView_Birdview = DrivingTubeBirdview
     }
     #endregion
 

@@ -83,8 +83,7 @@ namespace SmartFrame.App.Settings.Module.View
             //
             // Summary:
             //     Targets are drawn as objects, defined in object meshs (3D-Shape)
-            FileMeshes = 1,
-            SimpleObjects = SimpleShapes
+            FileMeshes = 1
         }
 
         protected const string BackgroundDrawingCategory = "BackgroundDrawing";
@@ -208,9 +207,9 @@ namespace SmartFrame.App.Settings.Module.View
             // The order sets the interface IDs used elsewhere. The first two entries are data
             // inputs with IDs 0 and 1, and the third is the event interface with ID 2. Reordering
             // them changes which ID is which.
-            InterfaceInfoList.Add(new DataInterfaceInfo(DataInterfaceInfo.InterfaceType.DataInput));   // interface id 0
-            InterfaceInfoList.Add(new DataInterfaceInfo(DataInterfaceInfo.InterfaceType.DataInput));   // interface id 1
-            InterfaceInfoList.Add(new DataInterfaceInfo(DataInterfaceInfo.InterfaceType.Event));      // interface id 2
+            InterfaceInfoList.Add(new DataInterfaceInfo(DataInterfaceInfo.InterfaceType.Input));   // interface id 0
+            InterfaceInfoList.Add(new DataInterfaceInfo(DataInterfaceInfo.InterfaceType.Input));   // interface id 1
+            InterfaceInfoList.Add(new DataInterfaceInfo(DataInterfaceInfo.InterfaceType.Output));      // interface id 2
         }
 
         protected override void SetDLLInfo()
@@ -310,7 +309,7 @@ namespace SmartFrame.App.Settings.Module.View
         }
 
         //HMIProperty
-        [HMIPropertyAttribute(BrowsableMode.ReadOnly,
+        [HMIPropertyAttribute(BrowsableMode.Always,
             typeof(TargetDrawSettings),
             BackgroundDrawingCategory,
             "BeamsLegendLocation",
@@ -322,7 +321,7 @@ namespace SmartFrame.App.Settings.Module.View
         }
 
         //HMIProperty
-        [HMIPropertyAttribute(BrowsableMode.ReadOnly,
+        [HMIPropertyAttribute(BrowsableMode.Always,
             typeof(TargetDrawSettings),
             BackgroundDrawingCategory,
             "SensorBeamDrawingSettings",
@@ -499,7 +498,7 @@ namespace SmartFrame.App.Settings.Module.View
         }
 
         //HMIProperty
-        [HMIPropertyAttribute(BrowsableMode.ReadOnly,
+        [HMIPropertyAttribute(BrowsableMode.Always,
             typeof(TargetDrawSettings),
             BackgroundDrawingCategory,
             "BackgroundColor",
@@ -531,7 +530,7 @@ namespace SmartFrame.App.Settings.Module.View
             set { SetValue(value); }
         }
 
-        [HMIPropertyAttribute(BrowsableMode.ReadOnly,
+        [HMIPropertyAttribute(BrowsableMode.Always,
             typeof(TargetDrawSettings),
             BackgroundDrawingCategory,
             "GridCellWidth",
@@ -541,7 +540,7 @@ namespace SmartFrame.App.Settings.Module.View
             get { return GetValue<float>(10F); }
             set { SetValue(value); }
         }
-        [HMIPropertyAttribute(BrowsableMode.ReadOnly,
+        [HMIPropertyAttribute(BrowsableMode.Always,
             typeof(TargetDrawSettings),
             BackgroundDrawingCategory,
             "GridColor",
@@ -552,8 +551,8 @@ namespace SmartFrame.App.Settings.Module.View
             set { SetValue(value); }
         }
 
-        public enum GridTypes { Cartesian = 0, RadialDots, RadialLines, Rectangular = Cartesian };
-        [HMIPropertyAttribute(BrowsableMode.ReadOnly,
+        public enum GridTypes { Cartesian = 0, RadialDots, RadialLines };
+        [HMIPropertyAttribute(BrowsableMode.Always,
             typeof(TargetDrawSettings),
             BackgroundDrawingCategory,
             "GridType",
@@ -571,7 +570,7 @@ namespace SmartFrame.App.Settings.Module.View
         #endregion
 
         #region Object classes and target settings
-        [HMIPropertyAttribute(BrowsableMode.ReadOnly,
+        [HMIPropertyAttribute(BrowsableMode.Always,
             typeof(TargetDrawSettings),
             ObjectDrawingCategory,
             "HeightColorFilter",
@@ -592,7 +591,7 @@ namespace SmartFrame.App.Settings.Module.View
             set { SetValue(value); }
         }
 
-        [HMIPropertyAttribute(BrowsableMode.ReadOnly,
+        [HMIPropertyAttribute(BrowsableMode.Always,
             typeof(TargetDrawSettings),
             ObjectDrawingCategory,
             "AutomotiveSettings",
@@ -650,7 +649,7 @@ namespace SmartFrame.App.Settings.Module.View
             return SensorDrawing[nr].ObjectAnchor;
         }
 
-        [HMIPropertyAttribute(BrowsableMode.ReadOnly,
+        [HMIPropertyAttribute(BrowsableMode.Always,
             typeof(TargetDrawSettings),
             TrackingDataDrawingSettingsCategory,
             "TrackingDataDrawingSettings",
@@ -663,7 +662,7 @@ namespace SmartFrame.App.Settings.Module.View
         }
 
         //HMIProperty
-        [HMIPropertyAttribute(BrowsableMode.ReadOnly,
+        [HMIPropertyAttribute(BrowsableMode.Always,
             typeof(TargetDrawSettings),
             ObjectDrawingCategory,
             "TargetDisplayStyle",
@@ -719,7 +718,7 @@ namespace SmartFrame.App.Settings.Module.View
             set { SetValue(value); }
         }
 
-        [HMIPropertyAttribute(BrowsableMode.ReadOnly,
+        [HMIPropertyAttribute(BrowsableMode.Always,
             typeof(TargetDrawSettings),
             ObjectDrawingCategory,
             "ObjectClassDrawingSettings",
@@ -786,7 +785,7 @@ namespace SmartFrame.App.Settings.Module.View
             }
             return getClassDrawingSettings(OBJCLASS.UNCLASSIFIED);
         }
-        [HMIPropertyAttribute(BrowsableMode.ReadOnly,
+        [HMIPropertyAttribute(BrowsableMode.Always,
             typeof(TargetDrawSettings),
             ObjectDrawingCategory,
             "SensorDrawing",
@@ -986,7 +985,7 @@ namespace SmartFrame.App.Settings.Module.View
 
         #region Scaling Settings
 
-        [HMIPropertyAttribute(BrowsableMode.ReadOnly,
+        [HMIPropertyAttribute(BrowsableMode.Always,
             typeof(TargetDrawSettings),
             ScalingCategory,
             "ScalingX",
@@ -1001,7 +1000,7 @@ namespace SmartFrame.App.Settings.Module.View
             set { SetValue(value, ScalingCategory); }
         }
 
-        [HMIPropertyAttribute(BrowsableMode.ReadOnly,
+        [HMIPropertyAttribute(BrowsableMode.Always,
             typeof(TargetDrawSettings),
             ScalingCategory,
             "ScalingY",
@@ -1014,7 +1013,7 @@ namespace SmartFrame.App.Settings.Module.View
             set { SetValue(value, ScalingCategory); }
         }
 
-        [HMIPropertyAttribute(BrowsableMode.ReadOnly,
+        [HMIPropertyAttribute(BrowsableMode.Always,
             typeof(TargetDrawSettings),
             ScalingCategory,
             "ScalingZ",
@@ -1058,7 +1057,7 @@ namespace SmartFrame.App.Settings.Module.View
 
         #region HeatMapColouring
         //HMIProperty
-        [HMIPropertyAttribute(BrowsableMode.ReadOnly,
+        [HMIPropertyAttribute(BrowsableMode.Always,
             typeof(TargetDrawSettings),
             "HeatMap",
             "HeatMapSettings",
@@ -1091,7 +1090,7 @@ namespace SmartFrame.App.Settings.Module.View
         #region Sensor Beam Image Administration
 
         //HMIProperty
-        [HMIPropertyAttribute(BrowsableMode.ReadOnly,
+        [HMIPropertyAttribute(BrowsableMode.Always,
             typeof(TargetDrawSettings),
             SBIAdminCategory,
             "SensorBeamImageSettings",
@@ -1125,7 +1124,7 @@ namespace SmartFrame.App.Settings.Module.View
         {
             return new AlphaGradientValueLegendSettings()
             {
-                ColorMap = HelperMethods.ColorMaps.Map1,
+                ColorMap = HelperMethods.ColorMaps.Red,
                 AlphaValue = 120,
                 AlphaStartValue = 245,
                 AlphaMidValue1 = 120,
@@ -1136,7 +1135,7 @@ namespace SmartFrame.App.Settings.Module.View
             };
         }
 
-        [HMIPropertyAttribute(BrowsableMode.ReadOnly,
+        [HMIPropertyAttribute(BrowsableMode.Always,
             typeof(TargetDrawSettings),
             BeamCalculationCategory,
             "SlicePlaneZOffset",
@@ -1152,7 +1151,7 @@ namespace SmartFrame.App.Settings.Module.View
             set { SetValue(value, "Beam3DCalcColouring"); }
         }
 
-        [HMIPropertyAttribute(BrowsableMode.ReadOnly,
+        [HMIPropertyAttribute(BrowsableMode.Always,
             typeof(TargetDrawSettings),
             BeamCalculationCategory,
             "SlicePlaneCellGridSize",
@@ -1169,7 +1168,7 @@ namespace SmartFrame.App.Settings.Module.View
         #endregion
 
         #region 2D-FFT
-        [HMIPropertyAttribute(BrowsableMode.ReadOnly,
+        [HMIPropertyAttribute(BrowsableMode.Always,
            typeof(TargetDrawSettings),
            FFT2DCategory,
            "For2DFFT",
@@ -1182,7 +1181,7 @@ namespace SmartFrame.App.Settings.Module.View
             set { SetValue(value); }
         }
 
-        [HMIPropertyAttribute(BrowsableMode.ReadOnly,
+        [HMIPropertyAttribute(BrowsableMode.Always,
             typeof(TargetDrawSettings),
             FFT2DCategory,
             "DBFFanSettings",
@@ -1194,7 +1193,7 @@ namespace SmartFrame.App.Settings.Module.View
             set { SetValue(value); }
         }
         
-        [HMIPropertyAttribute(BrowsableMode.ReadOnly,
+        [HMIPropertyAttribute(BrowsableMode.Always,
            typeof(TargetDrawSettings),
            FFT2DCategory,
            "AllSpeedBins",
@@ -1211,7 +1210,7 @@ namespace SmartFrame.App.Settings.Module.View
         {
             return new ValueLegendSettings()
             {
-                ColorMap = HelperMethods.ColorMaps.Map1,
+                ColorMap = HelperMethods.ColorMaps.Red,
                 ColorLowLimit = BackgroundColor,
                 ColorHighLimit = Color.Red,
                 ColorMidValue = Color.Yellow,

@@ -156,7 +156,7 @@ namespace SmartFrame.App.Settings.Module.View
                     SINGLELINE_SOURCES.SINGLELINE_SRC_FPM_OBJ_CEN_LOW_VEL
                     }) },
                 { 2, new Tuple<string, List<SINGLELINE_SOURCES>>("Cluster", new List<SINGLELINE_SOURCES>{
-                    SINGLELINE_SOURCES.SINGLELINE_SRC_CLUSTER,
+                    SINGLELINE_SOURCES.CLUSTER,
                     SINGLELINE_SOURCES.SINGLELINE_SRC_OBSTACLE_CLUSTER,
                     (SINGLELINE_SOURCES)20,
                     SINGLELINE_SOURCES.SINGLELINE_SRC_CLUSTER_COMPENSATION_ABOVE,
@@ -199,7 +199,7 @@ namespace SmartFrame.App.Settings.Module.View
                     SINGLELINE_SOURCES.SINGLELINE_SRC_TUNNEL_SPLINE_DEBUG,
                     SINGLELINE_SOURCES.SINGLELINE_SRC_ROAD_CONSTRUCTION_MEMBER_SPLINES,
                     SINGLELINE_SOURCES.SINGLELINE_SRC_ROAD_CONSTRUCTION_SPLINE,
-                    SINGLELINE_SOURCES.SINGLELINE_SRC_GUARDRAIL,
+                    SINGLELINE_SOURCES.GUARDRAIL,
                     SINGLELINE_SOURCES.SINGLELINE_SRC_CROSSING_VEHICLE
                     }) },
                 { 6, new Tuple<string, List<SINGLELINE_SOURCES>>("System Info", new List<SINGLELINE_SOURCES>{

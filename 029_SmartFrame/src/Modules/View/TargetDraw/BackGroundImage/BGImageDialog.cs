@@ -1351,7 +1351,7 @@ namespace SmartFrame.Modules.View.TargetDraw.BackGroundImage {
             // and the progress bar below are reset in every case.
             if(!e.Cancelled) { 
                 if(e.Error != null) {
-                    ErrorManager.Exception(e.Error, SwitchLevel.DoMessageBox);
+                    ErrorManager.Exception(e.Error, SwitchLevel.Error);
                 }
                 else if(e.Result != null) {
                     try {
@@ -1385,7 +1385,7 @@ namespace SmartFrame.Modules.View.TargetDraw.BackGroundImage {
                         }
                     }
                     catch(Exception exc) {
-                        ErrorManager.Instance.HandleException(exc, SwitchLevel.DoMessageBox, false);
+                        ErrorManager.Instance.HandleException(exc, SwitchLevel.Error, false);
                     }
                 }
             }
@@ -1658,7 +1658,7 @@ namespace SmartFrame.Modules.View.TargetDraw.BackGroundImage {
                 RestartBGW(lastQuery);
             }
             catch(Exception ex) {
-                ErrorManager.Instance.HandleException(ex, SwitchLevel.DoMessageBox, false);
+                ErrorManager.Instance.HandleException(ex, SwitchLevel.Error, false);
             }
         }
 
@@ -1672,7 +1672,7 @@ namespace SmartFrame.Modules.View.TargetDraw.BackGroundImage {
                 RestartBGW(newMapQuery);
             }
             catch(Exception ex) {
-                ErrorManager.Instance.HandleException(ex, SwitchLevel.DoMessageBox, false);
+                ErrorManager.Instance.HandleException(ex, SwitchLevel.Error, false);
             }
         }
 
@@ -1686,7 +1686,7 @@ namespace SmartFrame.Modules.View.TargetDraw.BackGroundImage {
                     RestartBGW(lastQuery);
                 }
                 catch(Exception ex) {
-                    ErrorManager.Instance.HandleException(ex, SwitchLevel.DoMessageBox, false);
+                    ErrorManager.Instance.HandleException(ex, SwitchLevel.Error, false);
                 }
             }
         }
@@ -1697,7 +1697,7 @@ namespace SmartFrame.Modules.View.TargetDraw.BackGroundImage {
                 RestartBGW(lastQuery);
             }
             catch(Exception ex) {
-                ErrorManager.Instance.HandleException(ex, SwitchLevel.DoMessageBox, false);
+                ErrorManager.Instance.HandleException(ex, SwitchLevel.Error, false);
             }
         }
 
@@ -2028,7 +2028,7 @@ namespace SmartFrame.Modules.View.TargetDraw.BackGroundImage {
                     tabControl1.SelectedTab = tpImageSetup;
                 }
                 catch (Exception ex) {
-                    ErrorManager.Exception(ex, SwitchLevel.DoMessageBox);
+                    ErrorManager.Exception(ex, SwitchLevel.Error);
                 }
             }
         }

@@ -291,7 +291,7 @@ namespace SmartFrame.Modules.View.TargetDraw.BeamVis
             // wraps around.
             var dt = stopWatch.Elapsed.Milliseconds;
             stopWatch.Stop();
-            SmartFrame.App.Manager.LogFileManager.Instance.WriteToLogFile("Beam on Plane calculation took " + dt + " ms", App.Manager.SwitchLevel.Progress);
+            SmartFrame.App.Manager.LogFileManager.Instance.WriteToLogFile("Beam on Plane calculation took " + dt + " ms", App.Manager.SwitchLevel.Info);
             return image;
         }
 
@@ -537,9 +537,7 @@ namespace SmartFrame.Modules.View.TargetDraw.BeamVis
             Plain = 0,
             Thresholds = 1,
             JET = 2,
-            Hollow = 3,
-            // Name the traffic configurator (part 016) uses for the plain beam drawn over the view.
-            Overlay = Plain
+            Hollow = 3
         }
 
         public class BeamOnPlaneDrawingSettings

@@ -82,7 +82,7 @@ namespace SmartFrame.Modules.View.TargetDraw.MDXControl
         private float calcSpeed(float value)
         {
             return HMIUnitConverter.convertSpeedValue(value,
-                                                HMIUnitConverter.SpeedUnits.mps,
+                                                HMIUnitConverter.SpeedUnits.MeterSecond,
                                                 SettingsManager.Instance.AppSettings.GlobalUnitSettings.GlobalSpeedUnit);
         }
 
@@ -199,7 +199,7 @@ namespace SmartFrame.Modules.View.TargetDraw.MDXControl
                     {
                         float distance = (float)Math.Abs(hudSpeedInfo.Point3D.X);
 
-                        if (SettingsManager.Instance.AppSettings.GlobalUnitSettings.GlobalSpeedUnit == AppSpeedUnit.mph)
+                        if (SettingsManager.Instance.AppSettings.GlobalUnitSettings.GlobalSpeedUnit == AppSpeedUnit.MilesPerHour)
                         {
                             // Distance is taken as metres along X. In mph mode it is converted to
                             // feet, so 10 m becomes about 32.8 ft.
@@ -207,7 +207,7 @@ namespace SmartFrame.Modules.View.TargetDraw.MDXControl
                         }
 
                         string distanceString = String.Format("{0,6:0.0}", distance);
-                        distanceString += SettingsManager.Instance.AppSettings.GlobalUnitSettings.GlobalSpeedUnit == AppSpeedUnit.mph ? "ft" : "m";
+                        distanceString += SettingsManager.Instance.AppSettings.GlobalUnitSettings.GlobalSpeedUnit == AppSpeedUnit.MilesPerHour ? "ft" : "m";
 
                         Vector3 projPointLowerPoint = hudSpeedInfo.SpeedPoint;
                         // The distance label sits one text height below the speed label, measured

@@ -69,7 +69,7 @@ namespace SmartFrame.App.Settings.Module.View
         /// <summary>
         /// Gets or sets the Time delay in miliseconds to execute the next function in the sequence. Only used if the main function is a sequence
         /// </summary>
-        [HMIProperty(BrowsableMode.ShowRO, typeof(CANFreeMessageSettings), SendSequenceCategory, "SequenceDelay", "SequenceDelay")]
+        [HMIProperty(BrowsableMode.Always, typeof(CANFreeMessageSettings), SendSequenceCategory, "SequenceDelay", "SequenceDelay")]
         public ushort SequenceDelay
         {
             get
@@ -130,9 +130,9 @@ namespace SmartFrame.App.Settings.Module.View
         /// </summary>
         protected override void SetInterfaceInfoList()
         {
-            ((List<DataInterfaceInfo>)this.settingsList["InterfaceInfoList"]).Add(new DataInterfaceInfo(DataInterfaceInfo.InterfaceType.Receive));
-            ((List<DataInterfaceInfo>)this.settingsList["InterfaceInfoList"]).Add(new DataInterfaceInfo(DataInterfaceInfo.InterfaceType.Send));
-            ((List<DataInterfaceInfo>)this.settingsList["InterfaceInfoList"]).Add(new DataInterfaceInfo(DataInterfaceInfo.InterfaceType.Send));
+            ((List<DataInterfaceInfo>)this.settingsList["InterfaceInfoList"]).Add(new DataInterfaceInfo(DataInterfaceInfo.InterfaceType.Input));
+            ((List<DataInterfaceInfo>)this.settingsList["InterfaceInfoList"]).Add(new DataInterfaceInfo(DataInterfaceInfo.InterfaceType.Output));
+            ((List<DataInterfaceInfo>)this.settingsList["InterfaceInfoList"]).Add(new DataInterfaceInfo(DataInterfaceInfo.InterfaceType.Output));
         }
         #endregion
 

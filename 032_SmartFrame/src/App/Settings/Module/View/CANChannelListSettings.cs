@@ -49,7 +49,7 @@ namespace SmartFrame.App.Settings.Module.View
         {
             // Datainterface in
             ((List<DataInterfaceInfo>)settingsList["InterfaceInfoList"]).Add(
-                new DataInterfaceInfo(DataInterfaceInfo.InterfaceType.InPut));
+                new DataInterfaceInfo(DataInterfaceInfo.InterfaceType.Input));
         }
 
         protected override void SetDLLInfo()

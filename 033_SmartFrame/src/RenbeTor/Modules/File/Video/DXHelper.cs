@@ -358,14 +358,14 @@ namespace SmartFrame.Modules.File.Video
                 else
                 {
                     LogFileManager.Instance.WriteToLogFile(
-                        "Could not create filter: " + filterName + ". Filter not found.", SwitchLevel.Critical);
+                        "Could not create filter: " + filterName + ". Filter not found.", SwitchLevel.Error);
                     return null;
                 }
                 return (IBaseFilter)comObj;
             }
             catch (Exception ex)
             {
-                LogFileManager.Instance.WriteToLogFile("Could not create filter: " + filterName + ". " + ex.Message, SwitchLevel.Critical);
+                LogFileManager.Instance.WriteToLogFile("Could not create filter: " + filterName + ". " + ex.Message, SwitchLevel.Error);
             }
             return null;
         }
@@ -422,7 +422,7 @@ namespace SmartFrame.Modules.File.Video
             }
 
             SmartFrame.App.Manager.ErrorManager.Instance.HandleError("MJPEG Cam: Invalid codec for AVIWriter! " + fullName + " No codec will be used.",
-                SmartFrame.App.Manager.SwitchLevel.Critical);
+                SmartFrame.App.Manager.SwitchLevel.Error);
             return "DIB ";
         }
 
@@ -898,7 +898,7 @@ namespace SmartFrame.Modules.File.Video
             {
                 string details = DsError.GetErrorText(hResult);
                 details = string.Format("HResult[0x{0}]{1}", hResult.ToString("X"), string.IsNullOrEmpty(details) ? "" : ": " + details);
-                SmartFrame.App.Manager.ErrorManager.Instance.HandleError(details, SwitchLevel.Critical);
+                SmartFrame.App.Manager.ErrorManager.Instance.HandleError(details, SwitchLevel.Error);
             }
             return 0 <= hResult ? true : false;
         }

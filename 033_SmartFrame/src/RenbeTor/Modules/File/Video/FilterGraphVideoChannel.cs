@@ -232,8 +232,8 @@ namespace SmartFrame.Modules.File.Video
 
                     string logMsg = string.Format(Resources.inf_ConnectingToStream, filename);
 
-                    LogFileManager.Instance.WriteToLogFile(logMsg, SwitchLevel.INFORMATION);
-                    CamManager.Instance.UpdateCameraStatus(camSubscriber, ChannelSettings, logMsg, SwitchLevel.INFORMATION);
+                    LogFileManager.Instance.WriteToLogFile(logMsg, SwitchLevel.Info);
+                    CamManager.Instance.UpdateCameraStatus(camSubscriber, ChannelSettings, logMsg, SwitchLevel.Info);
                 }
                 else
                 {
@@ -256,14 +256,14 @@ namespace SmartFrame.Modules.File.Video
                     case DXHelper.EC.VFW_E_TIMEOUT:
                         string logMsg = string.Format(Resources.err_StreamConnectionTimeOut, filename);
 
-                        LogFileManager.Instance.WriteToLogFile(logMsg, SwitchLevel.ERROR);
-                        CamManager.Instance.UpdateCameraStatus(camSubscriber, ChannelSettings, string.Empty, SwitchLevel.CAMWARNING);
+                        LogFileManager.Instance.WriteToLogFile(logMsg, SwitchLevel.Error);
+                        CamManager.Instance.UpdateCameraStatus(camSubscriber, ChannelSettings, string.Empty, SwitchLevel.Warning);
                         throw new Exception(logMsg);
 
                     case DXHelper.EC.VFW_E_NOT_FOUND:
                         logMsg = string.Format(Resources.err_StreamNotFound, filename);
-                        LogFileManager.Instance.WriteToLogFile(logMsg, SwitchLevel.ERROR);
-                        CamManager.Instance.UpdateCameraStatus(camSubscriber, ChannelSettings, string.Empty, SwitchLevel.CAMWARNING);
+                        LogFileManager.Instance.WriteToLogFile(logMsg, SwitchLevel.Error);
+                        CamManager.Instance.UpdateCameraStatus(camSubscriber, ChannelSettings, string.Empty, SwitchLevel.Warning);
                         throw new Exception(logMsg);
 
                     case DXHelper.EC.VFW_E_CANNOT_CONNECT:
@@ -276,13 +276,13 @@ namespace SmartFrame.Modules.File.Video
                             logMsg += "  "+string.Format(Resources.err_StreamAddressInvalid, networkAddress.ToString());
                         }
 
-                        LogFileManager.Instance.WriteToLogFile(logMsg, SwitchLevel.ERROR);
-                        CamManager.Instance.UpdateCameraStatus(camSubscriber, ChannelSettings, string.Empty, SwitchLevel.CAMWARNING);
+                        LogFileManager.Instance.WriteToLogFile(logMsg, SwitchLevel.Error);
+                        CamManager.Instance.UpdateCameraStatus(camSubscriber, ChannelSettings, string.Empty, SwitchLevel.Warning);
                         throw new Exception(logMsg);
 
                     case 0:
                         logMsg=string.Format(Resources.inf_StreamConnected, filename);
-                        CamManager.Instance.UpdateCameraStatus(camSubscriber, ChannelSettings, logMsg, SwitchLevel.INFORMATION);
+                        CamManager.Instance.UpdateCameraStatus(camSubscriber, ChannelSettings, logMsg, SwitchLevel.Info);
                         break;
                 }
 
@@ -501,7 +501,7 @@ namespace SmartFrame.Modules.File.Video
                 {
                     // Format errors are only reported. The pin stays at its default format, and
                     // the result depends solely on whether a capture pin was found.
-                    CamManager.Instance.UpdateCameraStatus(camSubscriber, ChannelSettings, ex.Message, SwitchLevel.ERROR);
+                    CamManager.Instance.UpdateCameraStatus(camSubscriber, ChannelSettings, ex.Message, SwitchLevel.Error);
                 }
                 finally
                 {
@@ -583,7 +583,7 @@ namespace SmartFrame.Modules.File.Video
             }
             catch (Exception ex)
             {
-                CamManager.Instance.UpdateCameraStatus(camSubscriber, ChannelSettings, ex.Message, SwitchLevel.ERROR);
+                CamManager.Instance.UpdateCameraStatus(camSubscriber, ChannelSettings, ex.Message, SwitchLevel.Error);
                 Deinit(sgb);
             }
 
@@ -719,7 +719,7 @@ namespace SmartFrame.Modules.File.Video
             }
             catch (Exception ex)
             {
-                CamManager.Instance.UpdateCameraStatus(camSubscriber, ChannelSettings, ex.Message, SwitchLevel.ERROR);
+                CamManager.Instance.UpdateCameraStatus(camSubscriber, ChannelSettings, ex.Message, SwitchLevel.Error);
             }
 
             return false;
@@ -783,7 +783,7 @@ namespace SmartFrame.Modules.File.Video
             }
             catch (Exception ex)
             {
-                CamManager.Instance.UpdateCameraStatus(camSubscriber, ChannelSettings, ex.Message, SwitchLevel.ERROR);
+                CamManager.Instance.UpdateCameraStatus(camSubscriber, ChannelSettings, ex.Message, SwitchLevel.Error);
             }
 
             return false;

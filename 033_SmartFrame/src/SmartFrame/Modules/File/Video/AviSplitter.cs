@@ -24,7 +24,7 @@ namespace SmartFrame.Modules.File.Video
     {
       if (hr >= 0)
         return;
-      LogFileManager.Instance.WriteToLogFile(msg, SwitchLevel.IMPORTANT_INTERNAL);
+      LogFileManager.Instance.WriteToLogFile(msg, SwitchLevel.Info);
       DsError.ThrowExceptionForHR(hr);
     }
 
@@ -180,9 +180,9 @@ namespace SmartFrame.Modules.File.Video
       try
       {
         FilterGraph pGraph = new FilterGraph();
-        LogFileManager.Instance.WriteToLogFile("Building graph...", SwitchLevel.IMPORTANT_INTERNAL);
+        LogFileManager.Instance.WriteToLogFile("Building graph...", SwitchLevel.Info);
         AviSplitter.BuildGraph((IGraphBuilder) pGraph, fileName, newFile);
-        LogFileManager.Instance.WriteToLogFile("Running...", SwitchLevel.IMPORTANT_INTERNAL);
+        LogFileManager.Instance.WriteToLogFile("Running...", SwitchLevel.Info);
         IMediaControl imediaControl = (IMediaControl) pGraph;
         IMediaEvent imediaEvent = (IMediaEvent) pGraph;
         AviSplitter.pmediaSeeking = (IMediaSeeking) pGraph;
@@ -190,12 +190,12 @@ namespace SmartFrame.Modules.File.Video
         AviSplitter.Duration = AviSplitter.getDuration();
         AviSplitter.pmediaSeeking?.SetTimeFormat(TimeFormat.MediaTime);
         long num1 = AviSplitter.MediaTimeOfTime(AviSplitter.TimeOfFrame(startPos));
-        LogFileManager.Instance.WriteToLogFile("Set Start at frame: " + startPos.ToString() + "[" + (object) (num1 / 10000000L) + "])", SwitchLevel.IMPORTANT_INTERNAL);
+        LogFileManager.Instance.WriteToLogFile("Set Start at frame: " + startPos.ToString() + "[" + (object) (num1 / 10000000L) + "])", SwitchLevel.Info);
         // Start and stop are set in two calls, each leaving the other position unchanged through
         // NoPositioning.
         AviSplitter.pmediaSeeking.SetPositions((DsLong) num1, AMSeekingSeekingFlags.AbsolutePositioning, (DsLong) 0L, AMSeekingSeekingFlags.NoPositioning);
         long num2 = AviSplitter.MediaTimeOfTime(AviSplitter.TimeOfFrame(endPos));
-        LogFileManager.Instance.WriteToLogFile("Set End at frame: " + endPos.ToString() + "[" + (object) (num2 / 10000000L) + "])", SwitchLevel.IMPORTANT_INTERNAL);
+        LogFileManager.Instance.WriteToLogFile("Set End at frame: " + endPos.ToString() + "[" + (object) (num2 / 10000000L) + "])", SwitchLevel.Info);
         AviSplitter.pmediaSeeking.SetPositions((DsLong) num2, AMSeekingSeekingFlags.NoPositioning, (DsLong) 0L, AMSeekingSeekingFlags.AbsolutePositioning);
         AviSplitter.checkHR(imediaControl.Run(), "Can't run the graph");
         bool flag = false;
@@ -204,7 +204,7 @@ namespace SmartFrame.Modules.File.Video
           // Polls every half second and pumps the Windows message loop, so the calling UI thread
           // stays responsive during the cut.
           System.Threading.Thread.Sleep(500);
-          LogFileManager.Instance.WriteToLogFile(".", SwitchLevel.IMPORTANT_INTERNAL);
+          LogFileManager.Instance.WriteToLogFile(".", SwitchLevel.Info);
           System.Windows.Forms.Application.DoEvents();
           EventCode lEventCode;
           IntPtr lParam1;
@@ -216,13 +216,13 @@ namespace SmartFrame.Modules.File.Video
             if (lEventCode == EventCode.Complete || lEventCode == EventCode.UserAbort)
             {
               imediaControl.StopWhenReady();
-              LogFileManager.Instance.WriteToLogFile("Done!", SwitchLevel.IMPORTANT_INTERNAL);
+              LogFileManager.Instance.WriteToLogFile("Done!", SwitchLevel.Info);
               flag = true;
             }
             else if (lEventCode == EventCode.ErrorAbort)
             {
               // On ErrorAbort, lParam1 holds the failing HRESULT.
-              LogFileManager.Instance.WriteToLogFile(string.Format("An error occured: HRESULT={0:X}", (object) (int) lParam1.ToInt64()), SwitchLevel.IMPORTANT_INTERNAL);
+              LogFileManager.Instance.WriteToLogFile(string.Format("An error occured: HRESULT={0:X}", (object) (int) lParam1.ToInt64()), SwitchLevel.Info);
               imediaControl.Stop();
               flag = true;
             }
@@ -232,13 +232,13 @@ namespace SmartFrame.Modules.File.Video
       }
       catch (COMException ex)
       {
-        ErrorManager.Instance.HandleException((Exception) ex, SwitchLevel.INTERNAL);
-        LogFileManager.Instance.WriteToLogFile("COM error: " + ex.ToString(), SwitchLevel.IMPORTANT_INTERNAL);
+        ErrorManager.Instance.HandleException((Exception) ex, SwitchLevel.Verbose);
+        LogFileManager.Instance.WriteToLogFile("COM error: " + ex.ToString(), SwitchLevel.Info);
       }
       catch (Exception ex)
       {
-        LogFileManager.Instance.WriteToLogFile("Error: " + ex.ToString(), SwitchLevel.IMPORTANT_INTERNAL);
-        ErrorManager.Instance.HandleException(ex, SwitchLevel.INTERNAL);
+        LogFileManager.Instance.WriteToLogFile("Error: " + ex.ToString(), SwitchLevel.Info);
+        ErrorManager.Instance.HandleException(ex, SwitchLevel.Verbose);
       }
     }
   }

@@ -222,7 +222,7 @@ namespace SmartFrame.Modules.File.Video
                     if (string.IsNullOrEmpty(deviceName))
                     {
                         LogFileManager.Instance.WriteToLogFile(
-                            string.Format(Resources.err_UnknownDefVideoDevice, string.IsNullOrWhiteSpace(deviceName) ? string.Empty : deviceName), SwitchLevel.ERROR);
+                            string.Format(Resources.err_UnknownDefVideoDevice, string.IsNullOrWhiteSpace(deviceName) ? string.Empty : deviceName), SwitchLevel.Error);
                         return;
                     }
                     else
@@ -231,7 +231,7 @@ namespace SmartFrame.Modules.File.Video
                         if (device == null)
                         {
                             LogFileManager.Instance.WriteToLogFile(
-                                string.Format(Resources.err_UnknownVideoDevice, string.IsNullOrWhiteSpace(deviceName) ? string.Empty : deviceName), SwitchLevel.ERROR);
+                                string.Format(Resources.err_UnknownVideoDevice, string.IsNullOrWhiteSpace(deviceName) ? string.Empty : deviceName), SwitchLevel.Error);
                             return;
                         }
 
@@ -271,7 +271,7 @@ namespace SmartFrame.Modules.File.Video
                     if (Generics.Manager.CamManagerUtil.IsSMSNet(this.Settings.DeviceName))
                     {
                         curFileName = Settings.MJPEGCamConnectionSettings.ConnectionString;
-                        LogFileManager.Instance.WriteToLogFile(string.Format(Resources.inf_ConnectingToStream, curFileName), SwitchLevel.INFO);
+                        LogFileManager.Instance.WriteToLogFile(string.Format(Resources.inf_ConnectingToStream, curFileName), SwitchLevel.Info);
                     }
                     else
                     {
@@ -286,15 +286,15 @@ namespace SmartFrame.Modules.File.Video
                     {
                         case DXHelper.EC.VFW_E_NOT_FOUND:
                             string errMsg = string.Format(Resources.err_StreamNotFound, curFileName);
-                            LogFileManager.Instance.WriteToLogFile(errMsg, SwitchLevel.EXCEPTION);
+                            LogFileManager.Instance.WriteToLogFile(errMsg, SwitchLevel.Error);
                             throw new Exception(errMsg);
                         case DXHelper.EC.VFW_E_CANNOT_CONNECT:
                             errMsg = string.Format(Resources.err_ConnectionNotReachable, curFileName);
-                            LogFileManager.Instance.WriteToLogFile(errMsg, SwitchLevel.EXCEPTION);
+                            LogFileManager.Instance.WriteToLogFile(errMsg, SwitchLevel.Error);
                             throw new Exception(errMsg);
                         case DXHelper.EC.VFW_E_TIMEOUT:
                             errMsg = string.Format(Resources.err_StreamConnectionTimeOut, curFileName);
-                            LogFileManager.Instance.WriteToLogFile(errMsg, SwitchLevel.EXCEPTION);
+                            LogFileManager.Instance.WriteToLogFile(errMsg, SwitchLevel.Error);
                             throw new Exception(errMsg);
                         default:
                             DsError.ThrowExceptionForHR(hr);
@@ -484,7 +484,7 @@ namespace SmartFrame.Modules.File.Video
         {
             if (this.deviceFilter == null)
             {
-                ErrorManager.Instance.HandleError(Resources.errStr_NoVideoDevice, SwitchLevel.ERROR);
+                ErrorManager.Instance.HandleError(Resources.errStr_NoVideoDevice, SwitchLevel.Error);
                 return false;
             }
 

@@ -494,7 +494,7 @@ namespace SmartFrame.Modules.File.Video
 
         TDataSink<SFCommand> commandInput = new TDataSink<SFCommand>();
 
-        ReplayStates replayState = ReplayStates.nil;
+        ReplayStates replayState = ReplayStates.NotYetLoaded;
         int fileCurrentTime = 0;
         DxVideoOverlay videoOverlayCapture = new DxVideoOverlay();
 
@@ -560,7 +560,7 @@ namespace SmartFrame.Modules.File.Video
                     break;
                 case "State":
                     {
-                        if (ModuleManager.Instance.State == ModuleManager.AppState.running)
+                        if (ModuleManager.Instance.State == ModuleManager.AppState.Running)
                             InitCameraManager();
                     }
                     break;
@@ -816,11 +816,11 @@ namespace SmartFrame.Modules.File.Video
             ToolStripMenuItem tsmiSeparation = new ToolStripMenuItem();
             tsmiSeparation.Text = Resources.titleVideoForm;
             tsmiSeparation.Size = new Size(45, 25);
-            tsmiSeparation.Tag = new MenuItemHandling(MenuSwitch.createNew, MenuSwitch.doNothing, 0);
+            tsmiSeparation.Tag = new MenuItemHandling(MenuSwitch.Unused, MenuSwitch.DontCare, 0);
             tsmiList.Add(tsmiSeparation);
 
             ToolStripMenuItem tsmiMenuSeparatable = new ToolStripMenuItem();
-            tsmiMenuSeparatable.Tag = new MenuItemHandling(MenuSwitch.doNothingIfNotSeparated, MenuSwitch.doNothing, 0);
+            tsmiMenuSeparatable.Tag = new MenuItemHandling(MenuSwitch.Unused, MenuSwitch.DontCare, 0);
             tsmiList.Add(tsmiMenuSeparatable);
         }
 
@@ -1264,7 +1264,7 @@ namespace SmartFrame.Modules.File.Video
                 // The default TRUGRD model is added only when no model with either known prefix
                 // exists. The finally block commits the list in every case, including the early
                 // returns.
-                devices.Add(new StreamDeviceSettings() { Name = TRUGRDCamera, Make = CamModels.T48, Protocol = Streaming.HTTP });
+                devices.Add(new StreamDeviceSettings() { Name = TRUGRDCamera, Make = CamModels.T48, Protocol = Streaming.http });
                 return;
             }
             catch { }

@@ -104,9 +104,9 @@ namespace SmartFrame.Modules.File.Video
                 channels.Add(FilterGraphVideoChannel.Create(master, this.Settings, FilterGraphVideoChannel.MAINSTREAM));
             }
             var log = Resources.inf_PrecheckDevices;
-            CamManager.Instance.UpdateCameraStatus(master, null, string.Empty, SmartFrame.App.Manager.SwitchLevel.Light);
-            LogFileManager.Log(log, SmartFrame.App.Manager.SwitchLevel.vendor);
-            CamManager.Instance.UpdateCameraStatus(master, null, log, SmartFrame.App.Manager.SwitchLevel.vendor);
+            CamManager.Instance.UpdateCameraStatus(master, null, string.Empty, SmartFrame.App.Manager.SwitchLevel.Info);
+            LogFileManager.Log(log, SmartFrame.App.Manager.SwitchLevel.Verbose);
+            CamManager.Instance.UpdateCameraStatus(master, null, log, SmartFrame.App.Manager.SwitchLevel.Verbose);
 
             // The counter is reset before any checker starts, because each worker raises it
             // exactly once in its finally block, including on failure.
@@ -122,8 +122,8 @@ namespace SmartFrame.Modules.File.Video
             HMIUtil.FriendlyWaitFor(() => CheckerListDone >= CheckerList.Count, 20000);
             CheckerList.Clear();
             log += Resources.inf_Done;
-            LogFileManager.Log(log, SmartFrame.App.Manager.SwitchLevel.vendor);
-            CamManager.Instance.UpdateCameraStatus(master, null, log, SmartFrame.App.Manager.SwitchLevel.vendor);
+            LogFileManager.Log(log, SmartFrame.App.Manager.SwitchLevel.Verbose);
+            CamManager.Instance.UpdateCameraStatus(master, null, log, SmartFrame.App.Manager.SwitchLevel.Verbose);
 
             // Without any reachable channel, no graph is built and previewGraphBuilder stays null,
             // so StartPreview later reports that there is no video device.
@@ -166,8 +166,8 @@ namespace SmartFrame.Modules.File.Video
                     if (!string.IsNullOrEmpty(log))
                     {
                         log = videoChSetting.DeviceDisplayName + ": " + log;
-                        SmartFrame.App.Manager.ErrorManager.Instance.HandleError(log, SmartFrame.App.Manager.SwitchLevel.Level_3);
-                        CamManager.Instance.UpdateCameraStatus(master, videoChSetting, log, SmartFrame.App.Manager.SwitchLevel.Level_3);
+                        SmartFrame.App.Manager.ErrorManager.Instance.HandleError(log, SmartFrame.App.Manager.SwitchLevel.Error);
+                        CamManager.Instance.UpdateCameraStatus(master, videoChSetting, log, SmartFrame.App.Manager.SwitchLevel.Error);
                         return;
                     }
                 }
@@ -301,8 +301,8 @@ namespace SmartFrame.Modules.File.Video
             // Make sure we have an active filter graph
             if (null == previewGraphBuilder)
             {
-                SmartFrame.App.Manager.ErrorManager.Instance.HandleError(Resources.errStr_NoVideoDevice, SmartFrame.App.Manager.SwitchLevel.Level_3);
-                CamManager.Instance.UpdateCameraStatus(master, null, Resources.errStr_NoVideoDevice, SmartFrame.App.Manager.SwitchLevel.Level_3);
+                SmartFrame.App.Manager.ErrorManager.Instance.HandleError(Resources.errStr_NoVideoDevice, SmartFrame.App.Manager.SwitchLevel.Error);
+                CamManager.Instance.UpdateCameraStatus(master, null, Resources.errStr_NoVideoDevice, SmartFrame.App.Manager.SwitchLevel.Error);
                 return false;
             }
 

@@ -121,7 +121,7 @@ namespace SmartFrame.Modules.File.Video
             }
             catch
             { 
-                LogFileManager.Instance.WriteToLogFile(string.Format(Resources.stringAccessDenied, this.aviFileName), SwitchLevel.Critical);
+                LogFileManager.Instance.WriteToLogFile(string.Format(Resources.stringAccessDenied, this.aviFileName), SwitchLevel.Error);
                 StopRecord();
             }
             // Set even when StartRecord failed, so OnRecordLoop keeps running until recording is
@@ -196,7 +196,7 @@ namespace SmartFrame.Modules.File.Video
             }
             catch (Exception ex)
             {
-                LogFileManager.Instance.WriteToLogFile("Getting frame count value failed!\n" + "Record stopped due the following error:\n" + ex.Message, SwitchLevel.ReportOnly);
+                LogFileManager.Instance.WriteToLogFile("Getting frame count value failed!\n" + "Record stopped due the following error:\n" + ex.Message, SwitchLevel.Info);
                 this.StopRecord();
             }
 
@@ -242,7 +242,7 @@ namespace SmartFrame.Modules.File.Video
                 // milliseconds, which is MB/s.
                 if (this.fileSize > 524288000)
                 {
-                    ErrorManager.Instance.HandleError(String.Format(Resources.stringHighAmountOfVideoData, this.fileSize / 1000 / this.fileLengthTime), SwitchLevel.Critical);
+                    ErrorManager.Instance.HandleError(String.Format(Resources.stringHighAmountOfVideoData, this.fileSize / 1000 / this.fileLengthTime), SwitchLevel.Error);
                 }
             }
 
@@ -279,7 +279,7 @@ namespace SmartFrame.Modules.File.Video
             }
             catch (Exception ex)
             {
-                ErrorManager.Instance.HandleException(ex, SwitchLevel.ReportOnly);
+                ErrorManager.Instance.HandleException(ex, SwitchLevel.Info);
                 return false;
             }
 
@@ -330,7 +330,7 @@ namespace SmartFrame.Modules.File.Video
             ToolStripMenuItem tsmi = new ToolStripMenuItem();
             tsmi.Text = "Vid";
             tsmi.Size = new Size(40, 25);
-            tsmi.Tag = new MenuItemHandling(MenuSwitch.Recording, MenuSwitch.ConnectedAndConfigured, 0);
+            tsmi.Tag = new MenuItemHandling(MenuSwitch.HIDE, MenuSwitch.NONE, 0);
             this.tsmiList.Add(tsmi);
         }
 

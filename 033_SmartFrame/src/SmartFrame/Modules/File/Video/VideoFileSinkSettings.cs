@@ -31,7 +31,7 @@ namespace SmartFrame.Modules.File.Video
             {
                 Name = "${VideoFileSinkModule}";
             }
-            DataProcessingTrigger = UpdateViewBy.DataArrival;
+            DataProcessingTrigger = UpdateViewBy.NewDataEvent;
         }
 
         [Category("Module Manager")]

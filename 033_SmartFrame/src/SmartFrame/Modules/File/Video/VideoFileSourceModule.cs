@@ -103,7 +103,7 @@ namespace SmartFrame.Modules.File.Video
 
             if (!System.IO.File.Exists(VidFileName))
             {
-                LogFileManager.Instance.WriteToLogFile(String.Format(SF_S.stringVIDFileMissing, fileName), SwitchLevel.t2);
+                LogFileManager.Instance.WriteToLogFile(String.Format(SF_S.stringVIDFileMissing, fileName), SwitchLevel.Warning);
             }
 
             return true;
@@ -198,7 +198,7 @@ namespace SmartFrame.Modules.File.Video
                     System.IO.File.Delete(noneNativVIDx);
 
                     String log4 = "Video - reset playback offset. .vid-File=" + noneNativVIDx;
-                    LogFileManager.Instance.WriteToLogFile(log4, SwitchLevel.t1);
+                    LogFileManager.Instance.WriteToLogFile(log4, SwitchLevel.Info);
                 }
                 else
                 {
@@ -208,7 +208,7 @@ namespace SmartFrame.Modules.File.Video
                     }
 
                     String log4 = string.Format("Video - set playback offset={0:+#;-#;0}ms. .vid-File={1}", offset, noneNativVIDx);
-                    LogFileManager.Instance.WriteToLogFile(log4, SwitchLevel.t1);
+                    LogFileManager.Instance.WriteToLogFile(log4, SwitchLevel.Info);
 
                     VidFileHelper.SetOffset(noneNativVIDx, offset);
                 }
@@ -260,7 +260,7 @@ namespace SmartFrame.Modules.File.Video
 
             if (!VidFileExists.Value)
             {
-                LogFileManager.Instance.WriteToLogFile(String.Format(SF_S.stringVIDFileMissing, VidFileName), SwitchLevel.t3);
+                LogFileManager.Instance.WriteToLogFile(String.Format(SF_S.stringVIDFileMissing, VidFileName), SwitchLevel.Error);
                 StoppedByErrorCustom(fs);
                 return -1;
             }
@@ -569,7 +569,7 @@ namespace SmartFrame.Modules.File.Video
             // The jump flag is raised only for the duration of the seek and then restored, so the
             // caller's mode is unchanged.
             bool jumpNow = jump;
-            ReplayState = ReplayStates.Jump;
+            ReplayState = ReplayStates.JumpToTime;
             jumpToTime = fileCurrentTime + jumpToTimeDif;
             jump = true;
             // The jump target is given as a percentage of the AVI duration in ms, which is what
@@ -769,7 +769,7 @@ namespace SmartFrame.Modules.File.Video
                                             // is on another frame.
                                             if (dxPlay.Paused)
                                             {
-                                                while (frames < frame && ReplayState != ReplayStates.Exiting)
+                                                while (frames < frame && ReplayState != ReplayStates.Exit)
                                                 {
                                                     if (!updateSyncTime())
                                                     {
@@ -798,7 +798,7 @@ namespace SmartFrame.Modules.File.Video
 
                                                 System.Threading.Thread.Sleep(20);
 
-                                                if (dxPlay.GetFrame() >= frames || ReplayState == ReplayStates.Exiting)
+                                                if (dxPlay.GetFrame() >= frames || ReplayState == ReplayStates.Exit)
                                                 {
                                                     break;
                                                 }
@@ -824,7 +824,7 @@ namespace SmartFrame.Modules.File.Video
 
                                 while (frames < frame)
                                 {
-                                    if (!updateSyncTime() && ReplayState != ReplayStates.Exiting && ReplayState != ReplayStates.Ready)
+                                    if (!updateSyncTime() && ReplayState != ReplayStates.Exit && ReplayState != ReplayStates.ReadyToPlay)
                                     {
                                         break;
                                     }
@@ -878,7 +878,7 @@ namespace SmartFrame.Modules.File.Video
                 }
                 catch (Exception e)
                 {
-                    ErrorManager.Instance.HandleException(e, SwitchLevel.t3);
+                    ErrorManager.Instance.HandleException(e, SwitchLevel.Error);
                 }
                 finally
                 {
@@ -978,7 +978,7 @@ namespace SmartFrame.Modules.File.Video
                             // mean no target.
                             if (jumpToTimeStamp != 0 && jumpToTimeStamp != -1)
                             {
-                                ReplayState = ReplayStates.Jump;
+                                ReplayState = ReplayStates.JumpToTime;
                                 JumpToTimeSyncronCustom(fs, jumpToTime * 100 / (float)(dxPlay.Duration * 1000), true);
                                 firstTime = false;
                                 tempRealTimeReplay = true;
@@ -1000,7 +1000,7 @@ namespace SmartFrame.Modules.File.Video
             }
             catch (Exception e)
             {
-                ErrorManager.Instance.HandleException(e, SwitchLevel.t3);
+                ErrorManager.Instance.HandleException(e, SwitchLevel.Error);
             }
 
             return false;
@@ -1363,7 +1363,7 @@ namespace SmartFrame.Modules.File.Video
             }
             catch (Exception ex)
             {
-                ErrorManager.Instance.HandleException(ex, SwitchLevel.t3);
+                ErrorManager.Instance.HandleException(ex, SwitchLevel.Error);
             }
 
             return true;
@@ -1466,13 +1466,13 @@ namespace SmartFrame.Modules.File.Video
             tsmiOpenFile.Name = "OpenFile";
             tsmiOpenFile.Text = "Load Video-File";
             tsmiOpenFile.Click += tsmiOpenFile_Click;
-            tsmiOpenFile.Tag = new MenuItemHandling(MenuSwitch.Off, MenuSwitch.All, 0);
+            tsmiOpenFile.Tag = new MenuItemHandling(MenuSwitch.Unused, MenuSwitch.View, 0);
             tsmiList.Add(tsmiOpenFile);
 
             ToolStripMenuItem tsmiModul = new ToolStripMenuItem();
             tsmiModul.Text = "avi";
             tsmiModul.Size = new Size(40, 25);
-            tsmiModul.Tag = new MenuItemHandling(MenuSwitch.Full, MenuSwitch.Off, 0);
+            tsmiModul.Tag = new MenuItemHandling(MenuSwitch.Disabled, MenuSwitch.Unused, 0);
             tsmiList.Add(tsmiModul);
         }
 
@@ -1525,7 +1525,7 @@ namespace SmartFrame.Modules.File.Video
 
         public override void Dispose()
         {
-            ReplayState = ReplayStates.Exiting;
+            ReplayState = ReplayStates.Exit;
 
             if (null != timingHelper)
             {
@@ -1558,7 +1558,7 @@ namespace SmartFrame.Modules.File.Video
         /// </summary>
         public override bool EnableChangeUp(double current, ReplayStates forState)
         {
-            if (forState == ReplayStates.Replaying && settings.SyncWithStream)
+            if (forState == ReplayStates.PlayForward && settings.SyncWithStream)
             {
                 return false;
             }
@@ -1568,7 +1568,7 @@ namespace SmartFrame.Modules.File.Video
 
         public override bool EnableChangeDown(double current, ReplayStates forState)
         {
-            if (forState == ReplayStates.Replaying && settings.SyncWithStream)
+            if (forState == ReplayStates.PlayForward && settings.SyncWithStream)
             {
                 return false;
             }

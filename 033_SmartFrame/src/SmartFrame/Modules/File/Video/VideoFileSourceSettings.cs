@@ -38,7 +38,7 @@ namespace SmartFrame.Modules.File.Video
             {
                 Name = "${VideoFileSourceModule}";
             }
-            DataProcessingTrigger = UpdateViewBy.DataArrival;
+            DataProcessingTrigger = UpdateViewBy.NewDataEvent;
         }
 
 

@@ -292,7 +292,7 @@ namespace SmartFrame.Modules.View.DataRecorder
             {
                 // A device without a DeviceID cannot take filters, so recording is refused with an
                 // app-level error instead of being skipped silently.
-                ErrorManager.Instance.HandleError(Properties.Resources.str_CannotStartRecording, SwitchLevel.DisableApp);
+                ErrorManager.Instance.HandleError(Properties.Resources.str_CannotStartRecording, SwitchLevel.Error);
                 return;
             }
 
@@ -597,7 +597,7 @@ namespace SmartFrame.Modules.View.DataRecorder
             this.raiseCommandEvent(new SingleUATCommandEventArgs(item.CoProcessorID, item.BusNr, 268, 0, setFilter, rwMode, sendImmediately, filterIndex, (ushort)2, (ushort)0, (ushort)0));
             this.raiseCommandEvent(new SingleUATCommandEventArgs(item.CoProcessorID, item.BusNr, 268, 0, (int)filterContinue, rwMode, sendImmediately, filterIndex, (ushort)3, (ushort)0, (ushort)0));
             this.raiseCommandEvent(new SingleUATCommandEventArgs(item.CoProcessorID, item.BusNr, 268, 0, 0, rwMode, sendImmediately, filterIndex, (ushort)4, (ushort)0, (ushort)0));
-            this.raiseCommandEvent(new SingleUATCommandEventArgs(item.CoProcessorID, item.BusNr, CommandEventArgs.CommandType.Save));
+            this.raiseCommandEvent(new SingleUATCommandEventArgs(item.CoProcessorID, item.BusNr, CommandEventArgs.CommandType.UAT_SAVE_TO_EEPROM_COPROCESSOR));
         }
 
         private void setRecordTimestamp(DataRecorderDevice item)
@@ -608,7 +608,7 @@ namespace SmartFrame.Modules.View.DataRecorder
             }
             // Each of these settings is written and then followed by a Save.
             this.raiseCommandEvent(new SingleUATCommandEventArgs(item.CoProcessorID, item.BusNr, 262, 0, item.RecordTimestamp ? 1 : 0));
-            this.raiseCommandEvent(new SingleUATCommandEventArgs(item.CoProcessorID, item.BusNr, CommandEventArgs.CommandType.Save));
+            this.raiseCommandEvent(new SingleUATCommandEventArgs(item.CoProcessorID, item.BusNr, CommandEventArgs.CommandType.UAT_SAVE_TO_EEPROM_COPROCESSOR));
         }
 
         private void setEndlessLoop(DataRecorderDevice item)
@@ -619,7 +619,7 @@ namespace SmartFrame.Modules.View.DataRecorder
             }
             // The value is inverted: endless loop on sends 0, and off sends 1.
             this.raiseCommandEvent(new SingleUATCommandEventArgs(item.CoProcessorID, item.BusNr, 262, 2, item.EndlessLoop ? 0 : 1));
-            this.raiseCommandEvent(new SingleUATCommandEventArgs(item.CoProcessorID, item.BusNr, CommandEventArgs.CommandType.Save));
+            this.raiseCommandEvent(new SingleUATCommandEventArgs(item.CoProcessorID, item.BusNr, CommandEventArgs.CommandType.UAT_SAVE_TO_EEPROM_COPROCESSOR));
         }
 
         private void setAutostart(DataRecorderDevice item)
@@ -629,7 +629,7 @@ namespace SmartFrame.Modules.View.DataRecorder
                 return;
             }
             this.raiseCommandEvent(new SingleUATCommandEventArgs(item.CoProcessorID, item.BusNr, 262, 3, item.Autostart ? 1 : 0));
-            this.raiseCommandEvent(new SingleUATCommandEventArgs(item.CoProcessorID, item.BusNr, CommandEventArgs.CommandType.Save));
+            this.raiseCommandEvent(new SingleUATCommandEventArgs(item.CoProcessorID, item.BusNr, CommandEventArgs.CommandType.UAT_SAVE_TO_EEPROM_COPROCESSOR));
         }
     }
 }

@@ -258,7 +258,7 @@ namespace SmartFrame.Modules.View.DataRecorder
             ToolStripMenuItem tsmi;
 
             tsmi = new ToolStripMenuItem();
-            tsmi.Tag = new MenuItemHandling(MenuSwitch.Views, MenuSwitch.Start, 0);
+            tsmi.Tag = new MenuItemHandling(MenuSwitch.View, MenuSwitch.ViewInterpreted, 0);
             tsmiList.Add(tsmi);
         }
         #endregion
@@ -298,7 +298,7 @@ namespace SmartFrame.Modules.View.DataRecorder
                     device.TimeOutRequestActive = true;
                     CommandEventArgs timeObj = new SingleUATCommandEventArgs(device.CoProcessorID,
                         device.BusNr, 260, 38,
-                            1, ReadWriteModes.ReadSingleVolatile, false);
+                            1, ReadWriteModes.ReadOnly, false);
                     timeObj.HandleCommandResult += delegate (object o)
                     {
                         try
@@ -379,12 +379,12 @@ namespace SmartFrame.Modules.View.DataRecorder
         /// <param name="e"></param>
         private void dataInterface_GotNewDataEvent(object sender, DataEventArgs e)
         {
-            if (e.SyncType == SyncType.OnCANSpec && e.NewData is InterpretedCANData)
+            if (e.SyncType == SyncType.NewCANSpecLoaded && e.NewData is InterpretedCANData)
             {
                 InterpretedCANData canData = e.NewData as InterpretedCANData;
                 handleNewCANSpec(canData);
             }
-            else if (e.SyncType == SyncType.Interpretion && e.NewData is InterpretedCANData)
+            else if (e.SyncType == SyncType.NewData && e.NewData is InterpretedCANData)
             {
                 InterpretedCANData canData = e.NewData as InterpretedCANData;
                 // A negative TriggeredSensorID means no sensor fired, so the message is ignored.

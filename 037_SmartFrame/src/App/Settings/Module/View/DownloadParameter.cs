@@ -30,7 +30,7 @@ namespace SmartFrame.App.Settings.Module.View
 		/// </summary>
 		public static readonly Tuple<UnitType, DownloadPath> InvalidParameterTuple;
 
-		[HMIProperty(BrowsableMode.eConditional, typeof(SMSDownloadSettings),
+		[HMIProperty(BrowsableMode.Always, typeof(SMSDownloadSettings),
 			"DownloadTimeouts", "BlockSize", "BlockSize")]
 		public SMSDownloadSettings.BlockSizes BlockSize
 		{
@@ -39,7 +39,7 @@ namespace SmartFrame.App.Settings.Module.View
 			set { SetValue(value); }
 		}
 
-		[HMIProperty(BrowsableMode.eConditional, typeof(SMSDownloadSettings),
+		[HMIProperty(BrowsableMode.Always, typeof(SMSDownloadSettings),
 			"DownloadTimeouts", "BlockEndTestTimeOut", "BlockEndTestTimeOut")]
 		public ushort BlockEndTestTimeOut
 		{
@@ -47,7 +47,7 @@ namespace SmartFrame.App.Settings.Module.View
 			set { SetValue(value); }
 		}
 
-		[HMIProperty(BrowsableMode.eConditional, typeof(SMSDownloadSettings),
+		[HMIProperty(BrowsableMode.Always, typeof(SMSDownloadSettings),
 			"DownloadTimeouts", "CanChannelAvailableTimeOut", "CanChannelAvailableTimeOut")]
 		public ushort CanChannelAvailableTimeOut
 		{
@@ -55,7 +55,7 @@ namespace SmartFrame.App.Settings.Module.View
 			set { SetValue(value); }
 		}
 
-		[HMIProperty(BrowsableMode.eConditional, typeof(SMSDownloadSettings),
+		[HMIProperty(BrowsableMode.Always, typeof(SMSDownloadSettings),
 			"DownloadTimeouts", "AnswerTimeOut", "AnswerTimeOut")]
 		public ushort AnswerTimeOut
 		{
@@ -63,7 +63,7 @@ namespace SmartFrame.App.Settings.Module.View
 			set { SetValue(value); }
 		}
 
-		[HMIProperty(BrowsableMode.eConditional, typeof(SMSDownloadSettings),
+		[HMIProperty(BrowsableMode.Always, typeof(SMSDownloadSettings),
 			"DownloadTimeouts", "FlashTimeOut", "FlashTimeOut")]
 		public ushort FlashTimeOut
 		{
@@ -202,9 +202,9 @@ namespace SmartFrame.App.Settings.Module.View
 			{
 				switch (proxy)
 				{
-					case UnitType.TMIBV2:
+					case UnitType.TMIB_V2:
 						return new Tuple<UnitType, DownloadPath>(type, DownloadPath.viaTMIBV2);
-					case UnitType.MOXA:
+					case UnitType.Moxa:
 						return new Tuple<UnitType, DownloadPath>(type, DownloadPath.viaMoxa);
 					default:
 						// A proxy that is neither TMIBV2 nor MOXA yields the shared invalid tuple,
@@ -214,13 +214,13 @@ namespace SmartFrame.App.Settings.Module.View
 			}
 			switch (connection)
 			{
-				case CommunicationType.eCAN:
+				case CommunicationType.CAN:
 					return new Tuple<UnitType, DownloadPath>(type, DownloadPath.viaCAN);
-				case CommunicationType.eRS485:
+				case CommunicationType.RS485:
 					return new Tuple<UnitType, DownloadPath>(type, DownloadPath.viaRS485);
 				// Server and client Ethernet share one path, so they also share one parameter set.
 				case CommunicationType.eSMSEthernetServer:
-				case CommunicationType.eSMSEthernetClient:
+				case CommunicationType.SMS_ETHERNET:
 					return new Tuple<UnitType, DownloadPath>(type, DownloadPath.viaEthernet);
 				default:
 					break;
@@ -236,12 +236,12 @@ namespace SmartFrame.App.Settings.Module.View
 		{
 			switch (source.Item1)
 			{
-				case CommunicationType.eRS485:
+				case CommunicationType.RS485:
 					return new Tuple<UnitType, DownloadPath>(source.Item2, DownloadPath.viaRS485);
-				case CommunicationType.eCAN:
+				case CommunicationType.CAN:
 					return new Tuple<UnitType, DownloadPath>(source.Item2, DownloadPath.viaCAN);
 				case CommunicationType.eSMSEthernetServer:
-				case CommunicationType.eSMSEthernetClient:
+				case CommunicationType.SMS_ETHERNET:
 					return new Tuple<UnitType, DownloadPath>(source.Item2, DownloadPath.viaEthernet);
 				default:
 					break;
@@ -258,11 +258,11 @@ namespace SmartFrame.App.Settings.Module.View
 			switch (source.Item2)
 			{
 				case DownloadPath.viaCAN:
-					return new Tuple<CommunicationType, UnitType>(CommunicationType.eCAN, source.Item1);
+					return new Tuple<CommunicationType, UnitType>(CommunicationType.CAN, source.Item1);
 				case DownloadPath.viaTMIBV2:
 				case DownloadPath.viaMoxa:
 				case DownloadPath.viaRS485:
-					return new Tuple<CommunicationType, UnitType>(CommunicationType.eRS485, source.Item1);
+					return new Tuple<CommunicationType, UnitType>(CommunicationType.RS485, source.Item1);
 				case DownloadPath.viaEthernet:
 					return new Tuple<CommunicationType, UnitType>(CommunicationType.eSMSEthernetServer, source.Item1);
 				default:
@@ -270,7 +270,7 @@ namespace SmartFrame.App.Settings.Module.View
 			}
 			// Unmapped paths give eInvalid with unit (UnitType)(-1), a fresh tuple rather than a
 			// shared sentinel.
-			return new Tuple<CommunicationType, UnitType>(CommunicationType.eInvalid, (UnitType)(-1));
+			return new Tuple<CommunicationType, UnitType>(CommunicationType.UNDEFINED, (UnitType)(-1));
 		}
 
 

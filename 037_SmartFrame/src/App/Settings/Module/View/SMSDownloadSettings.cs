@@ -19,7 +19,7 @@ using SmartFrame.Modules.View.RALBETODownload;
 namespace SmartFrame.App.Settings.Module.View
 {
     [Serializable]
-    [SFPropertyAccessControl(NotAllowedUserLevels = new SFUserLevel[] { SFUserLevel.Admin, SFUserLevel.Customer, SFUserLevel.Supplier, SFUserLevel.None })]
+    [SFPropertyAccessControl(NotAllowedUserLevels = new SFUserLevel[] { SFUserLevel.ADMIN, SFUserLevel.Customer, SFUserLevel.Supplier, SFUserLevel.None })]
     public class SMSDownloadSettings : ViewSettings
     {
         #region categories
@@ -126,7 +126,7 @@ namespace SmartFrame.App.Settings.Module.View
         #endregion
 
         #region FileToDownloadCategory properties
-        [HMIProperty(BrowsableMode.ReadOnlyWithOpenFileButton, typeof(SMSDownloadSettings),
+        [HMIProperty(BrowsableMode.Always, typeof(SMSDownloadSettings),
             FileToDownloadCategory, nameof(FilePath), nameof(FilePath))]
         public string FilePath
         {
@@ -137,7 +137,7 @@ namespace SmartFrame.App.Settings.Module.View
 
         #region Communication and Timeout Parameters
 
-        [HMIProperty(BrowsableMode.ReadOnlyWithOpenFileButton, typeof(SMSDownloadSettings),
+        [HMIProperty(BrowsableMode.Always, typeof(SMSDownloadSettings),
             DownloadTimeoutsCategory, nameof(IsParameterRequestAllowed), nameof(IsParameterRequestAllowed))]
         public bool IsParameterRequestAllowed
         {
@@ -163,7 +163,7 @@ namespace SmartFrame.App.Settings.Module.View
         /// <summary>
         ///     Get or set the block size.
         /// </summary>
-        [HMIProperty(BrowsableMode.ReadOnlyWithOpenFileButton, typeof(SMSDownloadSettings),
+        [HMIProperty(BrowsableMode.Always, typeof(SMSDownloadSettings),
             DownloadTimeoutsCategory, nameof(BlockSize), nameof(BlockSize))]
         public BlockSizes BlockSize
         {
@@ -176,7 +176,7 @@ namespace SmartFrame.App.Settings.Module.View
         /// Get or set the flash timeout
         ///    (Default = 30)
         /// </summary>
-        [HMIProperty(BrowsableMode.ReadOnlyWithOpenFileButton, typeof(SMSDownloadSettings),
+        [HMIProperty(BrowsableMode.Always, typeof(SMSDownloadSettings),
             DownloadTimeoutsCategory, nameof(FlashTimeOut), nameof(FlashTimeOut))]
         public ushort FlashTimeOut
         {
@@ -188,7 +188,7 @@ namespace SmartFrame.App.Settings.Module.View
         /// Get or set the answer timeout.
         ///     (Default = 4s)
         /// </summary>
-        [HMIProperty(BrowsableMode.ReadOnlyWithOpenFileButton, typeof(SMSDownloadSettings),
+        [HMIProperty(BrowsableMode.Always, typeof(SMSDownloadSettings),
             DownloadTimeoutsCategory, nameof(AnswerTimeOut), nameof(AnswerTimeOut))]
         public ushort AnswerTimeOut
         {
@@ -201,7 +201,7 @@ namespace SmartFrame.App.Settings.Module.View
         /// Get or set the end test timeout
         ///    (Default = 30)
         /// </summary>
-        [HMIProperty(BrowsableMode.ReadOnlyWithOpenFileButton, typeof(SMSDownloadSettings),
+        [HMIProperty(BrowsableMode.Always, typeof(SMSDownloadSettings),
             DownloadTimeoutsCategory, nameof(BlockEndTestTimeOut), nameof(BlockEndTestTimeOut))]
         public ushort BlockEndTestTimeOut
         {
@@ -216,7 +216,7 @@ namespace SmartFrame.App.Settings.Module.View
         /// After timeout elapsed download will be interrupted. 
         /// e.g. only one download can be started with SDC or device URB since only one can be reserved there
         /// </summary>
-        [HMIProperty(BrowsableMode.ReadOnlyWithOpenFileButton, typeof(SMSDownloadSettings),
+        [HMIProperty(BrowsableMode.Always, typeof(SMSDownloadSettings),
             DownloadTimeoutsCategory, nameof(CanChannelAvailableTimeOut), nameof(CanChannelAvailableTimeOut))]
         public ushort CanChannelAvailableTimeOut
         {
@@ -270,7 +270,7 @@ namespace SmartFrame.App.Settings.Module.View
                 GetValue<Dictionary<Tuple<CommunicationType, UnitType>, DownloadParameter>>(() => { return null; }, "DownloadParameterMatrix"));
         }
 
-        [HMIProperty(BrowsableMode.ReadOnlyWithOpenFileButton, typeof(SMSDownloadSettings), DownloadTimeoutsCategory, nameof(DeviceDownloadParameter), nameof(DeviceDownloadParameter),
+        [HMIProperty(BrowsableMode.Always, typeof(SMSDownloadSettings), DownloadTimeoutsCategory, nameof(DeviceDownloadParameter), nameof(DeviceDownloadParameter),
             Editor = typeof(GenericDictionaryEditorNoAdd<Tuple<UnitType, DownloadPath>, DownloadParameter>))]
         [GenericDictionaryEditor(Title = "Download Parameter Matrix",
             KeyDisplayName = "Combination",
@@ -405,7 +405,7 @@ namespace SmartFrame.App.Settings.Module.View
             set { SetValue(value); }
         }
 
-        [HMIProperty(BrowsableMode.ReadOnlyWithOpenFileButton, typeof(SMSDownloadSettings),
+        [HMIProperty(BrowsableMode.Always, typeof(SMSDownloadSettings),
             DefaultCategory, nameof(UnitTypeSelActive), nameof(UnitTypeSelActive))]
         public bool UnitTypeSelActive
         {
@@ -413,7 +413,7 @@ namespace SmartFrame.App.Settings.Module.View
             set { SetValue(value); }
         }
 
-        [HMIProperty(BrowsableMode.ReadOnlyWithOpenFileButton, typeof(SMSDownloadSettings),
+        [HMIProperty(BrowsableMode.Always, typeof(SMSDownloadSettings),
             DefaultCategory, nameof(SetTempID0), nameof(SetTempID0))]
         public bool SetTempID0
         {
@@ -422,7 +422,7 @@ namespace SmartFrame.App.Settings.Module.View
         }
         #endregion
         #region SetSmartcoresettingsCategory properties
-        [HMIProperty(BrowsableMode.ReadOnlyWithOpenFileButton, typeof(SMSDownloadSettings),
+        [HMIProperty(BrowsableMode.Always, typeof(SMSDownloadSettings),
                              SmartcoresettingsCategory, nameof(UseOlderVersionOfSmartcore), nameof(UseOlderVersionOfSmartcore))]
         public bool UseOlderVersionOfSmartcore
         {

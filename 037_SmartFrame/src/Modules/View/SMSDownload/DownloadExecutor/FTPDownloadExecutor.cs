@@ -71,11 +71,11 @@ namespace SmartFrame.Modules.View.SMSDownload.DownloadExecutor
 		{
 			if (Device == null)
 			{
-				if(DeviceType == UnitType.COM)
+				if(DeviceType == UnitType.COM_HUB)
 					Device = new DownloadDevice(new DeviceHWInfo(
 							CommandHelper.GetVirtualKey(Bus, DeviceID, DeviceType),
 							Bus, DeviceID, -1, DeviceType),
-						DownloadDeviceType.COMHubServer);
+						DownloadDeviceType.COMHub);
 				else
 					Device = new DownloadDevice(new DeviceHWInfo(
 							CommandHelper.GetVirtualKey(Bus, DeviceID, DeviceType),
@@ -90,10 +90,10 @@ namespace SmartFrame.Modules.View.SMSDownload.DownloadExecutor
 			InitClient();
 			// Fails after a 2000 ms server check, so an unreachable device stops the run before
 			// anything is deleted.
-			if (Client.CheckServer(2000) != FileWebClientResult.success)
+			if (Client.CheckServer(2000) != FileWebClientResult.OK)
 				ThrowError(DownloadSteps.PrepareDownload, string.Format(Resources.err_DownloadExecutor_FTPServerNotAvailable, TargetAddress));
 
-			if (Client.ListDirectory("/", out List<string> files) != FileWebClientResult.success)
+			if (Client.ListDirectory("/", out List<string> files) != FileWebClientResult.OK)
 				ThrowError(DownloadSteps.PrepareDownload, Resources.err_DownloadExecutor_FTPDirNotAvailable);
 
 			// An old container of the same name is removed first so the upload does not collide
@@ -113,7 +113,7 @@ namespace SmartFrame.Modules.View.SMSDownload.DownloadExecutor
 
 		private void deleteFile(string fileName, bool isFailed)
 		{
-			if (Client.DeleteFile(fileName) != FileWebClientResult.success)
+			if (Client.DeleteFile(fileName) != FileWebClientResult.OK)
 				ThrowError(DownloadSteps.PrepareDownload, isFailed ? Resources.err_DownloadExecutor_FTPFailedDeleteDenied : Resources.err_DownloadExecutor_FTPDeleteAccessDenied);
 			SmartFrame.App.Manager.LogManager.Log(isFailed ? Resources.inf_DownloadExecutor_FTPFailedDeleted : Resources.inf_DownloadExecutor_FTPPreviousContainerDeleted);
 		}
@@ -124,7 +124,7 @@ namespace SmartFrame.Modules.View.SMSDownload.DownloadExecutor
 
 			// Only starts the transfer; completion is detected by polling IsBusy below.
 			var res = Client.UploadFileAsync(file.Filename, file.SimpleFilename);
-			if (res != FileWebClientResult.success)
+			if (res != FileWebClientResult.OK)
 				ThrowError(DownloadSteps.Download, string.Format(Resources.err_DownloadExecutor_FTPDownloadFileFailed, res));
 
 			while (Client.WebClient.IsBusy && !IsCanceled)
@@ -152,7 +152,7 @@ namespace SmartFrame.Modules.View.SMSDownload.DownloadExecutor
 			DeinitClient();
 
 			// COMHubs send no reply after the upload; all other devices reset
-			if(Device.UnitType != UnitType.COM)
+			if(Device.UnitType != UnitType.COM_HUB)
 				waitForReset(file);
 
 			return true;
@@ -165,7 +165,7 @@ namespace SmartFrame.Modules.View.SMSDownload.DownloadExecutor
 			if (updateContainer == null)
 				ThrowError(DownloadSteps.FinishDownload, string.Format(Resources.err_DownloadExecutor_FTPUnsupported, file.Filename));
 
-			if (Device.UnitType == UnitType.COM)	// no return-communication for COMHubs
+			if (Device.UnitType == UnitType.COM_HUB)	// no return-communication for COMHubs
 			{	
 				SmartFrame.App.Manager.ErrorManager.Instance.HandleError(string.Format(Resources.inf_ResetCOMHub, file.Filename, TargetAddress, RelativePath));
 				return base.FinishDownload(file);
@@ -191,12 +191,12 @@ namespace SmartFrame.Modules.View.SMSDownload.DownloadExecutor
 			while (Environment.TickCount < end)
 			{
 				res = Client.ListDirectory("/", out files);
-				if (res == FileWebClientResult.success) break;
+				if (res == FileWebClientResult.OK) break;
 
 				Application.DoEvents();
 				Thread.Sleep(1000);
 			}
-			if (res != FileWebClientResult.success)
+			if (res != FileWebClientResult.OK)
 				ThrowError(DownloadSteps.FinishDownload, Resources.err_DownloadExecutor_FTPDirNotAvailable);
 
 			if (!Directory.Exists(DirUtil.SFTempDirectory))
@@ -250,7 +250,7 @@ namespace SmartFrame.Modules.View.SMSDownload.DownloadExecutor
 			{
 				// check for EUR-subdirectory of COMHub
 				var dirs = OptionalRelativePath.TrimStart('/');
-				if (Client.ListDirectory("/", out List<string> d) == FileWebClientResult.success && 
+				if (Client.ListDirectory("/", out List<string> d) == FileWebClientResult.OK && 
 					d.Contains(dirs))
 				{
 					Client.CancelAsync();

@@ -74,7 +74,7 @@ namespace SmartFrame.Modules.View.SMSDownload.DownloadExecutor
 			// firmware is not taken as restarted.
 			if ((cnt - firstFTPConnection) < 120000) return 0;
 
-			if (CheckConnection() != FileWebClientResult.success)
+			if (CheckConnection() != FileWebClientResult.OK)
 				return -1;
 
 			return 1;
@@ -89,7 +89,7 @@ namespace SmartFrame.Modules.View.SMSDownload.DownloadExecutor
 
 				// An empty or null response means unavailable, and an exception gives
 				// directory_unavailable.
-				return string.IsNullOrEmpty(resp) ? FileWebClientResult.file_unavailable : FileWebClientResult.success;
+				return string.IsNullOrEmpty(resp) ? FileWebClientResult.file_unavailable : FileWebClientResult.OK;
 			}
 			catch
 			{ }
@@ -125,7 +125,7 @@ namespace SmartFrame.Modules.View.SMSDownload.DownloadExecutor
 
 			SendindDataPercentage = 5;
 			RaiseProgressChanged(2, Resources.inf_DownloadExecutor_PreparingConnection);
-			if (CheckConnection() != FileWebClientResult.success)
+			if (CheckConnection() != FileWebClientResult.OK)
 				ThrowError(DownloadSteps.PrepareDownload, string.Format(Resources.err_DownloadExecutor_FTPServerNotAvailable, TargetAddress));
 
 			var paras = CamProxy.GetPersistenceParameter();
@@ -244,7 +244,7 @@ namespace SmartFrame.Modules.View.SMSDownload.DownloadExecutor
 
 			// since camera indicates fulfilled software parameter-update (FW version number is set), this message protocols an installed software
 			if (!string.IsNullOrWhiteSpace(fw_new))
-				LogManager.Instance.AddLogEntry($"Camera {Device.Name}: FW V.{fw_new} installed", SwitchLevel.OutputImportant);
+				LogManager.Instance.AddLogEntry($"Camera {Device.Name}: FW V.{fw_new} installed", SwitchLevel.Warning);
 
 			return base.FinishDownload(file);
 		}

@@ -589,7 +589,7 @@ namespace SmartFrame.Modules.View.SMSDownload
                     }
                     // UAT is off only for a known unit type on CAN over Ethernet, or on RS485 with
                     // a UMRR_0C_11 family unit.
-                    if ((Unit.getUnit(this.settings.UnitType).Type != UnitType.UNKNOWN)
+                    if ((Unit.getUnit(this.settings.UnitType).Type != UnitType.Unknown)
                         && (View_RALBETODownload.isCANviaEthernet(settings.CANChannelNr) || (View_RALBETODownload.isCANviaRS485(settings.CANChannelNr) && Unit.getUnit(settings.UnitType).IsFamilyUMRR_0C_11()))
                         )
                     {
@@ -838,7 +838,7 @@ namespace SmartFrame.Modules.View.SMSDownload
                         }
                     }
                     // No type accepts the ID, so the type falls back to unknown.
-                    this.cmbDeviceType.Text = Unit.getUnit(UnitType.UNKNOWN).Name;
+                    this.cmbDeviceType.Text = Unit.getUnit(UnitType.Unknown).Name;
                     this.cmbDeviceType_Validated(null, null);
                 }
             }
@@ -989,7 +989,7 @@ namespace SmartFrame.Modules.View.SMSDownload
                 {
                     // On CAN over Ethernet, J2SC stays checked only while the unit type is
                     // unknown.
-                    if (Unit.getUnit(settings.UnitType).Type != UnitType.UNKNOWN)
+                    if (Unit.getUnit(settings.UnitType).Type != UnitType.Unknown)
                     {
                         J2SCBox.Checked = false;
                     }
@@ -1011,7 +1011,7 @@ namespace SmartFrame.Modules.View.SMSDownload
             if (UATBox.Checked)
             {
                 // If we got a invalid device type than don't check the connectors!
-                if (Unit.getUnit(settings.UnitType).Type != UnitType.UNKNOWN)
+                if (Unit.getUnit(settings.UnitType).Type != UnitType.Unknown)
                 {
                     if (View_RALBETODownload.isCANviaEthernet(settings.CANChannelNr) || (View_RALBETODownload.isCANviaRS485(settings.CANChannelNr) && Unit.getUnit(settings.UnitType).IsFamilyUMRR_0C_11()))
                     {

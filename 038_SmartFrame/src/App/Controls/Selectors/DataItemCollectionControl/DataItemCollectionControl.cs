@@ -475,7 +475,7 @@ namespace SmartFrame.App.Controls.Selectors.DataItemCollectionControl
             catch (Exception importException)
             {
                 //  handle or display error
-                ErrorManager.Instance.HandleException(importException, SwitchLevel.LowLevelError, false);
+                ErrorManager.Instance.HandleException(importException, SwitchLevel.Warning, false);
             }
         }
 
@@ -515,7 +515,7 @@ namespace SmartFrame.App.Controls.Selectors.DataItemCollectionControl
             catch (Exception exportException)
             {
                 //  handle or display error
-                ErrorManager.Instance.HandleException(exportException, SwitchLevel.LowLevelError, false);
+                ErrorManager.Instance.HandleException(exportException, SwitchLevel.Warning, false);
             }
         }
 

@@ -17,14 +17,6 @@ namespace SmartFrame.App.Module.HW.CAN
         smsAutomotiveFD = 9,
         // Names other versions of this enum use: the timings by bit rate, and the choices of
         // HW_CAN's timing editor.
-        Baudrate1000k = baud1000k_1_2_4_3,
-        Baudrate500k_1 = baud500k_1_2_8_7,
-        Baudrate250k = baud250k_2_3_8_7,
-        Baudrate125k = baud125k_4_2_8_7,
-        Baudrate100k = baud100k_4_4_11_8,
-        Baudrate800k = baud800k_1_2_6_3,
-        Baudrate10k = baud10k_32_4_16_8,
-        CUSTOM = Custom,
         PT_1M_70P = 10,
         Baud500k = 11,
         Baud500kFD2M = 12,

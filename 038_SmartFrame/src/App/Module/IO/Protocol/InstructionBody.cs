@@ -76,7 +76,7 @@ namespace SmartFrame.App.Module.IO.Protocol
         /// offset 4..5 - 2 bytes
         /// </summary>
         public UInt16 ID { get; set; }
-        public SMSInterfaceUtils.DataTypes Type { get; set; } = SMSInterfaceUtils.DataTypes.i32Type;
+        public SMSInterfaceUtils.DataTypes Type { get; set; } = SMSInterfaceUtils.DataTypes.INSTR_I32;
 
 
         /// <summary>
@@ -86,8 +86,7 @@ namespace SmartFrame.App.Module.IO.Protocol
         {
             Value = 0,
             Dim1 = 1,
-            Dim2 = 2,
-            SCALAR = Value
+            Dim2 = 2
         }
 
         /// <summary>
@@ -122,17 +121,17 @@ namespace SmartFrame.App.Module.IO.Protocol
             {
                 switch (Type)
                 {
-                    case SMSInterfaceUtils.DataTypes.f32Type: return f32Value;
+                    case SMSInterfaceUtils.DataTypes.INSTR_F32: return f32Value;
 
-                    case SMSInterfaceUtils.DataTypes.i8Type: return i8Value;
-                    case SMSInterfaceUtils.DataTypes.u8Type: return u8Value;
-                    case SMSInterfaceUtils.DataTypes.i16Type: return i16Value;
-                    case SMSInterfaceUtils.DataTypes.u16Type: return u16Value;
-                    case SMSInterfaceUtils.DataTypes.u32Type: return u32Value;
-                    case SMSInterfaceUtils.DataTypes.i32Type: return i32Value;
+                    case SMSInterfaceUtils.DataTypes.INSTR_I8: return i8Value;
+                    case SMSInterfaceUtils.DataTypes.INSTR_U8: return u8Value;
+                    case SMSInterfaceUtils.DataTypes.INSTR_I16: return i16Value;
+                    case SMSInterfaceUtils.DataTypes.INSTR_U16: return u16Value;
+                    case SMSInterfaceUtils.DataTypes.INSTR_U32: return u32Value;
+                    case SMSInterfaceUtils.DataTypes.INSTR_I32: return i32Value;
 
-                    case SMSInterfaceUtils.DataTypes.f64Type: return f64Value;
-                    case SMSInterfaceUtils.DataTypes.i64Type: return i64Value;
+                    case SMSInterfaceUtils.DataTypes.INSTR_F64: return f64Value;
+                    case SMSInterfaceUtils.DataTypes.INSTR_I64: return i64Value;
                     // Any Type not listed, u64Type included, is read as an unsigned 64-bit value.
                     default: return u64Value;
                 }
@@ -157,12 +156,12 @@ namespace SmartFrame.App.Module.IO.Protocol
                 {
                     switch (dt)
                     {
-                        case SMSInterfaceUtils.DataTypes.i32Type:
+                        case SMSInterfaceUtils.DataTypes.INSTR_I32:
                             {
                                 value = BitConverter.ToInt32(BitConverter.GetBytes(HMIConverter.getValidUInt32(sValue)), 0);
                             }
                             break;
-                        case SMSInterfaceUtils.DataTypes.u32Type:
+                        case SMSInterfaceUtils.DataTypes.INSTR_U32:
                             {
                                 value = BitConverter.ToUInt32(BitConverter.GetBytes(HMIConverter.getValidInt(sValue)), 0);
                             }
@@ -194,7 +193,7 @@ namespace SmartFrame.App.Module.IO.Protocol
         public SMSInterfaceUtils.Responses SetValue(object value, SMSInterfaceUtils.DataTypes dt, bool useBigEndian = false)
         {
             if (value == null)
-                return SMSInterfaceUtils.Responses.CommandFailed;
+                return SMSInterfaceUtils.Responses.Err;
 
             double d;
             long t;
@@ -206,147 +205,147 @@ namespace SmartFrame.App.Module.IO.Protocol
             {
                 switch (dt)
                 {
-                    case SMSInterfaceUtils.DataTypes.f64Type:
+                    case SMSInterfaceUtils.DataTypes.INSTR_F64:
                         // An exact boxed match is unboxed directly; a cast like (double)value
                         // would throw if the box held another numeric type, so other types go
                         // through Convert.
                         if (Convert.GetTypeCode(value) == TypeCode.Double)
                         {
                             setValue((double)value);
-                            return SMSInterfaceUtils.Responses.OK;
+                            return SMSInterfaceUtils.Responses.Succes;
                         }
                         setValue(Convert.ToDouble(value));
-                        return SMSInterfaceUtils.Responses.OK;
-                    case SMSInterfaceUtils.DataTypes.f32Type:
+                        return SMSInterfaceUtils.Responses.Succes;
+                    case SMSInterfaceUtils.DataTypes.INSTR_F32:
 
                         if (Convert.GetTypeCode(value) == TypeCode.Single)
                         {
                             setValue((float)value);
-                            return SMSInterfaceUtils.Responses.OK;
+                            return SMSInterfaceUtils.Responses.Succes;
                         }
                         d = Convert.ToDouble(value);
                         // Checked as a double first so that values beyond the float range report a
                         // flow result instead of becoming infinity.
                         if (d < float.MinValue)
-                            return SMSInterfaceUtils.Responses.ValueUnderFlow;
+                            return SMSInterfaceUtils.Responses.Err_Min;
                         else if (d > float.MaxValue)
-                            return SMSInterfaceUtils.Responses.ValueOverFlow;
+                            return SMSInterfaceUtils.Responses.Err_Max;
                         setValue(Convert.ToSingle(value));
-                        return SMSInterfaceUtils.Responses.OK;
+                        return SMSInterfaceUtils.Responses.Succes;
 
-                    case SMSInterfaceUtils.DataTypes.i8Type:
+                    case SMSInterfaceUtils.DataTypes.INSTR_I8:
 
                         if (Convert.GetTypeCode(value) == TypeCode.SByte)
                         {
                             setValue((sbyte)value);
-                            return SMSInterfaceUtils.Responses.OK;
+                            return SMSInterfaceUtils.Responses.Succes;
                         }
                         // Widening to Int64 lets one comparison cover every smaller integer and
                         // integral input; Convert rounds fractional input before the check.
                         t = Convert.ToInt64(value);
                         if (t < SByte.MinValue)
-                            return SMSInterfaceUtils.Responses.ValueUnderFlow;
+                            return SMSInterfaceUtils.Responses.Err_Min;
                         else if (t > SByte.MaxValue)
-                            return SMSInterfaceUtils.Responses.ValueOverFlow;
+                            return SMSInterfaceUtils.Responses.Err_Max;
                         setValue(Convert.ToSByte(t));
-                        return SMSInterfaceUtils.Responses.OK;
+                        return SMSInterfaceUtils.Responses.Succes;
 
-                    case SMSInterfaceUtils.DataTypes.i16Type:
+                    case SMSInterfaceUtils.DataTypes.INSTR_I16:
 
                         if (Convert.GetTypeCode(value) == TypeCode.Int16)
                         {
                             setValue((Int16)value);
-                            return SMSInterfaceUtils.Responses.OK;
+                            return SMSInterfaceUtils.Responses.Succes;
                         }
                         t = Convert.ToInt64(value);
                         if (t < Int16.MinValue)
-                            return SMSInterfaceUtils.Responses.ValueUnderFlow;
+                            return SMSInterfaceUtils.Responses.Err_Min;
                         else if (t > Int16.MaxValue)
-                            return SMSInterfaceUtils.Responses.ValueOverFlow;
+                            return SMSInterfaceUtils.Responses.Err_Max;
                         setValue(Convert.ToInt16(t));
-                        return SMSInterfaceUtils.Responses.OK;
+                        return SMSInterfaceUtils.Responses.Succes;
 
-                    case SMSInterfaceUtils.DataTypes.i32Type:
+                    case SMSInterfaceUtils.DataTypes.INSTR_I32:
 
                         if (Convert.GetTypeCode(value) == TypeCode.Int32)
                         {
                             setValue((Int32)value);
-                            return SMSInterfaceUtils.Responses.OK;
+                            return SMSInterfaceUtils.Responses.Succes;
                         }
                         t = Convert.ToInt64(value);
                         if (t < Int32.MinValue)
-                            return SMSInterfaceUtils.Responses.ValueUnderFlow;
+                            return SMSInterfaceUtils.Responses.Err_Min;
                         else if (t > Int32.MaxValue)
-                            return SMSInterfaceUtils.Responses.ValueOverFlow;
+                            return SMSInterfaceUtils.Responses.Err_Max;
                         setValue(Convert.ToInt32(t));
-                        return SMSInterfaceUtils.Responses.OK;
+                        return SMSInterfaceUtils.Responses.Succes;
 
                     /* unsigned */
 
-                    case SMSInterfaceUtils.DataTypes.u8Type:
+                    case SMSInterfaceUtils.DataTypes.INSTR_U8:
 
                         if (Convert.GetTypeCode(value) == TypeCode.Byte)
                         {
                             setValue((byte)value);
-                            return SMSInterfaceUtils.Responses.OK;
+                            return SMSInterfaceUtils.Responses.Succes;
                         }
                         // No underflow branch for unsigned types: Convert.ToUInt64 throws on a
                         // negative input, which the catch turns into CommandFailed.
                         u = Convert.ToUInt64(value);
                         if (u > byte.MaxValue)
-                            return SMSInterfaceUtils.Responses.ValueOverFlow;
+                            return SMSInterfaceUtils.Responses.Err_Max;
                         setValue(Convert.ToByte(u));
-                        return SMSInterfaceUtils.Responses.OK;
+                        return SMSInterfaceUtils.Responses.Succes;
 
 
-                    case SMSInterfaceUtils.DataTypes.u16Type:
+                    case SMSInterfaceUtils.DataTypes.INSTR_U16:
 
                         if (Convert.GetTypeCode(value) == TypeCode.UInt16)
                         {
                             setValue((UInt16)value);
-                            return SMSInterfaceUtils.Responses.OK;
+                            return SMSInterfaceUtils.Responses.Succes;
                         }
                         u = Convert.ToUInt64(value);
                         if (u > UInt16.MaxValue)
-                            return SMSInterfaceUtils.Responses.ValueOverFlow;
+                            return SMSInterfaceUtils.Responses.Err_Max;
                         setValue(Convert.ToUInt16(u));
-                        return SMSInterfaceUtils.Responses.OK;
+                        return SMSInterfaceUtils.Responses.Succes;
 
-                    case SMSInterfaceUtils.DataTypes.u32Type:
+                    case SMSInterfaceUtils.DataTypes.INSTR_U32:
 
 
                         if (Convert.GetTypeCode(value) == TypeCode.UInt32)
                         {
                             setValue((UInt32)value);
-                            return SMSInterfaceUtils.Responses.OK;
+                            return SMSInterfaceUtils.Responses.Succes;
                         }
                         u = Convert.ToUInt64(value);
                         if (u > UInt32.MaxValue)
-                            return SMSInterfaceUtils.Responses.ValueOverFlow;
+                            return SMSInterfaceUtils.Responses.Err_Max;
                         setValue(Convert.ToUInt32(u));
-                        return SMSInterfaceUtils.Responses.OK;
+                        return SMSInterfaceUtils.Responses.Succes;
 
-                    case SMSInterfaceUtils.DataTypes.u64Type:
+                    case SMSInterfaceUtils.DataTypes.INSTR_U64:
 
                         if (Convert.GetTypeCode(value) == TypeCode.UInt64)
                         {
                             setValue((UInt64)value);
-                            return SMSInterfaceUtils.Responses.OK;
+                            return SMSInterfaceUtils.Responses.Succes;
                         }
                         // No range check needed since the target is the widest unsigned type;
                         // out-of-range input throws and ends in CommandFailed.
                         setValue(Convert.ToUInt64(value));
-                        return SMSInterfaceUtils.Responses.OK;
+                        return SMSInterfaceUtils.Responses.Succes;
 
-                    case SMSInterfaceUtils.DataTypes.i64Type:
+                    case SMSInterfaceUtils.DataTypes.INSTR_I64:
 
                         if (Convert.GetTypeCode(value) == TypeCode.Int64)
                         {
                             setValue((Int64)value);
-                            return SMSInterfaceUtils.Responses.OK;
+                            return SMSInterfaceUtils.Responses.Succes;
                         }
                         setValue(Convert.ToInt64(value));
-                        return SMSInterfaceUtils.Responses.OK;
+                        return SMSInterfaceUtils.Responses.Succes;
 
                 }
             }
@@ -354,7 +353,7 @@ namespace SmartFrame.App.Module.IO.Protocol
             { // overflow / underflows
             }
 
-            return SMSInterfaceUtils.Responses.CommandFailed;
+            return SMSInterfaceUtils.Responses.Err;
         }
 
         private UInt32 u32Value
@@ -451,36 +450,36 @@ namespace SmartFrame.App.Module.IO.Protocol
 
             switch (dt)
             {
-                case SMSInterfaceUtils.DataTypes.f64Type:
+                case SMSInterfaceUtils.DataTypes.INSTR_F64:
                     setValue(Convert.ToDouble(value), s, useBigEndian);
                     break;
-                case SMSInterfaceUtils.DataTypes.f32Type:
+                case SMSInterfaceUtils.DataTypes.INSTR_F32:
                     setValue(Convert.ToSingle(value), s, useBigEndian);
                     break;
 
 
-                case SMSInterfaceUtils.DataTypes.i8Type:
+                case SMSInterfaceUtils.DataTypes.INSTR_I8:
                     setValue(Convert.ToSByte(value), s, useBigEndian);
                     break;
-                case SMSInterfaceUtils.DataTypes.u8Type:
+                case SMSInterfaceUtils.DataTypes.INSTR_U8:
                     setValue(Convert.ToByte(value), s, useBigEndian);
                     break;
-                case SMSInterfaceUtils.DataTypes.i16Type:
+                case SMSInterfaceUtils.DataTypes.INSTR_I16:
                     setValue(Convert.ToInt16(value), s, useBigEndian);
                     break;
-                case SMSInterfaceUtils.DataTypes.u16Type:
+                case SMSInterfaceUtils.DataTypes.INSTR_U16:
                     setValue(Convert.ToUInt16(value), s, useBigEndian);
                     break;
-                case SMSInterfaceUtils.DataTypes.u32Type:
+                case SMSInterfaceUtils.DataTypes.INSTR_U32:
                     setValue(Convert.ToUInt32(value), s, useBigEndian);
                     break;
-                case SMSInterfaceUtils.DataTypes.i32Type:
+                case SMSInterfaceUtils.DataTypes.INSTR_I32:
                     setValue(Convert.ToInt32(value), s, useBigEndian);
                     break;
-                case SMSInterfaceUtils.DataTypes.i64Type:
+                case SMSInterfaceUtils.DataTypes.INSTR_I64:
                     setValue(Convert.ToInt64(value), s, useBigEndian);
                     break;
-                case SMSInterfaceUtils.DataTypes.u64Type:
+                case SMSInterfaceUtils.DataTypes.INSTR_U64:
                     setValue(Convert.ToUInt64(value), s, useBigEndian);
                     break;
             }
@@ -492,16 +491,16 @@ namespace SmartFrame.App.Module.IO.Protocol
         {
             switch (dt)
             {
-                case SMSInterfaceUtils.DataTypes.f32Type:
+                case SMSInterfaceUtils.DataTypes.INSTR_F32:
                     // Direct unbox; Value boxes a float for f32Type so the cast matches.
                     return BitConverter.GetBytes((float)Value);
-                case SMSInterfaceUtils.DataTypes.i8Type:
-                case SMSInterfaceUtils.DataTypes.i16Type:
-                case SMSInterfaceUtils.DataTypes.i32Type:
+                case SMSInterfaceUtils.DataTypes.INSTR_I8:
+                case SMSInterfaceUtils.DataTypes.INSTR_I16:
+                case SMSInterfaceUtils.DataTypes.INSTR_I32:
                     return BitConverter.GetBytes(Convert.ToInt32(Value)); // sent as integer
-                case SMSInterfaceUtils.DataTypes.u8Type:
-                case SMSInterfaceUtils.DataTypes.u16Type:
-                case SMSInterfaceUtils.DataTypes.u32Type:
+                case SMSInterfaceUtils.DataTypes.INSTR_U8:
+                case SMSInterfaceUtils.DataTypes.INSTR_U16:
+                case SMSInterfaceUtils.DataTypes.INSTR_U32:
                     return BitConverter.GetBytes(Convert.ToUInt32(Value));
                 default:
                     return new byte[4];
@@ -514,66 +513,66 @@ namespace SmartFrame.App.Module.IO.Protocol
         /// </summary>
         private void setValue(UInt32 u32Value)
         {
-            Type = SMSInterfaceUtils.DataTypes.u32Type;
+            Type = SMSInterfaceUtils.DataTypes.INSTR_U32;
             setValue(u32Value, this.valueBytes, usesBigEndian);
         }
 
         private void setValue(Int32 i32Value)
         {
-            Type = SMSInterfaceUtils.DataTypes.i32Type;
+            Type = SMSInterfaceUtils.DataTypes.INSTR_I32;
             setValue(i32Value, this.valueBytes, usesBigEndian);
         }
 
         private void setValue(UInt16 u16Value)
         {
-            Type = SMSInterfaceUtils.DataTypes.u16Type;
+            Type = SMSInterfaceUtils.DataTypes.INSTR_U16;
             setValue(u16Value, this.valueBytes, usesBigEndian);
             return;
         }
 
         private void setValue(Int16 i16Value)
         {
-            Type = SMSInterfaceUtils.DataTypes.i16Type;
+            Type = SMSInterfaceUtils.DataTypes.INSTR_I16;
             setValue(i16Value, this.valueBytes, usesBigEndian);
         }
 
 
         private void setValue(byte u8Value)
         {
-            Type = SMSInterfaceUtils.DataTypes.u8Type;
+            Type = SMSInterfaceUtils.DataTypes.INSTR_U8;
             setValue(u8Value, this.valueBytes, usesBigEndian);
             return;
         }
 
         private void setValue(sbyte i8Value)
         {
-            Type = SMSInterfaceUtils.DataTypes.i8Type;
+            Type = SMSInterfaceUtils.DataTypes.INSTR_I8;
             setValue(i8Value, this.valueBytes, usesBigEndian);
         }
 
 
         private void setValue(float f32Value)
         {
-            Type = SMSInterfaceUtils.DataTypes.f32Type;
+            Type = SMSInterfaceUtils.DataTypes.INSTR_F32;
             setValue(f32Value, this.valueBytes, usesBigEndian);
         }
 
         // u64
         private void setValue(UInt64 u64Value)
         {
-            Type = SMSInterfaceUtils.DataTypes.u64Type;
+            Type = SMSInterfaceUtils.DataTypes.INSTR_U64;
             setValue(u64Value, this.valueBytes, usesBigEndian);
         }
 
         private void setValue(Int64 i64Value)
         {
-            Type = SMSInterfaceUtils.DataTypes.i64Type;
+            Type = SMSInterfaceUtils.DataTypes.INSTR_I64;
             setValue(i64Value, this.valueBytes, usesBigEndian);
         }
 
         private void setValue(double f64Value)
         {
-            Type = SMSInterfaceUtils.DataTypes.f64Type;
+            Type = SMSInterfaceUtils.DataTypes.INSTR_F64;
             setValue(f64Value, this.valueBytes, usesBigEndian);
         }
 
@@ -686,20 +685,20 @@ namespace SmartFrame.App.Module.IO.Protocol
                 // follow the current culture, so the decimal separator can vary.
                 switch (Type)
                 {
-                    case SMSInterfaceUtils.DataTypes.i8Type: 
-                    case SMSInterfaceUtils.DataTypes.u8Type:
-                    case SMSInterfaceUtils.DataTypes.i16Type: 
-                    case SMSInterfaceUtils.DataTypes.u16Type:	
-                    case SMSInterfaceUtils.DataTypes.i32Type: 
-                    case SMSInterfaceUtils.DataTypes.u32Type:		
-                    case SMSInterfaceUtils.DataTypes.i64Type: 
-                    case SMSInterfaceUtils.DataTypes.u64Type:
+                    case SMSInterfaceUtils.DataTypes.INSTR_I8: 
+                    case SMSInterfaceUtils.DataTypes.INSTR_U8:
+                    case SMSInterfaceUtils.DataTypes.INSTR_I16: 
+                    case SMSInterfaceUtils.DataTypes.INSTR_U16:	
+                    case SMSInterfaceUtils.DataTypes.INSTR_I32: 
+                    case SMSInterfaceUtils.DataTypes.INSTR_U32:		
+                    case SMSInterfaceUtils.DataTypes.INSTR_I64: 
+                    case SMSInterfaceUtils.DataTypes.INSTR_U64:
                         return Value.ToString();
 
-                    case SMSInterfaceUtils.DataTypes.f64Type: 
+                    case SMSInterfaceUtils.DataTypes.INSTR_F64: 
                         // Fixed seven decimals, e.g. 1.5 gives "1.5000000".
                         return f64Value.ToString("F7");
-                    case SMSInterfaceUtils.DataTypes.f32Type:
+                    case SMSInterfaceUtils.DataTypes.INSTR_F32:
                         // Fixed four decimals, e.g. 1.5f gives "1.5000".
                         return f32Value.ToString("F4");
                 }
@@ -715,15 +714,15 @@ namespace SmartFrame.App.Module.IO.Protocol
 
             switch (Type)
             {
-                case SMSInterfaceUtils.DataTypes.f32Type: return f32Value.ToString(format);
-                case SMSInterfaceUtils.DataTypes.i8Type: return i8Value.ToString(format);
-                case SMSInterfaceUtils.DataTypes.u8Type: return u8Value.ToString(format);
-                case SMSInterfaceUtils.DataTypes.i16Type: return i16Value.ToString(format);
-                case SMSInterfaceUtils.DataTypes.u16Type: return u16Value.ToString(format);
-                case SMSInterfaceUtils.DataTypes.u32Type: return u32Value.ToString(format);
-                case SMSInterfaceUtils.DataTypes.i32Type: return i32Value.ToString(format);
-                case SMSInterfaceUtils.DataTypes.f64Type: return f64Value.ToString(format);
-                case SMSInterfaceUtils.DataTypes.i64Type: return i64Value.ToString(format);
+                case SMSInterfaceUtils.DataTypes.INSTR_F32: return f32Value.ToString(format);
+                case SMSInterfaceUtils.DataTypes.INSTR_I8: return i8Value.ToString(format);
+                case SMSInterfaceUtils.DataTypes.INSTR_U8: return u8Value.ToString(format);
+                case SMSInterfaceUtils.DataTypes.INSTR_I16: return i16Value.ToString(format);
+                case SMSInterfaceUtils.DataTypes.INSTR_U16: return u16Value.ToString(format);
+                case SMSInterfaceUtils.DataTypes.INSTR_U32: return u32Value.ToString(format);
+                case SMSInterfaceUtils.DataTypes.INSTR_I32: return i32Value.ToString(format);
+                case SMSInterfaceUtils.DataTypes.INSTR_F64: return f64Value.ToString(format);
+                case SMSInterfaceUtils.DataTypes.INSTR_I64: return i64Value.ToString(format);
                 // u64Type and unknown types have no case here and give "?".
                 default: return "?";
             }

@@ -317,13 +317,13 @@ namespace SmartFrame.App.Module.IO.Protocol
 
                 // Only these four request types map to a command code; any other request aborts
                 // the whole sequence.
-                if (instr.Request == SMSInterfaceUtils.RequestTypes.ReadRequestBIT)
+                if (instr.Request == SMSInterfaceUtils.RequestTypes.Param_Get_Parameter)
                     res[offset].Data[3] = 4;
-                else if (instr.Request == SMSInterfaceUtils.RequestTypes.ReadSignalsRequestBIT)
+                else if (instr.Request == SMSInterfaceUtils.RequestTypes.Status_Get_Status)
                     res[offset].Data[3] = 3;
-                else if (instr.Request == SMSInterfaceUtils.RequestTypes.WriteRequestBIT)
+                else if (instr.Request == SMSInterfaceUtils.RequestTypes.Param_Set_Parameter)
                     res[offset].Data[3] = 1;
-                else if (instr.Request == SMSInterfaceUtils.RequestTypes.WriteSignalsRequestBIT)
+                else if (instr.Request == SMSInterfaceUtils.RequestTypes.Cmd)
                     res[offset].Data[3] = 0;
                 else
                     throw new Exception(string.Format(Properties.Resources.error_InstructionCannotBeSentViaUAT, instr.Request.ToString()));

@@ -121,7 +121,7 @@ namespace SmartFrame.App.Module.IO.Protocol
                 // Other request types are dropped from every split message.
                 switch (instruction.Request)
                 {
-                    case RequestTypes.Get:
+                    case RequestTypes.Param_Get_Parameter:
                     case RequestTypes.GetReply:
                         {
                             // Puts Get/GetReply in a key range above Set/ConfigItem, so Get
@@ -130,7 +130,7 @@ namespace SmartFrame.App.Module.IO.Protocol
                             key += 0x10000;
                             break;
                         }
-                    case RequestTypes.Set:
+                    case RequestTypes.Param_Set_Parameter:
                     case RequestTypes.ConfigItem:
                         {
                             break;

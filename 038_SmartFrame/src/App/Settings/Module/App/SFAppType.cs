@@ -25,12 +25,11 @@ namespace SmartFrame.App.Settings.Module.App
         FuncTest,
         MEVEA,
         Host,
-        // Names other versions of this enum use.
-        Viewer = viewer,
+        // App levels other versions name.
         OfflineViewer,
         DataPro_ViDaS,
-        // The app level part 006 names; explicit, as counting on from an alias repeats a value.
-        YY = Host + 1,
+        // The app level part 006 names.
+        YY,
         // App levels the UMRR processing settings (part 036) keep their properties from.
         SFGEGMA,
         VPP,

@@ -27,8 +27,6 @@ namespace SmartFrame.App.Settings.Module.App
         USER_LOCKED,
         EOL,
         // Names other versions of this enum use.
-        Expert = ExpertUser,
-        AdvancedEngineer = Advanced,
         TestingUser,
         ServiceUser,
         Zalvora,
@@ -69,7 +67,6 @@ namespace SmartFrame.App.Settings.Module.App
         Manufacturer,
         Hardware,
         // Levels part 037 names.
-        Admin = ADMIN,
         Customer,
         Supplier,
         None,
@@ -96,7 +93,6 @@ namespace SmartFrame.App.Settings.Module.App
         TrafficManagement,
         // Levels parts 026 and 046 name.
         SFUserLevelTechnician,
-        Test = TestingUser,
         // Level part 016 names.
         DisplayUser = 500,
         // Levels the TMEM configurator (part 009) tells apart.

@@ -8,6 +8,5 @@ namespace SmartFrame.App.Settings.Module.App
         MeterPerSecond,
         KilometerPerHour,
         MilesPerHour,
-        mph = MilesPerHour,
     }
 }

@@ -12,8 +12,6 @@ namespace SmartFrame.App.Settings.Module.File
             Normal,
             Event,
             Timetable,
-            // The name part 021 uses.
-            ExecuteAlways = Normal,
             // The trigger File_Video (part 033) stops its capture at.
             SignalKeyframeScanAny,
         }

@@ -41,7 +41,7 @@ namespace SmartFrame.App.Settings.Module.View
 
     protected override void SetInterfaceInfoList()
     {
-      ((List<DataInterfaceInfo>)settingsList["InterfaceInfoList"]).Add(new DataInterfaceInfo(DataInterfaceInfo.InterfaceType.Interpretation));
+      ((List<DataInterfaceInfo>)settingsList["InterfaceInfoList"]).Add(new DataInterfaceInfo(DataInterfaceInfo.InterfaceType.Input));
     }
 
 

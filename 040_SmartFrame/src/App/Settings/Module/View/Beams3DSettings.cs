@@ -144,7 +144,7 @@ namespace SmartFrame.App.Settings.Module.View
 			// USB sensors never use a 3D elevation file. For other types, only the first azimuth
 			// file is checked, and it counts only if its name contains "3D". An empty file list
 			// gives false.
-			return (type != SmartFrame.SensorBeamTypes.None) && PTUFiles.ContainsKey (type) && (PTUFiles [type].AzimuthFiles.Count > 0) && PTUFiles [type].AzimuthFiles [0].Contains ("3D");
+			return (type != SmartFrame.SensorBeamTypes.NONE) && PTUFiles.ContainsKey (type) && (PTUFiles [type].AzimuthFiles.Count > 0) && PTUFiles [type].AzimuthFiles [0].Contains ("3D");
 		}
 
 		public SNRSettings GetSNRSettings(int sensorID)
@@ -159,7 +159,7 @@ namespace SmartFrame.App.Settings.Module.View
 		public Elevation3DFileReader GetPTU3DReader(int sensorID)
 		{
 			// An unknown sensor ID falls back to USB, so the method returns null for it.
-			var sensorType = GetSensorData (sensorID)?.Type ?? SmartFrame.SensorBeamTypes.None;
+			var sensorType = GetSensorData (sensorID)?.Type ?? SmartFrame.SensorBeamTypes.NONE;
 			if (!Uses3DElevationFile (sensorType))
 				return null;
 

@@ -983,7 +983,7 @@ namespace SmartFrame.Modules.View.Beams3D.MDXControl
             {
                 // Failures are reported through the error manager rather than rethrown, so
                 // RunWorkerCompleted still runs.
-                ErrorManager.Instance.HandleException(ex, SwitchLevel.Low, true);
+                ErrorManager.Instance.HandleException(ex, SwitchLevel.Info, true);
             }
             finally
             {
@@ -1027,7 +1027,7 @@ namespace SmartFrame.Modules.View.Beams3D.MDXControl
 
         internal SNRIntermediateResults GetRefData(SensorBeamTypes type)
         {
-            if (type == SensorBeamTypes.None)
+            if (type == SensorBeamTypes.NONE)
                 return null;
 
             // intermediateResults is locked because results can be requested from rendering and
@@ -1048,12 +1048,12 @@ namespace SmartFrame.Modules.View.Beams3D.MDXControl
 
         internal SNRIntermediateResults GetRefData(int sensorID)
         {
-            return GetRefData(settings.GetSensorData(sensorID)?.Type ?? SensorBeamTypes.None);
+            return GetRefData(settings.GetSensorData(sensorID)?.Type ?? SensorBeamTypes.NONE);
         }
 
         internal bool UpdateRefData(SensorBeamTypes type)
         {
-            if (type == SensorBeamTypes.None)
+            if (type == SensorBeamTypes.NONE)
                 return false;
 
             lock (intermediateResults)
@@ -1067,7 +1067,7 @@ namespace SmartFrame.Modules.View.Beams3D.MDXControl
 
         internal bool UpdateRefData(int sensorID)
         {
-            return UpdateRefData(settings.GetSensorData(sensorID)?.Type ?? SensorBeamTypes.None);
+            return UpdateRefData(settings.GetSensorData(sensorID)?.Type ?? SensorBeamTypes.NONE);
         }
 
         private void _UpdateSensorAlignment(int sensorNr, float alignment)
@@ -1291,7 +1291,7 @@ namespace SmartFrame.Modules.View.Beams3D.MDXControl
 
                 // A sensor with no beam, or with a usage type of 10 or more, is removed instead of
                 // being written to the TISF.
-                if ( (drawSensor.SensorBeamType == SensorBeamTypes.None ) || (drawSensor.UsageType >= 10) )
+                if ( (drawSensor.SensorBeamType == SensorBeamTypes.NONE ) || (drawSensor.UsageType >= 10) )
                 {
                     removeSensor(key);
                 }

@@ -21,7 +21,7 @@ namespace SmartFrame.Modules.HW.REST
         /// failed.
         /// </summary>
         public static readonly DependencyProperty StateProperty =
-            DependencyProperty.Register("State", typeof(ConnectionState), typeof(DeviceStatusControl), new PropertyMetadata(ConnectionState.Starting));
+            DependencyProperty.Register("State", typeof(ConnectionState), typeof(DeviceStatusControl), new PropertyMetadata(ConnectionState.NONE));
                 
         public static readonly DependencyProperty BusProperty =
             DependencyProperty.Register("Bus", typeof(int), typeof(DeviceStatusControl), new PropertyMetadata(0));

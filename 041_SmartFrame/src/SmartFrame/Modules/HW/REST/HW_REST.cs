@@ -265,7 +265,7 @@ namespace SmartFrame.Modules.HW.REST
 
             // Index 0 must exist before any state is set, since RESTConnectionState reads and
             // writes ConnectionStates[0].
-            ConnectionStates = new List<ConnectionState>() { ConnectionState.closed };
+            ConnectionStates = new List<ConnectionState>() { ConnectionState.NONE };
             ConnectionManager.Instance.ConnectionStatesChanged += OnClientConnectionStateChanged;
         }
 
@@ -400,14 +400,14 @@ namespace SmartFrame.Modules.HW.REST
             for (int i = 0; i < ioSettings.InterfaceInfoList.Count; i++)
             {
                 DataInterfaceInfo dataInterface = ioSettings.InterfaceInfoList[i];
-                if (dataInterface.Type == DataInterfaceInfo.InterfaceType.output
+                if (dataInterface.Type == DataInterfaceInfo.InterfaceType.Output
                     && Input_m.DataInterfaces[i] is SFCommandSource)
                 {
                     // Interface index 3 of this module's settings is taken to be commandInput, the
                     // fourth interface added in CreateDataInterfaces; changing that order breaks
                     // this link.
                     if (mm.FindConnection(dataInterface.ID, settings.InterfaceInfoList[3].ID) != null
-                        || mm.Connect(dataInterface, settings.InterfaceInfoList[3], ModuleConnection.ConnectionType.Back) == null)
+                        || mm.Connect(dataInterface, settings.InterfaceInfoList[3], ModuleConnection.ConnectionType.Data) == null)
                         break;
                     return true;
                 }
@@ -424,7 +424,7 @@ namespace SmartFrame.Modules.HW.REST
         /// <param name="e">Command arguments (names of command)</param>
         private void commandInput_GotNewDataEvent(object sender, DataEventArgs e)
         {
-            if (e.SyncType == SyncType.Command
+            if (e.SyncType == SyncType.SFCommand
                         && e.NewData is SFCommand)
             {
                 SFCommand cmd = (SFCommand)e.NewData;
@@ -432,11 +432,11 @@ namespace SmartFrame.Modules.HW.REST
                 // Only restart and mapping commands with at least one parameter are handled; all
                 // others return without touching the results.
                 if (cmd.Command != SFCommandSwitch.opRestart
-                    && cmd.Command != SFCommandSwitch.opSetCANspecMapping
+                    && cmd.Command != SFCommandSwitch.SetCANSpecIDMapping
                     || cmd.Parameters.Count == 0)
                     return;
 
-                if (cmd.Command == SFCommandSwitch.opSetCANspecMapping
+                if (cmd.Command == SFCommandSwitch.SetCANSpecIDMapping
                     && cmd.Parameters.Count > 1 && cmd.Parameters[1] is ICANSpecMapping)
                 {
                     settings.CANSpecIDMapping = cmd.Parameters[1] as ICANSpecMapping;
@@ -452,20 +452,20 @@ namespace SmartFrame.Modules.HW.REST
                 cmd.Results.Add(false);
                 switch (namedParameter)
                 {
-                    case SFCommandSwitchHWMoxaOnCell.NEW:
+                    case SFCommandSwitchHWMoxaOnCell.ReInit:
                         ReInitHW();
                         cmd.Results.Clear();
                         cmd.Results.Add(true);
                         break;
-                    case SFCommandSwitchHWMoxaOnCell.Init:
+                    case SFCommandSwitchHWMoxaOnCell.IsConnected:
                         // Init only reinitializes when the module is not yet initialized, while
                         // NEW always does; the initialized flag is set only by the connection
                         // monitor, so right after ReInitHW it may still be missing.
-                        if (!RESTConnectionState.HasFlag(ConnectionState.initialized))
+                        if (!RESTConnectionState.HasFlag(ConnectionState.INITIALIZED))
                         {
                             ReInitHW();
                         }
-                        if (RESTConnectionState.HasFlag(ConnectionState.initialized))
+                        if (RESTConnectionState.HasFlag(ConnectionState.INITIALIZED))
                         {
                             cmd.Results.Clear();
                             cmd.Results.Add(true);
@@ -586,7 +586,7 @@ namespace SmartFrame.Modules.HW.REST
             // A client that is not yet connected first receives its configuration, so it is set up
             // before it handles the alive item; GetClientConfigSettings may return null for
             // unconfigured IDs.
-            if (!client.RESTConnectionState.HasFlag(ConnectionState.connected))
+            if (!client.RESTConnectionState.HasFlag(ConnectionState.OPEN))
             {
                 client.Notify(GetClientConfigSettings(aliveDevice.ClientID));
             }
@@ -644,12 +644,12 @@ namespace SmartFrame.Modules.HW.REST
             }
             catch (Exception ex)
             {
-                ErrorManager.Exception(ex, SwitchLevel.Debug);
+                ErrorManager.Exception(ex, SwitchLevel.Verbose);
             }
             finally
             {
                 if (newClient == null)
-                    LogFileManager.Instance.WriteToLogFile(string.Format(Resources.RESTClient_Creation_Failed, id), SwitchLevel.Debug);
+                    LogFileManager.Instance.WriteToLogFile(string.Format(Resources.RESTClient_Creation_Failed, id), SwitchLevel.Verbose);
             }
 
             // error situation
@@ -682,13 +682,13 @@ namespace SmartFrame.Modules.HW.REST
             }
             catch (Exception ex)
             {
-                ErrorManager.Exception(ex, SwitchLevel.Debug);
+                ErrorManager.Exception(ex, SwitchLevel.Verbose);
             }
             finally
             {
                 UpdateCANBusNumbers();
                 if (newClient != null)
-                    LogFileManager.Instance.WriteToLogFile(string.Format(Resources.RESTClient_Successfully_Created, newClient.ClientID), SwitchLevel.ProductionDetails);
+                    LogFileManager.Instance.WriteToLogFile(string.Format(Resources.RESTClient_Successfully_Created, newClient.ClientID), SwitchLevel.Verbose);
             }
 
             // Returns true even when creation failed or threw; failure is logged, not reported to
@@ -708,7 +708,7 @@ namespace SmartFrame.Modules.HW.REST
             if (!client.Notify(rss))
                 return false;
 
-            if ((!Program.IsHeadless) && client.RESTConnectionState.HasFlag(ConnectionState.initialized)
+            if ((!Program.IsHeadless) && client.RESTConnectionState.HasFlag(ConnectionState.INITIALIZED)
                 && (!base.HWStatus.CANBusNumberList.Contains(Convert.ToUInt32(client.Channel))))
                 UpdateCANBusNumbers();
 
@@ -817,7 +817,7 @@ namespace SmartFrame.Modules.HW.REST
                         // Only server clients or initialized clients that are connected appear in
                         // the bus list; a client without a channel, -1, is shown on
                         // ChannelNrOffset + 1.
-                        if ((client.IsServer) || (client.RESTConnectionState.HasFlag(ConnectionState.initialized)))
+                        if ((client.IsServer) || (client.RESTConnectionState.HasFlag(ConnectionState.INITIALIZED)))
                         {
                             if (client.Connected)
                             {
@@ -893,7 +893,7 @@ namespace SmartFrame.Modules.HW.REST
 
                 // Start state is none, or suspended when the module is suspended; connected and
                 // initialized are added only later by the connection monitor.
-                RESTConnectionState = this.IsConnectionSuspended ? ConnectionState.suspended : ConnectionState.none;
+                RESTConnectionState = this.IsConnectionSuspended ? ConnectionState.SUSPENDED : ConnectionState.NONE;
 
                 StartAliveManagement();
 
@@ -1149,22 +1149,22 @@ namespace SmartFrame.Modules.HW.REST
                 {
                     // The connected flag only reflects whether any client exists, not whether it
                     // is reachable; reachability is expressed by the initialized flag below.
-                    RESTConnectionState |= ConnectionState.connected;
+                    RESTConnectionState |= ConnectionState.OPEN;
                 }
                 else
                 {
-                    RESTConnectionState &= ~ConnectionState.connected;
+                    RESTConnectionState &= ~ConnectionState.OPEN;
                 }
 
                 // The module counts as initialized while any client is alive, or while an own
                 // alive tick lies within the last AliveDeviceTimeOut (5000 ms).
                 if (anyAlive || (!this.lastOwnAliveTick.TimeoutOccured(AliveDeviceTimeOut)))
                 {
-                    RESTConnectionState |= ConnectionState.initialized;
+                    RESTConnectionState |= ConnectionState.INITIALIZED;
                 }
                 else
                 {
-                    RESTConnectionState &= ~ConnectionState.initialized;
+                    RESTConnectionState &= ~ConnectionState.INITIALIZED;
                 }
                 notifyConnectionStateChanged();
 
@@ -1220,8 +1220,8 @@ namespace SmartFrame.Modules.HW.REST
                 {
                     if (clt != null)
                     {
-                        errors |= clt.RESTConnectionState.HasFlag(ConnectionState.error);
-                        messages |= clt.RESTConnectionState.HasFlag(ConnectionState.messages);
+                        errors |= clt.RESTConnectionState.HasFlag(ConnectionState.ERROR);
+                        messages |= clt.RESTConnectionState.HasFlag(ConnectionState.SMARTCORE_DATA_RECEIVED);
                     }
                 }
             }
@@ -1232,22 +1232,22 @@ namespace SmartFrame.Modules.HW.REST
             if (messages)
             {
                 LastSmartcoreMessageTick = Environment.TickCount;
-                RESTConnectionState |= ConnectionState.messages;
+                RESTConnectionState |= ConnectionState.SMARTCORE_DATA_RECEIVED;
             }
             else if (this.LastSmartcoreMessageTick.TimeoutOccured(CommunicationUtils.SMARTCORE_MESSAGE_TIMEOUT))
             {
-                RESTConnectionState &= ~ConnectionState.messages;
+                RESTConnectionState &= ~ConnectionState.SMARTCORE_DATA_RECEIVED;
             }
 
             // The error flag follows the same hold-then-clear rule as the messages flag.
             if (errors)
             {
                 LastErrorMessageTick = Environment.TickCount;
-                RESTConnectionState |= ConnectionState.error;
+                RESTConnectionState |= ConnectionState.ERROR;
             }
             else if (LastErrorMessageTick.TimeoutOccured(CommunicationUtils.SMARTCORE_MESSAGE_TIMEOUT))
             {
-                RESTConnectionState &= ~ConnectionState.error;
+                RESTConnectionState &= ~ConnectionState.ERROR;
             }
         }
         #endregion
@@ -1260,7 +1260,7 @@ namespace SmartFrame.Modules.HW.REST
         public override void StartMonitoring()
         {
             //reset scenario
-            dataOutput.RaiseNewDataEvent(new DataEventArgs(0, SyncType.Init));
+            dataOutput.RaiseNewDataEvent(new DataEventArgs(0, SyncType.StartMonitoring));
 
             List<RESTClient> copyClientList = null;
             lock (this.clientListLock)
@@ -1416,7 +1416,7 @@ namespace SmartFrame.Modules.HW.REST
                         }
                         catch (Exception ex)
                         {
-                            ErrorManager.Exception(ex, SwitchLevel.Debug);
+                            ErrorManager.Exception(ex, SwitchLevel.Verbose);
                         }
                     }
 
@@ -1442,7 +1442,7 @@ namespace SmartFrame.Modules.HW.REST
             {
                 // A clear event empties every client's output buffer, even if the data itself is
                 // not an SFDataItem.
-                if (e.SyncType == SyncType.clear)
+                if (e.SyncType == SyncType.ClearTXQueue)
                 {
                     foreach (var restClient in this.clientList ?? Enumerable.Empty<RESTClient>())
                     {
@@ -1515,7 +1515,7 @@ namespace SmartFrame.Modules.HW.REST
 
         public event EventHandler ConnectionStatesChanged;
 
-        ConnectionState lastConnectionState = ConnectionState.none;
+        ConnectionState lastConnectionState = ConnectionState.NONE;
 
         /// <summary>
         /// HWStatusData always receives the current state, but ConnectionStatesChanged fires only
@@ -1537,7 +1537,7 @@ namespace SmartFrame.Modules.HW.REST
             // These write ConnectionStates[0] directly and so raise no ConnectionStatesChanged
             // event; the flag becomes visible when the state is next set through
             // RESTConnectionState.
-            ConnectionStates[0] |= ConnectionState.suspended;
+            ConnectionStates[0] |= ConnectionState.SUSPENDED;
             lock (this.clientListLock)
             {
                 // Runs under clientListLock, so a client's SuspendConnection or ResumeConnection
@@ -1553,7 +1553,7 @@ namespace SmartFrame.Modules.HW.REST
         public void ResumeConnection()
         {
             this.IsConnectionSuspended = false;
-            ConnectionStates[0] &= ~ConnectionState.suspended;
+            ConnectionStates[0] &= ~ConnectionState.SUSPENDED;
             lock (this.clientListLock)
             {
                 foreach (var client in this.clientList)

@@ -117,14 +117,14 @@ namespace SmartFrame.Modules.HW.REST
                     connectionState = RESTConnectionStates.TryingToConnect;
                 else if (RESTConnectionState.HasFlag(ConnectionStateFlags.Selected))
                     connectionState = RESTConnectionStates.Connected;
-                else if (RESTConnectionState.HasFlag(ConnectionStateFlags.Alive))
+                else if (RESTConnectionState.HasFlag(ConnectionStateFlags.INITIALIZED))
                 {
                     if (connectionConfigured)
-                        connectionState = RESTConnectionState.HasFlag(ConnectionStateFlags.Working) ? RESTConnectionStates.Connected :  RESTConnectionStates.NotConnected;
+                        connectionState = RESTConnectionState.HasFlag(ConnectionStateFlags.EXPECT_DATA) ? RESTConnectionStates.Connected :  RESTConnectionStates.NotConnected;
                 }
                 else if (HadValidConnection)
                     connectionState = RESTConnectionStates.ConnectionLost;
-                else if (!RESTConnectionState.HasFlag(ConnectionStateFlags.Working))
+                else if (!RESTConnectionState.HasFlag(ConnectionStateFlags.EXPECT_DATA))
                     connectionState = RESTConnectionStates.NotConnected;
                 else if (connectionConfigured)
                     connectionState = RESTConnectionStates.TryingToConnect;
@@ -226,7 +226,7 @@ namespace SmartFrame.Modules.HW.REST
         {
             ConnectionName = "RESTClient";
             NumberOfChannels = 1;
-            ConnectionStates = new List<ConnectionState> { ConnectionStateFlags.None };
+            ConnectionStates = new List<ConnectionState> { ConnectionStateFlags.NONE };
 
             UATUDTAdapter = new RESTProtocolAdapter(RXBuffer, TXBuffer);
 
@@ -278,18 +278,18 @@ namespace SmartFrame.Modules.HW.REST
                 TimeoutToRemoveClientsExpired = ThreadUtils.TimeoutOccured(ref LastReceivedAliveTimeStamp, settings?.TimeoutToRemoveClients ?? 1) ;
                 var connectionState = RESTConnectionState;
                 if (TimeoutToRemoveClientsExpired)
-                    RESTConnectionState = ConnectionStateFlags.None;
+                    RESTConnectionState = ConnectionStateFlags.NONE;
                 else if (IsNotAlive)
                 {
                     if (IsServer)
-                        RESTConnectionState &= ~ConnectionStateFlags.Alive;
+                        RESTConnectionState &= ~ConnectionStateFlags.INITIALIZED;
                     RESTConnectionState |= ConnectionStateFlags.Offline;
                 }
                 else
                 {
                     RESTConnectionState &= ~ConnectionStateFlags.Offline;
                     if (IsServer)
-                        RESTConnectionState |= ConnectionStateFlags.Alive;
+                        RESTConnectionState |= ConnectionStateFlags.INITIALIZED;
                 }
                 // Subscribers are told only when the flags really changed, so calling this often,
                 // as ConnectionState's getter does, sends no repeated notices.
@@ -313,7 +313,7 @@ namespace SmartFrame.Modules.HW.REST
             if (ConnectionState == RESTConnectionStates.ConnectionLost && !TimeoutToRemoveClientsExpired && logStateCounter < 2)
             {
                 logStateCounter++;
-                LogFileManager.Instance.WriteToLogFile(string.Format(Resources.RESTClient_Lost_Connection, ConnectionString, ClientID), SwitchLevel.Additional);
+                LogFileManager.Instance.WriteToLogFile(string.Format(Resources.RESTClient_Lost_Connection, ConnectionString, ClientID), SwitchLevel.Info);
             }
         }
 
@@ -346,7 +346,7 @@ namespace SmartFrame.Modules.HW.REST
             LastReceivedAliveTimeStamp = Environment.TickCount;
             // An alive notice sets Alive and clears Selected together, so the next ConnectionState
             // read reflects the Alive/Working branch.
-            RESTConnectionState = (RESTConnectionState | ConnectionStateFlags.Alive) & ~ConnectionStateFlags.Selected ;
+            RESTConnectionState = (RESTConnectionState | ConnectionStateFlags.INITIALIZED) & ~ConnectionStateFlags.Selected ;
             if (!IsConnectionSuspended)
                 ConnectionManager.Instance.NotifyAliveConnectionStatus(this, new ConnectionManager.AliveConnectionStatusEventArgs(ClientID, RESTConnectionState, Channel));
             return true;
@@ -379,7 +379,7 @@ namespace SmartFrame.Modules.HW.REST
             DeviceState.Bus = Channel = ChannelIndex = rss.Channel;
             DeviceState.ClientID = ClientID;
 
-            RESTConnectionState |= ConnectionStateFlags.Working;
+            RESTConnectionState |= ConnectionStateFlags.EXPECT_DATA;
 
             return true;
         }
@@ -609,7 +609,7 @@ namespace SmartFrame.Modules.HW.REST
             try
             {
                 // Subscribers are told of state None before the managers unregister this client.
-                ConnectionManager.Instance.NotifyAliveConnectionStatus(this, new ConnectionManager.AliveConnectionStatusEventArgs(ClientID, ConnectionStateFlags.None, Channel));
+                ConnectionManager.Instance.NotifyAliveConnectionStatus(this, new ConnectionManager.AliveConnectionStatusEventArgs(ClientID, ConnectionStateFlags.NONE, Channel));
                 UDTManager?.Unregister(this);
                 AliveManager?.Unregister(Key);
 
@@ -633,8 +633,8 @@ namespace SmartFrame.Modules.HW.REST
                 // unregister call throws.
                 lock (connectionLock)
                 {
-                    RESTConnectionState &= ~ConnectionStateFlags.Alive;
-                    RESTConnectionState &= ~ConnectionStateFlags.Working;
+                    RESTConnectionState &= ~ConnectionStateFlags.INITIALIZED;
+                    RESTConnectionState &= ~ConnectionStateFlags.EXPECT_DATA;
                 }
                 notifyConnectionStateChangeWhenChanged(null); 
             }
@@ -649,7 +649,7 @@ namespace SmartFrame.Modules.HW.REST
             // processed.
             RXBuffer?.clear();
             TXBuffer?.clear();
-            LogFileManager.Instance.WriteToLogFile("RESTClient.startOperating", SwitchLevel.Additional, true);
+            LogFileManager.Instance.WriteToLogFile("RESTClient.startOperating", SwitchLevel.Info, true);
             isOperating = true;
             UATUDTAdapter?.startOperating();
             lock (connectionLock)
@@ -664,13 +664,13 @@ namespace SmartFrame.Modules.HW.REST
         private void stopOperating()
         {
             isOperating = false;
-            ConnectionManager.Instance.NotifyAliveConnectionStatus(this, new ConnectionManager.AliveConnectionStatusEventArgs(ClientID, ConnectionStateFlags.None, Channel));
+            ConnectionManager.Instance.NotifyAliveConnectionStatus(this, new ConnectionManager.AliveConnectionStatusEventArgs(ClientID, ConnectionStateFlags.NONE, Channel));
             UATUDTAdapter?.stopOperating();
 
             lock (connectionLock)
             {
-                RESTConnectionState &= ~ConnectionStateFlags.Alive;
-                RESTConnectionState &= ~ConnectionStateFlags.Working;
+                RESTConnectionState &= ~ConnectionStateFlags.INITIALIZED;
+                RESTConnectionState &= ~ConnectionStateFlags.EXPECT_DATA;
             }
 
             notifyConnectionStateChangeWhenChanged(null);

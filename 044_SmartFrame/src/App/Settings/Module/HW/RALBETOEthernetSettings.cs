@@ -28,12 +28,12 @@ namespace SmartFrame.App.Settings.Module.HW
         private const UInt32 STR_DEF_ALIVE_CLIENT_ID = 0x01000001u;
         private const string STR_DEF_ALIVE_MULTICAST_ADDRESS = SmartFrame.Basic.UDTClientManager.DefaultMulticastIP;
 
-        [HMIProperty(BrowsableMode.Default, typeof(RALBETOEthernetSettings), "ServerSocketSettings",
+        [HMIProperty(BrowsableMode.Always, typeof(RALBETOEthernetSettings), "ServerSocketSettings",
         "IPAddress", "IPAddress",
         TypeConverter = typeof(Generic.TypeConverters.IPAddressListTypeConverter))]
         [PropertyOrder(73)]
         public override string IPAddress { get { return base.IPAddress; } }
-        [HMIProperty(BrowsableMode.Default, typeof(RALBETOEthernetSettings), "ServerSocketSettings",
+        [HMIProperty(BrowsableMode.Always, typeof(RALBETOEthernetSettings), "ServerSocketSettings",
         "UDPUATInPort", "UDPUATInPort")]
         [PropertyOrder(74)]
         public UInt16 UDPUATInPort
@@ -44,7 +44,7 @@ namespace SmartFrame.App.Settings.Module.HW
             set { SetValue(value, "UDPUATInPort"); }
         }
 
-        [HMIProperty(BrowsableMode.Default, typeof(RALBETOEthernetSettings), "ServerSocketSettings",
+        [HMIProperty(BrowsableMode.Always, typeof(RALBETOEthernetSettings), "ServerSocketSettings",
         "AliveClientID", "AliveClientID",
         TypeConverter = typeof(Generic.TypeConverters.UInt32HexTypeConverter))]
         [PropertyOrder(70)]
@@ -52,7 +52,7 @@ namespace SmartFrame.App.Settings.Module.HW
             // The stored value is not the raw input: it is passed through SN2ID as a Master ID, so
             // reading back may differ from what was set.
             set { SetValue(Unit.SN2ID(value,SmartFrame.Unit.ClientIDTypes.Master), "AliveClientID"); } }
-        [HMIProperty(BrowsableMode.Default, typeof(RALBETOEthernetSettings), "ServerSocketSettings",
+        [HMIProperty(BrowsableMode.Always, typeof(RALBETOEthernetSettings), "ServerSocketSettings",
         "AliveMulticastAddress", "AliveMulticastAddress")]
         [PropertyOrder(71)]
         public string AliveMulticastAddress
@@ -61,12 +61,12 @@ namespace SmartFrame.App.Settings.Module.HW
         /// Default heartbeat port is 60000; both the emitter and the monitor in AliveServer bind to
         /// this port.
         /// </summary>
-        [HMIProperty(BrowsableMode.Default, typeof(RALBETOEthernetSettings), "ServerSocketSettings",
+        [HMIProperty(BrowsableMode.Always, typeof(RALBETOEthernetSettings), "ServerSocketSettings",
         "AlivePort", "AlivePort")]
         [PropertyOrder(72)]
         public UInt16 AlivePort { get { return GetValue<UInt16>(60000, "AlivePort"); } set { SetValue(value, "AlivePort"); } }
 
-        [HMIProperty(BrowsableMode.Default, typeof(RALBETOEthernetSettings), "MoxaAsServerSettingsList",
+        [HMIProperty(BrowsableMode.Always, typeof(RALBETOEthernetSettings), "MoxaAsServerSettingsList",
             "MoxaConnectionSettingsList", "MoxaConnectionSettingsList",
             Editor = typeof(UDPMoxaAsServerSettingsListCollectionEditor))]
         [PropertyOrder(80)]
@@ -77,11 +77,11 @@ namespace SmartFrame.App.Settings.Module.HW
         /// The first type argument is MoxaOnCellSettings while the category comes from this class,
         /// so the entry is grouped with this module's server socket settings.
         /// </summary>
-        [HMIProperty(BrowsableMode.Default, typeof(MoxaOnCellSettings), "ServerSocketSettings",
+        [HMIProperty(BrowsableMode.Always, typeof(MoxaOnCellSettings), "ServerSocketSettings",
             "EnableDNSLookup", "EnableDNSLookup",
             CategorySettingsType = typeof(RALBETOEthernetSettings)),]
         public override bool EnableDNSLookup { get { return base.EnableDNSLookup; } set { base.EnableDNSLookup = value; } }
-        [HMIProperty(BrowsableMode.Default, typeof(RALBETOEthernetSettings), "ServerSocketSettings",
+        [HMIProperty(BrowsableMode.Always, typeof(RALBETOEthernetSettings), "ServerSocketSettings",
                 "EnableMaxPacket", "EnableMaxPacket",
                  CategorySettingsType = typeof(RALBETOEthernetSettings))]
         public bool EnableMaxPacket { get { return GetValue<bool>(false, "EnableMaxPacket"); } set { SetValue(value, "EnableMaxPacket"); } }

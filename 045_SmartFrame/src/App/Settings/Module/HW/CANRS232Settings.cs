@@ -19,7 +19,7 @@ namespace SmartFrame.App.Settings.Module.HW
 		private const string LogFileEntriesCategory = "LogFileEntries";
 
 		private const UInt16 OutputBuffersize_DefaultValue = 10;
-		[HMIProperty(BrowsableMode.AlwaysVisible, typeof(CANRS232Settings), "MessageSending", "OutputBuffersize", "OutputBuffersize")]
+		[HMIProperty(BrowsableMode.Always, typeof(CANRS232Settings), "MessageSending", "OutputBuffersize", "OutputBuffersize")]
 		public UInt16 OutputBuffersize
 		{
 			get {	return GetValue<UInt16>(OutputBuffersize_DefaultValue);	}
@@ -27,7 +27,7 @@ namespace SmartFrame.App.Settings.Module.HW
 		}
 
 		private const byte ChannelNrOffset_DefaultValue = 0;
-		[HMIProperty(BrowsableMode.AlwaysVisible, typeof(CANRS232Settings), "Channel", "ChannelNrOffset", "ChannelNrOffset")]
+		[HMIProperty(BrowsableMode.Always, typeof(CANRS232Settings), "Channel", "ChannelNrOffset", "ChannelNrOffset")]
 		public byte ChannelNrOffset
 		{
 			get	
@@ -47,7 +47,7 @@ namespace SmartFrame.App.Settings.Module.HW
 			}
 		}
 
-		[HMIProperty(BrowsableMode.AlwaysVisible, typeof(CANRS232Settings), "SerialPort", "Baudrate", "Baudrate")]
+		[HMIProperty(BrowsableMode.Always, typeof(CANRS232Settings), "SerialPort", "Baudrate", "Baudrate")]
 		public RS232Timing Baudrate
 		{
 			get
@@ -66,7 +66,7 @@ namespace SmartFrame.App.Settings.Module.HW
 			}
 		}
 
-		[HMIProperty(BrowsableMode.AlwaysVisible, typeof(CANRS232Settings), "SerialPort", "ComPorts", "ComPorts", TypeConverter = typeof(ComPortListTypeConverter))]
+		[HMIProperty(BrowsableMode.Always, typeof(CANRS232Settings), "SerialPort", "ComPorts", "ComPorts", TypeConverter = typeof(ComPortListTypeConverter))]
 		public string ComPorts
 		{
 			get
@@ -113,7 +113,7 @@ namespace SmartFrame.App.Settings.Module.HW
 		}
 
 		private const bool RTSEnabled_DefaultValue = true;
-		[HMIProperty(BrowsableMode.AlwaysVisible, typeof(CANRS232Settings), "SerialPort", "RTSEnabled", "RTSEnabled", TypeConverter = typeof(LocalizedBooleanYesNoConverter))]
+		[HMIProperty(BrowsableMode.Always, typeof(CANRS232Settings), "SerialPort", "RTSEnabled", "RTSEnabled", TypeConverter = typeof(LocalizedBooleanYesNoConverter))]
 		public bool RTSEnabled
 		{
 			get { return GetValue<bool>(RTSEnabled_DefaultValue); }
@@ -128,7 +128,7 @@ namespace SmartFrame.App.Settings.Module.HW
 		}
 
 		private const ushort TimeOutBetweenRepetitions_DefaultValue = 700;
-		[HMIProperty(BrowsableMode.AlwaysVisible, typeof(CANRS232Settings), "MessageSending", "TimeOutBetweenRepetitions", "TimeOutBetweenRepetitions")]
+		[HMIProperty(BrowsableMode.Always, typeof(CANRS232Settings), "MessageSending", "TimeOutBetweenRepetitions", "TimeOutBetweenRepetitions")]
 		public UInt16 TimeOutBetweenRepetitions
 		{
 			get	{	return GetValue<UInt16>(TimeOutBetweenRepetitions_DefaultValue);	}
@@ -136,7 +136,7 @@ namespace SmartFrame.App.Settings.Module.HW
 		}
 
 		private const UInt16 DownloadDelay_DefaultValue = 50;
-		[HMIProperty(BrowsableMode.AdvancedMode, typeof(CANRS232Settings), "MessageSending", "DownloadDelay", "DownloadDelay")]
+		[HMIProperty(BrowsableMode.AdvancedOnly, typeof(CANRS232Settings), "MessageSending", "DownloadDelay", "DownloadDelay")]
 		public UInt16 DownloadDelay
 		{
 			get { return GetValue<UInt16>(DownloadDelay_DefaultValue); }
@@ -144,7 +144,7 @@ namespace SmartFrame.App.Settings.Module.HW
 		}
 
 		private const int BlockLength_DefaultValue = 140;
-		[HMIProperty(BrowsableMode.AlwaysVisible, typeof(CANRS232Settings), "MessageSending", "BlockLength", "BlockLength")]
+		[HMIProperty(BrowsableMode.Always, typeof(CANRS232Settings), "MessageSending", "BlockLength", "BlockLength")]
 		public int BlockLength
 		{
 			get { return GetValue<int>(BlockLength_DefaultValue); }
@@ -152,7 +152,7 @@ namespace SmartFrame.App.Settings.Module.HW
 		}
 
 		private const UInt16 NrOfRepetition_DefaultValue = 5;
-		[HMIProperty(BrowsableMode.AlwaysVisible, typeof(CANRS232Settings), "MessageSending", "NrOfRepetition", "NrOfRepetition")]
+		[HMIProperty(BrowsableMode.Always, typeof(CANRS232Settings), "MessageSending", "NrOfRepetition", "NrOfRepetition")]
 		public UInt16 NrOfRepetition
 		{
 			get	{	return GetValue<UInt16>(NrOfRepetition_DefaultValue);	}
@@ -160,7 +160,7 @@ namespace SmartFrame.App.Settings.Module.HW
 		}
 
 		private const bool WriteRecvBytesToLogFile_DefaultValue = false;
-		[HMIProperty(BrowsableMode.AlwaysVisible, typeof(CANRS232Settings), "LogFileEntries", "WriteRecvBytesToLogFile", "WriteRecvBytesToLogFile")]
+		[HMIProperty(BrowsableMode.Always, typeof(CANRS232Settings), "LogFileEntries", "WriteRecvBytesToLogFile", "WriteRecvBytesToLogFile")]
 		public bool WriteRecvBytesToLogFile
 		{
 			get { return GetValue<bool>(WriteRecvBytesToLogFile_DefaultValue); } 
@@ -222,9 +222,9 @@ namespace SmartFrame.App.Settings.Module.HW
 		/// </summary>
 		protected override void SetInterfaceInfoList()
 		{
-			((List<DataInterfaceInfo>)settingsList["InterfaceInfoList"]).Add(new DataInterfaceInfo(DataInterfaceInfo.InterfaceType.StandardIn));
-			((List<DataInterfaceInfo>)settingsList["InterfaceInfoList"]).Add(new DataInterfaceInfo(DataInterfaceInfo.InterfaceType.StandardOut));
-			((List<DataInterfaceInfo>)settingsList["InterfaceInfoList"]).Add(new DataInterfaceInfo(DataInterfaceInfo.InterfaceType.StandardOut));
+			((List<DataInterfaceInfo>)settingsList["InterfaceInfoList"]).Add(new DataInterfaceInfo(DataInterfaceInfo.InterfaceType.Input));
+			((List<DataInterfaceInfo>)settingsList["InterfaceInfoList"]).Add(new DataInterfaceInfo(DataInterfaceInfo.InterfaceType.Output));
+			((List<DataInterfaceInfo>)settingsList["InterfaceInfoList"]).Add(new DataInterfaceInfo(DataInterfaceInfo.InterfaceType.Output));
 		}
 
 		/// <summary>

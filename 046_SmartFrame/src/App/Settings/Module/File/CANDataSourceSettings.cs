@@ -66,20 +66,20 @@ namespace SmartFrame.App.Settings.Module.File {
         
         // Two input interfaces are registered; each call adds two more entries to the list.
         protected override void SetInterfaceInfoList() {
-			((List<DataInterfaceInfo>)(settingsList["InterfaceInfoList"])).Add(new DataInterfaceInfo(DataInterfaceInfo.InterfaceType.INPUT));
-			((List<DataInterfaceInfo>)(settingsList["InterfaceInfoList"])).Add(new DataInterfaceInfo(DataInterfaceInfo.InterfaceType.INPUT));
+			((List<DataInterfaceInfo>)(settingsList["InterfaceInfoList"])).Add(new DataInterfaceInfo(DataInterfaceInfo.InterfaceType.Input));
+			((List<DataInterfaceInfo>)(settingsList["InterfaceInfoList"])).Add(new DataInterfaceInfo(DataInterfaceInfo.InterfaceType.Input));
         }
         
-        [HMIProperty(BrowsableMode.Runtime, typeof(CANDataSourceSettings), RouterCategory, "AutoRouter", "AutoRouter", TypeConverter=typeof(ResourceEnumConverter))]
+        [HMIProperty(BrowsableMode.Always, typeof(CANDataSourceSettings), RouterCategory, "AutoRouter", "AutoRouter", TypeConverter=typeof(ResourceEnumConverter))]
         public AutoRouteMode AutoRouter { 
             get {
                 // Defaults to OFF when no value has been stored.
-                return GetValue<AutoRouteMode>(AutoRouteMode.OFF, "AutoRouter");
+                return GetValue<AutoRouteMode>(AutoRouteMode.Off, "AutoRouter");
             } set {
                 SetValue(value, "AutoRouter");
             }
         }
-        [HMIProperty(BrowsableMode.Runtime, typeof(CANDataSourceSettings), RouterCategory, "RouteDefinitions", "RouteDefinitions", Editor=typeof(CANRouteDefinitionCollectionEditor))]
+        [HMIProperty(BrowsableMode.Always, typeof(CANDataSourceSettings), RouterCategory, "RouteDefinitions", "RouteDefinitions", Editor=typeof(CANRouteDefinitionCollectionEditor))]
 		public ObservableCollection<CANRouteDefinition> RouteDefinitions {
 	        get {
                 if ((CheckSettings("RouteDefinitions") == false)) {

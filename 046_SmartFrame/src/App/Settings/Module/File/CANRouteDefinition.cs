@@ -19,7 +19,7 @@ namespace SmartFrame.App.Settings.Module.File {
         private const string RouteCANBusCategory = "RouteCANBus";
         private int routeToCANNr;
 		
-        [HMIProperty(BrowsableMode.Runtime, typeof(CANDataSourceSettings), RouteCANBusCategory, "RouteFromCANNr", "RouteFromCANNr", TypeConverter=typeof(RouteFromCANConverter))]
+        [HMIProperty(BrowsableMode.Always, typeof(CANDataSourceSettings), RouteCANBusCategory, "RouteFromCANNr", "RouteFromCANNr", TypeConverter=typeof(RouteFromCANConverter))]
 		public int RouteFromCANNr {
 			get {
 				return this.routeFromCANNr;
@@ -29,7 +29,7 @@ namespace SmartFrame.App.Settings.Module.File {
 			}
 		}
 		
-        [HMIProperty(BrowsableMode.Runtime, typeof(CANDataSourceSettings), RouteCANBusCategory, "RouteToCANNr", "RouteToCANNr", TypeConverter=typeof(RouteToCANConverter))]
+        [HMIProperty(BrowsableMode.Always, typeof(CANDataSourceSettings), RouteCANBusCategory, "RouteToCANNr", "RouteToCANNr", TypeConverter=typeof(RouteToCANConverter))]
 		public int RouteToCANNr {
 			get {
 				return this.routeToCANNr;

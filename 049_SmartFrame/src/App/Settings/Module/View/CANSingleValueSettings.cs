@@ -112,9 +112,9 @@ namespace SmartFrame.App.Settings.Module.View
 		/// </summary>
 		protected override void SetInterfaceInfoList()
 		{
-			((List<DataInterfaceInfo>)settingsList["InterfaceInfoList"]).Add(new DataInterfaceInfo(DataInterfaceInfo.InterfaceType.Inbound));
-			((List<DataInterfaceInfo>)settingsList["InterfaceInfoList"]).Add(new DataInterfaceInfo(DataInterfaceInfo.InterfaceType.Outbound));
-			((List<DataInterfaceInfo>)settingsList["InterfaceInfoList"]).Add(new DataInterfaceInfo(DataInterfaceInfo.InterfaceType.Inbound));
+			((List<DataInterfaceInfo>)settingsList["InterfaceInfoList"]).Add(new DataInterfaceInfo(DataInterfaceInfo.InterfaceType.Input));
+			((List<DataInterfaceInfo>)settingsList["InterfaceInfoList"]).Add(new DataInterfaceInfo(DataInterfaceInfo.InterfaceType.Output));
+			((List<DataInterfaceInfo>)settingsList["InterfaceInfoList"]).Add(new DataInterfaceInfo(DataInterfaceInfo.InterfaceType.Input));
 		}
 
 		protected override void SetDLLInfo()
@@ -210,7 +210,7 @@ namespace SmartFrame.App.Settings.Module.View
 		private InputSwitches inputSwitch; 
 
 		[TypeConverter(typeof(ResourceEnumConverter))]
-		public enum InputSwitches {CAN, InterpretedCAN, InputCAN = CAN} 
+		public enum InputSwitches {CAN, InterpretedCAN} 
 
 		/// <summary>
 		/// -1 is the default when no index is set. Records without this member also keep -1.
@@ -219,7 +219,7 @@ namespace SmartFrame.App.Settings.Module.View
 		private bool checkConsistency = false;
 
 		[TypeConverter(typeof(ResourceEnumConverter))]
-		public enum HorizontalBarOptions {Off, UseEnteredRange, UseMinMaxRange, NoBar = Off}
+		public enum HorizontalBarOptions {Off, UseEnteredRange, UseMinMaxRange}
 
 		private bool showTitleInWindow = false;
 		private bool showValueInHex = false;
@@ -228,7 +228,7 @@ namespace SmartFrame.App.Settings.Module.View
 		private float rangeMin;
 		private PlayAudioModes playAudioMode;
 		[TypeConverter(typeof(ResourceEnumConverter))]
-		public enum PlayAudioModes {Off, MonotonIfInRange, MonotonIfOutOFRange, DynamicUsingEnteredRange, DynamicUsingMinMaxRange, DoNotPlayAudio = Off}
+		public enum PlayAudioModes {Off, MonotonIfInRange, MonotonIfOutOFRange, DynamicUsingEnteredRange, DynamicUsingMinMaxRange}
 		private InterpretedCANDataChoiceSettings interpretedCANDataChoiceSettings= new InterpretedCANDataChoiceSettings();
 		private MiniCANSpecSettings miniCANSpecSettings = new MiniCANSpecSettings();
 		private Font font = new Font("Tahoma", 20);

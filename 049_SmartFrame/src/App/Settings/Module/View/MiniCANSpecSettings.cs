@@ -176,7 +176,7 @@ namespace SmartFrame.App.Settings.Module.View
         /// <summary>
         /// Identifier of the CAN message, as string (to account for hex notation)
         /// </summary>
-        [HMIProperty(BrowsableMode.Preset, typeof(MiniCANSpecSettings), CANValueSpecCategory, "Identifier", "Identifier")]
+        [HMIProperty(BrowsableMode.Always, typeof(MiniCANSpecSettings), CANValueSpecCategory, "Identifier", "Identifier")]
         public string Identifier
         {
             get { return identifier; }
@@ -203,7 +203,7 @@ namespace SmartFrame.App.Settings.Module.View
         /// <summary>
         /// Integer or float
         /// </summary>
-        [HMIProperty(BrowsableMode.Preset, typeof(MiniCANSpecSettings), CANValueSpecCategory, "Format", "Format")]
+        [HMIProperty(BrowsableMode.Always, typeof(MiniCANSpecSettings), CANValueSpecCategory, "Format", "Format")]
         public ValueFormat Format
         {
             get { return format; }
@@ -214,7 +214,7 @@ namespace SmartFrame.App.Settings.Module.View
         /// <summary>
         /// CAN bus specification (can be 1 or 2)
         /// </summary>
-        [HMIProperty(BrowsableMode.Preset, typeof(MiniCANSpecSettings), CANValueSpecCategory, "CANChannelNr", "CANChannelNr")]
+        [HMIProperty(BrowsableMode.Always, typeof(MiniCANSpecSettings), CANValueSpecCategory, "CANChannelNr", "CANChannelNr")]
         public int CANChannelNr
         {
             get { return canChannelNr; }
@@ -225,7 +225,7 @@ namespace SmartFrame.App.Settings.Module.View
         /// <summary>
         /// Start byte within CAN message, counting starts at 0 (even with Motorola format!)
         /// </summary>
-        [HMIProperty(BrowsableMode.Preset, typeof(MiniCANSpecSettings), CANValueSpecCategory, "StartByte", "StartByte")]
+        [HMIProperty(BrowsableMode.Always, typeof(MiniCANSpecSettings), CANValueSpecCategory, "StartByte", "StartByte")]
         public byte StartByte
         {
             get { return startByte; }
@@ -235,7 +235,7 @@ namespace SmartFrame.App.Settings.Module.View
         /// <summary>
         /// End byte within CAN message, function interprets this byte fully
         /// </summary>
-        [HMIProperty(BrowsableMode.Preset, typeof(MiniCANSpecSettings), CANValueSpecCategory, "EndByte", "EndByte")]
+        [HMIProperty(BrowsableMode.Always, typeof(MiniCANSpecSettings), CANValueSpecCategory, "EndByte", "EndByte")]
         public byte EndByte
         {
             get { return endByte; }
@@ -245,7 +245,7 @@ namespace SmartFrame.App.Settings.Module.View
         /// <summary>
         /// Start bit within CAN message. Function interprets this bit fully. (even with Motorola format!)
         /// </summary>
-        [HMIProperty(BrowsableMode.Preset, typeof(MiniCANSpecSettings), CANValueSpecCategory, "StartBit", "StartBit")]
+        [HMIProperty(BrowsableMode.Always, typeof(MiniCANSpecSettings), CANValueSpecCategory, "StartBit", "StartBit")]
         public byte StartBit
         {
             get { return startBit; }
@@ -255,7 +255,7 @@ namespace SmartFrame.App.Settings.Module.View
         /// <summary>
         /// End bit within CAN message. Function does NOT interpret this bit, only the next bit.
         /// </summary>
-        [HMIProperty(BrowsableMode.Preset, typeof(MiniCANSpecSettings), CANValueSpecCategory, "EndBit", "EndBit")]
+        [HMIProperty(BrowsableMode.Always, typeof(MiniCANSpecSettings), CANValueSpecCategory, "EndBit", "EndBit")]
         public byte EndBit
         {
             get { return endBit; }
@@ -265,7 +265,7 @@ namespace SmartFrame.App.Settings.Module.View
         /// <summary>
         /// Value offset
         /// </summary>
-        [HMIProperty(BrowsableMode.Preset, typeof(MiniCANSpecSettings), ValueManipulationCategory, "Offset", "Offset")]
+        [HMIProperty(BrowsableMode.Always, typeof(MiniCANSpecSettings), ValueManipulationCategory, "Offset", "Offset")]
         public int Offset
         {
             get { return offset; }
@@ -277,7 +277,7 @@ namespace SmartFrame.App.Settings.Module.View
         /// <summary>
         /// Value resolution.
         /// </summary>
-        [HMIProperty(BrowsableMode.Preset, typeof(MiniCANSpecSettings), ValueManipulationCategory, "Resolution", "Resolution")]
+        [HMIProperty(BrowsableMode.Always, typeof(MiniCANSpecSettings), ValueManipulationCategory, "Resolution", "Resolution")]
         public float Resolution
         {
             get { return resolution; }
@@ -287,7 +287,7 @@ namespace SmartFrame.App.Settings.Module.View
         /// <summary>
         /// Check a mode signal
         /// </summary>
-        [HMIProperty(BrowsableMode.Preset, typeof(MiniCANSpecSettings), ModeSignalCategory, "CheckModeSignal", "CheckModeSignal", TypeConverter = typeof(LocalizedBooleanYesNoConverter))]
+        [HMIProperty(BrowsableMode.Always, typeof(MiniCANSpecSettings), ModeSignalCategory, "CheckModeSignal", "CheckModeSignal", TypeConverter = typeof(LocalizedBooleanYesNoConverter))]
         public bool CheckModeSignal
         {
             get { return checkModeSignal; }
@@ -296,7 +296,7 @@ namespace SmartFrame.App.Settings.Module.View
         /// <summary>
         /// Interpreted value of the mode signal to gate for in display
         /// </summary>
-        [HMIProperty(BrowsableMode.Preset, typeof(MiniCANSpecSettings), ModeSignalCategory, "ModeSignalValue", "ModeSignalValue")]
+        [HMIProperty(BrowsableMode.Always, typeof(MiniCANSpecSettings), ModeSignalCategory, "ModeSignalValue", "ModeSignalValue")]
         public int ModeSignalValue
         {
             get { return modeSignalValue; }
@@ -306,7 +306,7 @@ namespace SmartFrame.App.Settings.Module.View
         /// <summary>
         /// Mode signal start byte
         /// </summary>
-        [HMIProperty(BrowsableMode.Preset, typeof(MiniCANSpecSettings), ModeSignalCategory, "ModeSignalStartByte", "ModeSignalStartByte")]
+        [HMIProperty(BrowsableMode.Always, typeof(MiniCANSpecSettings), ModeSignalCategory, "ModeSignalStartByte", "ModeSignalStartByte")]
         public byte ModeSignalStartByte
         {
             get { return modeSingalStartByte; }
@@ -315,7 +315,7 @@ namespace SmartFrame.App.Settings.Module.View
         /// <summary>
         /// Mode signal end byte
         /// </summary>
-        [HMIProperty(BrowsableMode.Preset, typeof(MiniCANSpecSettings), ModeSignalCategory, "ModeSignalEndByte", "ModeSignalEndByte")]
+        [HMIProperty(BrowsableMode.Always, typeof(MiniCANSpecSettings), ModeSignalCategory, "ModeSignalEndByte", "ModeSignalEndByte")]
         public byte ModeSignalEndByte
         {
             get { return modeSingalEndByte; }
@@ -326,7 +326,7 @@ namespace SmartFrame.App.Settings.Module.View
         /// <summary>
         /// Mode signal start bit
         /// </summary>
-        [HMIProperty(BrowsableMode.Preset, typeof(MiniCANSpecSettings), ModeSignalCategory, "ModeSignalStartBit", "ModeSignalStartBit")]
+        [HMIProperty(BrowsableMode.Always, typeof(MiniCANSpecSettings), ModeSignalCategory, "ModeSignalStartBit", "ModeSignalStartBit")]
         public byte ModeSignalStartBit
         {
             get { return modeSingalStartBit; }
@@ -336,7 +336,7 @@ namespace SmartFrame.App.Settings.Module.View
         /// <summary>
         /// Mode signal end bit
         /// </summary>
-        [HMIProperty(BrowsableMode.Preset, typeof(MiniCANSpecSettings), ModeSignalCategory, "ModeSignalEndBit", "ModeSignalEndBit")]
+        [HMIProperty(BrowsableMode.Always, typeof(MiniCANSpecSettings), ModeSignalCategory, "ModeSignalEndBit", "ModeSignalEndBit")]
         public byte ModeSignalEndBit
         {
             get { return modeSingalEndBit; }

@@ -23,7 +23,7 @@ namespace SmartFrame.App.Settings.Module.HW
         /// <summary>
         /// Indicates if the CAN data playback is enabled
         /// </summary>
-        [HMIProperty(BrowsableMode.AllowAll, typeof(CANSettings), CANDataPlaybackCategory, "EnablePlayback", "EnablePlayback", TypeConverter = typeof(LocalizedBooleanYesNoConverter), NotAllowedUserLevels =new[] { SFUserLevel.Service, SFUserLevel.Factory})]
+        [HMIProperty(BrowsableMode.Always, typeof(CANSettings), CANDataPlaybackCategory, "EnablePlayback", "EnablePlayback", TypeConverter = typeof(LocalizedBooleanYesNoConverter), NotAllowedUserLevels =new[] { SFUserLevel.Service, SFUserLevel.Factory})]
         public bool EnablePlayback
         {
             get { return GetValue<Boolean>(false); }
@@ -33,7 +33,7 @@ namespace SmartFrame.App.Settings.Module.HW
         /// <summary>
         /// The delay in milliseconds to wait after a received CAN frame before checking for unexpected CAN frames.
         /// </summary>
-        [HMIProperty(BrowsableMode.AllowAll, typeof(CANSettings), CANDataPlaybackCategory, "FeedbackDelay", "FeedbackDelay", NotAllowedUserLevels = new[] { SFUserLevel.Service, SFUserLevel.Factory })]
+        [HMIProperty(BrowsableMode.Always, typeof(CANSettings), CANDataPlaybackCategory, "FeedbackDelay", "FeedbackDelay", NotAllowedUserLevels = new[] { SFUserLevel.Service, SFUserLevel.Factory })]
         public ushort FeedbackDelay
         {
             // Zero means no extra wait after a received frame.
@@ -62,7 +62,7 @@ namespace SmartFrame.App.Settings.Module.HW
         /// The channel number offset
         /// The CAN driver counts all channels starting from 0. if the PEAK driver handles also multiple type of CAN device (as ES58X now) the index is not the same anymore. So to not change the user configuration of existing projects we introduce the offset
         /// </summary>
-        [HMIProperty(BrowsableMode.AllowAll, typeof(CANSettings), ChannelCategory, "ChannelNrOffset", "ChannelNrOffset")]
+        [HMIProperty(BrowsableMode.Always, typeof(CANSettings), ChannelCategory, "ChannelNrOffset", "ChannelNrOffset")]
         public byte ChannelNrOffset
         {
             // Subtracted from the bus number in GetTimingForBus; existing projects keep their
@@ -106,7 +106,7 @@ namespace SmartFrame.App.Settings.Module.HW
 
         // Replaces CANTimingCH1 and CANTimingCH2 and holds one entry per channel, with no fixed
         // limit of two.
-        [HMIProperty(BrowsableMode.AllowAll, typeof(CANSettings), CANTimingCategory, "ChannelTimings", "ChannelTimings", Editor = typeof(ChannelTimingEditor))]
+        [HMIProperty(BrowsableMode.Always, typeof(CANSettings), CANTimingCategory, "ChannelTimings", "ChannelTimings", Editor = typeof(ChannelTimingEditor))]
         public ObservableList<SmartFrame.App.Module.HW.CAN.CANTiming> ChannelTimings
         {
             // When no list is stored yet, the default is built from the obsolete per-channel
@@ -210,9 +210,9 @@ namespace SmartFrame.App.Settings.Module.HW
             InterfaceInfoList.Add(new DataInterfaceInfo(DataInterfaceInfo.InterfaceType.FastTCPTimer));
 
             //Output settings.
-            InterfaceInfoList.Add(new DataInterfaceInfo(DataInterfaceInfo.InterfaceType.Data));
+            InterfaceInfoList.Add(new DataInterfaceInfo(DataInterfaceInfo.InterfaceType.Output));
             // Two data outputs are registered; their order in the list is what tells them apart.
-            InterfaceInfoList.Add(new DataInterfaceInfo(DataInterfaceInfo.InterfaceType.Data));
+            InterfaceInfoList.Add(new DataInterfaceInfo(DataInterfaceInfo.InterfaceType.Output));
         }
         #endregion
     }

@@ -860,7 +860,7 @@ namespace SmartFrame.Modules.View.FileSplitter
             catch (Exception ex)
             {
                 System.Windows.Input.Mouse.OverrideCursor = null;
-                ErrorManager.Instance.HandleException(ex, SwitchLevel.View);
+                ErrorManager.Instance.HandleException(ex, SwitchLevel.Error);
                 LogFileManager.Instance.WriteToLogFile("Error: " + ex.ToString());
             }
             LogFileManager.Instance.WriteToLogFile(Modules.View.FileSplitter.Properties.Resources.msgDone2);
@@ -1621,7 +1621,7 @@ namespace SmartFrame.Modules.View.FileSplitter
                 catch (Exception ex)
                 {
                     System.Windows.Input.Mouse.OverrideCursor = null;
-                    ErrorManager.Instance.HandleException(ex, SwitchLevel.View);
+                    ErrorManager.Instance.HandleException(ex, SwitchLevel.Error);
                     LogFileManager.Instance.WriteToLogFile("Error: " + ex.ToString());
                 }
             }

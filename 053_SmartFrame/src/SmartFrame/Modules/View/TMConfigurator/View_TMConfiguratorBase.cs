@@ -36,7 +36,7 @@ namespace SmartFrame.Modules.View.TMConfigurator
             tsmiList = new List<ToolStripMenuItem>();
             ToolStripMenuItem item = new ToolStripMenuItem();
             item.Tag = new MenuItemHandling(
-                MenuSwitch.TMC, MenuSwitch.TMIBMenu, (int)EnumMenuItem.AutoParameterMode);
+                MenuSwitch.TMC, MenuSwitch.TMC, (int)EnumMenuItem.AutoParameterMode);
             tsmiList.Add(item);
         }
 

@@ -266,7 +266,7 @@ namespace SmartFrame.App.Settings.Module.View
 
         protected override void SetInterfaceInfoList()
         {
-            ((List<DataInterfaceInfo>)settingsList["InterfaceInfoList"]).Add(new DataInterfaceInfo(DataInterfaceInfo.InterfaceType.CANData));
+            ((List<DataInterfaceInfo>)settingsList["InterfaceInfoList"]).Add(new DataInterfaceInfo(DataInterfaceInfo.InterfaceType.CAN));
         }
 
         /// <summary>

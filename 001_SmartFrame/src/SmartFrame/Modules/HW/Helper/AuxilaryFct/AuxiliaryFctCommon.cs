@@ -66,7 +66,7 @@ namespace SmartFrame.Modules.HW.Helper.AuxilaryFct
 			{
                 // On failure, null input included, the error is reported and strValue is left
                 // unchanged.
-                ErrorManager.Instance.HandleError("Wrong value entered: " + strMsg + ". \nNumber expected.", SwitchLevel.Local);
+                ErrorManager.Instance.HandleError("Wrong value entered: " + strMsg + ". \nNumber expected.", SwitchLevel.Warning);
 				
 				return false;
 			}

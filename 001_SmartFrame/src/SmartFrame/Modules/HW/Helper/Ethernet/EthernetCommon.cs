@@ -62,7 +62,7 @@ namespace SmartFrame.Modules.HW.Helper.Ethernet
                 // A new listener is created on each call, so LocalAddr and Port must be set first.
                 listener = new TcpListener(localAddr, iPort);
                 listener.Start();
-                LogMessage("Waiting for a connection...",SwitchLevel.SW1);
+                LogMessage("Waiting for a connection...",SwitchLevel.Info);
                 listener.BeginAcceptTcpClient(new AsyncCallback(DoAcceptSocketCallback), listener);
                 // This blocks the calling thread until the accept callback has handled one client.
                 // clientConnected is static and is never reset in this class, so after the first
@@ -90,11 +90,11 @@ namespace SmartFrame.Modules.HW.Helper.Ethernet
                     // whole buffer is decoded, including bytes past the count that was read.
                     stream.Read(bytes, 0, (Int32)client.ReceiveBufferSize);
                     String returnData = Encoding.UTF8.GetString(bytes);
-                    LogMessage("This is what the host returned to you: " + returnData.ToString(),SwitchLevel.SW1);
+                    LogMessage("This is what the host returned to you: " + returnData.ToString(),SwitchLevel.Info);
                 }
                 else
                 {
-                    LogMessage("You cannot read data from this stream.",SwitchLevel.SW1);
+                    LogMessage("You cannot read data from this stream.",SwitchLevel.Info);
                     client.Close();
                     stream.Close();
                     // On this path the event is not set, so StartListening keeps waiting.
@@ -103,7 +103,7 @@ namespace SmartFrame.Modules.HW.Helper.Ethernet
                 // Close the connection.
                 stream.Close();
                 client.Close();
-                LogMessage("Client connected completed",SwitchLevel.SW1);
+                LogMessage("Client connected completed",SwitchLevel.Info);
                 clientConnected.Set();
             }
             /// <summary>
@@ -200,7 +200,7 @@ namespace SmartFrame.Modules.HW.Helper.Ethernet
                     }
                     catch (Exception ex)
                     {
-                        ErrorManager.Instance.HandleException(ex, SwitchLevel.SW1);
+                        ErrorManager.Instance.HandleException(ex, SwitchLevel.Info);
                         return false;
                     }
                     finally
@@ -228,7 +228,7 @@ namespace SmartFrame.Modules.HW.Helper.Ethernet
                 }
                 catch (Exception e)
                 {
-                    ErrorManager.Instance.HandleException(e, SwitchLevel.SW3);
+                    ErrorManager.Instance.HandleException(e, SwitchLevel.Error);
                     return false;
                 }
             }
@@ -250,7 +250,7 @@ namespace SmartFrame.Modules.HW.Helper.Ethernet
                 }
                 catch (Exception e)
                 {
-                    ErrorManager.Instance.HandleException(e, SwitchLevel.SW3);
+                    ErrorManager.Instance.HandleException(e, SwitchLevel.Error);
                     return false;
                 }
             }
@@ -278,7 +278,7 @@ namespace SmartFrame.Modules.HW.Helper.Ethernet
                     }
                     catch (Exception e)
                     {
-                        ErrorManager.Instance.HandleException(e, SwitchLevel.SW3);
+                        ErrorManager.Instance.HandleException(e, SwitchLevel.Error);
                         return false;
                     }
 
@@ -339,7 +339,7 @@ namespace SmartFrame.Modules.HW.Helper.Ethernet
                     }
                     catch (Exception e)
                     {
-                        ErrorManager.Instance.HandleException(e, SwitchLevel.SW3);
+                        ErrorManager.Instance.HandleException(e, SwitchLevel.Error);
                         return false;
                     }
 
@@ -393,7 +393,7 @@ namespace SmartFrame.Modules.HW.Helper.Ethernet
                     }
                     catch (Exception e)
                     {
-                        ErrorManager.Instance.HandleException(e, SwitchLevel.SW3);
+                        ErrorManager.Instance.HandleException(e, SwitchLevel.Error);
                         btData = new byte[0];
                         return false;
                     }
@@ -417,7 +417,7 @@ namespace SmartFrame.Modules.HW.Helper.Ethernet
                     }
                     catch (Exception e)
                     {
-                        ErrorManager.Instance.HandleException(e, SwitchLevel.SW3);
+                        ErrorManager.Instance.HandleException(e, SwitchLevel.Error);
                         return false;
                     }
 
@@ -444,7 +444,7 @@ namespace SmartFrame.Modules.HW.Helper.Ethernet
                         StateObject state = new StateObject();
                         state.workSocket = this.TcpClientSocket;
                         // Begin receiving the data from the remote device.
-                        LogMessage("Waiting for data...",SwitchLevel.SW1);
+                        LogMessage("Waiting for data...",SwitchLevel.Info);
                         // This only starts the receive and returns true. The data shows up later
                         // in the callback through response and the log, and each call reads at
                         // most 256 bytes once.
@@ -476,11 +476,11 @@ namespace SmartFrame.Modules.HW.Helper.Ethernet
                     state.sb.Append(Encoding.ASCII.GetString(state.buffer, 0, bytesRead));
 
                     response = state.sb.ToString();
-                    LogMessage("Data received..." + response,SwitchLevel.SW1);
+                    LogMessage("Data received..." + response,SwitchLevel.Info);
                 }
                 catch (Exception exc)
                 {
-                    LogMessage(exc.ToString(),SwitchLevel.SW1);
+                    LogMessage(exc.ToString(),SwitchLevel.Info);
                 }
             }
 
@@ -595,7 +595,7 @@ namespace SmartFrame.Modules.HW.Helper.Ethernet
                     }
                     catch (TimeoutException ex)
                     {
-                        ErrorManager.Instance.HandleException(ex, SwitchLevel.SW2);
+                        ErrorManager.Instance.HandleException(ex, SwitchLevel.Warning);
                         return false;
                     }
                     finally
@@ -617,7 +617,7 @@ namespace SmartFrame.Modules.HW.Helper.Ethernet
                 }
                 catch (Exception ex)
                 {
-                    ErrorManager.Instance.HandleException(ex, SwitchLevel.SW2);
+                    ErrorManager.Instance.HandleException(ex, SwitchLevel.Warning);
                     return false;
                 }
 
@@ -634,7 +634,7 @@ namespace SmartFrame.Modules.HW.Helper.Ethernet
                 }
                 catch (Exception ex)
                 {
-                    ErrorManager.Instance.HandleException(ex, SwitchLevel.SW2);
+                    ErrorManager.Instance.HandleException(ex, SwitchLevel.Warning);
                     return false;
                 }
                 return true;
@@ -656,7 +656,7 @@ namespace SmartFrame.Modules.HW.Helper.Ethernet
                 catch (Exception ex)
                 {
                     strOutput = "";
-                    ErrorManager.Instance.HandleException(ex, SwitchLevel.SW2);
+                    ErrorManager.Instance.HandleException(ex, SwitchLevel.Warning);
                     return false;
                 }
                 return true;

@@ -507,7 +507,7 @@ namespace SmartFrame.App.Settings.Module.View
         {
             // add available data interfaces
             ((List<DataInterfaceInfo>)settingsList["InterfaceInfoList"]).Add(
-                new DataInterfaceInfo(DataInterfaceInfo.InterfaceType.AvailableConnection));
+                new DataInterfaceInfo(DataInterfaceInfo.InterfaceType.Input));
         }
 
         /// <summary>

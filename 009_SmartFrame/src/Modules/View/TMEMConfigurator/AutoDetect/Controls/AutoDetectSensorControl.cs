@@ -164,7 +164,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.AutoDetect.Controls
                 string message = DetectedSensor.GetIncompleteDetectionString(false, false);
                 // A known but unsupported beam type shows the bare message; otherwise the message
                 // is wrapped as a parameter still being fetched.
-                label.ToolTip = DetectedSensor.DetectedAntenna != SensorBeamTypes.Undefined && !TMEMConfiguratorSettings.IsSupportedBeamType(DetectedSensor.DetectedAntenna) ?
+                label.ToolTip = DetectedSensor.DetectedAntenna != SensorBeamTypes.Unknown && !TMEMConfiguratorSettings.IsSupportedBeamType(DetectedSensor.DetectedAntenna) ?
                     message :
                     string.Format(Res.str_FetchingRequiredParameter, message);
             }

@@ -24,7 +24,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.AutoDetect.Controls
         ushort port = 55555;
         public ushort Port { get => port; set { if (port != value) { port = value; NotifyPropertyChanged(nameof(Port)); AdjustSubServerPort(); } } }
 
-        UnitType unitType = UnitType.Undefined;
+        UnitType unitType = UnitType.Unknown;
         public UnitType UnitType
         {
             get => unitType;

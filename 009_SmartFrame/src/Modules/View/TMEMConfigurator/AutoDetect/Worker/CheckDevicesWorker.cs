@@ -172,7 +172,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.AutoDetect.Worker
 
         // With an unknown type, the same serial is probed as UIB, MB, WIB and EIB; only the
         // answered probe later sets the type.
-        if (s.DetectedUnitType == UnitType.UNDEFINED)
+        if (s.DetectedUnitType == UnitType.Unknown)
         {
           if (!s.OriginalValues.WPS.IsDefined)
             s.OriginalValues.WPS = new DefinedValue<int>(0, true);
@@ -229,7 +229,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.AutoDetect.Worker
 
           // Only the first probe that gets a result sets the type; later ones are skipped because
           // the type is no longer UNDEFINED.
-          if (detectedSensor.DetectedUnitType != UnitType.UNDEFINED || r.Item2.Result == null || r.Item2.DeviceInfo.UnitType == UnitType.UNDEFINED)
+          if (detectedSensor.DetectedUnitType != UnitType.Unknown || r.Item2.Result == null || r.Item2.DeviceInfo.UnitType == UnitType.Unknown)
             continue;
 
           detectedSensor.Update(r.Item2.Result, detectedSensor.DetectedBus, detectedSensor.DetectedDeviceID, r.Item2.Result.InterpretationType);
@@ -287,7 +287,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.AutoDetect.Worker
           return;
 
         // A configuration of -1 excludes the sensor here, while ReadBatch does not test it.
-        if (!ds.IsActive || !ds.IsAlive || ds.DetectedUnitType == UnitType.UNDEFINED || !ds.HasValidConnection ||
+        if (!ds.IsActive || !ds.IsAlive || ds.DetectedUnitType == UnitType.Unknown || !ds.HasValidConnection ||
             ds.IsDetectionComplete || ConnectionInBootloader(ds) || ds.SoftwareInfo.configuration == -1)
           continue;
 
@@ -373,7 +373,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.AutoDetect.Worker
         if (IsCancelled)
           return;
 
-        if (!ds.IsActive || !ds.IsAlive || ds.DetectedUnitType == UnitType.UNDEFINED || !ds.HasValidConnection || ds.IsDetectionComplete || ConnectionInBootloader(ds))
+        if (!ds.IsActive || !ds.IsAlive || ds.DetectedUnitType == UnitType.Unknown || !ds.HasValidConnection || ds.IsDetectionComplete || ConnectionInBootloader(ds))
           continue;
 
         var bus = ds.DetectedBus;
@@ -536,7 +536,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.AutoDetect.Worker
             var mbSw = Master.GetExistingDeviceProxy(ds.Key)?.SWInfo();
             // Older MB and SB firmware gets no probe here and is later counted as replying.
             if (mbSw != null && VersionUtil.IsVersion(mbSw, 600))
-              BatchHelper.AddUATToBatch(ds.DetectedBus, ds.DetectedDeviceID, 3042, 22, 0, MessageType.TRIGGER, ds.ToDeviceInfo(), 100, InterfaceID.TM);
+              BatchHelper.AddUATToBatch(ds.DetectedBus, ds.DetectedDeviceID, 3042, 22, 0, MessageType.TRIGGER, ds.ToDeviceInfo(), 100, InterfaceID.ifcTM);
             break;
 
           case UnitType.UIB:
@@ -587,7 +587,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.AutoDetect.Worker
           case UnitType.MB:
             var sw = Master.GetExistingDeviceProxy(ds.Key)?.SWInfo();
             if (sw != null && VersionUtil.IsVersion(sw, 600))
-              reply = BatchHelper.GetReceivedUATParameterValue(ds.DetectedBus, ds.DetectedDeviceID, 3042, 22, ref o, 0, 0, ds.ToDeviceInfo(), 100, InterfaceID.TM);
+              reply = BatchHelper.GetReceivedUATParameterValue(ds.DetectedBus, ds.DetectedDeviceID, 3042, 22, ref o, 0, 0, ds.ToDeviceInfo(), 100, InterfaceID.ifcTM);
             else
               reply = true;
             break;
@@ -642,7 +642,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.AutoDetect.Worker
           if (!s.IsActive || !DetectedSensors.TryGetValueNotNull(s.SerialNumberAsUInt32, out var detectedSensor) || !detectedSensor.IDsMatch)
             continue;
 
-          var incompatible = detectedSensor.DetectedUnitType != UnitType.UNDEFINED && detectedSensor.DetectedUnitType != s.UnitType;
+          var incompatible = detectedSensor.DetectedUnitType != UnitType.Unknown && detectedSensor.DetectedUnitType != s.UnitType;
           ThreadUtils.Report(Progress, new CheckDevicesProgress(detectedSensor, DeviceErrorStates.WrongUnitType, incompatible));
         }
       }
@@ -657,7 +657,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.AutoDetect.Worker
           if (!s.IsActive || !DetectedTMIBs.TryGetValueNotNull(s.SerialNumberAsUint, out var detectedTMIB) || !detectedTMIB.IDsMatch)
             continue;
 
-          var incompatible = detectedTMIB.DetectedUnitType != UnitType.UNDEFINED && detectedTMIB.DetectedUnitType != s.UnitType;
+          var incompatible = detectedTMIB.DetectedUnitType != UnitType.Unknown && detectedTMIB.DetectedUnitType != s.UnitType;
           ThreadUtils.Report(Progress, new CheckDevicesProgress(detectedTMIB, DeviceErrorStates.WrongUnitType, incompatible));
         }
       }

@@ -72,7 +72,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
 
         private bool IsUnitTypeDirty { get; set; }
 
-        private UnitType unitType = UnitType.None;
+        private UnitType unitType = UnitType.Unknown;
         public UnitType UnitType
         {
             get

@@ -194,16 +194,16 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
 
                 // Action 303 reads versions; the parameter picks which one: 2 for boot, 1 for the
                 // application, 0 for the configurator.
-                Master.BatchHelper?.AddUATToBatch(bus, deviceID, 303, 2, 0, MessageType.Read, 0, 0, sw, 0, ifID); //read Boot version
-                Master.BatchHelper?.AddUATToBatch(bus, deviceID, 303, 1, 0, MessageType.Read, 0, 0, sw, 0, ifID); //read App version
-                Master.BatchHelper?.AddUATToBatch(bus, deviceID, 303, 0, 0, MessageType.Read, 0, 0, sw, 0, ifID); //read Configurator version
+                Master.BatchHelper?.AddUATToBatch(bus, deviceID, 303, 2, 0, MessageType.ParameterRead, 0, 0, sw, 0, ifID); //read Boot version
+                Master.BatchHelper?.AddUATToBatch(bus, deviceID, 303, 1, 0, MessageType.ParameterRead, 0, 0, sw, 0, ifID); //read App version
+                Master.BatchHelper?.AddUATToBatch(bus, deviceID, 303, 0, 0, MessageType.ParameterRead, 0, 0, sw, 0, ifID); //read Configurator version
 
                 // These four reads differ only in the index argument (0 to 3), so each one is a
                 // separate request for action 302, parameter 4.
-                Master.BatchHelper?.AddUATToBatch(bus, deviceID, 302, 4, 0, MessageType.Read, 0, 0, sw, 0, ifID);
-                Master.BatchHelper?.AddUATToBatch(bus, deviceID, 302, 4, 0, MessageType.Read, 1, 0, sw, 0, ifID);
-                Master.BatchHelper?.AddUATToBatch(bus, deviceID, 302, 4, 0, MessageType.Read, 2, 0, sw, 0, ifID);
-                Master.BatchHelper?.AddUATToBatch(bus, deviceID, 302, 4, 0, MessageType.Read, 3, 0, sw, 0, ifID);
+                Master.BatchHelper?.AddUATToBatch(bus, deviceID, 302, 4, 0, MessageType.ParameterRead, 0, 0, sw, 0, ifID);
+                Master.BatchHelper?.AddUATToBatch(bus, deviceID, 302, 4, 0, MessageType.ParameterRead, 1, 0, sw, 0, ifID);
+                Master.BatchHelper?.AddUATToBatch(bus, deviceID, 302, 4, 0, MessageType.ParameterRead, 2, 0, sw, 0, ifID);
+                Master.BatchHelper?.AddUATToBatch(bus, deviceID, 302, 4, 0, MessageType.ParameterRead, 3, 0, sw, 0, ifID);
 
                 Master.BatchHelper?.StartAndWaitForBatch();
                 Master.BatchHelper?.CheckForMissingParameter();

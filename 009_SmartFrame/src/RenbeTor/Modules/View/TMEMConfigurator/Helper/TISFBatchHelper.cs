@@ -527,7 +527,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
             if (SWInfo == null)
                 return;
 
-            BatchHelper.AddUATToBatch(SWInfo.BusNr, 0x00, 60030, 0x1, 0x00, MessageType.Get, SWInfo, 100, SMSInterfaceUtils.InterfaceID.NONE);  // ClientID 
+            BatchHelper.AddUATToBatch(SWInfo.BusNr, 0x00, 60030, 0x1, 0x00, MessageType.Status, SWInfo, 100, SMSInterfaceUtils.InterfaceID.ifcUndefined);  // ClientID 
             // The client ID is marked optional, so a hub that does not answer this parameter does
             // not fail the batch.
             BatchHelper.DefineOptionalParameter(SWInfo.BusNr, 0x00, 60030, 0x1);
@@ -544,7 +544,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
             {
                 object val = null;
                 /* IP-60030.1 - ClientID*/
-                if (BatchHelper.GetReceivedUATParameterValue(HWInfo.BusNr, 0x00, 60030, 0x1, ref val, 0, 0, HWInfo, 100, SMSInterfaceUtils.InterfaceID.NONE))
+                if (BatchHelper.GetReceivedUATParameterValue(HWInfo.BusNr, 0x00, 60030, 0x1, ref val, 0, 0, HWInfo, 100, SMSInterfaceUtils.InterfaceID.ifcUndefined))
                     tmib.ClientID = (UInt32)Convert.ToUInt32(val);
             }
             catch
@@ -562,9 +562,9 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
             if (SWInfo == null)
                 return;
 
-            BatchHelper.AddUATToBatch(SWInfo.BusNr, 0x00, 60000, 0x0, 0x00, MessageType.Query, SWInfo, 100, SMSInterfaceUtils.InterfaceID.NONE);
-            BatchHelper.AddUATToBatch(SWInfo.BusNr, 0x00, 60000, 0x1, 0x00, MessageType.Query, SWInfo, 100, SMSInterfaceUtils.InterfaceID.NONE);
-            BatchHelper.AddUATToBatch(SWInfo.BusNr, 0x00, 60000, 0x2, 0x00, MessageType.Query, SWInfo, 100, SMSInterfaceUtils.InterfaceID.NONE);
+            BatchHelper.AddUATToBatch(SWInfo.BusNr, 0x00, 60000, 0x0, 0x00, MessageType.Query, SWInfo, 100, SMSInterfaceUtils.InterfaceID.ifcUndefined);
+            BatchHelper.AddUATToBatch(SWInfo.BusNr, 0x00, 60000, 0x1, 0x00, MessageType.Query, SWInfo, 100, SMSInterfaceUtils.InterfaceID.ifcUndefined);
+            BatchHelper.AddUATToBatch(SWInfo.BusNr, 0x00, 60000, 0x2, 0x00, MessageType.Query, SWInfo, 100, SMSInterfaceUtils.InterfaceID.ifcUndefined);
         }
         private void createComHubLoadEthernetBatch_Fill(TISF.TMIBSettings tmib)
         {
@@ -589,12 +589,12 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                 return;
 
             Master.tisfBatchHelper.BatchHelper.TimerInterval = 5000;
-            BatchHelper.AddUATToBatch(HWInfo.BusNr, 0x00, 60030, 0x1, 0x00, MessageType.Get, HWInfo, 100, SMSInterfaceUtils.InterfaceID.NONE);
+            BatchHelper.AddUATToBatch(HWInfo.BusNr, 0x00, 60030, 0x1, 0x00, MessageType.Status, HWInfo, 100, SMSInterfaceUtils.InterfaceID.ifcUndefined);
             // The new address is taken from the wrapper, while the subnet and gateway come from
             // the global settings, so all hubs share the same subnet and gateway.
-            BatchHelper.AddUATToBatch(HWInfo.BusNr, 0x00, 60000, 0x0, wrapper.NetworkAddressNew.AsIPAddress.IPToUInt(), MessageType.Set, HWInfo, 100, SMSInterfaceUtils.InterfaceID.NONE);
-            BatchHelper.AddUATToBatch(HWInfo.BusNr, 0x00, 60000, 0x1, ges.SubnetNew.IPToUInt(), MessageType.Set, HWInfo, 100, SMSInterfaceUtils.InterfaceID.NONE);
-            BatchHelper.AddUATToBatch(HWInfo.BusNr, 0x00, 60000, 0x2, ges.GatewayNew.IPToUInt(), MessageType.Set, HWInfo, 100, SMSInterfaceUtils.InterfaceID.NONE);
+            BatchHelper.AddUATToBatch(HWInfo.BusNr, 0x00, 60000, 0x0, wrapper.NetworkAddressNew.AsIPAddress.IPToUInt(), MessageType.Set, HWInfo, 100, SMSInterfaceUtils.InterfaceID.ifcUndefined);
+            BatchHelper.AddUATToBatch(HWInfo.BusNr, 0x00, 60000, 0x1, ges.SubnetNew.IPToUInt(), MessageType.Set, HWInfo, 100, SMSInterfaceUtils.InterfaceID.ifcUndefined);
+            BatchHelper.AddUATToBatch(HWInfo.BusNr, 0x00, 60000, 0x2, ges.GatewayNew.IPToUInt(), MessageType.Set, HWInfo, 100, SMSInterfaceUtils.InterfaceID.ifcUndefined);
 
             // All three network parameters are optional, so a hub that stops answering after
             // applying a new address does not fail the batch.

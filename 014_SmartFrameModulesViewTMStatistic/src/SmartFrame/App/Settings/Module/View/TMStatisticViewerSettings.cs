@@ -141,7 +141,7 @@ namespace SmartFrame.App.Settings.Module.View
         }
 
        
-        [HMIProperty(BrowsableMode.Default, typeof(TMStatisticViewerSettings), ExportCategory, 
+        [HMIProperty(BrowsableMode.Always, typeof(TMStatisticViewerSettings), ExportCategory, 
             "SplitFileForBusNo", "SplitFileForBusNo",
             TypeConverter = typeof(LocalizedBooleanYesNoConverter))]
         public bool SplitFileForBusNo
@@ -150,7 +150,7 @@ namespace SmartFrame.App.Settings.Module.View
             set { SetValue(value, "SplitFileForBusNo"); }
         }
 
-        [HMIProperty(BrowsableMode.Default, typeof(TMStatisticViewerSettings), ExportCategory,
+        [HMIProperty(BrowsableMode.Always, typeof(TMStatisticViewerSettings), ExportCategory,
             "SplitFileForDeviceID", "SplitFileForDeviceID",
             TypeConverter = typeof(LocalizedBooleanYesNoConverter))]
         public bool SplitFileForDeviceID
@@ -159,7 +159,7 @@ namespace SmartFrame.App.Settings.Module.View
             set { SetValue(value, "SplitFileForDeviceID"); }
         }
 
-        [HMIProperty(BrowsableMode.Default, typeof(TMStatisticViewerSettings), ClearDataCategory,
+        [HMIProperty(BrowsableMode.Always, typeof(TMStatisticViewerSettings), ClearDataCategory,
             "ClearDataEveryReplay", "ClearDataEveryReplay",
             TypeConverter = typeof(LocalizedBooleanYesNoConverter))]
         public bool ClearDataEveryReplay

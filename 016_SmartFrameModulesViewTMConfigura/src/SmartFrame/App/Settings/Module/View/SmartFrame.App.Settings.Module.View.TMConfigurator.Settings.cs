@@ -142,9 +142,6 @@ namespace SmartFrame.App.Settings.Module.View
             Gen2,
             Gen15HO,
             V4orAbove,
-            TrackingGenerationMTA1 = V4orAbove,
-            // Name the alignment page uses for the first generation only.
-            OnlyFirstGen = Gen1
         }
 
         #endregion Misc Settings
@@ -717,7 +714,7 @@ namespace SmartFrame.App.Settings.Module.View
             }
             catch (Exception exception)
             {
-                ErrorManager.Instance.HandleException(exception, SwitchLevel.ReportToUser, false);
+                ErrorManager.Instance.HandleException(exception, SwitchLevel.Error, false);
             }
         }
 
@@ -745,7 +742,7 @@ namespace SmartFrame.App.Settings.Module.View
             }
             catch (Exception exception)
             {
-                ErrorManager.Instance.HandleException(exception, SwitchLevel.ReportToUser, false);
+                ErrorManager.Instance.HandleException(exception, SwitchLevel.Error, false);
             }
         }
 
@@ -1159,9 +1156,6 @@ namespace SmartFrame.App.Settings.Module.View
             Meter,
             Foot,
             Yard,
-            Metre = Meter,
-            Feet = Foot,
-            Yards = Yard,
             // The global unit of the program (TMEM configurator, part 009).
             Default = 3
         }

@@ -11,9 +11,6 @@ namespace SmartFrame.App.Settings.Module.View
         Full = 3,
         ISOSNR = 4,
         // Names the rest of the tree uses.
-        Calibration = Alignment,
-        Statistics = Statistic,
-        FullConfiguration = Full,
         Systemtest = 5,
         TOC,
         PositionDeterminationStatistic,

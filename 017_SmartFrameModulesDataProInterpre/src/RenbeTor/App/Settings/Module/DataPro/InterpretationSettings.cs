@@ -47,7 +47,7 @@ namespace SmartFrame.App.Settings.Module.DataPro
             triggerFrameBySensorsList = new List<int>();
             SetDLLInfo();
             ParseTriggerFrameBySensors(TriggerFrameBySensors);
-            DataProcessingTrigger = UpdateViewBy.DEFAULT;
+            DataProcessingTrigger = UpdateViewBy.NewDataEvent;
             // The event belongs to the CustomCollectionEditor type, not to an instance, so it
             // holds this object until disposeSettings unsubscribes.
             CustomCollectionEditor.AcceptedWithChangedValues += CustomCollectionEditor_AcceptedWithChangedValues;
@@ -89,7 +89,7 @@ namespace SmartFrame.App.Settings.Module.DataPro
         /// </summary>
         public event EventHandler TriggerSensorChangedEvent;
 
-        [HMIProperty(BrowsableMode.Visible, typeof(InterpretationSettings),
+        [HMIProperty(BrowsableMode.Always, typeof(InterpretationSettings),
             TargetListCompletenessCheckCategory, "PlayBeep", "PlayBeep",
             NotAllowedUserLevels = new SFUserLevel[]{SFUserLevel.Calibration})]
         public PlayBeepOptions PlayBeep
@@ -129,11 +129,10 @@ namespace SmartFrame.App.Settings.Module.DataPro
         [TypeConverter(typeof(ResourceEnumConverter))]
         public enum PlayBeepOptions
         { 
-            Off, IntSpeaker, ExtSpeaker,
-            Disabled = Off
+            Off, IntSpeaker, ExtSpeaker
         }
 
-        [HMIProperty(BrowsableMode.Visible, typeof(InterpretationSettings),
+        [HMIProperty(BrowsableMode.Always, typeof(InterpretationSettings),
             TargetListCompletenessCheckCategory, "WriteToLogFile","WriteToLogFile",
             NotAllowedUserLevels = new SFUserLevel[]{SFUserLevel.Calibration})]
         public bool WriteToLogFile
@@ -148,7 +147,7 @@ namespace SmartFrame.App.Settings.Module.DataPro
             }
         }
 
-        [HMIProperty(BrowsableMode.Visible, typeof(InterpretationSettings),
+        [HMIProperty(BrowsableMode.Always, typeof(InterpretationSettings),
             TargetListCompletenessCheckCategory, "CheckForIncompleteTargets","CheckForIncompleteTargets",
             NotAllowedUserLevels = new SFUserLevel[]{SFUserLevel.Calibration})]
         public bool CheckForIncompleteTargets
@@ -163,7 +162,7 @@ namespace SmartFrame.App.Settings.Module.DataPro
             }
         }
 
-        [HMIProperty(BrowsableMode.Visible, typeof(InterpretationSettings),
+        [HMIProperty(BrowsableMode.Always, typeof(InterpretationSettings),
             TargetListCompletenessCheckCategory, "IgnoreTransmissionGaps", "IgnoreTransmissionGaps",
             NotAllowedUserLevels = new SFUserLevel[]{SFUserLevel.Calibration})]
         public bool IgnoreTransmissionGaps
@@ -178,7 +177,7 @@ namespace SmartFrame.App.Settings.Module.DataPro
             }
         }
 
-        [HMIProperty(BrowsableMode.Visible, typeof(InterpretationSettings),
+        [HMIProperty(BrowsableMode.Always, typeof(InterpretationSettings),
            TargetListCompletenessCheckCategory, "DontIgnoreTransmissionGaps", "DontIgnoreTransmissionGaps",
            NotAllowedUserLevels = new SFUserLevel[] { SFUserLevel.Calibration })]
         [Description("Used when general Flag IgnoreTrasmissionGaps set. This list contains AliasNames of channels/sensors which must be checked for continuity.\nEach target of this sensors must be complete to be recognized.")]
@@ -242,7 +241,7 @@ namespace SmartFrame.App.Settings.Module.DataPro
             }
         }
 
-        [HMIProperty(BrowsableMode.Visible, typeof(InterpretationSettings),
+        [HMIProperty(BrowsableMode.Always, typeof(InterpretationSettings),
             WorkparsetsCategory, "WorkparsetIdentifier_Special", "WorkparsetIdentifier_Special", NotAllowedAppTypes = new SFAppType[] { SFAppType.viewer, SFAppType.installedClient, SFAppType.internalClient })]
         public string WorkparsetIdentifier_Special
         {
@@ -268,7 +267,7 @@ namespace SmartFrame.App.Settings.Module.DataPro
             }
         }
 
-        [HMIProperty(BrowsableMode.Visible, typeof(InterpretationSettings),
+        [HMIProperty(BrowsableMode.Always, typeof(InterpretationSettings),
             WorkparsetsCategory, "UseAllWpsID_Special", "UseAllWpsID_Special", NotAllowedAppTypes = new SFAppType[] { SFAppType.viewer, SFAppType.installedClient, SFAppType.internalClient })]
         public string UseAllWpsID_Special
         {
@@ -335,7 +334,7 @@ namespace SmartFrame.App.Settings.Module.DataPro
             return true;
         }
 
-        [HMIProperty(BrowsableMode.Visible, typeof(InterpretationSettings),
+        [HMIProperty(BrowsableMode.Always, typeof(InterpretationSettings),
             CalibrationCategory, "CalibrationModeOn", "CalibrationModeOn", 
             TypeConverter = typeof(LocalizedBooleanYesNoConverter), NotAllowedAppTypes = new SFAppType[] { SFAppType.viewer, SFAppType.installedClient, SFAppType.internalClient })]
         public bool CalibrationModeOn
@@ -399,7 +398,7 @@ namespace SmartFrame.App.Settings.Module.DataPro
             }
         }
 
-        [HMIProperty(BrowsableMode.Visible, typeof(InterpretationSettings),
+        [HMIProperty(BrowsableMode.Always, typeof(InterpretationSettings),
             CANspecificationFileCategory, "CANSpecificationFile", "CANSpecificationFile",
             Editor = typeof(CSDFileEditor))]
         public string CANSpecificationFile
@@ -417,7 +416,7 @@ namespace SmartFrame.App.Settings.Module.DataPro
             }
         }
 
-        [HMIProperty(BrowsableMode.Visible, typeof(InterpretationSettings),
+        [HMIProperty(BrowsableMode.Always, typeof(InterpretationSettings),
             CANspecificationFileCategory, "RelativeCSDPath", "RelativeCSDPath",
             TypeConverter = typeof(LocalizedBooleanYesNoConverter))]
         public bool RelativeCSDPath
@@ -457,7 +456,7 @@ namespace SmartFrame.App.Settings.Module.DataPro
         }
 
 
-        [HMIProperty(BrowsableMode.Visible, typeof(InterpretationSettings),
+        [HMIProperty(BrowsableMode.Always, typeof(InterpretationSettings),
             FrameDeterminationCategory, "TriggerFrameBySensors", "TriggerFrameBySensors",
             Editor = typeof(TriggerFrameBySensorsUITypeEditor), NotAllowedUserLevels = new SFUserLevel[] { SFUserLevel.Calibration })]
         public string TriggerFrameBySensors
@@ -525,7 +524,7 @@ namespace SmartFrame.App.Settings.Module.DataPro
         /// </summary>
         public List<string> SensorList { get; set; }
 
-        [HMIProperty(BrowsableMode.Visible, typeof(InterpretationSettings),
+        [HMIProperty(BrowsableMode.Always, typeof(InterpretationSettings),
             FrameDeterminationCategory, "TriggerDelay", "TriggerDelay",
             NotAllowedAppTypes = new SFAppType[] { SFAppType.viewer, SFAppType.installedClient, SFAppType.internalClient })]
         [Description("Hold Cycles")]
@@ -576,7 +575,7 @@ namespace SmartFrame.App.Settings.Module.DataPro
             set { SetValue(value, "WriteTargetsToLogFileString"); }
         }
 
-        [HMIProperty(BrowsableMode.Visible, typeof(InterpretationSettings),
+        [HMIProperty(BrowsableMode.Always, typeof(InterpretationSettings),
             GenericSensorSettingsCategory, "GenericSensorSettingsList", "GenericSensorSettingsList",
             Editor = typeof(GenericSensorSettingsCollectionEditor),
             NotAllowedAppTypes = new SFAppType[] { SFAppType.internalClient, SFAppType.viewer, 
@@ -608,7 +607,7 @@ namespace SmartFrame.App.Settings.Module.DataPro
             }
         }
 
-        [HMIProperty(BrowsableMode.Visible, typeof(InterpretationSettings),
+        [HMIProperty(BrowsableMode.Always, typeof(InterpretationSettings),
             GenericSensorSettingsCategory, "EnableGenericSensorSettingsList", "EnableGenericSensorSettingsList",
             NotAllowedAppTypes = new SFAppType[] { SFAppType.internalClient, SFAppType.viewer,
                 SFAppType.simulink, SFAppType.oneLineCom, SFAppType.oneLineCom, SFAppType.mda })]
@@ -618,7 +617,7 @@ namespace SmartFrame.App.Settings.Module.DataPro
             set { SetValue(value, "EnableGenericSensorSettingsList", "GenericSensorSettingsList"); }
         }
 
-        [HMIProperty(BrowsableMode.Visible, typeof(InterpretationSettings),
+        [HMIProperty(BrowsableMode.Always, typeof(InterpretationSettings),
             GenericSensorSettingsCategory, "EnableAutomaticGenericSensorSettingsManipulationAtInit", "EnableAutomaticGenericSensorSettingsManipulationAtInit")]
         public bool EnableAutomaticGenericSensorSettingsManipulationAtInit
         {
@@ -664,10 +663,10 @@ namespace SmartFrame.App.Settings.Module.DataPro
         // more entries to the stored list.
         protected override void SetInterfaceInfoList()
         {
-            ((List<DataInterfaceInfo>)settingsList["InterfaceInfoList"]).Add(new DataInterfaceInfo(DataInterfaceInfo.InterfaceType.canData));
-            ((List<DataInterfaceInfo>)settingsList["InterfaceInfoList"]).Add(new DataInterfaceInfo(DataInterfaceInfo.InterfaceType.data));
-            ((List<DataInterfaceInfo>)settingsList["InterfaceInfoList"]).Add(new DataInterfaceInfo(DataInterfaceInfo.InterfaceType.data));
-            ((List<DataInterfaceInfo>)settingsList["InterfaceInfoList"]).Add(new DataInterfaceInfo(DataInterfaceInfo.InterfaceType.data));
+            ((List<DataInterfaceInfo>)settingsList["InterfaceInfoList"]).Add(new DataInterfaceInfo(DataInterfaceInfo.InterfaceType.Input));
+            ((List<DataInterfaceInfo>)settingsList["InterfaceInfoList"]).Add(new DataInterfaceInfo(DataInterfaceInfo.InterfaceType.Output));
+            ((List<DataInterfaceInfo>)settingsList["InterfaceInfoList"]).Add(new DataInterfaceInfo(DataInterfaceInfo.InterfaceType.Output));
+            ((List<DataInterfaceInfo>)settingsList["InterfaceInfoList"]).Add(new DataInterfaceInfo(DataInterfaceInfo.InterfaceType.Output));
         }
     }
 

@@ -181,7 +181,7 @@ namespace SmartFrame.App.Settings.Module.DataPro
         /// <summary>
         /// Whether to ignore inactive Buses
         /// </summary>
-        [HMIProperty(BrowsableMode.BrowsableClass, typeof(CommanderSettings),
+        [HMIProperty(BrowsableMode.Always, typeof(CommanderSettings),
             catConfiguration, "IgnoreInactiveBus", "IgnoreInactiveBus",
             NotAllowedUserLevels = new SFUserLevel[] { SFUserLevel.Service })]
         [LocalizableDisplayName("IgnoreInactiveBus", typeof(CommanderSettings))]
@@ -195,7 +195,7 @@ namespace SmartFrame.App.Settings.Module.DataPro
         /// <summary>
         /// Write commands as they are sent by SMSCommand? default: false
         /// </summary>
-        [SFPropertyAccessControl(NotAllowedUserLevels = new[] { SFUserLevel.Expert, SFUserLevel.Developer, SFUserLevel.EOL, SFUserLevel.Service })]
+        [SFPropertyAccessControl(NotAllowedUserLevels = new[] { SFUserLevel.ExpertUser, SFUserLevel.Developer, SFUserLevel.EOL, SFUserLevel.Service })]
         [Browsable(true)]
         [Category(catLogging)]
         public bool LogCmdSend
@@ -209,7 +209,7 @@ namespace SmartFrame.App.Settings.Module.DataPro
         /// <summary>
         /// Whether to log command read into log file
         /// </summary>
-        [SFPropertyAccessControl(NotAllowedUserLevels = new[] { SFUserLevel.Expert, SFUserLevel.Developer, SFUserLevel.EOL, SFUserLevel.Service })]
+        [SFPropertyAccessControl(NotAllowedUserLevels = new[] { SFUserLevel.ExpertUser, SFUserLevel.Developer, SFUserLevel.EOL, SFUserLevel.Service })]
         [Browsable(true)]
         [Category(catLogging)]
         public bool LogCmdRead
@@ -221,7 +221,7 @@ namespace SmartFrame.App.Settings.Module.DataPro
         /// <summary>
         /// Whether to write responded values into commander formatted log
         /// </summary>
-        [SFPropertyAccessControl(NotAllowedUserLevels = new[] { SFUserLevel.Expert, SFUserLevel.Developer, SFUserLevel.EOL, SFUserLevel.Service })]
+        [SFPropertyAccessControl(NotAllowedUserLevels = new[] { SFUserLevel.ExpertUser, SFUserLevel.Developer, SFUserLevel.EOL, SFUserLevel.Service })]
         [Browsable(true)]
         [Category(catLogging)]
         public bool LogCmdAdd

@@ -270,7 +270,7 @@ namespace SmartFrame.App.Settings.Module.DataPro
                 return "Invalid or Unkown Sequence)";
             }
             //Sequences don't have a value - so no need to handle this
-            return LogStringBuilder(refSeq.Target.CANNumber, refSeq.Target.DeviceNumber, refSeq.RWMode.RWFixed, refSeq.RWMode.ParReadWrite ?? ReadWriteModes.Read).ToString();
+            return LogStringBuilder(refSeq.Target.CANNumber, refSeq.Target.DeviceNumber, refSeq.RWMode.RWFixed, refSeq.RWMode.ParReadWrite ?? ReadWriteModes.ReadOnly).ToString();
         }
 
         private StringBuilder LogStringBuilder(string can, string dev, bool rwFixed, ReadWriteModes rw) 
@@ -337,12 +337,12 @@ namespace SmartFrame.App.Settings.Module.DataPro
             // New sequences default to the dynamic placeholders and to a non-fixed Read mode, so
             // they take over the caller's target when run.
             Target = new SMSCommandTarget("$CAN", "$SENSORID");
-            RWMode = new SMSRWModeForCommander(false, ReadWriteModes.Read);
+            RWMode = new SMSRWModeForCommander(false, ReadWriteModes.ReadOnly);
         }
         public SMSCommandSequence(string name):base(name)
         {
             Target = new SMSCommandTarget("$CAN", "$SENSORID");
-            RWMode = new SMSRWModeForCommander(false, ReadWriteModes.Read);
+            RWMode = new SMSRWModeForCommander(false, ReadWriteModes.ReadOnly);
         }
 
         /// <summary>

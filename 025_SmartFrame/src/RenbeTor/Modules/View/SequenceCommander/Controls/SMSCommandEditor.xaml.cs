@@ -27,13 +27,13 @@ namespace SmartFrame.Modules.View.SequenceCommander.Controls
         /// Value as its selected value. The display name keyed i32 maps to FLOAT32_TC.
         /// </summary>
         public static Dictionary<string, DataTypes> TypeSelection = new Dictionary<string, DataTypes>() {
-            { SMSCommand.Properties.Resources.enum_DataTypes_i32, DataTypes.FLOAT32_TC },
-            { SMSCommand.Properties.Resources.enum_DataTypes_f32, DataTypes.FLOAT32_IEEE },
-            { SMSCommand.Properties.Resources.enum_DataTypes_u32, DataTypes.UINT32 },
-            { SMSCommand.Properties.Resources.enum_DataTypes_i8, DataTypes.INT8 },
-            { SMSCommand.Properties.Resources.enum_DataTypes_u8, DataTypes.UINT8 },
-            { SMSCommand.Properties.Resources.enum_DataTypes_i16, DataTypes.INT16 },
-            { SMSCommand.Properties.Resources.enum_DataTypes_u16, DataTypes.UINT16 }
+            { SMSCommand.Properties.Resources.enum_DataTypes_i32, DataTypes.Int },
+            { SMSCommand.Properties.Resources.enum_DataTypes_f32, DataTypes.IEEE754Float },
+            { SMSCommand.Properties.Resources.enum_DataTypes_u32, DataTypes.uint32 },
+            { SMSCommand.Properties.Resources.enum_DataTypes_i8, DataTypes.int8 },
+            { SMSCommand.Properties.Resources.enum_DataTypes_u8, DataTypes.uint8 },
+            { SMSCommand.Properties.Resources.enum_DataTypes_i16, DataTypes.int16 },
+            { SMSCommand.Properties.Resources.enum_DataTypes_u16, DataTypes.uint16 }
         };
 
         private IBaseViewCommanderWPF MasterDialog;
@@ -214,16 +214,16 @@ namespace SmartFrame.Modules.View.SequenceCommander.Controls
                 return;
             switch (Instance.Command.ParReadWrite)
             {
-                case ReadWriteModes.ALWAYS:
+                case ReadWriteModes.ReadOnly:
                     // The toggle tag names are shifted against the modes: ALWAYS shows "Off", AUTO
                     // shows "On" and NEVER shows "Auto". RWModeOfTag reverses this mapping, so the
                     // two must change together.
                     RWType.Tag = "Off";  // Inverted type as true otherwise ...
                     break;
-                case ReadWriteModes.AUTO:
+                case ReadWriteModes.Write:
                     RWType.Tag = "On";  // Automatic is on for read
                     break;
-                case ReadWriteModes.NEVER:
+                case ReadWriteModes.WriteRead:
                     RWType.Tag = "Auto";
                     break;
             }
@@ -232,12 +232,12 @@ namespace SmartFrame.Modules.View.SequenceCommander.Controls
         private static ReadWriteModes RWModeOfTag(string tag) {
             switch (tag) {
                 case "Off":
-                    return ReadWriteModes.ALWAYS;
+                    return ReadWriteModes.ReadOnly;
                 case "On":
-                    return ReadWriteModes.AUTO;
+                    return ReadWriteModes.Write;
                 // Any unknown or null tag, including "Auto", maps to NEVER.
                 default:
-                    return ReadWriteModes.NEVER;
+                    return ReadWriteModes.WriteRead;
             }
         }
 
@@ -264,7 +264,7 @@ namespace SmartFrame.Modules.View.SequenceCommander.Controls
                 if (Instance.Command.CmdType < -1)
                 {
                     Instance.Command.ValueFixed = true;
-                    Instance.Command.ParReadWrite = ReadWriteModes.AUTO;
+                    Instance.Command.ParReadWrite = ReadWriteModes.Write;
                 }
                 switch(Instance.Command.CmdType) {
                     // Free data rows hold 8 bytes each. An empty length starts one row, and fdGrid
@@ -355,7 +355,7 @@ namespace SmartFrame.Modules.View.SequenceCommander.Controls
                         currentCANList.Add(Convert.ToInt32(val));
                 }
                 currentCANList.Add(555);
-                cans = SmartFrame.Generic.Filter.MergeLists(cans, new Tuple<ListType, List<int>>(ListType.USE, currentCANList));
+                cans = SmartFrame.Generic.Filter.MergeLists(cans, new Tuple<ListType, List<int>>(ListType.WhiteList, currentCANList));
                 if (Generic.Filter.IsNoMatch(cans)) {
                     bldr.AppendLine(string.Format(Properties.Resources.wrnCHNotAccessible, cmd.CANNumber));
                 }
@@ -371,7 +371,7 @@ namespace SmartFrame.Modules.View.SequenceCommander.Controls
             // For every type except the two free ones, UINT32 and FLOAT32_TC values must fit 32
             // bits.
             if(-2 < cmd.CmdType) {
-                if(cmd.Format == DataTypes.UINT32 || cmd.Format == DataTypes.FLOAT32_TC) {
+                if(cmd.Format == DataTypes.uint32 || cmd.Format == DataTypes.Int) {
                     try {
                         SMSCommand.CommandUtil.ParseToXBitValue(cmd.ParValue, out int val, 32, "ParValue");
                     } catch(Exception e) {

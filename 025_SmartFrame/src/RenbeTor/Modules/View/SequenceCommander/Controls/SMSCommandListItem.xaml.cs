@@ -147,18 +147,18 @@ namespace SmartFrame.Modules.View.SequenceCommander.Controls
                 }
                 switch (Instance.Command.Format)
                 {
-                    case DataTypes.S8: return "i8";
-                    case DataTypes.S16: return "i16";
-                    case DataTypes.S32: return "i32";
-                    case DataTypes.U8: return "u8";
-                    case DataTypes.U16: return "u16";
-                    case DataTypes.U32: return "u32";
-                    case DataTypes.S64: return "i64";
-                    case DataTypes.U64: return "u64";
+                    case DataTypes.int8: return "i8";
+                    case DataTypes.int16: return "i16";
+                    case DataTypes.int32: return "i32";
+                    case DataTypes.uint8: return "u8";
+                    case DataTypes.uint16: return "u16";
+                    case DataTypes.uint32: return "u32";
+                    case DataTypes.int64: return "i64";
+                    case DataTypes.uint64: return "u64";
                     // F32 and FL share the label "f32". Formats not listed give an empty label.
-                    case DataTypes.F32:
-                    case DataTypes.FL: return "f32";
-                    case DataTypes.D64: return "f64";
+                    case DataTypes.f32:
+                    case DataTypes.VirtualFloat: return "f32";
+                    case DataTypes.f64: return "f64";
                     default: return string.Empty;
                 }
             }
@@ -579,8 +579,8 @@ namespace SmartFrame.Modules.View.SequenceCommander.Controls
             {
                 switch (ExecutionStatus)
                 {
-                    case ResultStatus.Success: return true;
-                    case ResultStatus.Failure:
+                    case ResultStatus.Succeeded: return true;
+                    case ResultStatus.Failed:
                     case ResultStatus.TimeOut: return false;
                     default: return null;
                 }
@@ -589,7 +589,7 @@ namespace SmartFrame.Modules.View.SequenceCommander.Controls
 
         public bool HasBeenSent
         {
-            get { return ExecutionStatus == ResultStatus.Sent; }
+            get { return ExecutionStatus == ResultStatus.Sending; }
         }
 
         public void SetStatus(ExecResult result = null)
@@ -630,9 +630,9 @@ namespace SmartFrame.Modules.View.SequenceCommander.Controls
             {
                 // Statuses not listed keep the previous background.
                 case ResultStatus.Idle: Status.Background = Brushes.Transparent; break;
-                case ResultStatus.Sent: Status.Background = Brushes.DodgerBlue; break;
-                case ResultStatus.Success: Status.Background = Brushes.LimeGreen; break;
-                case ResultStatus.Failure: Status.Background = Brushes.Orange; break;
+                case ResultStatus.Sending: Status.Background = Brushes.DodgerBlue; break;
+                case ResultStatus.Succeeded: Status.Background = Brushes.LimeGreen; break;
+                case ResultStatus.Failed: Status.Background = Brushes.Orange; break;
                 case ResultStatus.TimeOut: Status.Background = Brushes.Red; break;
                 case ResultStatus.MethodExit: Status.Background = Brushes.Pink; break;
             }
@@ -718,7 +718,7 @@ namespace SmartFrame.Modules.View.SequenceCommander.Controls
 
             // ?? binds tighter than ?:, so Auto is only the fallback when the sequence's mode is
             // unset. A command's mode is used as it is.
-            var ct = ValidCommand ? Instance.Command.ParReadWrite : ((SMSSequenceItem)Instance.Sequence).RWMode.ParReadWrite ?? ReadWriteModes.Auto;
+            var ct = ValidCommand ? Instance.Command.ParReadWrite : ((SMSSequenceItem)Instance.Sequence).RWMode.ParReadWrite ?? ReadWriteModes.undefined;
 
 
             if (ValidCommand ? Instance.Command.RWFixed : ((SMSSequenceItem)Instance.Sequence).RWMode.RWFixed)
@@ -748,9 +748,9 @@ namespace SmartFrame.Modules.View.SequenceCommander.Controls
             // A mode outside these three leaves the previous Tag.
             switch (ct)
             {
-                case ReadWriteModes.Off: RWType.Tag = "Off"; break;
+                case ReadWriteModes.ReadOnly: RWType.Tag = "Off"; break;
                 case ReadWriteModes.Write: RWType.Tag = "On"; break;
-                case ReadWriteModes.Auto: RWType.Tag = "Auto"; break;
+                case ReadWriteModes.undefined: RWType.Tag = "Auto"; break;
             }
 
             NotifyPropertyChanged("ValueFixed");                                                    // Fallbacks für die Read-Enforcement durch UpdateRW
@@ -773,10 +773,10 @@ namespace SmartFrame.Modules.View.SequenceCommander.Controls
             {
                 switch (btn.Tag as string)
                 {
-                    case "Off": Instance.Item.RWMode.ParReadWrite = ReadWriteModes.Off; break;
+                    case "Off": Instance.Item.RWMode.ParReadWrite = ReadWriteModes.ReadOnly; break;
                     case "On": Instance.Item.RWMode.ParReadWrite = ReadWriteModes.Write; break;
                     // "On" means Write. Any other Tag, including null, is stored as Auto.
-                    default: Instance.Item.RWMode.ParReadWrite = ReadWriteModes.Auto; break;
+                    default: Instance.Item.RWMode.ParReadWrite = ReadWriteModes.undefined; break;
                 }
             }
             catch { }

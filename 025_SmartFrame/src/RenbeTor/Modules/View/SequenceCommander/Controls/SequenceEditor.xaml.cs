@@ -251,7 +251,7 @@ namespace SmartFrame.Modules.View.SequenceCommander.Controls
                     {
                         // Before a send, every item's status is reset to PENDING so that old
                         // results are not shown.
-                        var statusReset = new DataPro_Commander.ExecResult() { Status = DataPro_Commander.ResultStatus.PENDING };
+                        var statusReset = new DataPro_Commander.ExecResult() { Status = DataPro_Commander.ResultStatus.Sending };
                         foreach (var item in ListOfItemsView.Items)
                         {
                             var vItem = item as SMSCommandListItem;
@@ -321,15 +321,15 @@ namespace SmartFrame.Modules.View.SequenceCommander.Controls
             // mapping.
             if (Instance == null)
                 return;
-            switch(((SMSSequenceItem)Instance.Sequence).RWMode.ParReadWrite ?? ReadWriteModes.None)
+            switch(((SMSSequenceItem)Instance.Sequence).RWMode.ParReadWrite ?? ReadWriteModes.undefined)
             {
-                case ReadWriteModes.Check:
+                case ReadWriteModes.ReadOnly:
                     RWType.Tag = "Off";
                     break;
-                case ReadWriteModes.ReadWrite:
+                case ReadWriteModes.WriteRead:
                     RWType.Tag = "On";
                     break;
-                case ReadWriteModes.None:
+                case ReadWriteModes.undefined:
                     RWType.Tag = "Auto";
                     break;
             }
@@ -347,14 +347,14 @@ namespace SmartFrame.Modules.View.SequenceCommander.Controls
                     switch (RWType.Tag as string)
                     {
                         case "Off":
-                            ((SMSSequenceItem)Instance.Sequence).RWMode.ParReadWrite = ReadWriteModes.Check;
+                            ((SMSSequenceItem)Instance.Sequence).RWMode.ParReadWrite = ReadWriteModes.ReadOnly;
                             break;
                         case "On":
-                            ((SMSSequenceItem)Instance.Sequence).RWMode.ParReadWrite = ReadWriteModes.ReadWrite;
+                            ((SMSSequenceItem)Instance.Sequence).RWMode.ParReadWrite = ReadWriteModes.WriteRead;
                             break;
                         case "Auto":
                         default:
-                            ((SMSSequenceItem)Instance.Sequence).RWMode.ParReadWrite = ReadWriteModes.None;
+                            ((SMSSequenceItem)Instance.Sequence).RWMode.ParReadWrite = ReadWriteModes.undefined;
                             break;
                     }
                 }
@@ -554,14 +554,14 @@ namespace SmartFrame.Modules.View.SequenceCommander.Controls
                 return false;
             switch ((UATFormatVersions)refCmd.CmdType)
             {
-                case UATFormatVersions.V3:
+                case UATFormatVersions.UATv3:
                     return ((refCmd.UATv3Index5 == cmd.UATv3Index5) && (refCmd.UATv3Index6 == cmd.UATv3Index6) && (refCmd.UATv3Index7 == cmd.UATv3Index7) && (refCmd.UATv3Index8 == cmd.UATv3Index8) &&
                             (refCmd.UATv2Index3 == cmd.UATv2Index3) && (refCmd.UATv2Index4 == cmd.UATv2Index4) &&
                             (refCmd.UATv2Index1 == cmd.UATv2Index1) && (refCmd.UATv2Index2 == cmd.UATv2Index2));
-                case UATFormatVersions.V2tm:
+                case UATFormatVersions.UATv4:
                     return ((refCmd.UATv2Index3 == cmd.UATv2Index3) && (refCmd.UATv2Index4 == cmd.UATv2Index4) &&
                             (refCmd.UATv2Index1 == cmd.UATv2Index1) && (refCmd.UATv2Index2 == cmd.UATv2Index2));
-                case UATFormatVersions.V2t:
+                case UATFormatVersions.UATv2:
                     return ((refCmd.UATv2Index1 == cmd.UATv2Index1) && (refCmd.UATv2Index2 == cmd.UATv2Index2));
                 default:
                     return false;
@@ -653,7 +653,7 @@ namespace SmartFrame.Modules.View.SequenceCommander.Controls
         {
             // Only ResultCenter results are handled, and only when Item2 is not a list.
             if (tpl == null || 
-                tpl.Item1 != SMSCommandSequenceOp.ResultCenter || 
+                tpl.Item1 != SMSCommandSequenceOp.SendNamedSequence || 
                 tpl.Item2 is List<object>)
                 return;
             var res = tpl.Item3;
@@ -663,8 +663,8 @@ namespace SmartFrame.Modules.View.SequenceCommander.Controls
             // error on failure.
             if (lst == null || !lst.Any())
             {
-                setAllToStatus(res.Item1 ? DataPro_Commander.ResultStatus.OK : DataPro_Commander.ResultStatus.ERROR,
-                               DataPro_Commander.ResultStatus.PENDING);
+                setAllToStatus(res.Item1 ? DataPro_Commander.ResultStatus.Succeeded : DataPro_Commander.ResultStatus.Failed,
+                               DataPro_Commander.ResultStatus.Sending);
                 var txt = res.Item2 as String;
                 if (res.Item1)
                 {

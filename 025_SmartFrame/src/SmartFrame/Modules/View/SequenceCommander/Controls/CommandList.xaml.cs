@@ -441,7 +441,7 @@ namespace SmartFrame.Modules.View.SequenceCommander.Controls {
                         content += String.Format(Properties.Resources.err_CommandList_Dim1, MaxNumOfElementsDim1);
                     }
 
-                    SmartFrame.App.Manager.LogFileManager.Log(content, SmartFrame.App.Manager.SwitchLevel.warning);
+                    SmartFrame.App.Manager.LogFileManager.Log(content, SmartFrame.App.Manager.SwitchLevel.Warning);
                 }
 
 
@@ -716,7 +716,7 @@ namespace SmartFrame.Modules.View.SequenceCommander.Controls {
                     // Only acts on the send request from this control's own SendItem.
                     if (object.Equals(sender, this.SendItem) && MasterDialog != null && MasterDialog.Master != null) {
                         ExecResult result = new ExecResult();
-                        result.Status = ResultStatus.indetermined;
+                        result.Status = ResultStatus.Sending;
 
                         IList<SMSCommandListItem> items = this.TreeOfCommandsView.GetSelectedItems<SMSCommandListItem>();
                         // Selected favourites are merged with the tree selection; commands already
@@ -1103,7 +1103,7 @@ namespace SmartFrame.Modules.View.SequenceCommander.Controls {
         /// <param name="commandsToSend">List of commands to be sent/executed, most probably commands in sections</param>
         private void SendSelectedCommandList(IList<SMSCommandListItem> commandsToSend) {
             ExecResult result = new ExecResult();
-            result.Status = ResultStatus.indetermined;
+            result.Status = ResultStatus.Sending;
 
             List<object> selectedCommands = new List<object>();
             foreach (SMSCommandListItem lI in commandsToSend) {
@@ -1144,7 +1144,7 @@ namespace SmartFrame.Modules.View.SequenceCommander.Controls {
         private void SendSelectedCommand(SMSCommandListItem item) {
             if (item != null && item.ValidCommand) {
                 ExecResult result = new ExecResult();
-                result.Status = ResultStatus.indetermined;
+                result.Status = ResultStatus.Sending;
                 item.SetStatus(result);
 
                 foreach (FavoritesListItem fav in ListOfFavorites) {
@@ -1174,11 +1174,11 @@ namespace SmartFrame.Modules.View.SequenceCommander.Controls {
             Boolean section = false;
 
             switch (tpl.Item1) {
-                case SMSCommandSequenceOp.cso_LIST:
+                case SMSCommandSequenceOp.SendNamedSequence:
                     section = true;
                     break;
 
-                case SMSCommandSequenceOp.cso_COMMAND:
+                case SMSCommandSequenceOp.SendNamedCommand:
                     // A single command result must carry a list payload; anything else is ignored.
                     if (!(tpl.Item2 is List<object>)) {
                         return;
@@ -1196,7 +1196,7 @@ namespace SmartFrame.Modules.View.SequenceCommander.Controls {
             // Item1 true means error with a warning.
             if (nResults == null || !nResults.Any()) {
                 // this should NOT happen !
-                setAllToStatus(result.Item1 ? ResultStatus.error : ResultStatus.fail, ResultStatus.indetermined);
+                setAllToStatus(result.Item1 ? ResultStatus.Warning : ResultStatus.Failed, ResultStatus.Sending);
                 string msg = result.Item2 as String;
                 if (result.Item1) {
                     MasterDialog?.Warning(msg);

@@ -32,7 +32,7 @@ namespace SmartFrame.Modules.View.SequenceCommander.Controls
                instance.Item = new SMSSequenceItem
             {
                Target = new SMSCommandTarget("$CAN", "$SENSORID"),
-               RWMode = new SMSRWModeForCommander(false, ReadWriteModes.Read)
+               RWMode = new SMSRWModeForCommander(false, ReadWriteModes.ReadOnly)
             };
             }
 

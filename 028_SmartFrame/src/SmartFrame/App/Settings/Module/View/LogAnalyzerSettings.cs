@@ -213,7 +213,7 @@ namespace SmartFrame.App.Settings.Module.View
         {
             // With the Minimum filter type and INFO level as defaults, the initial filter is built
             // from INFO.
-            get => GetValue(() => SwitchLevel.INFO);
+            get => GetValue(() => SwitchLevel.Info);
             set => SetValue(value);
         }
 

@@ -420,7 +420,7 @@ namespace SmartFrame.Modules.View.LogAnalyzer.Controls
 		{
 			Settings.FilterStart = null;
 			Settings.FilterEnd = null;
-			Settings.FilterLevel = SwitchLevel.Debugging;
+			Settings.FilterLevel = SwitchLevel.Verbose;
 			Settings.FilterType = FilterTypes.Minimum;
 			Settings.FilterRegex = string.Empty;
 			CalcFilters();

@@ -360,7 +360,7 @@ namespace SmartFrame.Modules.View.View.TargetDraw.ISOSNR
                         Brand.Translate(sensorType.ToString()), settings.CommonCellSize, resultList[0].IntermediateResults.Voxels.Length,
                         calculationTime.Elapsed.TotalSeconds.ToString("F2"), noOfCalculatingCores);
                 }
-                LogFileManager.Instance.WriteToLogFile(message, SwitchLevel.ConfigShowFail);
+                LogFileManager.Instance.WriteToLogFile(message, SwitchLevel.Warning);
                 LogFileManager.Instance.WriteAcknowledgeLine(false);
             }
             catch (Exception ex)
@@ -381,11 +381,11 @@ namespace SmartFrame.Modules.View.View.TargetDraw.ISOSNR
 
                     beamList.Clear();
                     GC.Collect(2, GCCollectionMode.Forced);
-                    ErrorManager.Instance.HandleException("The system memory got low during beam calculation. Please try again.", ex, SwitchLevel.ConfigShowFailAcknowledge, true);
+                    ErrorManager.Instance.HandleException("The system memory got low during beam calculation. Please try again.", ex, SwitchLevel.Error, true);
                 }
                 else
                 {
-                    ErrorManager.Instance.HandleException(ex, SwitchLevel.ConfigShowFailAcknowledge);
+                    ErrorManager.Instance.HandleException(ex, SwitchLevel.Error);
                 }
             }
         }
@@ -429,7 +429,7 @@ namespace SmartFrame.Modules.View.View.TargetDraw.ISOSNR
             }
             catch (Exception ex)
             {
-                ErrorManager.Instance.HandleException(ex, SwitchLevel.ConfigShowFailAcknowledge);
+                ErrorManager.Instance.HandleException(ex, SwitchLevel.Error);
             }
         }
 

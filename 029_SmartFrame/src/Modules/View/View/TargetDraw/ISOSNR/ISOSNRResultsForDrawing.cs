@@ -350,7 +350,7 @@ namespace SmartFrame.Modules.View.View.TargetDraw.ISOSNR
             }
             catch (Exception e)
             {
-                ErrorManager.Instance.HandleException(e, SwitchLevel.BlockLocal);
+                ErrorManager.Instance.HandleException(e, SwitchLevel.Warning);
             }
         }
 

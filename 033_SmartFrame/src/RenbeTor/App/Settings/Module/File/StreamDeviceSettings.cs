@@ -27,7 +27,7 @@ namespace SmartFrame.App.Settings.Module.File
     private const string CamModelCategory = "CamModel";
     private const string ResultCategory = "Result";
 
-    [HMIProperty(BrowsableMode.StaticBrowsableReadOnly, typeof (StreamSettings), "CamModel", "CamModel", "CamModel")]
+    [HMIProperty(BrowsableMode.Always, typeof (StreamSettings), "CamModel", "CamModel", "CamModel")]
     [PropertyOrder(11)]
     [RefreshProperties(RefreshProperties.All)]
     public string CamModel
@@ -36,7 +36,7 @@ namespace SmartFrame.App.Settings.Module.File
       set => SetValue((object) value, nameof (CamModel));
     }
 
-    [HMIProperty(BrowsableMode.StaticBrowsableReadOnly, typeof (StreamSettings), "CamModel", "Protocol", "Protocol")]
+    [HMIProperty(BrowsableMode.Always, typeof (StreamSettings), "CamModel", "Protocol", "Protocol")]
     [ReadOnly(true)]
     [PropertyOrder(12)]
     [RefreshProperties(RefreshProperties.All)]
@@ -46,7 +46,7 @@ namespace SmartFrame.App.Settings.Module.File
       set => SetValue((object) value);
     }
 
-    [HMIProperty(BrowsableMode.StaticBrowsableReadOnly, typeof (StreamSettings), "CamModel", "Port", "Port")]
+    [HMIProperty(BrowsableMode.Always, typeof (StreamSettings), "CamModel", "Port", "Port")]
     [RefreshProperties(RefreshProperties.All)]
     [PropertyOrder(13)]
     public ushort Port
@@ -55,7 +55,7 @@ namespace SmartFrame.App.Settings.Module.File
       set => SetValue((object) value);
     }
 
-    [HMIProperty(BrowsableMode.StaticBrowsableReadOnly, typeof (StreamSettings), "CamModel", "Path", "Path")]
+    [HMIProperty(BrowsableMode.Always, typeof (StreamSettings), "CamModel", "Path", "Path")]
     [RefreshProperties(RefreshProperties.All)]
     [PropertyOrder(14)]
     public string Path
@@ -68,7 +68,7 @@ namespace SmartFrame.App.Settings.Module.File
     /// Preview of the connection address built from protocol, port and path. The host is shown as a
     /// placeholder.
     /// </summary>
-    [HMIProperty(BrowsableMode.StaticBrowsableReadOnly, typeof (StreamSettings), "Result", "DisplayConnection", "DisplayConnection")]
+    [HMIProperty(BrowsableMode.Always, typeof (StreamSettings), "Result", "DisplayConnection", "DisplayConnection")]
     [RefreshProperties(RefreshProperties.All)]
     [PropertyOrder(21)]
     public string DisplayConnection

@@ -60,7 +60,7 @@ namespace SmartFrame.App.Settings.Module.File
         public StreamSettings(SerializationInfo info, StreamingContext context) : base(info, context) { }
 
         [PropertyOrder(11),
-            HMIProperty(BrowsableMode.Browsable, typeof(IStreamingConnection), AuthenticationCategory, "Username", "Username"),
+            HMIProperty(BrowsableMode.Always, typeof(IStreamingConnection), AuthenticationCategory, "Username", "Username"),
             RefreshProperties(RefreshProperties.All)]
         public string Username
             {
@@ -75,7 +75,7 @@ namespace SmartFrame.App.Settings.Module.File
         public string UserName { get => Username; }
 
         [PropertyOrder(12),
-            HMIProperty(BrowsableMode.Browsable, typeof(IStreamingConnection), AuthenticationCategory, "Password", "Password"),
+            HMIProperty(BrowsableMode.Always, typeof(IStreamingConnection), AuthenticationCategory, "Password", "Password"),
             PasswordPropertyText(true), RefreshProperties(RefreshProperties.All)]
         public string Password
             {
@@ -84,7 +84,7 @@ namespace SmartFrame.App.Settings.Module.File
             }
 
         [PropertyOrder(20),
-            HMIProperty(BrowsableMode.Browsable, typeof(IStreamingConnection), CameraModelCategory, "CameraVendor", "Make"),
+            HMIProperty(BrowsableMode.Always, typeof(IStreamingConnection), CameraModelCategory, "CameraVendor", "Make"),
             ReadOnly(true), RefreshProperties(RefreshProperties.All)]
         public SmartFrame.Generics.Manager.CamModels Make
             {
@@ -93,7 +93,7 @@ namespace SmartFrame.App.Settings.Module.File
             }
 
         [PropertyOrder(21),
-            HMIProperty(BrowsableMode.Browsable, typeof(IStreamingConnection), CameraModelCategory, "CamModel", "CamModel"),
+            HMIProperty(BrowsableMode.Always, typeof(IStreamingConnection), CameraModelCategory, "CamModel", "CamModel"),
             ReadOnly(false), RefreshProperties(RefreshProperties.All), TypeConverter(typeof(SmartFrame.Generics.Manager.StreamDeviceNameConverter))]
         public string CamModel
             {
@@ -122,7 +122,7 @@ namespace SmartFrame.App.Settings.Module.File
             }
 
         [PropertyOrder(22),
-            HMIProperty(BrowsableMode.ReadOnly, typeof(IStreamingConnection), CameraModelCategory, "Protocol", "Protocol"),
+            HMIProperty(BrowsableMode.Always, typeof(IStreamingConnection), CameraModelCategory, "Protocol", "Protocol"),
             RefreshProperties(RefreshProperties.All)]
         public StreamingProtocols Protocol
             {
@@ -134,7 +134,7 @@ namespace SmartFrame.App.Settings.Module.File
         Streaming IStreamingConnection.Protocol { get => MJPEGCamConnectionSettings.Streaming(this.Protocol); }
 
         [PropertyOrder(31),
-            HMIProperty(BrowsableMode.Browsable, typeof(IStreamingConnection), CameraModelCategory, "NetworkAddress", "NetworkAddress", TypeConverter = typeof(NetworkAddressConverter)),
+            HMIProperty(BrowsableMode.Always, typeof(IStreamingConnection), CameraModelCategory, "NetworkAddress", "NetworkAddress", TypeConverter = typeof(NetworkAddressConverter)),
             RefreshProperties(RefreshProperties.All)]
         public NetworkAddress NetworkAddress
             {
@@ -146,7 +146,7 @@ namespace SmartFrame.App.Settings.Module.File
             }
 
         [PropertyOrder(33),
-            HMIProperty(BrowsableMode.Browsable, typeof(IStreamingConnection), ConnectionCategory, "Port", "Port"),
+            HMIProperty(BrowsableMode.Always, typeof(IStreamingConnection), ConnectionCategory, "Port", "Port"),
             RefreshProperties(RefreshProperties.All)]
         public ushort Port
             {
@@ -160,7 +160,7 @@ namespace SmartFrame.App.Settings.Module.File
         int IStreamingConnection.Port { get => Port; }
 
         [PropertyOrder(34),
-            HMIProperty(BrowsableMode.Browsable, typeof(IStreamingConnection), ConnectionCategory, "Path", "Path"),
+            HMIProperty(BrowsableMode.Always, typeof(IStreamingConnection), ConnectionCategory, "Path", "Path"),
             RefreshProperties(RefreshProperties.All)]
         public string Path
             {
@@ -173,7 +173,7 @@ namespace SmartFrame.App.Settings.Module.File
         /// read.
         /// </summary>
         [PropertyOrder(41),
-            HMIProperty(BrowsableMode.Browsable, typeof(IStreamingConnection), ConnectionCategory, "URL", "ConnectionString"),
+            HMIProperty(BrowsableMode.Always, typeof(IStreamingConnection), ConnectionCategory, "URL", "ConnectionString"),
             RefreshProperties(RefreshProperties.All)]
         public string ConnectionString { get => Connection; }
 

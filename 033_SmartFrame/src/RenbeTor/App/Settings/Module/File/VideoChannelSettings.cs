@@ -26,7 +26,7 @@ namespace SmartFrame.App.Settings.Module.File
   [TypeDescriptionProvider(typeof (HMITypeDescriptionProvider))]
   public class VideoChannelSettings : BaseSettingsSerializable, ISerializable, ICamItem, HMINamedObject, ICamVendor, IAnalogConnection
   {
-    [HMIProperty(BrowsableMode.StaticBrowsableReadOnly, typeof (VideoSettings), "VideoInputDevice", "Key", "Key")]
+    [HMIProperty(BrowsableMode.Always, typeof (VideoSettings), "VideoInputDevice", "Key", "Key")]
     [PropertyOrder(9)]
     [ReadOnly(true)]
     public int Key
@@ -54,7 +54,7 @@ namespace SmartFrame.App.Settings.Module.File
     [Browsable(false)]
     public string Name => DeviceDisplayName;
 
-    [HMIProperty(BrowsableMode.StaticBrowsableReadOnly, typeof (VideoSettings), "VideoInputDevice", "DeviceName", "DeviceDisplayName")]
+    [HMIProperty(BrowsableMode.Always, typeof (VideoSettings), "VideoInputDevice", "DeviceName", "DeviceDisplayName")]
     [PropertyOrder(11)]
     [RefreshProperties(RefreshProperties.All)]
     [ReadOnly(false)]
@@ -89,7 +89,7 @@ namespace SmartFrame.App.Settings.Module.File
     [PropertyOrder(12)]
     public CamModels Make => (CustomDeviceSettings as ICamVendor)?.Make ?? CamModels.Unknown;
 
-    [HMIProperty(BrowsableMode.StaticBrowsableReadOnly, typeof (VideoSettings), "VideoInputDevice", "DeviceSettings", "DeviceSettings", Editor = typeof (PropertyDialog))]
+    [HMIProperty(BrowsableMode.Always, typeof (VideoSettings), "VideoInputDevice", "DeviceSettings", "DeviceSettings", Editor = typeof (PropertyDialog))]
     [PropertyOrder(13)]
     [ReadOnly(false)]
     public string DeviceSettings
@@ -116,7 +116,7 @@ namespace SmartFrame.App.Settings.Module.File
     public SmartFrame.Generics.Manager.VideoInputPins InputPin => VideoSettings.ToGlobalVideoInputPin(VideoInputPin);
 
 
-    [HMIProperty(BrowsableMode.StaticBrowsableReadOnly, typeof (VideoSettings), "VideoInputDevice", "VideoInputSize", "VideoInputSize")]
+    [HMIProperty(BrowsableMode.Always, typeof (VideoSettings), "VideoInputDevice", "VideoInputSize", "VideoInputSize")]
     [ReadOnly(false), RefreshProperties(RefreshProperties.All)]
     [PropertyOrder(15)]
     public VideoSettings.VideoSizeDefinition VideoInputSize

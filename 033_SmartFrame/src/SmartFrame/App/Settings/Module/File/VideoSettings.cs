@@ -97,7 +97,7 @@ namespace SmartFrame.App.Settings.Module.File
 
         protected override void SetInterfaceInfoList()
         {
-            ((List<DataInterfaceInfo>)settingsList["InterfaceInfoList"]).Add(new DataInterfaceInfo(DataInterfaceInfo.InterfaceType.Other));
+            ((List<DataInterfaceInfo>)settingsList["InterfaceInfoList"]).Add(new DataInterfaceInfo(DataInterfaceInfo.InterfaceType.Input));
         }
 
         [Browsable(false)]
@@ -166,7 +166,7 @@ namespace SmartFrame.App.Settings.Module.File
             QuarterSize = 2
         }
 
-        [HMIProperty(BrowsableMode.Default, typeof(IStreamingConnection), "CameraModel", nameof(CameraModels), nameof(CameraModels), Editor = typeof(StreamDeviceCollectionEditor)), PropertyOrder(9), RefreshProperties(RefreshProperties.All)]
+        [HMIProperty(BrowsableMode.Always, typeof(IStreamingConnection), "CameraModel", nameof(CameraModels), nameof(CameraModels), Editor = typeof(StreamDeviceCollectionEditor)), PropertyOrder(9), RefreshProperties(RefreshProperties.All)]
         public ObservableList<SmartFrame.App.Settings.StreamDeviceSettings> CameraModels
         {
             get => GetValue(()   => new ObservableList<SmartFrame.App.Settings.StreamDeviceSettings>());
@@ -184,7 +184,7 @@ namespace SmartFrame.App.Settings.Module.File
             return null;
         }
 
-        [HMIProperty(BrowsableMode.BrowseAll, typeof(VideoSettings), "CamModelsRtsp", nameof(CamModels), nameof(CamModels)), PropertyOrder(10), RefreshProperties(RefreshProperties.All)]
+        [HMIProperty(BrowsableMode.Always, typeof(VideoSettings), "CamModelsRtsp", nameof(CamModels), nameof(CamModels)), PropertyOrder(10), RefreshProperties(RefreshProperties.All)]
         public List<StreamDeviceSettings> CamModels
         {
             get => GetValue(()   => new List<StreamDeviceSettings>());
@@ -194,7 +194,7 @@ namespace SmartFrame.App.Settings.Module.File
         [Browsable(false)]
         public string ForceNotifyPropertyChanged { get => ""; set => NotifyPropertyChanged(value); }
 
-        [HMIProperty(BrowsableMode.Default, typeof(VideoSettings), VideoInputDeviceCategory, "Device", nameof(DeviceName), TypeConverter = typeof(DeviceNameConverter)), PropertyOrder(11), RefreshProperties(RefreshProperties.All), ReadOnly(false)]
+        [HMIProperty(BrowsableMode.Always, typeof(VideoSettings), VideoInputDeviceCategory, "Device", nameof(DeviceName), TypeConverter = typeof(DeviceNameConverter)), PropertyOrder(11), RefreshProperties(RefreshProperties.All), ReadOnly(false)]
         public string DeviceName
         {
             get => GetValue("Multichannel");
@@ -224,7 +224,7 @@ namespace SmartFrame.App.Settings.Module.File
             set => SetValue(value);
         }
 
-        [HMIProperty(BrowsableMode.Default, typeof(VideoSettings), VideoInputDeviceCategory, nameof(Compression), nameof(Compression), TypeConverter = typeof(CompressionNameConverter)), RefreshProperties(RefreshProperties.All), PropertyOrder(14), ReadOnly(false)]
+        [HMIProperty(BrowsableMode.Always, typeof(VideoSettings), VideoInputDeviceCategory, nameof(Compression), nameof(Compression), TypeConverter = typeof(CompressionNameConverter)), RefreshProperties(RefreshProperties.All), PropertyOrder(14), ReadOnly(false)]
         public string Compression
         {
             get => GetValue("ffdshow video encoder");
@@ -260,7 +260,7 @@ namespace SmartFrame.App.Settings.Module.File
         internal static VideoInputPins ToLocalVideoInputPin(SmartFrame.Generics.Manager.VideoInputPins global) => (VideoInputPins)global;
         internal static SmartFrame.Generics.Manager.VideoInputPins ToGlobalVideoInputPin(VideoInputPins local) => (SmartFrame.Generics.Manager.VideoInputPins)local;
 
-        [HMIProperty(BrowsableMode.Default, typeof(VideoSettings), VideoInputDeviceCategory, nameof(VideoInputSize), nameof(VideoInputSize)), PropertyOrder(18)]
+        [HMIProperty(BrowsableMode.Always, typeof(VideoSettings), VideoInputDeviceCategory, nameof(VideoInputSize), nameof(VideoInputSize)), PropertyOrder(18)]
         public VideoSizeDefinition VideoInputSize
         {
             get => GetValue(VideoSizeDefinition.HD);
@@ -274,14 +274,14 @@ namespace SmartFrame.App.Settings.Module.File
         internal static VideoSizeDefinition ToLocalVideoSizeDefinition(SmartFrame.Generics.Manager.VideoSizeDefinition global) => (VideoSizeDefinition)global;
         internal static SmartFrame.Generics.Manager.VideoSizeDefinition ToGlobalVideoSizeDefinition(VideoSizeDefinition local) => (SmartFrame.Generics.Manager.VideoSizeDefinition)local;
 
-        [HMIProperty(BrowsableMode.Default, typeof(VideoSettings), VideoOverlayCategory, nameof(VideoOverlayEnabled), nameof(VideoOverlayEnabled), TypeConverter = typeof(LocalizedBooleanYesNoConverter)), PropertyOrder(21)]
+        [HMIProperty(BrowsableMode.Always, typeof(VideoSettings), VideoOverlayCategory, nameof(VideoOverlayEnabled), nameof(VideoOverlayEnabled), TypeConverter = typeof(LocalizedBooleanYesNoConverter)), PropertyOrder(21)]
         public bool VideoOverlayEnabled
         {
             get => GetValue(false);
             set => SetValue(value);
         }
 
-        [HMIProperty(BrowsableMode.Default, typeof(VideoSettings), VideoReplayCategory, nameof(PlayNTSCasPAL), nameof(PlayNTSCasPAL), TypeConverter = typeof(LocalizedBooleanYesNoConverter)), PropertyOrder(31)]
+        [HMIProperty(BrowsableMode.Always, typeof(VideoSettings), VideoReplayCategory, nameof(PlayNTSCasPAL), nameof(PlayNTSCasPAL), TypeConverter = typeof(LocalizedBooleanYesNoConverter)), PropertyOrder(31)]
         public bool PlayNTSCasPAL
         {
             get => GetValue(false);
@@ -290,14 +290,14 @@ namespace SmartFrame.App.Settings.Module.File
             set { SetValue(value); VideoSourceSettings.PlayNTSCasPAL = value; }
         }
 
-        [HMIProperty(BrowsableMode.Default, typeof(VideoSettings), VideoReplayCategory, nameof(FixLostFrames), nameof(FixLostFrames), TypeConverter = typeof(LocalizedBooleanYesNoConverter)), PropertyOrder(32)]
+        [HMIProperty(BrowsableMode.Always, typeof(VideoSettings), VideoReplayCategory, nameof(FixLostFrames), nameof(FixLostFrames), TypeConverter = typeof(LocalizedBooleanYesNoConverter)), PropertyOrder(32)]
         public bool FixLostFrames
         {
             get => GetValue(false);
             set { SetValue(value); VideoSourceSettings.FixLostFrames = value; }
         }
 
-        [HMIProperty(BrowsableMode.Default, typeof(VideoSettings), VideoReplayCategory, nameof(SyncWithStream), nameof(SyncWithStream), TypeConverter = typeof(LocalizedBooleanYesNoConverter)), PropertyOrder(33)]
+        [HMIProperty(BrowsableMode.Always, typeof(VideoSettings), VideoReplayCategory, nameof(SyncWithStream), nameof(SyncWithStream), TypeConverter = typeof(LocalizedBooleanYesNoConverter)), PropertyOrder(33)]
         public bool SyncWithStream
         {
             get => GetValue(false);

@@ -131,7 +131,7 @@ namespace SmartFrame.Modules.File.Video.Overlay
       // bgiPosChangeSelector
       // 
       this.bgiPosChangeSelector.HoverColor = System.Drawing.Color.Orange;
-      this.bgiPosChangeSelector.LabelAlignment = SmartFrame.App.Controls.Selectors.StepWidthSelector.LabelHeightAligments.Middle;
+      this.bgiPosChangeSelector.LabelAlignment = SmartFrame.App.Controls.Selectors.StepWidthSelector.LabelHeightAligments.Center;
       this.bgiPosChangeSelector.Location = new System.Drawing.Point(45, 41);
       this.bgiPosChangeSelector.Name = "bgiPosChangeSelector";
       this.bgiPosChangeSelector.SelectedColor = System.Drawing.Color.OrangeRed;
@@ -155,7 +155,7 @@ namespace SmartFrame.Modules.File.Video.Overlay
       this.arcBtnE.Size = new System.Drawing.Size(104, 104);
       this.arcBtnE.StartAngle = -45F;
       this.arcBtnE.SweepAngle = 90F;
-      this.arcBtnE.Symbol = SmartFrame.App.Controls.Selectors.ArcButton.Symbols.Arrow;
+      this.arcBtnE.Symbol = SmartFrame.App.Controls.Selectors.ArcButton.Symbols.triangleUp;
       this.arcBtnE.SymbolColor = System.Drawing.Color.LightGoldenrodYellow;
       this.arcBtnE.SymbolHeight = 8F;
       this.arcBtnE.SymbolWidth = 10F;
@@ -175,7 +175,7 @@ namespace SmartFrame.Modules.File.Video.Overlay
       this.arcBtnS.Size = new System.Drawing.Size(104, 104);
       this.arcBtnS.StartAngle = 45F;
       this.arcBtnS.SweepAngle = 90F;
-      this.arcBtnS.Symbol = SmartFrame.App.Controls.Selectors.ArcButton.Symbols.Arrow;
+      this.arcBtnS.Symbol = SmartFrame.App.Controls.Selectors.ArcButton.Symbols.triangleUp;
       this.arcBtnS.SymbolColor = System.Drawing.Color.LightGoldenrodYellow;
       this.arcBtnS.SymbolHeight = 8F;
       this.arcBtnS.SymbolWidth = 10F;
@@ -195,7 +195,7 @@ namespace SmartFrame.Modules.File.Video.Overlay
       this.arcBtnW.Size = new System.Drawing.Size(104, 104);
       this.arcBtnW.StartAngle = 135F;
       this.arcBtnW.SweepAngle = 90F;
-      this.arcBtnW.Symbol = SmartFrame.App.Controls.Selectors.ArcButton.Symbols.Arrow;
+      this.arcBtnW.Symbol = SmartFrame.App.Controls.Selectors.ArcButton.Symbols.triangleUp;
       this.arcBtnW.SymbolColor = System.Drawing.Color.LightGoldenrodYellow;
       this.arcBtnW.SymbolHeight = 8F;
       this.arcBtnW.SymbolWidth = 10F;
@@ -215,7 +215,7 @@ namespace SmartFrame.Modules.File.Video.Overlay
       this.arcBtnN.Size = new System.Drawing.Size(104, 104);
       this.arcBtnN.StartAngle = 225F;
       this.arcBtnN.SweepAngle = 90F;
-      this.arcBtnN.Symbol = SmartFrame.App.Controls.Selectors.ArcButton.Symbols.Arrow;
+      this.arcBtnN.Symbol = SmartFrame.App.Controls.Selectors.ArcButton.Symbols.triangleUp;
       this.arcBtnN.SymbolColor = System.Drawing.Color.LightGoldenrodYellow;
       this.arcBtnN.SymbolHeight = 8F;
       this.arcBtnN.SymbolWidth = 10F;

@@ -44,7 +44,7 @@ namespace SmartFrame.App.Settings.Module.View
         /// unit types but cannot add or rename a unit type.
         /// </summary>
         [GenericDictionaryEditor(ValueConverterType = typeof(ExpandableObjectConverter), Title = "Filter Settings", KeyDisplayName = nameof(Type), ValueDisplayName = "Filter Settings", KeyAttributeProviderType = typeof(ReadOnlyAttributeProvider))]
-        [HMIProperty(BrowsableMode.Category, typeof(DataRecorderSettings), DataRecorderSettings.FilterSettingsCategory, nameof(FiltersPerUnit), nameof(FiltersPerUnit), Editor=typeof(GenericDictionaryEditorNoAdd<UnitType, FilterSettings>))]
+        [HMIProperty(BrowsableMode.Always, typeof(DataRecorderSettings), DataRecorderSettings.FilterSettingsCategory, nameof(FiltersPerUnit), nameof(FiltersPerUnit), Editor=typeof(GenericDictionaryEditorNoAdd<UnitType, FilterSettings>))]
         public Dictionary<UnitType, FilterSettings> FiltersPerUnit
         {
             // The default holds one entry for every unit type that has a data recorder, built by
@@ -53,7 +53,7 @@ namespace SmartFrame.App.Settings.Module.View
             set { SetValue(value, "FiltersPerUnit"); }
         }
         
-        [HMIProperty(BrowsableMode.DefaultBrowsable, typeof(DataRecorderSettings), DataRecorderSettings.FilterSettingsCategory, nameof(IsCustomFilterEnabled), nameof(IsCustomFilterEnabled))]
+        [HMIProperty(BrowsableMode.Always, typeof(DataRecorderSettings), DataRecorderSettings.FilterSettingsCategory, nameof(IsCustomFilterEnabled), nameof(IsCustomFilterEnabled))]
         public bool IsCustomFilterEnabled
         {
             // The custom filter is enabled by default.
@@ -83,8 +83,8 @@ namespace SmartFrame.App.Settings.Module.View
         protected override void SetInterfaceInfoList()
         {
             base.SetInterfaceInfoList();
-            ((List<DataInterfaceInfo>)settingsList["InterfaceInfoList"]).Add(new DataInterfaceInfo(DataInterfaceInfo.InterfaceType.ClipComm));
-            ((List<DataInterfaceInfo>)settingsList["InterfaceInfoList"]).Add(new DataInterfaceInfo(DataInterfaceInfo.InterfaceType.BreakoutBox));
+            ((List<DataInterfaceInfo>)settingsList["InterfaceInfoList"]).Add(new DataInterfaceInfo(DataInterfaceInfo.InterfaceType.Input));
+            ((List<DataInterfaceInfo>)settingsList["InterfaceInfoList"]).Add(new DataInterfaceInfo(DataInterfaceInfo.InterfaceType.Output));
         }
 
         protected override void SetDLLInfo()
@@ -122,7 +122,7 @@ namespace SmartFrame.App.Settings.Module.View
     [Serializable]
     public class FilterSettings : BaseSettingsSerializable
     {
-        [HMIProperty(BrowsableMode.Category, typeof(DataRecorderSettings), DataRecorderSettings.FilterSettingsCategory, nameof(StatEventStartID), nameof(StatEventStartID), TypeConverter = typeof(UInt32HexTypeConverter))]
+        [HMIProperty(BrowsableMode.Always, typeof(DataRecorderSettings), DataRecorderSettings.FilterSettingsCategory, nameof(StatEventStartID), nameof(StatEventStartID), TypeConverter = typeof(UInt32HexTypeConverter))]
         public UInt32 StatEventStartID
         {
             // Defaults: stat events start at 0x780 with one ID, event triggers at 0x783,
@@ -131,42 +131,42 @@ namespace SmartFrame.App.Settings.Module.View
             set { SetValue(value, "StatEventStartID"); }
         }
 
-        [HMIProperty(BrowsableMode.Category, typeof(DataRecorderSettings), DataRecorderSettings.FilterSettingsCategory, nameof(StatEventIDContinue), nameof(StatEventIDContinue), TypeConverter = typeof(UInt32HexTypeConverter))]
+        [HMIProperty(BrowsableMode.Always, typeof(DataRecorderSettings), DataRecorderSettings.FilterSettingsCategory, nameof(StatEventIDContinue), nameof(StatEventIDContinue), TypeConverter = typeof(UInt32HexTypeConverter))]
         public UInt32 StatEventIDContinue
         {
             get { return GetValue((UInt32)0x1, "StatEventIDContinue"); }
             set { SetValue(value, "StatEventIDContinue"); }
         }
 
-        [HMIProperty(BrowsableMode.Category, typeof(DataRecorderSettings), DataRecorderSettings.FilterSettingsCategory, nameof(EventTriggerStartID), nameof(EventTriggerStartID), TypeConverter = typeof(UInt32HexTypeConverter))]
+        [HMIProperty(BrowsableMode.Always, typeof(DataRecorderSettings), DataRecorderSettings.FilterSettingsCategory, nameof(EventTriggerStartID), nameof(EventTriggerStartID), TypeConverter = typeof(UInt32HexTypeConverter))]
         public UInt32 EventTriggerStartID
         {
             get { return GetValue((UInt32)0x783, "EventTriggerStartID"); }
             set { SetValue(value, "EventTriggerStartID"); }
         }
 
-        [HMIProperty(BrowsableMode.Category, typeof(DataRecorderSettings), DataRecorderSettings.FilterSettingsCategory, nameof(PerVehicleStartID), nameof(PerVehicleStartID), TypeConverter = typeof(UInt32HexTypeConverter))]
+        [HMIProperty(BrowsableMode.Always, typeof(DataRecorderSettings), DataRecorderSettings.FilterSettingsCategory, nameof(PerVehicleStartID), nameof(PerVehicleStartID), TypeConverter = typeof(UInt32HexTypeConverter))]
         public UInt32 PerVehicleStartID
         {
             get { return GetValue((UInt32)0x784, "PerVehicleStartID"); }
             set { SetValue(value, "PerVehicleStartID"); }
         }
 
-        [HMIProperty(BrowsableMode.Category, typeof(DataRecorderSettings), DataRecorderSettings.FilterSettingsCategory, nameof(PerVehicleIDContinue), nameof(PerVehicleIDContinue), TypeConverter = typeof(UInt32HexTypeConverter))]
+        [HMIProperty(BrowsableMode.Always, typeof(DataRecorderSettings), DataRecorderSettings.FilterSettingsCategory, nameof(PerVehicleIDContinue), nameof(PerVehicleIDContinue), TypeConverter = typeof(UInt32HexTypeConverter))]
         public UInt32 PerVehicleIDContinue
         {
             get { return GetValue((UInt32)0x1, "PerVehicleIDContinue"); }
             set { SetValue(value, "PerVehicleIDContinue"); }
         }
 
-        [HMIProperty(BrowsableMode.Category, typeof(DataRecorderSettings), DataRecorderSettings.FilterSettingsCategory, nameof(StatEventFilterContinue), nameof(StatEventFilterContinue), TypeConverter = typeof(UInt32HexTypeConverter))]
+        [HMIProperty(BrowsableMode.Always, typeof(DataRecorderSettings), DataRecorderSettings.FilterSettingsCategory, nameof(StatEventFilterContinue), nameof(StatEventFilterContinue), TypeConverter = typeof(UInt32HexTypeConverter))]
         public UInt32 StatEventFilterContinue
         {
             get { return GetValue((UInt32)0x8, "StatEventFilterContinue"); }
             set { SetValue(value, "StatEventFilterContinue"); }
         }
 
-        [HMIProperty(BrowsableMode.Category, typeof(DataRecorderSettings), DataRecorderSettings.FilterSettingsCategory, nameof(ControlStartID), nameof(ControlStartID), TypeConverter = typeof(UInt32HexTypeConverter))]
+        [HMIProperty(BrowsableMode.Always, typeof(DataRecorderSettings), DataRecorderSettings.FilterSettingsCategory, nameof(ControlStartID), nameof(ControlStartID), TypeConverter = typeof(UInt32HexTypeConverter))]
         public UInt32 ControlStartID
         {
             // Control messages default to a single ID at 0x500 with filter value 0x80.
@@ -174,21 +174,21 @@ namespace SmartFrame.App.Settings.Module.View
             set { SetValue(value, "ControlStartID"); }
         }
 
-        [HMIProperty(BrowsableMode.Category, typeof(DataRecorderSettings), DataRecorderSettings.FilterSettingsCategory, nameof(ControlIDContinue), nameof(ControlIDContinue), TypeConverter = typeof(UInt32HexTypeConverter))]
+        [HMIProperty(BrowsableMode.Always, typeof(DataRecorderSettings), DataRecorderSettings.FilterSettingsCategory, nameof(ControlIDContinue), nameof(ControlIDContinue), TypeConverter = typeof(UInt32HexTypeConverter))]
         public UInt32 ControlIDContinue
         {
             get { return GetValue((UInt32)0x1, "ControlIDContinue"); }
             set { SetValue(value, "ControlIDContinue"); }
         }
 
-        [HMIProperty(BrowsableMode.Category, typeof(DataRecorderSettings), DataRecorderSettings.FilterSettingsCategory, nameof(ControlFilterContinue), nameof(ControlFilterContinue), TypeConverter = typeof(UInt32HexTypeConverter))]
+        [HMIProperty(BrowsableMode.Always, typeof(DataRecorderSettings), DataRecorderSettings.FilterSettingsCategory, nameof(ControlFilterContinue), nameof(ControlFilterContinue), TypeConverter = typeof(UInt32HexTypeConverter))]
         public UInt32 ControlFilterContinue
         {
             get { return GetValue((UInt32)0x80, "ControlFilterContinue"); }
             set { SetValue(value, "ControlFilterContinue"); }
         }
 
-        [HMIProperty(BrowsableMode.Category, typeof(DataRecorderSettings), DataRecorderSettings.FilterSettingsCategory, nameof(ObjectStartID), nameof(ObjectStartID), TypeConverter = typeof(UInt32HexTypeConverter))]
+        [HMIProperty(BrowsableMode.Always, typeof(DataRecorderSettings), DataRecorderSettings.FilterSettingsCategory, nameof(ObjectStartID), nameof(ObjectStartID), TypeConverter = typeof(UInt32HexTypeConverter))]
          
         public UInt32 ObjectStartID
         {
@@ -198,21 +198,21 @@ namespace SmartFrame.App.Settings.Module.View
             set { SetValue(value, "ObjectStartID"); }
         }
 
-        [HMIProperty(BrowsableMode.Category, typeof(DataRecorderSettings), DataRecorderSettings.FilterSettingsCategory, nameof(ObjectIDContinue), nameof(ObjectIDContinue), TypeConverter = typeof(UInt32HexTypeConverter))]
+        [HMIProperty(BrowsableMode.Always, typeof(DataRecorderSettings), DataRecorderSettings.FilterSettingsCategory, nameof(ObjectIDContinue), nameof(ObjectIDContinue), TypeConverter = typeof(UInt32HexTypeConverter))]
         public UInt32 ObjectIDContinue
         {
             get { return GetValue((UInt32)0x3F, "ObjectIDContinue"); }
             set { SetValue(value, "ObjectIDContinue"); }
         }
 
-        [HMIProperty(BrowsableMode.Category, typeof(DataRecorderSettings), DataRecorderSettings.FilterSettingsCategory, nameof(ObjectFilterContinue), nameof(ObjectFilterContinue), TypeConverter = typeof(UInt32HexTypeConverter))]
+        [HMIProperty(BrowsableMode.Always, typeof(DataRecorderSettings), DataRecorderSettings.FilterSettingsCategory, nameof(ObjectFilterContinue), nameof(ObjectFilterContinue), TypeConverter = typeof(UInt32HexTypeConverter))]
         public UInt32 ObjectFilterContinue
         {
             get { return GetValue((UInt32)0x80, "ObjectFilterContinue"); }
             set { SetValue(value, "ObjectFilterContinue"); }
         }
 
-        [HMIPropertyAttribute(BrowsableMode.Category, typeof(DataRecorderSettings), DataRecorderSettings.CustomFilterSettingsCategory, nameof(CustomFilterIDStart), nameof(CustomFilterIDStart), TypeConverter = typeof(UInt32HexTypeConverter))]
+        [HMIPropertyAttribute(BrowsableMode.Always, typeof(DataRecorderSettings), DataRecorderSettings.CustomFilterSettingsCategory, nameof(CustomFilterIDStart), nameof(CustomFilterIDStart), TypeConverter = typeof(UInt32HexTypeConverter))]
         public UInt32 CustomFilterIDStart
         {
             // The custom filter values all default to zero.
@@ -220,14 +220,14 @@ namespace SmartFrame.App.Settings.Module.View
             set { SetValue(value, "CustomFilterIDStart"); }
         }
 
-        [HMIPropertyAttribute(BrowsableMode.Category, typeof(DataRecorderSettings), DataRecorderSettings.CustomFilterSettingsCategory, nameof(CustomFilterIDContinue), nameof(CustomFilterIDContinue), TypeConverter = typeof(UInt32HexTypeConverter))]
+        [HMIPropertyAttribute(BrowsableMode.Always, typeof(DataRecorderSettings), DataRecorderSettings.CustomFilterSettingsCategory, nameof(CustomFilterIDContinue), nameof(CustomFilterIDContinue), TypeConverter = typeof(UInt32HexTypeConverter))]
         public UInt32 CustomFilterIDContinue
         {
             get { return GetValue((UInt32)0x0, "CustomFilterIDContinue"); }
             set { SetValue(value, "CustomFilterIDContinue"); }
         }
 
-        [HMIPropertyAttribute(BrowsableMode.Category, typeof(DataRecorderSettings), DataRecorderSettings.CustomFilterSettingsCategory, nameof(CustomFilterContinue), nameof(CustomFilterContinue), TypeConverter = typeof(UInt32HexTypeConverter))]
+        [HMIPropertyAttribute(BrowsableMode.Always, typeof(DataRecorderSettings), DataRecorderSettings.CustomFilterSettingsCategory, nameof(CustomFilterContinue), nameof(CustomFilterContinue), TypeConverter = typeof(UInt32HexTypeConverter))]
         public UInt32 CustomFilterContinue
         {
             get { return GetValue((UInt32)0x0, "CustomFilterContinue"); }

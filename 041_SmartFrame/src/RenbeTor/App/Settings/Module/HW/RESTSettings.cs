@@ -33,10 +33,10 @@ namespace SmartFrame.App.Settings.Module.HW
         protected override void SetInterfaceInfoList()
         {
             // Registers two source and two destination interfaces, in this order.
-            InterfaceInfoList.Add(new DataInterfaceInfo(DataInterfaceInfo.InterfaceType.Source));
-            InterfaceInfoList.Add(new DataInterfaceInfo(DataInterfaceInfo.InterfaceType.Destination));
-            InterfaceInfoList.Add(new DataInterfaceInfo(DataInterfaceInfo.InterfaceType.Source));
-            InterfaceInfoList.Add(new DataInterfaceInfo(DataInterfaceInfo.InterfaceType.Destination));
+            InterfaceInfoList.Add(new DataInterfaceInfo(DataInterfaceInfo.InterfaceType.Output));
+            InterfaceInfoList.Add(new DataInterfaceInfo(DataInterfaceInfo.InterfaceType.Input));
+            InterfaceInfoList.Add(new DataInterfaceInfo(DataInterfaceInfo.InterfaceType.Output));
+            InterfaceInfoList.Add(new DataInterfaceInfo(DataInterfaceInfo.InterfaceType.Input));
         }
 
         /// <summary>
@@ -56,7 +56,7 @@ namespace SmartFrame.App.Settings.Module.HW
             return entries[0].MapToIPv4();
         }
 
-        [HMIProperty(BrowsableMode.Dynamic, typeof(RESTSettings), ServerSocketSettingsCategory, "IPAddress", "IPAddress", TypeConverter = typeof(IPAddressListTypeConverter))]
+        [HMIProperty(BrowsableMode.Always, typeof(RESTSettings), ServerSocketSettingsCategory, "IPAddress", "IPAddress", TypeConverter = typeof(IPAddressListTypeConverter))]
         public virtual string IPAddress
         {
             // The host lookup runs only when no value is stored under "IPAddress_Host".
@@ -85,7 +85,7 @@ namespace SmartFrame.App.Settings.Module.HW
         }
 
 
-        [HMIProperty(BrowsableMode.Dynamic, typeof(RESTSettings), SettingsListCategory, "ClientConnectionSettingsList", "ClientConnectionSettingsList", CategorySettingsType = typeof(RESTSettings), Editor = typeof(RESTSettingsListCollectionEditor))]
+        [HMIProperty(BrowsableMode.Always, typeof(RESTSettings), SettingsListCategory, "ClientConnectionSettingsList", "ClientConnectionSettingsList", CategorySettingsType = typeof(RESTSettings), Editor = typeof(RESTSettingsListCollectionEditor))]
         [Browsable(true)]
         public virtual List<HMIRESTServerSettings> ClientConnectionSettingsList
         {
@@ -94,7 +94,7 @@ namespace SmartFrame.App.Settings.Module.HW
             set { SetValue(value, "ClientConnectionSettingsList"); }
         }
 
-        [HMIProperty(BrowsableMode.Dynamic, typeof(RESTSettings), SettingsListCategory, "ConnectionTimeout", "ConnectionTimeout", CategorySettingsType = typeof(RESTSettings))]
+        [HMIProperty(BrowsableMode.Always, typeof(RESTSettings), SettingsListCategory, "ConnectionTimeout", "ConnectionTimeout", CategorySettingsType = typeof(RESTSettings))]
         public int ConnectionTimeout
         {
             // Masked from the grid in SetCustomNotBrowsableAttributes, so only code or stored
@@ -103,7 +103,7 @@ namespace SmartFrame.App.Settings.Module.HW
             set { SetValue(value, "ConnectionTimeout"); }
         }
 
-        [HMIProperty(BrowsableMode.Dynamic, typeof(RESTSettings), SettingsListCategory, "LiveCheckTimeout", "LiveCheckTimeout", CategorySettingsType = typeof(RESTSettings))]
+        [HMIProperty(BrowsableMode.Always, typeof(RESTSettings), SettingsListCategory, "LiveCheckTimeout", "LiveCheckTimeout", CategorySettingsType = typeof(RESTSettings))]
         public int LiveCheckTimeout
         {
             // The unit is not fixed here; AliveServer uses its own 300 ms ping timeout, not this
@@ -112,7 +112,7 @@ namespace SmartFrame.App.Settings.Module.HW
             set { SetValue(value, "LiveCheckTimeout"); }
         }
 
-        [HMIProperty(BrowsableMode.Dynamic, typeof(RESTSettings), SettingsListCategory, "TimeoutToRemoveClients", "TimeoutToRemoveClients", CategorySettingsType = typeof(RESTSettings))]
+        [HMIProperty(BrowsableMode.Always, typeof(RESTSettings), SettingsListCategory, "TimeoutToRemoveClients", "TimeoutToRemoveClients", CategorySettingsType = typeof(RESTSettings))]
         [Browsable(true)]
         public int TimeoutToRemoveClients
         {
@@ -182,7 +182,7 @@ namespace SmartFrame.App.Settings.Module.HW
 
         }
 
-        [HMIProperty(BrowsableMode.Dynamic, typeof(RESTSettings), ChannelCategory, "ChannelNrOffset", "ChannelNrOffset", CategorySettingsType = typeof(HMIRESTServerSettings))]
+        [HMIProperty(BrowsableMode.Always, typeof(RESTSettings), ChannelCategory, "ChannelNrOffset", "ChannelNrOffset", CategorySettingsType = typeof(HMIRESTServerSettings))]
         public byte ChannelNrOffset
         {
             get { return GetValue((byte)0, "ChannelNrOffset"); }

@@ -283,7 +283,7 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls
             }
             catch (Exception ex)
             {
-                ErrorManager.Instance.HandleException(ex, SwitchLevel.ERR_DEVELOPING_CAUGHT, false);
+                ErrorManager.Instance.HandleException(ex, SwitchLevel.Warning, false);
             }
         }
 

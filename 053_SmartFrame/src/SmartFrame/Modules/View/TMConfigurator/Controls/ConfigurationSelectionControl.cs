@@ -147,10 +147,10 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls
         public void FillModeSpecificControlsList(TMConfiguratorSettings.SupportedTrackingGenerations supportedGenerations)
         {
             modeSpecificControls.Clear();
-            modeSpecificControls.Add(TMCModes.Calibration, new List<TMConfiguratorBaseForm.ConfigurationTypes>());
-            modeSpecificControls[TMCModes.Calibration].Add(TMConfiguratorBaseForm.ConfigurationTypes.SensorNetwork);
-            modeSpecificControls[TMCModes.Calibration].Add(TMConfiguratorBaseForm.ConfigurationTypes.Alignment);
-            modeSpecificControls[TMCModes.Calibration].Add(TMConfiguratorBaseForm.ConfigurationTypes.Wizard);
+            modeSpecificControls.Add(TMCModes.Alignment, new List<TMConfiguratorBaseForm.ConfigurationTypes>());
+            modeSpecificControls[TMCModes.Alignment].Add(TMConfiguratorBaseForm.ConfigurationTypes.SensorNetwork);
+            modeSpecificControls[TMCModes.Alignment].Add(TMConfiguratorBaseForm.ConfigurationTypes.Alignment);
+            modeSpecificControls[TMCModes.Alignment].Add(TMConfiguratorBaseForm.ConfigurationTypes.Wizard);
 
             modeSpecificControls.Add(TMCModes.Systemtest, new List<TMConfiguratorBaseForm.ConfigurationTypes>());
             modeSpecificControls[TMCModes.Systemtest].Add(TMConfiguratorBaseForm.ConfigurationTypes.Lanes);
@@ -162,15 +162,15 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls
             modeSpecificControls[TMCModes.Systemtest].Add(TMConfiguratorBaseForm.ConfigurationTypes.TriggerSetup);
             modeSpecificControls[TMCModes.Systemtest].Add(TMConfiguratorBaseForm.ConfigurationTypes.TMIB);
 
-            modeSpecificControls.Add(TMCModes.Statistics, new List<TMConfiguratorBaseForm.ConfigurationTypes>());
-            modeSpecificControls[TMCModes.Statistics].Add(TMConfiguratorBaseForm.ConfigurationTypes.Lanes);
-            modeSpecificControls[TMCModes.Statistics].Add(TMConfiguratorBaseForm.ConfigurationTypes.MeasLines);
+            modeSpecificControls.Add(TMCModes.Statistic, new List<TMConfiguratorBaseForm.ConfigurationTypes>());
+            modeSpecificControls[TMCModes.Statistic].Add(TMConfiguratorBaseForm.ConfigurationTypes.Lanes);
+            modeSpecificControls[TMCModes.Statistic].Add(TMConfiguratorBaseForm.ConfigurationTypes.MeasLines);
             if (supportedGenerations == TMConfiguratorSettings.SupportedTrackingGenerations.V4orAbove)
             {
-                modeSpecificControls[TMCModes.Statistics].Add(TMConfiguratorBaseForm.ConfigurationTypes.Polygons);
+                modeSpecificControls[TMCModes.Statistic].Add(TMConfiguratorBaseForm.ConfigurationTypes.Polygons);
             }
-            modeSpecificControls[TMCModes.Statistics].Add(TMConfiguratorBaseForm.ConfigurationTypes.StatisticsSetup);
-            modeSpecificControls[TMCModes.Statistics].Add(TMConfiguratorBaseForm.ConfigurationTypes.StatisticsDisplay);
+            modeSpecificControls[TMCModes.Statistic].Add(TMConfiguratorBaseForm.ConfigurationTypes.StatisticsSetup);
+            modeSpecificControls[TMCModes.Statistic].Add(TMConfiguratorBaseForm.ConfigurationTypes.StatisticsDisplay);
 
             modeSpecificControls.Add(TMCModes.TOC, new List<TMConfiguratorBaseForm.ConfigurationTypes>());
             modeSpecificControls[TMCModes.TOC].Add(TMConfiguratorBaseForm.ConfigurationTypes.SensorNetwork);
@@ -186,12 +186,12 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls
             }
             modeSpecificControls[TMCModes.TOC].Add(TMConfiguratorBaseForm.ConfigurationTypes.TMIB);
 
-            modeSpecificControls.Add(TMCModes.FullConfiguration, new List<TMConfiguratorBaseForm.ConfigurationTypes>());
-            modeSpecificControls[TMCModes.FullConfiguration].Add(TMConfiguratorBaseForm.ConfigurationTypes.SensorNetwork);
-            modeSpecificControls[TMCModes.FullConfiguration].Add(TMConfiguratorBaseForm.ConfigurationTypes.Alignment);
-            modeSpecificControls[TMCModes.FullConfiguration].Add(TMConfiguratorBaseForm.ConfigurationTypes.Lanes);
-            modeSpecificControls[TMCModes.FullConfiguration].Add(TMConfiguratorBaseForm.ConfigurationTypes.MeasLines);
-            modeSpecificControls[TMCModes.FullConfiguration].Add(TMConfiguratorBaseForm.ConfigurationTypes.ISO_SNR);
+            modeSpecificControls.Add(TMCModes.Full, new List<TMConfiguratorBaseForm.ConfigurationTypes>());
+            modeSpecificControls[TMCModes.Full].Add(TMConfiguratorBaseForm.ConfigurationTypes.SensorNetwork);
+            modeSpecificControls[TMCModes.Full].Add(TMConfiguratorBaseForm.ConfigurationTypes.Alignment);
+            modeSpecificControls[TMCModes.Full].Add(TMConfiguratorBaseForm.ConfigurationTypes.Lanes);
+            modeSpecificControls[TMCModes.Full].Add(TMConfiguratorBaseForm.ConfigurationTypes.MeasLines);
+            modeSpecificControls[TMCModes.Full].Add(TMConfiguratorBaseForm.ConfigurationTypes.ISO_SNR);
         }
 
         /// <summary>
@@ -1025,7 +1025,7 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls
                 sensorHWData[sss.Key] = new SensorHWParameter();
                 // Queued on the field parameterBatchHelper, not on pBH; both refer to the same
                 // helper in initStatisticsModuleVersion.
-                parameterBatchHelper.AddToBatch(sss.BusNr, sss.SensorID, 69, 0, 0, ReadWriteModes.Get, DataTypes.UByte, CommandUtil.Bus(sss.BusNr), sss.SensorID.ToString(), false);
+                parameterBatchHelper.AddToBatch(sss.BusNr, sss.SensorID, 69, 0, 0, ReadWriteModes.ReadOnly, DataTypes.uint8, CommandUtil.Bus(sss.BusNr), sss.SensorID.ToString(), false);
             }
 
             return true;
@@ -1047,7 +1047,7 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls
                     if (6 <= hWData.StatisticsModuleVersion)
                     {
                         ret = true;
-                        parameterBatchHelper.AddToBatch(sss.BusNr, sss.SensorID, 201, 16, 0, ReadWriteModes.Get, DataTypes.UByte, CommandUtil.Bus(sss.BusNr), sss.SensorID.ToString(), false);
+                        parameterBatchHelper.AddToBatch(sss.BusNr, sss.SensorID, 201, 16, 0, ReadWriteModes.ReadOnly, DataTypes.uint8, CommandUtil.Bus(sss.BusNr), sss.SensorID.ToString(), false);
                     }
                 }
             }
@@ -1070,7 +1070,7 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls
                     if (0 < hWData.TrackingModuleVersion )
                     {
                         ret = true;
-                        parameterBatchHelper.AddToBatch(sss.BusNr, sss.SensorID, 100, 0, 0, ReadWriteModes.Get, DataTypes.UByte, CommandUtil.Bus(sss.BusNr), sss.SensorID.ToString(), false);
+                        parameterBatchHelper.AddToBatch(sss.BusNr, sss.SensorID, 100, 0, 0, ReadWriteModes.ReadOnly, DataTypes.uint8, CommandUtil.Bus(sss.BusNr), sss.SensorID.ToString(), false);
                     }
                 }
             }

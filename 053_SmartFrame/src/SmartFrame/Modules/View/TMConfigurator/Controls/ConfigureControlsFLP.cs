@@ -1191,7 +1191,7 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls
         protected void AddParameterToBatch(int canNr, int deviceNr, int action, int parNr, object parValue, bool readOnly, string dummy, bool noReadBack)
         {
             // Only float values are sent as float. Every other type is sent as Int32.
-            DataTypes dataType = (parValue is float) ? DataTypes.Float : DataTypes.Int32;
+            DataTypes dataType = (parValue is float) ? DataTypes.VirtualFloat : DataTypes.int32;
             this.parameterBatchHelper.AddToBatch(canNr, deviceNr, action, parNr, parValue, GetRWMode(readOnly, noReadBack), dataType, CommandUtil.Bus(canNr), this.GetDeviceString(deviceNr), noReadBack);
         }
 
@@ -1201,47 +1201,47 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls
         /// </summary>
         private ReadWriteModes GetRWMode(bool readOnly, bool noReadBack)
         {
-            var result = ReadWriteModes.AsyncRead;
+            var result = ReadWriteModes.WriteRead;
             if (readOnly)
-                result = ReadWriteModes.Track;
+                result = ReadWriteModes.ReadOnly;
             else if (noReadBack)
-                result = ReadWriteModes.AsyncWrite;
+                result = ReadWriteModes.Write;
             return result;
         }
 
         protected void AddUATParameterToBatch(int canNr, int deviceNr, int action, int parNr, int parValue, bool readOnly, bool noReadBack)
         {
-            this.parameterBatchHelper.AddUATToBatch(canNr, deviceNr, action, parNr, parValue, GetRWMode(readOnly, noReadBack), DataTypes.Int32, CommandUtil.Bus(canNr), this.GetDeviceString(deviceNr), noReadBack);
+            this.parameterBatchHelper.AddUATToBatch(canNr, deviceNr, action, parNr, parValue, GetRWMode(readOnly, noReadBack), DataTypes.int32, CommandUtil.Bus(canNr), this.GetDeviceString(deviceNr), noReadBack);
         }
         protected void AddUATParameterToBatch(int canNr, int deviceNr, int action, int parNr, int parValue, bool readOnly, bool noReadBack
             , UInt16 index1, UInt16 index2, UInt16 index3, UInt16 index4)
         {
-            this.parameterBatchHelper.AddUATToBatch(canNr, deviceNr, action, parNr, parValue, GetRWMode(readOnly, noReadBack), DataTypes.Int32, CommandUtil.Bus(canNr), this.GetDeviceString(deviceNr), noReadBack, index1, index2, index3, index4);
+            this.parameterBatchHelper.AddUATToBatch(canNr, deviceNr, action, parNr, parValue, GetRWMode(readOnly, noReadBack), DataTypes.int32, CommandUtil.Bus(canNr), this.GetDeviceString(deviceNr), noReadBack, index1, index2, index3, index4);
         }
         protected void AddUATParameterToBatch(int canNr, int deviceNr, int action, int parNr, int parValue, bool readOnly, bool noReadBack
             , UInt16 index1, UInt16 index2, UInt16 index3, UInt16 index4, UInt16 index5, UInt16 index6, UInt16 index7, UInt16 index8)
         {
-            this.parameterBatchHelper.AddUATToBatch(canNr, deviceNr, action, parNr, parValue, GetRWMode(readOnly, noReadBack), DataTypes.Int32, CommandUtil.Bus(canNr), this.GetDeviceString(deviceNr), noReadBack, index1, index2, index3, index4, index5, index6, index7, index8);
+            this.parameterBatchHelper.AddUATToBatch(canNr, deviceNr, action, parNr, parValue, GetRWMode(readOnly, noReadBack), DataTypes.int32, CommandUtil.Bus(canNr), this.GetDeviceString(deviceNr), noReadBack, index1, index2, index3, index4, index5, index6, index7, index8);
         }
         protected void AddUATParameterToBatch(int canNr, int deviceNr, int action, int parNr, float parValue, bool readOnly, bool noReadBack)
         {
-            this.parameterBatchHelper.AddUATToBatch(canNr, deviceNr, action, parNr, parValue, GetRWMode(readOnly, noReadBack), DataTypes.Float, CommandUtil.Bus(canNr), this.GetDeviceString(deviceNr), noReadBack);
+            this.parameterBatchHelper.AddUATToBatch(canNr, deviceNr, action, parNr, parValue, GetRWMode(readOnly, noReadBack), DataTypes.VirtualFloat, CommandUtil.Bus(canNr), this.GetDeviceString(deviceNr), noReadBack);
         }
         protected void AddUATParameterToBatch(int canNr, int deviceNr, int action, int parNr, float parValue, bool readOnly, bool noReadBack
             , UInt16 index1, UInt16 index2, UInt16 index3, UInt16 index4)
         {
-            this.parameterBatchHelper.AddUATToBatch(canNr, deviceNr, action, parNr, parValue, GetRWMode(readOnly, noReadBack), DataTypes.Float, CommandUtil.Bus(canNr), this.GetDeviceString(deviceNr), noReadBack, index1, index2, index3, index4);
+            this.parameterBatchHelper.AddUATToBatch(canNr, deviceNr, action, parNr, parValue, GetRWMode(readOnly, noReadBack), DataTypes.VirtualFloat, CommandUtil.Bus(canNr), this.GetDeviceString(deviceNr), noReadBack, index1, index2, index3, index4);
         }
         protected void AddUATParameterToBatch(int canNr, int deviceNr, int action, int parNr, float parValue, bool readOnly, bool noReadBack
             , UInt16 index1, UInt16 index2, UInt16 index3, UInt16 index4, UInt16 index5, UInt16 index6, UInt16 index7, UInt16 index8)
         {
-            this.parameterBatchHelper.AddUATToBatch(canNr, deviceNr, action, parNr, parValue, GetRWMode(readOnly, noReadBack), DataTypes.Float, CommandUtil.Bus(canNr), this.GetDeviceString(deviceNr), noReadBack, index1, index2, index3, index4, index5, index6, index7, index8);
+            this.parameterBatchHelper.AddUATToBatch(canNr, deviceNr, action, parNr, parValue, GetRWMode(readOnly, noReadBack), DataTypes.VirtualFloat, CommandUtil.Bus(canNr), this.GetDeviceString(deviceNr), noReadBack, index1, index2, index3, index4, index5, index6, index7, index8);
         }
 
         protected void AddStartWPSOutputParameterToBatch(int canNr, int deviceNr, int action, int parNr, object parValue)
         {
-            ReadWriteModes readWriteMode = ReadWriteModes.AsyncWrite;
-            DataTypes dataType = (parValue is float) ? DataTypes.Float : DataTypes.Int32;
+            ReadWriteModes readWriteMode = ReadWriteModes.Write;
+            DataTypes dataType = (parValue is float) ? DataTypes.VirtualFloat : DataTypes.int32;
             this.parameterBatchHelper.AddToBatch(canNr, deviceNr, action, parNr, parValue, readWriteMode, dataType, CommandUtil.Bus(canNr), this.GetDeviceString(deviceNr), false);
         }
 
@@ -1268,7 +1268,7 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls
         protected void AddPositionChangeToBatch(int canNr, int deviceNr, SensorPositionSetupValues posValueType,
             float posValue, bool readOnly, string dummy)
         {
-            ReadWriteModes rwMode = readOnly ? ReadWriteModes.Track : ReadWriteModes.AsyncRead;
+            ReadWriteModes rwMode = readOnly ? ReadWriteModes.ReadOnly : ReadWriteModes.WriteRead;
             this.parameterBatchHelper.AddPositionChangeToBatch(posValueType, posValue, 
                 rwMode, CommandUtil.Bus(canNr), canNr, this.GetDeviceString(deviceNr), deviceNr);
         }

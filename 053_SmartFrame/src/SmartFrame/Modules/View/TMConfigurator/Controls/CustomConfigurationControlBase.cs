@@ -139,13 +139,13 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls
     /// modified.
     /// </summary>
     static List<LaneTrafficDirectionType> AllowedTrafficDirectionsForWrongDirection = new List<LaneTrafficDirectionType>() {
-      LaneTrafficDirectionType.Opposite, LaneTrafficDirectionType.OppositeBothOld 
+      LaneTrafficDirectionType.ToStartPoint, LaneTrafficDirectionType.ToStartPointBD 
    };
     static List<LaneTrafficDirectionType> AllowedTrafficDirectionsForSpeed = new List<LaneTrafficDirectionType>() {
-      LaneTrafficDirectionType.Same, LaneTrafficDirectionType.Random, LaneTrafficDirectionType.SameBothOld
+      LaneTrafficDirectionType.ToEndPoint, LaneTrafficDirectionType.BothDirections, LaneTrafficDirectionType.ToEndPointBD
    };
     static List<LaneTrafficDirectionType> AllowedTrafficDirectionsForNoRestriction = new List<LaneTrafficDirectionType>() {
-      LaneTrafficDirectionType.Same, LaneTrafficDirectionType.Random, LaneTrafficDirectionType.SameBothOld
+      LaneTrafficDirectionType.ToEndPoint, LaneTrafficDirectionType.BothDirections, LaneTrafficDirectionType.ToEndPointBD
    };
 
 
@@ -155,11 +155,11 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls
     /// </summary>
     public static LaneTrafficDirectionType getMatching(LaneTrafficDirectionType dirType) {
       switch(dirType) {
-        case LaneTrafficDirectionType.Same: return LaneTrafficDirectionType.Opposite;
-        case LaneTrafficDirectionType.SameBothOld: return LaneTrafficDirectionType.OppositeBothOld;
-          case LaneTrafficDirectionType.Opposite: return LaneTrafficDirectionType.Same;
-          case LaneTrafficDirectionType.OppositeBothOld: return LaneTrafficDirectionType.SameBothOld;
-          default: return LaneTrafficDirectionType.Random;
+        case LaneTrafficDirectionType.ToEndPoint: return LaneTrafficDirectionType.ToStartPoint;
+        case LaneTrafficDirectionType.ToEndPointBD: return LaneTrafficDirectionType.ToStartPointBD;
+          case LaneTrafficDirectionType.ToStartPoint: return LaneTrafficDirectionType.ToEndPoint;
+          case LaneTrafficDirectionType.ToStartPointBD: return LaneTrafficDirectionType.ToEndPointBD;
+          default: return LaneTrafficDirectionType.BothDirections;
         }
     }
 
@@ -168,7 +168,7 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls
 
       // An empty or null list falls back to Same. Otherwise the result is always an entry of
       // allowed: the type itself, then its Same/Opposite counterpart, then the first entry.
-      if (allowed == null || allowed.Count == 0) return LaneTrafficDirectionType.Same;
+      if (allowed == null || allowed.Count == 0) return LaneTrafficDirectionType.ToEndPoint;
       if (allowed.Contains(dirType)) return dirType;
       LaneTrafficDirectionType m = getMatching(dirType);
       if (allowed.Contains(m)) return m;
@@ -178,7 +178,7 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls
     public static LaneTrafficDirectionType getNext(LaneTrafficDirectionType dirType,
                     List<LaneTrafficDirectionType> allowed) {
 
-      if (allowed == null || allowed.Count == 0) return LaneTrafficDirectionType.Same;
+      if (allowed == null || allowed.Count == 0) return LaneTrafficDirectionType.ToEndPoint;
       // Brings the current type into the allowed list first, so a type that is not allowed still
       // moves on to a valid next value.
       dirType = getAllowed(dirType, allowed);
@@ -191,7 +191,7 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls
 
     public LaneTrafficDirectionType getNextTrafficDirectionType(SpecificSensorSettings sss, int iLane) {
       if (sss == null|| iLane < 0 || iLane >= sss.LaneSettings.LaneList.Count) 
-         return LaneTrafficDirectionType.Same;
+         return LaneTrafficDirectionType.ToEndPoint;
       return getNext(sss.LaneSettings.LaneList[iLane].TrafficDirectionType, getAllowedTrafficDirectionTypes(sss, iLane));
     }
 
@@ -208,7 +208,7 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls
       {
         if (sss.TriggerSettings.TriggerPointSettings.Count>i && sss.TriggerSettings.TriggerPointSettings[i].Count > iLane)
         {
-          if (PredefinedTriggerApps.BasketGoalWrongDirection == sss.TriggerSettings.TriggerPointSettings[i][iLane].PredefinedTriggerApp)
+          if (PredefinedTriggerApps.WrongDirection == sss.TriggerSettings.TriggerPointSettings[i][iLane].PredefinedTriggerApp)
             return CustomConfigurationControlBase<T>.AllowedTrafficDirectionsForWrongDirection;
         }
       }
@@ -269,9 +269,9 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls
       {
         case UnitsOfLength.Meter:
           return DalraVio.Properties.Resources.lblUnitLen_Meter;
-        case UnitsOfLength.Feet:
+        case UnitsOfLength.Foot:
           return DalraVio.Properties.Resources.lblUnitLen_Foot;
-        case UnitsOfLength.Yards:
+        case UnitsOfLength.Yard:
           return DalraVio.Properties.Resources.lblUnitLen_Yard;
         default:
           return string.Empty;
@@ -447,11 +447,11 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls
       float value = valueInMeter;
       switch (unitOfLength)
       {
-        case UnitsOfLength.Feet:
+        case UnitsOfLength.Foot:
           // Metres to feet: 10 m gives 32.8084 ft.
           value *= 3.28084f;
           break;
-        case UnitsOfLength.Yards:
+        case UnitsOfLength.Yard:
           // Metres to yards: 10 m gives 10.936 yd.
           value *= 1.0936133f;
           break;
@@ -465,8 +465,8 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls
       float value = valueInKmh;
       switch (unitOfLength)
       {
-        case UnitsOfLength.Feet:
-        case UnitsOfLength.Yards:
+        case UnitsOfLength.Foot:
+        case UnitsOfLength.Yard:
           // Both feet and yards use miles per hour: 100 km/h gives 62.14 mph.
           value *= 0.6213712f;
           break;
@@ -494,10 +494,10 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls
       float valueInMeter = value;
       switch (unitOfLength)
       {
-        case UnitsOfLength.Feet:
+        case UnitsOfLength.Foot:
           valueInMeter /= 3.28084f;
           break;
-        case UnitsOfLength.Yards:
+        case UnitsOfLength.Yard:
           valueInMeter /= 1.0936133f;
           break;
       }

@@ -107,7 +107,7 @@ namespace SmartFrame.Modules.View.TMConfigurator.MDXControl
             catch (Exception ex)
             {
                 createSoundDeviceFailed = true;
-                ErrorManager.Instance.HandleException(ex, SwitchLevel.Debug);
+                ErrorManager.Instance.HandleException(ex, SwitchLevel.Verbose);
                 return false;
             }
 

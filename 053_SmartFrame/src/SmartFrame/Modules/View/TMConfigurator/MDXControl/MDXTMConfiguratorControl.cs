@@ -167,7 +167,7 @@ namespace SmartFrame.Modules.View.TMConfigurator.MDXControl
             // A unit value outside the three cases leaves empty strings and factors of 1.
             switch (settings.UnitOfLength)
             {
-                case TMConfiguratorSettings.UnitsOfLength.Feet:
+                case TMConfiguratorSettings.UnitsOfLength.Foot:
                     unitString = "ft";
                     unitStringBig = "mi";
                     unitStringText = "Pixel per Foot";
@@ -181,7 +181,7 @@ namespace SmartFrame.Modules.View.TMConfigurator.MDXControl
                     unitFactor = 1f;
                     unitFactorBig = 1f;
                     break;
-                case TMConfiguratorSettings.UnitsOfLength.Yards:
+                case TMConfiguratorSettings.UnitsOfLength.Yard:
                     unitString = "yd";
                     unitStringBig = "mi";
                     unitStringText = "Pixel per Yard";
@@ -653,7 +653,7 @@ namespace SmartFrame.Modules.View.TMConfigurator.MDXControl
             ContextMenuStrip.Items.Add(cmiShowCountingZones);
             ContextMenuStrip.Items.Add(cmiShowRangeLines);
             // The polygons toggle is only offered for the MTA1 tracking generation.
-            if (settings.SupportedTrackingGeneration == TMConfiguratorSettings.SupportedTrackingGenerations.TrackingGenerationMTA1)
+            if (settings.SupportedTrackingGeneration == TMConfiguratorSettings.SupportedTrackingGenerations.V4orAbove)
                 ContextMenuStrip.Items.Add(cmiShowPolygons);
             ContextMenuStrip.Items.Add(cmiShowStatisticRects);
 
@@ -1225,31 +1225,31 @@ namespace SmartFrame.Modules.View.TMConfigurator.MDXControl
             }
             switch (lineType)
             {
-                case LineTypes.STOPBAR:
+                case LineTypes.Stopbar:
                     return settings.ShowStopbars;
-                case LineTypes.MEASLINE:
+                case LineTypes.MeasLine:
                     return settings.ShowMeasLines;
-                case LineTypes.RANGELINE:
+                case LineTypes.RangeLine:
                     return settings.ShowRangeLines;
-                case LineTypes.LOOP:
+                case LineTypes.Loop:
                     return settings.ShowLoops;
-                case LineTypes.LANE:
+                case LineTypes.Lane:
                     return settings.ShowLanes;
-                case LineTypes.SENSOR:
+                case LineTypes.Sensor:
                     return settings.ShowSensors;
-                case LineTypes.POLYGONS:
+                case LineTypes.Polygon:
                     return settings.ShowPolygons;
-                case LineTypes.STATISTIC_RECT_LINE:
+                case LineTypes.StatisticsDisplay:
                     return settings.ShowStatisticRectLines && settings.ShowStatisticRects;
-                case LineTypes.RELAYPOINT:
+                case LineTypes.TriggerPoint:
                     return settings.ShowRelays;
-                case LineTypes.RELAYPOINTRANGE:
+                case LineTypes.TriggerPointRanges:
                     return settings.ShowTriggerPointRanges;
-                case LineTypes.SCALE_DRAWING:
+                case LineTypes.ScaleDrawing:
                     return settings.ShowScaleDrawing;
-                case LineTypes.TMIB_DRAWING:
+                case LineTypes.TMIB:
                     return settings.ShowTMIBDrawing;
-                case LineTypes.COUNTING_ZONE:
+                case LineTypes.CountingZone:
                     return settings.ShowCountingZones;
                 default:
                     return true;
@@ -1381,17 +1381,17 @@ namespace SmartFrame.Modules.View.TMConfigurator.MDXControl
                             LineToDraw lineToAdd3 = null;
                             switch (line.ArrowLineType)
                             {
-                                case ArrowLineTypes.NONE:
+                                case ArrowLineTypes.NoArrows:
                                     break;
-                                case ArrowLineTypes.ARROW_LINE_END:
+                                case ArrowLineTypes.EndOnlyArrow:
                                     lineToAdd3 = CreateArrow(lineToAdd, true);
                                     currentLines.Add(lineToAdd3);
                                     break;
-                                case ArrowLineTypes.ARROW_LINE_START:
+                                case ArrowLineTypes.StartOnlyArrow:
                                     lineToAdd2 = this.CreateArrow(lineToAdd, false);
                                     currentLines.Add(lineToAdd2);
                                     break;
-                                case ArrowLineTypes.ARROW_LINE_END_ARROW_LINE_START:
+                                case ArrowLineTypes.BothEndArrows:
                                     // Both arrows are added: the one created with true is at the
                                     // end and the one created with false is at the start. The
                                     // variable names here are the reverse of that.
@@ -1400,7 +1400,7 @@ namespace SmartFrame.Modules.View.TMConfigurator.MDXControl
                                     LineToDraw lineToAddArrowEnd = this.CreateArrow(lineToAdd, false);
                                     currentLines.Add(lineToAddArrowEnd);
                                     break;
-                                case ArrowLineTypes.LINE_END:
+                                case ArrowLineTypes.EndOnlyStop:
                                     lineToAdd3 = CreateLineStop(lineToAdd, true);
                                     currentLines.Add(lineToAdd3);
                                     break;
@@ -1578,13 +1578,13 @@ namespace SmartFrame.Modules.View.TMConfigurator.MDXControl
 
 
             string unitOfLenght = Resources.lblUnitLen_Meter;
-            if (settings.UnitOfLength == TMConfiguratorSettings.UnitsOfLength.Feet)
+            if (settings.UnitOfLength == TMConfiguratorSettings.UnitsOfLength.Foot)
             {
                 viewDirectionDiffX2MaxString *= 3.28084f;
                 viewDirectionDiffY2MaxString *= 3.28084f;
                 unitOfLenght = Resources.lblUnitLen_Foot;
             }
-            else if (settings.UnitOfLength == TMConfiguratorSettings.UnitsOfLength.Yards)
+            else if (settings.UnitOfLength == TMConfiguratorSettings.UnitsOfLength.Yard)
             {
                 viewDirectionDiffX2MaxString *= 1.0936133f;
                 viewDirectionDiffY2MaxString *= 1.0936133f;
@@ -1619,10 +1619,10 @@ namespace SmartFrame.Modules.View.TMConfigurator.MDXControl
 
             lineList.Clear();
 
-            Line2D line = new Line2D(LineTypes.SCALE_DRAWING, ArrowLineTypes.LINE_END);
-            Line2D line2 = new Line2D(LineTypes.SCALE_DRAWING, ArrowLineTypes.LINE_END);
-            Line2D line3 = new Line2D(LineTypes.SCALE_DRAWING, ArrowLineTypes.LINE_END);
-            Line2D line4 = new Line2D(LineTypes.SCALE_DRAWING, ArrowLineTypes.LINE_END);
+            Line2D line = new Line2D(LineTypes.ScaleDrawing, ArrowLineTypes.EndOnlyStop);
+            Line2D line2 = new Line2D(LineTypes.ScaleDrawing, ArrowLineTypes.EndOnlyStop);
+            Line2D line3 = new Line2D(LineTypes.ScaleDrawing, ArrowLineTypes.EndOnlyStop);
+            Line2D line4 = new Line2D(LineTypes.ScaleDrawing, ArrowLineTypes.EndOnlyStop);
 
             line3.StartPoint = new PointF(vectorWorldMaxStringLengthInPx.X, vectorWorldMaxStringLengthInPx.Y);
             line3.EndPoint = new PointF(vectorWorldMaxStringLengthInPx.X, vectorWorldMaxStringLengthInPx.Y + (vectorWorldEnd.Y - vectorWorldMaxStringLengthInPx.Y) / 2.0f);
@@ -1648,9 +1648,9 @@ namespace SmartFrame.Modules.View.TMConfigurator.MDXControl
 
             stringList.Clear();
 
-            String2D stringLen = new String2D(LineTypes.SCALE_DRAWING, new PointF(line4.EndPoint.X - 0.15f, line4.EndPoint.Y + 0.2f), YMaxStringLength.ToString() + " " + unitOfLenght);
+            String2D stringLen = new String2D(LineTypes.ScaleDrawing, new PointF(line4.EndPoint.X - 0.15f, line4.EndPoint.Y + 0.2f), YMaxStringLength.ToString() + " " + unitOfLenght);
             stringList.Add(stringLen);
-            String2D stringHeight = new String2D(LineTypes.SCALE_DRAWING, new PointF(line2.EndPoint.X - 0.05f, line2.EndPoint.Y - 0.2f), XMaxStringLength.ToString() + " " + unitOfLenght);
+            String2D stringHeight = new String2D(LineTypes.ScaleDrawing, new PointF(line2.EndPoint.X - 0.05f, line2.EndPoint.Y - 0.2f), XMaxStringLength.ToString() + " " + unitOfLenght);
             stringList.Add(stringHeight);
 
             UpdateStrings(this, stringList);

@@ -143,23 +143,23 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls.SensorNetwork
             // returns it unchanged. An unknown new unit falls through to 0.
             switch (this.LastUnit)
             {
-                case TMConfiguratorSettings.UnitsOfLength.Metre:
+                case TMConfiguratorSettings.UnitsOfLength.Meter:
                     switch (this.unitOfLength)
                     {
-                        case TMConfiguratorSettings.UnitsOfLength.Metre:
+                        case TMConfiguratorSettings.UnitsOfLength.Meter:
                             return value;
-                        case TMConfiguratorSettings.UnitsOfLength.Feet:
+                        case TMConfiguratorSettings.UnitsOfLength.Foot:
                             return value * 0.3048f;
                         case TMConfiguratorSettings.UnitsOfLength.Yard:
                             return value * 0.33333334f;
                     }
                     break;
-                case TMConfiguratorSettings.UnitsOfLength.Feet:
+                case TMConfiguratorSettings.UnitsOfLength.Foot:
                     switch (this.unitOfLength)
                     {
-                        case TMConfiguratorSettings.UnitsOfLength.Metre:
+                        case TMConfiguratorSettings.UnitsOfLength.Meter:
                             return value * 3.28084f;
-                        case TMConfiguratorSettings.UnitsOfLength.Feet:
+                        case TMConfiguratorSettings.UnitsOfLength.Foot:
                             return value;
                         case TMConfiguratorSettings.UnitsOfLength.Yard:
                             return value * 1.09361330834f;
@@ -168,9 +168,9 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls.SensorNetwork
                 case TMConfiguratorSettings.UnitsOfLength.Yard:
                     switch (this.unitOfLength)
                     {
-                        case TMConfiguratorSettings.UnitsOfLength.Metre:
+                        case TMConfiguratorSettings.UnitsOfLength.Meter:
                             return value * 3.0f;
-                        case TMConfiguratorSettings.UnitsOfLength.Feet:
+                        case TMConfiguratorSettings.UnitsOfLength.Foot:
                             return value * 0.9144f;
                         case TMConfiguratorSettings.UnitsOfLength.Yard:
                             return value;
@@ -496,7 +496,7 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls.SensorNetwork
             {
                 // Failures are handled by ErrorManager so that the value change does not throw
                 // into the UI.
-                ErrorManager.Instance.HandleException(exp, SwitchLevel.SwitchLevel3, false);
+                ErrorManager.Instance.HandleException(exp, SwitchLevel.Error, false);
             }
         }
 
@@ -519,7 +519,7 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls.SensorNetwork
             }
             catch (Exception exp)
             {
-                ErrorManager.Instance.HandleException(exp, SwitchLevel.SwitchLevel3, false);
+                ErrorManager.Instance.HandleException(exp, SwitchLevel.Error, false);
             }
         }
 
@@ -822,7 +822,7 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls.SensorNetwork
             // logged after the dialog closes.
             List<string> buttonTexts = new List<string>() { Resources.stringOK };
             WPF.Controls.MessageBox.Show(this.TMConfigForm, Resources.errNotCompatibleFW, Resources.stringChangeSoftwareVersion, buttonTexts, MessageBoxImage.Question);
-            LogFileManager.Instance.WriteToLogFile(Resources.errNotCompatibleFW, SmartFrame.App.Manager.SwitchLevel.SwitchLevel2);
+            LogFileManager.Instance.WriteToLogFile(Resources.errNotCompatibleFW, SmartFrame.App.Manager.SwitchLevel.Warning);
         }
         /// <summary>
         /// Handles the TextChanged event of the tbSerialNr control.

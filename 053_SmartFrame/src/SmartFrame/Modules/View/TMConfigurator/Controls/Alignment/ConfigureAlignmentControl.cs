@@ -290,7 +290,7 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls.Alignment
             // One decimal place and 0.1 steps are used in TPS mode, or whenever more than the
             // first tracking generation is supported. Otherwise the height is edited in whole
             // steps of 1.
-            bool showMeter = (TMCMode == TMCModes.TPS) || (MDXConfigControl.Settings.SupportedTrackingGeneration != TMConfiguratorSettings.SupportedTrackingGenerations.OnlyFirstGen);
+            bool showMeter = (TMCMode == TMCModes.TPS) || (MDXConfigControl.Settings.SupportedTrackingGeneration != TMConfiguratorSettings.SupportedTrackingGenerations.Gen1);
             nudSensorHeight.DecimalPlaces = showMeter ? 1 : 0;
             nudSensorHeight.Increment = showMeter ? 0.1m : 1m;
             
@@ -591,7 +591,7 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls.Alignment
                 Line2D nudLine = new Line2D(LineTypes.Normal, new PointF(0, yPosLine), new PointF(length, yPosLine));
                 if (yPosLine == 0)
                 {
-                    nudLine.ArrowLineType = ArrowLineTypes.StartAndEnd;
+                    nudLine.ArrowLineType = ArrowLineTypes.BothEndArrows;
                     nudLine.Width = 1;
                 }
                 else
@@ -620,12 +620,12 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls.Alignment
                 // 30° ends at (108.3, 62.5). The arc at radius 55 marks the same angle.
                 radarLine.EndPoint = new PointF((float)(radarLengthInMeters * Math.Cos(mdxConfigControl.Settings.SensorSettings[SelectedKey].AlignmentSettings.Alignment * Math.PI / 180.0)),
                             (float)(radarLengthInMeters * Math.Sin(mdxConfigControl.Settings.SensorSettings[SelectedKey].AlignmentSettings.Alignment * Math.PI / 180.0)));
-                radarLine.ArrowLineType = ArrowLineTypes.StartAndEnd;
+                radarLine.ArrowLineType = ArrowLineTypes.BothEndArrows;
 
                 Line2D arcLine = new Line2D(LineTypes.Normal, new PointF(0, 0), new PointF(arcXOffsetFromRadarCenterInMeters, 0));
                 arcLine.ArcAngle = mdxConfigControl.Settings.SensorSettings[SelectedKey].AlignmentSettings.Alignment;
                 arcLine.Radius = arcXOffsetFromRadarCenterInMeters;
-                arcLine.ArrowLineType = ArrowLineTypes.StartAndEnd;
+                arcLine.ArrowLineType = ArrowLineTypes.BothEndArrows;
                 
                 radarLine.Width = 1.2f;
                 arcLine.Width = 1f;

@@ -411,12 +411,12 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls.Alignment
             // applied.
             StartPositionWPSOutput(sensorKey);
 
-            AddPositionChangeToBatch(sensor.BusNr, sensor.SensorID, SensorPositionSetupValues.Ori, sensor.AlignmentSettings.Alignment, false, "Al");
-            AddPositionChangeToBatch(sensor.BusNr, sensor.SensorID, SensorPositionSetupValues.Height, sensor.AlignmentSettings.SensorHeightF, false, "SH");
-            AddPositionChangeToBatch(sensor.BusNr, sensor.SensorID, SensorPositionSetupValues.X, (Single)0, false, "X"); // doesn't correspond to MagViewer but no UI control
-            AddPositionChangeToBatch(sensor.BusNr, sensor.SensorID, SensorPositionSetupValues.Y, (Single)0, false, "Y"); // doesn't correspond to MagViewer but no UI control
-            AddPositionChangeToBatch(sensor.BusNr, sensor.SensorID, SensorPositionSetupValues.Elevation, sensor.AlignmentSettings.Elevation, false, "El");
-            AddPositionChangeToBatch(sensor.BusNr, sensor.SensorID, SensorPositionSetupValues.Roll, sensor.AlignmentSettings.Roll, false, "Roll");
+            AddPositionChangeToBatch(sensor.BusNr, sensor.SensorID, SensorPositionSetupValues.XYOri, sensor.AlignmentSettings.Alignment, false, "Al");
+            AddPositionChangeToBatch(sensor.BusNr, sensor.SensorID, SensorPositionSetupValues.ZPosGround, sensor.AlignmentSettings.SensorHeightF, false, "SH");
+            AddPositionChangeToBatch(sensor.BusNr, sensor.SensorID, SensorPositionSetupValues.XPos, (Single)0, false, "X"); // doesn't correspond to MagViewer but no UI control
+            AddPositionChangeToBatch(sensor.BusNr, sensor.SensorID, SensorPositionSetupValues.YPos, (Single)0, false, "Y"); // doesn't correspond to MagViewer but no UI control
+            AddPositionChangeToBatch(sensor.BusNr, sensor.SensorID, SensorPositionSetupValues.XZOri, sensor.AlignmentSettings.Elevation, false, "El");
+            AddPositionChangeToBatch(sensor.BusNr, sensor.SensorID, SensorPositionSetupValues.YZOri, sensor.AlignmentSettings.Roll, false, "Roll");
 
             AddParameterToBatch(sensor.BusNr, 255, 0, 18, (Int32)0, false, "TgtOff"); // deactivate targets temporary because of the save in Sensor.
 
@@ -515,8 +515,8 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls.Alignment
                 sensorAlgSettings.Alignment = Convert.ToSingle(val);
                 if (sensorAlgSettings.Alignment > 180)
                     sensorAlgSettings.Alignment = -1f * (360f - sensorAlgSettings.Alignment);
-                parameterBatchHelper.PositionReceived(sensor.BusNr, sensorNumber, SensorPositionSetupValues.Ori, sensorAlgSettings.Alignment);
-                parameterBatchHelper.PositionReceived(sensor.BusNr, sensorNumber, SensorPositionSetupValues.Ori, (Single)(new NormalizedAngle((double)sensorAlgSettings.Alignment)).Deg);
+                parameterBatchHelper.PositionReceived(sensor.BusNr, sensorNumber, SensorPositionSetupValues.XYOri, sensorAlgSettings.Alignment);
+                parameterBatchHelper.PositionReceived(sensor.BusNr, sensorNumber, SensorPositionSetupValues.XYOri, (Single)(new NormalizedAngle((double)sensorAlgSettings.Alignment)).Deg);
                 mdxConfigControl.UpdateSensorAlignment(MainSettings.SensorSettings[controlID].SensorNr, sensorAlgSettings.Alignment);
             }
             val = InterpretedCANData.GetSignalValue(sensor.ControlSignals, "Setup_xz_rotation");
@@ -525,8 +525,8 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls.Alignment
                 sensorAlgSettings.Elevation = Convert.ToSingle(val);
                 if (sensorAlgSettings.Elevation > 180)
                     sensorAlgSettings.Elevation = -1f * (360f - sensorAlgSettings.Elevation);
-                parameterBatchHelper.PositionReceived(sensor.BusNr, sensorNumber, SensorPositionSetupValues.Elevation, sensorAlgSettings.Elevation);
-                parameterBatchHelper.PositionReceived(sensor.BusNr, sensorNumber, SensorPositionSetupValues.Elevation, (Single)(new NormalizedAngle((double)sensorAlgSettings.Elevation)).Deg);
+                parameterBatchHelper.PositionReceived(sensor.BusNr, sensorNumber, SensorPositionSetupValues.XZOri, sensorAlgSettings.Elevation);
+                parameterBatchHelper.PositionReceived(sensor.BusNr, sensorNumber, SensorPositionSetupValues.XZOri, (Single)(new NormalizedAngle((double)sensorAlgSettings.Elevation)).Deg);
             }
             val = InterpretedCANData.GetSignalValue(sensor.ControlSignals, "Setup_yz_rotation");
             if (val != null)
@@ -534,12 +534,12 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls.Alignment
                 sensorAlgSettings.Roll = Convert.ToSingle(val);
                 if (sensorAlgSettings.Roll > 180)
                     sensorAlgSettings.Roll = -1f * (360f - sensorAlgSettings.Roll);
-                parameterBatchHelper.PositionReceived(sensor.BusNr, sensorNumber, SensorPositionSetupValues.Roll, sensorAlgSettings.Roll);
-                parameterBatchHelper.PositionReceived(sensor.BusNr, sensorNumber, SensorPositionSetupValues.Roll, (Single)(new NormalizedAngle((double)sensorAlgSettings.Roll)).Deg);
+                parameterBatchHelper.PositionReceived(sensor.BusNr, sensorNumber, SensorPositionSetupValues.YZOri, sensorAlgSettings.Roll);
+                parameterBatchHelper.PositionReceived(sensor.BusNr, sensorNumber, SensorPositionSetupValues.YZOri, (Single)(new NormalizedAngle((double)sensorAlgSettings.Roll)).Deg);
             }
             // X and Y are always reported as 0, to match what was sent.
-            parameterBatchHelper.PositionReceived(sensor.BusNr, sensorNumber, SensorPositionSetupValues.X, 0);
-            parameterBatchHelper.PositionReceived(sensor.BusNr, sensorNumber, SensorPositionSetupValues.Y, 0);
+            parameterBatchHelper.PositionReceived(sensor.BusNr, sensorNumber, SensorPositionSetupValues.XPos, 0);
+            parameterBatchHelper.PositionReceived(sensor.BusNr, sensorNumber, SensorPositionSetupValues.YPos, 0);
             val = InterpretedCANData.GetSignalValue(sensor.ControlSignals, "Setup_z_pos");
             if (val != null)
             {
@@ -551,7 +551,7 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls.Alignment
                 {
                     zPosSign = Convert.ToInt32(val);
                     sensorAlgSettings.SensorHeightF = zPosSign == 1 ? 0 - zPosF : zPosF;
-                    parameterBatchHelper.PositionReceived(sensor.BusNr, sensorNumber, SensorPositionSetupValues.Height, sensorAlgSettings.SensorHeightF);
+                    parameterBatchHelper.PositionReceived(sensor.BusNr, sensorNumber, SensorPositionSetupValues.ZPosGround, sensorAlgSettings.SensorHeightF);
                 }
             }
             // Once every position value has arrived, the view is updated and the 0/42 = 2 request

@@ -34,7 +34,7 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls.Lanes
         /// Readout next to a dragged handle. It is cleared when the drag ends or when point 0 is
         /// reported.
         /// </summary>
-        MDXControl.String2D lineEndCoordinateString = new MDXControl.String2D(LineTypes.Help, new System.Drawing.PointF(0, 0), string.Empty);
+        MDXControl.String2D lineEndCoordinateString = new MDXControl.String2D(LineTypes.HelpLine, new System.Drawing.PointF(0, 0), string.Empty);
 
         /// We buffer the bended lane lines and strings, so that they don't need to be recalculated all the time
         internal Dictionary<Lane, List<Line2D>> BufferedLanesLines = new Dictionary<Lane, List<Line2D>>();
@@ -687,9 +687,9 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls.Lanes
         {
             // A single arrowed help line that shows the value of the selected grid column on the
             // drawing.
-            Line2D l = new Line2D(LineTypes.Help);
+            Line2D l = new Line2D(LineTypes.HelpLine);
             l.Width = 1f;
-            l.ArrowLineType = ArrowLineTypes.EndPoint;
+            l.ArrowLineType = ArrowLineTypes.EndOnlyArrow;
 
             switch (col)
             {
@@ -741,7 +741,7 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls.Lanes
                     // Lane object always gets a fresh entry.
                     if (lane.NeedsRedraw || !BufferedLanesLines.ContainsKey(lane) || !BufferedLanesStrings.ContainsKey(lane))
                     {
-                        Color color = lane.TrafficType == Lane.LaneTrafficType.Bicycle
+                        Color color = lane.TrafficType == Lane.LaneTrafficType.NoCars
                                           ? mdxConfigControl.Settings.BikeLaneColor  // display cycle roads in a different collor
                                           : mdxConfigControl.Settings.LaneColor;
 
@@ -868,24 +868,24 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls.Lanes
                             {
                                 arrow.EndPoint = bl.getPoint(0.3, lane.CPoints.Count - 1, true);
                                 arrow.StartPoint = bl.getPoint(0.34, lane.CPoints.Count - 1, true);
-                                arrow.ArrowLineType = ArrowLineTypes.MidPointToStart;
+                                arrow.ArrowLineType = ArrowLineTypes.StartOnlyArrow;
                             }
                             else
                             {
                                 arrow.EndPoint = bl.getPoint(0.65, lane.CPoints.Count - 1, true);
                                 arrow.StartPoint = bl.getPoint(0.69, lane.CPoints.Count - 1, true);
-                                arrow.ArrowLineType = ArrowLineTypes.MidPointToEnd;
+                                arrow.ArrowLineType = ArrowLineTypes.EndOnlyArrow;
                             }
                             arrow.Color = middleLineColor;
                             bufferedLaneLine.Add(arrow);
 
                             // if we have bidirectional traffic, we need to add two arrows
-                            if (lane.TrafficDirectionType == Lane.LaneTrafficDirectionType.Bidirectional)
+                            if (lane.TrafficDirectionType == Lane.LaneTrafficDirectionType.BothDirections)
                             {
                                 Line2D arrowAdd = new Line2D(LineTypes.Lane);
                                 arrowAdd.EndPoint = bl.getPoint(0.3, lane.CPoints.Count - 1, true);
                                 arrowAdd.StartPoint = bl.getPoint(0.34, lane.CPoints.Count - 1, true);
-                                arrowAdd.ArrowLineType = ArrowLineTypes.MidPointToStart;
+                                arrowAdd.ArrowLineType = ArrowLineTypes.StartOnlyArrow;
                                 arrowAdd.Color = middleLineColor;
                                 bufferedLaneLine.Add(arrowAdd);
                             }
@@ -913,14 +913,14 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls.Lanes
                             laneArrow.StartPoint = new PointF(lane.XPos + 0.33f * lane.Length, lane.YPos);
                             if (lane.DirGoing)
                             {
-                                if (lane.TrafficDirectionType == Lane.LaneTrafficDirectionType.Forward)
-                                    laneArrow.ArrowLineType = ArrowLineTypes.MidPointToEnd;
+                                if (lane.TrafficDirectionType == Lane.LaneTrafficDirectionType.ToEndPoint)
+                                    laneArrow.ArrowLineType = ArrowLineTypes.EndOnlyArrow;
                                 else
-                                    laneArrow.ArrowLineType = ArrowLineTypes.MidPointToStart;
+                                    laneArrow.ArrowLineType = ArrowLineTypes.StartOnlyArrow;
                             }
                             else
                             {
-                                laneArrow.ArrowLineType = ArrowLineTypes.MidPointToStart;
+                                laneArrow.ArrowLineType = ArrowLineTypes.StartOnlyArrow;
                             }
                             laneArrow.Color = color;
                             bufferedLaneLine.Add(laneArrow);
@@ -1044,7 +1044,7 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls.Lanes
 				String2D distString = new String2D(LineTypes.DistText, new PointF((i + 1) * sps.DistanceStringDrawingSpace, lowPoint - 1),
 				                                   cLength.ToString("F0") + unitString, mdxConfigControl.Settings.LaneColor);
 
-				Line2D distLine = new Line2D(LineTypes.DistText, ArrowLineTypes.None, mdxConfigControl.Settings.LaneColor, 0.75f, new PointF(pos, lowPoint), new PointF(pos, highPoint));
+				Line2D distLine = new Line2D(LineTypes.DistText, ArrowLineTypes.NoArrows, mdxConfigControl.Settings.LaneColor, 0.75f, new PointF(pos, lowPoint), new PointF(pos, highPoint));
 
                 stringList.Add(distString);
                 lineList.Add(distLine);
@@ -1231,7 +1231,7 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls.Lanes
 				if (column == LaneGridColumns.TrafficType)
 				{
                     // A checked box means car traffic, and an unchecked box means bicycle traffic.
-                    lane.TrafficType = ((bool) gridLanes.Rows[e.RowIndex].Cells[e.ColumnIndex].Value) ? Lane.LaneTrafficType.Car : Lane.LaneTrafficType.Bicycle;
+                    lane.TrafficType = ((bool) gridLanes.Rows[e.RowIndex].Cells[e.ColumnIndex].Value) ? Lane.LaneTrafficType.NoRestriction : Lane.LaneTrafficType.NoCars;
                 }                
                 else
                 {
@@ -1402,13 +1402,13 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls.Lanes
                 
                     // Display the correct picture
                     Bitmap laneButton = SmartFrameConfigurator.Properties.Resources.arrow_both;
-                    if (lane.TrafficDirectionType != Lane.LaneTrafficDirectionType.Bidirectional)
+                    if (lane.TrafficDirectionType != Lane.LaneTrafficDirectionType.BothDirections)
                         laneButton = lane.DirGoing ? SmartFrameConfigurator.Properties.Resources.arrow_up
                                          : SmartFrameConfigurator.Properties.Resources.arrow_down;
 
                     ((DataGridViewImageCell)(gridLanes.Rows[count].Cells[(int)LaneGridColumns.Direction])).ReadOnly = 1 < allowedDirTypes.Count;
                     ((DataGridViewImageCell)(gridLanes.Rows[count].Cells[(int)LaneGridColumns.Direction])).Value = laneButton;
-                    ((DataGridViewCheckBoxCell)(gridLanes.Rows[count].Cells[(int)LaneGridColumns.TrafficType])).Value = lane.TrafficType == Lane.LaneTrafficType.Car;
+                    ((DataGridViewCheckBoxCell)(gridLanes.Rows[count].Cells[(int)LaneGridColumns.TrafficType])).Value = lane.TrafficType == Lane.LaneTrafficType.NoRestriction;
 
                     count++;
                 }

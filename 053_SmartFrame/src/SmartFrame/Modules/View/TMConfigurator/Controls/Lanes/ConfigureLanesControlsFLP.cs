@@ -406,7 +406,7 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls.Lanes
                             break;
                         }
                     }
-                    sps.Add(new SplinePar((UInt16)sps.Count, pointsOfLane, true, addLane.TrafficDirectionType == Lane.LaneTrafficDirectionType.BiDirectional, addLane.TrafficType == Lane.LaneTrafficType.RegularLane, 350));
+                    sps.Add(new SplinePar((UInt16)sps.Count, pointsOfLane, true, addLane.TrafficDirectionType == Lane.LaneTrafficDirectionType.BothDirections, addLane.TrafficType == Lane.LaneTrafficType.NoRestriction, 350));
                 }
             }
             // Each spline is checked for connection against itself and every later spline.
@@ -886,7 +886,7 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls.Lanes
                 }
                 if (GetReceivedParameterValue(sensorKey, 101 + i, 13, ref returnValue) && (((int)returnValue & 4096) == 4096))
                 {
-                    l.TrafficType = Lane.LaneTrafficType.RegularLane;
+                    l.TrafficType = Lane.LaneTrafficType.NoRestriction;
                 }
                 if (valid)
                 {

@@ -277,7 +277,7 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls.MeasLines
         {
             Line2D helpLine = new Line2D(LineTypes.Click);
             helpLine.Width = 1;
-            helpLine.ArrowLineType = ArrowLineTypes.Normal;
+            helpLine.ArrowLineType = ArrowLineTypes.NoArrows;
 
             if (col == MeasLineGridColumns.XPos)
             {

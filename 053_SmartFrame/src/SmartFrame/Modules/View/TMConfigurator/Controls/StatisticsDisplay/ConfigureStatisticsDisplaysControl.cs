@@ -79,11 +79,11 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls.StatisticsDisplay
                 // so the order of these Add calls is the row order.
                 if (vehicleClassesStrings.Count == 0)
                 {
-                    vehicleClassesStrings.Add(VehicleClasses.VehicleClassUndefined, global::SmartFrameConfigurator.Properties.Resources.stringVehicleClassesUndefined);
-                    vehicleClassesStrings.Add(VehicleClasses.VehicleClassPedestrian, global::SmartFrameConfigurator.Properties.Resources.stringVehicleClassesPedestrian);
-                    vehicleClassesStrings.Add(VehicleClasses.VehicleClassBike, global::SmartFrameConfigurator.Properties.Resources.stringVehicleClassesBike);
-                    vehicleClassesStrings.Add(VehicleClasses.VehicleClassSmallCar, global::SmartFrameConfigurator.Properties.Resources.stringVehicleClassesSmallCar);
-                    vehicleClassesStrings.Add(VehicleClasses.VehicleClassTruck, global::SmartFrameConfigurator.Properties.Resources.stringVehicleClassesTruck);
+                    vehicleClassesStrings.Add(VehicleClasses.Undefined, global::SmartFrameConfigurator.Properties.Resources.stringVehicleClassesUndefined);
+                    vehicleClassesStrings.Add(VehicleClasses.Pedestrian, global::SmartFrameConfigurator.Properties.Resources.stringVehicleClassesPedestrian);
+                    vehicleClassesStrings.Add(VehicleClasses.Bike, global::SmartFrameConfigurator.Properties.Resources.stringVehicleClassesBike);
+                    vehicleClassesStrings.Add(VehicleClasses.Car, global::SmartFrameConfigurator.Properties.Resources.stringVehicleClassesSmallCar);
+                    vehicleClassesStrings.Add(VehicleClasses.Truck, global::SmartFrameConfigurator.Properties.Resources.stringVehicleClassesTruck);
                 }
 
                 return vehicleClassesStrings;
@@ -318,12 +318,12 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls.StatisticsDisplay
                                                  sensorSetting.LaneSettings.LaneList[i].YPos,
                                                  0f);
 
-                                        Line2D vertLine = new Line2D(LineTypes.StatisticsRectAlignmentLines);
+                                        Line2D vertLine = new Line2D(LineTypes.StatisticsDisplay);
                                         vertLine.StartPoint = new PointF(LanePos.X, LanePos.Y);
                                         vertLine.Color = statisticsDisplaySettings.ForeColor;
                                         vertLine.Width = 1;
 
-                                        Line2D horiLine = new Line2D(LineTypes.StatisticsRectAlignmentLines);
+                                        Line2D horiLine = new Line2D(LineTypes.StatisticsDisplay);
                                         horiLine.StartPoint = vertLine.StartPoint;
                                         horiLine.Color = statisticsDisplaySettings.ForeColor;
                                         horiLine.Width = 1;
@@ -1140,11 +1140,11 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls.StatisticsDisplay
             {
                 if (radGetFrameAtGivenTime.Checked)
                 {
-                    AcquireFramesClicked(this, new AcquireFrameEventArgs(FrameAcquisitionMode.StatFrameAtGivenTime));
+                    AcquireFramesClicked(this, new AcquireFrameEventArgs(FrameAcquisitionMode.GetFrameAtGivenTime));
                 }
                 else if (radGetLastFrame.Checked)
                 {
-                    AcquireFramesClicked(this, new AcquireFrameEventArgs(FrameAcquisitionMode.LastStatisticFrame));
+                    AcquireFramesClicked(this, new AcquireFrameEventArgs(FrameAcquisitionMode.GetLastFrame));
                 }
                 else if (radGetFramesForInterval.Checked)
                 {
@@ -1155,13 +1155,13 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls.StatisticsDisplay
                             ErrorManager.Instance.HandleError(global::DalraVio.Properties.Resources.errorStatisticsDataReadOutInterval, SwitchLevel.Error);
                             return;
                         }
-                        LogFileManager.Instance.WriteToLogFile(String.Format(global::DalraVio.Properties.Resources.stringStatisticsDataReadOutInterval, GetIntervalStartDateTime.ToLocalTime().ToString(), GetIntervalEndDateTime.ToLocalTime().ToString()), SwitchLevel.Work);
-                        AcquireFramesClicked(this, new AcquireFrameEventArgs(FrameAcquisitionMode.StatFramesForInterval));
+                        LogFileManager.Instance.WriteToLogFile(String.Format(global::DalraVio.Properties.Resources.stringStatisticsDataReadOutInterval, GetIntervalStartDateTime.ToLocalTime().ToString(), GetIntervalEndDateTime.ToLocalTime().ToString()), SwitchLevel.Info);
+                        AcquireFramesClicked(this, new AcquireFrameEventArgs(FrameAcquisitionMode.GetFramesAtGivenInterval));
                         btnAcquireFrames.Text = SmartFrame.WPF.Controls.Properties.Resources.btnCancelText;
                     }
                     else
                     {
-                        AcquireFramesClicked(this, new AcquireFrameEventArgs(FrameAcquisitionMode.CancelLastAcquisition));
+                        AcquireFramesClicked(this, new AcquireFrameEventArgs(FrameAcquisitionMode.CancelGettingFrames));
                         btnAcquireFrames.Text = global::DalraVio.Properties.Resources.btnAcquireFrames;
                     }
                 }
@@ -1194,15 +1194,15 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls.StatisticsDisplay
 
                 if (radGetFrameAtGivenTime.Checked)
                 {
-                    sensorSetting.StatisticsDisplaySettings.FrameAcquisitionMode = FrameAcquisitionMode.StatFrameAtGivenTime;
+                    sensorSetting.StatisticsDisplaySettings.FrameAcquisitionMode = FrameAcquisitionMode.GetFrameAtGivenTime;
                 }
                 else if (radGetFramesForInterval.Checked)
                 {
-                    sensorSetting.StatisticsDisplaySettings.FrameAcquisitionMode = FrameAcquisitionMode.StatFramesForInterval;
+                    sensorSetting.StatisticsDisplaySettings.FrameAcquisitionMode = FrameAcquisitionMode.GetFramesAtGivenInterval;
                 }
                 else
                 {
-                    sensorSetting.StatisticsDisplaySettings.FrameAcquisitionMode = FrameAcquisitionMode.LastStatisticFrame;
+                    sensorSetting.StatisticsDisplaySettings.FrameAcquisitionMode = FrameAcquisitionMode.GetLastFrame;
                 }
             }
 
@@ -1217,12 +1217,12 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls.StatisticsDisplay
 
                 // The start pickers are used by both the at-time and interval modes; the end
                 // pickers only by the interval mode.
-                dtpDateStart.Enabled = sensorSetting.StatisticsDisplaySettings.FrameAcquisitionMode == FrameAcquisitionMode.StatFrameAtGivenTime ||
-                    sensorSetting.StatisticsDisplaySettings.FrameAcquisitionMode == FrameAcquisitionMode.StatFramesForInterval;
+                dtpDateStart.Enabled = sensorSetting.StatisticsDisplaySettings.FrameAcquisitionMode == FrameAcquisitionMode.GetFrameAtGivenTime ||
+                    sensorSetting.StatisticsDisplaySettings.FrameAcquisitionMode == FrameAcquisitionMode.GetFramesAtGivenInterval;
 
                 dtpTimeStart.Enabled = dtpDateStart.Enabled;
 
-                dtpDateEnd.Enabled = sensorSetting.StatisticsDisplaySettings.FrameAcquisitionMode == FrameAcquisitionMode.StatFramesForInterval;
+                dtpDateEnd.Enabled = sensorSetting.StatisticsDisplaySettings.FrameAcquisitionMode == FrameAcquisitionMode.GetFramesAtGivenInterval;
 
                 dtpTimeEnd.Enabled = dtpDateEnd.Enabled;
             }
@@ -1235,9 +1235,9 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls.StatisticsDisplay
                 SpecificSensorSettings sensorSetting = mdxConfigControl.Settings.SensorSettings[SelectedKey];
                 // Sets the radio buttons from the stored mode through UpdateRadioButton, which
                 // receives the CheckedChanged handler.
-                UpdateRadioButton(radGetLastFrame, sensorSetting.StatisticsDisplaySettings.FrameAcquisitionMode == FrameAcquisitionMode.LastStatisticFrame, radGetFrames_CheckedChanged);
-                UpdateRadioButton(radGetFrameAtGivenTime, sensorSetting.StatisticsDisplaySettings.FrameAcquisitionMode == FrameAcquisitionMode.StatFrameAtGivenTime, radGetFrames_CheckedChanged);
-                UpdateRadioButton(radGetFramesForInterval, sensorSetting.StatisticsDisplaySettings.FrameAcquisitionMode == FrameAcquisitionMode.StatFramesForInterval, radGetFrames_CheckedChanged);
+                UpdateRadioButton(radGetLastFrame, sensorSetting.StatisticsDisplaySettings.FrameAcquisitionMode == FrameAcquisitionMode.GetLastFrame, radGetFrames_CheckedChanged);
+                UpdateRadioButton(radGetFrameAtGivenTime, sensorSetting.StatisticsDisplaySettings.FrameAcquisitionMode == FrameAcquisitionMode.GetFrameAtGivenTime, radGetFrames_CheckedChanged);
+                UpdateRadioButton(radGetFramesForInterval, sensorSetting.StatisticsDisplaySettings.FrameAcquisitionMode == FrameAcquisitionMode.GetFramesAtGivenInterval, radGetFrames_CheckedChanged);
 
                 UpdateGetFrameControlEnabling();
             }

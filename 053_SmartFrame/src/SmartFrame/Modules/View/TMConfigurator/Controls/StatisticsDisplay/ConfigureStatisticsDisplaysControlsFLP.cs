@@ -230,11 +230,11 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls.StatisticsDisplay
         private void configureStatisticsDisplaysControl_AquireFramesClicked(object sender, ConfigureStatisticsDisplaysControl.AcquireFrameEventArgs e)
         {
             // Exactly one of the three flags can be true per click; a cancel clears all three.
-            getLastFrame = e.FrameAcquisitionMode == FrameAcquisitionMode.LatestFrame;
-            getFrameAtGivenTime = e.FrameAcquisitionMode == FrameAcquisitionMode.FrameAtGivenTime;
-            getFramesAtGivenTimeInterval = e.FrameAcquisitionMode == FrameAcquisitionMode.FrameAtGivenTimeInterval;
+            getLastFrame = e.FrameAcquisitionMode == FrameAcquisitionMode.GetLastFrame;
+            getFrameAtGivenTime = e.FrameAcquisitionMode == FrameAcquisitionMode.GetFrameAtGivenTime;
+            getFramesAtGivenTimeInterval = e.FrameAcquisitionMode == FrameAcquisitionMode.GetFramesAtGivenInterval;
 
-            if (e.FrameAcquisitionMode == FrameAcquisitionMode.FrameAtGivenTimeInterval_Cancel)
+            if (e.FrameAcquisitionMode == FrameAcquisitionMode.CancelGettingFrames)
             {
                 // Cancel is handled at once on the UI thread instead of via the background worker.
                 missedStatFrameHandler[SelectedKey, MainSettings.SensorSettings[SelectedKey].BusNr].
@@ -478,19 +478,19 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls.StatisticsDisplay
                     iStatItem = (int) statItem;
                     switch (statItem)
                     {
-                        case  StatisticItems.VolumeCount:
+                        case  StatisticItems.Volume:
                             value = InterpretedCANData.GetSignalValue(targetSignals, "u14_sm_Volume");      
                             break;
                         case  StatisticItems.Occupancy:
                             value = InterpretedCANData.GetSignalValue(targetSignals, "u14_sm_Occupancy");
                             break;
-                        case  StatisticItems.AverageSpeed:
+                        case  StatisticItems.AvgSpeed:
                             value = InterpretedCANData.GetSignalValue(targetSignals, "u16_sm_averageSpeed");
                             break;
-                        case  StatisticItems._85thPercentileSpeed:
+                        case  StatisticItems.Speed85Percentile:
                             value = InterpretedCANData.GetSignalValue(targetSignals, "u16_sm_85th_percentileSpeed");
                             break;
-                        case StatisticItems.Presence:
+                        case StatisticItems.VehiclePresence:
                              // u1_sm_Presence = u(8), tMap sm_Presence
                             value = InterpretedCANData.GetSignalValue(targetSignals, "u1_sm_Presence");
                             break;
@@ -500,7 +500,7 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls.StatisticsDisplay
                         case StatisticItems.Gap:
                             value = InterpretedCANData.GetSignalValue(targetSignals, "u17_sm_Gap");
                             break;
-                        case StatisticItems.wrongDirection:
+                        case StatisticItems.WrongDir:
                             value = InterpretedCANData.GetSignalValue(targetSignals, "u1_sm_wrongDir");;
                             break;
                     }
