@@ -77,7 +77,7 @@ namespace SmartFrame
             this.tsmiList = new List<ToolStripMenuItem>();
             ToolStripMenuItem tsmi = new ToolStripMenuItem();
             // The single menu entry carries its display options in Tag; it is given no text here.
-            tsmi.Tag = new MenuItemHandling( MenuSwitch.DottedLine, MenuSwitch.Checked, 0 );
+            tsmi.Tag = new MenuItemHandling( MenuSwitch.Tools, MenuSwitch.NoSubMenu, 0 );
             this.tsmiList.Add( tsmi );
           }
           #endregion

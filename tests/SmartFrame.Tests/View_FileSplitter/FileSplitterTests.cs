@@ -27,7 +27,7 @@ namespace SmartFrame.Tests.View_FileSplitter
             var own = new FileSplitterSettings();
             ModuleSettings loaded = DesktopRoundTrip.SaveAndLoad(own);
             Assert.Equal("View_FileSplitter.dll", Path.GetFileName(loaded.AssemblyName.Replace('\\', '/')));
-            Assert.Equal("${ModuleName}", new FileSplitterSettings(loaded).Name);
+            Assert.Equal("${ModuleName}", new FileSplitterSettings(loaded).SettingsList["Name"]);
         }
     }
 }

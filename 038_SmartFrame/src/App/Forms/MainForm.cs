@@ -105,6 +105,13 @@ namespace SmartFrame.App.Forms
             mainMenus[(int)MenuSwitch.File].DropDownItems.Add("Exit", null, (s, e) => Close());
             mainMenus[(int)MenuSwitch.View].DropDownItems.Add(Resources.title_Controller, null, (s, e) => ShowView(Controller.Controller.Instance));
             mainMenus[(int)MenuSwitch.View].DropDownItems.Add(Resources.title_HWMonitor, null, (s, e) => ShowView(ModuleManager.Instance.HWMonitor));
+            mainMenus[(int)MenuSwitch.Info].DropDownItems.Add(Resources.tsmiInfoMenuAbout, null, (s, e) =>
+            {
+                using (AboutBox aboutBox = new AboutBox())
+                {
+                    aboutBox.ShowDialog(this);
+                }
+            });
 
             foreach (SmartFrameModule module in ModuleManager.Instance.Modules)
             {
@@ -118,6 +125,18 @@ namespace SmartFrame.App.Forms
                     if (handling == null || handling.Menu == MenuSwitch.Controller || (int)handling.Menu >= mainMenus.Length)
                     {
                         continue;
+                    }
+                    if (string.IsNullOrEmpty(tsmi.Text))
+                    {
+                        // A module leaves its item's text and, for a view, its action to the program:
+                        // the module's name, and the view's window shown (an item with a submenu opens that).
+                        string name = (module.Settings as ModuleSettings)?.Name;
+                        tsmi.Text = string.IsNullOrEmpty(name) ? module.GetType().Name : name;
+                        ViewModule viewModule = module as ViewModule;
+                        if (viewModule?.Window != null && !tsmi.HasDropDownItems)
+                        {
+                            tsmi.Click += (s, e) => ShowView(viewModule.Window);
+                        }
                     }
                     tsmi.Visible = handling.AccessControlAttribute == null || handling.AccessControlAttribute.Browsable;
                     if (handling.Menu == MenuSwitch.Toolbar)

@@ -252,6 +252,12 @@ namespace SmartFrame.App.Manager
                 if (viewModule != null && viewModule.Window != null)
                 {
                     ViewSettings viewSettings = viewModule.Settings as ViewSettings;
+                    // A view closed by the user is only hidden: its menu item shows it again.
+                    viewModule.Window.HideOnClose = true;
+                    if (string.IsNullOrEmpty(viewModule.Window.Text))
+                    {
+                        viewModule.Window.SetTitle((viewModule.Settings as ModuleSettings)?.Name);
+                    }
                     MainForm.Instance.AddViewDocked(viewModule.Window,
                         viewSettings?.Size ?? viewModule.Window.Size,
                         viewSettings?.Location ?? viewModule.Window.Location,

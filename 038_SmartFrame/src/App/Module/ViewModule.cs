@@ -14,6 +14,11 @@ namespace SmartFrame.App.Module
         public ViewModule(SmartFrameForm form)
         {
             window = form;
+            if (form != null)
+            {
+                // The Settings item of the window's context menu opens the module's settings.
+                form.ShowSettingsClicked += (sender, e) => Manager.ModuleManager.Instance.ShowPropertyGridDialog(this);
+            }
         }
 
         public SmartFrameForm Window { get => window; protected set => window = value; }

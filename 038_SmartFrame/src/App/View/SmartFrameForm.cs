@@ -70,9 +70,10 @@ namespace SmartFrame.App.View
 
         protected override void OnLoad(EventArgs e)
         {
-            if (hasSettings && ContextMenuStrip == null)
+            if (hasSettings)
             {
-                ContextMenuStrip = cmsForm;
+                // A form with a context menu of its own gets the item there.
+                ContextMenuStrip = ContextMenuStrip ?? cmsForm;
                 ContextMenuStrip.Items.Add(Resources.disp_Settings, null, (s, a) => ShowSettingsClicked?.Invoke(this, EventArgs.Empty));
             }
             if (string.IsNullOrEmpty(FormIdentifierString))

@@ -23,6 +23,8 @@ namespace SmartFrame.App.Forms.ModuleForms
             DataGridControl = grid;
             grid.Dock = DockStyle.Fill;
             Controls.Add(grid);
+            // The grid fills the window: its menu is the window's own, and takes the Settings item.
+            ContextMenuStrip = grid.GridContextMenu;
         }
 
         /// <summary>

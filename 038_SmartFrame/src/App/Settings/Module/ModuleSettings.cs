@@ -2,6 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Resources;
+using System.Text.RegularExpressions;
 using System.Runtime.Serialization;
 
 namespace SmartFrame.App.Settings.Module
@@ -46,11 +50,56 @@ namespace SmartFrame.App.Settings.Module
             }
         }
 
+        /// <summary>
+        /// The module's name. A "${Key}" name (the default of most modules) reads as the text of
+        /// Key in the resources of the module's assembly, else as the module's type name; titles,
+        /// dialogs, log lines and labels show it so. The settings list keeps the "${Key}" written.
+        /// </summary>
         [Browsable(false)]
         public virtual string Name
         {
-            get { return GetValue(string.Empty); }
+            get { return ResolveName(GetValue(string.Empty)); }
             set { SetValue(value); }
+        }
+
+        private static readonly Dictionary<Assembly, ResourceManager[]> moduleResources = new Dictionary<Assembly, ResourceManager[]>();
+
+        private string ResolveName(string name)
+        {
+            Match key = Regex.Match(name ?? string.Empty, @"^\$\{(\w+)\}$");
+            if (!key.Success)
+            {
+                return name;
+            }
+            Assembly assembly = GetType().Assembly;
+            ResourceManager[] resources;
+            lock (moduleResources)
+            {
+                if (!moduleResources.TryGetValue(assembly, out resources))
+                {
+                    // The assembly's Properties.Resources first, then the resources of its forms.
+                    resources = assembly.GetManifestResourceNames().Where(n => n.EndsWith(".resources")).OrderBy(n => !n.EndsWith(".Properties.Resources.resources"))
+                        .Select(n => new ResourceManager(n.Substring(0, n.Length - ".resources".Length), assembly)).ToArray();
+                    moduleResources[assembly] = resources;
+                }
+            }
+            foreach (ResourceManager resource in resources)
+            {
+                try
+                {
+                    string text = resource.GetString(key.Groups[1].Value);
+                    if (!string.IsNullOrEmpty(text))
+                    {
+                        return text;
+                    }
+                }
+                catch (Exception)
+                {
+                    // Not a text under this key.
+                }
+            }
+            // Module assemblies are named after their module class.
+            return string.IsNullOrEmpty(AssemblyName) ? GetType().Name : Path.GetFileNameWithoutExtension(AssemblyName.Replace('\\', '/'));
         }
 
         /// <summary>

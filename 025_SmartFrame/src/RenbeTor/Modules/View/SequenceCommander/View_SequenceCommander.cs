@@ -84,7 +84,7 @@ namespace SmartFrame.Modules.View.SequenceCommander
             // visible:sequence; open-in-window:sequence
 			ToolStripMenuItem tsmi = new ToolStripMenuItem()  // Open in window
 			{
-				Tag = new MenuItemHandling(MenuSwitch.Hide, MenuSwitch.Snapshot, MenuSwitchOpen.Dummy)
+				Tag = new MenuItemHandling(MenuSwitch.View, MenuSwitch.ViewCAN, MenuSwitchOpen.Dummy)
 			};
 			tsmiList.Add(tsmi);
 		}

@@ -396,7 +396,7 @@ namespace SmartFrame.Modules.View.LogAnalyzer
         {
             tsmiList = new List<System.Windows.Forms.ToolStripMenuItem>
             {
-                new System.Windows.Forms.ToolStripMenuItem{ Tag = new MenuItemHandling(MenuSwitch.Always, MenuSwitch.TabController, 0) },
+                new System.Windows.Forms.ToolStripMenuItem{ Tag = new MenuItemHandling(MenuSwitch.View, MenuSwitch.NoSubMenu, 0) },
             };
         }
 
