@@ -14,6 +14,7 @@ namespace SmartFrame.App.Settings.Module.View
 	using SmartFrame.Modules.View.TMConfigurator.Settings;
 	using SmartFrame.Modules.View.TMEMConfigurator.TISF;
 
+	[Serializable]
 	public class Beams3DSettings : TMEMConfiguratorSettings
 	{
 		internal static bool TISFChanging = false;

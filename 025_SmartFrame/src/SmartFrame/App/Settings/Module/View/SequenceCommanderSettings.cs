@@ -18,6 +18,7 @@ namespace SmartFrame.App.Settings.Module.View
     /// Module settings for the sequence commander view: stored command and sequence dictionaries,
     /// favourites list and the configuration shown in the property grid.
     /// </summary>
+    [Serializable]
     public class SequenceCommanderSettings : ViewSettings
     {
         #region Categories

@@ -21,6 +21,7 @@ namespace SmartFrame.App.Settings.Module.File
     /// Settings for the video player/recorder module. It also stands in as a camera item, so it can
     /// be compared with and updated from the configured channel list.
     /// </summary>
+    [System.Serializable]
     [TypeConverter(typeof(PropertySorter))]
     [TypeDescriptionProvider(typeof(HMITypeDescriptionProvider))]
     public class VideoSettings : ViewSettings, IFileSinkSettings, IFileSourceSettings, ICamItem, HMINamedObject, ICamVendor, IAnalogConnection, IEditSettings

@@ -5,6 +5,7 @@ using SmartFrame.App.Settings.Module.DataPro;
 using SmartFrame.Basic;
 
 namespace SmartFrame.App.Settings.Module.View {
+    [System.Serializable]
     public class CANSenderSettings : ViewSettings {
         [System.ComponentModel.DisplayName("Commands")]
         [System.ComponentModel.Description("Individual Commands managed in Commander Module"), System.ComponentModel.Browsable(false)]
