@@ -55,16 +55,16 @@ namespace SmartFrame.App
             MainForm mainForm = MainForm.Instance;
             MainForm.Instance.AddViewDocked(Controller.Instance, Controller.Instance.Size, Controller.Instance.Settings.Location, true);
             MainForm.Instance.AddViewDocked(ModuleManager.Instance.HWMonitor, new Size(400, 150), new Point(Controller.Instance.Right + 10, 0), true);
-            ModuleManager.Instance.InitModules();
-            ControllerCore.Instance.ConnectModules();
-            Controller.Instance.UpdateForm();
-
+            // The log first: a module that cannot be created is logged in the log view and the log file.
             LogFileManager.Instance.Initialize(SettingsManager.Instance.AppSettings.ModuleManagerSettings.LogManagerSettings);
             ILogView logView = LogFileManager.Instance.LogFileView;
             if (logView != null && logView.Form.MdiParent == null)
             {
                 MainForm.Instance.AddViewDocked(logView.Form, logView.Form.Size, new Point(0, mainForm.ClientSize.Height - logView.Form.Height - 80), true);
             }
+            ModuleManager.Instance.InitModules();
+            ControllerCore.Instance.ConnectModules();
+            Controller.Instance.UpdateForm();
 
             Application.Run(mainForm);
         }
