@@ -1074,13 +1074,14 @@ namespace SmartFrame.Modules.HW.MoxaOnCell
       // not try to close
       if (ModuleManager.Instance.State != ModuleManager.AppState.Off)
       {
-        // Waits for the connection loop to exit, pumping UI messages so handlers it triggers on
-        // the UI thread can complete; skipped when the app is already off.
+        // Waits for the connection loop to exit, pumping UI messages (also with -headless: the
+        // main window runs) so handlers it triggers on the UI thread can complete; skipped when
+        // the app is already off.
         while (bgwEstablishConnections.IsBusy)
         {
           bgwEstablishConnections.CancelAsync();
           System.Threading.Thread.Sleep(10);
-          if (!Program.IsHeadless)
+          if (System.Windows.Forms.Application.MessageLoop)
           {
             System.Windows.Forms.Application.DoEvents();
           }
