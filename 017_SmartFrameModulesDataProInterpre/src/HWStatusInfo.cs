@@ -198,17 +198,17 @@ namespace SmartFrame.Modules.DataPro.Interpretation
                         if (value.IsDefined)
                         {
                             // When the generation is unknown or not listed, the region is worked
-                            // out with the NTC_4 unit code.
-                            int unit = Convert.ToInt32(SensorFrequencyUtil.ExproCode_NTC_4); // correct for Unit_NTC4
+                            // out with the NTC_4 unit code (UMRR_11).
+                            int unit = Convert.ToInt32(Unit.EXPROCode.UMRR_11); // correct for Unit_NTC4
                             if (InitializedFields.IsBitSet(10))  // ProductGeneration
                             {
                                 switch (ProductGeneration)
                                 {
-                                    case 17: unit = Convert.ToInt32(SensorFrequencyUtil.ExproCode_NTC_4); break;    // ET21
-                                    case 18: unit = Convert.ToInt32(SensorFrequencyUtil.ExproCode_NTC_4L); break;   // ET22
-                                    case 161: unit = Convert.ToInt32(SensorFrequencyUtil.ExproCode_P1_C); break;  // ET23.3
-                                    case 164: unit = Convert.ToInt32(SensorFrequencyUtil.ExproCode_NTC_5); break;  // ET24 
-                                    case 167: unit = Convert.ToInt32(SensorFrequencyUtil.ExproCode_NTC_40H); break;   // NTC40H
+                                    case 17: unit = Convert.ToInt32(Unit.EXPROCode.UMRR_11); break;    // ET21
+                                    case 18: unit = Convert.ToInt32(Unit.EXPROCode.UMRR_12); break;   // ET22
+                                    case 161: unit = Convert.ToInt32(Unit.EXPROCode.UMRR_A1); break;  // ET23.3
+                                    case 164: unit = Convert.ToInt32(Unit.EXPROCode.UMRR_A4); break;  // ET24 
+                                    case 167: unit = Convert.ToInt32(Unit.EXPROCode.UMRR_A7); break;   // NTC40H
                                 }
                             }
                             FWConfiguration = value.Value;

@@ -150,11 +150,6 @@ namespace SmartFrame
             return type == UnitType.TMIB_V2 || type == UnitType.TMIB_V3;
         }
 
-        public static bool IsCoproID(int id)
-        {
-            return SmartFrame.Basic.Download.DownloadDeviceTypeHelper.IsValidCoproDeviceID(id);
-        }
-
         public static bool IsSensorID(int id)
         {
             return CalcUtil.IsInRange(id, 0, 37);

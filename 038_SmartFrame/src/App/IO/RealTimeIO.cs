@@ -137,11 +137,9 @@ namespace SmartFrame.App.IO
         }
 
         /// <summary>
-        /// The host clock now (Stopwatch ticks); HostClock names the same value.
+        /// The host clock now (Stopwatch ticks).
         /// </summary>
         public static long HostTimeStamp => Stopwatch.GetTimestamp();
-
-        public static long HostClock => HostTimeStamp;
 
         public void GetCurrentHostTimeStamp(ref long timeStamp)
         {

@@ -177,7 +177,7 @@ namespace SmartFrame.App.Module
 				FileStream fs = null;
 				int errorCount = 0;
 				bool running = true;
-				while (!IsBGWCancelled && base.FSSettings.IsRecordAllowed && running)
+				while (!IsBGWCancelled && base.FSSettings.RecorderActivated && running)
 				{
 					try
 					{
@@ -329,7 +329,7 @@ namespace SmartFrame.App.Module
 
 		private bool UpdateContinuousRecordingStart()
 		{
-			if (!base.FSSettings.IsContinuousRecord)
+			if (!base.FSSettings.ContinuousRecordEnabled)
 			{
 				return false;
 			}
@@ -342,7 +342,7 @@ namespace SmartFrame.App.Module
 		private void HandleContinuousRecord(ref FileStream fs)
 		{
 			// A switch time of 0 means the continuous schedule was never started.
-			if (!base.FSSettings.IsContinuousRecord || continuousRecSwitchTS == 0L)
+			if (!base.FSSettings.ContinuousRecordEnabled || continuousRecSwitchTS == 0L)
 			{
 				return;
 			}
@@ -359,7 +359,7 @@ namespace SmartFrame.App.Module
 
 		private long NextContinuousRecSwitchTS()
 		{
-			if (!base.FSSettings.IsContinuousRecord)
+			if (!base.FSSettings.ContinuousRecordEnabled)
 			{
 				return 0L;
 			}

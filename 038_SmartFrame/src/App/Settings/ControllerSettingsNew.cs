@@ -114,11 +114,6 @@ namespace SmartFrame.App.Settings
             set { SetValue(value); }
         }
 
-        public bool IsContinuousRecord
-        {
-            get { return ContinuousRecordEnabled; }
-        }
-
         public bool IsAutoStartContinuousRecording
         {
             get { return ContinuousRecordEnabled && AutoStartContinuousRecording; }

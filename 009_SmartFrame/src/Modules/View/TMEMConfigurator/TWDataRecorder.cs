@@ -151,7 +151,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
             catch
             {
                 this.Master.BatchHelper.ResetBatch();
-                this.Master.BatchHelper.ClearReceivedParameterList();
+                this.Master.BatchHelper.clearReceivedParameterList();
             }
         }
 
@@ -204,7 +204,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
             }
             catch
             {
-                Master.BatchHelper.ClearReceivedParameterList();
+                Master.BatchHelper.clearReceivedParameterList();
                 Master.BatchHelper.ResetBatch();
             }
             // Remove event for selected devices
@@ -427,7 +427,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
             {
                 this.updateOutputQueueCount();
                 Master.BatchHelper.ResetBatch();
-                Master.BatchHelper.ClearReceivedParameterList();
+                Master.BatchHelper.clearReceivedParameterList();
             }
         }
 

@@ -281,14 +281,6 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
         /// A board counts as replenished only once it reports a defined firmware version greater
         /// than 0. Otherwise the caller gets null.
         /// </summary>
-        /// <summary>
-        /// A sensor is replenished by preparing its interfaces again.
-        /// </summary>
-        private DeviceProxy ReplanishSensor(DeviceProxySetter setter)
-        {
-            return PrepareSensor(setter);
-        }
-
         private DeviceProxy ReplanishTMIB(DeviceProxySetter setter)
         {
             if (!CheckTMIBHWData(PrepareTMIB(setter)))

@@ -83,28 +83,28 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
 				try
 				{
 					int pSensor = sensorKey;
-					int objNr = Convert.ToInt32(targetSignal.GetValue("Object_Number") ?? 0);
-					int objID = Convert.ToInt32(targetSignal.GetValue("Object_ID", "Object_Object_ID") ?? 0);
-					float objLength = Convert.ToSingle(targetSignal.GetValue("Object_length", "Object_Length", "Length", "Object_Object_Length") ?? float.NaN);
+					int objNr = Convert.ToInt32(InterpretedCANData.GetSignalValue(targetSignal, "Object_Number") ?? 0);
+					int objID = Convert.ToInt32(InterpretedCANData.GetSignalValue(targetSignal, "Object_ID", "Object_Object_ID") ?? 0);
+					float objLength = Convert.ToSingle(InterpretedCANData.GetSignalValue(targetSignal, "Object_length", "Object_Length", "Length", "Object_Object_Length") ?? float.NaN);
 					int pLane = -1, pLine = -1;
 					// The seconds variable is reused to hold the zone value. A present "Zone"
 					// value means zone-based data, so pLane stays -1 and only the zone index is
 					// set.
-					oseconds = targetSignal.GetValue("Zone");
+					oseconds = InterpretedCANData.GetSignalValue(targetSignal, "Zone");
 					if (oseconds != null)
 					{
 						pLine = Convert.ToInt32(oseconds);
 					}
 					else
 					{
-						pLane = Convert.ToInt32(targetSignal.GetValue("Lane", "Spline"));
-						pLine = Convert.ToInt32(targetSignal.GetValue("mLine"));
+						pLane = Convert.ToInt32(InterpretedCANData.GetSignalValue(targetSignal, "Lane", "Spline"));
+						pLine = Convert.ToInt32(InterpretedCANData.GetSignalValue(targetSignal, "mLine"));
 					}
-					int objClass = Convert.ToInt32(targetSignal.GetValue("Class", "ObjectClass") ?? 0);
-					float objSpeed = Convert.ToSingle(targetSignal.GetValue("Speed", "Speed_Magn") ?? 0.0f);
+					int objClass = Convert.ToInt32(InterpretedCANData.GetSignalValue(targetSignal, "Class", "ObjectClass") ?? 0);
+					float objSpeed = Convert.ToSingle(InterpretedCANData.GetSignalValue(targetSignal, "Speed", "Speed_Magn") ?? 0.0f);
 					// Heading is read only for zone-based targets; for lane-based targets it is
 					// NaN.
-					float heading = pLane < 0 ? Convert.ToSingle(targetSignal.GetValue("Heading_deg", "Heading") ?? float.NaN) : float.NaN;
+					float heading = pLane < 0 ? Convert.ToSingle(InterpretedCANData.GetSignalValue(targetSignal, "Heading_deg", "Heading") ?? float.NaN) : float.NaN;
 					int refAssign = -1;
 					if (pLane < 0)
 					{

@@ -720,7 +720,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator  //use this namespace to avoi
             {
                 // Here every key of 48 or above goes the TMIB way, which is wider than the 48 to
                 // 51 range used in Prepare.
-                proxy = setter.Key < 48 ? ReplanishSensor(setter) : ReplanishTMIB(setter);
+                proxy = setter.Key < 48 ? PrepareSensor(setter) : ReplanishTMIB(setter);
             }
 
             if (proxy != null)

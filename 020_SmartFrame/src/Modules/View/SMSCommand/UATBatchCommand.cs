@@ -404,7 +404,7 @@ namespace SmartFrame.Modules.View.SMSCommand
                 Data = pm.convertToByteList(false,false).ToArray(),
                 PortID = pdp_Header.PortID,
                 PortIdx = pdp_Header.PortIdx,
-                HostTime = RealTimeIO.HostClock,
+                HostTime = RealTimeIO.HostTimeStamp,
                 CANTime = pdp_Header.TimeStamp,
                 CAN = canNr
                 };

@@ -329,7 +329,7 @@ namespace SmartFrame.Modules.File.CANDataSink {
         /// Kept out of OnPreRecordBegin, so the WPF types of the box are loaded only when it is shown.
         /// </summary>
         private int ShowDebugOutputQuestion(List<string> buttonTexts) {
-            return MessageBox.Show(CANDSSettings.IsContinuousRecord ? string.Format(Resources.ActivateDebugOutputContinousQuestion, Environment.NewLine) : Resources.ActivateDebugOutputQuestion,
+            return MessageBox.Show(CANDSSettings.ContinuousRecordEnabled ? string.Format(Resources.ActivateDebugOutputContinousQuestion, Environment.NewLine) : Resources.ActivateDebugOutputQuestion,
                          Resources.ActivateDebugOutput, buttonTexts, MessageBoxImage.Question);
         }
 
@@ -385,7 +385,7 @@ namespace SmartFrame.Modules.File.CANDataSink {
             }
             // Non-negative time stamp: static ports are recognised by arrival time from here on
             // (see IsStaticPortToWrite).
-            TimeStampsCONFIGMode.Add(canNr, RealTimeIO.HostClock);
+            TimeStampsCONFIGMode.Add(canNr, RealTimeIO.HostTimeStamp);
             CAN2PortIds2wait4.Add(canNr, new List<Tuple<uint, bool>>());
             return true;
         }

@@ -35,11 +35,11 @@ namespace SmartFrame.Generics.Manager
         /// </summary>
         public static List<string> DeviceNames = new List<string>
         {
-            CamModelIdNames.WEBcamC920,
-            CamModelIdNames.WEBcamADS,
-            CamModelIdNames.MJPEGCam,
-            CamModelIdNames.RTSP,
-            CamModelIdNames.SMS_MJPEGCam
+            CamManagerUtil.DEVICE_WEBcamC920,
+            CamManagerUtil.DEVICE_WEBcamADS,
+            CamManagerUtil.DEVICE_MJPEGCam,
+            CamManagerUtil.DEVICE_RTSP,
+            CamManagerUtil.DEVICE_SMS_MJPEGCam
         };
 
         public override StandardValuesCollection GetStandardValues(ITypeDescriptorContext context)
@@ -57,10 +57,10 @@ namespace SmartFrame.Generics.Manager
         /// </summary>
         public static List<string> DeviceNames = new List<string>
         {
-            CamModelIdNames.WEBcamC920,
-            CamModelIdNames.WEBcamADS,
-            CamModelIdNames.RTSP,
-            CamModelIdNames.SMS_MJPEGCam
+            CamManagerUtil.DEVICE_WEBcamC920,
+            CamManagerUtil.DEVICE_WEBcamADS,
+            CamManagerUtil.DEVICE_RTSP,
+            CamManagerUtil.DEVICE_SMS_MJPEGCam
         };
 
         public override StandardValuesCollection GetStandardValues(ITypeDescriptorContext context)
@@ -96,10 +96,10 @@ namespace SmartFrame.Generics.Manager
         /// </summary>
         public static List<string> DisplayNames = new List<string>
         {
-            CamModelIdNames.RTSP,
-            CamModelIdNames.SMS_MJPEGCam,
-            CamModelIdNames.WEBcamC920,
-            CamModelIdNames.WEBcamADS
+            CamManagerUtil.DEVICE_RTSP,
+            CamManagerUtil.DEVICE_SMS_MJPEGCam,
+            CamManagerUtil.DEVICE_WEBcamC920,
+            CamManagerUtil.DEVICE_WEBcamADS
         };
 
         public override StandardValuesCollection GetStandardValues(ITypeDescriptorContext context)

@@ -743,7 +743,7 @@ namespace SmartFrame.Modules.View.RALBETODownload
             if (virtualDev == null)
                 return null;
             // Virtual devices whose ID is a coprocessor ID become Mono destinations.
-            return new DownloadDevice(virtualDev, Unit.IsCoproID(virtualDev.DeviceID) ? DownloadDeviceType.Copro : DownloadDeviceType.DSP);
+            return new DownloadDevice(virtualDev, DownloadDeviceTypeHelper.IsValidCoproDeviceID(virtualDev.DeviceID) ? DownloadDeviceType.Copro : DownloadDeviceType.DSP);
         }
 
         private void setProxy(DeviceProxySetter setter, DownloadDevice device)

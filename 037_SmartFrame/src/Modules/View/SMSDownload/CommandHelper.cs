@@ -62,7 +62,7 @@ namespace SmartFrame.Modules.View.SMSDownload
             UnitType type = (UnitType)((key & 0xFF0000) >> 16);
             // The coprocessor ID is the device ID itself for coprocessor IDs, the device ID plus
             // 0x34 for sensor IDs, and -1 otherwise or when the type has no coprocessor.
-            return new DeviceHWInfo(key, num, num2, Unit.HasCoProcessor(type) ? (Unit.IsCoproID(num2) ? num2 : Unit.IsSensorID(num2) ? ((int)(num2 + 0x34)) : -1) : -1, type)
+            return new DeviceHWInfo(key, num, num2, Unit.HasCoProcessor(type) ? (SmartFrame.Basic.Download.DownloadDeviceTypeHelper.IsValidCoproDeviceID(num2) ? num2 : Unit.IsSensorID(num2) ? ((int)(num2 + 0x34)) : -1) : -1, type)
             {
                 Name = String.Format("Dev#0x{0:X08}", key),
                 CommunicationType = GetDeviceTypeOfBus(num),

@@ -1589,20 +1589,15 @@ namespace SmartFrame.Modules.View.SMSDownload
         }
 
         /// <summary>
-        /// The registration of this PC; the SMS command needs it verified.
-        /// </summary>
-        private SmartFrame.App.Manager.Helper.ProtectionHelper SMSPC => SmartFrame.App.Manager.Helper.ProtectionHelper.Instance;
-
-        /// <summary>
         /// Send SMS over CAN (Call, STOP, read serialnumber)
         /// </summary>
         /// <param name="canN"></param>
         /// <param name="rrv"></param>
         private void SendSMS(int canN, ReadReturnValues rrv)
         {
-            // The SMS command is sent only when SMSPC is verified, and is otherwise skipped
-            // without an error.
-            if (!this.SMSPC.Verified)
+            // The SMS command is sent only when this PC's registration is verified, and is
+            // otherwise skipped without an error.
+            if (!SmartFrame.App.Manager.Helper.ProtectionHelper.Instance.Verified)
                 return;
             var smsMessage = new App.Module.IO.CANData();
             smsMessage.Ident = 0x3F2;

@@ -241,7 +241,7 @@ namespace SmartFrame.App.Controls.Grid
                 // Unsubscribe from the old settings so a replaced object no longer triggers
                 // InitRows here.
                 if (settings != null)
-                    settings.PropertyValueChanged -= settings_PropertyValueChanged;
+                    settings.PropertyChanged -= settings_PropertyValueChanged;
                 settings = value;
                 if (settings != null)
                 {
@@ -260,7 +260,7 @@ namespace SmartFrame.App.Controls.Grid
 
 
                     
-                    settings.PropertyValueChanged += settings_PropertyValueChanged;
+                    settings.PropertyChanged += settings_PropertyValueChanged;
                 }
             }
         }
@@ -1005,7 +1005,7 @@ namespace SmartFrame.App.Controls.Grid
             {
                 // Settings may outlive the grid, so its handler is removed here.
                 if (settings != null)
-                    settings.PropertyValueChanged -= settings_PropertyValueChanged;
+                    settings.PropertyChanged -= settings_PropertyValueChanged;
 
                 DisposeContextMenu();
 

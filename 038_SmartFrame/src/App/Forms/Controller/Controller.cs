@@ -3046,7 +3046,7 @@ namespace SmartFrame.App.Forms.Controller
                 {
                     // Only with shared settings and continuous recording is each file name rebuilt
                     // from the controller settings. Otherwise each recorder keeps its own name.
-                    if (this.Settings.SettingsForAll && this.Settings.IsContinuousRecord)
+                    if (this.Settings.SettingsForAll && this.Settings.ContinuousRecordEnabled)
                     {
                         string newName = SmartFrame.App.Module.FileSinkFileName.SelectRecordFolder(Settings.RecordFileFolder, Settings.AlternativeRecordFileFolder);
 
@@ -3283,7 +3283,7 @@ namespace SmartFrame.App.Forms.Controller
                     defaultInfo = SmartFrame.App.Properties.Resources.Controller_Info_RecordWait4Timetable;
                     break;
             }
-            if (cc.Settings.IsContinuousRecord)
+            if (cc.Settings.ContinuousRecordEnabled)
             {
                 defaultInfo = defaultInfo ?? "";
             }

@@ -213,7 +213,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                 {
                     // The batch state is cleared and reset before the synchronizer is released, so
                     // the next holder never sees parameters received for this request.
-                    BatchHelper.ClearReceivedParameterList();
+                    BatchHelper.clearReceivedParameterList();
                     BatchHelper.ResetBatch();
                     BatchHelper.Synchronizer.Exit(actionLock);
                 }
@@ -275,7 +275,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                 // Enter never releases a lock held by someone else.
                 if (hasLock)
                 {
-                    BatchHelper.ClearReceivedParameterList();
+                    BatchHelper.clearReceivedParameterList();
                     BatchHelper.ResetBatch();
                     BatchHelper.Synchronizer.Exit(actionLock);
                 }
@@ -363,7 +363,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
             }
             finally
             {
-                BatchHelper.ClearReceivedParameterList();
+                BatchHelper.clearReceivedParameterList();
                 BatchHelper.ResetBatch();
             }
         }
@@ -463,7 +463,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
             }
             finally
             {
-                BatchHelper.ClearReceivedParameterList();
+                BatchHelper.clearReceivedParameterList();
                 BatchHelper.ResetBatch();
             }
         }
@@ -527,7 +527,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                     BufferedRequests.Clear();
                 }
                 
-                BatchHelper.ClearReceivedParameterList();
+                BatchHelper.clearReceivedParameterList();
                 BatchHelper.ResetBatch();
                 BatchHelper.Synchronizer.Exit(actionLock);
             }

@@ -2323,7 +2323,7 @@ namespace SmartFrame.Modules.DataPro.Commander
 
                 if (ret == null)
                 {
-                    CANBusNos = Filter.MergeLists(SMSCommandTarget.GetList(command.CANNumber),
+                    CANBusNos = Filter.MergeLists(Filter.GetCANList(command.CANNumber),
                         CommandUtil.CheckBusDeviceInactive ? new Tuple<ListType, List<int>>(  ListType.BlackList, null) :
                         new Tuple<ListType, List<int>>(ListType.WhiteList, this.SendCommandReceiverDevices.Keys.ToList()));
                     if (settings.IgnoreInactiveBus &&
@@ -2382,7 +2382,7 @@ namespace SmartFrame.Modules.DataPro.Commander
 
         private int IIBCheck(string canNumber)
         {
-            var can = SMSCommandTarget.GetList(canNumber);
+            var can = Filter.GetCANList(canNumber);
             can = new Tuple<ListType, List<int>>(ListType.BlackList, new List<int>());
             return (can.Item1 == ListType.WhiteList && (can.Item2?.Count() == 1)) ? can.Item2[0] : -1;
         }

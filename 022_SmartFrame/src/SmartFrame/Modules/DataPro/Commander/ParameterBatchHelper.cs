@@ -878,9 +878,7 @@ namespace SmartFrame.Modules.DataPro.Commander
             }
         }
 
-        public void ClearReceivedParameterList() => clearReceivedParameterList();
-
-        private void clearReceivedParameterList()
+        public void clearReceivedParameterList()
         {
             lock (receivedParameterLock)
             {

@@ -270,7 +270,7 @@ namespace SmartFrame.Modules.File.Video
                     string curFileName = string.Empty;
                     if (Generics.Manager.CamManagerUtil.IsSMSNet(this.Settings.DeviceName))
                     {
-                        curFileName = Settings.MJPEGCamConnectionSettings.ConnectionString;
+                        curFileName = Settings.MJPEGCamConnectionSettings.Connection;
                         LogFileManager.Instance.WriteToLogFile(string.Format(Resources.inf_ConnectingToStream, curFileName), SwitchLevel.Info);
                     }
                     else

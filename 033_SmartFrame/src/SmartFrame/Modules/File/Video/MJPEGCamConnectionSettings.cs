@@ -96,10 +96,7 @@ namespace SmartFrame.Modules.File.Video
             set { SetValue(value); }
         }
 
-        [Browsable(false)]
         public string Connection => CamManagerUtil.CreateConnectionString(this);
-
-        public string ConnectionString => Connection;
 
         /// <summary>
         /// Takes the camera model from the maker of other.

@@ -48,12 +48,12 @@ namespace SmartFrame.Modules.File.Video
             // draws; Dispose switches it back.
             VideoOverlay.NonDirectXMode = true;
             MJPEGCamConnectionSettings mjpegCamSettings = App.Settings.Module.File.PropertyDialog.MJPEGCamConnectionSettings;
-            if(mjpegCamSettings == null || mjpegCamSettings.ConnectionString == null || 
-                mjpegCamSettings.ConnectionString == string.Empty)
+            if(mjpegCamSettings == null || mjpegCamSettings.Connection == null || 
+                mjpegCamSettings.Connection == string.Empty)
             {
                 throw new Exception("MJPEG Cam Connect: empty connection string");
             }
-            mjpegSource = new MJPEGStream(mjpegCamSettings.ConnectionString);
+            mjpegSource = new MJPEGStream(mjpegCamSettings.Connection);
             mjpegSource.Login = mjpegCamSettings.UserName;
             mjpegSource.Password = mjpegCamSettings.Password;
             if (mjpegCamSettings.UseProxy)
@@ -61,7 +61,7 @@ namespace SmartFrame.Modules.File.Video
                 // The proxy is the system default proxy for the camera URL, bypassed locally and
                 // for the camera's own network address, using the system proxy credentials.
                 System.Net.WebProxy proxy = new System.Net.WebProxy(System.Net.WebRequest.DefaultWebProxy.GetProxy(
-                    new Uri(mjpegCamSettings.ConnectionString)), true, new string[] { mjpegCamSettings.NetworkAddress.ToString() }, System.Net.WebRequest.GetSystemWebProxy().Credentials);
+                    new Uri(mjpegCamSettings.Connection)), true, new string[] { mjpegCamSettings.NetworkAddress.ToString() }, System.Net.WebRequest.GetSystemWebProxy().Credentials);
                 mjpegSource.Proxy = proxy;
             }
             mjpegSource.VideoSourceError += new VideoSourceErrorEventHandler(mjpegSource_VideoSourceError);

@@ -272,7 +272,7 @@ namespace SmartFrame.Modules.File.Video
 
                 // && binds tighter than ||, so continuous recording always stops the handler,
                 // whatever the Recording state or trigger.
-                if (Controller.Instance.Recording && this.VFSSettings.RecordingTrigger == FileSinkSettings.StartRecordTrigger.SignalKeyframeScanAny || this.VFSSettings.IsContinuousRecord)
+                if (Controller.Instance.Recording && this.VFSSettings.RecordingTrigger == FileSinkSettings.StartRecordTrigger.SignalKeyframeScanAny || this.VFSSettings.ContinuousRecordEnabled)
                 {
                     this.VideoRecordingHandler.StopRecording();
                 }

@@ -18,13 +18,5 @@ namespace SmartFrame.Modules.View.DataRecorder
                 Int32.TryParse(name.Substring(name.LastIndexOf(CONSTS.ID) + CONSTS.ID.Length), out id);
             return id;
         }
-
-        /// <summary>
-        /// A TMIB's key is its TMIB ID, the number after the last "ID" of its status message name.
-        /// </summary>
-        public static int getTMIBKeyFromMessageName(string name)
-        {
-            return getSensorKeyFromMessageName(name);
-        }
     }
 }

@@ -475,7 +475,7 @@ namespace SmartFrame.Modules.View.DataRecorder
             // TMIBs will be managed
             foreach (Sensor sensor in tmibList)
             {
-                int key = Helper.getTMIBKeyFromMessageName(sensor.SensorName);
+                int key = Helper.getSensorKeyFromMessageName(sensor.SensorName);
                 if (key != -1)
                 {
                     if (!settings.Devices.ContainsKey(key))

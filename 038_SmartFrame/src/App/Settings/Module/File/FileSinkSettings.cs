@@ -101,24 +101,9 @@ namespace SmartFrame.App.Settings.Module.File
         }
 
         [Browsable(false)]
-        public bool IsContinuousRecord
-        {
-            get { return ContinuousRecordEnabled; }
-        }
-
-        [Browsable(false)]
         public bool IsPreBufferingEnabled
         {
             get { return EnablePreBuffer && PreBufferedTime > 0; }
-        }
-
-        /// <summary>
-        /// Recording goes on while the recorder is activated.
-        /// </summary>
-        [Browsable(false)]
-        public bool IsRecordAllowed
-        {
-            get { return RecorderActivated; }
         }
 
         /// <summary>

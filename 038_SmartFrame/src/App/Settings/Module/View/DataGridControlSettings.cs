@@ -77,15 +77,6 @@ namespace SmartFrame.App.Settings.Module.View
             public System.Drawing.Font Font { get; set; }
         }
 
-        /// <summary>
-        /// The PropertyChanged event under the name the grids use.
-        /// </summary>
-        public event PropertyChangedEventHandler PropertyValueChanged
-        {
-            add { PropertyChanged += value; }
-            remove { PropertyChanged -= value; }
-        }
-
         public DataGridControlSettings() : base()
         {
         }

@@ -26,7 +26,6 @@ namespace SmartFrame.App.Settings.Module.HW
     public class RALBETOEthernetSettings : EthernetBaseSettings
     {
         private const UInt32 STR_DEF_ALIVE_CLIENT_ID = 0x01000001u;
-        private const string STR_DEF_ALIVE_MULTICAST_ADDRESS = SmartFrame.Basic.UDTClientManager.DefaultMulticastIP;
 
         [HMIProperty(BrowsableMode.Always, typeof(RALBETOEthernetSettings), "ServerSocketSettings",
         "IPAddress", "IPAddress",
@@ -56,7 +55,7 @@ namespace SmartFrame.App.Settings.Module.HW
         "AliveMulticastAddress", "AliveMulticastAddress")]
         [PropertyOrder(71)]
         public string AliveMulticastAddress
-        { get { return GetValue<string>(() => STR_DEF_ALIVE_MULTICAST_ADDRESS, "AliveMulticastAddress"); } set { SetValue(value, "AliveMulticastAddress"); } }
+        { get { return GetValue<string>(() => SmartFrame.Basic.UDTClientManager.DefaultMulticastIP, "AliveMulticastAddress"); } set { SetValue(value, "AliveMulticastAddress"); } }
         /// <summary>
         /// Default heartbeat port is 60000; both the emitter and the monitor in AliveServer bind to
         /// this port.

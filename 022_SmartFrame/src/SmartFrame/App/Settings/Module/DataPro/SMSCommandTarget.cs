@@ -79,14 +79,6 @@ namespace SmartFrame.App.Settings.Module.DataPro
                 cmd.DeviceNumber = caller.DeviceNumber;
         }
 
-        /// <summary>
-        /// The buses a CAN number names, e.g. "CAN(1,3)" or "~(2)"; see Filter.GetCANList.
-        /// </summary>
-        public static Tuple<Filter.ListType, List<int>> GetList(string canNumber)
-        {
-            return Filter.GetCANList(canNumber);
-        }
-
         public string LogString(string can, string dev)
         {
             return (IsDynamic(CANNumber) ? can : CANNumber) + ", Dev " + (IsDynamic(DeviceNumber) ? dev : DeviceNumber);

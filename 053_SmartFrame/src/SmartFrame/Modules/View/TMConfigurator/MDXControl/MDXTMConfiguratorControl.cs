@@ -1715,14 +1715,6 @@ namespace SmartFrame.Modules.View.TMConfigurator.MDXControl
         }
 
         /// <summary>
-        /// Renders the sensor beams anew once the ISO-SNR calculation of their beam types is done.
-        /// </summary>
-        public void RedrawSensorBeams(SmartFrame.Modules.View.View.TargetDraw.ISOSNR.ISOSNRCalc isoSNRCalc)
-        {
-            ForceSensorBeamRenderingReset();
-        }
-
-        /// <summary>
         /// A north-up view over all drawn lines. If there are none, the base view is used.
         /// </summary>
         public override void SetToBirdView()

@@ -709,7 +709,7 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls.Alignment
         {
             if (mdxConfigControl != null)
             {
-                mdxConfigControl.RedrawSensorBeams(isoSNRCalc);
+                mdxConfigControl.ForceSensorBeamRenderingReset();
             }
         }
 
