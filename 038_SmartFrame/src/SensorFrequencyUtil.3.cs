@@ -766,7 +766,7 @@ namespace SmartFrame
         public static bool AdjustFWConfiguration(UnitType type, SensorBeamTypes beamType, ConfigRegion region, TMApplication appID, ref int FWConfigID)
         {
             // Units outside the UMRR_RR family return false and leave FWConfigID untouched.
-            if (!type.IsFamilyUMRR_RR())
+            if (!Unit.IsFamilyUMRR_RR(type))
                 return false;
             return FWConfigPredefs.AdjustFWConfiguration(EnsureBeamType(type, beamType), region, appID, ref FWConfigID);
         }
@@ -782,7 +782,7 @@ namespace SmartFrame
         public static bool AdjustData(UnitType type, SensorBeamTypes beamType, int FWConfig, ref ConfigRegion region, ref TMApplication appID)
         {
             // Only region and appID may be changed here; the frequency band is kept.
-            if (!type.IsFamilyUMRR_RR())
+            if (!Unit.IsFamilyUMRR_RR(type))
                 return false;
             return FWConfigPredefs.AdjustFWConfiguration(EnsureBeamType(type, beamType), FWConfig, ref region, ref appID);
         }

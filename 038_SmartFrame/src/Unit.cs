@@ -1,33 +1,6 @@
 namespace SmartFrame
 {
     /// <summary>
-    /// UnitType.IsFamilyUMRR_RR(): Unit holds the unit instances the download view uses, so its
-    /// extension form stands here.
-    /// </summary>
-    public static class UnitTypeExtensions
-    {
-        public static bool IsFamilyUMRR_RR(this UnitType type)
-        {
-            return Unit.IsFamilyUMRR_RR(type);
-        }
-
-        public static bool IsFamilyUMRR_0C_11(this UnitType type)
-        {
-            return Unit.IsFamilyUMRR_0C_11(type);
-        }
-
-        public static bool IsFamilyUnix(this UnitType type)
-        {
-            return Unit.IsFamilyUnix(type);
-        }
-
-        public static bool SupportsUDPServer(this UnitType type)
-        {
-            return UnitConnections.SupportsUDPServer(type);
-        }
-    }
-
-    /// <summary>
     /// Client IDs of the units on the network: the top byte holds the client type (e.g.
     /// 0x01000000, 0x04000000), the lower three bytes the unit's serial number.
     /// </summary>

@@ -1623,7 +1623,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
 
             foreach (var server in Master.DeviceManager.Servers)
             {
-                if (server.IsActive && server.UnitType.SupportsUDPServer())
+                if (server.IsActive && UnitConnections.SupportsUDPServer(server.UnitType))
                     addUDPDevice(settings.Clients, server);
             }
 

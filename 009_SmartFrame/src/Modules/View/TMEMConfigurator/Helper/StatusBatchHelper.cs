@@ -337,14 +337,14 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
         {
             // Only the UMRR_RR family is read parameter by parameter; other families fall back to
             // a firmware and serial number update on the batch helper.
-            if (deviceInfo.UnitType.IsFamilyUMRR_RR())
+            if (Unit.IsFamilyUMRR_RR(deviceInfo.UnitType))
             { GetResultByAttributes(deviceInfo, new PDIInfo(), InterpretationTypes.PDIInfo, (ulong)0x10de); }
             else
             { BatchHelper.signalSensorsToSendSerial(deviceInfo.BusNr, deviceInfo.DeviceID, true); }
         }
         private void RequestSWInfo(IDeviceSWInfo deviceInfo)
         {
-            if (deviceInfo.UnitType.IsFamilyUMRR_RR())
+            if (Unit.IsFamilyUMRR_RR(deviceInfo.UnitType))
             { GetResultByAttributes(deviceInfo, new SoftwareInfo(), InterpretationTypes.SWInfo, (ulong)0x1800f); }
             else
             { BatchHelper.signalSensorsToSendSerial(deviceInfo.BusNr, deviceInfo.DeviceID, true); }
@@ -354,7 +354,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
         {
             try
             {
-                if (deviceInfo.UnitType.IsFamilyUMRR_RR())
+                if (Unit.IsFamilyUMRR_RR(deviceInfo.UnitType))
                 { BatchHelper.startSensorPositionOutputV2(deviceInfo.BusNr, deviceInfo.DeviceID, deviceInfo, 0, (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)deviceInfo.UserIfcID.Value); }
                 else
                 { BatchHelper.startSensorPositionOutput(deviceInfo.BusNr, deviceInfo.DeviceID); }
@@ -370,7 +370,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
 
         private void RequestSplinesV2InfoData(IDeviceSWInfo deviceInfo)
         {
-            if (deviceInfo.UnitType.IsFamilyUMRR_RR())
+            if (Unit.IsFamilyUMRR_RR(deviceInfo.UnitType))
             { GetResultByAttributes(deviceInfo, new SplineStatus(), InterpretationTypes.RAT_STATUS); }
             else
             { HandleResult(new ErrorStatusResult(deviceInfo, InterpretationTypes.RAT_STATUS, string.Format("Spline status not supported for {0}.", deviceInfo.UnitType))); }
@@ -378,39 +378,39 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
         }
         private void RequestSplineStatusVersion(IDeviceSWInfo deviceInfo)
         {
-            if (deviceInfo.UnitType.IsFamilyUMRR_RR())
+            if (Unit.IsFamilyUMRR_RR(deviceInfo.UnitType))
             { GetResultByAttributes(deviceInfo, new SplineStatus(), InterpretationTypes.SplineVersion, (ulong)0x01); }
             else { RequestSplinesV2InfoData(deviceInfo); };
         }
         private void RequestSplineStatusParam(IDeviceSWInfo deviceInfo)
         {
-            if (deviceInfo.UnitType.IsFamilyUMRR_RR())
+            if (Unit.IsFamilyUMRR_RR(deviceInfo.UnitType))
             { GetResultByAttributes(deviceInfo, new SplineStatus(), InterpretationTypes.SplineStatus_Par, (ulong)0x3e); }
             else { RequestSplinesV2InfoData(deviceInfo); };
         }
 
         private void RequestPolygonInfoData(IDeviceSWInfo deviceInfo)
         {
-            if (deviceInfo.UnitType.IsFamilyUMRR_RR())
+            if (Unit.IsFamilyUMRR_RR(deviceInfo.UnitType))
             { GetResultByAttributes(deviceInfo, new PolygonStatus(), InterpretationTypes.POLY_STATUS); }
             else
             { HandleResult(new ErrorStatusResult(deviceInfo, InterpretationTypes.POLY_STATUS, string.Format("Polygon status not supported for {0}.", deviceInfo.UnitType))); }
         }
         private void RequestPolygonVersion(IDeviceSWInfo deviceInfo)
         {
-            if (deviceInfo.UnitType.IsFamilyUMRR_RR())
+            if (Unit.IsFamilyUMRR_RR(deviceInfo.UnitType))
             { GetResultByAttributes(deviceInfo, new PolygonStatus(), InterpretationTypes.PolygonVersion, (ulong)0x01); }
             else { RequestPolygonInfoData(deviceInfo); }
         }
         private void RequestPolygonParam(IDeviceSWInfo deviceInfo)
         {
-            if (deviceInfo.UnitType.IsFamilyUMRR_RR())
+            if (Unit.IsFamilyUMRR_RR(deviceInfo.UnitType))
             { GetResultByAttributes(deviceInfo, new PolygonStatus(), InterpretationTypes.PolygonParameter, (ulong)0x06); }
             else { RequestPolygonInfoData(deviceInfo); }
         }
         private void RequestPolygonStatus(IDeviceSWInfo deviceInfo)
         {
-            if (deviceInfo.UnitType.IsFamilyUMRR_RR())
+            if (Unit.IsFamilyUMRR_RR(deviceInfo.UnitType))
             { GetResultByAttributes(deviceInfo, new PolygonStatus(), InterpretationTypes.PolygonStatus, (ulong)0x18); }
             else { RequestPolygonInfoData(deviceInfo); }
         }
@@ -418,22 +418,22 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
         {
             // For other families nothing is sent, so GetStatus for these types only ends by
             // timeout.
-            if (deviceInfo.UnitType.IsFamilyUMRR_RR())
+            if (Unit.IsFamilyUMRR_RR(deviceInfo.UnitType))
             { GetResultByAttributes(deviceInfo, new AppTMStatus(), InterpretationTypes.AppTMVersion); }
         }
         private void RequestAppTMVersionMM(IDeviceSWInfo deviceInfo)
         {
-            if (deviceInfo.UnitType.IsFamilyUMRR_RR())
+            if (Unit.IsFamilyUMRR_RR(deviceInfo.UnitType))
             { GetResultByAttributes(deviceInfo, new AppTMStatus(), InterpretationTypes.AppTMVersionMM, (ulong)0x03); }
         }
         private void RequestTRKVersion(IDeviceSWInfo deviceInfo)
         {
-            if (deviceInfo.UnitType.IsFamilyUMRR_RR())
+            if (Unit.IsFamilyUMRR_RR(deviceInfo.UnitType))
             { GetResultByAttributes(deviceInfo, new TrackingStatus(), InterpretationTypes.TrkVersion); }
         }
         private void RequestTRKVersionMM(IDeviceSWInfo deviceInfo)
         {
-            if (deviceInfo.UnitType.IsFamilyUMRR_RR())
+            if (Unit.IsFamilyUMRR_RR(deviceInfo.UnitType))
             { GetResultByAttributes(deviceInfo, new TrackingStatus(), InterpretationTypes.TrkVersionMM, (ulong)0x03); }
         }
 
@@ -765,9 +765,9 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
 
         private void QueryAppTMVersion(StatusRequest sr)
         {
-            if (sr.DeviceInfo.UnitType.IsFamilyUMRR_0C_11())
+            if (Unit.IsFamilyUMRR_0C_11(sr.DeviceInfo.UnitType))
             { QueryResultByAttributes(sr, new AppTMStatus()); }
-            if (!sr.DeviceInfo.UnitType.IsFamilyUMRR_RR())
+            if (!Unit.IsFamilyUMRR_RR(sr.DeviceInfo.UnitType))
             {
                 BatchHelper.AddToBatch(sr.DeviceInfo.BusNr, sr.DeviceInfo.DeviceID, 0x45, 0, 0, ReadWriteModes.ExecuteAndReturnAnswer);
                 BatchHelper.DefineOptionalParameter(0x45, 0, sr.DeviceInfo.BusNr, sr.DeviceInfo.DeviceID);
@@ -784,7 +784,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
 
         private void QueryTRKVersion(StatusRequest sr)
         {
-            if (sr.DeviceInfo.UnitType.IsFamilyUMRR_RR())
+            if (Unit.IsFamilyUMRR_RR(sr.DeviceInfo.UnitType))
             { QueryResultByAttributes(sr, new TrackingStatus()); }
             else
             {
@@ -801,7 +801,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
 
         private void QuerySplineInfoData(StatusRequest sr)
         {
-            if (sr.DeviceInfo.UnitType.IsFamilyUMRR_RR())
+            if (Unit.IsFamilyUMRR_RR(sr.DeviceInfo.UnitType))
             { QueryResultByAttributes(sr, new SplineStatus()); }
             else
             {
@@ -823,7 +823,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
         }
         private void QueryPolygonInfoData(StatusRequest sr)
         {
-            if (sr.DeviceInfo.UnitType.IsFamilyUMRR_RR())
+            if (Unit.IsFamilyUMRR_RR(sr.DeviceInfo.UnitType))
             { QueryResultByAttributes(sr, new PolygonStatus()); }
             else
             {
@@ -849,7 +849,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
 
         private void QueryPDIData(StatusRequest sr)
         {
-            if (sr.DeviceInfo.UnitType.IsFamilyUMRR_RR())
+            if (Unit.IsFamilyUMRR_RR(sr.DeviceInfo.UnitType))
             { QueryResultByAttributes(sr, new PDIInfo()); }
             else
             {
@@ -863,7 +863,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
 
         private void QuerySWInfo(StatusRequest sr)
         {
-            if (sr.DeviceInfo.UnitType.IsFamilyUMRR_RR())
+            if (Unit.IsFamilyUMRR_RR(sr.DeviceInfo.UnitType))
             {
                 var parameter = BatchInstruction.GetInstructions(new SoftwareInfo());
                 // The software info parameters are split into two device batches, one holding the
@@ -879,7 +879,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
         }
         private void QueryTMIfcInfo(StatusRequest sr)
         {
-            if (sr.DeviceInfo.UnitType.IsFamilyUMRR_RR())
+            if (Unit.IsFamilyUMRR_RR(sr.DeviceInfo.UnitType))
             { QueryResultByAttributes(sr, new TMInterfaceInfo()); }
             else
             {
@@ -946,21 +946,21 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
 
         private void QueryBootloaderStatus(StatusRequest request)
         {
-            if (request.DeviceInfo.UnitType.IsFamilyUMRR_RR())
+            if (Unit.IsFamilyUMRR_RR(request.DeviceInfo.UnitType))
             {
                 QueryResultByAttributes(request, new BootloaderStatus());
             }
         }
         private void QueryModCtrlStatus(StatusRequest request)
         {
-            if (request.DeviceInfo.UnitType.IsFamilyUMRR_RR())
+            if (Unit.IsFamilyUMRR_RR(request.DeviceInfo.UnitType))
             {
                 QueryResultByAttributes(request, new ModControlStatus());
             }
         }
         private IStatusResult GetResultAppTMVersion(StatusRequest sr)
         {
-            if (sr.DeviceInfo.UnitType.IsFamilyUMRR_RR())
+            if (Unit.IsFamilyUMRR_RR(sr.DeviceInfo.UnitType))
             { return GetStatusResultByAttributes(sr, new AppTMStatus()); }
             // OpenRadar first tries the attribute based read and falls back to the single version
             // byte only if that fails.
@@ -1004,7 +1004,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
 
         private IStatusResult GetResultTRKVersion(StatusRequest sr)
         {
-            if (sr.DeviceInfo.UnitType.IsFamilyUMRR_RR())
+            if (Unit.IsFamilyUMRR_RR(sr.DeviceInfo.UnitType))
             { return GetStatusResultByAttributes(sr, new TrackingStatus()); }
             var value = new StatusResult<NamedValues>(sr, new NamedValues());
             if (CalcUtil.IsMaskReset(sr.Mask, GetUpdateMask(InterpretationTypes.TrkVersionMM)))
@@ -1036,7 +1036,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
 
         private IStatusResult GetResultSplineInfoData(StatusRequest sr)
         {
-            if (sr.DeviceInfo.UnitType.IsFamilyUMRR_RR())
+            if (Unit.IsFamilyUMRR_RR(sr.DeviceInfo.UnitType))
             { return GetStatusResultByAttributes(sr, new SplineStatus()); }
             var value = new StatusResult<NamedValues>(sr, new NamedValues());
             if (CalcUtil.IsMaskReset(sr.Mask, GetUpdateMask(InterpretationTypes.SplinesV2Info)))
@@ -1067,7 +1067,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
         }
         private IStatusResult GetResultPolygonInfoData(StatusRequest sr)
         {
-            if (sr.DeviceInfo.UnitType.IsFamilyUMRR_RR())
+            if (Unit.IsFamilyUMRR_RR(sr.DeviceInfo.UnitType))
             { return GetStatusResultByAttributes(sr, new PolygonStatus()); }
             var value = new StatusResult<NamedValues>(sr, new NamedValues());
             if (CalcUtil.IsMaskReset(sr.Mask, GetUpdateMask(InterpretationTypes.PolygonInfo)))
@@ -1124,21 +1124,21 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
 
         private IStatusResult GetResultPDIData(StatusRequest sr)
         {
-            if (sr.DeviceInfo.UnitType.IsFamilyUMRR_RR())
+            if (Unit.IsFamilyUMRR_RR(sr.DeviceInfo.UnitType))
             { return GetStatusResultByAttributes(sr, new PDIInfo()); }
             return null;
         }
 
         private IStatusResult GetResultSWInfo(StatusRequest sr)
         {
-            if (sr.DeviceInfo.UnitType.IsFamilyUMRR_RR())
+            if (Unit.IsFamilyUMRR_RR(sr.DeviceInfo.UnitType))
             { return GetStatusResultByAttributes(sr, new SoftwareInfo()); }
             return null;
         }
 
         private IStatusResult GetResultTMIfcInfo(StatusRequest sr)
         {
-            if (sr.DeviceInfo.UnitType.IsFamilyUMRR_RR())
+            if (Unit.IsFamilyUMRR_RR(sr.DeviceInfo.UnitType))
             { return GetStatusResultByAttributes(sr, new TMInterfaceInfo()); }
             var value = new StatusResult<NamedValues>(sr, new NamedValues());
             if (CalcUtil.IsMaskReset(sr.Mask, GetUpdateMask(InterpretationTypes.TMIfcVerMM)))
@@ -1217,7 +1217,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
         {
             // Only the UMRR_RR family has accuracy data; other families get null, so such a
             // request stays open until UpdateRequests times out.
-            if (request.DeviceInfo.UnitType.IsFamilyUMRR_RR())
+            if (Unit.IsFamilyUMRR_RR(request.DeviceInfo.UnitType))
             {
                 request.Mask &= GetUpdateMask(InterpretationTypes.TMIfcAcc);
                 return GetResultTMIfcInfo(request);
@@ -1227,7 +1227,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
 
         private IStatusResult GetResultBootloaderStatus(StatusRequest request)
         {
-            if (request.DeviceInfo.UnitType.IsFamilyUMRR_RR())
+            if (Unit.IsFamilyUMRR_RR(request.DeviceInfo.UnitType))
             {
                 return GetStatusResultByAttributes(request, new BootloaderStatus());
             }
@@ -1236,7 +1236,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
 
         private IStatusResult GetResultModCtrlStatus(StatusRequest request)
         {
-            if (request.DeviceInfo.UnitType.IsFamilyUMRR_RR())
+            if (Unit.IsFamilyUMRR_RR(request.DeviceInfo.UnitType))
             {
                 return GetStatusResultByAttributes(request, new ModControlStatus());
             }

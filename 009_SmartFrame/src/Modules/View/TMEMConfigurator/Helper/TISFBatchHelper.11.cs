@@ -133,7 +133,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
 
 			var SWInfo = this.Master.GetDeviceProxy( sKey )?.SWInfo();
 			if ( SWInfo == null ||
-				!SWInfo.UnitType.IsFamilyUnix() ||
+				!Unit.IsFamilyUnix(SWInfo.UnitType) ||
 				UnitType.C2A == SWInfo.UnitType ||
 				UnitType.V3C == SWInfo.UnitType ||
 				UnitType.C201U == SWInfo.UnitType ||
@@ -167,7 +167,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
 
 			var SWInfo = this.Master.GetDeviceProxy( sKey )?.SWInfo();
 			if ( SWInfo == null ||
-				!SWInfo.UnitType.IsFamilyUnix() )
+				!Unit.IsFamilyUnix(SWInfo.UnitType) )
 				return;
 
 			var s = tisf.Sensors[sKey];
@@ -195,7 +195,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
 			var s = tisf.Sensors[sKey];
 			var SWInfo = this.Master.GetDeviceProxy( sKey )?.SWInfo();
 			if ( SWInfo == null ||
-				!SWInfo.UnitType.IsFamilyUnix() )
+				!Unit.IsFamilyUnix(SWInfo.UnitType) )
 				return;
 
 			uint cliendID = (uint)(this.tisf.validTMIBKey( s.TMIB ) ? this.tisf.TMIBs[s.TMIB].ClientID : 0);

@@ -940,7 +940,7 @@ namespace SmartFrame.Modules.DataPro.Commander
         {
             // RR-family sensors are queried by attributes. Other sensors read one fixed parameter,
             // which is marked optional so that a missing response does not fail the batch.
-            if (sr.DeviceInfo.UnitType.IsFamilyUMRR_RR())
+            if (Unit.IsFamilyUMRR_RR(sr.DeviceInfo.UnitType))
             {
                 QueryResultByAttributes(sr);
                 return;
@@ -955,7 +955,7 @@ namespace SmartFrame.Modules.DataPro.Commander
         /// <param name="sr">The status request to be queried</param>
         private void QuerySplineInfoData(StatusRequest sr)
         {
-            if (sr.DeviceInfo.UnitType.IsFamilyUMRR_RR())
+            if (Unit.IsFamilyUMRR_RR(sr.DeviceInfo.UnitType))
             {
                 QueryResultByAttributes(sr);
                 return;
@@ -970,7 +970,7 @@ namespace SmartFrame.Modules.DataPro.Commander
         /// <param name="sr">The status request to be queried</param>
         private void QueryPolygonInfoData(StatusRequest sr)
         {
-            if (sr.DeviceInfo.UnitType.IsFamilyUMRR_RR())
+            if (Unit.IsFamilyUMRR_RR(sr.DeviceInfo.UnitType))
             {
                 QueryResultByAttributes(sr);
                 return;
@@ -985,7 +985,7 @@ namespace SmartFrame.Modules.DataPro.Commander
         /// <param name="sr">The status request to be queried</param>
         private void QueryPDIData(StatusRequest sr)
         {
-            if (sr.DeviceInfo.UnitType.IsFamilyUMRR_RR())
+            if (Unit.IsFamilyUMRR_RR(sr.DeviceInfo.UnitType))
             {
                 QueryResultByAttributes(sr);
                 return;
@@ -1011,7 +1011,7 @@ namespace SmartFrame.Modules.DataPro.Commander
         /// <param name="sr">The status request to be queried</param>
         private void QueryTMIfcInfo(StatusRequest sr)
         {
-            if (sr.DeviceInfo.UnitType.IsFamilyUMRR_RR())
+            if (Unit.IsFamilyUMRR_RR(sr.DeviceInfo.UnitType))
             {
                 QueryResultByAttributes(sr);
                 return;
@@ -1025,7 +1025,7 @@ namespace SmartFrame.Modules.DataPro.Commander
         /// <returns>Version parameter fetched</returns>
         private IStatusResult GetResultAppTMVersion(StatusRequest sr)
         {
-            if(sr.DeviceInfo.UnitType.IsFamilyUMRR_RR())
+            if(Unit.IsFamilyUMRR_RR(sr.DeviceInfo.UnitType))
             {
                 return GetStatusResultByAttributes(sr);
             }
@@ -1046,7 +1046,7 @@ namespace SmartFrame.Modules.DataPro.Commander
         /// <returns>Version parameter fetched</returns>
         private IStatusResult GetResultTRKVersion(StatusRequest sr)
         {
-            if (sr.DeviceInfo.UnitType.IsFamilyUMRR_RR())
+            if (Unit.IsFamilyUMRR_RR(sr.DeviceInfo.UnitType))
             {
                 return GetStatusResultByAttributes(sr);
             }
@@ -1070,7 +1070,7 @@ namespace SmartFrame.Modules.DataPro.Commander
         /// <returns>Spline parameter fetched</returns>
         private IStatusResult GetResultSplineInfoData(StatusRequest sr)
         {
-            if (sr.DeviceInfo.UnitType.IsFamilyUMRR_RR())
+            if (Unit.IsFamilyUMRR_RR(sr.DeviceInfo.UnitType))
             {
                 return GetStatusResultByAttributes(sr);
             }
@@ -1098,7 +1098,7 @@ namespace SmartFrame.Modules.DataPro.Commander
         /// <returns>Spline prameter fetched</returns>
         private IStatusResult GetResultPolygonInfoData(StatusRequest sr)
         {
-            if (sr.DeviceInfo.UnitType.IsFamilyUMRR_RR())
+            if (Unit.IsFamilyUMRR_RR(sr.DeviceInfo.UnitType))
             {
                 return GetStatusResultByAttributes(sr);
             }
@@ -1136,7 +1136,7 @@ namespace SmartFrame.Modules.DataPro.Commander
         {
             // Sensors outside the RR family are skipped, unless their unit type is the raw value
             // -1, which is still queried by attributes.
-            if ((sr.DeviceInfo.UnitType.IsFamilyUMRR_RR() == false) && (-1 != (int)(sr.DeviceInfo.UnitType)))
+            if ((Unit.IsFamilyUMRR_RR(sr.DeviceInfo.UnitType) == false) && (-1 != (int)(sr.DeviceInfo.UnitType)))
             {
                 return;
             }
@@ -1193,7 +1193,7 @@ namespace SmartFrame.Modules.DataPro.Commander
         {
             // The same rule as in the query applies here. A sensor that is skipped never gets a
             // result.
-            if ((sr.DeviceInfo.UnitType.IsFamilyUMRR_RR() == false) && (-1 != (int)(sr.DeviceInfo.UnitType)))
+            if ((Unit.IsFamilyUMRR_RR(sr.DeviceInfo.UnitType) == false) && (-1 != (int)(sr.DeviceInfo.UnitType)))
             {
                 return null;
             }
