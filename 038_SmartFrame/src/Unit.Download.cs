@@ -96,14 +96,6 @@ namespace SmartFrame
         }
 
         /// <summary>
-        /// The number in a device text ("3", "3 (UMRR)"); -1 without one.
-        /// </summary>
-        public static int DeviceID(string text)
-        {
-            return ParseUtil.getNo(text);
-        }
-
-        /// <summary>
         /// The units whose name starts the serial number (the longest such name); else unknown.
         /// </summary>
         public static Unit ParseSN(string serialNumber)

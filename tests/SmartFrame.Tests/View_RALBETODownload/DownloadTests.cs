@@ -78,7 +78,7 @@ namespace SmartFrame.Tests.View_RALBETODownload
         {
             executor = view.CreateExecutor(555);
             executor.Init(own);
-            executor.DeviceID = Unit.DeviceID(own.DeviceID);
+            executor.DeviceID = ParseUtil.getNo(own.DeviceID);
             executor.Bus = 555;
             executor.DownloadParametersToUse = own.DownloadParamters;
             executor.DeviceType = Unit.getUnitType(own.UnitType);

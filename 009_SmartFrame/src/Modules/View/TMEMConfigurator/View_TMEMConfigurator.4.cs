@@ -318,7 +318,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator {
 
             UnitType type = Unit.getUnitType(sType);
             // An empty RS485 ID is treated as 0.
-            int RS485ID = sRS485ID.Equals(string.Empty) ? 0 : Unit.DeviceID(sRS485ID);
+            int RS485ID = sRS485ID.Equals(string.Empty) ? 0 : ParseUtil.getNo(sRS485ID);
             int CanID = 0;
             // initialize default value.
             CommunicationType communicationType = CommunicationType.UNDEFINED;

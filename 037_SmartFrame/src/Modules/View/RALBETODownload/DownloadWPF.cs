@@ -645,7 +645,7 @@ namespace SmartFrame.Modules.View.RALBETODownload
                 // Items are matched by the parsed device ID rather than by text, so differently
                 // written forms of the same ID select the same entry. When nothing matches, the
                 // parsed ID is stored and the selection is cleared.
-                if (Unit.DeviceID(cmbDeviceNumber.Text) == Unit.DeviceID(str))
+                if (ParseUtil.getNo(cmbDeviceNumber.Text) == ParseUtil.getNo(str))
                 {
 
                     settings.DeviceID = str;
@@ -654,7 +654,7 @@ namespace SmartFrame.Modules.View.RALBETODownload
                     return;
                 }
             }
-            settings.DeviceID = Unit.DeviceID(cmbDeviceNumber.Text).ToString();
+            settings.DeviceID = ParseUtil.getNo(cmbDeviceNumber.Text).ToString();
             cmbDeviceNumber.SelectedIndex = -1;
         }
 
@@ -675,7 +675,7 @@ namespace SmartFrame.Modules.View.RALBETODownload
                 return;
             }
             var text = item.Text;
-            item.AdjustVisual(unit.isValidDeviceID(Unit.DeviceID(text)), text == this.cmbDeviceNumber.Text);
+            item.AdjustVisual(unit.isValidDeviceID(ParseUtil.getNo(text)), text == this.cmbDeviceNumber.Text);
         }
 
         private void onDeviceNumberSelectionChanged(object sender, EventArgs e)
@@ -683,7 +683,7 @@ namespace SmartFrame.Modules.View.RALBETODownload
             try
             {
                 Unit sensor = Unit.getUnit(this.cmbDeviceType.Text);
-                if (!sensor.isValidDeviceID(Unit.DeviceID(this.settings.DeviceID)) && this.cmbDeviceType.IsEnabled)
+                if (!sensor.isValidDeviceID(ParseUtil.getNo(this.settings.DeviceID)) && this.cmbDeviceType.IsEnabled)
                 {
                     // The search starts at index 1 because index 0 is the automatic or unknown
                     // entry. The first type that accepts the current device ID wins. When none
@@ -691,7 +691,7 @@ namespace SmartFrame.Modules.View.RALBETODownload
                     for (int i = 1; i < this.cmbDeviceType.Items.Count; i++)
                     {
                         sensor = Unit.getUnit(this.getDeviceTypeString(i));
-                        if (sensor.isValidDeviceID(Unit.DeviceID(settings.DeviceID)))
+                        if (sensor.isValidDeviceID(ParseUtil.getNo(settings.DeviceID)))
                         {
                             this.cmbDeviceType.Text = sensor.Name;
                             this.cmbDeviceType_Validated(null, null);
@@ -817,7 +817,7 @@ namespace SmartFrame.Modules.View.RALBETODownload
                 return;
             }
             var text = item.Text;
-            item.AdjustVisual(Unit.getUnit(text).isValidDeviceID(Unit.DeviceID(this.settings.DeviceID)),
+            item.AdjustVisual(Unit.getUnit(text).isValidDeviceID(ParseUtil.getNo(this.settings.DeviceID)),
                               this.cmbDeviceType.Text.StartsWith(text));
         }
 
@@ -830,7 +830,7 @@ namespace SmartFrame.Modules.View.RALBETODownload
             else
             {
                 Unit sensor = Unit.getUnit(cmbDeviceType.Text);
-                if (!sensor.isValidDeviceID(Unit.DeviceID(settings.DeviceID)))
+                if (!sensor.isValidDeviceID(ParseUtil.getNo(settings.DeviceID)))
                 {
                     // When the new type rejects the current device ID, its first valid ID is taken
                     // instead. This assumes ValidIDs is not empty.

@@ -1291,7 +1291,7 @@ namespace SmartFrame.Modules.View.RALBETODownload
 
             this.Executor = this.CreateExecutor(bus);
             this.Executor.Init(settings);
-            this.Executor.DeviceID = Unit.DeviceID(settings.DeviceID);
+            this.Executor.DeviceID = ParseUtil.getNo(settings.DeviceID);
             this.Executor.Bus = bus;
             this.Executor.DownloadParametersToUse = downloadParameter;
             this.Executor.DeviceType = Unit.getUnitType(this.settings.UnitType);
@@ -1592,7 +1592,7 @@ namespace SmartFrame.Modules.View.RALBETODownload
         /// <returns></returns>
         internal static bool usesUATMode (string deviceID)
         {
-            CoreDeviceType coreDevType = Unit.getCoreDeviceType(Unit.DeviceID(deviceID));
+            CoreDeviceType coreDevType = Unit.getCoreDeviceType(ParseUtil.getNo(deviceID));
             return coreDevType == CoreDeviceType.RECIPIENT_INF || coreDevType == CoreDeviceType.SEND_INFO;
         }
 

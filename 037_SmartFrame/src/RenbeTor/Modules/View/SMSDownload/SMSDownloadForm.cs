@@ -784,7 +784,7 @@ namespace SmartFrame.Modules.View.SMSDownload
             for (int i = 0; i < this.cmbDeviceNumber.Items.Count; ++i)
             {
                 var item = this.cmbDeviceNumber.Items[i].ToString();
-                if (Unit.DeviceID(this.cmbDeviceNumber.Text) == Unit.DeviceID(item))
+                if (SmartFrame.Basic.ParseUtil.getNo(this.cmbDeviceNumber.Text) == SmartFrame.Basic.ParseUtil.getNo(item))
                 {
                     this.settings.DeviceID = item;
                     this.cmbDeviceNumber.SelectedIndex = i;
@@ -792,7 +792,7 @@ namespace SmartFrame.Modules.View.SMSDownload
                 }
             }
             // No match: the parsed ID is stored and the selection cleared, keeping the typed text.
-            this.settings.DeviceID = Unit.DeviceID(cmbDeviceNumber.Text).ToString();
+            this.settings.DeviceID = SmartFrame.Basic.ParseUtil.getNo(cmbDeviceNumber.Text).ToString();
             this.cmbDeviceNumber.SelectedIndex = -1;
         }
 
@@ -809,7 +809,7 @@ namespace SmartFrame.Modules.View.SMSDownload
         private void cmbDeviceNumber_DrawItem(object sender, System.Windows.Forms.DrawItemEventArgs e)
         {
             // Entries the selected type does not accept are drawn with the invalid palette.
-            bool valid = Unit.getUnit(this.cmbDeviceType.Text).isValidDeviceID(Unit.DeviceID(this.cmbDeviceNumber.Items[e.Index].ToString()));
+            bool valid = Unit.getUnit(this.cmbDeviceType.Text).isValidDeviceID(SmartFrame.Basic.ParseUtil.getNo(this.cmbDeviceNumber.Items[e.Index].ToString()));
             bool selected = (e.State & DrawItemState.Selected) != 0;
             bool selectedValue = (this.cmbDeviceNumber.Items[e.Index].ToString() == this.cmbDeviceNumber.Text);
 
@@ -825,12 +825,12 @@ namespace SmartFrame.Modules.View.SMSDownload
                 Unit type = Unit.getUnit(this.cmbDeviceType.Text);
                 // When the device ID does not fit the type and type selection is enabled, the
                 // first type from index 1 on that accepts it is chosen.
-                if (!type.isValidDeviceID(Unit.DeviceID(this.settings.DeviceID)) && this.cmbDeviceType.Enabled)
+                if (!type.isValidDeviceID(SmartFrame.Basic.ParseUtil.getNo(this.settings.DeviceID)) && this.cmbDeviceType.Enabled)
                 {
                     for (int i = 1; i < this.cmbDeviceType.Items.Count; ++i)
                     {
                         type = Unit.getUnit(this.cmbDeviceType.Items[i].ToString());
-                        if (type.isValidDeviceID(Unit.DeviceID(this.settings.DeviceID)))
+                        if (type.isValidDeviceID(SmartFrame.Basic.ParseUtil.getNo(this.settings.DeviceID)))
                         {
                             this.cmbDeviceType.Text = type.Name;
                             this.cmbDeviceType_Validated(null, null);
@@ -927,7 +927,7 @@ namespace SmartFrame.Modules.View.SMSDownload
         private void cmbDeviceType_DrawItem(object sender, System.Windows.Forms.DrawItemEventArgs e)
         {
             // A type is drawn as invalid when it does not accept the stored device ID.
-            bool valid = Unit.getUnit(this.cmbDeviceType.Items[e.Index].ToString()).isValidDeviceID(Unit.DeviceID(this.settings.DeviceID));
+            bool valid = Unit.getUnit(this.cmbDeviceType.Items[e.Index].ToString()).isValidDeviceID(SmartFrame.Basic.ParseUtil.getNo(this.settings.DeviceID));
             bool selected = (e.State & DrawItemState.Selected) != 0;
             // StartsWith is used, so a type whose name prefixes the current text is also drawn in
             // bold.
@@ -948,7 +948,7 @@ namespace SmartFrame.Modules.View.SMSDownload
             {
                 Unit type = Unit.getUnit(this.cmbDeviceType.Text);
 
-                if (!type.isValidDeviceID(Unit.DeviceID(this.settings.DeviceID)))
+                if (!type.isValidDeviceID(SmartFrame.Basic.ParseUtil.getNo(this.settings.DeviceID)))
                 {
                     // An incompatible device ID is replaced by the first ID valid for the type.
                     this.cmbDeviceNumber.Text = type.ValidIDs[0].ToString();
