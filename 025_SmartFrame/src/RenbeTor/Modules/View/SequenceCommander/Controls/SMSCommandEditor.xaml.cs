@@ -347,7 +347,7 @@ namespace SmartFrame.Modules.View.SequenceCommander.Controls
             // The CAN check runs only when the target filter is not "use any". Bus numbers of 1000
             // and above are left out of the known list. The result is merged with the configured
             // list, and a warning is added when nothing matches.
-            var cans = GetCANList(cmd.CANNumber);
+            var cans = Generic.Filter.GetCANList(cmd.CANNumber);
             if (!Generic.Filter.IsUseAny(cans)) {
                 var currentCANList = new List<int>();
                 foreach (uint val in SmartFrame.App.Manager.ModuleManager.Instance.HWMonitor.CANBusNumbers) {
