@@ -68,7 +68,7 @@ namespace SmartFrame.Tests.File_CANDataSource
             return source;
         }
 
-        static string WriteDr2(long frequency, long start, params long[] hostTimes)
+        internal static string WriteDr2(long frequency, long start, params long[] hostTimes)
         {
             string file = Umrr2.TempFile("hand.dr2");
             using (BinaryWriter w = new BinaryWriter(File.Create(file)))

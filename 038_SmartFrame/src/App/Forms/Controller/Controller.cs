@@ -1339,6 +1339,7 @@ namespace SmartFrame.App.Forms.Controller
         private void FilePlayer_ActivationButtonPressed(object sender, System.EventArgs e)
         {
             SmartFrame.App.Module.IFilePlayer fp = (SmartFrame.App.Module.IFilePlayer)sender;
+            fp.FileSourceSettings.PlayerActivated = fp.Activated;
 
             if (cc.Replaying)
             {

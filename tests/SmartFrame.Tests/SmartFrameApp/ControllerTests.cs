@@ -1,0 +1,89 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using SmartFrame.App;
+using SmartFrame.App.Forms.Controller;
+using SmartFrame.App.Manager;
+using SmartFrame.App.Module;
+using SmartFrame.App.Module.IO;
+using SmartFrame.App.Settings.Module.File;
+using SmartFrame.Basic;
+using SmartFrame.Tests.File_CANDataSource;
+using Xunit;
+using Source = SmartFrame.Modules.File.CANDataSource.File_CANDataSource;
+
+namespace SmartFrame.Tests.SmartFrameApp
+{
+    /// <summary>
+    /// The Controller's player and recorder lines for the file modules of a desktop, worked as a
+    /// user clicks them.
+    /// </summary>
+    [Collection("App")]
+    public class ControllerTests : IDisposable
+    {
+        readonly List<SmartFrameModule> modules = new List<SmartFrameModule>();
+        readonly string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
+        readonly string recordFolder = Controller.Instance.Settings.RecordFileFolder;
+
+        public ControllerTests()
+        {
+            Program.IsHeadless = true;
+            ErrorManager.IsHeadless = true;
+            ModuleManager.Instance.LoadModuleAssemblies(Path.GetDirectoryName(typeof(Source).Assembly.Location));
+        }
+
+        static List<SmartFrame.App.Settings.Module.ModuleSettings> Desktop => SettingsManager.Instance.AppSettings.ModuleManagerSettings.ModuleSettingsList;
+
+        public void Dispose()
+        {
+            ControllerCore.Instance.StopReplay();
+            modules.ForEach(m => { m.Dispose(); ModuleManager.Instance.Modules.Remove(m); });
+            Desktop.Clear();
+            Controller.Instance.UpdateForm();
+            Controller.Instance.Settings.RecordFileFolder = recordFolder;
+            Directory.Delete(folder, true);
+        }
+
+        void InitModules(params SmartFrame.App.Settings.Module.ModuleSettings[] settings)
+        {
+            // The replay workers run until the replay stops; under xunit's context the test would wait for them.
+            SynchronizationContext.SetSynchronizationContext(null);
+            Desktop.AddRange(settings);
+            int known = ModuleManager.Instance.Modules.Count;
+            ModuleManager.Instance.InitModules();
+            modules.AddRange(ModuleManager.Instance.Modules.Skip(known));
+            Controller.Instance.UpdateForm();
+        }
+
+        static T Part<T>(FileBaseControl line, string name) => (T)typeof(FileBaseControl).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(line);
+
+        static void Click(Control control) => typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { EventArgs.Empty });
+
+        [Fact]
+        public void ThePlayerCheckedInTheControllerPlaysAndTheUncheckedOneDoesNot()
+        {
+            InitModules(new CANDataSourceSettings { Name = "first", FileName = CANDataSourceTests.WriteDr2(1000, 0, 0, 10, 20), PlayerActivated = true },
+                new CANDataSourceSettings { Name = "second", FileName = CANDataSourceTests.WriteDr2(1000, 0, 0, 10, 20), PlayerActivated = false });
+            List<string> played = new List<string>();
+            foreach (Source source in modules.OfType<Source>())
+            {
+                ((DataSource)source.DataInterfaces[0]).NewDataEvent += (s, e) => { if (e.NewData is SFDataItem) lock (played) played.Add(((FileSourceSettings)source.Settings).Name); };
+            }
+
+            // The user unchecks the first player and checks the second, then presses play.
+            foreach (FilePlayer player in Controller.Instance.Controls.Find("filePlayer", true))
+            {
+                Click(Part<CheckBox>(player, "chkActivated"));
+            }
+            typeof(Controller).GetMethod("btnStartReplay_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Controller.Instance, new object[] { null, null });
+
+            Assert.True(SpinWait.SpinUntil(() => { lock (played) return played.Count >= 3; }, 5000), "the checked player did not play");
+            Thread.Sleep(300);
+            lock (played) Assert.Equal(new[] { "second", "second", "second" }, played);
+        }
+    }
+}
