@@ -15,6 +15,7 @@ using SmartFrame.Basic;
 using SmartFrame.Tests.File_CANDataSource;
 using Xunit;
 using Source = SmartFrame.Modules.File.CANDataSource.File_CANDataSource;
+using Timer = System.Windows.Forms.Timer;
 
 namespace SmartFrame.Tests.SmartFrameApp
 {
@@ -84,6 +85,36 @@ namespace SmartFrame.Tests.SmartFrameApp
             Assert.True(SpinWait.SpinUntil(() => { lock (played) return played.Count >= 3; }, 5000), "the checked player did not play");
             Thread.Sleep(300);
             lock (played) Assert.Equal(new[] { "second", "second", "second" }, played);
+        }
+
+        [Fact]
+        public void TheRecordersFileButtonAsksForTheFileTheRecorderWritesTo()
+        {
+            InitModules(new CANDataSinkSettings { Name = "recorder" });
+            FileRecorder recorder = Controller.Instance.Controls.Find("flpRecorder", true).Single().Controls.OfType<FileRecorder>().Single();
+            string chosen = Path.Combine(folder, "chosen.dr2");
+            // The save dialog opens in the record folder; an empty one lets Mono's dialog close at once.
+            Controller.Instance.Settings.RecordFileFolder = folder;
+            using (Timer user = new Timer { Interval = 300 })
+            {
+                // The dialog is modal: its own message loop runs the timer, which types the name and presses Save.
+                user.Tick += (s, e) =>
+                {
+                    Form dialog = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Text == "Save As");
+                    if (dialog == null)
+                    {
+                        return;
+                    }
+                    user.Stop();
+                    dialog.Controls.OfType<ComboBox>().Single(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = chosen;
+                    dialog.Controls.OfType<Button>().Single(b => b.Text == "Save").PerformClick();
+                };
+                user.Start();
+                Click(Part<Button>(recorder, "btnFile"));
+            }
+
+            Assert.Equal(chosen, ((FileModule)recorder.FileSinkModule).FileName);
+            Assert.Equal(chosen, recorder.FileName);
         }
     }
 }

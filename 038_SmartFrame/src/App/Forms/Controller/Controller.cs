@@ -984,6 +984,7 @@ namespace SmartFrame.App.Forms.Controller
                 {
                     fp.ActivationButtonPressed -= fileRecorder_ActivationButtonPressed;
                     fp.OpenSettingsButtonPressed -= fileRecorder_OpenSettingsButtonPressed;
+                    fp.SaveAsButtonPressed -= OnBtnSaveAsPressed;
                 }
                 controls.Add(control);
             }
@@ -1083,6 +1084,7 @@ namespace SmartFrame.App.Forms.Controller
 
             fr.ActivationButtonPressed += fileRecorder_ActivationButtonPressed;
             fr.OpenSettingsButtonPressed += fileRecorder_OpenSettingsButtonPressed;
+            fr.SaveAsButtonPressed += OnBtnSaveAsPressed;
 
             flpRecorder.Controls.Add(fr as System.Windows.Forms.Control);
                         
