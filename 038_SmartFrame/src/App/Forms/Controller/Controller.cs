@@ -984,6 +984,7 @@ namespace SmartFrame.App.Forms.Controller
                 {
                     fp.ActivationButtonPressed -= fileRecorder_ActivationButtonPressed;
                     fp.OpenSettingsButtonPressed -= fileRecorder_OpenSettingsButtonPressed;
+                    fp.SaveAsButtonPressed -= OnBtnSaveAsPressed;
                 }
                 controls.Add(control);
             }
@@ -1083,6 +1084,7 @@ namespace SmartFrame.App.Forms.Controller
 
             fr.ActivationButtonPressed += fileRecorder_ActivationButtonPressed;
             fr.OpenSettingsButtonPressed += fileRecorder_OpenSettingsButtonPressed;
+            fr.SaveAsButtonPressed += OnBtnSaveAsPressed;
 
             flpRecorder.Controls.Add(fr as System.Windows.Forms.Control);
                         
@@ -1339,6 +1341,7 @@ namespace SmartFrame.App.Forms.Controller
         private void FilePlayer_ActivationButtonPressed(object sender, System.EventArgs e)
         {
             SmartFrame.App.Module.IFilePlayer fp = (SmartFrame.App.Module.IFilePlayer)sender;
+            fp.FileSourceSettings.PlayerActivated = fp.Activated;
 
             if (cc.Replaying)
             {
