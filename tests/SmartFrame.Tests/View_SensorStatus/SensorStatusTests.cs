@@ -1,5 +1,8 @@
 using System;
+using System.Collections.Generic;
+using System.Data;
 using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 using SmartFrame.App.Forms.ModuleForms;
 using SmartFrame.App.Settings.Module.View;
@@ -36,6 +39,26 @@ namespace SmartFrame.Tests.View_SensorStatus
             feed.Cycle(2);
             // the health message never came
             Assert.Equal(new[] { "Object_Number_Of_Objects 2", "Cycle 1", "Sensor_SubMode 3", "Error_Flags -" }, RadarFeed.Rows(form.DataGridControl, 2));
+        }
+
+        [Fact]
+        public void DataFromTheReplayThreadIsWrittenOnTheWindowsThread()
+        {
+            var target = (DynColDataGridSelectionForm)feed.View<Modules.View.SensorTargetList.View_SensorTargetList>(new SensorTargetListSettings()).Window;
+            feed.Start();
+            var writers = new List<int>();
+            foreach (DataGridForm grid in new DataGridForm[] { form, target })
+            {
+                ((DataTable)grid.DataGridControl.DataSource).RowChanged += (s, e) => writers.Add(Thread.CurrentThread.ManagedThreadId);
+            }
+            var replay = new Thread(() => { feed.Cycle(1); feed.Cycle(2); });
+            replay.Start();
+            replay.Join();
+            Application.DoEvents();
+
+            Assert.Equal("Cycle 1", RadarFeed.Rows(form.DataGridControl, 2)[1]);
+            Assert.Equal(new[] { "0 10 1 80", "1 20 -1 90" }, RadarFeed.Rows(target.DataGridControl));
+            Assert.Equal(new[] { Thread.CurrentThread.ManagedThreadId }, writers.Distinct());
         }
 
         [Fact]

@@ -39,10 +39,17 @@ namespace SmartFrame.App.Forms.ModuleForms
         }
 
         /// <summary>
-        /// Shows the rows the grid holds now.
+        /// Shows the rows the grid holds now. From another thread (the replay) the grid is
+        /// written on the window's thread, without waiting: the caller holds the view's data
+        /// lock, which the redraw takes too.
         /// </summary>
         public void UpdateData()
         {
+            if (InvokeRequired)
+            {
+                BeginInvoke(new MethodInvoker(DataGridControl.EndUpdate));
+                return;
+            }
             DataGridControl.EndUpdate();
         }
     }

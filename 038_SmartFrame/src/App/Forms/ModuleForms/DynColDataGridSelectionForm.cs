@@ -16,8 +16,16 @@ namespace SmartFrame.App.Forms.ModuleForms
             get { return (DynamicColumnDataGridControl)base.DataGridControl; }
         }
 
+        /// <summary>
+        /// As DataGridForm.UpdateData: from another thread the grid is written on the window's thread.
+        /// </summary>
         public new void UpdateData()
         {
+            if (InvokeRequired)
+            {
+                BeginInvoke(new System.Windows.Forms.MethodInvoker(DataGridControl.EndUpdate));
+                return;
+            }
             DataGridControl.EndUpdate();
         }
     }
