@@ -39,6 +39,8 @@ namespace SmartFrame.App
         {
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
+            // An exception from a UI event is logged and shown, and the program goes on.
+            Application.ThreadException += (sender, e) => ErrorManager.Exception(e.Exception);
 
             // "-headless": the modules run without their status panels and pass data without the Controller.
             IsHeadless = Array.Exists(args, a => string.Equals(a, "-headless", StringComparison.OrdinalIgnoreCase));
