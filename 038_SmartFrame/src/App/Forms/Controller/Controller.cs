@@ -1767,9 +1767,10 @@ namespace SmartFrame.App.Forms.Controller
                 cc.ReplayStepTo(players, false);
             }
             oldTrackValue = e.NewValue;
-            // The bar is reset to its old value so it does not move under the user. Its position
-            // is written only by DoUpdateControllerControls from the replay's current percent.
-            e.NewValue = e.OldValue;
+            // The bar is kept at its value so it does not move under the user. Its position is
+            // written only by DoUpdateControllerControls from the replay's current percent.
+            // (Mono gives OldValue -1 for steps and track clicks; the bar's value is valid.)
+            e.NewValue = hScrollBar1.Value;
         }
 
         /// <summary>
