@@ -77,6 +77,26 @@ namespace SmartFrame.Tests.View_ICANDataOsci
         }
 
         [Fact]
+        public void PlotTicksOffAndOnAndATickedSignalIsDrawn()
+        {
+            Add(0, -1, 1); // cycle
+            var grid = (DataGridView)form.Controls.Find("gridView", true)[0];
+            grid.CurrentCell = grid.Rows[0].Cells[1];
+            Add(0, 0, 1);  // with a row selected the osci writes the Plot cells again
+            DataGridViewCell plotCell = grid.Rows[0].Cells["colChkPlot"];
+            var click = typeof(StructExplorerForm).GetMethod("gridView_CellClick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+            foreach (bool plot in new[] { false, true })
+            {
+                click.Invoke(form, new object[] { grid, new DataGridViewCellEventArgs(plotCell.ColumnIndex, 0) });
+                Assert.Equal(plot, form.StructRowList["Radar.Cycle"].Plot);
+                plotCell.Value = plot; // the grid takes the tick
+            }
+            feed.Cycle(3);
+            view.UpdateView();
+            Assert.NotEqual(0, form.StructRowList["Radar.Cycle"].Points);
+        }
+
+        [Fact]
         public void WithXSetToASignalTheOthersArePlottedAgainstIt()
         {
             Add(0, -1, 1); // cycle

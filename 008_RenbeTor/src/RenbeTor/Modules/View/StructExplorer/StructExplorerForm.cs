@@ -425,15 +425,16 @@ namespace SmartFrame.Modules.View.StructExplorer
 
                 gridView.UpdateCellValue(columnIndex, rowIndex);
                 // Plot is set to the negation of the cell's edited value as read here, after the
-                // pending value has been pushed to the cell.
-                structRow.Plot = !(bool)gridView.Rows[rowIndex].Cells[columnIndex].EditedFormattedValue;
+                // pending value has been pushed to the cell. Ticked reads as true whether the value
+                // is a bool or, under Mono, an int or a CheckState.
+                structRow.Plot = !Convert.ToBoolean(gridView.Rows[rowIndex].Cells[columnIndex].EditedFormattedValue);
 
                 if (structRow.Plot)
                 {
                     // The click handler is detached while the cell is written, so writing the cell
-                    // does not call back into this method.
+                    // does not call back into this method. The Plot cell itself is written by the
+                    // next refresh: written during the click, Mono ticks it off again.
                     gridView.CellClick -= gridView_CellClick;
-                    gridView.Rows[rowIndex].Cells[(int)ColumnTypes.Plot].Value = structRow.Plot;
                     gridView.UpdateCellValue((int)ColumnTypes.Value, rowIndex);
 
                     gridView.CellClick += gridView_CellClick;
@@ -2028,7 +2029,7 @@ namespace SmartFrame.Modules.View.StructExplorer
             for (int index = 0; index < gridView.Rows.Count; index++)
             {
                 StructFieldRow actRow = structRowList[(string)gridView.Rows[index].Cells[(int)ColumnTypes.FieldName].Value];
-                gridView.Rows[index].Cells[(int)ColumnTypes.Plot].Value = actRow.Plot == true ? 1 : 0;                
+                gridView.Rows[index].Cells[(int)ColumnTypes.Plot].Value = actRow.Plot;                
                 gridView.Rows[index].Cells[(int)ColumnTypes.Division].Value = actRow.Division;
                 gridView.Rows[index].Cells[(int)ColumnTypes.Offset].Value = actRow.Offset;                
                 gridView.Rows[index].Cells[(int)ColumnTypes.Points].Value = actRow.Points;
