@@ -101,6 +101,35 @@ namespace SmartFrame.Tests.File_RawDataSource
         }
 
         [Fact]
+        public void AValidRecordingOpensWithoutAWarningAndADamagedLastCycleGetsOne()
+        {
+            string file = Recording(3);
+            var log = new List<string>();
+            System.EventHandler<ILogEntry> onLog = (s, e) => log.Add(e.Message);
+            LogManager.Instance.NewLogEntry += onLog;
+            try
+            {
+                Source source = NewSource(null);
+                Assert.True(source.GetFileInfo(file));
+                Assert.Empty(log.Where(m => m.Contains("cycle @")));
+
+                // the size of the last data block (16 bytes, before the last data cycle's size and
+                // the metadata cycle) claims more bytes than the file holds
+                byte[] bytes = File.ReadAllBytes(file);
+                int metaData = System.BitConverter.ToInt32(bytes, bytes.Length - 4);
+                System.BitConverter.GetBytes(1000).CopyTo(bytes, bytes.Length - metaData - 4 - 16 - 8);
+                string damaged = Umrr2.TempFile("damaged.umrr2");
+                File.WriteAllBytes(damaged, bytes);
+                source.GetFileInfo(damaged);
+                Assert.Contains(log, m => m.StartsWith("Corrupted Data Block on end of last cycle @"));
+            }
+            finally
+            {
+                LogManager.Instance.NewLogEntry -= onLog;
+            }
+        }
+
+        [Fact]
         public void MetaDataCycle_IsOnlyKnownFromFileVersion2()
         {
             string file = Recording(2);

@@ -215,12 +215,12 @@ namespace SmartFrame.Modules.File.RawDataSource
                                      type = DetectionInputItem.InputItemType.Normal,
                                  };
                         dataBlock.dscr.timestamp_value = r.ReadInt64();
-                        // The first block header of a cycle whose next start is still unknown may
-                        // really be the trailing cycle descriptor. Its low 32 bits hold the cycle
-                        // length, so a match with the current offset ends the cycle here. The next
+                        // The first block header of a cycle whose next start is still unknown (0 or
+                        // -1) may really be the trailing cycle descriptor. Its low 32 bits hold the
+                        // cycle length, so a match with the current offset ends the cycle here. The next
                         // cycle starts four bytes back, where that descriptor's trailing offset
                         // field began.
-                        if (0 == this.nextStartPosition && this.startPosition + (dataBlock.dscr.timestamp_value & 0xffffffff) + CycleDescriptor.SizeOf == stream.Position)
+                        if (0 >= this.nextStartPosition && this.startPosition + (dataBlock.dscr.timestamp_value & 0xffffffff) + CycleDescriptor.SizeOf == stream.Position)
                         {
                             this.complete = true;
                             // The stream has just read the 8-byte field. Backing up 4 points at
