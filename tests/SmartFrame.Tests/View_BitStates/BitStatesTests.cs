@@ -66,6 +66,22 @@ namespace SmartFrame.Tests.View_BitStates
                 .Select(c => c.BitState.StateControlID + ":" + c.BitState.State + ":" + c.BitState.StateText).ToList();
 
         [Fact]
+        public void ItsWindowClosedInTheMainWindowIsDisposedOnce()
+        {
+            Start();
+            SmartFrame.App.Forms.MainForm.Instance.Show();
+            SmartFrame.App.Forms.MainForm.Instance.AddViewDocked(view.Window, view.Window.Size, System.Drawing.Point.Empty, true);
+            var thrown = new List<Exception>();
+            System.Threading.ThreadExceptionEventHandler onThrown = (s, e) => thrown.Add(e.Exception);
+            System.Windows.Forms.Application.ThreadException += onThrown;
+            // as the user closes it; a second Dispose would walk the lamps the first let go
+            view.Window.CloseWindow();
+            System.Windows.Forms.Application.ThreadException -= onThrown;
+            Assert.True(view.Window.IsDisposed);
+            Assert.Empty(thrown);
+        }
+
+        [Fact]
         public void AByteOfItsWindowIsShownAsEightLampsHighestBitFirst()
         {
             own.NrOfBits = BitStatesSettings.PossibleNrOfBits.Bits_8;

@@ -125,6 +125,18 @@ namespace SmartFrame.Forms.Docking
             Activate();
         }
 
+        /// <summary>
+        /// Under Mono the MDI client disposes a closed document when it hears Closed, and Close
+        /// disposes it again; there a document is disposed once, by Close or with the main window.
+        /// </summary>
+        protected override void OnClosed(EventArgs e)
+        {
+            if (MdiParent == null || Type.GetType("Mono.Runtime") == null)
+            {
+                base.OnClosed(e);
+            }
+        }
+
         protected override void OnFormClosing(FormClosingEventArgs e)
         {
             base.OnFormClosing(e);
