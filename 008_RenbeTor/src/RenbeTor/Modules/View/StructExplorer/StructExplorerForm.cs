@@ -432,8 +432,8 @@ namespace SmartFrame.Modules.View.StructExplorer
                 if (structRow.Plot)
                 {
                     // The click handler is detached while the cell is written, so writing the cell
-                    // does not call back into this method. The Plot cell itself is written by the
-                    // next refresh: written during the click, Mono ticks it off again.
+                    // does not call back into this method. The Plot cell keeps the tick the grid
+                    // itself takes: written during the click, Mono ticks it off again.
                     gridView.CellClick -= gridView_CellClick;
                     gridView.UpdateCellValue((int)ColumnTypes.Value, rowIndex);
 
