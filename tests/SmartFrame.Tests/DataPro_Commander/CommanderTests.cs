@@ -96,11 +96,11 @@ namespace SmartFrame.Tests.DataPro_Commander
         static ReadMessageDefinition Message(string name, uint ident, ObjectType type, params ReadSignalDefinition[] signals) =>
             new ReadMessageDefinition { MessageName = name, MessageAliasName = name, PossibleIDs = new List<uint> { ident }, ObjectType = (short)type, SignalList = signals.ToList() };
 
-        void StartInterpretation(Modules.DataPro.Commander.DataPro_Commander commander)
+        void StartInterpretation(Modules.DataPro.Commander.DataPro_Commander commander, Action<InterpretationSettings> set = null, short bus = 555)
         {
             var sensor = new ReadSensorDefinition
             {
-                SensorName = "UAT", SensorAliasName = "UAT", SensorNo = 0, BusNo = 555, InterfaceID = 0, CopyMode = CANSpecCopyModes.NoCopy, TriggerMode = ChannelTriggerMode.ChannelComplete, HardCoded = (int)InterpretationTypes.UAT_v4_Response, FeatureSetIDs = new List<short>(),
+                SensorName = "UAT", SensorAliasName = "UAT", SensorNo = 0, BusNo = bus, InterfaceID = 0, CopyMode = CANSpecCopyModes.NoCopy, TriggerMode = ChannelTriggerMode.ChannelComplete, HardCoded = (int)InterpretationTypes.UAT_v4_Response, FeatureSetIDs = new List<short>(),
                 FlowControlList = new[] { "UatHeader", "UatObject" }.Select(m => new List<MessageFlowElement> { new MessageFlowElement { MessageName = m } }).ToList(),
             };
             var file = NORVOLINFile.Create(new Template(), new List<ReadSensorDefinition> { sensor }, new List<ReadMessageDefinition>
@@ -114,6 +114,7 @@ namespace SmartFrame.Tests.DataPro_Commander
 
             var own = new InterpretationSettings();
             own.SettingsList["CANSpecificationFile"] = spec;
+            set?.Invoke(own);
             interpretation = (Modules.DataPro.Interpretation.DataPro_Interpretation)ModuleManager.Instance.CreateModule(new ModuleSettings { SettingsList = own.SettingsList });
             sensorFrames.NewDataEvent += ((DataSink)interpretation.DataInterfaces[0]).OnNewDataEvent;
             ((DataSource)interpretation.DataInterfaces[1]).NewDataEvent += ((DataSink)commander.DataInterfaces[0]).OnNewDataEvent;
@@ -231,6 +232,111 @@ namespace SmartFrame.Tests.DataPro_Commander
             var answer = (Tuple<ParameterBatchHelperUtils.UATResponse, object>)Assert.Single(perBus).Item3;
             Assert.Equal(1234, answer.Item2);
             Assert.Equal(new[] { 300, 7 }, new[] { answer.Item1.Action, answer.Item1.ParNr });
+        }
+
+        static byte[] LanFrame(uint ident, params byte[] data) =>
+            new byte[] { 0, 0, (byte)data.Length, 0 }.Concat(BitConverter.GetBytes(ident)).Concat(data).Concat(new byte[12 - data.Length]).ToArray();
+
+        /// <summary>
+        /// The sensor on the other end of HW_LAN's TCP link: hears the frames (data bytes as
+        /// text) and answers each UATv4 instruction of section 300, after 150 ms, with its
+        /// parameter 7 (1234 until written).
+        /// </summary>
+        static void Sensor(System.Net.Sockets.NetworkStream stream, List<string> heard)
+        {
+            var frame = new byte[20];
+            uint gain = 1234;
+            bool write = false;
+            byte device = 0;
+            try
+            {
+                for (int n = 0; ; n = 0)
+                {
+                    for (int r = 1; n < 20 && r > 0; n += r)
+                        r = stream.Read(frame, n, 20 - n);
+                    if (n < 20)
+                        return;
+                    lock (heard)
+                        heard.Add(BitConverter.ToString(frame, 8, 8));
+                    if (frame[10] == 0)
+                        device = frame[12];
+                    if (frame[10] == 1)
+                        write = frame[11] != 3;
+                    if (frame[10] == 2)
+                    {
+                        gain = write ? BitConverter.ToUInt32(frame, 12) : gain;
+                        var answer = LanFrame(0x3FC, device, 1, 0, 0).Concat(LanFrame(0x3FD, new byte[] { 0, 0x2C, 0x01, 7 }.Concat(BitConverter.GetBytes(gain)).ToArray())).ToArray();
+                        System.Threading.Thread.Sleep(150);
+                        stream.Write(answer, 0, answer.Length);
+                    }
+                }
+            }
+            catch (IOException)
+            {
+            }
+        }
+
+        /// <summary>
+        /// The desktop of the issue: HW_LAN with a sensor connected from 127.0.0.1 (channel 1),
+        /// the interpretation (its sensor list puts device 3 on bus 1) with its data and command
+        /// pins on the commander, the commander's frames into HW_LAN.
+        /// </summary>
+        [Fact]
+        public void AReadAndAWriteOverHWLANReachTheSpecsDeviceOnItsChannelAndTheReadGetsTheAnswer()
+        {
+            System.Threading.SynchronizationContext.SetSynchronizationContext(null);
+            var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            probe.Start();
+            var lanSettings = new App.Settings.Module.HW.LANSettings { Port = (ushort)((System.Net.IPEndPoint)probe.LocalEndpoint).Port };
+            probe.Stop();
+            var commander = Start();
+            var lan = (Modules.HW.LAN.HW_LAN)ModuleManager.Instance.CreateModule(lanSettings);
+            StartInterpretation(commander, s =>
+            {
+                s.EnableGenericSensorSettingsList = false;
+                s.GenericSensorSettingsList.Add(new Modules.DataPro.Interpretation.GenericSensorSettings { LocalSensorIDs = { 3 }, BusAssignmentList = { { 3, 1 } } });
+            }, 1);
+            ((DataSource)interpretation.DataInterfaces[3]).NewDataEvent += ((DataSink)commander.DataInterfaces[2]).OnNewDataEvent;
+            ((DataSource)lan.DataInterfaces[0]).NewDataEvent += ((DataSink)interpretation.DataInterfaces[0]).OnNewDataEvent;
+            ((DataSource)commander.DataInterfaces[1]).NewDataEvent += ((DataSink)lan.DataInterfaces[1]).OnNewDataEvent;
+            interpretation.InitModule();
+            lan.InitModulePrerequisite();
+            lan.InitModule();
+            ModuleManager.Instance.HWMonitor.HWSatusList.Add(lan.HWStatus);
+            var heard = new List<string>();
+            using (var client = new System.Net.Sockets.TcpClient(new System.Net.IPEndPoint(System.Net.IPAddress.Loopback, 0)))
+            {
+                try
+                {
+                    lan.OpenHW();
+                    client.Connect(System.Net.IPAddress.Loopback, lanSettings.Port);
+                    new System.Threading.Thread(() => Sensor(client.GetStream(), heard)) { IsBackground = true }.Start();
+                    lan.StartMonitoring();
+                    for (int wait = 0; wait < 50 && lan.NumberOfChannels == 0; wait++)
+                        System.Threading.Thread.Sleep(20);
+                    System.Threading.Thread.Sleep(200);
+                    // the controller's timer: HW status and monitor give the connected channels
+                    lan.UpdateHWStatus();
+                    ModuleManager.Instance.HWMonitor.UpdateView();
+
+                    Assert.Equal(new object[] { 1234 }, Reported(Manage(SMSCommandSequenceOp.Send, V4Read("Gain", "7"))[3]));
+                    var write = new SMSCommand(V4Read("Gain", "7")) { ParValue = "77", MessageType = MessageType.SMS_SET_REPLY, ParReadWrite = ReadWriteModes.WRITE };
+                    Assert.Equal(true, Manage(SMSCommandSequenceOp.Send, write)[0]);
+                    Assert.Equal(new object[] { 77 }, Reported(Manage(SMSCommandSequenceOp.Send, V4Read("Gain", "7"))[3]));
+
+                    lock (heard)
+                    {
+                        Assert.Equal(new[] { "2C-01-01-03-07-00-00-00", "2C-01-02-00-4D-00-00-00" }, new[] { heard[1], heard[5] });
+                        Assert.All(new[] { heard[0], heard[3] }, h => Assert.StartsWith("2C-01-00-04-03-01", h));
+                    }
+                }
+                finally
+                {
+                    ModuleManager.Instance.HWMonitor.HWSatusList.Remove(lan.HWStatus);
+                    lan.CloseHW();
+                    lan.Dispose();
+                }
+            }
         }
 
         [Fact]

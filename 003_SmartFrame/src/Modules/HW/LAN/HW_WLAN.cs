@@ -658,8 +658,8 @@ namespace SmartFrame.Modules.HW.LAN
                                                     lanInterfaceList.Insert(newClientIndex, addedLanInterface);   // add new client according to IP address rank.
                                                 }
 
-                                                // One connection state is appended per new client,
-                                                // after the initial module state at index 0.
+                                                // One connection state is appended per new client;
+                                                // the poll loop keeps entry c at client c's state.
                                                 ConnectionStates.Add(addedLanInterface.IConnectionState);
                                                 NumberOfChannels = lanInterfaceList.Count;
                                                 ConnectionManager.Instance.updateConnectionChannels(this);
@@ -839,6 +839,7 @@ namespace SmartFrame.Modules.HW.LAN
                                     canDataOutput.InsertData(tmpCANData);
                                 }
                             }
+                            ConnectionStates[c] = lanInterface.IConnectionState;
                             index++;
                         }
 

@@ -753,7 +753,7 @@ namespace SmartFrame.Modules.DataPro.Commander
 					UATv3Index5, UATv3Index6, UATv3Index7, UATv3Index8);
 
 			/// <summary>
-			/// Unknown message types fall back to Read, matching the fallback of ToNoReadBack.
+			/// Unknown message types fall back to Read.
 			/// </summary>
 			public static ReadWriteModes ToRWMode(MessageType type)
 			{
@@ -773,8 +773,8 @@ namespace SmartFrame.Modules.DataPro.Commander
 			}
 
 			/// <summary>
-			/// Reads are marked no-read-back, so they are removed by RemoveNoReadBackQueries after
-			/// their first send; writes and signature requests wait for a response.
+			/// Reads, writes and signature requests wait for a response; other kinds are removed by
+			/// RemoveNoReadBackQueries after their first send.
 			/// </summary>
 			public static bool ToNoReadBack(MessageType type)
 			{
@@ -782,7 +782,6 @@ namespace SmartFrame.Modules.DataPro.Commander
 				{
 					case MessageType.Read:
 					case MessageType.Read_With_Reason:
-						return true;
 					case MessageType.Write:
 					case MessageType.Write_With_Reason:
 					case MessageType.Signature:

@@ -1058,6 +1058,7 @@ namespace SmartFrame.Modules.DataPro.Commander
                 case SFCommandSwitch.SendSMS:
                 case SFCommandSwitch.SendRawMessage:
                 case SFCommandSwitch.SendCANSpec:
+                case SFCommandSwitch.SetCANSpecIDMapping:
                 case SFCommandSwitch.SendBatch:
                 case SFCommandSwitch.StartManagerSwitch:
                 case SFCommandSwitch.SetParameter:
@@ -1073,6 +1074,7 @@ namespace SmartFrame.Modules.DataPro.Commander
                     switch (sfCommand.Command)
                     {
                         case SFCommandSwitch.SendCANSpec:
+                        case SFCommandSwitch.SetCANSpecIDMapping:
                             this.HandleSFCommand_NewCANSPec(sfCommand);
                             break;
                         case SFCommandSwitch.SendBatch:
