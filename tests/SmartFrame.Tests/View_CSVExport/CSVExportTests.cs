@@ -32,6 +32,7 @@ namespace SmartFrame.Tests.View_CSVExport
         readonly CSVExportSettings own = new CSVExportSettings { DefaultCSVSeparator = ";", IncludeHeader = true, IncludeSensorNo = true };
         readonly System.Collections.Generic.List<ILogEntry> log = new System.Collections.Generic.List<ILogEntry>();
         Form form;
+        Modules.View.CSVExport.View_CSVExport view;
 
         public CSVExportTests()
         {
@@ -53,7 +54,7 @@ namespace SmartFrame.Tests.View_CSVExport
 
         void Start()
         {
-            var view = (Modules.View.CSVExport.View_CSVExport)feed.Create(own);
+            view = (Modules.View.CSVExport.View_CSVExport)feed.Create(own);
             RadarFeed.Join(feed.Interpretation, 3, view, 0);
             player.NewDataEvent += ((DataSink)view.DataInterfaces[0]).OnNewDataEvent;
             view.InitModule();
@@ -147,6 +148,42 @@ namespace SmartFrame.Tests.View_CSVExport
             Assert.Contains("1000;0;2;1;3;0;1;20;-1;90;12;", first);
             string[] second = File.ReadAllLines(Path.Combine(dir, "run_02.csv"));
             Assert.Equal(new[] { "2000;0;2;2;3;0;0;10;1;80;12;", "2000;0;2;2;3;0;1;20;-1;90;12;" }, second.Where(l => l.StartsWith("2000;")));
+        }
+
+        /// <summary>
+        /// The CAN player replays a .dr2 (1 kHz clock) of three radar cycles; its command pin
+        /// hands the file's name to the export.
+        /// </summary>
+        [Fact]
+        public void TheCANPlayerHandsItsReplayedFileToTheExport()
+        {
+            own.FileExport = true;
+            Start();
+            string replayed = Path.Combine(dir, "run.dr2");
+            using (BinaryWriter w = new BinaryWriter(File.Create(replayed)))
+            {
+                w.Write(1000L);
+                w.Write(1000L);
+                foreach (long time in new long[] { 1000, 2000, 3000 })
+                    foreach (byte[] frame in new[] { new byte[] { 0x00, 0x05, 2, 1, 0, 3 }, new byte[] { 0x10, 0x05, 1, 0xD0, 0x07, 0xF6, 0xFF, 90 }, new byte[] { 0x00, 0x04, 0xB0, 0x04, 27 } })
+                    {
+                        w.Write(1); w.Write(0u); w.Write(1); w.Write((uint)BitConverter.ToUInt16(frame, 0)); w.Write(frame.Length - 2);
+                        w.Write(frame.Skip(2).Concat(new byte[8]).Take(8).ToArray()); w.Write(0); w.Write(time);
+                    }
+            }
+            var source = (Modules.File.CANDataSource.File_CANDataSource)feed.Create(new App.Settings.Module.File.CANDataSourceSettings { FileName = replayed });
+            RadarFeed.Join(source, 0, feed.Interpretation, 0);
+            RadarFeed.Join(source, 1, view, 0);
+            ExportActive.Checked = true;
+
+            // the player's worker runs until the module is disposed; xunit's context would wait for it
+            System.Threading.SynchronizationContext.SetSynchronizationContext(null);
+            source.StartReplay();
+            for (int wait = 0; wait < 100 && source.ReplayState != ReplayStates.Stopped; wait++)
+                System.Threading.Thread.Sleep(50);
+            typeof(Controller).GetMethod("btnStopReplay_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Controller.Instance, new object[] { null, null });
+
+            Assert.Contains("2000;0;2;1;3;0;1;20;-1;90;12;", File.ReadAllLines(Path.Combine(dir, "run_01.csv")));
         }
 
         [Fact]

@@ -220,6 +220,9 @@ namespace SmartFrame.Modules.File.CANDataSource
       timingHelper.NextStepEndTimeStamp = sourceTimingBeginStampValue;
 
       commandOutput.RaiseNewDataEvent(new DataEventArgs(fileName, SyncType.FileName));
+      var dr2FileName = new SFCommand(SFCommandSwitch.SetDR2FileName);
+      dr2FileName.Parameters.Add(fileName);
+      commandOutput.RaiseNewDataEvent(new DataEventArgs(dr2FileName));
 
       UpdateRouteDestinations();
 
