@@ -132,6 +132,26 @@ namespace SmartFrame.Tests.View_CANSingleValue
             Assert.Equal(new[] { "Object_Number_Of_Objects", "Probability" }, new[] { count.Title, probability.Title });
         }
 
+        /// <summary>
+        /// Range of target 1 is scaled (0.01 m), so the interpretation hands it on as a double.
+        /// </summary>
+        [Fact]
+        public void AScaledTargetSignalIsShownWithItsMinAndMax()
+        {
+            var range = new CANSingleValueFormSettings { InputSwitch = CANSingleValueFormSettings.InputSwitches.InterpretedCAN, ShowMinMax = true };
+            range.InterpretedCANDataChoiceSettings.TargetID = 1;
+            range.InterpretedCANDataChoiceSettings.SignalID = 1;
+            settings.CANSingleValueFormSettingsList.Add(range);
+            Start();
+            feed.Cycle(1);
+            feed.Push(0x500, 2, 2, 0, 3);
+            feed.Push(0x510, 0, 0xE8, 0x03, 0x0A, 0x00, 80);
+            feed.Push(0x510, 1, 0x98, 0x3A, 0xF6, 0xFF, 90);
+            feed.Cycle(3);
+            Assert.Equal(new[] { "150 Min 20 Max 150" }, Shown());
+            Assert.Equal("Range", range.Title);
+        }
+
         [Fact]
         public void AGapInACountedSignalIsLogged()
         {

@@ -383,7 +383,7 @@ namespace SmartFrame.Modules.View.CANSingleValue {
         /// values but still run the min/max step with 0.
         /// </summary>
         private void RegisterValue(object intValue, object floatValue) {
-            if (intValue is Int32 || intValue is UInt32 || intValue is Single || intValue is Char || intValue is Byte) {
+            if (intValue is Int32 || intValue is UInt32 || intValue is Single || intValue is Double || intValue is Int16 || intValue is UInt16 || intValue is SByte || intValue is Int64 || intValue is UInt64 || intValue is Char || intValue is Byte) {
                 if (settings.CheckConsistency) {
                     Int32 intVal = Convert.ToInt32(intValue);
                     // The consistency check expects each value to be exactly the previous one plus
@@ -405,7 +405,7 @@ namespace SmartFrame.Modules.View.CANSingleValue {
             if (settings.ShowMinMax || settings.HorizontalBarDrawing == CANSingleValueFormSettings.HorizontalBarOptions.UseMinMaxRange) {
                 float floatVal = 0;
                 // A type not listed here counts as 0 for min/max.
-                if (intValue is Int32 || intValue is UInt32 || intValue is Single || intValue is Char || intValue is Byte) { floatVal = Convert.ToSingle(intValue); }
+                if (intValue is Int32 || intValue is UInt32 || intValue is Single || intValue is Double || intValue is Int16 || intValue is UInt16 || intValue is SByte || intValue is Int64 || intValue is UInt64 || intValue is Char || intValue is Byte) { floatVal = Convert.ToSingle(intValue); }
                 // Min and max start at the extreme ends of the float range, so the first value
                 // sets both at once.
                 if (floatVal < currentMinFloat) { updateLblMinMax = true; currentMinFloat = floatVal; currentMinInt = lastIntValue; }
