@@ -62,7 +62,7 @@ namespace SmartFrame.App.Settings.Module
             set { SetValue(value); }
         }
 
-        private static readonly Dictionary<Assembly, ResourceManager[]> moduleResources = new Dictionary<Assembly, ResourceManager[]>();
+        private static readonly Dictionary<string, string> resolvedNames = new Dictionary<string, string>();
 
         private string ResolveName(string name)
         {
@@ -72,22 +72,34 @@ namespace SmartFrame.App.Settings.Module
                 return name;
             }
             Assembly assembly = GetType().Assembly;
-            ResourceManager[] resources;
-            lock (moduleResources)
+            string resolved;
+            lock (resolvedNames)
             {
-                if (!moduleResources.TryGetValue(assembly, out resources))
+                // Each key of an assembly is looked up once.
+                if (!resolvedNames.TryGetValue(assembly.FullName + name, out resolved))
                 {
-                    // The assembly's Properties.Resources first, then the resources of its forms.
-                    resources = assembly.GetManifestResourceNames().Where(n => n.EndsWith(".resources")).OrderBy(n => !n.EndsWith(".Properties.Resources.resources"))
-                        .Select(n => new ResourceManager(n.Substring(0, n.Length - ".resources".Length), assembly)).ToArray();
-                    moduleResources[assembly] = resources;
+                    resolved = ReadResourceText(assembly, key.Groups[1].Value);
+                    resolvedNames[assembly.FullName + name] = resolved;
                 }
             }
-            foreach (ResourceManager resource in resources)
+            if (!string.IsNullOrEmpty(resolved))
+            {
+                return resolved;
+            }
+            // Module assemblies are named after their module class.
+            return string.IsNullOrEmpty(AssemblyName) ? GetType().Name : Path.GetFileNameWithoutExtension(AssemblyName.Replace('\\', '/'));
+        }
+
+        /// <summary>
+        /// The text of key in the assembly's Properties.Resources, else in the resources of its forms; null if none.
+        /// </summary>
+        private static string ReadResourceText(Assembly assembly, string key)
+        {
+            foreach (string resources in assembly.GetManifestResourceNames().Where(n => n.EndsWith(".resources")).OrderBy(n => !n.EndsWith(".Properties.Resources.resources")))
             {
                 try
                 {
-                    string text = resource.GetString(key.Groups[1].Value);
+                    string text = new ResourceManager(resources.Substring(0, resources.Length - ".resources".Length), assembly).GetString(key);
                     if (!string.IsNullOrEmpty(text))
                     {
                         return text;
@@ -98,8 +110,7 @@ namespace SmartFrame.App.Settings.Module
                     // Not a text under this key.
                 }
             }
-            // Module assemblies are named after their module class.
-            return string.IsNullOrEmpty(AssemblyName) ? GetType().Name : Path.GetFileNameWithoutExtension(AssemblyName.Replace('\\', '/'));
+            return null;
         }
 
         /// <summary>
