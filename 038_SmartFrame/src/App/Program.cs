@@ -56,7 +56,8 @@ namespace SmartFrame.App
             ModuleManager.Instance.LoadModuleAssemblies(exeFolder);
             MainForm mainForm = MainForm.Instance;
             MainForm.Instance.AddViewDocked(Controller.Instance, Controller.Instance.Size, Controller.Instance.Settings.Location, true);
-            MainForm.Instance.AddViewDocked(ModuleManager.Instance.HWMonitor, new Size(400, 150), new Point(Controller.Instance.Right + 10, 0), true);
+            HWMonitor hwMonitor = ModuleManager.Instance.HWMonitor;
+            MainForm.Instance.AddViewDocked(hwMonitor, hwMonitor.Settings.Size, hwMonitor.Settings.Location, true);
             // The log first: a module that cannot be created is logged in the log view and the log file.
             LogFileManager.Instance.Initialize(SettingsManager.Instance.AppSettings.ModuleManagerSettings.LogManagerSettings);
             ILogView logView = LogFileManager.Instance.LogFileView;

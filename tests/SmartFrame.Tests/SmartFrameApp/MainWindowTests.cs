@@ -10,6 +10,7 @@ using SmartFrame.App.Forms.ModuleForms;
 using SmartFrame.App.Manager;
 using SmartFrame.App.Module;
 using SmartFrame.App.Settings.Module;
+using SmartFrame.App.Settings.Module.DataPro;
 using SmartFrame.App.Settings.Module.File;
 using SmartFrame.App.Settings.Module.View;
 using SmartFrame.Tests.File_CANDataSink;
@@ -109,6 +110,60 @@ namespace SmartFrame.Tests.SmartFrameApp
             Assert.False(view.Window.IsDisposed || view.Window.Visible);
             item.PerformClick();
             Assert.True(view.Window.Visible);
+        }
+
+        [Fact]
+        public void TheSettingsMenuOpensEachModulesSettingsUnderItsKindWithItsUnplacedItems()
+        {
+            List<SmartFrameModule> started = Start(new CANFilterSettings(), new InterpretationSettings(), new BitStatesSettings());
+            ToolStripMenuItem settingsMenu = Item(MainForm.Instance.MainMenuStrip.Items, "Settings");
+            ToolStripMenuItem dataPro = Item(settingsMenu.DropDownItems, "Data processing");
+
+            Assert.Equal(new[] { "Application", "Data processing", "Views" }, settingsMenu.DropDownItems.Cast<ToolStripItem>().Where(i => i.Available).Select(i => i.Text));
+            Assert.Equal(new[] { "CAN Filter", "Interpretation", "CAN Specification File..." }, dataPro.DropDownItems.Cast<ToolStripItem>().Select(i => i.Text));
+            Assert.Same(started[2].Settings, Dialog(Item(Item(settingsMenu.DropDownItems, "Views").DropDownItems, "View_BitStates").PerformClick, d => d.Controls.OfType<PropertyGrid>().Single().SelectedObject));
+            Assert.Same(SettingsManager.Instance.AppSettings, Dialog(Item(settingsMenu.DropDownItems, "Application").PerformClick, d => d.Controls.OfType<PropertyGrid>().Single().SelectedObject));
+        }
+
+        [Fact]
+        public void TheHWMonitorAndTheLogViewClosedByTheUserComeBackFromTheViewMenuAndTheDesktopKeepsThem()
+        {
+            LogFileManager.IsHeadless = false;
+            LogFileManager.DisposeInstance();
+            try
+            {
+                Start();
+                MainForm.Instance.AddViewDocked(ModuleManager.Instance.HWMonitor, ModuleManager.Instance.HWMonitor.Size, ModuleManager.Instance.HWMonitor.Location, true);
+                ILogView logView = LogFileManager.Instance.LogFileView;
+                MainForm.Instance.AddViewDocked(logView.Form, logView.Form.Size, logView.Form.Location, true);
+                ModuleManager.Instance.UpdateMenus();
+                ToolStripMenuItem viewMenu = Item(MainForm.Instance.MainMenuStrip.Items, "View");
+
+                foreach (Form view in new Form[] { ModuleManager.Instance.HWMonitor, logView.Form })
+                {
+                    view.Close();
+                    Assert.False(view.IsDisposed || view.Visible);
+                    Item(viewMenu.DropDownItems, view.Text).PerformClick();
+                    Assert.True(view.Visible);
+                }
+                Assert.True(SettingsManager.Instance.SaveDesktop(Umrr2.TempFile("monitor.dtsf")));
+            }
+            finally
+            {
+                ModuleManager.Instance.HWMonitor.Hide();
+                LogFileManager.DisposeInstance();
+                LogFileManager.IsHeadless = true;
+            }
+        }
+
+        [Fact]
+        public void AnItemTaggedWithNoSubmenuOfItsMenuGoesStraightIntoTheMenu()
+        {
+            SmartFrameModule viewer = Start(new TMStatisticViewerSettings()).Single();
+            ToolStripMenuItem viewMenu = Item(MainForm.Instance.MainMenuStrip.Items, "View");
+
+            Assert.DoesNotContain(viewMenu.DropDownItems.Cast<ToolStripItem>(), i => i.Text == "Disabled");
+            Assert.Contains(viewMenu.DropDownItems.Cast<ToolStripItem>(), i => i.Text == ((ModuleSettings)viewer.Settings).Name);
         }
 
         [Fact]

@@ -1,10 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
 using System.IO;
 using System.Windows.Forms;
 using SmartFrame.App.Manager;
 using SmartFrame.App.Module;
+using SmartFrame.App.Module.HW;
 using SmartFrame.App.Properties;
 using SmartFrame.App.Settings.Module;
 using SmartFrame.Forms.Docking;
@@ -105,6 +107,17 @@ namespace SmartFrame.App.Forms
             mainMenus[(int)MenuSwitch.File].DropDownItems.Add("Exit", null, (s, e) => Close());
             mainMenus[(int)MenuSwitch.View].DropDownItems.Add(Resources.title_Controller, null, (s, e) => ShowView(Controller.Controller.Instance));
             mainMenus[(int)MenuSwitch.View].DropDownItems.Add(Resources.title_HWMonitor, null, (s, e) => ShowView(ModuleManager.Instance.HWMonitor));
+            if (!LogFileManager.IsHeadless)
+            {
+                mainMenus[(int)MenuSwitch.View].DropDownItems.Add(Resources.title_LogFileMonitor, null, (s, e) => LogFileManager.Instance.LogFileView?.Show());
+            }
+            string appSettings = SettingsSubMenus[(int)MenuSwitch.SettingsApp];
+            mainMenus[(int)MenuSwitch.Settings].DropDownItems.Add(appSettings, null, (s, e) => ModuleManager.Instance.ShowPropertyGridDialog(SettingsManager.Instance.AppSettings, appSettings));
+            List<ToolStripMenuItem> settingsMenus = new List<ToolStripMenuItem>();
+            for (MenuSwitch kind = MenuSwitch.SettingsDataPro; kind <= MenuSwitch.SettingsHW; kind++)
+            {
+                settingsMenus.Add(SubMenu(mainMenus[(int)MenuSwitch.Settings], MenuSwitch.Settings, kind));
+            }
             mainMenus[(int)MenuSwitch.Info].DropDownItems.Add(Resources.tsmiInfoMenuAbout, null, (s, e) =>
             {
                 using (AboutBox aboutBox = new AboutBox())
@@ -115,14 +128,29 @@ namespace SmartFrame.App.Forms
 
             foreach (SmartFrameModule module in ModuleManager.Instance.Modules)
             {
-                if (module.TSMIList == null || (module.Settings as IOModuleSettings)?.Invisible == true)
+                if ((module.Settings as IOModuleSettings)?.Invisible == true)
+                {
+                    continue;
+                }
+                string name = (module.Settings as ModuleSettings)?.Name;
+                name = string.IsNullOrEmpty(name) ? module.GetType().Name : name;
+                // Each module's settings open from the Settings menu, under its kind; its items
+                // that name no place go beside them.
+                ToolStripMenuItem settingsMenu = SubMenu(mainMenus[(int)MenuSwitch.Settings], MenuSwitch.Settings, SettingsSubMenu(module));
+                settingsMenu.DropDownItems.Add(name, null, (s, e) => ModuleManager.Instance.ShowPropertyGridDialog(module));
+                if (module.TSMIList == null)
                 {
                     continue;
                 }
                 foreach (ToolStripMenuItem tsmi in module.TSMIList)
                 {
                     MenuItemHandling handling = tsmi.Tag as MenuItemHandling;
-                    if (handling == null || handling.Menu == MenuSwitch.Controller || (int)handling.Menu >= mainMenus.Length)
+                    if (handling == null)
+                    {
+                        settingsMenu.DropDownItems.Add(tsmi);
+                        continue;
+                    }
+                    if (handling.Menu == MenuSwitch.Controller || (int)handling.Menu >= mainMenus.Length)
                     {
                         continue;
                     }
@@ -130,8 +158,7 @@ namespace SmartFrame.App.Forms
                     {
                         // A module leaves its item's text and, for a view, its action to the program:
                         // the module's name, and the view's window shown (an item with a submenu opens that).
-                        string name = (module.Settings as ModuleSettings)?.Name;
-                        tsmi.Text = string.IsNullOrEmpty(name) ? module.GetType().Name : name;
+                        tsmi.Text = name;
                         ViewModule viewModule = module as ViewModule;
                         if (viewModule?.Window != null && !tsmi.HasDropDownItems)
                         {
@@ -153,17 +180,44 @@ namespace SmartFrame.App.Forms
                     parent.DropDownItems.Insert(index, tsmi);
                 }
             }
+            foreach (ToolStripMenuItem settingsMenu in settingsMenus)
+            {
+                settingsMenu.Visible = settingsMenu.HasDropDownItems;
+            }
             toolStrip.Visible = toolStrip.Items.Count > 0;
         }
 
         private static readonly string[] ViewSubMenus = { "Raw data", "CAN data", "Interpreted data", "SaphirX" };
         private static readonly string[] SettingsSubMenus = { "Application", "Data processing", "Views", "Files", "Hardware" };
 
+        /// <summary>
+        /// The submenu of the Settings menu for the module's kind.
+        /// </summary>
+        private static MenuSwitch SettingsSubMenu(SmartFrameModule module)
+        {
+            if (module is IFileModule || module is IFileSource)
+            {
+                return MenuSwitch.SettingsFile;
+            }
+            if (module is IHWModule)
+            {
+                return MenuSwitch.SettingsHW;
+            }
+            return module is ViewModule ? MenuSwitch.SettingsView : MenuSwitch.SettingsDataPro;
+        }
+
+        /// <summary>
+        /// The submenu of the View or Settings menu; a tag that is no submenu of the menu gives the menu itself.
+        /// </summary>
         private static ToolStripMenuItem SubMenu(ToolStripMenuItem parent, MenuSwitch menu, MenuSwitch subMenu)
         {
             string[] names = menu == MenuSwitch.View ? ViewSubMenus : menu == MenuSwitch.Settings ? SettingsSubMenus : null;
             int i = (int)subMenu;
-            string text = names != null && i >= 0 && i < names.Length ? names[i] : subMenu.ToString();
+            if (names == null || i < 0 || i >= names.Length)
+            {
+                return parent;
+            }
+            string text = names[i];
             foreach (ToolStripItem item in parent.DropDownItems)
             {
                 if (item is ToolStripMenuItem && item.Text == text && item.Tag == null)

@@ -81,7 +81,7 @@ namespace SmartFrame.App.Manager
         /// <summary>
         /// The window that shows the status of the hardware modules.
         /// </summary>
-        public HWMonitor HWMonitor => hwMonitor ?? (hwMonitor = new HWMonitor());
+        public HWMonitor HWMonitor => hwMonitor ?? (hwMonitor = new HWMonitor { Settings = Desktop.HWMonitorSettings });
 
         /// <summary>
         /// The recent files lists of the players, read from the history file on first use and
@@ -474,6 +474,13 @@ namespace SmartFrame.App.Manager
         {
             SmartFrameModule module = target as SmartFrameModule;
             object shown = module != null ? module.Settings : target;
+            // Settings show their HMIProperty attributes (category, editor, masks) through the HMI descriptor.
+            HMITypeDescriptionProvider provider = new HMITypeDescriptionProvider();
+            if (shown is BaseSettings)
+            {
+                TypeDescriptor.AddProvider(provider, shown);
+                HMIPropertyAttribute.Init((BaseSettings)shown, false);
+            }
             using (Form dialog = new Form())
             {
                 dialog.Text = title ?? (shown as ModuleSettings)?.Name ?? Properties.Resources.str_settings;
@@ -482,6 +489,11 @@ namespace SmartFrame.App.Manager
                 dialog.ShowInTaskbar = false;
                 dialog.Controls.Add(new PropertyGrid { Dock = DockStyle.Fill, SelectedObject = shown });
                 dialog.ShowDialog();
+            }
+            if (shown is BaseSettings)
+            {
+                TypeDescriptor.RemoveProvider(provider, shown);
+                HMIPropertyAttribute.Reset();
             }
         }
 

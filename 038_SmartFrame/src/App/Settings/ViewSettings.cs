@@ -7,6 +7,7 @@ using System.Windows.Forms;
 
 namespace SmartFrame.App.Settings
 {
+    [System.Serializable]
     public class ViewSettings : IOModuleSettings
     {
         /// <summary>

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
-using System.Linq;
 using System.Reflection;
 using System.Resources;
 using System.Text.RegularExpressions;
@@ -95,7 +94,20 @@ namespace SmartFrame.App.Settings.Module
         /// </summary>
         private static string ReadResourceText(Assembly assembly, string key)
         {
-            foreach (string resources in assembly.GetManifestResourceNames().Where(n => n.EndsWith(".resources")).OrderBy(n => !n.EndsWith(".Properties.Resources.resources")))
+            // Properties.Resources first, then the resources of the forms.
+            List<string> resourceNames = new List<string>();
+            foreach (string name in assembly.GetManifestResourceNames())
+            {
+                if (name.EndsWith(".Properties.Resources.resources"))
+                {
+                    resourceNames.Insert(0, name);
+                }
+                else if (name.EndsWith(".resources"))
+                {
+                    resourceNames.Add(name);
+                }
+            }
+            foreach (string resources in resourceNames)
             {
                 try
                 {

@@ -58,12 +58,12 @@ namespace SmartFrame.App.Settings.Module.File
 
         public RawDataSourceSettings()
         {
-            base.SetDLLInfo();
+            SetDLLInfo();
         }
 
         public RawDataSourceSettings(SmartFrame.App.Settings.Module.ModuleSettings moduleSettings)
         {
-            base.SetDLLInfo();
+            SetDLLInfo();
             // Adopts the passed dictionary itself, so this object and moduleSettings share the
             // same settings entries.
             settingsList = moduleSettings.SettingsList;

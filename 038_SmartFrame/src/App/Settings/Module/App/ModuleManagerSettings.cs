@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Drawing;
 using System.Runtime.Serialization;
 using SmartFrame.App.Settings.Module.View;
 
@@ -63,6 +64,24 @@ namespace SmartFrame.App.Settings.Module.App
                 if (settings != null && !(settings is ViewSettings))
                 {
                     settingsList[nameof(LogViewSettings)] = settings = new ViewSettings(settings);
+                }
+                return (ViewSettings)settings;
+            }
+            set { SetValue<ModuleSettings>(value); }
+        }
+
+        /// <summary>
+        /// Settings of the HW monitor window; read back from a desktop as ViewSettings.
+        /// </summary>
+        [Browsable(false)]
+        public ViewSettings HWMonitorSettings
+        {
+            get
+            {
+                ModuleSettings settings = GetValue<ModuleSettings>(() => { return new ViewSettings { Size = new Size(400, 150), Location = new Point(290, 0) }; });
+                if (!(settings is ViewSettings))
+                {
+                    settingsList[nameof(HWMonitorSettings)] = settings = new ViewSettings(settings);
                 }
                 return (ViewSettings)settings;
             }

@@ -230,7 +230,7 @@ namespace SmartFrame.App.Settings.Module.HW
         {
             // Runs the override below, so Name and ModuleRectColor are filled in only where they
             // are still empty.
-            base.SetDLLInfo();
+            SetDLLInfo();
 
             // The module does no view update on a data trigger.
             this.DataProcessingTrigger = SmartFrame.App.Module.UpdateViewBy.None;
@@ -244,7 +244,7 @@ namespace SmartFrame.App.Settings.Module.HW
             : base()
         {
             // Fills in the DLL info before the shared settings list is swapped in.
-            base.SetDLLInfo();
+            SetDLLInfo();
             // Takes over the settings list of the given object, so values written through this
             // instance land in that shared list.
             base.settingsList = moduleSettings.SettingsList;
