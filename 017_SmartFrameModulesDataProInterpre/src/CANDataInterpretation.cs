@@ -658,7 +658,7 @@ namespace SmartFrame.Modules.DataPro.Interpretation
 
                                         switch (messageMask.MessageType)
                                         {
-                                            //If the actual msg is recognized as a ChannelFrame...
+                                            //If the actual msg is recognized as a CHANNEL frame...
                                             case ObjectType.CHANNEL:
                                                 //add the signal and its value to appropriate channellist
                                                 interpretedDataInProcess.ChannelList.Add(signal);
@@ -1150,7 +1150,9 @@ namespace SmartFrame.Modules.DataPro.Interpretation
             CompleteSensorList.SensorList[(int)messageMask.SensorNr] = completedSensor;
 
             CompleteSensorList.TriggeredSensorID = (int)messageMask.SensorNr;
-            triggeredSensorIDs.Add((int)messageMask.SensorNr);
+            //Do not trigger twice with same sensorID (handleNewFrame may have added it for this message already)
+            if (!triggeredSensorIDs.Contains((int)messageMask.SensorNr))
+                triggeredSensorIDs.Add((int)messageMask.SensorNr);
             CompleteSensorList.TriggerdCANFrame = dataItem;
 
             foreach (Signal signal in interpretedDataInProcess.SensorList[(int)messageMask.SensorNr].ControlSignals)

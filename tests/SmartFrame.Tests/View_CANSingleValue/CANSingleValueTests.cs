@@ -133,23 +133,28 @@ namespace SmartFrame.Tests.View_CANSingleValue
         }
 
         /// <summary>
-        /// Range of target 1 is scaled (0.01 m), so the interpretation hands it on as a double.
+        /// Range of target 1 is scaled (0.01 m), so the interpretation hands it on as a double; the
+        /// sensor's cycle is an unscaled 16-bit signal (UInt16). The cycle window also took the 0 the
+        /// loaded specification starts its control signals with.
         /// </summary>
         [Fact]
-        public void AScaledTargetSignalIsShownWithItsMinAndMax()
+        public void AScaledAndA16BitSignalAreShownWithTheirMinAndMax()
         {
             var range = new CANSingleValueFormSettings { InputSwitch = CANSingleValueFormSettings.InputSwitches.InterpretedCAN, ShowMinMax = true };
             range.InterpretedCANDataChoiceSettings.TargetID = 1;
             range.InterpretedCANDataChoiceSettings.SignalID = 1;
+            var cycle = new CANSingleValueFormSettings { InputSwitch = CANSingleValueFormSettings.InputSwitches.InterpretedCAN, ShowMinMax = true };
+            cycle.InterpretedCANDataChoiceSettings.SignalID = 1;
             settings.CANSingleValueFormSettingsList.Add(range);
+            settings.CANSingleValueFormSettingsList.Add(cycle);
             Start();
             feed.Cycle(1);
-            feed.Push(0x500, 2, 2, 0, 3);
+            feed.Push(0x500, 2, 9, 0, 3);
             feed.Push(0x510, 0, 0xE8, 0x03, 0x0A, 0x00, 80);
             feed.Push(0x510, 1, 0x98, 0x3A, 0xF6, 0xFF, 90);
             feed.Cycle(3);
-            Assert.Equal(new[] { "150 Min 20 Max 150" }, Shown());
-            Assert.Equal("Range", range.Title);
+            feed.Cycle(4);
+            Assert.Equal(new[] { "20 Min 20 Max 150", "3 Min 0 Max 9" }, Shown());
         }
 
         [Fact]

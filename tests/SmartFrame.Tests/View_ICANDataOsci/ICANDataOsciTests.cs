@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Windows.Forms;
+using SmartFrame.App.Controls.Plot;
 using SmartFrame.App.Manager;
 using SmartFrame.App.Module.IO;
 using SmartFrame.App.Settings.Module;
@@ -11,6 +12,7 @@ using SmartFrame.App.Settings.Module.View;
 using SmartFrame.Modules.View.StructExplorer;
 using SmartFrame.Tests.View_SensorTargetList;
 using Xunit;
+using ZedGraph;
 
 namespace SmartFrame.Tests.View_ICANDataOsci
 {
@@ -60,14 +62,16 @@ namespace SmartFrame.Tests.View_ICANDataOsci
 
             Add(0, 1, 1);   // range of target 1
             Add(0, -1, 1);  // cycle (a control signal)
-            Assert.Equal(new[] { "Radar.T1.Range", "Radar.Cycle" }, settings.ChoosenFieldList);
+            Add(-1, -1, 1); // temperature (a channel signal)
+            Assert.Equal(new[] { "Radar.T1.Range", "Radar.Cycle", "Channel.Temperature" }, settings.ChoosenFieldList);
             feed.Cycle(3);
             feed.Cycle(4);
 
-            // a point on adding (the last complete cycle) and with every completed cycle after
-            Assert.True(Values("Radar.T1.Range").Count >= 3);
-            Assert.All(Values("Radar.T1.Range"), v => Assert.Equal(20.0, v));
-            Assert.Equal(new[] { 1.0, 2.0, 3.0 }, Values("Radar.Cycle").Distinct());
+            // a point on adding (the last complete cycle) and one with every completed cycle after
+            Assert.Equal(new[] { 20.0, 20.0, 20.0 }, Values("Radar.T1.Range"));
+            Assert.Equal(new[] { 1.0, 2.0, 3.0 }, Values("Radar.Cycle"));
+            // the channel signal as its last channel frame gave it (25 + cycle), sampled with them
+            Assert.Equal(new[] { 27.0, 27.0, 28.0 }, Values("Channel.Temperature"));
             List<double> times = form.StructRowList["Radar.T1.Range"].PlotTimeList;
             Assert.All(times, t => Assert.InRange(t, 0, 60));
             Assert.Equal(times.OrderBy(t => t), times);
@@ -93,7 +97,10 @@ namespace SmartFrame.Tests.View_ICANDataOsci
             }
             feed.Cycle(3);
             view.UpdateView();
-            Assert.NotEqual(0, form.StructRowList["Radar.Cycle"].Points);
+            // the curve holds the cycle's values: 1 when added, 2 with the next completed cycle
+            var scale = (Plot2DControlScale)form.Controls.Find("scalingPlot", true)[0];
+            IPointList curve = scale.PlotControl.Pane.CurveList[form.StructRowList["Radar.Cycle"].GraphNumber].Points;
+            Assert.Equal(new[] { 1.0, 2.0 }, Enumerable.Range(0, curve.Count).Select(i => curve[i].Y));
         }
 
         [Fact]

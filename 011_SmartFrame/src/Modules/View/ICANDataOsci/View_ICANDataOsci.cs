@@ -15,7 +15,7 @@ namespace SmartFrame.Modules.View.ICANDataOsci
 {
     /// <summary>
     /// Oscilloscope view that plots interpreted bus values against elapsed time, or against a
-    /// chosen signal when the X axis mode is ChirpNr.
+    /// chosen signal when the X axis mode is Value.
     /// </summary>
     public class View_ICANDataOsci : InterpretedCANDataViewModule
     {
@@ -30,7 +30,7 @@ namespace SmartFrame.Modules.View.ICANDataOsci
         SingleValueEventHandler addSingleValueToOsci;
 
         /// <summary>
-        /// Holds the last X value between calls; in ChirpNr mode a sample that yields no X value
+        /// Holds the last X value between calls; in Value mode a sample that yields no X value
         /// reuses the previous one unless it is still double.MaxValue.
         /// </summary>
         private double xValue;
@@ -158,7 +158,7 @@ namespace SmartFrame.Modules.View.ICANDataOsci
         {
             InterpretedCANData curCANData = newData as InterpretedCANData;
 
-            // In ChirpNr mode the X value comes from the row named by settings.X_axis rather than
+            // In Value mode the X value comes from the row named by settings.X_axis rather than
             // from the clock.
             if (settings.X_axis_Plot == StructExplorerForm.XAxisPlot.Value)
             {
@@ -232,7 +232,7 @@ namespace SmartFrame.Modules.View.ICANDataOsci
                     {
                         continue;
                     }
-                    if (structRow.SensorID == -1 && newData is List<Signal>)
+                    if (structRow.SensorID == -1 && (newData is List<Signal> || curCANData != null && curCANData.IsCompletedSensorList))
                     {
                         // it is Channel value
                         if (GetChannelValue(newData as List<Signal>, key.Replace("Channel.", ""), ref value)) 
