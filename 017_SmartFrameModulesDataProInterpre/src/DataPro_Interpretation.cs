@@ -245,7 +245,7 @@ namespace SmartFrame.Modules.DataPro.Interpretation
                     holdingList.Clear();
                 }
 
-                // In instant mode nothing is decoded here; the event only reports DATA_PROCESSED
+                // In instant mode nothing is decoded here; the event only reports NewFrame
                 // when the last decode produced a complete frame, which throttles the upstream
                 // stream.
                 if (e.SyncType != SyncType.NewDataSilent &&
@@ -633,7 +633,7 @@ namespace SmartFrame.Modules.DataPro.Interpretation
     }
 
     /// <summary>
-    /// Shared by this module and the views through the SET_SINGLE_VALUE_CAN_SPEC_TYPE event.
+    /// Shared by this module and the views through the SetSingleValueHelper event.
     /// CanSpecType stays -1 until a specification with sensors is loaded.
     /// </summary>
     public class SingleValueHelper

@@ -452,7 +452,7 @@ namespace SmartFrame.Modules.DataPro.Interpretation
         DefinedValue<int> appInterfaceID = new DefinedValue<int>(0, false);
 
         App.Module.IO.ApplicationProtocolType proto = ((sensorMapping as App.Module.IO.IProtocolUser) == null) ? App.Module.IO.ApplicationProtocolType.Undefined : ((App.Module.IO.IProtocolUser)sensorMapping).DataProtocol;
-        // The result is ComProLine or not, and it is marked defined only when the protocol is
+        // The result is PortData or not, and it is marked defined only when the protocol is
         // known.
         DefinedValue<bool> isPortProto = new DefinedValue<bool>(App.Module.IO.ApplicationProtocolType.PortData == proto, App.Module.IO.ApplicationProtocolType.Undefined != proto);
 

@@ -27,7 +27,7 @@ namespace SmartFrame.Modules.DataPro.Interpretation
         public List<PolygonStatusType> Status { get; set; } = new List<PolygonStatusType>();
 
         /// <summary>
-        /// Counts every polygon whose state is not NotConfigured, so the count follows Status and
+        /// Counts every polygon whose state is not Inactive, so the count follows Status and
         /// is only as current as the last full rebuild.
         /// </summary>
         public Int32 NumberOfValid

@@ -269,7 +269,7 @@ namespace SmartFrame.Modules.DataPro.Interpretation
 
         /// <summary>
         /// Maps firmware to gateway type. 0 means unknown; values from 2000 (firmware 2.000) upward
-        /// are v2 (TMIB_UMRRv2_A123); anything else is v1, including negative internal versions.
+        /// are v2 (TMIB_V2); anything else is v1, including negative internal versions.
         /// </summary>
         public static UnitType GetUnitType(int firmwareVersion)
         {

@@ -29,7 +29,7 @@ namespace SmartFrame
         VIRTUAL = 4,
         SMS_ETHERNET = 5,
         REST = 6,
-        // Names the download view (part 037) uses, and the links it adds.
+        // Links the download view (part 037) adds.
         SPIDER = 7,
         UAT = 8,
         UEthernet = 9,
@@ -599,10 +599,9 @@ namespace SmartFrame
         COM_HUB = 13,
         UMRR_A1 = 161,
         UMRR_A7 = 167,
-        // Names other versions of this enum use.
+        // Units the interpretation (part 017) names.
         CEM = 200,
         ASSWL = 201,
-        // Name the target view uses (part 029) for a device of unknown type.
         DataPro = 300,
         MQB = 301,
         MQBCIP = 302,

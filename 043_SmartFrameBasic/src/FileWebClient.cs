@@ -173,7 +173,7 @@ namespace SmartFrame.Basic
 
         /// <summary>
         /// With check set, the uploaded file is downloaded to a temporary file and compared with
-        /// the source. A mismatch gives UPLOAD_FILECORRUPTED. The temporary file is deleted in
+        /// the source. A mismatch gives UPLOAD_ERROR_FILESNOTEQUAL. The temporary file is deleted in
         /// every case.
         /// </summary>
         public FileWebClientResult UploadFile(string sourcePath, string targetPath, bool check)

@@ -26,7 +26,7 @@ namespace SmartFrame.Basic
             Reserved_6 = 0xFE,
             Reserved_7 = 0xFF,
 
-            // Names other versions of this enum use; the last four are requests those versions add.
+            // Requests other versions of this enum add.
             GetReply = 6,
             ConfigItem = 7,
             PARAMETER_WRITEREAD = 8,
@@ -55,7 +55,7 @@ namespace SmartFrame.Basic
             Err_Signature = 13,
             Err_AccessLevel = 14,
 
-            // Names other versions of this enum use; the last two are answers those versions add.
+            // Answers other versions of this enum add.
             ValueOutOfRange = 15,
             DataTypeChanged = 16
         }
@@ -123,7 +123,7 @@ namespace SmartFrame.Basic
             // ComHub ang SDL confguration
             ifcComHub = 65535,
 
-            // Names other versions of this enum use; the rest are interfaces those versions add.
+            // Interfaces other versions of this enum add.
             Control = 100,
             Data = 101,
             UMWIN = 102,
@@ -430,7 +430,7 @@ namespace SmartFrame.Basic
             InstrErr_Signature = 1013,
             InstrErr_Protection = 1006,
 
-            // Names other versions of this enum use; None (no answer yet) and the Exception codes are new.
+            // Codes other versions of this enum add: None (no answer yet) and the Exception codes.
             None = -1,
             Exception_Processing = 26,
             Exception_InvalidReceiver = 27,

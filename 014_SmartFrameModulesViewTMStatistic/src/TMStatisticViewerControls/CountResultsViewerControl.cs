@@ -289,7 +289,7 @@ namespace SmartFrame.Modules.View.TMStatisticViewer.TMStatisticViewerControls
                                 if (!backBufferSensor[mlIndex][laneIndex].ContainsKey(classIndex))
                                     backBufferSensor[mlIndex][laneIndex][classIndex] = 0;
 
-                                // A null OverallCount leaves the cell at its existing value; a
+                                // A null Volume leaves the cell at its existing value; a
                                 // fresh cell stays at 0.
                                 if (((object[,,,])dataToDisplay.StatisticsData)[classIndex, laneIndex,
                                     mlIndex, Convert.ToInt32(StatisticItems.Volume)] != null )

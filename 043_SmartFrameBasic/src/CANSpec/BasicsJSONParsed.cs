@@ -38,7 +38,7 @@ namespace SmartFrame.Basic.CANSpec
         SP_UINT16 = 11,
         SP_UINT64 = 12,
 
-        // Names other versions of this enum use.
+        // Types of their own other versions of this enum add.
         Unknown = -1,
         Bool = 13,
         // Names the grid views use.
@@ -87,7 +87,7 @@ namespace SmartFrame.Basic.CANSpec
         _mA = 32,
         _x = 33,
 
-        // The same codes under the names other versions of this enum use.
+        // Units of their own other versions of this enum add.
         TIME_SEC = 34,
         EPOCH_TIME_MILI_SEC = 35,
         EPOCH_TIME_NANO_SEC = 36,

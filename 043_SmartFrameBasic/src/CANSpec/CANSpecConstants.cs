@@ -13,7 +13,7 @@ namespace SmartFrame.Basic.CANSpec
         PerSensor = 2,
         PerTMIB = 3,
 
-        // Names other versions of this enum use.
+        // A copy mode of its own other versions of this enum add.
         CopyPerCANChannel = 4
     }
 
@@ -46,12 +46,12 @@ namespace SmartFrame.Basic.CANSpec
         [EnumMember]
         SENSOR_09 = 5,
 
-        // Names other versions of this enum use: a subtype not (yet) known.
+        // Subtypes of their own other versions of this enum add.
         ESR21_MSR24_CR2 = 6,
         ESR22_MSR25_CR3 = 7,
         CANSpecTMIB = 8,
         OSW = 9,
-        // Sub types the traffic configurator (part 016) maps unit types to; General takes any.
+        // Sub types the traffic configurator (part 016) maps unit types to.
         OnlyCorner = 10,
         OnlyFront = 11,
         UMRR_RR = 12,

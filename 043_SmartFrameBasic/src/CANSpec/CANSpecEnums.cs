@@ -188,8 +188,6 @@ namespace SmartFrame.Basic.CANSpec
         AutoDetection = 109,
         AuxSensorStatus = 110,
         BASE_INTERFACE_INFO = 111,
-        // The base and user interface version status: the names IVersionDeviceSupport and
-        // SMSDeviceManager use for what StatusBatchHelper queries as BASE_/USER_INTERFACE_INFO.
         BLOCKAGE_FAULT_INFO_1_14 = 113,
         BLOCKAGE_FAULT_INFO_V2 = 114,
         BLOCKAGE_FAULT_INFO_V3 = 115,

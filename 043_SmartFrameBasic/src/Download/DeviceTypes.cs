@@ -6,7 +6,6 @@ namespace SmartFrame.Basic.Download
   public enum DeviceTypes
   {
     Unknown,
-    // A meta file that names no device type (part 037).
     SENSOR,
     COM_HUB,
     CAMERA,

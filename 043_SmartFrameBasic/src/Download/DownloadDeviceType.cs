@@ -11,7 +11,7 @@ namespace SmartFrame.Basic.Download
     Copro,
     Camera,
     COMHub,
-    // Names the download view (part 037) uses, and the destinations it adds.
+    // Destinations the download view (part 037) adds.
     TRUGRD = 6,
     GrDS = 7,
     TDAX = 8,

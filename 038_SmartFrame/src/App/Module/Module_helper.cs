@@ -49,29 +49,25 @@ namespace SmartFrame.App.Module
         CANReplayStep,
         CANSimulationStep,
         Logging,
-        // Names File_RawDataSource uses: the loaded file is announced, consumers drop data after
-        // the new position, data was played (file time), a step ended, the display is cleared.
+        // Names File_RawDataSource uses: data was played (file time), a step ended, the display is
+        // cleared.
         Data = Logging + 1,
         Stepped,
         Cleandisplay,
         StepCleandisplay,
-        // Names the gateway modules (HW_MoxaOnCell, HW_SMSEthernet) use: SyncAsync asks the
-        // senders to drop repeated messages from their send buffers, SyncSync to empty them.
+        // Name the gateway modules (HW_MoxaOnCell, HW_SMSEthernet) use: SyncAsync asks the
+        // senders to drop repeated messages from their send buffers.
         SyncAsync,
-        // Names View_CANFreeMessage uses: frames as the hardware sends them, and frames whose
-        // sender waits for the answer.
+        // Name View_CANFreeMessage uses: frames whose sender waits for the answer.
         WITH_SEND_ANSWER = SyncAsync + 1,
-        // Names DataPro_UMRR uses: data events, the start of a stream (live: Init, file: NewFile),
-        // going back in the stream; KnockOut and StartFrame reset its processing.
+        // Names DataPro_UMRR uses: KnockOut and StartFrame reset its processing.
         KnockOut = WITH_SEND_ANSWER + 1,
         StartFrame,
         // Names View_SMSCommand uses: a request for the value a read returns (and for assigning
         // it), which it passes to the CAN output.
         RequestReturn,
         RequestReturnAssign,
-        // Names the CAN players use (parts 026, 046): the loaded file is announced, its first time
-        // stamp, the file time played (in us), consumers drop data after the new position, the
-        // display is cleared at reset, file end and error.
+        // Name the CAN player uses (part 046): the first time stamp of the loaded file.
         FileStartTimeStamp = RequestReturnAssign + 1,
         // Names File_Video uses (part 033): the name of the file being recorded, a SFCommand,
         // the video overlay helper the target view sends.

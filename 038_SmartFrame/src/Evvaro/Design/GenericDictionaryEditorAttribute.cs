@@ -34,7 +34,7 @@ namespace Evvaro.Design
         {
             KeyValue,
             ValueOnly,
-            // Names part 009 uses.
+            // Name part 009 uses.
             KeyOnly,
         }
     }

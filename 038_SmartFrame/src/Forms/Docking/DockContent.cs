@@ -12,7 +12,7 @@ namespace SmartFrame.Forms.Docking
         Unknown,
         Float,
         Document,
-        // Names parts 006 and 030 use; the main window takes no auto-hide side.
+        // Names part 006 uses; the main window takes no auto-hide side.
         DockLeftAutoHide,
         DockRightAutoHide,
         // Names the target view uses (part 029): not placed yet, and dockable but not placed.

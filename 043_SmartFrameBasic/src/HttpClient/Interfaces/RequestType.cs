@@ -6,7 +6,6 @@ namespace SmartFrame.Basic.HttpClient.Interfaces
     PUT_ASYNC,
     POST_ASYNC,
     DELETE_ASYNC,
-    // Names other versions of this enum use.
     /// <summary>
     /// Set to 127, apart from the supported values 0 to 3.
     /// </summary>

@@ -219,7 +219,7 @@ namespace SmartFrame.Basic.Protocol.UDS
 
             // The fallback of one byte is used both for unknown implementations and for
             // identifiers without a declared length, e.g. a Generic
-            // APPLICATION_DATA_IDENTIFICATION read gets length 1 while ECU_SERIAL_NUMBER gets 0x11
+            // APPLICATION_DATA_IDENTIFICATION read gets length 1 while ECU_SerialNumber gets 0x11
             // (17).
             return 1;
         }

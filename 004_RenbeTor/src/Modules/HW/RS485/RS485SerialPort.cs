@@ -142,7 +142,7 @@ namespace SmartFrame.Modules.HW.RS485
             catch (Exception ex)
             {
                 this.setErrorCommunicationState(ex);
-                // This keeps only the ConnectError bit and clears every other state flag.
+                // This keeps only the ERROR bit and clears every other state flag.
                 this.PortStatus.State &= ConnectionState.ERROR;
                 return;
             }

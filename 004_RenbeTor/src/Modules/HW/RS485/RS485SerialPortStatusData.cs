@@ -258,7 +258,7 @@ namespace SmartFrame.Modules.HW.RS485
         }
 
         /// <summary>
-        /// 0 is what the State setter writes on entering a CommunicationError state.
+        /// 0 is what the State setter writes on entering an ERROR state.
         /// </summary>
         private uint deviceSerial;
         public uint DeviceSerial

@@ -386,7 +386,7 @@ namespace SmartFrame.Modules.HW.UDPDebugData
                 if ((settings == null) || (settings.ClientDefs == null) || (settings.ClientDefs.Count == 0))
                     return;
 
-                // Once an SMSDebugData client exists, any later Auto or SFDebug client is refused;
+                // Once a RALBETODebugData client exists, any later Auto or SFDebug client is refused;
                 // clients listed before it are kept.
                 bool oldSM = false;
                 foreach (HWModuleSettings def in settings.ClientDefs)

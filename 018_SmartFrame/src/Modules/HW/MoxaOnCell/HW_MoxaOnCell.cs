@@ -639,7 +639,7 @@ namespace SmartFrame.Modules.HW.MoxaOnCell
                             client.RemoteEndPoint.Port),
                             SwitchLevel.Verbose);
 
-          // PresetIP clients are disposed and removed here; the Close, Resurrection and state
+          // MoxaIsTCPClient clients are disposed and removed here; the Close, Resurrection and state
           // calls after it act on the others, which stay in the list for reconnecting.
           RemoveClientDevice(client);
           client.Close();
@@ -911,7 +911,7 @@ namespace SmartFrame.Modules.HW.MoxaOnCell
       if (myClientList == null)
         return null;
 
-      // Only PresetIP clients that are connected count; an exact address and port match is reused,
+      // Only MoxaIsTCPClient clients that are connected count; an exact address and port match is reused,
       // same address with another port is collected as a sibling.
       foreach (var client in myClientList)
       {
@@ -934,7 +934,7 @@ namespace SmartFrame.Modules.HW.MoxaOnCell
 
     private void RemoveClientDevice(MoxaClient mc)
     {
-      // Only PresetIP TCP clients are removed; other clients are kept and handled by reconnect
+      // Only MoxaIsTCPClient TCP clients are removed; other clients are kept and handled by reconnect
       // logic instead.
       if (!(mc is TCPIPClient) || ((TCPIPClient)mc).ConnectionMode != ConnectionModes.MoxaIsTCPClient)
         return;
@@ -1211,7 +1211,7 @@ namespace SmartFrame.Modules.HW.MoxaOnCell
     /// </summary>
     private void dataInput_GotNewDataEvent(object sender, DataEventArgs e)
     {
-      // SyncAsync and SyncSync events reset or deduplicate every client's output buffer before the
+      // SyncAsync and ClearTXQueue events reset or deduplicate every client's output buffer before the
       // item itself is handled; the item may be null, in which case only this step runs.
       lock (clientListLock)
       {

@@ -976,7 +976,7 @@ out CANData[] canDataMessagesToSend)
         /// <summary>
         /// Fills every frame with the same ident 1019, bus, length 8 and the 16-bit action ID
         /// (little-endian, bytes 0-1), with the frame index in byte 2. Only the last frame is
-        /// marked UATLast and carries the sending pause. Frame 0 byte 3 holds the UAT version
+        /// marked UATLastMessage and carries the sending pause. Frame 0 byte 3 holds the UAT version
         /// number. An empty array throws when the last element is accessed.
         /// </summary>
         public static bool InitUATMessages(CANData[] messages, SMSCommand command)

@@ -47,7 +47,7 @@ namespace SmartFrame.Modules.View.SMSCommand
 		/// </summary>
 		invalid = 255,
 
-		// Name the 3D position view (part 035) sends its UAT values with.
+		// Types of their own other versions add: Boolean, and display or meta types sent as format 0.
 		Boolean = 18,
 		Void = 19,
 		ValueMap = 20,
@@ -66,7 +66,7 @@ namespace SmartFrame.Modules.View.SMSCommand
 		ParameterRead  = 3,
 		ParameterWriteRead  = 4,
 
-		// The same kinds under the names other versions of this enum use, and the kinds they add.
+		// Kinds of their own the commander (part 022) uses.
 		Read_With_Reason = 5,
 		Write_With_Reason = 6,
 		Signature = 7,
@@ -74,7 +74,7 @@ namespace SmartFrame.Modules.View.SMSCommand
 		UAT_Question_v4 = 9,
 		SMS_SET = 10,
 		SMS_SET_REPLY = 11,
-		// Names the CAN recorder (part 021) uses: a read with indices, an action the device does not answer.
+		// Name the CAN recorder (part 021) uses for an action the device does not answer.
 		NoReturnMessageExpected = 12,
 		// Kinds the TMEM configurator (part 009) names.
 		Assignment = 13,
@@ -127,7 +127,7 @@ namespace SmartFrame.Modules.View.SMSCommand
 		UATv3 = 2,
 		UATv4 = 3,
 
-		// Names other versions of this enum use; SMS is the interface (section) format, UATv0 no version yet.
+		// Formats of their own: SMS is the interface (section) format, UATv0 no version yet.
 		SMS = 4,
 		UATv0 = -1,
 	}
@@ -144,7 +144,7 @@ namespace SmartFrame.Modules.View.SMSCommand
 		WriteRead = 1,
 		ReadOnly = 2,
 
-		// The same modes under the names other versions of this enum use.
+		// Modes of their own the commander (part 022) uses (undefined also the sequence editor, part 025).
 		SignatureRequest = 3,
 		Detect = 4,
 		undefined = -1,

@@ -2273,7 +2273,7 @@ namespace SmartFrame.Modules.View.SMSCommand
         /// <summary>
         /// Maps protocol request types to message types. The two mappings are not inverses.
         /// ParameterWrite goes to PARAMETER_WRITEREAD, and every unlisted request type, including
-        /// PARAMETER_WRITE, comes back as ParameterWrite.
+        /// Param_Set_Parameter, comes back as ParameterWrite.
         /// </summary>
         public static MessageType Request2MessageType(SMSInterfaceUtils.RequestTypes rt)
         {
@@ -2293,7 +2293,7 @@ namespace SmartFrame.Modules.View.SMSCommand
         }
 
         /// <summary>
-        /// ParameterWrite and ParameterWriteRead both produce PARAMETER_WRITEREAD. PARAMETER_WRITE
+        /// ParameterWrite and ParameterWriteRead both produce PARAMETER_WRITEREAD. Param_Set_Parameter
         /// is returned only for message types not listed in the switch.
         /// </summary>
         public static SMSInterfaceUtils.RequestTypes MessageType2Request(MessageType mt)

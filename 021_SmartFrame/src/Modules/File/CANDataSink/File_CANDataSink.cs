@@ -772,7 +772,7 @@ namespace SmartFrame.Modules.File.CANDataSink {
             // layout (two Int64 values: clock frequency at offset 0, start time stamp at offset
             // 8). Without it, the caller's position is restored.
             Int64 savedPos = setToPayload ? extendedFileFormat ? FileDescriptor.SizeOf : 16 : fs.Position;
-            // A replay source frequency received through INIT_SYNC takes precedence over the local
+            // A replay source frequency received through SendDAQData takes precedence over the local
             // host clock frequency, so stored time stamps are interpreted in the source's ticks.
             Int64 timeFreq = replayHostFreq > 0 ? replayHostFreq : timingHelper.HostTiming.ClockFrequency;
 

@@ -534,7 +534,7 @@ namespace SmartFrame.Modules.View.TargetDraw
                     settings.VideoOverlayHelper.SpeedDisplaySettings.IsMonitoring = (e.SyncType == SyncType.StartMonitoring);
                     settings.VideoOverlayHelper.SpeedDisplaySettings.IsReplaying = (e.SyncType == SyncType.NewFile);
                 }
-                // The overlay helper is pushed on with SCROLL sync so connected modules pick up
+                // The overlay helper is pushed on with VideoOverlayHelper sync so connected modules pick up
                 // the switch between monitoring and replay.
                 this.commandOutput.RaiseNewDataEvent(new DataEventArgs(settings.VideoOverlayHelper, SyncType.VideoOverlayHelper));
             }
@@ -555,7 +555,7 @@ namespace SmartFrame.Modules.View.TargetDraw
         /// <param name="e">Event arguments.</param>
         protected virtual void CheckForForcingUpdate(DataEventArgs e)
         {
-            // A forced update is only ever requested for CURRENT_DATA. Every other sync type
+            // A forced update is only ever requested for NewData. Every other sync type
             // clears the flag, so a forced update lasts for a single event only.
             if (e.SyncType == SyncType.NewData && settings.VideoOverlayHelper != null)
             {

@@ -260,9 +260,9 @@ namespace SmartFrame.Modules.View.SMSDownload
         {
             byte smartcoreVersion = 0;
             byte forSensorViaBumper = 1;
-            // RevCBumper is flashed as destination 0 (device on the same bus); all other types go
+            // Bumper is flashed as destination 0 (device on the same bus); all other types go
             // the sensor-via-bumper route (1).
-            if (UnitType.Bumper == DeviceType)  // RevCBumper is 5
+            if (UnitType.Bumper == DeviceType)  // Bumper is 5
                 forSensorViaBumper = 0;
             try
             {

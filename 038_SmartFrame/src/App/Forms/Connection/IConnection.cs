@@ -57,9 +57,7 @@ namespace SmartFrame.App.Forms.Connection
         [System.Runtime.Serialization.EnumMember]
         ReceiveTimeout = 0x80,
 
-
-        // Names the CAN adapters (HW_CAN) use: a channel found is Open or Available, a channel
-        // set up for the bus Initialized, Active or Transmit.
+        // Names the CAN adapters (HW_CAN) use.
         NotInitialized = 0x100,
         Pending = 0x200,
         ErrorFrame = 0x400,
@@ -70,10 +68,8 @@ namespace SmartFrame.App.Forms.Connection
         Connecting = 0x4000,
         Offline = 0x8000,
         OFFLINEPossible = 0x10000,
-        // Names the REST module (HW_REST) uses: Working marks a configured device; Parallel and
-        // Selected are flags of their own.
+        // Names the REST module (HW_REST) uses.
         Parallel = 0x20000,
-        // HW_HiLBox: a channel that received nothing for a second.
         Selected = 0x40000,
         // Names the gateway modules (HW_MoxaOnCell, HW_SMSEthernet) use.
         ClientConnected = 0x80000,

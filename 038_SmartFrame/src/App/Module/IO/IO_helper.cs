@@ -56,8 +56,8 @@ namespace SmartFrame.App.Module.IO
         SetToDownload = 1,
         DownloadCommand = 2,
         DownloadDataMessage = 3,
-        // Names the gateway modules (HW_MoxaOnCell, HW_SMSEthernet) use: a regular message is
-        // None, the download starts with Download, Error and Upload lie below None.
+        // Names the gateway modules (HW_MoxaOnCell, HW_SMSEthernet) use: Error and Upload lie
+        // below Undefined.
         Error = -2,
         Upload = -3,
     }

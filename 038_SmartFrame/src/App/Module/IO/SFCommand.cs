@@ -51,9 +51,8 @@ namespace SmartFrame.App.Module.IO
         // View_SMSCommand builds and sends a command from [0] value, [1] parameter number,
         // [2] device, [3] action, [4] bus (or "Both"), [5] DataTypes, [6] ReadWriteModes.
         SendSequence,
-        // Parts 021 and 046: the CAN recorder sends single and batch commands to the commander,
-        // takes the device list of a loaded CAN specification, is started and stopped remotely
-        // and takes a player's file infos (INIT_SYNC); the CAN player sends its replay commands
+        // Parts 021 and 046: the CAN recorder is started and stopped remotely and takes a
+        // player's file infos (SendDAQData); the CAN player sends its replay commands
         // (SendDAQData) and asks for the CAN devices.
         NEW_RECORD_FILE = SendSequence + 1,
         NEW_RECORD_FILE_SILENT,

@@ -8,9 +8,9 @@ namespace SmartFrame.App.Module.IO
     public enum SyncCommand
     {
         FileInfos,
-        // The CAN player (part 046) sends its file infos as InitDAQPlayInfo, which the CAN
-        // recorder (part 021) reads as RESET_CIRCULAR_COUNTER; PlayMessageToTimeStamp: [1] the
-        // time stamp played; DAQPlaySyncFileReset: the file was rewound.
+        // The CAN player (part 046) sends its file infos as FileInfos, which the CAN recorder
+        // (part 021) reads; PlayMessageToTimeStamp: [1] the time stamp played;
+        // DAQPlaySyncFileReset: the file was rewound.
         PlayMessageToTimeStamp = FileInfos + 1,
         DAQPlaySyncFileReset,
         // The TMEM configurator (part 009): a replay starts, [1] the file replayed.

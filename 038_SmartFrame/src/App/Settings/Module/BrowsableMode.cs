@@ -9,7 +9,7 @@ namespace SmartFrame.App.Settings.Module
         Never,
         OnlyInModuleManager,
         AdvancedOnly,
-        // Names other versions of this enum use.
+        // Modes part 051 (HW_CAN) names.
         AllowFactory,
         AllowProduction,
         // Modes part 029 (target view) names; shown like any mode without its own case.

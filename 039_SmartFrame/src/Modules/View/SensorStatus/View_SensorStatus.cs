@@ -381,7 +381,7 @@ namespace SmartFrame.Modules.View.SensorStatus
 
       try
       {
-        // With the REFRESH_TIME trigger the redraw is left to the timer; new interpreted data
+        // With the UpdateTimer trigger the redraw is left to the timer; new interpreted data
         // triggers a redraw only in the other modes.
         if (e.NewData is InterpretedCANData && settings.DataProcessingTrigger != UpdateViewBy.UpdateTimer)
         {

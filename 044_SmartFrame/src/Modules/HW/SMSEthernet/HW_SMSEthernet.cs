@@ -1710,7 +1710,7 @@ namespace SmartFrame.Modules.HW.SMSEthernet
 				return;
 			}
 
-			// Message types above ReceiveSDO are command-like; in server mode with ID checking
+			// Message types above Undefined are command-like; in server mode with ID checking
 			// they only go to the client whose UMRR ID matches the ID captured from the last
 			// Download message.
 			if (canData.CanMessageType > CANMessageType.Undefined)

@@ -146,7 +146,7 @@ namespace SmartFrame.Modules.HW.CANRS232
 
                     // set connected in state with online signal
                     ConnectionStates[0] = SmartFrame.App.Forms.Connection.ConnectionState.OPEN | SmartFrame.App.Forms.Connection.ConnectionState.EXPECT_DATA;
-                    // This restarts the read-timeout reference when the port opens, so the Timeout
+                    // This restarts the read-timeout reference when the port opens, so the ReceiveTimeout
                     // flag is measured from this tick value.
                     lastReadTickCount = 0;
 
@@ -154,8 +154,8 @@ namespace SmartFrame.Modules.HW.CANRS232
                 }
                 catch (Exception)
                 {
-                    // On a failed open the state is replaced with Error alone, so Connected and
-                    // Online are cleared.
+                    // On a failed open the state is replaced with ERROR alone, so OPEN and
+                    // EXPECT_DATA are cleared.
                     ConnectionStates[0] = SmartFrame.App.Forms.Connection.ConnectionState.ERROR;
                     notifyConnectionStateChange(null);
                     return false;
@@ -174,7 +174,7 @@ namespace SmartFrame.Modules.HW.CANRS232
         {
             lock (lockAPI)
             {
-                // The state is replaced, not masked, so Error, Timeout and SmartCoreOnline are all
+                // The state is replaced, not masked, so ERROR, ReceiveTimeout and SMARTCORE_DATA_RECEIVED are all
                 // cleared on close.
                 this.ClosePort();
               
@@ -326,7 +326,7 @@ namespace SmartFrame.Modules.HW.CANRS232
                 }
             }
 
-            // A successful write clears an Error flag left by an earlier failure. Other flags are
+            // A successful write clears an ERROR flag left by an earlier failure. Other flags are
             // not touched.
             if (returnValue == CANRS232Errors.NoError)
                 ConnectionStates[0] &= ~SmartFrame.App.Forms.Connection.ConnectionState.ERROR;
@@ -443,7 +443,7 @@ namespace SmartFrame.Modules.HW.CANRS232
                                     data.Data[i] = readBuffer[readIndex++];
                                 }
                             newCANDataList.Add(data);
-                            // Any SmartCore ident refreshes the tick and sets SmartCoreOnline.
+                            // Any SmartCore ident refreshes the tick and sets SMARTCORE_DATA_RECEIVED.
                             if(CommunicationUtils.IsSmartcoreMessage(data.Ident))
                             {
                                 LastSmartcoreMessageTick = Environment.TickCount;
@@ -451,7 +451,7 @@ namespace SmartFrame.Modules.HW.CANRS232
                                 notifyConnectionStateChange(null);
                             }
 
-                            // This is checked after every record, so SmartCoreOnline drops once no
+                            // This is checked after every record, so SMARTCORE_DATA_RECEIVED drops once no
                             // SmartCore ident has arrived within SMARTCORE_MESSAGE_TIMEOUT. It is
                             // only evaluated while reads succeed and contain data.
                             if (ThreadUtils.TimeoutOccured(LastSmartcoreMessageTick, CommunicationUtils.SMARTCORE_MESSAGE_TIMEOUT))
@@ -482,7 +482,7 @@ namespace SmartFrame.Modules.HW.CANRS232
                         CheckForCommandReply(replyBytes, ref replyState);
                     }
 
-                    // Any successful read clears both Error and Timeout, including an Error set by
+                    // Any successful read clears both ERROR and ReceiveTimeout, including an ERROR set by
                     // an earlier send.
                     ConnectionStates[0] &= ~SmartFrame.App.Forms.Connection.ConnectionState.ERROR;
                     ConnectionStates[0] &= ~SmartFrame.App.Forms.Connection.ConnectionState.ReceiveTimeout;
@@ -491,7 +491,7 @@ namespace SmartFrame.Modules.HW.CANRS232
                     return CANRS232Errors.NoError;
                 }
 
-                // Timeout is set only after 5000 ms without a successful read. A single failed
+                // ReceiveTimeout is set only after 5000 ms without a successful read. A single failed
                 // read only returns NoValidDataRead.
                 if(ThreadUtils.TimeoutOccured(lastReadTickCount,5000 ))
                 {

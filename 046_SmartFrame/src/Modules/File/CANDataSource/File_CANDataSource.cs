@@ -273,7 +273,7 @@ namespace SmartFrame.Modules.File.CANDataSource
         timingHelper.NextStepEndTimeStamp = beginHostTimeStamp;
         timingHelper.NextStepEndTime = fileCurrentTime;
         // The event args object is reused, so the answer has to be reset or the next message would
-        // read a stale SyncCompleted.
+        // read a stale NewFrame.
         dataEventArgsData.SyncAwnser = SyncAwnserType.NoAwnser;
       }
 

@@ -322,14 +322,14 @@ namespace SmartFrame.Modules.View.CANSingleValue
                 ProcessCANData(e.NewData as CANData);
 
             // Forms fed by raw input are updated in ProcessCANData above. This call only triggers
-            // the base view update, and it is skipped when the trigger is set to NoUpdate.
+            // the base view update, and it is skipped when the trigger is set to None.
             if (settings.DataProcessingTrigger != UpdateViewBy.None)
                 base.UpdateView(this, e);
         }
 
         private void interpretedCANDataInput_GotNewDataEvent(object sender, DataEventArgs e)
         {
-            // SingleValueOut does not carry measurement data. It hands over the helper whose event
+            // SetSingleValueHelper does not carry measurement data. It hands over the helper whose event
             // asks this view to open a new form for a chosen signal.
             if (e.SyncType == SyncType.SetSingleValueHelper)
             {

@@ -719,7 +719,7 @@ namespace SmartFrame.Modules.HW.CAN
                     }
                     iIndex++;
                     // Wraps around after the last entry. Example: with the seven default timings,
-                    // Baudrate10k at index 6 becomes 7, which wraps to 0 and gives Baudrate500k_1.
+                    // baud10k_32_4_16_8 at index 6 becomes 7, which wraps to 0 and gives baud500k_1_2_8_7.
                     if(iIndex >= autodetectSettings.Count)
                     {
                         iIndex = 0;
@@ -745,7 +745,7 @@ namespace SmartFrame.Modules.HW.CAN
                 case CANConnectionSettings.CANBaudrates._500k: return PredefinedTimings.baud500k_1_2_8_7;
                 case CANConnectionSettings.CANBaudrates._800k: return PredefinedTimings.baud800k_1_2_6_3;
                 case CANConnectionSettings.CANBaudrates._1000k: return PredefinedTimings.baud1000k_1_2_4_3;
-                // Unknown baudrate values fall back to Baudrate500k_1.
+                // Unknown baudrate values fall back to baud500k_1_2_8_7.
                 default: return PredefinedTimings.baud500k_1_2_8_7;
             }
         }

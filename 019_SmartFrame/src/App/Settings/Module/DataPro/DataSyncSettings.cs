@@ -111,7 +111,7 @@ namespace SmartFrame.App.Settings.Module.DataPro
         /// </summary>
         protected override void SetInterfaceInfoList()
         {
-            // ·Cyclic data from IFero
+            // ·Cyclic data from UMRR_Data
             ((List<DataInterfaceInfo>)settingsList["InterfaceInfoList"]).Add(
             new DataInterfaceInfo(DataInterfaceInfo.InterfaceType.UMRR_Data));
             // Aperiodic from internal generic interface

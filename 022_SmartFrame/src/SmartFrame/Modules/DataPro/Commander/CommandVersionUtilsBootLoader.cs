@@ -14,7 +14,7 @@ namespace SmartFrame.Modules.DataPro.Commander
         /// </summary>
         public static object AdjustParameterValue(int section, int parNo, object v, int from, int to, IDeviceSWInfo device)
         {
-            // BootLoader values pass through unchanged whatever the version.
+            // ifcBootLoader values pass through unchanged whatever the version.
             return v;
         }
 
@@ -54,7 +54,7 @@ namespace SmartFrame.Modules.DataPro.Commander
         /// </summary>
         public static bool CheckCallParameter(int section, int parNo, UInt16 index0, UInt16 index1, IDeviceSWInfo to)
         {
-            // Every reference passes this check for BootLoader devices.
+            // Every reference passes this check for ifcBootLoader devices.
             return true;
         }
 

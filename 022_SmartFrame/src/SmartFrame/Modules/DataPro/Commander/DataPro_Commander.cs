@@ -2905,7 +2905,7 @@ namespace SmartFrame.Modules.DataPro.Commander
         }
 
         public enum ResultStatus { Idle, Sending, Succeeded, Warning, Failed, NotHandled,
-            // Names the commander views (parts 025 and 047) use; "error" is a failure reported with a warning.
+            // States of their own the sequence commander (part 025) uses.
             TimeOut = NotHandled + 1, MethodExit };
 
         public class ExecResult

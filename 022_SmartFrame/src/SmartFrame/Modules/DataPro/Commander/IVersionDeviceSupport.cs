@@ -280,8 +280,8 @@ namespace SmartFrame.Modules.DataPro.Commander
                     return BaseIfcStatus.Update(result, (mask & ~GetMaskOfInitializedQueries(resultType)));
                 case InterpretationTypes.IFCVERS:
                     String res= UserIfcStatus.Update(result, (mask & ~GetMaskOfInitializedQueries(resultType)));
-                    // The user interface ID selects the unit type: 1 DataPro, 99 RadarIPS2_RIO, 12
-                    // antipedrestraint, 23 airbag; any other ID leaves the unit type unchanged.
+                    // The user interface ID selects the unit type: 1 DataPro, 99 UMRR_A1, 12
+                    // UMRR_A4, 23 UMRR_A7; any other ID leaves the unit type unchanged.
                     if (UserIfcStatus.IfcID == 1 && Device.UnitType != UnitType.DataPro)
                     {
                         Device.UnitType = UnitType.DataPro;

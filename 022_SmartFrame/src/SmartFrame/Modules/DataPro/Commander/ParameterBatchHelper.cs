@@ -921,8 +921,8 @@ namespace SmartFrame.Modules.DataPro.Commander
         public void AddToBatch(int busNr, int deviceID, int action, int parNr, Object value, bool readOnly, string dummy,
                                 bool noReadBack = false)
         {
-            // A double is narrowed to float so that the data type becomes F_Float. Any other value
-            // is treated as F_Int.
+            // A double is narrowed to float so that the data type becomes VirtualFloat. Any other
+            // value is treated as Int.
             if (value is double)
             {
                 value = (float)(double)value;

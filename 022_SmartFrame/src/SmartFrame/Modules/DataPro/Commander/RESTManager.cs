@@ -534,8 +534,8 @@ namespace SmartFrame.Modules.DataPro.Commander
         }
 
         /// <summary>
-        /// The reverse direction: Get becomes SetRequest, Post becomes GetRequest, and anything
-        /// else becomes None.
+        /// The reverse direction: GET_ASYNC becomes Param_Set_Parameter, POST_ASYNC becomes
+        /// Param_Get_Parameter, and anything else becomes Invalid.
         /// </summary>
         public static RequestTypes Request2RESTType(RequestType rt)
         {
@@ -648,8 +648,8 @@ namespace SmartFrame.Modules.DataPro.Commander
                 }
                 else if (value is System.Net.HttpStatusCode)
                 {
-                    // A status code listed in ResponseMapping becomes ProceduralError; any other
-                    // code becomes NotSupported.
+                    // A status code listed in ResponseMapping becomes Err_Request; any other
+                    // code becomes Err_ID.
                     int rescode = (int)(System.Net.HttpStatusCode)value;
                     if (!iV.ResponseMapping.ContainsKey(rescode))
                     {   
@@ -809,8 +809,8 @@ namespace SmartFrame.Modules.DataPro.Commander
                     else ipb = new byte[] { 0, 0, 0, 0 };
                     return string.Format("{3}.{2}.{1}.{0}", ipb[0], ipb[1], ipb[2], ipb[3]);
                 case REST_Format_HEX:
-                    // Pads to two hex digits per byte of the integer type. For example, UINT16 255
-                    // gives "0x00FF" and INT32 255 gives "0x000000FF". Non-integer types return
+                    // Pads to two hex digits per byte of the integer type. For example, INSTR_U16 255
+                    // gives "0x00FF" and INSTR_I32 255 gives "0x000000FF". Non-integer types return
                     // "0x00".
                     int l = 0;
                     switch (instr.Type)

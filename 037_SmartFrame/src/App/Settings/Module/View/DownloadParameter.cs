@@ -134,7 +134,7 @@ namespace SmartFrame.App.Settings.Module.View
 			{
 				if (obsoleteMatrix != null)
 				{
-					// viaTMIBV2, viaMoxa and viaRS485 all translate to eRS485, so those three
+					// viaTMIBV2, viaMoxa and viaRS485 all translate to RS485, so those three
 					// paths receive copies of the same obsolete entry.
 					var obsoleteKey = TranslateTuple(mapping.Key);
 					// obsoleteKey is computed from the same mapping key, so the lookup and the
@@ -207,7 +207,7 @@ namespace SmartFrame.App.Settings.Module.View
 					case UnitType.Moxa:
 						return new Tuple<UnitType, DownloadPath>(type, DownloadPath.viaMoxa);
 					default:
-						// A proxy that is neither TMIBV2 nor MOXA yields the shared invalid tuple,
+						// A proxy that is neither TMIB_V2 nor Moxa yields the shared invalid tuple,
 						// which callers must compare by reference.
 						return InvalidParameterTuple;
 				}
@@ -250,7 +250,7 @@ namespace SmartFrame.App.Settings.Module.View
 		}
 
 		/// <summary>
-		/// This direction loses information: proxied paths collapse to eRS485 and Ethernet always
+		/// This direction loses information: proxied paths collapse to RS485 and Ethernet always
 		/// becomes eSMSEthernetServer, so a round trip does not restore the original key.
 		/// </summary>
 		public static Tuple<CommunicationType, UnitType> TranslateTuple(Tuple<UnitType, DownloadPath> source)

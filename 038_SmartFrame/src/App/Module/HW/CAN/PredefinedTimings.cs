@@ -15,8 +15,7 @@ namespace SmartFrame.App.Module.HW.CAN
         smsAutomotive = 7,
         Custom = 8,
         smsAutomotiveFD = 9,
-        // Names other versions of this enum use: the timings by bit rate, and the choices of
-        // HW_CAN's timing editor.
+        // Choices of their own in HW_CAN's timing editor.
         PT_1M_70P = 10,
         Baud500k = 11,
         Baud500kFD2M = 12,

@@ -187,7 +187,7 @@ namespace SmartFrame.App.Module.IO.Protocol
 
         /// <summary>
         /// Range-checks the value against dt, then stores it and sets Type to dt; returns
-        /// ValueUnderFlow or ValueOverFlow when out of range, CommandFailed on null, an unknown dt
+        /// Err_Min or Err_Max when out of range, Err on null, an unknown dt
         /// or a conversion exception.
         /// </summary>
         public SMSInterfaceUtils.Responses SetValue(object value, SMSInterfaceUtils.DataTypes dt, bool useBigEndian = false)
@@ -290,7 +290,7 @@ namespace SmartFrame.App.Module.IO.Protocol
                             return SMSInterfaceUtils.Responses.Succes;
                         }
                         // No underflow branch for unsigned types: Convert.ToUInt64 throws on a
-                        // negative input, which the catch turns into CommandFailed.
+                        // negative input, which the catch turns into Err.
                         u = Convert.ToUInt64(value);
                         if (u > byte.MaxValue)
                             return SMSInterfaceUtils.Responses.Err_Max;
@@ -333,7 +333,7 @@ namespace SmartFrame.App.Module.IO.Protocol
                             return SMSInterfaceUtils.Responses.Succes;
                         }
                         // No range check needed since the target is the widest unsigned type;
-                        // out-of-range input throws and ends in CommandFailed.
+                        // out-of-range input throws and ends in Err.
                         setValue(Convert.ToUInt64(value));
                         return SMSInterfaceUtils.Responses.Succes;
 

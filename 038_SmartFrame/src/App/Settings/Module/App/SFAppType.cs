@@ -25,7 +25,7 @@ namespace SmartFrame.App.Settings.Module.App
         FuncTest,
         MEVEA,
         Host,
-        // App levels other versions name.
+        // App levels part 049 names.
         OfflineViewer,
         DataPro_ViDaS,
         // The app level part 006 names.

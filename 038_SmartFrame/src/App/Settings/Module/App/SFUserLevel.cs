@@ -26,7 +26,7 @@ namespace SmartFrame.App.Settings.Module.App
         Factory,
         USER_LOCKED,
         EOL,
-        // Names other versions of this enum use.
+        // Levels part 018 (HW_MoxaOnCell) names; TestingUser also part 026.
         TestingUser,
         ServiceUser,
         Zalvora,

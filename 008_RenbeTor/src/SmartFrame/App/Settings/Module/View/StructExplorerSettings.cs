@@ -500,7 +500,7 @@ namespace SmartFrame.App.Settings.Module.View
         #region Overwritten Methods
 
         /// <summary>
-        /// Registers one interface of type AvailableConnection; assumes InterfaceInfoList already
+        /// Registers one interface of type Input; assumes InterfaceInfoList already
         /// holds a List&lt;DataInterfaceInfo&gt;, otherwise the cast throws.
         /// </summary>
         protected override void SetInterfaceInfoList()

@@ -24,7 +24,7 @@ namespace SmartFrame.Modules.View.SequenceCommander.Controls
 
         /// <summary>
         /// Maps the localized display names to data formats. ParFormat binds Key as its text and
-        /// Value as its selected value. The display name keyed i32 maps to FLOAT32_TC.
+        /// Value as its selected value. The display name keyed i32 maps to Int.
         /// </summary>
         public static Dictionary<string, DataTypes> TypeSelection = new Dictionary<string, DataTypes>() {
             { SMSCommand.Properties.Resources.enum_DataTypes_i32, DataTypes.Int },
@@ -215,8 +215,8 @@ namespace SmartFrame.Modules.View.SequenceCommander.Controls
             switch (Instance.Command.ParReadWrite)
             {
                 case ReadWriteModes.ReadOnly:
-                    // The toggle tag names are shifted against the modes: ALWAYS shows "Off", AUTO
-                    // shows "On" and NEVER shows "Auto". RWModeOfTag reverses this mapping, so the
+                    // The toggle tag names are shifted against the modes: ReadOnly shows "Off", Write
+                    // shows "On" and WriteRead shows "Auto". RWModeOfTag reverses this mapping, so the
                     // two must change together.
                     RWType.Tag = "Off";  // Inverted type as true otherwise ...
                     break;
@@ -235,7 +235,7 @@ namespace SmartFrame.Modules.View.SequenceCommander.Controls
                     return ReadWriteModes.ReadOnly;
                 case "On":
                     return ReadWriteModes.Write;
-                // Any unknown or null tag, including "Auto", maps to NEVER.
+                // Any unknown or null tag, including "Auto", maps to WriteRead.
                 default:
                     return ReadWriteModes.WriteRead;
             }
@@ -368,7 +368,7 @@ namespace SmartFrame.Modules.View.SequenceCommander.Controls
                     bldr.AppendLine($"DeviceNumber: {e.Message}");
                 }
             }
-            // For every type except the two free ones, UINT32 and FLOAT32_TC values must fit 32
+            // For every type except the two free ones, uint32 and Int values must fit 32
             // bits.
             if(-2 < cmd.CmdType) {
                 if(cmd.Format == DataTypes.uint32 || cmd.Format == DataTypes.Int) {

@@ -651,7 +651,7 @@ namespace SmartFrame.Modules.View.SequenceCommander.Controls
             object,
             Tuple<bool, object>> tpl)
         {
-            // Only ResultCenter results are handled, and only when Item2 is not a list.
+            // Only SendNamedSequence results are handled, and only when Item2 is not a list.
             if (tpl == null || 
                 tpl.Item1 != SMSCommandSequenceOp.SendNamedSequence || 
                 tpl.Item2 is List<object>)

@@ -76,7 +76,7 @@ namespace SmartFrame.App.Settings.Module.View
         }
 
         /// <summary>
-        /// Adds ClipComm and BreakoutBox to the interface list built by the base class. The base
+        /// Adds an Input and an Output to the interface list built by the base class. The base
         /// call must come first, because the cast expects the list to already exist under
         /// "InterfaceInfoList".
         /// </summary>

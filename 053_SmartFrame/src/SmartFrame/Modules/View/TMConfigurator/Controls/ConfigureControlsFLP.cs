@@ -1196,8 +1196,8 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls
         }
 
         /// <summary>
-        /// Read-only becomes Track. Otherwise no read-back becomes AsyncWrite, and the default is
-        /// AsyncRead. Read-only wins when both are set.
+        /// Read-only becomes ReadOnly. Otherwise no read-back becomes Write, and the default is
+        /// WriteRead. Read-only wins when both are set.
         /// </summary>
         private ReadWriteModes GetRWMode(bool readOnly, bool noReadBack)
         {

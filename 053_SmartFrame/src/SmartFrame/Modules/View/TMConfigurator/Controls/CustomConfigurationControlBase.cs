@@ -150,7 +150,7 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls
 
 
     /// <summary>
-    /// Gives the direction pairs Same/Opposite and SameBothOld/OppositeBothOld. Any other type maps
+    /// Gives the direction pairs Same/Opposite and ToEndPointBD/ToStartPointBD. Any other type maps
     /// to Random.
     /// </summary>
     public static LaneTrafficDirectionType getMatching(LaneTrafficDirectionType dirType) {
@@ -202,7 +202,7 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls
 
       bool hasAppBWD = false;
       // A lane is limited to the wrong-direction types as soon as any measuring line has the
-      // BasketGoalWrongDirection trigger app on that lane. Trigger lists shorter than the line or
+      // WrongDirection trigger app on that lane. Trigger lists shorter than the line or
       // lane index are skipped.
       for (int i = 0; i < sss.MeasLineSettings.MeasLineList.Count; i++)
       {

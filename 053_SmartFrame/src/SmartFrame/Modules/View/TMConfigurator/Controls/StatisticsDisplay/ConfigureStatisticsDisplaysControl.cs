@@ -1131,7 +1131,7 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls.StatisticsDisplay
         public event EventHandler<AcquireFrameEventArgs> AcquireFramesClicked;
         /// <summary>
         /// For the interval mode, the button text serves as state. The first click starts the
-        /// acquisition and shows the cancel text; the next click sends CancelLastAcquisition. An
+        /// acquisition and shows the cancel text; the next click sends CancelGettingFrames. An
         /// interval whose start is after its end is rejected before any event is raised.
         /// </summary>
         private void btnAcquireFrames_Click(object sender, EventArgs e)
