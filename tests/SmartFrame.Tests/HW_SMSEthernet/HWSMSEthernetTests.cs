@@ -199,7 +199,7 @@ namespace SmartFrame.Tests.HW_SMSEthernet
                 message = ((EthUDPHWStatus.Data)typeof(Modules.HW.SMSEthernet.HW_SMSEthernet)
                     .GetField("hwStatusData", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(module)).Message;
             }
-            Assert.Equal(Modules.HW.SMSEthernet.Properties.Resources.wrnSameID, message);
+            Assert.StartsWith(string.Format(Modules.HW.SMSEthernet.Properties.Resources.wrnSameID, Environment.NewLine + "[0x" + settings.AliveClientID.ToString("X8") + "] "), message);
         }
 
         [Fact]
