@@ -217,6 +217,24 @@ namespace SmartFrame.Tests.HW_LAN
         }
 
         [Fact]
+        public void AClientsConnectionIsLoggedWithItsAddress()
+        {
+            List<string> log = new List<string>();
+            EventHandler<ILogEntry> onLog = (s, e) => log.Add(e.Message);
+            LogManager.Instance.NewLogEntry += onLog;
+            try
+            {
+                Start(LANSettings.CANChannelNumberings.Numbering);
+                Connect("127.0.0.5", 1);
+            }
+            finally
+            {
+                LogManager.Instance.NewLogEntry -= onLog;
+            }
+            Assert.Contains(log, line => line.Contains("127.0.0.5"));
+        }
+
+        [Fact]
         public void TheHWStatusListsTheClientsOrderedByAddressWithTheirChannels()
         {
             Start(LANSettings.CANChannelNumberings.Numbering, 2);
