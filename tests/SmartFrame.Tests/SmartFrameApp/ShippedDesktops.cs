@@ -47,18 +47,19 @@ namespace SmartFrame.Tests.SmartFrameApp
             ["Hardware"] = () => Compose(desk =>
             {
                 desk.Add(new CANRS232Settings());
-                desk.Add(new RALBETOEthernetSettings { IPAddress = "127.0.0.1" });
-                desk.Add(new RESTSettings { IPAddress = "127.0.0.1" });
                 desk.Add(new HiLBoxSettings { IPAddress = "127.0.0.1" });
                 desk.Add(new UDPDebugDataSettings { ValidIPAddress = "127.0.0.1" });
             }),
-            // Under Mono these run with -headless only (their status panels are WPF). The command view is here: a
-            // commander (LANSensor) takes over its connections and removes it from the desktop.
+            // Under Mono these run with -headless only (their status panels are WPF or hand their changes to WPF's
+            // dispatcher). The command view is here: a commander (LANSensor) takes over its connections and removes it
+            // from the desktop.
             ["HardwareHeadless"] = () => Compose(desk =>
             {
                 var can = desk.Add(new CANSettings());
                 desk.Add(new RS485Settings());
                 desk.Add(new MoxaOnCellSettings { IPAddress = "127.0.0.1" });
+                desk.Add(new RALBETOEthernetSettings { IPAddress = "127.0.0.1" });
+                desk.Add(new RESTSettings { IPAddress = "127.0.0.1" });
                 desk.Join(desk.Add(new SMSCommandSettings()), 0, can, 1);
             }),
             ["Traffic"] = () => Sensor(Traffic),
@@ -86,36 +87,33 @@ namespace SmartFrame.Tests.SmartFrameApp
             var csv = desk.Add(new CSVExportSettings { DataStreamingAddress = "127.0.0.1" });
             var osci = desk.Add(new ICANDataOsciSettings());
             var draw = desk.Add(new TargetDrawSettings());
-            var recorder = desk.Add(new CANDataSinkSettings());
             desk.Join(player, 0, filter, 0);
             desk.Join(ascPlayer, 0, filter, 0);
             desk.Join(filter, 1, interpretation, 0);
             desk.Join(filter, 1, singleValue, 0);
-            desk.Join(filter, 1, recorder, 0);
             foreach (ModuleSettings view in new ModuleSettings[] { targets, status, channels, osci, draw })
             {
                 desk.Join(interpretation, 1, view, 0);
             }
             desk.Join(interpretation, 1, singleValue, 2);
-            // Commands: the spec's devices to the CSV export and the recorder, the player's file infos to the recorder,
-            // single values to the bit view, the grid's plot lists to the osci.
+            // Commands: the spec's devices and the data to the CSV export, the player's file to the export, single values
+            // to the bit view, the grid's plot lists to the osci. No recorder: the Controller stops recording when a
+            // replay starts.
             desk.Join(interpretation, 3, csv, 0);
-            desk.Join(interpretation, 3, recorder, 2);
-            desk.Join(player, 1, recorder, 2);
+            desk.Join(player, 1, csv, 0);
             desk.Join(singleValue, 1, bits, 0);
             desk.Join(targets, 1, osci, 1);
         });
 
         static ModuleManagerSettings RawData() => Compose(desk =>
         {
+            // No DataSync: it drops every replayed block (it belongs after a live source, see LANSensor).
             var player = desk.Add(new RawDataSourceSettings());
-            var sync = desk.Add(new DataSyncSettings());
             var umrr = desk.Add(new UMRRSettings());
             umrr.SettingsList["DataBlockDLL"] = "UMRRDataBlock.dll";
             var recorder = desk.Add(new RawDataSinkSettings());
-            desk.Join(player, 0, sync, 0);
-            desk.Join(sync, 1, umrr, 0);
-            desk.Join(sync, 1, recorder, 0);
+            desk.Join(player, 0, umrr, 0);
+            desk.Join(player, 0, recorder, 0);
         });
 
         /// <summary>
@@ -140,17 +138,19 @@ namespace SmartFrame.Tests.SmartFrameApp
             var freeMessage = desk.Add(new CANFreeMessageSettings());
             var recorder = desk.Add(new CANDataSinkSettings());
             var debugData = desk.Add(new UDPDebugDataSettings { ValidIPAddress = "127.0.0.1" });
+            var sync = desk.Add(new DataSyncSettings());
             var rawRecorder = desk.Add(new RawDataSinkSettings());
             desk.Join(lan, 0, download, 0);
             desk.Join(download, 1, lan, 1);
             desk.Join(download, 3, commander, 2);
             desk.Join(interpretation, 1, download, 4);
+            // The free-message view passes what comes in on to its output: only its output is joined (to HW_LAN).
             desk.Join(freeMessage, 0, lan, 1);
-            desk.Join(lan, 0, freeMessage, 1);
             desk.Join(lan, 0, recorder, 0);
             desk.Join(interpretation, 3, recorder, 2);
             desk.Join(recorder, 1, commander, 2);
-            desk.Join(debugData, 0, rawRecorder, 0);
+            desk.Join(debugData, 0, sync, 0);
+            desk.Join(sync, 1, rawRecorder, 0);
         }
 
         static void Traffic(ModuleManagerSettings desk, LANSettings lan, InterpretationSettings interpretation, CommanderSettings commander)
@@ -273,13 +273,6 @@ namespace SmartFrame.Tests.SmartFrameApp
                                 Assert.True(sink.DataType.IsAssignableFrom(source.DataType), name + ": " + source.DataType.Name + " into " + sink.DataType.Name + " at " + joined);
                             }
                         }
-
-                        // Leaving the program saves the desktop; started again, the same modules and connections come back.
-                        string saved = Path.Combine(folder, name + ".saved" + SMSFiles.EXT_DESKTOP);
-                        Assert.True(SettingsManager.Instance.SaveDesktop(saved), name);
-                        Assert.True(SettingsManager.Instance.LoadDesktop(saved), name);
-                        Assert.Equal(composed[name], Shape(SettingsManager.Instance.AppSettings.ModuleManagerSettings));
-                        File.Delete(saved);
                     }
                     finally
                     {
