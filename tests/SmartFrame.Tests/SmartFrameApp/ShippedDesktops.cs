@@ -197,12 +197,12 @@ namespace SmartFrame.Tests.SmartFrameApp
         static ModuleSettings AsWritten(ModuleSettings settings) => new ModuleSettings { SettingsList = settings.SettingsList };
 
         /// <summary>
-        /// Module assemblies in order, then each connection as "assembly[pin] -> assembly[pin]".
+        /// Module assemblies and names in order, then each connection as "assembly[pin] -> assembly[pin]".
         /// </summary>
         static List<string> Shape(ModuleManagerSettings desk)
         {
             Dictionary<int, string> pins = Pins(desk);
-            return desk.ModuleSettingsList.Select(s => s.AssemblyName)
+            return desk.ModuleSettingsList.Select(s => s.AssemblyName + " " + s.SettingsList["Name"])
                 .Concat(desk.ModuleConnectionList.Select(c => pins[c.DataSourceID] + " -> " + pins[c.DataSinkID])).ToList();
         }
 
@@ -262,6 +262,7 @@ namespace SmartFrame.Tests.SmartFrameApp
                         {
                             string module = Path.GetFileNameWithoutExtension(settings.AssemblyName.Substring(1));
                             Assert.True(createdNames.Contains(module) || mono && windowsOnly.Contains(module), name + ": " + module + " not created");
+                            Assert.False(string.IsNullOrEmpty(settings.Name), name + ": " + module + " has no name");
                         }
                         foreach (ModuleConnection connection in desk.ModuleConnectionList)
                         {
