@@ -4,9 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Reflection;
 using System.Threading;
-using System.Windows.Forms;
 using SmartFrame.App;
 using SmartFrame.App.Forms.Controller;
 using SmartFrame.App.Manager;
@@ -167,20 +165,6 @@ namespace SmartFrame.Tests.SmartFrameApp
                 LogFileOutput.LogFileName = oldFile;
                 LogFileOutput.CurrentLevel = oldLevel;
                 File.Delete(file);
-            }
-        }
-
-        [Fact]
-        public void AClickInTheReplayBarsTrackLeavesTheBarAtAValidValue()
-        {
-            var bar = (HScrollBar)Controller.Instance.Controls.Find("hScrollBar1", true)[0];
-            MethodInfo scroll = typeof(Controller).GetMethod("hScrollBar1_Scroll", BindingFlags.NonPublic | BindingFlags.Instance);
-            foreach (ScrollEventType type in new[] { ScrollEventType.LargeIncrement, ScrollEventType.EndScroll })
-            {
-                // as Mono raises it: no old value (-1)
-                var e = new ScrollEventArgs(type, 30);
-                scroll.Invoke(Controller.Instance, new object[] { bar, e });
-                bar.Value = e.NewValue; // the bar takes the value the handler leaves
             }
         }
 

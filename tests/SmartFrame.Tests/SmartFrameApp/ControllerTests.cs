@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -15,6 +16,7 @@ using SmartFrame.Basic;
 using SmartFrame.Tests.File_CANDataSource;
 using Xunit;
 using Source = SmartFrame.Modules.File.CANDataSource.File_CANDataSource;
+using AscSource = SmartFrame.Modules.File.ASCDataSource.File_ASCDataSource;
 using Timer = System.Windows.Forms.Timer;
 
 namespace SmartFrame.Tests.SmartFrameApp
@@ -64,6 +66,8 @@ namespace SmartFrame.Tests.SmartFrameApp
 
         static void Click(Control control) => typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { EventArgs.Empty });
 
+        static void Call(string method, params object[] args) => typeof(Controller).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Controller.Instance, args);
+
         [Fact]
         public void ThePlayerCheckedInTheControllerPlaysAndTheUncheckedOneDoesNot()
         {
@@ -85,6 +89,53 @@ namespace SmartFrame.Tests.SmartFrameApp
             Assert.True(SpinWait.SpinUntil(() => { lock (played) return played.Count >= 3; }, 5000), "the checked player did not play");
             Thread.Sleep(300);
             lock (played) Assert.Equal(new[] { "second", "second", "second" }, played);
+        }
+
+        /// <summary>
+        /// An .asc player with 60 s of frames (one each 100 ms), its replay started with Play.
+        /// </summary>
+        AscSource PlayingAscPlayer()
+        {
+            string file = Path.Combine(folder, "long.asc");
+            File.WriteAllLines(file, new[] { "base hex  timestamps absolute" }.Concat(Enumerable.Range(0, 600)
+                .Select(i => (0.5 + i / 10.0).ToString("F6", CultureInfo.InvariantCulture) + " 1  100             Rx   d 1 00")));
+            InitModules(new ASCDataSourceSettings { FileName = file, PlayerActivated = true });
+            AscSource source = modules.OfType<AscSource>().Single();
+            Call("btnStartReplay_Click", null, null);
+            Assert.True(SpinWait.SpinUntil(() => source.ReplayState == ReplayStates.PlayForward, 5000), "no replay");
+            return source;
+        }
+
+        static HScrollBar Bar => (HScrollBar)Controller.Instance.Controls.Find("hScrollBar1", true)[0];
+
+        [Fact]
+        public void AClickInTheReplayBarsTrackMovesThePlayingReplayThereAndPlayGoesOnFromThere()
+        {
+            AscSource source = PlayingAscPlayer();
+
+            // A click right of the thumb as Mono raises it (no old value): a page (10 %) on.
+            Call("hScrollBar1_Scroll", Bar, new ScrollEventArgs(ScrollEventType.LargeIncrement, Bar.Value + Bar.LargeChange));
+            Assert.True(SpinWait.SpinUntil(() => source.ReplayState == ReplayStates.Paused, 5000), "no jump");
+            Call("DoUpdateControllerControls", null, EventArgs.Empty);
+            Assert.Equal(ReplayStates.Paused, source.ReplayState);
+            Assert.InRange(source.FileCurrentTime, 5000, 7000);
+
+            Call("btnStartReplay_Click", null, null);
+            Assert.Equal(ReplayStates.PlayForward, source.ReplayState);
+            Thread.Sleep(300);
+            Assert.InRange(source.FileCurrentTime, 5000, 8000);
+        }
+
+        [Fact]
+        public void TheStepArrowsChangeNothingWhileTheReplayPlays()
+        {
+            AscSource source = PlayingAscPlayer();
+            foreach (ScrollEventType arrow in new[] { ScrollEventType.SmallIncrement, ScrollEventType.SmallDecrement })
+            {
+                Call("hScrollBar1_Scroll", Bar, new ScrollEventArgs(arrow, Bar.Value));
+            }
+            Assert.Equal(ReplayStates.PlayForward, source.ReplayState);
+            Assert.True(ControllerCore.Instance.Replaying && !ControllerCore.Instance.Pausing, "the Controller left playing");
         }
 
         [Fact]

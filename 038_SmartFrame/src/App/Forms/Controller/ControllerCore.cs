@@ -512,22 +512,41 @@ namespace SmartFrame.App.Forms.Controller
             Pausing = true;
         }
 
+        /// <summary>
+        /// A player steps only while it does not play on; the Controller pauses in step mode
+        /// where a player took the step.
+        /// </summary>
         public void ReplayStepTo(IList<IFilePlayer> activePlayers, bool forward)
         {
-            IsStepMode = true;
+            bool stepped = false;
             foreach (IFileSource source in Sources(activePlayers))
             {
-                source.Step(forward);
+                stepped |= source.Step(forward);
             }
-            Replaying = false;
-            Pausing = true;
+            if (stepped)
+            {
+                IsStepMode = true;
+                Replaying = false;
+                Pausing = true;
+            }
         }
 
+        /// <summary>
+        /// After a jump a player plays one step at the new place and pauses there, so the
+        /// Controller pauses in step mode as after a step.
+        /// </summary>
         public void ReplayJumpTo(IList<IFilePlayer> activePlayers, int percentageOfFile)
         {
-            foreach (IFileSource source in Sources(activePlayers))
+            IEnumerable<IFileSource> sources = Sources(activePlayers);
+            foreach (IFileSource source in sources)
             {
                 source.JumpTo(percentageOfFile);
+            }
+            if (sources.Any())
+            {
+                IsStepMode = true;
+                Replaying = false;
+                Pausing = true;
             }
         }
 
