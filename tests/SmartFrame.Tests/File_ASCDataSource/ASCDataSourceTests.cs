@@ -109,6 +109,15 @@ namespace SmartFrame.Tests.File_ASCDataSource
         }
 
         [Fact]
+        public void JumpTo_TheStartReplaysFromTheFirstFrame()
+        {
+            Source source = NewSource(Asc("absolute", ThreeFrames));
+            source.JumpTo(0);
+            Umrr2.Until(() => played.Count >= 1 && source.ReplayState == ReplayStates.Paused);
+            Assert.Equal(new uint[] { 0x123 }, played.Select(f => f.Ident));
+        }
+
+        [Fact]
         public void Steps_GoOneFrameForwardAndBack()
         {
             Source source = NewSource(Asc("absolute", ThreeFrames));

@@ -331,16 +331,15 @@ namespace SmartFrame.Modules.File.ASCDataSource
                 sr.BaseStream.Position = targetPosition;
 
                 // The backward read lines the reader up on a whole line and a full frame, since
-                // the computed offset may fall in the middle of a line.
-                if (!GetNextCANData(true, ref newCANData))
-                    return false;
+                // the computed offset may fall in the middle of a line. Before the first frame it
+                // finds none and leaves the reader at the start, where the replay goes on.
+                GetNextCANData(true, ref newCANData);
             }
             else
             {
                 sr.BaseStream.Position = (long)(fs.Length * percentage / 100.0f);
 
-                if (!GetNextCANData(true, ref newCANData))
-                    return false;
+                GetNextCANData(true, ref newCANData);
             }
 
             return true;
