@@ -50,7 +50,7 @@ namespace SmartFrame.App
                 : Path.Combine(exeFolder, Path.GetFileName(SettingsManager.DefaultDesktopFilename));
             SettingsManager.Instance.LoadDesktop(desktopFile);
             MainForm.DesktopFileName = desktopFile;
-            LogFileManager.IsHeadless = IsHeadless;
+            LogFileManager.IsHeadless = ErrorManager.IsHeadless = IsHeadless;
 
             ControllerCore.Instance.Settings = SettingsManager.Instance.AppSettings.ModuleManagerSettings.ControllerSettings;
             ModuleManager.Instance.LoadModuleAssemblies(exeFolder);

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -214,6 +215,26 @@ namespace SmartFrame.Tests.HW_LAN
             Assert.InRange(unpaced, 0, 250);
             Assert.InRange(watch.ElapsedMilliseconds, 300, 2000);
             Assert.Equal(160, Read(client, 160).Length);
+        }
+
+        [Fact]
+        public void ASensorThatClosesItsConnectionWhileMonitoringIsReportedLostAndConnectsAgain()
+        {
+            Start(LANSettings.CANChannelNumberings.Numbering);
+            Connect("127.0.0.1", 1).Close();
+            Func<Color> led = () =>
+            {
+                module.UpdateHWStatus();
+                return module.HWStatus.HWStatusLines[1][0].BackColor;
+            };
+            for (int wait = 0; wait < 50 && led() != Color.Red; wait++)
+            {
+                Thread.Sleep(100);
+            }
+            Assert.Equal(Color.Red, led());
+
+            Connect("127.0.0.1", 1);
+            Assert.Equal(Color.YellowGreen, led());
         }
 
         [Fact]

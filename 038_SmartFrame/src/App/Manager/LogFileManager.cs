@@ -152,7 +152,7 @@ namespace SmartFrame.App.Manager
             ModuleManager.Instance.PropertyChanged -= settings_PropertyChanged;
             SettingsManager.Instance.AppSettings.PropertyChanged -= settings_PropertyChanged;
             instance = null;
-            LogFileView.Dispose();
+            LogFileView?.Dispose();
             LogFileView = null;
         }
         #endregion Methods

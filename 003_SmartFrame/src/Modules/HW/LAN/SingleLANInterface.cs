@@ -353,10 +353,12 @@ namespace SmartFrame.Modules.HW.LAN
                             {
                                 if ((bytesReceive = this.socket.Receive(bufferReceive, bufferReceive.Length, SocketFlags.None)) <= 0)
                                 {
-                                    // Inside the lock, so continue releases it and loops without
-                                    // resetting the counter; with no socket, the receive is
-                                    // skipped and the counter is cleared.
-                                    continue;
+                                    // A receive of 0 bytes: the peer has closed the connection.
+                                    // It is counted as silence like a timeout (below, outside the
+                                    // lock), so the link is reported lost after the same count.
+                                    // With no socket, the receive is skipped and the counter is
+                                    // cleared.
+                                    throw new SocketException((int)SocketError.TimedOut);
                                 }
                             }
 

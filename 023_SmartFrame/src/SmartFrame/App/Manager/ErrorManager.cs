@@ -279,13 +279,29 @@ namespace SmartFrame.App.Manager
                         // Messages below CurrentLevel are logged but not shown.
                         if (errorLevel >= CurrentLevel)
                         {
-                            MessageBoxOutput(msg_crop, GetCaption(errorLevel), MessageBoxButtons.OK,
-                                GetIcon(errorLevel));
+                            ShowOnMainWindow(() => MessageBoxOutput(msg_crop, GetCaption(errorLevel), MessageBoxButtons.OK,
+                                GetIcon(errorLevel)));
                         }
                     }
                 }
             }
             catch { }
+        }
+
+        /// <summary>
+        /// A box asked for on another thread is handed to the thread of the program's first form
+        /// (the main window) and the caller goes on: under Mono a box shown on a worker thread takes
+        /// the window's events and the main window freezes.
+        /// </summary>
+        private static void ShowOnMainWindow(Action show)
+        {
+            Form uiForm = Application.OpenForms.Count > 0 ? Application.OpenForms[0] : null;
+            if (uiForm != null && uiForm.IsHandleCreated && uiForm.InvokeRequired)
+            {
+                uiForm.BeginInvoke(show);
+                return;
+            }
+            show();
         }
 
         /// <summary>
@@ -321,8 +337,8 @@ namespace SmartFrame.App.Manager
                     {
                         if (errorLevel >= CurrentLevel)
                         {
-                            MessageBoxOutput(msg_crop, GetCaption(errorLevel), MessageBoxButtons.OK,
-                                GetIcon(errorLevel));
+                            ShowOnMainWindow(() => MessageBoxOutput(msg_crop, GetCaption(errorLevel), MessageBoxButtons.OK,
+                                GetIcon(errorLevel)));
                         }
                     }
                 }
