@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -232,6 +233,26 @@ namespace SmartFrame.Tests.HW_LAN
                 LogManager.Instance.NewLogEntry -= onLog;
             }
             Assert.Contains(log, line => line.Contains("127.0.0.5"));
+        }
+
+        [Fact]
+        public void ASensorThatClosesItsConnectionWhileMonitoringIsReportedLostAndConnectsAgain()
+        {
+            Start(LANSettings.CANChannelNumberings.Numbering);
+            Connect("127.0.0.1", 1).Close();
+            Func<Color> led = () =>
+            {
+                module.UpdateHWStatus();
+                return module.HWStatus.HWStatusLines[1][0].BackColor;
+            };
+            for (int wait = 0; wait < 50 && led() != Color.Red; wait++)
+            {
+                Thread.Sleep(100);
+            }
+            Assert.Equal(Color.Red, led());
+
+            Connect("127.0.0.1", 1);
+            Assert.Equal(Color.YellowGreen, led());
         }
 
         [Fact]
