@@ -42,7 +42,8 @@ namespace SmartFrame.Tests.DataPro_CANFilter
             module.InitModulePrerequisite();
             module.InitModule();
             frames.NewDataEvent += ((DataSink)module.DataInterfaces[0]).OnNewDataEvent;
-            ((DataSource)module.DataInterfaces[1]).NewDataEvent += (s, e) => output.Add(e);
+            // The module behind answers each frame as one that completed its frame, as the interpretation does.
+            ((DataSource)module.DataInterfaces[1]).NewDataEvent += (s, e) => { output.Add(e); e.SyncAwnser = SyncAwnserType.NewFrame; };
             return (CANFilterSettings)module.Settings;
         }
 

@@ -50,7 +50,9 @@ namespace SmartFrame.Tests.File_ASCDataSource
             {
                 if (e.NewData is CANData frame)
                 {
+                    // Each frame completes a frame of the module behind, so a step is one frame.
                     played.Add(frame);
+                    e.SyncAwnser = SyncAwnserType.NewFrame;
                 }
                 else if (e.SyncType == SyncType.Data)
                 {

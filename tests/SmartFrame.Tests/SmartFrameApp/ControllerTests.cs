@@ -11,9 +11,12 @@ using SmartFrame.App.Forms.Controller;
 using SmartFrame.App.Manager;
 using SmartFrame.App.Module;
 using SmartFrame.App.Module.IO;
+using SmartFrame.App.Settings.Module.DataPro;
 using SmartFrame.App.Settings.Module.File;
 using SmartFrame.Basic;
+using SmartFrame.Basic.CANSpec;
 using SmartFrame.Tests.File_CANDataSource;
+using SmartFrame.Tests.View_SensorTargetList;
 using Xunit;
 using Source = SmartFrame.Modules.File.CANDataSource.File_CANDataSource;
 using AscSource = SmartFrame.Modules.File.ASCDataSource.File_ASCDataSource;
@@ -101,6 +104,8 @@ namespace SmartFrame.Tests.SmartFrameApp
                 .Select(i => (0.5 + i / 10.0).ToString("F6", CultureInfo.InvariantCulture) + " 1  100             Rx   d 1 00")));
             InitModules(new ASCDataSourceSettings { FileName = file, PlayerActivated = true });
             AscSource source = modules.OfType<AscSource>().Single();
+            // The module behind answers each frame as one that completed its frame, so a step is one frame.
+            ((DataSource)source.DataInterfaces[0]).NewDataEvent += (s, e) => e.SyncAwnser = SyncAwnserType.NewFrame;
             Call("btnStartReplay_Click", null, null);
             Assert.True(SpinWait.SpinUntil(() => source.ReplayState == ReplayStates.PlayForward, 5000), "no replay");
             return source;
@@ -136,6 +141,67 @@ namespace SmartFrame.Tests.SmartFrameApp
             }
             Assert.Equal(ReplayStates.PlayForward, source.ReplayState);
             Assert.True(ControllerCore.Instance.Replaying && !ControllerCore.Instance.Pausing, "the Controller left playing");
+        }
+
+        /// <summary>
+        /// A .dr2 of the radar cycles 0 to count - 1, one each 50 ms.
+        /// </summary>
+        string RadarDr2(int count)
+        {
+            string file = Path.Combine(folder, "radar.dr2");
+            using (BinaryWriter w = new BinaryWriter(File.Create(file)))
+            {
+                w.Write(1000000L);
+                w.Write(0L);
+                for (int cycle = 0; cycle < count; cycle++)
+                {
+                    foreach (SFDataItem frame in RadarFeed.CycleFrames((byte)cycle))
+                    {
+                        w.Write(1);
+                        w.Write(0u);
+                        w.Write(frame.CAN);
+                        w.Write(frame.Ident);
+                        w.Write(frame.DataLength);
+                        w.Write(frame.Data.Concat(new byte[8]).Take(8).ToArray());
+                        w.Write(0);
+                        w.Write(cycle * 50000L);
+                    }
+                }
+            }
+            return file;
+        }
+
+        [Fact]
+        public void WhilePausedEachStepArrowStepsTheInterpretedReplayOneCycleForwardOrBack()
+        {
+            using (RadarFeed feed = new RadarFeed())
+            {
+                int shown = -1;
+                ((DataSource)feed.Interpretation.DataInterfaces[1]).NewDataEvent += (s, e) =>
+                {
+                    if (e.NewData is InterpretedCANData data && data.IsCompletedSensorList)
+                        shown = Convert.ToInt32(data.SensorList[0].GetValue("Cycle"));
+                };
+                feed.Start();
+                // Player -> CAN filter -> interpretation, as the replay desktop joins them.
+                InitModules(new CANDataSourceSettings { FileName = RadarDr2(200), PlayerActivated = true }, new CANFilterSettings());
+                Source source = modules.OfType<Source>().Single();
+                IOModule filter = modules.OfType<IOModule>().Single(m => m.Settings is CANFilterSettings);
+                RadarFeed.Join(source, 0, filter, 0);
+                RadarFeed.Join(filter, 1, feed.Interpretation, 0);
+
+                Call("btnStartReplay_Click", null, null);
+                Assert.True(SpinWait.SpinUntil(() => shown >= 3, 5000), "no replay");
+                Call("btnPause_Click", null, null);
+                Assert.True(SpinWait.SpinUntil(() => source.ReplayState == ReplayStates.Paused, 5000), "no pause");
+                Thread.Sleep(200);
+                int paused = shown;
+                foreach (var step in new[] { (ScrollEventType.SmallIncrement, 1), (ScrollEventType.SmallIncrement, 2), (ScrollEventType.SmallDecrement, 1) })
+                {
+                    Call("hScrollBar1_Scroll", Bar, new ScrollEventArgs(step.Item1, Bar.Value));
+                    Assert.True(SpinWait.SpinUntil(() => shown == paused + step.Item2, 5000), "cycle " + shown + " after " + step);
+                }
+            }
         }
 
         [Fact]

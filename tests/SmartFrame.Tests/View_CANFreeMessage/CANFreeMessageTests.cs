@@ -72,7 +72,11 @@ namespace SmartFrame.Tests.View_CANFreeMessage
             {
                 passed.Add(e);
                 if (e.NewData is CANData frame)
+                {
+                    // Answers as the commander does for a frame it sent.
                     sent.Add((CANData)frame.Clone());
+                    e.SyncAwnser = SyncAwnserType.NewFrame;
+                }
             };
             frames.NewDataEvent += ((DataSink)view.DataInterfaces[1]).OnNewDataEvent;
             commands.NewDataEvent += ((DataSink)view.DataInterfaces[2]).OnNewDataEvent;

@@ -111,7 +111,7 @@ namespace SmartFrame.Tests.View_SensorTargetList
         public void Start() => Interpretation.InitModule();
 
         public void Push(uint ident, params byte[] data) =>
-            frames.RaiseNewDataEvent(new DataEventArgs(new SFDataItem { CAN = 1, Ident = ident, DataLength = data.Length, Data = data }, SyncType.NewData));
+            frames.RaiseNewDataEvent(new DataEventArgs(Frame(ident, data), SyncType.NewData));
 
         /// <summary>
         /// One radar cycle: status, target 0 (10 m, 1 m/s, 80 %), target 1 (20 m, -1 m/s, 90 %) if
@@ -119,12 +119,20 @@ namespace SmartFrame.Tests.View_SensorTargetList
         /// </summary>
         public void Cycle(byte cycle, int targets = 2, byte subMode = 3)
         {
-            Push(0x500, (byte)targets, cycle, 0, subMode);
-            Push(0x510, 0, 0xE8, 0x03, 0x0A, 0x00, 80);
-            if (targets > 1)
-                Push(0x510, 1, 0xD0, 0x07, 0xF6, 0xFF, 90);
-            Push(0x400, 0xB0, 0x04, (byte)(25 + cycle));
+            foreach (SFDataItem frame in CycleFrames(cycle, targets, subMode))
+                Push(frame.Ident, frame.Data);
         }
+
+        public static IEnumerable<SFDataItem> CycleFrames(byte cycle, int targets = 2, byte subMode = 3)
+        {
+            yield return Frame(0x500, (byte)targets, cycle, 0, subMode);
+            yield return Frame(0x510, 0, 0xE8, 0x03, 0x0A, 0x00, 80);
+            if (targets > 1)
+                yield return Frame(0x510, 1, 0xD0, 0x07, 0xF6, 0xFF, 90);
+            yield return Frame(0x400, 0xB0, 0x04, (byte)(25 + cycle));
+        }
+
+        static SFDataItem Frame(uint ident, params byte[] data) => new SFDataItem { CAN = 1, Ident = ident, DataLength = data.Length, Data = data };
 
         /// <summary>
         /// The rows of a grid: the first cells of each row after the hidden placeholder column.

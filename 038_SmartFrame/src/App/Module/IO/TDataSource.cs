@@ -52,7 +52,8 @@ namespace SmartFrame.App.Module.IO
         }
 
         /// <summary>
-        /// Publishes the item as new data; returns 1 when it was accepted.
+        /// Publishes the item as new data; returns 1 when a joined sink answered that the item
+        /// completed a frame (SyncAwnserType.NewFrame), else 0.
         /// </summary>
         public int InsertData(T data)
         {
@@ -62,8 +63,9 @@ namespace SmartFrame.App.Module.IO
         public int InsertData(T data, SyncType syncType)
         {
             outputBuffer.add(data);
-            RaiseNewDataEvent(new DataEventArgs(data, syncType));
-            return 1;
+            DataEventArgs e = new DataEventArgs(data, syncType);
+            RaiseNewDataEvent(e);
+            return e.SyncAwnser == SyncAwnserType.NewFrame ? 1 : 0;
         }
     }
 }

@@ -979,7 +979,7 @@ namespace SmartFrame.Modules.File.CANDataSource
       {
         ErrorManager.Exception(error, SwitchLevel.Error);
         LogFileManager.Instance.WriteToLogFile(settings.Name + ": " +
-          Properties.Resources.error_CouldNotLoad + newFileName, SwitchLevel.Info);
+          string.Format(Properties.Resources.error_CouldNotLoad, newFileName), SwitchLevel.Info);
         return false;
       }
 

@@ -119,8 +119,8 @@ namespace SmartFrame.Modules.DataPro.CANFilter
                 }
                 else
                 {
-                    // InsertData returns 1 when the item was accepted; only that value marks the
-                    // sync answer as processed.
+                    // InsertData returns 1 when a module behind answered that the item completed
+                    // a frame; only that value is passed on as the sync answer.
                     returnVal = this.dataOutput.InsertData(newData);
                 }
 
