@@ -1081,7 +1081,7 @@ namespace SmartFrame.Modules.HW.MoxaOnCell
         {
           bgwEstablishConnections.CancelAsync();
           System.Threading.Thread.Sleep(10);
-          if (System.Windows.Forms.Application.MessageLoop)
+          if (SmartFrame.App.Settings.Module.HW.Clock.OnWindowThread)
           {
             System.Windows.Forms.Application.DoEvents();
           }

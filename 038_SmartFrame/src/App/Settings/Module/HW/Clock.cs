@@ -10,6 +10,12 @@ namespace SmartFrame.App.Settings.Module.HW
     public static class Clock
     {
         /// <summary>
+        /// Whether this thread handles the window's messages (it holds the window's context; under
+        /// Mono Application.MessageLoop turns false once a modal dialog has closed).
+        /// </summary>
+        public static bool OnWindowThread => SynchronizationContext.Current is WindowsFormsSynchronizationContext;
+
+        /// <summary>
         /// Waits the given milliseconds; on the window thread, window messages are handled meanwhile.
         /// </summary>
         public static void NoBlockingWaitFor(int milliseconds)
@@ -17,7 +23,7 @@ namespace SmartFrame.App.Settings.Module.HW
             int end = System.Environment.TickCount + milliseconds;
             while (!ThreadUtils.TimeoutReached(end))
             {
-                if (Application.MessageLoop)
+                if (OnWindowThread)
                 {
                     Application.DoEvents();
                 }
