@@ -82,13 +82,10 @@ namespace SmartFrame.Basic
         {
             try
             {
-                Requester = new UdpClient();
-                Requester.ExclusiveAddressUse = false;
-                Requester.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
-                Requester.ExclusiveAddressUse = false;
-                Requester.Client.Blocking = false;
+                // Requests leave from the receiving socket: a second socket bound to the port
+                // would take a share of the devices' frames that the loop never reads.
+                Requester = Receiver;
                 Requester.Client.SendBufferSize = DefaultSendReceiveBufferSize;
-                Requester.Client.Bind(ipE);
                 return true;
             }
             catch { }

@@ -136,37 +136,33 @@ namespace SmartFrame.Tests.HW_SMSEthernet
         }
 
         [Fact]
-        public void AnAliveDeviceGetsAUdpClientWhoseFramesComeOutAndGoBackToIt()
+        public void AliveDevicesGetUdpClientsWhoseFramesComeOutAndGoBackToThem()
         {
-            Assert.True(module.Notify(Alive(DeviceID, DevicePort)));
-            UDPClient client = Clients().Single();
-            Assert.Equal("127.0.0.1:" + DevicePort, client.ConnectionString);
-            Assert.Equal(0x123, client.Channel);
-
-            // Under Mono on Linux the receiving and the sending socket of the data port share it
-            // (SO_REUSEPORT): a sender's datagrams go to either, by its address. The frame is sent
-            // from new sockets until one reaches the receiving socket; that sender is used on.
-            UdpClient sender = null;
-            CANData received = null;
-            for (int attempt = 0; attempt < 12 && received == null; attempt++)
+            // Each device sends its frames from the one socket it receives on, its source port
+            // one of its own: every device is heard.
+            for (int n = 0; n < 5; n++)
             {
-                senders.Add(sender = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)));
-                Send(sender, CANFrame(DeviceID, Message(0x500, 0, 0xA1, 0xB2)));
-                output.TryTake(out received, 500);
+                UdpClient sender = n == 0 ? device : new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+                if (sender != device) { senders.Add(sender); }
+                int port = ((IPEndPoint)sender.Client.LocalEndPoint).Port;
+                Assert.True(module.Notify(Alive(DeviceID + (uint)n, port)));
+                Assert.Equal(0x123 + n, Clients().Single(c => c.ConnectionString == "127.0.0.1:" + port).Channel);
+
+                Send(sender, CANFrame(DeviceID + (ulong)n, Message(0x500, 0, 0xA1, (byte)n)));
+                CANData received = Next();
+                Assert.Equal(0x500u, received.Ident);
+                Assert.Equal(new byte[] { 0xA1, (byte)n }, received.Data.Take(received.DataLength));
+                Assert.Equal(0x123 + n, received.CAN);
             }
-            Assert.NotNull(received);
-            Assert.Equal(0x500u, received.Ident);
-            Assert.Equal(new byte[] { 0xA1, 0xB2 }, received.Data.Take(received.DataLength));
-            Assert.Equal(0x123, received.CAN);
 
             // Dropped: a frame whose header CRC is wrong, and one without a source ID.
             List<byte> broken = CANFrame(DeviceID, Message(0x501, 0, 9));
             broken[11] ^= 0xFF;
-            Send(sender, broken);
-            Send(sender, CANFrame(null, Message(0x502, 0, 9)));
-            Send(sender, CANFrame(DeviceID, Message(0x503, 0, 9)));
+            Send(device, broken);
+            Send(device, CANFrame(null, Message(0x502, 0, 9)));
+            Send(device, CANFrame(DeviceID, Message(0x503, 0, 9)));
             Assert.Equal(0x503u, Next().Ident);
-            Assert.False(output.TryTake(out received, 300));
+            Assert.False(output.TryTake(out CANData more, 300));
 
             input.InsertData(Message(0x3F2, 0x123, 1, 0, 0, 6));
             SMSTransportProtocolAdapter.Frame back = ReceiveAtDevice();
