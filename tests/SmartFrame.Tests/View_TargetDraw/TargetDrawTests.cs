@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Diagnostics;
+using System.Drawing.Design;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -46,6 +48,22 @@ namespace SmartFrame.Tests.View_TargetDraw
             Assert.Equal(25f, restored.GridCellWidth);
             Assert.False(restored.ShowPolygons);
             Assert.Equal(new[] { 1f, 2f, 3f }, new[] { restored.CameraLocation.X, restored.CameraLocation.Y, restored.CameraLocation.Z });
+        }
+
+        /// <summary>
+        /// The background image file is chosen in the file dialog of its setting, as the property
+        /// grid opens it.
+        /// </summary>
+        [Fact]
+        public void TheBackgroundImageIsChosenInTheFileDialogOfItsSetting()
+        {
+            string image = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".png");
+            File.WriteAllBytes(image, new byte[0]);
+            var editor = (UITypeEditor)TypeDescriptor.GetProperties(typeof(BackGroundImageSettings))["ImageFile"].GetEditor(typeof(UITypeEditor));
+
+            FileDialogs.TypeAndOpen(image);
+            Assert.Equal(image, editor.EditValue(null, null, Path.Combine(Path.GetTempPath(), "old.png")));
+            File.Delete(image);
         }
 
         [Fact]
