@@ -44,7 +44,7 @@ namespace SmartFrame.Modules.HW.Helper.AuxilaryFct
 				iDecPlaces = 10;
 
 			// Calculation process:
-			return System.Convert.ToSingle(System.Convert.ToInt32(fValue * System.Math.Pow(10, iDecPlaces) + 0.5))
+			return System.Convert.ToSingle(System.Convert.ToInt32(fValue * System.Math.Pow(10, iDecPlaces)))
 				/ System.Convert.ToSingle(System.Math.Pow(10, iDecPlaces));
 		}
 
@@ -55,10 +55,10 @@ namespace SmartFrame.Modules.HW.Helper.AuxilaryFct
 
 			try
 			{
-				// Dots become commas before parsing, so the text is read with a comma as decimal
+				// Commas become dots before parsing, so the text is read with a dot as decimal
 				// separator. The result is written back with a dot, e.g. "1.236" at 2 places gives
 				// "1.24".
-				dValue = System.Convert.ToDouble(strData.Replace(".", ","));
+				dValue = System.Convert.ToDouble(strData.Replace(",", "."), System.Globalization.CultureInfo.InvariantCulture);
 				// Math.Round rounds halves to even, so 2.5 at 0 places gives 2.
 				dValue = System.Math.Round(dValue, iDecPlaces);
 			}
@@ -85,7 +85,7 @@ namespace SmartFrame.Modules.HW.Helper.AuxilaryFct
 
 			try
 			{
-				dValue = System.Convert.ToDouble(strData.Replace(".", ","));
+				dValue = System.Convert.ToDouble(strData.Replace(",", "."), System.Globalization.CultureInfo.InvariantCulture);
 				dValue = System.Math.Round(dValue, iDecPlaces);
 				strMsg = string.Empty;
 			}
