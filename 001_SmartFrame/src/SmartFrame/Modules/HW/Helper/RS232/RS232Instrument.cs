@@ -228,10 +228,16 @@ namespace SmartFrame.Modules.HW.Helper.RS232
             catch (Exception ex)
             {
                 // The retry is made only on a timeout with nothing read. An exception from this
-                // second ReadLine is not caught by this method.
+                // second ReadLine is caught and reported as a failure.
                 if(strData == string.Empty && (ex is TimeoutException))
                 {
-                    strData = serialPort.ReadLine();
+                    try
+                    {
+                        strData = serialPort.ReadLine();
+                    }
+                    catch
+                    {
+                    }
                     if (strData != string.Empty)
                         return true;
                 }
@@ -375,8 +381,8 @@ namespace SmartFrame.Modules.HW.Helper.RS232
             byte[] toRead = new byte[300];
 
             // Unlike ReadStringOrg, this returns false at once when nothing is pending, rather
-            // than waiting for the timeout. It checks the hardware port even in simulation mode.
-            if (this.serialPort.BytesToRead == 0)
+            // than waiting for the timeout. The check applies to the hardware port only.
+            if (!simulate && this.serialPort.BytesToRead == 0)
             {
                 return false;
             }
@@ -466,7 +472,7 @@ namespace SmartFrame.Modules.HW.Helper.RS232
                             else
                             {
                                 wait = true;
-                                unusedBytes.Add(toReadStartBytes[startIndexCounter]);
+                                startIndexCounter = ShiftToPrefix(toReadStartBytes, startIndexCounter + 1, startSequence, unusedBytes);
                             }
                         }
                         else if (stopIndexCounter < toReadEndBytes.Length)
@@ -490,12 +496,8 @@ namespace SmartFrame.Modules.HW.Helper.RS232
                                 }
                                 else
                                 {
-                                    for (int i = 0; i < stopIndexCounter; i++)
-                                    {
-                                        data.Add(toReadEndBytes[i]);
-                                        toReadEndBytes[i] = toReadEndBytes[i + 1];
-                                    }
-                                    stopIndexCounter = 0;
+                                    stopIndexCounter = ShiftToPrefix(toReadEndBytes, stopIndexCounter + 1, endSequence, data);
+                                    break;
                                 }
                             }
                         }
@@ -518,6 +520,32 @@ namespace SmartFrame.Modules.HW.Helper.RS232
             }
             // On timeout the partial frame stays in data, but false is returned.
             return (toReadEndBytes.Length == stopIndexCounter);
+        }
+
+        /// <summary>
+        /// Moves leading held bytes to target until the remaining held bytes form a prefix of
+        /// sequence. Returns the number of bytes still held.
+        /// </summary>
+        private static int ShiftToPrefix(byte[] buffer, int held, byte[] sequence, List<byte> target)
+        {
+            while (held > 0)
+            {
+                bool isPrefix = true;
+                for (int i = 0; i < held; i++)
+                {
+                    if (buffer[i] != sequence[i])
+                    {
+                        isPrefix = false;
+                        break;
+                    }
+                }
+                if (isPrefix)
+                    break;
+                target.Add(buffer[0]);
+                held--;
+                Array.Copy(buffer, 1, buffer, 0, held);
+            }
+            return held;
         }
 
         /// <summary>
@@ -621,10 +649,10 @@ namespace SmartFrame.Modules.HW.Helper.RS232
             try
             {
                 // write only when port is open
-                if ((data != null) && (dataLen > 0) && (IsOpen))
+                if ((data != null) && (dataLen > 0) && (IsOpen) && (!simulate))
                 {
-                    // Nothing is sent when the data is null, dataLen is not positive, or the port
-                    // is closed, yet the method still returns true.
+                    // Nothing is sent when the data is null, dataLen is not positive, the port
+                    // is closed, or simulation is active, yet the method still returns true.
                     serialPort.Write(data, 0, dataLen);
                 }
             }
