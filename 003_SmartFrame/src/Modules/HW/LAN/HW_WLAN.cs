@@ -753,17 +753,23 @@ namespace SmartFrame.Modules.HW.LAN
                 Application.DoEvents();
             }
 
-            foreach (SingleLANInterface lanInterface in lanInterfaceList)
+            lock (interfaceListRecvLock)
             {
-                lanInterface.Close(true);
-            }
+                lock (interfaceListSendLock)
+                {
+                    foreach (SingleLANInterface lanInterface in lanInterfaceList)
+                    {
+                        lanInterface.Close(true);
+                    }
 
-            foreach (Socket serverSocket in serverSocketList)
-            {
-                serverSocket.Close();
+                    foreach (Socket serverSocket in serverSocketList)
+                    {
+                        serverSocket.Close();
+                    }
+                    lanInterfaceList.Clear();
+                    serverSocketList.Clear();
+                }
             }
-            lanInterfaceList.Clear();
-            serverSocketList.Clear();
             
             // remove all connections from the connection list
             ConnectionStates.Clear();
