@@ -252,11 +252,11 @@ namespace SmartFrame.App.Settings.Module.HW
         }
 
         /// <summary>
-        /// The chained constructor has already subscribed once, so subscribing again here means
-        /// each handler runs twice per event for instances created this way. SettingsList is
+        /// Subscribes once to static events on CustomCollectionEditor; disposeSettings must run to
+        /// unsubscribe. SettingsList is
         /// replaced before SetDLLInfo runs, so the defaults are applied to the supplied list.
         /// </summary>
-        public RS485Settings(ModuleSettings moduleSettings) : this()
+        public RS485Settings(ModuleSettings moduleSettings) : base()
         {
             this.SettingsList = moduleSettings.SettingsList;
             SetDLLInfo();
