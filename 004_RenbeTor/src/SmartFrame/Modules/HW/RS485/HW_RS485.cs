@@ -167,9 +167,12 @@ namespace SmartFrame.Modules.HW.RS485
 
         public override void UpdateHWStatus()
         {
-            foreach (var port in Ports)
+            lock (Ports)
             {
-                port.UpdateHWStatus();
+                foreach (var port in Ports)
+                {
+                    port.UpdateHWStatus();
+                }
             }
         }
 
@@ -329,7 +332,10 @@ namespace SmartFrame.Modules.HW.RS485
                             port.StartMonitoring();
                         }
 
-                        Ports.Add(port);
+                        lock (Ports)
+                        {
+                            Ports.Add(port);
+                        }
 
                         if (App.Program.IsHeadless)
                         {
@@ -412,7 +418,10 @@ namespace SmartFrame.Modules.HW.RS485
                             port.StartMonitoring();
                         }
 
-                        Ports.Add(port);
+                        lock (Ports)
+                        {
+                            Ports.Add(port);
+                        }
 
                         if (App.Program.IsHeadless)
                         {
@@ -838,7 +847,13 @@ namespace SmartFrame.Modules.HW.RS485
                 return;
             }
 
-            Ports.FirstOrDefault(a => a.PortStatus.ChannelIndex == dataItem.CAN)?.HandleNewData(dataItem);
+            RS485SerialPort targetPort;
+            lock (Ports)
+            {
+                targetPort = Ports.FirstOrDefault(a => a.PortStatus.ChannelIndex == dataItem.CAN);
+            }
+
+            targetPort?.HandleNewData(dataItem);
         }
 
         private void ProcessSFCommand(SFCommand sfCommand)
