@@ -190,9 +190,8 @@ namespace SmartFrame.Modules.View.BitStates
 
 			if (value.GetType() == typeof(Int64) || value.GetType() == typeof(UInt64))
 			{
-				var l = Convert.ToInt64(value);
-				// 64-bit values show only their low 32 bits; the Convert.ToInt64 call throws when
-				// a UInt64 is above Int64.MaxValue.
+				var l = (value is UInt64) ? unchecked((long)(UInt64)value) : (long)value;
+				// 64-bit values show only their low 32 bits; a UInt64 is taken bit for bit.
 				NoOfBits = 32;
 				for (int i = 0; i < NoOfBits; i++)
 				{
@@ -202,8 +201,8 @@ namespace SmartFrame.Modules.View.BitStates
 			}
 			else if (value.GetType() == typeof(Int32) || value.GetType() == typeof(UInt32))
 			{
-				// Convert.ToInt32 throws when a UInt32 is above Int32.MaxValue.
-				var i32 = Convert.ToInt32(value);
+				// A UInt32 is taken bit for bit, so its top bit is kept.
+				var i32 = (value is UInt32) ? unchecked((int)(UInt32)value) : (int)value;
 				NoOfBits = 32;
 				for (int i = 0; i < NoOfBits; i++)
 				{
@@ -239,10 +238,11 @@ namespace SmartFrame.Modules.View.BitStates
 				((settings.NrOfBits == BitStatesSettings.PossibleNrOfBits.Bits_16) && (this.BitStatesControlList.Count != 16)) ||
 				((settings.NrOfBits == BitStatesSettings.PossibleNrOfBits.Bits_32) && (this.BitStatesControlList.Count != 32)))
 			{
-				// Builds as many controls as the value has bits, not as many as the setting asks
-				// for, so a fixed setting that differs from the value width rebuilds again on
-				// every update.
-				AddNewStates(NoOfBits);
+				// Builds as many controls as the setting asks for, or as the value has bits
+				// when the setting is Auto.
+				AddNewStates((settings.NrOfBits == BitStatesSettings.PossibleNrOfBits.Bits_8) ? 8 :
+					(settings.NrOfBits == BitStatesSettings.PossibleNrOfBits.Bits_16) ? 16 :
+					(settings.NrOfBits == BitStatesSettings.PossibleNrOfBits.Bits_32) ? 32 : NoOfBits);
 			}
 			UpdateStates(BitList);
 		}
