@@ -183,7 +183,10 @@ namespace SmartFrame.Tests.View_CSVExport
                 System.Threading.Thread.Sleep(50);
             typeof(Controller).GetMethod("btnStopReplay_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Controller.Instance, new object[] { null, null });
 
-            Assert.Contains("2000;0;2;1;3;0;1;20;-1;90;12;", File.ReadAllLines(Path.Combine(dir, "run_01.csv")));
+            string[] lines = File.ReadAllLines(Path.Combine(dir, "run_01.csv"));
+            Assert.Contains("2000;0;2;1;3;0;1;20;-1;90;12;", lines);
+            // after the first data set the control line is written beside the channel line
+            Assert.Equal(2, lines.Count(l => l == "2000;0;2;1;3;0;-1;-1;-1;-1;12;"));
         }
 
         [Fact]

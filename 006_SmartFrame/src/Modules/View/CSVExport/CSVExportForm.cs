@@ -965,9 +965,11 @@ namespace SmartFrame.Modules.View.CSVExport
                                 jj++;
                             }
                         }
-                        // The flag is reset after the target lines are written. This means
-                        // firstFrame is cleared only by a control set that wrote no target lines,
-                        // or by a sample with no targets.
+                        // Written target lines clear firstFrame before the flag is reset.
+                        if (needsToWriteExportLine)
+                        {
+                            firstFrame = false;
+                        }
                         needsToWriteExportLine = false;
                     }
                 }
