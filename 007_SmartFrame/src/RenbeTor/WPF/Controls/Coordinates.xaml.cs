@@ -386,8 +386,10 @@ namespace SmartFrame.WPF.Controls
             control.FormatProvider = null; /// we prefer NumberDecimalsProperty from now on
             // Reformats both fields at once, so the current values show the new precision right
             // away.
+            control.inUpdate = true;
             control.xCoordinate.Input.Text = String.Format(control.FormatString, control.X);
             control.yCoordinate.Input.Text = String.Format(control.FormatString, control.Y);
+            control.inUpdate = false;
         }
 
         private static string getFormatString(int places)
