@@ -42,12 +42,7 @@ namespace SmartFrame.WPF.Controls
         static DependencyProperty TargetPortNewProperty = DependencyProperty.Register("TargetPortNew", typeof(uint), typeof(DeviceEthernetSettings), new PropertyMetadata(0u, OnTargetPortNewPropertyChanged));
         static DependencyProperty IsNetworkAddressVisibleProperty = DependencyProperty.Register("IsNetworkAddressVisible", typeof(bool), typeof(DeviceEthernetSettings), new PropertyMetadata(true, OnIsNetworkAddressVisiblePropertyChanged));
         static DependencyProperty IsSubnetVisibleProperty = DependencyProperty.Register("IsSubnetVisible", typeof(bool), typeof(DeviceEthernetSettings), new PropertyMetadata(true, OnIsSubnetVisiblePropertyChanged));
-        /// <summary>
-        /// The property is registered as "IsGatwayVisible", not "IsGatewayVisible". Bindings by
-        /// name in XAML must use that spelling; the CLR wrapper goes through the field, so code is
-        /// unaffected.
-        /// </summary>
-        static DependencyProperty IsGatewayVisibleProperty = DependencyProperty.Register("IsGatwayVisible", typeof(bool), typeof(DeviceEthernetSettings), new PropertyMetadata(true, OnIsGatewayVisiblePropertyChanged));
+        static DependencyProperty IsGatewayVisibleProperty = DependencyProperty.Register("IsGatewayVisible", typeof(bool), typeof(DeviceEthernetSettings), new PropertyMetadata(true, OnIsGatewayVisiblePropertyChanged));
         static DependencyProperty IsPortVisibleProperty = DependencyProperty.Register("IsPortVisible", typeof(bool), typeof(DeviceEthernetSettings), new PropertyMetadata(true, OnIsPortVisiblePropertyChanged));
         static DependencyProperty IsTargetVisibleProperty = DependencyProperty.Register("IsTargetVisible", typeof(bool), typeof(DeviceEthernetSettings), new PropertyMetadata(false, OnIsTargetVisiblePropertyChanged));
         static DependencyProperty IsHeaderRowVisibleProperty = DependencyProperty.Register("IsHeaderRowVisible", typeof(bool), typeof(DeviceEthernetSettings), new PropertyMetadata(true, OnIsHeaderRowVisiblePropertyChanged));
@@ -396,7 +391,9 @@ namespace SmartFrame.WPF.Controls
             // The current target uses the hex converter for both the box and the label. The new
             // target below uses ToString("X"), so the two columns can format the same number
             // differently.
-            des.txtTargetCurrent.Text = HexTypeConverter.Instance.ConvertToString(args.NewValue);
+            object shownValue = UInt32HexTypeConverter.Instance.ConvertFromString(des.txtTargetCurrent.Text);
+            if (!(shownValue is uint && (uint)shownValue == (uint)args.NewValue))
+                des.txtTargetCurrent.Text = HexTypeConverter.Instance.ConvertToString(args.NewValue);
             des.lblTargetCurrent.Content = HexTypeConverter.Instance.ConvertToString(args.NewValue);
         }
 
@@ -404,6 +401,9 @@ namespace SmartFrame.WPF.Controls
         {
             DeviceEthernetSettings des = source as DeviceEthernetSettings;
             if (des == null || !(args.NewValue is uint))
+                return;
+            object shownValue = UInt32HexTypeConverter.Instance.ConvertFromString(des.txtTargetNew.Text);
+            if (shownValue is uint && (uint)shownValue == (uint)args.NewValue)
                 return;
             // Shown as bare uppercase hex without a prefix; for example 255 becomes "FF".
             // OnDataTargetChanged must accept this form when it parses the text back.
@@ -506,11 +506,11 @@ namespace SmartFrame.WPF.Controls
             if (des == null || !(args.NewValue is bool))
                 return;
             bool value = (bool)args.NewValue;
-            // hideVisible and showVisible produce Collapsed, not Hidden, for the inactive side.
-            // After the first toggle the inactive cell becomes Collapsed, and the guard above then
-            // treats it as a switched-off row. A later toggle back therefore leaves it collapsed.
-            System.Windows.Visibility hideVisible = value ? Visibility.Collapsed : Visibility.Visible;
-            System.Windows.Visibility showVisible = value ? Visibility.Visible : Visibility.Collapsed;
+            // hideVisible and showVisible produce Hidden, not Collapsed, for the inactive side.
+            // The inactive cell therefore stays Hidden, and the guard above only treats
+            // switched-off rows as collapsed. A later toggle back shows it again.
+            System.Windows.Visibility hideVisible = value ? Visibility.Hidden : Visibility.Visible;
+            System.Windows.Visibility showVisible = value ? Visibility.Visible : Visibility.Hidden;
             des.networkBoxAddressCurrent.Visibility = des.networkBoxAddressCurrent.Visibility == Visibility.Collapsed ? Visibility.Collapsed : showVisible;
             des.ipBoxSubnetCurrent.Visibility = des.ipBoxSubnetCurrent.Visibility == Visibility.Collapsed ? Visibility.Collapsed : showVisible;
             des.ipBoxGatewayCurrent.Visibility = des.ipBoxGatewayCurrent.Visibility == Visibility.Collapsed ? Visibility.Collapsed : showVisible;
