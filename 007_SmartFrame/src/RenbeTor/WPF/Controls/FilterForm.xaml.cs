@@ -357,12 +357,17 @@ namespace SmartFrame.WPF.Controls
                 idx = splitter.IndexOf("#");
                 if (idx != -1)
                 {
-                    var sign = splitter.Substring(idx, 4);
-                    var value = Convert.ToInt32(sign.Substring(1, sign.Length - 1));
-                    // A sign whose number is past the end of filterValues throws here. That
-                    // escapes btnOK_Click, because this call is outside its try block.
-                    if (!list.ContainsKey(sign)) list.Add(sign, filterValues[value].Name);
-                    splitter = splitter.Substring(idx + 4, splitter.Length - idx - 4);
+                    var sign = splitter.Substring(idx, Math.Min(4, splitter.Length - idx));
+                    int value;
+                    // A sign without a number inside filterValues is skipped, and the scan
+                    // continues after its '#'.
+                    if (sign.Length == 4 && int.TryParse(sign.Substring(1, 3), out value) && value >= 0 && value < filterValues.Count)
+                    {
+                        if (!list.ContainsKey(sign)) list.Add(sign, filterValues[value].Name);
+                        splitter = splitter.Substring(idx + 4, splitter.Length - idx - 4);
+                    }
+                    else
+                        splitter = splitter.Substring(idx + 1);
                 }
             }
             return list;
