@@ -305,12 +305,12 @@ namespace SmartFrame.WPF.Controls
             {
                 for (int i = 0; i < expr.Count; i++)
                 {
-                    // Only the first occurrence of each key is replaced because of the break. A
-                    // sign used twice keeps its string form and fails at the cast below.
+                    // Every occurrence of each key is replaced, so a sign may be used more
+                    // than once.
                     if (expr[i] is string && (expr[i] as String).Equals(key))
                     {
                         expr[i] = fieldValues[key].Item2; // true or false 
-                        break;
+                        continue;
                     }
                 }
             }
