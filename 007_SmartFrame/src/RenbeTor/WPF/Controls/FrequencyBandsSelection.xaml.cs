@@ -40,10 +40,11 @@ namespace SmartFrame.WPF.Controls {
         private static void OnKeyPropertyChanged(DependencyObject source, DependencyPropertyChangedEventArgs args) {
             FrequencyBandsSelection fbs = source as FrequencyBandsSelection;
             int val = (int)args.NewValue;
-            // The key is used as a list position, so a key selects the band at that index. A value
-            // outside 0..Count-1, such as the default -1, leaves the current selection as it is.
-            if (val >= 0 & val < fbs.fbSelection.Items.Count) {
-                fbs.fbSelection.SelectedIndex = val;
+            // The key is looked up among the list items, and the band with that key is selected. A
+            // key that no band has, such as the default -1, leaves the current selection as it is.
+            int index = fbs.fbSelection.Items.Cast<object>().ToList().FindIndex(o => o is KeyValuePair<int, List<int>> && ((KeyValuePair<int, List<int>>)o).Key == val);
+            if (index >= 0) {
+                fbs.fbSelection.SelectedIndex = index;
             }
             // This runs on every change of SelectedKey, including changes that did not move the
             // selection.
