@@ -136,7 +136,7 @@ namespace SmartFrame.WPF.Controls {
         }
 
         /// <summary>
-        /// Each channel becomes the square root of the sum of its squared inputs, so the stronger
+        /// Each channel becomes the square root of the sum of its squared inputs, capped at 255, so the stronger
         /// input dominates. For example, R values 30 and 40 give 50. One colour comes back
         /// unchanged, and no colours give all-zero ARGB.
         /// </summary>
@@ -148,10 +148,10 @@ namespace SmartFrame.WPF.Controls {
                 g += color.G * color.G;
                 b += color.B * color.B;
             }
-            alpha = (int)Math.Sqrt(alpha);
-            r = (int)Math.Sqrt(r);
-            g = (int)Math.Sqrt(g);
-            b = (int)Math.Sqrt(b);
+            alpha = Math.Min(255, (int)Math.Sqrt(alpha));
+            r = Math.Min(255, (int)Math.Sqrt(r));
+            g = Math.Min(255, (int)Math.Sqrt(g));
+            b = Math.Min(255, (int)Math.Sqrt(b));
             return Color.FromArgb(alpha, r, g, b);
         }
 
