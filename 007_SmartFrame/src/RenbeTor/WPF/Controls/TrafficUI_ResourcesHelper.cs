@@ -102,7 +102,8 @@ namespace SmartFrame.WPF.Controls
                     // Registers the same bytes with GDI. The last argument receives the number of
                     // fonts installed.
                     AddFontMemResourceEx(fontMemoryPointer, (uint)FontData.Length, IntPtr.Zero, ref dummy);
-                    Marshal.FreeCoTaskMem(fontMemoryPointer);
+                    // GDI+ reads the bytes for as long as the collection lives, so they are never
+                    // freed; the collection lives until the process ends.
 
                 }
                 return fontCollection;
