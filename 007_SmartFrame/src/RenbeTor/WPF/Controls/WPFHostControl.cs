@@ -188,7 +188,7 @@ namespace SmartFrame.WPF.Controls
                 return;
             }
 
-            this.visible = true;
+            base.Visible = show && this.visible;
         }
         #endregion
 
