@@ -137,7 +137,7 @@ namespace SmartFrame.WPF.Controls
             set { SetValue(IsSubnetVisibleProperty, value); }
         }
 
-        private static DependencyProperty IsGatewayVisibleProperty = DependencyProperty.Register("IsGatwayVisible", typeof(Boolean), typeof(DeviceLocalEthernetSettings), new PropertyMetadata(true, OnIsGatewayVisiblePropertyChanged));
+        private static DependencyProperty IsGatewayVisibleProperty = DependencyProperty.Register("IsGatewayVisible", typeof(Boolean), typeof(DeviceLocalEthernetSettings), new PropertyMetadata(true, OnIsGatewayVisiblePropertyChanged));
 
         public Boolean IsGatewayVisible
         {
@@ -405,7 +405,9 @@ namespace SmartFrame.WPF.Controls
 
             if (theControl == null || !(args.NewValue is UInt32)) { return; }
 
-            theControl.txtTargetCurrent.Text = ((UInt32)args.NewValue).ToString("X");
+            Object shownValue = SmartFrame.Generic.TypeConverters.UInt32HexTypeConverter.Instance.ConvertFromString(theControl.txtTargetCurrent.Text);
+            if (!(shownValue is uint && (uint)shownValue == (UInt32)args.NewValue))
+                theControl.txtTargetCurrent.Text = ((UInt32)args.NewValue).ToString("X");
 
             theControl.lblTargetCurrent.Content = (string)(SmartFrame.Generic.TypeConverters.HexTypeConverter.Instance.ConvertToString(args.NewValue));
         }
@@ -418,6 +420,8 @@ namespace SmartFrame.WPF.Controls
             DeviceLocalEthernetSettings theControl = source as DeviceLocalEthernetSettings;
 
             if (theControl == null || !(args.NewValue is UInt32)) { return; }
+            Object shownValue = SmartFrame.Generic.TypeConverters.UInt32HexTypeConverter.Instance.ConvertFromString(theControl.txtTargetNew.Text);
+            if (shownValue is uint && (uint)shownValue == (UInt32)args.NewValue) { return; }
             theControl.txtTargetNew.Text = ((UInt32)args.NewValue).ToString("X");
         }
 
@@ -533,7 +537,7 @@ namespace SmartFrame.WPF.Controls
         /// Switches each current value between an editable box and a read-only label that share the
         /// same grid cell. An element already Collapsed belongs to a section that is switched off,
         /// so it stays Collapsed. Otherwise the active element becomes Visible and the other
-        /// becomes Collapsed. Example: with editable false, txtPortCurrent becomes Collapsed and
+        /// becomes Hidden. Example: with editable false, txtPortCurrent becomes Hidden and
         /// lblPortCurrent becomes Visible, unless the port row was hidden first.
         /// </summary>
         private static void OnIsCurrentSettingsEditablePropertyChanged(DependencyObject source, DependencyPropertyChangedEventArgs args)
@@ -543,8 +547,8 @@ namespace SmartFrame.WPF.Controls
 
             Boolean editable = (Boolean)args.NewValue;
 
-            Visibility oppVisibility = (editable ? Visibility.Collapsed : Visibility.Visible);
-            Visibility tempVisibility = (editable ? Visibility.Visible : Visibility.Collapsed);
+            Visibility oppVisibility = (editable ? Visibility.Hidden : Visibility.Visible);
+            Visibility tempVisibility = (editable ? Visibility.Visible : Visibility.Hidden);
 
             theControl.networkBoxAddressCurrent.Visibility = (theControl.networkBoxAddressCurrent.Visibility == Visibility.Collapsed ? Visibility.Collapsed : tempVisibility);
             theControl.ipBoxSubnetCurrent.Visibility = (theControl.ipBoxSubnetCurrent.Visibility == Visibility.Collapsed ? Visibility.Collapsed : tempVisibility);
