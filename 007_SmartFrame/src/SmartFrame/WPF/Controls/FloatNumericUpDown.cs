@@ -98,7 +98,7 @@ namespace SmartFrame.WPF.Controls
                     ValueFloat = value;
                 }
             }
-            else
+            else if (tbValue.Text.Length > 0 && tbValue.Text != "-")
             {
                 // Reverts with ToString(), not NumberDecimals, so the reverted text is not rounded
                 // to the configured places.
