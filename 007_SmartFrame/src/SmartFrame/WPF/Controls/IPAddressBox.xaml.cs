@@ -110,7 +110,7 @@ public partial class IPAddressBox : UserControl
     /// </summary>
     int SetIPAddress(int index, string newValue)
     {
-        byte[]? bytes = IPAddress.GetAddressBytes();
+        byte[]? bytes = (IPAddress ?? IPAddress.None).GetAddressBytes();
         if (bytes == null || bytes.Length < 4) return -1;
         int newByte = -1;
         if (int.TryParse(newValue, out newByte))
@@ -144,7 +144,7 @@ public partial class IPAddressBox : UserControl
     /// </summary>
     byte GetIPAddressByteAt(int index)
     {
-        byte[]? bytes = IPAddress.GetAddressBytes();
+        byte[]? bytes = (IPAddress ?? IPAddress.None).GetAddressBytes();
         if (bytes == null || bytes.Length < 4 || index > 3) return 0;
         else return bytes[index];
     }
