@@ -717,7 +717,7 @@ namespace SmartFrame.WPF.Controls
                 for (int j = 0; j < column.Count; j++)
                 {
                     uint getter = column[j];
-                    for (int x = 0; x < Math.Min(nrColumnInt, nrColumns); x++)
+                    for (int x = 0; x < Math.Min(nrColumnInt, nrColumns - nrColumnInt * i); x++)
                     {
                         bool b = ((getter >> x) & (uint)1) == 1;
                         result[j, x + nrColumnInt * i] = b;
