@@ -235,7 +235,7 @@ namespace SmartFrame.WPF.Controls
 
                 // The toggle arrow and its border are the click targets of the expand button, so
                 // such clicks change neither expansion-driven selection nor colours.
-                if (e.OriginalSource is System.Windows.Shapes.Path || e.OriginalSource is System.Windows.Controls.Border)
+                if (e.OriginalSource is System.Windows.Shapes.Path || (e.OriginalSource is System.Windows.Controls.Border && WPFUtils.FindAncestor<System.Windows.Controls.Primitives.ToggleButton>(e.OriginalSource as UIElement) != null))
                     return; // expand/collapse button was clicked. do not select item or change background color
 
                 TreeViewItem item = WPFUtils.FindAncestor<TreeViewItem>(e.OriginalSource as UIElement);
