@@ -222,7 +222,7 @@ public partial class NetworkAddressBox : UserControl
         TextBox tb = sender as TextBox;
         string newValue = tb.Text;
 
-        if (NetworkAddress.Equals(newValue))
+        if ((NetworkAddress ?? NetworkAddress.None).Equals(newValue))
             return;
 
         // Clears the red marking while the user types, until the delayed check decides again.
@@ -252,7 +252,7 @@ public partial class NetworkAddressBox : UserControl
             return;
         
         string newValue = tb.Text;
-        if (!NetworkAddress.Equals(newValue))
+        if (!(NetworkAddress ?? NetworkAddress.None).Equals(newValue))
         {
             NetworkAddress newAddress = new NetworkAddress(newValue);
             // State is set before NetworkAddress so NetworkAddressChanged handlers already see the
