@@ -593,11 +593,11 @@ namespace SmartFrame.WPF.Controls
                 Hover(this, new HoverParameter(this, cell, HoverParameter.HoverAction.Started));
         }
         /// <summary>
-        /// Restores the header and the X range labels that a combined hover may have changed.
+        /// Restores the X label text and the X range labels that a hover may have changed.
         /// </summary>
         private void OnHoverEnd(object sender, RoutedEventArgs e)
         {
-            lblHeader.Content = Header;
+            lblXString.Content = LabelXString;
             lblXMin.Content = 1;
             lblXMax.Content = Columns;
             // Bubble the event to anyone else
