@@ -127,7 +127,10 @@ public partial class RotatingIndicator : UserControl
     private void RotatingIndicator_Unloaded(object sender, RoutedEventArgs e)
     {
         if (Timer != null)
+        {
+            Timer.Stop();
             Timer.Tick -= Timer_Tick;
+        }
 
         Timer = null;
     }
