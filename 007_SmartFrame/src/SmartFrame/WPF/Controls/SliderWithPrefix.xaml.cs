@@ -192,7 +192,7 @@ namespace SmartFrame.WPF.Controls
         /// </summary> 
         static public readonly DependencyProperty DefaultValueProperty = DependencyProperty.Register("DefaultValue",
             typeof(double), typeof(SliderWithPrefix),
-            new PropertyMetadata(0.0));
+            new PropertyMetadata(0.0, (d, e) => ((SliderWithPrefix)d).DefaultValueVisibility = Visibility.Visible));
 
         /// <summary> 
         /// default value of the slider; setting it shows the default slider 
@@ -200,8 +200,8 @@ namespace SmartFrame.WPF.Controls
         public double DefaultValue
         {
             get { return (double)GetValue(DefaultValueProperty); }
-            // DefaultValueVisibility is switched on only when this wrapper is used; setting the
-            // property through a binding or SetValue leaves the marker hidden.
+            // DefaultValueVisibility is also switched on by the property change callback, so a
+            // binding or SetValue that changes the value shows the marker as well.
             set
             {
                 SetValue(DefaultValueProperty, value);
