@@ -34,6 +34,8 @@ namespace SmartFrame.WPF.Controls
             timer.Interval = TimeSpan.FromSeconds(.04);
             timer.Tick += new EventHandler(timer_Tick);
             timer.Start();
+            Loaded += (s, e) => timer.Start();
+            Unloaded += (s, e) => timer.Stop();
         }
 
         static void OnFileNamePropertyChanged(DependencyObject source,
@@ -43,6 +45,11 @@ namespace SmartFrame.WPF.Controls
             string path = args.NewValue as string;
 
             // A null or empty path makes the Uri constructor throw.
+            if (string.IsNullOrEmpty(path))
+            {
+                connection.mePlayer.Source = null;
+                return;
+            }
             connection.mePlayer.Source = new Uri(path, UriKind.RelativeOrAbsolute);
             // With LoadedBehavior set to Manual, nothing plays until Play is called, so the new
             // file starts paused.
