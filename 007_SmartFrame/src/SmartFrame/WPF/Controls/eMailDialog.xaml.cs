@@ -89,12 +89,13 @@ namespace SmartFrame.WPF.Controls
 
 			try
 			{
-				// Exceptions from Send are swallowed; the outcome is reported through
-				// OnSendCompleted only.
+				// Exceptions from Send are shown here; other outcomes are reported through
+				// OnSendCompleted.
 				Mail.Send(Subject, msgBody, Attachments);
 			}
-			catch (Exception)
+			catch (Exception ex)
 			{
+				tbNotifications.Text = Properties.Resources.str_eMailDialog_SendFailed + ": " + ex.Message;
 			}
 
 			// The button is re-enabled here as well as in OnSendCompleted, so a send that never
