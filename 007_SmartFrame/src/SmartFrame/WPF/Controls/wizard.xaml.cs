@@ -915,10 +915,10 @@ namespace SmartFrame.WPF.Controls
                 {
                     List<IWizardComponent> pages = getPages(Master, Mode, i + 1, dscr.Item3 + 1);
                     catalog.Add(new WizardCatalog(dscr.Item2, pages));
-                    // Skips the entries the nested call consumed. This counts only the direct
-                    // children returned, so it matches the consumed entries only when a section
-                    // holds no nested sections of its own.
-                    i += pages.Count;
+                    // Skips the entries the nested call consumed, that is every following entry
+                    // deeper than this section, including those of nested sections.
+                    while (i + 1 < menu.Count && menu[i + 1].Item3 > dscr.Item3)
+                        i++;
                 }
                 else
                 {
@@ -1027,11 +1027,11 @@ namespace SmartFrame.WPF.Controls
                 Type pageBuddyType = currentPage?.Buddy(configMode);
                 if (pageBuddyType != null)
                 {
-                    bActivateConfig = pageBuddyType != currentPage.GetType();
-                    if (bActivateConfig)
+                    bActivateConfig = pageBuddyType == currentPage.GetType();
+                    if (!bActivateConfig)
                     {
                         IWizardPage buddyPage = findPageOfType(pageBuddyType);
-                        bActivateConfig &= buddyPage != null && buddyPage.Status == NavigationStatus.Selectable;
+                        bActivateConfig = buddyPage != null && buddyPage.Status == NavigationStatus.Selectable;
                         if (bActivateConfig)
                             bActivateConfig = requestPage(buddyPage);
                     }
