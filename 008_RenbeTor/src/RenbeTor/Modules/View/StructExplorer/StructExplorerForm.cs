@@ -395,8 +395,12 @@ namespace SmartFrame.Modules.View.StructExplorer
             if(e.ColumnIndex == (int)ColumnTypes.ArrayIndex)
             {
                 // ArrayIndex{
-                string strValue = gridView.Rows[e.RowIndex].Cells[(int)ColumnTypes.ArrayIndex].Value.ToString();
-                StructRowList[(string)gridView.Rows[e.RowIndex].Cells[(int)ColumnTypes.FieldName].Value].ArrayIndex = Convert.ToInt32(strValue);
+                object cellValue = gridView.Rows[e.RowIndex].Cells[(int)ColumnTypes.ArrayIndex].Value;
+                int arrayIndex;
+                if (cellValue != null && int.TryParse(cellValue.ToString(), out arrayIndex))
+                {
+                    StructRowList[(string)gridView.Rows[e.RowIndex].Cells[(int)ColumnTypes.FieldName].Value].ArrayIndex = arrayIndex;
+                }
             }            
         }
 
@@ -918,11 +922,11 @@ namespace SmartFrame.Modules.View.StructExplorer
                 {
                    
                     RemoveArrayPlotStructRows();
+                }
 
-                    if (isNormalGraph == false && String.IsNullOrWhiteSpace(field_Z_Algo) == false && !this.bPhaseDataFromUMRRSignalPlot)
-                    {
-                        this.SetupZValuePlotting(runState, field_Z_Algo, firstRun);
-                    }
+                if (isNormalGraph == false && String.IsNullOrWhiteSpace(field_Z_Algo) == false && !this.bPhaseDataFromUMRRSignalPlot)
+                {
+                    this.SetupZValuePlotting(runState, field_Z_Algo, firstRun);
                 }
             }
             firstRun = false;
@@ -952,8 +956,11 @@ namespace SmartFrame.Modules.View.StructExplorer
             {
                 if (isNormalGraph)
                 {
-                    CheckAndAddRow(runState);
-                    FillRow(runState, yValues, lastXValue, xCombinedData);
+                    lock (redrawLock)
+                    {
+                        CheckAndAddRow(runState);
+                        FillRow(runState, yValues, lastXValue, xCombinedData);
+                    }
                 }
                 else
                 {
@@ -1002,23 +1009,26 @@ namespace SmartFrame.Modules.View.StructExplorer
                     // Each class's points go to the row whose ClassIndex matches the class. Every
                     // point gets the same x, the latest x value. X data is attached only when
                     // there is one x per y.
-                    for (int i = 0; i < yzValues.Count; i++)
+                    lock (redrawLock)
                     {
-                        foreach (StructFieldRow str in this.structRowList.Values)
+                        for (int i = 0; i < yzValues.Count; i++)
                         {
-                            if (str.IsTargetListArray == true && str.ClassIndex == i)
+                            foreach (StructFieldRow str in this.structRowList.Values)
                             {
-                                str.PlotValueList.AddRange(yzValues[i]);
-                                for (int j = 0; j < yzValues[i].Count; j++)
+                                if (str.IsTargetListArray == true && str.ClassIndex == i)
                                 {
-                                    str.PlotTimeList.Add(lastXValue);
+                                    str.PlotValueList.AddRange(yzValues[i]);
+                                    for (int j = 0; j < yzValues[i].Count; j++)
+                                    {
+                                        str.PlotTimeList.Add(lastXValue);
+                                    }
+                                    lastAddedXValue = lastXValue;
+                                    if (xCombinedData.Count > 0 && xCombinedData.Count == yValues.Count)
+                                    {
+                                        str.PlotXValueList.AddRange(xzValues[i]);
+                                    }
+                                    break;
                                 }
-                                lastAddedXValue = lastXValue;
-                                if (xCombinedData.Count > 0 && xCombinedData.Count == yValues.Count)
-                                {
-                                    str.PlotXValueList.AddRange(xzValues[i]);
-                                }
-                                break;
                             }
                         }
                     }
@@ -1047,8 +1057,11 @@ namespace SmartFrame.Modules.View.StructExplorer
 
                 if (forceRemove == true)
                 {                    
-                    RemoveArrayPlotStructRows();
-                    doUpdateFieldControlListWithNextRedraw = true;
+                    lock (redrawLock)
+                    {
+                        RemoveArrayPlotStructRows();
+                        doUpdateFieldControlListWithNextRedraw = true;
+                    }
                 }
 
                 lock (redrawLock)
@@ -1098,6 +1111,8 @@ namespace SmartFrame.Modules.View.StructExplorer
                 this.ShowZColorDialog();
             }
 
+            lock (redrawLock)
+            {
             yzValues.Clear();
             xzValues.Clear();
 
@@ -1124,6 +1139,7 @@ namespace SmartFrame.Modules.View.StructExplorer
 
                 yzValues.Add(i, new List<double>());
                 xzValues.Add(i, new List<double>());
+            }
             }
         }
 
