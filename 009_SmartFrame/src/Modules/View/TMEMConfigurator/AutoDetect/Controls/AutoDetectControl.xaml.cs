@@ -206,12 +206,18 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.AutoDetect.Controls
 				// with EMCONSTS.SortByValueKey.
 				DetectedSensorsViewSource = new CollectionViewSource();
 				DetectedSensorsViewSource.SortDescriptions.Add(EMCONSTS.SortByValueKey);
+				if (DetectedSensors != null)
+				{
+					DetectedSensorsViewSource.Source = DetectedSensors;
+					DetectedSensorsViewSource.Filter += DetectedSensorsViewSource_Filter;
+				}
 			}
 
 			if (DetectedTMIBsViewSource == null)
 			{
 				DetectedTMIBsViewSource = new CollectionViewSource();
 				DetectedTMIBsViewSource.SortDescriptions.Add(EMCONSTS.SortByValueKey);
+				DetectedTMIBsViewSource.Source = DetectedTMIBs;
 			}
 
 			ComSetup.ShowRS485 = SmartFrame.App.Manager.ModuleManager.Instance.isRS485ModuleAvailable();
@@ -232,7 +238,9 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.AutoDetect.Controls
 
 			// Detaching the old source and filter first means a replaced collection is never
 			// filtered twice, and a null value leaves the view empty. The view source only exists
-			// after Loaded has run, so a value set before that point hits a null reference here.
+			// while loaded, so a value set outside that time is picked up by Loaded instead.
+			if (adc.DetectedSensorsViewSource == null)
+				return;
 			adc.DetectedSensorsViewSource.Source = null;
 			adc.DetectedSensorsViewSource.Filter -= adc.DetectedSensorsViewSource_Filter;
 
@@ -249,6 +257,8 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.AutoDetect.Controls
 
 			// The boards view has no filter, so the new collection, or null, is passed straight
 			// through.
+			if (adc.DetectedTMIBsViewSource == null)
+				return;
 			adc.DetectedTMIBsViewSource.Source = args.NewValue;
 		}
 
