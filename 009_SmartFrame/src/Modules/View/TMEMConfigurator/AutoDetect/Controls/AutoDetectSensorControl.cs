@@ -38,7 +38,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.AutoDetect.Controls
         /// A KeyValuePair default is key 0 with a null value, so key -1 is used elsewhere to mean
         /// no planned sensor.
         /// </summary>
-        public static readonly DependencyProperty SelectedSensorProperty = DependencyProperty.Register(nameof(SelectedSensor), typeof(KeyValuePair<int, SensorSettings>), typeof(AutoDetectSensorControl), new PropertyMetadata(null));
+        public static readonly DependencyProperty SelectedSensorProperty = DependencyProperty.Register(nameof(SelectedSensor), typeof(KeyValuePair<int, SensorSettings>), typeof(AutoDetectSensorControl), new PropertyMetadata(default(KeyValuePair<int, SensorSettings>)));
         public KeyValuePair<int, SensorSettings> SelectedSensor { get => (KeyValuePair<int, SensorSettings>)GetValue(SelectedSensorProperty); set => SetValue(SelectedSensorProperty, value); }
         
         public static readonly RoutedEvent SelectionEvent = EventManager.RegisterRoutedEvent(nameof(Selection), RoutingStrategy.Bubble, typeof(RoutedDeviceSelectionEventHandler<DetectedSensor, SensorSettings>), typeof(AutoDetectSensorControl));
@@ -96,11 +96,12 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.AutoDetect.Controls
 
         /// <summary>
         /// A non-empty RemovedItems means the selection moved away from an earlier item, which is
-        /// marked as manual; the first selection removes nothing and leaves the flag alone.
+        /// marked as manual; the first selection removes nothing and leaves the flag alone, and so
+        /// does a reselection made by UpdateSelection.
         /// </summary>
         private void OnSelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (e.RemovedItems.Count > 0)
+            if (e.RemovedItems.Count > 0 && !isUpdatingSelection)
             {
                 DetectedSensor.IsManualSelection = true;
             }
@@ -142,15 +143,25 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.AutoDetect.Controls
                 selectedSensor = Sensors.FirstOrDefault(a => a.Key == DetectedSensor.AssignedSensorKey);
             }
             
-            if (!selectedSensor.HasValue)
+            isUpdatingSelection = true;
+            try
             {
-                cbAssignedSensors.SelectedIndex = 0;
+                if (!selectedSensor.HasValue)
+                {
+                    cbAssignedSensors.SelectedIndex = 0;
+                }
+                else
+                {
+                    SelectedSensor = selectedSensor.Value;
+                }
             }
-            else
+            finally
             {
-                SelectedSensor = selectedSensor.Value;
+                isUpdatingSelection = false;
             }
         }
+
+        private bool isUpdatingSelection;
 
         /// <summary>
         /// The tooltip text is built when it opens, so it always reflects the sensor's current
