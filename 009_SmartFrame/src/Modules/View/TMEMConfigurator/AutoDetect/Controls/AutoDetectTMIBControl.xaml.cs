@@ -55,7 +55,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.AutoDetect.Controls
             get { return (KeyValuePair<int, TISF.TMIBSettings>)GetValue(SelectedTMIBProperty); }
             set { SetValue(SelectedTMIBProperty, value); }
         }
-        public static readonly DependencyProperty SelectedTMIBProperty = DependencyProperty.Register("SelectedTMIB", typeof(KeyValuePair<int, TISF.TMIBSettings>), typeof(AutoDetectTMIBControl), new PropertyMetadata(null));
+        public static readonly DependencyProperty SelectedTMIBProperty = DependencyProperty.Register("SelectedTMIB", typeof(KeyValuePair<int, TISF.TMIBSettings>), typeof(AutoDetectTMIBControl), new PropertyMetadata(default(KeyValuePair<int, TISF.TMIBSettings>)));
 
         public bool AllowCreateDevices
         {
@@ -186,11 +186,14 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.AutoDetect.Controls
             RaiseEvent(eventArgs);
         }
 
+        private bool isUpdatingSelection;
+
         private void OnSelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             // RemovedItems is empty on the first selection into an empty combo box; only a
-            // selection that replaces an earlier one marks the board as manually selected.
-            if (e.RemovedItems.Count > 0)
+            // selection that replaces an earlier one, not made by UpdateSelection, marks the
+            // board as manually selected.
+            if (e.RemovedItems.Count > 0 && !isUpdatingSelection)
             {
                 DetectedTMIB.IsManualSelection = true;
             }
@@ -213,15 +216,23 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.AutoDetect.Controls
                 selectedItem = TMIBs.FirstOrDefault((KeyValuePair<int, TISF.TMIBSettings> a) => { return a.Key == DetectedTMIB.Key; });
             }
 
-            if (selectedItem != null)
+            // Setting SelectedItem or SelectedIndex here fires OnSelectionChanged, so a
+            // programmatic update also raises Selection but leaves IsManualSelection alone.
+            isUpdatingSelection = true;
+            try
             {
-                // Setting SelectedItem or SelectedIndex here fires OnSelectionChanged, so a
-                // programmatic update also raises Selection and can set IsManualSelection.
-                cbAssignedTMIB.SelectedItem = selectedItem;
+                if (selectedItem != null)
+                {
+                    cbAssignedTMIB.SelectedItem = selectedItem;
+                }
+                else
+                {
+                    cbAssignedTMIB.SelectedIndex = 0;
+                }
             }
-            else
+            finally
             {
-                cbAssignedTMIB.SelectedIndex = 0;
+                isUpdatingSelection = false;
             }
         }
 
