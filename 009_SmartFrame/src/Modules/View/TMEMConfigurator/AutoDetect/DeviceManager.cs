@@ -371,8 +371,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.AutoDetect
 
     /// <summary>
     /// Lookup order: exact key, then a planned sensor with the same client ID, then any device on
-    /// the same bus. The bus fallback returns the first device seen on that bus, which may be a
-    /// different sensor.
+    /// the same bus whose serial matches the reported one.
     /// </summary>
     private DetectedSensor findDetectedSensor(uint ClientID, int Bus)
     {
@@ -381,7 +380,8 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.AutoDetect
       {
         if (tisf.validSensorKey(dSensor.Key) && ClientID == tisf.Sensors[dSensor.Key].ClientID)
           return dSensor;
-        if (dSensor.DetectedBus == Bus)
+        if (dSensor.DetectedBus == Bus &&
+            (dSensor.DeviceSerial == ClientID || dSensor.DeviceSerial == Unit.ID2SN(ClientID)))
           return dSensor;
       }
       return null;
