@@ -84,8 +84,8 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                 {
                     foreach (int i in unconnected)
                     {
-                        // Otherwise a segment joined by its end node is used, still taking the
-                        // connected offset as its start.
+                        // Otherwise a segment joined by its end node is used, taking the
+                        // connected offset as its end.
                         x = lane.Segments[i][lane.Segments[i].Count - 1];
                         if (connectedSegmentsNodes.ContainsKey(x))
                         {
@@ -97,8 +97,10 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                     if (0 < selected)
                     {
                         CalculatedSegment connectedSegment = Segments[connection];
+                        double junction = x == lane.Segments[connection][0] ? connectedSegment.OffsetS : connectedSegment.OffsetE;
+                        CalculatedSegment probe = new CalculatedSegment(lane, selected, 0);
                         Segments[selected] = new CalculatedSegment(lane, selected,
-                            x == lane.Segments[connection][0] ? connectedSegment.OffsetS : connectedSegment.OffsetE);
+                            junction - (probe.OffsetE - probe.OffsetS));
                     }
                     else
                     {
