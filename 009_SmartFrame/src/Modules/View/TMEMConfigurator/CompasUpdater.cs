@@ -132,27 +132,32 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                 // placeholder key -1 differs from any other key, so the first reading does raise
                 // an event.
                 sender = new SensorAngleEventArgs(sensorKey, isCalibrated, rollAngle, pitchAngle);
-                // sender freshness criteria check
-                if (!CurrentSensorResults.ContainsKey(sensorKey))
+                bool changed = false;
+                lock (internalLock)
                 {
-                    // not yet updated, so update them on first Worker Tick.
-                    CurrentSensorResults[sensorKey] = new SensorData { AccData = sender };
-                    return;
-                }
-                // An event fires when the new reading differs from the stored one, or when 1000 ms
-                // have passed since the last event even if nothing changed. The stored reading and
-                // its time are replaced only when an event fires, so drift is always measured
-                // against the last reading that was sent.
-                if (!(CurrentSensorResults[sensorKey].AccData.Equals(sender) &&
-                     !ThreadUtils.TimeoutOccured(CurrentSensorResults[sensorKey].LastUpdateAcc, 1000)))
-                {
-                    CurrentSensorResults[sensorKey].AccData = sender;
-                    CurrentSensorResults[sensorKey].LastUpdateAcc = Environment.TickCount;
-                    if (SensorAngleChanged != null)
+                    // sender freshness criteria check
+                    if (!CurrentSensorResults.ContainsKey(sensorKey))
                     {
-                        // only then finnalay trigger if really something changed
-                        SensorAngleChanged.Invoke(this, sender);
+                        // not yet updated, so update them on first Worker Tick.
+                        CurrentSensorResults[sensorKey] = new SensorData { AccData = sender };
+                        return;
                     }
+                    // An event fires when the new reading differs from the stored one, or when 1000 ms
+                    // have passed since the last event even if nothing changed. The stored reading and
+                    // its time are replaced only when an event fires, so drift is always measured
+                    // against the last reading that was sent.
+                    if (!(CurrentSensorResults[sensorKey].AccData.Equals(sender) &&
+                         !ThreadUtils.TimeoutOccured(CurrentSensorResults[sensorKey].LastUpdateAcc, 1000)))
+                    {
+                        CurrentSensorResults[sensorKey].AccData = sender;
+                        CurrentSensorResults[sensorKey].LastUpdateAcc = Environment.TickCount;
+                        changed = true;
+                    }
+                }
+                if (changed && SensorAngleChanged != null)
+                {
+                    // only then finnalay trigger if really something changed
+                    SensorAngleChanged.Invoke(this, sender);
                 }
             }
         }
@@ -167,25 +172,30 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
             if (internalMaster?.settings?.TISF.validSensorKey(sensorKey) == true)
             {
                 sender = new SensorModCtrlDataEventArgs(sensorKey, temperature);
-                // sender freshness criteria check
-                if (!CurrentSensorResults.ContainsKey(sensorKey))
+                bool changed = false;
+                lock (internalLock)
                 {
-                    // not yet updated, so update them on first Worker Tick.
-                    CurrentSensorResults[sensorKey] = new SensorData { ModCtrlData = sender };
-                    return;
-                }
-
-
-                if (!(CurrentSensorResults[sensorKey].ModCtrlData.Equals(sender) &&
-                     !ThreadUtils.TimeoutOccured(CurrentSensorResults[sensorKey].LastUpdateMC, 1000)))
-                {
-                    CurrentSensorResults[sensorKey].ModCtrlData = sender;
-                    CurrentSensorResults[sensorKey].LastUpdateMC = Environment.TickCount;
-                    if (SensorModCtrlDataChanged != null)
+                    // sender freshness criteria check
+                    if (!CurrentSensorResults.ContainsKey(sensorKey))
                     {
-                        // only then finnalay trigger if really something changed
-                        SensorModCtrlDataChanged.Invoke(this, sender);
+                        // not yet updated, so update them on first Worker Tick.
+                        CurrentSensorResults[sensorKey] = new SensorData { ModCtrlData = sender };
+                        return;
                     }
+
+
+                    if (!(CurrentSensorResults[sensorKey].ModCtrlData.Equals(sender) &&
+                         !ThreadUtils.TimeoutOccured(CurrentSensorResults[sensorKey].LastUpdateMC, 1000)))
+                    {
+                        CurrentSensorResults[sensorKey].ModCtrlData = sender;
+                        CurrentSensorResults[sensorKey].LastUpdateMC = Environment.TickCount;
+                        changed = true;
+                    }
+                }
+                if (changed && SensorModCtrlDataChanged != null)
+                {
+                    // only then finnalay trigger if really something changed
+                    SensorModCtrlDataChanged.Invoke(this, sender);
                 }
             }
         }
@@ -306,11 +316,12 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
         }
         private async void WorkerThread()
         {
+            ManualResetEvent localStop = stopEvent;
 
             // WaitOne returns true once stop is signalled, which ends the loop. Otherwise the loop
-            // polls every Interval, which is 50 ms. The loop also ends when stopEvent becomes
-            // null.
-            while (stopEvent != null && !stopEvent.WaitOne(Interval, false))
+            // polls every Interval, which is 50 ms. The loop also ends when no stop event was
+            // set up.
+            while (localStop != null && !localStop.WaitOne(Interval, false))
             {
                 try
                 {
@@ -415,16 +426,19 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                     // signalled, so the loop exits and the event is closed below. Enable will then
                     // start a new thread.
                     thread = null;
-                    if (stopEvent != null)
+                    if (localStop != null)
                     {
-                        stopEvent.Set();
+                        localStop.Set();
                     }
                 }
             }
-            if (stopEvent != null)
+            if (localStop != null)
             {
-                stopEvent.Close();
-                stopEvent = null;
+                localStop.Close();
+                if (stopEvent == localStop)
+                {
+                    stopEvent = null;
+                }
             }
         }
 
