@@ -16,8 +16,8 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ContextMenus
         View_TMEMConfigurator Master;
 
         /// <summary>
-        /// Handlers on SensorStatusProxy and TISF are added here and never removed, so the events
-        /// keep this popup alive as long as their sources.
+        /// Handlers on SensorStatusProxy and TISF are added here, removed when the popup is unloaded
+        /// and added again when it is loaded.
         /// </summary>
         public CameraPopup(View_TMEMConfigurator Master, CameraSettings cs)
         {
@@ -27,6 +27,20 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ContextMenus
             InitializeComponent();
             Master.SensorStatusProxy.Execute += this.SensorStatusProxy_Execute;
             Master.settings.TISF.PropertyChanged += this.PropertyChanged;
+            this.Unloaded += delegate
+            {
+                this.Master.SensorStatusProxy.Execute -= this.SensorStatusProxy_Execute;
+                this.Master.settings.TISF.PropertyChanged -= this.PropertyChanged;
+            };
+            this.Loaded += delegate
+            {
+                this.Master.SensorStatusProxy.Execute -= this.SensorStatusProxy_Execute;
+                this.Master.settings.TISF.PropertyChanged -= this.PropertyChanged;
+                this.Master.SensorStatusProxy.Execute += this.SensorStatusProxy_Execute;
+                this.Master.settings.TISF.PropertyChanged += this.PropertyChanged;
+                updateName();
+                updateState();
+            };
 
             updateName();
             updateState();
