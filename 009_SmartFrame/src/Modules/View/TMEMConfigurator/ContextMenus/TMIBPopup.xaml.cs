@@ -252,7 +252,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ContextMenus
                     {
                         // Only sensor HMIName changes refresh slot names here; TMIB property
                         // changes go to HandleTMIBPropertyChanged.
-                        if (args.tmib == null && args.sensor != null && args.propertyName.Equals("HMIName"))
+                        if (args.tmib == null && args.sensor != null && "HMIName".Equals(args.propertyName))
                         {
                             updateAttachment();
                         }
@@ -506,7 +506,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ContextMenus
                 return;
             }
             // Only a change of the TMIB's sensor list triggers a slot resync.
-            if (propertyName.Equals("Sensors"))
+            if ("Sensors".Equals(propertyName))
             {
                 updateAttachment();
             }
