@@ -100,7 +100,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ContextMenus
                 return;
             }
 
-            visible = true;
+            base.Visible = show && visible;
         }
 
         #endregion
