@@ -192,8 +192,8 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
         {
             if (Keys.Escape == e.KeyCode)
             {
-                // This test is 0 < movingHotSpot, so hotspot index 0 is not cancelled here.
-                if (0 < movingHotSpot)
+                // This test is 0 <= movingHotSpot, so a drag of any hotspot index is cancelled here.
+                if (0 <= movingHotSpot)
                 {
                     // Cancelling is done by replaying a move to the original position, so
                     // subclasses undo the drag through their normal move handling.
@@ -208,7 +208,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
         {
             // Losing capture in the middle of a drag reverts the drag in the same way that Escape
             // does.
-            if (0 < movingHotSpot)
+            if (0 <= movingHotSpot)
             {
                 HandleMouseMove(new MouseEventArgs(MouseButtons.Left, 0, (int)orgPosition.X, (int)orgPosition.Y, 0));
                 movingHotSpot = -1;
@@ -217,7 +217,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
         }
         public override bool HandleMouseWheel(MouseEventArgs e)
         {
-            if (0 < movingHotSpot)
+            if (0 <= movingHotSpot)
             {
                 // The wheel is swallowed while dragging so the map cannot zoom under the dragged
                 // item.
