@@ -258,9 +258,9 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
             }
 
             CamPositionSettings camSettings = tisf.Cameras[Selected].CameraPosition;
-            // The bearing is saved relative to the view orientation so that a key press during an
+            // The bearing is saved as the absolute yaw so that a key press during an
             // angle drag can pass it straight back to setBearing.
-            oldBearing = camSettings.Yaw - SmartFrame.Basic.BaseAngle.Rad2Deg( TMEMControl.CurrentViewOrientationAngle );
+            oldBearing = camSettings.Yaw;
             oldPosition = new Point(camSettings.Position.X, camSettings.Position.Y);
             oldFOV = camSettings.FieldOfView;
 
@@ -310,7 +310,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
                         this.RequestExecute(dat);
                         return true;
                     }
-                    break;
+                    return base.HandleKeyDown(e);
             }
             // The drag is cleared even on the revert paths, so the following mouse moves no longer
             // edit the camera.
