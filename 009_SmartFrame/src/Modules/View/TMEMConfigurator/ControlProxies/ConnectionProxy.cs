@@ -230,6 +230,17 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
         {
             if (disposing)
             {
+                if (detectedSensors != null)
+                {
+                    detectedSensors.CollectionChanged -= DetectedSensors_CollectionChanged;
+                    detectedSensors.PropertyChanged -= DetectedSensors_PropertyChanged;
+                }
+                if (detectedTMIBs != null)
+                {
+                    detectedTMIBs.CollectionChanged -= DetectedTMIBs_CollectionChanged;
+                    detectedTMIBs.PropertyChanged -= DetectedTMIBs_PropertyChanged;
+                }
+
                 if (sensorConnectionDrawables != null)
                 {
                     foreach (var d in sensorConnectionDrawables.Values)
