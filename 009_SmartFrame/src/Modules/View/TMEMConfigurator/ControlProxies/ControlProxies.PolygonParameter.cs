@@ -364,6 +364,13 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
                     else if (0 <= PolygonCtrl.EdgeFromHit(hitId))
                     {
                         id = PolygonCtrl.EdgeFromHit(hitId);
+                        if (4 > ps.PointList.Count)
+                        {
+                            Data d = new Data(Selected, e);
+                            d.action = Action.Remove;
+                            RequestExecute(d);
+                            return true;
+                        }
                         // An edge is removed by dropping its start corner, since getSegFromEdge
                         // uses the edge index as the node index.
                         Data seg = getSegFromEdge(id, ps);
@@ -527,6 +534,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
                 Show(false);
                 PolygonCtrl.RemoveAll();
                 AssignedTo.Clear();
+                DrawAssignedTo.Clear();
                 return;
             }
 
