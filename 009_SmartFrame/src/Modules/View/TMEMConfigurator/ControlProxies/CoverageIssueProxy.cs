@@ -557,7 +557,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
                 {
                     return 0;
                 }
-                if (VectorCalc.PointInPolygon(At, TargetPolygon))
+                if (TargetPolygon != null && VectorCalc.PointInPolygon(At, TargetPolygon))
                 {
                     return 0;
                 }
