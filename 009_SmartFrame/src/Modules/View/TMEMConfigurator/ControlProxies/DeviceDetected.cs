@@ -342,7 +342,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
 
         private void updateText(System.Collections.Generic.List<IDX3DObject> iList, IDpiScaling dpiScaling)
         {
-            for (int i = 0; i < Positions.Length; i++)
+            for (int i = 0; i < Positions.Length && i < iList.Count; i++)
             {
                 if ((iList[i] as DX3DTextWithBackground) is DX3DTextWithBackground oText)
                 {
