@@ -449,9 +449,10 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
                     //Compute the angle
                     double angleRad = Math.Atan2(eW.X - middleArrowHotSpot.X, middleArrowHotSpot.Y - eW.Y);
                     // Uses the world length of 100 image pixels, so rotation keeps the current
-                    // scale. ppm must be non-zero here.
-                    var scale = 100 / TMEMControl.Settings.TISF.Location.Map.ppm;
-                    var back = -(float)BaseAngle.Rad2Deg(angleRad);
+                    // scale.
+                    var scale = (ImageToWorld(zeroPlus100) - ImageToWorld(mapPosition)).Length;
+                    // The cursor bearing is on screen; the view angle turns it into a world angle.
+                    var back = (float)BaseAngle.Rad2Deg(TMEMControl.CurrentViewOrientationAngle - angleRad);
                     var newPos = new System.Windows.Media.RotateTransform(back).Transform(new System.Windows.Point(scale, 0));
 
                     var data = new ImageMapProxy.Data(e);
@@ -528,10 +529,10 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
             ImageScale = new System.Windows.Media.ScaleTransform(worldDistance / imageDistance, worldDistance / imageDistance);
 
             // Vector.AngleBetween returns the signed angle in degrees from the image vector to the
-            // world vector. It is stored as the map orientation; the rendered rotation also adds
-            // the current view angle.
+            // world vector. It already includes the current view angle, which is removed before
+            // it is stored as the map orientation; the rendered rotation adds it back.
             double orienation = System.Windows.Vector.AngleBetween(pVector, wVector);
-            TMEMControl.Settings.TISF.Location.Map.Orientation = (float)orienation;
+            TMEMControl.Settings.TISF.Location.Map.Orientation = (float)(orienation - BaseAngle.Rad2Deg(TMEMControl.CurrentViewOrientationAngle));
             ImageRotation = new System.Windows.Media.RotateTransform(BaseAngle.Rad2Deg(TMEMControl.CurrentViewOrientationAngle) + TMEMControl.Settings.TISF.Location.Map.Orientation);
 
             // Offset that moves the scaled and rotated pI1 exactly onto pW1.
