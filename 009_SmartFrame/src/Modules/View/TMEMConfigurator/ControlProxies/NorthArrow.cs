@@ -107,14 +107,14 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
                 System.Windows.Point hotspot = northArrow.getHotSpot(0, out fit, TMEMControl);
                 // Bearing is measured clockwise from screen-up around the arrow's hotspot:
                 // atan2(dx, -dy) gives 0 straight up and 90 degrees to the right, then the view
-                // rotation is added back so the value is relative to the map, not the screen.
-                float newBearing = (float)Basic.BaseAngle.Rad2Deg(Math.Atan2(cmd.X - hotspot.X, hotspot.Y - cmd.Y) + TMEMControl.CurrentViewOrientationAngle);
+                // rotation is removed so the value is relative to the map, not the screen.
+                float newBearing = (float)Basic.BaseAngle.Rad2Deg(Math.Atan2(cmd.X - hotspot.X, hotspot.Y - cmd.Y) - TMEMControl.CurrentViewOrientationAngle);
                 // The stored bearing includes the map orientation, while the arrow itself is drawn
-                // with newBearing only; the two must stay consistent with the formula used in
-                // Reinit and UpdateControls.
+                // with newBearing plus the view rotation; the two must stay consistent with the
+                // formula used in Reinit and UpdateControls.
                 TMEMControl.Settings.TISF.Location.Map.NorthBearing = newBearing + TMEMControl.Settings.TISF.Location.Map.Orientation;
 
-                northArrow.Rotation.Angle = newBearing;
+                northArrow.Rotation.Angle = Basic.BaseAngle.Rad2Deg(TMEMControl.CurrentViewOrientationAngle) + newBearing;
                 northArrow.isDirty = true;
                 RequestExecute(null);
                 TMEMControl.Invalidate();
