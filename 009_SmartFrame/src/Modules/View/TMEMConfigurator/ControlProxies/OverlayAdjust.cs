@@ -221,7 +221,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
 
 			bool bLocked;
 			var ptHot = scaleRibbon.getHotSpot(nHotSpot, out bLocked, TMEMControl);
-			// Only a locked point can start a drag. Unlocked points pass the click on.
+			// Either point can start a drag. A locked point moves the image, and an unlocked one slides over it.
 			if (bLocked)
 			{
 				SetCursorPos(ptHot);
@@ -291,7 +291,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
 			ImageScale = new System.Windows.Media.ScaleTransform(dlen / dlenImg, dlen / dlenImg);
 
 			var nOrientation = Vector.AngleBetween(dVecImg, dVec);
-			TMEMControl.Settings.TISF.Location.Overlay.Orientation = (float)nOrientation;
+			TMEMControl.Settings.TISF.Location.Overlay.Orientation = (float)(nOrientation - BaseAngle.Rad2Deg(TMEMControl.CurrentViewOrientationAngle));
 			ImageRotation = new System.Windows.Media.RotateTransform(
 				BaseAngle.Rad2Deg(TMEMControl.CurrentViewOrientationAngle) + TMEMControl.Settings.TISF.Location.Overlay.Orientation);
 
