@@ -339,6 +339,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
 							// lies inside the polygon by testing its corners.
 							if (!b)
 							{
+								poly_points[poly.PointList.Count] = poly_points[0];
 								b =
 									false ||
 									b || VectorCalc.PointInPolygon(this.Boundaries.TopLeft, poly_points) ||
