@@ -447,6 +447,13 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
 
             if (e.Button == MouseButtons.Left)
             {
+                // A brand can offer more selector slots than there are HMI types, so slots past the
+                // list cannot be fetched.
+                if ((0 > newSelector) || (newSelector >= types.Count))
+                {
+                    return false;
+                }
+
                 movingHotSpot = id;
                 // Switching to another beam first cancels the previous one with Escape and then
                 // sends Fetch for the new type. The data object is reused, so action, position and
