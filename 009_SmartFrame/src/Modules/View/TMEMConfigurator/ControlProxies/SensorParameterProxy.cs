@@ -223,10 +223,10 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
                     RequestExecute(d);
                     return true;
                 }
+                return base.HandleKeyDown(e);
             }
             
-            // Reached either when no drag is running and the key is not Delete, which does nothing
-            // here, or during a drag. Any key during a drag restores the value saved at mouse down
+            // Reached only during a drag. Any key during a drag restores the value saved at mouse down
             // and ends the drag.
             if (1 == movingHotSpot)
             {
