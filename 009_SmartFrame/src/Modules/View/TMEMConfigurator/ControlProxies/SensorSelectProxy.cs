@@ -294,7 +294,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
             var data = new Data(sensorProxies.NodeFromHit(idx), e); // will be immediatly captured if not working
             // The remove gesture is checked before the left button, so a left click that also
             // counts as remove is sent as Remove and not as Select.
-            if (isRemoveEvent(e))
+            if (!SelectOnly && isRemoveEvent(e))
             {
                 data.action = Action.Remove;
             }
