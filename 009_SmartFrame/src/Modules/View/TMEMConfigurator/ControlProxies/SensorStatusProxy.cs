@@ -96,15 +96,26 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
         {
             SensorStatusWrapper sensorStatus = null;
             // The sensor's settings are needed to find its TMIB. A key no longer in the settings
-            // keeps its state entry, but its drawable and proxy are still removed below.
-            if (sensorStates.ContainsKey(sensorKey) && Master.settings.TISF.Sensors.ContainsKey(sensorKey))
+            // is unlinked from every TMIB state that still lists it.
+            if (sensorStates.ContainsKey(sensorKey))
             {
-                SensorSettings sensor = Master.settings.TISF.Sensors[sensorKey];
                 sensorStatus = sensorStates[sensorKey];
                 sensorStatus.PropertyChanged -= OnSensorStatusWrapperPropertyChanged;
                 sensorStatus.CompassCheckChanged -= OnCompassCheckChanged;
-                if (sensor.TMIB != -1 && tmibStates.ContainsKey(sensor.TMIB) && tmibStates[sensor.TMIB].SensorStates.ContainsKey(sensorKey))
-                    tmibStates[sensor.TMIB].SensorStates.Remove(sensorKey);
+                if (Master.settings.TISF.Sensors.ContainsKey(sensorKey))
+                {
+                    SensorSettings sensor = Master.settings.TISF.Sensors[sensorKey];
+                    if (sensor.TMIB != -1 && tmibStates.ContainsKey(sensor.TMIB) && tmibStates[sensor.TMIB].SensorStates.ContainsKey(sensorKey))
+                        tmibStates[sensor.TMIB].SensorStates.Remove(sensorKey);
+                }
+                else
+                {
+                    foreach (TMIBStatusWrapper tmibStatus in tmibStates.Values)
+                    {
+                        if (tmibStatus.SensorStates.ContainsKey(sensorKey))
+                            tmibStatus.SensorStates.Remove(sensorKey);
+                    }
+                }
                 sensorStates.Remove(sensorKey);
                 RequestExecute(new Data()
                 {
