@@ -77,14 +77,19 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
 				if (0 > hit)
 				{
 					// Neither control point was hit, so the click still counts as the sensor
-					// template (code 0) if it lies within the image width of both templates;
-					// anything farther away or in the listed vertical bands returns NoHit.
+					// template (code 0) if it lies within the sensor image width, or as the
+					// gateway template if it lies within the gateway image width; anything
+					// farther away, or above or below the image, returns NoHit.
 					if (Math.Abs(at.X - PointTMIB.point.X) > Math.Abs(imgOffset.X) ||
-					   (at.Y < PointTMIB.point.Y + imgOffset.Y && at.Y > PointTMIB.point.Y) ||
-						Math.Abs(at.X - PointMoxa.point.X) > Math.Abs(imgOffset.X) ||
-						(at.Y < PointMoxa.point.Y + imgOffset.Y && at.Y > PointMoxa.point.Y))
-						return ControlPoint.NoHit;
-					hit = 0;
+					   (at.Y < PointTMIB.point.Y + imgOffset.Y || at.Y > PointTMIB.point.Y))
+					{
+						if (Math.Abs(at.X - PointMoxa.point.X) > Math.Abs(imgOffset.X) ||
+							(at.Y < PointMoxa.point.Y + imgOffset.Y || at.Y > PointMoxa.point.Y))
+							return ControlPoint.NoHit;
+						hit = MoxaHitCodeOffset;
+					}
+					else
+						hit = 0;
 				}
 				else
 					hit += MoxaHitCodeOffset;
