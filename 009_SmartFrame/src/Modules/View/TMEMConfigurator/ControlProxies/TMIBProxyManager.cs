@@ -163,9 +163,9 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
 						if (UnitType.TMIB_V3_ETHERNET == type && !Master.settings.EnableUseTMIBv3) return;
 
 						var settings = CreateNewTMIB(d.At, type);
-                        if (null != SelectionChanged) SelectionChanged(this, settings);
+                        if (null != SelectionChanged && null != settings) SelectionChanged(this, settings);
                         if (null != TopologyChanged) TopologyChanged(this, new EventArgs());
-                        if (null != TMIBChanged) TMIBChanged(this, new Tuple<int, bool>(settings.Key, true));
+                        if (null != TMIBChanged && null != settings) TMIBChanged(this, new Tuple<int, bool>(settings.Key, true));
                         break;
                     }
                 case TMIBAddProxy.Action.MOVE:
