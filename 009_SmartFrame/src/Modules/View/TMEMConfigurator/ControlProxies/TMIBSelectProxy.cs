@@ -514,6 +514,9 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
         /// </summary>
         protected override void UpdateControls()
         {
+            if (tisf == null)
+                return;
+
             foreach (var obsolete in tmibProxies.Keys.Where(a => !tisf.TMIBs.ContainsKey(a)).ToList())
             {
                 removeTMIB(obsolete);
@@ -523,9 +526,6 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
             {
                 addTMIB(newTMIB);
             }
-
-            if (tisf == null)
-                return;
             
             foreach (int key in tmibProxies.Keys)
             {
@@ -1096,15 +1096,16 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
             {
                 foreach (var proxy in tmibProxies.Values)
                 {
-                    proxy.TMIB.Color = new SolidBrush(TMEMControl.Settings.getTMIBColor((ushort)proxy.Key));
+                    ushort id = tisf != null && tisf.TMIBs.ContainsKey(proxy.Key) ? (ushort)tisf.TMIBs[proxy.Key].DeviceID : (ushort)proxy.Key;
+                    proxy.TMIB.Color = new SolidBrush(TMEMControl.Settings.getTMIBColor(id));
                 }
                 foreach (var proxy in sensorProxies.Values)
                 {
-                    proxy.Sensor.Color = new SolidBrush(TMEMControl.Settings.getTMIBColor((ushort)proxy.TMIB));
+                    proxy.Sensor.Color = new SolidBrush(TMEMControl.Settings.getTMIBColor(tisf != null && tisf.TMIBs.ContainsKey(proxy.TMIB) ? tisf.TMIBs[proxy.TMIB].DeviceID : (ushort)proxy.TMIB));
                 }
                 foreach (var proxy in connectionProxies.Values)
                 {
-                    proxy.Connection.Color = TMEMControl.Settings.getTMIBColor((ushort)proxy.TMIB);
+                    proxy.Connection.Color = TMEMControl.Settings.getTMIBColor(tisf != null && tisf.TMIBs.ContainsKey(proxy.TMIB) ? tisf.TMIBs[proxy.TMIB].DeviceID : (ushort)proxy.TMIB);
                 }
                 TMEMControl.Invalidate();
             }
