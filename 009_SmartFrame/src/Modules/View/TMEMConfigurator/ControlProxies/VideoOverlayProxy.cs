@@ -264,9 +264,8 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
                 savedBearing = BaseAngle.Rad2Deg(TMEMControl.CurrentViewOrientationAngle) - getOverlayBearing();
                 savedPosition = PointCalc.getPoint(TMEMControl.WorldToScreen(((VideoOverlayHelperData)TMEMControl.Settings.VideoOverlayHelper).CameraLocation));
                 savedDirection = ((VideoOverlayHelperData)TMEMControl.Settings.VideoOverlayHelper).CameraDirection;
-                // The saved field of view is measured from the press point, not read from the
-                // settings.
-                savedFieldOfView = CalcHalfFieldOfView(new System.Windows.Point(e.X, e.Y));
+                // The saved field of view is the half angle in degrees read from the settings.
+                savedFieldOfView = BaseAngle.Rad2Deg(((VideoOverlayHelperData)TMEMControl.Settings.VideoOverlayHelper).FieldOfView) / 2.0;
 
                 ControlPoint cp1 = this.cameraFieldOfViewGraph.Points.ElementAt(1);
                 ControlPoint cp2 = this.cameraFieldOfViewGraph.Points.ElementAt(2);
