@@ -137,9 +137,9 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
             double dpiscale = TMEMControl?.DpiScalingToPixel ?? 1;
             Point cpSt = ZoneCtrl.getCP(0).point;
             Point cpEnd = ZoneCtrl.getCP(1).point;
-            // The axis test assumes the start lies above the end on screen, as in the reset
+            // The axis test assumes the start lies below the end on screen, as in the reset
             // layout; for other layouts it never matches.
-            if ((at.X >= (cpSt.X - offsetW * dpiscale)) && (at.X <= (cpSt.X + offsetW * dpiscale)) && (at.Y >= cpSt.Y) && (at.Y <= cpEnd.Y))
+            if ((at.X >= (cpSt.X - offsetW * dpiscale)) && (at.X <= (cpSt.X + offsetW * dpiscale)) && (at.Y <= cpSt.Y) && (at.Y >= cpEnd.Y))
             {
                 return ControlLineSet.HitObject;
             }
