@@ -42,7 +42,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
         #region Progress
 
         public static readonly DependencyProperty ProgressProperty =
-            DependencyProperty.Register("ProgressProperty", typeof(int), typeof(DeviceParameterCheck), new PropertyMetadata(0, OnProgressPropertyChanged));
+            DependencyProperty.Register("Progress", typeof(int), typeof(DeviceParameterCheck), new PropertyMetadata(0, OnProgressPropertyChanged));
 
         public int Progress
         {
