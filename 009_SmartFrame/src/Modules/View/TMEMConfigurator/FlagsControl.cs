@@ -54,9 +54,12 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                     expSensorFlags.IsExpanded    = Master.settings.ShowSensorFlagsExpanded;
                     expTMIBFlags.IsExpanded      = Master.settings.ShowTMIBFlagsExpanded;
 
-                    foreach (TMIBStatusWrapper tsw in Master.SensorStatusProxy.TMIBStates.Values)
+                    if (master.SensorStatusProxy != null)
                     {
-                        tsw.ShowSensorFlagsExpanded      = Master.settings.ShowTMIBFlagsExpanded;
+                        foreach (TMIBStatusWrapper tsw in Master.SensorStatusProxy.TMIBStates.Values)
+                        {
+                            tsw.ShowSensorFlagsExpanded      = Master.settings.ShowTMIBFlagsExpanded;
+                        }
                     }
 
                     // Filled only after master is set, since setSensorsAndTMIBs returns early
@@ -238,10 +241,10 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                 TMIBStatusWrapper tsw = Master.SensorStatusProxy.getTMIBStatus(tmib.Key);
                 if (tsw != null)
                 {
-                    // Each known unit turns the overall state into STANDBY; ATTENTION is kept once
-                    // set.
-                    TMIBState = (TMIBState == FlagStateControl.FlagStates.ATTENTION ? FlagStateControl.FlagStates.ATTENTION : FlagStateControl.FlagStates.STANDBY);
                     tsw.CombinedSensorStatus = calcCombinedSensorStatus(tsw.SensorStates);
+                    // Each known unit turns the overall state into STANDBY, or ATTENTION when its
+                    // combined status is ATTENTION; ATTENTION is kept once set.
+                    TMIBState = (TMIBState == FlagStateControl.FlagStates.ATTENTION || tsw.CombinedSensorStatus == FlagStateControl.FlagStates.ATTENTION ? FlagStateControl.FlagStates.ATTENTION : FlagStateControl.FlagStates.STANDBY);
                 }
             }
             // Set on the dispatcher because this can run off the UI thread.
