@@ -26,9 +26,9 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
         {
             InitializeComponent();
 
-            // Header visual styles stay on here; UpdateStyle later forces header colors and fonts
-            // through ColumnHeadersDefaultCellStyle.
-            gridField.EnableHeadersVisualStyles = true;
+            // Header visual styles are turned off here so UpdateStyle can force header colors and
+            // fonts through ColumnHeadersDefaultCellStyle.
+            gridField.EnableHeadersVisualStyles = false;
 
             // set default Size
             SetDefaultSize();
