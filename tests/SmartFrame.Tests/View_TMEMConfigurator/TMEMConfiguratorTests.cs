@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using SmartFrame.App;
 using SmartFrame.App.Manager;
+using SmartFrame.App.Module.IO.Protocol;
 using SmartFrame.App.Settings.Module.View;
 using SmartFrame.Modules.View.TMConfigurator.Controls.Lanes;
 using SmartFrame.Modules.View.TMConfigurator.Settings;
@@ -60,6 +61,25 @@ namespace SmartFrame.Tests.View_TMEMConfigurator
             Assert.Equal(TMEMConfiguratorSettings.SupportedAntennaTypes.OrderBy(t => t), limits.Keys.OrderBy(t => t));
             var other = limits[SensorBeamTypes.SFS05_Radom];
             Assert.Equal(new[] { 1d, 2d, 8d, 10d }, new[] { other.MinLimit, other.MinLimitWarning, other.MaxLimitWarning, other.MaxLimit });
+        }
+
+        /// <summary>
+        /// The auto-detect's server test gives up on a device that connects in and stays silent.
+        /// </summary>
+        [Fact]
+        public void TheServerTestGivesUpOnADeviceThatConnectsAndStaysSilent()
+        {
+            var free = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            free.Start();
+            int port = ((System.Net.IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+
+            var test = ProtocolUtils.TestServerAsync(new SmartFrame.Basic.NetworkAddress("127.0.0.1"), (ushort)port);
+            using (var device = new System.Net.Sockets.TcpClient("127.0.0.1", port))
+            {
+                Assert.True(test.Wait(5000));
+                Assert.Null(test.Result);
+            }
         }
     }
 }

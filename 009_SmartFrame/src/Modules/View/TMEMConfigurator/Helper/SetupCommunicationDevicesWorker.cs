@@ -123,8 +123,10 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
 
                 Byte[] received = new Byte[1024];
                 int readBytes = 0;
+                tcpStream.ReadTimeout = 1000;
+                int tickCount = Environment.TickCount;
 
-                while ((readBytes = tcpStream.Read(received, 0, received.Length)) != 0)
+                while (!ThreadUtils.TimeoutOccured(tickCount, 1000) && (readBytes = tcpStream.Read(received, 0, received.Length)) != 0)
                 {
                     if (!IsOperating)
                         break;
@@ -136,6 +138,10 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                         return address;
                     }
                 }
+            }
+            catch (System.IO.IOException)
+            {
+                return null;
             }
             finally
             {

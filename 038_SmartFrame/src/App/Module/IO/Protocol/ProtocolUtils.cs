@@ -44,11 +44,13 @@ namespace SmartFrame.App.Module.IO.Protocol
                     return null;
 
                 var networkStream = client.GetStream();
+                networkStream.ReadTimeout = 1000;
+                int tickCount = Environment.TickCount;
                 var buffer = new byte[1024];
                 int readOffset = 0; //bytes read
                 // Each read overwrites the buffer from index 0 and syncOffset is reset, so a sync
                 // pattern split across two reads is not found.
-                while ((readOffset = networkStream.Read(buffer, 0, buffer.Length)) != 0)
+                while (!TimeoutOccured(tickCount, 1000) && (readOffset = networkStream.Read(buffer, 0, buffer.Length)) != 0)
                 {
                     //check for SyncBytes
                     var syncOffset = 0;
@@ -57,6 +59,10 @@ namespace SmartFrame.App.Module.IO.Protocol
                         return address;
                     }
                 }
+            }
+            catch (System.IO.IOException)
+            {
+                return null;
             }
             finally
             {
