@@ -299,6 +299,10 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                         tps.TimeOffsetMin = (BatchHelper.GetReceivedUATParameterValue(DevInfo.BusNr, DevInfo.DeviceID, 3018, 7, ref readval, (ushort)z, 0, DevInfo, 0, (SMSInterfaceUtils.InterfaceID)DevInfo.UserIfcID.Value) ? Convert.ToSingle(readval) : 0);
                         tps.TimeOffsetMax = (BatchHelper.GetReceivedUATParameterValue(DevInfo.BusNr, DevInfo.DeviceID, 3018, 8, ref readval, (ushort)z, 0, DevInfo, 0, (SMSInterfaceUtils.InterfaceID)DevInfo.UserIfcID.Value) ? Convert.ToSingle(readval) : 0);
                         Point[] npV1 = zs.getNodes(tisf, Master.settings.TISFConfiguration);
+                        // The reference point arrives in the sensor frame, so the nodes are moved
+                        // into the same frame as on write.
+                        Generic.Trafo4Param t = (DeviceProxyUtil.UseGlobalCoordinates(ss)) ? null : new Generic.Trafo4Param(1, ss.Azimuth, ss.Position.X, ss.Position.Y, false);
+                        if ( t != null ) { npV1 = npV1.Select(p => t.TargetToOrg(p)).ToArray(); }
                         double npLen = VectorCalc.getLength(npV1);
                         // The range offset is derived only for zones longer than 0.25, and only
                         // when both coordinates arrived. Otherwise it stays 0.
