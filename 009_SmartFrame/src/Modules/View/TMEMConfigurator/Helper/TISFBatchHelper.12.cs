@@ -540,8 +540,8 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
 
             DeviceProxy proxy = Master.GetDeviceProxy(sensorKey);
             bool useWithSMv3 = false;
-            // proxy is dereferenced here before the null check below, so a missing proxy throws
-            // here rather than returning.
+            // IsSMv3 takes a missing proxy as SMv3; swInfo is then null and the check below
+            // returns.
             if (proxy.IsSMv3())
             {
                 useWithSMv3 = true;
