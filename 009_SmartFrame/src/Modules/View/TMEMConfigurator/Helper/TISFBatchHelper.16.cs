@@ -15,9 +15,9 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
     {
         #region Send & Load
         /// <summary>
-        /// The A7 wrappers pass InterfaceID.A7MonDataSrOne to the shared 12/11 routines. Send and
-        /// Fill pass vf 100, but every GetValues wrapper passes vf 200. The read lookup therefore
-        /// uses a different vf than the entries the batch was filled with.
+        /// The A7 wrappers pass InterfaceID.A7MonDataSrOne to the shared 12/11 routines. Send,
+        /// Fill and GetValues all pass vf 100. The read lookup therefore
+        /// uses the same vf as the entries the batch was filled with.
         /// </summary>
         private string loadTargetSettingsA7_GetValues(IDeviceSWInfo SWInfo, SensorSettings s)
         {
@@ -36,7 +36,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
 
         private string loadRCubeSettingsA7_GetValues(IDeviceSWInfo SWInfo, SensorSettings s)
         {
-            return loadRCubeSettings_12_A4_A7_GetValues(SWInfo, s, 200, InterfaceID.A7MonDataSrOne);
+            return loadRCubeSettings_12_A4_A7_GetValues(SWInfo, s, 100, InterfaceID.A7MonDataSrOne);
         }
 
         private void sendFilterSettingsA7(DeviceBatch batch, SensorSettings s)
@@ -51,7 +51,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
 
         private string loadFilterSettingsA7_GetValues(IDeviceSWInfo SWInfo, SensorSettings s)
         {
-            return loadFilterSettings_11_A4_A7_GetValues(SWInfo, s, 200, InterfaceID.A7MonDataSrOne);
+            return loadFilterSettings_11_A4_A7_GetValues(SWInfo, s, 100, InterfaceID.A7MonDataSrOne);
         }
 
 
