@@ -79,6 +79,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
             {
                 // The gate makes batch building and the IsSending check atomic, so two callers
                 // cannot both build and start a batch.
+                var sent = new System.Collections.Generic.List<SensorUpdateData>();
                 lock (Gate)
                 {
                     if (IsSending)
@@ -93,7 +94,11 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                         {
                             if (d.isDirty)
                             {
-                                anyDirty |= AddToBatch(d);
+                                if (AddToBatch(d))
+                                {
+                                    anyDirty = true;
+                                    sent.Add(d);
+                                }
                             }
                         }
 
@@ -114,17 +119,23 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                     }
                 }
             
-                var anyAck = false;
+                var timedOut = false;
                 // Waits up to 500 ms outside the lock, so new changes can be marked dirty
                 // meanwhile.
-                BatchHelper.StartAndWaitForBatchWithTimeOut(500,out anyAck);
+                BatchHelper.StartAndWaitForBatchWithTimeOut(500,out timedOut);
                 IsSending = false;
-                if (!anyAck)
+                if (timedOut)
                 {
-                    // With no acknowledgement the send is retried on a new thread until a sensor
-                    // answers.
-                    new System.Threading.Thread(Send).Start();
+                    // With no acknowledgement the sent entries are marked dirty again, so the send
+                    // below is retried until a sensor answers.
+                    foreach (var d in sent)
+                    {
+                        d.isDirty = true;
+                    }
                 }
+                // The next round on a new thread also picks up changes made during the wait; it
+                // returns at once when nothing is dirty.
+                new System.Threading.Thread(Send).Start();
             }
                         
         }
