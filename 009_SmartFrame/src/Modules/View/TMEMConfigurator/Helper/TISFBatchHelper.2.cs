@@ -62,8 +62,16 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                     // with version 0. Any other unit gets an error line for that sensor.
                     if (d?.Item1.UnitType == UnitType.TMEM2)
                     {
-                        BatchHelper.AddUATToBatch(d.Item1.BusNr, d.Item1.DeviceID, 99, 15, 0f, MessageType.QUERY,
-                        d.Item1, 0, InterfaceID.SMSEthernet);
+                        if (SensorFrequencyUtil.TMApplication.TM500SENSOR == getSensorApplication(sKey))
+                        {
+                            BatchHelper.AddUATToBatch(d.Item1.BusNr, d.Item1.DeviceID, 249, 0, 0f, MessageType.QUERY,
+                                d.Item1, 0, InterfaceID.SMSEthernet);
+                        }
+                        else
+                        {
+                            BatchHelper.AddUATToBatch(d.Item1.BusNr, d.Item1.DeviceID, 99, 15, 0f, MessageType.QUERY,
+                                d.Item1, 0, InterfaceID.SMSEthernet);
+                        }
                     }
                     else
                     {
@@ -118,10 +126,18 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                         data = null;
                     }
                     break;
-                // This case always reads pair 99/15 with version 600. In fillMaxHoldTime the
-                // SMSEthernet case picks its pair by sensor application.
+                // This case reads with version 600 and picks its pair by sensor application, like
+                // the SMSEthernet case in fillMaxHoldTime.
                 case InterfaceID.SMSEthernet:
-                    if (!BatchHelper.GetReceivedUATParameterValue(d.Item1.BusNr, d.Item1.DeviceID, 99, 15, ref data,
+                    if (SensorFrequencyUtil.TMApplication.TM500SENSOR == getSensorApplication(sKey))
+                    {
+                        if (!BatchHelper.GetReceivedUATParameterValue(d.Item1.BusNr, d.Item1.DeviceID, 249,
+                            0, ref data, 0, 0, d.Item1, 600, InterfaceID.SMSEthernet))
+                        {
+                            data = null;
+                        }
+                    }
+                    else if (!BatchHelper.GetReceivedUATParameterValue(d.Item1.BusNr, d.Item1.DeviceID, 99, 15, ref data,
                             0, 0, d.Item1, 600, InterfaceID.SMSEthernet))
                     {
                         data = null;
