@@ -164,10 +164,9 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
     private void sendExtLaneSettings(int sensorKey)
     {
       DeviceProxy deviceProxy = Master.GetDeviceProxy(sensorKey);
-      // Lane data is only sent when there is no proxy or the proxy is SMv2. Otherwise sensorData
-      // stays null and the method returns.
+      // Lane data is only sent when a proxy exists and it is SMv2. Otherwise the method returns.
       SensorCompleteData sensorData = (deviceProxy == null || deviceProxy.IsSMv2()) ? TMEMControl.getSensorData(sensorKey) : null;
-      if (sensorData == null) { return; }
+      if (sensorData == null || deviceProxy == null) { return; }
 
       IDeviceSWInfo SWInfo = deviceProxy.SWInfo();
 
@@ -181,7 +180,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
         useManyNodes = true;
       }
 
-      uint MaxNumLaneNodes = splineStatus.MaxNumberOfNodes;
+      uint MaxNumLaneNodes = splineStatus?.MaxNumberOfNodes ?? 0;
 
       // Fewer than 4 nodes cannot hold even the smallest spline built below, so nothing is sent.
       if (MaxNumLaneNodes < 4)
@@ -237,9 +236,8 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
         /* put lane positions from native map coordinates (e.g. UTM) to local SMv2-Coordinates */
         sensorF.TargetToOrg(ls.Nodes[0].Position.getPoint());
 
-        // calculatedLane is used here even when it is null. The null check above only protects the
-        // flip test.
-        float laneDirection = (float)calculatedLane.getLength();
+        // Without a calculated lane the length counts as 0.
+        float laneDirection = calculatedLane != null ? (float)calculatedLane.getLength() : 0f;
         // The sign of laneDirection carries the flip result and its size carries the lane length.
         if (laneFlipped) { laneDirection = -laneDirection; }
 
@@ -423,7 +421,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
     {
       DeviceProxy deviceProxy = Master.GetDeviceProxy(sensorKey);
       SensorCompleteData sensorData = (deviceProxy == null || deviceProxy.IsSMv2()) ? TMEMControl.getSensorData(sensorKey) : null;
-      if (sensorData == null) { return; }
+      if (sensorData == null || deviceProxy == null) { return; }
       bool useManyNodes = false;
 
       if (deviceProxy.IsSMv3())
@@ -436,8 +434,9 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
       int SensorID = sensorData.sensorSettings.SensorID;
       int bus = sensorData.bus;
 
-      // Reads only happen when spline V2 is supported or the device is SMv3.
-      if ((splineStatus?.SupportsSplinesV2 ?? false) || useManyNodes)
+      // Reads only happen when the spline status is known and spline V2 is supported or the
+      // device is SMv3.
+      if (splineStatus != null && (splineStatus.SupportsSplinesV2 || useManyNodes))
       {
         BatchHelper.AddUATToBatch(bus, SensorID, 0x132, 4, 0, SMSCommand.MessageType.UATRead, 0, 0,
                                   SWInfo, 0, (SmartFrame.Basic.SMSInterfaceUtils.InterfaceID)(SWInfo.UserIfcID.Value));
