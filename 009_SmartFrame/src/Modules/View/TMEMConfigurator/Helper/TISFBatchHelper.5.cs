@@ -53,7 +53,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
             object value1 = 0;
             // Both the bitmask refresh and the queued reads depend on this condition. If it fails,
             // nothing is queued.
-            if ((splineStatusTag?.SupportsSplinesV2 ?? false) || support3)
+            if (splineStatusTag != null && (splineStatusTag.SupportsSplinesV2 || support3))
             {
                 // Parameter 306, sub 4, holds the valid-lanes bitmask. It is widened to 64 bits so
                 // that IsBitSet can test every lane index below MaxNumber.
@@ -129,7 +129,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
 
             // Devices with spline support below version 2 that are not SMv3 are left untouched,
             // and their lanes are not cleared.
-            if (splineStatusTag.Version < 2u && !support3)
+            if (splineStatusTag == null || (splineStatusTag.Version < 2u && !support3))
                 return;
 
             SensorSettings detector = sensorData.sensorSettings;
@@ -482,12 +482,12 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
             if (proxy != null && !DeviceProxyUtil.IsSMv2(proxy))
                 return string.Empty;
 
-            this.loadLaneSettings_CommitValues(sensorKey);
-
             SensorCompleteData scd = TMEMControl.getSensorData(sensorKey);
             SensorCompleteData scdLoad = TMEMControl.getSensorLoadData(sensorKey);
             if (scd == null || scdLoad == null)
                 return string.Empty;
+
+            this.loadLaneSettings_CommitValues(sensorKey);
 
             if (proxy != null && DeviceProxyUtil.IsSMv3(proxy))
                 return this.loadMeasureZoneSettingsV3_CommitValues(proxy, scd, scdLoad);
