@@ -220,8 +220,8 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
 
             // The set of unit types and their branch must match
             // loadSensorFrequencySettings_PreFill, otherwise parameters read back differ from
-            // those written. SM_V3_SM_200e is unconditionally on the 2000 group here but
-            // version-dependent there.
+            // those written. SM_V3_SM_200e is on the 2000 group in both, where
+            // loadSensorFrequencySettings_GetValue_9D reads it.
             bool useFrequencyBand;
             switch (sensor.UnitType)
             {
@@ -306,7 +306,6 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
             switch (sensor.UnitType)
             {
                 case UnitType.SM_V2_FS_18z:
-                case UnitType.SM_V3_SM_200e:
                     useFrequencyBand = VersionUtil.IsVersion(SWInfo, 600);
                     break;
 
@@ -315,6 +314,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                     break;
 
                 case UnitType.SM_V2_IR_700:
+                case UnitType.SM_V3_SM_200e:
                 case UnitType.XM_V1_XM_100:
                 case UnitType.RS_V1_RS_200:
                     useFrequencyBand = true;
@@ -349,9 +349,8 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
         public void loadSensorSettings_GetValues(int sensorKey)
         {
             var data = TMEMControl.getSensorLoadData(sensorKey);
-            // A null result counts as SMv2 here, so execution continues past this check with data
-            // null.
-            if (!(data?.IsSMv2 ?? true))
+            // A null result counts as not supported here, so the method returns.
+            if (!(data?.IsSMv2 ?? false))
                 return; // not supported
 
             loadSensorFrequencySettings_GetValue(sensorKey);
@@ -380,7 +379,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
         public void loadSensorFrequencySettings_GetValue(int sensorKey)
         {
             var sensorTriple = TMEMControl.getSensorLoadData(sensorKey);
-            if (!(sensorTriple?.IsSMv2 ?? true))
+            if (!(sensorTriple?.IsSMv2 ?? false))
                 return; // not supported
 
             var sensor = sensorTriple.sensorSettings;
