@@ -138,10 +138,9 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
             Tuple<IDeviceSWInfo, SensorCompleteData, SensorCompleteData> sendData = TMEMControl.getHWSensorSendData(sKey);
             switch ((SMSInterfaceUtils.InterfaceID)(sendData?.Item1.UserIfcID.IsDefined == true ? sendData.Item1.UserIfcID.Value : -1))
             {
-                // The read guard uses version 700 while getAnchor uses 600, so an RDIX_SI sensor
-                // from 600 up to below 700 falls to the default branch here but is read as RDIX_SI
-                // in getAnchor.
-                case SMSInterfaceUtils.InterfaceID.RDIX_SI when VersionUtil.IsVersion(sendData.Item1, 700):
+                // The read guard uses version 600, the same as getAnchor, so an RDIX_SI sensor
+                // is read through the same branch in both places.
+                case SMSInterfaceUtils.InterfaceID.RDIX_SI when VersionUtil.IsVersion(sendData.Item1, 600):
                     if (VersionUtil.IsVersion(sendData.Item1, 1000)) break; // NOP
                     // The value 0 is only a placeholder for a read request.
                     BatchHelper.AddUATToBatch(sendData.Item1.BusNr, sendData.Item1.DeviceID, 2004, 126, 0, SMSCommand.MessageType.GetUATFromNVM, sendData.Item1, 600, SMSInterfaceUtils.InterfaceID.RDIX_SI);
@@ -259,9 +258,9 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
             Tuple<IDeviceSWInfo, SensorCompleteData, SensorCompleteData> sendData = TMEMControl.getHWSensorSendData(sKey);
             switch ((SMSInterfaceUtils.InterfaceID)(sendData?.Item1.UserIfcID.IsDefined == true ? sendData.Item1.UserIfcID.Value : -1))
             {
-                // As with the anchor, the read threshold is 700 while getCenterOnLane expects
-                // RDIX_SI from 600.
-                case SMSInterfaceUtils.InterfaceID.RDIX_SI when VersionUtil.IsVersion(sendData.Item1, 700):
+                // As with the anchor, the read threshold is 600, the same as getCenterOnLane
+                // expects for RDIX_SI.
+                case SMSInterfaceUtils.InterfaceID.RDIX_SI when VersionUtil.IsVersion(sendData.Item1, 600):
                     BatchHelper.AddUATToBatch(sendData.Item1.BusNr, sendData.Item1.DeviceID, 2004, 127, 0, SMSCommand.MessageType.GetUATFromNVM, sendData.Item1, 600, SMSInterfaceUtils.InterfaceID.RDIX_SI);
                     break;
                 case SMSInterfaceUtils.InterfaceID.CCU3_Aurix:
