@@ -63,7 +63,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                 // The mask is the bitwise union of every entry's active features. For example,
                 // entries with 1 and 4 give 5, and duplicate bits collapse.
                 int flags = 0;
-                foreach (int a in tisf.Statistics.Keys)
+                foreach (int a in ss.Statistics)
                 {
                     flags |= (int)tisf.Statistics[a].ActiveStatisticsFeatures;
                 }
