@@ -65,7 +65,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
 
     public override T Set<T>(T source, int ancestorDeep = 0)
     {
-      return typeof (ITMIBDevice).Equals(((object) source).GetType()) ? this.set(source as ITMIBDevice, ancestorDeep) as T : this as T;
+      return typeof (ITMIBDevice).Equals(typeof (T)) ? this.set(source as ITMIBDevice, ancestorDeep) as T : this as T;
     }
 
     private ITMIBDevice set(ITMIBDevice source, int ancestorDeep)
