@@ -131,9 +131,9 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
 
     public override T Set<T>(T source, int ancestorDeep = 0)
     {
-      // Only a source whose runtime type is exactly ITMSensor is copied; anything else returns
+      // Only a source passed as ITMSensor is copied; anything else returns
       // this unchanged.
-      return typeof (ITMSensor).Equals(((object) source).GetType()) ? this.set(source as ITMSensor, ancestorDeep) as T : this as T;
+      return typeof (ITMSensor).Equals(typeof (T)) ? this.set(source as ITMSensor, ancestorDeep) as T : this as T;
     }
 
     /// <summary>
