@@ -46,6 +46,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
 			// The save path is cleared before validating, so the loader's result decides the file
 			// shown afterwards.
 			Master.contextIW.SaveToFile = string.Empty;
+			settingsToUse = null;
 			if (ensureValidSettings())
 			{
 				fileSelector.Input.Text = FileUtil.RelativePath(Master.contextIW.SaveToFile);
