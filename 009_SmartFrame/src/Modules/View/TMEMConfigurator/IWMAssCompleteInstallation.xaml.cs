@@ -388,16 +388,18 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
             LogManager.Log("----- v Start Apply Settings");
 
             ICollection<SensorSettings> activeSensors = null;
+            bool ownsBatch = false;
             try
             {
-                // A batch already running elsewhere is not interrupted; the finally still runs, so
-                // this also resets and clears that batch.
+                // A batch already running elsewhere is not interrupted; the finally still runs but
+                // leaves that batch untouched.
                 if (this.BatchHelper.IsActive)
                 {
                     this.tbBatchInfo.Dispatcher.Invoke((Action)delegate { this.tbBatchInfo.Text = Properties.Resources.str_IWMAssCompleteInstallation_BatchActive; });
                     return;
                 }
 
+                ownsBatch = true;
                 activeSensors = this.tisf.ActiveSensors;
 
                 var activeTMIBs = this.tisf.RealTMIBs.Where(tmib => tmib.IsActive).ToList();
@@ -585,12 +587,15 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                 }
                 LogManager.Log("----- ^ End Configuration Apply Settings (Start of Reset Devices)");
 
-                this.BatchHelper.Executor = null;
-                this.BatchHelper.StartPercentage = 0;
-                this.BatchHelper.EndPercentage = 100;
+                if (ownsBatch)
+                {
+                    this.BatchHelper.Executor = null;
+                    this.BatchHelper.StartPercentage = 0;
+                    this.BatchHelper.EndPercentage = 100;
 
-                this.BatchHelper.ResetBatch();
-                this.BatchHelper.ClearAllReceivedParameter();
+                    this.BatchHelper.ResetBatch();
+                    this.BatchHelper.ClearAllReceivedParameter();
+                }
 
                 System.Threading.Thread.Sleep(100);
 
