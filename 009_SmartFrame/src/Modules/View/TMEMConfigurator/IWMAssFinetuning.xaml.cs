@@ -754,9 +754,21 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                 fileNameWithoutExtension = prepareDirectory();
 
                 if (worker.CancellationPending) return;
-                prepareSensors(sensors);
+                try
+                {
+                    prepareSensors(sensors);
+                }
+                catch
+                {
+                    reconfigureSensors(sensors);
+                    throw;
+                }
 
-                if (worker.CancellationPending) return;
+                if (worker.CancellationPending)
+                {
+                    reconfigureSensors(sensors);
+                    return;
+                }
 
                 // Deadlines use TickCount in milliseconds: 15 s, 60 s and 5 min after the start of
                 // recording.
@@ -1186,7 +1198,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                     // itself.
                     foreach (var s in sensors.ToArray())
                     {
-                        if (noAliveSensor.Contains(s.Key))
+                        if (noAliveSensor == null || noAliveSensor.Contains(s.Key))
                             sensors.Remove(s);
                     }
                 }
@@ -2227,6 +2239,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
             {
                 get
                 {
+                    if (Status == null) return DeviationClass.None;
                     DeviationClass max = getAzimuthDeviation(new Angle180180(Status.AzimuthFinetuning.Deg - AzimuthDegRef).Deg);
                     DeviationClass dev = getElevationDeviation(new Angle180180(Status.ElevationFinetuning.Deg - ElevationDegRef).Deg);
                     if (dev > max) max = dev;
