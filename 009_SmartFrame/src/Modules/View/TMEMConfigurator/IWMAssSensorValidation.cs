@@ -165,6 +165,12 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
 			OnSensorSelect((SensorSettings)cbDevices.SelectedItem);
 			// Worker must start after the selection is set, as its first pass reads
 			// cbDevices.SelectedItem.
+			if (worker.IsBusy)
+			{
+				worker = new BackgroundWorker();
+				worker.DoWork += new DoWorkEventHandler(worker_doWork);
+				worker.WorkerSupportsCancellation = true;
+			}
 			worker.RunWorkerAsync();
 			// Assigned after the worker starts; until then setWizardButtons returns without
 			// effect.
@@ -209,8 +215,8 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
 			// would otherwise use the system language.
 			Thread.CurrentThread.CurrentUICulture = new CultureInfo(SettingsManager.Instance.AppSettings.Language);
 
-            // A null worker (after Dispose) counts as cancelled and ends the loop.
-            while (!(worker?.CancellationPending ?? true))
+            // A null worker (after Dispose) or a replaced one counts as cancelled and ends the loop.
+            while (sender == worker && !((BackgroundWorker)sender).CancellationPending)
 			{
 				Controller.Instance.EnsureMonitoring();
 
