@@ -403,7 +403,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
       // Only bits of classes the sensor uses are stored. A class that is checked but not in
       // UsedVirtualClasses is dropped, so the settings never hold classes the sensor cannot
       // report.
-      StatisticsSettings.VehicleClassesBits = objClass & ClassMapping.UsedVirtualClasses;
+      StatisticsSettings.VehicleClassesBits = objClass & (ClassMapping?.UsedVirtualClasses ?? objClass);
       RaiseUndoRedoEvent(StatisticsSettings, UndoRedoEventArgs.UndoRedoCommands.COMMIT, SmartFrame.WPF.Controls.Properties.Resources.str_New + " " + Properties.Resources.IWTriggerPoint_ObjectClasses);
     }
 
