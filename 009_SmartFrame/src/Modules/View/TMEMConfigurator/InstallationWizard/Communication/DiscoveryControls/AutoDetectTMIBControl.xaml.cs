@@ -94,7 +94,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.InstallationWizard.Communicat
 
         public static readonly DependencyProperty SelectedTMIBProperty =
             DependencyProperty.Register("SelectedTMIB", typeof(KeyValuePair<int, TMIBSettings>), typeof(AutoDetectTMIBControl)
-            , new PropertyMetadata(null));
+            , new PropertyMetadata(default(KeyValuePair<int, TMIBSettings>)));
 
         /// <summary>
         /// Key is the ID of the TMIB
@@ -220,11 +220,13 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.InstallationWizard.Communicat
 
         #region UI Events
 
+        private bool isUpdatingSelection;
+
         private void OnSelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             // With no removed items this is the first selection, made in code by UpdateSelection;
-            // any later change counts as a user choice.
-            if (e.RemovedItems.Count > 0)
+            // any later change not made by UpdateSelection counts as a user choice.
+            if (e.RemovedItems.Count > 0 && !isUpdatingSelection)
                 DetectedTMIB.IsManualSelection = true;
 
             // Fires for selections made in code as well, not only for ones made by the user.
@@ -249,10 +251,18 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.InstallationWizard.Communicat
                 selectedtmib = TMIBs.FirstOrDefault(a => a.Key == DetectedTMIB.Key);
 
             // select
-            if (selectedtmib != null)
-                cbAssignedTMIB.SelectedItem = selectedtmib;
-            else
-                cbAssignedTMIB.SelectedIndex = 0;
+            isUpdatingSelection = true;
+            try
+            {
+                if (selectedtmib != null)
+                    cbAssignedTMIB.SelectedItem = selectedtmib;
+                else
+                    cbAssignedTMIB.SelectedIndex = 0;
+            }
+            finally
+            {
+                isUpdatingSelection = false;
+            }
         }
 
         private void OnToolTipOpening(object sender, ToolTipEventArgs e)
