@@ -163,13 +163,15 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.InstallationWizard.Communicat
         /// <summary>
         /// Address is set before UnitType so the sub-entries created when the type changes copy the
         /// final address. Setting UnitType to TISF (the field default) does not fire the setter, so
-        /// a TISF entry built here starts with no sub-entries.
+        /// the sub-entries are sized and numbered here explicitly afterwards.
         /// </summary>
         public ServerEntry(NetworkAddress address, ushort port, UnitType type)
         {
             Address = address;
             Port = port;
             UnitType = type;
+            AdjustSubServerCount();
+            AdjustSubServerPort();
         }
 
         #region SubServer handling
