@@ -69,7 +69,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.InstallationWizard.Communicat
 			get { return (KeyValuePair<int, SensorSettings>)GetValue(SelectedSensorProperty); }
 			set { SetValue(SelectedSensorProperty, value); }
 		}
-		public static readonly DependencyProperty SelectedSensorProperty = DependencyProperty.Register(nameof(SelectedSensor), typeof(KeyValuePair<int, SensorSettings>), typeof(AutoDetectSensorControl), new PropertyMetadata(null));
+		public static readonly DependencyProperty SelectedSensorProperty = DependencyProperty.Register(nameof(SelectedSensor), typeof(KeyValuePair<int, SensorSettings>), typeof(AutoDetectSensorControl), new PropertyMetadata(default(KeyValuePair<int, SensorSettings>)));
 
 		public bool IsNestedInTMIB
 		{
@@ -88,11 +88,13 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.InstallationWizard.Communicat
 		}
 
 		#region Events
+		private bool isUpdatingSelection;
+
 		private void OnSelectionChanged(object sender, SelectionChangedEventArgs e)
 		{
 			// Only a change away from an existing selection counts as manual. A first selection
-			// with nothing removed does not.
-			if (e.RemovedItems.Count > 0) DetectedSensor.IsManualSelection = true;
+			// with nothing removed, or one made by UpdateSelection, does not.
+			if (e.RemovedItems.Count > 0 && !isUpdatingSelection) DetectedSensor.IsManualSelection = true;
 			RaiseSelectionEvent();
 		}
 		private void OnToolTipOpening(object sender, ToolTipEventArgs e)
@@ -129,15 +131,23 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.InstallationWizard.Communicat
 				 sensor = Sensors.FirstOrDefault(a => a.Key == DetectedSensor.Key);
 			}
 
-			if (sensor != null)
+			isUpdatingSelection = true;
+			try
 			{
-				SelectedSensor = sensor.Value;
+				if (sensor != null)
+				{
+					SelectedSensor = sensor.Value;
+				}
+				else
+				{
+					// No match, so fall back to the first item. This only raises SelectionChanged if
+					// the index actually changes.
+					cbAssignedSensors.SelectedIndex = 0;
+				}
 			}
-			else
+			finally
 			{
-				// No match, so fall back to the first item. This only raises SelectionChanged if
-				// the index actually changes.
-				cbAssignedSensors.SelectedIndex = 0;
+				isUpdatingSelection = false;
 			}
 		}
 	}
