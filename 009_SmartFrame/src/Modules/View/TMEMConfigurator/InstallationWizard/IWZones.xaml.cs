@@ -519,7 +519,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.InstallationWizard
                         break;
                     case ZoneAddProxy.Action.Escape:
                         lbZones.SelectedIndex = 0;
-                        this.Select(((ZoneSettings)lbZones.SelectedItem).Key);
+                        this.Select(lbZones.SelectedItem != null ? ((ZoneSettings)lbZones.SelectedItem).Key : newZone.Key);
                         break;
                         // Dropping a new zone over a lane places it at the nearest lane position,
                         // running against the lane normal, or along it on reversed lanes, for the
@@ -1349,6 +1349,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.InstallationWizard
                 {
                     // Subscribed each time an unattached zone is shown; OnlbSelectionChanged and
                     // Dispose detach the handler from every zone through resetZoneEventAttachment.
+                    zs.PointList.CollectionChanged -= OnCoordinateCollectionChanged;
                     zs.PointList.CollectionChanged += OnCoordinateCollectionChanged;
                     foreach (PointF p in zs.PointList)
                     {

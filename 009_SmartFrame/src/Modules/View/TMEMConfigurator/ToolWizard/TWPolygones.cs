@@ -767,7 +767,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ToolWizard
                     {
                         // Escape returns to the first polygon in the list.
                         this.lbPolygons.SelectedIndex = 0;
-                        this.Select((this.lbPolygons.SelectedItem as PolygonSettings).Key);
+                        this.Select(this.lbPolygons.SelectedItem != null ? (this.lbPolygons.SelectedItem as PolygonSettings).Key : this.newPolygon.Key);
                         break;
                     }
                 case PolygonAddProxy.Action.Drop:
