@@ -194,7 +194,6 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.InstallationWizard
             control.Background = EMCONSTS.WIZARD_BACKGROUND_DEFAULT;
             dragDropAnchor.Adorner = null;
             dragDropAnchor.DraggedElement = null;
-            DragDrop.DoDragDrop(control, control.ItemMaster, DragDropEffects.Move);
             e.Handled = true;
             startDragPosition = new Point(Double.NaN, Double.NaN);
         }
