@@ -122,7 +122,9 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
       try
       {
         iWizardPage = InstallationWizardFactory.findPageOfType(iW, lastPageType);
-        if (iWizardPage == null || iWizardPage.Status == NavigationStatus.Editing || iWizardPage.Status == NavigationStatus.Locked)
+        if (iWizardPage == null)
+          iWizardPage = InstallationWizardFactory.findPageOfType(iW, InstallationWizardFactory.getPageType(cs));
+        if (iWizardPage != null && (iWizardPage.Status == NavigationStatus.Editing || iWizardPage.Status == NavigationStatus.Locked))
           iWizardPage = iWizardPage.getNext((IWizardComponent) iWizardPage);
         // Any exception while finding or requesting the page is swallowed, and the method returns
         // without reporting it.
