@@ -215,8 +215,9 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                         "DistanceStringDrawingActive" == e.PropertyName || "DistanceStringDrawingSpace" == e.PropertyName ||
                         "LaneColor" == e.PropertyName || "MLineColorAdvanced" == e.PropertyName || "MLineColorCombi" == e.PropertyName)
                     {
-                        foreach (LaneSettings tls in tisf.Lanes.Values)
-                            Invalidate(tls);
+                        if (tisf != null)
+                            foreach (LaneSettings tls in tisf.Lanes.Values)
+                                Invalidate(tls);
                         RenderControl.Invalidate();
                     }
                     // Other configurator properties do not affect lane drawing and are ignored.
