@@ -98,6 +98,8 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
 
             if (disposing)
             {
+                CompassUpdater.Instance.SensorModCtrlDataChanged -=
+                    Instance_SensorModCtrlDataChanged;
                 if (dataToDisplay != null) dataToDisplay.Clear();
                 dataToDisplay = null;
 
@@ -545,10 +547,10 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                 try
                 {
                     lock (PopupList) foreach (TISF.SensorSettings s in PopupList.Keys)
-                            if (s.SensorID < dataToDisplay.Count && PopupList[s].Visible) UpdatePopup(s, PopupList[s].Host.Child);
+                            if (s.SensorNr < dataToDisplay.Count && PopupList[s].Visible) UpdatePopup(s, PopupList[s].Host.Child);
 
                     if (Execute != null) foreach (TISF.SensorSettings s in tisf.Sensors.Values)
-                            if (s.SensorID < dataToDisplay.Count) RequestExecute(new HMIExecutorDisplayData(s.SensorNr, dataToDisplay[s.SensorNr]));
+                            if (s.SensorNr < dataToDisplay.Count) RequestExecute(new HMIExecutorDisplayData(s.SensorNr, dataToDisplay[s.SensorNr]));
                 }
                 catch { }
             }
