@@ -599,12 +599,10 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
             if (SoftwareInfo.configuration == -1)
                 appendixList.Add(Resources.str_Configuration);
 
-            // These two conditions are not exact mirrors of IsDetectionComplete, which uses value
-            // != 1 and SMVersion <= 1.0.
-            if (!OriginalValues.TrackingActive.IsDefined || OriginalValues.TrackingActive.Value == 0)
+            if (!OriginalValues.TrackingActive.IsDefined || OriginalValues.TrackingActive.Value != 1)
                 appendixList.Add(Resources.str_Tracking);
 
-            if (DetectedUnitType == UnitType.TypeIIIPlus && SoftwareInfo.SMVersion == 1.0)
+            if (DetectedUnitType == UnitType.TypeIIIPlus && SoftwareInfo.SMVersion <= 1.0)
                 appendixList.Add(Resources.str_SMVersion);
 
             if (string.IsNullOrEmpty(baseString) && appendixList.Count == 0)
