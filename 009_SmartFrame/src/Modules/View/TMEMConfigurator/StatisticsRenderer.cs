@@ -299,10 +299,9 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
             uint seconds      = Convert.ToUInt32(InterpretedCANData.GetSignalValue(sensor.ControlSignals, "u32_Seconds"));
 
             uint microSeconds = microsecns;
-            // Values from 1000 to 1023 are passed on as a millisecond value, and the microsecond
-            // field is then replaced by milliseconds × 1000. For values 1 to 999 the date stays at
-            // its default from line 233.
-            if (milliseconds >= 1000)
+            // Any non-zero value is passed on as a millisecond value, and the microsecond field is
+            // then replaced by milliseconds × 1000. A zero value falls back to the microsecond field.
+            if (milliseconds > 0)
             {
                 dateTime = DateTimeUtil.GetDateTime(seconds, 0, milliseconds);
                 microSeconds =  milliseconds * 1000;
@@ -817,8 +816,8 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
             List<StatisticItems> vList = this.getVisibleItems(s.ActiveStatisticsFeatures, allowedFeatures);
             rC.UpdateColumnsAndRows(s.VehicleClassesToUse, vList, DataToDisplay.StatisticItemsStrings, vehicleClassNames);
             // The width only grows, to 80 plus 45 per class. For 3 classes that is 215. The height
-            // only shrinks, to 42 plus 16 per row.
-            rC.SetSize(new System.Drawing.Size(Math.Max(rC.Width, 80 + s.VehicleClassesToUse.Count * 45), Math.Min(rC.Height, 42 + vList.Count * 16)));
+            // only grows, to 42 plus 16 per row.
+            rC.SetSize(new System.Drawing.Size(Math.Max(rC.Width, 80 + s.VehicleClassesToUse.Count * 45), Math.Max(rC.Height, 42 + vList.Count * 16)));
             rC.SetUICtrls();
         }
 
