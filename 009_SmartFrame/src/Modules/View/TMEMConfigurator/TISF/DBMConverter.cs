@@ -163,6 +163,10 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.TISF
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
+            if (value is string && IsDBMConvertable(targetType))
+            {
+                return ParseDBMString((string)value, culture, targetType);
+            }
             return ConvertFrom(null, culture, value);
         }
 
