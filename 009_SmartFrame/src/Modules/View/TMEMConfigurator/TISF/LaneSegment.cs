@@ -27,7 +27,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.TISF
             {
                 // The setter can write at Count to append. A key outside 0 to 254 writes 0, which
                 // ends the segment at that slot.
-                if (index > Count || 0 > index) throw new ArgumentOutOfRangeException();
+                if (8 <= index || index > Count || 0 > index) throw new ArgumentOutOfRangeException();
                 int sfi = index << 3;
                 Points &= ~(0xFFUL << sfi);
                 Points |= (0 > value || 254 < value) ? 0UL : (((ulong)value + 1UL) << sfi);
