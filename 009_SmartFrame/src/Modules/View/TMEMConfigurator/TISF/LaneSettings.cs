@@ -366,7 +366,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.TISF
             for (int i = 1; i < Segments.Count; i++)
             {
                 LaneSegment ls = Segments[i];
-                if (lp.Key == ls[1])
+                if (2 <= ls.Count && lp.Key == ls[1])
                 {
                     refNode = findNode(ls[0]);
                     if (refNode.isEmpty)
@@ -563,7 +563,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.TISF
             // Segment 0 has no predecessor, so the search runs only for later segments. The first
             // segment holding ls's first node is taken as its predecessor.
             int predecessor = 0 < SegId ? findSegmentFromNode(ls[0]) : -1;
-            if (0 <= predecessor) updateSwappedDependencies(Segments[predecessor], SegId, ls);
+            if (0 <= predecessor) { updateSwappedDependencies(Segments[predecessor], SegId, ls); ls = Segments[SegId]; }
             // Only later segments that start at this segment's last node are reoriented; earlier
             // ones stay as they are.
             for (int i = SegId + 1; i < Segments.Count; i++)
