@@ -416,7 +416,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.TISF
         static MeasLine getMLine(MeasureZoneSettings mzs)
         {
             var ml = new MeasLine();
-            ml.CountingZoneEnd = mzs.RangeAhead;
+            ml.CountingZoneEnd = -mzs.RangeAhead;
             ml.CountingZoneStart = mzs.RangeBehind;
             ml.XPos = mzs.Position;
             return ml;
