@@ -419,9 +419,9 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.TISF
             bool tmibSettingsDone = false;
             foreach (SpecificSensorSettings sss in settings.TMIBSensorSettings.Values)
             {
-                // At most 4 boxes are taken over; on reaching that count an error is reported and
-                // the remaining boxes are skipped.
-                if (tisf.TMIBs.Count >= 4)
+                // At most 4 boxes are taken over; a box with a new key beyond that count reports an
+                // error and the remaining boxes are skipped.
+                if (tisf.TMIBs.Count >= 4 && !tisf.TMIBs.ContainsKey(sss.Key))
                 {
                     ErrorManager.Instance.HandleError(string.Format(Properties.Resources.str_TISF_ConvertExceedMaxNrTMIBs, 4), SwitchLevel.Error);
                     return;
@@ -514,8 +514,8 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.TISF
                 bool removed = false;
                 foreach (LaneSegment segment in lane.Segments)
                 {
-                    // newSegment refers to the same object as segment, so removals show through
-                    // both names.
+                    // LaneSegment is a struct: newSegment is a copy, so removals from it leave
+                    // segment and its indices unchanged.
                     LaneSegment newSegment = segment;
                     // Segments with more than 6 points are reduced by removing nodes from both the
                     // lane and the segment; counts other than 7 or 8 are left as they are but
