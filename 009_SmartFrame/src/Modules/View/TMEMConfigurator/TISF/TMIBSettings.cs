@@ -101,7 +101,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.TISF {
 
                 case UnitType.Moxa:
                     if (value != UnitType.Moxa)
-                        Port16 = 55555;
+                        Port16 = 80;
                     break;
                 }
                 SetValue(value);
