@@ -327,8 +327,8 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
 
 						// Restores the remembered mode and page so that reopening continues where
 						// the wizard was last left.
-						if ( null != Master.settings.WizardLastMode )
-							w.SelectConfigMode( Master.settings.WizardLastMode );
+						if ( null != lastMode )
+							w.SelectConfigMode( lastMode );
 						if ( null != lastPageType )
 							w.requestPage( w.Root.findPageOfType( lastPageType ) );
 					}
