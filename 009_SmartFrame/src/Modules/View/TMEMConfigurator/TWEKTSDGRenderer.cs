@@ -131,9 +131,8 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
             {
                 SensorPosition sp = TMEMControl.SensorPositions[sensor.SensorNr];
 
-                // The row count covers only active targets, but cells are addressed by the
-                // target's full list index; with inactive targets in between, active ones past the
-                // row count land beyond the grid's rows.
+                // The row count covers only active targets, and cells are addressed by a row
+                // counter that advances only for active targets.
                 int rows = 0;
                 foreach (TargetToDraw t in sp.TargetsToDraw)
                 {
@@ -142,6 +141,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                 }
 
                 ListRect.UpdateRows(rows);
+                int row = 0;
 
                 for (int i = 0; i < sp.TargetsToDraw.Count; i++)
                 {
@@ -150,10 +150,11 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                     {
                         // Column 0 is not written; columns 1 to 4 hold the index, X and Y in the
                         // HMI distance unit, and the X speed in the HMI speed unit.
-                        ListRect.UpdateCellValue(1, i, i.ToString());
-                        ListRect.UpdateCellValue(2, i, Util.HMIUnitConverter.distanceConverter.ConvertToString(s.Translation.X));
-                        ListRect.UpdateCellValue(3, i, Util.HMIUnitConverter.distanceConverter.ConvertToString(s.Translation.Y));
-                        ListRect.UpdateCellValue(4, i, Util.HMIUnitConverter.speedHourConverter.ConvertToString(s.SpeedX));
+                        ListRect.UpdateCellValue(1, row, i.ToString());
+                        ListRect.UpdateCellValue(2, row, Util.HMIUnitConverter.distanceConverter.ConvertToString(s.Translation.X));
+                        ListRect.UpdateCellValue(3, row, Util.HMIUnitConverter.distanceConverter.ConvertToString(s.Translation.Y));
+                        ListRect.UpdateCellValue(4, row, Util.HMIUnitConverter.speedHourConverter.ConvertToString(s.SpeedX));
+                        row++;
                     }
                 }
             }
