@@ -48,9 +48,12 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
         /// </summary>
         protected virtual void worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            // Closing without a DialogResult makes Start return false unless an override sets
-            // DialogResult first.
-            Close();
+            // A successful run closes with DialogResult true; cancellation or an error closes
+            // without one, so Start returns false, unless an override sets DialogResult first.
+            if (DialogResult == null && !e.Cancelled && e.Error == null)
+                DialogResult = true;
+            else
+                Close();
         }
     }
 }
