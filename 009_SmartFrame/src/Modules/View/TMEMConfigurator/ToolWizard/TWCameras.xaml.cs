@@ -1180,12 +1180,14 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ToolWizard
 
     private void ChangePath() {
       var cs = SelectedCamera;
+      if (string.Equals(cs.Path, txtPath.Text)) {
+        return;
+      }
       // Same temporary subscription as in DelayedUpdate, so a changed Path commits through
       // SelectedCamera_PropertyChanged.
       cs.PropertyChanged += SelectedCamera_PropertyChanged;
       cs.Path = txtPath.Text;
       cs.PropertyChanged -= SelectedCamera_PropertyChanged;
-      CommitChange(cs, new CompareTISFResult {HasEqualCameras = false}, SFW.str_New + " " + Generic.Properties.Resources.disp_URL + " " + cs.Connection, true);
     }
 
     private void CamActive_Checked(object sender, RoutedEventArgs e)
