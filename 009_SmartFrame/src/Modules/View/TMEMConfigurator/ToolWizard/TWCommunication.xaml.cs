@@ -500,7 +500,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ToolWizard
 
         private void OnMCPortChanged(object sender, RoutedEventArgs e)
         {
-            comHelper.AliveMulticastPort = getPort(tbMCEthernetPort, comHelper.AliveMulticastPort, comHelper.AliveMulticastPort);
+            comHelper.AliveMulticastPort = getPort(tbMCEthernetPort, comHelper.AliveMulticastPort, comHelper.UDPPort);
             tbMCEthernetPort.Text = comHelper.AliveMulticastPort.ToString();
         }
 
