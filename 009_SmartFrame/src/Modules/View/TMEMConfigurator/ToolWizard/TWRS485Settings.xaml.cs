@@ -679,9 +679,8 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ToolWizard
 					{
 						if (Master.tisfBatchHelper.getUserIfcfromSensor(sensor.Key))
 						{
-							// The rate sent is the one stored on the SensorSettings object passed
-							// in the batch context.
-							Master.tisfBatchHelper.changeSensorRS485Interface_Fill(sensor.Key, sensor.RS485Baudrate);
+							// The rate sent is the one chosen on the helper for this sensor.
+							Master.tisfBatchHelper.changeSensorRS485Interface_Fill(sensor.Key, selectableSensors[getSensorHelper(sensor.Key)].RS485BaudRate);
 						}
 					}
 				}
