@@ -806,9 +806,9 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
             // Counts keys remembered at Init that now belong to neither a sensor nor a TMIB. Any
             // such key means the bus layout changed and a resynchronization is required.
             int remaingSensorsCount = OldBusMapping.Keys.Count(a => !tisf.TMIBs.ContainsKey(a) && !tisf.Sensors.ContainsKey(a));
-            // Counts TMIBs created after Init, since they have no entry in OldBusMapping. Sensors
-            // are not counted here.
-            int newSensorsCount = tisf.TMIBs.Keys.Count(a => !OldBusMapping.ContainsKey(a));
+            // Counts TMIBs and sensors created after Init, since they have no entry in
+            // OldBusMapping.
+            int newSensorsCount = tisf.TMIBs.Keys.Count(a => !OldBusMapping.ContainsKey(a)) + tisf.Sensors.Keys.Count(a => !OldBusMapping.ContainsKey(a));
             if (remaingSensorsCount + newSensorsCount > 0)
             {
                 newSensorsBus = true;
