@@ -103,6 +103,14 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
       tmibSettings.PropertyChanged += control.TMIB_PropertyChanged;
 
       control.updateDependencies(tmibSettings);
+
+      // A control already showing a sensor list rebuilds its checklist and refilters its view for
+      // the new unit.
+      if (control.Sensors != null && tmibSettings.TMIB != null)
+      {
+        control.SetSelectableSensors();
+        control.SensorView?.Refresh();
+      }
     }
 
     private void updateDependencies(TopologyTMIB tmibSettings)
