@@ -301,6 +301,8 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                     // A sensor with no target signals removes every cached queue.
                     if (sensor?.TargetSignals.Count != 0)
                     {
+                        bool anyZone = false;
+                        bool matched = false;
                         foreach (var t in sensor?.TargetSignals)
                         {
                             // A missing zone signal becomes -1 and is ignored.
@@ -308,13 +310,14 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                             if (x >= 0)
                             {
                                 TriggerSettings tsNew = scdCurrent?.getTrigger(tisf, -1, x);
-                                // The check runs per target signal, so a queue is removed when any
-                                // zone maps to another trigger; one entry may be queued more than
-                                // once.
-                                if (ts?.Key != tsNew?.Key)
-                                    removeList.Add(ts);
+                                // A queue is kept when any reported zone maps to its trigger.
+                                anyZone = true;
+                                if (ts?.Key == tsNew?.Key)
+                                    matched = true;
                             }
                         }
+                        if (anyZone && !matched)
+                            removeList.Add(ts);
                     }
                     else
                         removeList.Add(ts);
