@@ -158,7 +158,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                                 var statusrequests = StatusBatchHelper.GetRequests(this, info, templates);
                                 if (statusrequests == null || !statusrequests.Any())
                                 {
-                                    return;
+                                    continue;
                                 }
                                 foreach (var r in statusrequests)
                                 {
@@ -211,7 +211,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                                 ulong mask = CalcUtil.ResetMask(1, itmsensor.PolygonStatus.InitializedFields);
                                 if (mask == 0)
                                 {
-                                    return;
+                                    continue;
                                 }
                                 var statusrequests = StatusBatchHelper.GetRequests(this, info, new StatusBatchHelper.RequestTemplate[]
                                     {
@@ -219,7 +219,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                                     });
                                 if (statusrequests == null || !statusrequests.Any())
                                 {
-                                    return;
+                                    continue;
                                 }
                                 foreach (var r in statusrequests)
                                 {
@@ -768,7 +768,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
             {
                 // The search is depth-first. The item itself is matched before its children, and
                 // the first match wins.
-                foreach (ToolStripMenuItem child in parent.DropDownItems)
+                foreach (ToolStripMenuItem child in parent.DropDownItems.OfType<ToolStripMenuItem>())
                 {
                     ToolStripMenuItem res = findMenu(Text, child);
                     if (res != null)
