@@ -262,12 +262,15 @@ namespace SmartFrame.Modules.View.TMEMConfigurator {
          // TISFFile temporarily holds only the recording's file name, so the files saved below
          // refer to the TISF beside them; the old value is put back at the end.
          settings.TISFFile=Path.GetFileName(fileNameTISF);
+         try {
          // The NORVOLIN file is written only when an interpreter with a manipulated NORVOLIN exists.
          form.registeredCANInterpreter?.LastManipulatedNORVOLINFile?.SaveToFile(fileNameNORVOLIN);
          SaveCurrentTISF(fileNameTISF);
          MainForm.Instance.SaveSettingsThreadSave(filename + SMSFiles.EXT_DESKTOP);
          form.SaveToBinary(filename + SMSFiles.EXT_SET);
+         } finally {
          settings.TISFFile=oldtisf;
+         }
       }
       
       /// <summary>
