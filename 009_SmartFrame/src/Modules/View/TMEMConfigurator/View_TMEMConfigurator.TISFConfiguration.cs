@@ -203,9 +203,9 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                 return;
             if (o is SmartFrame.Modules.View.TMEMConfigurator.TISF.TriggerSettings)
             {
-                // Custom trigger points shorten the node line to Pos only when Pos is beyond the
-                // line's length as checked here.
-                if ((o as SmartFrame.Modules.View.TMEMConfigurator.TISF.TriggerSettings).TriggerPointSettings.isCustom && Pos > VectorCalc.getLength(a))
+                // Custom trigger points shorten the node line to Pos only when Pos is shorter than
+                // the line's length as checked here.
+                if ((o as SmartFrame.Modules.View.TMEMConfigurator.TISF.TriggerSettings).TriggerPointSettings.isCustom && Pos < VectorCalc.getLength(a))
                 {
                     a = VectorCalc.getSubsegment(a, 0, Pos);
                 }
@@ -300,17 +300,18 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                     // (toWarning with isCritical set). When one kind of area starts, the other
                     // open one is closed first. An area closes when power recovers past its
                     // threshold.
-                    foreach (var p in powerList)
+                    for (int idx = 0; idx < powerList.Count; idx++)
                     {
+                        var p = powerList[idx];
                         if (p < MaxWarningLevel && p > MinWarningLevel && !critical)
                         {
                             if (warning)
                             {
                                 //close area
-                                warning = !CloseArea(zone, elementList, ref toWarning, pointList1[powerList.IndexOf(p)]);
+                                warning = !CloseArea(zone, elementList, ref toWarning, pointList1[idx]);
                             }
                             //init new area
-                            toCritical = new AOIElement(pointList1[powerList.IndexOf(p)]);
+                            toCritical = new AOIElement(pointList1[idx]);
                             critical = true;
                             mismatch = true;
                         }
@@ -319,9 +320,9 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                             if (critical)
                             {
                                 //close area
-                                critical = !CloseArea(zone, elementList, ref toCritical, pointList1[powerList.IndexOf(p)]);
+                                critical = !CloseArea(zone, elementList, ref toCritical, pointList1[idx]);
                             }
-                            toWarning = new AOIElement(pointList1[powerList.IndexOf(p)]);
+                            toWarning = new AOIElement(pointList1[idx]);
                             toWarning.isCritical = true;
                             warning = true;
                             criticalRegion = true;
@@ -329,11 +330,11 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                         }
                         else if (p > MinWarningLevel && warning)
                         {
-                            warning = !CloseArea(zone, elementList, ref toWarning, pointList1[powerList.IndexOf(p)]);
+                            warning = !CloseArea(zone, elementList, ref toWarning, pointList1[idx]);
                         }
                         else if (p > MaxWarningLevel && critical)
                         {
-                            critical = !CloseArea(zone, elementList, ref toCritical, pointList1[powerList.IndexOf(p)]);
+                            critical = !CloseArea(zone, elementList, ref toCritical, pointList1[idx]);
                         }
                     }
                     // Areas still open after the last sample are closed at the last reference
