@@ -463,7 +463,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator  //use this namespace to avoi
             {
                 if (batchHelper != null)
                 {
-                    batchHelper.StartPercentage = percentage;
+                    batchHelper.EndPercentage = percentage;
                 }
                 // This runs even when the check throws, so the view always gets the proxy update
                 // notice.
@@ -511,7 +511,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator  //use this namespace to avoi
             // specified sensors might not exist. Must not assume that existence.
             List<int> uncompleated = new List<int>(tisf.Sensors.Keys.Where((key) => tisf.Sensors[key].IsActive));
             List<int> updateSensors = new List<int>();
-            foreach (int key in HWManager?.GetDevicesWithUncompleteData(uncompleated))
+            foreach (int key in HWManager?.GetDevicesWithUncompleteData(uncompleated) ?? Enumerable.Empty<int>())
             {
                 if (SensorStatusProxy.getSensorStatus(key)?.IsAlive == true)
                 {
@@ -561,7 +561,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator  //use this namespace to avoi
         internal bool GetDeviceProxy<T>(out T ifc, int key) where T : class, IBusDevice
         {
             ifc = default(T);
-            return GetDeviceProxy(key)?.GetInterface<T>(out ifc) ?? true;
+            return GetDeviceProxy(key)?.GetInterface<T>(out ifc) ?? false;
         }
 
         internal IDeviceSWInfo GetSensorSWInfo(int key)
