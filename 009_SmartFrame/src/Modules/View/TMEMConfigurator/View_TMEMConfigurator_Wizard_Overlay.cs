@@ -448,9 +448,9 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                 {
                     ResetInfo();
                     txtError.Visibility = Visibility.Visible;
+                    return;
                 }
-                // These settings are written even when the download threw an exception. In that
-                // case mapFile stays null, and SetFile then clears the current file.
+                // These settings are written only when the download did not throw an exception.
                 tisf.Location.Overlay.isMapProviderFile = true;
                 tisf.Location.Overlay.NorthBearing = 0;
                 tisf.Location.Overlay.Opacity = 0.6f;
