@@ -192,7 +192,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ContextMenus
             // text.
             if (sensor.ToString() != sensor.HMIName)
             {
-                txtName.Text = sensor.ToString();
+                txtName.Text = sensor.HMIName;
                 txtName.Visibility = Visibility.Visible;
             }
             else
