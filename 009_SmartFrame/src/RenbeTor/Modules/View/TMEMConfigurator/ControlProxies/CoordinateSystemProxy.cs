@@ -315,9 +315,9 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
         /// <param name="e"></param>
         public override bool HandleKeyDown(KeyEventArgs e)
         {
-            // Escape itself is passed to the base handler, while any other key during a drag
+            // Keys other than Escape are passed to the base handler, while Escape during a drag
             // restores the saved state and ends the drag.
-            if (ControlPoint.NoHit == movingHotSpot || e.KeyCode == Keys.Escape)
+            if (ControlPoint.NoHit == movingHotSpot || e.KeyCode != Keys.Escape)
                 return base.HandleKeyDown(e);
 
             if (1 == movingHotSpot)
