@@ -428,7 +428,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
         public override bool HandleMouseDoubleClick(MouseEventArgs e)
         {
             Point position = new Point(e.X, e.Y);
-            int hit = Selector.getHit(position, TMEMControl);
+            int hit = Selector?.getHit(position, TMEMControl) ?? ControlPoint.NoHit;
             if (e.Button == System.Windows.Forms.MouseButtons.Left && hit != ControlPoint.NoHit)
             {
                 // Determine the edge being clicked
