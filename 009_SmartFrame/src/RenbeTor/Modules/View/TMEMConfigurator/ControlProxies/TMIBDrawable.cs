@@ -232,9 +232,9 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
                 {
                     if (IsUnitTypeDirty)
                     {
-                        // A type change rebuilds the texture from the unscaled bitmap, so after a
-                        // change the icon is no longer at a third of its size.
-                        icon.Texture = new Texture(renderer.DX3Ddevice, GetBitmap(UnitType), Usage.None, Pool.Managed);
+                        // A type change rebuilds the texture from the bitmap scaled to the sprite
+                        // size, so the icon stays at a third of its size.
+                        icon.Texture = new Texture(renderer.DX3Ddevice, new System.Drawing.Bitmap(GetBitmap(UnitType), icon.Size), Usage.None, Pool.Managed);
                         IsUnitTypeDirty = false;
                     }
 
