@@ -169,7 +169,8 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
 
         private async Task TestUATv4()
         {
-            await Master.BatchHelper?.DoBatchAsync(this, SendUATv4Commands, -1, default(CancellationToken), "TestUATv4");
+            if (Master.BatchHelper != null)
+                await Master.BatchHelper.DoBatchAsync(this, SendUATv4Commands, -1, default(CancellationToken), "TestUATv4");
         }
 
         /// <summary>
