@@ -188,9 +188,9 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                         Master.removeStatistics(stat.Key);
                     else
                     {
-                        // Received classes are OR-ed into the existing bits and never clear any.
-                        // For example, existing 0x0005 and received 0x0012 give 0x0017.
-                        stat.VehicleClassesBits |= vehClasses;
+                        // Received classes replace the existing bits.
+                        // For example, existing 0x0005 and received 0x0012 give 0x0012.
+                        stat.VehicleClassesBits = vehClasses;
                         stat.ActiveStatisticsFeatures = features;
                     }
                 }
