@@ -254,7 +254,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                     var Sts = tisf.Statistics[key];
 
                     // second, if any zones selected, check for those zones requiring adding new data
-                    foreach (var e in (from a in SensorZones.SelectedItems.OfType<ZoneItemSource>() where !a.IsChecked select a))
+                    foreach (var e in (from a in SensorZones.SelectedItems.OfType<ZoneItemSource>() where !a.IsChecked select a).ToList())
                     {
                         // newStatistics is reused for every zone; after each AddStatistics,
                         // fillExisting gives it a fresh key, so key is read again here each pass.

@@ -1779,7 +1779,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
             }
             else
             {
-                int numberOfUncheckedZones = NumberSelectedItems;
+                int numberOfUncheckedZones = NumberNotAttachedZones;
                 if (tpsCombinedZones.TriggerPointSettings.TriggerSetting == SmartFrame.Modules.View.TMConfigurator.Settings.TriggerPointSettings.FromStartRelay)
                 {
                     if (tps.AssignedToRelay > 64 - numberOfUncheckedZones)
@@ -2263,7 +2263,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                 if (0 < NumberNotAttachedZones && tisf.validTriggerKey(currentSensor))
                 { // add missing triggers of selection
                     var ts = tisf.Trigger[currentSensor];
-                    var zones2add = SensorZones.SelectedItems.OfType<ZoneItemSource>().Where(a => !a.IsChecked);
+                    var zones2add = SensorZones.SelectedItems.OfType<ZoneItemSource>().Where(a => !a.IsChecked).ToList();
                     int relayNumber = ts.TriggerPointSettings.AssignedToRelay;
                     foreach (var item in zones2add)
                     {
@@ -2276,7 +2276,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                             ++relayNumber;
                             // NotAssignedOnly skips relays mapped elsewhere. Leaving from here
                             // still resets the cursor and flag in finally.
-                            while (activeTPS.rmRelay.Matrix.Matrix[relayNumber / 16][relayNumber % 16].MappedElsewhere)
+                            while (relayNumber >= 64 || activeTPS.rmRelay.Matrix.Matrix[relayNumber / 16][relayNumber % 16].MappedElsewhere)
                             {
                                 ++relayNumber;
                                 if (relayNumber > 64)
