@@ -715,7 +715,8 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
 					}
 				}
 				return;
-			} catch {
+			} catch (Exception ex) {
+				SmartFrame.App.Manager.ErrorManager.Error(ex.Message);
 				return;
 			} finally {
 				form.Cursor = oldCursor;
