@@ -292,7 +292,7 @@ namespace SmartFrame.Modules.HW.UDPDebugData
                         return null;
 
                     // Two buffers per client are kept free for data still being received.
-                    if (PoolOfFilledBuffer.Count >= (settings.MaxBufferNb - 2 * Clients.Count))// all buffer are occupied, we should free the pending one
+                    if ((maxNb != UndefinedFrame) && (PoolOfFilledBuffer.Count >= (settings.MaxBufferNb - 2 * Clients.Count)))// all buffer are occupied, we should free the pending one
                     {
                         List<long> lstDesc = new List<long>();
                         // Drops frame numbers minNb+1, minNb+3, ... below maxNb-2; e.g. min 10,
