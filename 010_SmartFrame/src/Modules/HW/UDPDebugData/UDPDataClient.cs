@@ -690,6 +690,7 @@ namespace SmartFrame.Modules.HW.UDPDebugData
                     this.receiveBGW = null;
                 }
 
+                CloseUDPClient();
                 if (this.Settings != null) this.Settings.PropertyChanged -= Settings_PropertyChanged;
                 this.Settings = null;
                 this.Parent = null;
@@ -851,6 +852,7 @@ namespace SmartFrame.Modules.HW.UDPDebugData
 
 
             List<Socket> clientList = new List<Socket>();
+            var worker = (BackgroundWorker)sender;
 
             Modules.DataPro.UMRR.DETECTION_INPUT currentDataMessage = null;
 
@@ -864,7 +866,7 @@ namespace SmartFrame.Modules.HW.UDPDebugData
 
                 cleanReceiveBuffer();
 
-                while (!receiveBGW.CancellationPending && !doExit)
+                while (!worker.CancellationPending && !doExit)
                 {
                     try
                     {
@@ -884,7 +886,7 @@ namespace SmartFrame.Modules.HW.UDPDebugData
                             return;
                         }
 
-                        if (receiveBGW.CancellationPending)
+                        if (worker.CancellationPending)
                         {
                             return;
                         }
