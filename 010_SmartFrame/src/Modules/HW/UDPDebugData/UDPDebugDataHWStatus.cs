@@ -29,8 +29,9 @@ namespace SmartFrame.Modules.HW.UDPDebugData
             }
             HWStatusLines[0].Add(StatusControl);
             StatusControl.StatusData = statusData;
-            // Each Init call adds another handler to the same buttons, since the control is
-            // reused.
+            // The control is reused, so earlier handlers are removed before adding them again.
+            StatusControl.WPFControl.btnReinit.Click -= BtnReinit_Click;
+            StatusControl.WPFControl.btnSettings.Click -= BtnSettings_Click;
             StatusControl.WPFControl.btnReinit.Click += BtnReinit_Click;
             StatusControl.WPFControl.btnSettings.Click += BtnSettings_Click;
         }
