@@ -122,6 +122,22 @@ namespace SmartFrame.Tests.View_ICANDataOsci
         }
 
         [Fact]
+        public void WithXSetToAChannelSignalTheOthersArePlottedAgainstIt()
+        {
+            Add(-1, -1, 1); // temperature
+            Add(0, 0, 1);   // range of target 0
+            var grid = (DataGridView)form.Controls.Find("gridView", true)[0];
+            grid.ClearSelection();
+            grid.CurrentCell = grid.Rows[0].Cells[1];
+            ((Button)form.Controls.Find("btnXValue", true)[0]).PerformClick();
+            Assert.Equal("Channel.Temperature", settings.X_axis);
+
+            feed.Cycle(3);
+            feed.Cycle(4);
+            Assert.Equal(new[] { 27.0, 28.0 }, form.StructRowList["Radar.T0.Range"].PlotTimeList.Distinct());
+        }
+
+        [Fact]
         public void SignalsAreScaledAndUnknownOnesAreNotAdded()
         {
             Add(0, 5, 1);  // there is no target 5

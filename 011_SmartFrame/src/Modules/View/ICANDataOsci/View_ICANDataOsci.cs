@@ -175,7 +175,7 @@ namespace SmartFrame.Modules.View.ICANDataOsci
                             if (structRow.SensorID == -1)
                             {
                                 // it is Channel value
-                                if (!GetChannelValue(newData as List<Signal>, key, ref xValue))
+                                if (!GetChannelValue(newData as List<Signal>, key.Replace("Channel.", ""), ref xValue))
                                 {
                                     // No channel value means there is no usable X, so the sample
                                     // is dropped entirely.
