@@ -182,6 +182,7 @@ namespace SmartFrame.SensorAdjustment
                 {
                     detTargets[sensor.Key].Clear();
                     detTargetsCnt[sensor.Key].Clear();
+                    detTargetsCnt[sensor.Key][AnalyzerTyp.AzimuthCorrection] = 0;
                 }
                 else
                 {
@@ -1012,6 +1013,7 @@ namespace SmartFrame.SensorAdjustment
                 {
                     peak2.AddNeighbors(peakListforN);
                 }
+                peakListforN.Clear();
             }
 
             //fuer alle Key Schluessel Werte im Dictionary PeaksToCompare 
@@ -1179,7 +1181,7 @@ namespace SmartFrame.SensorAdjustment
 
         public List<SensorEvaluationData> GetSensorEvaluation(int[] forSensor)
         {
-            if (detTargets.Count < Settings[AnalyzerTyp.AzimuthCorrection].minNofDetTar)
+            if (nofDetTargetsForAzEval < Settings[AnalyzerTyp.AzimuthCorrection].minNofDetTar)
             {
                 return null;
             }
