@@ -61,8 +61,8 @@ namespace SmartFrame.Basic
             this.m = m;
             this.b = b;
             this.equation = "y=" + m.ToString() + "*x + " + b.ToString();
-            // There is no point list on this path. AddPoint, AddPoints and ResetPoints would
-            // dereference a null list here.
+            // Start with an empty point list so points can be added later.
+            this.Points = new List<Point>();
             alreadyCalculated = true;
         }
 
