@@ -133,10 +133,11 @@ namespace SmartFrame.OSM
             processInfo.CreateNoWindow = true;
             var process = Process.Start(processInfo);
 
-            // Reading stdout to the end before stderr can block if the process fills the stderr
-            // buffer first.
+            // stderr is drained in the background while stdout is read, so neither buffer can
+            // fill up and block the process.
+            var errorTask = process.StandardError.ReadToEndAsync();
             Console.WriteLine(process.StandardOutput.ReadToEnd());
-            Console.WriteLine(process.StandardError.ReadToEnd());
+            Console.WriteLine(errorTask.Result);
         }
         private static void CreateNet(string sourceFile)
         {
@@ -154,9 +155,13 @@ namespace SmartFrame.OSM
             processInfo.RedirectStandardOutput = true;
             processInfo.RedirectStandardError = true;
             processInfo.CreateNoWindow = true;
-            // The process is started without waiting for it to exit, so osm.net.xml may still be
-            // unwritten when ReadNet opens it.
+            // The output is drained and the process is waited for, so osm.net.xml is complete
+            // when ReadNet opens it.
             var process = Process.Start(processInfo);
+            var errorTask = process.StandardError.ReadToEndAsync();
+            Console.WriteLine(process.StandardOutput.ReadToEnd());
+            Console.WriteLine(errorTask.Result);
+            process.WaitForExit();
         }
 
         private static SmartFrame.OSM.Sumo.NetData ReadNet(string sourceFile)
