@@ -117,16 +117,15 @@ namespace SmartFrame.OSM.OSM
 		{
 			get
 			{
-				// The display ID always carries the "OSM_" prefix, but the setter parses the value
-				// without it. Passing back a value read from the getter therefore throws
-				// FormatException.
+				// The display ID always carries the "OSM_" prefix; the setter accepts the value
+				// with or without it.
 				return "OSM_" + ID.ToString();
 			}
 			set
 			{
 				// long.Parse throws on null, on non-numeric text and on values out of the long
 				// range.
-				ID = long.Parse(value);
+				ID = long.Parse(value != null && value.StartsWith("OSM_", StringComparison.Ordinal) ? value.Substring(4) : value);
 			}
 		}
 
