@@ -45,10 +45,10 @@ namespace SmartFrame.OSM
 				return false;
 
 			// Build search query
-			string roadText = Roads.ToOSMSearchString();  // Split with '|' in extension method
+			string roadText = Roads == OSMRoads.NONE ? string.Empty : Roads.ToOSMSearchString();  // Split with '|' in extension method
 			// Without this check a NONE link-road value would leave a trailing '|' in the regex.
 			if (LinkRoads != OSMLinkRoads.NONE)
-				roadText += "|" + LinkRoads.ToOSMSearchString();
+				roadText += (roadText.Length > 0 ? "|" : string.Empty) + LinkRoads.ToOSMSearchString();
 
 			// The box argument is not used by this format; only the road list is inserted.
 			string searchQuery = string.Format(OSMHelper.FORMAT_SEARCH_WAY, roadText, this.BoundingBox);
