@@ -104,6 +104,7 @@ namespace SmartFrame.Modules.View.TMStatisticViewer.TMStatisticViewerControls
             autoExportTimer.Tick += new EventHandler(autoExportTimer_Tick);
             autoExportBGW.DoWork += new DoWorkEventHandler(autoExportBGW_DoWork);
 
+            backBufferExportBGW.WorkerSupportsCancellation = true;
             backBufferExportBGW.DoWork += new DoWorkEventHandler(BackBufferExportBGW_DoWork);
             backBufferExportBGW.RunWorkerCompleted += new RunWorkerCompletedEventHandler(BackBufferExportBWG_Complete);
         }
@@ -547,10 +548,15 @@ namespace SmartFrame.Modules.View.TMStatisticViewer.TMStatisticViewerControls
                                     ExportBuffer.Add(rawDataAsList.ToArray());
                                 }
 
-                                // Every interval row goes into the auto-export queue even when
-                                // auto export is off. The cap below is applied only while it is
-                                // active.
-                                dataExportBuffer.Add(rawDataAsList.ToArray());
+                                // Interval rows go into the auto-export queue only while auto
+                                // export is active, where the cap below applies.
+                                if (settings.CountResultsViewerSettings.AutoExportSettings.Active)
+                                {
+                                    lock (dataExportBuffer)
+                                    {
+                                        dataExportBuffer.Add(rawDataAsList.ToArray());
+                                    }
+                                }
                             }
                         }
                         catch { }
@@ -630,10 +636,10 @@ namespace SmartFrame.Modules.View.TMStatisticViewer.TMStatisticViewerControls
                             }
 
                             dataExportlist.Clear();
-                            // Interval values are cleared only after they have been shown. With
-                            // display off they remain and are overwritten by the next message.
-                            backBuffer_perTimeSpan.Clear();
                         }
+                        // Interval values are cleared after each message, whether or not they
+                        // have been shown, so each is exported only once.
+                        backBuffer_perTimeSpan.Clear();
                     }
                     #endregion
                 }
@@ -771,7 +777,7 @@ namespace SmartFrame.Modules.View.TMStatisticViewer.TMStatisticViewerControls
                     // wait lasts up to 10 s, then the files it had open are deleted.
                     if (backBufferExportBGW.IsBusy)
                     {
-                        List<string> oldFileNames = exportFiles.Keys.ToList();
+                        List<string> oldFileNames = new List<string>();
 
                         lock (backBuffer)
                         {
@@ -780,6 +786,7 @@ namespace SmartFrame.Modules.View.TMStatisticViewer.TMStatisticViewerControls
                                 if (exportFiles.ContainsKey(saveFileDialog.FileName))
                                 {
                                     backBufferExportBGW.CancelAsync();
+                                    oldFileNames = exportFiles.Keys.Where(name => Path.GetFileNameWithoutExtension(name).StartsWith(Path.GetFileNameWithoutExtension(baseFileName))).ToList();
                                 }
                             }
                         }
