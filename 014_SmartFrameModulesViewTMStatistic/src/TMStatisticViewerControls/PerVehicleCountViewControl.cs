@@ -63,6 +63,7 @@ namespace SmartFrame.Modules.View.TMStatisticViewer.TMStatisticViewerControls
             this.flpControls.Controls.Add(grpPeriodicExport);
             autoExportTimer.Tick += new EventHandler(autoExportTimer_Tick);
             autoExportBGW.DoWork += new DoWorkEventHandler(autoExportBGW_DoWork);
+            backBufferExportBGW.WorkerSupportsCancellation = true;
             backBufferExportBGW.DoWork += new DoWorkEventHandler(BackBufferExportBGW_DoWork);
             backBufferExportBGW.RunWorkerCompleted += new RunWorkerCompletedEventHandler(BackBufferExportBWG_Complete);
         }
@@ -84,7 +85,7 @@ namespace SmartFrame.Modules.View.TMStatisticViewer.TMStatisticViewerControls
                 this.settings.PropertyChanged += settings_PropertyChanged; 
             }
 
-            if (!Directory.Exists(settings.PerVehicleGridSettings.AutoExportSettings.StoringFolder))
+            if (settings != null && !Directory.Exists(settings.PerVehicleGridSettings.AutoExportSettings.StoringFolder))
             {
                 settings.PerVehicleGridSettings.AutoExportSettings.StoringFolder = "";
             }
@@ -182,7 +183,8 @@ namespace SmartFrame.Modules.View.TMStatisticViewer.TMStatisticViewerControls
                     {
                         // Snapshot of the open file names taken before waiting, because the
                         // worker's CloseExportFiles removes entries from exportFiles when it ends.
-                        List<string> fileNames = exportFiles.Keys.ToList();
+                        List<string> fileNames = exportFiles.Keys.Where(k => currentAutoExportFilename == String.Empty ||
+                            !Path.GetFileNameWithoutExtension(k).StartsWith(Path.GetFileNameWithoutExtension(currentAutoExportFilename))).ToList();
                         lock (backBuffer)
                         {
                             lock (exportFiles)
@@ -263,6 +265,7 @@ namespace SmartFrame.Modules.View.TMStatisticViewer.TMStatisticViewerControls
                 return;
             }
 
+            bool failed = false;
             try
             {
                 // The whole back buffer stays locked during the export, so new detections in
@@ -312,13 +315,14 @@ namespace SmartFrame.Modules.View.TMStatisticViewer.TMStatisticViewerControls
             }
             catch (Exception ex)
             {
+                failed = true;
                 ErrorManager.Instance.HandleException(ex, SwitchLevel.Error);
             }
             finally
             {
                 // A finished export empties the back buffer; a cancelled one keeps the data so it
                 // can be exported again.
-                if (!e.Cancel)  // if cancelled: let user decide wether to clear 
+                if (!e.Cancel && !failed)  // if cancelled: let user decide wether to clear 
                 {
                     lock (backBuffer)
                     {
