@@ -190,7 +190,7 @@ namespace SmartFrame.Modules.View.TMStatisticViewer.TMStatisticViewerControls.St
             foreach (SpecificSensorSettings sss in SensorSettings.Values)
             {
                 List<List<StatisticsDisplayRectControl>> statRectList = sss.StatisticsDisplaySettings.TMStatViewerStatRectlist;
-                for(int i=0; i< statRectList.Count; i++)
+                for(int i=0; statRectList != null && i< statRectList.Count; i++)
                 {
                     List<StatisticsDisplayRectControl> row = statRectList[i];
                     for (int j = 0; j < row.Count; j++)
@@ -220,7 +220,7 @@ namespace SmartFrame.Modules.View.TMStatisticViewer.TMStatisticViewerControls.St
                         foreach (SpecificSensorSettings sss in SensorSettings.Values)
                         {
                             List<List<StatisticsDisplayRectControl>> statRectList = sss.StatisticsDisplaySettings.TMStatViewerStatRectlist;
-                            for (int i = 0; i < statRectList.Count; i++)
+                            for (int i = 0; statRectList != null && i < statRectList.Count; i++)
                             {
                                 totalboxes++;
                                 List<StatisticsDisplayRectControl> row = statRectList[i];
@@ -257,7 +257,7 @@ namespace SmartFrame.Modules.View.TMStatisticViewer.TMStatisticViewerControls.St
                         foreach (SpecificSensorSettings sss in SensorSettings.Values)
                         {
                             List<List<StatisticsDisplayRectControl>> statRectList = sss.StatisticsDisplaySettings.TMStatViewerStatRectlist;
-                            for (int i = 0; i < statRectList.Count; i++)
+                            for (int i = 0; statRectList != null && i < statRectList.Count; i++)
                             {
                                 // Cells to the right of a shorter row must stay empty. A box still
                                 // there is one no longer in the configuration.
@@ -292,7 +292,7 @@ namespace SmartFrame.Modules.View.TMStatisticViewer.TMStatisticViewerControls.St
                             totaltabs = 0;
                             totalboxes = 0;
                             List<List<StatisticsDisplayRectControl>> statRectList = sss.StatisticsDisplaySettings.TMStatViewerStatRectlist;
-                            for (int i = 0; i < statRectList.Count; i++)
+                            for (int i = 0; statRectList != null && i < statRectList.Count; i++)
                             {
                                 totalboxes++;
                                 List<StatisticsDisplayRectControl> row = statRectList[i];
@@ -325,7 +325,7 @@ namespace SmartFrame.Modules.View.TMStatisticViewer.TMStatisticViewerControls.St
                             // AddStatisticBox uses.
                             totaltabs = 1;
                             List<List<StatisticsDisplayRectControl>> statRectList = sss.StatisticsDisplaySettings.TMStatViewerStatRectlist;
-                            if (statRectList.Count >= 1)
+                            if (statRectList != null && statRectList.Count >= 1)
                             {
                                 for (int j = 0; j < statRectList[0].Count; j++)
                                 {
@@ -487,6 +487,10 @@ namespace SmartFrame.Modules.View.TMStatisticViewer.TMStatisticViewerControls.St
                         int zone = Zone;
                         foreach (SpecificSensorSettings sss in SensorSettings.Values)
                         {
+                            if (sss.Key == umrrID)
+                            {
+                                break;
+                            }
                             zone += sss.MeasLineSettings.MeasLineList.Count;
                         }
                         panelPosition = new TableLayoutPanelCellPosition(iLane, zone);
