@@ -45,6 +45,7 @@ namespace SmartFrame.Modules.View.TMStatisticViewer.TMStatisticViewerControls
 
         private List<DataToDisplay> backBuffer = new List<DataToDisplay>();
         BackgroundWorker backBufferExportBGW = new BackgroundWorker();
+        private string manualExportFileName = String.Empty;
 
 
         Timer autoExportTimer = new Timer();
@@ -80,6 +81,7 @@ namespace SmartFrame.Modules.View.TMStatisticViewer.TMStatisticViewerControls
 
             autoExportBGW.DoWork += new DoWorkEventHandler(autoExportBGW_DoWork);
 
+            this.backBufferExportBGW.WorkerSupportsCancellation = true;
             this.backBufferExportBGW.DoWork += new System.ComponentModel.DoWorkEventHandler(this.BackBufferExportBGW_DoWork);
             this.backBufferExportBGW.RunWorkerCompleted += new RunWorkerCompletedEventHandler(this.BackBufferExportBWG_Complete);
         }
@@ -392,7 +394,7 @@ namespace SmartFrame.Modules.View.TMStatisticViewer.TMStatisticViewerControls
         void CloseExportFiles(string fileName)
         {
             // The locks are taken in the order backBuffer, then exportFiles, the same order used
-            // by the manual export and btnManualExport_Click. Keeping this order avoids a
+            // by the manual export. Keeping this order avoids a
             // deadlock.
             lock (this.backBuffer)
             {
@@ -939,21 +941,16 @@ namespace SmartFrame.Modules.View.TMStatisticViewer.TMStatisticViewerControls
                     {
                         // The file names are captured before the cancel, so the half-written files
                         // of the old export can be deleted after the worker has stopped.
-                        List<string> files = this.exportFiles.Keys.ToList();
+                        List<string> files;
+                        lock (exportFiles)
+                        {
+                            files = this.exportFiles.Keys.Where(key => Path.GetFileNameWithoutExtension(key).StartsWith(Path.GetFileNameWithoutExtension(this.manualExportFileName))).ToList();
+                        }
 
 
                         // cancel operation and wait for it
-                        lock (backBuffer)
-                        {
-                            lock (exportFiles)
-                            {
-                                // in rare cases it seems to occur that the OLD BGW is over and out (dispeared), 
-                                // but access to backBuffer wurde während des Exports fortgesetzt. ?!?!?!
-                                // mit exportFiles im Lock wurde das Phänomen auf BG-Ebene "super" behoben, aber wir nehmen das nun im code mit auf
-                                if(this.exportFiles.ContainsKey(saveFileDialog.FileName))
-                                    this.backBufferExportBGW.CancelAsync();
-                            }
-                        }
+                        if (this.backBufferExportBGW.WorkerSupportsCancellation)
+                            this.backBufferExportBGW.CancelAsync();
 
                         // The wait lasts at most 10 s. If the worker is still busy after that, the
                         // files may not be deletable and no new export is started below.
@@ -961,8 +958,12 @@ namespace SmartFrame.Modules.View.TMStatisticViewer.TMStatisticViewerControls
                         // after cancel, we delete the files
                         foreach (string file in files)
                         {
-                            if (File.Exists(file))
-                                File.Delete(file);
+                            try
+                            {
+                                if (File.Exists(file))
+                                    File.Delete(file);
+                            }
+                            catch (IOException) { }
                         }
                     }
 
@@ -979,7 +980,10 @@ namespace SmartFrame.Modules.View.TMStatisticViewer.TMStatisticViewerControls
                     catch { }
 
                     if (!backBufferExportBGW.IsBusy)
+                    {
+                        this.manualExportFileName = fileName;
                         backBufferExportBGW.RunWorkerAsync(fileName);
+                    }
 
 
                     this.btnManualExport.Text = SmartFrame.Modules.View.TMStatisticViewer.Properties.Resources.str_CancelCSVManuell;
