@@ -168,9 +168,13 @@ namespace CANSpecReader.View
                         e.Cancel = true;
                         break;
                     case MessageBoxResult.Yes:
-                        // Choosing Yes saves everything and then lets the close go ahead. Choosing
-                        // No closes without saving.
-                        SaveAllFilesClick(null, null);
+                        // Choosing Yes saves everything and lets the close go ahead only if the
+                        // save succeeds (true means a file was left unsaved). Choosing No closes
+                        // without saving.
+                        HandleNORVOLINData hcd = new HandleNORVOLINData();
+                        if (hcd.SaveNORVOLINFile(vm.NORVOLINFileViews.Values.ToList()))
+                            e.Cancel = true;
+                        UpdateKeys();
                         break;
                 }
             }
