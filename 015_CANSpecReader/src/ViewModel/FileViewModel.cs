@@ -126,14 +126,19 @@ namespace CANSpecReader.ViewModel
                 {
                     this._Sensors = value;
                     this.NotifyPropertyChanged("Sensors");
-                    // A first sensor is chosen only while none is selected, so replacing Channels
-                    // keeps an existing selection.
+                    // A first sensor is chosen only while none is selected; otherwise replacing
+                    // Channels moves the selection to the new sensor with the same key, or the first.
                     if (value != null && value.Any())
                     {
                         var selSensor = this.SelectedSensor;
                         if (selSensor.Equals(default(KeyValuePair<int, Dictionary<string, SmartFrame.Basic.CANSpec.NORVOLINFileChannel>>)))
                         {
                             this.SelectedSensor = value.First();
+                        }
+                        else
+                        {
+                            this._SelectedSensor = value.ContainsKey(selSensor.Key) ? value.First(s => s.Key == selSensor.Key) : value.First();
+                            this.NotifyPropertyChanged("SelectedSensor");
                         }
                     }
                 }
