@@ -139,10 +139,11 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls.SensorNetwork
             }
             else
             {
-                // Clearing only hides the tooltip and leaves its text set; a later identical
-                // mismatch then matches the old text and is not shown again in red.
+                // Clearing hides the tooltip and removes its text, so a later identical
+                // mismatch is shown again in red.
                 this.lblModelNr.ForeColor = Color.White;
                 toolTip.Hide(lblModelNr);
+                toolTip.SetToolTip(lblModelNr, string.Empty);
             }
         }
 
