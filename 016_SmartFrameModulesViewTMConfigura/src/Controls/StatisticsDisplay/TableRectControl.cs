@@ -50,6 +50,8 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls.StatisticsDisplay
             // Square buttons two pixels taller than the header label.
             btnMinimize.Size = btnClose.Size = new Size(lblHeader.Size.Height + 2, lblHeader.Size.Height + 2); // Buttons as square
             this.Location = new Point(50, 50); // default position for most of the forms
+            lastUserSetLocation = this.Location;
+            sizeToStore = this.Size;
             Minimized = false;
         }
 
