@@ -63,6 +63,10 @@ namespace SmartFrame.Modules.View.TMConfigurator.MDXControl
         public Line2D(Line2D source) : this(source.LineType, source.ArrowLineType, source.Color, source.Width, source.StartPoint, source.EndPoint)
         {
             colorWrapper = source.colorWrapper;
+            ArcAngle = source.ArcAngle;
+            Radius = source.Radius;
+            StartAngleOfArc = source.StartAngleOfArc;
+            sensorID = source.sensorID;
         }
 
         public LineTypes LineType { get; set; }
@@ -219,6 +223,7 @@ namespace SmartFrame.Modules.View.TMConfigurator.MDXControl
         /// </summary>
         public String2D(String2D source) : this(source.LineType, source.StartPoint, source.Text, source.Color, source.Font)
         {
+            Angle = source.Angle;
         }
 
         public LineTypes LineType { get; set; }
