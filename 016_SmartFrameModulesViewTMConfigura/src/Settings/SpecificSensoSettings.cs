@@ -646,9 +646,9 @@ namespace SmartFrame.Modules.View.TMConfigurator.Settings
 					return new Basic.NetworkAddress(base.get<System.Net.IPAddress>("DeviceIP", () => { return HMIConverter.getIPAddress("192.168.11.100"); }).ToString());
 				}
 			}
-			// DeviceIP is stored as the NetworkAddress object itself, not as a string like
-			// TargetIP. On reading it therefore takes the non-string branch.
-			set { base.set("DeviceIP", value); }	
+			// DeviceIP is stored as a string like TargetIP. On reading it therefore takes the
+			// string branch.
+			set { base.set("DeviceIP", value.ToString()); }	
 		}
 
 		/// <summary>
