@@ -150,8 +150,7 @@ namespace SmartFrame.Modules.View.TMConfigurator.Settings
 
         public StatisticsDisplaySettingsPerSensor()
         {
-            // The lists start empty, and InitializeRectControlList does nothing on an empty list,
-            // so this call creates no controls.
+            // The lists start empty; this call fills them with 4 rows of 8 controls.
             InitializeRectControlList();
             // Default size of a table control, 360 x 170 pixels.
             CommonRectSize = new Size(360, 170);
@@ -252,9 +251,8 @@ namespace SmartFrame.Modules.View.TMConfigurator.Settings
 
         private void InitializeRectControlList(List<List<StatisticsDisplayRectControl>> displayRectList)
         {
-            // Empty or null lists are left as they are; only lists that already hold entries are
-            // padded.
-            if (displayRectList == null || displayRectList.Count == 0)
+            // Null lists are left as they are.
+            if (displayRectList == null)
                 return;
 
             // Pads to 4 rows of 8 controls, matching the 4x8 offset table. Existing entries are
