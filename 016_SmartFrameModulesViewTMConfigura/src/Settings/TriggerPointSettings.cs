@@ -164,8 +164,7 @@ namespace SmartFrame.Modules.View.TMConfigurator.Settings
             // Apps not matched by any branch are never reported.
             if (
                 (PredefinedTriggerApp == PredefinedTriggerApps.QueueLengthMeasurement) ||
-                (PredefinedTriggerApp == PredefinedTriggerApps.PresenceDetection) ||
-                (PredefinedTriggerApp == PredefinedTriggerApps.WrongDirection))
+                (PredefinedTriggerApp == PredefinedTriggerApps.PresenceDetection))
             {
                 // Only inputs for Range Offsets are required
                 hasError |= CheckValues(SmartFrameConfigurator.Properties.Resources.stringRangeOffset, RangeOffsetMin, RangeOffsetMax, PredefinedTriggerApp != PredefinedTriggerApps.QueueLengthMeasurement, ref errorStringTP);
