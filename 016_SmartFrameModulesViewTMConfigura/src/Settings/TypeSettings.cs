@@ -776,11 +776,11 @@ namespace SmartFrame.Modules.View.TMConfigurator.Settings
                     {
                         IsValid = true;
                     }
-                    // More than ten members means PolygonTargetFlags is stored. Otherwise the
-                    // default for "hypoaxes" is used.
+                    // More than ten members may mean PolygonTargetFlags is stored. When it is
+                    // missing, the default for "hypoaxes" is used.
                     if (info.MemberCount > 10)
                     {
-                        PolygonTargetFlags = info.GetUInt32("PolygonTargetFlags");
+                        PolygonTargetFlags = @get<uint>(info, "PolygonTargetFlags", PolygonDefaultFlags[hypoaxes][2]);
                     }
                     else
                     {
