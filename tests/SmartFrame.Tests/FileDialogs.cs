@@ -15,11 +15,19 @@ namespace SmartFrame.Tests
         {
             List<Form> open = Application.OpenForms.Cast<Form>().ToList();
             var timer = new Timer { Interval = 100 };
+            bool seen = false;
             timer.Tick += (s, e) =>
             {
                 Form dialog = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && !open.Contains(f));
                 if (dialog == null)
                     return;
+                // The tick that finds the dialog may come while it is still being shown, and an
+                // answer then never closes it: it is answered on the next tick.
+                if (!seen)
+                {
+                    seen = true;
+                    return;
+                }
                 timer.Dispose();
                 // The first box lists the filter, the second takes the name.
                 All(dialog).OfType<ComboBox>().ElementAt(1).Text = fileName;
