@@ -595,7 +595,7 @@ namespace SmartFrame.App.Settings.Module.View
 
                 if (dummySettings.TMIBSensorSettings.Count == 0)
                 {
-                    dummySettings.TMIBSensorSettings = generateTMIBSettings(importedList);
+                    dummySettings.TMIBSensorSettings = dummySettings.generateTMIBSettings(importedList);
                 }
 
                 LoadDevicesForm loadDevForm = new LoadDevicesForm();
