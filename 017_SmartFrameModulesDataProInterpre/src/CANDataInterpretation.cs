@@ -1220,7 +1220,7 @@ namespace SmartFrame.Modules.DataPro.Interpretation
                     }
                     if (sensor.SensorNr == triggeredSensorID)
                     {
-                        this.nofAddedTargetsInFrame[(int)messageMask.SensorNr] = 0;
+                        this.nofAddedTargetsInFrame[(int)sensor.SensorNr] = 0;
                     }
                 }
                 else if (sensor.InterpretationType == (short)InterpretationTypes.GenericCANMessageSensor && sensor.BusNr == dataItem.CAN - 1)
@@ -1413,7 +1413,7 @@ namespace SmartFrame.Modules.DataPro.Interpretation
                         // Targets in between were lost
                         if (nofThisFrame < targetId)
                         {
-                            lostTargetsPerTargetList[(int)messageMask.SensorNr] += targetId - nofAddedTargetsInFrame[(int)messageMask.SensorNr];
+                            lostTargetsPerTargetList[(int)messageMask.SensorNr] += targetId - nofThisFrame;
                         }
 
                         if (!sensor.addSignalsToTargetList(signals, targetId, HostTime, HostTimeFreq))
@@ -2074,6 +2074,10 @@ namespace SmartFrame.Modules.DataPro.Interpretation
                             busDeviceIDsWithoutAssignedSensorID.Add(new Tuple<int, int>(bus, deviceID));
                     }
                 }
+                else
+                {
+                    busDeviceIDsWithoutAssignedSensorID.Add(new Tuple<int, int>(bus, deviceID));
+                }
             }
 
             // The next free IDs continue after the last assigned one. Standard devices are below
@@ -2697,7 +2701,6 @@ namespace SmartFrame.Modules.DataPro.Interpretation
                 {
                     byte[] partial_data = new byte[5];
                     Array.Copy(data, 3, partial_data, 0, 5);
-                    partial_data = data;
                     if (!calculatedUATCRCs.ContainsKey(key))
                     {
                         calculatedUATCRCs[key] = CRC16.FFFF.InitValue;

@@ -195,6 +195,19 @@ namespace SmartFrame.Tests.DataPro_Interpretation
         }
 
         [Fact]
+        public void TargetsAfterTwoGapsInTheObjectNumbersKeepTheirOwnEntries()
+        {
+            Start(RadarSpec());
+            Push(1, 0x500, 3, 1, 0);
+            Push(1, 0x510, 1, 0xE8, 0x03, 0x0A, 0x00);
+            Push(1, 0x510, 3, 0xD0, 0x07, 0xF6, 0xFF);
+            Push(1, 0x510, 4, 0xB8, 0x0B, 0x00, 0x00);
+            PushCycle(1, 2);
+
+            Assert.Equal("Object_Number=1 Range=10 Speed=1 ; Object_Number=3 Range=20 Speed=-1 ; Object_Number=4 Range=30 Speed=0", Targets(Completed().First().SensorList[0]));
+        }
+
+        [Fact]
         public void ATriggerDelayHoldsTheCyclesBack()
         {
             Start(RadarSpec(), s => s.TriggerDelay = 2);
