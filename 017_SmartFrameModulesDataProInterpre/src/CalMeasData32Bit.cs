@@ -67,11 +67,10 @@ namespace SmartFrame.Modules.DataPro.Interpretation {
         {
             Dictionary<MeasInfoEnum, Int64> EinsertDimensionValueDict = new Dictionary<MeasInfoEnum, Int64>();
             // Only the presence of each dimension type is used below. The values themselves are
-            // not read. A second record of the same dimension type makes Add throw
-            // ArgumentException.
+            // not read. A second record of the same dimension type overwrites the first entry.
             foreach (SingleDataInfoClass sData in MeasValueList)
                 if (sData.BDimensionType(ref strError))
-                    EinsertDimensionValueDict.Add(sData.GetDataInfoEnum(ref strError), sData.GetDataValueAsInt64(ref strError));
+                    EinsertDimensionValueDict[sData.GetDataInfoEnum(ref strError)] = sData.GetDataValueAsInt64(ref strError);
             // Records are grouped per type in list order. The order matters because runs and
             // offsets below depend on consecutive records.
             Dictionary<MeasInfoEnum, List<SingleDataInfoClass>> ToExtendDataDict = new Dictionary<MeasInfoEnum, List<SingleDataInfoClass>>();
@@ -201,11 +200,14 @@ namespace SmartFrame.Modules.DataPro.Interpretation {
                 bRet &= bCheckItem;
                 i32ObjectNumberCheck++;
             }
-            // A count mismatch adds a message but does not change the return value. Until
+            // A count mismatch adds a message and makes the return value false. Until
             // SetExpectedTargetsSignal succeeds, the expected count is int.MaxValue, so this
-            // message is always added.
+            // check always fails.
             if (i32NrTargetsExpected != MeasValueList.Count)
+            {
                 strError = strError + "Expected: " + i32NrTargetsExpected.ToString() + " Received: " + MeasValueList.Count.ToString();
+                bRet = false;
+            }
             return bRet;
         }
         public string GetError()
