@@ -524,6 +524,8 @@ namespace SmartFrame.Modules.DataPro.Interpretation
                     return newSpecLoaded;
                 }
                 insideLoadCSDFile = true;
+                try
+                {
 
                 this.dataOutput.RaiseNewDataEvent(new DataEventArgs(this.canInterpreter, SyncType.RegisterCANInterpreter));
                 if (!string.IsNullOrWhiteSpace(settings.CANSpecificationFile))
@@ -542,7 +544,11 @@ namespace SmartFrame.Modules.DataPro.Interpretation
                 // specification the interpreter now holds.
                 settings.SensorList = this.GetSensorList();
                 canInterpreter.UpdateFrameTriggerMessage(settings.TriggerFrameBySensorsList);
-                insideLoadCSDFile = false;
+                }
+                finally
+                {
+                    insideLoadCSDFile = false;
+                }
             }
 
             return newSpecLoaded;
