@@ -111,10 +111,11 @@ namespace SmartFrame.Modules.DataPro.Interpretation
 
                 u32Cnt++;
             }
-            // A count mismatch is added to strError, but it does not change the return value.
+            // A count mismatch is added to strError and makes the return value false.
             if(i32NrTargetsExpected != MeasValueList.Count)
             {
                 strError += "Expected: "+ i32NrTargetsExpected.ToString() +" Received: "+MeasValueList.Count.ToString();
+                bRet = false;
             }
             return bRet;
         }
@@ -309,6 +310,8 @@ namespace SmartFrame.Modules.DataPro.Interpretation
         public void SetFreqpoint(int i32Index, List<KeyValuePair<KeyValuePair<T006EnumsClass.SettingAndDataTypes, List<KeyValuePair<T006EnumsClass.ComponentTypes, int>>>, int>> DataList, Dictionary<T006EnumsClass.SettingAndDataTypes, int> SpecialLimitsDict, ref string strErrorTemp)
         {
             InterpretedFreqData.SetFreqpoint(this, i32Index, DataList,SpecialLimitsDict, ref strErrorTemp);
+            string strErrorInterpret = string.Empty;
+            InterpretedFreqData.ForceInterpretate(this, ref strErrorInterpret);
 
         }
         public bool CheckForIdentical(FreqRangeSetData2 freqRangeSetData2, ref string strErrorRet)
@@ -894,12 +897,13 @@ namespace SmartFrame.Modules.DataPro.Interpretation
                 try
                 {
                     // The cast succeeds only if the value is a boxed int. Any other type, or null,
-                    // gives 0 and records the error in strError.
+                    // gives 0 and records the error in strError and in the ref argument.
                     i32Ret = (int)objData;
                 }
                 catch (Exception Err)
                 {
                     strError = strError + strMyName + "GetDataValue()" + Err.ToString();
+                    strErrorTemp = strErrorTemp + strMyName + "GetDataValue()" + Err.ToString();
                 }
                 return i32Ret;
             }
@@ -1106,13 +1110,14 @@ namespace SmartFrame.Modules.DataPro.Interpretation
                 try
                 {
                     // Like the header version, only a boxed int converts. On failure the method
-                    // returns 0 and the error is recorded in this object's strError, not in the
+                    // returns 0 and the error is recorded in this object's strError and in the
                     // ref argument.
                     i32Ret = (int)FoundSignalsDictionary[ExpectedNamesV1Enum.i32_data];
                 }
                 catch (Exception Err)
                 {
                     strError = strError + strMyName + "GetDataValue()" + Err.ToString();
+                    strErrorTemp = strErrorTemp + strMyName + "GetDataValue()" + Err.ToString();
                 }
                 return i32Ret;
             }
