@@ -70,9 +70,11 @@ namespace SmartFrame.Modules.DataPro.Interpretation
           {
             ReadSensorDefinition refSensor = id2SensorName[iter.ReferenceSensor];
 
-            // assign the new bus assignment first if there is any.
-            if (iter.BusAssignmentList != null && 0 < iter.BusAssignmentList.Count)
-              refSensor.BusNo = iter.BusAssignmentList.ElementAt(0).Value;
+            // assign the new bus assignment first if there is any: the reference's own entry is
+            // keyed by its local ID (0 when none is set).
+            int refKey = iter.LocalSensorIDs.Count > 0 ? iter.LocalSensorIDs[0] : 0;
+            if (iter.BusAssignmentList != null && iter.BusAssignmentList.ContainsKey(refKey))
+              refSensor.BusNo = iter.BusAssignmentList[refKey];
 
             // The offset is stored on the reference sensor itself, so clones made below inherit
             // it.
@@ -95,9 +97,10 @@ namespace SmartFrame.Modules.DataPro.Interpretation
               {
                 readSensorDefinitionList[idxToRemove].SensorNo--;
               }
-              for (int idxToDecrement = sensorNoCopyOfix.Count - 1; 0 <= idxToDecrement; idxToDecrement--)
+              foreach (int keyToDecrement in sensorNoCopyOfix.Keys.ToList())
               {
-                sensorNoCopyOfix[idxToDecrement]--;
+                if (sensorNoCopyOfix[keyToDecrement] > readSensorDefinitionList.IndexOf(refSensor))
+                  sensorNoCopyOfix[keyToDecrement]--;
               }
               readSensorDefinitionList.Remove(refSensor);
             }
@@ -186,7 +189,7 @@ namespace SmartFrame.Modules.DataPro.Interpretation
                 }
               }
               // change the original sensor name so that it would correspond to the first bus so that adjacent sensor name in high end graphs would show the first bus
-              refSensor.SensorName = getNameAdjust(refSensor, iter.BusAssignmentList.Count > 0 ? iter.BusAssignmentList.ElementAt(0) : new KeyValuePair<int, int>(0, refSensor.BusNo));
+              refSensor.SensorName = getNameAdjust(refSensor, iter.BusAssignmentList.ContainsKey(refKey) ? new KeyValuePair<int, int>(refKey, iter.BusAssignmentList[refKey]) : new KeyValuePair<int, int>(0, refSensor.BusNo));
             }
           }
         }
