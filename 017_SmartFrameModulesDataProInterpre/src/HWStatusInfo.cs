@@ -368,12 +368,12 @@ namespace SmartFrame.Modules.DataPro.Interpretation
 
         #region optimization, volatiles
         /// <summary>
-        /// Clears the known flags in 0x30BF10000 (bits 16, 20-21, 23-27, 32-33), so these fields
+        /// Clears the known flags in 0x30FB10000 (bits 16, 20-21, 23-27, 32-33), so these fields
         /// are re-read on the next update.
         /// </summary>
         public override void ResetVolatileValues() // override of BASIS_STATUS_TAG
         {
-            InitializedFields = InitializedFields & ~0x30BF10000ul;
+            InitializedFields = InitializedFields & ~0x30FB10000ul;
         }
         #endregion
     }
