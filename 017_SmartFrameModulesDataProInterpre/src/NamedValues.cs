@@ -86,7 +86,7 @@ namespace SmartFrame.Modules.DataPro.Interpretation
         public bool GetValue<TValue>(out TValue value, params string[] names) where TValue : IConvertible
         {
             object objValue = null;
-            if (this.GetValue(out objValue, names))
+            if (this.GetValue(out objValue, names) && objValue != null)
             {
                 // Conversion errors, such as an out-of-range value or an unconvertible type, are
                 // thrown to the caller and are not reported as false.
