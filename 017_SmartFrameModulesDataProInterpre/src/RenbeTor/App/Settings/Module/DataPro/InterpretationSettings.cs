@@ -412,7 +412,8 @@ namespace SmartFrame.App.Settings.Module.DataPro
                 // Unlike ValidCANSpecificationFile, setting this property notifies
                 // CSDFileChosenEvent subscribers so they can react to the new file.
                 _setCSDFile(value);
-                CSDFileChosenEvent(this, new EventArgs());
+                if (CSDFileChosenEvent != null)
+                    CSDFileChosenEvent(this, new EventArgs());
             }
         }
 
@@ -486,20 +487,22 @@ namespace SmartFrame.App.Settings.Module.DataPro
 
         // Splits on ';' and parses each token; any failing token makes the result false.
         // Duplicates are dropped and first appearance order is kept, so "3;1;3" gives [3, 1]. The
-        // list is cleared before parsing starts.
+        // list is replaced only after every token has parsed.
         private bool ParseTriggerFrameBySensors(string stringIDs)
         {
             try
             {
                 char[] delimiterChars = { ';' };
                 string[] values = stringIDs.Split(delimiterChars);
-                triggerFrameBySensorsList.Clear();
+                List<int> parsed = new List<int>();
                 foreach (string id in values)
                 {
                     int value = HelperMethods.Instance.ParseToInt(id);
-                    if (!triggerFrameBySensorsList.Contains(value))
-                        triggerFrameBySensorsList.Add(value);
+                    if (!parsed.Contains(value))
+                        parsed.Add(value);
                 }
+                triggerFrameBySensorsList.Clear();
+                triggerFrameBySensorsList.AddRange(parsed);
             }
             catch
             {
