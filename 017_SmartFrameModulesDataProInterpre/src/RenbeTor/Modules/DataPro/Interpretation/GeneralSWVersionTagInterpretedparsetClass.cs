@@ -74,7 +74,8 @@ namespace SmartFrame.Modules.DataPro.Interpretation
         public static string GetRelease(GeneralSWVersionTagInterpretedparsetClass wps, out bool bErrorOut)
         {
             String strTemp = String.Empty;
-            bErrorOut = false;
+            bErrorOut = wps.u8_release_type == null || wps.u8_main_release_tag1 == null
+                        || wps.u8_main_release_tag2 == null || wps.u8_main_release_tag3 == null;
             SafeAddObject(ref strTemp, ref wps.u8_release_type, "u8_release_type");
             SafeAddObject(ref strTemp, ref wps.u8_main_release_tag1, "u8_main_release_tag1");
             SafeAddObject(ref strTemp, ref wps.u8_main_release_tag2, "u8_main_release_tag2");
@@ -87,7 +88,7 @@ namespace SmartFrame.Modules.DataPro.Interpretation
         public static string GetInterrimRelease(GeneralSWVersionTagInterpretedparsetClass wps, out bool bErrorOut)
         {
             String strTemp = String.Empty;
-            bErrorOut = false;
+            bErrorOut = wps.u8_interim_release_tag1 == null || wps.u8_interim_release_tag2 == null;
             SafeAddObject(ref strTemp, ref wps.u8_interim_release_tag1, "u8_interim_release_tag1");
             SafeAddObject(ref strTemp, ref wps.u8_interim_release_tag2, "u8_interim_release_tag2");
             return strTemp;
@@ -95,7 +96,7 @@ namespace SmartFrame.Modules.DataPro.Interpretation
 
         /// <summary>
         /// Appends a non-null value followed by the separator to strTemp. The field is passed by
-        /// ref because this method can assign to it.
+        /// ref.
         /// </summary>
         private static void SafeAddObject(ref String strTemp
                                         , ref Object objTemp
@@ -103,7 +104,7 @@ namespace SmartFrame.Modules.DataPro.Interpretation
         {
             if (objTemp == null)
             {
-                objTemp = objTemp?.ToString() + strObjName + " == null" + strTagSeparator;
+                strTemp += strObjName + " == null" + strTagSeparator;
             }
             else
             {
