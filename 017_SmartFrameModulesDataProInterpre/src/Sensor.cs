@@ -225,9 +225,11 @@ namespace SmartFrame.Modules.DataPro.Interpretation
                 // discarded and the call returns false.
                 if (TargetSignalDummy.Count <= Count || sig.Name != TargetSignalDummy[Count].Name)
                 {
-                    // Only the target list is removed; the timestamp added above stays, so the two
-                    // lists no longer line up.
+                    // The target list is removed, together with the timestamp added above on the
+                    // non-Present path.
                     TargetSignals.RemoveAt(TargetSignals.Count - 1);
+                    if (InterpretationType != (int)InterpretationTypes.Present)
+                        TargetSignalHostTime.RemoveAt(TargetSignalHostTime.Count - 1);
                     return false;
                 }
                 Count++;

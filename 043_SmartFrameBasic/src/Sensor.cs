@@ -338,10 +338,12 @@ namespace SmartFrame.Basic
 
                 // Checks the last list, which holds the new target only when it was appended. An
                 // RBHeader insert at a lower index makes this check the last existing target.
-                // Removing here does not remove the matching host time entry.
+                // On the appended path the matching host time entry is removed too.
                 if (TargetSignals[TargetSignals.Count - 1].Any() && !TargetSignals[TargetSignals.Count - 1][0].WasSet)
                 {
                     TargetSignals.RemoveAt(TargetSignals.Count - 1);
+                    if (InterpretationType != (int)InterpretationTypes.RBHeader)
+                        TargetSignalHostTime.RemoveAt(TargetSignalHostTime.Count - 1);
                     return false;
                 }
 
