@@ -119,7 +119,8 @@ namespace SmartFrame.Modules.DataPro.Interpretation
         /// <returns>formatted Firmware-Release-String</returns>
         public static String GetRelease(SmartcoreVersionTagInterpretedparsetClass wps, out bool bErrorOut)
         {
-            bErrorOut = false;
+            bErrorOut = wps.SmartcoreVersionTag_Release_Type == null || wps.SmartcoreVersionTag_Main_Release_Tag1 == null
+                || wps.SmartcoreVersionTag_Main_Release_Tag2 == null || wps.SmartcoreVersionTag_Main_Release_Tag3 == null;
             String sRelease = String.Empty;
             SafeAddObject(ref sRelease, ref wps.SmartcoreVersionTag_Release_Type, "u8_release_type");
             SafeAddObject(ref sRelease, ref wps.SmartcoreVersionTag_Main_Release_Tag1, "u8_main_release_tag1");
@@ -134,7 +135,7 @@ namespace SmartFrame.Modules.DataPro.Interpretation
         /// </summary>
         public static String GetInterrimRelease(SmartcoreVersionTagInterpretedparsetClass wps, out bool bErrorOut)
         {
-            bErrorOut = false;
+            bErrorOut = wps.SmartcoreVersionTag_Interim_Release_Tag1 == null || wps.SmartcoreVersionTag_Interim_Release_Tag2 == null;
             String sInterrimRelease = String.Empty;
             SafeAddObject(ref sInterrimRelease, ref wps.SmartcoreVersionTag_Interim_Release_Tag1, "u8_interim_release_tag1");
             SafeAddObject(ref sInterrimRelease, ref wps.SmartcoreVersionTag_Interim_Release_Tag2, "u8_interim_release_tag2");
@@ -150,7 +151,7 @@ namespace SmartFrame.Modules.DataPro.Interpretation
             if (objTemp == null)
             {
                 String objNull = objTemp + strObjName + " == null" + strTagSeparator;
-                objTemp = objNull;
+                strTemp = strTemp + objNull;
                 return;
             }
             // Concatenation uses the object's ToString, so the tag's boxed value appears in its
