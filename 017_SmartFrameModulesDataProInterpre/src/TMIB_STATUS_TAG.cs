@@ -181,10 +181,12 @@ namespace SmartFrame.Modules.DataPro.Interpretation
             // Second is read but RTC is always built with 0 seconds, so the clock resolution is
             // one minute.
             int second = Convert.ToInt32(source.GetValue("Second") ?? -1);
-            // Accepts two-digit years 70..149 or full years from 1970. A two-digit year is passed
-            // to DateTime unchanged, so 99 becomes year 99 AD rather than 1999.
+            // Accepts two-digit years 70..149 or full years from 1970. A two-digit year is counted
+            // from 1900, so 99 becomes 1999.
             if (((70 <= year) && (year < 150)) || (1970 <= year))
             {
+                if (year < 150)
+                    year += 1900;
                 // Only lower bounds are checked. An out-of-range value such as month 13 makes the
                 // DateTime constructor throw ArgumentOutOfRangeException.
                 if ((0 < month)
