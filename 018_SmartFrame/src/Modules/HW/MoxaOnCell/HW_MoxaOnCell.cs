@@ -1165,8 +1165,8 @@ namespace SmartFrame.Modules.HW.MoxaOnCell
               // Reads at most NrCANDataPerDevice (500) items per client per pass so one busy
               // device cannot starve the others; the post-decrement lets exactly 500 through
               // before the count reaches zero.
-              while (clientListClone[nr].GetCANData (ref buffer) && ! this.IsBGWCancelled 
-                                                           && 0 < countNrCANData--)
+              while (0 < countNrCANData-- && ! this.IsBGWCancelled
+                                                           && clientListClone[nr].GetCANData (ref buffer))
               {
                 // Shifts the device-local bus number into the application's bus range, e.g. offset
                 // 10 and device bus 1 give bus 11; HandleClientCANData applies the same offset on
