@@ -340,12 +340,12 @@ namespace SmartFrame.Modules.HW.MoxaOnCell
             if (ident < settings.DETECTED_TARGETS_ID0 || ident >= settings.DETECTED_TARGETS_ID0 + settings.MAX_NR_IDS)
             {
                 // The upper bound is inclusive and spans 16 slots (0 to 15) of
-                // SMARTCORE_ID_OFFSET. UMRRID is then the raw distance from SMARTCORE_ID0, not
-                // divided by the offset.
+                // SMARTCORE_ID_OFFSET. UMRRID is then the distance from SMARTCORE_ID0, divided
+                // by the offset.
                 IsInSmartcore = ident >= settings.SMARTCORE_ID0 && ident <= settings.SMARTCORE_ID0 + 15U * settings.SMARTCORE_ID_OFFSET;
                 if (IsInSmartcore)
                 {
-                    UMRRID = (int)(ident - settings.SMARTCORE_ID0);
+                    UMRRID = (int)((ident - settings.SMARTCORE_ID0) / settings.SMARTCORE_ID_OFFSET);
                 }
 
                 HandleSmartcoreFlag(IsInSmartcore);
