@@ -26,7 +26,7 @@ namespace SmartFrame.App.Settings.Module.DataPro
             {
                 // Registers the default under this key when needed, so the indexer read below has
                 // an entry to find.
-                CheckSettings(nameof(TimeOutForSensorCycle), 250u);
+                CheckSettings(nameof(TimeOutForSensorCycle), 30u);
                 // Convert.ToUInt32 accepts the stored value whether it is boxed as uint or as
                 // another numeric type.
                 return Convert.ToUInt32(settingsList[nameof(TimeOutForSensorCycle)]);
@@ -48,7 +48,7 @@ namespace SmartFrame.App.Settings.Module.DataPro
         {
             get
             {
-                CheckSettings(nameof(TimeOutForAuxCycle), 2000u);
+                CheckSettings(nameof(TimeOutForAuxCycle), 100u);
                 return Convert.ToUInt32(settingsList[nameof(TimeOutForAuxCycle)]);
             }
             set
