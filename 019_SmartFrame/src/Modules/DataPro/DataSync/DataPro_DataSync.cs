@@ -848,6 +848,8 @@ namespace SmartFrame.Modules.DataPro.DataSync
 		private bool QueueSensorBlockToSend(SensorData sd, DETECTION_INPUT di)
 		{
 			//different handling for compensation vectors...
+			sd.openCycles.Add(currentCycle);
+			currentCycle.currentSelector |= BlockDescriptor.GetSelector(di.s_datablock_descriptor);
 			currentCycle.BlocksToSend.Add(di);
 			sd.isMultiBlock = BlockDescriptor.IsModulePortDescriptor(di.s_datablock_descriptor);
 			return true;
@@ -899,7 +901,13 @@ namespace SmartFrame.Modules.DataPro.DataSync
 			if (!SensorsToMerge.ContainsKey(sensorID))
 			{
 				// create new entry for new sensor...
-				SensorsToMerge[sensorID] = SensorData.Create(di);
+				SensorData createdSensor = SensorData.Create(di);
+				if (createdSensor == null)
+				{
+					di.Unlock();
+					return false;
+				}
+				SensorsToMerge[sensorID] = createdSensor;
 			}
 
 			SensorData sensorData = SensorsToMerge[sensorID];
