@@ -1670,7 +1670,7 @@ index1, index2, index3, index4, index5, index6, index7, index8)
                 // fields are added, not masked, so an action above 0xFFFF, a parNr above 0xFF or a
                 // device above 0xFF spills into the next field.
                 return ((long)busNr << ParameterBatchHelperUtils.POS_PARTYPE_MAGICOFFSET)
-                    + (deviceID << 24) + (action << 8) + parNr;
+                    + ((long)deviceID << 24) + (action << 8) + parNr;
             }
             public bool CheckQueryID(int action, int parNr, int deviceID, int busNr)
             {
