@@ -230,6 +230,16 @@ namespace SmartFrame.Modules.View.SMSCommand
                 if (commandList.ContainsKey(enterNameDlg.EnteredName))
                 {
                     commandList[enterNameDlg.EnteredName] = commandControl.CurrentCommand;
+                    int savedIndex = -1;
+                    foreach (SMSCommand cmd in settings.PreDefinedCommands)
+                    {
+                        savedIndex++;
+                        if (cmd.CommandName == enterNameDlg.EnteredName)
+                        {
+                            settings.PreDefinedCommands[savedIndex] = commandControl.CurrentCommand;
+                            break;
+                        }
+                    }
                 }
                 else
                 {
@@ -256,15 +266,17 @@ namespace SmartFrame.Modules.View.SMSCommand
             {
                 commandList[commandControl.ChoosenCommandName] = commandControl.CurrentCommand;
                 int index = -1;
+                bool found = false;
                 foreach (SMSCommand cmd in settings.PreDefinedCommands)
                 {
                     index++;
                     if (commandControl.CurrentCommand.CommandName == cmd.CommandName)
                     {
+                        found = true;
                         break;
                     }
                 }
-                if (index != -1)
+                if (found)
                 {
                     settings.PreDefinedCommands[index] = commandControl.CurrentCommand;
                 }
