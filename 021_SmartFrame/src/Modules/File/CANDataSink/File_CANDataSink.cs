@@ -240,14 +240,14 @@ namespace SmartFrame.Modules.File.CANDataSink {
                 return preResult;
             }
 
+            // Any nonzero file format selects the chunked extended layout.
+            extendedFileFormat = (CANDSSettings is CANDataSinkSettings) && ((int)CANDSSettings.RecordingFileFormat != 0);
+
             // Internal records only get a header. Export and command handling are skipped.
             if (CANDSSettings.IsInternalRecord) {
                 WriteFileHeader(fs, true);
                 return true;
             }
-
-            // Any nonzero file format selects the chunked extended layout.
-            extendedFileFormat = (CANDSSettings is CANDataSinkSettings) && ((int)CANDSSettings.RecordingFileFormat != 0);
 
             FailedReceiverDevices.Clear();
             IDictionary<int, List<Tuple<int, int, bool>>> commandReceiver = null;
@@ -381,6 +381,7 @@ namespace SmartFrame.Modules.File.CANDataSink {
             // The second command is tried only when the first fails. Both failing aborts
             // preparation for this device.
             if (!(SendCmd(deviceNr, canNr, 2101, 1, 2) || SendCmd(deviceNr, canNr, 2101, 2, 0))) {// try 2 different commands
+                numPortIds2Save.Remove(canNr);
                 return false;
             }
             // Non-negative time stamp: static ports are recognised by arrival time from here on
