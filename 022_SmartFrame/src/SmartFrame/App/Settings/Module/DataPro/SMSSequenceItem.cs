@@ -113,7 +113,12 @@ namespace SmartFrame.App.Settings.Module.DataPro
         /// <summary>
         /// Standard Constructor - empty
         /// </summary>
-        public SMSSequenceItem(){ }
+        public SMSSequenceItem()
+        {
+            target.PropertyChanged += OnPropertyChanged;
+            rwMode.PropertyChanged += OnPropertyChanged;
+            _value.PropertyChanged += OnPropertyChanged;
+        }
 
         /// <summary>
         /// Set the name only
@@ -121,7 +126,7 @@ namespace SmartFrame.App.Settings.Module.DataPro
         /// <remarks>
         /// Name may be null for an Item without a command
         /// </remarks>
-        public SMSSequenceItem(string Name) { CommandName = Name ?? string.Empty; }
+        public SMSSequenceItem(string Name) : this() { CommandName = Name ?? string.Empty; }
 
         /// <summary>
         /// Copy constructor
@@ -141,7 +146,7 @@ namespace SmartFrame.App.Settings.Module.DataPro
         /// <summary>
         /// Construct by Command, setting the Communication paths the dynamic defaults
         /// </summary>
-        public SMSSequenceItem(SMSCommand cmd) 
+        public SMSSequenceItem(SMSCommand cmd) : this()
         {
             CommandName = cmd.CommandName;
             Target = new SMSCommandTarget(cmd);
@@ -158,7 +163,7 @@ namespace SmartFrame.App.Settings.Module.DataPro
         /// - Command -> "$SENSORID"
         /// - and RW mode to be fixed write (as sequences are only read from firmware) even tho the sequence is of ReadWriteModes.undefined, to allow writing to the sensors
         /// </remarks>
-        public SMSSequenceItem(SMSCommandSequence seq)
+        public SMSSequenceItem(SMSCommandSequence seq) : this()
         {
             CommandName = seq.SequenceName;
             Target = new SMSCommandTarget(seq.Target);
@@ -204,13 +209,12 @@ namespace SmartFrame.App.Settings.Module.DataPro
         {
             info.AddValue("CommandName", CommandName);
             info.AddValue("Target", Target, typeof(SMSCommandTarget));
-            // RWMode is written under the value type here, but read back under the mode type. The
-            // cast on reading decides what ends up stored.
-            info.AddValue("RWMode", RWMode, typeof(SMSParValueForCommander));
+            // RWMode is written and read back under the mode type.
+            info.AddValue("RWMode", RWMode, typeof(SMSRWModeForCommander));
             info.AddValue("Value", Value, typeof(SMSParValueForCommander));
         }
 
-        public SMSSequenceItem(SerializationInfo info, StreamingContext context)
+        public SMSSequenceItem(SerializationInfo info, StreamingContext context) : this()
         {
             try
             {
@@ -781,10 +785,10 @@ namespace SmartFrame.App.Settings.Module.DataPro
             if (seq == null || si == null)
                 return null;
 
-            // The sequence is copied, and execution items are added to the copy's list. The list
-            // still holds the copied plain items first, followed by the resolved items appended in
-            // this loop.
+            // The sequence is copied, its copied plain items are cleared, and the resolved items
+            // are added to the copy's list in this loop.
             var seqExecCmd = new SMSCommandSequence(seq);     //Make a copy to preserve the settings of the list properties
+            seqExecCmd.Commands.Clear();
             // The sequence's own target and mode take on the caller's context before the children
             // are resolved. Each child then adjusts against this already-adjusted sequence, so
             // context flows down level by level.
@@ -861,9 +865,10 @@ namespace SmartFrame.App.Settings.Module.DataPro
             SMSExecSequence es = ei as SMSExecSequence;
             if (es == null) return null;
 
-            // The copy constructor deep-copies the child list as plain items. Only the execution
-            // items re-created below are appended after them.
+            // The copy constructor deep-copies the child list as plain items. These are cleared, so
+            // only the execution items re-created below are held.
             var seqCopy = new SMSCommandSequence(es.Sequence);
+            seqCopy.Commands.Clear();
             foreach (var cmd in es.Sequence.Commands)
             {
                 var cmdRef = cmd as SMSExecItem;
