@@ -419,6 +419,12 @@ namespace SmartFrame.Tests.DataPro_Commander
         }
 
         [Fact]
+        public void ANumberSentAsAnotherTypeKeepsItsValue()
+        {
+            Assert.Equal(5.0, CommandVersionUtils.AdjustParameterType(5, DataTypes.Int, DataTypes.IEEE754Float));
+        }
+
+        [Fact]
         public void NamesAreUniqueAndCommandsInUseCannotBeRemoved()
         {
             var settings = (CommanderSettings)Start().Settings;

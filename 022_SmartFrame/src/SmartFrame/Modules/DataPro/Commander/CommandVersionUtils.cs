@@ -89,9 +89,9 @@ namespace SmartFrame.Modules.DataPro.Commander
             // With equal types the value passes through untouched, even if it is a string or null.
             if (fromType != toType)
             {
-                // Only strings with content are converted. A null, empty or whitespace string, or
-                // any value of another type, skips the conversion entirely.
-                if (!string.IsNullOrWhiteSpace(v as string))
+                // Non-null values are converted. A null, empty or whitespace string skips the
+                // conversion entirely.
+                if (v != null && !(v is string && string.IsNullOrWhiteSpace((string)v)))
                 {
                     try
                     {
@@ -119,10 +119,9 @@ namespace SmartFrame.Modules.DataPro.Commander
                     }
                     catch { }
                 }
-                // Reached when the types differ but the value is not a non-blank string or its
+                // Reached when the types differ but the value is null or a blank string, or its
                 // conversion threw. Every branch yields a boxed double 0, whatever the target
-                // type, so any non-string input, including an already numeric one, comes back as
-                // 0.
+                // type.
                 return IsSigned(toType) ? (double)0 : IsUnsigned(toType) ? (double)0 : IsSingle(toType) ? (double)0 : (double)0;
             }
             return v;
