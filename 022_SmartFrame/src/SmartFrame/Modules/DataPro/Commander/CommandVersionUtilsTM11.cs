@@ -148,7 +148,7 @@ namespace SmartFrame.Modules.DataPro.Commander {
 		}
 		
 		private static bool AdjustParCallParameter46(ref int section, ref int parNo, ref MessageType mType, ref DataTypes dType, ref ushort index0, ref ushort index1, IDeviceSWInfo to) {
-			return AdjustParCallParameter45(ref section, ref parNo, ref index0, ref index1, to);
+			return AdjustParCallParameter46(ref section, ref parNo, ref index0, ref index1, to);
 		}
 		
 		/// <summary>
