@@ -114,14 +114,13 @@ namespace SmartFrame.Modules.DataPro.Commander
         /// * IBusDevice (for IDevice and IBusDevice)
         public virtual T Set<T>(T source, int ancestorDeep = 0) where T : class, IBusDevice
         {
-            // Dispatch is on the runtime type of source compared for equality, so a class that
-            // implements IDevice does not match; only an object whose runtime type is exactly
-            // IDevice or IBusDevice is copied, otherwise nothing changes.
-            if (typeof(IDevice).Equals(source.GetType()))
+            // Dispatch is on the type argument, so Set<IDevice> copies the IDevice fields and
+            // Set<IBusDevice> the bus fields; any other type changes nothing.
+            if (typeof(IDevice).Equals(typeof(T)))
             {
                 return set(source as IDevice, ancestorDeep) as T;
             }
-            if (typeof(IBusDevice).Equals(source.GetType()))
+            if (typeof(IBusDevice).Equals(typeof(T)))
             {
                 return set(source as IBusDevice, ancestorDeep) as T;
             }
@@ -138,9 +137,8 @@ namespace SmartFrame.Modules.DataPro.Commander
             }
             else if (0 < ancestorDeep)
             {
-                // Set dispatches on the runtime type of source, so this ancestor call copies bus
-                // fields only when that type is exactly IBusDevice.
-                Set<IBusDevice>(source, ancestorDeep - 1);
+                // This ancestor call copies the bus fields.
+                set(source as IBusDevice, ancestorDeep - 1);
             }
             // Each setter writes through to the same Device, so the values are visible through
             // every adapter sharing that proxy.
