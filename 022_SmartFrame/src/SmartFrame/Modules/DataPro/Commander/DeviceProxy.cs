@@ -119,13 +119,13 @@ namespace SmartFrame.Modules.DataPro.Commander
             return false;
         }
         public T Set<T>(T source, int ancestorDeep = 0) where T:class,IBusDevice {
-            // GetType gives the runtime type, which is a concrete class and so never equals an
-            // interface type; these two branches are skipped and the request is handed to the
+            // The type argument selects the copy: IDevice and IBusDevice copy the proxy's own
+            // fields; any other type is handed to the
             // registered interface.
-            if (typeof(IDevice).Equals(source.GetType())) {
+            if (typeof(IDevice).Equals(typeof(T))) {
                 return set(source as IDevice, ancestorDeep) as T;
             }
-            if (typeof(IBusDevice).Equals(source.GetType())) {
+            if (typeof(IBusDevice).Equals(typeof(T))) {
                return set(source as IBusDevice, ancestorDeep) as T;
             }
             T ifc;
