@@ -60,7 +60,7 @@ namespace SmartFrame.Modules.DataPro.Commander
         /// * IBusDevice (for ICalibrationDevice and IBusDevice)
         public override T Set<T>(T source, int ancestorDeep = 0)
         {
-            if (typeof(ICalibrationDevice).Equals(source.GetType()))
+            if (typeof(ICalibrationDevice).Equals(typeof(T)))
             {
                 return set(source as ICalibrationDevice, ancestorDeep) as T;
             }
@@ -74,7 +74,7 @@ namespace SmartFrame.Modules.DataPro.Commander
             }
             else if (0 < ancestorDeep)
             {
-                Set<IBusDevice>((IBusDevice)source, ancestorDeep - 1);
+                base.Set<IBusDevice>((IBusDevice)source, ancestorDeep - 1);
             }
             if (source.CalType.IsDefined)
             {
