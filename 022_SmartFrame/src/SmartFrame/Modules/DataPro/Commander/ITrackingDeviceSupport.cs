@@ -183,7 +183,7 @@ namespace SmartFrame.Modules.DataPro.Commander
         /// * IBusDevice (for ITrackingDevice and IBusDevice)
         public override T Set<T>(T source, int ancestorDeep = 0)
         {
-            if (typeof(ITrackingDevice).Equals(source.GetType()))
+            if (typeof(ITrackingDevice).Equals(typeof(T)))
             {
                 return set(source as ITrackingDevice, ancestorDeep) as T;
             }
@@ -197,7 +197,7 @@ namespace SmartFrame.Modules.DataPro.Commander
             }
             else if (0 < ancestorDeep)
             {
-                Set<IBusDevice>((IBusDevice)source, ancestorDeep - 1);
+                base.Set<IBusDevice>((IBusDevice)source, ancestorDeep - 1);
             }
             if (source.TrackingVersion.IsDefined)
             {
