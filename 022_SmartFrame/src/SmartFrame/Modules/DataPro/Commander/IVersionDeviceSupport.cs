@@ -195,13 +195,13 @@ namespace SmartFrame.Modules.DataPro.Commander
         /// * IBusDevice (for IVersionDevice and for IDevice)
         public override T Set<T>(T source, int ancestorDeep = 0)
         {
-            // As in the base, dispatch uses the exact runtime type, so IDeviceSWInfo must be
-            // tested before IVersionDevice to reach its own branch.
-            if (typeof(IDeviceSWInfo).Equals(source.GetType()))
+            // Dispatch is on the type argument; IDeviceSWInfo copies one level more than
+            // IVersionDevice.
+            if (typeof(IDeviceSWInfo).Equals(typeof(T)))
             {
                 return set(source as IDeviceSWInfo, ancestorDeep) as T;
             }
-            if (typeof(IVersionDevice).Equals(source.GetType()))
+            if (typeof(IVersionDevice).Equals(typeof(T)))
             {
                 return set(source as IVersionDevice, ancestorDeep) as T;
             }
