@@ -1044,9 +1044,9 @@ namespace SmartFrame.Modules.DataPro.Commander
                             notSentQueries.Add(item.QueryID);
                         }
 
-                        // When inactive-bus filtering is on and the bus fails the CAN check, the
-                        // query is dropped instead of sent, which keeps the batch from waiting
-                        // forever on a dead bus.
+                        // Unless CheckBusDeviceInactive is set (as in CommandUtil.InitUATMessages),
+                        // a query whose bus fails the CAN check is dropped instead of sent, which
+                        // keeps the batch from waiting forever on a dead bus.
                         if (!CommandUtil.CheckBusDeviceInactive && !ModuleManager.Instance.HWMonitor.CheckCAN(item.BusNr))
                         {
                             // queries with bus numbers from 555 on are not filtered out
@@ -1819,7 +1819,7 @@ namespace SmartFrame.Modules.DataPro.Commander
                 {
                     // The value is masked to 32 bits first, so unsigned values above int.MaxValue
                     // come back as negative ints instead of overflowing.
-                    return Convert.ToInt32(Convert.ToInt64(value) & 0x00000000ffffffff);
+                    return unchecked((int)(Convert.ToInt64(value) & 0x00000000ffffffff));
                 }
             }
             catch
@@ -2596,7 +2596,7 @@ namespace SmartFrame.Modules.DataPro.Commander
                 Object value = null;
                 if (GetReceivedUATParameterValue(busNr, deviceID, action, parNr, ref value, idx1, idx2, device, fromVersion, ifcID))
                 {
-                    return Convert.ToInt32(Convert.ToInt64(value) & 0x00000000ffffffff);
+                    return unchecked((int)(Convert.ToInt64(value) & 0x00000000ffffffff));
                 }
             }
             catch
@@ -2644,7 +2644,7 @@ namespace SmartFrame.Modules.DataPro.Commander
                 Object value = null;
                 if (GetReceivedUATParameterValue(busNr, deviceID, action, parNr, ref value, idx1, idx2, device, fromVersion, ifcID))
                 {
-                    return Convert.ToInt16(Convert.ToInt64(value) & 0x000000000000ffff);
+                    return unchecked((short)(Convert.ToInt64(value) & 0x000000000000ffff));
                 }
             }
             catch
@@ -2675,7 +2675,7 @@ namespace SmartFrame.Modules.DataPro.Commander
                 Object value = null;
                 if (GetReceivedUATParameterValue(busNr, deviceID, action, parNr, ref value, idx1, idx2, device, fromVersion, ifcID))
                 {
-                    return Convert.ToSByte(Convert.ToInt64(value) & 0x0000000000000000ff);
+                    return unchecked((sbyte)(Convert.ToInt64(value) & 0x0000000000000000ff));
                 }
             }
             catch
