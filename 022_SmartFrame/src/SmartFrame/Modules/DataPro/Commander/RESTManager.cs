@@ -570,11 +570,10 @@ namespace SmartFrame.Modules.DataPro.Commander
                             if (DateTime.TryParse(value as string, out d)) 
                             {
                                 // Stores the value as 100-ns ticks since DateTimeUtil.UTCStart,
-                                // converted to Int32. Convert.ToInt32 throws OverflowException for
-                                // larger values, and the outer catch then returns null.
+                                // as an Int64.
                                 var durationFromUTCStart = (d.ToUniversalTime() - DateTimeUtil.UTCStart);
                                 var dValue = durationFromUTCStart.Ticks;
-                                iB.Response = iB.SetValue(Convert.ToInt32(dValue), iB.Type); 
+                                iB.Response = iB.SetValue(dValue, iB.Type); 
                             }
                             else { iB.Response = Responses.ValueOutOfRange; }
                             break;
