@@ -191,10 +191,10 @@ namespace SmartFrame.Modules.DataPro.Commander
                                 }
                             }
                             var stati = StatusBatchHelper.GetRequests(foster, sw, templs);
-                            // If any one device produces no requests, the whole method returns. No
-                            // batch is sent for the devices collected so far.
+                            // A device that produces no requests is skipped. The other devices
+                            // are still queried.
                             if (stati == null || !stati.Any())
-                                return;
+                                continue;
                             foreach (var s in stati) requests[s] = devKey;
                         }
                     }
@@ -250,13 +250,12 @@ namespace SmartFrame.Modules.DataPro.Commander
             if (!toComplete.Any()) return toComplete;
             UpdateHWParameter(toComplete, HWData, foster, templates);
             toComplete = getDevicesWithUncompleteData(forDevices, HWData, foster, templates);
-            // Each requested device whose data is now complete is marked Initialized. This indexes
-            // HWData directly, so every key in forDevices must be present, or a
-            // KeyNotFoundException is thrown.
+            // Each requested device whose data is now complete is marked Initialized. Keys that
+            // are not in HWData are skipped.
             foreach (var key in forDevices)
             {
                 if (!toComplete.Contains(key))
-                    HWData[key].Set(foster, DeviceProxy.Status.Initialized);
+                    getDeviceData(key)?.Set(foster, DeviceProxy.Status.Initialized);
             }
             return toComplete;
         }
@@ -402,7 +401,9 @@ namespace SmartFrame.Modules.DataPro.Commander
                     // Falls back to a bare proxy when there is no foster or Prepare returns null,
                     // so every key that is not being reset gets an entry.
                     if (proxy == null) proxy = new DeviceProxy(devKey);
-                    if (proxy != null) HWWorkingData[devKey] = proxy;
+                    if (proxy != null)
+                        lock (HWWorkingData)
+                            HWWorkingData[devKey] = proxy;
                 }
 
                 initUserIfcVersion(HWWorkingData);
