@@ -412,7 +412,7 @@ namespace SmartFrame.Modules.DataPro.Commander
                         // A nested interface file is handled recursively with the same target
                         // directory, so its content is collected into the same package folder.
                         if (".interface".Equals(Path.GetExtension(targetName)))
-                            takeOverInterface(targetName, targetDirectory);
+                            takeOverInterface(files[0], targetDirectory);
                     }
                 }
                 catch
