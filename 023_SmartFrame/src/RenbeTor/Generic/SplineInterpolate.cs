@@ -211,7 +211,7 @@ namespace SmartFrame.Generic
                         }
                     }
 
-                    points[u_i] = C[3, 3];
+                    points[u_i] = C[spc - 1 - d[u_i], spc - 1 - d[u_i]];
                 }
                 else
                 {
