@@ -353,6 +353,7 @@ namespace SmartFrame.Generic
 
 				len[i - 1] = len0;
 				len0 += (s[i] - s[i - 1]).Length;
+				len[i] = len0;
 			}
 
 			if (len0 < 0.00001d || lenStart < 0.00001d || 0 > index)
