@@ -19,9 +19,9 @@ namespace SmartFrame.Generic
 
 			Rectangle currentRect = GetScreenBounds(wndOrForm);
 
-			// Only acts when the window or form is not on any screen, in which case an empty
-			// rectangle comes back.
-			if (!currentRect.IsEmpty)
+			// Only acts when the window or form is not on any screen: a window then gets an empty
+			// rectangle, a form the nearest screen, which its rectangle does not meet.
+			if (!currentRect.IsEmpty && currentRect.IntersectsWith(GetScreenRect(wndOrForm)))
 				return false;
 
 			Rectangle mainBounds = GetScreenBounds(appWndOrForm);
@@ -182,7 +182,7 @@ namespace SmartFrame.Generic
 			Point p0 = m.Transform(new Point(wnd.Left, wnd.Top));
 			// Width and height are transformed as a point. This works because the transform only
 			// scales.
-			Point p1 = m.Transform(new Point(wnd.Width, wnd.Height));
+			Point p1 = m.Transform(new Point(wnd.ActualWidth, wnd.ActualHeight));
 
 			return new Rectangle((int)Math.Round(p0.X), (int)Math.Round(p0.Y), (int)Math.Round(p1.X), (int)Math.Round(p1.Y));
 		}
