@@ -200,7 +200,7 @@ namespace SmartFrame.App.Manager
         }
 
         /// <summary>
-        /// Searches from the first "${" for the macro name as a plain substring, then takes the
+        /// Searches from the first "${" for "${" followed by the macro name, then takes the
         /// text between the next ":" and the next "}".
         /// </summary>
         private string getMacroValue(string source, string macroName)
@@ -209,8 +209,8 @@ namespace SmartFrame.App.Manager
             if (0 > iStart)
                 return null;
 
-            int iMacroName = source.IndexOf(macroName, iStart + MacroPrefix.Length);
-            if (0 > iMacroName)
+            int iMacroName = source.IndexOf(MacroPrefix + macroName, iStart) + MacroPrefix.Length;
+            if (MacroPrefix.Length > iMacroName)
                 return null;
 
             int iValue = source.IndexOf(MacroValuePrefix, iMacroName + macroName.Length);
