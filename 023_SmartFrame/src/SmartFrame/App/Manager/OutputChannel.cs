@@ -12,12 +12,16 @@ namespace SmartFrame.App.Manager
         /// <summary>
         /// Captions come from enum_OutputChannel_* resources via SFResourceEnumConverter.
         /// </summary>
+        [EnumMember]
         PopUpMessage,
 
+        [EnumMember]
         LogFile,
 
+        [EnumMember]
         LogView,
 
+        [EnumMember]
         DebugInfo
     }
 }

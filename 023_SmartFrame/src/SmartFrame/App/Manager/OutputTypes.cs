@@ -14,10 +14,13 @@ namespace SmartFrame.App.Manager
         /// Captions come from enum_OutputTypes_* resources; the resource key follows the member
         /// name.
         /// </summary>
+        [EnumMember]
         Native,
 
+        [EnumMember]
         App,
 
+        [EnumMember]
         Channel
     }
 }
