@@ -18,7 +18,8 @@ namespace SmartFrame.App.Manager
             FileName = filename;
             if (!FileUtil.CheckIfFileExists(filename))
             {
-                Directory.CreateDirectory(Path.GetDirectoryName(filename));
+                string directory = Path.GetDirectoryName(filename);
+                if (!String.IsNullOrEmpty(directory)) Directory.CreateDirectory(directory);
                 File.Create(filename).Dispose();
             }
         }
