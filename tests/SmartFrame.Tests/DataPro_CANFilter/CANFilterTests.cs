@@ -144,6 +144,14 @@ namespace SmartFrame.Tests.DataPro_CANFilter
         }
 
         [Fact]
+        public void AnEmptyIDListHidesNoFrame()
+        {
+            Start(new CANFilterSettings { ApplyFilter = true, FilterIDs = "" });
+            Send(1, 0x10);
+            Assert.Equal(new[] { "1:10" }, Out());
+        }
+
+        [Fact]
         public void UnroutedBusesPassUnchangedAndEventsThatAreNoDataGoThroughUntouched()
         {
             Start(Routes(1, 4));

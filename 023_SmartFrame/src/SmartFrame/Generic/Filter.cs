@@ -97,6 +97,10 @@ namespace SmartFrame.Generic
                 l.Clear();
                 foreach (string item in items)
                 {
+                    if (string.IsNullOrWhiteSpace(item))
+                    {
+                        continue;
+                    }
                     if (item.StartsWith("[") && item.EndsWith("]") && item.Contains('-'))
                     {
                         string start = item.Substring(1, (item.IndexOf('-') - 1));
