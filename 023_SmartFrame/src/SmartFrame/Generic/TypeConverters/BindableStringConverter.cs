@@ -21,10 +21,10 @@ namespace SmartFrame.Generic.TypeConverters
             if (value is KeyValuePair<string, MutableData<IInterpretedSignal>>)
                 resultString = ((KeyValuePair<string, MutableData<IInterpretedSignal>>)value).Key;
 
-            // A null value makes resultString null, and Regex.Replace throws ArgumentNullException
+            // A null value yields an empty string, since Regex.Replace throws ArgumentNullException
             // on null input.
             if (string.IsNullOrEmpty(resultString))
-                resultString = value?.ToString();
+                resultString = value?.ToString() ?? String.Empty;
 
             // Every non-word character, including spaces, dots and dashes, becomes an underscore.
             resultString = Regex.Replace(resultString, "[^\\w]", "_");
