@@ -33,12 +33,11 @@ namespace SmartFrame.Generic.TypeConverters
         }
 
         /// <summary>
-        /// A null value yields false for every operation, including IsNull. IsNull can therefore
-        /// never return true here.
+        /// A null value yields false for every operation except IsNull, which yields true.
         /// </summary>
         public static bool DoConversion(object value, object parameter, BooleanOperationTypes operation)
         {
-            if (value == null) return false;
+            if (value == null) return operation == BooleanOperationTypes.IsNull;
 
             if (operation == BooleanOperationTypes.IsNull || operation == BooleanOperationTypes.IsNotNull)
                 return GetObjectFunktion(operation)(value);
@@ -63,8 +62,16 @@ namespace SmartFrame.Generic.TypeConverters
             var valueA = (IComparable)value;
             // The parameter, often a XAML string, is converted to the value's runtime type. For
             // example, "5" becomes int 5 for an int value. A parameter that cannot be converted
-            // throws here instead of returning false.
-            var valueB = (IComparable)System.Convert.ChangeType(parameter, value.GetType());
+            // yields false.
+            IComparable valueB;
+            try
+            {
+                valueB = (IComparable)System.Convert.ChangeType(parameter, value.GetType());
+            }
+            catch (Exception ex) when (ex is InvalidCastException || ex is FormatException || ex is OverflowException)
+            {
+                return false;
+            }
             return GetFunction(operation)(valueA, valueB);
         }
 
