@@ -113,6 +113,7 @@ namespace SmartFrame.Generic.TypeConverters
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
+            if (value is string && targetType != null && IsConvertable(targetType)) return ParseString(value as String, culture, targetType);
             return ConvertFrom(null, culture, value);
         }
 
