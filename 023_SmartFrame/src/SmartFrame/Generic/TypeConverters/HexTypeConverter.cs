@@ -49,11 +49,11 @@ namespace SmartFrame.Generic.TypeConverters
         public override object ConvertFrom(ITypeDescriptorContext context, System.Globalization.CultureInfo culture, object value)
         {
             // Needs a context with a PropertyDescriptor, otherwise it throws. Any result different
-            // from the input, including a parsed number, returns the original value rather than
-            // the result.
-            if (ConvertFrom(context.PropertyDescriptor.PropertyType, culture, value) != value)
+            // from the input, including a parsed number, is returned as the result.
+            var result = ConvertFrom(context.PropertyDescriptor.PropertyType, culture, value);
+            if (result != value)
             {
-                return value;
+                return result;
             }
             return base.ConvertFrom(context, culture, value);
         }
