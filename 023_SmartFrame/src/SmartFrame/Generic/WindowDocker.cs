@@ -496,9 +496,8 @@ namespace SmartFrame.Generic
         }
         
         /// <summary>
-        /// For WPF, the origin comes from PointToScreen, but the size is Width/Height in
-        /// device-independent units. It is rounded and not scaled, so on non-100% DPI the origin
-        /// and size use different units. For Forms, only the client area is measured.
+        /// For WPF, both corners of the client area come from PointToScreen, so origin and size
+        /// are in the same screen units. For Forms, only the client area is measured.
         /// </summary>
         private System.Drawing.Rectangle getParentScreenPos()
         {
@@ -506,11 +505,18 @@ namespace SmartFrame.Generic
             {
                 var window = (System.Windows.Window)parent;
                 var p = window.PointToScreen(new System.Windows.Point(0, 0));
+                var root = System.Windows.Media.VisualTreeHelper.GetChildrenCount(window) > 0
+                    ? System.Windows.Media.VisualTreeHelper.GetChild(window, 0) as System.Windows.UIElement
+                    : null;
+                var clientSize = root != null
+                    ? root.RenderSize
+                    : new System.Windows.Size(window.ActualWidth, window.ActualHeight);
+                var pEnd = window.PointToScreen(new System.Windows.Point(clientSize.Width, clientSize.Height));
                 return new System.Drawing.Rectangle(
                     (int)Math.Round(p.X),
                     (int)Math.Round(p.Y),
-                    (int)Math.Round(window.Width),
-                    (int)Math.Round(window.Height));
+                    (int)Math.Round(pEnd.X - p.X),
+                    (int)Math.Round(pEnd.Y - p.Y));
             }
             if (parent is System.Windows.Forms.Form)
             {
