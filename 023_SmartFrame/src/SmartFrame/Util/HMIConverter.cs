@@ -659,7 +659,7 @@ namespace SmartFrame.Util
 
                 // Only float, double and decimal are formatted here; other types such as int fall
                 // through to the base converter.
-                Type valueType = value.GetType();
+                Type valueType = value?.GetType();
 
                 if (valueType == typeof(System.Single))
                     return string.Format(formatter, (float)value);
