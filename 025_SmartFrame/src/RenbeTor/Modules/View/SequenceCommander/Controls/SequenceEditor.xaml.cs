@@ -138,8 +138,10 @@ namespace SmartFrame.Modules.View.SequenceCommander.Controls
                         {
                             // AddItem runs every duplicate and parent-sequence check, so an
                             // invalid item is reported and skipped rather than dropped in.
+                            var count = ListOfItems.Count;
                             AddItem(item.Instance.Item.CommandName);
-                            MoveItem(ListOfItems.IndexOf(item), idx);
+                            if (ListOfItems.Count > count)
+                                MoveItem(ListOfItems.Count - 1, idx);
                             if (once && idx != -1) idx++;
                         }
                     }
@@ -504,6 +506,11 @@ namespace SmartFrame.Modules.View.SequenceCommander.Controls
                 MasterDialog.ErrorInfo(String.Format(Properties.Resources.errNoItemwithName, name));
                 return;
             }
+            if (seqItem.CommandName == Instance.Sequence.SequenceName)
+            {
+                MasterDialog.ErrorInfo(String.Format(Properties.Resources.err_OneSequenceInItself, string.Empty));
+                return;
+            }
             if (Contains(Instance.Sequence, item))
             {
                 MasterDialog.ErrorInfo(String.Format(Properties.Resources.err_CommandAlreadyAttached, seqItem.CommandName));
@@ -591,6 +598,8 @@ namespace SmartFrame.Modules.View.SequenceCommander.Controls
                 // The search recurses into nested sequences. It ends only because no sequence
                 // contains itself, which the self-inclusion checks above keep true.
                 var seqEdit = MasterDialog.findItem(rv.CommandName, true);
+                if (seqEdit == null)
+                    continue;
                 if (seqEdit.ValidCommand && item.ValidCommand && sameQuery(seqEdit.Command, item.Command))
                     return true;
                 if (seqEdit.ValidSequence && Contains(seqEdit.Sequence, item))
@@ -618,6 +627,8 @@ namespace SmartFrame.Modules.View.SequenceCommander.Controls
             foreach (var item in seqToCheck.Commands)
             {
                 var seqEdit = MasterDialog.findItem(item.CommandName, true);
+                if (seqEdit == null)
+                    continue;
                 if (Contains(seq, seqEdit))
                     return true;
                 if (seqEdit.ValidSequence && Contains(seq, seqEdit.Sequence))
@@ -725,7 +736,7 @@ namespace SmartFrame.Modules.View.SequenceCommander.Controls
 
         private void Load_Click(object sender, RoutedEventArgs e)
         {
-            if (!ValidMaster)
+            if (!ValidMaster || Instance == null)
                 return;
             MasterDialog.ResetInfo();
             // Reloading replaces the edited sequence with the stored one and drops the dirty flag.
@@ -750,7 +761,7 @@ namespace SmartFrame.Modules.View.SequenceCommander.Controls
 
         private void RemoveBtn_Click(object sender, RoutedEventArgs e)
         {
-            if (!ValidMaster)
+            if (!ValidMaster || Instance == null)
                 return;
             MasterDialog.ResetInfo();
             // The sequence is purged in the dialog before it is removed from the store. A failed
