@@ -163,7 +163,7 @@ namespace SmartFrame.Modules.View.SequenceCommander
             if (null != seq)
             {
                 SequenceCommanderEditItem iStore = Ensure(seq);
-                if (null != iStore) iStore.IsDirty = false;
+                if (null != iStore) { iStore.Sequence = seq; iStore.IsDirty = false; }
                 NotifyPropertyChanged(this, "SequenceListChanged");
             }
         }
