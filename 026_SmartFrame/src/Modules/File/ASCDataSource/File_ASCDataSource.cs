@@ -644,9 +644,9 @@ namespace SmartFrame.Modules.File.ASCDataSource
                 char[] seperators = { ' ' };
                 string[] arr = line.Split(seperators, StringSplitOptions.RemoveEmptyEntries);
 
-                // Index 8 is read below, so a line with exactly 8 fields would throw; the length
+                // Index 8 is read below, so at least 9 fields are needed; the length
                 // check that follows covers the data bytes.
-                if (arr.Length < 8)
+                if (arr.Length < 9)
                 {
                     return false;
                 }
