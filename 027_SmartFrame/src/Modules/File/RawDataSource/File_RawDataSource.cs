@@ -694,7 +694,7 @@ namespace SmartFrame.Modules.File.RawDataSource
                 this.DataDoppler = cycle.hasDoppler;
                 // Playing forward moves currentCycle on by one, via GetNextCycle below. lastCycle
                 // keeps the index just played, so a reverse run can start before it.
-                this.lastCycle = Math.Max(0, this.currentCycle - 1);
+                this.lastCycle = Math.Max(0, this.currentCycle);
             }
             // Returns false at the last cycle, because GetNextCycle then yields null. This ends
             // forward playback.
