@@ -193,6 +193,8 @@ namespace SmartFrame.Modules.View.LogAnalyzer
         {
             settings.ResetDataBindings(LogForm);
 
+            timer.Stop();
+            timer.Tick -= OnTimerTick;
             LogManager.Instance.NewLogEntry -= OnNewLogEntry;
             LogEntries.Clear();
             base.Dispose();
