@@ -64,8 +64,9 @@ namespace SmartFrame.App.Settings.Module.View
     {
         private object drawingSettings;
         /// <summary>
-        /// -1 marks "not yet counted"; GetItems sets it from the collection size on first use only,
-        /// so later calls keep the count adjusted by add and remove.
+        /// -1 marks "not yet counted"; GetItems sets it from the collection size on first use and
+        /// whenever a different collection is edited, so later calls on the same collection keep
+        /// the count adjusted by add and remove.
         /// </summary>
         private int numberOfSensors = -1;
         /// <summary>
@@ -134,13 +135,13 @@ namespace SmartFrame.App.Settings.Module.View
             List<SensorDrawingSettings> entries = new List<SensorDrawingSettings>();
             if (collection != null)
             {
-                // Kept so CreateInstance can name new entries against the same collection.
-                drawingSettings = editValue;
-                mapToNr.Clear();
-                if(numberOfSensors == -1)
+                if(numberOfSensors == -1 || !ReferenceEquals(drawingSettings, editValue))
                 {
                     numberOfSensors = collection.Count;
                 }
+                // Kept so CreateInstance can name new entries against the same collection.
+                drawingSettings = editValue;
+                mapToNr.Clear();
                 int counter = 0;
                 foreach (SensorDrawingSettings entry in collection)
                 {
@@ -156,7 +157,7 @@ namespace SmartFrame.App.Settings.Module.View
                     }
                     // Entries with UsageType from 10 to 31 stay in the collection but are hidden
                     // from the editor and are not in mapToNr.
-                    if (entry.UsageType < 10 || entry.UsageType >= 32)
+                    if (entry != null && (entry.UsageType < 10 || entry.UsageType >= 32))
                     {
                         entries.Add(entry);
                         mapToNr.Add(counter);
