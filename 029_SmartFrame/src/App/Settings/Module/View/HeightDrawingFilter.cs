@@ -63,8 +63,7 @@ namespace SmartFrame.App.Settings.Module.View
 
         /// <summary>
         /// Returns the blend weight (opacity scaled to 0..1) and the filter colour for height h.
-        /// Levels are taken in the dictionary's enumeration order, not sorted, so the interpolation
-        /// below only holds when keys were added in ascending order.
+        /// Levels are taken in ascending order of their keys, whatever order they were added in.
         /// </summary>
         public Tuple<float, Color> GetColor(float h, bool interpolatedAlpha = true)
         {
@@ -77,6 +76,7 @@ namespace SmartFrame.App.Settings.Module.View
             if (1 == HeightLimits.Count) { return new Tuple<float, Color>((float)firstHeightEntry.Value.Opacity / 255, firstHeightEntry.Value.OverwriteColor); }
 
             var lLEvels = new List<float>(HeightLimits.Keys);
+            lLEvels.Sort();
 
             var lower = lLEvels[0];
             // Heights at or below the first level, and at or above the last, are clamped to that
