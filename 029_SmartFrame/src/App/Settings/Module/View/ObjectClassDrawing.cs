@@ -298,9 +298,13 @@ namespace SmartFrame.App.Settings.Module.View
 
         protected override void DestroyInstance(object instance)
         {
-            // The counter drops on every destroy, so after a removal the next new entry can reuse
-            // an existing ID.
-            numberOfObjectClasses--;
+            // The counter drops only when the entry with the highest given ID is destroyed, so a
+            // new entry never reuses an existing ID.
+            ObjectClassDrawing ocd = instance as ObjectClassDrawing;
+            if (ocd != null && ocd.ClassID == numberOfObjectClasses - 1)
+            {
+                numberOfObjectClasses--;
+            }
             base.DestroyInstance(instance);
         }
 
