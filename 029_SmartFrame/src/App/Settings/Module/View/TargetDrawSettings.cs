@@ -126,6 +126,8 @@ namespace SmartFrame.App.Settings.Module.View
             ObjectClassDrawingSettings.PropertyValueChanged -= ObjectClassDrawingSettings_PropertyValueChanged;
             AutomotiveSettings.PropertyValueChanged -= AutomotiveSettings_PropertyValueChanged;
             Beam3DCalcColouringSettings.PropertyValueChanged -= Beam3DCalcColouringSettings_PropertyValueChanged;
+            HeatMapSettings.PropertyValueChanged -= HeatMapSettings_PropertyValueChanged;
+            DBFFanSettings.PropertyValueChanged -= DBFFanSettings_PropertyValueChanged;
         }
 
         [Browsable(false)]
@@ -149,6 +151,8 @@ namespace SmartFrame.App.Settings.Module.View
             ObjectClassDrawingSettings.PropertyValueChanged += ObjectClassDrawingSettings_PropertyValueChanged;
             AutomotiveSettings.PropertyValueChanged += AutomotiveSettings_PropertyValueChanged;
             Beam3DCalcColouringSettings.PropertyValueChanged += Beam3DCalcColouringSettings_PropertyValueChanged;
+            HeatMapSettings.PropertyValueChanged += HeatMapSettings_PropertyValueChanged;
+            DBFFanSettings.PropertyValueChanged += DBFFanSettings_PropertyValueChanged;
         }
 
         private void DBFFanSettings_PropertyValueChanged(object sender, PropertyChangedEventArgs e)
