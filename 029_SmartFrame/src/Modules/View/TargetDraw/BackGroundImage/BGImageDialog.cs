@@ -123,12 +123,12 @@ namespace SmartFrame.Modules.View.TargetDraw.BackGroundImage {
 			this.bgiSettingsDlgShown = BGISettings.Clone() as BackGroundImageSettings;
 			this.fileSelectionBar1.SelectedFile = this.bgiSettingsDlgShown.ImageFile;
 			// The handlers are taken off while the controls are loaded, so loading the snapshot
-			// does not write back into BGISettings or divide by UnitFactor.
+			// does not write back into BGISettings or multiply by UnitFactor.
 			this.chkRelativeBGImagePath.CheckedChanged -= new System.EventHandler(this.chkRelativeBGImagePath_CheckedChanged);
 			this.chkRelativeBGImagePath.Checked = this.bgiSettingsDlgShown.RelativeImagePath;
 			this.chkRelativeBGImagePath.CheckedChanged += new System.EventHandler(this.chkRelativeBGImagePath_CheckedChanged);
 			this.nudBGIPixelResolution.ValueChanged -= new System.EventHandler(this.nudBGIPixelResolution_ValueChanged);
-			this.nudBGIPixelResolution.Value = (decimal)this.bgiSettingsDlgShown.PixelPerMeter;
+			this.nudBGIPixelResolution.Value = (decimal)(this.bgiSettingsDlgShown.PixelPerMeter / this.UnitFactor);
 			this.nudBGIPixelResolution.ValueChanged += new System.EventHandler(this.nudBGIPixelResolution_ValueChanged);
 		}
 
@@ -223,8 +223,8 @@ namespace SmartFrame.Modules.View.TargetDraw.BackGroundImage {
 		}
 
 		private void nudBGIPixelResolution_ValueChanged(object sender, EventArgs e) {
-			// The box holds px per display unit, and dividing by UnitFactor stores px per metre.
-			this.BGISettings.PixelPerMeter = (float)(float)this.nudBGIPixelResolution.Value / this.UnitFactor;
+			// The box holds px per display unit, and multiplying by UnitFactor stores px per metre.
+			this.BGISettings.PixelPerMeter = (float)(float)this.nudBGIPixelResolution.Value * this.UnitFactor;
 		}
 
 		private void btnUseMarkers_Click(object sender, EventArgs e) {
@@ -256,10 +256,10 @@ namespace SmartFrame.Modules.View.TargetDraw.BackGroundImage {
 			// gives infinity.
 			this.BGISettings.PixelPerMeter *= distance / (this.resolutionByMarkersDlg.DistanceBetweenMarkers / this.UnitFactor);
 
-			// The handler is taken off while the box is set, so the value is not divided by
+			// The handler is taken off while the box is set, so the value is not multiplied by
 			// UnitFactor again. The box shows the value in display units.
 			this.nudBGIPixelResolution.ValueChanged -= new System.EventHandler(this.nudBGIPixelResolution_ValueChanged);
-			this.nudBGIPixelResolution.Value = (decimal)(this.BGISettings.PixelPerMeter * this.UnitFactor);
+			this.nudBGIPixelResolution.Value = (decimal)(this.BGISettings.PixelPerMeter / this.UnitFactor);
 			this.nudBGIPixelResolution.ValueChanged += new System.EventHandler(this.nudBGIPixelResolution_ValueChanged);
 		}
 
@@ -1525,7 +1525,7 @@ namespace SmartFrame.Modules.View.TargetDraw.BackGroundImage {
                 // image already loaded. It sets e.Cancel, so the completed handler treats the run
                 // as cancelled and keeps the old image. This reads loadedBitmap, and that is
                 // non-null only after an earlier download succeeded.
-                if(currentMapQuery.External && zoom == lastQuery.Zoom && lastProvider != null && lastProvider == this.Provider && midPoint.Equals(lastCenter) && Math.Abs(loadedBitmap.Width - xsize * (2 * ypoints + 1)) < 2 * xsize && Math.Abs(loadedBitmap.Height - ysize * (2 * xpoints + 1)) < 2 * ysize) {
+                if(currentMapQuery.External && zoom == lastQuery.Zoom && lastProvider != null && lastProvider == this.Provider && loadedBitmap != null && midPoint.Equals(lastCenter) && Math.Abs(loadedBitmap.Width - xsize * (2 * ypoints + 1)) < 2 * xsize && Math.Abs(loadedBitmap.Height - ysize * (2 * xpoints + 1)) < 2 * ysize) {
                     e.Cancel = true;
                     return;
                 }
@@ -2019,11 +2019,11 @@ namespace SmartFrame.Modules.View.TargetDraw.BackGroundImage {
                     this.BGISettings.PositionY = 0;
                     this.BGISettings.RotationAngle = 0;
                     this.fileSelectionBar1.SelectedFile = this.BGISettings.ImageFile;
-                    // The handler is taken off while the box is set, so that dividing by
-                    // UnitFactor does not overwrite the PixelPerMeter written above. The box is
-                    // set to pixelPerMeter without multiplying by UnitFactor.
+                    // The handler is taken off while the box is set, so that multiplying by
+                    // UnitFactor does not overwrite the PixelPerMeter written above. The box shows
+                    // pixelPerMeter in display units.
                     this.nudBGIPixelResolution.ValueChanged -= new System.EventHandler(this.nudBGIPixelResolution_ValueChanged);
-                    this.nudBGIPixelResolution.Value = (decimal)pixelPerMeter;
+                    this.nudBGIPixelResolution.Value = (decimal)(pixelPerMeter / this.UnitFactor);
                     this.nudBGIPixelResolution.ValueChanged += new System.EventHandler(this.nudBGIPixelResolution_ValueChanged);
                     tabControl1.SelectedTab = tpImageSetup;
                 }
