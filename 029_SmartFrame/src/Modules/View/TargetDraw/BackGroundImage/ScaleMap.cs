@@ -163,7 +163,7 @@ namespace SmartFrame.Modules.View.TargetDraw.BackGroundImage
                 // is set directly.
                 utmYZone = cArray[19];
             }
-            else
+            else if ((lat < 84.0) && (lat >= -80.0))
             {
                 utmYZone = cArray[(int)((lat + 80) / 8)];
             }
