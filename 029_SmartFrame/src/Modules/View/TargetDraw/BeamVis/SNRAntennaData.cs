@@ -58,7 +58,7 @@ namespace SmartFrame.Modules.View.TargetDraw.BeamVis
             var azimuth = yaw.Deg;
             // Azimuth is wrapped to -180..180 degrees by Angle180180; points beyond the clipping
             // half-angle get level 0 and mode stays +1.
-            if (Math.Abs(azimuth) > this.AntennaPars.AzimuthClipping)
+            if (this.AntennaPars == null || Math.Abs(azimuth) > this.AntennaPars.AzimuthClipping)
             {
                 return 0.0;
             }
