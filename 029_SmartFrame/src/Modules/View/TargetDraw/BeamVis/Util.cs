@@ -70,6 +70,8 @@ namespace SmartFrame.Modules.View.TargetDraw.BeamVis
             // A concurrent parallel call may build the same entry; the last write wins.
             BeamDataCache[beamType] = new Tuple<AntennaConfiguration.AntennaParameters, float[], float[]>(antennaPars, levelsAz, levelsEl);
 
+            antennaPars.SetRangeLimits(AntennaConfiguration.GetAntennaRangeLimits(beamType, waveForm));
+
             return antennaPars;
         }
 
