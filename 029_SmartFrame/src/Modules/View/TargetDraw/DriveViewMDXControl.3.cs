@@ -156,10 +156,10 @@ else
                 videoOverlayDevice.CheckCooperativeLevel(out result);
 
                 // This value is the HRESULT for a device that was lost and can now be reset. The
-                // reset uses pp, the main control's parameters, and not videoOverlayPP.
+                // reset uses videoOverlayPP, the overlay device's own parameters.
                 if (result == -2005530519) // D3DERR_DEVICENOTRESET 
                 {
-                    videoOverlayDevice.Reset(new PresentParameters[] { pp });
+                    videoOverlayDevice.Reset(new PresentParameters[] { videoOverlayPP });
                 }
 
                 videoOverlayDevice.Clear(ClearFlags.Target | ClearFlags.ZBuffer, BackgroundColor, 1.0f, 0);
