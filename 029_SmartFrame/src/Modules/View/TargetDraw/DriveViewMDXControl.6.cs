@@ -611,21 +611,21 @@ namespace SmartFrame.Modules.View.TargetDraw
                     var primitiveCount = bufferSize - 4 + 2;
                     if (settings.AlertLeftLane)
                     {
-                        var translation = new Vector3(laneSettings.LaneEnd, laneSettings.LaneWidth / 2, 0);
+                        var translation = new Vector3(0, laneSettings.LaneWidth / 2, 0);
                         device.Transform.World = scaledWorld * Matrix.Translation(ScaleTranslation(translation));
                         device.DrawPrimitives(PrimitiveType.TriangleStrip, 0, primitiveCount);
                     }
 
                     if (settings.AlertRigthLane)
                     {
-                        var translation = new Vector3(laneSettings.LaneEnd, -laneSettings.LaneWidth * 3.0f / 2, 0);
+                        var translation = new Vector3(0, -laneSettings.LaneWidth * 3.0f / 2, 0);
                         device.Transform.World = scaledWorld * Matrix.Translation(ScaleTranslation(translation));
                         device.DrawPrimitives(PrimitiveType.TriangleStrip, 0, primitiveCount);
                     }
 
                     if (settings.AlertMiddleLane)
                     {
-                        var translation = new Vector3(laneSettings.LaneStart, -laneSettings.LaneWidth * 1.0f / 2, 0);
+                        var translation = new Vector3(0, -laneSettings.LaneWidth * 1.0f / 2, 0);
                         device.Transform.World = scaledWorld * Matrix.Translation(ScaleTranslation(translation));
                         device.DrawPrimitives(PrimitiveType.TriangleStrip, 0, primitiveCount);
                     }
@@ -911,6 +911,7 @@ namespace SmartFrame.Modules.View.TargetDraw
                 }
                 else
                 {
+                    vector3 = (Vector3[])vector3.Clone();
                     for (var i = 1; i < nrPoints; i++)
                     {
                         vector = vector3[i];
@@ -923,9 +924,9 @@ namespace SmartFrame.Modules.View.TargetDraw
 
                         if (isNaN)
                         {
-                            // Writes into the caller's array, so a hidden point becomes a repeat
-                            // of its predecessor; lane curve and polygon arrays keep the
-                            // overwritten values until they are rebuilt.
+                            // Writes into a copy of the caller's array, so a hidden point becomes
+                            // a repeat of its predecessor for this draw only; the caller's arrays
+                            // keep their values.
                             vector3[i] = vector3[i - 1]; // remove/overwrite NaN-points with a lower none NaN-point
                         }
                     }
