@@ -34,7 +34,7 @@ namespace Microsoft.DirectX.Direct3D
     [Flags] public enum ClearFlags { Target = 1, ZBuffer = 2 }
     [Flags] public enum Usage { None = 0, WriteOnly = 1, Points = 2 }
     public enum Pool { Managed, SystemMemory }
-    [Flags] public enum LockFlags { None = 0, Discard = 1 }
+    [Flags] public enum LockFlags { None = 0, Discard = 1, ReadOnly = 16 }
     public enum PrimitiveType { PointList, LineList, LineStrip, TriangleList, TriangleStrip, TriangleFan }
     public enum FillMode { Point, WireFrame, Solid }
     public enum Cull { None }

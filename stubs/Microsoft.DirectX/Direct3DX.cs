@@ -9,6 +9,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Runtime.InteropServices;
 using Microsoft.DirectX.Direct3DX;
 
 namespace Microsoft.DirectX.Direct3D
@@ -121,6 +122,20 @@ namespace Microsoft.DirectX.Direct3D
         public int NumberVertices { get { return positions.Length; } }
         private int NumberFaces { get { return indices.Length / 3; } }
         public VertexBuffer VertexBuffer { get; }
+        public int NumberBytesPerVertex { get { return Marshal.SizeOf(typeof(PositionNormal)); } }
+
+        // The vertices as raw bytes, one vertex after the other.
+        public GraphicsStream LockVertexBuffer(LockFlags flags)
+        {
+            Array data = VertexBuffer.Lock(0, flags);
+            var bytes = new byte[data.Length * NumberBytesPerVertex];
+            var handle = GCHandle.Alloc(data, GCHandleType.Pinned);
+            try { Marshal.Copy(handle.AddrOfPinnedObject(), bytes, 0, bytes.Length); }
+            finally { handle.Free(); }
+            return new GraphicsStream(bytes);
+        }
+
+        public void UnlockVertexBuffer() { VertexBuffer.Unlock(); }
 
         public static Mesh Box(Device device, float width, float height, float depth) { return MeshBuilder.Box(device, width, height, depth); }
         public static Mesh Sphere(Device device, float radius, int slices, int stacks) { return MeshBuilder.Sphere(device, radius, slices, stacks); }

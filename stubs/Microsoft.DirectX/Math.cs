@@ -4,6 +4,7 @@
 // Devices in the other files of this stand-in draw nothing.
 using System;
 using System.IO;
+using System.Runtime.InteropServices;
 using Microsoft.DirectX.Direct3D;
 
 namespace Microsoft.DirectX
@@ -320,5 +321,16 @@ namespace Microsoft.DirectX
     public class GraphicsStream : MemoryStream
     {
         internal GraphicsStream() { }
+        internal GraphicsStream(byte[] data) : base(data, false) { }
+
+        // Reads one value of the given struct type at the current position.
+        public object Read(Type returnType)
+        {
+            var buffer = new byte[Marshal.SizeOf(returnType)];
+            Read(buffer, 0, buffer.Length);
+            var handle = GCHandle.Alloc(buffer, GCHandleType.Pinned);
+            try { return Marshal.PtrToStructure(handle.AddrOfPinnedObject(), returnType); }
+            finally { handle.Free(); }
+        }
     }
 }

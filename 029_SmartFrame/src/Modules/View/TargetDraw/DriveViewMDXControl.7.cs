@@ -284,15 +284,18 @@ namespace SmartFrame.Modules.View.TargetDraw
             Vector3 tmpMin = new Vector3(float.MaxValue, float.MaxValue, float.MaxValue);
 
             int numVertices = mesh.NumberVertices;
-            // The vertex buffer is read as position-only vertices. This depends on each vertex
-            // starting with its position.
-            CustomVertex.PositionOnly[] vertices = (CustomVertex.PositionOnly[])mesh.VertexBuffer.Lock(0, typeof(CustomVertex.PositionOnly), 0, mesh.NumberVertices);
+            // Only the position of each vertex is read, stepping by the full vertex size. This
+            // depends on each vertex starting with its position.
+            int stride = mesh.NumberBytesPerVertex;
+            GraphicsStream vertices = mesh.LockVertexBuffer(LockFlags.ReadOnly);
 
             for (int i = 0; i < numVertices; i++)
             {
-                float x = vertices[i].X;
-                float y = vertices[i].Y;
-                float z = vertices[i].Z;
+                vertices.Position = (long)i * stride;
+                Vector3 pos = (Vector3)vertices.Read(typeof(Vector3));
+                float x = pos.X;
+                float y = pos.Y;
+                float z = pos.Z;
 
                 if (x < tmpMin.X) tmpMin.X = x;
                 if (x > tmpMax.X) tmpMax.X = x;
@@ -301,6 +304,7 @@ namespace SmartFrame.Modules.View.TargetDraw
                 if (z < tmpMin.Z) tmpMin.Z = z;
                 if (z > tmpMax.Z) tmpMax.Z = z;
             }
+            mesh.UnlockVertexBuffer();
             meshBoundingBox = new Vector3(tmpMax.X - tmpMin.X, tmpMax.Y - tmpMin.Y, tmpMax.Z - tmpMin.Z);
         }
 
