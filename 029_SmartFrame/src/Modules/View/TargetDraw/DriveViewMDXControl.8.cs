@@ -131,7 +131,7 @@ namespace SmartFrame.Modules.View.TargetDraw
                 }
             }
             else if ((meshShape == tt.MeshShapes.Bus && mtrlBus != null) ||
-                     (meshShape == tt.MeshShapes.Car && mtrlCar != null && dimensions.X > 8.5f))
+                     (meshShape == tt.MeshShapes.Car && mtrlCar != null && mtrlBus != null && dimensions.X > 8.5f))
             {
                 world *= Matrix.Scaling(0.03f, 0.04f, 0.04f);
                 world *= Matrix.RotationX(Convert.ToSingle(Math.PI / 2.0));
@@ -332,8 +332,11 @@ namespace SmartFrame.Modules.View.TargetDraw
             targetMap.VertexBuffer = new VertexBuffer(typeof(CustomVertex.PositionNormalColored),
                 nrOfVertices, device, Usage.WriteOnly, CustomVertex.PositionNormalColored.Format,
                 Pool.Managed);
-            targetMap.TargetTranslations.Clear();
-            targetMap.HelpNumber = 0;
+            if (!expand)
+            {
+                targetMap.TargetTranslations.Clear();
+                targetMap.HelpNumber = 0;
+            }
             // Uploads the current vertex array into the new buffer at once, so an expanded map
             // still draws its earlier targets before the next discard upload.
             targetMap.SetData(LockFlags.None);
@@ -374,9 +377,10 @@ namespace SmartFrame.Modules.View.TargetDraw
                 var calcVisWidth = currentView.cameraLocation.Z / birdviewHeight;
                 device.SetStreamSource(0, tm.VertexBuffer, 0);
 
-                // Indexes SensorDrawing by sensor key, so a key beyond the list length raises an
-                // exception here.
-                if (settings.SensorDrawing[sensorNumber].ScaleObjectsWithZoomFactor && calcVisWidth < 1)
+                // Indexes SensorDrawing by sensor key; a key beyond the list length is drawn
+                // unscaled.
+                if (settings.SensorDrawing.Count > sensorNumber &&
+                    settings.SensorDrawing[sensorNumber].ScaleObjectsWithZoomFactor && calcVisWidth < 1)
                 {
                     // Per target: move its centre to the origin, scale, move back, then apply the
                     // global scaling. Each target is drawn separately from vertex i * 6 as two
