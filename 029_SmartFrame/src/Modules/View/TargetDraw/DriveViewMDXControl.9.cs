@@ -57,17 +57,18 @@ namespace SmartFrame.Modules.View.TargetDraw
                             continue;
                         }                            
                     }
-                    // The kept low level is inserted once, just before the first level that is
+                    // The kept low level is inserted once, just before the next level that is
                     // added to the output, so the output stays in ascending order.
-                    if (!bopSettings.Thresholds.Any() && belowZero != null)
+                    if (belowZero != null)
                     {
                         bopSettings.AddThreshold(belowZero, Settings);
+                        belowZero = null;
                     }
                     bopSettings.AddThreshold(item, Settings);
                 }
-                // If every configured level was 10 or below and above 0, nothing was added inside
-                // the loop, so the kept level is added here on its own.
-                if (!bopSettings.Thresholds.Any() && belowZero != null)
+                // If no further level followed the kept level inside the loop, the kept level is
+                // added here on its own.
+                if (belowZero != null)
                 {
                     bopSettings.AddThreshold(belowZero, Settings);
                 }
@@ -285,9 +286,9 @@ namespace SmartFrame.Modules.View.TargetDraw
                 // degrees becomes stop 370 degrees, giving 21 vertices from index 350.
                 while (f_phi_stop < 0 || f_phi_stop < f_phi_start)
                     f_phi_stop += Math_2_PI;
-                // Degrees are rounded to whole vertex indices. The border holds 361 points, so a
-                // start angle plus sweep past 360 degrees would read beyond the array.
-                newEllipse.StartVertex = Convert.ToInt32(BaseAngle.Rad2Deg(f_phi_start));
+                // Degrees are rounded to whole vertex indices. The border holds 361 points, so
+                // points past 360 degrees wrap round to the start of the array.
+                newEllipse.StartVertex = Convert.ToInt32(BaseAngle.Rad2Deg(f_phi_start)) % 360;
                 newEllipse.NrOfVertices = Convert.ToInt32(BaseAngle.Rad2Deg(f_phi_stop - f_phi_start)) + 1;
                 if (newEllipse.NrOfVertices <= 0)
                     return;
@@ -309,14 +310,14 @@ namespace SmartFrame.Modules.View.TargetDraw
                         // For a pie slice the centre is placed at both ends: the first point and
                         // the last point.
                         newEllipse.LinePoints = new Vector3[newEllipse.NrOfVertices + 2];
-                        Array.Copy(unitCirlceBorder, newEllipse.StartVertex, newEllipse.LinePoints, 1, newEllipse.NrOfVertices);
+                        CopyBorderPoints(unitCirlceBorder, newEllipse.StartVertex, newEllipse.LinePoints, 1, newEllipse.NrOfVertices);
                         newEllipse.LinePoints[0] = new Vector3(0, 0, 0);
                         newEllipse.LinePoints[newEllipse.NrOfVertices + 1] = newEllipse.LinePoints[0];
                     }
                     else
                     {
                         newEllipse.LinePoints = new Vector3[newEllipse.NrOfVertices];
-                        Array.Copy(unitCirlceBorder, newEllipse.StartVertex, newEllipse.LinePoints, 0, newEllipse.NrOfVertices);
+                        CopyBorderPoints(unitCirlceBorder, newEllipse.StartVertex, newEllipse.LinePoints, 0, newEllipse.NrOfVertices);
                     }
 
                 }
@@ -403,6 +404,13 @@ namespace SmartFrame.Modules.View.TargetDraw
                 cUnitCircleVertices[i].Y = (float)Math.Sin(theta);
             }
             return cUnitCircleVertices;
+        }
+
+        private static void CopyBorderPoints(Vector3[] border, int startVertex, Vector3[] target, int targetIndex, int count)
+        {
+            int period = border.Length - 1;
+            for (int i = 0; i < count; i++)
+                target[targetIndex + i] = border[(startVertex + i) % period];
         }
 
 
@@ -506,7 +514,10 @@ namespace SmartFrame.Modules.View.TargetDraw
                         device.RenderState.AlphaBlendEnable = true;
                         // NrOfVertices / 3 gives the triangle count; a full ellipse keeps 1080,
                         // which is 360 triangles.
-                        device.DrawPrimitives(PrimitiveType.TriangleList, drawingEllipse.StartVertex, drawingEllipse.NrOfVertices / 3);
+                        int firstCount = Math.Min(drawingEllipse.NrOfVertices, unitCircleFillingVertices.Length - drawingEllipse.StartVertex);
+                        device.DrawPrimitives(PrimitiveType.TriangleList, drawingEllipse.StartVertex, firstCount / 3);
+                        if (drawingEllipse.NrOfVertices > firstCount)
+                            device.DrawPrimitives(PrimitiveType.TriangleList, 0, (drawingEllipse.NrOfVertices - firstCount) / 3);
                         device.RenderState.AlphaBlendEnable = false;
                     }
                     drawAnything++;
