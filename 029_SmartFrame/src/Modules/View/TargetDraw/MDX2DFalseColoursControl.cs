@@ -1027,7 +1027,7 @@ namespace SmartFrame.Modules.View.TargetDraw
 
             if (device != null)
             {
-                UpdateAxisText();
+                Invalidate();
             }
         }
 
