@@ -163,7 +163,7 @@ namespace SmartFrame.Modules.View.TargetDraw
             }
             // A scroll bar's Value must lie between Minimum and Maximum or the assignment throws.
             // So each Maximum is set before its Value, and negative values are clamped to 0 first.
-            scrRGStart.Maximum = settings.RangeEnd;
+            scrRGStart.Maximum = Math.Max(scrRGStart.Maximum, settings.RangeEnd);
             if (scrRGStart.Maximum < 0)
             {
                 scrRGStart.Maximum = 0;
@@ -175,11 +175,11 @@ namespace SmartFrame.Modules.View.TargetDraw
             }
             scrRGStart.Value = settings.RangeStart;
 
-            // The end bar's Maximum is the saved end, so it opens at its upper limit.
-            scrRGEnd.Maximum = settings.RangeEnd;
+            // The end bar's Maximum is raised to the saved end when needed, but never lowered.
+            scrRGEnd.Maximum = Math.Max(scrRGEnd.Maximum, settings.RangeEnd);
             scrRGEnd.Value = settings.RangeEnd;
 
-            scrBinsStart.Maximum = settings.BinEnd;
+            scrBinsStart.Maximum = Math.Max(scrBinsStart.Maximum, settings.BinEnd);
             if (scrBinsStart.Maximum < 0)
             {
                 scrBinsStart.Maximum = 0;
@@ -190,7 +190,7 @@ namespace SmartFrame.Modules.View.TargetDraw
             }
             scrBinsStart.Value = settings.BinStart;
 
-            scrBinsEnd.Maximum = settings.BinEnd;
+            scrBinsEnd.Maximum = Math.Max(scrBinsEnd.Maximum, settings.BinEnd);
             scrBinsEnd.Value = settings.BinEnd;
 
             // Channel and ramp are clamped to the bar limits because the saved values may fall
