@@ -436,10 +436,8 @@ namespace SmartFrame.Modules.View.TargetDraw.MDXControl.DXUtil
             int legendTextLeftDist = (int)System.Math.Round((4) * control.DpiScalingToPixel);
             int legendTextTopDist = (int)System.Math.Round((2) * control.DpiScalingToPixel);
             oclWidth += nrOClLegendWidth;
-            // Uses the total accumulated width times the legend count, not a sum of individual
-            // widths. The result matches the stacked layout only when earlier legends share this
-            // width.
-            int xpos = control.Width - (nrLegendsDrawn+1) * oclWidth;
+            // Uses the total accumulated width of all legends laid out so far, including this one.
+            int xpos = control.Width - oclWidth;
             // Without a header, the object class legend is pinned to the left edge.
             if (!drawOClHeader) xpos = 0;
             int ypos = wd;
@@ -447,6 +445,8 @@ namespace SmartFrame.Modules.View.TargetDraw.MDXControl.DXUtil
             // Adds the two header rows only when headers are drawn. With no active classes and no
             // header, the height is 0.
             int height = subdivYPos * (activeClasses.Count+(drawOClHeader? 2:0));
+            if (height <= 0)
+                return;
             LegendSprite lspOClBackgr = new LegendSprite();
             lspOClBackgr.Texture = new Texture(device, nrOClLegendWidth, height, 1, Usage.None, Format.L8, Pool.Managed);
             lspOClBackgr.Position = new Point(xpos, ypos);
