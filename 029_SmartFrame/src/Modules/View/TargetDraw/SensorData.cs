@@ -69,9 +69,8 @@ namespace SmartFrame.App.Settings.Module.View
         }
 
         /// <summary>
-        /// Returns 0 only when all fields match within tolerance; otherwise the order comes from ID
-        /// alone, so two sensors with the same ID but different setup compare as non-zero and still
-        /// order as equal by ID.
+        /// Returns 0 only when all fields match within tolerance; otherwise the order comes from ID,
+        /// and two sensors with the same ID but different setup compare as 1 (not equal).
         /// </summary>
         public int CompareTo(SensorData other)
         {
@@ -85,7 +84,7 @@ namespace SmartFrame.App.Settings.Module.View
             { 
                 return 0;
             }
-            return ID.CompareTo(other.ID);
+            return ID == other.ID ? 1 : ID.CompareTo(other.ID);
         }
     }
 
