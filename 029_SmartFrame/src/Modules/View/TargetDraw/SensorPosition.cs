@@ -131,10 +131,10 @@ namespace SmartFrame.Modules.View.TargetDraw
 				//////////////////////////////////////////////////////////////////////////
 				//Calc beam in sensor
 				double alpha = ElevationAngleRad + dElevationRad;
-				// Sensor frame: X points along the beam and a positive elevation tilts it down, so
-				// Z is negated here. vLow and vHigh below keep the sign of the angle as it is.
+				// Sensor frame: X points along the beam and Z keeps the sign of the angle, as
+				// vLow and vHigh below do.
 				v.X = Convert.ToSingle(maxRange * Math.Cos(alpha));
-				v.Z = -Convert.ToSingle(maxRange * Math.Sin(alpha));
+				v.Z = Convert.ToSingle(maxRange * Math.Sin(alpha));
 
 				// The lower and upper beam edges lie dBeamAngle either side of the centre. With
 				// the default 0.07854 rad, about 4.5 degrees, the beam is about 9 degrees wide.
