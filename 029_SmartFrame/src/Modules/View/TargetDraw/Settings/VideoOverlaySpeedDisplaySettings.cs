@@ -149,9 +149,9 @@ namespace SmartFrame.Modules.View.TargetDraw.Settings
                 this.SpeedInLimitColor = (Color)info.GetValue("SpeedInLimitColor", typeof(Color));
                 this.SpeedAboveLimitColor = (Color)info.GetValue("SpeedAboveLimitColor", typeof(Color));
                 this.SpeedLimit = info.GetSingle("SpeedLimit");
-                // More than 9 members means CustomString was written; otherwise the default is
+                // More than 8 members means CustomString was written; otherwise the default is
                 // used.
-                if (info.MemberCount > 9)
+                if (info.MemberCount > 8)
                 {
                     try
                     {
@@ -166,8 +166,8 @@ namespace SmartFrame.Modules.View.TargetDraw.Settings
                 {
                     SetDefaultCustomString();
                 }
-                // More than 10 members means MinSpeed was written; otherwise it stays 0.
-                if (info.MemberCount > 10)
+                // More than 9 members means MinSpeed was written; otherwise it stays 0.
+                if (info.MemberCount > 9)
                 {
                     this.MinSpeed = info.GetSingle("MinSpeed");
                 }
