@@ -105,6 +105,7 @@ namespace SmartFrame.Modules.View.View.TargetDraw.ISOSNR
             int numberOfValuesToAverage = ptuFilesContent.Min(a => a.Min(f => f.Length));
             float step = (max - min) / (maxCount - 1);
             List<float[]> ptuAverage = new List<float[]>();
+            int[] contributions = new int[maxCount];
             for (int i = 0; i < maxCount; i++)
             {
                 float[] vals = new float[numberOfValuesToAverage];
@@ -127,6 +128,9 @@ namespace SmartFrame.Modules.View.View.TargetDraw.ISOSNR
                     // Grid points beyond this file's last angle get no contribution from it.
                     if (angle > ptufile.Last()[0])
                         break;
+                    // Grid points before this file's first angle get no contribution from it.
+                    if (angle < ptufile[0][0])
+                        continue;
 
                     // Reading ptufile[j + 1] here depends on the break above, which guarantees a
                     // sample at or beyond the angle.
@@ -143,6 +147,7 @@ namespace SmartFrame.Modules.View.View.TargetDraw.ISOSNR
                         // For samples at 2 and 4 and a grid angle of 3, the fraction is 0.5, so
                         // both samples weigh equally.
                         float undIdee = (angle - ptufile[j][0]) / diff;  //Anteil am Gesamtunterschied
+                        contributions[k]++;
                         for (int l = 1; l < numberOfValuesToAverage; l++)
                         {
                             ptuAverage[k][l] += ((1 - undIdee) * ptufile[j][l] + undIdee * ptufile[j + i][l]);
@@ -150,11 +155,16 @@ namespace SmartFrame.Modules.View.View.TargetDraw.ISOSNR
                     }
                 }
             }
-            // Turns the sums into means over the number of files.
+            // Turns the sums into means over the number of files that contributed to each grid angle.
+            int idx = 0;
             ptuAverage.ForEach(a =>
                 {
-                    for (int i = 1; i < numberOfValuesToAverage; i++)
-                        a[i] /= (ptuFilesContent.Count);
+                    if (contributions[idx] > 0)
+                    {
+                        for (int i = 1; i < numberOfValuesToAverage; i++)
+                            a[i] /= (contributions[idx]);
+                    }
+                    idx++;
                 });
 
             return ptuAverage;
