@@ -141,7 +141,7 @@ namespace SmartFrame.Modules.View.View.TargetDraw.ISOSNR
                     }
                     float valX = planeX * cos * this.GridCellSize + this.PlaneGridStartPoint.X;
                     float valZ = planeX * sin * this.GridCellSize + this.PlaneGridStartPoint.Z;
-                    float valY = planeZ + this.PlaneGridStartPoint.Y;
+                    float valY = planeZ * this.GridCellSize + this.PlaneGridStartPoint.Y;
 
                     float val = GetVoxelValue(valX, valY, valZ, voxels);
                     int color = 0;
