@@ -154,6 +154,10 @@ namespace SmartFrame.Modules.View.CANFreeMessage
             {
                 freeMessageList[fmControl.ChoosenFreeMessageName] = fmControl.CurrentFreeMessage;
             }
+            else
+            {
+                return;
+            }
             foreach (CANFreeMessageControl c in freeMessageControlList)
             {
                 if(c.ChoosenFreeMessageName == fmControl.ChoosenFreeMessageName)
