@@ -191,8 +191,8 @@ namespace SmartFrame.Generic.ControlProxies
 
         /// <summary>
         /// A segment whose start lies within 2 units of the end of the last chain extends that
-        /// chain when toCenter is set. Otherwise a new chain starts, shortened by 5 * toPixel at
-        /// each end to clear the point markers.
+        /// chain when toCenter is set. Otherwise a new chain starts; unless toCenter is set it is
+        /// shortened by 5 * toPixel at each end to clear the point markers.
         /// </summary>
         internal static void addDX3DSegment(List<List<Microsoft.DirectX.Vector3>> chain, System.Windows.Point p1, System.Windows.Point p2, double Z, bool toCenter, double toPixel)
         {
@@ -215,9 +215,13 @@ namespace SmartFrame.Generic.ControlProxies
             }
 
             // Coincident p1 and p2 cannot be normalised here.
-            System.Windows.Vector surface = p2 - p1;
-            surface.Normalize();
-            surface *= 5 * toPixel;
+            System.Windows.Vector surface = new System.Windows.Vector();
+            if (!toCenter)
+            {
+                surface = p2 - p1;
+                surface.Normalize();
+                surface *= 5 * toPixel;
+            }
             chain.Add(new List<Microsoft.DirectX.Vector3>() { Interfaces.DX3D.Util.getVector(p1 + surface, Z, 1), Interfaces.DX3D.Util.getVector(p2 - surface, Z, 1) });
         }
     
