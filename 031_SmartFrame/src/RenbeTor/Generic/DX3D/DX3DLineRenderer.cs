@@ -55,6 +55,7 @@ namespace SmartFrame.Generic.DX3D
 						if (this.sortedDX3DLines[lineWidth] == null || this.sortedDX3DLines[lineWidth].Count == 0) { continue; }
 						control.Line3D.Width = lineWidth;
 						control.Line3D.Begin();
+						try {
 						
 						foreach (var line in this.sortedDX3DLines[lineWidth]) 
 						{
@@ -68,7 +69,9 @@ namespace SmartFrame.Generic.DX3D
 								control.Line3D.DrawTransform(nodeChain.ToArray(), matrix, line.color);
 							}
 						}
-						control.Line3D.End();
+						} finally {
+							control.Line3D.End();
+						}
 					}
 				}
 			} catch {
