@@ -215,8 +215,8 @@ namespace SmartFrame.Generic.ControlProxies
         }
 
         /// <summary>
-        /// The hotspot is not transformed here, so the distance is measured in the stub's
-        /// coordinates against the point as given. The result is converted to units when DPI
+        /// The hotspot is transformed to screen coordinates first, so the distance is measured
+        /// against the point as given. The result is converted to units when DPI
         /// scaling is supplied.
         /// </summary>
         public double getDistanceTo(Point At, int HitCode, IDpiScaling dpiScaling)
@@ -226,7 +226,7 @@ namespace SmartFrame.Generic.ControlProxies
                 try
                 {
                     bool suc;
-                    Point hp = (Stub as IHitTest).getHotSpot(HitCode, out suc, dpiScaling);
+                    Point hp = getHotSpot(HitCode, out suc, dpiScaling);
                     if (suc)
                     {
                         Vector w = hp - (Point)At;
