@@ -281,7 +281,8 @@ namespace SmartFrame.Generic.ControlProxies
             float y = (float)point.Y - r;
             r = r + r;
             if (f != null)
-               graphics.FillEllipse(new SolidBrush(DrawingMediaConverter.ColorFromBrush(f, Drawing.Color.Red)), x, y, r, r);
+               using (var brush = new SolidBrush(DrawingMediaConverter.ColorFromBrush(f, Drawing.Color.Red)))
+                  graphics.FillEllipse(brush, x, y, r, r);
             graphics.DrawEllipse(pen2D, x, y, r, r);
             pen2D.Width = DefaultPenThickness;
         } 

@@ -149,6 +149,7 @@ namespace SmartFrame.Generic.ControlProxies
             graphics.DrawLine(pen2D, points2D[0], points2D[2]);
             graphics.DrawLine(pen2D, points2D[2], points2D[1]);           
             graphics.DrawString("N", font2D, brush, (float)(points[8].X), (float)(points[8].Y));
+            brush.Dispose();
         }
 
         public int getHit(System.Windows.Point At, IDpiScaling dpiScaling)

@@ -43,8 +43,8 @@ namespace SmartFrame.Generic.ControlProxies
         /// <param name="graphics"></param>
         public void draw(System.Drawing.Graphics graphics)
         {
-            // A new Pen is created on every draw and never disposed.
-            graphics.DrawEllipse(new Pen(Color, Thickness), Convert.ToSingle(Position.X - Radius), Convert.ToSingle(Position.Y - Radius), (float)(Radius * 2), (float)(Radius * 2));
+            using (var pen = new Pen(Color, Thickness))
+                graphics.DrawEllipse(pen, Convert.ToSingle(Position.X - Radius), Convert.ToSingle(Position.Y - Radius), (float)(Radius * 2), (float)(Radius * 2));
         }
 
         /// <summary>
