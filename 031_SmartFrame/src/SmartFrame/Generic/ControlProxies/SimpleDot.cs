@@ -133,6 +133,8 @@ namespace SmartFrame.Generic.ControlProxies
                 if (dx3dObjects[0] is DX3DSprite dx3dApex)
                 {
                     dx3dApex.Position = new Vector3((float)Position.X, (float)Position.Y, 0f);
+                    SolidBrush solidBrush = Brush as SolidBrush;
+                    dx3dApex.Color = solidBrush != null ? solidBrush.Color : System.Drawing.Color.DarkGray;
                     // The sprite is sized to the diameter in device pixels; the +0.25 rounds
                     // just-below-half values up, so radius 2 at 1.125 scale gives 4.5 + 0.25,
                     // which rounds to 5 px.
