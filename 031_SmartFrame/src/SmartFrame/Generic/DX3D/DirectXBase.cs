@@ -638,6 +638,7 @@ namespace SmartFrame.Generic.DX3D
                 // subclasses.
                 if (this.dpiAdapter?.CheckUpdate() ?? false)
                 {
+                    inOnPaintOrDelayOnError++; // balanced by the decrement in the finally block
                     device.Reset(new PresentParameters[] { pp });
                     device_DPiChanged(this, new EventArgs());
                 }
@@ -745,12 +746,18 @@ namespace SmartFrame.Generic.DX3D
             catch
             {
                 // Any failure in the paint path rebuilds the surfaces at the current control size.
-                PreResize();
-                this.pp.BackBufferWidth = System.Windows.Forms.Screen.PrimaryScreen.Bounds.Width;
-                this.pp.BackBufferHeight = System.Windows.Forms.Screen.PrimaryScreen.Bounds.Height;
+                try
+                {
+                    PreResize();
+                    this.pp.BackBufferWidth = System.Windows.Forms.Screen.PrimaryScreen.Bounds.Width;
+                    this.pp.BackBufferHeight = System.Windows.Forms.Screen.PrimaryScreen.Bounds.Height;
 
-                device.Reset(new PresentParameters[] { pp });
-                PostResize(this.Width, this.Height);
+                    device.Reset(new PresentParameters[] { pp });
+                    PostResize(this.Width, this.Height);
+                }
+                catch
+                {
+                }
                 inOnPaintOrDelayOnError++;
             }
             finally
@@ -812,6 +819,7 @@ namespace SmartFrame.Generic.DX3D
         /// <param name="e">Args</param>
         protected override void OnSizeChanged(EventArgs e)
         {
+            base.OnSizeChanged(e);
             try
             {
                 if (device != null)
