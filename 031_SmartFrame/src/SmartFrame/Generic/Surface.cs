@@ -97,8 +97,11 @@ namespace SmartFrame.Generic
         /// </summary>
         public void Update(Device device, Size newSize, object context)
         {
-            updateData(device, newSize, context);
-            updateDeviceBuffer(device);
+            lock (deviceGate)
+            {
+                updateData(device, newSize, context);
+                updateDeviceBuffer(device);
+            }
         }
 
         /// <summary>
@@ -166,7 +169,7 @@ namespace SmartFrame.Generic
                         device.RenderState.AlphaBlendEnable = true;
                         device.RenderState.AlphaBlendOperation = BlendOperation.Min;
                         device.RenderState.FillMode = FillMode.Solid;
-                        device.DrawIndexedPrimitives(drawingType, 0, 0, vertices.Length, 0, indices.Length);
+                        device.DrawIndexedPrimitives(drawingType, 0, 0, vertices.Length, 0, primitiveCount());
                         break;
                 }
                 // Second pass: the overlay modes redraw the same geometry as wireframe or points,
@@ -186,9 +189,22 @@ namespace SmartFrame.Generic
                 }
                 device.RenderState.AlphaBlendEnable = false;
                 device.RenderState.Lighting = false;
-                device.DrawIndexedPrimitives(drawingType, 0, 0, vertices.Length, 0, indices.Length);
+                device.DrawIndexedPrimitives(drawingType, 0, 0, vertices.Length, 0, primitiveCount());
             }
             return true;
+        }
+
+        private int primitiveCount()
+        {
+            switch (drawingType)
+            {
+                case PrimitiveType.TriangleList: return indices.Length / 3;
+                case PrimitiveType.TriangleStrip:
+                case PrimitiveType.TriangleFan: return indices.Length - 2;
+                case PrimitiveType.LineList: return indices.Length / 2;
+                case PrimitiveType.LineStrip: return indices.Length - 1;
+                default: return indices.Length;
+            }
         }
 
         protected virtual void updateVertices(object context)
