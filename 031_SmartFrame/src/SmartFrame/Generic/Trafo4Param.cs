@@ -137,8 +137,8 @@ namespace SmartFrame.Generic
       }
 
       /// <summary>
-      /// Order and signs mirror getTransform. Only ScaleX is used, so a mirrored Y scale is not
-      /// inverted here.
+      /// Order and signs mirror getTransform. Both scale factors are inverted, so a mirrored Y scale
+      /// is undone here.
       /// </summary>
       public Transform getInverseTransform()
       {
@@ -153,7 +153,7 @@ namespace SmartFrame.Generic
         if (Scale != null)
         {
            double invScale = 1 / Scale.ScaleX;
-           g.Children.Add(new ScaleTransform(invScale, invScale)); // Rotation just supported with a scale x == scale y
+           g.Children.Add(new ScaleTransform(invScale, 1 / Scale.ScaleY)); // Rotation just supported with a scale x == scale y
         }
 
         return g;
