@@ -38,9 +38,9 @@ namespace SmartFrame.Generic
       public static Microsoft.DirectX.Vector3 RecalcTranslationForNewAngles(YawPitchRoll oldAngle, YawPitchRoll newAngle, 
                                                                             Microsoft.DirectX.Vector3 v, bool all)
       {
-         bool doYaw = !CalcUtil.isEqual(oldAngle.Yaw.Rad, newAngle.Yaw.Rad);
-         bool doPitch = all && !CalcUtil.isEqual(oldAngle.Pitch.Rad, newAngle.Pitch.Rad);
          bool doRoll = all && !CalcUtil.isEqual(oldAngle.Roll.Rad, newAngle.Roll.Rad);
+         bool doPitch = all && (doRoll || !CalcUtil.isEqual(oldAngle.Pitch.Rad, newAngle.Pitch.Rad));
+         bool doYaw = doPitch || !CalcUtil.isEqual(oldAngle.Yaw.Rad, newAngle.Yaw.Rad);
 
          Microsoft.DirectX.Vector3 new_v = v;
          if (doYaw)
