@@ -403,6 +403,7 @@ namespace AviParser
         }
         public List<Tuple<long, long, List<long>>> VideoStreamInfos;
         Dictionary<string, VideoStreamData> VideoStreams;
+        int StreamCount = 0;
         AviMainHeader AviHeader;
         string MainRiff = null;
         List<string> ExpectedChunks = null;
@@ -431,6 +432,7 @@ namespace AviParser
                 MainRiff = null;
                 VideoStreamInfos = new List<Tuple<long, long, List<long>>>();
                 VideoStreams = new Dictionary<string, VideoStreamData>();
+                StreamCount = 0;
                 RiffParser.ProcessChunkElement pcd = new RiffParser.ProcessChunkElement(this.ProcessMainChunk);
                 RiffParser.ProcessListElement pld = new RiffParser.ProcessListElement(this.ProcessMainlList);
                 while (Length > 0)
@@ -543,6 +545,7 @@ namespace AviParser
                         ExpectedChunks = ExpectedStreamChunks;
                         pcd = new RiffParser.ProcessChunkElement(this.ProcessHdrlStrmChunk);
                         pld = new RiffParser.ProcessListElement(this.ProcessHdrlStrmList);
+                        StreamCount++;
                         break;
                     }
                 default:
@@ -565,7 +568,7 @@ namespace AviParser
                 }
                 if (("strl" == riff) && CurrentChunks.ContainsKey("strh") && CurrentChunks.ContainsKey("strf"))
                 {
-                    var chunk = Idx2Chunk(VideoStreams.Keys.Count);
+                    var chunk = Idx2Chunk(StreamCount - 1);
                     VideoStreamData v 
                         = new VideoStreamData((AviStrhChunk)CurrentChunks["strh"], (AviStrfChunk)CurrentChunks["strf"]
                             , CurrentChunks.ContainsKey("indx")? (AvilIndxChunkHead)CurrentChunks["indx"]: null);
