@@ -104,7 +104,7 @@ namespace SmartFrame.Modules.File.Video
         {
             get
             {
-                if (refNr>=Settings.auxVideoChannels.Count) return null;
+                if (refNr<0 || refNr>=Settings.auxVideoChannels.Count) return null;
 
                 return Settings.auxVideoChannels[refNr];
             }
@@ -381,7 +381,7 @@ namespace SmartFrame.Modules.File.Video
                 graphBuilder.FindPin(device, PinDirection.Output, null, null, false, 0, out pPin);
             }
 
-            this.capturePin = pPin as IAMStreamControl;
+            this.capturePin = infTee == null ? pPin as IAMStreamControl : null;
 
             // The capture path stays muted until ConnectCapture switches it on, so preview can run
             // without feeding the recorder.
