@@ -371,7 +371,7 @@ namespace SmartFrame.App.Settings.Module.File
         if (!vcs.IsWEBcam || DeviceName != vcs.DeviceName)
           return false;
       }
-      else if (IsAnalog && vcs.AnalogIfc != null && (vcs.IsWEBcam || !InputPin.Equals(vcs.InputPin)))
+      else if (IsAnalog && (vcs.AnalogIfc == null || vcs.IsWEBcam || !InputPin.Equals(vcs.InputPin)))
         return false;
       // If this channel has no position, the position is not compared.
       return !checkPosition || CameraPosition == null || CameraPosition.Equals((ICamPosition) vcs.CameraPosition);

@@ -460,9 +460,9 @@ namespace SmartFrame.App.Settings.Module.File
                 if (!vcs.IsWEBcam || this.DeviceName != vcs.DeviceName)
                     return false;
             }
-            else if (this.IsAnalog && vcs.AnalogIfc != null)
+            else if (this.IsAnalog)
             {
-                if (vcs.IsWEBcam || !this.InputPin.Equals(vcs.InputPin))
+                if (vcs.AnalogIfc == null || vcs.IsWEBcam || !this.InputPin.Equals(vcs.InputPin))
                     return false;
             }
 
