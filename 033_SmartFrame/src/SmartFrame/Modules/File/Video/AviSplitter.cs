@@ -49,6 +49,7 @@ namespace SmartFrame.Modules.File.Video
       }
       catch (FileNotFoundException)
       {
+        filter = null;
       }
       if (filter == null)
         filter = AviSplitter.RegisterAviSplitter(CLSID_AVISplitter);
@@ -150,17 +151,18 @@ namespace SmartFrame.Modules.File.Video
         try
         {
           // Frame count is read in frame units. The format is switched back afterwards because the
-          // later SetPositions calls use media time. Any failure gives 0 frames.
-          AviSplitter.pmediaSeeking.SetTimeFormat(TimeFormat.Frame);
+          // later SetPositions calls use media time. Any failure is passed on to the caller.
+          AviSplitter.checkHR(AviSplitter.pmediaSeeking.SetTimeFormat(TimeFormat.Frame), "Can't set frame time format");
           long num1;
           long num2;
-          AviSplitter.pmediaSeeking.GetAvailable(out num1, out num2);
+          AviSplitter.checkHR(AviSplitter.pmediaSeeking.GetAvailable(out num1, out num2), "Can't get number of frames");
           AviSplitter.pmediaSeeking.SetTimeFormat(TimeFormat.MediaTime);
           // The latest available position, in frames, is taken as the frame count.
           return num2;
         }
         catch
         {
+          throw;
         }
       }
       return nbOfFrames;
