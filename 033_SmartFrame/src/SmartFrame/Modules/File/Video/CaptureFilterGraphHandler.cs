@@ -653,6 +653,12 @@ namespace SmartFrame.Modules.File.Video
             var hrRuncapture_media_control = capture_media_control.Run();
             DsError.ThrowExceptionForHR(hrRuncapture_media_control);
 
+            if (this.capturePin is IAMStreamControl captureStreamControl)
+            {
+                // A null start time starts the capture stream again at once.
+                _ = captureStreamControl.StartAt(null, 0);
+            }
+
             // The capture graph must already be running here, so that frames arriving through the
             // bridge are not refused.
             var hrBridgePreview_Capture = this.bridge.BridgeGraphs(this.sourceGraphSinkFilter, this.captureGraphSourceFilter);
@@ -729,8 +735,8 @@ namespace SmartFrame.Modules.File.Video
 
             if (this.capturePin is IAMStreamControl)
             {
-                // StartAt(NEVER) means the capture pin is never started again, which turns the
-                // stream off.
+                // StartAt(NEVER) turns the capture stream off until StartRecording starts it
+                // again.
                 hr = (this.capturePin as IAMStreamControl)!.StartAt(NEVER, 0);
             }
         }
