@@ -38,9 +38,8 @@ namespace SmartFrame.Modules.File.Video
 
         public void Close()
         {
-            // FileDescriptor is passed by value, so whether this clears the cached header depends
-            // on its type.
-            SetHeaderEmpty(Header);
+            // Clears the cached header field directly so the next Open reads it afresh.
+            _Header.FileType = 0;
             if (br != null) br.Close();
             br = null;
         }
