@@ -168,6 +168,7 @@ namespace SmartFrame.Modules.File.Video
             CurrentPosition = 0;
             FramePos = 0;
             SpeedRate = speedRate;
+            m_mediaSeeking?.SetPositions(new DsLong(0), AMSeekingSeekingFlags.AbsolutePositioning, new DsLong(0), AMSeekingSeekingFlags.NoPositioning);
         }
 
         public Control Owner
@@ -219,8 +220,8 @@ namespace SmartFrame.Modules.File.Video
         {
             try
             {
-                // The setup guard is released only on success; on failure Dispose runs with the
-                // counter still raised, so the handlers stay disabled.
+                // The setup guard is released on success; on failure Dispose runs with the
+                // counter still raised, and the guard is released afterwards.
                 InsideSetup = true;
                 lock (this)
                 {
@@ -241,6 +242,7 @@ namespace SmartFrame.Modules.File.Video
             {
                 ErrorManager.Instance.HandleException(e, SwitchLevel.Error, false);
                 this.Dispose();
+                InsideSetup = false;
                 return false;
             }
         }
@@ -400,7 +402,7 @@ namespace SmartFrame.Modules.File.Video
         {
             // Any name without ".avi" in it, including an empty or null name, leaves the graph
             // unbuilt without raising an error, and InitDxPlay still returns true.
-            if( string.IsNullOrEmpty( FileName ) || !FileName.Contains( ".avi" ) )
+            if( string.IsNullOrEmpty( FileName ) || FileName.IndexOf( ".avi", StringComparison.OrdinalIgnoreCase ) < 0 )
             {
                 return;
             }
