@@ -244,17 +244,18 @@ namespace SmartFrame.Modules.File.Video
 		
 		public void RemoveHandlers()
 		{
-			if (window == null)
+			if (_handlerWindow == null)
 			{
 				return;
 			}
-			window.Paint -= new System.Windows.Forms.PaintEventHandler(this.MainForm_Paint);
+			_handlerWindow.Paint -= new System.Windows.Forms.PaintEventHandler(this.MainForm_Paint);
 			if (isOnlyOneInWindow)
 			{
-				window.Resize -= new System.EventHandler(MainForm_ResizeMove);
-				window.Move -= new System.EventHandler(MainForm_ResizeMove);
+				_handlerWindow.Resize -= new System.EventHandler(MainForm_ResizeMove);
+				_handlerWindow.Move -= new System.EventHandler(MainForm_ResizeMove);
 			}
 			SystemEvents.DisplaySettingsChanged -= new EventHandler(SystemEvents_DisplaySettingsChanged);
+			_handlerWindow = null;
 		}
 		
 		public bool EnableHandlers { get; set; }
