@@ -321,6 +321,7 @@ namespace SmartFrame.Modules.File.Video
             VideoChannelSettings vcsOld = findVideoChannel(vcsNew, oldCams);
             if (vcsOld == null)
                 return;
+            oldCams.Remove(vcsOld);
             // A camera counts as modified when its data changed or when it was previously
             // registered under a different single-camera key.
             if (!(vcsOld.IsEqual(vcsNew) && oldKey == vcsOld.Key) && !modified.Contains(vcsOld))
@@ -749,11 +750,13 @@ namespace SmartFrame.Modules.File.Video
             if (slider == null || this.source == null)
                 return;
             // The slider moves the offset relative to its current value: old 100 with slider 50
-            // gives 50. The text then shows the value the source actually stored, which may differ
-            // from the requested one.
+            // gives 50. An unchanged value (set when the menu opens) moves nothing, because a
+            // shift of 0 resets the offset. The text then shows the value the source actually
+            // stored, which may differ from the requested one.
             long diff = (long)Math.Round(slider.Value);
             long old = this.source.GetVidOffset();
-            this.source.SetVidOffset(old - diff);
+            if (diff != old)
+                this.source.SetVidOffset(old - diff);
             diff = this.source.GetVidOffset();
             UpdateContentText(diff);
         }
