@@ -322,7 +322,7 @@ namespace SmartFrame.Modules.File.Video
                     e.Graphics.DrawImage(VideoOverlay.LastBitmap, 
                         new Rectangle(0, 0, videoSourcePlayer.Width, videoSourcePlayer.Height), 0, 0,
                         VideoOverlay.LastBitmap.Width, VideoOverlay.LastBitmap.Height, 
-                        GraphicsUnit.Point, VideoOverlay.ImageAttributes);
+                        GraphicsUnit.Pixel, VideoOverlay.ImageAttributes);
                 }
             }
         }
