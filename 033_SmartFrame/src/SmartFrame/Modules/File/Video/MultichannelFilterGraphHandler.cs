@@ -64,11 +64,11 @@ namespace SmartFrame.Modules.File.Video
         private int CheckerListDone = 0;
 
         /// <summary>
-        /// The main stream counts as an extra mixer input unless the device is "Multichannel". It
-        /// is added to channels in Init, so it can be counted twice. For example, 3 aux channels
-        /// plus the main stream give 4 channels, and NbOfStreams is then 5.
+        /// The main stream counts as a mixer input unless the device is "Multichannel". It
+        /// is added to channels in Init, so channels already holds every input. For example, 3 aux channels
+        /// plus the main stream give 4 channels, and NbOfStreams is then 4.
         /// </summary>
-        private int NbOfStreams => this.channels.Count + (this.Settings.DeviceName != "Multichannel" ? 1 : 0);
+        private int NbOfStreams => this.channels.Count;
 
         private bool captureGraphConnectedForPreview = false;
 
@@ -386,9 +386,9 @@ namespace SmartFrame.Modules.File.Video
                     channel.ConnectCapture(cgb2Cap, this.captureGraphSourceFilter, mux);
                 }
 
-                // This is cleared on every successful build, so the source-restart steps below run
-                // only if it is set again after this point.
-                restartSourceGraphForRecording = false;
+                // This is set on every successful build from the bridge source pins, so the
+                // source-restart steps below run only for compressed non-MJPG streams.
+                restartSourceGraphForRecording = NeedRestartSource(cgb2Cap, this.captureGraphSourceFilter, NbOfStreams);
 
             }
             catch (Exception ex)
