@@ -164,7 +164,7 @@ namespace SmartFrame.Modules.File.Video.Overlay
       {
         Matrix m = new Matrix();
         double yaw = Math.Atan2(Dir.Y, Dir.X);
-        m.RotateY((float)Basic.BaseAngle.Deg2Rad(yaw));
+        m.RotateZ((float)-yaw);
         Dir.TransformCoordinate(m);
         Matrix m2 = new Matrix();
         m2.RotateY(Rad);
@@ -251,6 +251,9 @@ namespace SmartFrame.Modules.File.Video.Overlay
 
     private void SetupOverlayDlg_FormClosing(object sender, FormClosingEventArgs e)
     {
+      if (videoOverlayHelper == null)
+        return;
+
       videoOverlayHelper.ForceNewRendering -= new EventHandler(videoOverlayHelper_ForceNewRendering);
       videoOverlayHelper.CameraLocationChanged -= new EventHandler(videoOverlayHelper_ForceNewRendering);
       videoOverlayHelper.CameraDirectionChanged -= new EventHandler(videoOverlayHelper_ForceNewRendering);
