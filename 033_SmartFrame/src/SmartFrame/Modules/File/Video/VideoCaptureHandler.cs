@@ -152,6 +152,7 @@ namespace SmartFrame.Modules.File.Video
                DsUtils.FreeAMMediaType(mediaType);
             }
             Marshal.ReleaseComObject(pins[0]);
+            Marshal.ReleaseComObject(info.filter);
          }
          Marshal.ReleaseComObject(icEnumPins);
          return s;
