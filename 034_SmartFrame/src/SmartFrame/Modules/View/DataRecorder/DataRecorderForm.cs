@@ -78,6 +78,10 @@ namespace SmartFrame.Modules.View.DataRecorder
         /// </summary>
         protected override void Dispose(bool disposing)
         {
+            if (this.elementHost1 == null)
+            {
+                return;
+            }
             System.Windows.FrameworkElement child = elementHost1.Child as System.Windows.FrameworkElement;
             if (child != null)
             {
