@@ -261,7 +261,7 @@ namespace SmartFrame.Modules.View.DataRecorder
                     this.delete(item);
                     break;
                 case DataRecorderCommandEventArgs.EventType.FILTER_STATEVENT:
-                    this.CheckStatisticFilter(item);
+                    this.setFilter(item, e.Type);
                     break;
                 case DataRecorderCommandEventArgs.EventType.RECORDTIMESTAMP:
                     this.setRecordTimestamp(item);
@@ -273,10 +273,16 @@ namespace SmartFrame.Modules.View.DataRecorder
                     this.setAutostart(item);
                     break;
                 case DataRecorderCommandEventArgs.EventType.FILTER_CONTROL:
+                    this.setFilter(item, e.Type);
                     break;
                 case DataRecorderCommandEventArgs.EventType.FILTER_OBJECT:
+                    this.setFilter(item, e.Type);
                     break;
                 case DataRecorderCommandEventArgs.EventType.FILTER_CUSTOM:
+                    if (this.DeviceItemControl.IsCustomFilterEnabled)
+                    {
+                        this.setFilter(item, e.Type);
+                    }
                     break;
             }
         }
@@ -515,8 +521,8 @@ namespace SmartFrame.Modules.View.DataRecorder
                 }
                 else if (status == 2)
                 {
-                    idStart = filter.StatEventStartID;
-                    idContinue = bValue;
+                    idStart = this.IDList[0];
+                    idContinue = this.IDList[(int)bValue] - this.IDList[0];
                     setFilter = !item.FilterStatistics && !item.FilterEventTrigger && !item.FilterPerVehicleData ? 0 : 1;
                     filterContinue = filter.StatEventFilterContinue;
                 }
