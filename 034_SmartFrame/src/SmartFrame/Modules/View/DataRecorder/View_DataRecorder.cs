@@ -77,6 +77,11 @@ namespace SmartFrame.Modules.View.DataRecorder
                 if (settings != null)
                 {
                     settings.PropertyChanged += new PropertyChangedEventHandler(settings_PropertyChanged);
+                    foreach (DataRecorderDevice device in settings.Devices.Values)
+                    {
+                        device.PropertyChanged -= deviceSettings_PropertyChanged;
+                        device.PropertyChanged += deviceSettings_PropertyChanged;
+                    }
                     if (Form != null)
                     {
                         Form.Text = settings.Name;
@@ -340,8 +345,13 @@ namespace SmartFrame.Modules.View.DataRecorder
         /// <param name="e">Command arguments</param>
         private void OnCommandEvent(object sender, CommandEventArgs e)
         {
-            batchQueue.Enqueue(e);
-            Form.setOutputQueueCount(batchQueue.Count);
+            int count;
+            lock (batchQueue)
+            {
+                batchQueue.Enqueue(e);
+                count = batchQueue.Count;
+            }
+            Form.setOutputQueueCount(count);
         }
 
         /// <summary>
@@ -526,7 +536,9 @@ namespace SmartFrame.Modules.View.DataRecorder
 
                     // Only SingleUATCommandEventArgs supplies a query ID and a read-back flag.
                     // Batch entries keep noReadBack true, so their result handler is never called.
-                    CommandEventArgs queueEntry = batchQueue.Dequeue();
+                    CommandEventArgs queueEntry;
+                    lock (batchQueue)
+                        queueEntry = batchQueue.Dequeue();
                     bool noReadBack = true;
                     long queryID = 0;
                     if (queueEntry is SingleUATCommandEventArgs)
