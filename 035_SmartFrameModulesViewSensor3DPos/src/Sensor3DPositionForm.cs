@@ -187,6 +187,11 @@ namespace SmartFrame.Modules.View.Sensor3DPosition
         #region Main Form control
         protected override void Dispose(bool disposing)
         {
+            if (this.elementHost1 == null)
+            {
+                base.Dispose(disposing);
+                return;
+            }
             // Detaches the host's size handler from the child by method name before the child is
             // removed, so the child no longer references the host.
             if (this.elementHost1.Child is FrameworkElement)

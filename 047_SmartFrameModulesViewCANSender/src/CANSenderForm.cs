@@ -88,6 +88,11 @@ namespace SmartFrame.Modules.View.CANSender
 
         protected override void Dispose(bool disposing)
         {
+            if (this.elementHost == null)
+            {
+                base.Dispose(disposing);
+                return;
+            }
             // The size handler and child are detached before disposal so the host no longer holds
             // the WPF control.
             System.Windows.FrameworkElement fElem = this.elementHost.Child as System.Windows.FrameworkElement;

@@ -104,6 +104,11 @@ namespace SmartFrame.Modules.View.SequenceCommander
 
 		protected override void Dispose(bool disposing)
 		{
+			if (elementHost == null)
+			{
+				base.Dispose(disposing);
+				return;
+			}
 			// The host's SizeChanged handler is private, so it is rebuilt by name through
 			// reflection to be removed from the child.
 			if (elementHost.Child is FrameworkElement childFrameworkElement)
