@@ -1506,7 +1506,7 @@ namespace SmartFrame.Modules.DataPro.UMRR
 
             if (!GetFieldDataInfoForExtTarget(out extTargetFDI, chip, seqID, chirp, targetNr))
             {
-                return (SmartFrame.Modules.DataPro.UMRR.PC_DET_EXT_TARGET)extTargetFDI.Data;
+                return new SmartFrame.Modules.DataPro.UMRR.PC_DET_EXT_TARGET();
             }
             //check CycleCount BEFORE
             int cycleCount = dllGetCurrentCycleCount(pInterface);
