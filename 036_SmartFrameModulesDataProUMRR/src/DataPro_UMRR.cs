@@ -339,7 +339,8 @@ namespace SmartFrame.Modules.DataPro.UMRR
             // are queued separately from plain CAN data.
             if (canInput.Ident == 1010)
             {
-                commandsToProcessList.Add(canInput);
+                lock (commandsToProcessList)
+                    commandsToProcessList.Add(canInput);
             }
             else if (CheckCANTrigger(canInput))
             {
@@ -572,7 +573,7 @@ namespace SmartFrame.Modules.DataPro.UMRR
             // The next frame is taken from the first remaining port-selector sensor block; with
             // none left, the frame becomes undefined and HandleUMRRData starts a new frame.
             DETECTION_INPUT nextItem = rawDataProcessingQueue.Find((DETECTION_INPUT d) => { return !BlockDescriptor.IsEndCycleBlock(d.s_datablock_descriptor) && !BlockDescriptor.IsStartCycleBlock(d.s_datablock_descriptor) && BlockDescriptor.IsSensorBlock(d.s_datablock_descriptor) && BlockDescriptor.IsModulePortSelector(d.s_datablock_descriptor.sensorID); });
-            currentFrameForProcessing = (null == nextItem) ? UndefinedFrame : BlockDescriptor.getFrameCounter(nextItem); //nächster Frame
+            currentFrameForProcessing = (null == nextItem) ? UndefinedFrame : BlockDescriptor.getRefFrameCounter(nextItem); //nächster Frame
 
             return canProcess;
         }
@@ -773,12 +774,15 @@ namespace SmartFrame.Modules.DataPro.UMRR
             }
             canDataToProcessList.Clear();
 
-            foreach (var item in commandsToProcessList)
+            lock (commandsToProcessList)
             {
-                if (dataBlock.SendSFData(item) != (int)BlockConstants.BLOCK_ERROR.BLOCK_ERR_NONE)
-                    break;
+                foreach (var item in commandsToProcessList)
+                {
+                    if (dataBlock.SendSFData(item) != (int)BlockConstants.BLOCK_ERROR.BLOCK_ERR_NONE)
+                        break;
+                }
+                commandsToProcessList.Clear();
             }
-            commandsToProcessList.Clear();
 
             // add last CAN item to next time
             int messageCount = sfDataItem.FileTime;
@@ -972,7 +976,8 @@ namespace SmartFrame.Modules.DataPro.UMRR
 
                 // The command is only queued; it reaches the library with the next CAN-triggered
                 // run.
-                commandsToProcessList.Add(cd);
+                lock (commandsToProcessList)
+                    commandsToProcessList.Add(cd);
 
                 string message = "Tracking_Par_OK: " + settings.Name + ": Parameter received: " + paramMessage;
                 LogFileManager.Instance.WriteToLogFile(message, SwitchLevel.Info);
