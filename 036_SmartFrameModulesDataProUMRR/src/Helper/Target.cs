@@ -536,9 +536,9 @@ namespace SmartFrame.Modules.DataPro.UMRR.Helper
 				case Types.stgSTTarget:
 				case Types.stgLTTarget:
 					{
-						// listpos is only ever 0 or 1 here. A list count equal to listpos still
-						// passes this check.
-						if (listpos > 2 || umrrOutput.s_stgTgtLists.u16_nofStgTargetLists < listpos) return null; // crash prevent
+						// listpos is only ever 0 or 1 here. A list count equal to listpos is
+						// rejected by this check.
+						if (listpos > 2 || umrrOutput.s_stgTgtLists.u16_nofStgTargetLists <= listpos) return null; // crash prevent
 
 						var noftargets = umrrOutput.s_stgTgtLists.as_stgTargetLists[listpos].u16_nofStgTargets;
 						if (noftargets > 1000) noftargets = 1000; // crash prevent
