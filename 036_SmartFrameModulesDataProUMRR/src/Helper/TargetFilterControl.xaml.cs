@@ -77,7 +77,7 @@ namespace SmartFrame.Modules.DataPro.UMRR.Helper
 
                 Filters.Items.CurrentChanging += Items_CurrentChanging;
             }
-            catch { }
+            catch { throw; }
             finally
             {
                 inInit = false;
