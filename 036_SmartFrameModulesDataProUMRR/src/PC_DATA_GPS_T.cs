@@ -86,7 +86,7 @@ namespace SmartFrame.Modules.DataPro.UMRR
         /// <summary>
         /// gps radius of turn
         /// </summary>
-        public float f64_radius_of_turn;
+        public double f64_radius_of_turn;
 
         /// <summary>
         /// host time stamp
