@@ -533,6 +533,10 @@ namespace SmartFrame.Modules.DataPro.UMRR.Helper
                 return false;
             }
             filter.Name = this.FilterName.Input.Text;
+            if (SymbolSelect.SelectedItem is String shapeName)
+            {
+                filter.Symbol.shape = _symbolShapes.First(kv => kv.Value == shapeName).Key;
+            }
             Color color = SymbolColor.SelectedColor;
             filter.Symbol.color = System.Drawing.Color.FromArgb(color.A, color.R, color.G, color.B);
             // The size is clamped to 0..128, so "200" becomes 128 and "-5" becomes 0.
@@ -713,11 +717,15 @@ namespace SmartFrame.Modules.DataPro.UMRR.Helper
                     // Each reference is taken as exactly four characters, '#' plus three digits.
                     // For example "#001 & #002" gives {"#001": FilterValues[1].Name, "#002":
                     // FilterValues[2].Name}.
+                    if (indexOfSign + 4 > text.Length)
+                    {
+                        break;
+                    }
                     string hashedFieldName = text.Substring(indexOfSign, 4);
                     // The digits are used as a position in FilterValues, so the labels must match
                     // list order, as UpdateValues assigns them.
-                    int indexOfFilter = System.Convert.ToInt32(hashedFieldName.Substring(1, hashedFieldName.Length - 1));
-                    if (!result.ContainsKey(hashedFieldName))
+                    int indexOfFilter;
+                    if (int.TryParse(hashedFieldName.Substring(1, hashedFieldName.Length - 1), out indexOfFilter) && indexOfFilter >= 0 && indexOfFilter < FilterValues.Count && !result.ContainsKey(hashedFieldName))
                     {
                         result.Add(hashedFieldName, FilterValues[indexOfFilter].Name);
                     }
