@@ -245,10 +245,13 @@ namespace SmartFrame.App.Settings.Module.DataPro
         public CANTriggerSettings(SerializationInfo info, StreamingContext context)
         {
             // If any read throws, the fields after it keep their initializer values ("Unnamed",
-            // "0x3F2", -1). DetermineIdentifier is then skipped, so IdentifierUInt stays 0.
+            // "0x3F2", -1). If the identifier read itself throws, DetermineIdentifier is skipped,
+            // so IdentifierUInt stays 0.
             try
             {
                 identifier = info.GetString("Identifier");
+                // Recomputes the numeric identifier, which is not part of the serialized data.
+                DetermineIdentifier();
                 canChannelNr = info.GetInt32("CANChannelNr");
                 startByte = info.GetByte("StartByte");
                 endByte = info.GetByte("EndByte");
@@ -257,8 +260,6 @@ namespace SmartFrame.App.Settings.Module.DataPro
                 triggerSettingsName = info.GetString("TriggerSettingsName");
                 modeSignalValue = info.GetInt32("ModeSignalValue");
                 checkModeSignal = info.GetBoolean("CheckModeSignal");
-                // Recomputes the numeric identifier, which is not part of the serialized data.
-                DetermineIdentifier();
             }
             catch { }
         }
@@ -428,7 +429,8 @@ namespace SmartFrame.App.Settings.Module.DataPro
                 }
                 // Raised after storing, so handlers read the final value, which may be the
                 // relative path.
-                DLLChosenEvent(this, new EventArgs());
+                if (DLLChosenEvent != null)
+                    DLLChosenEvent(this, new EventArgs());
             }
         }
 
@@ -534,13 +536,18 @@ namespace SmartFrame.App.Settings.Module.DataPro
             {
                 CheckSettings("ResetCommand", "0xFFFFFFFF");
                 settingsList["ResetCommand"] = value;
-                // The parsed value is kept only in this auto-property and not in settingsList. It
-                // is updated only when this setter runs.
+                // The parsed value is cached in ResetCommand and not in settingsList. Until it is
+                // set, ResetCommand parses the stored string.
                 ResetCommand = (uint)SmartFrame.App.Manager.HelperMethods.Instance.ParseToInt(value);
             }
         }
+        private uint? resetCommand;
         [Browsable(false)]
-        public uint ResetCommand { get; set; }
+        public uint ResetCommand
+        {
+            get { return resetCommand ?? (uint)SmartFrame.App.Manager.HelperMethods.Instance.ParseToInt(ResetCommandString); }
+            set { resetCommand = value; }
+        }
         [Category("DataBlock DLL")]
         [Description("Determines the network ID of the data block. -1 to avoid overwriting the value.")]
         [SFPropertyAccessControl(NotAllowedAppTypes = new SFAppType[] { SFAppType.SFGEGMA })]
