@@ -174,10 +174,10 @@ namespace SmartFrame.Modules.View.RALBETODownload
                 // left since the user picked it is found here rather than during the transfer.
                 this.onUpdateDownloadDst(null, null);
                 KeyValuePair<string, DownloadDevice> dev = (KeyValuePair<string, DownloadDevice>)this.cmbDownloadDst.SelectedItem;
-                // The download is refused only when both the key and the device ID differ after
-                // the refresh. A change in just one of them lets the download go ahead.
+                // The download is refused when either the key or the device ID differs after
+                // the refresh.
                 if (devBefore.Value?.Key != dev.Value?.Key
-                    && devBefore.Value?.DeviceID != dev.Value?.DeviceID)
+                    || devBefore.Value?.DeviceID != dev.Value?.DeviceID)
                 {
                     ErrorManager.Error(SMSDownload.Properties.Resources.str_SelectedDeviceChanged);
                     return false;
@@ -228,12 +228,12 @@ namespace SmartFrame.Modules.View.RALBETODownload
 
             if (null != ModuleManager.Instance.HWMonitor)
             {
+                ModuleManager.Instance.HWMonitor.CANBusNumbersChanged -= HWMonitor_CANBusNumbersChanged;
                 ModuleManager.Instance.HWMonitor.CANBusNumbersChanged += HWMonitor_CANBusNumbersChanged;
-            }
 
-            // This call is made even when HWMonitor is null, although the subscription above
-            // checks for null.
-            ModuleManager.Instance.HWMonitor.SetupCANNumberComboBox(this.cmbCANNumber, settings.CANChannelNr);
+                // This call is made only when HWMonitor is present.
+                ModuleManager.Instance.HWMonitor.SetupCANNumberComboBox(this.cmbCANNumber, settings.CANChannelNr);
+            }
             this.onDeviceTypeDropDownOpened(null, null);
             this.onDeviceNumberDropDownOpened(null, null);
             StringComboBoxItem.SetSelectedText(cmbDeviceNumber, settings.DeviceID);
