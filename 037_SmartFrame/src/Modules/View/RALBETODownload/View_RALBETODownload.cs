@@ -135,10 +135,10 @@ namespace SmartFrame.Modules.View.RALBETODownload
             this.result = false;
             this.downloadStarted = false;
             this.errorString = string.Empty;
-            this.StartDL();
+            bool started = this.StartDL();
             // The worker sets downloadStarted at the top of DoWork; waiting for it first ensures
             // that the IsBusy check below does not run before the worker has actually begun.
-            while(!this.downloadStarted)
+            while(started && !this.downloadStarted)
             {
                 // DoEvents keeps the UI thread pumping so progress and completion events raised on
                 // it can still be handled while this call blocks.
