@@ -86,7 +86,7 @@ namespace SmartFrame.Modules.View.SMSDownload
             RaiseNewCommand(settingsCommand);
             // The settings reply is read from Results[1]. This assumes the first result slot holds
             // something else, such as the command status.
-            if (settingsCommand.Results.Count > 0 && SFCommand.SFCommandSucceeded(settingsCommand) &&
+            if (settingsCommand.Results.Count > 1 && SFCommand.SFCommandSucceeded(settingsCommand) &&
                 settingsCommand.Results[1] is SmartFrame.Basic.Protocol.UDS.SFCommandUDSControlGetSettings)
             {
                 controlUDSGetSettings = settingsCommand.Results[1] as SmartFrame.Basic.Protocol.UDS.SFCommandUDSControlGetSettings;
