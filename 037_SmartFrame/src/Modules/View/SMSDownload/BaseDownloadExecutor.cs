@@ -331,10 +331,9 @@ namespace SmartFrame.Modules.View.SMSDownload
                 Thread.Sleep(200);
             }
 
-            // Only the last poll decides the result. On timeout or cancel this returns true when
-            // the last IsRestarted result was 0, and false only when it was negative. A cancel
-            // before the first poll also leaves ret at 0 and returns true.
-            return 0 <= ret;
+            // On timeout the last poll decides: 0 (restarted, no CAN message) passes, -1 fails.
+            // A cancel always returns false.
+            return 0 <= ret && !this.IsCanceled;
         }
 
         /// <summary>
