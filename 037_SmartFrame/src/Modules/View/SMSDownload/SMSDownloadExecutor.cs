@@ -488,7 +488,7 @@ namespace SmartFrame.Modules.View.SMSDownload
                                 break;
                             }
                             // The read index is shifted back by the trailing 0xE7 bytes dropped so
-                            // far, so those bytes are sent again at the start of the next packet.
+                            // far; only the last packet is trimmed, so no packet is shifted.
                             if (dlBlock.ByteData.Count <= message * max_Packet_Length + c - paddingBytesTotal)
                             {
                                 // reached end of data bytes
@@ -502,7 +502,7 @@ namespace SmartFrame.Modules.View.SMSDownload
                         }
 
                         // remove trailing padding bytes on the last 1464 byte
-                        while (data[lastMessagesLength - 1] == 0xE7)
+                        while (message == numMessages - 1 && lastMessagesLength > 0 && data[lastMessagesLength - 1] == 0xE7)
                         {
                             paddingBytesTotal++;
                             lastMessagesLength--;
@@ -615,11 +615,10 @@ namespace SmartFrame.Modules.View.SMSDownload
                             {
                                 throw new DownloadException(DownloadSteps.Download, Properties.Resources.DLError_Bumper_EthCode + bumperEcho.EthernetError.ToString());
                             }
-                            else if (bumperEcho.CRC != crc)
+                            else if (bumperEcho.CRC != (uint)(crc & 0xFFFF))
                             {
-                                // The bumper echoes only 16 bits of the CRC, so the comparison
-                                // holds only when the block CRC fits in 16 bits, as with the CRC16
-                                // of bumper firmware 2.
+                                // The bumper echoes only 16 bits of the CRC, so only the low 16
+                                // bits of the block CRC are compared.
                                 throw new DownloadException(DownloadSteps.Download, Properties.Resources.DL_TestBlockEnd + Properties.Resources.DLError_WrongCRC);
                             }
                             break;
