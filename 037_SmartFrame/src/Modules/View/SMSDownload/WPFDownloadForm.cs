@@ -137,7 +137,7 @@ namespace SmartFrame.Modules.View.SMSDownload
         /// </summary>
         protected override void Dispose(bool disposing)
         {
-            var child = elementHost.Child as System.Windows.FrameworkElement;
+            var child = elementHost?.Child as System.Windows.FrameworkElement;
             if (child != null)
             {
                 // The handler is a non-public method of the host, so it is bound by name; the name
@@ -145,7 +145,7 @@ namespace SmartFrame.Modules.View.SMSDownload
                 var handler = (System.Windows.SizeChangedEventHandler)System.Delegate.CreateDelegate(typeof(System.Windows.SizeChangedEventHandler), elementHost, "childFrameworkElement_SizeChanged");
                 child.SizeChanged -= handler;
             }
-            elementHost.Child = null;
+            if (elementHost != null) elementHost.Child = null;
 
             if (disposing)
             {
@@ -155,9 +155,12 @@ namespace SmartFrame.Modules.View.SMSDownload
             }
             base.Dispose(disposing);
             // The host is disposed after base.Dispose and then unparented and released.
-            elementHost.Dispose();
-            elementHost.Parent = null;
-            elementHost = null;
+            if (elementHost != null)
+            {
+                elementHost.Dispose();
+                elementHost.Parent = null;
+                elementHost = null;
+            }
         }
     }
 }
