@@ -347,8 +347,8 @@ namespace SmartFrame.Modules.View.SMSDownload
                 // Rebuilds the destination list, which may change the selection.
                 this.onUpdateDownloadDst(null, null);
                 var updt = (KeyValuePair<string, DownloadDevice>)this.cbbDownloadDst.SelectedItem;
-                // An error is raised only when both the key and the device ID differ.
-                if ((save.Value?.Key != updt.Value?.Key) && (save.Value?.DeviceID != updt.Value?.DeviceID))
+                // An error is raised when either the key or the device ID differs.
+                if ((save.Value?.Key != updt.Value?.Key) || (save.Value?.DeviceID != updt.Value?.DeviceID))
                 {
                     ErrorManager.Error(Properties.Resources.str_SelectedDeviceChanged);
                     return false;
