@@ -89,7 +89,7 @@ namespace SmartFrame.App.Controls
             set
             {
                 selectedStep = value;
-                // A click from the "every" value max+1 gives max+2, which still exceeds max, and
+                // A click from the "every" value max+1 lands beyond max+1, which still exceeds max, and
                 // everyFlag is already set, so it wraps to minStep.
                 if (selectedStep > maxStep)
                     if (everyEnabled && !everyFlag)
@@ -145,7 +145,7 @@ namespace SmartFrame.App.Controls
         {
             // The step is updated before listeners are notified, so handlers read the new
             // SelectedStep.
-            SelectedStep += 1;
+            SelectedStep += stepWidth;
 
             ButtonPressedEvent?.Invoke(this, new CycleButtonPressedEventArgs(sender as Button));
         }
