@@ -237,6 +237,7 @@ namespace SmartFrame.App.Controls.Grid
 
     public void EndUpdate()
      {
+      object template = tmpData;
       // RowCount -1 means the grid follows the binding source, always keeping one extra empty row.
       if(settings.RowCount == -1)
       {
@@ -310,6 +311,7 @@ namespace SmartFrame.App.Controls.Grid
           }
         }
       }
+      tmpData = template;
     }
 
     private void UpdateCell(DataGridViewCell cell, Object o)
@@ -374,7 +376,7 @@ namespace SmartFrame.App.Controls.Grid
         }
       }
       string txt = "";
-      if (o is String)
+      if (o == null || o is String)
       {
         txt = (String)o;
       }
@@ -547,7 +549,7 @@ namespace SmartFrame.App.Controls.Grid
         {
           if (fi.IsPublic)
           {
-            this.headerContextMenu.Items.Add(fi.Name, null, new System.EventHandler(dataGrid_ColumnHeaderContextMenuClicked));
+            this.headerContextMenu.Items.Add(fi.Name, null, new System.EventHandler(dataGrid_ColumnHeaderContextMenuClicked)).Name = fi.Name;
             if (settings.ColumnSettingsList == null)
             {
               ((ToolStripMenuItem)this.headerContextMenu.Items[this.headerContextMenu.Items.Count - 1]).Checked = true;
