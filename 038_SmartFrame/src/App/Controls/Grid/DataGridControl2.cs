@@ -248,7 +248,7 @@ namespace SmartFrame.App.Controls.Grid
                     SFDataGridTableStyle tableStyle = settings.TableStyle;
 
                     // Fonts are kept in points regardless of the unit they were saved with.
-                    if (tableStyle.Font.Unit != GraphicsUnit.Point)
+                    if (tableStyle.Font != null && tableStyle.Font.Unit != GraphicsUnit.Point)
                         tableStyle.Font = new Font(settings.TableStyle.Font.FontFamily, settings.TableStyle.Font.Size, GraphicsUnit.Point);
 
                     if (tableStyle.HeaderFont == null)
@@ -568,13 +568,15 @@ namespace SmartFrame.App.Controls.Grid
                                         }
 
                                         // For Max with 5 stored: a reading of 7 stores 7 and shows
-                                        // "Max: 7", while a reading of 3 still shows "Max: 5".
+                                        // 7, while a reading of 3 still shows 5. The "Max: " prefix
+                                        // is added only where the column can hold text.
                                         if (testResult)
                                             minMaxStorage[cellID] = currentRowData[j];
                                         else
                                             currentRowData[j] = minMaxStorage[cellID];
 
-                                        currentRowData[j] = smTypeText + currentRowData[j].ToString();
+                                        if (CanHoldText(j))
+                                            currentRowData[j] = smTypeText + currentRowData[j].ToString();
                                     }
                                 }
                             }
@@ -661,7 +663,7 @@ namespace SmartFrame.App.Controls.Grid
                     string displayName = PropertyUtil.GetDisplayName(pinfo);
                     bool isBrowsable = PropertyUtil.GetBrowsableState(pinfo);
 
-                    if (isBrowsable)
+                    if (isBrowsable && !pinfo.PropertyType.IsArray)
                     {
                         DataColumn col = new DataColumn();
 
@@ -687,7 +689,7 @@ namespace SmartFrame.App.Controls.Grid
                     {
                         bool isBrawsable = PropertyUtil.GetBrowsableState(finfo);
 
-                        if (isBrawsable)
+                        if (isBrawsable && !finfo.FieldType.IsArray)
                         {
                             DataColumn col = new DataColumn();
 
@@ -849,9 +851,13 @@ namespace SmartFrame.App.Controls.Grid
 
             if (_updMinMax)
             {
+                currentRowData = dataTable.Rows[CurrentCell.RowNumber].ItemArray;
+                cellID.ColumnName = dataTable.Columns[CurrentCell.ColumnNumber].ColumnName;
+                cellID.RowIndex = CurrentCell.RowNumber;
                 minMaxStorage[cellID] = currentRowData[CurrentCell.ColumnNumber];
 
-                currentRowData[CurrentCell.ColumnNumber] = smTypeText + currentRowData[CurrentCell.ColumnNumber];
+                if (CanHoldText(CurrentCell.ColumnNumber))
+                    currentRowData[CurrentCell.ColumnNumber] = smTypeText + currentRowData[CurrentCell.ColumnNumber];
                 dataTable.Rows[CurrentCell.RowNumber].ItemArray = currentRowData;
                 dataTable.AcceptChanges();
             }
@@ -883,6 +889,12 @@ namespace SmartFrame.App.Controls.Grid
 
             // Redraws so the chosen mode shows at once.
             EndUpdate();
+        }
+
+        private bool CanHoldText(int column)
+        {
+            Type t = dataTable.Columns[column].DataType;
+            return t == typeof(string) || t == typeof(object);
         }
 
         public bool ShowAutoAlignColumnsInContextMenu
@@ -925,7 +937,7 @@ namespace SmartFrame.App.Controls.Grid
         void showTSMI_DropDownOpening(object sender, EventArgs e)
         {
             CellID _cellID = default(CellID);
-            _cellID.ColumnName = settings.TableStyle.Columns[CurrentCell.ColumnNumber].MappingName;
+            _cellID.ColumnName = dataTable.Columns[CurrentCell.ColumnNumber].ColumnName;
             _cellID.RowIndex = CurrentCell.RowNumber;
 
             ShowTypes enSwType = ShowTypes.Current;
