@@ -354,6 +354,8 @@ namespace SmartFrame.App.Controls.Plot
                     plot2DControl1.Pane.XAxis.Scale.Min = plot2DControl1.CurrentXMin;
                     plot2DControl1.Pane.XAxis.Scale.Max = plot2DControl1.CurrentXMax;
                 }
+                plot2DControl1.Pane.YAxis.Scale.MaxAuto = true;
+                plot2DControl1.Pane.YAxis.Scale.MinAuto = true;
             }
             // AxisChange recomputes the scales before the redraw and EndUpdatePlot.
             plot2DControl1.Pane.AxisChange();
