@@ -178,9 +178,9 @@ namespace SmartFrame.App.Forms.Connection
             var ret = new List<TConn>();
             if (Instance.channelMapping.ContainsKey(bus))
             {
-                foreach (var conn in Instance.channelMapping[bus])
+                foreach (var conn in Instance.channelMapping[bus].OfType<TConn>())
                 {
-                    ret.Add((TConn)conn);
+                    ret.Add(conn);
                 }
             }
             return ret;
@@ -700,7 +700,7 @@ namespace SmartFrame.App.Forms.Connection
         public ConnectionState GetChannelState(int iChnIndex)
         {
             var conn = this.Connections.FirstOrDefault(a => a.ChannelIndex == iChnIndex);
-            return conn?.ConnectionStates[0] ?? ConnectionState.ERROR;
+            return conn != null && conn.ConnectionStates.Count > 0 ? conn.ConnectionStates[0] : ConnectionState.ERROR;
         }
 
         public Type GetChannelType(int iChnIndex)
@@ -748,9 +748,9 @@ namespace SmartFrame.App.Forms.Connection
             {
                 if (conn is IRS485SerialPortConenction)
                 {
-                    var state = conn.ConnectionStates[0];
-                    if (iChnIndex == conn.ChannelIndex )
+                    if (iChnIndex == conn.ChannelIndex && conn.ConnectionStates.Count > 0)
                     {
+                        var state = conn.ConnectionStates[0];
                         if (state.HasFlag(ConnectionState.OPEN) && !state.HasFlag(ConnectionState.NOMESSAGES) && !state.HasFlag(ConnectionState.ERROR))
                         {
                             return true;
