@@ -698,9 +698,9 @@ namespace SmartFrame.App.Forms.Controller
 
             this.ShowSettingsClicked += new System.EventHandler(Controller_ShowSettingsClicked);
 
-            this.SetButtons(ControllerButtonClickStates.ReplayDefault, this);
-
             this.SetButtons(ControllerButtonClickStates.RecordDefault, this);
+
+            this.SetButtons(ControllerButtonClickStates.ReplayDefault, this);
         }
 
         /// <summary>
@@ -2769,19 +2769,13 @@ namespace SmartFrame.App.Forms.Controller
                     }
                     break;
                 case SmartFrame.App.Settings.SmartFrameAppSettings.AppModes.Live:
-                    tabControl.TabPages[0].Enabled = false;
-                    if (tabControl.TabPages.Count > 1)
-                    {
-                        tabControl.TabPages[1].Enabled = true;
-                    }
+                    tabReplay.Enabled = false;
+                    tabRecord.Enabled = true;
                     SwitchMode(true);
                     break;
                 case SmartFrame.App.Settings.SmartFrameAppSettings.AppModes.Replay:
-                    tabControl.TabPages[0].Enabled = true;
-                    if (tabControl.TabPages.Count > 1)
-                    {
-                        tabControl.TabPages[1].Enabled = false;
-                    }
+                    tabReplay.Enabled = true;
+                    tabRecord.Enabled = false;
                     SwitchMode(false);
                     break;
             }
@@ -2789,8 +2783,8 @@ namespace SmartFrame.App.Forms.Controller
             // In case of CAl or EOL tools are only visible in diagnosis only
             if (appLevelRuntime == SmartFrame.App.Settings.Module.App.SFAppType.DALBENOCal || appLevelRuntime == SmartFrame.App.Settings.Module.App.SFAppType.EOLCustomerVersion)
             {
-                this.tabControl.TabPages[0].Enabled = false;
-                this.tabControl.TabPages[1].Enabled = true;
+                this.tabReplay.Enabled = false;
+                this.tabRecord.Enabled = true;
                 this.SwitchMode(true);
             }
         }
