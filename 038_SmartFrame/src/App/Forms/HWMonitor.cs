@@ -242,24 +242,33 @@ namespace SmartFrame.App.Forms
                 }
             }
 
-            // A number is added only once. The first unit reporting it supplies its bumper flag
-            // and description. For example, units {1,2} and {2,3} give {1,2,3}, and channel 2
-            // keeps the first unit's data. CANBusExtendedStringList must be at least as long as
-            // CANBusNumberList.
+            // Every unit's channels are collected in unit order, a number reported by several
+            // units once per unit. For example, units {1,2} and {2,3} give {1,2,2,3}. The lists
+            // are replaced only when the result differs. CANBusExtendedStringList must be at
+            // least as long as CANBusNumberList.
+            List<uint> numbers = new List<uint>();
+            List<int> bumpers = new List<int>();
+            List<string> strings = new List<string>();
             foreach (HWStatus hWStatus in hwStatusList)
             {
                 for (int i = 0; i < hWStatus.CANBusNumberList.Count; i++)               
                 {
-                    if (!canBusNumbers.Contains(hWStatus.CANBusNumberList[i]))
-                    {
-                        canBusNumbers.Add(hWStatus.CANBusNumberList[i]);
-                        // CanBusIsSecBumper belongs to the unit, so every channel of one unit gets
-                        // the same flag.
-                        canBusIsHWBumperList.Add(hWStatus.CanBusIsSecBumper);
-                        canBusNumberStrings.Add(hWStatus.CANBusExtendedStringList[i]);
-                        canBusNumbersChanged = true;
-                    }
+                    numbers.Add(hWStatus.CANBusNumberList[i]);
+                    // CanBusIsSecBumper belongs to the unit, so every channel of one unit gets
+                    // the same flag.
+                    bumpers.Add(hWStatus.CanBusIsSecBumper);
+                    strings.Add(hWStatus.CANBusExtendedStringList[i]);
                 }
+            }
+            if (!numbers.SequenceEqual(canBusNumbers) || !bumpers.SequenceEqual(canBusIsHWBumperList) || !strings.SequenceEqual(canBusNumberStrings))
+            {
+                canBusNumbers.Clear();
+                canBusNumbers.AddRange(numbers);
+                canBusIsHWBumperList.Clear();
+                canBusIsHWBumperList.AddRange(bumpers);
+                canBusNumberStrings.Clear();
+                canBusNumberStrings.AddRange(strings);
+                canBusNumbersChanged = true;
             }
             checkForDuplicateCANBusNumbers();
         }
@@ -840,7 +849,7 @@ namespace SmartFrame.App.Forms
         /// </returns>
         public int CheckIfCANIsSecBumper(int channelNumber)
         {
-            if (channelNumber >= canBusIsHWBumperList.Count)
+            if (canBusIsHWBumperList.Count == 0)
                 return 0;
             else
             {
