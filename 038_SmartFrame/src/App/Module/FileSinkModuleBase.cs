@@ -167,17 +167,20 @@ namespace SmartFrame.App.Module
                 if (System.IO.File.Exists(file))
                 {
                     // Without OverwriteExisting the user is asked per file; answering anything but
-                    // Yes aborts and leaves later files untouched.
+                    // Yes aborts and leaves all files untouched.
                     if (!OverwriteExisting)
                     {
                         if (DialogResult.Yes != MainForm.Instance.ShowMessageBox(string.Format(Resources.str_FileAlreadyExists, file), Resources.str_FileExists, MessageBoxButtons.YesNo, System.Windows.MessageBoxImage.Question))
                             return false;
                     }
-                    // Existing files are deleted up front, before recording opens them; a file
-                    // deleted earlier in the loop stays deleted even if a later prompt is
-                    // declined.
-                    System.IO.File.Delete(file);
                 }
+            }
+            // Existing files are deleted up front, before recording opens them, and only after
+            // every prompt has been confirmed.
+            foreach (string file in files)
+            {
+                if (System.IO.File.Exists(file))
+                    System.IO.File.Delete(file);
             }
             return true;
         }
