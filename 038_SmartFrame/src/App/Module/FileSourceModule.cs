@@ -836,6 +836,7 @@ namespace SmartFrame.App.Module
                                 {
                                     e.Result = -1;
                                     runThreadEnded = true;
+                                    break;
                                 }
                                 fs = File.OpenRead(fileName);
                                 timingHelper.SetHostStartToNow();
