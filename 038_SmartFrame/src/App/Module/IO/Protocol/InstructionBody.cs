@@ -808,7 +808,7 @@ namespace SmartFrame.App.Module.IO.Protocol
             Dim = (Dimension)data[offset + 7];
             idx0 = Helper.GetUInt16(data, offset + 8, useBigEndian);
             idx1 = Helper.GetUInt16(data, offset + 10, useBigEndian);
-            Signature = Helper.GetUInt16(data, offset + 12, useBigEndian);
+            Signature = Helper.GetUInt32(data, offset + 12, useBigEndian);
 
             // The 8 value bytes are copied raw and interpreted with this flag, so it must match
             // the order the sender used.
@@ -828,7 +828,7 @@ namespace SmartFrame.App.Module.IO.Protocol
             Dim = (Dimension)data[offset + 7];
             idx0 = Helper.GetUInt16(data, offset + 8, useBigEndian);
             idx1 = Helper.GetUInt16(data, offset + 10, useBigEndian);
-            Signature = Helper.GetUInt16(data, offset + 12, useBigEndian);
+            Signature = Helper.GetUInt32(data, offset + 12, useBigEndian);
 
             usesBigEndian = useBigEndian;
 
