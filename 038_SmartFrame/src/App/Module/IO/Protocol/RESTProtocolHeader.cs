@@ -225,7 +225,7 @@ namespace SmartFrame.App.Module.IO.Protocol
             buffer.Add(this.PayloadLength, false);
             buffer.Add(this.Result, false);
             buffer.Add(this.Channel, false);
-            var utf8data = Encoding.UTF8.GetBytes(this.Section);
+            var utf8data = Encoding.UTF8.GetBytes(this.Section ?? string.Empty);
             // Convert.ToByte throws when the UTF-8 section is longer than 255 bytes.
             buffer.Add(Convert.ToByte(utf8data.Length));
             buffer.AddRange(utf8data);
