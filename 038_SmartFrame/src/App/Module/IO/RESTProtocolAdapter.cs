@@ -229,6 +229,8 @@ namespace SmartFrame.App.Module.IO
             }
             catch
             {
+                // The frame that failed to parse is counted too, so it gets purged with the rest.
+                ++msgToPurge;
             }
             return null;
         }
