@@ -295,7 +295,10 @@ namespace SmartFrame.App.Module.View
             try
             {
                 if (hours == "" || hours == String.Empty)
+                {
+                    this.activeTimeSpans.Clear();
                     return true;
+                }
 
                 char[] splitCharacters = new char[] { ';' };
 
@@ -468,6 +471,7 @@ namespace SmartFrame.App.Module.View
                 this.zoneName = info.GetString("ZoneName");
                 this.coordinates = (List<PointF>)info.GetValue("Coordinates", this.coordinates.GetType());
                 this.activeHoursString = info.GetString("ActiveHours");
+                ParseActiveHours(this.activeHoursString);
                 this.AlarmZoneNameFont = (Font)info.GetValue("AlarmZoneNameFont", this.alarmZoneNameFont.GetType());
                 #region Paint
                 this.showAlarmZoneNames = info.GetBoolean("ShowAlarmZoneNames");
