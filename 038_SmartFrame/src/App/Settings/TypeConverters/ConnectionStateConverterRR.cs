@@ -74,7 +74,7 @@ namespace SmartFrame.App.Settings.TypeConverters
         {
             // Returns null for any value that is neither a ConnectionState nor a ConnectionStatus.
             if (!IsValid(context, value)) return null;
-            ConnectionStatus status = StatusOfState((ConnectionState)value);
+            ConnectionStatus status = value is ConnectionStatus ? (ConnectionStatus)value : StatusOfState((ConnectionState)value);
 
             if     (typeof(Brush    ).Equals(destinationType)) return getBrushOfState(status);
             else if(typeof(Thickness).Equals(destinationType)) return getThicknessOfState(status);
