@@ -181,15 +181,15 @@ namespace SmartFrame.App.Settings
                 var distDrShf = (Position - other.Position).Length;
                 // Each value is compared within its own tolerance rather than exactly. Position
                 // may differ by under 0.5, scaling by under 0.05, field of view by under 5, yaw
-                // and roll by under 1 and pitch by under 0.2. Angles are compared as raw degrees,
-                // so 179 and -179 count as different.
+                // and roll by under 1 and pitch by under 0.2. Angles are compared as normalized
+                // degrees, so 179 and -179 count as different.
                 if (
                    distDrShf < 0.5 &&
                   (Scaling - other.Scaling).Length < 0.05f &&
                    Math.Abs(this.FieldOfView - other.FieldOfView) < 5.0f &&
-                   Math.Abs(this.Yaw - other.Angles.Yaw.Deg) < 1 &&
-                   Math.Abs(this.Pitch - other.Angles.Pitch.Deg) < 0.2f &&
-                   Math.Abs(this.Roll - other.Angles.Roll.Deg) < 1
+                   Math.Abs(this.Angles.Yaw.Deg - other.Angles.Yaw.Deg) < 1 &&
+                   Math.Abs(this.Angles.Pitch.Deg - other.Angles.Pitch.Deg) < 0.2f &&
+                   Math.Abs(this.Angles.Roll.Deg - other.Angles.Roll.Deg) < 1
                     )
                 {
                     return true;
@@ -225,17 +225,17 @@ namespace SmartFrame.App.Settings
             }
             if (angles || fields.Contains("Yaw"))
             {
-                if (!(Math.Abs(this.Yaw - other.Angles.Yaw.Deg) < 1))
+                if (!(Math.Abs(this.Angles.Yaw.Deg - other.Angles.Yaw.Deg) < 1))
                     return false;
             }
             if (angles || fields.Contains("Pitch"))
             {
-                if (!(Math.Abs(this.Pitch - other.Angles.Pitch.Deg) < 0.2f))
+                if (!(Math.Abs(this.Angles.Pitch.Deg - other.Angles.Pitch.Deg) < 0.2f))
                     return false;
             }
             if (angles || fields.Contains("Roll"))
             {
-                if (!(Math.Abs(this.Roll - other.Angles.Roll.Deg) < 1))
+                if (!(Math.Abs(this.Angles.Roll.Deg - other.Angles.Roll.Deg) < 1))
                     return false;
             }
 
