@@ -112,7 +112,7 @@ namespace SmartFrame
 
             public int GetHashCode(string s)
             {
-                return s.GetHashCode();
+                return string.IsNullOrWhiteSpace(s) ? 0 : StringComparer.InvariantCultureIgnoreCase.GetHashCode(s);
             }
         }
 
