@@ -295,7 +295,7 @@ namespace SmartFrame.Modules.View.SensorStatus
       }
 
       // When checkSensorNumber is set, only an update triggered by the selected sensor is applied.
-      if (checkSensorNumber && completeSensorList.TriggeredSensorID != selectedSensorID)
+      if ((checkSensorNumber && completeSensorList.TriggeredSensorID != selectedSensorID) || completeSensorList.SensorList.Count <= selectedSensorID)
       {
         return;
       }
