@@ -420,11 +420,14 @@ namespace SmartFrame.App.Settings.Module.View
 
 		static public void SynchronizeBus(TMConfiguratorSettings settings, TISFSettings tisf)
 		{
-			// Iterates over sensors only, so the TMIB branch is reached only when a sensor key
-			// also appears among the TMIBs.
+			// Iterates over sensors and then over TMIBs, so TMIB settings are updated as well.
 			foreach (SensorSettings sensor in tisf.Sensors.Values) 
 			{
 				_synchronizeBus (settings, tisf, sensor.Key);
+			}
+			foreach (var tmibKey in tisf.TMIBs.Keys)
+			{
+				_synchronizeBus (settings, tisf, tmibKey);
 			}
 		}
 
