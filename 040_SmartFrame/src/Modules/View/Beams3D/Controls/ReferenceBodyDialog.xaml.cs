@@ -161,7 +161,15 @@ namespace SmartFrame.Modules.View.Beams3D.Controls
                 // Text is parsed in invariant culture from display units into the stored unit. A
                 // failed conversion leaves the setting unchanged and, through finally, still
                 // clears the flag.
-                var f = Convert.ToSingle(converter.ConvertFrom(null, CultureInfo.InvariantCulture, value));
+                float f;
+                try
+                {
+                    f = Convert.ToSingle(converter.ConvertFrom(null, CultureInfo.InvariantCulture, value));
+                }
+                catch (Exception)
+                {
+                    return;
+                }
                 switch (fName)
                 {
                     case "PositionX":

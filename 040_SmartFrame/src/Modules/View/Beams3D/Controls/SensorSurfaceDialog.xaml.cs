@@ -247,9 +247,16 @@ namespace SmartFrame.Modules.View.Beams3D.Controls
         private void set(string fName, string value)
         {
             // Text is parsed with the invariant culture in the current display unit and stored in
-            // internal units. Unparsable text makes this throw, because this overload has no
-            // catch.
-            float v = Convert.ToSingle(HMIUnitConverter.lengthHeightConverter.ConvertFrom(null, CultureInfo.InvariantCulture, value));
+            // internal units. Unparsable text leaves the value unchanged.
+            float v;
+            try
+            {
+                v = Convert.ToSingle(HMIUnitConverter.lengthHeightConverter.ConvertFrom(null, CultureInfo.InvariantCulture, value));
+            }
+            catch (Exception)
+            {
+                return;
+            }
 
             switch (fName)
             {
