@@ -2272,6 +2272,8 @@ namespace SmartFrame.Modules.View.Beams3D.MDXControl
 
                     Vector3 vec3 = new Vector3(vec2.X - vec1.X, vec2.Y - vec1.Y, 0);
                     float gain = (vec2.Y - vec1.Y) / (vec2.X - vec1.X);
+                    // Near-zero slopes are kept at 0.000001 so that -1 / gain stays finite.
+                    gain = Math.Abs(gain) < 0.000001f ? 0.000001f : gain;
                     // The stop line runs across the segment, so it uses the perpendicular slope -1
                     // / gain.
                     float txGain = (-1) / gain;

@@ -1439,14 +1439,16 @@ namespace SmartFrame.Modules.View.TMConfigurator.MDXControl
                     point2 = lineToAddArrow.Points[1];
                 }
                 // The tiny offset keeps the slope's denominator from being exactly 0 for vertical
-                // segments. A segment that is exactly horizontal still gives m1 = 0, and m2 is
-                // then infinite.
+                // segments.
                 point1.X = point1.X + 0.000001f;
                 point1.Y = point1.Y + 0.000001f;
 
                 Vector3 direction = new Vector3(point1.X - point2.X, point1.Y - point2.Y, 0);
                 //scale the vector that way that a right angle is formed, while the vector still has it's length
                 float m1 = (point1.Y - point2.Y) / (point1.X - point2.X);
+                // Slopes of almost zero are clamped so that -1/m1 stays finite for horizontal
+                // segments.
+                m1 = Math.Abs(m1) < 0.000001f ? 0.000001f : m1;
                 float m2 = -1 / m1;
                 float t1 = point1.Y - m2 * point1.X;
 
