@@ -183,12 +183,11 @@ namespace SmartFrame.Modules.View.Beams3D
 
         private List< float[] > ReadPTUFile( string filename )
         {
-            var file = File.OpenText( filename );
-
             List< float[] > LDMAT1 = new List< float[] >();
             // The file name decides the format: names containing "PTU2" are read as the
             // multi-column format, all others as "angle;level" pairs.
             if( filename.Contains( "PTU2" ) )
+            using( var file = File.OpenText( filename ) )
             {
                 for( int i = 0; i < PTUFileReader.FIRSTLINE_PTU_VALUES; i++ )
                     file.ReadLine();
