@@ -265,7 +265,7 @@ namespace SmartFrame.Basic.REST
                         }
                     }
                     var tasks = activeTasks;
-                    Task.WaitAll(tasks);
+                    try { Task.WaitAll(tasks); } catch (AggregateException) { }
                     foreach (var task in openRequests.Keys)
                     {
                         openRequests[task].Item2?.Dispose();
