@@ -34,6 +34,7 @@ namespace SmartFrame.Modules.HW.REST
         private AliveServer aliveManager;
         private RESTSettings settings;
 
+        private string ipConflictMessage = string.Empty;
         private RESTHWStatus.Data hwStatusData = null;
         private RESTHWStatus.Data HWStatusData
         {
@@ -151,7 +152,7 @@ namespace SmartFrame.Modules.HW.REST
 
             // Stops when there is no configuration; without this check the foreach below would
             // fail on a null list.
-            if ((this.settings?.ClientConnectionSettingsList?.Count ?? 0) == 0) return;
+            if ((this.settings?.ClientConnectionSettingsList?.Count ?? 0) == 0) { this.ipConflictMessage = string.Empty; return; }
 
             foreach (var rssClient in this.settings?.ClientConnectionSettingsList)
             {
@@ -163,7 +164,8 @@ namespace SmartFrame.Modules.HW.REST
             var ipChecked = ConflictAddresses(this.settings.ClientConnectionSettingsList);
             // The message is replaced on every call, so an empty result clears an earlier conflict
             // warning.
-            this.HWStatusData.Message = string.IsNullOrWhiteSpace(ipChecked) ? string.Empty : Resources.str_IPAddressConflict + Environment.NewLine + Environment.NewLine + ipChecked;
+            this.ipConflictMessage = string.IsNullOrWhiteSpace(ipChecked) ? string.Empty : Resources.str_IPAddressConflict + Environment.NewLine + Environment.NewLine + ipChecked;
+            this.HWStatusData.Message = this.ipConflictMessage;
         }
 
         /// <summary>
@@ -598,7 +600,7 @@ namespace SmartFrame.Modules.HW.REST
             {
                 // An unknown channel triggers a full rebuild of the bus list; a known one only
                 // marks the list as changed for the display.
-                if (!base.HWStatus.CANBusNumberList.Contains(Convert.ToUInt32(client.Channel)))
+                if (!base.HWStatus.CANBusNumberList.Contains(client.Channel == -1 ? (uint)(this.settings.ChannelNrOffset + 1) : Convert.ToUInt32(client.Channel)))
                     UpdateCANBusNumbers();
                 else
                     this.HWStatus.CANBusNumbersChanged = true;
@@ -709,7 +711,7 @@ namespace SmartFrame.Modules.HW.REST
                 return false;
 
             if ((!Program.IsHeadless) && client.RESTConnectionState.HasFlag(ConnectionState.INITIALIZED)
-                && (!base.HWStatus.CANBusNumberList.Contains(Convert.ToUInt32(client.Channel))))
+                && (!base.HWStatus.CANBusNumberList.Contains(client.Channel == -1 ? (uint)(this.settings.ChannelNrOffset + 1) : Convert.ToUInt32(client.Channel))))
                 UpdateCANBusNumbers();
 
             return true;
@@ -1123,7 +1125,10 @@ namespace SmartFrame.Modules.HW.REST
                 // Unconfigured clients whose removal timeout has expired are dropped first, so the
                 // conflict check and the state flags below only see clients that remain.
                 UpdateDeadClients();
-                this.HWStatusData.Message = CheckForOtherSF();
+                var otherSF = CheckForOtherSF();
+                var ipConflict = this.ipConflictMessage;
+                this.HWStatusData.Message = string.IsNullOrEmpty(ipConflict) ? otherSF
+                    : string.IsNullOrEmpty(otherSF) ? ipConflict : ipConflict + Environment.NewLine + otherSF;
                 #endregion
 
                 bool anyAlive = false;
