@@ -48,6 +48,12 @@ namespace SmartFrame
           protected override void Dispose( bool disposing )
 
           {
+            if ( this.elementHost1 == null )
+            {
+              base.Dispose( disposing );
+              return;
+            }
+
             // detach event handler for any child framework element
             FrameworkElement childFrameworkElement = this.elementHost1.Child as FrameworkElement;
 
