@@ -1415,7 +1415,8 @@ namespace SmartFrame.Modules.View.DebugRecorder
             // When the configurator module is loaded, no desktop copy is made.
             if (!IsTMC)
             {
-                CreateTempDesktopFile();
+                // A desktop copy that fails (e.g. a locked destination) does not stop the recording.
+                try { CreateTempDesktopFile(); } catch (Exception) { }
             }
 
             // Always included other extensions - even if they are not written.
@@ -1529,8 +1530,8 @@ namespace SmartFrame.Modules.View.DebugRecorder
         /// <summary>
         /// Returns null when the desktop file already is the destination; otherwise an existing
         /// file at the destination is overwritten. Example: "D:\rec\run1" with a desktop file
-        /// "C:\cfg\main.abc" gives "D:\rec\run1.abc". An I/O exception here propagates out of
-        /// BtnRecord_Click before recording starts.
+        /// "C:\cfg\main.abc" gives "D:\rec\run1.abc". An I/O exception here is caught in
+        /// OnRecordStart, and recording starts without the desktop copy.
         /// </summary>
         private string CreateTempDesktopFile()
         {
