@@ -338,9 +338,8 @@ namespace SmartFrame.Modules.View.DebugRecorder
             }
             else if (fileModule.FileName.EndsWith(".vid"))
             {
-                // Nothing is copied while the current name has no dot, and a null current name
-                // throws here.
-                if (this.FileName.Contains("."))
+                // Nothing is copied while the current name is null or has no dot.
+                if (this.FileName != null && this.FileName.Contains("."))
                 {
                     string sfn = this.FileName.Substring(0, this.FileName.LastIndexOf("."));
                     string nfn = fileModule.FileName.Substring(0, fileModule.FileName.LastIndexOf("."));
