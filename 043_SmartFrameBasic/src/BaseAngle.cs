@@ -34,7 +34,7 @@ namespace SmartFrame.Basic {
       double upperAngle = new Angle180180(upper.Deg).Deg;
       double lowerAngle = new Angle180180(lower.Deg).Deg;
 
-      Angle180180 Ref = new Angle180180((lowerAngle + upperAngle) / 2.0 + (upperAngle > lowerAngle ? 0.0 : 180.0));
+      Angle180180 Ref = new Angle180180((lowerAngle + upperAngle) / 2.0 + (upperAngle >= lowerAngle ? 0.0 : 180.0));
 
       return BaseAngle.IsInInterval(Ref, new Angle180180(upperAngle - Ref.Deg).Deg, value);
     }
