@@ -87,10 +87,12 @@ namespace SmartFrame.Basic.CANSpec
 				copyToData.FileTime = this.FileTime;
 				copyToData.IsCompletedSensorList = this.IsCompletedSensorList;
 				copyToData.NewCANSpecLoaded = this.NewCANSpecLoaded;
+				copyToData.ChannelHostTime = this.ChannelHostTime;
+				copyToData.ChannelHostTimeFreq = this.ChannelHostTimeFreq;
 
 				// SensorList has to be copied separately, because MemberwiseClone will copy references to the 
 				// SensorList values ("shallow copy").
-				if (copyToData.SensorList == null || copyToData.SensorList.Count < this.SensorList.Count) {
+				if (copyToData.SensorList == null || copyToData.SensorList.Count != this.SensorList.Count) {
 					copyToData.SensorList = new List<Sensor>();
 					foreach (Sensor sensor in SensorList) {
 						copyToData.SensorList.Add(sensor.Clone() as Sensor);
