@@ -688,7 +688,7 @@ namespace SmartFrame.Basic.CANSpec
                 // interface when no such key exists.
                 if ((TargetVersion <= 2002) || (channel.FeatureSetIDs.Count == 0))
                 {
-                    var ifc = defaultInterface;
+                    var ifc = canInterfaces.ContainsKey(channel.InterfaceID) ? canInterfaces[channel.InterfaceID] : defaultInterface;
                     WriteChannel(channel, TargetVersion, ref dataArray, ifc);
                     nbChannelWritten++;
                 }
@@ -935,7 +935,7 @@ namespace SmartFrame.Basic.CANSpec
             dataArray.AddRange(BitConverter.GetBytes(Convert.ToSingle(signal.ConstDouble)));
             // Only the low 32 bits of ConstLong go into the legacy int field, and the full value
             // follows later for 2015 and newer. For example, 0x1_0000_0005 is stored here as 5.
-            dataArray.AddRange(BitConverter.GetBytes(Convert.ToInt32(signal.ConstLong & 0xFFFFFFFF)));
+            dataArray.AddRange(BitConverter.GetBytes(unchecked((int)(signal.ConstLong & 0xFFFFFFFF))));
             dataArray.AddRange(BitConverter.GetBytes(signal.Offset));
             dataArray.AddRange(BitConverter.GetBytes(signal.Resolution));
             const short signalType = 2;
