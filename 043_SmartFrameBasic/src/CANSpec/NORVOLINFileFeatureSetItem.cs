@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 namespace SmartFrame.Basic.CANSpec
 {
@@ -24,7 +25,7 @@ namespace SmartFrame.Basic.CANSpec
             {
                 // Conversion runs on every call; text not convertible to Tresult throws rather
                 // than returning false.
-                result = (Tresult)Convert.ChangeType(Value, typeof(Tresult));
+                result = (Tresult)Convert.ChangeType(Value, typeof(Tresult), CultureInfo.InvariantCulture);
                 return true;
             }
             return false;
