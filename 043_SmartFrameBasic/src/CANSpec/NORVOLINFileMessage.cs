@@ -165,9 +165,9 @@ namespace SmartFrame.Basic.CANSpec
 				// BitMaskInt64(4) shifted left by 10.
 				long sigBitMask = OpUtil.BitMaskInt64(sig.EndByte * 8 + sig.EndBit - sigStartIdx + 1) << sigStartIdx;
 				ModSigBitMask |= sigBitMask;
-				// Only the low 32 bits of the shifted compare value are kept; ConvertToInt32
-				// throws for values above int.MaxValue, so a compare bit at position 31 overflows.
-				ModSigCompareMask |= (Convert.ToInt32((sig.ConstLong << sigStartIdx) & 0xFFFFFFFF));
+				// Only the low 32 bits of the shifted compare value are kept; a compare bit at
+				// position 31 becomes the sign bit.
+				ModSigCompareMask |= unchecked((int)((sig.ConstLong << sigStartIdx) & 0xFFFFFFFF));
 				// The lowest start bit of all mode signals is used as the shared offset.
 				ModSigOffset = Math.Min(ModSigOffset, sigStartIdx);
 			}
