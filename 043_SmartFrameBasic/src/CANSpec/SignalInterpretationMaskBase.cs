@@ -85,9 +85,9 @@ namespace SmartFrame.Basic.CANSpec
 		private float offset = 0f;
 		public float Offset {
 			get {
-				// In DoNotUse and UseForIDOffset modes the list item counter is returned in place
+				// In UseForIDOffset mode the list item counter is returned in place
 				// of the configured offset, which defaults to zero.
-				if (this.ListCounterUsage == ListCounterUsageType.UseForIDOffset || this.ListCounterUsage == ListCounterUsageType.DoNotUse)
+				if (this.ListCounterUsage == ListCounterUsageType.UseForIDOffset)
 					return this.ListItemCounter;
 
 				return this.offset;
@@ -255,7 +255,7 @@ namespace SmartFrame.Basic.CANSpec
 				case DataType.SP_UINT64: 
 					// The constant is moved to the signal's bit offset inside the first byte, so
 					// it lines up with GetModsigBitMask when comparing.
-					return (long)this.ConstantValue << (this.StartBit % 8);
+					return (this.ConstantValue is ulong ? unchecked((long)(ulong)this.ConstantValue) : Convert.ToInt64(this.ConstantValue)) << (this.StartBit % 8);
 				case DataType.SP_FLOAT: 
 				case DataType.SP_IEEE754FLOAT:
 				case DataType.SP_IEEE754DOUBLE:

@@ -58,8 +58,8 @@ namespace SmartFrame.Tests.DataPro_Interpretation
 
         void OnLog(object sender, ILogEntry entry) => log.Add(entry);
 
-        static ReadSignalDefinition Signal(string name, DataType type, short startByte, short endByte, float resolution = 1f) =>
-            new ReadSignalDefinition { SignalName = name, SignalAliasName = name, DataType = type, StartByte = startByte, EndByte = endByte, EndBit = 7, Resolution = resolution, ListCounterUsage = ListCounterUsageType.DoNotUse };
+        static ReadSignalDefinition Signal(string name, DataType type, short startByte, short endByte, float resolution = 1f, float offset = 0f) =>
+            new ReadSignalDefinition { SignalName = name, SignalAliasName = name, DataType = type, StartByte = startByte, EndByte = endByte, EndBit = 7, Resolution = resolution, Offset = offset, ListCounterUsage = ListCounterUsageType.DoNotUse };
 
         static ReadSignalDefinition Mode(string name, long value) =>
             new ReadSignalDefinition { SignalName = name, SignalAliasName = name, DataType = DataType.SP_UINT16, SignalType = SignalType.MODE_VAL, StartByte = 0, EndByte = 1, EndBit = 7, LongConstant = value, Resolution = 1f, ListCounterUsage = ListCounterUsageType.DoNotUse };
@@ -205,6 +205,18 @@ namespace SmartFrame.Tests.DataPro_Interpretation
             PushCycle(1, 2);
 
             Assert.Equal("Object_Number=1 Range=10 Speed=1 ; Object_Number=3 Range=20 Speed=-1 ; Object_Number=4 Range=30 Speed=0", Targets(Completed().First().SensorList[0]));
+        }
+
+        [Fact]
+        public void TheOffsetOfASignalIsTakenOffItsRawValue()
+        {
+            Start(WriteSpec("offset.norvolin", Basic.CANSpec.NORVOLINFile.CUR_SUPPORTED_VERSION, new[] { Sensor("Radar", 0, 1, CANSpecCopyModes.NoCopy, "Header", "Target") },
+                Message("Header", 0x500, ObjectType.CONTROL, Signal("Object_Number_Of_Objects", DataType.SP_UINT8, 0, 0), Signal("Cycle", DataType.SP_UINT16, 1, 2, offset: 1f)),
+                Message("Target", 0x510, ObjectType.TARGET, Signal("Object_Number", DataType.SP_UINT8, 0, 0))));
+            PushCycle(1, 5);
+            PushCycle(1, 6);
+
+            Assert.Equal(4.0, Convert.ToDouble(Completed().First().SensorList[0].GetValue("Cycle")));
         }
 
         [Fact]
