@@ -164,18 +164,18 @@ namespace SmartFrame.Basic.CANSpec
 				return false;
 			}
 
-			// The loop starts at the first byte holding the modsig, but indexes value and mask
-			// from that same position, so both arrays must be laid out with the message byte
-			// positions.
-			for (int index = offset / 8; index < value.Length; index++)
+			// Value and mask are laid out from byte 0, while the source is read from the first
+			// byte holding the modsig onwards.
+			int byteOffset = offset / 8;
+			for (int index = 0; index < value.Length && index + byteOffset < source.Length; index++)
 			{
-				int sourceIndex = index;
+				int sourceIndex = index + byteOffset;
 
 				// Motorola data on a little endian machine is read from the end of the message, so
 				// index 0 maps to the last byte.
 				if (BitConverter.IsLittleEndian && sourceEndian == DataFormat.MOTOROLA)
 				{
-					sourceIndex = source.Length - index - 1;
+					sourceIndex = source.Length - sourceIndex - 1;
 				}
 
 				// Only a shift below one byte is applied, so a modsig field must not cross a byte
@@ -205,6 +205,15 @@ namespace SmartFrame.Basic.CANSpec
 			// For a bit offset of 3 this gives 0x07, the bits that leave a byte and move into the
 			// byte below it.
 			byte lowBitsMask = (byte)((1 << bitOffset) - 1);
+
+			// A value starting inside a byte may reach one byte past the result; its low bits
+			// become the first carry.
+			if (bitOffset > 0 && result.Length < source.Length - byteOffset && result.Length < mask.Length)
+			{
+				int extraIndex = result.Length + byteOffset;
+				byte extraByte = reverse ? source[source.Length - 1 - extraIndex] : source[extraIndex];
+				carry = (byte)(((extraByte & mask[result.Length]) & lowBitsMask) << (8 - bitOffset));
+			}
 
 			// Walking from the highest byte down lets each byte hand its low bits to the next
 			// lower byte as the carry.
@@ -271,13 +280,13 @@ namespace SmartFrame.Basic.CANSpec
 
 			// A caller-forced Motorola order first copies the value bytes so the reversal covers
 			// only those bytes and not the whole message; the copy starts on a byte boundary, so
-			// the bit offset within the byte is dropped.
+			// only the bit offset within the byte is passed on.
 			if (DataFormat.VOLATILE == Endian && usedFormat == DataFormat.MOTOROLA)
 			{
 				int length = Math.Min(size, data.Length - ValueOffset / 8);
 				byte[] valueBytes = new byte[length];
 				Array.Copy(data, ValueOffset / 8, valueBytes, 0, length);
-				maskedValue = GetMaskedValue(valueBytes, ValueMask, 0, DataFormat.MOTOROLA, size);
+				maskedValue = GetMaskedValue(valueBytes, ValueMask, ValueOffset % 8, DataFormat.MOTOROLA, size);
 			}
 			else
 			{

@@ -77,5 +77,26 @@ namespace SmartFrame.Tests.Basics
 
             Assert.Null(NORVOLINFile.Create(File.ReadAllBytes(WriteSpec(NORVOLINFile.MAX_SUPPORTED_VERSION + 1)), false));
         }
+
+        [Fact]
+        public void SerialMaskChecksAModsigPastByteZeroAndReadsAValueStartingInsideAByte()
+        {
+            var page = new ReadSignalDefinition { SignalName = "MODSIG_Page", SignalAliasName = "", DataType = DataType.SP_MODE, StartByte = 1, EndByte = 1, EndBit = 7, LongConstant = 2, Resolution = 1f };
+            var serial = new ReadSignalDefinition { SignalName = "Serial", SignalAliasName = "Serial", DataType = DataType.SP_UINT16, StartByte = 2, StartBit = 4, EndByte = 4, EndBit = 3, Resolution = 1f };
+            var sensor = new ReadSensorDefinition
+            {
+                SensorName = "Info", SensorAliasName = "Info", HardCoded = (int)InterpretationTypes.TM_Instant_Statistic_V2, InterfaceID = 0,
+                FeatureSetIDs = new List<short>(),
+                FlowControlList = new List<List<MessageFlowElement>> { new List<MessageFlowElement> { new MessageFlowElement { MessageName = "Info" } } },
+            };
+            var spec = NORVOLINFile.Create(new Template(NORVOLINFile.CUR_SUPPORTED_VERSION), new List<ReadSensorDefinition> { sensor }, new List<ReadMessageDefinition> { Message("Info", page, serial) });
+
+            ISignalMask mask = spec.GetBitmasks("Serial")[0x600];
+
+            // Byte 1 holds the page; 0x1234 sits in bits 20 to 35.
+            Assert.False(mask.Matches(new byte[] { 0, 3, 0x40, 0x23, 0x01, 0, 0, 0 }));
+            Assert.True(mask.Matches(new byte[] { 0, 2, 0x40, 0x23, 0x01, 0, 0, 0 }));
+            Assert.Equal((ushort)0x1234, mask.GetValue(new byte[] { 0, 2, 0x40, 0x23, 0x01, 0, 0, 0 }));
+        }
     }
 }
