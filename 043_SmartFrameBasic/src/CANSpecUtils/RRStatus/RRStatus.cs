@@ -74,8 +74,8 @@ namespace SmartFrame.Basic.CANSpecUtils.RRStatus
                     try
                     {
                         object objValue = null;
-                        // The lookup receives the whole name list, not only the name that matched.
-                        bool status = BatchInstruction.GetValue(out objValue, this, names);
+                        // The lookup receives only the name that matched.
+                        bool status = BatchInstruction.GetValue(out objValue, this, name);
                         // A failed lookup or a null value gives default(TValue) rather than an
                         // exception.
                         value = status && objValue != null
