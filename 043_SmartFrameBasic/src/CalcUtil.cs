@@ -566,9 +566,9 @@ namespace SmartFrame.Basic
         /// </summary>
         public static int CountBits(short value)
         {
-            // Negative values are sign-extended. For example, (short)-1 becomes 64 one bits and
-            // gives 64, not 16.
-            return CountBits((ulong)value);
+            // The value is reinterpreted as ushort first, so no sign extension occurs. For example,
+            // (short)-1 gives 16.
+            return CountBits((ulong)(ushort)value);
         }
 
         /// <summary>
@@ -584,8 +584,8 @@ namespace SmartFrame.Basic
         /// </summary>
         public static int CountBits(int value)
         {
-            // Negative ints are sign-extended in the same way. For example, -1 gives 64, not 32.
-            return CountBits((ulong)value);
+            // Negative ints are reinterpreted as uint in the same way. For example, -1 gives 32.
+            return CountBits((ulong)(uint)value);
         }
 
         /// <summary>
