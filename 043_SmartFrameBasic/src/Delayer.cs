@@ -66,7 +66,10 @@ namespace SmartFrame.Basic
         {
             try
             {
-                nextExecution = null;
+                lock (dataUpdateTimer)
+                {
+                    nextExecution = null;
+                }
                 _method(_tag);
             }
             catch (Exception) { }
