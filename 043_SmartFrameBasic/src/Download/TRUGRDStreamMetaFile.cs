@@ -178,9 +178,12 @@ namespace SmartFrame.Basic.Download
                     }
                     else
                     {
-                        // NumberStyles.Integer allows a minus sign, but parsing into ulong still
-                        // throws on negative values like the -5454441523664214687 shown in the
-                        // example.
+                        // Negative values like the -5454441523664214687 shown in the example are
+                        // parsed as long and reinterpreted as the same 64 bits.
+                        if (CRC64String.StartsWith("-"))
+                        {
+                            return unchecked((ulong)long.Parse(CRC64String, System.Globalization.NumberStyles.Integer, System.Globalization.CultureInfo.InvariantCulture));
+                        }
                         return ulong.Parse(CRC64String, System.Globalization.NumberStyles.Integer, System.Globalization.CultureInfo.InvariantCulture);
                     }
                 }
