@@ -37,9 +37,8 @@ namespace SmartFrame.Basic.Download
 
         public override DownloadDeviceType getDevType()
         {
-            // Container may be null if UpdateContainerBase.Create failed, and then this line
-            // throws.
-            if (Container.MetaFile == null)
+            // Container is null if UpdateContainerBase.Create failed, which also gives Unknown.
+            if (Container?.MetaFile == null)
                 return DownloadDeviceType.Unknown;
             else if (Container.MetaFile.IsCameraUpdate)
                 return DownloadDeviceType.Camera;
@@ -51,7 +50,7 @@ namespace SmartFrame.Basic.Download
 
         public override string Verify()
         {
-            if (Container.MetaFile == null)
+            if (Container?.MetaFile == null)
                 return Resources.err_InvalidFileFormat + "\n" + Filename;
             else if (!SemanticVersionRangeCollection.KnownMetaVersions.Supports(Container.MetaFile.MetaVersion))
                 return String.Format(Resources.err_MetaVersion, Container.MetaFile.MetaVersion);
