@@ -203,6 +203,8 @@ namespace SmartFrame.Basic.Download
                 };
 
                 proc.Start();
+                var outputTask = proc.StandardOutput.ReadToEndAsync();
+                var errorTask = proc.StandardError.ReadToEndAsync();
                 // WaitForExit may return with the process still running; HasExited decides whether
                 // it is killed.
                 proc.WaitForExit(UnpackTimeout);
@@ -213,14 +215,14 @@ namespace SmartFrame.Basic.Download
                 }
 
                 // Any text on stderr counts as failure, even if tar exits with 0.
-                string strErrorOutput = proc.StandardError.ReadToEnd();
+                string strErrorOutput = errorTask.Result;
 
                 if (!String.IsNullOrEmpty(strErrorOutput))
                 {
                     throw new InvalidOperationException(String.Format(Resources.err_ErrorReadingMetaFile, strErrorOutput));
                 }
 
-                return proc.StandardOutput.ReadToEnd();
+                return outputTask.Result;
             }
         }
 
