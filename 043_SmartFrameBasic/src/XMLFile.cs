@@ -55,8 +55,8 @@ namespace SmartFrame.Basic
             CheckErrorMessage = "";
             // Reading to the end is what drives validation. Malformed XML throws XmlException
             // instead of returning false.
-            var reader = XmlReader.Create(Filename, settings);
-            while (reader.Read()){};
+            using (var reader = XmlReader.Create(Filename, settings))
+                while (reader.Read()){};
 
             return !CheckErrorOccured;
         }

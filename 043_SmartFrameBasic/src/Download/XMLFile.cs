@@ -36,8 +36,8 @@ namespace SmartFrame.Basic.Download
             CheckErrorMessage = "";
 
             // Reading to the end runs validation over the whole document.
-            XmlReader reader = XmlReader.Create(Filename, settings);
-            while (reader.Read()) ;
+            using (XmlReader reader = XmlReader.Create(Filename, settings))
+                while (reader.Read()) ;
             return !CheckErrorOccured;
         }
 
