@@ -346,7 +346,7 @@ namespace SmartFrame.Basic
 			// A record starting exactly at the end of the current block is appended to it, and a
 			// gap starts a new block. For example, a block at 0x1000 holding 16 bytes ends at
 			// 0x1010: a record at 0x1010 extends it, and one at 0x1020 opens a new block. A record
-			// whose address is below the current end is appended as well.
+			// whose address is below the current end opens a new block as well.
 			var srecFile = new SRecFile(Filename);
 
 			DownloadBlock lastBlock = null;
@@ -355,7 +355,7 @@ namespace SmartFrame.Basic
 				DownloadBlock block = null;
 				// The sum is done in ulong so that a block ending near 0xFFFFFFFF cannot wrap
 				// around.
-				if (lastBlock == null || (ulong)(lastBlock.StartAddress) + (ulong)lastBlock.ByteData.Count < line.Address)
+				if (lastBlock == null || (ulong)(lastBlock.StartAddress) + (ulong)lastBlock.ByteData.Count != line.Address)
 				{
 					block = new DownloadBlock();
 					block.StartAddress = line.Address;

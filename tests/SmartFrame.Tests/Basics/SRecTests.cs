@@ -37,5 +37,15 @@ namespace SmartFrame.Tests.Basics
         {
             Assert.Throws<InvalidDataException>(() => DownloadFile.Create(Write(lines)));
         }
+
+        [Fact]
+        public void RecordsBelowTheBlockEndStartTheirOwnBlock()
+        {
+            var file = DownloadFile.Create(Write("S10510040102E3", "S1071000DEADBEEFB0", "S9031000EC"));
+
+            Assert.Equal(new uint[] { 0x1004, 0x1000 }, file.Blocks.Select(b => b.StartAddress));
+            Assert.Equal(new byte[] { 0x01, 0x02 }, file.Blocks[0].ByteData);
+            Assert.Equal(new byte[] { 0xDE, 0xAD, 0xBE, 0xEF }, file.Blocks[1].ByteData);
+        }
     }
 }

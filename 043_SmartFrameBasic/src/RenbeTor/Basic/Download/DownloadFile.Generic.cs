@@ -373,10 +373,10 @@ namespace SmartFrame.Basic.Download
             {
                 DownloadBlock block = null;
 
-                // Starts a new block only at a gap; overlapping or earlier addresses are appended
-                // to the current block.
+                // Starts a new block at a gap and at an overlapping or earlier address; only an
+                // adjacent address is appended to the current block.
                 if (currentBlock == null ||                                    // no block exists
-                    (currentBlock.StartAddress + currentBlock.ByteData.Count) < line.Address)  // no adjacent memory address
+                    (currentBlock.StartAddress + currentBlock.ByteData.Count) != line.Address)  // no adjacent memory address
                 {
                     block = new DownloadBlock();
 
