@@ -15,8 +15,8 @@ namespace SmartFrame.Basic
             }
             foreach (var property in propertyNames)
             {
-                // A null PropertyName, which some notifiers send for every property, throws here.
-                if (e.PropertyName.Equals(property))
+                // A null PropertyName, which some notifiers send for every property, matches only a null name.
+                if (string.Equals(e.PropertyName, property))
                 {
                     return true;
                 }
