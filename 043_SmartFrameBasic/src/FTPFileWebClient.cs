@@ -57,10 +57,10 @@ namespace SmartFrame.Basic
                             {
                                 for (int i = 0; i < directoryContent.Count; i++)
                                 {
-                                    // Only the text up to the first slash is dropped, so
-                                    // "a/b/c.log" keeps "b/c.log".
+                                    // The text up to the last slash is dropped, so
+                                    // "a/b/c.log" keeps "c.log".
                                     if (directoryContent[i].Contains('/'))
-                                        directoryContent[i] = directoryContent[i].Remove(0, directoryContent[i].IndexOf('/') + 1);
+                                        directoryContent[i] = directoryContent[i].Remove(0, directoryContent[i].LastIndexOf('/') + 1);
                                 }
                             }
                             return FileWebClientResult.OK;
