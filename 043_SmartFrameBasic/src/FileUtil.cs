@@ -104,7 +104,8 @@ namespace SmartFrame.Basic
                 //Add on the folders
                 for (index = lastCommonRoot + 1; index < relativeDirectories.Length - 1; index++)
                     relativePath.Append(relativeDirectories[index] + "\\");
-                relativePath.Append(relativeDirectories[relativeDirectories.Length - 1]);
+                if (lastCommonRoot < relativeDirectories.Length - 1)
+                    relativePath.Append(relativeDirectories[relativeDirectories.Length - 1]);
 
                 return relativePath.ToString();
             }
@@ -356,7 +357,7 @@ namespace SmartFrame.Basic
             int i = fileName.LastIndexOf(System.IO.Path.DirectorySeparatorChar);
             if (0 <= i)
             {
-                s = fileName.Substring(0, i);
+                s = fileName.Substring(0, i + 1);
                 s = ValidateDirectory(s, dirReplacement);
             }
             // With no separator i is -1, so the increment makes the whole input the name.
@@ -445,10 +446,9 @@ namespace SmartFrame.Basic
             if (fileName.Contains(adjustString))
                 return fileName;
 
-            // Replace inserts the tag after every occurrence of the base name in the whole string,
-            // folder parts included.
-            string tmpName = System.IO.Path.GetFileNameWithoutExtension(fileName);
-            return fileName.Replace(tmpName, tmpName + adjustString);
+            // The tag is inserted after the file's base name, just before its extension; folder
+            // parts stay as they are.
+            return fileName.Insert(fileName.Length - System.IO.Path.GetExtension(fileName).Length, adjustString);
         }
         #endregion
 
