@@ -159,10 +159,10 @@ namespace SmartFrame.Basic
 
             try
             {
-                // The address is built by joining BaseUri and targetPath with "/" instead of
-                // relying on BaseAddress. OK here only means the upload started; completion is
-                // reported through the WebClient events.
-                this.WebClient.UploadFileAsync(new Uri(this.BaseUri.ToString() + "/" + targetPath), sourcePath);
+                // The address is built by joining BaseUri, without its trailing slash, and targetPath
+                // with "/" instead of relying on BaseAddress. OK here only means the upload started;
+                // completion is reported through the WebClient events.
+                this.WebClient.UploadFileAsync(new Uri(this.BaseUri.ToString().TrimEnd('/') + "/" + targetPath), sourcePath);
                 return FileWebClientResult.OK;
             }
             catch
