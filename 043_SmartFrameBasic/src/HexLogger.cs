@@ -105,7 +105,8 @@ namespace SmartFrame.Basic
         public static byte[] ByteArrayToHex(IEnumerable<byte> data, bool withLineEnding)
         {
             // 2 hex chars + 1 space = 3 bytes
-            var result = new byte[data.Count() * 3+ (withLineEnding ? 1 : 0)];
+            var count = data.Count();
+            var result = new byte[count * 3+ (withLineEnding ? (count == 0 ? 2 : 1) : 0)];
 
             var counter = 0;
             foreach (var b in data)
@@ -119,8 +120,8 @@ namespace SmartFrame.Basic
             if (withLineEnding)
             {
                 // The line ending takes only one extra byte, so '\r' overwrites the trailing space
-                // after the last byte; with empty data the array has one byte and this index is
-                // -1, which throws.
+                // after the last byte; with empty data the array has two bytes and holds only the
+                // line ending.
                 result[result.Length - 2] = (byte)'\r';
                 result[result.Length - 1] = (byte)'\n';
             }
