@@ -118,7 +118,7 @@ namespace SmartFrame.Basic
             get
             {
                 // -1 means this is not an app-protocol answer.
-                if (!IsAppProtocolQuestion) return -1;
+                if (!IsAppProtocolQuestion || DataLength < LENGTH_MAX) return -1;
                 return SF.GetInt32(Answer, 0);
             }
             set
