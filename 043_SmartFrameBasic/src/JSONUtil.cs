@@ -16,16 +16,18 @@ namespace SmartFrame.Basic
         {
             int indentation = 0;
             int quoteCount = 0;
+            bool escaped = false;
             // The lets run in order for each character and change indentation and quoteCount, so
             // their order matters and the query must be enumerated exactly once, as String.Concat
             // does.
             var result =
                 from ch in json
-                let quotes = ch == '"' ? quoteCount++ : quoteCount
+                let quotes = ch == '"' && !escaped ? quoteCount++ : quoteCount
+                let esc = (escaped = ch == '\\' && !escaped)
                 let colon = ch == ':' && quotes % 2 == 0 ? TAB_STRING + ch + INDENT_STRING_COLON : ch.ToString()
                 let lineBreak = ch == ',' && quotes % 2 == 0 ? ch + Environment.NewLine + String.Concat(Enumerable.Repeat(INDENT_STRING, indentation)) : null
-                let openChar = ch == '{' || ch == '[' ? Environment.NewLine + String.Concat(Enumerable.Repeat(INDENT_STRING, indentation)) + ch + Environment.NewLine + String.Concat(Enumerable.Repeat(INDENT_STRING, ++indentation)) : ch.ToString()
-                let closeChar = ch == '}' || ch == ']' ? Environment.NewLine + String.Concat(Enumerable.Repeat(INDENT_STRING, --indentation)) + ch : ch.ToString()
+                let openChar = (ch == '{' || ch == '[') && quotes % 2 == 0 ? Environment.NewLine + String.Concat(Enumerable.Repeat(INDENT_STRING, indentation)) + ch + Environment.NewLine + String.Concat(Enumerable.Repeat(INDENT_STRING, ++indentation)) : ch.ToString()
+                let closeChar = (ch == '}' || ch == ']') && quotes % 2 == 0 ? Environment.NewLine + String.Concat(Enumerable.Repeat(INDENT_STRING, --indentation)) + ch : ch.ToString()
                 select lineBreak == null ? openChar.Length > 1 ? openChar : closeChar.Length > 1 ? closeChar : colon : lineBreak;
             return String.Concat(result);
         }
