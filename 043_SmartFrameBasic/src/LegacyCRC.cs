@@ -9,9 +9,9 @@ namespace SmartFrame.Basic
         public static byte CalcCRC32(byte[] data, int startIndex, int length)
         {
             List<byte> dataList = new List<byte>(data);
-            // length is an element count, not an end index. A length equal to the array size is
-            // rejected, so the whole array can never be covered.
-            if ((startIndex >= dataList.Count) || (length >= dataList.Count))
+            // length is an element count, not an end index. The range from startIndex must lie
+            // within the array.
+            if ((startIndex >= dataList.Count) || (length > dataList.Count - startIndex))
             {
                 throw new Exception("Wrong data for CRC");
             }
