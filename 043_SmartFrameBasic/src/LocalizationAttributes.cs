@@ -247,9 +247,8 @@ namespace SmartFrame.Basic
 
         public override object ConvertTo(ITypeDescriptorContext context, CultureInfo culture, object value, Type destinationType)
         {
-            // Any value in the table is returned as its display text whatever destinationType is
-            // asked for.
-            if (lookUpTable.ContainsKey(value))
+            // A value in the table is returned as its display text when a string is asked for.
+            if (destinationType == typeof(string) && value != null && lookUpTable.ContainsKey(value))
             {
                 return lookUpTable[value];
             }
