@@ -184,6 +184,7 @@ namespace SmartFrame.Basic
         public void SendAsync(string subject, string body, List<string> attachements, object userToken)
         {
             MailMessage mailMessage = null;
+            SendCompletedEventHandler release = null;
             try
             {
                 mailMessage = new MailMessage(from, to);
@@ -196,10 +197,14 @@ namespace SmartFrame.Basic
                         mailMessage.Attachments.Add(new Attachment(strFile));
                 }
 
+                release = (s, e) => { Client.SendCompleted -= release; mailMessage.Dispose(); };
+                Client.SendCompleted += release;
                 Client.SendAsync(mailMessage, userToken);
             }
             catch
             {
+                if (release != null)
+                    Client.SendCompleted -= release;
                 if (mailMessage != null)
                     mailMessage.Dispose();
             }
