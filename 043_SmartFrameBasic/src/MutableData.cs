@@ -87,10 +87,9 @@ namespace SmartFrame.Basic
         public bool Equals(MutableData<TData> other)
         {
             if (ReferenceEquals(other, null)) return false;
-            if ((null == Value) || (null == other.value)) return false;
-            if (!ReferenceEquals(this, other))
-                return Value.Equals(other.Value);
-            return true;
+            if (ReferenceEquals(this, other)) return true;
+            if ((null == Value) || (null == other.value)) return (null == Value) && (null == other.value);
+            return Value.Equals(other.Value);
         }
 
         /// <summary>
@@ -101,7 +100,7 @@ namespace SmartFrame.Basic
         /// <returns>Returns a Boolean value indicating whether two instances of <see cref="MutableData{TData}"/> are equal.</returns>
         public static bool operator ==(MutableData<TData> data1, MutableData<TData> data2)
         {
-            return data1?.Equals(data2) == true;
+            return ReferenceEquals(data1, null) ? ReferenceEquals(data2, null) : data1.Equals(data2);
         }
         /// <summary>
         /// Implements the <c>!=</c> operator.
@@ -111,7 +110,7 @@ namespace SmartFrame.Basic
         /// <returns>Returns a Boolean value indicating whether two instances of <see cref="MutableData{TData}"/> are not equal.</returns>
         public static bool operator !=(MutableData<TData> data1, MutableData<TData> data2)
         {
-            return data1?.Equals(data2) != true;
+            return !(data1 == data2);
         }
         /// <summary>
         /// Performs an implicit conversion from <see cref="MutableData{TData}" /> to <typeparamref name="TData" />.
