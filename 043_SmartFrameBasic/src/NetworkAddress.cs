@@ -89,9 +89,9 @@ namespace SmartFrame.Basic
 
         public int CompareTo(Object obj)
         {
-            // Compares the address string with the object itself, so it is meant for use with
-            // strings.
-            return Addr.CompareTo(obj);
+            // Compares the address string with another address's string, or with the object
+            // itself when it is a plain string.
+            return Addr.CompareTo(obj is NetworkAddress ? ((NetworkAddress)obj).Addr : obj);
         }
 
         public Object Clone()
