@@ -664,11 +664,25 @@ namespace SmartFrame.Basic
         }
         public static bool IsSourceAvailable(NetworkAddress netAddress, int timeoutMilliseconds = 1000)
         {
-            return netAddress.IsValid() && IsSourceAvailable(netAddress.AsIPAddress.ToString(), timeoutMilliseconds);
+            return netAddress.IsValid() && PingHost(NetworkAddress.IsValidIP(netAddress.Addr) ? netAddress.AsIPAddress.ToString() : netAddress.Addr, timeoutMilliseconds);
         }
         public static bool IsSourceAvailable(IPAddress ip, int timeoutMilliseconds = 1000)
         {
-            return IsSourceAvailable(ip.ToString(), timeoutMilliseconds);
+            return PingHost(ip.ToString(), timeoutMilliseconds);
+        }
+        private static bool PingHost(string nameOrAddress, int timeoutMilliseconds)
+        {
+            try
+            {
+                using (var pingSender = new Ping())
+                {
+                    return pingSender.Send(nameOrAddress, timeoutMilliseconds).Status == IPStatus.Success;
+                }
+            }
+            catch (PingException)
+            {
+            }
+            return false;
         }
         public static bool IsSourceAvailable(string strAddress, int timeoutMilliseconds = 1000)
         {
