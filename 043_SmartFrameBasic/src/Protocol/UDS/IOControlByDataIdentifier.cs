@@ -93,6 +93,10 @@ namespace SmartFrame.Basic.Protocol.UDS
                 ControlState = new byte[controlStateLength];
                 Buffer.BlockCopy(source, 4, ControlState, 0, (int)controlStateLength);
             }
+            else
+            {
+                ControlState = new byte[0];
+            }
 
             // Whatever follows the control state is taken as the enable mask, e.g. 10 bytes with a
             // 3-byte state leaves a 3-byte mask.
