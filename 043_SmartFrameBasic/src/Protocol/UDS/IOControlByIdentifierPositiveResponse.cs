@@ -23,8 +23,9 @@ namespace SmartFrame.Basic.Protocol.UDS
 
         public override byte[] GetData()
         {
-            // ControlState must be non-null before encoding.
-            var data = new byte[4 + ControlState.Length];
+            // A null ControlState is encoded as empty.
+            var controlState = ControlState ?? new byte[0];
+            var data = new byte[4 + controlState.Length];
 
             data[0] = (byte)ServiceID;
             if (DataIdentifier != DataIdentifier.Custom)
@@ -39,7 +40,7 @@ namespace SmartFrame.Basic.Protocol.UDS
             }
             data[3] = (byte)IOControlParameter;
 
-            Buffer.BlockCopy(ControlState, 0, data, 4, ControlState.Length);
+            Buffer.BlockCopy(controlState, 0, data, 4, controlState.Length);
 
             return data;
         }
