@@ -393,6 +393,7 @@ namespace SmartFrame.Basic.Protocol.UDS
             // meaningless.
             var progresStep = 100.0f / (sfRequest.Data.Count + sfRequest.CustomData.Count);
             var progress = 0;
+            var failed = false;
 
             // Normal DIDs
             foreach (var data in sfRequest.Data)
@@ -407,14 +408,15 @@ namespace SmartFrame.Basic.Protocol.UDS
                     // Progress is reported before incrementing, so the last write reports one step
                     // short of 100.
                     RaiseProgressChanged((int)(progresStep * progress), sfRequest);
-                    // Success reflects only the last write; an earlier failure is overwritten by a
-                    // later success, though its message stays.
-                    result.Success = true;
+                    // Success stays false once any write has failed; the message names the last
+                    // failed write.
+                    result.Success = !failed;
                 }
                 catch (NegativeResponseException ene)
                 {
                     result.Message = String.Format("Write DataIdentifier {0} failed. Reason: {1}", pRequest.DataIdentifier, ene.NegativeResponse.ToString());
                     result.Success = false;
+                    failed = true;
                 }
 
                 progress++;
@@ -432,12 +434,13 @@ namespace SmartFrame.Basic.Protocol.UDS
                 {
                     RequestService(pRequest, sfRequest);
                     RaiseProgressChanged((int)(progresStep * progress), sfRequest);
-                    result.Success = true;
+                    result.Success = !failed;
                 }
                 catch (NegativeResponseException ene)
                 {
                     result.Message = String.Format("Write DataIdentifier {0} failed. Reason: {1}", pRequest.DataIdentifier, ene.NegativeResponse.ToString());
                     result.Success = false;
+                    failed = true;
                 }
 
                 progress++;
