@@ -122,10 +122,9 @@ namespace SmartFrame.Basic.Protocol.DoCAN
                 throw new ArgumentNullException();
             }
 
-            // The upper nibble of the first byte is the protocol control type; this reads data[0]
-            // before any address byte is stripped, so with non-normal addressing it reads the
-            // address byte. An empty array throws here.
-            FrameTypes type = (FrameTypes)(data[0] >> 4);
+            // The upper nibble of the protocol control byte is the frame type; with non-normal
+            // addressing that byte follows the address byte. An empty array throws here.
+            FrameTypes type = (FrameTypes)(data[IsNormalAddressing ? 0 : 1] >> 4);
 
             ICANFrame frame = null;
 
@@ -354,14 +353,14 @@ namespace SmartFrame.Basic.Protocol.DoCAN
             // matches when an entry holds those low bits; the Mixed branch below still reads the
             // full identifier.
             ushort can11bit = (UInt16) (canIdent);
-            CANIdentMapping mapping = CANIdentMapping.FirstOrDefault(a => a.CANIdent == can11bit);
-            if (mapping == null)
+            CANIdentMapping mapping = CANIdentMapping?.FirstOrDefault(a => a.CANIdent == can11bit);
+            if (mapping == null && AddressingType != DoCANAddressingTypes.NormalFixed)
             {
                 return false;
             }
 
             // An identifier without a mapping entry is rejected before any addressing scheme is
-            // applied, including the fixed schemes.
+            // applied, except NormalFixed, which takes both addresses from the identifier.
             switch (AddressingType)
             {
                 case DoCANAddressingTypes.Normal:
@@ -369,10 +368,10 @@ namespace SmartFrame.Basic.Protocol.DoCAN
                     frame.TargetAddress = mapping.TargetAddress;
                     break;
                 case DoCANAddressingTypes.NormalFixed:
-                    // In the fixed 29-bit layout the sender's address is bits 8-15 and the
-                    // receiver's bits 0-7; received frames take them from those positions.
-                    frame.SourceAddress = (Byte) ((canIdent >> 8) & 0xFF);
-                    frame.TargetAddress = (Byte) ((canIdent >> 0) & 0xFF);
+                    // In the fixed 29-bit layout the receiver's address is bits 8-15 and the
+                    // sender's bits 0-7; received frames take them from those positions.
+                    frame.SourceAddress = (Byte) ((canIdent >> 0) & 0xFF);
+                    frame.TargetAddress = (Byte) ((canIdent >> 8) & 0xFF);
                     break;
                 case DoCANAddressingTypes.Extended:
                     frame.SourceAddress = mapping.SourceAddress;
@@ -389,8 +388,8 @@ namespace SmartFrame.Basic.Protocol.DoCAN
                     }
                     else
                     {
-                        frame.SourceAddress = (Byte) ((canIdent >> 8) & 0xFF);
-                        frame.TargetAddress = (Byte) ((canIdent >> 0) & 0xFF);
+                        frame.SourceAddress = (Byte) ((canIdent >> 0) & 0xFF);
+                        frame.TargetAddress = (Byte) ((canIdent >> 8) & 0xFF);
                     }
                     frame.RemoteAddress = data[0];
                     break;
