@@ -300,7 +300,7 @@ namespace SmartFrame.Basic
         /// </summary>
         public string DataToMatrixString(int columns, bool header, bool inverted = true)
         {
-            if (1 > columns) return string.Empty;
+            if (1 > columns || 0 >= this.DataLength) return string.Empty;
             // Ceiling division, so 10 bytes in 4 columns gives 3 rows.
             int rows = (this.DataLength + columns - 1) / columns;
             if (rows > 32) rows = 32; // maximum 32 rows
@@ -381,9 +381,9 @@ namespace SmartFrame.Basic
 
         public override int GetHashCode()
         {
-            // Uses the first 8 buffer bytes. Items with at least 8 bytes buffered hash
-            // consistently with Equals, because bytes past DataLength are also hashed.
-            return this.Type.GetHashCode() ^ this.Ident.GetHashCode() ^ this.DataLength.GetHashCode() ^ (this.data == null ? 0 : BitConverter.ToUInt64(this.data, 0).GetHashCode()) ^ this.CAN.GetHashCode();
+            // Uses up to the first 8 valid payload bytes, zero-padded, so the hash stays
+            // consistent with Equals, which ignores bytes past DataLength.
+            return this.Type.GetHashCode() ^ this.Ident.GetHashCode() ^ this.DataLength.GetHashCode() ^ (this.data == null ? 0 : BitConverter.ToUInt64(this.CopyDataWithPadding(8), 0).GetHashCode()) ^ this.CAN.GetHashCode();
         }
 
         public override bool Equals(Object obj)
