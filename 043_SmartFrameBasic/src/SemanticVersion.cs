@@ -208,7 +208,7 @@ namespace SmartFrame.Basic
 
         public static bool operator ==(SemanticVersion ver1, SemanticVersion ver2)
         {
-            return ver1?.Equals(ver2) == true;
+            return object.ReferenceEquals(ver1, ver2) || ver1?.Equals(ver2) == true;
         }
 
         public static bool operator !=(SemanticVersion ver1, SemanticVersion ver2)
