@@ -252,6 +252,7 @@ namespace SmartFrame.Modules.HW.SMSEthernet
 
 			if ((settings?.MoxaConnectionSettingsList?.Count ?? 0) == 0)
 			{
+				addressConflictMessage = string.Empty;
 				return;
 			}
 			foreach (MoxaAsServerSettings mss in settings.MoxaConnectionSettingsList)
@@ -261,10 +262,13 @@ namespace SmartFrame.Modules.HW.SMSEthernet
 			string conflicts = ConflictAddresses(settings.MoxaConnectionSettingsList);
 			// An address conflict replaces the status message with the conflict list; no conflict
 			// clears it.
-			HWStatusData.Message = string.IsNullOrWhiteSpace(conflicts)
+			addressConflictMessage = string.IsNullOrWhiteSpace(conflicts)
 				? string.Empty
 				: Resources.str_IPAddressConflict + Environment.NewLine + Environment.NewLine + conflicts;
+			HWStatusData.Message = addressConflictMessage;
 		}
+
+		private string addressConflictMessage = string.Empty;
 
 		private MoxaAsServerSettings GetClientConfigSettings(uint id)
 		{
@@ -1254,7 +1258,13 @@ namespace SmartFrame.Modules.HW.SMSEthernet
 			while (!ConnectionMonitorThread.CancellationPending)
 			{
 				UpdateDeadClients();
-				HWStatusData.Message = CheckForOtherSF();
+				string otherSFMessage = CheckForOtherSF();
+				string conflictMessage = addressConflictMessage;
+				HWStatusData.Message = string.IsNullOrEmpty(conflictMessage)
+					? otherSFMessage
+					: string.IsNullOrEmpty(otherSFMessage)
+						? conflictMessage
+						: conflictMessage + Environment.NewLine + Environment.NewLine + otherSFMessage;
 
 				bool anySocketConnected = false;
 				bool anyClients = false;
@@ -1500,6 +1510,14 @@ namespace SmartFrame.Modules.HW.SMSEthernet
 						try
 						{
 							missedItems.Clear();
+							lock (clientListLock)
+							{
+								clients = clientList?.ToList();
+							}
+							if (clients == null || clients.Count == 0)
+							{
+								break;
+							}
 							// The per-pass budget of 250 items is shared across clients, so with 3
 							// clients each drains at most 83 items before the next client gets a
 							// turn; with more than 250 clients the integer division yields 0 and

@@ -1364,9 +1364,9 @@ namespace SmartFrame.Modules.HW.REST
             SFDataItem tmpSFData = null;
             List<SFDataItem> tmpOutputList = new List<SFDataItem>();
 
-            // Outer loop re-snapshots the client list each pass so clients added or removed since
-            // the last pass are picked up; the inner loop drains data until one full round over
-            // all clients yields nothing.
+            // Each round re-snapshots the client list so clients added or removed since the last
+            // round are picked up; the inner loop drains data until one full round over all
+            // clients yields nothing.
             while (!this.IsBGWCancelled)
             {
                 List<RESTClient> copyClientList = null;
@@ -1381,6 +1381,12 @@ namespace SmartFrame.Modules.HW.REST
                         try
                         {
                             tmpOutputList.Clear();
+                            lock (this.clientListLock)
+                            {
+                                copyClientList = this.clientList?.ToList();
+                            }
+                            if ((copyClientList == null) || (copyClientList.Count == 0))
+                                break;
 
                             // divide a total output rate of 250 among connected devices
                             int piece = 250 / copyClientList.Count;
