@@ -125,6 +125,15 @@ namespace SmartFrame.Tests.HW_CANRS232
         }
 
         [Fact]
+        public void AFrameAfterASwitchToRepeaterModeStartsWithTheRepeaterPattern()
+        {
+            object api = Interface;
+            Framed(api, Frame(3, 0x3F4, 0x11), false, 0, false);
+            byte[] repeated = Framed(api, Frame(3, 0x500, 0x7F), false, 0, true);
+            Assert.Equal(new byte[] { 0xCA, 0xCB, 0xCC, 0xCD, 0x05, 0x00, 0x01, 0x7F, 0x05 ^ 0x01 ^ 0x7F, 0xEA, 0xEB, 0xEC, 0xED }, repeated.Skip(8).Take(13));
+        }
+
+        [Fact]
         public void RepliesOfTheSensorAreChecked()
         {
             object api = Interface;

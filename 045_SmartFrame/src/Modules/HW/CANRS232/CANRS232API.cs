@@ -196,9 +196,8 @@ namespace SmartFrame.Modules.HW.CANRS232
             CANRS232Errors returnValue = CANRS232Errors.NoError;
 
             int byteLength = 0;
-            // The 12-byte header (eight 0xFF sync bytes plus the four start bytes) is built only
-            // when the buffer is first created. Later calls keep those bytes as they are and start
-            // writing the payload at index 12.
+            // The eight 0xFF sync bytes are written only when the buffer is first created. The
+            // four start bytes are written on every call, and the payload starts at index 12.
             if (sendMessageBuffer == null || sendMessageBuffer.Length < sendMessageLength)
             {
                 sendMessageBuffer = new byte[sendMessageLength];
@@ -214,27 +213,27 @@ namespace SmartFrame.Modules.HW.CANRS232
                 sendMessageBuffer[byteLength++] = 0xFF;
                 sendMessageBuffer[byteLength++] = 0xFF;
                 sendMessageBuffer[byteLength++] = 0xFF;
-
-                // start of message
-                if (repeaterMode)
-                {
-                    // start of repeated message
-                    sendMessageBuffer[byteLength++] = 0xCA;
-                    sendMessageBuffer[byteLength++] = 0xCB;
-                    sendMessageBuffer[byteLength++] = 0xCC;
-                    sendMessageBuffer[byteLength++] = 0xCD;
-                }
-                else
-                {
-                    sendMessageBuffer[byteLength++] = 0xAA;
-                    sendMessageBuffer[byteLength++] = 0xAB;
-                    sendMessageBuffer[byteLength++] = 0xAC;
-                    sendMessageBuffer[byteLength++] = 0xAD;
-                }
             }
             else
             {
-                byteLength = 12;
+                byteLength = 8;
+            }
+
+            // start of message
+            if (repeaterMode)
+            {
+                // start of repeated message
+                sendMessageBuffer[byteLength++] = 0xCA;
+                sendMessageBuffer[byteLength++] = 0xCB;
+                sendMessageBuffer[byteLength++] = 0xCC;
+                sendMessageBuffer[byteLength++] = 0xCD;
+            }
+            else
+            {
+                sendMessageBuffer[byteLength++] = 0xAA;
+                sendMessageBuffer[byteLength++] = 0xAB;
+                sendMessageBuffer[byteLength++] = 0xAC;
+                sendMessageBuffer[byteLength++] = 0xAD;
             }
 
             // ident
