@@ -89,7 +89,7 @@ namespace SmartFrame.App.Settings.Module.File {
                 // getter do not stack handlers; the flag records that the handler is on the stored
                 // collection.
                 ObservableCollection<CANRouteDefinition> value = (ObservableCollection<CANRouteDefinition>)settingsList["RouteDefinitions"];
-                if ((collectionChangedEventAdded == false)) {
+                if ((collectionChangedEventAdded == false) && (value != null)) {
                     collectionChangedEventAdded = true;
                     value.CollectionChanged += RouteDefinitions_CollectionChanged;
                 }
