@@ -194,15 +194,15 @@ namespace SmartFrame.Modules.View.Sensor3DPosition
             }
             // Detaches the host's size handler from the child by method name before the child is
             // removed, so the child no longer references the host.
-            if (this.elementHost1.Child is FrameworkElement)
+            if (disposing && this.elementHost1.Child is FrameworkElement)
             {
                 FrameworkElement fe = this.elementHost1.Child as FrameworkElement;
                 SizeChangedEventHandler rm = (SizeChangedEventHandler)Delegate.CreateDelegate(typeof(SizeChangedEventHandler), this.elementHost1, "childFrameworkElement_SizeChanged");
                 fe.SizeChanged -= rm;
             }
-            this.elementHost1.Child = null;
             if (disposing)
             {
+                this.elementHost1.Child = null;
                 if (sensor3DPositionWPF1 != null)
                 {
                     sensor3DPositionWPF1.cbDevices.SelectionChanged -= this.OncbDevicesSelectionChanged;
@@ -216,9 +216,12 @@ namespace SmartFrame.Modules.View.Sensor3DPosition
             }
             base.Dispose(disposing);
             // The host is disposed after base.Dispose and then dropped so it cannot be used again.
-            this.elementHost1.Dispose();
-            this.elementHost1.Parent = null;
-            this.elementHost1 = null;
+            if (disposing)
+            {
+                this.elementHost1.Dispose();
+                this.elementHost1.Parent = null;
+                this.elementHost1 = null;
+            }
         }
 
         private IContainer components;

@@ -95,9 +95,12 @@ namespace SmartFrame.Modules.View.CANSender
             }
             // The size handler and child are detached before disposal so the host no longer holds
             // the WPF control.
-            System.Windows.FrameworkElement fElem = this.elementHost.Child as System.Windows.FrameworkElement;
-            if (fElem != null) { fElem.SizeChanged -= this.elementHost.childFrameworkElement_SizeChanged; }
-            this.elementHost.Child = null;
+            if (disposing && this.elementHost != null)
+            {
+                System.Windows.FrameworkElement fElem = this.elementHost.Child as System.Windows.FrameworkElement;
+                if (fElem != null) { fElem.SizeChanged -= this.elementHost.childFrameworkElement_SizeChanged; }
+                this.elementHost.Child = null;
+            }
 
             if (disposing)
             {
@@ -115,9 +118,12 @@ namespace SmartFrame.Modules.View.CANSender
             base.Dispose(disposing);
 
             // The host is disposed after base.Dispose and then cut from its parent.
-            this.elementHost.Dispose();
-            this.elementHost.Parent = null;
-            this.elementHost = null;
+            if (disposing && this.elementHost != null)
+            {
+                this.elementHost.Dispose();
+                this.elementHost.Parent = null;
+                this.elementHost = null;
+            }
         }
 
         private System.ComponentModel.IContainer components;

@@ -111,14 +111,14 @@ namespace SmartFrame.Modules.View.SequenceCommander
 			}
 			// The host's SizeChanged handler is private, so it is rebuilt by name through
 			// reflection to be removed from the child.
-			if (elementHost.Child is FrameworkElement childFrameworkElement)
+			if (disposing && elementHost.Child is FrameworkElement childFrameworkElement)
 			{
 				// clear event
 				childFrameworkElement.SizeChanged -= (SizeChangedEventHandler)Delegate.CreateDelegate(typeof(SizeChangedEventHandler), elementHost, "childFrameworkElement_SizeChanged");
 			}
 
 			// clear host
-			elementHost.Child = null;
+			if (disposing) { elementHost.Child = null; }
 
 			// Settings, the control reference and the components are released only on an explicit
 			// dispose, not from a finalizer.
@@ -143,11 +143,14 @@ namespace SmartFrame.Modules.View.SequenceCommander
 			base.Dispose(disposing);		// for IDisposable object on this form
 
 			// must be AFTER base.Dispose(disposing) !!!
-			elementHost.Dispose();
-			// Detaching after disposal drops the form's reference to the host; nulling the field
-			// prevents later use.
-			elementHost.Parent = null;
-			elementHost = null;
+			if (disposing)
+			{
+				elementHost.Dispose();
+				// Detaching after disposal drops the form's reference to the host; nulling the field
+				// prevents later use.
+				elementHost.Parent = null;
+				elementHost = null;
+			}
 		}
 
 		#endregion
