@@ -43,6 +43,7 @@ namespace SmartFrame.Modules.View.CANSender.Controls {
                 MasterDialog.PropertyChanged -= OnPropertyChanged;
             }
 
+            ListOfCommands.PropertyChanged -= OnPropertyChanged;
             clearListOfCommands();
             MasterDialog = null;
         }
@@ -68,6 +69,7 @@ namespace SmartFrame.Modules.View.CANSender.Controls {
         /// </summary>
         private void ReinitList() {
             clearListOfCommands();
+            if (null == MasterDialog) { return; }
             // Each command in the dialog's repository gets a fresh CommandListItem, and the items
             // from before are disposed first, so an item never outlives a rebuild.
             foreach (SequenceCommanderEditItem cmd in MasterDialog.Commands) {
