@@ -381,7 +381,7 @@ namespace SmartFrame.App.Settings.Module.View
         /// <summary>
         /// Field initializers run first, so identifier "0x3F2", canChannelNr 1 and resolution 1
         /// remain for any entries never read. An exception in the first nine reads abandons
-        /// everything after it, including DetermineIdentifier, which leaves IdentifierUInt at 0.
+        /// everything after it; a null or malformed stored identifier only leaves IdentifierUInt at 0.
         /// </summary>
         public MiniCANSpecSettings(SerializationInfo info, StreamingContext context)
         {
@@ -396,9 +396,9 @@ namespace SmartFrame.App.Settings.Module.View
                 this.endByte = info.GetByte("EndByte");
                 this.startBit = info.GetByte("StartBit");
                 this.endBit = info.GetByte("EndBit");
-                // Must follow the identifier read. A null or malformed stored string throws here
-                // and skips the mode signal and format entries.
-                DetermineIdentifier();
+                // Must follow the identifier read. A null or malformed stored string leaves
+                // IdentifierUInt at 0, and the mode signal and format entries are still read.
+                try { DetermineIdentifier(); } catch { }
                 // There are nine base entries. Saves holding only those skip the six mode-signal
                 // entries, which then keep 0 and false.
                 if (info.MemberCount > 9)
