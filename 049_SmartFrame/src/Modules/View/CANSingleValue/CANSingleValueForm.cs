@@ -490,7 +490,7 @@ namespace SmartFrame.Modules.View.CANSingleValue {
                             // The frequency sweeps over ToneFrequencySpan centred on
                             // ToneMidFrequency. Example: mid 1000, span 400, value at a quarter of
                             // the range gives 800 + 100 = 900 Hz.
-                            int diff = (int)((lastFloatValue - settings.RangeMin) * settings.ToneFrequencySpan / (settings.RangeMax - settings.RangeMin));
+                            int diff = settings.RangeMax - settings.RangeMin != 0 ? (int)((lastFloatValue - settings.RangeMin) * settings.ToneFrequencySpan / (settings.RangeMax - settings.RangeMin)) : 0;
                             currentFrequency = settings.ToneMidFrequency - (settings.ToneFrequencySpan / 2) + diff;
                             doPlay = true;
                         }
@@ -498,9 +498,8 @@ namespace SmartFrame.Modules.View.CANSingleValue {
                     break;
                 case CANSingleValueFormSettings.PlayAudioModes.DynamicUsingMinMaxRange: {
                         if (lastFloatValue >= currentMinFloat && lastFloatValue <= currentMaxFloat) {
-                            // When min equals max the divisor is zero; the float division then
-                            // yields a non-finite value before the cast.
-                            int diff = (int)((lastFloatValue - currentMinFloat) * settings.ToneFrequencySpan / (currentMaxFloat - currentMinFloat));
+                            // When min equals max the divisor would be zero, so the offset stays 0.
+                            int diff = currentMaxFloat - currentMinFloat != 0 ? (int)((lastFloatValue - currentMinFloat) * settings.ToneFrequencySpan / (currentMaxFloat - currentMinFloat)) : 0;
                             currentFrequency = settings.ToneMidFrequency - (settings.ToneFrequencySpan / 2) + diff;
                             doPlay = true;
                         }
