@@ -138,6 +138,21 @@ namespace SmartFrame.Tests.View_CANSingleValue
         /// loaded specification starts its control signals with.
         /// </summary>
         [Fact]
+        public void TheFirstSignalOfATargetIsShownAndSentAsBitState()
+        {
+            var number = new CANSingleValueFormSettings { InputSwitch = CANSingleValueFormSettings.InputSwitches.InterpretedCAN, BitStateWindowIndex = 4 };
+            number.InterpretedCANDataChoiceSettings.TargetID = 1;
+            number.InterpretedCANDataChoiceSettings.SignalID = 0;
+            settings.CANSingleValueFormSettingsList.Add(number);
+            Start();
+            feed.Cycle(1);
+            feed.Cycle(2);
+            Assert.Equal(new[] { "1" }, Shown());
+            Assert.Equal("Object_Number", number.Title);
+            Assert.Equal(new object[] { SFCommandSwitch.BitStateOutput, 1L, 4 }, bitStates.Last());
+        }
+
+        [Fact]
         public void AScaledAndA16BitSignalAreShownWithTheirMinAndMax()
         {
             var range = new CANSingleValueFormSettings { InputSwitch = CANSingleValueFormSettings.InputSwitches.InterpretedCAN, ShowMinMax = true };

@@ -289,7 +289,7 @@ namespace SmartFrame.Modules.View.CANSingleValue
                                  cSensor.TargetSignals[singleFormData.Settings.InterpretedCANDataChoiceSettings.TargetID] != null &&
                                  cSensor.TargetSignals[singleFormData.Settings.InterpretedCANDataChoiceSettings.TargetID].Count >
                                  singleFormData.Settings.InterpretedCANDataChoiceSettings.SignalID &&
-                                 singleFormData.Settings.InterpretedCANDataChoiceSettings.SignalID > 0)
+                                 singleFormData.Settings.InterpretedCANDataChoiceSettings.SignalID >= 0)
                             doUpdate = singleFormData.UpdateSignal(cSensor.TargetSignals[singleFormData.Settings.InterpretedCANDataChoiceSettings.TargetID][singleFormData.Settings.InterpretedCANDataChoiceSettings.SignalID]);
 
                         // The bit-state command is sent only after a real update, so a form whose
