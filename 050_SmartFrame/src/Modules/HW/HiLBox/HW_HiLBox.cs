@@ -379,6 +379,7 @@ namespace SmartFrame.Modules.HW.HiLBox
                             TryConnecting();
                             break;
                         case HilBoxStates.StopDataAquisition:
+                            hwInterface.StopDataAquisition();
                             // Stopping returns to ConnectionOK only while the connection is
                             // initialized. Otherwise it parks in Wait.
                             currentStatus = (initSuccessfull ? HilBoxStates.ConnectionOK : HilBoxStates.Wait);
