@@ -52,5 +52,20 @@ namespace SmartFrame.Tests.HW_CAN
                 Assert.Equal("166666", Find<TextBox>(dialog, "txtGeneratedBaudrate").Text);
             }
         }
+
+        [Fact]
+        public void AnFDTimingOfNoPresetKeepsItsOwnRegisters()
+        {
+            var timing = new CANTiming();
+            timing.TimingParameterFD = new CANTimingParameter(3, 1, 10, 5);
+            using (var dialog = new BaudrateGenerator(timing))
+            {
+                dialog.Show();
+                Assert.Equal(0, Find<ComboBox>(dialog, "cmbPredefinedTimingsFD").SelectedIndex);
+                Assert.Equal("3", Find<TextBox>(dialog, "txtPrescalerFD").Text);
+                Find<Button>(dialog, "btnOK").PerformClick();
+            }
+            Assert.Equal(new[] { 3, 1, 10, 5 }, new[] { (int)timing.TimingParameterFD.Prescaler, timing.TimingParameterFD.SJW, timing.TimingParameterFD.TSeg1, timing.TimingParameterFD.TSeg2 });
+        }
     }
 }

@@ -94,8 +94,18 @@ namespace SmartFrame.Modules.HW.CAN
                     selectedIndexFD = cmbPredefinedTimingsFD.Items.Count - 1;
                 }
             }
+            // Setting the FD index runs the FD combo handler, which writes the preset into the
+            // FD parameters, so the input's own FD values are kept here and put back afterwards.
+            var fdPrescaler = CANTimingInput.TimingParameterFD.Prescaler;
+            var fdSJW = CANTimingInput.TimingParameterFD.SJW;
+            var fdTSeg1 = CANTimingInput.TimingParameterFD.TSeg1;
+            var fdTSeg2 = CANTimingInput.TimingParameterFD.TSeg2;
             cmbPredefinedTimings.SelectedIndex = selectedIndex;
             cmbPredefinedTimingsFD.SelectedIndex = selectedIndexFD;
+            CANTimingInput.TimingParameterFD.Prescaler = fdPrescaler;
+            CANTimingInput.TimingParameterFD.SJW = fdSJW;
+            CANTimingInput.TimingParameterFD.TSeg1 = fdTSeg1;
+            CANTimingInput.TimingParameterFD.TSeg2 = fdTSeg2;
             UpdateCurrentTimingValues(CANTimingInput.TimingParameter, CANTimingInput.TimingParameterFD, CANTimingInput.AutoDetectBaudrate);
         }
         protected override void OnShown(EventArgs e)
