@@ -264,7 +264,7 @@ namespace SmartFrame.Modules.HW.CAN
         }
 
         /// <summary>
-        /// A driver return of 1 means success and leaves the state flags unchanged; on failure the
+        /// A driver return of 1 means success and clears the Transmit flag; on failure the
         /// channel loses Transmit and is marked Error.
         /// </summary>
         private bool CloseChannelLocked(LawicelChannelData lawicelChannel)
@@ -272,6 +272,7 @@ namespace SmartFrame.Modules.HW.CAN
             var error = Lawicel.CANUSB.canusb_Close(lawicelChannel.DeviceHandle);
             if (1 == error)
             {
+                lawicelChannel.State &= ~ConnectionState.INITIALIZED;
                 return true;
             }
             lawicelChannel.State &= ~ConnectionState.INITIALIZED;
