@@ -260,7 +260,7 @@ namespace SmartFrame.Modules.HW.CAN
 
             // Predefined is only assigned when the baudrate actually differs, so an unchanged
             // baudrate causes no re-initialization.
-            if((int)settings.CANBaudrate != canTiming.Baudrate)
+            if(canTiming != null && (int)settings.CANBaudrate != canTiming.Baudrate)
             {
                 canTiming.Predefined = TranslateBaudrate(settings.CANBaudrate);
             }
