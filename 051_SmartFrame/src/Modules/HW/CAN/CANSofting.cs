@@ -308,9 +308,9 @@ namespace SmartFrame.Modules.HW.CAN
         protected override int SendMessageLocked(CANData sendMessage)
         {
             int extended = 0;
-            // Identifiers above 8191 are sent as extended frames. Values up to 8191 use the
+            // Identifiers above 2047 are sent as extended frames. Values up to 2047 use the
             // standard format.
-            if (sendMessage.Ident > 8191)
+            if (sendMessage.Ident > 2047)
             {
                 extended = 1;
             }
