@@ -655,6 +655,7 @@ namespace SmartFrame.Modules.HW.CAN
 
                         vectorChannel.State |= ConnectionState.NotInitialized;
                         message.ReadReturnValue = (int)ReadReturnValues.CAN_Error;
+                        return xlStatus;
                     }
                     else if ((int)xlCANFDEvent.tag == (int)XLDefine.XL_CANFD_RX_EventTags.XL_CAN_EV_TAG_CHIP_STATE)
                     {
@@ -695,6 +696,7 @@ namespace SmartFrame.Modules.HW.CAN
             message.Ident = fddata.Ident;
             message.CAN = fddata.CAN;
             message.HostTime = fddata.HostTime;
+            message.CANTime = fddata.CANTime;
             message.DataLength = fddata.DataLength;
             message.Data = fddata.Data;
             message.ReadReturnValue = fddata.ReadReturnValue;
