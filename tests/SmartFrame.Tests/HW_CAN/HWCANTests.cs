@@ -217,5 +217,13 @@ namespace SmartFrame.Tests.HW_CAN
             Assert.Equal("LW02", Assert.Single(CANUSB.Written).Key);
             Assert.Equal(6, Receive().CAN);
         }
+
+        [Fact]
+        public void PCANTimestampsPastThe71stMinuteKeepTheirMilliseconds()
+        {
+            // 5,000,000 ms (about 83 minutes) times 1000 no longer fits into 32 bits.
+            var time = new TPCANTimestamp { millis = 5000000, micros = 7 };
+            Assert.Equal(5000000007ul, time.TotalMicroseconds);
+        }
     }
 }
