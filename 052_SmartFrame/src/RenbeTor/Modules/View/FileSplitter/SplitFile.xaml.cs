@@ -608,10 +608,10 @@ namespace SmartFrame.Modules.View.FileSplitter
 
             // Byte positions for every file must be found from the current cut stamps before any
             // output is written.
-            getFileStartEndPostion();
 
             try
             {
+                getFileStartEndPostion();
                 LogFileManager.Instance.WriteToLogFile(Modules.View.FileSplitter.Properties.Resources.logMsgCreateFiles);
                 foreach (string Fname in FileListwithExt.Keys)
                 {
@@ -645,7 +645,7 @@ namespace SmartFrame.Modules.View.FileSplitter
                             // The new dr2 header is the source frequency followed by the stamp
                             // found at the cut start. This keeps the 16-byte layout that
                             // getFileFormat reads back.
-                            HeaderByte = TimingClockFrequency.Concat(dr2.HeaderTimeStamp).ToArray<byte>();
+                            HeaderByte = dr2.TimingClockFrequency.Concat(dr2.HeaderTimeStamp).ToArray<byte>();
                             bw.Write(HeaderByte);
                             // This is the byte count from the first kept stamp to the last kept
                             // stamp. Bytes are copied one at a time.
@@ -706,7 +706,7 @@ namespace SmartFrame.Modules.View.FileSplitter
                             // The new descriptor layout is: 16 source bytes, the begin stamp at
                             // the cut, the frequency, the last-chunk offset, and the source bytes
                             // from offset 40.
-                            drx.FileDescriptor = HeaderByte.Concat(drx.HeaderTimeStamp).Concat(TimingClockFrequency).Concat(DescriptorOffset).Concat(DescriptorBufferByte).ToArray();
+                            drx.FileDescriptor = HeaderByte.Concat(drx.HeaderTimeStamp).Concat(drx.TimingClockFrequency).Concat(DescriptorOffset).Concat(DescriptorBufferByte).ToArray();
 
                             bw.Write(drx.FileDescriptor);
                             // The copy runs from the first kept chunk's start to the end of the
@@ -796,7 +796,7 @@ namespace SmartFrame.Modules.View.FileSplitter
                             }
                             // The new vid header is the stamp at the cut start followed by the
                             // frequency, which is the 16-byte layout VidFileReader reads.
-                            HeaderByte = vid.HeaderTimeStamp.Concat(TimingClockFrequency).ToArray();
+                            HeaderByte = vid.HeaderTimeStamp.Concat(vid.TimingClockFrequency).ToArray();
                             bw.Write(HeaderByte);
                             // This is the record data between the header and the cut end. For
                             // example, StartPos 24 and EndPos 88 give 48 bytes.
@@ -820,7 +820,7 @@ namespace SmartFrame.Modules.View.FileSplitter
                             bw.Write(bufferByte);
                             // The trailer is the frequency followed by the stamp at the cut end.
                             // Its last 8 bytes are what vidFile reads as the end stamp.
-                            bw.Write(TimingClockFrequency);
+                            bw.Write(vid.TimingClockFrequency);
                             byte[] TrailerTimeStamp = new byte[8];
                             using (BinaryReader br = new BinaryReader(new FileStream(Fname, FileMode.Open, FileAccess.Read, FileShare.Read)))
                             {
@@ -1254,6 +1254,7 @@ namespace SmartFrame.Modules.View.FileSplitter
             string timeSpanStart = "";
             string timeSpanEnd = "";
             string timeVidSpanStart = "";
+            long loadedFrequency = 0;
 
             // Each file is read inside its own try, so one bad file is reported and the rest still
             // load.
@@ -1617,6 +1618,7 @@ namespace SmartFrame.Modules.View.FileSplitter
                     }
 
                     fs.Close();
+                    loadedFrequency = SourceTimingClockFrequency;
                 }
                 catch (Exception ex)
                 {
@@ -1629,11 +1631,16 @@ namespace SmartFrame.Modules.View.FileSplitter
             // The shared span is the overlap of all loaded files: the latest begin stamp and the
             // earliest end stamp. For example, files spanning 100..900 and 300..1200 give a shared
             // span of 300..900.
+            if (SetTimeStamp.Count == 0 || loadedFrequency == 0)
+            {
+                return;
+            }
+            SourceTimingClockFrequency = loadedFrequency;
             GlobalTimingBeginStampValue = (long)SetTimeStamp.Keys.Max();
             GlobalTimingEndStampValue = (long)SetTimeStamp.Values.Min();
 
-            // This uses the clock frequency of the last file processed in the loop above, because
-            // the field is overwritten for every file.
+            // This uses the clock frequency of the last file loaded successfully in the loop
+            // above.
             buffer = (int)((1000 * (GlobalTimingEndStampValue - GlobalTimingBeginStampValue)) / (SourceTimingClockFrequency));
 
             sFileName = FileListwithStartTimeStamp.FirstOrDefault(x => x.Value == GlobalTimingBeginStampValue).Key;
@@ -1648,7 +1655,7 @@ namespace SmartFrame.Modules.View.FileSplitter
             // as their step. The millisecond span is integer-divided by 1000 first. For example,
             // begin 1,000,000, end 11,000,000 and frequency 1,000,000 give buffer 10,000 ms, so
             // the step is 10,000,000 / 10 = 1,000,000 ticks, which is one second.
-            GlobalTimingOffset = ((GlobalTimingEndStampValue - GlobalTimingBeginStampValue) / (buffer / 1000));
+            GlobalTimingOffset = ((GlobalTimingEndStampValue - GlobalTimingBeginStampValue) / Math.Max(buffer / 1000, 1));
             CurrentTime = 0;
             timePeriod = 0;
 
@@ -2036,7 +2043,7 @@ namespace SmartFrame.Modules.View.FileSplitter
         #region start_endPostion
         private void getFileStartEndPostion()
         {
-            FileStream fs;
+            FileStream fs = null;
             string VidFileName = "";
             foreach (string item in FileListwithExt.Keys)
             {
@@ -2049,12 +2056,12 @@ namespace SmartFrame.Modules.View.FileSplitter
 
                     if (ext == ".avi")
                     {
-                        // The cut positions for an avi come from its companion index: .vid if
-                        // present, otherwise .vidx.
-                        VidFileName = Path.ChangeExtension(item, ".vid");
+                        // The cut positions for an avi come from its companion index: .vidx if
+                        // present, otherwise .vid.
+                        VidFileName = Path.ChangeExtension(item, ".vidx");
                         if (!System.IO.File.Exists(VidFileName))
                         {
-                            VidFileName = Path.ChangeExtension(item, ".vidx");
+                            VidFileName = Path.ChangeExtension(item, ".vid");
                         }
 
                         fs = System.IO.File.OpenRead(VidFileName);
@@ -2394,6 +2401,13 @@ namespace SmartFrame.Modules.View.FileSplitter
 
                     //Collect all generations of memory
                     GC.Collect();
+                }
+                finally
+                {
+                    if (fs != null)
+                    {
+                        fs.Close();
+                    }
                 }
             }
         }
