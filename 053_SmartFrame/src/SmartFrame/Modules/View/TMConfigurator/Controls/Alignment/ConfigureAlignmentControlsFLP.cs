@@ -282,8 +282,8 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls.Alignment
                 if (activateTargets)
                 {
                     // First deactivate old selected
-                    if (this.LastSelectedKey != -1 && this.LastSelectedKey != this.SelectedKey)
-                        AddParameterToBatch(sensor.BusNr, sensor.SensorID, 0, 18, (Int32)0, false, "TgtOff");
+                    if (this.LastSelectedKey != -1 && this.LastSelectedKey != this.SelectedKey && MainSettings.SensorSettings.ContainsKey(LastSelectedKey))
+                        AddParameterToBatch(MainSettings.SensorSettings[LastSelectedKey].BusNr, MainSettings.SensorSettings[LastSelectedKey].SensorID, 0, 18, (Int32)0, false, "TgtOff");
                     AddParameterToBatch(sensor.BusNr, sensor.SensorID, 0, 18, (Int32)(activationControl.ShowTargets ? 1 : 0), false, "TgtOn");
                 }
                 if (getAlignmentValues)
@@ -437,8 +437,8 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls.Alignment
         }
 
         /// <summary>
-        /// Gen2 exchange. Unlike 1G, it switches off the sensor that was selected before, and
-        /// clears activateTargets once handled.
+        /// Gen2 exchange. Like 1G, it switches off the sensor that was selected before; unlike 1G,
+        /// it clears activateTargets once handled.
         /// </summary>
         private void DoCustomAction2G()
         {
