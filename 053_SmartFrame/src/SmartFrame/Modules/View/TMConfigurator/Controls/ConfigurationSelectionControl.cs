@@ -734,18 +734,18 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls
                 {
                     if (saveBatch)
                     {
-                        ret = FillBatch(SensorBatchStates.FillSendBatch);
+                        ret &= FillBatch(SensorBatchStates.FillSendBatch);
                     }
                     else
                     {
-                        ret = FillBatch(SensorBatchStates.FillLoadBatch);
+                        ret &= FillBatch(SensorBatchStates.FillLoadBatch);
                     }
 
                     StartAndWaitForBatch();
 
                     if (saveBatch && !batchBGW.CancellationPending)
                     {
-                        ret = FillBatch(SensorBatchStates.FillPostSendBatch);
+                        ret &= FillBatch(SensorBatchStates.FillPostSendBatch);
                         StartAndWaitForBatch();
                     }
 
@@ -766,8 +766,8 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls
                         }
                     }
                 }
-                // ret holds only the most recent FillBatch result that was assigned to it, so a
-                // failure in an earlier phase is overwritten if a later phase succeeds.
+                // ret combines every FillBatch result assigned to it, so a failure in an earlier
+                // phase is kept even if a later phase succeeds.
                 if (!ret)
                 {
                     e.Result = -1;
