@@ -317,22 +317,22 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls
 
     protected void UpdateNUDValue(NumericUpDown nudControl, float valueInMeter, bool doConversion)
     {
-      // The range check uses the value as passed in, before any unit conversion. Out-of-range
+      // The range check uses the value after any unit conversion. Out-of-range
       // values are clamped to Minimum or Maximum instead of letting NumericUpDown throw.
-      if (nudControl.Minimum > Convert.ToDecimal(valueInMeter))
+      decimal shownValue = doConversion
+        ? Convert.ToDecimal(ConvertToChosenLengthUnit(valueInMeter))
+        : Convert.ToDecimal(valueInMeter);
+      if (nudControl.Minimum > shownValue)
       {
         nudControl.Value = nudControl.Minimum;
       }
-      else if (nudControl.Maximum < Convert.ToDecimal(valueInMeter))
+      else if (nudControl.Maximum < shownValue)
       {
         nudControl.Value = nudControl.Maximum;
       }
       else
       {
-        if (doConversion)
-          nudControl.Value = Convert.ToDecimal(ConvertToChosenLengthUnit(valueInMeter));
-        else
-          nudControl.Value = Convert.ToDecimal(valueInMeter);
+        nudControl.Value = shownValue;
       }
       // A NumericUpDown can show empty text after being set to the third state. Setting Value
       // alone then leaves it blank, so the text is written explicitly.
