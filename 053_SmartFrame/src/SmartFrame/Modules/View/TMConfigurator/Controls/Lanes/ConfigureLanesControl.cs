@@ -209,7 +209,7 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls.Lanes
                         }
                         // Every slot of the lane is hidden first. Only the handles needed are
                         // shown again below.
-                        mdxSensor.TargetsToDraw[(elementsPerLane * i) + j].IsActive = false;
+                        mdxSensor.TargetsToDraw.Where((TargetToDraw t) => { return t.ObjectClassNumber == 1; }).ElementAt((elementsPerLane * i) + j).IsActive = false;
                     }
 
                     List<TargetToDraw> LanePointsList = mdxSensor.TargetsToDraw.Where((TargetToDraw t) => { return t.ObjectClassNumber == 1; }).ToList();
@@ -1197,8 +1197,12 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls.Lanes
                 mdxConfigControl.Settings.SensorSettings[SelectedKey].LaneSettings.LaneList.Remove(lane);
 
                 // The buffers are keyed by Lane instance, so removed lanes are dropped here.
-                BufferedLanesLines.Remove(lane);
-                BufferedLanesStrings.Remove(lane);
+                lock (BufferedLanesLines)
+                lock (BufferedLanesStrings)
+                {
+                    BufferedLanesLines.Remove(lane);
+                    BufferedLanesStrings.Remove(lane);
+                }
 
             }
 
@@ -1532,6 +1536,8 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls.Lanes
 
             // The selected grid row is the reference lane that the checked lanes follow.
             int selectedLane = gridLanes.CurrentCell.RowIndex;
+            if (selectedLane < 0 || selectedLane >= mdxConfigControl.Settings.SensorSettings[SelectedKey].LaneSettings.LaneList.Count)
+                return;
             ApplyBendingToLanes(selectedLane, true);
 
             UpdateDrawing();

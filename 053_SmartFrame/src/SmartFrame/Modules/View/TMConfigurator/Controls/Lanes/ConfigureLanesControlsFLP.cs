@@ -607,8 +607,12 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls.Lanes
             // The lane list and the editor's cached drawing are cleared before parsing, so a
             // failure part way through leaves only the lanes read so far.
             mdxConfigControl.Settings.SensorSettings[sensorKey].LaneSettings.LaneList.Clear();
-            configureLanesControl.BufferedLanesLines.Clear();
-            configureLanesControl.BufferedLanesStrings.Clear();
+            lock (configureLanesControl.BufferedLanesLines)
+            lock (configureLanesControl.BufferedLanesStrings)
+            {
+                configureLanesControl.BufferedLanesLines.Clear();
+                configureLanesControl.BufferedLanesStrings.Clear();
+            }
 
             for (int i = 0; i < NrLanes; i++)
             {
@@ -736,8 +740,12 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls.Lanes
             int NrLanes = numberOfLanes[sensorKey];
 
             mdxConfigControl.Settings.SensorSettings[sensorKey].LaneSettings.LaneList.Clear();
-            configureLanesControl.BufferedLanesLines.Clear();
-            configureLanesControl.BufferedLanesStrings.Clear();
+            lock (configureLanesControl.BufferedLanesLines)
+            lock (configureLanesControl.BufferedLanesStrings)
+            {
+                configureLanesControl.BufferedLanesLines.Clear();
+                configureLanesControl.BufferedLanesStrings.Clear();
+            }
             if (!GetReceivedParameterValue(sensorKey, 69, 131, ref returnValue))
             {
                 return false;
