@@ -117,13 +117,9 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls.MeasLines
                     {
                         target = new TargetToDraw(true);
                         this.mdxSensor.TargetsToDraw.Add(target);
-                        // A new target is appended at the end. It only counts as used when the
-                        // search start already sat at the end of the list; otherwise earlier
-                        // unused entries stay open to be searched.
-                        if (this.mdxSensor.TargetsToDraw.Count - 1 == targetsUsed)
-                        {
-                            targetsUsed++;
-                        }
+                        // A new target is appended at the end. No unused marker is left before it,
+                        // so the search start moves past it.
+                        targetsUsed = this.mdxSensor.TargetsToDraw.Count;
                     }
 
                     target.IsActive = true;
@@ -497,8 +493,8 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls.MeasLines
                 TriggerSettingsPerSensor triggerSettings = settings.TriggerSettings;
                 bool doCheckUSRestricted = ProtectionHelper.Instance.isRegisteredUS;
                 // Per meas line, records whether any of its trigger zones is US-restricted. Sized
-                // by the meas line count, while it is indexed by TriggerPointSettings.
-                int[] restrictedUsedCount = new int[settings.MeasLineSettings.MeasLineList.Count];
+                // by the larger of the meas line count and the TriggerPointSettings count.
+                int[] restrictedUsedCount = new int[Math.Max(settings.MeasLineSettings.MeasLineList.Count, triggerSettings.TriggerPointSettings.Count)];
 
                 if (doCheckUSRestricted)
                 {
@@ -885,7 +881,7 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls.MeasLines
                         // nudDefaultXPos_ValueChanged, which may move the other lines as well.
                         if (e.RowIndex == 0)
                         {
-                            this.nudDefaultXPos.Value = Convert.ToDecimal(val);
+                            this.nudDefaultXPos.Value = Convert.ToDecimal(ConvertToChosenLengthUnit(val));
                         }
 
                         this.SetSpeedTriggerMeasLinesOnPosOfMeasLine0();
