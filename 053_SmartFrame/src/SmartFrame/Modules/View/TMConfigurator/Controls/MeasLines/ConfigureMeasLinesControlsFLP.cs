@@ -275,8 +275,11 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls.MeasLines {
                 maxYValue = maxYValueLane > maxYValue ? maxYValueLane : maxYValue;
                 minYValue = minYValueLane < minYValue ? minYValueLane : minYValue;
             }
-            // If no lane is defined, max stays float.MinValue and min stays float.MaxValue. Width
-            // then becomes float.MinValue - float.MaxValue, which is negative infinity.
+            // If no lane is defined, max stays float.MinValue and min stays float.MaxValue. The
+            // lines then keep their current geometry.
+            if (maxYValue < minYValue) {
+                return;
+            }
             foreach (MeasLine measLine in measLineList) {
                 measLine.Width = maxYValue - minYValue;
                 measLine.YPos = maxYValue - measLine.Width / 2;
