@@ -840,8 +840,8 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls.StatisticsDisplay
 
                 //lets create a copy for the external clients
                 DataToDisplay copy = dataToDisplay[sensorNr].Clone() as DataToDisplay;
-                // Sending runs on a thread pool thread so the caller is not blocked. Concurrent
-                // sends share statisticFrameCommand.
+                // Sending runs on a thread pool thread so the caller is not blocked. Sends
+                // share statisticFrameCommand and run one at a time.
                 Task.Run(() =>
                     {
                         SendOutStatisticFrame(copy);
@@ -855,13 +855,16 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls.StatisticsDisplay
         /// </summary>
         private void SendOutStatisticFrame(DataToDisplay copy)
         {
-            statisticFrameCommand.Parameters.Clear();
-            statisticFrameCommand.Parameters.Add(copy);
-            if (statisticFrameCommandDataEventArgs == null)
+            lock (statisticFrameCommand)
             {
-                statisticFrameCommandDataEventArgs = new DataEventArgs(statisticFrameCommand);
+                statisticFrameCommand.Parameters.Clear();
+                statisticFrameCommand.Parameters.Add(copy);
+                if (statisticFrameCommandDataEventArgs == null)
+                {
+                    statisticFrameCommandDataEventArgs = new DataEventArgs(statisticFrameCommand);
+                }
+                TMConfigForm.CommandOutput.RaiseNewDataEvent(statisticFrameCommandDataEventArgs);
             }
-            TMConfigForm.CommandOutput.RaiseNewDataEvent(statisticFrameCommandDataEventArgs);
         }
 
         /// <summary>
