@@ -85,12 +85,13 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls.StatisticsDisplay
         /// </summary>
         internal void HandleSettingsImport(TMConfiguratorSettings settings, bool closeOldRectControls)
         {         
+            TMConfiguratorSettings oldSettings = MainSettings;
             MainSettings = settings;
 
-            if (closeOldRectControls)
+            if (closeOldRectControls && oldSettings != null)
             {
                 //close previous sensor tabs
-                foreach (SpecificSensorSettings sensorSettings in MainSettings.SensorSettings.Values)
+                foreach (SpecificSensorSettings sensorSettings in oldSettings.SensorSettings.Values)
                 {
                     //close previous sensor tabs
                     foreach (List<StatisticsDisplayRectControl> rectColumns in sensorSettings.StatisticsDisplaySettings.StatisticsDisplayRectList)
@@ -237,7 +238,7 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls.StatisticsDisplay
             if (e.FrameAcquisitionMode == FrameAcquisitionMode.CancelGettingFrames)
             {
                 // Cancel is handled at once on the UI thread instead of via the background worker.
-                missedStatFrameHandler[SelectedKey, MainSettings.SensorSettings[SelectedKey].BusNr].
+                missedStatFrameHandler[MainSettings.SensorSettings[SelectedKey].SensorID, MainSettings.SensorSettings[SelectedKey].BusNr].
                 CancelAquireFramesForInterval();
             }
             else
