@@ -997,13 +997,12 @@ namespace SmartFrame.Modules.View.TMConfigurator.MDXControl
                 if (alignment == 90 || alignment == 270)
                     alignment = alignment + 0.001f;
 
-                // This compares radians with the degree input, so this check almost always sees a
-                // change and recalculates.
+                // The degree input is converted to radians before it is compared.
                 double prevAlignment = sensorPositions[sensorNr].XOffsetAngleRad;
 
                 Vector3 prevPos = sensorPositions[sensorNr].Position;
 
-                if ((prevAlignment != alignment ||
+                if ((prevAlignment != BaseAngle.Deg2Rad(alignment) ||
                     xPos != prevPos.X ||
                     yPos != prevPos.Y))
                 {
@@ -1013,9 +1012,9 @@ namespace SmartFrame.Modules.View.TMConfigurator.MDXControl
 
                     resetSensorBeamRendering = true;
 
-                    // Repositioning puts the sensor at Z = 0, which discards any height set
-                    // earlier through UpdateSensorHeightAndElevation.
-                    Vector3 actPos = new Vector3(xPos, yPos, 0.0f);
+                    // Repositioning keeps the height set earlier through
+                    // UpdateSensorHeightAndElevation.
+                    Vector3 actPos = new Vector3(xPos, yPos, prevPos.Z);
                     RecalculateTargets(sensorNr, prevAlignment, actualAlignment, sensorPositions[sensorNr].Position, actPos);
                     sensorPositions[sensorNr].Position = actPos;
                 }
@@ -1824,7 +1823,7 @@ namespace SmartFrame.Modules.View.TMConfigurator.MDXControl
 
         /// <summary>
         /// Clears the geometry lists and menus before the base disposes the device. The settings
-        /// reference is dropped, but its handler is not detached here.
+        /// handler is detached and the reference is dropped.
         /// </summary>
         protected override void Dispose(bool disposing)
         {
@@ -1874,6 +1873,8 @@ namespace SmartFrame.Modules.View.TMConfigurator.MDXControl
                 {
                     components.Dispose();
                 }
+                if (settings != null)
+                    settings.PropertyChanged -= settings_PropertyChanged;
                 settings = null;
             }
             base.Dispose(disposing);
