@@ -78,14 +78,15 @@ namespace SmartFrame.App.Settings.Module.View
 
         private bool ParseFilterIDs(string stringIDs)
         {
+            List<uint> previousIDs = new List<uint>(filterIDList);
             try
             {
                 char[] splitter = { ';' };
                 // Empty tokens are dropped, so "1;;2;" parses as two IDs and an empty string
                 // parses to an empty list and returns true.
                 string[] IDs = stringIDs.Split(splitter, StringSplitOptions.RemoveEmptyEntries);
-                // The list is cleared before parsing, so a rejected string leaves it holding only
-                // the IDs parsed before the failing token while FilterIDs keeps its previous text.
+                // The list is cleared before parsing; a rejected string restores the previous IDs
+                // so the list keeps matching the previous FilterIDs text.
                 filterIDList.Clear();
                 
                 foreach (string ID in IDs)
@@ -124,11 +125,17 @@ namespace SmartFrame.App.Settings.Module.View
                             filterIDList.Add(intCANID);
                     }
                     else
+                    {
+                        filterIDList.Clear();
+                        filterIDList.AddRange(previousIDs);
                         return false;
+                    }
                 }
             }
             catch
             {
+                filterIDList.Clear();
+                filterIDList.AddRange(previousIDs);
                 return false;
             }
 
