@@ -91,9 +91,10 @@ namespace SmartFrame.Modules.DataPro.Interpretation
 
         public object Clone()
         {
-            // Deep copy of the signal lists. Other reference fields, including
-            // TargetSignalHostTime and TargetSignalDummy, stay shared with the source.
+            // Deep copy of the signal lists and the timestamps. Other reference fields, including
+            // TargetSignalDummy, stay shared with the source.
             var sensor = (MemberwiseClone() as Sensor);
+            sensor.TargetSignalHostTime = new List<Tuple<long, long>>(TargetSignalHostTime);
             sensor.ControlSignals = new List<Signal>();
             foreach (var signal in ControlSignals)
                 sensor.ControlSignals.Add((signal.Clone() as Signal));
@@ -161,7 +162,7 @@ namespace SmartFrame.Modules.DataPro.Interpretation
                     while (copyToSensor.TargetSignals.Count < TargetSignals.Count)
                         copyToSensor.TargetSignals.Add(new List<Signal>());
                     for (var j = 0; j < TargetSignals[i].Count; j++)
-                        if (copyToSensor.TargetSignals[i].Count < TargetSignals[i].Count)
+                        if (j >= copyToSensor.TargetSignals[i].Count)
                             copyToSensor.TargetSignals[i].Add((TargetSignals[i][j].Clone() as Signal));
                         else
                         {
@@ -217,9 +218,10 @@ namespace SmartFrame.Modules.DataPro.Interpretation
                 TargetSignals.Insert(objectNumber, new List<Signal>(signals));
 
             var Count = 0;
-            // Checks the last list, which for the Present path is not always the one just
-            // inserted.
-            foreach (Signal sig in TargetSignals[TargetSignals.Count - 1])
+            // Checks the list just added: the last one, or the one inserted at objectNumber on the
+            // Present path.
+            var newTargetIndex = InterpretationType != (int)InterpretationTypes.Present ? TargetSignals.Count - 1 : objectNumber;
+            foreach (Signal sig in TargetSignals[newTargetIndex])
             {
                 // A target with more signals than the dummy, or with a name out of order, is
                 // discarded and the call returns false.
@@ -227,7 +229,7 @@ namespace SmartFrame.Modules.DataPro.Interpretation
                 {
                     // The target list is removed, together with the timestamp added above on the
                     // non-Present path.
-                    TargetSignals.RemoveAt(TargetSignals.Count - 1);
+                    TargetSignals.RemoveAt(newTargetIndex);
                     if (InterpretationType != (int)InterpretationTypes.Present)
                         TargetSignalHostTime.RemoveAt(TargetSignalHostTime.Count - 1);
                     return false;

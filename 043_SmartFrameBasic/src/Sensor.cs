@@ -81,10 +81,11 @@ namespace SmartFrame.Basic
                 if (ControlSignals == null) ControlSignals = new List<Signal>();
                 if (TargetSignals == null) TargetSignals = new List<List<Signal>>();
 
-                // MemberwiseClone copies every field, including TargetSignalHostTime and
-                // TargetSignalDummy, which stay shared with this instance; only the two signal
-                // collections are replaced below.
+                // MemberwiseClone copies every field, including TargetSignalDummy, which stays
+                // shared with this instance; the two signal collections and the host time list are
+                // replaced below.
                 Sensor clonedSensor = this.MemberwiseClone() as Sensor;
+                clonedSensor.TargetSignalHostTime = TargetSignalHostTime == null ? null : new List<Tuple<long, long>>(TargetSignalHostTime);
 
                 // Make sure the signal collections are initialized
                 clonedSensor.ControlSignals = new List<Signal>();
@@ -205,9 +206,9 @@ namespace SmartFrame.Basic
 
                         for (int j = 0; j < this.TargetSignals[targetCounter].Count; j++)
                         {
-                            // When the copy holds fewer signals for this target, a fresh clone is
-                            // appended; later positions go through the OptimizedClone branch.
-                            if (copyToSensor.TargetSignals[targetCounter].Count < this.TargetSignals[targetCounter].Count)
+                            // Positions the copy already holds go through the OptimizedClone
+                            // branch; missing positions get a fresh clone appended at index j.
+                            if (j >= copyToSensor.TargetSignals[targetCounter].Count)
                             {
                                 copyToSensor.TargetSignals[targetCounter].Add(this.TargetSignals[targetCounter][j].Clone() as Signal);
                             }
@@ -336,12 +337,12 @@ namespace SmartFrame.Basic
                     TargetSignals.Insert(objectNumber, new List<Signal>(signals));
                 }
 
-                // Checks the last list, which holds the new target only when it was appended. An
-                // RBHeader insert at a lower index makes this check the last existing target.
-                // On the appended path the matching host time entry is removed too.
-                if (TargetSignals[TargetSignals.Count - 1].Any() && !TargetSignals[TargetSignals.Count - 1][0].WasSet)
+                // Checks the newly added target; when it is removed in the non-RBHeader path, its
+                // host time entry is removed as well.
+                int newTargetIndex = InterpretationType != (int)InterpretationTypes.RBHeader ? TargetSignals.Count - 1 : objectNumber;
+                if (TargetSignals[newTargetIndex].Any() && !TargetSignals[newTargetIndex][0].WasSet)
                 {
-                    TargetSignals.RemoveAt(TargetSignals.Count - 1);
+                    TargetSignals.RemoveAt(newTargetIndex);
                     if (InterpretationType != (int)InterpretationTypes.RBHeader)
                         TargetSignalHostTime.RemoveAt(TargetSignalHostTime.Count - 1);
                     return false;
