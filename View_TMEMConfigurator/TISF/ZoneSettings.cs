@@ -327,7 +327,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.TISF
             set { SetValue(value, "Color"); }
         }
 
-        // Speed and heading limits and flags; defaults as the traffic configurator's polygons (part 016).
+        // Speed and heading limits and flags; defaults as the traffic configurator's polygons.
         public const float DefaultSpeedXMin = -83.33f;
         public const float DefaultSpeedXMax = 83.33f;
         public const float DefaultSpeedYMin = -50f;

@@ -1521,14 +1521,14 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ToolWizard
                     areAllIpsDifferentFromTarget = false;
                 }
 
-                bool flag6 = NetworkUtil.CheckIfNetworkAddressIsInSubnetOfTarget(item.NetworkAddressNew, GlobalEthernetSettings.TargetNetworkAddressNew, GlobalEthernetSettings.SubnetNew, out sensorIP, out netMask);
+                bool inTargetSubnet = NetworkUtil.CheckIfNetworkAddressIsInSubnetOfTarget(item.NetworkAddressNew, GlobalEthernetSettings.TargetNetworkAddressNew, GlobalEthernetSettings.SubnetNew, out sensorIP, out netMask);
 
-                bool flag7 = (hasGateway & validGateway && NetworkUtil.CheckIfNetworkAddressIsInSubnetOfTarget(item.NetworkAddressNew, GlobalEthernetSettings.GatewayNew, GlobalEthernetSettings.SubnetNew, out sensorIP, out netMask));
+                bool inGatewaySubnet = (hasGateway & validGateway && NetworkUtil.CheckIfNetworkAddressIsInSubnetOfTarget(item.NetworkAddressNew, GlobalEthernetSettings.GatewayNew, GlobalEthernetSettings.SubnetNew, out sensorIP, out netMask));
 
                 // A device is valid if it shares a subnet with either the target or a valid
                 // gateway, and does not equal the target.
-                item.IsNetworkAddressValid = (flag6 | flag7) & isDifferentFromTarget;
-                if (!flag6 && !flag7)
+                item.IsNetworkAddressValid = (inTargetSubnet | inGatewaySubnet) & isDifferentFromTarget;
+                if (!inTargetSubnet && !inGatewaySubnet)
                 {
                     isTargetAndGatewayReachableAll = false;
                 }

@@ -40,7 +40,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
     /// asks for the union of the lane, statistic, event, detection, output, zone and config default
     /// update masks in one request.
     /// </summary>
-    private static ICollection<StatusBatchHelper.RequestTemplate> DefHWTemplates = (ICollection<StatusBatchHelper.RequestTemplate> ) new List<StatusBatchHelper.RequestTemplate>()
+    private static ICollection<StatusBatchHelper.RequestTemplate> DefHWTemplates = new List<StatusBatchHelper.RequestTemplate>()
     {
       new StatusBatchHelper.RequestTemplate(InterpretationTypes.ApplicationVersion, 31UL, SmartFrame.Basic.SMSInterfaceUtils.InterfaceID.ifcBase, 0),
       new StatusBatchHelper.RequestTemplate(InterpretationTypes.TMInterfaceStatus, StatusBatchHelper.GetDefaultUpdateMask(InterpretationTypes.TMLaneStatus) | StatusBatchHelper.GetDefaultUpdateMask(InterpretationTypes.TMStatisticStatus) | StatusBatchHelper.GetDefaultUpdateMask(InterpretationTypes.TMEventStatus) | StatusBatchHelper.GetDefaultUpdateMask(InterpretationTypes.TMDetectionStatus) | StatusBatchHelper.GetDefaultUpdateMask(InterpretationTypes.TMOutputStatus) | StatusBatchHelper.GetDefaultUpdateMask(InterpretationTypes.TMZoneStatus) | StatusBatchHelper.GetDefaultUpdateMask(InterpretationTypes.TMConfigStatus), SmartFrame.Basic.SMSInterfaceUtils.InterfaceID.ifcBase, 0),
@@ -87,8 +87,8 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
       // and set to null below.
       this.OnWizardClosed(this.contextIW);
       // Clearing DataContext and Content releases the page bindings before Dispose.
-      this.contextIW.Owner.DataContext = (object) null;
-      ((ContentControl) this.contextIW.Owner).Content = (object) null;
+      this.contextIW.Owner.DataContext = null;
+      ((ContentControl) this.contextIW.Owner).Content = null;
       this.contextIW.Owner.Dispose();
       this.contextIW.Owner = null;
       this.contextIW = null;
@@ -122,13 +122,13 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
         context.Owner.KeyDown -= new System.Windows.Input.KeyEventHandler(this.OnWizardKeyDown);
         context.OnOwnerClose();
         this.form.Wizard_Closed((SmartFrame.WPF.Controls.Wizard) context.Owner);
-        string str = context.SaveToFile;
+        string targetFile = context.SaveToFile;
         // The backup of the target file is deleted on every close, whichever way the wizard ends.
-        if (File.Exists(SmartFrame.Modules.View.TMEMConfigurator.TISF.TISFSettings.backupFilename(str)))
-          File.Delete(SmartFrame.Modules.View.TMEMConfigurator.TISF.TISFSettings.backupFilename(str));
+        if (File.Exists(SmartFrame.Modules.View.TMEMConfigurator.TISF.TISFSettings.backupFilename(targetFile)))
+          File.Delete(SmartFrame.Modules.View.TMEMConfigurator.TISF.TISFSettings.backupFilename(targetFile));
         // If the user chose Save As inside the wizard, that filename replaces the original target.
         if (context.Owner.fileChanged)
-          str = context.Owner.saveAsFilename;
+          targetFile = context.Owner.saveAsFilename;
         // Without save-at-cancel, the original settings are restored, but only when the wizard
         // actually changed them.
         if (!context.Owner.saveAtCancel)
@@ -138,7 +138,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
           {
             ((TargetDrawSettings) this.settings).BackGroundImageSettings.ImageFile = string.Empty;
             this.settings.TISF = orgSettings.TISF;
-            ((System.Runtime.Serialization.IDeserializationCallback) this.settings.TISF).OnDeserialization((object) this.settings.TISF);
+            ((System.Runtime.Serialization.IDeserializationCallback) this.settings.TISF).OnDeserialization(this.settings.TISF);
             this.ForceCameras();
             if (this.settings != null)
             {
@@ -150,8 +150,8 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
         }
         else
         {
-          SmartFrame.Modules.View.TMEMConfigurator.TISF.TISFSettings.Save(this.settings.TISF, str);
-          this.settings.TISFFile = FileUtil.RelativePath(str);
+          SmartFrame.Modules.View.TMEMConfigurator.TISF.TISFSettings.Save(this.settings.TISF, targetFile);
+          this.settings.TISFFile = FileUtil.RelativePath(targetFile);
         }
         this.form?.UpdateTitle();
       }
@@ -163,18 +163,18 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
         // Only odd bus numbers, and even buses for which CheckIfCANIsSecBumper returns 0, are
         // collected, and each must be an active channel. For example, with buses 1, 2 and 3 all
         // active and 2 returning non-zero, the list is 1 and 3.
-        IList<int> busList = (IList<int>) new List<int>();
-        foreach (uint num in (IEnumerable<uint>) ModuleManager.Instance.HWMonitor.CANBusNumbers.ToArray<uint>())
+        IList<int> busList = new List<int>();
+        foreach (uint bus in ModuleManager.Instance.HWMonitor.CANBusNumbers.ToArray())
         {
-          if (num % 2U == 1U || ModuleManager.Instance.HWMonitor.CheckIfCANIsSecBumper((int) num) == 0)
+          if (bus % 2U == 1U || ModuleManager.Instance.HWMonitor.CheckIfCANIsSecBumper((int) bus) == 0)
           {
-            if (ConnectionManager.Instance.IsChannelActiv((int) num))
-              busList.Add((int) num);
+            if (ConnectionManager.Instance.IsChannelActiv((int) bus))
+              busList.Add((int) bus);
           }
         }
         // Status info is switched off for active sensors only. The batch is started only when the
         // helper reports something was queued; a null helper counts as nothing queued.
-        if (this.tisfBatchHelper?.DeaktivateSensorStatusInfo(Enumerable.Where<SensorSettings>((IEnumerable<SensorSettings>) this.tisf.Sensors.Values, (Func<SensorSettings, bool>) (a => a.IsActive)), busList) ?? false)
+        if (this.tisfBatchHelper?.DeaktivateSensorStatusInfo(this.tisf.Sensors.Values.Where(a => a.IsActive), busList) ?? false)
           this.BatchHelper?.StartAndFinalizeBatch();
       }
     }
@@ -257,17 +257,16 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
     /// </summary>
     private void LoadTISFFile(string fileName)
     {
-      string filename = fileName;
-      TISFSettings settings = (TISFSettings) null;
-      if (SmartFrame.Modules.View.TMEMConfigurator.TISF.TISFSettings.Load(filename, ref settings, this.settings.TISFConfiguration) && settings != null)
+      TISFSettings settings = null;
+      if (SmartFrame.Modules.View.TMEMConfigurator.TISF.TISFSettings.Load(fileName, ref settings, this.settings.TISFConfiguration) && settings != null)
       {
         this.settings.TISF = settings;
         this.settings.TISFConfiguration = settings.Configuration;
-        this.settings.TISFFile = filename;
+        this.settings.TISFFile = fileName;
         this.TISFHistoryMenu?.HistoryManager?.AddRecentFile(fileName);
-        List<SensorSettings> list = Enumerable.ToList<SensorSettings>(Enumerable.Where<SensorSettings>((IEnumerable<SensorSettings>) this.settings.TISF.Sensors.Values, (Func<SensorSettings, bool>) (a => a.IsActive)));
-        if (0 < list.Count)
-          ((BaseSettings) this.settings).NotifyPropertyChanged((object) list[0], "TISFLoadDone");
+        List<SensorSettings> activeSensors = this.settings.TISF.Sensors.Values.Where(a => a.IsActive).ToList();
+        if (0 < activeSensors.Count)
+          ((BaseSettings) this.settings).NotifyPropertyChanged(activeSensors[0], "TISFLoadDone");
       }
       this.ForceCameras();
     }
@@ -295,7 +294,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
       if (!contextIw.Owner.confirmClose())
         return false;
       string wizardTitle = this.getWizardTitle();
-      return closeWizard(contextIw, allowCancel, wizardTitle, string.IsNullOrEmpty(whoAsk) ? (string) null : string.Format(Properties.Resources.sdlg_NeedToClose, (object) whoAsk, (object) wizardTitle));
+      return closeWizard(contextIw, allowCancel, wizardTitle, string.IsNullOrEmpty(whoAsk) ? null : string.Format(Properties.Resources.sdlg_NeedToClose, whoAsk, wizardTitle));
     }
 
     /// <summary>
@@ -307,7 +306,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
       string wizardTitle = this.getWizardTitle();
       if (string.IsNullOrWhiteSpace(wizardTitle))
         return false;
-      int num = (int) MessageBox.Show((object) this.form, string.Format(Properties.Resources.MsgBoxText_CannotExecuteFuncDueToWizard, (object) wizardTitle, (object) FunctionName), Properties.Resources.MsgBoxText_CannotExecuteFuncDueToWizard_Caption, MessageBoxImage.Exclamation);
+      MessageBox.Show((object) this.form, string.Format(Properties.Resources.MsgBoxText_CannotExecuteFuncDueToWizard, wizardTitle, FunctionName), Properties.Resources.MsgBoxText_CannotExecuteFuncDueToWizard_Caption, MessageBoxImage.Exclamation);
       return true;
     }
 

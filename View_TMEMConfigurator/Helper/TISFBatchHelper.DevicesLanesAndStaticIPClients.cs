@@ -10,7 +10,7 @@ using SmartFrame.Basic;
 using SmartFrame.Modules.View.TMEMConfigurator.TISF;
 using SmartFrame.Modules.DataPro.Interpretation;
 using SmartFrame.Modules.View.TMConfigurator.Controls.Lanes;
-using SmartFrame.Module­s.View.TMEMConfigurator.Helper;
+using SmartFrame.Modules.View.TMEMConfigurator.Helper;
 
 namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
 {

@@ -601,8 +601,8 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.TISF
 					{
 						break;
 					}
-					CameraSettings zone2 = tisf2.Cameras[cam1.Key];
-					result.Merge(cam1.CompareSettings(zone2));
+					CameraSettings cam2 = tisf2.Cameras[cam1.Key];
+					result.Merge(cam1.CompareSettings(cam2));
 				}
 			}
 			return result;

@@ -196,17 +196,17 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
         /// <returns></returns>
         private static double offsetOfTriggerFrame(ZoneSettings zs, TriggerSettings ts, double frameSize)
         {
-            double num = 0;
+            double offset = 0;
             if (zs.Trigger.Count != 0)
             {
                 foreach (int key in zs.Trigger)
                 {
                     if (key == ts.Key)
                         break;
-                    num += frameSize;
+                    offset += frameSize;
                 }
             }
-            return num;
+            return offset;
         }
 
         protected virtual void Dispose(bool disposing)

@@ -642,23 +642,23 @@ namespace SmartFrame.Modules.View.TMEMConfigurator {
       #endregion
 
       #region [ add some default entries if not defined above ]
-      bool b_WheelEntriesDefined = true;
-      bool b_DragEntriesDefined = true;
-      bool b_ClickEntriesDefined = true;
+      bool b_WheelEntriesMissing = true;
+      bool b_DragEntriesMissing = true;
+      bool b_ClickEntriesMissing = true;
       // Each default is added only when no merged key mentions that gesture.
       foreach(string key in helpEntries.Keys) {
-        b_WheelEntriesDefined &= !key.Contains(WPFControlResources.KeyStr_MouseWheel);
-        b_DragEntriesDefined &= !(key.Contains(WPFControlResources.KeyStr_MouseLeft) && key.Contains(WPFControlResources.KeyStr_Drag));
-        b_ClickEntriesDefined &= !(key.Contains(WPFControlResources.KeyStr_MouseRight) && key.Contains(WPFControlResources.KeyStr_Click));
+        b_WheelEntriesMissing &= !key.Contains(WPFControlResources.KeyStr_MouseWheel);
+        b_DragEntriesMissing &= !(key.Contains(WPFControlResources.KeyStr_MouseLeft) && key.Contains(WPFControlResources.KeyStr_Drag));
+        b_ClickEntriesMissing &= !(key.Contains(WPFControlResources.KeyStr_MouseRight) && key.Contains(WPFControlResources.KeyStr_Click));
       }
       
-      if(b_WheelEntriesDefined) {
+      if(b_WheelEntriesMissing) {
         helpEntries[WPFControlResources.KeyStr_MouseWheel] = SFProperties.Resources.MHelp_Zoom;
       }
-      if(b_DragEntriesDefined) {
+      if(b_DragEntriesMissing) {
         helpEntries[WPFControlResources.KeyStr_MouseLeft + " " + WPFControlResources.KeyStr_Drag] = SFProperties.Resources.MHelp_DragPane;
       }
-      if(b_ClickEntriesDefined) {
+      if(b_ClickEntriesMissing) {
         helpEntries[WPFControlResources.KeyStr_MouseRight + " " + WPFControlResources.KeyStr_Click] = SFProperties.Resources.MHelp_ContextMenu;
       }
       #endregion
@@ -675,12 +675,12 @@ namespace SmartFrame.Modules.View.TMEMConfigurator {
         List<string> cKeys = helpKey.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).ToList();
         double locMax = 0;
         foreach(string cKey in cKeys) {
-          System.Windows.UIElement temp11 = getInfoElement(cKey, helpKey);
-          if(temp11 != null) {
-            loc.Children.Add(temp11);
+          System.Windows.UIElement infoElement = getInfoElement(cKey, helpKey);
+          if(infoElement != null) {
+            loc.Children.Add(infoElement);
             // The width is estimated as 39 per button part and 20 for any other part. The widest
             // key column sets the shared column width below.
-            locMax += temp11 is System.Windows.Controls.Button ? 39 : (double)20;
+            locMax += infoElement is System.Windows.Controls.Button ? 39 : 20;
           }
         }
         if(max < locMax) {

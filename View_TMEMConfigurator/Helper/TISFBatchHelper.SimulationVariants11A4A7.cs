@@ -27,46 +27,46 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
             f.TimeRange = BatchHelper.GetReceivedUATUInt(SWInfo.BusNr, SWInfo.DeviceID, 2000, 341, 0, 0, SWInfo, 700, SMSInterfaceUtils.InterfaceID.ID_1) ?? s.FilterSettings.TimeRange;
             // The raw byte is cast straight to the enum without a range check, so an undefined
             // byte value is stored as-is.
-            byte? nullable1 = BatchHelper.GetReceivedUATUInt8(SWInfo.BusNr, SWInfo.DeviceID, 2000, 338, 0, 0, SWInfo, 700, SMSInterfaceUtils.InterfaceID.ID_1);
-            if (nullable1.HasValue)
-                s.FilterSettings.LogLevel = (SpeedFilterSettings.FilterLogLevels)nullable1.Value;
-            nullable1 = BatchHelper.GetReceivedUATUInt8(SWInfo.BusNr, SWInfo.DeviceID, 2000, 339, 0, 0, SWInfo, 700, SMSInterfaceUtils.InterfaceID.ID_1);
-            if (nullable1.HasValue)
-                s.FilterSettings.LogCores = (SpeedFilterSettings.FilterLogCores)nullable1.Value;
-            nullable1 = BatchHelper.GetReceivedUATUInt8(SWInfo.BusNr, SWInfo.DeviceID, 2000, 342, 0, 0, SWInfo, 700, SMSInterfaceUtils.InterfaceID.ID_1);
-            if (nullable1.HasValue)
-                s.FilterSettings.LogService = (SpeedFilterSettings.FilterLogServices)nullable1.Value;
+            byte? logValue = BatchHelper.GetReceivedUATUInt8(SWInfo.BusNr, SWInfo.DeviceID, 2000, 338, 0, 0, SWInfo, 700, SMSInterfaceUtils.InterfaceID.ID_1);
+            if (logValue.HasValue)
+                s.FilterSettings.LogLevel = (SpeedFilterSettings.FilterLogLevels)logValue.Value;
+            logValue = BatchHelper.GetReceivedUATUInt8(SWInfo.BusNr, SWInfo.DeviceID, 2000, 339, 0, 0, SWInfo, 700, SMSInterfaceUtils.InterfaceID.ID_1);
+            if (logValue.HasValue)
+                s.FilterSettings.LogCores = (SpeedFilterSettings.FilterLogCores)logValue.Value;
+            logValue = BatchHelper.GetReceivedUATUInt8(SWInfo.BusNr, SWInfo.DeviceID, 2000, 342, 0, 0, SWInfo, 700, SMSInterfaceUtils.InterfaceID.ID_1);
+            if (logValue.HasValue)
+                s.FilterSettings.LogService = (SpeedFilterSettings.FilterLogServices)logValue.Value;
 
-            float? nullable2 = BatchHelper.GetReceivedUATFloat(SWInfo.BusNr, SWInfo.DeviceID, 2000, 343, 0, 0, SWInfo, 700, SMSInterfaceUtils.InterfaceID.ID_1);
+            float? limit = BatchHelper.GetReceivedUATFloat(SWInfo.BusNr, SWInfo.DeviceID, 2000, 343, 0, 0, SWInfo, 700, SMSInterfaceUtils.InterfaceID.ID_1);
             // Each speed-limit pair is read as two separate floats, 343/344 for slot 0 up to
             // 351/352 for slot 4. A missing half keeps that half's current value. So if only 343
             // answers with 30, slot 0 becomes (30, old Item2).
-            float num1 = nullable2.HasValue ? nullable2.GetValueOrDefault() : s.FilterSettings.FilterSpeedLimits[0].Item1;
-            nullable2 = BatchHelper.GetReceivedUATFloat(SWInfo.BusNr, SWInfo.DeviceID, 2000, 344, 0, 0, SWInfo, 700, SMSInterfaceUtils.InterfaceID.ID_1);
-            float num2 = nullable2.HasValue ? nullable2.GetValueOrDefault() : s.FilterSettings.FilterSpeedLimits[0].Item2;
+            float lower0 = limit ?? s.FilterSettings.FilterSpeedLimits[0].Item1;
+            limit = BatchHelper.GetReceivedUATFloat(SWInfo.BusNr, SWInfo.DeviceID, 2000, 344, 0, 0, SWInfo, 700, SMSInterfaceUtils.InterfaceID.ID_1);
+            float upper0 = limit ?? s.FilterSettings.FilterSpeedLimits[0].Item2;
             // The Tuple is immutable, so the slot is replaced as a whole. FilterSpeedLimits must
             // already hold at least five entries, or indexes 0 to 4 throw.
-            s.FilterSettings.FilterSpeedLimits[0] = new Tuple<float, float>(num1, num2);
-            nullable2 = BatchHelper.GetReceivedUATFloat(SWInfo.BusNr, SWInfo.DeviceID, 2000, 345, 0, 0, SWInfo, 700, SMSInterfaceUtils.InterfaceID.ID_1);
-            float num3 = nullable2.HasValue ? nullable2.GetValueOrDefault() : s.FilterSettings.FilterSpeedLimits[1].Item1;
-            nullable2 = BatchHelper.GetReceivedUATFloat(SWInfo.BusNr, SWInfo.DeviceID, 2000, 346, 0, 0, SWInfo, 700, SMSInterfaceUtils.InterfaceID.ID_1);
-            float num4 = nullable2.HasValue ? nullable2.GetValueOrDefault() : s.FilterSettings.FilterSpeedLimits[1].Item2;
-            s.FilterSettings.FilterSpeedLimits[1] = new Tuple<float, float>(num3, num4);
-            nullable2 = BatchHelper.GetReceivedUATFloat(SWInfo.BusNr, SWInfo.DeviceID, 2000, 347, 0, 0, SWInfo, 700, SMSInterfaceUtils.InterfaceID.ID_1);
-            float num5 = nullable2.HasValue ? nullable2.GetValueOrDefault() : s.FilterSettings.FilterSpeedLimits[2].Item1;
-            nullable2 = BatchHelper.GetReceivedUATFloat(SWInfo.BusNr, SWInfo.DeviceID, 2000, 348, 0, 0, SWInfo, 700, SMSInterfaceUtils.InterfaceID.ID_1);
-            float num6 = nullable2.HasValue ? nullable2.GetValueOrDefault() : s.FilterSettings.FilterSpeedLimits[2].Item2;
-            s.FilterSettings.FilterSpeedLimits[2] = new Tuple<float, float>(num5, num6);
-            nullable2 = BatchHelper.GetReceivedUATFloat(SWInfo.BusNr, SWInfo.DeviceID, 2000, 349, 0, 0, SWInfo, 700, SMSInterfaceUtils.InterfaceID.ID_1);
-            float num7 = nullable2.HasValue ? nullable2.GetValueOrDefault() : s.FilterSettings.FilterSpeedLimits[3].Item1;
-            nullable2 = BatchHelper.GetReceivedUATFloat(SWInfo.BusNr, SWInfo.DeviceID, 2000, 350, 0, 0, SWInfo, 700, SMSInterfaceUtils.InterfaceID.ID_1);
-            float num8 = nullable2.HasValue ? nullable2.GetValueOrDefault() : s.FilterSettings.FilterSpeedLimits[3].Item2;
-            s.FilterSettings.FilterSpeedLimits[3] = new Tuple<float, float>(num7, num8);
-            nullable2 = BatchHelper.GetReceivedUATFloat(SWInfo.BusNr, SWInfo.DeviceID, 2000, 351, 0, 0, SWInfo, 700, SMSInterfaceUtils.InterfaceID.ID_1);
-            float num9 = nullable2.HasValue ? nullable2.GetValueOrDefault() : s.FilterSettings.FilterSpeedLimits[4].Item1;
-            nullable2 = BatchHelper.GetReceivedUATFloat(SWInfo.BusNr, SWInfo.DeviceID, 2000, 352, 0, 0, SWInfo, 700, SMSInterfaceUtils.InterfaceID.ID_1);
-            float num10 = nullable2.HasValue ? nullable2.GetValueOrDefault() : s.FilterSettings.FilterSpeedLimits[4].Item2;
-            s.FilterSettings.FilterSpeedLimits[4] = new Tuple<float, float>(num9, num10);
+            s.FilterSettings.FilterSpeedLimits[0] = new Tuple<float, float>(lower0, upper0);
+            limit = BatchHelper.GetReceivedUATFloat(SWInfo.BusNr, SWInfo.DeviceID, 2000, 345, 0, 0, SWInfo, 700, SMSInterfaceUtils.InterfaceID.ID_1);
+            float lower1 = limit ?? s.FilterSettings.FilterSpeedLimits[1].Item1;
+            limit = BatchHelper.GetReceivedUATFloat(SWInfo.BusNr, SWInfo.DeviceID, 2000, 346, 0, 0, SWInfo, 700, SMSInterfaceUtils.InterfaceID.ID_1);
+            float upper1 = limit ?? s.FilterSettings.FilterSpeedLimits[1].Item2;
+            s.FilterSettings.FilterSpeedLimits[1] = new Tuple<float, float>(lower1, upper1);
+            limit = BatchHelper.GetReceivedUATFloat(SWInfo.BusNr, SWInfo.DeviceID, 2000, 347, 0, 0, SWInfo, 700, SMSInterfaceUtils.InterfaceID.ID_1);
+            float lower2 = limit ?? s.FilterSettings.FilterSpeedLimits[2].Item1;
+            limit = BatchHelper.GetReceivedUATFloat(SWInfo.BusNr, SWInfo.DeviceID, 2000, 348, 0, 0, SWInfo, 700, SMSInterfaceUtils.InterfaceID.ID_1);
+            float upper2 = limit ?? s.FilterSettings.FilterSpeedLimits[2].Item2;
+            s.FilterSettings.FilterSpeedLimits[2] = new Tuple<float, float>(lower2, upper2);
+            limit = BatchHelper.GetReceivedUATFloat(SWInfo.BusNr, SWInfo.DeviceID, 2000, 349, 0, 0, SWInfo, 700, SMSInterfaceUtils.InterfaceID.ID_1);
+            float lower3 = limit ?? s.FilterSettings.FilterSpeedLimits[3].Item1;
+            limit = BatchHelper.GetReceivedUATFloat(SWInfo.BusNr, SWInfo.DeviceID, 2000, 350, 0, 0, SWInfo, 700, SMSInterfaceUtils.InterfaceID.ID_1);
+            float upper3 = limit ?? s.FilterSettings.FilterSpeedLimits[3].Item2;
+            s.FilterSettings.FilterSpeedLimits[3] = new Tuple<float, float>(lower3, upper3);
+            limit = BatchHelper.GetReceivedUATFloat(SWInfo.BusNr, SWInfo.DeviceID, 2000, 351, 0, 0, SWInfo, 700, SMSInterfaceUtils.InterfaceID.ID_1);
+            float lower4 = limit ?? s.FilterSettings.FilterSpeedLimits[4].Item1;
+            limit = BatchHelper.GetReceivedUATFloat(SWInfo.BusNr, SWInfo.DeviceID, 2000, 352, 0, 0, SWInfo, 700, SMSInterfaceUtils.InterfaceID.ID_1);
+            float upper4 = limit ?? s.FilterSettings.FilterSpeedLimits[4].Item2;
+            s.FilterSettings.FilterSpeedLimits[4] = new Tuple<float, float>(lower4, upper4);
             return string.Empty;
         }
 
@@ -158,8 +158,8 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
         #region Target
         private void sendTargetSettings11(DeviceBatch batch, SensorSettings s)
         {
-            batch.AddUATEntry(2000, 411, (object)s.TargetSimulation.NofLanes, MessageType.TYPE_16BIT, 0, 0, false, 600, SMSInterfaceUtils.InterfaceID.ID_8);
-            batch.AddUATEntry(2000, 412, (object)s.TargetSimulation.NofTargetsPerLane, MessageType.TYPE_16BIT, 0, 0, false, 600, SMSInterfaceUtils.InterfaceID.ID_8);
+            batch.AddUATEntry(2000, 411, s.TargetSimulation.NofLanes, MessageType.TYPE_16BIT, 0, 0, false, 600, SMSInterfaceUtils.InterfaceID.ID_8);
+            batch.AddUATEntry(2000, 412, s.TargetSimulation.NofTargetsPerLane, MessageType.TYPE_16BIT, 0, 0, false, 600, SMSInterfaceUtils.InterfaceID.ID_8);
         }
 
         /// <summary>
@@ -168,8 +168,8 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
         /// </summary>
         private void loadTargetSettings11_Fill(DeviceBatch batch)
         {
-            batch.AddUATEntry(2000, 411, (object)0, MessageType.None, 0, 0, false, 600, SMSInterfaceUtils.InterfaceID.ID_8);
-            batch.AddUATEntry(2000, 412, (object)0, MessageType.None, 0, 0, false, 600, SMSInterfaceUtils.InterfaceID.ID_8);
+            batch.AddUATEntry(2000, 411, 0, MessageType.None, 0, 0, false, 600, SMSInterfaceUtils.InterfaceID.ID_8);
+            batch.AddUATEntry(2000, 412, 0, MessageType.None, 0, 0, false, 600, SMSInterfaceUtils.InterfaceID.ID_8);
         }
 
         /// <summary>
@@ -178,12 +178,8 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
         /// </summary>
         private string loadTargetSettings11_GetValues(IDeviceSWInfo SWInfo, SensorSettings s)
         {
-            TargetSimSettings t = s.TargetSimulation;
-            ushort? nullable1 = BatchHelper.GetReceivedUATUInt16(SWInfo.BusNr, SWInfo.DeviceID, 2000, 411, 0, 0, SWInfo, 600, SMSInterfaceUtils.InterfaceID.ID_8);
-            t.NofLanes = nullable1 ?? s.TargetSimulation.NofLanes;
-            TargetSimSettings targetSimulation = s.TargetSimulation;
-            nullable1 = BatchHelper.GetReceivedUATUInt16(SWInfo.BusNr, SWInfo.DeviceID, 2000, 412, 0, 0, SWInfo, 600, SMSInterfaceUtils.InterfaceID.ID_8);
-            targetSimulation.NofTargetsPerLane = nullable1 ?? s.TargetSimulation.NofTargetsPerLane;
+            s.TargetSimulation.NofLanes = BatchHelper.GetReceivedUATUInt16(SWInfo.BusNr, SWInfo.DeviceID, 2000, 411, 0, 0, SWInfo, 600, SMSInterfaceUtils.InterfaceID.ID_8) ?? s.TargetSimulation.NofLanes;
+            s.TargetSimulation.NofTargetsPerLane = BatchHelper.GetReceivedUATUInt16(SWInfo.BusNr, SWInfo.DeviceID, 2000, 412, 0, 0, SWInfo, 600, SMSInterfaceUtils.InterfaceID.ID_8) ?? s.TargetSimulation.NofTargetsPerLane;
             return string.Empty;
         }
         #endregion
@@ -193,13 +189,13 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
         {
             // The flag goes out as a 16-bit 1 or 0, and on load it is read back with
             // GetReceivedUATUBool.
-            batch.AddUATEntry(2000, 431, (object)(s.RCubeSimulation.IsMovingTarget ? 1 : 0), MessageType.TYPE_16BIT, 0, 0, false, 600, SMSInterfaceUtils.InterfaceID.ID_8);
-            batch.AddUATEntry(2000, 432, (object)s.RCubeSimulation.XPosition, MessageType.TYPE_16BIT, 0, 0, false, 600, SMSInterfaceUtils.InterfaceID.ID_8);
-            batch.AddUATEntry(2000, 433, (object)s.RCubeSimulation.FirstBorder, MessageType.TYPE_16BIT, 0, 0, false, 600, SMSInterfaceUtils.InterfaceID.ID_8);
-            batch.AddUATEntry(2000, 434, (object)s.RCubeSimulation.SecondBorder, MessageType.TYPE_16BIT, 0, 0, false, 600, SMSInterfaceUtils.InterfaceID.ID_8);
-            batch.AddUATEntry(2000, 435, (object)s.RCubeSimulation.Speed, MessageType.TYPE_16BIT, 0, 0, false, 600, SMSInterfaceUtils.InterfaceID.ID_8);
-            batch.AddUATEntry(2000, 436, (object)s.RCubeSimulation.Level, MessageType.TYPE_16BIT, 0, 0, false, 600, SMSInterfaceUtils.InterfaceID.ID_8);
-            batch.AddUATEntry(2000, 437, (object)s.RCubeSimulation.Noise, MessageType.TYPE_16BIT, 0, 0, false, 600, SMSInterfaceUtils.InterfaceID.ID_8);
+            batch.AddUATEntry(2000, 431, s.RCubeSimulation.IsMovingTarget ? 1 : 0, MessageType.TYPE_16BIT, 0, 0, false, 600, SMSInterfaceUtils.InterfaceID.ID_8);
+            batch.AddUATEntry(2000, 432, s.RCubeSimulation.XPosition, MessageType.TYPE_16BIT, 0, 0, false, 600, SMSInterfaceUtils.InterfaceID.ID_8);
+            batch.AddUATEntry(2000, 433, s.RCubeSimulation.FirstBorder, MessageType.TYPE_16BIT, 0, 0, false, 600, SMSInterfaceUtils.InterfaceID.ID_8);
+            batch.AddUATEntry(2000, 434, s.RCubeSimulation.SecondBorder, MessageType.TYPE_16BIT, 0, 0, false, 600, SMSInterfaceUtils.InterfaceID.ID_8);
+            batch.AddUATEntry(2000, 435, s.RCubeSimulation.Speed, MessageType.TYPE_16BIT, 0, 0, false, 600, SMSInterfaceUtils.InterfaceID.ID_8);
+            batch.AddUATEntry(2000, 436, s.RCubeSimulation.Level, MessageType.TYPE_16BIT, 0, 0, false, 600, SMSInterfaceUtils.InterfaceID.ID_8);
+            batch.AddUATEntry(2000, 437, s.RCubeSimulation.Noise, MessageType.TYPE_16BIT, 0, 0, false, 600, SMSInterfaceUtils.InterfaceID.ID_8);
         }
 
         private void loadRCubeSettings11_Fill(DeviceBatch batch)
@@ -208,53 +204,28 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
             // placeholders, and the answers are read later by loadRCubeSettings11_GetValues with
             // the same group 2000, IDs 431 to 437, 600 and ID_8. Any change here must be made
             // there too.
-            batch.AddUATEntry(2000, 431, (object)0, MessageType.None, 0, 0, false, 600, SMSInterfaceUtils.InterfaceID.ID_8);
+            batch.AddUATEntry(2000, 431, 0, MessageType.None, 0, 0, false, 600, SMSInterfaceUtils.InterfaceID.ID_8);
             // The placeholders are 0f because the values come back as floats, while the send side
             // writes them as TYPE_16BIT.
-            batch.AddUATEntry(2000, 432, (object)0f, MessageType.None, 0, 0, false, 600, SMSInterfaceUtils.InterfaceID.ID_8);
-            batch.AddUATEntry(2000, 433, (object)0f, MessageType.None, 0, 0, false, 600, SMSInterfaceUtils.InterfaceID.ID_8);
-            batch.AddUATEntry(2000, 434, (object)0f, MessageType.None, 0, 0, false, 600, SMSInterfaceUtils.InterfaceID.ID_8);
-            batch.AddUATEntry(2000, 435, (object)0f, MessageType.None, 0, 0, false, 600, SMSInterfaceUtils.InterfaceID.ID_8);
-            batch.AddUATEntry(2000, 436, (object)0f, MessageType.None, 0, 0, false, 600, SMSInterfaceUtils.InterfaceID.ID_8);
-            batch.AddUATEntry(2000, 437, (object)0f, MessageType.None, 0, 0, false, 600, SMSInterfaceUtils.InterfaceID.ID_8);
+            batch.AddUATEntry(2000, 432, 0f, MessageType.None, 0, 0, false, 600, SMSInterfaceUtils.InterfaceID.ID_8);
+            batch.AddUATEntry(2000, 433, 0f, MessageType.None, 0, 0, false, 600, SMSInterfaceUtils.InterfaceID.ID_8);
+            batch.AddUATEntry(2000, 434, 0f, MessageType.None, 0, 0, false, 600, SMSInterfaceUtils.InterfaceID.ID_8);
+            batch.AddUATEntry(2000, 435, 0f, MessageType.None, 0, 0, false, 600, SMSInterfaceUtils.InterfaceID.ID_8);
+            batch.AddUATEntry(2000, 436, 0f, MessageType.None, 0, 0, false, 600, SMSInterfaceUtils.InterfaceID.ID_8);
+            batch.AddUATEntry(2000, 437, 0f, MessageType.None, 0, 0, false, 600, SMSInterfaceUtils.InterfaceID.ID_8);
         }
 
         private string loadRCubeSettings11_GetValues(IDeviceSWInfo SWInfo, SensorSettings s)
         {
-            RCubeSimSettings rCubeSimulation1 = s.RCubeSimulation;
-            bool? nullable = BatchHelper.GetReceivedUATUBool(SWInfo.BusNr, SWInfo.DeviceID, 2000, 431, 0, 0, SWInfo, 600, SMSInterfaceUtils.InterfaceID.ID_8);
-            // GetValueOrDefault gives false when nothing was received, but num2 below ignores num1
-            // in that case. So an unanswered 431 keeps the current IsMovingTarget and does not
-            // clear it.
-            int num1 = nullable.GetValueOrDefault() ? 1 : 0;
-            // Only a received value overrides the flag. Otherwise the existing setting is carried
-            // forward, the same as for the float fields below.
-            int num2 = !nullable.HasValue ? (s.RCubeSimulation.IsMovingTarget ? 1 : 0) : num1;
-            rCubeSimulation1.IsMovingTarget = num2 != 0;
-            RCubeSimSettings rCubeSimulation2 = s.RCubeSimulation;
-            float? nullable1 = BatchHelper.GetReceivedUATFloat(SWInfo.BusNr, SWInfo.DeviceID, 2000, 432, 0, 0, SWInfo, 600, SMSInterfaceUtils.InterfaceID.ID_8);
-            float num3 = nullable1 ?? s.RCubeSimulation.XPosition;
-            rCubeSimulation2.XPosition = num3;
-            RCubeSimSettings rCubeSimulation3 = s.RCubeSimulation;
-            nullable1 = BatchHelper.GetReceivedUATFloat(SWInfo.BusNr, SWInfo.DeviceID, 2000, 433, 0, 0, SWInfo, 600, SMSInterfaceUtils.InterfaceID.ID_8);
-            float num4 = nullable1 ?? s.RCubeSimulation.FirstBorder;
-            rCubeSimulation3.FirstBorder = num4;
-            RCubeSimSettings rCubeSimulation4 = s.RCubeSimulation;
-            nullable1 = BatchHelper.GetReceivedUATFloat(SWInfo.BusNr, SWInfo.DeviceID, 2000, 434, 0, 0, SWInfo, 600, SMSInterfaceUtils.InterfaceID.ID_8);
-            float num5 = nullable1 ?? s.RCubeSimulation.SecondBorder;
-            rCubeSimulation4.SecondBorder = num5;
-            RCubeSimSettings rCubeSimulation5 = s.RCubeSimulation;
-            nullable1 = BatchHelper.GetReceivedUATFloat(SWInfo.BusNr, SWInfo.DeviceID, 2000, 435, 0, 0, SWInfo, 600, SMSInterfaceUtils.InterfaceID.ID_8);
-            float num6 = nullable1 ?? s.RCubeSimulation.Speed;
-            rCubeSimulation5.Speed = num6;
-            RCubeSimSettings rCubeSimulation6 = s.RCubeSimulation;
-            nullable1 = BatchHelper.GetReceivedUATFloat(SWInfo.BusNr, SWInfo.DeviceID, 2000, 436, 0, 0, SWInfo, 600, SMSInterfaceUtils.InterfaceID.ID_8);
-            float num7 = nullable1 ?? s.RCubeSimulation.Level;
-            rCubeSimulation6.Level = num7;
-            RCubeSimSettings rCubeSimulation7 = s.RCubeSimulation;
-            nullable1 = BatchHelper.GetReceivedUATFloat(SWInfo.BusNr, SWInfo.DeviceID, 2000, 437, 0, 0, SWInfo, 600, SMSInterfaceUtils.InterfaceID.ID_8);
-            float num8 = nullable1 ?? s.RCubeSimulation.Noise;
-            rCubeSimulation7.Noise = num8;
+            // Only a received value overrides the flag, so an unanswered 431 keeps the current
+            // IsMovingTarget and does not clear it, the same as for the float fields below.
+            s.RCubeSimulation.IsMovingTarget = BatchHelper.GetReceivedUATUBool(SWInfo.BusNr, SWInfo.DeviceID, 2000, 431, 0, 0, SWInfo, 600, SMSInterfaceUtils.InterfaceID.ID_8) ?? s.RCubeSimulation.IsMovingTarget;
+            s.RCubeSimulation.XPosition = BatchHelper.GetReceivedUATFloat(SWInfo.BusNr, SWInfo.DeviceID, 2000, 432, 0, 0, SWInfo, 600, SMSInterfaceUtils.InterfaceID.ID_8) ?? s.RCubeSimulation.XPosition;
+            s.RCubeSimulation.FirstBorder = BatchHelper.GetReceivedUATFloat(SWInfo.BusNr, SWInfo.DeviceID, 2000, 433, 0, 0, SWInfo, 600, SMSInterfaceUtils.InterfaceID.ID_8) ?? s.RCubeSimulation.FirstBorder;
+            s.RCubeSimulation.SecondBorder = BatchHelper.GetReceivedUATFloat(SWInfo.BusNr, SWInfo.DeviceID, 2000, 434, 0, 0, SWInfo, 600, SMSInterfaceUtils.InterfaceID.ID_8) ?? s.RCubeSimulation.SecondBorder;
+            s.RCubeSimulation.Speed = BatchHelper.GetReceivedUATFloat(SWInfo.BusNr, SWInfo.DeviceID, 2000, 435, 0, 0, SWInfo, 600, SMSInterfaceUtils.InterfaceID.ID_8) ?? s.RCubeSimulation.Speed;
+            s.RCubeSimulation.Level = BatchHelper.GetReceivedUATFloat(SWInfo.BusNr, SWInfo.DeviceID, 2000, 436, 0, 0, SWInfo, 600, SMSInterfaceUtils.InterfaceID.ID_8) ?? s.RCubeSimulation.Level;
+            s.RCubeSimulation.Noise = BatchHelper.GetReceivedUATFloat(SWInfo.BusNr, SWInfo.DeviceID, 2000, 437, 0, 0, SWInfo, 600, SMSInterfaceUtils.InterfaceID.ID_8) ?? s.RCubeSimulation.Noise;
             return string.Empty;
         }
         #endregion

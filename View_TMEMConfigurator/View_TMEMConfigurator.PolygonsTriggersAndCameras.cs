@@ -33,37 +33,37 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
   {
     public void UpdateLaneAssignment(LaneSettings lane, SensorSettings sensor)
     {
-      IEnumerable<LaneSettings> laneSettingses;
+      IEnumerable<LaneSettings> lanesToCheck;
       if (lane != null)
-        laneSettingses = (IEnumerable<LaneSettings>) new List<LaneSettings>()
+        lanesToCheck = new List<LaneSettings>()
         {
           lane
         };
       else
-        laneSettingses = tisf.Lanes.Values;
-      IEnumerable<SensorSettings> sensorSettingses;
+        lanesToCheck = tisf.Lanes.Values;
+      IEnumerable<SensorSettings> sensorsToCheck;
       if (sensor != null)
-        sensorSettingses = (IEnumerable<SensorSettings>) new List<SensorSettings>()
+        sensorsToCheck = new List<SensorSettings>()
         {
           sensor
         };
       else
-        sensorSettingses = tisf.Sensors.Values.Where((Func<SensorSettings, bool>) (a => a.IsActive));
-      List<LaneSettings> laneSettingsList1 = new List<LaneSettings>();
-      List<LaneSettings> laneSettingsList2 = new List<LaneSettings>();
-      foreach (SensorSettings sensorSettings in sensorSettingses)
+        sensorsToCheck = tisf.Sensors.Values.Where(a => a.IsActive);
+      List<LaneSettings> coveredLanes = new List<LaneSettings>();
+      List<LaneSettings> coveredAuxLanes = new List<LaneSettings>();
+      foreach (SensorSettings sensorSettings in sensorsToCheck)
       {
         SensorCompleteData sensorData = form.MDXControl.getSensorData(sensorSettings.Key);
         SPLINE_STATUS_TAG splineStatus = SmartFrame.Modules.DataPro.Commander.DeviceProxyUtil.SplineStatus(GetDeviceProxy(sensorSettings.Key));
         // When no spline status is available, 8 is used as the maximum number of auxiliary lanes.
         List<LaneSettings> auxLanes = sensorData.getAuxLanes(settings.TISF, Convert.ToInt32(splineStatus?.MaxNumber ?? 8U));
-        laneSettingsList1.AddRange((IEnumerable<LaneSettings>) sensorData.lanes);
-        laneSettingsList2.AddRange((IEnumerable<LaneSettings>) auxLanes);
+        coveredLanes.AddRange(sensorData.lanes);
+        coveredAuxLanes.AddRange(auxLanes);
       }
       // Distinct makes a lane covered by several sensors count once.
-      List<LaneSettings> list1 = laneSettingsList1.Distinct<LaneSettings>().ToList<LaneSettings>();
-      List<LaneSettings> list2 = laneSettingsList2.Distinct<LaneSettings>().ToList<LaneSettings>();
-      foreach (LaneSettings laneSettings in laneSettingses)
+      List<LaneSettings> distinctLanes = coveredLanes.Distinct().ToList();
+      List<LaneSettings> distinctAuxLanes = coveredAuxLanes.Distinct().ToList();
+      foreach (LaneSettings laneSettings in lanesToCheck)
       {
         // An unseen lane is seeded as Unassigned, so the comparison below can always index the
         // dictionary.
@@ -71,15 +71,15 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
           LaneAssignments[laneSettings.Key] = LaneAssignment.Unassigned;
         LaneAssignment laneAssignment = LaneAssignment.Unassigned;
         // Full assignment takes precedence over auxiliary coverage.
-        if (list1.Contains(laneSettings))
+        if (distinctLanes.Contains(laneSettings))
           laneAssignment = LaneAssignment.Assigned;
-        else if (list2.Contains(laneSettings))
+        else if (distinctAuxLanes.Contains(laneSettings))
           laneAssignment = LaneAssignment.AuxilaryOnly;
         // Only lanes whose state changed are redrawn.
         if (laneAssignment != LaneAssignments[laneSettings.Key])
         {
           LaneAssignments[laneSettings.Key] = laneAssignment;
-          form.MDXControl.lanesRenderer.Invalidate((object) laneSettings);
+          form.MDXControl.lanesRenderer.Invalidate(laneSettings);
         }
       }
     }
@@ -99,7 +99,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
             tisf.Sensors[sensor].Polygons.Remove(Key);
         }
         // Listeners are told before removal, while the polygon can still be looked up.
-        tisf.NotifyPropertyChanged((object) polygon, "IsRemoving");
+        tisf.NotifyPropertyChanged(polygon, "IsRemoving");
         tisf.Polygons.Remove(Key);
         this.settings.BackupTISF();
       }
@@ -116,7 +116,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
         tisf.addPolygon(polygonData);
         // The key is checked again because tisf.addPolygon may not store the polygon.
         if (tisf.validPolygonKey(polygonData.Key))
-          tisf.NotifyPropertyChanged((object) tisf.Polygons[polygonData.Key], "IsNew");
+          tisf.NotifyPropertyChanged(tisf.Polygons[polygonData.Key], "IsNew");
         this.settings.BackupTISF();
       }
     }
@@ -128,13 +128,13 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
       {
         // sensorData is declared outside the try, so the finally block can refresh the sensor even
         // after a partial removal.
-        SensorCompleteData sensorData = (SensorCompleteData) null;
+        SensorCompleteData sensorData = null;
         try
         {
           if (!tisf.validTriggerKey(Key))
             return;
           TriggerSettings triggerSettings = tisf.Trigger[Key];
-          form.MDXControl.triggerRenderer.Invalidate((object) triggerSettings);
+          form.MDXControl.triggerRenderer.Invalidate(triggerSettings);
           form.MDXControl.triggerRenderer.ResetTriggerRelay(Key);
           if (tisf.validSensorKey(triggerSettings.Sensor))
           {
@@ -148,7 +148,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
             tisf.Zones[triggerSettings.MeasLine].Trigger.Remove(Key);
           this.form.MDXControl.zonesRenderer.Invalidate(null);
           // Listeners are notified while the trigger is still in the dictionary.
-          tisf.NotifyPropertyChanged((object) triggerSettings, "IsRemoving");
+          tisf.NotifyPropertyChanged(triggerSettings, "IsRemoving");
           tisf.Trigger.Remove(Key);
         }
         finally
@@ -156,7 +156,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
           if (sensorData != null)
           {
             resetSensorData(sensorData.sensorSettings.Key);
-            form.MDXControl.NotifyPropertyChanged((object) sensorData.sensorSettings, TISFSettings.PropertySensorAttached);
+            form.MDXControl.NotifyPropertyChanged(sensorData.sensorSettings, TISFSettings.PropertySensorAttached);
           }
         }
       }
@@ -167,16 +167,16 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
       TISFSettings tisf = this.form.MDXControl.Settings.TISF;
       if (tisf.validTriggerKey(triggerData.Key) || !tisf.validSettings(triggerData))
         return;
-      ZoneSettings measLine = (ZoneSettings) null;
+      ZoneSettings measLine = null;
       lock (tisf.Zones)
       {
         measLine = tisf.Zones[triggerData.MeasLine];
         if (measLine == null)
           return;
         // Only one trigger per sensor is allowed on a measurement line.
-        foreach (int num in measLine.Trigger)
+        foreach (int triggerKey in measLine.Trigger)
         {
-          if (tisf.validTriggerKey(num) && tisf.Trigger[num].Sensor == triggerData.Sensor)
+          if (tisf.validTriggerKey(triggerKey) && tisf.Trigger[triggerKey].Sensor == triggerData.Sensor)
             return;
         }
       }
@@ -189,9 +189,9 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
       TriggerSettings triggerSettings = new TriggerSettings();
       try
       {
-        triggerData.CopyTo((BaseSettingsSerializable) triggerSettings);
+        triggerData.CopyTo(triggerSettings);
         tisf.Trigger[triggerData.Key] = triggerSettings;
-        tisf.NotifyPropertyChanged((object) triggerSettings, "IsNew");
+        tisf.NotifyPropertyChanged(triggerSettings, "IsNew");
         if (!sensorData.sensorSettings.Triggers.Contains(triggerData.Key))
           sensorData.sensorSettings.Triggers.Add(triggerData.Key);
         if (!measLine.Trigger.Contains(triggerData.Key))
@@ -201,7 +201,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
         try
         {
           this.form.MDXControl.zonesRenderer.Invalidate(null);
-          form.MDXControl.NotifyPropertyChanged((object) sensorData.sensorSettings, TISFSettings.PropertySensorAttached);
+          form.MDXControl.NotifyPropertyChanged(sensorData.sensorSettings, TISFSettings.PropertySensorAttached);
         }
         catch
         {
@@ -225,18 +225,18 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
         return;
       // A sensor without a network ID gets key -1. The lookup below then finds no settings, and
       // nothing is updated.
-      int key = Convert.ToInt32(sensor.GetValue("u4_SensorNetwork_ID", "Device_ID") ?? (object) -1);
+      int key = Convert.ToInt32(sensor.GetValue("u4_SensorNetwork_ID", "Device_ID") ?? -1);
       SensorSettings sensorSettings = settings?.TISF?.Sensor(key, sensor.BusNr, false);
       if (sensorSettings == null)
         return;
-      object signalValue1 = InterpretedCANData.GetSignalValue(sensor.ControlSignals, "u16_relays_assignment");
-      if (signalValue1 == null)
+      object assignmentValue = InterpretedCANData.GetSignalValue(sensor.ControlSignals, "u16_relays_assignment");
+      if (assignmentValue == null)
         return;
-      ulong assignment = Convert.ToUInt64(Convert.ToInt64(signalValue1));
-      object signalValue2 = InterpretedCANData.GetSignalValue(sensor.ControlSignals, "u16_relays");
-      if (signalValue2 == null)
+      ulong assignment = Convert.ToUInt64(Convert.ToInt64(assignmentValue));
+      object relayValue = InterpretedCANData.GetSignalValue(sensor.ControlSignals, "u16_relays");
+      if (relayValue == null)
         return;
-      ulong relay = Convert.ToUInt64(Convert.ToInt64(signalValue2));
+      ulong relay = Convert.ToUInt64(Convert.ToInt64(relayValue));
       populateRelayInfo(sensorSettings, relay, assignment);
     }
 
@@ -244,18 +244,18 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
     {
       if (sensor?.ControlSignals == null || form?.MDXControl?.triggerRenderer == null)
         return;
-      object signalValue1 = sensor.GetValue("u32_relays_pt1");
-      object signalValue2 = sensor.GetValue("u32_relays_pt2");
-      if (signalValue1 == null || signalValue2 == null)
+      object relaysLow = sensor.GetValue("u32_relays_pt1");
+      object relaysHigh = sensor.GetValue("u32_relays_pt2");
+      if (relaysLow == null || relaysHigh == null)
         return;
-      int key = Convert.ToInt32(sensor.GetValue("u4_SensorNetwork_ID", "Device_ID") ?? (object) -1);
+      int key = Convert.ToInt32(sensor.GetValue("u4_SensorNetwork_ID", "Device_ID") ?? -1);
       SensorSettings sensorSettings = settings?.TISF?.Sensor(key, sensor.BusNr, false);
       if (sensorSettings == null)
         return;
       // The two 32-bit halves form one 64-bit relay word, with pt2 as the high half and pt1 as the
       // low half. For example, pt1 = 0x00000001 and pt2 = 0x00000002 give 0x0000000200000001, so
       // relay 0 and relay 33 are set.
-      ulong relay = Convert.ToUInt64(Convert.ToUInt32(signalValue2)) << 32 | Convert.ToUInt64(Convert.ToUInt32(signalValue1));
+      ulong relay = Convert.ToUInt64(Convert.ToUInt32(relaysHigh)) << 32 | Convert.ToUInt64(Convert.ToUInt32(relaysLow));
       populateRelayInfo(sensorSettings, relay);
     }
 
@@ -263,7 +263,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
     /// The default sets all 64 bits, so every relay counts as assigned. UpdateRelaysV2 relies on
     /// this because its signal carries no assignment mask.
     /// </summary>
-    private void populateRelayInfo(SensorSettings s, ulong relayValue, ulong relayAssignment = 18446744073709551615)
+    private void populateRelayInfo(SensorSettings s, ulong relayValue, ulong relayAssignment = ulong.MaxValue)
     {
       form.MDXControl.triggerRenderer.UpdateRelays(s.Key, relayAssignment, relayValue);
       // The event args object is built once and reused. Only the command parameters are rewritten
@@ -327,9 +327,9 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
 
     internal void RegisterAtTMStatisticsViewer()
     {
-      commandOutput.RaiseNewDataEvent(new DataEventArgs((object) settings.SensorSettings));
-      commandOutput.RaiseNewDataEvent(new DataEventArgs((object) settings.GetTargetObjectClassDescription()));
-      commandOutput.RaiseNewDataEvent(new DataEventArgs((object) settings.ClassManager));
+      commandOutput.RaiseNewDataEvent(new DataEventArgs(settings.SensorSettings));
+      commandOutput.RaiseNewDataEvent(new DataEventArgs(settings.GetTargetObjectClassDescription()));
+      commandOutput.RaiseNewDataEvent(new DataEventArgs(settings.ClassManager));
     }
 
     internal void RaiseNewDataEvent(DataEventArgs DAE)
@@ -351,14 +351,14 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
           sensorSettings.Statistics.Remove(Key);
           // Sensor -1 marks the statistics entry as detached.
           statisticsSettings.Sensor = -1;
-          form.MDXControl.NotifyPropertyChanged((object) sensorSettings, TISFSettings.PropertySensorAttached);
+          form.MDXControl.NotifyPropertyChanged(sensorSettings, TISFSettings.PropertySensorAttached);
         }
         if (tisf.validZoneKey(statisticsSettings.MeasLine))
           tisf.Zones[statisticsSettings.MeasLine].Statistics.Remove(Key);
         form.MDXControl.zonesRenderer.Invalidate(null);
         // Listeners are notified before the entry leaves the dictionary. The display rectangle is
         // dropped last.
-        tisf.NotifyPropertyChanged((object) statisticsSettings, "IsRemoving");
+        tisf.NotifyPropertyChanged(statisticsSettings, "IsRemoving");
         tisf.Statistics.Remove(Key);
         form.MDXControl.statisticsRenderer.RemoveStatistcsDisplayRect(statisticsSettings);
       }
@@ -368,19 +368,19 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
     {
       TISFSettings tisf = form.MDXControl.Settings.TISF;
       if (tisf.validStatisticsKey(statisticsData.Key) || !tisf.validSensorKey(statisticsData.Sensor) || (!tisf.validZoneKey(statisticsData.MeasLine) || tisf.validLaneKey(statisticsData.Lane)))
-        return (StatisticsSettings) null;
+        return null;
       ZoneSettings zone = tisf.Zones[statisticsData.MeasLine];
-      foreach (int num in zone.Statistics)
+      foreach (int statisticsKey in zone.Statistics)
       {
         // Only one statistics entry per sensor is allowed on a measurement line.
-        if (tisf.validStatisticsKey(num) && tisf.Statistics[num].Sensor == statisticsData.Sensor)
-          return (StatisticsSettings) null;
+        if (tisf.validStatisticsKey(statisticsKey) && tisf.Statistics[statisticsKey].Sensor == statisticsData.Sensor)
+          return null;
       }
       SensorSettings sensor = tisf.Sensors[statisticsData.Sensor];
       StatisticsSettings statisticsSettings = new StatisticsSettings();
       try
       {
-        statisticsData.CopyTo((BaseSettingsSerializable) statisticsSettings);
+        statisticsData.CopyTo(statisticsSettings);
         if (!sensor.Statistics.Contains(statisticsData.Key))
           sensor.Statistics.Add(statisticsData.Key);
         if (!zone.Statistics.Contains(statisticsData.Key))
@@ -388,10 +388,10 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
         // The statistics entry is linked to the sensor and the zone before it is stored and
         // announced as new.
         tisf.Statistics[statisticsData.Key] = statisticsSettings;
-        tisf.NotifyPropertyChanged((object) statisticsSettings, "IsNew");
+        tisf.NotifyPropertyChanged(statisticsSettings, "IsNew");
         try
         {
-          form.MDXControl.NotifyPropertyChanged((object) sensor, TISFSettings.PropertySensorAttached);
+          form.MDXControl.NotifyPropertyChanged(sensor, TISFSettings.PropertySensorAttached);
           form.MDXControl.zonesRenderer.Invalidate(null);
           form.MDXControl.statisticsRenderer.AddStatistcsDisplayRect(statisticsSettings);
         }
@@ -404,7 +404,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
       catch
       {
         ErrorManager.Error("Creating new Statistics object failed");
-        return (StatisticsSettings) null;
+        return null;
       }
     }
 
@@ -415,7 +415,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
         if (!tisf.validCameraKey(Key))
           return;
         CameraSettings cameraSettings = tisf.Cameras[Key];
-        tisf.NotifyPropertyChanged((object) cameraSettings, "IsRemoving");
+        tisf.NotifyPropertyChanged(cameraSettings, "IsRemoving");
         tisf.Cameras.Remove(Key);
         settings.BackupTISF();
       }
@@ -428,7 +428,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
         if (tisf.validCameraKey(cameraData.Key))
           return;
         tisf.Cameras[cameraData.Key] = cameraData;
-        tisf.NotifyPropertyChanged((object) cameraData, "IsNew");
+        tisf.NotifyPropertyChanged(cameraData, "IsNew");
         settings.BackupTISF();
       }
     }
@@ -437,7 +437,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
     {
       // Calls from this instance itself or from a null master are rejected. inSubscriberCall stops
       // re-entry when CamManager calls back while this method is itself calling CamManager.
-      if (this.Equals((object) master) || master == null || (inSubscriberCall || !Generics.Manager.CamManagerUtil.IsValid(camData)))
+      if (this.Equals(master) || master == null || (inSubscriberCall || !Generics.Manager.CamManagerUtil.IsValid(camData)))
         return false;
       try
       {
@@ -446,7 +446,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
         if (camera == null)
           return false;
         Generics.Manager.CamManager instance = Generics.Manager.CamManager.Instance;
-        CameraSettings cameraSettings = tisf.FindCamera((Generics.Manager.ICamItem) camData);
+        CameraSettings cameraSettings = tisf.FindCamera(camData);
         if (cameraSettings != null)
         {
           // The camera is already known under some key. The manager entries are then rebuilt so
@@ -458,18 +458,18 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
               // An item without position data gets the locally stored position fields pushed back
               // to the manager.
               if (camData.PositionIfc == null)
-                instance.UpdateCamera((Generics.Manager.ICamSubscriber) this, (Generics.Manager.ICamItem) cameraSettings, View_TMEMConfigurator.PositionFields);
+                instance.UpdateCamera(this, cameraSettings, View_TMEMConfigurator.PositionFields);
               return true;
             }
-            instance.RemoveCamera((Generics.Manager.ICamSubscriber) this, camData.Key);
-            instance.RemoveCamera((Generics.Manager.ICamSubscriber) this, cameraSettings.Key);
-            instance.AddCamera((Generics.Manager.ICamSubscriber) this, (Generics.Manager.ICamItem) cameraSettings);
-            instance.AddCamera((Generics.Manager.ICamSubscriber) this, (Generics.Manager.ICamItem) this.tisf.Cameras[camData.Key]);
+            instance.RemoveCamera(this, camData.Key);
+            instance.RemoveCamera(this, cameraSettings.Key);
+            instance.AddCamera(this, cameraSettings);
+            instance.AddCamera(this, this.tisf.Cameras[camData.Key]);
             return true;
           }
-          instance.RemoveCamera((Generics.Manager.ICamSubscriber) this, camData.Key);
-          instance.RemoveCamera((Generics.Manager.ICamSubscriber) this, cameraSettings.Key);
-          instance.AddCamera((Generics.Manager.ICamSubscriber) this, (Generics.Manager.ICamItem) cameraSettings);
+          instance.RemoveCamera(this, camData.Key);
+          instance.RemoveCamera(this, cameraSettings.Key);
+          instance.AddCamera(this, cameraSettings);
           return true;
         }
         if (tisf.Cameras.ContainsKey(camera.Key))
@@ -478,13 +478,13 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
           // fresh manager key, and the local camera is published again under its own key, so both
           // stay listed.
           camera.Key = instance.NextKey;
-          instance.RemoveCamera((Generics.Manager.ICamSubscriber) this, camData.Key);
-          instance.AddCamera((Generics.Manager.ICamSubscriber) this, (Generics.Manager.ICamItem) camera);
-          instance.AddCamera((Generics.Manager.ICamSubscriber) this, (Generics.Manager.ICamItem) this.tisf.Cameras[camData.Key]);
+          instance.RemoveCamera(this, camData.Key);
+          instance.AddCamera(this, camera);
+          instance.AddCamera(this, this.tisf.Cameras[camData.Key]);
         }
         this.addCamera(camera);
         if (camData.PositionIfc == null)
-          instance.UpdateCamera((Generics.Manager.ICamSubscriber) this, (Generics.Manager.ICamItem) camera, View_TMEMConfigurator.PositionFields);
+          instance.UpdateCamera(this, camera, View_TMEMConfigurator.PositionFields);
         this.NotifyPropertyChanged("AddCameraFromMaster");
         return true;
       }
@@ -501,7 +501,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
     public bool RemoveCamera(Generics.Manager.ICamSubscriber master, int key)
     {
       // inSubscriberCall is not set here because removeCamera does not call back into CamManager.
-      if (this.Equals((object) master) || master == null || (inSubscriberCall || !this.tisf.Cameras.ContainsKey(key)))
+      if (this.Equals(master) || master == null || (inSubscriberCall || !this.tisf.Cameras.ContainsKey(key)))
         return false;
       try
       {
@@ -517,7 +517,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
 
     public bool UpdateCamera(Generics.Manager.ICamSubscriber master, Generics.Manager.ICamItem camData, params string[] fields)
     {
-      if (this.Equals((object) master) || master == null || (inSubscriberCall || !this.tisf.Cameras.ContainsKey(camData.Key)))
+      if (this.Equals(master) || master == null || (inSubscriberCall || !this.tisf.Cameras.ContainsKey(camData.Key)))
         return false;
       try
       {
@@ -525,12 +525,12 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
         CameraSettings camera = this.tisf.Cameras[camData.Key];
         // The renderer is invalidated only when Update reports a change and the position or active
         // state actually differs.
-        bool flag = camData.PositionIfc != null && !camera.CameraPosition.Equals((object) camData.PositionIfc);
-        bool propertyChange = flag | camData.IsActive != camera.IsActive;
-        bool flag1 = camera.Update(camData, fields);
-        if (flag1 & propertyChange)
-          this.form.MDXControl.cameraRenderer.Invalidate((object) camera);
-        return flag1;
+        bool positionChanged = camData.PositionIfc != null && !camera.CameraPosition.Equals((object) camData.PositionIfc);
+        bool propertyChange = positionChanged | camData.IsActive != camera.IsActive;
+        bool updated = camera.Update(camData, fields);
+        if (updated & propertyChange)
+          this.form.MDXControl.cameraRenderer.Invalidate(camera);
+        return updated;
       }
       catch
       {
@@ -544,7 +544,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
 
     public bool SetIndex(Generics.Manager.ICamSubscriber master, List<int> keyOrder, int singleMode)
     {
-      if (this.Equals((object) master) || keyOrder == null || inSubscriberCall)
+      if (this.Equals(master) || keyOrder == null || inSubscriberCall)
         return false;
       try
       {
@@ -589,9 +589,9 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
         return tisf.Cameras.ContainsKey(c2) ? 1 : 0;
       if (!tisf.Cameras.ContainsKey(c2))
         return -1;
-      int num = tisf.Cameras[c1].VideoChannelID - tisf.Cameras[c2].VideoChannelID;
-      if (num != 0)
-        return num;
+      int channelDifference = tisf.Cameras[c1].VideoChannelID - tisf.Cameras[c2].VideoChannelID;
+      if (channelDifference != 0)
+        return channelDifference;
       return c1 - c2;
     }
 
@@ -599,36 +599,35 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
     {
       try
       {
-        int activeIndex1;
-        List<int> list1 = Generics.Manager.CamManager.Instance.GetChannels(out activeIndex1).ToList<int>();
-        List<int> intList = new List<int>();
+        int activeIndex;
+        List<int> channels = Generics.Manager.CamManager.Instance.GetChannels(out activeIndex).ToList();
+        List<int> keptKeys = new List<int>();
         foreach (Generics.Manager.ICamItem camera in Generics.Manager.CamManager.Instance.GetCameras())
         {
           // Manager cameras are kept only if a similar local camera exists under the same key. All
           // other channels are removed below, and local cameras are then updated or added.
-          if (tisf.Cameras.ContainsKey(camera.Key) && !intList.Contains(camera.Key) && tisf.Cameras[camera.Key].IsSimilar(camera))
-            intList.Add(camera.Key);
+          if (tisf.Cameras.ContainsKey(camera.Key) && !keptKeys.Contains(camera.Key) && tisf.Cameras[camera.Key].IsSimilar(camera))
+            keptKeys.Add(camera.Key);
         }
-        foreach (int num in list1)
+        foreach (int channel in channels)
         {
-          if (!intList.Contains(num))
-            Generics.Manager.CamManager.Instance.RemoveCamera((Generics.Manager.ICamSubscriber) this, num);
+          if (!keptKeys.Contains(channel))
+            Generics.Manager.CamManager.Instance.RemoveCamera(this, channel);
         }
-        List<int> list2 = tisf.Cameras.Keys.ToList<int>();
         foreach (CameraSettings cameraSettings in tisf.Cameras.Values)
         {
-          if (intList.Contains(cameraSettings.Key))
-            Generics.Manager.CamManager.Instance.UpdateCamera((Generics.Manager.ICamSubscriber) this, (Generics.Manager.ICamItem) cameraSettings);
+          if (keptKeys.Contains(cameraSettings.Key))
+            Generics.Manager.CamManager.Instance.UpdateCamera(this, cameraSettings);
           else
-            Generics.Manager.CamManager.Instance.AddCamera((Generics.Manager.ICamSubscriber) this, (Generics.Manager.ICamItem) cameraSettings);
+            Generics.Manager.CamManager.Instance.AddCamera(this, cameraSettings);
         }
-        this.ForceCameraOrder(activeIndex1);
+        this.ForceCameraOrder(activeIndex);
         VideoOverlayHelper videoOverlayHelper = this.settings?.VideoOverlayHelper;
         if (videoOverlayHelper == null)
           return;
         // The overlay helper is registered again so that it sees the rebuilt camera list.
-        Generics.Manager.CamManager.Instance.Unregister((Generics.Manager.ICamSubscriber) videoOverlayHelper);
-        Generics.Manager.CamManager.Instance.Register((Generics.Manager.ICamSubscriber) videoOverlayHelper);
+        Generics.Manager.CamManager.Instance.Unregister(videoOverlayHelper);
+        Generics.Manager.CamManager.Instance.Register(videoOverlayHelper);
       }
       catch
       {
@@ -637,19 +636,19 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
 
     internal void ForceCameraOrder(int singleMode)
     {
-      List<int> list = tisf.Cameras.Keys.ToList<int>();
+      List<int> list = tisf.Cameras.Keys.ToList();
       list.Sort(new Comparison<int>(this.CompareCamerasByOrder));
       // A single-mode camera that is no longer present falls back to 0, meaning none.
       if (!list.Contains(singleMode))
         singleMode = 0;
-      Generics.Manager.CamManager.Instance.SetIndex((Generics.Manager.ICamSubscriber) this, list, singleMode);
+      Generics.Manager.CamManager.Instance.SetIndex(this, list, singleMode);
     }
 
     public event EventHandler<Tuple<Generics.Manager.ICamItem, string, SwitchLevel>> CameraStatusUpdate;
 
     public void UpdateCameraStatus(Generics.Manager.ICamSubscriber master, Generics.Manager.ICamItem camData, string text, SwitchLevel level)
     {
-      CameraStatusUpdate?.Invoke((object) master, new Tuple<Generics.Manager.ICamItem, string, SwitchLevel>(camData, text, level));
+      CameraStatusUpdate?.Invoke(master, new Tuple<Generics.Manager.ICamItem, string, SwitchLevel>(camData, text, level));
     }
 
     internal void UpdateFlagsAndInfoBox()

@@ -53,9 +53,9 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
 			{
 				// A value of exactly 2147483647 also folds, to 0, so the result always fits an
 				// int.
-				if (iusec >= 2147483647)
+				if (iusec >= int.MaxValue)
 				{
-					iusec -= 2147483647;
+					iusec -= int.MaxValue;
 				}
 				_seconds = Convert.ToInt32(iusec);
 			}

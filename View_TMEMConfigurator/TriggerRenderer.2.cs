@@ -1,3 +1,0 @@
-namespace SmartFrame.Modules.View.TMEMConfigurator
-{
-}
