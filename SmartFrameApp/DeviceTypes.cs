@@ -10,7 +10,7 @@ namespace SmartFrame
         Unknown = 0,
         _75MHz = 75000000,
         _150MHz = 150000000,
-        // Bandwidths the TMEM configurator (part 009) sets or checks.
+        // Bandwidths the TMEM configurator sets or checks.
         _300MHz = 300000000,
         _5MHz = 5000000,
     }
@@ -29,16 +29,16 @@ namespace SmartFrame
         VIRTUAL = 4,
         SMS_ETHERNET = 5,
         REST = 6,
-        // Links the download view (part 037) adds.
+        // Links the download view adds.
         SPIDER = 7,
         UAT = 8,
         UEthernet = 9,
         USB = 10,
         eMoxa = 11,
         eSMSEthernetServer = 12,
-        // A sensor of the traffic configurator (part 016), reached through its bus.
+        // A sensor of the traffic configurator, reached through its bus.
         Sensor = 13,
-        // Links of the TMEM configurator (part 009).
+        // Links of the TMEM configurator.
         RESERVED = 14,
         XBeneV3 = 18,
     }
@@ -54,7 +54,7 @@ namespace SmartFrame
         TMIB = 1,
         UMRRNEW = 2,
         BUMPER = 3,
-        // UDS ECUs (part 037), which take their commands as UAT.
+        // UDS ECUs (download view), which take their commands as UAT.
         RECIPIENT_INF = 4,
         SEND_INFO = 5,
     }
@@ -228,7 +228,7 @@ namespace SmartFrame
         AntennaType31_Color_Interleaved = 119,
         AntennaType32_Slot = 120,
         AntennaType35 = 121,
-        // Beam types the target view (part 029) names.
+        // Beam types the target view names.
         DF2S = 122,
         DF2SR,
         DF2U,
@@ -337,7 +337,7 @@ namespace SmartFrame
         MDX2DRampPreSum,
         Calc_All,
         CNT,
-        // Beam types the traffic configurator (parts 016, 053) names.
+        // Beam types the traffic configurator names.
         Beam4545,
         TMS_12,
         TMS_21,
@@ -367,7 +367,7 @@ namespace SmartFrame
         SFCR_Aldevo,
         SFCR_Norrelio,
         SFCR_Generic,
-        // Beam types the TMEM configurator (part 009) names.
+        // Beam types the TMEM configurator names.
         ARS408_SR_27Deg_Steer = 258,
         ARS430 = 259,
         Alps_24 = 260,
@@ -599,7 +599,7 @@ namespace SmartFrame
         COM_HUB = 13,
         UMRR_A1 = 161,
         UMRR_A7 = 167,
-        // Units the interpretation (part 017) names.
+        // Units the interpretation names.
         CEM = 200,
         ASSWL = 201,
         DataPro = 300,
@@ -622,7 +622,7 @@ namespace SmartFrame
         S_DatabusType_APPENDIX_3 = 328,
         S_DatabusType_APPENDIX_5 = 329,
         S_DatabusType_LSS_REMOTE = 330,
-        // Units the download view (part 037) names; values from 400 on.
+        // Units the download view names; values from 400 on.
         TrackingController = 400,
         QB = 401,
         SMSV = 402,
@@ -667,14 +667,14 @@ namespace SmartFrame
         custom_unit = 441,
         mToutDemoECU = 442,
         uniSonicModusH = 443,
-        // Units the CAN recorder (part 021) tells apart for its port data export; RR164 and RR167
+        // Units the CAN recorder tells apart for its port data export; RR164 and RR167
         // carry the numbers of UMRR_A4 (164) and UMRR_A7 (167).
         Mars = 500,
         RR2021Type1 = 501,
         R17Type2 = 502,
-        // Unit the data recorder view (part 034) gives a wider object filter range.
+        // Unit the data recorder view gives a wider object filter range.
         CrossDomain = 510,
-        // Units the traffic configurator (parts 016, 053) and the statistic viewer (014) tell apart.
+        // Units the traffic configurator and the statistic viewer tell apart.
         GRR = 520,
         GRR_DSP_UMRR,
         GRR_DSP_UMRR_13Obj,
@@ -697,7 +697,7 @@ namespace SmartFrame
         UMRR_ZEW_50M,
         TMIB_ZEN,
         TMIB_ZEW,
-        // Unit types the TMEM configurator (part 009) names.
+        // Unit types the TMEM configurator names.
         ADMIndAdapter = 542,
         ALIVESTICK = 543,
         AMV2_SM_MOD = 544,
@@ -812,7 +812,7 @@ namespace SmartFrame
         tisf_005_014_029 = 653,
         tisf_100 = 654,
         u8_TMIB_eCOM_HUB_N32 = 655,
-        // More unit types of the TMEM configurator (part 009).
+        // More unit types of the TMEM configurator.
         A040 = 656,
         HVROI = 657,
         M060 = 658,

@@ -26,7 +26,7 @@ namespace SmartFrame
             Master = 0x01000000,
             UMRR = 0x02000000,
             TMIB = 0x03000000,
-            // Client types the TMEM configurator (part 009) gives a COM hub and the HMI.
+            // Client types the TMEM configurator gives a COM hub and the HMI.
             ComHUB_Serial = 0x07000000,
             HMIPREMIUM = 0x08000000,
         }

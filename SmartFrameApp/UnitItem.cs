@@ -19,7 +19,7 @@ namespace SmartFrame
         public bool isHighPower => DBM >= 20;
 
         /// <summary>
-        /// Name and short name of the sensor the item was made from (TMEM configurator, part 009).
+        /// Name and short name of the sensor the item was made from (TMEM configurator).
         /// </summary>
         public string Name { get; set; }
 

@@ -27,7 +27,7 @@ namespace SmartFrame.Basic
         REMOVE_DIRECTORY_ERROR,
         MAKE_DIRECTORY_ERROR,
         LIST_DIRECTORY_ERROR,
-        // Names the download executors (part 037) use: a file or directory that cannot be reached.
+        // Names the download executors use: a file or directory that cannot be reached.
         file_unavailable,
         directory_unavailable
     }

@@ -288,15 +288,15 @@ namespace SmartFrame.Basic
 				CurrentState.Description = description;
 				// Push returns the entry dropped from a full stack, or null, and that entry is
 				// disposed below unless it is OriginalState.
-				var temp = UndoStack.Push(CurrentState);
+				var dropped = UndoStack.Push(CurrentState);
 
 				// We have one issue here regarding disposing the return value of Push: If this is the first 
 				// time Commit is being called and the undo stack is full, the method will return the 'CurrentState'. 
 				// That instance is also held by 'OriginalState'. Rollback() would then not work as expected.
 				// I'm going to use object reference comparison here to see if OriginalState is same as the return value 
 				// and dispose the object only if it is different.
-				if (temp != null && temp != null && OriginalState != temp)
-					temp.Dispose();
+				if (dropped != null && OriginalState != dropped)
+					dropped.Dispose();
 
 				CurrentState = newState;
 			}
@@ -438,7 +438,7 @@ namespace SmartFrame.Basic
 
             ROLLBACK,
 
-            // Commands the TMEM configurator (part 009) raises that change no history.
+            // Commands the TMEM configurator raises that change no history.
             No, Remove, Ignore, StateUpdate,
 
         }

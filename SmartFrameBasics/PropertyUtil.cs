@@ -19,15 +19,15 @@ namespace SmartFrame.Basic {
         /// </summary>
         private static bool GetBrowsableState(object[] attribtutes)
         {
-            bool flag = true;
+            bool browsable = true;
             foreach (object obj in attribtutes)
             {
                 if (obj is System.ComponentModel.BrowsableAttribute)
                 {
-                    flag = (obj as System.ComponentModel.BrowsableAttribute).Browsable;
+                    browsable = (obj as System.ComponentModel.BrowsableAttribute).Browsable;
                 }
             }
-            return flag;
+            return browsable;
         }
 
         public static void SetBrowsableAttrribute(Type objectType, string PropertyName, bool value)

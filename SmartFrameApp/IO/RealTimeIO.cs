@@ -31,7 +31,7 @@ namespace SmartFrame.App.IO
         {
             None = 0,
             Source = 1,
-            // A player that follows others where it can (part 026).
+            // A player that follows others where it can (File_ASCDataSource).
             Soft = 2,
         }
 
@@ -103,7 +103,7 @@ namespace SmartFrame.App.IO
         public long StepEndTimeStamp { get; set; }
 
         /// <summary>
-        /// Source time stamp at which the next step ends (the CAN players, parts 026 and 046).
+        /// Source time stamp at which the next step ends (the CAN players).
         /// </summary>
         public long NextStepEndTimeStamp { get; set; }
 

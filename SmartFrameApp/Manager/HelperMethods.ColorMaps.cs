@@ -23,7 +23,7 @@ namespace SmartFrame.App.Manager
             IRSB,
             cmap_Hot,
             Map4,
-            // The ramp the StructExplorer (part 008) colours its curves with: black, purple, red, yellow.
+            // The ramp the StructExplorer colours its curves with: black, purple, red, yellow.
             GnuPlot,
         }
 

@@ -23,7 +23,7 @@ namespace SmartFrame.App.Manager
             {
                 return outsideColor;
             }
-            return GetColorOfMap(colorMap, value, min, max, (byte)255);
+            return GetColorOfMap(colorMap, value, min, max, 255);
         }
 
         /// <summary>

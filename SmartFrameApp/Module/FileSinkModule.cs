@@ -365,7 +365,7 @@ namespace SmartFrame.App.Module
 			}
 			// Length is in minutes. For example, count 2 with length 15 gives 2*15*60 = 1800 s,
 			// times ticks per second. The first call after a reset returns the start time itself.
-			long timeStampOffset = (long)continuousRecCount * (long)base.FSSettings.ContinuousRecordLength * 60L;
+			long timeStampOffset = (long)continuousRecCount * base.FSSettings.ContinuousRecordLength * 60L;
 			continuousRecCount++;
 			return continuousRecStartTS + timeStampOffset * timingHelper.HostTiming.ClockFrequency;
 		}

@@ -67,14 +67,14 @@ namespace SmartFrame.App.Module
         // it), which it passes to the CAN output.
         RequestReturn,
         RequestReturnAssign,
-        // Name the CAN player uses (part 046): the first time stamp of the loaded file.
+        // Name the CAN player uses: the first time stamp of the loaded file.
         FileStartTimeStamp = RequestReturnAssign + 1,
-        // Names File_Video uses (part 033): the name of the file being recorded, a SFCommand,
+        // Names File_Video uses: the name of the file being recorded, a SFCommand,
         // the video overlay helper the target view sends.
         recordingFileName = FileStartTimeStamp + 1,
         Other,
         VideoOverlayHelper,
-        // The TMEM configurator (part 009): interpreted frames of a TI bus, and interface definitions.
+        // The TMEM configurator: interpreted frames of a TI bus, and interface definitions.
         TICANData = 1000,
         IFDefinitions = 1001,
     }
@@ -153,9 +153,9 @@ namespace SmartFrame.App.Module
         UpdateTimer,
         Both,
         None,
-        // The CSV export writes when the interpretation sends its data (part 006).
+        // The CSV export writes when the interpretation sends its data.
         Catalog = None + 1,
-        // The CAN grid runs its logic itself (part 054).
+        // The CAN grid runs its logic itself.
         Custom,
     }
 
@@ -198,12 +198,12 @@ namespace SmartFrame.App.Module
         Disabled,
         HIDE,
         NONE,
-        // Main menu and submenu of the traffic configurator (part 053); the program has no such menu.
+        // Main menu and submenu of the traffic configurator; the program has no such menu.
         TMC = 5,
     }
 
     /// <summary>
-    /// How a menu item opens its module (part 025); taken as the item index.
+    /// How a menu item opens its module (View_SequenceCommander); taken as the item index.
     /// </summary>
     public enum MenuSwitchOpen
     {

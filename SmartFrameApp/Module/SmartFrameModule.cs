@@ -186,18 +186,18 @@ namespace SmartFrame.App.Module
 			{
 				return SFCommand.SFResult_InvalidSettings;
 			}
-			string text = sfCommand.Parameters[1] as string;
-			if (text != null)
+			string settingsKey = sfCommand.Parameters[1] as string;
+			if (settingsKey != null)
 			{
-				if ("SMSModuleParameterOpModuleSettings".Equals(text))
+				if ("SMSModuleParameterOpModuleSettings".Equals(settingsKey))
 				{
-					return new Tuple<bool, object>(item1: true, baseSettings);
+					return new Tuple<bool, object>(true, baseSettings);
 				}
-				if (!baseSettings.SettingsList.ContainsKey(text))
+				if (!baseSettings.SettingsList.ContainsKey(settingsKey))
 				{
-					return string.Format(SFCommand.SFResult_InvalidParameter, text);
+					return string.Format(SFCommand.SFResult_InvalidParameter, settingsKey);
 				}
-				return new Tuple<bool, object>(item1: true, baseSettings.SettingsList[text]);
+				return new Tuple<bool, object>(true, baseSettings.SettingsList[settingsKey]);
 			}
 			// Matches the settings class itself, or exactly one entry of that exact runtime type.
 			// Two matching entries give invalid parameter 1.
@@ -205,22 +205,22 @@ namespace SmartFrame.App.Module
 			{
 				if (type.Equals(baseSettings.GetType()))
 				{
-					return new Tuple<bool, object>(item1: true, baseSettings);
+					return new Tuple<bool, object>(true, baseSettings);
 				}
 				foreach (KeyValuePair<string, object> settings in baseSettings.SettingsList)
 				{
 					if (type.Equals(settings.Value.GetType()))
 					{
-						if (text != null)
+						if (settingsKey != null)
 						{
 							return string.Format(SFCommand.SFResult_InvalidParameter, 1);
 						}
-						text = settings.Key;
+						settingsKey = settings.Key;
 					}
 				}
-				if (text != null)
+				if (settingsKey != null)
 				{
-					return new Tuple<bool, object>(item1: true, baseSettings.SettingsList[text]);
+					return new Tuple<bool, object>(true, baseSettings.SettingsList[settingsKey]);
 				}
 			}
 			return string.Format(SFCommand.SFResult_InvalidParameter, 1);
@@ -232,21 +232,21 @@ namespace SmartFrame.App.Module
 			{
 				return string.Format(SFCommand.SFResult_InvalidParameterCount, sfCommand.Parameters.Count);
 			}
-			if (!(sfCommand.Parameters[1] is string text))
+			if (!(sfCommand.Parameters[1] is string settingsKey))
 			{
 				return string.Format(SFCommand.SFResult_InvalidParameter, 1);
 			}
 			if (Settings == null)
 			{
 				// Without settings only a whole-settings set is accepted, of any type.
-				if ("SMSModuleParameterOpModuleSettings".Equals(text))
+				if ("SMSModuleParameterOpModuleSettings".Equals(settingsKey))
 				{
 					Settings = sfCommand.Parameters[2];
 					return string.Empty;
 				}
 				return SFCommand.SFResult_InvalidSettings;
 			}
-			if ("SMSModuleParameterOpModuleSettings".Equals(text))
+			if ("SMSModuleParameterOpModuleSettings".Equals(settingsKey))
 			{
 				// A replacement must have exactly the same runtime type.
 				if (sfCommand.Parameters[2].GetType().Equals(Settings.GetType()))
@@ -260,14 +260,14 @@ namespace SmartFrame.App.Module
 			{
 				return SFCommand.SFResult_InvalidSettings;
 			}
-			if (!baseSettings.SettingsList.ContainsKey(text))
+			if (!baseSettings.SettingsList.ContainsKey(settingsKey))
 			{
-				return string.Format(SFCommand.SFResult_InvalidParameter, text);
+				return string.Format(SFCommand.SFResult_InvalidParameter, settingsKey);
 			}
 			// set is called only when the value differs from the stored one.
-			if (!object.Equals(baseSettings.SettingsList[text], sfCommand.Parameters[2]))
+			if (!object.Equals(baseSettings.SettingsList[settingsKey], sfCommand.Parameters[2]))
 			{
-				baseSettings.set(text, sfCommand.Parameters[2]);
+				baseSettings.set(settingsKey, sfCommand.Parameters[2]);
 			}
 			return string.Empty;
 		}

@@ -18,7 +18,7 @@ namespace SmartFrame.Util
         public static readonly SpeedTypeConverter speedHourConverter = new SpeedTypeConverter();
 
         /// <summary>
-        /// Angles, in degrees (part 035). Made on first use: AngleTypeConverter is also a WPF
+        /// Angles, in degrees (View_Sensor3DPosition). Made on first use: AngleTypeConverter is also a WPF
         /// converter, and a field of that type keeps this class from loading under Mono.
         /// </summary>
         public static AngleTypeConverter angleConverterDeg => (AngleTypeConverter)(angleConverter ?? (angleConverter = new AngleTypeConverter()));

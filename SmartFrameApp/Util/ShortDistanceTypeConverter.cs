@@ -10,7 +10,7 @@ namespace SmartFrame.Util
         public string FormatString => "{0:0.00}";
 
         /// <summary>
-        /// The views' length unit (part 009): values are kept in metres and shown in this unit.
+        /// The views' length unit (TMEM configurator): values are kept in metres and shown in this unit.
         /// </summary>
         public HMIUnitConverter.LengthUnits Unit => HMIUnitConverter.GlobalLengthUnit;
 

@@ -18,7 +18,7 @@ namespace SmartFrame.Util
         }
 
         /// <summary>
-        /// Shows speeds always in the given unit (part 009's m/s-only and km/h-only converters).
+        /// Shows speeds always in the given unit (the TMEM configurator's m/s-only and km/h-only converters).
         /// </summary>
         public SpeedTypeConverter(HMIUnitConverter.SpeedUnits unit)
         {

@@ -51,11 +51,11 @@ namespace SmartFrame.Basic.CANSpec
         ESR22_MSR25_CR3 = 7,
         CANSpecTMIB = 8,
         OSW = 9,
-        // Sub types the traffic configurator (part 016) maps unit types to.
+        // Sub types the traffic configurator maps unit types to.
         OnlyCorner = 10,
         OnlyFront = 11,
         UMRR_RR = 12,
-        // TMIB mappings of the TMEM configurator (part 009).
+        // TMIB mappings of the TMEM configurator.
         ObjectLists = 13,
         IIDI = 14,
     }

@@ -503,7 +503,7 @@ namespace SmartFrame.Basic.CANSpec
         WPS_PDI_VERSION_TAG = 425,
         WPS_TX_MON_MSG = 426,
         WakeUpFlags = 427,
-        // Names part 006 uses.
+        // Names the CSV export uses.
         ObstacleTracks = 428,
         StationaryTargets = 429,
     }

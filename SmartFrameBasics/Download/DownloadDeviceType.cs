@@ -11,7 +11,7 @@ namespace SmartFrame.Basic.Download
     Copro,
     Camera,
     COMHub,
-    // Destinations the download view (part 037) adds.
+    // Destinations the download view adds.
     TRUGRD = 6,
     GrDS = 7,
     TDAX = 8,

@@ -34,7 +34,7 @@ namespace Evvaro.Design
         {
             KeyValue,
             ValueOnly,
-            // Name part 009 uses.
+            // Name the TMEM configurator uses.
             KeyOnly,
         }
     }

@@ -14,7 +14,7 @@ namespace SmartFrame.App.Forms.Connection
         REST,
         Smartcore,
         T8_20_DCITMIB,
-        // Kinds the TMEM configurator (part 009) blocks serials for: sensors behind a Moxa, sensors
+        // Kinds the TMEM configurator blocks serials for: sensors behind a Moxa, sensors
         // and TMIBs reached by UDP.
         MoxaSensor = 9,
         UDPSensor = 10,

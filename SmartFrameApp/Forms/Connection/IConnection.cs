@@ -81,7 +81,7 @@ namespace SmartFrame.App.Forms.Connection
         Monitored = 0x2000000,
         Refused = 0x4000000,
         TimeoutToClearClients = 0x8000000,
-        // The TMEM configurator (part 009): a connection being closed; no driver for it.
+        // The TMEM configurator: a connection being closed; no driver for it.
         Disconnecting = 0x10000000,
         DriverNotAvailable = 0x20000000,
     }

@@ -748,7 +748,7 @@ namespace SmartFrame.App.Forms.Controller
 
         private void Controller_ShowSettingsClicked(object sender, System.EventArgs e)
         {
-            SmartFrame.App.Manager.ModuleManager.Instance.ShowPropertyGridDialog((object)Settings);
+            SmartFrame.App.Manager.ModuleManager.Instance.ShowPropertyGridDialog(Settings);
         }
 
         /// <summary>

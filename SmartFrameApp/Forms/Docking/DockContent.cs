@@ -12,10 +12,10 @@ namespace SmartFrame.Forms.Docking
         Unknown,
         Float,
         Document,
-        // Names part 006 uses; the main window takes no auto-hide side.
+        // Names the CSV export uses; the main window takes no auto-hide side.
         DockLeftAutoHide,
         DockRightAutoHide,
-        // Names the target view uses (part 029): not placed yet, and dockable but not placed.
+        // Names the target view uses: not placed yet, and dockable but not placed.
         Unloaded,
         Dockable,
     }

@@ -79,14 +79,14 @@ namespace SmartFrame.App.Forms.Helper
 			}
 			// The box text is the list number itself, 0 to NrOfSTGList - 1, as added in
 			// UpdatechkBoxSTGList.
-			int num = Convert.ToInt32(checkBox.Text);
-			if (!ChoosenSTGList.Contains(num) && checkBox.Checked)
+			int listNumber = Convert.ToInt32(checkBox.Text);
+			if (!ChoosenSTGList.Contains(listNumber) && checkBox.Checked)
 			{
-				ChoosenSTGList.Add(num);
+				ChoosenSTGList.Add(listNumber);
 			}
-			else if (ChoosenSTGList.Contains(num) && !checkBox.Checked)
+			else if (ChoosenSTGList.Contains(listNumber) && !checkBox.Checked)
 			{
-				ChoosenSTGList.Remove(num);
+				ChoosenSTGList.Remove(listNumber);
 			}
 		}
 

@@ -41,7 +41,7 @@ namespace SmartFrame.App.Module.IO
         SMSR994S = 14,
         // Plain CAN frames (the download view registers Ethernet buses for it).
         CAN = 15,
-        // Devices the TMEM configurator (part 009) registers.
+        // Devices the TMEM configurator registers.
         TMEM = 16,
         TMIB = 17,
     }

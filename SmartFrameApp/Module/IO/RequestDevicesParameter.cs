@@ -9,7 +9,7 @@ namespace SmartFrame.App.Module.IO
     {
         DeviceType,
         CAN,
-        // Filters of the TMEM configurator (part 009).
+        // Filters of the TMEM configurator.
         ActiveOnly,
         SensorsOnly,
     }

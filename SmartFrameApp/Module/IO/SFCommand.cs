@@ -38,7 +38,7 @@ namespace SmartFrame.App.Module.IO
         // Array plot data for the osci ([0] sender, [1] y, [2] z, [3] x, [4] run state, [5] z
         // field, [6] x field), sent by the grids.
         Start,
-        // Parts 005, 006 and 030: asks the bit views whether one has the window index in [0]; each ORs its
+        // View_BitStates, View_CSVExport and View_CANFreeMessage: asks the bit views whether one has the window index in [0]; each ORs its
         // answer into Results[0].
         D_GetBitStateFromWindowIndex = Start + 1,
         // [0] path of the file being replayed.
@@ -51,7 +51,7 @@ namespace SmartFrame.App.Module.IO
         // View_SMSCommand builds and sends a command from [0] value, [1] parameter number,
         // [2] device, [3] action, [4] bus (or "Both"), [5] DataTypes, [6] ReadWriteModes.
         SendSequence,
-        // Parts 021 and 046: the CAN recorder is started and stopped remotely and takes a
+        // File_CANDataSink and File_CANDataSource: the CAN recorder is started and stopped remotely and takes a
         // player's file infos (SendDAQData); the CAN player sends its replay commands
         // (SendDAQData) and asks for the CAN devices.
         NEW_RECORD_FILE = SendSequence + 1,
@@ -60,9 +60,9 @@ namespace SmartFrame.App.Module.IO
         STOP_RECORD_FILE,
         SendDAQData,
         RequestDevices,
-        // File_Video (part 033): [0] the recording file whose overlay settings are saved beside it.
+        // File_Video: [0] the recording file whose overlay settings are saved beside it.
         SaveRecordingFileRelatedData,
-        // The download view (part 037): download [0] file, [1] bus, [2] device (then unit type,
+        // The download view: download [0] file, [1] bus, [2] device (then unit type,
         // J2SC, UAT, temporary ID 0, FTP address); get and set its download parameters; add a
         // device to the SMS device manager. It asks for the download parameters of a device, for
         // loom profiles and for the bus devices (PPO vectors), tells the download result, posts
@@ -79,7 +79,7 @@ namespace SmartFrame.App.Module.IO
         UDSRequest,
         UDSControl,
         UDSResponse,
-        // The target view (part 029): its views tell each other of changed settings [0]; it
+        // The target view: its views tell each other of changed settings [0]; it
         // draws [0] polygons by legend, [1] with caption, [2] colours by legend (and adds the
         // result); takes [0] sensor positions by index, [1] whether they are global; asks to
         // switch to the data explorer.
@@ -87,20 +87,20 @@ namespace SmartFrame.App.Module.IO
         ADD_POLYGON_TO_DRAWINGS,
         CHANGE_SENSOR_POSITION,
         SwitchToDataExplorerModule,
-        // The traffic configurator (parts 016, 053): asks a view for its devices (results: true
+        // The traffic configurator: asks a view for its devices (results: true
         // and the device list, or false and a message); passes on a statistic frame it got.
         ReadDevices = 900,
         TMCStatisticFrame = 901,
-        // The traffic statistic viewer (part 014) shows one per-vehicle record: [0] sensor ID,
+        // The traffic statistic viewer shows one per-vehicle record: [0] sensor ID,
         // [1] ms, [2] s, [3] object number, [4] object ID, [5] lane, [6] measuring line,
         // [7] class (ints), [8] speed in km/h (float); optional [9] bus, [10] heading, [11] lane
         // shown, [12] object length, [13] sensor key.
         TrafficManagement_HandlePerVehicleCountData,
-        // The TMEM configurator (part 009): commands it takes from other modules, and its standby
+        // The TMEM configurator: commands it takes from other modules, and its standby
         // and raw vehicle count requests.
         RecordData, Sync, RequestSMSDownloadParameters, IsWizardStillOpen, ResetDeviceProxies, BatchSMSCommand,
         Standby, VehicleCount_RawData,
-        // The beam view (part 040) sends the reference body cut to its table view: [0] and [1]
+        // The beam view sends the reference body cut to its table view: [0] and [1]
         // unused (null), [2] the reference body settings, [3] the levels per radius, angle, height.
         View_Beams3DTable_SetData,
     }

@@ -8,12 +8,12 @@ namespace SmartFrame.App.Module.IO
     public enum SyncCommand
     {
         FileInfos,
-        // The CAN player (part 046) sends its file infos as FileInfos, which the CAN recorder
-        // (part 021) reads; PlayMessageToTimeStamp: [1] the time stamp played;
+        // The CAN player sends its file infos as FileInfos, which the CAN recorder
+        // reads; PlayMessageToTimeStamp: [1] the time stamp played;
         // DAQPlaySyncFileReset: the file was rewound.
         PlayMessageToTimeStamp = FileInfos + 1,
         DAQPlaySyncFileReset,
-        // The TMEM configurator (part 009): a replay starts, [1] the file replayed.
+        // The TMEM configurator: a replay starts, [1] the file replayed.
         StartReplay,
     }
 }

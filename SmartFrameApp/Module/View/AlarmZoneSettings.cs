@@ -317,10 +317,10 @@ namespace SmartFrame.App.Module.View
                         // For "[20:26-06:26]": Length is 13 and '-' is at index 6. From is
                         // Substring(1, 5) = "20:26". To is Substring(7, 13-6-2 = 5) = "06:26". The
                         // -2 skips the '-' and the ']'.
-                        string FromString = item.Substring(1, item.IndexOf('-') - 1);
-                        string ToString = item.Substring(item.IndexOf('-') + 1, item.Length - item.IndexOf('-') - 2);
+                        string fromText = item.Substring(1, item.IndexOf('-') - 1);
+                        string toText = item.Substring(item.IndexOf('-') + 1, item.Length - item.IndexOf('-') - 2);
 
-                        string[] perSplit = FromString.Split(new char[] { ':' });
+                        string[] perSplit = fromText.Split(new char[] { ':' });
                         int fromHour = HelperMethods.Instance.ParseToInt(perSplit[0]);
                         // A missing minute defaults to :00 at the start and :59 at the end. The
                         // end always gets 59 seconds, so "[10-14]" covers 10:00:00 to 14:59:59.
@@ -329,7 +329,7 @@ namespace SmartFrame.App.Module.View
                         if (perSplit.Length > 1)
                             fromMinute = HelperMethods.Instance.ParseToInt(perSplit[1]);
 
-                        perSplit = ToString.Split(new char[] { ':' });
+                        perSplit = toText.Split(new char[] { ':' });
                         int toHour = HelperMethods.Instance.ParseToInt(perSplit[0]);
                         int toMinute = 59;
                         if (perSplit.Length > 1)
@@ -650,7 +650,7 @@ namespace SmartFrame.App.Module.View
             ActiveAlarm,
             InActiveAlarm,
             InActiveNoAlarm,
-            // States the target view draws (part 029): a warning before the alarm, an area that
+            // States the target view draws: a warning before the alarm, an area that
             // blocks the radar.
             PreAlarm,
             BlockedArea,

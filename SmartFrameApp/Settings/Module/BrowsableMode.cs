@@ -9,10 +9,10 @@ namespace SmartFrame.App.Settings.Module
         Never,
         OnlyInModuleManager,
         AdvancedOnly,
-        // Modes part 051 (HW_CAN) names.
+        // Modes HW_CAN names.
         AllowFactory,
         AllowProduction,
-        // Modes part 029 (target view) names; shown like any mode without its own case.
+        // Modes the target view names; shown like any mode without its own case.
         Viewable,
         DisabledViewable,
         IfSignalProcessingModuleIsSelected,

@@ -141,7 +141,7 @@ namespace SmartFrame.App.Settings.Module
         }
 
         /// <summary>
-        /// Object kinds part 016 names; each is shown like BrowsableMode.Always.
+        /// Object kinds the traffic configurator names; each is shown like BrowsableMode.Always.
         /// </summary>
         public enum eObjType { NORMAL, REFERENCE, CATEGORIZED_MULTINODE }
 

@@ -54,7 +54,7 @@ namespace SmartFrame.App.Module.IO.Protocol {
             : base() {
             // Defaults to version 3.0, the highest supported.
             MajorVersion = MaxSupportedVersion;
-            MinorVersion = (byte)0;
+            MinorVersion = 0;
         }
 
         private bool Init(List<byte> data) {

@@ -25,27 +25,27 @@ namespace SmartFrame.App.Settings.Module.App
         FuncTest,
         MEVEA,
         Host,
-        // App levels part 049 names.
+        // App levels View_CANSingleValue names.
         OfflineViewer,
         DataPro_ViDaS,
-        // The app level part 006 names.
+        // The app level the CSV export names.
         YY,
-        // App levels the UMRR processing settings (part 036) keep their properties from.
+        // App levels the UMRR processing settings keep their properties from.
         SFGEGMA,
         VPP,
-        // App levels the CAN recorder settings (part 021) hide their command properties from.
+        // App levels the CAN recorder settings hide their command properties from.
         Guard,
         GuardOld,
         Master,
         GuardHw,
         CanGatewayHwRcu,
-        // App levels the command view settings (part 020) hide their log option from.
+        // App levels the command view settings hide their log option from.
         dSpace,
         JobProcessing,
         RecorderProcessing,
         Client,
         GIPOSim,
-        // App levels part 029 (target view) names.
+        // App levels the target view names.
         Config,
         DDT,
         DM,
@@ -61,12 +61,12 @@ namespace SmartFrame.App.Settings.Module.App
         SmartStudio,
         TargetOnMap,
         VECTOR_WERKZEUG_3,
-        // App levels File_Video (part 033) shows its overlay export in: replay, record and replay.
+        // App levels File_Video shows its overlay export in: replay, record and replay.
         replay,
         both,
-        // App level the traffic configurator (part 053) offers fewer drawing options in.
+        // App level the traffic configurator offers fewer drawing options in.
         Demo,
-        // App levels the TMEM configurator settings (part 009) hide their 2D-FFT options from.
+        // App levels the TMEM configurator settings hide their 2D-FFT options from.
         Maps,
         ServerApp,
         DataPro,

@@ -26,7 +26,7 @@ namespace SmartFrame.App.Settings.Module.App
         Factory,
         USER_LOCKED,
         EOL,
-        // Levels part 018 (HW_MoxaOnCell) names; TestingUser also part 026.
+        // Levels HW_MoxaOnCell names; TestingUser also File_ASCDataSource.
         TestingUser,
         ServiceUser,
         Zalvora,
@@ -48,16 +48,16 @@ namespace SmartFrame.App.Settings.Module.App
         MAINTAINER,
         ADMIN,
         RENTEDEX_MAINTAINER,
-        // Levels parts 005 and 054 name.
+        // Levels the bit views and the CAN grid name.
         M_TMConfigurator,
         RemoteUser,
         Observer,
         EngineerObserver,
-        // Levels part 046 names.
+        // Levels the CAN player names.
         USER,
         KEYUSER,
         POWERUSER,
-        // Levels part 020 names.
+        // Levels the command view names.
         Basic,
         Standard,
         BusServer,
@@ -66,7 +66,7 @@ namespace SmartFrame.App.Settings.Module.App
         Tracer,
         Manufacturer,
         Hardware,
-        // Levels part 037 names.
+        // Levels the download view names.
         Customer,
         Supplier,
         None,
@@ -75,7 +75,7 @@ namespace SmartFrame.App.Settings.Module.App
         Restricted,
         Spectator,
         SFDeveloper,
-        // Levels part 029 (target view) names.
+        // Levels the target view names.
         Customized,
         CustomizedLocked,
         DemoVehicle,
@@ -91,11 +91,11 @@ namespace SmartFrame.App.Settings.Module.App
         ResultViewer,
         ServiceEngineer,
         TrafficManagement,
-        // Levels parts 026 and 046 name.
+        // Levels the CAN players name.
         SFUserLevelTechnician,
-        // Level part 016 names.
+        // Level the traffic configurator names.
         DisplayUser = 500,
-        // Levels the TMEM configurator (part 009) tells apart.
+        // Levels the TMEM configurator tells apart.
         Installer,
         SFConstruction,
         Sales,

@@ -12,7 +12,7 @@ namespace SmartFrame.App.Settings.Module.File
             Normal,
             Event,
             Timetable,
-            // The trigger File_Video (part 033) stops its capture at.
+            // The trigger File_Video stops its capture at.
             SignalKeyframeScanAny,
         }
 

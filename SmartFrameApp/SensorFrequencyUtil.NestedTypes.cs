@@ -155,7 +155,7 @@ namespace SmartFrame
             HW_4D = 6, Highway_4D =6,
             Enf_4D = 7, SpeedEnf_4D = 7,
             RedLightEnf_4D = 8,
-            // Sensor applications the TMEM configurator (part 009) treats apart.
+            // Sensor applications the TMEM configurator treats apart.
             SRR4_TriSens = 9,
             TM500SENSOR = 10,
         }

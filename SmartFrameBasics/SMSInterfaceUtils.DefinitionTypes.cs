@@ -137,13 +137,13 @@ namespace SmartFrame.Basic
             I_INTF_APP_TESTMETHODE_APPL_LINE = 205,
             I_INTF_APP3 = 206,
             I_INTF_EXT_APP = 207,
-            // Interfaces the CAN recorder (part 021) sends its port data export commands to.
+            // Interfaces the CAN recorder sends its port data export commands to.
             CAN = 208,
             LIN_17 = 209,
             System = 210,
             TDAX_SlvA = 211,
             ETH = 212,
-            // Interfaces the TMEM configurator (part 009) names.
+            // Interfaces the TMEM configurator names.
             A7MonDataSrOne = 300,
             AMV2UserIfcType = 301,
             AMV2UserIfcType_SM_UST = 302,

@@ -375,7 +375,7 @@ namespace SmartFrame.App.Forms.Connection
       TMIBv2 = 3,
       [EnumMember]
       UDP = 4,
-      // Proxy modes the TMEM configurator (part 009) sets.
+      // Proxy modes the TMEM configurator sets.
       [EnumMember]
       Undefined = 5,
       [EnumMember]
