@@ -12,7 +12,7 @@ namespace SmartFrame.Modules.View.TMConfigurator.MDXControl
         BothEndStops,
         EndOnlyStop,
         StartOnlyStop,
-        // Zone crossing mark of the TMEM configurator (part 009).
+        // Zone crossing mark of the TMEM configurator.
         Crossing1,
     }
 }

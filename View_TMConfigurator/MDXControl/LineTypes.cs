@@ -27,7 +27,7 @@ namespace SmartFrame.Modules.View.TMConfigurator.MDXControl
         LongSightLine,
         OutlineLane,
         ObjectList,
-        // Kinds the TMEM configurator (part 009) leaves out of the bird-view bounds.
+        // Kinds the TMEM configurator leaves out of the bird-view bounds.
         Black = 21,
         LaneBorder,
         Grey

@@ -13,7 +13,7 @@ namespace SmartFrame.Modules.View.TMConfigurator.Settings
         WrongDirection,
         Custom_ETA,
         Custom_WrongDirection,
-        // Apps of the TMEM configurator (part 009).
+        // Apps of the TMEM configurator.
         None, CustomExit, CustomWithSpeedFilter, FullCustom, FullDetection_EntrySurveillance, AdvancePresence, Queue, WDETA,
         SpeedRestriction, SingleQueueLengthControl, TaggingQueueLengthMeasurement, TaggingWrongDirection, DirectionalTrigger, SBO, PALM_TREE, TripwireAntipole,
     }

@@ -588,7 +588,7 @@ namespace SmartFrame.Modules.View.TMConfigurator.Settings
             /// read as a page number.
             /// </summary>
             Auto_Rotate = 10,
-            // LEDs switched off (TMEM configurator, part 009).
+            // LEDs switched off (TMEM configurator).
             OFF = 11
         }
 

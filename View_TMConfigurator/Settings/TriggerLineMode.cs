@@ -8,7 +8,7 @@ namespace SmartFrame.Modules.View.TMConfigurator.Settings
         Normal = 0,
         Boresight = 1,
         Enter = 2,
-        // Line given by the trigger specification (TMEM configurator, part 009).
+        // Line given by the trigger specification (TMEM configurator).
         TriggerSpec = 3
     }
 }

@@ -78,7 +78,7 @@ namespace SmartFrame.Modules.View.TMConfigurator.Settings
         public override void GetObjectData(SerializationInfo info, StreamingContext context)
         {
             base.GetObjectData(info, context);
-            info.AddValue(listname, (object) SpecificSettingsList, typeof(List<T>));
+            info.AddValue(listname, SpecificSettingsList, typeof(List<T>));
         }
         internal T GetSensorSpecificSettings()
         {

@@ -105,7 +105,7 @@ namespace SmartFrame.Modules.View.TargetDraw.MDXControl
         internal void Render(Device device, Line line, VideoOverlayHelper videoOverlayHelper)
         {
             Microsoft.DirectX.Direct3D.Font font = mdxControl.getFont(videoOverlayHelper.SpeedDisplaySettings.Font);
-            Microsoft.DirectX.Direct3D.Font infoFont1 = mdxControl.getFont(infoFont);
+            Microsoft.DirectX.Direct3D.Font infoDxFont = mdxControl.getFont(infoFont);
             float egoSpeed = calcSpeed(mdxControl.Settings.AutomotiveSettings.LaneSettings.LaneCalcValues.Speed);
             string limitSpeedString = string.Format("Limit: {0} {1} ",
                 videoOverlayHelper.SpeedDisplaySettings.SpeedLimit,
@@ -116,12 +116,12 @@ namespace SmartFrame.Modules.View.TargetDraw.MDXControl
                 egoSpeed,
                 SettingsManager.Instance.AppSettings.GlobalUnitSettings.GlobalSpeedUnit.ToString().ToLower());
             string textToPrint = limitSpeedString + EgoSpeedString;
-            infoFont1.DrawText(null, textToPrint, new Point(25, videoOverlayHelper.VideoSize.Height - 35), videoOverlayHelper.SpeedDisplaySettings.SpeedInLimitColor);
-            infoFont1.DrawText(null, videoOverlayHelper.SpeedDisplaySettings.GetDateTimeString(), new Point(25, 5), videoOverlayHelper.SpeedDisplaySettings.SpeedInLimitColor);
+            infoDxFont.DrawText(null, textToPrint, new Point(25, videoOverlayHelper.VideoSize.Height - 35), videoOverlayHelper.SpeedDisplaySettings.SpeedInLimitColor);
+            infoDxFont.DrawText(null, videoOverlayHelper.SpeedDisplaySettings.GetDateTimeString(), new Point(25, 5), videoOverlayHelper.SpeedDisplaySettings.SpeedInLimitColor);
             // Text is measured with the GDI font so the custom string can be right-aligned 25
             // pixels from the right edge.
             Size customHUDtextSize = TextRenderer.MeasureText(videoOverlayHelper.SpeedDisplaySettings.CustomString, infoFont);
-            infoFont1.DrawText(null, videoOverlayHelper.SpeedDisplaySettings.CustomString, new Point(videoOverlayHelper.VideoSize.Width - 25 - customHUDtextSize.Width, 5), videoOverlayHelper.SpeedDisplaySettings.SpeedInLimitColor);
+            infoDxFont.DrawText(null, videoOverlayHelper.SpeedDisplaySettings.CustomString, new Point(videoOverlayHelper.VideoSize.Width - 25 - customHUDtextSize.Width, 5), videoOverlayHelper.SpeedDisplaySettings.SpeedInLimitColor);
 
 
             // The status text is always drawn; the box layout needs at least one target, since the

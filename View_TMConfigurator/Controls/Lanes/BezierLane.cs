@@ -185,15 +185,15 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls.Lanes
             // example, nofSteps 10 with range 0.2 to 0.5 gives 4 samples and 4 lines.
             for (int i = 0; i <= nofSteps; i++)
             {
-                double num = i / (double)nofSteps;
-                if (!(num < tStart) && !(num > tEnd))
+                double t = i / (double)nofSteps;
+                if (!(t < tStart) && !(t > tEnd))
                 {
-                    PointF pointF = this.getPoint(num, degree, true);
+                    PointF pointF = this.getPoint(t, degree, true);
                     // Offsets of 0.01 or less count as no offset.
                     if (Math.Abs(orthogonalOffset) > 0.01)
                     {
-                        PointF pointF2 = this.orthogonal(num);
-                        pointF = new PointF((float)(pointF.X + pointF2.X * orthogonalOffset), (float)(pointF.Y + pointF2.Y * orthogonalOffset));
+                        PointF normal = this.orthogonal(t);
+                        pointF = new PointF((float)(pointF.X + normal.X * orthogonalOffset), (float)(pointF.Y + normal.Y * orthogonalOffset));
                     }
 
             
@@ -234,36 +234,35 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls.Lanes
         /// </summary>
         public PointF ApproximatePointByXValue(double X, double orthogonalOffset, ref double t, int degree)
         {
-            double num = 0.0;
-            double value = 0.0;
-            double num2 = double.MaxValue;
+            double tSample = 0.0;
+            double bestT = 0.0;
+            double minDistance = double.MaxValue;
             PointF result = new PointF(0f, 0f);
 
-            for (; num < 1.0; num += 0.003)
+            for (; tSample < 1.0; tSample += 0.003)
             {
                 Point s;
                 s = default;
                 Point vN;
                 vN = default;
-                bool flag = this.getPointAndOrthogonal(num, out s, out vN);
-                if (flag)
+                if (this.getPointAndOrthogonal(tSample, out s, out vN))
                 {
                     if (Math.Abs(orthogonalOffset) > 0.01)
                     {
                         s = new Point(s.X + vN.X * orthogonalOffset, s.Y + vN.Y * orthogonalOffset);
                     }
                 }
-                double num3 = Math.Abs(s.X - X);
-                if (num3 < num2)
+                double distance = Math.Abs(s.X - X);
+                if (distance < minDistance)
                 {
-                    num2 = num3;
-                    value = num;
+                    minDistance = distance;
+                    bestT = tSample;
                     result.X = (float)s.X;
                     result.Y = (float)s.Y;
                     new PointF((float)(vN.X * orthogonalOffset), (float)(vN.Y * orthogonalOffset));
                 }
             }
-            t = value;
+            t = bestT;
             return result;
         }
 

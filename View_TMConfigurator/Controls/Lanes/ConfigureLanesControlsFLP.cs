@@ -683,7 +683,7 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls.Lanes
                             SpecificSensorSettings ssc = MainSettings.SensorSettings[sensorKey];
                             AddParameterToBatch(ssc.BusNr, ssc.SensorID, parType, i2 * 4, (float)0, false, "XPosCtrl");
                             AddParameterToBatch(ssc.BusNr, ssc.SensorID, parType, (i2 * 4) + 1, (float)0, false, "YPosCtrl");
-                            AddParameterToBatch(ssc.BusNr, ssc.SensorID, parType, 100, (int)6, false, "Nof_Ctrl");
+                            AddParameterToBatch(ssc.BusNr, ssc.SensorID, parType, 100, 6, false, "Nof_Ctrl");
                         }
                         else
                         {

@@ -460,11 +460,11 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls.StatisticsDisplay
                 if (0 > lanes) break;
                 lanesBits = lanes;
                 // u2_sm_mLine = u(2), tMap sm_mLine
-                int tmp = Convert.ToInt32(InterpretedCANData.GetSignalValue(targetSignals, "u2_sm_mLine") ?? -1);
+                int mLine = Convert.ToInt32(InterpretedCANData.GetSignalValue(targetSignals, "u2_sm_mLine") ?? -1);
 
                 // smInfo.mLine
-                if (0 > tmp) break;
-                iMeasLine = tmp;
+                if (0 > mLine) break;
+                iMeasLine = mLine;
                 // u3_sm_Class = u(3), tMap sm_Class
                 int iD = Convert.ToInt32(InterpretedCANData.GetSignalValue(targetSignals, "u3_sm_Class") ?? -1);
 
@@ -508,14 +508,14 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls.StatisticsDisplay
                     // Values are written only inside the fixed limits and the actual array size,
                     // because an array filled from loaded XML can be smaller than a live frame
                     // needs.
-                    if (null != value && vehicleClass < 16 && lanes < 8 && tmp < 4 &&
+                    if (null != value && vehicleClass < 16 && lanes < 8 && mLine < 4 &&
                         iStatItem < 8 &&
                         //if we come from LoadXML statisticsData (filled with DP_Measurement_Statistics xml data)
                         //can have less elements as we will read from video
                         vehicleClass < statisticsData.GetLength(0) && lanes < statisticsData.GetLength(1) &&
-                        tmp < statisticsData.GetLength(2) && iStatItem < statisticsData.GetLength(3))
+                        mLine < statisticsData.GetLength(2) && iStatItem < statisticsData.GetLength(3))
                     {
-                        statisticsData[vehicleClass, lanes, tmp, iStatItem] = value;
+                        statisticsData[vehicleClass, lanes, mLine, iStatItem] = value;
                     }
                 }
             }

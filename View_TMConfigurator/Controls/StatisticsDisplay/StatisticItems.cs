@@ -17,7 +17,7 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls.StatisticsDisplay
         AvgSpeedMS,
         Speed85PercentileUnitSpeed,
         Speed85PercentileMS,
-        // Names of the statistics frame items and of the statistic viewer (014).
+        // Names of the statistics frame items and of the statistic viewer.
         Vehicles = 12,
         Unknown = 13
     }

@@ -16,7 +16,7 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls.StatisticsDisplay
         Truck,
         ShortTruck = Truck,
         LongTruck,
-        // Class the TMEM configurator (part 009) takes out of its triggers.
+        // Class the TMEM configurator takes out of its triggers.
         staticObjects = 9
     }
 }

@@ -115,7 +115,7 @@ namespace SmartFrame.Modules.View.TMStatisticViewer.TMStatisticViewerControls.SQ
                 con?.Close();
         }
 
-        private string getConnectionString(DBConnectionSettings DBSettings, bool tmp = false)
+        private string getConnectionString(DBConnectionSettings DBSettings, bool withoutCatalog = false)
         {
             try
             {
@@ -133,7 +133,7 @@ namespace SmartFrame.Modules.View.TMStatisticViewer.TMStatisticViewerControls.SQ
                     conSetel.IntegratedSecurity = true;
                 }
 
-                conSetel.InitialCatalog = (tmp) ? string.Empty : DBSettings.DataBase;
+                conSetel.InitialCatalog = (withoutCatalog) ? string.Empty : DBSettings.DataBase;
 
                 return conSetel.ConnectionString;
             }

@@ -148,7 +148,7 @@ namespace SmartFrame.Modules.View.TargetDraw.MDXControl.DXUtil
             legendTexts.Clear();
 
             //values adjusted to current dpi
-            int wd = (int)System.Math.Round(ReservedHeight * control.DpiScalingToPixel);
+            int reservedHeight = (int)System.Math.Round(ReservedHeight * control.DpiScalingToPixel);
             int subdivXPos = (int)System.Math.Round(SubdivWidth * control.DpiScalingToPixel);
             int subdivYPos = (int)System.Math.Round(SubdivHeight * control.DpiScalingToPixel);
             int textXOffset = (int)System.Math.Round(4 * control.DpiScalingToPixel);
@@ -156,7 +156,7 @@ namespace SmartFrame.Modules.View.TargetDraw.MDXControl.DXUtil
 
             //legend x-position is after other now drawn legends
             int xpos = control.ClientRectangle.Width - (oclWidth + subdivXPos) - 2;
-            int ypos = wd;
+            int ypos = reservedHeight;
             oclWidth += subdivXPos;
 
             // Two header rows plus one row per subdivision. The L8 texture is never filled and
@@ -429,7 +429,7 @@ namespace SmartFrame.Modules.View.TargetDraw.MDXControl.DXUtil
                 return;
 
             //values adjusted to current dpi
-            int wd = (int)System.Math.Round(ReservedHeight * control.DpiScalingToPixel);
+            int reservedHeight = (int)System.Math.Round(ReservedHeight * control.DpiScalingToPixel);
             int subdivXPos = (int)System.Math.Round(SubdivWidth * control.DpiScalingToPixel);
             int subdivYPos = (int)System.Math.Round(SubdivHeight * control.DpiScalingToPixel);
             int nrOClLegendWidth = (int)System.Math.Round((ocdSettings.LegendWidth) * control.DpiScalingToPixel);
@@ -440,7 +440,7 @@ namespace SmartFrame.Modules.View.TargetDraw.MDXControl.DXUtil
             int xpos = control.Width - oclWidth;
             // Without a header, the object class legend is pinned to the left edge.
             if (!drawOClHeader) xpos = 0;
-            int ypos = wd;
+            int ypos = reservedHeight;
 
             // Adds the two header rows only when headers are drawn. With no active classes and no
             // header, the height is 0.

@@ -1156,7 +1156,7 @@ namespace SmartFrame.App.Settings.Module.View
             Meter,
             Foot,
             Yard,
-            // The global unit of the program (TMEM configurator, part 009).
+            // The global unit of the program (TMEM configurator).
             Default = 3
         }
 

@@ -29,7 +29,7 @@ namespace SmartFrame.App.Settings.Module.View
             Rainbow,
             RainbowContours,
             Contours,
-            // Modes of the beam view (part 040) slice: no slice, the maximum over elevation at each
+            // Modes of the beam view slice: no slice, the maximum over elevation at each
             // azimuth, the level at the beam.
             None,
             MaxAtAzimuthPerElevation,

@@ -203,13 +203,13 @@ namespace SmartFrame.Modules.View.TargetDraw
                         }
 
                         //Calculate opacity based on age and effects AlphaValue and persistancy
-                        long ageInTicks = element.TimeToDieTicks - (long)(element.PersistanceDuration * 1E7f);
+                        long birthTimeInTicks = element.TimeToDieTicks - (long)(element.PersistanceDuration * 1E7f);
                         // age is the fraction of the lifetime already used. The element was born
                         // at TimeToDieTicks minus its duration, so with a 2 s duration and 1 s
                         // gone, age = 0.5.
-                        double age = (currentTimeInTicks - ageInTicks) / (element.PersistanceDuration * 1E7f);
+                        double age = (currentTimeInTicks - birthTimeInTicks) / (element.PersistanceDuration * 1E7f);
 
-                        double temp = sensorDrawSettings.TailSettings.Opacity;
+                        double opacity = sensorDrawSettings.TailSettings.Opacity;
                         // Near age 0 the decay is skipped, so brand-new elements keep the full
                         // tail opacity.
                         if (age > 1E-4)
@@ -217,12 +217,12 @@ namespace SmartFrame.Modules.View.TargetDraw
                             // The opacity decays geometrically with age. With Opacity 1 and
                             // Persistency 0.25 at age 0.5: 1 * 0.25^0.5 = 0.5, which becomes
                             // AgeOpacity 127.
-                            temp *= Math.Pow(sensorDrawSettings.TailSettings.Persistency, age);
+                            opacity *= Math.Pow(sensorDrawSettings.TailSettings.Persistency, age);
                         }
 
                         // Elements at 4% opacity or below are hidden anyway, so they are retired
                         // here and removed by CleanPersistanceList.
-                        if (temp <= 0.04)
+                        if (opacity <= 0.04)
                         {
                             element.IsActive = false;
                             continue;
@@ -230,7 +230,7 @@ namespace SmartFrame.Modules.View.TargetDraw
 
                         // Values of 0.99 and above are clamped to fully opaque. Otherwise the
                         // value is floored, so 0.5 gives 127, not 128.
-                        element.AgeOpacity = temp >= 0.99 ? (byte)255 : (byte)Math.Floor(temp * 255);
+                        element.AgeOpacity = opacity >= 0.99 ? (byte)255 : (byte)Math.Floor(opacity * 255);
                     }
 
                     //cleanup non-active tails
@@ -555,7 +555,7 @@ namespace SmartFrame.Modules.View.TargetDraw
                     int sizefactor = 1;
                     // The first try is at full size and the second at half size; a failure at half
                     // size reports an invalid format.
-                    while ((null == texture) && (sizefactor <= 2))
+                    while ((null == texture) && (sizefactor <= MAX_DIV_FACTOR))
                     {
                         try
                         {
@@ -587,7 +587,7 @@ namespace SmartFrame.Modules.View.TargetDraw
                         }
                         catch
                         {
-                            if (sizefactor >= 2)
+                            if (sizefactor >= MAX_DIV_FACTOR)
                             {
                                 ErrorManager.Instance.HandleError(Modules.View.TargetDraw.Properties.Resources.BGI_InvalidFormat,
                                     SwitchLevel.Error);
@@ -738,8 +738,8 @@ namespace SmartFrame.Modules.View.TargetDraw
 
                     // Pixels are turned into metres. For example, 1000 px at 10 px per metre gives
                     // 100 m.
-                    float height = (float)bgImageHeight / ppm;
-                    float width = (float)bgImageWidth / ppm;
+                    float height = bgImageHeight / ppm;
+                    float width = bgImageWidth / ppm;
 
                     // The old buffer is disposed before a new one is made, so each call to setup
                     // leaves only one buffer.

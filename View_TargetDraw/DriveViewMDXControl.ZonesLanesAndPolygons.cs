@@ -228,12 +228,12 @@ namespace SmartFrame.Modules.View.TargetDraw
                 return;
             }
 
-            var alarmWidth = 1.0f;
+            var crossSize = 1.0f; // value as unit in meters
 
-            // The cross radius is in meters.
-            var radius = 2; // value as unit in meters
+            // The cross line thickness is in pixels.
+            var crossLineThickness = 2;
 
-            DrawCross(lastAlarm.Position, alarmWidth, radius, Color.Black);
+            DrawCross(lastAlarm.Position, crossSize, crossLineThickness, Color.Black);
 
             DrawAlarmText(lastAlarm);
         }
@@ -412,12 +412,12 @@ namespace SmartFrame.Modules.View.TargetDraw
                 }
 
                 // start a little bit before 0, so that the user can see how the lane starts
-                float stripeEnd;
+                float stripeY;
                 // adjust the starting position, so that the stripes look like they are a little bit earlier moving towards the host
-                var stripeGap = laneSettings.LaneCalcValues.CalcXOffsetFromSpeed(laneSettings.StripeLength,
+                var stripeOffset = laneSettings.LaneCalcValues.CalcXOffsetFromSpeed(laneSettings.StripeLength,
                     laneSettings.StripeGapLength);
 
-                stripeStart -= stripeGap;
+                stripeStart -= stripeOffset;
                 // Two x values per stripe, start and end, plus four extra values (two stripes) so
                 // the pattern still covers the lane after being shifted back by the speed offset.
                 for (var i = 0; i < nrStripes * 2 + 4; i++)
@@ -439,10 +439,10 @@ namespace SmartFrame.Modules.View.TargetDraw
                     // cut off at start/end of lane
                     if (xValue < laneStart) xValue = laneStart;
                     if (xValue > laneEnd) xValue = laneEnd;
-                    stripeEnd = laneSettings.LaneCalcValues.CurveRadiusLength != 0
+                    stripeY = laneSettings.LaneCalcValues.CurveRadiusLength != 0
                         ? laneSettings.LaneCalcValues.CalcYFromRadius(xValue)
                         : 0;
-                    laneStripeYValues.Add(stripeEnd);
+                    laneStripeYValues.Add(stripeY);
                     laneStripeXValues.Add(xValue);
                 }
 

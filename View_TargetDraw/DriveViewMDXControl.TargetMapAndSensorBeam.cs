@@ -390,7 +390,7 @@ namespace SmartFrame.Modules.View.TargetDraw
                         Matrix world = Matrix.Identity;
                         world *= Matrix.Translation(new Vector3(-tm.TargetTranslations[i].X,
                             -tm.TargetTranslations[i].Y, 0));
-                        world *= Matrix.Scaling(new Vector3((float)calcVisWidth, (float)calcVisWidth, 1f));
+                        world *= Matrix.Scaling(new Vector3(calcVisWidth, calcVisWidth, 1f));
                         world *= Matrix.Translation(new Vector3(tm.TargetTranslations[i].X,
                             tm.TargetTranslations[i].Y, 0));
                         world *= Matrix.Scaling(new Vector3(settings.ScalingX, settings.ScalingY, settings.ScalingZ));
@@ -687,14 +687,14 @@ namespace SmartFrame.Modules.View.TargetDraw
                 SensorDrawingSettings sds = settings.SensorDrawing[iSensorPosition];
                 // Usage types from 10 upward and beam type 0 get no beam, but still take a slot.
                 if (sds.UsageType >= 10 ||
-                    (int) sds.SensorBeamType == 0)
+                    sds.SensorBeamType == SensorBeamTypes.Unknown)
                 {
                     ++iSensorPosition;
                     continue;
                 }
 
                 // sensor type figure should be buffered prior to rebuilding the sensor beam for plot rendering so that it does not disappear when viewing plot files, otherwise, build abstract vertices
-                if ((int) sds.SensorBeamType != 0)
+                if (sds.SensorBeamType != SensorBeamTypes.Unknown)
                 {
                     // A beam type missing from the image settings gets a default entry, so the
                     // second lookup normally finds it.
@@ -821,14 +821,14 @@ namespace SmartFrame.Modules.View.TargetDraw
         /// </summary>
         public void ForceRecalculateSensorBeam(int sensorKey, bool RedoIfInCalc = true)
         {
-            string massage = null;
+            string message = null;
             lock (BeamOnPlaneTextures)
             {
 
                 // Key -1 removes every cached beam texture.
                 if (-1 == sensorKey)
                 {
-                    massage = $"All sensor textures removed ({BeamOnPlaneTextures.Count})";
+                    message = $"All sensor textures removed ({BeamOnPlaneTextures.Count})";
                     foreach (var texture in BeamOnPlaneTextures.Values)
                     {
                         texture?.Dispose();
@@ -850,14 +850,14 @@ namespace SmartFrame.Modules.View.TargetDraw
                         BeamOnPlaneTextures[sensorKey] = null;
                     }
 
-                    massage = $"Sensor {sensorKey} texture removed";
+                    message = $"Sensor {sensorKey} texture removed";
                 }
 
             }
             // The warning is issued outside the lock so logging never holds the texture cache.
-            if (!string.IsNullOrEmpty(massage))
+            if (!string.IsNullOrEmpty(message))
             {
-                ErrorManager.Warning(massage);
+                ErrorManager.Warning(message);
             }
         }
         #endregion

@@ -40,37 +40,37 @@ namespace SmartFrame.Modules.View.TargetDraw
             if (Settings.SensorBeamDrawingSettings.Thresholds.Any())
             {
                 List<App.Settings.Module.View.ThresholdDrawingSettings> thresholdSettings = Settings.SensorBeamDrawingSettings.Thresholds.OrderBy(o => o.ThresholdLevel).ToList();
-                App.Settings.Module.View.ThresholdDrawingSettings belowZero = null;
+                App.Settings.Module.View.ThresholdDrawingSettings highestLowLevel = null;
                 foreach (var item in thresholdSettings)
                 {
                     // Levels up to 10 are collapsed into one entry: only the highest of them is
-                    // kept as belowZero. For levels 2, 5, 10 and 20 only 10 and 20 reach the
+                    // kept as highestLowLevel. For levels 2, 5, 10 and 20 only 10 and 20 reach the
                     // output.
                     if (item.ThresholdLevel <= 10)
                     {
                         // Since the list is sorted ascending, each later low level replaces the
                         // earlier one; a level of 0 or less never replaces, because the comparison
                         // starts from 0, and it is added directly.
-                        if ((belowZero?.ThresholdLevel ?? 0) < item.ThresholdLevel)
+                        if ((highestLowLevel?.ThresholdLevel ?? 0) < item.ThresholdLevel)
                         {
-                            belowZero = item;
+                            highestLowLevel = item;
                             continue;
                         }                            
                     }
                     // The kept low level is inserted once, just before the next level that is
                     // added to the output, so the output stays in ascending order.
-                    if (belowZero != null)
+                    if (highestLowLevel != null)
                     {
-                        bopSettings.AddThreshold(belowZero, Settings);
-                        belowZero = null;
+                        bopSettings.AddThreshold(highestLowLevel, Settings);
+                        highestLowLevel = null;
                     }
                     bopSettings.AddThreshold(item, Settings);
                 }
                 // If no further level followed the kept level inside the loop, the kept level is
                 // added here on its own.
-                if (belowZero != null)
+                if (highestLowLevel != null)
                 {
-                    bopSettings.AddThreshold(belowZero, Settings);
+                    bopSettings.AddThreshold(highestLowLevel, Settings);
                 }
             }
 
@@ -150,7 +150,7 @@ namespace SmartFrame.Modules.View.TargetDraw
                 if (sp == null || !this.IsHandleCreated)
                     return;
 
-                var beamOnPlaneImg = BeamOnPlane.CalcImage(sp.Position.Z, sp.ElevationAngleRad, sp.RollAngleRad, Settings.SensorDrawing[(int)sensorNr].SensorBeamType, Settings.SensorDrawing[(int)sensorNr].WaveFormIndex, metersPerPixel, BOPDrawingSettings);
+                var beamOnPlaneImg = BeamOnPlane.CalcImage(sp.Position.Z, sp.ElevationAngleRad, sp.RollAngleRad, Settings.SensorDrawing[sensorNr].SensorBeamType, Settings.SensorDrawing[sensorNr].WaveFormIndex, metersPerPixel, BOPDrawingSettings);
 
                 if (this.IsHandleCreated)
                 {
@@ -549,7 +549,7 @@ namespace SmartFrame.Modules.View.TargetDraw
             LookUp,
             TurnRight,
             TurnLeft,
-            // Numpad moves of the traffic configurator (part 053).
+            // Numpad moves of the traffic configurator.
             Diagonalup_Left,
             Diagonalup_Right,
             Diagonaldown_Left,

@@ -607,9 +607,9 @@ else
 
             // camDirNorm is the unit vector from the look-at point to the camera. A Z part above
             // 0.99 means the camera looks almost straight down.
-            Vector3 stat2 = currentView.cameraLocation;
-            stat2.Subtract(camDirNorm);
-            camDirNorm = Vector3.Normalize(stat2);
+            Vector3 cameraOffset = currentView.cameraLocation;
+            cameraOffset.Subtract(camDirNorm);
+            camDirNorm = Vector3.Normalize(cameraOffset);
             if (Math.Abs(camDirNorm.Z) > 0.99)
             {
                 // adjust because we are close to birdview though not directl
@@ -834,7 +834,7 @@ else
 
             // zoomDiff is multiplied and divided, so it cancels out and the height change is
             // Z*dir.Z/20. This only works when zoomDiff is not zero; a zero value gives NaN.
-            float heightFactor = currentView.cameraLocation.Z / (float)zoomDiff * cam2dir.Z * (float)zoomDiff / 20.0f;
+            float heightFactor = currentView.cameraLocation.Z / zoomDiff * cam2dir.Z * zoomDiff / 20.0f;
             // reduced heights; viewing direction, normalized
 
             if (zoomDiff > 0)

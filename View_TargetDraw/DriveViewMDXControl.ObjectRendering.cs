@@ -424,8 +424,6 @@ namespace SmartFrame.Modules.View.TargetDraw
 
                             if (sta.IsActive == false) { continue; }
 
-                            Matrix worldAndTranslation = Matrix.Identity;
-
                             float zoomScalingFactor = (videoOverlayHelper != null) ? videoOverlayHelper.ObjectScalingFactor : CalculateZoomScalingFactor(sta.Translation);
 
                             // When speed-based orientation is off, every target is drawn with
@@ -524,8 +522,6 @@ namespace SmartFrame.Modules.View.TargetDraw
                         {
                             TargetToDraw sta = sp.TargetsToDraw[i];
 
-                            Matrix worldAndTranslation = Matrix.Identity;
-
                             // This factor follows the same rules as renderTargets, so the tails
                             // match the size of their targets.
                             float zoomScalingFactor = (videoOverlayHelper != null) ? videoOverlayHelper.ObjectScalingFactor : CalculateZoomScalingFactor(sta.Translation);
@@ -591,7 +587,6 @@ namespace SmartFrame.Modules.View.TargetDraw
 
                 SensorDrawingSettings sd = settings.SensorDrawing[sensorId];
                 SensorPosition sp = sensorPositions[sensorId];
-                double xOffset = sp.XOffsetAngle * Math.PI / 180f;
 
                 for (int i = 0; i < sp.TargetsToDraw.Count; i++)
                 {
