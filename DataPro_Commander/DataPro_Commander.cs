@@ -1277,7 +1277,7 @@ namespace SmartFrame.Modules.DataPro.Commander
         {
             if (Data.TriggeredSensorID >= 0
                 && Data.SensorList.Count > Data.TriggeredSensorID
-                && ((short)Data.SensorList[Data.TriggeredSensorID].InterpretationType) == 54)
+                && ((short)Data.SensorList[Data.TriggeredSensorID].InterpretationType) == (short)InterpretationTypes.UAT_v4_Response)
             {
                 GenericDataHandler.HandleUATv4Response(Data.SensorList[Data.TriggeredSensorID], BatchHelper.UATV4ParameterReceived);
             }
@@ -2119,7 +2119,7 @@ namespace SmartFrame.Modules.DataPro.Commander
                        ApplicationProtocolType.GenericCAN2TMIB == InterfaceCommander.Instance.GetProtocol(alldevN))
             {
                 return CommandUtil.ParseUATBatchCommand(smsCommand is UATv4BatchCommand ?
-                    (object)smsCommand as UATBatchCommand : new UATv4BatchCommand(smsCommand));
+                    smsCommand as UATBatchCommand : new UATv4BatchCommand(smsCommand));
             }
             return null;
         }
@@ -2170,7 +2170,7 @@ namespace SmartFrame.Modules.DataPro.Commander
                 }
             }
 
-            wishSend.Add(555);
+            wishSend.Add(CommunicationUtils.VirtualChannel);
             var availableDevices = ParameterBatchHelperUtils.getAvailableDevices(this.CANSpecDefinedDevices, wishSend);
             receivers = ParameterBatchHelperUtils.getAdjustSendCommandsReceiver(new Dictionary<int, List<Tuple<int, int, bool>>>(), availableDevices);
             if (receivers != null)
@@ -2394,7 +2394,7 @@ namespace SmartFrame.Modules.DataPro.Commander
             var sDevID = command.DeviceNumber.ToUpper();
             if (!this.SendCommandReceiverDevices.ContainsKey(bus))
             {
-                if (bus < 555)
+                if (bus < CommunicationUtils.VirtualChannel)
                 {
                     if (CommandUtil.CheckBusDeviceInactive || settings.IgnoreInactiveBus)
                     {
@@ -2675,11 +2675,11 @@ namespace SmartFrame.Modules.DataPro.Commander
             try
             {
                 int Bus = 0;
-                int channel = 0;
-                bool firstFlag = false;
-                bool secondFlag = false;
-                var deviceID = CommandUtil.ParseDeviceNumber(smsCommand.DeviceNumber, ref firstFlag, ref secondFlag);
-                if (!ModuleManager.Instance.HWMonitor.CheckCAN(smsCommand.CANNumber.ToString(), ref Bus, ref channel) && Bus < 555)
+                int isSecBumper = 0;
+                bool forBumper = false;
+                bool forEthernut = false;
+                var deviceID = CommandUtil.ParseDeviceNumber(smsCommand.DeviceNumber, ref forBumper, ref forEthernut);
+                if (!ModuleManager.Instance.HWMonitor.CheckCAN(smsCommand.CANNumber.ToString(), ref Bus, ref isSecBumper) && Bus < CommunicationUtils.VirtualChannel)
                 {
                     return false;
                 }
@@ -2905,7 +2905,7 @@ namespace SmartFrame.Modules.DataPro.Commander
         }
 
         public enum ResultStatus { Idle, Sending, Succeeded, Warning, Failed, NotHandled,
-            // States of their own the sequence commander (part 025) uses.
+            // States of their own the sequence commander uses.
             TimeOut = NotHandled + 1, MethodExit };
 
         public class ExecResult

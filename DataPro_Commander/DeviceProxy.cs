@@ -11,9 +11,9 @@ namespace SmartFrame.Modules.DataPro.Commander
 {
     public class DeviceProxy : IfcDispatcher, IUpdateByStatusResult, IUpdateByIGetValue, IDevice {
         public enum Status : int { Undefined = 0, Defined = 10, UserIfcSet=20, Prepared = 30, Initialized = 50, Alive = 40,
-            // Levels the target view (part 029) steps its proxies through; READY stops replenishing.
+            // Levels the target view steps its proxies through; READY stops replenishing.
  LIMITED = 15,
-            // The download view (part 037): a proxy it created and has still to define, and one
+            // The download view: a proxy it created and has still to define, and one
             // it replenished.
             Created = 5};
 

@@ -1050,7 +1050,7 @@ namespace SmartFrame.Modules.DataPro.Commander
                         if (!CommandUtil.CheckBusDeviceInactive && !ModuleManager.Instance.HWMonitor.CheckCAN(item.BusNr))
                         {
                             // queries with bus numbers from 555 on are not filtered out
-                            if (item.BusNr < 555)
+                            if (item.BusNr < CommunicationUtils.VirtualChannel)
                             {
                                 notSentQueries.Add(item.QueryID);
                                 continue;
@@ -1142,7 +1142,7 @@ namespace SmartFrame.Modules.DataPro.Commander
         {
             // A position reading is stored under action 255 and parameter 255 with type code 32
             // plus the position value type, which is the same query the position writer waits on.
-            ParameterReceived(busNr, deviceID, 255, 255, 32 + (int)posValueType, 0, parFloatValue, 1);
+            ParameterReceived(busNr, deviceID, POS_ACTION_MAGICNUMBER, POS_PARNR_MAGICNUMBER, POS_PARTYPE_MAGICOFFSET + (int)posValueType, 0, parFloatValue, 1);
         }
 
         /// <summary>
@@ -1461,7 +1461,7 @@ namespace SmartFrame.Modules.DataPro.Commander
 
         public void AddPositionChangeToBatch(PositionUtils.SensorPositionSetupValues posValueType, float posValue, ReadWriteModes rwMode, string busString, int busNr, string deviceString, int deviceNr)
         {
-            long queryID = ParameterQueryToSend.GetQueryID(busNr, deviceNr, 255, 255);
+            long queryID = ParameterQueryToSend.GetQueryID(busNr, deviceNr, POS_ACTION_MAGICNUMBER, POS_PARNR_MAGICNUMBER);
             // A device's position changes collect into one query, keyed by action 255 and
             // parameter 255, so several values go out together and count once toward progress.
             if (!parameterQuerysToSend.ContainsKey(queryID))
@@ -1493,7 +1493,7 @@ namespace SmartFrame.Modules.DataPro.Commander
                 var posQueries4DevList = new List<ParameterQueryToSend>(parameterQuerysToSend.Values.Where(a => a is PositionQueryToSend));
                 foreach (var pqts in posQueries4DevList)
                 {
-                    if (pqts.CheckQueryID(busNr, deviceID, 255, 255))
+                    if (pqts.CheckQueryID(busNr, deviceID, POS_ACTION_MAGICNUMBER, POS_PARNR_MAGICNUMBER))
                     {
                         var posDict = pqts.Value as Dictionary<PositionUtils.SensorPositionSetupValues, float>;
                         if ((posDict != null) && (0 < posDict.Count))
@@ -2163,7 +2163,7 @@ namespace SmartFrame.Modules.DataPro.Commander
         {
             // An interface ID of -1 means "take it from the device". The cast to IVersionDevice
             // assumes every device passed here implements that interface.
-            if ((-1 == (int)ifcID) && (device != null))
+            if ((SMSInterfaceUtils.InterfaceID.ifcUndefined == ifcID) && (device != null))
             {
                 ifcID = (SMSInterfaceUtils.InterfaceID)((IVersionDevice)device).UserIfcID.Value;
             }
@@ -2195,7 +2195,7 @@ namespace SmartFrame.Modules.DataPro.Commander
             SmartFrame.Modules.View.SMSCommand.MessageType messageType,
             ushort index1, ushort index2, IDeviceSWInfo device, int fromVersion, SMSInterfaceUtils.InterfaceID ifcID)
         {
-            if ((-1 == (int)ifcID) && (device != null))
+            if ((SMSInterfaceUtils.InterfaceID.ifcUndefined == ifcID) && (device != null))
             {
                 ifcID = (SMSInterfaceUtils.InterfaceID)((IVersionDevice)device).UserIfcID.Value;
             }
@@ -2239,7 +2239,7 @@ namespace SmartFrame.Modules.DataPro.Commander
                 Dimension = dimension
             };
 
-            AddUATv4ParameterQueryToSend(query, null, unchecked((SMSInterfaceUtils.InterfaceID)(-1)));
+            AddUATv4ParameterQueryToSend(query, null, SMSInterfaceUtils.InterfaceID.ifcUndefined);
         }
 
         public void AddUATv4ParameterQueryToSend(UATParameterQueryToSend query, IDeviceSWInfo device, SMSInterfaceUtils.InterfaceID ifcID)
@@ -2295,7 +2295,7 @@ namespace SmartFrame.Modules.DataPro.Commander
         public static bool IsSupported(int action, int parNr, Object value, SmartFrame.Modules.View.SMSCommand.MessageType messageType,
             DataTypes parDataType, ushort index1, ushort index2, IDeviceSWInfo device, int fromVersion, SMSInterfaceUtils.InterfaceID ifcID)
         {
-            if ((-1 == (int)ifcID) && (device != null))
+            if ((SMSInterfaceUtils.InterfaceID.ifcUndefined == ifcID) && (device != null))
             {
                 ifcID = (SMSInterfaceUtils.InterfaceID)((IVersionDevice)device).UserIfcID.Value;
             }
@@ -2813,7 +2813,7 @@ namespace SmartFrame.Modules.DataPro.Commander
             }
 
             AddUATToBatch(busNr, deviceID, action, parNr, CommandVersionUtils.AdjustParameterType(parValue, requestedParType, parType), type, parType, CommandUtil.Bus(busNr), deviceID.ToString(), index1, index2,
-                null, 0, unchecked((SMSInterfaceUtils.InterfaceID)(-1)));
+                null, 0, SMSInterfaceUtils.InterfaceID.ifcUndefined);
             if(isOptional)
             {
                 DefineOptionalParameter(busNr, deviceID, action, parNr);
@@ -2825,7 +2825,7 @@ namespace SmartFrame.Modules.DataPro.Commander
             while (!success && (Environment.TickCount < tick))
             {
                 success = GetReceivedUATParameterValue(busNr, deviceID, action, parNr, ref returnValue, index1, index2,
-                            null, 0, unchecked((SMSInterfaceUtils.InterfaceID)(-1)));
+                            null, 0, SMSInterfaceUtils.InterfaceID.ifcUndefined);
                 Thread.Sleep(20);
             }
             if (success)
@@ -2911,7 +2911,7 @@ namespace SmartFrame.Modules.DataPro.Commander
                         // batches.
                         if(uatQuery.UATVersionAsEnum == UATFormatVersions.UATv4)
                         {
-                            AddUATv4ParameterQueryToSend(uatQuery, batch.Device, ((IVersionDevice)batch.Device)?.UserIfcID.IsDefined == true ? (SMSInterfaceUtils.InterfaceID)((IVersionDevice)batch.Device).UserIfcID.Value : unchecked((SMSInterfaceUtils.InterfaceID)(-1)));
+                            AddUATv4ParameterQueryToSend(uatQuery, batch.Device, ((IVersionDevice)batch.Device)?.UserIfcID.IsDefined == true ? (SMSInterfaceUtils.InterfaceID)((IVersionDevice)batch.Device).UserIfcID.Value : SMSInterfaceUtils.InterfaceID.ifcUndefined);
                         }
                         else
                         {

@@ -1376,7 +1376,7 @@ namespace SmartFrame.Modules.DataPro.Commander
 						command = new SMSCommand
 						{
 							SendAsUAT = false,
-							CANNumber = BusString == "CAN" + 555.ToString() ? "virtual" : BusString,
+							CANNumber = BusString == CommunicationUtils.CanString + CommunicationUtils.VirtualChannel.ToString() ? CommunicationUtils.VirtualCanString : BusString,
 							DeviceNumber = DeviceString,
 							ParAction = Action.ToString(),
 							ParNumber = ParNr.ToString(),

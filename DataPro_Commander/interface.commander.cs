@@ -48,7 +48,7 @@ namespace SmartFrame.Modules.DataPro.Commander
         /// Default version used for the Unknown interface and for buses with no registered device.
         /// It has Major 1 and InitializedFields set to 7.
         /// </summary>
-        private static VERSION_STATUS_TAG Abathur
+        private static VERSION_STATUS_TAG DefaultVersion
         {
             get
             {
@@ -234,7 +234,7 @@ namespace SmartFrame.Modules.DataPro.Commander
                 List<InterfaceID> iFrom = df == null ? new() { InterfaceID.ifcUndefined } : new(df.Interfaces);
                 foreach (InterfaceID ifc in iFrom)
                 {
-                    VERSION_STATUS_TAG version = df?.Version(ifc) ?? Abathur;
+                    VERSION_STATUS_TAG version = df?.Version(ifc) ?? DefaultVersion;
                     foreach (int k in keys)
                     {
                         // This call takes dbGate again. That is allowed because Monitor locks are
@@ -263,7 +263,7 @@ namespace SmartFrame.Modules.DataPro.Commander
             {
                 DeviceFacade df = getDevice(bus);
                 if (df == null)
-                    return GetInstructionValues(sectionKey, key, InterfaceID.ifcUndefined, InterfaceCommander.Abathur);
+                    return GetInstructionValues(sectionKey, key, InterfaceID.ifcUndefined, InterfaceCommander.DefaultVersion);
 
                 foreach (InterfaceID ifcID in df.Interfaces)
                 {
@@ -302,7 +302,7 @@ namespace SmartFrame.Modules.DataPro.Commander
             {
                 DeviceFacade df = getDevice(bus);
                 if (df == null)
-                    return GetDimension(sectionKey, InterfaceID.ifcUndefined, InterfaceCommander.Abathur);
+                    return GetDimension(sectionKey, InterfaceID.ifcUndefined, InterfaceCommander.DefaultVersion);
 
                 foreach (InterfaceID ifcID in df.Interfaces)
                 {
@@ -1090,7 +1090,7 @@ namespace SmartFrame.Modules.DataPro.Commander
             public void Clean()
             {
                 interfaces.Clear();
-                Set(InterfaceID.ifcUndefined, Abathur);
+                Set(InterfaceID.ifcUndefined, DefaultVersion);
             }
 
             public void Set(InterfaceID ifcID, VERSION_STATUS_TAG version)

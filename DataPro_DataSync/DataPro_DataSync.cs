@@ -476,7 +476,7 @@ namespace SmartFrame.Modules.DataPro.DataSync
 					// queued block, and a real counter of 0 is re-read on every access.
 					if (_currentFrameCount == 0)
 					{
-						_currentFrameCount = (UInt64)((BlocksToSend.Count > 0) ? BlockDescriptor.getFrameCounter(BlocksToSend[0].u16_datablock) : 0);
+						_currentFrameCount = (BlocksToSend.Count > 0) ? BlockDescriptor.getFrameCounter(BlocksToSend[0].u16_datablock) : 0;
 					}
 					return _currentFrameCount;
 				}

@@ -24,7 +24,7 @@ namespace SmartFrame.Modules.DataPro.Interpretation
       CopyPerInterface,         // Copied for each Interface
       CopyPerTMIB,              // Copied for each TMIB sensor
       HideSensor,
-      // Kinds the traffic configurator (part 016) returns.
+      // Kinds the traffic configurator returns.
       AllInOne,
       SingleFilterStorage,
       RelevantOnly,

@@ -461,14 +461,14 @@ namespace SmartFrame.Modules.DataPro.Interpretation
 
             for (int nT = 0; nT < s.TargetSignals.Count; nT++)
             {
-                string str2 = str + "";
+                string line = str + "";
 
                 foreach (Signal s2 in s.TargetSignals[nT])
                 {
-                    str2 = str2 + s2.Name + ": " + s2.Value + " - ";
+                    line = line + s2.Name + ": " + s2.Value + " - ";
                 }
 
-                LogFileManager.Instance.WriteToLogFile(str2);
+                LogFileManager.Instance.WriteToLogFile(line);
             }
         }
 

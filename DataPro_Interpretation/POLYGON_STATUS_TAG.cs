@@ -75,7 +75,7 @@ namespace SmartFrame.Modules.DataPro.Interpretation
               }
 
               // With MaxNumber 0 there is nothing to decode and Status is left as it was.
-              if ((uint)0 < MaxNumber)
+              if (0 < MaxNumber)
               {
                   IDefinedValue<uint> values = null;
                   var polyStatus1 = (uint)0;
@@ -93,7 +93,7 @@ namespace SmartFrame.Modules.DataPro.Interpretation
 
                   // The second status word is needed only above 8 polygons; otherwise bit 4 is
                   // marked initialized so the rebuild check below can still pass.
-                  if ((uint)8 < MaxNumber)
+                  if (8 < MaxNumber)
                   {
                       if (CalcUtil.IsBitSet(mask, 4 + dynamicOffset))
                       {

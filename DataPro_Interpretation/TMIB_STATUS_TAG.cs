@@ -169,7 +169,7 @@ namespace SmartFrame.Modules.DataPro.Interpretation
             tmibID = Convert.ToInt32(source.GetValue("TMIB_ID", "TMIB_ID") ?? -1);
             SerialNb = Convert.ToInt32(source.GetValue("TMIB_Product_Number", "Product_Number") ?? -1);
             // A missing firmware version becomes 0, and GetUnitType maps 0 to UnitType.Unknown.
-            FWVersion = Convert.ToSingle(source.GetValue("Firmware_Version") ?? (float)0f);
+            FWVersion = Convert.ToSingle(source.GetValue("Firmware_Version") ?? 0f);
             ATXVer = Convert.ToInt32(source.GetValue("SW_Version_ATX") ?? -1);
             int year = Convert.ToInt32(source.GetValue("Year") ?? -1);
             // Month, day and hour have no fallback, so a missing value converts to 0; month and

@@ -958,7 +958,7 @@ namespace SmartFrame.Modules.DataPro.UMRR
                     cd.Data[2] = 1; //is Float16SMS
                 }
                 cd.Ident = 1010; //AEC/CAN sensor input
-                cd.CAN = 555; //CAN network channel in aecDataBlock
+                cd.CAN = CommunicationUtils.VirtualChannel; //CAN network channel in aecDataBlock
                 cd.DataLength = 8;
                 cd.Data[0] = 0; //push
                 cd.Data[1] = (byte)tc.Number;

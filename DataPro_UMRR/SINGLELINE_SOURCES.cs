@@ -107,7 +107,7 @@ namespace SmartFrame.Modules.DataPro.UMRR
         VT_OUTLINE_UNCONFIRMED,
         VT_OUTLINE_NEW,
         SECONDARY_TRUCK_REFLECTION,
-        // Sources the target view names (part 029), and Unknown for a code of no known source.
+        // Sources the target view names, and Unknown for a code of no known source.
         SINGLELINE_SRC_ASMAVW_CURVE,
         SINGLELINE_SRC_ASMAVW_MEASUREMENT,
         SINGLELINE_SRC_ASMAVW_MISC,

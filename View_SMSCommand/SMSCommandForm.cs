@@ -618,17 +618,17 @@ namespace SmartFrame.Modules.View.SMSCommand
         {
             try
             {
-                bool deviceNumberIsOdd = false, isHardwareSensor = false;
-                byte prodIDNo = ParseDeviceNumber(smsCommand.DeviceNumber, ref deviceNumberIsOdd, ref isHardwareSensor);
+                bool forBumper = false, forEthernut = false;
+                byte prodIDNo = ParseDeviceNumber(smsCommand.DeviceNumber, ref forBumper, ref forEthernut);
 
                 // The identifier is derived from the device's product ID. For example, product ID
                 // 5 gives ident 933.
-                canDataToSend.Ident = (uint)(928 + (int)prodIDNo); // Command ID for sensor setup
+                canDataToSend.Ident = (uint)(928 + prodIDNo); // Command ID for sensor setup
                 canDataToSend.DataLength = 8;
-                int can = 0, pos = 0;
-                if (!ModuleManager.Instance.HWMonitor.CheckCAN(smsCommand.CANNumber.ToString(), ref can, ref pos))
+                int can = 0, isSecBumper = 0;
+                if (!ModuleManager.Instance.HWMonitor.CheckCAN(smsCommand.CANNumber.ToString(), ref can, ref isSecBumper))
                 {
-                    if (can < 555)
+                    if (can < CommunicationUtils.VirtualChannel)
                     {
                         return false;
                     }

@@ -35,8 +35,7 @@ namespace SmartFrame.Modules.View.SMSCommand
 				{
 					// Deactivate command/CMD capture on locked Target System
 					SMSCommandSettings smsCmdSet = (SMSCommandSettings)form.Settings;
-					bool WriteCommandToLogFile = smsCmdSet.WriteCommandToLogFile;
-					smsCmdSet.WriteCommandToLogFile = WriteCommandToLogFile && !SettingsManager.Instance.AppSettings.ModuleManagerSettings.LockedRunTime;
+					smsCmdSet.WriteCommandToLogFile = smsCmdSet.WriteCommandToLogFile && !SettingsManager.Instance.AppSettings.ModuleManagerSettings.LockedRunTime;
 
 					settings.TakeoverBatchHelperParameter();
 				}
@@ -148,18 +147,18 @@ namespace SmartFrame.Modules.View.SMSCommand
 
 				command.Results.Clear();
 
-				// WriteRead is split into a separate write and read only when CheckCAN reports anz
+				// WriteRead is split into a separate write and read only when CheckCAN reports isSecBumper
 				// == 1; if CheckCAN fails, a single false result is added and nothing is sent.
 				if (smsCommand.ParReadWrite == ReadWriteModes.WriteRead)
 				{
-					int ak = 0; int anz = 0;
-					if (ModuleManager.Instance.HWMonitor.CheckCAN(smsCommand.CANNumber.ToString(), ref ak, ref anz) == false)
+					int canNr = 0; int isSecBumper = 0;
+					if (ModuleManager.Instance.HWMonitor.CheckCAN(smsCommand.CANNumber.ToString(), ref canNr, ref isSecBumper) == false)
 					{
 						command.Results.Add(false);
 					}
 					else
 					{
-						if (anz == 1)
+						if (isSecBumper == 1)
 						{
 							command.Results.Add(form.SendCommand(smsCommand, ReadWriteModes.Write, false));
 							command.Results.Add(form.SendCommand(smsCommand, ReadWriteModes.ReadOnly, false));

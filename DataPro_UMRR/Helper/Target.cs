@@ -40,7 +40,7 @@ namespace SmartFrame.Modules.DataPro.UMRR.Helper
 			t_ttTarget	= 14,
 			t_tObject	= 15,
 			specTargets = 16,
-			// Kinds the target view names (part 029): target and detection lists, objects by their
+			// Kinds the target view names: target and detection lists, objects by their
 			// situation and by the sensor that saw them.
 			TargetList0 = 17,
 			TargetList1,

@@ -146,7 +146,7 @@ namespace SmartFrame.Modules.View.RALBETOCommand
         }
 
         /// <summary>
-        /// A write without read-back (part 034).
+        /// A write without read-back.
         /// </summary>
         public SingleUATCommandEventArgs(int deviceID, int busNr, int action, int parameter, int value)
             : this(deviceID, busNr, action, parameter, value, ReadWriteModes.Write, true)

@@ -682,7 +682,7 @@ namespace SmartFrame.Modules.View.SMSCommand
                 {
                     // A failed CheckCAN only aborts when the returned id is below 555; higher ids
                     // are sent anyway.
-                    if (canID < 555)
+                    if (canID < CommunicationUtils.VirtualChannel)
                         return false;
                 }
 				// For TrackingController on local CAN 1, parameter types 2 and 3 are shifted to 4
@@ -719,7 +719,7 @@ namespace SmartFrame.Modules.View.SMSCommand
             string canName = smsCommand.CANNumber.ToString();
             if (!App.Manager.ModuleManager.Instance.HWMonitor.CheckCAN(canName, ref canID, ref localCanID))
             {
-                if (canID < 555)
+                if (canID < CommunicationUtils.VirtualChannel)
                     return false;
             }
 
@@ -755,7 +755,7 @@ out CANData[] canDataMessagesToSend)
             string canName = smsCommand.CANNumber.ToString();
             if (!App.Manager.ModuleManager.Instance.HWMonitor.CheckCAN(canName, ref canID, ref localCanID))
             {
-                if (canID < 555)
+                if (canID < CommunicationUtils.VirtualChannel)
                     return false;
             }
 
@@ -837,7 +837,7 @@ out CANData[] canDataMessagesToSend)
             string canName = smsCommand.CANNumber.ToString();
             if (!App.Manager.ModuleManager.Instance.HWMonitor.CheckCAN(canName, ref canID, ref localCanID))
             {
-                if (canID < 555)
+                if (canID < CommunicationUtils.VirtualChannel)
                     return false;
             }
 			
@@ -995,7 +995,7 @@ out CANData[] canDataMessagesToSend)
                 {
                     // A failed bus check is still accepted when the returned CAN id is 555 or
                     // higher.
-                    if(canID<555)
+                    if(canID<CommunicationUtils.VirtualChannel)
                         return false;
                 }
             }

@@ -66,7 +66,7 @@ namespace SmartFrame.Modules.View.SMSCommand
 		ParameterRead  = 3,
 		ParameterWriteRead  = 4,
 
-		// Kinds of their own the commander (part 022) uses.
+		// Kinds of their own the commander uses.
 		Read_With_Reason = 5,
 		Write_With_Reason = 6,
 		Signature = 7,
@@ -74,9 +74,9 @@ namespace SmartFrame.Modules.View.SMSCommand
 		UAT_Question_v4 = 9,
 		SMS_SET = 10,
 		SMS_SET_REPLY = 11,
-		// Name the CAN recorder (part 021) uses for an action the device does not answer.
+		// Name the CAN recorder uses for an action the device does not answer.
 		NoReturnMessageExpected = 12,
-		// Kinds the TMEM configurator (part 009) names.
+		// Kinds the TMEM configurator names.
 		Assignment = 13,
 		COMMAND = 14,
 		DaemonQuery = 15,
@@ -144,11 +144,11 @@ namespace SmartFrame.Modules.View.SMSCommand
 		WriteRead = 1,
 		ReadOnly = 2,
 
-		// Modes of their own the commander (part 022) uses (undefined also the sequence editor, part 025).
+		// Modes of their own the commander uses (undefined also the sequence editor).
 		SignatureRequest = 3,
 		Detect = 4,
 		undefined = -1,
-		// The TMEM configurator (part 009): execute a command and read back its result or answer.
+		// The TMEM configurator: execute a command and read back its result or answer.
 		ExecuteAndReturn = 5,
 		ExecuteAndReturnAnswer = 6
 	}

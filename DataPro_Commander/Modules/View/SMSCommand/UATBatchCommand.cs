@@ -365,7 +365,7 @@ namespace SmartFrame.Modules.View.SMSCommand
                             if (canNr == 0)
                             {
                                 int canPort = 0;
-                                if (!SmartFrame.App.Manager.ModuleManager.Instance.HWMonitor.CheckCAN(command.CANNumber, ref canNr, ref canPort) && canNr < 555)
+                                if (!SmartFrame.App.Manager.ModuleManager.Instance.HWMonitor.CheckCAN(command.CANNumber, ref canNr, ref canPort) && canNr < CommunicationUtils.VirtualChannel)
                                     return portData;
                             }
                             var result = SignatureProvider(canNr, Convert.ToInt32(instruction.Section), Convert.ToInt32(instruction.ID));
