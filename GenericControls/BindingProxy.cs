@@ -24,7 +24,7 @@ namespace SmartFrame.WPF.Controls
 
         public object Data
         {
-            get { return (object)GetValue(DataProperty); }
+            get { return GetValue(DataProperty); }
             set { SetValue(DataProperty, value); }
         }
 

@@ -112,7 +112,7 @@ namespace SmartFrame.WPF.Controls
             FLAG_NOT_DEFINED,
             OK_ALL_FLAGS,
             AMBIGUOUS_FLAG_SET,
-            // States the TMEM configurator shows (part 009).
+            // States the TMEM configurator shows.
             ATTENTION, DOWN, IDLE, STANDBY, FLAG_YELLOW, RAIN_YELLOW, TRACKING_OFF, TRACKING_SHORTOFF,
             Indeterminate, True, False, Solid, LightGreen,
         }

@@ -143,7 +143,7 @@ namespace SmartFrame.WPF.Controls {
         public static Color Combine(params Color[] colors) {
             int alpha = 0, r = 0, g = 0, b = 0;
             foreach (var color in colors) {
-                alpha += (int)color.A * color.A;
+                alpha += color.A * color.A;
                 r += color.R * color.R;
                 g += color.G * color.G;
                 b += color.B * color.B;

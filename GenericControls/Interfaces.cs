@@ -49,7 +49,7 @@ namespace SmartFrame.WPF.Controls
     /*  Navigation
      * 
      */
-    public enum NavigationStatus { Inactive, NotSelectable, Selectable, Selected, /* states the TMEM configurator (part 009) names */ ALL, Accessible, Active, Available, Blocked, CanAdvance, Completed, Disabled, Done, Editing, Enabled, Excluded, FINAL_ADJUSTMENT, FINISHED, FinishedIncomplete, Forbidden, Forward, Hidden, Hide, INVALID, Invisible, Locked, NotReady, NotSpecified, Optional, Passed, Permanent, Ready, Set_Active, Skip, Skipped, Started, Visited, VisitedDropped, needsUserInput, ok, unreachable, valid }
+    public enum NavigationStatus { Inactive, NotSelectable, Selectable, Selected, /* states the TMEM configurator names */ ALL, Accessible, Active, Available, Blocked, CanAdvance, Completed, Disabled, Done, Editing, Enabled, Excluded, FINAL_ADJUSTMENT, FINISHED, FinishedIncomplete, Forbidden, Forward, Hidden, Hide, INVALID, Invisible, Locked, NotReady, NotSpecified, Optional, Passed, Permanent, Ready, Set_Active, Skip, Skipped, Started, Visited, VisitedDropped, needsUserInput, ok, unreachable, valid }
 
     public interface IWizardNavigation
     {

@@ -628,7 +628,7 @@ namespace SmartFrame.WPF.Controls
             List<uint> result = new List<uint>();
             // Number of 32-bit words per row, rounded up: 40 columns give 2 words, the second
             // holding columns 32 to 39 in its low bits.
-            int length = (int)Math.Ceiling((double)(Columns / (float)32));
+            int length = (int)Math.Ceiling(Columns / (float)32);
             for (int i = 0; i < length; i++)
             {
                 result.Add(getRowAsUInt(row, 32 * i));
@@ -659,7 +659,7 @@ namespace SmartFrame.WPF.Controls
             // The result is indexed [word][row], the transpose of getRowAsUInt: result[1][3] holds
             // columns 32 to 63 of row 3.
             List<List<uint>> result = new List<List<uint>>();
-            int length = (int)Math.Ceiling((double)(Columns / (float)32));
+            int length = (int)Math.Ceiling(Columns / (float)32);
             for (int i = 0; i < length; i++)
             {
                 result.Add(new List<uint>());
@@ -719,7 +719,7 @@ namespace SmartFrame.WPF.Controls
                     uint getter = column[j];
                     for (int x = 0; x < Math.Min(nrColumnInt, nrColumns - nrColumnInt * i); x++)
                     {
-                        bool b = ((getter >> x) & (uint)1) == 1;
+                        bool b = ((getter >> x) & 1) == 1;
                         result[j, x + nrColumnInt * i] = b;
                     }
                 }

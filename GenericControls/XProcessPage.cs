@@ -19,12 +19,12 @@ namespace SmartFrame.WPF.Controls
     /// An unset value is NORMAL, the first member.
     /// </summary>
     public enum IPAddressState { NORMAL, OK, ERROR };
-    public enum CellStyles { Rectangle,Circle, /* part 009 */ Colored };
+    public enum CellStyles { Rectangle,Circle, /* View_TMEMConfigurator */ Colored };
 
     public enum RelayMatrixFunc { Idle, Clear, Default, ShiftLeft, ShiftRight };
-    public enum DefaultRelayMatrixMapping { ALL_FALSE, ALL_TRUE, DIAGONAL, FIRST_ROW, /* part 009 */ ONLY_SENSOR_SYNC, Modulo };
+    public enum DefaultRelayMatrixMapping { ALL_FALSE, ALL_TRUE, DIAGONAL, FIRST_ROW, /* View_TMEMConfigurator */ ONLY_SENSOR_SYNC, Modulo };
 
-    public enum TextStyles { Normal, Error, Debug, /* part 009 */ StandardMissingInformation };
+    public enum TextStyles { Normal, Error, Debug, /* View_TMEMConfigurator */ StandardMissingInformation };
 
     /// <summary>
     /// Values follow declaration order with no explicit numbers (COMMUNICATION_SUSPENDED = 17).
@@ -81,7 +81,7 @@ namespace SmartFrame.WPF.Controls
         DR_PLAY,
         DR_ERROR,
         DR_DELETE,
-        // Recorder states the data recorder view (part 034) shows as colours.
+        // Recorder states the data recorder view shows as colours.
         None,
         Black,
         Red,

@@ -27,7 +27,7 @@ namespace SmartFrame.OSM
         Pedestrian, //Walk Paths, Zebra Crossings
         Lane,
         Merged,
-        // Shape kinds the TMEM configurator (part 009) colours.
+        // Shape kinds the TMEM configurator colours.
         Entry,
         Exit,
         Genesis,

@@ -22,7 +22,7 @@ namespace SmartFrame.Generic
     {
       this.button = btn;
       // A null button marks the loop finished at once and nothing else is set up.
-      this.done = (object) this.button == null;
+      this.done = this.button == null;
       if (this.done)
         return;
       this.firstMsg = a;
@@ -33,7 +33,7 @@ namespace SmartFrame.Generic
       // Content that is not a string becomes null here and is written back as null when the loop
       // ends.
       this.originalMsg = this.button.Content as string;
-      this.button.Content = (object) this.firstMsg;
+      this.button.Content = this.firstMsg;
       this.runMonitor();
     }
 
@@ -47,38 +47,38 @@ namespace SmartFrame.Generic
     public void setMsg(string msg, bool isEnabled)
     {
       this.button.IsEnabled = isEnabled;
-      this.button.Content = (object) msg;
+      this.button.Content = msg;
     }
 
     private void runMonitor()
     {
       // Runs off the UI thread; every change to the button goes through its Dispatcher.
-      new Thread((ThreadStart) (() =>
+      new Thread(() =>
       {
         // Hard limit: both wait phases give up one minute after start, even if Done is never
         // called.
-        DateTime dateTime1 = DateTime.Now.AddMinutes(1.0);
-        DateTime dateTime2 = DateTime.Now.AddMilliseconds((double) this.firstMsgDisplayTime);
+        DateTime deadline = DateTime.Now.AddMinutes(1.0);
+        DateTime firstMsgEnd = DateTime.Now.AddMilliseconds(this.firstMsgDisplayTime);
         Thread.CurrentThread.IsBackground = true;
-        this.button.Dispatcher.Invoke(new SetMsg(this.setMsg), (object) this.firstMsg, (object) false);
+        this.button.Dispatcher.Invoke(new SetMsg(this.setMsg), this.firstMsg, false);
         // Leaves only once Done was called and the first message has been shown for its full time.
-        while (!this.done || dateTime2 > DateTime.Now)
+        while (!this.done || firstMsgEnd > DateTime.Now)
         {
           Thread.Sleep(100);
-          if (dateTime1 < DateTime.Now)
+          if (deadline < DateTime.Now)
             break;
         }
-        DateTime dateTime3 = DateTime.Now.AddMilliseconds((double) this.secondMsgDisplayTime);
+        DateTime secondMsgEnd = DateTime.Now.AddMilliseconds(this.secondMsgDisplayTime);
         // The button stays disabled until the original content is restored at the end.
-        this.button.Dispatcher.Invoke(new SetMsg(this.setMsg), (object) this.secondMsg, (object) false);
-        while (!this.done || dateTime3 > DateTime.Now)
+        this.button.Dispatcher.Invoke(new SetMsg(this.setMsg), this.secondMsg, false);
+        while (!this.done || secondMsgEnd > DateTime.Now)
         {
           Thread.Sleep(50);
-          if (dateTime1 < DateTime.Now)
+          if (deadline < DateTime.Now)
             break;
         }
-        this.button.Dispatcher.Invoke(new SetMsg(this.setMsg), (object) this.originalMsg, (object) true);
-      })).Start();
+        this.button.Dispatcher.Invoke(new SetMsg(this.setMsg), this.originalMsg, true);
+      }).Start();
     }
   }
 }

@@ -196,9 +196,9 @@ namespace SmartFrame.Generic
         private void OnParentSizeChanged(object sender, System.Windows.SizeChangedEventArgs e)
         {
             var parentPos = getParentScreenPos();
-            var childPos1 = getChildScreenPos();
+            var childPos = getChildScreenPos();
 
-            Dump("Parent size changed", parentPos, childPos1);
+            Dump("Parent size changed", parentPos, childPos);
 
             // Minimized windows report positions that would drag the child far away, so nothing is
             // moved and LastParentPos is not updated.
@@ -209,11 +209,11 @@ namespace SmartFrame.Generic
 
             int leftToMove = 0;
             int topToMove = 0;
-            GetMovement(parentPos, childPos1, ref leftToMove, ref topToMove);
+            GetMovement(parentPos, childPos, ref leftToMove, ref topToMove);
 
             if (leftToMove == 0 && topToMove == 0)
             {
-                AdjustParentMovement(parentPos, LastParentPos, childPos1,
+                AdjustParentMovement(parentPos, LastParentPos, childPos,
                                      ref leftToMove, ref topToMove);
             }
             if (leftToMove != 0 || topToMove != 0)

@@ -23,7 +23,7 @@ namespace SmartFrame.Generic
         /// </summary>
         protected object deviceGate = new object();
         protected bool disposedValue;
-        private byte _alpha = (byte)255;
+        private byte _alpha = 255;
 
         protected abstract int nbVerticesOfSize(Size size);
         protected abstract int Offset(int x, int y);
@@ -316,7 +316,7 @@ namespace SmartFrame.Generic
                 for (uint x = 0; x <= size.Width; x++)
                 {
                     indices[indicesIdx] = x + rowOffset;
-                    indices[indicesIdx + (uint)1] = x + prevRowOffset;
+                    indices[indicesIdx + 1] = x + prevRowOffset;
                     indicesIdx += 2;
                 }
                 indices[indicesIdx] = indices[indicesIdx - 1];

@@ -202,12 +202,11 @@ namespace CANSpecReader.View
                             return;
                         break;
                 }
-            KeyValuePair<string, FileViewModel> temp = kvp;
 
             // Same rebind as in UpdateViewModel, so the TabControl drops the removed entry. If
             // that leaves no tab selected, the first remaining tab is selected.
             this.DataContext = null;
-            vm.NORVOLINFileViews.Remove(temp.Key);
+            vm.NORVOLINFileViews.Remove(kvp.Key);
             this.DataContext = vm;
             if (this.FileTC.Items.Count > 0 && this.FileTC.SelectedItem == null)
                 FileTC.SelectedIndex = 0;

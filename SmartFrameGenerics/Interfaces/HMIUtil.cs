@@ -19,7 +19,7 @@ namespace SmartFrame.Generic.Interfaces
                 SilentChangePossible = 1,
                 WarningChangePossible = 2,
                 AskUserChangePossible = 3,
-                // Results of the TMEM configurator's sensor set check (part 009), in rising demand.
+                // Results of the TMEM configurator's sensor set check, in rising demand.
                 Ok = 4,
                 SetFreq = 5,
                 SetAll = 6,

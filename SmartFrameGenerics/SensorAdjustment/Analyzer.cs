@@ -524,51 +524,51 @@ namespace SmartFrame.SensorAdjustment
                     }
                 }
                 //calculate middle points of slot range for all significant changes
-                foreach (KeyValuePair<int, List<int>> keyValuePair2 in peaks)
+                foreach (KeyValuePair<int, List<int>> rangeSlot in peaks)
                 {
                     // Several lane points in one range slot are merged into their mean angle slot.
-                    if (keyValuePair2.Value.Count > 1)
+                    if (rangeSlot.Value.Count > 1)
                     {
                         // Lane edge?
-                        if (BaseAngle.Deg2Rad(System.Math.Abs(keyValuePair2.Value.Min() - keyValuePair2.Value.Max()) / (double)Settings[AnalyzerTyp.AzimuthCorrection].ScaleFactor) * keyValuePair2.Key / Settings[AnalyzerTyp.AzimuthCorrection].ScaleFactor > 2 * keyValuePair.Value.Width)
+                        if (BaseAngle.Deg2Rad(System.Math.Abs(rangeSlot.Value.Min() - rangeSlot.Value.Max()) / (double)Settings[AnalyzerTyp.AzimuthCorrection].ScaleFactor) * rangeSlot.Key / Settings[AnalyzerTyp.AzimuthCorrection].ScaleFactor > 2 * keyValuePair.Value.Width)
                         {
                             continue;
                         }
-                        aSlot = GetAngleSlot((double)keyValuePair2.Value.Sum() / keyValuePair2.Value.Count / Settings[AnalyzerTyp.AzimuthCorrection].ScaleFactor, (double)keyValuePair2.Key / Settings[AnalyzerTyp.AzimuthCorrection].ScaleFactor);
-                        peaks[keyValuePair2.Key].Clear();
-                        peaks[keyValuePair2.Key].Add(aSlot);
+                        aSlot = GetAngleSlot((double)rangeSlot.Value.Sum() / rangeSlot.Value.Count / Settings[AnalyzerTyp.AzimuthCorrection].ScaleFactor, (double)rangeSlot.Key / Settings[AnalyzerTyp.AzimuthCorrection].ScaleFactor);
+                        peaks[rangeSlot.Key].Clear();
+                        peaks[rangeSlot.Key].Add(aSlot);
                     }
                     else
                     {
-                        aSlot = peaks[keyValuePair2.Key].First();
+                        aSlot = peaks[rangeSlot.Key].First();
                     }
 
-                    if (!SplinePeakList.ContainsKey(keyValuePair2.Key))
+                    if (!SplinePeakList.ContainsKey(rangeSlot.Key))
                     {
-                        SplinePeakList[keyValuePair2.Key] = new List<Peak>();
+                        SplinePeakList[rangeSlot.Key] = new List<Peak>();
                     }
                     // The weight is 1, and the peak keeps its lane so that matched measured peaks
                     // can later inherit it.
-                    Peak peak = new Peak((double)keyValuePair2.Key / Settings[AnalyzerTyp.AzimuthCorrection].ScaleFactor, (double)aSlot / Settings[AnalyzerTyp.AzimuthCorrection].ScaleFactor, 1, keyValuePair.Value.DirectionReversed, forSensor);
+                    Peak peak = new Peak((double)rangeSlot.Key / Settings[AnalyzerTyp.AzimuthCorrection].ScaleFactor, (double)aSlot / Settings[AnalyzerTyp.AzimuthCorrection].ScaleFactor, 1, keyValuePair.Value.DirectionReversed, forSensor);
                     peak.matchedToLane = keyValuePair.Value;
                     peak.CalculateCartesian(Sensors[forSensor]);
-                    SplinePeakList[keyValuePair2.Key].Add(peak);
+                    SplinePeakList[rangeSlot.Key].Add(peak);
                 }
                 peaks.Clear();
                 points.Clear();
             }
 
-            foreach (KeyValuePair<int, List<Peak>> keyValuePair3 in SplinePeakList)
+            foreach (KeyValuePair<int, List<Peak>> slotPeaks in SplinePeakList)
             {
                 // Sorted by alignment because calculateDistanceToNeighbors works on the ordered
                 // list.
-                keyValuePair3.Value.Sort((Peak x, Peak y) => x.Alignment.CompareTo(y.Alignment));
+                slotPeaks.Value.Sort((Peak x, Peak y) => x.Alignment.CompareTo(y.Alignment));
             }
-            foreach (KeyValuePair<int, List<Peak>> keyValuePair2 in SplinePeakList)
+            foreach (KeyValuePair<int, List<Peak>> slotPeaks in SplinePeakList)
             {
-                foreach (Peak peak in keyValuePair2.Value)
+                foreach (Peak peak in slotPeaks.Value)
                 {
-                    peak.calculateDistanceToNeighbors(keyValuePair2.Value);
+                    peak.calculateDistanceToNeighbors(slotPeaks.Value);
                 }
             }
             List<Peak> valueList = new List<Peak>();
@@ -603,8 +603,8 @@ namespace SmartFrame.SensorAdjustment
         public Dictionary<bool, SortedDictionary<int, SortedDictionary<int, double>>> smoothFrequencyMap(Dictionary<bool, SortedDictionary<int, SortedDictionary<int, double>>> source)
         {
             Dictionary<bool, SortedDictionary<int, SortedDictionary<int, double>>> val = new Dictionary<bool, SortedDictionary<int, SortedDictionary<int, double>>>();
-            double val2 = 0;
-            double num = 0;
+            double weightedSum = 0;
+            double kernelSum = 0;
             double[] kernel;
             // Half the average lane width. It is 1.75 m when no lane is in view, because of the
             // 3.5 m default.
@@ -630,12 +630,12 @@ namespace SmartFrame.SensorAdjustment
                             val[direction.Key][rangeBin.Key] = new SortedDictionary<int, double>();
                         }
                         kernel = makeGaussKernel1d(halfAngleSlotsize / 2, angleSlotsize, 0.125);                                               
-                        num = kernel.Sum();
+                        kernelSum = kernel.Sum();
                         double max=0;
 
                         for (int i = 0; i < rangeBin.Value.Keys.Count; i++)
                         {
-                            val2 = 0;
+                            weightedSum = 0;
                             for (int j = 0; j < kernel.Length; j++)
                             {
                                 // Kernel taps that fall outside the profile are skipped, so the
@@ -643,10 +643,10 @@ namespace SmartFrame.SensorAdjustment
                                 // kernel sum.
                                 if (i + j - (kernel.Length - 1) / 2 >= 0 && i + j - (kernel.Length - 1) / 2 <= rangeBin.Value.Keys.Count - 1)
                                 {
-                                    val2 = val2 + (double)rangeBin.Value.Values.ElementAt(i + j - (kernel.Length - 1) / 2) * kernel[j];
+                                    weightedSum = weightedSum + rangeBin.Value.Values.ElementAt(i + j - (kernel.Length - 1) / 2) * kernel[j];
                                 }
                             }
-                            val[direction.Key][rangeBin.Key][rangeBin.Value.Keys.ElementAt(i)] = val2 / num;
+                            val[direction.Key][rangeBin.Key][rangeBin.Value.Keys.ElementAt(i)] = weightedSum / kernelSum;
                         }
                         max = val[direction.Key][rangeBin.Key].Values.Max();
                         for (int i = 0; i < rangeBin.Value.Keys.Count; i++)
@@ -724,12 +724,12 @@ namespace SmartFrame.SensorAdjustment
         {
             double delta = System.Math.Pow(FilterWidthInDeg / System.Math.Sqrt(8 * System.Math.Log(1 / FullWidthAt, System.Math.E)), 2);
             double[] array = new double[2 * System.Convert.ToInt32(FilterWidthInDeg / slotSize) + 1];
-            double num = ((double)array.Length - 1.0) / 2.0 * slotSize;
+            double offset = ((double)array.Length - 1.0) / 2.0 * slotSize;
             for (int i = 0; i <= array.Length / 2; i++)
             {
-                array[i] = System.Math.Exp((0.0 - num * num) / (2.0 * delta));
+                array[i] = System.Math.Exp((0.0 - offset * offset) / (2.0 * delta));
                 array[array.Length - 1 - i] = array[i];
-                num -= slotSize;
+                offset -= slotSize;
             }
             return array;
         }
@@ -760,8 +760,8 @@ namespace SmartFrame.SensorAdjustment
                     // Small-angle form, w/r converted to degrees, of the angle subtended by half
                     // the lane width.
                     double angle = (LaneWidth / ((rangeBin.Key / Settings[AnalyzerTyp.AzimuthCorrection].ScaleFactor)) * BaseAngle.Rad2Deg(1)); //Halbe Laenge der Fahrbahnbreit
-                    double m1 = GetAngleSlotSize((double)rangeBin.Key / Settings[AnalyzerTyp.AzimuthCorrection].ScaleFactor);
-                    kernel = makeLoGKernel1d(angle * 0.9, m1);
+                    double angleSlotsize = GetAngleSlotSize((double)rangeBin.Key / Settings[AnalyzerTyp.AzimuthCorrection].ScaleFactor);
+                    kernel = makeLoGKernel1d(angle * 0.9, angleSlotsize);
 
                     k = kernel.Sum();
 
@@ -791,17 +791,17 @@ namespace SmartFrame.SensorAdjustment
             double delta = (LaneWidthInDeg / 2) * (LaneWidthInDeg / 2); ;
             double alpha = delta * delta;
             double[] array = new double[2 * System.Convert.ToInt32(1.5 * LaneWidthInDeg / SlotSize) + 1];
-            double num = System.Math.Round((array.Length - 1) / 2 * SlotSize, 4);
+            double offset = System.Math.Round((array.Length - 1) / 2 * SlotSize, 4);
             double alpha2 = 1 / delta;
             for (int i = 0; i <= array.Length / 2; i++)
             {
-                array[i] = -(System.Math.Exp((-0.5) * (num * num) / delta) * ((num * num) / alpha - 1.0 / delta)) / alpha2;
+                array[i] = -(System.Math.Exp((-0.5) * (offset * offset) / delta) * ((offset * offset) / alpha - 1.0 / delta)) / alpha2;
                 if (array[i] < 0)
                 {
                     array[i] *= 0.5;
                 }
                 array[array.Length - 1 - i] = array[i];
-                num = System.Math.Round(num - SlotSize, 4);
+                offset = System.Math.Round(offset - SlotSize, 4);
             }
             return array;
         }
@@ -812,7 +812,7 @@ namespace SmartFrame.SensorAdjustment
         /// </summary>
         public SortedDictionary<int, List<Peak>> peakSearch(int forSensor, Dictionary<bool, SortedDictionary<int, SortedDictionary<int, double>>> source)
         {
-            bool flag;
+            bool rising;
             double LaneWidth = GetAverageLaneWidth(LanesInFOV.Values.ToList()) / 2.0;
             Dictionary<bool, SortedDictionary<int, SortedDictionary<int, double>>> temporary = new Dictionary<bool, SortedDictionary<int, SortedDictionary<int, double>>>();
             SortedDictionary<int, List<Peak>> peakList = new SortedDictionary<int, List<Peak>>();
@@ -832,15 +832,15 @@ namespace SmartFrame.SensorAdjustment
                         // Minimum spacing between two kept peaks, 0.75 of the half-lane angle in
                         // scaled units. Example: 1.75 m at 100 m gives 0.75 × 1.003° ≈ 752.
                         filter = System.Convert.ToInt32(0.75 * (LaneWidth / ((KVPrangeBin.Key / Settings[AnalyzerTyp.AzimuthCorrection].ScaleFactor)) * BaseAngle.Rad2Deg(1)) * Settings[AnalyzerTyp.AzimuthCorrection].ScaleFactor);
-                        // flag is true while the profile rises. A switch from rising to falling
+                        // rising is true while the profile rises. A switch from rising to falling
                         // marks a maximum at i. The first and last slot can never be peaks.
-                        flag = KVPrangeBin.Value.Values.ElementAt(0) < KVPrangeBin.Value.Values.ElementAt(1);
+                        rising = KVPrangeBin.Value.Values.ElementAt(0) < KVPrangeBin.Value.Values.ElementAt(1);
                         for (int i = 1; i < KVPrangeBin.Value.Keys.Count - 1; i++)
                         {
-                            if (flag && KVPrangeBin.Value.Values.ElementAt(i) > KVPrangeBin.Value.Values.ElementAt(i + 1))
+                            if (rising && KVPrangeBin.Value.Values.ElementAt(i) > KVPrangeBin.Value.Values.ElementAt(i + 1))
                             {
-                                flag = false;
-                                // A negative maximum is skipped, but flag is already reset so the
+                                rising = false;
+                                // A negative maximum is skipped, but rising is already reset so the
                                 // next rise is still detected.
                                 if (KVPrangeBin.Value.Values.ElementAt(i) < 0)
                                 {
@@ -881,9 +881,9 @@ namespace SmartFrame.SensorAdjustment
                             }
                             else
                             {
-                                if (!flag && KVPrangeBin.Value.Values.ElementAt(i) < KVPrangeBin.Value.Values.ElementAt(i + 1))
+                                if (!rising && KVPrangeBin.Value.Values.ElementAt(i) < KVPrangeBin.Value.Values.ElementAt(i + 1))
                                 {
-                                    flag = true;
+                                    rising = true;
                                 }
                             }
                         }
@@ -934,16 +934,16 @@ namespace SmartFrame.SensorAdjustment
                 {
                     continue;
                 }
-                foreach (Peak content2 in content.Value)
+                foreach (Peak measuredPeak in content.Value)
                 {
                     Dictionary<Peak, int> temporarySplinePeakTopPeakMap = new Dictionary<Peak, int>();
-                    foreach (Peak.DistancePoint item in content2.neighborArray)
+                    foreach (Peak.DistancePoint item in measuredPeak.neighborArray)
                     {
                         if (item.distance != 0.0)
                         {
                             foreach (Peak splinePeak in SplinePeakList[content.Key])
                             {
-                                if (content2.DirectionReversed == splinePeak.DirectionReversed)
+                                if (measuredPeak.DirectionReversed == splinePeak.DirectionReversed)
                                 {
                                     temporarySplinePeakTopPeakMap[splinePeak] = ArrayContainsValueWithinRange(item.distance, item.DirectionReversed, splinePeak.neighborArray, Settings[AnalyzerTyp.AzimuthCorrection].matchingRange);
                                 }
@@ -951,17 +951,17 @@ namespace SmartFrame.SensorAdjustment
                         }
                     }
                     Peak splineInsteadOfNull = null;
-                    foreach (KeyValuePair<Peak, int> item2 in temporarySplinePeakTopPeakMap)
+                    foreach (KeyValuePair<Peak, int> candidate in temporarySplinePeakTopPeakMap)
                     {
-                        if (item2.Value > 0)
+                        if (candidate.Value > 0)
                         {
-                            splineInsteadOfNull = item2.Key;
+                            splineInsteadOfNull = candidate.Key;
                         }
                     }
-                    content2.matchedToSplinePeak = splineInsteadOfNull;
+                    measuredPeak.matchedToSplinePeak = splineInsteadOfNull;
                     if (splineInsteadOfNull != null)
                     {
-                        content2.matchedToLane = splineInsteadOfNull.matchedToLane;
+                        measuredPeak.matchedToLane = splineInsteadOfNull.matchedToLane;
                     }
                 }
             }
@@ -1031,7 +1031,7 @@ namespace SmartFrame.SensorAdjustment
                             if (measPeak.DirectionReversed == splinePeak.DirectionReversed)
                             {
                                 // Only lane peaks of the same travel direction are candidates.
-                                dicLocalMax[splinePeak] = (double)calculateConformityOfPeaks(measPeak, splinePeak, LaneWidth);
+                                dicLocalMax[splinePeak] = calculateConformityOfPeaks(measPeak, splinePeak, LaneWidth);
                             }
                         }
 

@@ -38,8 +38,8 @@ namespace SmartFrame.SensorAdjustment {
         public Peak(Point Position, double Amplitude, bool direction, int SensorKey):this(Amplitude, direction, SensorKey) {
             this.Position = Position;
             // Derives polar range and angle from a position that is relative to the sensor origin.
-            this.Range = Math.Sqrt((double)Position.X * Position.X +Position.Y * Position.Y);
-            this.Alignment = Math.Atan2((double)Position.Y, Position.X);
+            this.Range = Math.Sqrt(Position.X * Position.X +Position.Y * Position.Y);
+            this.Alignment = Math.Atan2(Position.Y, Position.X);
         }
 
         public Peak(double Range, double Alignment, double Amplitude, bool direction, int SensorKey) : this(Amplitude, direction, SensorKey) {
@@ -55,8 +55,8 @@ namespace SmartFrame.SensorAdjustment {
         /// </summary>
         public void CalculateCartesian(Sensor sensor) {
             this.Position = new Point(
-                (double)(this.Range * Math.Cos(this.Alignment)),
-                (double)(this.Range * Math.Sin(this.Alignment)));
+                this.Range * Math.Cos(this.Alignment),
+                this.Range * Math.Sin(this.Alignment));
         }
 
         public void AddNeighbors(List<Peak> neighbors) {

@@ -15,7 +15,7 @@ namespace SmartFrame.Generic.TypeConverters
 
         public static FloatTypeConverter Instance = new FloatTypeConverter();
         private const string DefFormat = "{0:F2}";
-        public string Format { get; set; } = "{0:F2}";
+        public string Format { get; set; } = DefFormat;
         /// <summary>
         /// Only rebuilds Format, e.g. 3 gives "{0:F3}". An empty Format falls back to two places
         /// when formatting.

@@ -86,7 +86,7 @@ namespace SmartFrame.Generic.ControlProxies
         /// 状態の種類
         /// </summary>
         public enum States { Open, Highlighted, Selectable, Fixed, Reference, Hidden, Normal, MouseOver,
-            // States the TMEM configurator (part 009) gives its points.
+            // States the TMEM configurator gives its points.
             activated, Assignment, ControlPointState, Disabled, Dragged, Finished, Home, Inactive, LightBlue, Orange, Red, Shadows, SnormalMove, SselectedMove, Touched, SelectedIdle, A };
 
         /// <summary>

@@ -45,9 +45,7 @@ namespace SmartFrame.Generic.ControlProxies
             this.pen3 = new System.Windows.Media.Pen(brush, 3.0);
             this.pen3.LineJoin = PenLineJoin.Round;
             double emSize = 13;
-            System.Globalization.CultureInfo englishUs = System.Globalization.CultureInfo.GetCultureInfo("en-us");
-            System.Windows.FlowDirection leftToRight = FlowDirection.LeftToRight;
-            this.N = new FormattedText("N", englishUs, leftToRight,
+            this.N = new FormattedText("N", System.Globalization.CultureInfo.GetCultureInfo("en-us"), FlowDirection.LeftToRight,
                 new Typeface(new System.Windows.Media.FontFamily("Book Antiqua"), FontStyles.Normal, FontWeights.Bold, FontStretches.Condensed), emSize,
                 (brush));
         }
@@ -135,10 +133,10 @@ namespace SmartFrame.Generic.ControlProxies
             pen2D.Width = 1f;
             graphics.DrawLine(pen2D, (float)points[1].X, (float)(points[1].Y), (float)(points[4].X), (float)(points[4].Y));
             graphics.DrawLine(pen2D, (float)(points[2].X), (float)(points[2].Y), (float)(points[3].X), (float)points[3].Y);
-            float num1 = (float)(points[3].X - points[0].X);
+            float radius = (float)(points[3].X - points[0].X);
             // Only the X offset is used here, so the 2D circle is round even when the WPF ellipse
             // above is not.
-            graphics.DrawEllipse(pen2D, (float)(points[0].X) - num1, (float)(points[0].Y) - num1, num1 + num1, num1 + num1);
+            graphics.DrawEllipse(pen2D, (float)(points[0].X) - radius, (float)(points[0].Y) - radius, radius + radius, radius + radius);
             // Red is used only when the brush yields no colour.
             System.Drawing.Brush brush = new SolidBrush(DrawingMediaConverter.ColorFromBrush(pen3.Brush, System.Drawing.Color.Red));
             graphics.FillPolygon(brush, points2D);
@@ -203,26 +201,25 @@ namespace SmartFrame.Generic.ControlProxies
 
         public System.Windows.Point getHotSpot(int HitCode, out bool succeeded, IDpiScaling dpiScaling)
         {
-            System.Windows.Point point1 = new System.Windows.Point();
+            System.Windows.Point hotSpot = new System.Windows.Point();
             // Only codes 0 and 1 are valid; any other code still returns the needle point, with
             // succeeded false.
             succeeded = HitCode == 0 || HitCode == 1;
-            System.Windows.Point point2 = HitCode == 0 ? points[0] : (points[5]);
-            System.Windows.Point? nullable;
+            System.Windows.Point unitPoint = HitCode == 0 ? points[0] : (points[5]);
+            System.Windows.Point? pixelPoint;
             if (dpiScaling == null)
             {
 
-                nullable = new System.Windows.Point?();
+                pixelPoint = new System.Windows.Point?();
             }
             else
             {
 
-                nullable = dpiScaling.ToPixel?.Transform(point2);
+                pixelPoint = dpiScaling.ToPixel?.Transform(unitPoint);
             }
-            System.Windows.Point? nullable2 = nullable;
             // Without scaling, or when ToPixel is null, the unit point is returned unchanged.
-            point1 = nullable2.HasValue ? nullable2.GetValueOrDefault() : point2;
-            return point1;
+            hotSpot = pixelPoint.HasValue ? pixelPoint.GetValueOrDefault() : unitPoint;
+            return hotSpot;
         }
     }
 }

@@ -72,7 +72,7 @@ namespace SmartFrame.Generic.ControlProxies
             SmartFrame.Generic.DX3D.DX3DImage dx3dImg = new SmartFrame.Generic.DX3D.DX3DImage();
             DX3DLine line = new DX3DLine();
             // Without a scaling source the factor 1 maps one unit to one pixel.
-            double xym = (double)(dpiScaling?.DpiScalingToPixel ?? 1);
+            double xym = dpiScaling?.DpiScalingToPixel ?? 1;
             try
             {
                 line.layer = DX3DLayers.Selected;
@@ -114,7 +114,7 @@ namespace SmartFrame.Generic.ControlProxies
             {
                 return;
             }
-            dc.DrawEllipse((System.Windows.Media.Brush)null, this.pen2, points[0], 7.0, 7.0);
+            dc.DrawEllipse(null, this.pen2, points[0], 7.0, 7.0);
             dc.DrawLine(this.pen2, points[1], points[2]);
             dc.DrawLine(this.pen2, points[2], points[3]);
             dc.DrawLine(this.pen2, points[2], points[4]);
@@ -192,24 +192,23 @@ namespace SmartFrame.Generic.ControlProxies
 
         public System.Windows.Point getHotSpot(int HitCode, out bool succeeded, IDpiScaling dpiScaling)
         {
-            System.Windows.Point point1 = new System.Windows.Point();
+            System.Windows.Point hotSpot = new System.Windows.Point();
             succeeded = HitCode == 0 || HitCode == 1;
             // Any code other than 0 resolves to the arrow tip; callers must check succeeded.
-            System.Windows.Point point2 = HitCode == 0 ? RotateArrow.points[0] : RotateArrow.points[2];
-            System.Windows.Point? nullable;
+            System.Windows.Point unitPoint = HitCode == 0 ? RotateArrow.points[0] : RotateArrow.points[2];
+            System.Windows.Point? pixelPoint;
             if (dpiScaling == null)
             {
 
-                nullable = new System.Windows.Point?();
+                pixelPoint = new System.Windows.Point?();
             }
             else
             {
 
-                nullable = dpiScaling.ToPixel?.Transform(point2);
+                pixelPoint = dpiScaling.ToPixel?.Transform(unitPoint);
             }
-            System.Windows.Point? nullable2 = nullable;
-            point1 = nullable2.HasValue ? nullable2.GetValueOrDefault() : point2;
-            return point1;
+            hotSpot = pixelPoint.HasValue ? pixelPoint.GetValueOrDefault() : unitPoint;
+            return hotSpot;
         }
     }
 }

@@ -35,7 +35,7 @@ namespace SmartFrame.Generic.ControlProxies
 
         public SimpleArrow(System.Windows.Media.Brush brush)
         {
-            this.pen2 = new System.Windows.Media.Pen(brush, (double)ControlPoint.SelectedPenThickness);
+            this.pen2 = new System.Windows.Media.Pen(brush, ControlPoint.SelectedPenThickness);
             this.pen2.LineJoin = System.Windows.Media.PenLineJoin.Round;
             this.color = DrawingMediaConverter.ColorFromBrush(brush, this.color);
             // Default 80 gives end points at y = 40 and y = -40.
@@ -100,7 +100,7 @@ namespace SmartFrame.Generic.ControlProxies
             {
                 dx3dLine.nodeChains.Add(new List<Microsoft.DirectX.Vector3>());
             }
-            double xym = (double)(dpiScaling?.DpiScalingToPixel??1);
+            double xym = dpiScaling?.DpiScalingToPixel??1;
             // With Length 80: point0 (0, 40) is the start, point1 (0, -40) the end, and the head
             // wings sit at (-3, -20) and (3, -20).
             System.Windows.Point thePoint0 = new System.Windows.Point(0, Length / 2);
@@ -163,20 +163,20 @@ namespace SmartFrame.Generic.ControlProxies
             {
                 return;
             }
-            System.Windows.Point point1_1 = new System.Windows.Point(0.0, this.Length / 2.0);
-            System.Windows.Point point1_2 = new System.Windows.Point(point1_1.X, -point1_1.Y);
-            System.Windows.Point point3 = new System.Windows.Point(-3.0, point1_2.Y + 20.0);
-            System.Windows.Point point4 = new System.Windows.Point(-point3.X, point3.Y);
-            dc.DrawLine(this.pen2, point1_1, point1_2);
+            System.Windows.Point start = new System.Windows.Point(0.0, this.Length / 2.0);
+            System.Windows.Point end = new System.Windows.Point(start.X, -start.Y);
+            System.Windows.Point leftWing = new System.Windows.Point(-3.0, end.Y + 20.0);
+            System.Windows.Point rightWing = new System.Windows.Point(-leftWing.X, leftWing.Y);
+            dc.DrawLine(this.pen2, start, end);
             if (this.Style == SimpleArrow.EndType.ArrowOnEnd || this.Style == SimpleArrow.EndType.ArrowOnBoth)
             {
-                dc.DrawLine(this.pen2, point1_2, point3);
-                dc.DrawLine(this.pen2, point1_2, point4);
+                dc.DrawLine(this.pen2, end, leftWing);
+                dc.DrawLine(this.pen2, end, rightWing);
             }
             if (this.Style == SimpleArrow.EndType.ArrowOnStart || this.Style == SimpleArrow.EndType.ArrowOnBoth)
             {
-                dc.DrawLine(this.pen2, point1_1, new System.Windows.Point(point3.X, -point3.Y));
-                dc.DrawLine(this.pen2, point1_1, new System.Windows.Point(point4.X, -point4.Y));
+                dc.DrawLine(this.pen2, start, new System.Windows.Point(leftWing.X, -leftWing.Y));
+                dc.DrawLine(this.pen2, start, new System.Windows.Point(rightWing.X, -rightWing.Y));
             }
         }
 
@@ -188,20 +188,20 @@ namespace SmartFrame.Generic.ControlProxies
             }
             pen.Color = this.color;
             pen.Width = ControlPoint.SelectedPenThickness;
-            System.Drawing.PointF pointF1_1 = new System.Drawing.PointF(0.0f, (float)(this.Length / 2.0));
-            System.Drawing.PointF pointF1_2 = new System.Drawing.PointF(pointF1_1.X, -pointF1_1.Y);
-            System.Drawing.PointF pointF3 = new System.Drawing.PointF(-3f, pointF1_2.Y + 20f);
-            System.Drawing.PointF pointF4 = new System.Drawing.PointF(-pointF3.X, pointF3.Y);
-            graphics.DrawLine(pen, pointF1_1, pointF1_2);
+            System.Drawing.PointF start = new System.Drawing.PointF(0.0f, (float)(this.Length / 2.0));
+            System.Drawing.PointF end = new System.Drawing.PointF(start.X, -start.Y);
+            System.Drawing.PointF leftWing = new System.Drawing.PointF(-3f, end.Y + 20f);
+            System.Drawing.PointF rightWing = new System.Drawing.PointF(-leftWing.X, leftWing.Y);
+            graphics.DrawLine(pen, start, end);
             if (this.Style == SimpleArrow.EndType.ArrowOnEnd || this.Style == SimpleArrow.EndType.ArrowOnBoth)
             {
-                graphics.DrawLine(pen, pointF1_2, pointF3);
-                graphics.DrawLine(pen, pointF1_2, pointF4);
+                graphics.DrawLine(pen, end, leftWing);
+                graphics.DrawLine(pen, end, rightWing);
             }
             if (Style == SimpleArrow.EndType.ArrowOnStart || Style == SimpleArrow.EndType.ArrowOnBoth)
             {
-                graphics.DrawLine(pen, pointF1_1, new System.Drawing.PointF(pointF3.X, -pointF3.Y));
-                graphics.DrawLine(pen, pointF1_1, new System.Drawing.PointF(pointF4.X, -pointF4.Y));
+                graphics.DrawLine(pen, start, new System.Drawing.PointF(leftWing.X, -leftWing.Y));
+                graphics.DrawLine(pen, start, new System.Drawing.PointF(rightWing.X, -rightWing.Y));
             }
         }
 

@@ -9,7 +9,7 @@ namespace SmartFrame.Generic.Interfaces
         Base,
         /// <summary>   An enum constant representing the selected option.   </summary>
         Selected,
-        // Layers the TMEM configurator (part 009) draws on, below MaxLayer so they are rendered.
+        // Layers the TMEM configurator draws on, below MaxLayer so they are rendered.
         VisualLayer1,
         VisualLayer2,
         VisualLayer3,
