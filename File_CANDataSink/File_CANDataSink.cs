@@ -366,13 +366,13 @@ namespace SmartFrame.Modules.File.CANDataSink {
 
             GetFeatureInterface(SWInfo, out int sf, out InterfaceID ifcID);
             int currentDeviceID = SWInfo.DeviceID;
-            BatchHelper.AddUATToBatch(canNr, currentDeviceID, 2200, 0, 0, MessageType.ParameterRead, 0, 0, SWInfo, sf, ifcID);
+            BatchHelper.AddUATToBatch(canNr, currentDeviceID, CANSpecUtils.RRCommand.StaticDataExportStatus.Section, CANSpecUtils.RRCommand.StaticDataExportStatus.NOFNvmTables, 0, MessageType.ParameterRead, 0, 0, SWInfo, sf, ifcID);
             BatchHelper.StartBatch(true);
             // Blocks, polling every 5 ms, until the batch finishes. Received values are valid only
             // afterwards.
             while (BatchHelper.IsActive) { Thread.Sleep(5); }
             object val = 0;
-            if (BatchHelper.GetReceivedUATParameterValue(canNr, currentDeviceID, 2200, 0, ref val, 0, 0, SWInfo, sf, ifcID)) {
+            if (BatchHelper.GetReceivedUATParameterValue(canNr, currentDeviceID, CANSpecUtils.RRCommand.StaticDataExportStatus.Section, CANSpecUtils.RRCommand.StaticDataExportStatus.NOFNvmTables, ref val, 0, 0, SWInfo, sf, ifcID)) {
                 numPortIds2Save.Add(canNr, Convert.ToUInt32(val));
             } else {
                 return false;
@@ -380,7 +380,7 @@ namespace SmartFrame.Modules.File.CANDataSink {
 
             // The second command is tried only when the first fails. Both failing aborts
             // preparation for this device.
-            if (!(SendCmd(deviceNr, canNr, 2101, 1, 2) || SendCmd(deviceNr, canNr, 2101, 2, 0))) {// try 2 different commands
+            if (!(SendCmd(deviceNr, canNr, CANSpecUtils.RRCommand.TopLevelFSMCommands.Section, CANSpecUtils.RRCommand.TopLevelFSMCommands.FSMCore0OpMode, 2) || SendCmd(deviceNr, canNr, CANSpecUtils.RRCommand.TopLevelFSMCommands.Section, CANSpecUtils.RRCommand.TopLevelFSMCommands.FSMCore0ParamWrDisable, 0))) {// try 2 different commands
                 numPortIds2Save.Remove(canNr);
                 return false;
             }
@@ -618,18 +618,18 @@ namespace SmartFrame.Modules.File.CANDataSink {
                             case 21:
                                 break;
                             case 19:
-                                action = 2101;
-                                cmd = 3;
+                                action = CANSpecUtils.RRCommand.TopLevelFSMCommands.Section;
+                                cmd = CANSpecUtils.RRCommand.TopLevelFSMCommands.FSMCore0ParamWrEnable;
                                 parValue = 0x00000000;
                                 break;
                             case 11:
-                                action = 2101;
-                                cmd = 1;
+                                action = CANSpecUtils.RRCommand.TopLevelFSMCommands.Section;
+                                cmd = CANSpecUtils.RRCommand.TopLevelFSMCommands.FSMCore0OpMode;
                                 parValue = 1;
                                 break;
                             case 20:
-                                action = 2100;
-                                cmd = 0;
+                                action = CANSpecUtils.RRCommand.StaticDataExportCommands.Section;
+                                cmd = CANSpecUtils.RRCommand.StaticDataExportCommands.StaticDataStartExport;
                                 break;
                             case 22:
                                 // Stopping export needs no command on this unit type and counts as
@@ -1294,11 +1294,11 @@ namespace SmartFrame.Modules.File.CANDataSink {
             if ((SendCommandReceiverDevices == null) || (SendCommandReceiverDevices.Count == 0) || !CANDSSettings.CheckSensorOnSendRecordCommands) {
                 SendCommand(CommandUtil.getBusNo(commandToSend.CANNumber, 1), CommandUtil.getDevID(commandToSend.DeviceNumber, 0), commandToSend);
             } else {
-                string CANAc = commandToSend.CANNumber.ToUpper();
+                string canNumber = commandToSend.CANNumber.ToUpper();
                 // A command without $CAN goes to one bus. A bus number below 1 falls back to the
                 // first bus that has receivers.
-                if (!CANAc.Contains("$CAN")) {
-                    int busNo = ParseUtil.getNo(CANAc);
+                if (!canNumber.Contains("$CAN")) {
+                    int busNo = ParseUtil.getNo(canNumber);
                     if (1 > busNo) {
                         busNo = SendCommandReceiverDevices.Keys.First();
                     }

@@ -364,7 +364,7 @@ namespace SmartFrame.Modules.File.RawDataSource
         private RawDataSourceSettings settings;
         public override object Settings
         {
-            get { return (object)settings; }
+            get { return settings; }
             set
             {
                 settings = value as RawDataSourceSettings;

@@ -61,28 +61,28 @@ namespace SmartFrame.Modules.File.Video
         // error before Load runs on a null reference.
         if (!(filter is IFileSourceFilter))
           AviSplitter.checkHR(-2147467262, "Cant't get IFileSourceFilter");
-        AviSplitter.checkHR(fileSourceFilter.Load(FileName, (AMMediaType) null), "Can't load file");
+        AviSplitter.checkHR(fileSourceFilter.Load(FileName, null), "Can't load file");
       }
       IBaseFilter pFilter = (IBaseFilter) new AviDest();
       AviSplitter.checkHR(pGraph.AddFilter(pFilter, "AVI MUX"), "Can't add AVI Mux to graph");
       // Pins are matched by their exact display names, so a filter that names its pins differently
       // makes GetPin throw.
-      AviSplitter.checkHR(pGraph.ConnectDirect(AviSplitter.GetPin(filter, "Video 0"), AviSplitter.GetPin(pFilter, "Input 01"), (AMMediaType) null), "Cant connect AVI File Source to AVI Mux");
+      AviSplitter.checkHR(pGraph.ConnectDirect(AviSplitter.GetPin(filter, "Video 0"), AviSplitter.GetPin(pFilter, "Input 01"), null), "Cant connect AVI File Source to AVI Mux");
       IBaseFilter pFilter2 = (IBaseFilter) new DirectShowLib.FileWriter();
       AviSplitter.checkHR(pGraph.AddFilter(pFilter2, "File Writer"), "Can't add File writer to graph");
       IFileSinkFilter iFileSinkFilter = pFilter2 as IFileSinkFilter;
       if (!(pFilter2 is IFileSinkFilter))
         AviSplitter.checkHR(134234114, "Can't get IFileSinkFilter");
-      AviSplitter.checkHR(iFileSinkFilter.SetFileName(NewFile, (AMMediaType) null), "Can't set filename");
-      AviSplitter.checkHR(pGraph.ConnectDirect(AviSplitter.GetPin(pFilter, "AVI Out"), AviSplitter.GetPin(pFilter2, "in"), (AMMediaType) null), "Can't connect AVI Mux and File writer");
+      AviSplitter.checkHR(iFileSinkFilter.SetFileName(NewFile, null), "Can't set filename");
+      AviSplitter.checkHR(pGraph.ConnectDirect(AviSplitter.GetPin(pFilter, "AVI Out"), AviSplitter.GetPin(pFilter2, "in"), null), "Can't connect AVI Mux and File writer");
     }
 
     private static IBaseFilter RegisterAviSplitter(Guid guid)
     {
       // The batch file must sit in the same directory as the executing assembly.
-      string str = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\registerOSAviSplitter.bat";
+      string batchFile = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\registerOSAviSplitter.bat";
       System.Diagnostics.Process process = new System.Diagnostics.Process();
-      process.StartInfo.FileName = str;
+      process.StartInfo.FileName = batchFile;
       process.StartInfo.UseShellExecute = false;
       process.StartInfo.CreateNoWindow = true;
       process.StartInfo.RedirectStandardOutput = true;
@@ -101,10 +101,10 @@ namespace SmartFrame.Modules.File.Video
       IEnumPins enumPins;
       AviSplitter.checkHR(filter.EnumPins(out enumPins), "Can't ennumerate pins");
       // This is a four-byte buffer for the fetched count. It is never freed here.
-      IntPtr num = Marshal.AllocCoTaskMem(4);
+      IntPtr fetched = Marshal.AllocCoTaskMem(4);
       IPin[] pins = new IPin[1];
       // Next returns 0 (S_OK) only while a pin was fetched; S_FALSE ends the loop.
-      while (enumPins.Next(1, pins, num) == 0)
+      while (enumPins.Next(1, pins, fetched) == 0)
       {
         PinInfo pinInfo;
         pins[0].QueryPinInfo(out pinInfo);
@@ -116,19 +116,19 @@ namespace SmartFrame.Modules.File.Video
       // Reaching this line means no pin had the name; checkHR throws, so the null return is never
       // reached.
       AviSplitter.checkHR(-1, "Pin not found");
-      return (IPin) null;
+      return null;
     }
 
     /// <summary>
     /// Assumes a constant frame rate: with a duration of 10 s and 250 frames, frame 50 maps to 2.0
     /// s. If NrFramesInAVI is 0, the result is NaN or infinity.
     /// </summary>
-    private static double TimeOfFrame(long frame) => (double) frame * AviSplitter.Duration / (double) AviSplitter.NrFramesInAVI;
+    private static double TimeOfFrame(long frame) => frame * AviSplitter.Duration / AviSplitter.NrFramesInAVI;
 
     /// <summary>
     /// Media time is counted in 100 ns units, so 25,000,000 becomes 2.5 s.
     /// </summary>
-    private static double TimeOfMediaTime(long mediaTime) => (double) mediaTime / 10000000.0;
+    private static double TimeOfMediaTime(long mediaTime) => mediaTime / 10000000.0;
 
     private static long MediaTimeOfTime(double time) => (long) (time * 10000000.0);
 
@@ -153,12 +153,12 @@ namespace SmartFrame.Modules.File.Video
           // Frame count is read in frame units. The format is switched back afterwards because the
           // later SetPositions calls use media time. Any failure is passed on to the caller.
           AviSplitter.checkHR(AviSplitter.pmediaSeeking.SetTimeFormat(TimeFormat.Frame), "Can't set frame time format");
-          long num1;
-          long num2;
-          AviSplitter.checkHR(AviSplitter.pmediaSeeking.GetAvailable(out num1, out num2), "Can't get number of frames");
+          long earliest;
+          long latest;
+          AviSplitter.checkHR(AviSplitter.pmediaSeeking.GetAvailable(out earliest, out latest), "Can't get number of frames");
           AviSplitter.pmediaSeeking.SetTimeFormat(TimeFormat.MediaTime);
           // The latest available position, in frames, is taken as the frame count.
-          return num2;
+          return latest;
         }
         catch
         {
@@ -191,17 +191,17 @@ namespace SmartFrame.Modules.File.Video
         AviSplitter.NrFramesInAVI = AviSplitter.GetNbOfFrames();
         AviSplitter.Duration = AviSplitter.getDuration();
         AviSplitter.pmediaSeeking?.SetTimeFormat(TimeFormat.MediaTime);
-        long num1 = AviSplitter.MediaTimeOfTime(AviSplitter.TimeOfFrame(startPos));
-        LogFileManager.Instance.WriteToLogFile("Set Start at frame: " + startPos.ToString() + "[" + (object) (num1 / 10000000L) + "])", SwitchLevel.Info);
+        long startTime = AviSplitter.MediaTimeOfTime(AviSplitter.TimeOfFrame(startPos));
+        LogFileManager.Instance.WriteToLogFile("Set Start at frame: " + startPos.ToString() + "[" + (startTime / 10000000L) + "])", SwitchLevel.Info);
         // Start and stop are set in two calls, each leaving the other position unchanged through
         // NoPositioning.
-        AviSplitter.pmediaSeeking.SetPositions((DsLong) num1, AMSeekingSeekingFlags.AbsolutePositioning, (DsLong) 0L, AMSeekingSeekingFlags.NoPositioning);
-        long num2 = AviSplitter.MediaTimeOfTime(AviSplitter.TimeOfFrame(endPos));
-        LogFileManager.Instance.WriteToLogFile("Set End at frame: " + endPos.ToString() + "[" + (object) (num2 / 10000000L) + "])", SwitchLevel.Info);
-        AviSplitter.pmediaSeeking.SetPositions((DsLong) num2, AMSeekingSeekingFlags.NoPositioning, (DsLong) 0L, AMSeekingSeekingFlags.AbsolutePositioning);
+        AviSplitter.pmediaSeeking.SetPositions(startTime, AMSeekingSeekingFlags.AbsolutePositioning, 0L, AMSeekingSeekingFlags.NoPositioning);
+        long stopTime = AviSplitter.MediaTimeOfTime(AviSplitter.TimeOfFrame(endPos));
+        LogFileManager.Instance.WriteToLogFile("Set End at frame: " + endPos.ToString() + "[" + (stopTime / 10000000L) + "])", SwitchLevel.Info);
+        AviSplitter.pmediaSeeking.SetPositions(stopTime, AMSeekingSeekingFlags.NoPositioning, 0L, AMSeekingSeekingFlags.AbsolutePositioning);
         AviSplitter.checkHR(imediaControl.Run(), "Can't run the graph");
-        bool flag = false;
-        while (!flag)
+        bool done = false;
+        while (!done)
         {
           // Polls every half second and pumps the Windows message loop, so the calling UI thread
           // stays responsive during the cut.
@@ -219,14 +219,14 @@ namespace SmartFrame.Modules.File.Video
             {
               imediaControl.StopWhenReady();
               LogFileManager.Instance.WriteToLogFile("Done!", SwitchLevel.Info);
-              flag = true;
+              done = true;
             }
             else if (lEventCode == EventCode.ErrorAbort)
             {
               // On ErrorAbort, lParam1 holds the failing HRESULT.
-              LogFileManager.Instance.WriteToLogFile(string.Format("An error occured: HRESULT={0:X}", (object) (int) lParam1.ToInt64()), SwitchLevel.Info);
+              LogFileManager.Instance.WriteToLogFile(string.Format("An error occured: HRESULT={0:X}", (int) lParam1.ToInt64()), SwitchLevel.Info);
               imediaControl.Stop();
-              flag = true;
+              done = true;
             }
             imediaEvent.FreeEventParams(lEventCode, lParam1, lParam2);
           }
@@ -234,7 +234,7 @@ namespace SmartFrame.Modules.File.Video
       }
       catch (COMException ex)
       {
-        ErrorManager.Instance.HandleException((Exception) ex, SwitchLevel.Verbose);
+        ErrorManager.Instance.HandleException(ex, SwitchLevel.Verbose);
         LogFileManager.Instance.WriteToLogFile("COM error: " + ex.ToString(), SwitchLevel.Info);
       }
       catch (Exception ex)

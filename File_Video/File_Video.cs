@@ -981,11 +981,11 @@ namespace SmartFrame.Modules.File.Video
         }
         private void VideoForm_Import_OverlaySetup_Click(object sender, EventArgs e)
         {
-            var saveFileDialog1 = new OpenFileDialog();
-            if (saveFileDialog1.ShowDialog() == DialogResult.OK)
+            var openFileDialog = new OpenFileDialog();
+            if (openFileDialog.ShowDialog() == DialogResult.OK)
             {
                 //Get the path of specified file
-                String xmlPath = saveFileDialog1.FileName;
+                String xmlPath = openFileDialog.FileName;
                 LoadOverlaySettingsFromXML(xmlPath);
             }
         }
@@ -1174,10 +1174,10 @@ namespace SmartFrame.Modules.File.Video
                 // snapshot.
                 orgEditCameras = new MemoryStream();
                 BinaryFormatter fm = new BinaryFormatter();
-                List<VideoChannelSettings> __list = settings.auxVideoChannels.ToList();
+                List<VideoChannelSettings> cameras = settings.auxVideoChannels.ToList();
                 foreach (var x in settings.inactiveCameras)
-                    __list.Add(x);
-                fm.Serialize(orgEditCameras, __list);
+                    cameras.Add(x);
+                fm.Serialize(orgEditCameras, cameras);
                 orgEditCameras.Position = 0;
             }
             catch
@@ -1755,8 +1755,7 @@ namespace SmartFrame.Modules.File.Video
                 else if (IsStateSet(CurrentStates.SavingData))
                 {
                     deviceStatusIcon.BackColorThreadSafe = Color.YellowGreen;
-                    string tmp = Resources.stringSavingOK;
-                    deviceStatusIcon.ToolTipTextThreadSafe = tmp;
+                    deviceStatusIcon.ToolTipTextThreadSafe = Resources.stringSavingOK;
                 }
                 else if (IsStateSet(CurrentStates.PreviewFailed))
                 {
@@ -1771,8 +1770,7 @@ namespace SmartFrame.Modules.File.Video
                 else if (IsStateSet(CurrentStates.DeviceNotFound))
                 {
                     deviceStatusIcon.BackColorThreadSafe = Color.Red;
-                    var tmp = Resources.stringDeviceNotFound;
-                    deviceStatusIcon.ToolTipTextThreadSafe = tmp;
+                    deviceStatusIcon.ToolTipTextThreadSafe = Resources.stringDeviceNotFound;
                 }
                 else if (IsStateSet(CurrentStates.DeviceFound))
                 {

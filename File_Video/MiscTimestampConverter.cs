@@ -35,8 +35,7 @@ namespace SmartFrame.Modules.File.Video
             // Converts to microseconds: 2^31 fraction adds about 500000 µs to the seconds. The
             // divisor is 2^32 − 1, not 2^32.
             var x = System.Convert.ToUInt64((ulong)((seconds + fraction / (System.Math.Pow(2, 32) - 1)) * 1000 * 1000));
-            var y = ntp_to_system_time(x);
-            return y;
+            return ntp_to_system_time(x);
         }
     }
 }

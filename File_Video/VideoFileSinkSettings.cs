@@ -92,7 +92,7 @@ namespace SmartFrame.Modules.File.Video
             settingsList = new FileSinkSettingsList();
 
             // read the block of serialized settingslist data with the knowledge of its seriarilizable type (only Dictionary<string, object> is possible)
-            settingsList = (FileSinkSettingsList)info.GetValue("SettingsList" + ((int)1).ToString(), settingsList.GetType());
+            settingsList = (FileSinkSettingsList)info.GetValue("SettingsList" + 1.ToString(), settingsList.GetType());
         }
 
         #endregion

@@ -117,7 +117,7 @@ namespace SmartFrame.Modules.File.Video
             settingsList = new FileSourceSettingsList();
 
             // read the block of serialized settingslist data with the knowledge of its seriarilizable type (only Dictionary<string, object> is possible)
-            settingsList = (FileSourceSettingsList)info.GetValue("SettingsList" + ((int)1).ToString(), settingsList.GetType());
+            settingsList = (FileSourceSettingsList)info.GetValue("SettingsList" + 1.ToString(), settingsList.GetType());
         }
 
         #endregion

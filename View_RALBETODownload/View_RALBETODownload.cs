@@ -196,7 +196,7 @@ namespace SmartFrame.Modules.View.RALBETODownload
             string devHex = string.Empty;
             CommunicationType comType = CommunicationType.UNDEFINED;
             UnitType unitType = UnitType.Unknown;
-            UnitType unitType2 = UnitType.Unknown;
+            UnitType proxyUnitType = UnitType.Unknown;
             // Count >= 0 is always true, so this check alone would not stop an index error on an
             // empty list; the preset results above keep at least two entries.
             if (reqParameters.Results.Count >= 0 && reqParameters.Results[0] is bool)
@@ -221,7 +221,7 @@ namespace SmartFrame.Modules.View.RALBETODownload
             }
             if (reqParameters.Results.Count >= 5 && reqParameters.Results[4] is UnitType)
             {
-                unitType2 = (UnitType)reqParameters.Results[4];
+                proxyUnitType = (UnitType)reqParameters.Results[4];
             }
             if (success && comType != CommunicationType.UNDEFINED && unitType != UnitType.Unknown)
             {
@@ -232,7 +232,7 @@ namespace SmartFrame.Modules.View.RALBETODownload
                     ErrorManager.Instance.HandleError(Resources.str_RequestParamters_TypeMismatch + Environment.NewLine + Resources.str_RequestParamters_UsingSettingsParameter, SwitchLevel.Warning);
                     return null;
                 }
-                Tuple<UnitType, DownloadPath> key = DownloadParameter.ToParameterTuple(unitType, comType, unitType2);
+                Tuple<UnitType, DownloadPath> key = DownloadParameter.ToParameterTuple(unitType, comType, proxyUnitType);
                 if(this.settings.DeviceDownloadParameter.ContainsKey(key))
                 {
                     return this.settings.DeviceDownloadParameter[key];

@@ -55,17 +55,17 @@ namespace SmartFrame.Modules.View.SMSDownload
             {
                 return null;
             }
-            int num = key & 0xFFFF;
+            int busNr = key & 0xFFFF;
             // The device ID is read from 7 bits only, so IDs of 128 or more do not survive the
             // round trip through GetVirtualKey.
-            int num2 = ((key & 0x7F000000) >> 24);
+            int devID = ((key & 0x7F000000) >> 24);
             UnitType type = (UnitType)((key & 0xFF0000) >> 16);
             // The coprocessor ID is the device ID itself for coprocessor IDs, the device ID plus
             // 0x34 for sensor IDs, and -1 otherwise or when the type has no coprocessor.
-            return new DeviceHWInfo(key, num, num2, Unit.HasCoProcessor(type) ? (SmartFrame.Basic.Download.DownloadDeviceTypeHelper.IsValidCoproDeviceID(num2) ? num2 : Unit.IsSensorID(num2) ? ((int)(num2 + 0x34)) : -1) : -1, type)
+            return new DeviceHWInfo(key, busNr, devID, Unit.HasCoProcessor(type) ? (SmartFrame.Basic.Download.DownloadDeviceTypeHelper.IsValidCoproDeviceID(devID) ? devID : Unit.IsSensorID(devID) ? (devID + 0x34) : -1) : -1, type)
             {
                 Name = String.Format("Dev#0x{0:X08}", key),
-                CommunicationType = GetDeviceTypeOfBus(num),
+                CommunicationType = GetDeviceTypeOfBus(busNr),
             };
         }
 

@@ -370,7 +370,7 @@ namespace SmartFrame.Modules.View.SMSDownload
                 this.SendUATCommand(342, 1000, 0, UATFormatVersions.UATv3);
                 waitTime = 15000;
             }
-            else if (UnitType.SMSR == this.DeviceType || 161 == (int)this.DeviceType || 164 == (int)this.DeviceType || 167 == (int)this.DeviceType)
+            else if (UnitType.SMSR == this.DeviceType || UnitType.UMRR_A1 == this.DeviceType || UnitType.UMRR_A4 == this.DeviceType || UnitType.UMRR_A7 == this.DeviceType)
             {
                 this.SendUATCommand(3, 2020, 0, UATFormatVersions.UATv3);
                 waitTime = 45000;
@@ -394,7 +394,7 @@ namespace SmartFrame.Modules.View.SMSDownload
                 int i = 0;
                 uint crc = 0;
 
-                byte[] data = new byte[1464];
+                byte[] data = new byte[max_Packet_Length];
 
 
                 foreach (DownloadBlock dlBlock in file.Blocks)
@@ -1242,7 +1242,7 @@ namespace SmartFrame.Modules.View.SMSDownload
                 int toCount = (int)Math.Ceiling(this.DownloadParametersToUse.AnswerTimeOut * decisionTimeFactor);
                 if (toCount < 2)
                     toCount = 2;    // some of the DSP needs more than 1 second... so we should do 2 tests...
-                int singleTimeOut = (int)(1000 / decisionTimeFactor);
+                int singleTimeOut = (int)(mSPerS / decisionTimeFactor);
                 bool erroneous = true;
 
                 // We need to test if we need to address our spez device via SpecId 0

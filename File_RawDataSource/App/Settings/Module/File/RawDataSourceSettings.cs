@@ -24,12 +24,12 @@ namespace SmartFrame.App.Settings.Module.File
             {
                 // CheckSettings is called with a default of 0 before reading, so the cast below
                 // reads the entry only after that check has run.
-                CheckSettings("Sensor", (int)0);
+                CheckSettings("Sensor", 0);
                 return (int)settingsList["Sensor"];
             }
             set
             {
-                CheckSettings("Sensor", (int)0);
+                CheckSettings("Sensor", 0);
                 settingsList["Sensor"] = value;
             }
         }

@@ -33,7 +33,7 @@ namespace SmartFrame.App.Settings.Module.File
     public string CamModel
     {
       get => GetValue("Unknown", nameof (CamModel));
-      set => SetValue((object) value, nameof (CamModel));
+      set => SetValue(value, nameof (CamModel));
     }
 
     [HMIProperty(BrowsableMode.Always, typeof (StreamSettings), "CamModel", "Protocol", "Protocol")]
@@ -43,7 +43,7 @@ namespace SmartFrame.App.Settings.Module.File
     public StreamingProtocols Protocol
     {
       get => GetValue(StreamingProtocols.rtsp);
-      set => SetValue((object) value);
+      set => SetValue(value);
     }
 
     [HMIProperty(BrowsableMode.Always, typeof (StreamSettings), "CamModel", "Port", "Port")]
@@ -52,7 +52,7 @@ namespace SmartFrame.App.Settings.Module.File
     public ushort Port
     {
       get => GetValue((ushort) 554);
-      set => SetValue((object) value);
+      set => SetValue(value);
     }
 
     [HMIProperty(BrowsableMode.Always, typeof (StreamSettings), "CamModel", "Path", "Path")]
@@ -61,7 +61,7 @@ namespace SmartFrame.App.Settings.Module.File
     public string Path
     {
       get => GetValue("h264");
-      set => SetValue((object) value);
+      set => SetValue(value);
     }
 
     /// <summary>
@@ -76,9 +76,8 @@ namespace SmartFrame.App.Settings.Module.File
       get
       {
         // An unset (default) protocol is shown as rtsp.
-        string str = ((Protocol == default (StreamingProtocols) ? StreamingProtocols.rtsp : Protocol).ToString() + "://");
-        string result = str + "<ip address>";
-        if (Port != (ushort) 0)
+        string result = (Protocol == default (StreamingProtocols) ? StreamingProtocols.rtsp : Protocol).ToString() + "://" + "<ip address>";
+        if (Port != 0)
           result = result + ":" + Port.ToString();
         if (!string.IsNullOrEmpty(Path))
         {

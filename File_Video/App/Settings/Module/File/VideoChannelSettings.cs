@@ -32,7 +32,7 @@ namespace SmartFrame.App.Settings.Module.File
     public int Key
     {
       get => GetValue<int>(0);
-      set => SetValue((object) value);
+      set => SetValue(value);
     }
 
     [TypeConverter(typeof (MCDeviceNameConverter))]
@@ -46,7 +46,7 @@ namespace SmartFrame.App.Settings.Module.File
       get => GetValue(string.Empty);
       set
       {
-        SetValue((object) value);
+        SetValue(value);
         SetBrowsableDependencies();
       }
     }
@@ -64,10 +64,10 @@ namespace SmartFrame.App.Settings.Module.File
       {
         // The custom name is stored under its own key, "CustomDeviceName". DeviceName stays the
         // real device identifier.
-        string str = GetValue(string.Empty, "CustomDeviceName");
+        string customName = GetValue(string.Empty, "CustomDeviceName");
         // If no custom name is set, the display name falls back to DeviceName. For example, with
         // DeviceName "Cam1" and an empty custom name, the display name is "Cam1".
-        return !string.IsNullOrWhiteSpace(str) ? str : DeviceName;
+        return !string.IsNullOrWhiteSpace(customName) ? customName : DeviceName;
       }
       set
       {
@@ -75,7 +75,7 @@ namespace SmartFrame.App.Settings.Module.File
         // following DeviceName if the device name changes later.
         if (!string.IsNullOrWhiteSpace(value) && value.Equals(DeviceName))
           value = string.Empty;
-        SetValue((object) value, "CustomDeviceName");
+        SetValue(value, "CustomDeviceName");
       }
     }
 
@@ -109,7 +109,7 @@ namespace SmartFrame.App.Settings.Module.File
     public VideoSettings.VideoInputPins VideoInputPin
     {
       get => GetValue(VideoSettings.VideoInputPins.SVideoIn);
-      set => SetValue((object) value);
+      set => SetValue(value);
     }
 
     [Browsable(false)]
@@ -122,7 +122,7 @@ namespace SmartFrame.App.Settings.Module.File
     public VideoSettings.VideoSizeDefinition VideoInputSize
     {
       get => GetValue(VideoSettings.VideoSizeDefinition.FullSize);
-      set => SetValue((object) value);
+      set => SetValue(value);
     }
 
     [Browsable(false)]
@@ -147,7 +147,7 @@ namespace SmartFrame.App.Settings.Module.File
     /// StreamingIfc are never both non-null.
     /// </summary>
     [Browsable(false)]
-    public IAnalogConnection AnalogIfc => StreamingIfc == null ? (IAnalogConnection) this : null;
+    public IAnalogConnection AnalogIfc => StreamingIfc == null ? this : null;
 
     [Browsable(false)]
     public ICamPosition PositionIfc => CameraPosition;
@@ -160,7 +160,7 @@ namespace SmartFrame.App.Settings.Module.File
     public CamPositionSettings CameraPosition
     {
       get => GetValue((CamPositionSettings) null);
-      set => SetValue((object) value);
+      set => SetValue(value);
     }
 
     [LocalizableCategory("VideoInputDevice", typeof (VideoSettings))]
@@ -174,7 +174,7 @@ namespace SmartFrame.App.Settings.Module.File
       get => GetValue(0U);
       set
       {
-        SetValue((object) value);
+        SetValue(value);
         SetBrowsableDependencies();
       }
     }
@@ -197,7 +197,7 @@ namespace SmartFrame.App.Settings.Module.File
     public bool IsActive
     {
       get => GetValue(true);
-      set => SetValue((object) value);
+      set => SetValue(value);
     }
 
     public static VideoChannelSettings Create(VideoSettings settings)
@@ -207,14 +207,14 @@ namespace SmartFrame.App.Settings.Module.File
         // A null source or a multichannel source gives no channel. Any failure while copying also
         // gives null instead of throwing.
         if (settings?.IsMultichannel ?? true)
-          return (VideoChannelSettings) null;
+          return null;
         VideoChannelSettings videoChannelSettings = new VideoChannelSettings();
-        return !videoChannelSettings.Update((ICamItem) settings) ? (VideoChannelSettings) null : videoChannelSettings;
+        return !videoChannelSettings.Update(settings) ? null : videoChannelSettings;
       }
       catch
       {
       }
-      return (VideoChannelSettings) null;
+      return null;
     }
 
     public VideoChannelSettings() => SetBrowsableDependencies();
@@ -235,7 +235,7 @@ namespace SmartFrame.App.Settings.Module.File
         // DeviceName is copied first because the RTSP check below uses it when choosing the kind
         // of new StreamSettings.
         DeviceName = other.DeviceName;
-        DeviceDisplayName = ((HMINamedObject) other).HMIName;
+        DeviceDisplayName = other.HMIName;
         SN = other.SN;
         VideoInputSize = VideoSettings.ToLocalVideoSizeDefinition(other.Format);
         IsActive = other.IsActive;
@@ -254,9 +254,9 @@ namespace SmartFrame.App.Settings.Module.File
         // settings type is present; the MJPEG type has its own model enum, so the value is
         // converted.
         if (CustomDeviceSettings is StreamSettings)
-          (CustomDeviceSettings as StreamSettings).Make = ((ICamVendor) other).Make;
+          (CustomDeviceSettings as StreamSettings).Make = other.Make;
         else if (CustomDeviceSettings is SmartFrame.Modules.File.Video.MJPEGCamConnectionSettings)
-          (CustomDeviceSettings as SmartFrame.Modules.File.Video.MJPEGCamConnectionSettings).CamModel = SmartFrame.Modules.File.Video.MJPEGCamConnectionSettings.MJPEGCamModelsFrom(((ICamVendor) other).Make);
+          (CustomDeviceSettings as SmartFrame.Modules.File.Video.MJPEGCamConnectionSettings).CamModel = SmartFrame.Modules.File.Video.MJPEGCamConnectionSettings.MJPEGCamModelsFrom(other.Make);
         if (other.PositionIfc != null)
         {
           if (PositionIfc == null)
@@ -281,24 +281,24 @@ namespace SmartFrame.App.Settings.Module.File
       if (other == null)
         return false;
       // An empty field list means a full update. "Name" selects both DeviceName and HMIName.
-      if (!((IEnumerable<string>) fields).Any<string>())
+      if (!fields.Any())
         return Update(other);
       try
       {
-        if (((IEnumerable<string>) fields).Contains<string>("DeviceName") || ((IEnumerable<string>) fields).Contains<string>("Name"))
+        if (fields.Contains("DeviceName") || fields.Contains("Name"))
           DeviceName = other.DeviceName;
-        if (((IEnumerable<string>) fields).Contains<string>("HMIName") || ((IEnumerable<string>) fields).Contains<string>("Name"))
-          DeviceDisplayName = ((HMINamedObject) other).HMIName;
-        if (((IEnumerable<string>) fields).Contains<string>("SN"))
+        if (fields.Contains("HMIName") || fields.Contains("Name"))
+          DeviceDisplayName = other.HMIName;
+        if (fields.Contains("SN"))
           SN = other.SN;
-        if (((IEnumerable<string>) fields).Contains<string>("Format"))
+        if (fields.Contains("Format"))
           VideoInputSize = VideoSettings.ToLocalVideoSizeDefinition(other.Format);
-        if (((IEnumerable<string>) fields).Contains<string>("Make"))
+        if (fields.Contains("Make"))
         {
           if (CustomDeviceSettings is StreamSettings)
-            (CustomDeviceSettings as StreamSettings).Make = ((ICamVendor) other).Make;
+            (CustomDeviceSettings as StreamSettings).Make = other.Make;
           else if (CustomDeviceSettings is SmartFrame.Modules.File.Video.MJPEGCamConnectionSettings)
-            (CustomDeviceSettings as SmartFrame.Modules.File.Video.MJPEGCamConnectionSettings).CamModel = SmartFrame.Modules.File.Video.MJPEGCamConnectionSettings.MJPEGCamModelsFrom(((ICamVendor) other).Make);
+            (CustomDeviceSettings as SmartFrame.Modules.File.Video.MJPEGCamConnectionSettings).CamModel = SmartFrame.Modules.File.Video.MJPEGCamConnectionSettings.MJPEGCamModelsFrom(other.Make);
         }
         // Only StreamSettings supports a field-filtered update. MJPEG stream settings are left
         // unchanged here.
@@ -313,7 +313,7 @@ namespace SmartFrame.App.Settings.Module.File
           if (!CameraPosition.Update(other.PositionIfc, fields))
             return false;
         }
-        if (other.AnalogIfc != null && ((IEnumerable<string>) fields).Contains<string>("InputPin"))
+        if (other.AnalogIfc != null && fields.Contains("InputPin"))
           VideoInputPin = VideoSettings.ToLocalVideoInputPin(other.AnalogIfc.InputPin);
         return true;
       }
