@@ -217,8 +217,7 @@ namespace SmartFrame.Modules.HW.CAN
             // this fits at most 8 bytes.
             for (var i = 0; i < canMsg.len; i++)
             {
-                var tmp = sendMessage.Data[i];
-                canMsg.data = canMsg.data + ((UInt64)tmp << (i * 8));
+                canMsg.data = canMsg.data + ((UInt64)sendMessage.Data[i] << (i * 8));
             }
 
             canMsg.timestamp = (uint)sendMessage.CANTime;
@@ -402,7 +401,7 @@ namespace SmartFrame.Modules.HW.CAN
                 }
             }
 
-            canRxBuffer.DataLength = (int)msg.len;
+            canRxBuffer.DataLength = msg.len;
             canRxBuffer.Ident = msg.id;
             canRxBuffer.ReadReturnValue = 1;
 

@@ -383,9 +383,7 @@ namespace SmartFrame.Modules.HW.CAN
         {
             lock(interfaceLockHW)
             {
-                bool bRet = ReInitializeChannelLocked(channelData);
-
-                return bRet;
+                return ReInitializeChannelLocked(channelData);
             }
         }
 

@@ -48,8 +48,8 @@ namespace SmartFrame.Modules.HW.CAN
             {
                 //Check dlls
 
-                string CANL2DotNETDllFileName = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location) + @"\canL2.dll";
-                if (!File.Exists(CANL2DotNETDllFileName))
+                string canL2DllFileName = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location) + @"\canL2.dll";
+                if (!File.Exists(canL2DllFileName))
                 {
                     throw new Exception("CANSofting: canL2.dll " + Resources.error_dllNotFound);
                 }
@@ -68,7 +68,7 @@ namespace SmartFrame.Modules.HW.CAN
 
                 // Version checks run only after both files are known to exist, because
                 // GetVersionInfo throws for a missing file.
-                FileVersionInfo v_CANL2dllData = FileVersionInfo.GetVersionInfo(CANL2DotNETDllFileName);
+                FileVersionInfo v_CANL2dllData = FileVersionInfo.GetVersionInfo(canL2DllFileName);
                 FileVersionInfo v_driverData = FileVersionInfo.GetVersionInfo(driverFileName);
 
                 // Stricter rule for canL2.dll 5.17 and newer: canchd.dll must be at least 2.66.
@@ -93,18 +93,18 @@ namespace SmartFrame.Modules.HW.CAN
 
                 CANL2dotNET.CANL2Channel l2 = new CANL2dotNET.CANL2Channel();
                 // Two-pass query: the first call with room for one entry lets the driver write the
-                // real channel count into b, and the array is then resized to that count.
-                UInt32 b = 1;
+                // real channel count into channelCount, and the array is then resized to that count.
+                UInt32 channelCount = 1;
 
-                CANL2dotNET.CHDSNAPSHOT[] chds = new CANL2dotNET.CHDSNAPSHOT[b];
+                CANL2dotNET.CHDSNAPSHOT[] chds = new CANL2dotNET.CHDSNAPSHOT[channelCount];
 
-                l2.CANL2_get_all_CAN_channels(ref b, ref chds);
+                l2.CANL2_get_all_CAN_channels(ref channelCount, ref chds);
 
-                chds = new CANL2dotNET.CHDSNAPSHOT[b];
+                chds = new CANL2dotNET.CHDSNAPSHOT[channelCount];
 
                 // Only the second call's return code matters. A nonzero result falls through to
                 // return false without throwing and without setting any error text.
-                if (l2.CANL2_get_all_CAN_channels(ref b, ref chds) == 0)
+                if (l2.CANL2_get_all_CAN_channels(ref channelCount, ref chds) == 0)
                 {
                     int index = 0;
                     foreach (CANL2dotNET.CHDSNAPSHOT chd in chds)

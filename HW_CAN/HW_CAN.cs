@@ -764,9 +764,9 @@ namespace SmartFrame.Modules.HW.CAN
 
         public ConnectionSettings GetConnectionSettings() {
             CANConnectionSettings conSettings = new CANConnectionSettings();
-            var Baudrate = settings.GetTimingForBus(settings.ChannelNrOffset + 1);
-            if (Baudrate != null) {
-                conSettings.CANBaudrate = (CANConnectionSettings.CANBaudrates)Baudrate.Baudrate;
+            var timing = settings.GetTimingForBus(settings.ChannelNrOffset + 1);
+            if (timing != null) {
+                conSettings.CANBaudrate = (CANConnectionSettings.CANBaudrates)timing.Baudrate;
             }
 
             return conSettings;

@@ -813,7 +813,7 @@ namespace SmartFrame.Modules.HW.HiLBox
         /// <summary>
         /// Set CAN1, CAN2, SCI1 and SCI (received) counters to 0
         /// </summary>
-        public void StoreCurrentCounter()
+        public void ResetCounters()
         {
             CAN1 = 0;
             CAN2 = 0;
@@ -836,7 +836,7 @@ namespace SmartFrame.Modules.HW.HiLBox
                 gotDataSCI2 = (SCI2 != 0);
                 // The per-channel counts reset together, so reading any one flag ends the window
                 // for all four.
-                StoreCurrentCounter();
+                ResetCounters();
                 BGWLoops = 0;
             }
         }

@@ -280,9 +280,9 @@ namespace SmartFrame.Modules.HW.LAN
 
                     // Every client maps to the same bus, so the bus is added only once. Later
                     // clients append their IP address to the description of the first bus instead.
-                    if (!hwStatus.CANBusNumberList.Contains((uint)(1u + settings.ChannelNrOffset)))
+                    if (!hwStatus.CANBusNumberList.Contains(1u + settings.ChannelNrOffset))
                     {
-                        hwStatus.AddCANBus((uint)(1u + settings.ChannelNrOffset), "(W)LAN " + lanInterfaceList[c].IPAddressString);
+                        hwStatus.AddCANBus(1u + settings.ChannelNrOffset, "(W)LAN " + lanInterfaceList[c].IPAddressString);
                     }
                     else
                     {

@@ -548,7 +548,7 @@ namespace SmartFrame.Modules.HW.LAN
             iData++;
 
             // length
-            canData.DataLength = (int)data[iData++];
+            canData.DataLength = data[iData++];
 
             // startbyte
             iData++;

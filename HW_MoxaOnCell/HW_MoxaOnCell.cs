@@ -148,12 +148,12 @@ namespace SmartFrame.Modules.HW.MoxaOnCell
       }
       else if (e.IsProperty(nameof(settings.CANSpecSubTypeSensors)))
       {
-        var l = default (List<MoxaClient>);
+        var clients = default (List<MoxaClient>);
         lock (clientListLock)
         {
-          l = clientList?.ToList();
+          clients = clientList?.ToList();
         }
-        l?.ForEach(c => c.CANSpecSubType = settings.CANSpecSubTypeSensors);
+        clients?.ForEach(c => c.CANSpecSubType = settings.CANSpecSubTypeSensors);
       }
       else if (e.IsProperty(nameof(MoxaAsServerSettings.NetworkAddress))
                 || e.IsProperty(nameof(settings.MoxaConnectionSettingsList)))

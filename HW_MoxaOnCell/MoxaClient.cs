@@ -243,7 +243,7 @@ namespace SmartFrame.Modules.HW.MoxaOnCell
             // Integer division: diff / 1000 truncates to whole seconds, so 1999 ms counts as 1 s.
             // The 1000 ms guard above keeps the divisor at 1 or more, never 0.
             rateFloat = (float)ReceivedBytes / (diff / 1000);
-            rateString = NetworkUtil.ToPrettySizeString((double)rateFloat, NetworkUtil.SizeSuffixes.bytes, showSuffix);
+            rateString = NetworkUtil.ToPrettySizeString(rateFloat, NetworkUtil.SizeSuffixes.bytes, showSuffix);
             if (showSuffix)
             {
                 rateString += "/s";
@@ -272,7 +272,7 @@ namespace SmartFrame.Modules.HW.MoxaOnCell
             // Same whole-second truncation as the DSP rate. For example, 3000 bytes over 2500 ms
             // gives 3000 / 2 = 1500 bytes/s.
             rateFloat = (float)ReceivedBytesCoProcessor / (diff / 1000);
-            rateString = NetworkUtil.ToPrettySizeString((double)rateFloat, NetworkUtil.SizeSuffixes.bytes, showSuffix);
+            rateString = NetworkUtil.ToPrettySizeString(rateFloat, NetworkUtil.SizeSuffixes.bytes, showSuffix);
             if (showSuffix)
             {
                 rateString += "/s";

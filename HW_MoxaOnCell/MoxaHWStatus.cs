@@ -292,7 +292,7 @@ namespace SmartFrame.Modules.HW.MoxaOnCell
         {
             // Adds four entries with SensorIDs 0 to 3, paired with CoProcessorIDs 52 to 55; for
             // example, sensor 2 gets 54.
-            for (int i = 0; i < 4; i++)
+            for (int i = 0; i < TMIBClient.NOF_SENSORS_PER_TMIB; i++)
                 SubSensorStates.Add(new MoxaHWSensorState() { SensorID = i, CoProcessorID = 52 + i });
         }
     }

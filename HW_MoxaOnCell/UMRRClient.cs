@@ -94,8 +94,7 @@ namespace SmartFrame.Modules.HW.MoxaOnCell
         public override void UpdateHWStatus()
         {
             base.UpdateHWStatus();
-            // Uses a literal 4, which has to match NOF_SENSORS_PER_TMIB.
-            for (int i = 0; i < 4; i++)
+            for (int i = 0; i < NOF_SENSORS_PER_TMIB; i++)
             {
                 MoxaClient client = sensorsAtTMIB[i];
                 var state = DeviceState.SubSensorStates.FirstOrDefault(a => a.SensorID == i);

@@ -235,9 +235,7 @@ namespace SmartFrame.Modules.HW.REST
         /// <returns>true, device is in the list of predefined devices, false if not</returns>
         private bool IsConfigured(uint id)
         {
-            var settings = GetClientConfigSettings(id);
-
-            return settings != null;
+            return GetClientConfigSettings(id) != null;
         }
         #endregion
         #region HW methods
@@ -971,8 +969,7 @@ namespace SmartFrame.Modules.HW.REST
                 // iterating.
                 foreach (var inst in otherInstances.ToList())
                 {
-                    var lastTS = inst.lastTS;
-                    if (lastTS.TimeoutOccured(AliveDeviceTimeOut))
+                    if (inst.lastTS.TimeoutOccured(AliveDeviceTimeOut))
                         otherInstances.Remove(inst);
                 }
             }
@@ -1272,8 +1269,7 @@ namespace SmartFrame.Modules.HW.REST
             {
                 copyClientList = this.clientList?.ToList();
             }
-            var clientList = copyClientList;
-            foreach (var client in clientList ?? Enumerable.Empty<RESTClient>())
+            foreach (var client in copyClientList ?? Enumerable.Empty<RESTClient>())
             {
                 client?.StartMonitoring();
             }
@@ -1299,8 +1295,7 @@ namespace SmartFrame.Modules.HW.REST
             {
                 copyClientList = this.clientList?.ToList();
             }
-            var clientList = copyClientList;
-            foreach (var client in clientList ?? Enumerable.Empty<RESTClient>())
+            foreach (var client in copyClientList ?? Enumerable.Empty<RESTClient>())
             {
                 client?.StopMonitoring();
             }
@@ -1336,8 +1331,7 @@ namespace SmartFrame.Modules.HW.REST
             }
             try
             {
-                var clientList = copyClientList;
-                foreach (var client in clientList ?? Enumerable.Empty<RESTClient>())
+                foreach (var client in copyClientList ?? Enumerable.Empty<RESTClient>())
                 {
                     if (client != null)
                         client.Close();

@@ -276,7 +276,7 @@ namespace SmartFrame.Modules.HW.REST
                 // every flag, which later lets ConnectionState fall back to NotConnected or
                 // ConnectionLost.
                 TimeoutToRemoveClientsExpired = ThreadUtils.TimeoutOccured(ref LastReceivedAliveTimeStamp, settings?.TimeoutToRemoveClients ?? 1) ;
-                var connectionState = RESTConnectionState;
+                var previousState = RESTConnectionState;
                 if (TimeoutToRemoveClientsExpired)
                     RESTConnectionState = ConnectionStateFlags.NONE;
                 else if (IsNotAlive)
@@ -293,7 +293,7 @@ namespace SmartFrame.Modules.HW.REST
                 }
                 // Subscribers are told only when the flags really changed, so calling this often,
                 // as ConnectionState's getter does, sends no repeated notices.
-                if (connectionState != RESTConnectionState )
+                if (previousState != RESTConnectionState )
                     ConnectionManager.Instance.NotifyAliveConnectionStatus(this, new ConnectionManager.AliveConnectionStatusEventArgs(ClientID, RESTConnectionState, Channel));
             }
         }

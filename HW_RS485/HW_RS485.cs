@@ -556,8 +556,7 @@ namespace SmartFrame.Modules.HW.RS485
 
             if (!FoundinList)
             {
-                SmartFrame.App.Settings.Module.HW.RS485Settings.RS485ComPortBaud rs485Setting = new SmartFrame.App.Settings.Module.HW.RS485Settings.RS485ComPortBaud(COMPortName, baudrate);
-                settings.RS485COMPortSingleSettings.Add(rs485Setting);
+                settings.RS485COMPortSingleSettings.Add(new SmartFrame.App.Settings.Module.HW.RS485Settings.RS485ComPortBaud(COMPortName, baudrate));
             }
         }
 
@@ -1098,8 +1097,7 @@ namespace SmartFrame.Modules.HW.RS485
 
                 if (!foundinList)
                 {
-                    var rs485Setting = new SmartFrame.App.Settings.Module.HW.RS485Settings.RS485ComPortBaud(comRate.COMPort, comRate.BaudRate);
-                    settings.RS485COMPortSingleSettings.Add(rs485Setting);
+                    settings.RS485COMPortSingleSettings.Add(new SmartFrame.App.Settings.Module.HW.RS485Settings.RS485ComPortBaud(comRate.COMPort, comRate.BaudRate));
                     changed = true;
                 }
             }

@@ -42,8 +42,8 @@ namespace SmartFrame.Modules.HW.SMSEthernet
 	{
 		private const string DeviceDescriptorFormat = "[0x{0}] {1}:{2}";
 
-		private const int OwnClientType = 0x04000000;
-		private const int AliveServerClientType = 0x01000000;
+		private const int OwnClientType = (int)Unit.ClientIDTypes.SF;
+		private const int AliveServerClientType = (int)Unit.ClientIDTypes.Master;
 
 		private SmartFrame.Basic.AliveServer UDPConnectionManager;
 		private SmartFrame.Basic.UDPConnectionServer UDPDataManager;
@@ -1027,8 +1027,7 @@ namespace SmartFrame.Modules.HW.SMSEthernet
 				}
 
 				ConnectionManager.Instance.registerConnection(this);
-				SmartFrame.App.Forms.Connection.ConnectionState sTmp = IsConnectionSuspended ? ConnectionState.SUSPENDED : default(ConnectionState);
-				SMSConnectionState = sTmp;
+				SMSConnectionState = IsConnectionSuspended ? ConnectionState.SUSPENDED : default(ConnectionState);
 				StartAliveManagement();
 				if (!ConnectionMonitorThread.IsBusy)
 				{
@@ -1174,12 +1173,12 @@ namespace SmartFrame.Modules.HW.SMSEthernet
 		private string CheckForOtherSF()
 		{
 			removeDeadInstances();
-			StringBuilder GerenteWarnings = new StringBuilder();
+			StringBuilder idWarnings = new StringBuilder();
 			StringBuilder EPwarnings = new StringBuilder();
 			lock (otherInstances)
 			{
 				List<aliveInstance> doneIDs = new List<aliveInstance>();
-				List<aliveInstance> doneEP = new List<aliveInstance>();
+				List<aliveInstance> sameIDs = new List<aliveInstance>();
 				List<aliveInstance> foundEP = new List<aliveInstance>();
 
 				// The own instance is compared against every other instance; with no alive server
@@ -1190,11 +1189,11 @@ namespace SmartFrame.Modules.HW.SMSEthernet
 					// Each instance is marked as done before the inner scan, so a pair A/B is
 					// reported once under A and not again under B.
 					doneIDs.Add(instA);
-					doneEP.Clear();
+					sameIDs.Clear();
 					foundEP.Clear();
 					if (own.ID == instA.ID)
 					{
-						doneEP.Add(own);
+						sameIDs.Add(own);
 					}
 					if (own.Device.Address.Equals(instA.Device.Address) && own.Device.Port == instA.Device.Port)
 					{
@@ -1202,13 +1201,13 @@ namespace SmartFrame.Modules.HW.SMSEthernet
 					}
 					// Matching IDs and matching endpoints are collected independently; one
 					// instance can appear in both warning lists.
-					foreach (aliveInstance? instB in otherInstances)
+					foreach (aliveInstance instB in otherInstances)
 					{
 						if (!doneIDs.Contains(instB)) //not checked yet
 						{
 							if (instB.ID == instA.ID)
 							{
-								doneEP.Add(instB);
+								sameIDs.Add(instB);
 							}
 							if (instB.Device.Address.Equals(instA.Device.Address) && instB.Device.Port == instA.Device.Port)
 							{
@@ -1216,12 +1215,12 @@ namespace SmartFrame.Modules.HW.SMSEthernet
 							}
 						}
 					}
-					if (doneEP.Any())
+					if (sameIDs.Any())
 					{
-						GerenteWarnings.Append(WarningListSeparator + string.Format(DeviceDescriptorFormat, instA.ID.ToString("X8"), instA.Device.Address.ToString(), UDPClient.PortText(instA.Device.Port)));
-						foreach (aliveInstance instB in doneEP)
+						idWarnings.Append(WarningListSeparator + string.Format(DeviceDescriptorFormat, instA.ID.ToString("X8"), instA.Device.Address.ToString(), UDPClient.PortText(instA.Device.Port)));
+						foreach (aliveInstance instB in sameIDs)
 						{
-							GerenteWarnings.Append(WarningListInlineSeparator + $"{instB.Device.Address}:{instB.Device.Port}");
+							idWarnings.Append(WarningListInlineSeparator + $"{instB.Device.Address}:{instB.Device.Port}");
 						}
 					}
 					if (foundEP.Any())
@@ -1234,7 +1233,7 @@ namespace SmartFrame.Modules.HW.SMSEthernet
 					}
 				}
 			}
-			if (GerenteWarnings.Length == 0)
+			if (idWarnings.Length == 0)
 			{
 				// Substring(1) drops the leading comma of the first separator, leaving the newline
 				// in front of the first entry.
@@ -1244,12 +1243,12 @@ namespace SmartFrame.Modules.HW.SMSEthernet
 			{
 				if (EPwarnings.Length != 0)
 				{
-					GerenteWarnings.AppendLine();
-					GerenteWarnings.Append(string.Format(Resources.wrnSameEP, EPwarnings.ToString().Substring(1)));
+					idWarnings.AppendLine();
+					idWarnings.Append(string.Format(Resources.wrnSameEP, EPwarnings.ToString().Substring(1)));
 				}
 				// Duplicate-ID warnings come first; endpoint warnings, if any, are appended on a
 				// new line inside the same formatted message.
-				return string.Format(Resources.wrnSameID, GerenteWarnings.ToString().Substring(1));
+				return string.Format(Resources.wrnSameID, idWarnings.ToString().Substring(1));
 			}
 		}
 
@@ -1494,8 +1493,8 @@ namespace SmartFrame.Modules.HW.SMSEthernet
 		/// <param name="e"></param>
 		protected override void backgroundWorker1_DoWork(object sender, DoWorkEventArgs e)
 		{
-			SFDataItem? sfdi = null;
-			List<SFDataItem> missedItems = new List<SFDataItem>();
+			SFDataItem sfdi = null;
+			List<SFDataItem> outputItems = new List<SFDataItem>();
 			while (!IsBGWCancelled)
 			{
 				List<UDPClient> clients = null;
@@ -1509,7 +1508,7 @@ namespace SmartFrame.Modules.HW.SMSEthernet
 					{
 						try
 						{
-							missedItems.Clear();
+							outputItems.Clear();
 							lock (clientListLock)
 							{
 								clients = clientList?.ToList();
@@ -1542,7 +1541,7 @@ namespace SmartFrame.Modules.HW.SMSEthernet
 										// not count against the per-client budget.
 										if (!mc.IsConnectionSuspended)
 										{
-											missedItems.Add(sfdi);
+											outputItems.Add(sfdi);
 											if (0 >= --limitCounter)
 											{
 												break;
@@ -1553,11 +1552,11 @@ namespace SmartFrame.Modules.HW.SMSEthernet
 							}
 							// The inner loop repeats while any client still produced data and only
 							// falls back to the outer sleep once a full pass found nothing.
-							if (missedItems.Count == 0)
+							if (outputItems.Count == 0)
 							{
 								break;
 							}
-							foreach (SFDataItem item in missedItems)
+							foreach (SFDataItem item in outputItems)
 							{
 								dataOutput.InsertData(item);
 							}
@@ -1782,7 +1781,7 @@ namespace SmartFrame.Modules.HW.SMSEthernet
 		public string ConnectionName { get => "HW_SMSEthernet"; }
 		public int NumberOfChannels { get => 1; }
 		public int ChannelIndex { get => 0; set { } }
-		public event EventHandler? ConnectionStatesChanged;
+		public event EventHandler ConnectionStatesChanged;
 
 		ConnectionState lastConnectionState;
 
@@ -1805,7 +1804,7 @@ namespace SmartFrame.Modules.HW.SMSEthernet
 		public void SuspendConnection()
 		{
 			IsConnectionSuspended = true;
-			ConnectionStates![0] |= ConnectionState.SUSPENDED;
+			ConnectionStates[0] |= ConnectionState.SUSPENDED;
 			UDPConnectionManager?.Suspend();
 			// Suspending drops all clients; they are recreated from later alive messages or
 			// configuration.
@@ -1817,7 +1816,7 @@ namespace SmartFrame.Modules.HW.SMSEthernet
 		public void ResumeConnection()
 		{
 			IsConnectionSuspended = false;
-			ConnectionStates![0] &= ~ConnectionState.SUSPENDED;
+			ConnectionStates[0] &= ~ConnectionState.SUSPENDED;
 			UDPConnectionManager?.Resume();
 			lock (clientListLock)
 			{

@@ -192,7 +192,7 @@ using System;
             {
                 // An address counts as assigned only when it is not IPAddress.None and the port
                 // lies strictly between 0 and 65535.
-                return !NetworkAddress.None.Equals(NetworkAddress.AsIPAddress) && 0 < Port && 65535 > Port;
+                return !NetworkAddress.None.Equals(NetworkAddress.AsIPAddress) && 0 < Port && ushort.MaxValue > Port;
             }
         }
 
@@ -341,7 +341,7 @@ using System;
             DetectedSerialID = Unit.ID2SN(id);
             DetectedUMRRID = 0;
             SerialNumberDetected = true;
-            ((DeviceState as EthUDPHWStatus.DeviceState).ClientID) = id;
+            (DeviceState as EthUDPHWStatus.DeviceState).ClientID = id;
             DeviceState.DeviceID = 0;
             Channel = Convert.ToInt32(Unit.ID2SN(id));
             return true;
@@ -361,7 +361,7 @@ using System;
             }
             try
             {
-                IPEndPoint destinationPoint = new IPEndPoint(Settings.SFServerIP, (int)Settings.UDPUATInPort);
+                IPEndPoint destinationPoint = new IPEndPoint(Settings.SFServerIP, Settings.UDPUATInPort);
 
                 if (IPAddress.None.Equals(destinationPoint.Address))
                 {
@@ -389,7 +389,7 @@ using System;
         /// Starting at long.MaxValue keeps the timeout checks from firing before the first alive
         /// report or received packet sets a real tick count.
         /// </summary>
-        protected long LastReceivedAliveTimeStamp = 9223372036854775807;
+        protected long LastReceivedAliveTimeStamp = long.MaxValue;
 
         protected UDPClient(EthernetBaseSettings settings)
             : base(settings, false)
@@ -432,7 +432,7 @@ using System;
                 {
                     // After the removal timeout every flag is cleared, which drops the client back
                     // to Not_Assigned in ConnectionState.
-                    RALBETOConnectionState = 0;
+                    RALBETOConnectionState = ConnectionFlags.NONE;
                 }
                 else if (IsServer)
                 {
@@ -842,7 +842,7 @@ using System;
             {
                 // A zero state is reported before the adapter and requester are let go, so
                 // listeners see the disconnect first.
-                ConnectionManager.Instance.NotifyAliveConnectionStatus(this, new ConnectionManager.AliveConnectionStatusEventArgs(ClientID, 0, Channel));
+                ConnectionManager.Instance.NotifyAliveConnectionStatus(this, new ConnectionManager.AliveConnectionStatusEventArgs(ClientID, ConnectionFlags.NONE, Channel));
                 UDTManager?.Unregister(this);
                 try
                 {
@@ -903,7 +903,7 @@ using System;
         private void stopOperating()
         {
             isOperating = false;
-            ConnectionManager.Instance.NotifyAliveConnectionStatus(this, new ConnectionManager.AliveConnectionStatusEventArgs(ClientID, 0, Channel));
+            ConnectionManager.Instance.NotifyAliveConnectionStatus(this, new ConnectionManager.AliveConnectionStatusEventArgs(ClientID, ConnectionFlags.NONE, Channel));
 
             UATUDTAdapter?.stopOperating();
             // The sender thread gets 200 ms to leave its loop after isOperating is cleared; after

@@ -180,9 +180,9 @@ namespace SmartFrame.Modules.HW.UDPDebugData
 
         private static void ClearBuffers(IEnumerable<DETECTION_INPUT> pool)
         {
-            foreach (DETECTION_INPUT iDetI in pool)
+            foreach (DETECTION_INPUT buffer in pool)
             {
-                iDetI.u16_datablock = null;
+                buffer.u16_datablock = null;
             }
         }
 
@@ -631,9 +631,9 @@ namespace SmartFrame.Modules.HW.UDPDebugData
             }
         }
         /// <summary>
-        /// True while any client is still running, despite the name.
+        /// True while any client is still running.
         /// </summary>
-        private bool AllClientIdle
+        private bool AnyClientRunning
         {
             get
             {
@@ -665,7 +665,7 @@ namespace SmartFrame.Modules.HW.UDPDebugData
             }
             if (waitForAll)
             {
-                HMIUtil.FriendlyWaitFor(() => (AllClientIdle), TimeOut);
+                HMIUtil.FriendlyWaitFor(() => (AnyClientRunning), TimeOut);
             }
         }
         private bool StartAquisition(bool waitForAll = true, int TimeOut = 1000)
@@ -688,7 +688,7 @@ namespace SmartFrame.Modules.HW.UDPDebugData
             if (waitForAll)
             {
                 // Waits on the same any-running check as StopAquisition.
-                ok &= HMIUtil.FriendlyWaitFor(() => (AllClientIdle), TimeOut);
+                ok &= HMIUtil.FriendlyWaitFor(() => (AnyClientRunning), TimeOut);
             }
 
             HWStatusData.StartAcquisition();

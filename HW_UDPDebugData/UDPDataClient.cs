@@ -113,26 +113,26 @@ namespace SmartFrame.Modules.HW.UDPDebugData
                 var streamID = (ushort)(d >> 12);
                 currentPacketNumber = d & 0x0FFF;
                 var FirstByte = tmpBuf[0];
-                var SMTSPAppByte = tmpBuf[5];
+                var SMSTPAppByte = tmpBuf[5];
                 var SMSTPFlagByte = tmpBuf[9];
                 var SMSTPLen = tmpBuf[2];
 
 
                 if (UDPDebugDataSettings.Protocol.Auto == Protocol)
                 {
-                    if (FirstByte == (byte)SMSTPStartPattern)
+                    if (FirstByte == SMSTPStartPattern)
                     {
                         Protocol = UDPDebugDataSettings.Protocol.RALBETODebugData;
                     }
                     else
                     {
-                        Protocol = (SmartFrame.App.Settings.Module.HW.UDPDebugDataSettings.Protocol)((2 == streamID) ? UDPDebugDataSettings.Protocol.SFDebugV2 : UDPDebugDataSettings.Protocol.SFDebug);
+                        Protocol = (2 == streamID) ? UDPDebugDataSettings.Protocol.SFDebugV2 : UDPDebugDataSettings.Protocol.SFDebug;
                     }
                 }
                 switch (Protocol)
                 {
                     case UDPDebugDataSettings.Protocol.RALBETODebugData:
-                        if (FirstByte != (byte)SMSTPStartPattern || SMTSPAppByte != SMSTPDebugDataApp || ((SMSTPFlagByte & 0x01) == 0) || SMSTPLen < 14)
+                        if (FirstByte != SMSTPStartPattern || SMSTPAppByte != SMSTPDebugDataApp || ((SMSTPFlagByte & 0x01) == 0) || SMSTPLen < 14)
                         {
                             throw new System.IO.InvalidDataException();
                         }
@@ -183,7 +183,7 @@ namespace SmartFrame.Modules.HW.UDPDebugData
 
             private void CheckPacketContinuitySFDebugV2()
             {
-                if (currentPacketNumber != (ushort)0xFFF)
+                if (currentPacketNumber != 0xFFF)
                 {
                     CheckPacketContinuitySFDebug();
                 }
@@ -351,7 +351,7 @@ namespace SmartFrame.Modules.HW.UDPDebugData
 
                 try
                 {
-                    if (this.currentPacketNumber != (ushort)0xFFF)
+                    if (this.currentPacketNumber != 0xFFF)
                     {
                         if (this.currentPacketNumber == 0)
                         {

@@ -61,9 +61,8 @@ namespace SmartFrame.Modules.HW.UDPDebugData
         public long TotalBytes
         {
             get => totalBytes;
-            // Always raises PropertyChanged; the computed flag is not consulted, so every
-            // assignment refreshes the bound text.
-            set { var changed = (totalBytes != value); totalBytes = value; NotifyPropertyChanged(); }
+            // Always raises PropertyChanged, so every assignment refreshes the bound text.
+            set { totalBytes = value; NotifyPropertyChanged(); }
         }
         public double DataRate
         {

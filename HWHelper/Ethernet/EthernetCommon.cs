@@ -88,9 +88,9 @@ namespace SmartFrame.Modules.HW.Helper.Ethernet
                     Byte[] bytes = new Byte[client.ReceiveBufferSize];
                     // There is a single Read, so only what has arrived by then is logged. The
                     // whole buffer is decoded, including bytes past the count that was read.
-                    stream.Read(bytes, 0, (Int32)client.ReceiveBufferSize);
+                    stream.Read(bytes, 0, client.ReceiveBufferSize);
                     String returnData = Encoding.UTF8.GetString(bytes);
-                    LogMessage("This is what the host returned to you: " + returnData.ToString(),SwitchLevel.Info);
+                    LogMessage("This is what the host returned to you: " + returnData,SwitchLevel.Info);
                 }
                 else
                 {

@@ -444,7 +444,7 @@ namespace SmartFrame.Modules.HW.Helper.Ethernet
 		/// </summary>
 		/// <param name="strBuffer">buffer of returned data, maybe includes linefeeds or nulls</param>
 		/// <returns>true if the conversion succeeded</returns>
-		public virtual bool ReadSaveInteger(string strBuffer, ref int iValue)
+		public virtual bool ReadSafeInteger(string strBuffer, ref int iValue)
 		{
 			bool bConvertionSuccess = false;
 			try

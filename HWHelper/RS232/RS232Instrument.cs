@@ -98,7 +98,7 @@ namespace SmartFrame.Modules.HW.Helper.RS232
             get { return lastErrorString; }
         }
         public void ResetLastErrorString()
-        { lastErrorString = ""; ; }
+        { lastErrorString = ""; }
 
         public string SimulationBufferString
         {

@@ -143,7 +143,7 @@ namespace SmartFrame.Modules.HW.MoxaOnCell.ChangeIDs
         {
             // Enabled if any ticked client has a different new ID, or if any client is in
             // smartcore, whether ticked or not.
-            btnChangeIds.Enabled = clientList.Any(a => (a.DoChangeUMRRID == true && (int)a.UMRRID != (int)a.NewUMRRID) || a.IsInSmartcore);
+            btnChangeIds.Enabled = clientList.Any(a => (a.DoChangeUMRRID == true && a.UMRRID != a.NewUMRRID) || a.IsInSmartcore);
         }
 
         private void ChangeIDsDlg_FormClosing(object sender, FormClosingEventArgs e)

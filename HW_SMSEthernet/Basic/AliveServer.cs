@@ -57,7 +57,7 @@ namespace SmartFrame.Basic
         private RingBuffer<byte> RXBuffer = new RingBuffer<byte>(512);
         private RingBuffer<byte[]> TXBuffer = new RingBuffer<byte[]>(3);
         private static SmartFrame.App.Module.IO.Protocol.AliveProtocolHeader header = 
-            SmartFrame.App.Module.IO.Protocol.AliveProtocolHeader.Create(new Tuple<byte, byte>((byte)0x3, 0x0));
+            SmartFrame.App.Module.IO.Protocol.AliveProtocolHeader.Create(new Tuple<byte, byte>(0x3, 0x0));
         /// <summary>
         /// Shared, empty list passed on every send; being static it is common to all instances.
         /// </summary>
@@ -70,33 +70,33 @@ namespace SmartFrame.Basic
         /// </summary>
         public static AliveServer Create(uint ID, IPEndPoint mcTarget, IPAddress server)
         {
-            AliveServer Init = null;
+            AliveServer newServer = null;
             try
             {
-                Init = new AliveServer();
-                Init.AliveMulticast = mcTarget;
-                Init.SFServer = server;
-                Init.ClientID = ID;
-                if (!Init.InitEmitter() || !Init.InitMonitor())
+                newServer = new AliveServer();
+                newServer.AliveMulticast = mcTarget;
+                newServer.SFServer = server;
+                newServer.ClientID = ID;
+                if (!newServer.InitEmitter() || !newServer.InitMonitor())
                 {
-                    Init.Dispose();
+                    newServer.Dispose();
                     return null;
                 }
                 // The adapter setter wires its send and receive callbacks to this instance, so it
                 // is assigned only after both sockets exist.
-                Init.Adapter = new SMSTransportProtocolAdapter(Init.RXBuffer, Init.TXBuffer);
-                if (Init.Adapter == null)
+                newServer.Adapter = new SMSTransportProtocolAdapter(newServer.RXBuffer, newServer.TXBuffer);
+                if (newServer.Adapter == null)
                 {
-                    Init.Dispose();
-                    Init = null;
+                    newServer.Dispose();
+                    newServer = null;
                 }
             }
             catch
             {
-                if (Init != null) { Init.Dispose(); }
-                Init = null;
+                if (newServer != null) { newServer.Dispose(); }
+                newServer = null;
             }
-            return Init;
+            return newServer;
         }
 
         private bool InitEmitter()
@@ -217,11 +217,11 @@ namespace SmartFrame.Basic
                 if (!(rcvData is AliveDataItem aliveData)) { return; }
                 // Client heartbeats are never forwarded; Master heartbeats only when NotifySFAlive
                 // is set; other types pass straight through.
-                if ((int)ClientIDTypes.SF == (int)ID2ClientType(aliveData.ClientID))
+                if (ClientIDTypes.SF == ID2ClientType(aliveData.ClientID))
                 {
                     return; // a client needs no notification !!
                 }
-                else if((int)ClientIDTypes.Master == (int)ID2ClientType(aliveData.ClientID))
+                else if(ClientIDTypes.Master == ID2ClientType(aliveData.ClientID))
                 {
                     if (!NotifySFAlive) return;
                     AliveDataItem masterData = (AliveMessage?.Body as SmartFrame.App.Module.IO.Protocol.AliveProtocolBody)?.DataItem;

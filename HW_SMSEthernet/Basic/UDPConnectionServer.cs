@@ -30,23 +30,23 @@ namespace SmartFrame.Basic
 
         public static UDPConnectionServer Create(IPAddress server, ushort Port)
         {
-            UDPConnectionServer Init = null;
+            UDPConnectionServer newServer = null;
             try
             {
-                Init = new UDPConnectionServer();
-                if (!Init.InitReceiver(new IPEndPoint(server, Port)) ||
-                    !Init.InitRequester(new IPEndPoint(server, Port)))
+                newServer = new UDPConnectionServer();
+                if (!newServer.InitReceiver(new IPEndPoint(server, Port)) ||
+                    !newServer.InitRequester(new IPEndPoint(server, Port)))
                 {
-                    Init.Dispose();
+                    newServer.Dispose();
                     return null;
                 }
             }
             catch
             {
-                if (Init != null) { Init.Dispose(); }
-                Init = null;
+                if (newServer != null) { newServer.Dispose(); }
+                newServer = null;
             }
-            return Init;
+            return newServer;
         }
         #region IUATRequester
         public int SendDataRequest(byte[] data, int nbBytes, object context)

@@ -104,8 +104,7 @@ namespace SmartFrame.Basic.REST
                 // Remove keeps the enumeration from continuing over a changed collection.
                 foreach (uint deviceId in registeredDevices.Keys)
                 {
-                    var s = RESTClient.GetKey(registeredDevices[deviceId]);
-                    if (ID == s)
+                    if (ID == RESTClient.GetKey(registeredDevices[deviceId]))
                     {
                         registeredDevices.Remove(deviceId);
                         return;

@@ -92,8 +92,8 @@ namespace SmartFrame.Basic.REST
                     ContentJson = body.Content,
                     Headers = new RequestHeaders()
                 };
-                var some = BasicAuthorization.Create(client.UserName, client.Password);
-                reqPayload.Headers.Authorization = some?.Text ?? string.Empty;
+                var authorization = BasicAuthorization.Create(client.UserName, client.Password);
+                reqPayload.Headers.Authorization = authorization?.Text ?? string.Empty;
                 reqPayload.Headers.UserAgent = new CurlAgent().Text;
                 reqPayload.Headers.CustomHeaders = new List<KeyValuePair<string, string>>();
             }
@@ -178,8 +178,7 @@ namespace SmartFrame.Basic.REST
             header.Type = HttpClientManager.TypeOfMethod(request.Method);
             header.Section = path.Substring(1);
             header.PayloadLength = Convert.ToUInt16(body.Content.Length);
-            var ret = App.Module.IO.RESTProtocolAdapter.RESTProtocolMessage.Create(header, body).convertToByteListWithoutCRC()?.ToArray();
-            return ret;
+            return App.Module.IO.RESTProtocolAdapter.RESTProtocolMessage.Create(header, body).convertToByteListWithoutCRC()?.ToArray();
         }
 
         void StartMonitoring(object state)
