@@ -63,7 +63,7 @@ namespace SmartFrame.Modules.View.BitStates
 				}
         // Each indicator sits its own width plus 2 pixels to the right of the previous one,
         // starting 20 pixels in.
-        newState.Location = new Point((int)(i * (newState.Size.Width+2)) + 20, 20);
+        newState.Location = new Point(i * (newState.Size.Width+2) + 20, 20);
         newState.Visible = true;
 				this.Controls.Add(newState);
 				//set the color, to the StateControl.BitState.Color

@@ -227,24 +227,24 @@ namespace SmartFrame.Modules.View.CSVExport
                 foreach (int id in ownIDs)
                 {
                     // Add dataSourceIDs as DataSources, if there is not yet any connection leading to this ID
-                    bool hasToAdd = false;
+                    bool skipAdding = false;
                     foreach (ModuleConnection moduleConnection in SettingsManager.Instance.AppSettings.ModuleManagerSettings.ModuleConnectionList)
                     {
                         // When a matching connection already exists, or the data types differ,
-                        // nothing is added. Despite its name, the hasToAdd flag means "skip".
+                        // nothing is added.
                         if (moduleConnection.DataSinkID == id && moduleConnection.DataSourceID == dataSourceIDs[0])
                         {
-                            hasToAdd = true;
+                            skipAdding = true;
                             break;
                         }
                     }
 
                     if (ModuleManager.Instance.DataSinks[id].DataType != ModuleManager.Instance.DataSources[dataSourceIDs[0]].DataType)
                     {
-                        hasToAdd = true;
+                        skipAdding = true;
                     }
 
-                    if (!hasToAdd)
+                    if (!skipAdding)
                     {
                         if (dataSourceIDs.Count > 1)
                         {
@@ -311,7 +311,7 @@ namespace SmartFrame.Modules.View.CSVExport
 
         private void startExportDataFromFile(string sourceFileName)
         {
-            string sourceFileName2 = "";
+            string exportFileName = "";
             // Check settings properties, if parameters are given
             if (radOnTheFly.Checked)
             {
@@ -321,20 +321,20 @@ namespace SmartFrame.Modules.View.CSVExport
                 {
                     ErrorManager.Error("No folder for export was chose. Data will export to Folder " + Environment.GetFolderPath(Environment.SpecialFolder.Personal), SwitchLevel.Warning);
                     settings.AutomaticFilenameFolder = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
-                    sourceFileName2 = settings.AutomaticFilenameFolder + "\\" + liveExportFileName;
+                    exportFileName = settings.AutomaticFilenameFolder + "\\" + liveExportFileName;
                 }
             }
             // A replay export writes a new CSV with a suffixed name per source file. LastWritten
             // and firstFrame are reset so the drop window and the first-frame skip start over.
             if (settings.FileExport)
             {
-                sourceFileName2 = exportHelper.CreateNewFileName(settings.FileName, settings.AutomaticFilenameFolder, sourceFileName);
+                exportFileName = exportHelper.CreateNewFileName(settings.FileName, settings.AutomaticFilenameFolder, sourceFileName);
                 
 
-                sourceFileName2 = exportHelper.IncrementFilenameSuffix(sourceFileName2, ".csv");
+                exportFileName = exportHelper.IncrementFilenameSuffix(exportFileName, ".csv");
                 LastWritten.Clear();
-                exportHelper.CreateFile(this, sourceFileName2, ".csv");
-                CreateHeaderFile(sourceFileName2);
+                exportHelper.CreateFile(this, exportFileName, ".csv");
+                CreateHeaderFile(exportFileName);
                 firstFrame = true;
             }
         }
@@ -1026,33 +1026,33 @@ namespace SmartFrame.Modules.View.CSVExport
             foreach (string entry in exportHelper.ExportChannels)
             {
                 bool found = false;
-                foreach (Signal entry2 in channelList)
+                foreach (Signal channelSignal in channelList)
                 {
-                    if (entry2.Name == entry)
+                    if (channelSignal.Name == entry)
                     {
                         // Floats, and doubles not typed as Float64, are formatted with the
                         // invariant culture as single precision, so the decimal point never
                         // depends on the machine's culture.
-                        if (entry2.Value is float)
+                        if (channelSignal.Value is float)
                         {
-                            sbChannels.Append(((float)entry2.Value).ToString(System.Globalization.CultureInfo.InvariantCulture));
+                            sbChannels.Append(((float)channelSignal.Value).ToString(System.Globalization.CultureInfo.InvariantCulture));
                         }
                         else
                         {
-                            if (entry2.Value is double)
+                            if (channelSignal.Value is double)
                             {
-                                if (DataType.SP_IEEE754DOUBLE == entry2.DataType)
+                                if (DataType.SP_IEEE754DOUBLE == channelSignal.DataType)
                                 {
-                                    sbChannels.Append(System.Convert.ToDouble(entry2.Value).ToString(System.Globalization.CultureInfo.InvariantCulture));
+                                    sbChannels.Append(System.Convert.ToDouble(channelSignal.Value).ToString(System.Globalization.CultureInfo.InvariantCulture));
                                 }
                                 else
                                 {
-                                    sbChannels.Append(System.Convert.ToSingle(entry2.Value).ToString(System.Globalization.CultureInfo.InvariantCulture));
+                                    sbChannels.Append(System.Convert.ToSingle(channelSignal.Value).ToString(System.Globalization.CultureInfo.InvariantCulture));
                                 }
                             }
                             else
                             {
-                                sbChannels.Append(entry2.Value);
+                                sbChannels.Append(channelSignal.Value);
                             }
                         }
                         found = true;

@@ -141,7 +141,7 @@ namespace SmartFrame.Modules.View.DataRecorder
 
             foreach (uint item in List)
             {
-                if (item != 555)
+                if (item != CommunicationUtils.VirtualChannel)
                 {
                     // The activate and deactivate commands differ only in their last value.
                     raiseCommandEvent(new SingleUATCommandEventArgs(255, (int)item, 260, 37, 4127));
@@ -159,7 +159,7 @@ namespace SmartFrame.Modules.View.DataRecorder
 
             foreach (uint item in List)
             {
-                if (item != 555)
+                if (item != CommunicationUtils.VirtualChannel)
                 {
                     raiseCommandEvent(new SingleUATCommandEventArgs(255, (int)item, 260, 37, 0));
                 }
@@ -290,7 +290,7 @@ namespace SmartFrame.Modules.View.DataRecorder
         private void record(DataRecorderDevice item)
         {
             // Bus 555 and a CoProcessorID of -1 are skipped by every command method in this class.
-            if (item == null || item.CoProcessorID == -1 || item.BusNr == 555)
+            if (item == null || item.CoProcessorID == -1 || item.BusNr == CommunicationUtils.VirtualChannel)
             {
                 return;
             }
@@ -325,7 +325,7 @@ namespace SmartFrame.Modules.View.DataRecorder
 
         private void play(DataRecorderDevice item)
         {
-            if (item == null || item.CoProcessorID == -1 || item.BusNr == 555)
+            if (item == null || item.CoProcessorID == -1 || item.BusNr == CommunicationUtils.VirtualChannel)
             {
                 return;
             }
@@ -335,8 +335,8 @@ namespace SmartFrame.Modules.View.DataRecorder
             // from 0 to 2048.
             int fromTimestamp = item.UseTimestampLimits ? item.StartDateAsTimestamp : 0;
             int toTimestamp = item.UseTimestampLimits ? item.EndDateAsTimeStamp : -1;
-            uint idFrom = (uint)(item.UseIDRangeLimit ? (int)(uint)item.IDRangeStart : (int)0);
-            uint idTo = (uint)(item.UseIDRangeLimit ? (int)(uint)item.IDRangeEnd : (int)2048);
+            uint idFrom = item.UseIDRangeLimit ? item.IDRangeStart : 0;
+            uint idTo = item.UseIDRangeLimit ? item.IDRangeEnd : 2048;
             // Sub-indices 4 to 8 carry the playback limits, and all of them are raised before the
             // start command on the last line.
             this.raiseCommandEvent(new SingleUATCommandEventArgs(item.CoProcessorID, item.BusNr, 262, 4, fromTimestamp));
@@ -349,7 +349,7 @@ namespace SmartFrame.Modules.View.DataRecorder
 
         private void stop(DataRecorderDevice item)
         {
-            if (item == null || item.CoProcessorID == -1 || item.BusNr == 555)
+            if (item == null || item.CoProcessorID == -1 || item.BusNr == CommunicationUtils.VirtualChannel)
             {
                 return;
             }
@@ -360,7 +360,7 @@ namespace SmartFrame.Modules.View.DataRecorder
 
         private void delete(DataRecorderDevice item)
         {
-            if (item == null || item.CoProcessorID == -1 || item.BusNr == 555)
+            if (item == null || item.CoProcessorID == -1 || item.BusNr == CommunicationUtils.VirtualChannel)
             {
                 return;
             }
@@ -470,7 +470,7 @@ namespace SmartFrame.Modules.View.DataRecorder
 
         private void setFilter(DataRecorderDevice item, DataRecorderCommandEventArgs.EventType type)
         {
-            if (item == null || item.DeviceID == -1 || item.CoProcessorID == -1 || item.BusNr == 555)
+            if (item == null || item.DeviceID == -1 || item.CoProcessorID == -1 || item.BusNr == CommunicationUtils.VirtualChannel)
             {
                 return;
             }
@@ -579,7 +579,7 @@ namespace SmartFrame.Modules.View.DataRecorder
         }
 
         private void SendFilterCommand(DataRecorderDevice item, ushort filterIndex, uint idStart, uint idContinue, int setFilter, uint filterContinue) {
-            if (item == null || item.DeviceID == -1 || item.CoProcessorID == -1 || item.BusNr == 555) {
+            if (item == null || item.DeviceID == -1 || item.CoProcessorID == -1 || item.BusNr == CommunicationUtils.VirtualChannel) {
                 return;
             }
             SmartFrame.Modules.View.SMSCommand.ReadWriteModes rwMode = SmartFrame.Modules.View.SMSCommand.ReadWriteModes.Write;
@@ -598,17 +598,17 @@ namespace SmartFrame.Modules.View.DataRecorder
             // The order is fixed: first the global active flag, then sub-indices 0 to 4 of the
             // chosen slot (start, continue, enable, filter-continue, zero), and then a Save.
             this.raiseCommandEvent(new SingleUATCommandEventArgs(item.CoProcessorID, item.BusNr, 260, 50, item.FilterActive ? 1 : 0, rwMode, sendImmediately));
-            this.raiseCommandEvent(new SingleUATCommandEventArgs(item.CoProcessorID, item.BusNr, 268, 0, (int)idStart, rwMode, sendImmediately, filterIndex, (ushort)0, (ushort)0, (ushort)0));
-            this.raiseCommandEvent(new SingleUATCommandEventArgs(item.CoProcessorID, item.BusNr, 268, 0, (int)idContinue, rwMode, sendImmediately, filterIndex, (ushort)1, (ushort)0, (ushort)0));
-            this.raiseCommandEvent(new SingleUATCommandEventArgs(item.CoProcessorID, item.BusNr, 268, 0, setFilter, rwMode, sendImmediately, filterIndex, (ushort)2, (ushort)0, (ushort)0));
-            this.raiseCommandEvent(new SingleUATCommandEventArgs(item.CoProcessorID, item.BusNr, 268, 0, (int)filterContinue, rwMode, sendImmediately, filterIndex, (ushort)3, (ushort)0, (ushort)0));
-            this.raiseCommandEvent(new SingleUATCommandEventArgs(item.CoProcessorID, item.BusNr, 268, 0, 0, rwMode, sendImmediately, filterIndex, (ushort)4, (ushort)0, (ushort)0));
+            this.raiseCommandEvent(new SingleUATCommandEventArgs(item.CoProcessorID, item.BusNr, 268, 0, (int)idStart, rwMode, sendImmediately, filterIndex, 0, 0, 0));
+            this.raiseCommandEvent(new SingleUATCommandEventArgs(item.CoProcessorID, item.BusNr, 268, 0, (int)idContinue, rwMode, sendImmediately, filterIndex, 1, 0, 0));
+            this.raiseCommandEvent(new SingleUATCommandEventArgs(item.CoProcessorID, item.BusNr, 268, 0, setFilter, rwMode, sendImmediately, filterIndex, 2, 0, 0));
+            this.raiseCommandEvent(new SingleUATCommandEventArgs(item.CoProcessorID, item.BusNr, 268, 0, (int)filterContinue, rwMode, sendImmediately, filterIndex, 3, 0, 0));
+            this.raiseCommandEvent(new SingleUATCommandEventArgs(item.CoProcessorID, item.BusNr, 268, 0, 0, rwMode, sendImmediately, filterIndex, 4, 0, 0));
             this.raiseCommandEvent(new SingleUATCommandEventArgs(item.CoProcessorID, item.BusNr, CommandEventArgs.CommandType.UAT_SAVE_TO_EEPROM_COPROCESSOR));
         }
 
         private void setRecordTimestamp(DataRecorderDevice item)
         {
-            if (item == null || item.CoProcessorID == -1 || item.BusNr == 555)
+            if (item == null || item.CoProcessorID == -1 || item.BusNr == CommunicationUtils.VirtualChannel)
             {
                 return;
             }
@@ -619,7 +619,7 @@ namespace SmartFrame.Modules.View.DataRecorder
 
         private void setEndlessLoop(DataRecorderDevice item)
         {
-            if (item == null || item.CoProcessorID == -1 || item.BusNr == 555)
+            if (item == null || item.CoProcessorID == -1 || item.BusNr == CommunicationUtils.VirtualChannel)
             {
                 return;
             }
@@ -630,7 +630,7 @@ namespace SmartFrame.Modules.View.DataRecorder
 
         private void setAutostart(DataRecorderDevice item)
         {
-            if (item == null || item.CoProcessorID == -1 || item.BusNr == 555)
+            if (item == null || item.CoProcessorID == -1 || item.BusNr == CommunicationUtils.VirtualChannel)
             {
                 return;
             }

@@ -474,11 +474,11 @@ namespace SmartFrame.Modules.View.DataRecorder
 
                     if (!deviceKeys.Contains(key))
                         deviceKeys.Add(key);
-                    DataRecorderDevice device2 = settings.Devices[key];
+                    DataRecorderDevice settingsDevice = settings.Devices[key];
                     // DeviceID is reset to -1 on every new CAN spec. The next BumperConfig message
                     // fills it in again from the frame ident.
-                    device2.DeviceID = -1;
-                    device2.BusNr = sensor.BusNr;
+                    settingsDevice.DeviceID = -1;
+                    settingsDevice.BusNr = sensor.BusNr;
                 }
             }
 
@@ -501,12 +501,12 @@ namespace SmartFrame.Modules.View.DataRecorder
 
                     if (!deviceKeys.Contains(key))
                         deviceKeys.Add(key);
-                    DataRecorderDevice device2 = settings.Devices[key];
-                    device2.DeviceID = key;
+                    DataRecorderDevice settingsDevice = settings.Devices[key];
+                    settingsDevice.DeviceID = key;
                     // For a TMIB the key serves as both the device ID and the coprocessor ID, so
                     // FindMatchingDevice finds it by key and bus.
-                    device2.CoProcessorID = device2.DeviceID;
-                    device2.BusNr = sensor.BusNr;
+                    settingsDevice.CoProcessorID = settingsDevice.DeviceID;
+                    settingsDevice.BusNr = sensor.BusNr;
                 }
             }
 

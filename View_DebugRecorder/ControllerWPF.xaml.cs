@@ -892,9 +892,9 @@ namespace SmartFrame.Modules.View.DebugRecorder
                         routingStateTT += "\n";
                     }
                     // Negative channel numbers show as "-": the pair (2, -1) gives "CH2 => -".
-                    string tmpRec = 0 <= tp.Item1 ? $"CH{tp.Item1}" : "   -   ";
-                    string tmpRep = 0 <= tp.Item2 ? $"CH{tp.Item2}" : "-";
-                    routingStateTT += tmpRec + " => " + tmpRep;
+                    string recChannel = 0 <= tp.Item1 ? $"CH{tp.Item1}" : "   -   ";
+                    string repChannel = 0 <= tp.Item2 ? $"CH{tp.Item2}" : "-";
+                    routingStateTT += recChannel + " => " + repChannel;
                 }
             }
 

@@ -131,8 +131,7 @@ namespace SmartFrame.Modules.View.DebugRecorder
                 {
                     // The value stored is the validated form with "_" substitutions, which may
                     // differ from what was assigned.
-                    string tmp = FileUtil.ValidateFileName(value, "_", "_");
-                    _SourceFilename = tmp;
+                    _SourceFilename = FileUtil.ValidateFileName(value, "_", "_");
                     NotifyPropertyChanged("SourceFilename");
                 }
                 else

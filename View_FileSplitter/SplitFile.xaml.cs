@@ -211,8 +211,7 @@ namespace SmartFrame.Modules.View.FileSplitter
                 {
                     // Invalid filename characters are replaced with underscores before the name is
                     // stored.
-                    string value2 = Basic.FileUtil.ValidateFileName(value, "_", "_");
-                    this._SourceFilename = value2;
+                    this._SourceFilename = Basic.FileUtil.ValidateFileName(value, "_", "_");
                     NotifyPropertyChanged("SourceFilename");
                 }
             }
@@ -603,8 +602,8 @@ namespace SmartFrame.Modules.View.FileSplitter
         {
             byte[] HeaderByte = null;
             byte[] bufferByte = null;
-            int bufferInt = 0;
-            int bufferInt2 = 0;
+            int extensionIndex = 0;
+            int recordDataLength = 0;
 
             // Byte positions for every file must be found from the current cut stamps before any
             // output is written.
@@ -618,10 +617,10 @@ namespace SmartFrame.Modules.View.FileSplitter
                     ext = Path.GetExtension(Fname);
                     // Each companion file gets the chosen output name with its own extension in
                     // place of the last one.
-                    bufferInt = newFileName.LastIndexOf(".");
-                    if (bufferInt > 0)
+                    extensionIndex = newFileName.LastIndexOf(".");
+                    if (extensionIndex > 0)
                     {
-                        newFileName = newFileName.Substring(0, bufferInt);
+                        newFileName = newFileName.Substring(0, extensionIndex);
                     }
                     newFileName += ext;
                     // The source length is needed by the umrr2 case when the kept range reaches
@@ -800,8 +799,8 @@ namespace SmartFrame.Modules.View.FileSplitter
                             bw.Write(HeaderByte);
                             // This is the record data between the header and the cut end. For
                             // example, StartPos 24 and EndPos 88 give 48 bytes.
-                            bufferInt2 = (int)(vid.EndPos - 16 - vid.StartPos);
-                            bufferByte = new byte[bufferInt2];
+                            recordDataLength = (int)(vid.EndPos - 16 - vid.StartPos);
+                            bufferByte = new byte[recordDataLength];
                             using (BinaryReader br = new BinaryReader(new FileStream(Fname, FileMode.Open, FileAccess.Read, FileShare.Read)))
                             {
                                 // When the cut starts at the header, the 16 header bytes are
@@ -815,7 +814,7 @@ namespace SmartFrame.Modules.View.FileSplitter
                                 {
                                     br.BaseStream.Seek(vid.StartPos + 8, SeekOrigin.Begin);
                                 }
-                                br.Read(bufferByte, 0, bufferInt2);
+                                br.Read(bufferByte, 0, recordDataLength);
                             }
                             bw.Write(bufferByte);
                             // The trailer is the frequency followed by the stamp at the cut end.
@@ -1307,7 +1306,7 @@ namespace SmartFrame.Modules.View.FileSplitter
                                 // an int.
                                 buffer4 += buffer2 << x * 8;
                             }
-                            SourceTimingClockFrequency = (long)buffer4;
+                            SourceTimingClockFrequency = buffer4;
                             if (SourceTimingClockFrequency == 0)
                             {
                                 throw new Exception("Invalid DR2/X-File format: Time stamp frequency should not be zero");
@@ -1319,7 +1318,7 @@ namespace SmartFrame.Modules.View.FileSplitter
                                 buffer2 = fs.ReadByte();
                                 buffer4 += buffer2 << x * 8;
                             }
-                            sourceTimingBeginStampValue = (long)buffer4;
+                            sourceTimingBeginStampValue = buffer4;
                             Start = sourceTimingBeginStampValue;
 
                             //Get File End Time
@@ -1331,8 +1330,8 @@ namespace SmartFrame.Modules.View.FileSplitter
                                 buffer4 += buffer2 << x * 8;
                             }
 
-                            timeStampStart = (long)buffer4;
-                            End = (long)timeStampStart;
+                            timeStampStart = buffer4;
+                            End = timeStampStart;
 
                             dr2.TimingClockFrequency = BitConverter.GetBytes(SourceTimingClockFrequency);
                             TimingClockFrequency = dr2.TimingClockFrequency;
@@ -1542,8 +1541,8 @@ namespace SmartFrame.Modules.View.FileSplitter
                             buffer = (int)((1000 * (timeStampStart - sourceTimingBeginStampValue)) / (SourceTimingClockFrequency));
                             timeSpanEnd = (string)timeSpanConverter.Convert(buffer, typeof(string), null, null);
 
-                            Umrr2End = (long)timeStampStart;
-                            Umrr2Start = (long)sourceTimingBeginStampValue;
+                            Umrr2End = timeStampStart;
+                            Umrr2Start = sourceTimingBeginStampValue;
 
                             rsUmrr2TimeOffset.Minimum = Umrr2Start;
                             rsUmrr2TimeOffset.Maximum = Umrr2End;
@@ -1636,8 +1635,8 @@ namespace SmartFrame.Modules.View.FileSplitter
                 return;
             }
             SourceTimingClockFrequency = loadedFrequency;
-            GlobalTimingBeginStampValue = (long)SetTimeStamp.Keys.Max();
-            GlobalTimingEndStampValue = (long)SetTimeStamp.Values.Min();
+            GlobalTimingBeginStampValue = SetTimeStamp.Keys.Max();
+            GlobalTimingEndStampValue = SetTimeStamp.Values.Min();
 
             // This uses the clock frequency of the last file loaded successfully in the loop
             // above.
@@ -1646,8 +1645,8 @@ namespace SmartFrame.Modules.View.FileSplitter
             sFileName = FileListwithStartTimeStamp.FirstOrDefault(x => x.Value == GlobalTimingBeginStampValue).Key;
             ext = FileListwithExt.FirstOrDefault(x => x.Key == sFileName).Value;
 
-            rsTimeOffset.Minimum = (double)GlobalTimingBeginStampValue;
-            rsTimeOffset.Maximum = (double)GlobalTimingEndStampValue;
+            rsTimeOffset.Minimum = GlobalTimingBeginStampValue;
+            rsTimeOffset.Maximum = GlobalTimingEndStampValue;
             globaltimePeriod = (string)timeSpanConverter.Convert(buffer, typeof(string), null, null);
             lblResult.Content = globaltimePeriod + " / " + globaltimePeriod;
             btnCreateFile.IsEnabled = true;
@@ -1662,15 +1661,15 @@ namespace SmartFrame.Modules.View.FileSplitter
             // The main slider starts at the full shared range. Its text shows 0 and the full span
             // in milliseconds.
             rsTimeOffset.LowerValue = GlobalTimingBeginStampValue;
-            rsTimeOffset.UpperValue = (double)GlobalTimingEndStampValue;
+            rsTimeOffset.UpperValue = GlobalTimingEndStampValue;
             rsTimeOffset.LowerValueTxt.Text = (string)timeSpanConverter.Convert(CurrentTime, typeof(string), null, null);
             rsTimeOffset.UpperValueTxt.Text = timeSpanConverter.Convert(buffer, typeof(string), null, null).ToString();
 
-            int tempInt1 = 0;
-            int tempInt2 = 0;
-            int tempInt3 = 0;
-            string tempString1 = (string)timeSpanConverter.Convert(0, typeof(string), null, null);
-            string tempString2 = "";
+            int spanMs = 0;
+            int lowerMs = 0;
+            int upperMs = 0;
+            string lowerText = (string)timeSpanConverter.Convert(0, typeof(string), null, null);
+            string upperText = "";
 
             if (timeSpanStart != "") //dr2
             {
@@ -1689,16 +1688,16 @@ namespace SmartFrame.Modules.View.FileSplitter
 
                 // The label times are offsets from this file's own start, not from the shared
                 // begin.
-                tempInt2 = (int)(1000 * (rsDr2xTimeOffset.LowerValue - Start) / (SourceTimingClockFrequency));
-                tempString1 = (string)timeSpanConverter.Convert(tempInt2, typeof(string), null, null);
+                lowerMs = (int)(1000 * (rsDr2xTimeOffset.LowerValue - Start) / (SourceTimingClockFrequency));
+                lowerText = (string)timeSpanConverter.Convert(lowerMs, typeof(string), null, null);
 
-                tempInt3 = (int)(1000 * (rsDr2xTimeOffset.UpperValue - Start) / (SourceTimingClockFrequency));
-                tempString2 = (string)timeSpanConverter.Convert(tempInt3, typeof(string), null, null);
+                upperMs = (int)(1000 * (rsDr2xTimeOffset.UpperValue - Start) / (SourceTimingClockFrequency));
+                upperText = (string)timeSpanConverter.Convert(upperMs, typeof(string), null, null);
 
-                tempInt1 = (int)((1000 * (rsDr2xTimeOffset.UpperValue - rsDr2xTimeOffset.LowerValue)) / (SourceTimingClockFrequency));
+                spanMs = (int)((1000 * (rsDr2xTimeOffset.UpperValue - rsDr2xTimeOffset.LowerValue)) / (SourceTimingClockFrequency));
 
-                lblNewResultDr2x.Content = tempString1 + " <--> " + tempString2;
-                lblResultDr2x.Content = timeSpanConverter.Convert(tempInt1, typeof(string), null, null) + " / " + timeSpanStart;
+                lblNewResultDr2x.Content = lowerText + " <--> " + upperText;
+                lblResultDr2x.Content = timeSpanConverter.Convert(spanMs, typeof(string), null, null) + " / " + timeSpanStart;
 
                 rsDr2xTimeOffset.LowerValueTxt.Text = (string)timeSpanConverter.Convert(0, typeof(string), null, null);
                 rsDr2xTimeOffset.UpperValueTxt.Text = timeSpanStart;
@@ -1706,11 +1705,11 @@ namespace SmartFrame.Modules.View.FileSplitter
 
             if (timeSpanEnd != "") //umrr2
             {
-                tempInt1 = 0;
-                tempInt2 = 0;
-                tempInt3 = 0;
-                tempString1 = (string)timeSpanConverter.Convert(0, typeof(string), null, null);
-                tempString2 = "";
+                spanMs = 0;
+                lowerMs = 0;
+                upperMs = 0;
+                lowerText = (string)timeSpanConverter.Convert(0, typeof(string), null, null);
+                upperText = "";
                 rsUmrr2TimeOffset.LowerValue = Umrr2Start + (GlobalTimingBeginStampValue - Umrr2Start);
                 if (rsUmrr2TimeOffset.LowerValue < rsUmrr2TimeOffset.Minimum)
                 {
@@ -1722,16 +1721,16 @@ namespace SmartFrame.Modules.View.FileSplitter
                     rsUmrr2TimeOffset.UpperValue = rsUmrr2TimeOffset.Maximum;
                 }
 
-                tempInt2 = (int)(1000 * (rsUmrr2TimeOffset.LowerValue - Umrr2Start) / (SourceTimingClockFrequency));
-                tempString1 = (string)timeSpanConverter.Convert(tempInt2, typeof(string), null, null);
+                lowerMs = (int)(1000 * (rsUmrr2TimeOffset.LowerValue - Umrr2Start) / (SourceTimingClockFrequency));
+                lowerText = (string)timeSpanConverter.Convert(lowerMs, typeof(string), null, null);
 
-                tempInt3 = (int)(1000 * (rsUmrr2TimeOffset.UpperValue - Umrr2Start) / (SourceTimingClockFrequency));
-                tempString2 = (string)timeSpanConverter.Convert(tempInt3, typeof(string), null, null);
+                upperMs = (int)(1000 * (rsUmrr2TimeOffset.UpperValue - Umrr2Start) / (SourceTimingClockFrequency));
+                upperText = (string)timeSpanConverter.Convert(upperMs, typeof(string), null, null);
 
-                tempInt1 = (int)((1000 * (rsUmrr2TimeOffset.UpperValue - rsUmrr2TimeOffset.LowerValue)) / (SourceTimingClockFrequency));
+                spanMs = (int)((1000 * (rsUmrr2TimeOffset.UpperValue - rsUmrr2TimeOffset.LowerValue)) / (SourceTimingClockFrequency));
 
-                lblNewResultUmrr2.Content = tempString1 + " <--> " + tempString2;
-                lblResultUmrr2.Content = timeSpanConverter.Convert(tempInt1, typeof(string), null, null) + " / " + timeSpanEnd;
+                lblNewResultUmrr2.Content = lowerText + " <--> " + upperText;
+                lblResultUmrr2.Content = timeSpanConverter.Convert(spanMs, typeof(string), null, null) + " / " + timeSpanEnd;
 
                 rsUmrr2TimeOffset.LowerValueTxt.Text = (string)timeSpanConverter.Convert(0, typeof(string), null, null);
                 rsUmrr2TimeOffset.UpperValueTxt.Text = timeSpanEnd;
@@ -1739,11 +1738,11 @@ namespace SmartFrame.Modules.View.FileSplitter
 
             if (timeVidSpanStart != "")//avi
             {
-                tempInt1 = 0;
-                tempInt2 = 0;
-                tempInt3 = 0;
-                tempString1 = (string)timeSpanConverter.Convert(0, typeof(string), null, null);
-                tempString2 = "";
+                spanMs = 0;
+                lowerMs = 0;
+                upperMs = 0;
+                lowerText = (string)timeSpanConverter.Convert(0, typeof(string), null, null);
+                upperText = "";
                 rsAviTimeOffset.LowerValue = Apr + (GlobalTimingBeginStampValue - Apr);
                 if (rsAviTimeOffset.LowerValue < rsAviTimeOffset.Minimum)
                 {
@@ -1755,16 +1754,16 @@ namespace SmartFrame.Modules.View.FileSplitter
                     rsAviTimeOffset.UpperValue = rsAviTimeOffset.Maximum;
                 }
 
-                tempInt2 = (int)(1000 * (rsAviTimeOffset.LowerValue - Apr) / (SourceTimingClockFrequency));
-                tempString1 = (string)timeSpanConverter.Convert(tempInt2, typeof(string), null, null);
+                lowerMs = (int)(1000 * (rsAviTimeOffset.LowerValue - Apr) / (SourceTimingClockFrequency));
+                lowerText = (string)timeSpanConverter.Convert(lowerMs, typeof(string), null, null);
 
-                tempInt3 = (int)(1000 * (rsAviTimeOffset.UpperValue - Apr) / (SourceTimingClockFrequency));
-                tempString2 = (string)timeSpanConverter.Convert(tempInt3, typeof(string), null, null);
+                upperMs = (int)(1000 * (rsAviTimeOffset.UpperValue - Apr) / (SourceTimingClockFrequency));
+                upperText = (string)timeSpanConverter.Convert(upperMs, typeof(string), null, null);
 
-                tempInt1 = (int)((1000 * (rsAviTimeOffset.UpperValue - rsAviTimeOffset.LowerValue)) / (SourceTimingClockFrequency));
+                spanMs = (int)((1000 * (rsAviTimeOffset.UpperValue - rsAviTimeOffset.LowerValue)) / (SourceTimingClockFrequency));
 
-                lblNewResultAvi.Content = tempString1 + " <--> " + tempString2;
-                lblResultAvi.Content = timeSpanConverter.Convert(tempInt1, typeof(string), null, null) + " / " + timeVidSpanStart;
+                lblNewResultAvi.Content = lowerText + " <--> " + upperText;
+                lblResultAvi.Content = timeSpanConverter.Convert(spanMs, typeof(string), null, null) + " / " + timeVidSpanStart;
 
                 rsAviTimeOffset.LowerValueTxt.Text = (string)timeSpanConverter.Convert(0, typeof(string), null, null);
                 rsAviTimeOffset.UpperValueTxt.Text = timeVidSpanStart;
@@ -1781,7 +1780,7 @@ namespace SmartFrame.Modules.View.FileSplitter
             fs.Position = position;
             // position is 5 bytes into a chunk and holds the chunk type. Only types 1 and 2 are
             // understood, and any other type throws.
-            long chunkTypeId = (long)fs.ReadByte();
+            long chunkTypeId = fs.ReadByte();
 
             if (chunkTypeId == 1)
             {
@@ -1818,7 +1817,7 @@ namespace SmartFrame.Modules.View.FileSplitter
                 buffer2 += buffer << x * 8;
             }
 
-            timeStamp = (long)buffer2;
+            timeStamp = buffer2;
             // The reader now stands just past the 8-byte stamp, which is where the next chunk
             // begins.
             nextChunkPosition = fs.Position;
@@ -1844,7 +1843,7 @@ namespace SmartFrame.Modules.View.FileSplitter
             //Get Cycle length
             for (int x = 0; x < 4; x++)
             {
-                buffer = (int)fs.ReadByte();
+                buffer = fs.ReadByte();
                 buffer2 += buffer << x * 8;
             }
 
@@ -1880,7 +1879,7 @@ namespace SmartFrame.Modules.View.FileSplitter
             buffer4 = 0;
             for (int x = 0; x < 8; x++)
             {
-                buffer3 = (int)fs.ReadByte();
+                buffer3 = fs.ReadByte();
                 buffer4 += buffer3 << x * 8;
             }
             TimeStepEnd = buffer4;

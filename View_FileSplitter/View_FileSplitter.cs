@@ -37,7 +37,7 @@ namespace SmartFrame.Modules.View.FileSplitter
         {
             get
             {
-                return (object)this.settings;
+                return this.settings;
             }
             set
             {
@@ -63,7 +63,7 @@ namespace SmartFrame.Modules.View.FileSplitter
             ToolStripMenuItem toolStripMenuItem = new ToolStripMenuItem();
             // The single menu item has no text set here; its Tag holds the enable and open
             // behaviour.
-            toolStripMenuItem.Tag = (object)new MenuItemHandling( MenuSwitch.Tools, MenuSwitch.NoSubMenu);
+            toolStripMenuItem.Tag = new MenuItemHandling( MenuSwitch.Tools, MenuSwitch.NoSubMenu);
             this.tsmiList.Add(toolStripMenuItem);
         }
 

@@ -247,7 +247,7 @@ namespace SmartFrame.Modules.View.LogAnalyzer
 
                     // Counter numbers parsed entries from 0 upward. Continuation lines are not
                     // counted.
-                    entry.Counter = (uint)(prevEntry is null ? 0 : prevEntry.Counter + 1);
+                    entry.Counter = prevEntry is null ? 0 : prevEntry.Counter + 1;
                     entries.Add(entry);
 
                     prevEntry = entry;

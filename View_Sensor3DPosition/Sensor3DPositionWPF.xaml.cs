@@ -59,8 +59,8 @@ namespace SmartFrame.Modules.View.Sensor3DPosition
         /// </summary>
         public void setCalibrationProgress(int bufferCount)
         {
-            int num = Math.Max(0, Math.Min(90, (int)((float)bufferCount)));
-            this.pbCalibration.Value = (double)((int)(((float)num / 90f) * 100f));
+            int clampedCount = Math.Max(0, Math.Min(90, bufferCount));
+            this.pbCalibration.Value = (int)((clampedCount / CONSTS.MAX_BUFFERCOUNT) * 100f);
         }
         public void setCompassValues(Sensor3DPosition position)
         {

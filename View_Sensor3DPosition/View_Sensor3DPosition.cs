@@ -228,7 +228,7 @@ namespace SmartFrame.Modules.View.Sensor3DPosition
             // The compass frame's identifier is offset by 52 from the interface's BaseID_UDT, so
             // subtracting both recovers the sensor ID that handleBumperMessage stored. With
             // BaseID_UDT 0x600, ident 0x637 gives sensor ID 3.
-            uint sensorID = (uint)(canData.TriggerdCANFrame.Ident - (iface.BaseID_UDT + 52));
+            uint sensorID = (uint)(canData.TriggerdCANFrame.Ident - (iface.BaseID_UDT + CONSTS.CANIDENT_COPROCESSORID));
 
             Sensor3DPosition s3dp = sensor3DPositionList.Values.FirstOrDefault(a => a.SensorID == sensorID && a.Bus == bus);
             if (s3dp != null)
@@ -270,7 +270,7 @@ namespace SmartFrame.Modules.View.Sensor3DPosition
                     // The coprocessor reports its ID with the same offset of 52 that the compass
                     // identifier carries, so subtracting it gives the key that bumper messages
                     // wrote into SensorID.
-                    sensorID = sensorID - 52;
+                    sensorID = sensorID - CONSTS.CANIDENT_COPROCESSORID;
                     Sensor3DPosition s3dp = sensor3DPositionList.Values.FirstOrDefault(a => a.SensorID == sensorID && a.Bus == bus);
                     if (s3dp != null)
                     {
@@ -282,10 +282,10 @@ namespace SmartFrame.Modules.View.Sensor3DPosition
                             // the buffer holds at least 90 samples. The result is saved only when
                             // the buffer is below 90, so a run that filled the buffer without
                             // calibrating is stopped but not saved.
-                            if (s3dp.IsCompassCalibrated || s3dp.BufferCount >= 90)
+                            if (s3dp.IsCompassCalibrated || s3dp.BufferCount >= CONSTS.MAX_BUFFERCOUNT)
                             {
                                 stopCalibration(s3dp.CoProcessorID, s3dp.Bus);
-                                if (s3dp.BufferCount < 90)
+                                if (s3dp.BufferCount < CONSTS.MAX_BUFFERCOUNT)
                                     saveCalibration(s3dp.CoProcessorID, s3dp.Bus);
                             }
                         }
@@ -301,7 +301,7 @@ namespace SmartFrame.Modules.View.Sensor3DPosition
         {
             foreach (int bus in getBusList())
             {
-                if (bus != 555)
+                if (bus != CommunicationUtils.VirtualChannel)
                 {
                     // Sends to device 0xFF on each bus that has a bumper sensor, so one command
                     // reaches every device on that bus. Bus 555 is excluded, and the 50 ms pause
@@ -315,7 +315,7 @@ namespace SmartFrame.Modules.View.Sensor3DPosition
         {
             foreach (int bus in getBusList())
             {
-                if (bus != 555)
+                if (bus != CommunicationUtils.VirtualChannel)
                 {
                     sendSingleUATCommand(0xFF, bus, 0x0104, 54, 0);
                     System.Threading.Thread.Sleep(50);
@@ -344,7 +344,7 @@ namespace SmartFrame.Modules.View.Sensor3DPosition
         }
         private void startCalibration(int coProcessorID, int busNr)
         {
-            if (busNr == 555)
+            if (busNr == CommunicationUtils.VirtualChannel)
                 return;
 
             // This counts the attempt on the form's current selection. When a status message
@@ -365,7 +365,7 @@ namespace SmartFrame.Modules.View.Sensor3DPosition
         }
         private void stopCalibration(int coProcessorID, int busNr)
         {
-            if (busNr == 555)
+            if (busNr == CommunicationUtils.VirtualChannel)
                 return;
 
             // The flag is cleared and the button updated before the stop command is sent, so the
@@ -377,7 +377,7 @@ namespace SmartFrame.Modules.View.Sensor3DPosition
         }
         private void saveCalibration(int coProcessorID, int busNr)
         {
-            if (busNr != 555)
+            if (busNr != CommunicationUtils.VirtualChannel)
                 sendSingleUATCommand(coProcessorID, busNr, 265, 50, 1);
         }
         private void sendSingleUATCommand(int deviceID, int busNr, int action, int parameter, int value)

@@ -443,7 +443,7 @@ namespace SmartFrame.Modules.View.SensorTargetList
                 }
 
                 // flag if at least one entry is available. Otherwise plot will not be updated
-                bool allPlotsEmpty = selectedSensor.TargetSignals.Count > 0;
+                bool allValuesAdded = selectedSensor.TargetSignals.Count > 0;
 
                 lock (viewDataLock)
                 {
@@ -466,10 +466,10 @@ namespace SmartFrame.Modules.View.SensorTargetList
                             Signal sig = targetSignals[j];
 
                             dataGridForm.DataGridControl.SetCellValue(currentRow, currentColumn, sig.WasSet ? sig.Value : valueNotSet);
-                            // Despite its name, allPlotsEmpty stays true only while there is at
+                            // allValuesAdded stays true only while there is at
                             // least one target and every add succeeds. Only then are the plots
                             // sent and the form updated.
-                            allPlotsEmpty &= columnPlotHelper.AddToArrayPlotList(sig.Name, sig.Value);                            
+                            allValuesAdded &= columnPlotHelper.AddToArrayPlotList(sig.Name, sig.Value);                            
 
                             currentColumn++;
                         }
@@ -478,7 +478,7 @@ namespace SmartFrame.Modules.View.SensorTargetList
                 }
 
                 // Plot data
-                if (allPlotsEmpty)
+                if (allValuesAdded)
                 {
                     columnPlotHelper.SendOutArrayPlotLists(true);
                     dataGridForm.UpdateData();

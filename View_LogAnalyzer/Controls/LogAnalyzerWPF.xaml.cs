@@ -199,12 +199,12 @@ namespace SmartFrame.Modules.View.LogAnalyzer.Controls
 			// X is a fraction of the canvas width, so the marker's left edge is X times
 			// ActualWidth. Example: X 0.25 on a 800 px canvas gives 200 px.
 			var l = mainCanvas.ActualWidth * (firstEntry?.X ?? 0);
-			var w1 = (lastEntry?.X - firstEntry?.X) ?? 1;
+			var relativeWidth = (lastEntry?.X - firstEntry?.X) ?? 1;
 
 			Canvas.SetLeft(PositionMarker, l);
 			// The extra 10 px keeps the marker visible when first and last visible rows share the
 			// same X.
-			PositionMarker.Width = w1 * mainCanvas.ActualWidth + 10; // Keep >0
+			PositionMarker.Width = relativeWidth * mainCanvas.ActualWidth + 10; // Keep >0
 		}
 
 		public void ScrollToEnd()

@@ -277,7 +277,7 @@ namespace SmartFrame.Tests.DataPro_Commander
         }
 
         /// <summary>
-        /// The desktop of the issue: HW_LAN with a sensor connected from 127.0.0.1 (channel 1),
+        /// The desktop under test: HW_LAN with a sensor connected from 127.0.0.1 (channel 1),
         /// the interpretation (its sensor list puts device 3 on bus 1) with its data and command
         /// pins on the commander, the commander's frames into HW_LAN.
         /// </summary>

@@ -20,7 +20,7 @@ using Xunit;
 namespace SmartFrame.Tests.View_TMConfigurator
 {
     /// <summary>
-    /// The traffic configurator's data model (part 016): its settings in a desktop, lane curves,
+    /// The traffic configurator's data model: its settings in a desktop, lane curves,
     /// the missed statistic frames and the sensor labels. Its view cannot be created under Mono
     /// (DirectX control), so these run on the settings and helpers the view works with.
     /// </summary>

@@ -12,7 +12,7 @@ using Limits = SmartFrame.App.Settings.Module.View.MountingHighCoverageTest.Moun
 namespace SmartFrame.Tests.View_TMEMConfigurator
 {
     /// <summary>
-    /// The traffic site configurator (part 009) below its view. Its site model (TISF sensors,
+    /// The traffic site configurator below its view. Its site model (TISF sensors,
     /// lanes, zones) and its settings' serialisation need WPF assemblies Mono lacks, so only the
     /// rules that stay clear of them run here.
     /// </summary>

@@ -612,24 +612,24 @@ namespace SmartFrame.Modules.View.StructExplorer
                         StructRowList[chosenField].PlotTimeList = new List<double>();
                     }
 
-                    object obj = null;
+                    object fieldValue = null;
                     if (settings.StructType == StructExplorerSettings.UMRRDebugDataTypes.UseInputType)
                     {
-                        obj = DescriptionHelper.Instance.GetFieldValue(new DescriptionHelper.ObjectType(structData.GetType(), DescriptionHelper.FieldTypeSelector.Classname), chosenField, structData);
+                        fieldValue = DescriptionHelper.Instance.GetFieldValue(new DescriptionHelper.ObjectType(structData.GetType(), DescriptionHelper.FieldTypeSelector.Classname), chosenField, structData);
                     }
                     else
                     {
-                        obj = GetFieldValue(chosenField, structData);
+                        fieldValue = GetFieldValue(chosenField, structData);
                     }
 
 
-                    if ((obj is Array) == true)
+                    if ((fieldValue is Array) == true)
                     {
                         if (StructRowList[chosenField].FieldIsArray == false)
                         {
                             StructRowList[chosenField].FieldIsArray = true;
                         }
-                        Array arrayField = (Array)obj;
+                        Array arrayField = (Array)fieldValue;
                         // An index past the array end shows "index to high". y keeps its previous
                         // value, so the point is still added.
                         if (arrayField.Length > structRowList[chosenField].ArrayIndex)
@@ -649,22 +649,22 @@ namespace SmartFrame.Modules.View.StructExplorer
                             StructRowList[chosenField].ValueText = "index to high";
                         }
                     }
-                    else if (obj == null)
+                    else if (fieldValue == null)
                     {
                         StructRowList[chosenField].ValueText = "null";
                     }
                     else
                     {
-                        if (obj.GetType().IsPrimitive == true)
+                        if (fieldValue.GetType().IsPrimitive == true)
                         {
-                            StructRowList[chosenField].ValueText = obj.ToString();
+                            StructRowList[chosenField].ValueText = fieldValue.ToString();
                             try
                             {
                                 // A primitive field is converted only while the row is plotted.
                                 // Otherwise the last y is reused.
                                 if (StructRowList[chosenField].Plot)
                                 {
-                                    y = Convert.ToDouble(obj);
+                                    y = Convert.ToDouble(fieldValue);
                                 }
                             }
                             catch
@@ -675,19 +675,19 @@ namespace SmartFrame.Modules.View.StructExplorer
                         else
                         {
                             // get second level
-                            string chosenField2 = chosenField;
+                            string innerField = chosenField;
                             // For nested fields, the part after the first dot is read from the
                             // inner object.
                             if (chosenField.Contains(".") == true)
                             {
-                                chosenField2 = chosenField.Substring(chosenField.IndexOf(".") + 1);
+                                innerField = chosenField.Substring(chosenField.IndexOf(".") + 1);
                             }
 
-                            object obj2 = DescriptionHelper.Instance.GetFieldValue(new DescriptionHelper.ObjectType(obj.GetType(), DescriptionHelper.FieldTypeSelector.Classname), chosenField2, obj);
+                            object innerValue = DescriptionHelper.Instance.GetFieldValue(new DescriptionHelper.ObjectType(fieldValue.GetType(), DescriptionHelper.FieldTypeSelector.Classname), innerField, fieldValue);
 
                             try
                             {
-                                y = Convert.ToDouble(obj2);
+                                y = Convert.ToDouble(innerValue);
                             }
                             catch
                             {
@@ -1424,7 +1424,7 @@ namespace SmartFrame.Modules.View.StructExplorer
 
                                         // A row that should plot and has no curve gets the next
                                         // free curve number. Its offset label is also placed then.
-                                        if (graphNr == -1 && (bool)(structRowList[fieldName].Plot)) //must be a new FieldName
+                                        if (graphNr == -1 && structRowList[fieldName].Plot) //must be a new FieldName
                                         {
                                             graphNr = nofGraphs;
                                             structRowList[fieldName].GraphNumber = graphNr;
@@ -1435,7 +1435,7 @@ namespace SmartFrame.Modules.View.StructExplorer
                                         #endregion
                                         #region Plot Graph
 
-                                        if((bool)(structRowList[fieldName].Plot))
+                                        if(structRowList[fieldName].Plot)
                                         {
                                             if (structRowList[fieldName].IsTargetListArray && fieldName != this.scalingPlot.PlotControl.Pane.YAxis.Title.Text)
                                             {
@@ -1627,7 +1627,7 @@ namespace SmartFrame.Modules.View.StructExplorer
                                             // The offset label is re-placed when the axis start
                                             // moves or plotting is turned off for the row.
                                             if (((OffsetMarkupList[fieldName].Location.X != scalingPlot.XMin)
-                                              || ((bool)(structRowList[fieldName].Plot) == false)))
+                                              || (structRowList[fieldName].Plot == false)))
                                             {
                                                 MarkUpOffset(fieldName, activePointsRowIndex);
                                             }
@@ -1777,8 +1777,7 @@ namespace SmartFrame.Modules.View.StructExplorer
         #region Holds current plot settings for its original (type specific) form
         private object GetFieldValue(string fieldName, object dataBlock)
         {
-            object retValue = null;
-            return retValue;
+            return null;
         }
         #endregion
 
@@ -1941,16 +1940,16 @@ namespace SmartFrame.Modules.View.StructExplorer
                     if (lastData != null)
                     {
                         // get Value
-                        object obj = null;
+                        object fieldValue = null;
                         if (settings.StructType == StructExplorerSettings.UMRRDebugDataTypes.UseInputType)
                         {
-                            obj = DescriptionHelper.Instance.GetFieldValue(new DescriptionHelper.ObjectType(lastData.GetType(), DescriptionHelper.FieldTypeSelector.Classname), fieldName, lastData);
+                            fieldValue = DescriptionHelper.Instance.GetFieldValue(new DescriptionHelper.ObjectType(lastData.GetType(), DescriptionHelper.FieldTypeSelector.Classname), fieldName, lastData);
                         }
                         else
                         {
-                            obj = GetFieldValue(fieldName, lastData);
+                            fieldValue = GetFieldValue(fieldName, lastData);
                         }
-                        if (obj != null && obj.GetType().IsArray == true)
+                        if (fieldValue != null && fieldValue.GetType().IsArray == true)
                         {
                             actStructRow.FieldIsArray = true;
                         }
@@ -1977,29 +1976,29 @@ namespace SmartFrame.Modules.View.StructExplorer
             #endregion
 
             #region Add Struct To Datagridview
-            int i2 = 0;
+            int rowIndex = 0;
             gridView.Rows.Clear();		
             foreach (string keyFieldName in structRowList.Keys)
             {
                 gridView.Rows.Add();
-                gridView.Rows[i2].Cells[(int)ColumnTypes.Plot].Value = structRowList[keyFieldName].Plot;
+                gridView.Rows[rowIndex].Cells[(int)ColumnTypes.Plot].Value = structRowList[keyFieldName].Plot;
                 if (structRowList[keyFieldName].Plot == true)
                 {
-                    this.CellValueChanged(i2, (int)ColumnTypes.Plot);
+                    this.CellValueChanged(rowIndex, (int)ColumnTypes.Plot);
                 }
-                gridView.Rows[i2].Cells[(int)ColumnTypes.Color].Value = structRowList[keyFieldName].Color;
-                gridView.Rows[i2].Cells[(int)ColumnTypes.FieldName].Value = keyFieldName;
-                gridView.Rows[i2].Cells[(int)ColumnTypes.Color].Style.BackColor = structRowList[keyFieldName].Color;
-                gridView.Rows[i2].Cells[(int)ColumnTypes.Nr].Value = i2;
-                gridView.Rows[i2].Cells[(int)ColumnTypes.ArrayIndex].ReadOnly = !structRowList[keyFieldName].FieldIsArray;
+                gridView.Rows[rowIndex].Cells[(int)ColumnTypes.Color].Value = structRowList[keyFieldName].Color;
+                gridView.Rows[rowIndex].Cells[(int)ColumnTypes.FieldName].Value = keyFieldName;
+                gridView.Rows[rowIndex].Cells[(int)ColumnTypes.Color].Style.BackColor = structRowList[keyFieldName].Color;
+                gridView.Rows[rowIndex].Cells[(int)ColumnTypes.Nr].Value = rowIndex;
+                gridView.Rows[rowIndex].Cells[(int)ColumnTypes.ArrayIndex].ReadOnly = !structRowList[keyFieldName].FieldIsArray;
 
                 // Fill in ArrayIndex from Settings
                 if (settings.ArrayIndexList.ContainsKey(keyFieldName))
                 {
-                    gridView.Rows[i2].Cells[(int)ColumnTypes.ArrayIndex].Value = settings.ArrayIndexList[keyFieldName];
+                    gridView.Rows[rowIndex].Cells[(int)ColumnTypes.ArrayIndex].Value = settings.ArrayIndexList[keyFieldName];
                 }
 
-                i2++;
+                rowIndex++;
             }
             #endregion
 
