@@ -55,17 +55,16 @@ namespace SmartFrame.Modules.View.TargetDraw
 
             int intervals = 32;
             var l = length/intervals;
-            // This is the signed radius, 1/curve, even though the name says diameter. Its sign
-            // decides to which side the barrier bends.
-            var circleDiameter = (-1f / curve);
+            // The signed radius, 1/curve: its sign decides to which side the barrier bends.
+            var signedRadius = (-1f / curve);
             // The angle in radians per step, one 32nd of the length divided by the radius. With
             // length 32 and curve 0.01 it is 0.01 rad per step.
-            float driveInPixel = l /circleDiameter;
+            float driveInPixel = l /signedRadius;
             crashBarrier.Points[0] = new Vector3(0, 0, 0);
             for (int i = 1; i < nrOfCBPoint; i++)
             {
-                float x = (float)Math.Cos(driveInPixel * i) * circleDiameter - circleDiameter;
-                float y = (float)Math.Sin(driveInPixel * i) * circleDiameter;
+                float x = (float)Math.Cos(driveInPixel * i) * signedRadius - signedRadius;
+                float y = (float)Math.Sin(driveInPixel * i) * signedRadius;
                 // x and y are swapped on purpose, so the arc starts along the x axis.
                 crashBarrier.Points[i] = new Vector3(y, x, 0);
             }
