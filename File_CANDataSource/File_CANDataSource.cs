@@ -125,7 +125,7 @@ namespace SmartFrame.Modules.File.CANDataSource
       var sfPropertyAccessControlAttribute = new SFPropertyAccessControlAttribute { NotAllowedUserLevels = new SFUserLevel[] { SFUserLevel.SFUserLevelTechnician } };
       tsmiList = new List<ToolStripMenuItem>
       {
-        new ToolStripMenuItem { Name = "CANSep", Text = "-", Tag = new MenuItemHandling(MenuSwitch.Unused, (MenuSwitch)(~0), 0, sfPropertyAccessControlAttribute) }
+        new ToolStripMenuItem { Name = "CANSep", Text = "-", Tag = new MenuItemHandling(MenuSwitch.Unused, MenuSwitch.NoSubMenu, 0, sfPropertyAccessControlAttribute) }
       };
       if (FileHistoryMenu?.MenuItem != null)
       {
@@ -137,7 +137,7 @@ namespace SmartFrame.Modules.File.CANDataSource
       {
         Name = "OpenFile",
         Text = Properties.Resources.OpenFile,
-        Tag = new MenuItemHandling(MenuSwitch.Unused, (MenuSwitch)(~0), 0, sfPropertyAccessControlAttribute),
+        Tag = new MenuItemHandling(MenuSwitch.Unused, MenuSwitch.NoSubMenu, 0, sfPropertyAccessControlAttribute),
       };
       tsmiOpenFile.Click += tsmiOpenFile_Click;
       tsmiList.Add(tsmiOpenFile);

@@ -936,9 +936,9 @@ namespace SmartFrame.Modules.HW.MoxaOnCell
     {
       // Only MoxaIsTCPClient TCP clients are removed; other clients are kept and handled by reconnect
       // logic instead.
-      if (!(mc is TCPIPClient) || ((TCPIPClient)mc).ConnectionMode != ConnectionModes.MoxaIsTCPClient)
+      if (!(mc is TCPIPClient) || mc.ConnectionMode != ConnectionModes.MoxaIsTCPClient)
         return;
-      RemoveDevice((TCPIPClient)mc);
+      RemoveDevice(mc);
     }
 
     private void RemoveDevice(MoxaClient mc)
@@ -1025,7 +1025,7 @@ namespace SmartFrame.Modules.HW.MoxaOnCell
 
     public override void StartMonitoring()
     {
-      ((DataSource)dataOutput).RaiseNewDataEvent(new DataEventArgs(0, SyncType.None));
+      dataOutput.RaiseNewDataEvent(new DataEventArgs(0, SyncType.None));
 
       var clientListClone = default(List<MoxaClient> );
       lock (clientListLock)
@@ -1634,7 +1634,7 @@ namespace SmartFrame.Modules.HW.MoxaOnCell
       try
       {
       // Returns null if the settings cannot be converted, for example an unparsable address.
-      return new ConnectionSettingsClientList ((int)settings.ChannelNrOffset,
+      return new ConnectionSettingsClientList (settings.ChannelNrOffset,
         HMIConverter.getNetworkAddress (settings.IPAddress, NetworkAddress.DNSDefault), settings.Port,
         ConnectionSettingsClientList.translateMode (settings.Mode))
         {

@@ -45,13 +45,13 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
     /// </summary>
     public int StatisticsModuleVersion
     {
-      get => ((VERSION_STATUS_TAG) this.AppTMVersion).Major < 0 ? 0 : ((VERSION_STATUS_TAG) this.AppTMVersion).Major * 10 + ((VERSION_STATUS_TAG) this.AppTMVersion).Minor;
+      get => this.AppTMVersion.Major < 0 ? 0 : this.AppTMVersion.Major * 10 + this.AppTMVersion.Minor;
       set
       {
         if (value < 20)
           value = 0;
-        ((VERSION_STATUS_TAG) this.AppTMVersion).Major = value / 10;
-        ((VERSION_STATUS_TAG) this.AppTMVersion).Minor = value - ((VERSION_STATUS_TAG) this.AppTMVersion).Major * 10;
+        this.AppTMVersion.Major = value / 10;
+        this.AppTMVersion.Minor = value - this.AppTMVersion.Major * 10;
       }
     }
 
@@ -82,8 +82,8 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
           this.StatisticsModuleVersion = 20;
           break;
         default:
-          ((BASIS_STATUS_TAG) this.AppTMVersion).InitializedFields = CalcUtil.SetMask(((BASIS_STATUS_TAG) this.AppTMVersion).InitializedFields, 28UL);
-          ((BASIS_STATUS_TAG) this.TMStatus).InitializedFields = CalcUtil.SetMask(((BASIS_STATUS_TAG) this.TMStatus).InitializedFields, 39UL);
+          this.AppTMVersion.InitializedFields = CalcUtil.SetMask(this.AppTMVersion.InitializedFields, 28UL);
+          this.TMStatus.InitializedFields = CalcUtil.SetMask(this.TMStatus.InitializedFields, 39UL);
           break;
       }
     }
@@ -92,10 +92,10 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
     {
       get
       {
-        Func<int> getter = (Func<int>) (() => this.StatisticsModuleVersion);
+        Func<int> getter = () => this.StatisticsModuleVersion;
         // The value counts as defined only once bit 0 of the version's initialized fields is set.
-        Func<bool> hasValue = (Func<bool>) (() => CalcUtil.IsBitSet(((BASIS_STATUS_TAG) this.AppTMVersion).InitializedFields, 0));
-        return (IDefinedValue<int>) new DefinedValueROProxy<int>(getter, hasValue);
+        Func<bool> hasValue = () => CalcUtil.IsBitSet(this.AppTMVersion.InitializedFields, 0);
+        return new DefinedValueROProxy<int>(getter, hasValue);
       }
     }
 
@@ -103,9 +103,9 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
     {
       get
       {
-        Func<bool> getter = (Func<bool>) (() => this.StatisticsModuleVersion >= this.SMVersion2StartVersion);
-        Func<bool> hasValue = (Func<bool>) (() => CalcUtil.IsBitSet(((BASIS_STATUS_TAG) this.AppTMVersion).InitializedFields, 0));
-        return (IDefinedValue<bool>) new DefinedValueROProxy<bool>(getter, hasValue);
+        Func<bool> getter = () => this.StatisticsModuleVersion >= this.SMVersion2StartVersion;
+        Func<bool> hasValue = () => CalcUtil.IsBitSet(this.AppTMVersion.InitializedFields, 0);
+        return new DefinedValueROProxy<bool>(getter, hasValue);
       }
     }
 
@@ -113,9 +113,9 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
     {
       get
       {
-        Func<bool> getter = (Func<bool>) (() => this.StatisticsModuleVersion >= this.SMVersion3StartVersion);
-        Func<bool> hasValue = (Func<bool>) (() => CalcUtil.IsBitSet(((BASIS_STATUS_TAG) this.AppTMVersion).InitializedFields, 0));
-        return (IDefinedValue<bool>) new DefinedValueROProxy<bool>(getter, hasValue);
+        Func<bool> getter = () => this.StatisticsModuleVersion >= this.SMVersion3StartVersion;
+        Func<bool> hasValue = () => CalcUtil.IsBitSet(this.AppTMVersion.InitializedFields, 0);
+        return new DefinedValueROProxy<bool>(getter, hasValue);
       }
     }
 
@@ -143,33 +143,33 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
     private ITMSensor set(ITMSensor source, int ancestorDeep)
     {
       if (0 > ancestorDeep)
-        return (ITMSensor) this;
+        return this;
       if (0 < ancestorDeep)
-        this.Set<ITrackingDevice>((ITrackingDevice) source, ancestorDeep - 1);
+        this.Set<ITrackingDevice>(source, ancestorDeep - 1);
       if (source.StatisticModuleVersion.IsDefined)
       {
         this.StatisticsModuleVersion = (int) source.StatisticModuleVersion;
-        ((BASIS_STATUS_TAG) this.AppTMVersion).InitializedFields = CalcUtil.UpdateBit(((BASIS_STATUS_TAG) this.AppTMVersion).InitializedFields, 0, true);
+        this.AppTMVersion.InitializedFields = CalcUtil.UpdateBit(this.AppTMVersion.InitializedFields, 0, true);
       }
-      return (ITMSensor) this;
+      return this;
     }
 
     public override string Update(IStatusResult result, ulong mask)
     {
       if (result == null)
-        return string.Format(SmartFrame.Modules.DataPro.Commander.Properties.Resources.err_InvalidArgument, (object) (this.GetType().Name + ".Update()"));
-      switch (InterpretationTypeUtil.refInterpretationType(((IStatus) result).InterpretationType))
+        return string.Format(SmartFrame.Modules.DataPro.Commander.Properties.Resources.err_InvalidArgument, this.GetType().Name + ".Update()");
+      switch (InterpretationTypeUtil.refInterpretationType(result.InterpretationType))
       {
         case InterpretationTypes.ApplicationVersion:
           // Fields already initialized are masked out, so they are not overwritten from this
           // result.
-          return ((GENERIC_VERSION_STATUS_TAG) this.AppTMVersion).Update((IGetValue) result, mask & ~((BASIS_STATUS_TAG) this.AppTMVersion).InitializedFields) + this.TMStatus.Update((IGetValue) result, mask);
+          return this.AppTMVersion.Update(result, mask & ~this.AppTMVersion.InitializedFields) + this.TMStatus.Update(result, mask);
         case InterpretationTypes.InstallationStatus:
-          return this.TMStatus.Update((IGetValue) result, mask);
+          return this.TMStatus.Update(result, mask);
         case InterpretationTypes.TMInterfaceStatus:
           // Here it is the status fields that are masked by their initialized bits, while the
           // version gets the full mask.
-          return ((GENERIC_VERSION_STATUS_TAG) this.AppTMVersion).Update((IGetValue) result, mask) + this.TMStatus.Update((IGetValue) result, mask & ~((BASIS_STATUS_TAG) this.TMStatus).InitializedFields);
+          return this.AppTMVersion.Update(result, mask) + this.TMStatus.Update(result, mask & ~this.TMStatus.InitializedFields);
         default:
           return base.Update(result, mask);
       }
@@ -178,13 +178,13 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
     protected override string Update(Sensor sensor, ulong mask)
     {
       if (sensor == null)
-        return string.Format(SmartFrame.Modules.DataPro.Commander.Properties.Resources.err_InvalidArgument, (object) (this.GetType().Name + ".Update(Sensor)"));
+        return string.Format(SmartFrame.Modules.DataPro.Commander.Properties.Resources.err_InvalidArgument, this.GetType().Name + ".Update(Sensor)");
       switch ((InterpretationTypes) (short) sensor.InterpretationType)
       {
         case InterpretationTypes.Miscellaneous:
-          return this.TMStatus.Update((IGetValue) sensor, mask);
+          return this.TMStatus.Update(sensor, mask);
         case InterpretationTypes.EventMsg:
-          return this.TMStatus.Update((IGetValue) sensor, mask);
+          return this.TMStatus.Update(sensor, mask);
         default:
           return base.Update(sensor, mask);
       }
@@ -195,10 +195,10 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
       if (type != InterpretationTypes.ApplicationVersion)
       {
         if (type == InterpretationTypes.TMInterfaceStatus)
-          return ((BASIS_STATUS_TAG) this.TMStatus).GetMaskOfInitializedQueries();
+          return this.TMStatus.GetMaskOfInitializedQueries();
       }
       else
-        return ((BASIS_STATUS_TAG) this.AppTMVersion).GetMaskOfInitializedQueries();
+        return this.AppTMVersion.GetMaskOfInitializedQueries();
       return base.GetMaskOfInitializedQueries(type);
     }
 
@@ -207,10 +207,10 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
       if (type != InterpretationTypes.ApplicationVersion)
       {
         if (type == InterpretationTypes.TMInterfaceStatus)
-          return ((BASIS_STATUS_TAG) this.TMStatus).InitializedFields;
+          return this.TMStatus.InitializedFields;
       }
       else
-        return ((BASIS_STATUS_TAG) this.AppTMVersion).InitializedFields;
+        return this.AppTMVersion.InitializedFields;
       return base.GetMaskOfInitializedFields(type);
     }
   }

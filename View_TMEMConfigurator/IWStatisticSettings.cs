@@ -222,9 +222,9 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
         var ctrl = getclassControl(nb);
         // A tooltip is set only for a class with a non-blank name. Otherwise any existing tooltip
         // is left as it is.
-        var str = activeClasses.ContainsKey(nb) ? activeClasses[nb].ClassName : null;
-        if (ctrl != null && !String.IsNullOrWhiteSpace(str))
-          ctrl.ToolTip = str;
+        var className = activeClasses.ContainsKey(nb) ? activeClasses[nb].ClassName : null;
+        if (ctrl != null && !String.IsNullOrWhiteSpace(className))
+          ctrl.ToolTip = className;
       }
     }
 

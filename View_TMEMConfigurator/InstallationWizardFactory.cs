@@ -30,7 +30,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
     /// Shorthand for a new configuration with no file, no forced mode and the default wizard mode.
     /// </summary>
     public static Wizard Create(
-      View_TMEMConfigurator Master) => InstallationWizardFactory.Create(Master, WContext.WorkModes.New, false, (string) null);
+      View_TMEMConfigurator Master) => InstallationWizardFactory.Create(Master, WContext.WorkModes.New, false, null);
 
     public static Wizard Create(
       View_TMEMConfigurator Master,
@@ -41,7 +41,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
     {
       // Stays null until the window exists, so the catch block can tell how far creation got and
       // pick the matching cleanup.
-      Wizard master = (Wizard) null;
+      Wizard master = null;
       try
       {
         // Device state is reset before the new context is built, so the context never starts from
@@ -50,13 +50,13 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
         // The context is stored on Master before the window is created. Handlers wired below and
         // the catch block read it from there.
         Master.contextIW = new IWContext(Master, defMode, forDefMode, fileName);
-        master = new Wizard(Resources.str_IWizard_Title, (IWizardMaster) Master);
+        master = new Wizard(Resources.str_IWizard_Title, Master);
         Master.form.Wizard_Created(master);
         // Reads Owner from the context just created, so this step must stay after the context is
         // assigned.
         master.Owner = Master.contextIW.Owner;
-        master.AddConfigMode((IWizardConfigMode) new InstallationMode());
-        master.AddConfigMode((IWizardConfigMode) new ToolsMode());
+        master.AddConfigMode(new InstallationMode());
+        master.AddConfigMode(new ToolsMode());
         // With no wizardMode given, the wizard keeps whichever config mode it selects by default
         // after both modes are added. A type can only be selected after its mode has been added
         // above.
@@ -83,17 +83,17 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
         // The wizard is a WPF window shown modelessly from a Windows Forms application. Without
         // this call, keyboard input such as text entry and Tab navigation does not reach the WPF
         // controls.
-        ElementHost.EnableModelessKeyboardInterop((System.Windows.Window) master);
+        ElementHost.EnableModelessKeyboardInterop(master);
         // Sets the native owner to the main form's handle, so the wizard stays above that form and
         // is minimized with it.
         new WindowInteropHelper(master).Owner = Master.form.Handle;
         master.updateButtons();
-        master.setOwner((object) Master.form);
+        master.setOwner(Master.form);
         Master.ResetDeviceProxies((ICollection<int>) null);
         Master.TMIBProxyManager.ConnectionCtrl.RemoveOldUnkownSerials = true;
         // Pushes an initial state update tagged "Wizard" before the window is shown, so undo/redo
         // starts from the freshly created state.
-        Master.OnUndoRedo((object) master, new UndoRedoEventArgs(UndoRedoEventArgs.UndoRedoCommands.StateUpdate, "Wizard"));
+        Master.OnUndoRedo(master, new UndoRedoEventArgs(UndoRedoEventArgs.UndoRedoCommands.StateUpdate, "Wizard"));
         master.Show();
         return master;
       }
@@ -106,10 +106,10 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
         if (master != null)
           master.close();
         else if (Master.contextIW != null)
-          Master.InstallationWizard_Closed((object) Master, (System.EventArgs) null);
+          Master.InstallationWizard_Closed(Master, null);
       }
       // Reached only after a failure. Callers must handle a null wizard.
-      return (Wizard) null;
+      return null;
     }
 
     /// <summary>
@@ -118,14 +118,14 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
     /// </summary>
     public static void GoToPage(IWizard iW, CompletenessStages cs, Type lastPageType)
     {
-      IWizardPage iWizardPage = (IWizardPage) null;
+      IWizardPage iWizardPage = null;
       try
       {
         iWizardPage = InstallationWizardFactory.findPageOfType(iW, lastPageType);
         if (iWizardPage == null)
           iWizardPage = InstallationWizardFactory.findPageOfType(iW, InstallationWizardFactory.getPageType(cs));
         if (iWizardPage != null && (iWizardPage.Status == NavigationStatus.Editing || iWizardPage.Status == NavigationStatus.Locked))
-          iWizardPage = iWizardPage.getNext((IWizardComponent) iWizardPage);
+          iWizardPage = iWizardPage.getNext(iWizardPage);
         // Any exception while finding or requesting the page is swallowed, and the method returns
         // without reporting it.
         iW.requestPage(iWizardPage);
@@ -140,8 +140,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
     /// </summary>
     public static IWizardPage findPageOfType(IWizard iW, Type t)
     {
-      IWizardPage page = ((IWizardNavigation) iW.Root).findPageOfType(t);
-      return page;
+      return iW.Root.findPageOfType(t);
     }
 
     /// <summary>
@@ -212,7 +211,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
       // added either way, so each group keeps its header even when some of its pages are hidden.
       if (!ProtectionHelper.Instance.IsSyvilinCustomer())
         menuDscrList.Add(new MenuDscr(typeof (IWServerConfigInfo), Resources.str_IWServerConfigInfo_KeyText, 1, false));
-      menuDscrList.Add((MenuDscr) new MenuDscr(typeof(IWCommunicationTopology_Installation), Resources.str_IWCTopology_KeyText, 1, false));
+      menuDscrList.Add(new MenuDscr(typeof(IWCommunicationTopology_Installation), Resources.str_IWCTopology_KeyText, 1, false));
       menuDscrList.Add(new MenuDscr(typeof (IWCommunicationTestProtocol_Installation), Resources.str_IWCTest_KeyText, 1, false));
       menuDscrList.Add(new MenuDscr(Resources.str_IWMountingAssCatalog_KeyText, 0, false));
       menuDscrList.Add(new MenuDscr(typeof (IWMAssSensorValidation_Installation), Resources.str_IWMAssSensorValidation_Key, 1, false));
@@ -237,7 +236,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
       menuDscrList.Add(new MenuDscr(typeof (TWParameters_Maintenance), Resources.ctxMenu_TWParameters, 1, true));
       menuDscrList.Add(new MenuDscr(typeof (TWEKTSDG_Maintenance), Resources.ctxMenu_TWEKTSDG, 1, true));
       menuDscrList.Add(new MenuDscr(Resources.str_TWCommunicationCatalog_KeyText, 0, true));
-      menuDscrList.Add((MenuDscr) new MenuDscr(typeof(IWCommunicationTopology_Maintenance), Resources.ctxMenu_IWTopology, 1, true));
+      menuDscrList.Add(new MenuDscr(typeof(IWCommunicationTopology_Maintenance), Resources.ctxMenu_IWTopology, 1, true));
       if (!ProtectionHelper.Instance.IsSyvilinCustomer())
         menuDscrList.Add(new MenuDscr(typeof (TWCommunication_Maintenance), Resources.ctxMenu_TWCommunication, 1, true));
       menuDscrList.Add(new MenuDscr(typeof (TWEthernet_Maintenance), Resources.ctxMenu_TWEthernet, 1, true));
@@ -270,7 +269,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
       // The installation topology page appears in this menu only in internal mode. Server
       // configuration and the communication test are always listed.
       if (internalMode)
-        menuDscrList.Add((MenuDscr) new MenuDscr(typeof(IWCommunicationTopology_Installation), Resources.str_IWCTopology_KeyText, 1, false));
+        menuDscrList.Add(new MenuDscr(typeof(IWCommunicationTopology_Installation), Resources.str_IWCTopology_KeyText, 1, false));
       menuDscrList.Add(new MenuDscr(typeof (IWCommunicationTestProtocol_Installation), Resources.str_IWCTest_KeyText, 1, false));
       menuDscrList.Add(new MenuDscr(Resources.str_IWSitePlanCatalog_KeyText, 0, false));
       menuDscrList.Add(new MenuDscr(typeof (IWMap_Installation), Resources.str_IWConfiguration_KeyText, 1, false));
@@ -303,7 +302,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
       menuDscrList.Add(new MenuDscr(typeof (TWParameters_Maintenance), Resources.ctxMenu_TWParameters, 1, true));
       menuDscrList.Add(new MenuDscr(typeof (TWEKTSDG_Maintenance), Resources.ctxMenu_TWEKTSDG, 1, true));
       menuDscrList.Add(new MenuDscr(Resources.str_TWCommunicationCatalog_KeyText, 0, true));
-      menuDscrList.Add((MenuDscr) new MenuDscr(typeof(IWCommunicationTopology_Maintenance), Resources.ctxMenu_IWTopology, 1, true));
+      menuDscrList.Add(new MenuDscr(typeof(IWCommunicationTopology_Maintenance), Resources.ctxMenu_IWTopology, 1, true));
       menuDscrList.Add(new MenuDscr(typeof (TWCommunication_Maintenance), Resources.ctxMenu_TWCommunication, 1, true));
       menuDscrList.Add(new MenuDscr(typeof (TWEthernet_Maintenance), Resources.ctxMenu_TWEthernet, 1, true));
       menuDscrList.Add(new MenuDscr(Resources.str_TWAncillaryCatalog_KeyText, 0, true));

@@ -55,10 +55,9 @@ namespace SmartFrame.Modules.View.TMEMConfigurator {
         // Next stays NotReady unless discovery mode is on or at least one sensor or interface box
         // is active. The + binds tighter than >, so the two counts are summed before the
         // comparison, and ?: binds loosest of all.
-        var result = tisf.IsDiscoveryMode ||
+        return tisf.IsDiscoveryMode ||
                      tisf.Sensors.Values.Where(a => a.IsActive).Count() +
                      tisf.TMIBs.Values.Where(a => a.IsActive).Count() > 0 ? base.Status : NavigationStatus.NotReady;
-        return result;
       }
       set {
         base.Status = value;
@@ -79,7 +78,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator {
         tisf.CheckRepairSensorsTMIBConnection();
 
         bool tmibUpdate = false;
-        beamVisibility = ((TargetDrawSettings)Master.settings).ShowBeamOnPlane;
+        beamVisibility = Master.settings.ShowBeamOnPlane;
 
         switch (tisf.Configuration.workingMode) {
           case TISFConfiguration.WorkingMode.EasyMode:
@@ -231,7 +230,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator {
       // uses the normal next page.
       if (tisf.Configuration.workingMode == TISFConfiguration.WorkingMode.SuperEasyMode)
         return switchTo(component => {
-          return ((IWizardNavigation)this.Root).findPageOfType(typeof(IWLanesZones));
+          return this.Root.findPageOfType(typeof(IWLanesZones));
         });
       else return base.OnNext();
     }
@@ -390,13 +389,13 @@ namespace SmartFrame.Modules.View.TMEMConfigurator {
 
     private void DeviceManager_SensorCreated(object sender, Tuple<SensorSettings, DetectedSensor> e) {
       Master.TMIBProxyManager.TMIBSelectCtrl.addSensor(e.Item1.Key, new Point(e.Item1.Position.X, e.Item1.Position.Y), e.Item1.IsActive, e.Item1.HMIName);
-      ((IDX3DImpl)Master.TMIBProxyManager.TMIBSelectCtrl).initDX3D(TMEMControl);
+      Master.TMIBProxyManager.TMIBSelectCtrl.initDX3D(TMEMControl);
       RefreshItemControls();
     }
 
     private void DeviceManager_TMIBCreated(object sender, Tuple<TMIBSettings, DetectedTMIB> e) {
       Master.TMIBProxyManager.TMIBSelectCtrl.addTMIB(e.Item1.Key, (int)e.Item1.DeviceID, new Point(e.Item1.Position.X, e.Item1.Position.Y), e.Item1.UnitType);
-      ((IDX3DImpl)Master.TMIBProxyManager.TMIBSelectCtrl).initDX3D(TMEMControl);
+      Master.TMIBProxyManager.TMIBSelectCtrl.initDX3D(TMEMControl);
       RefreshItemControls();
     }
 
@@ -442,7 +441,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator {
       // Tag holds the target page type, set by the validation handler. The button does nothing if
       // no target was chosen.
       if (btnGotoPage.Tag != null) {
-        base.Root.requestPage((this.Root as IWizardNavigation).findPageOfType(btnGotoPage.Tag as Type));
+        base.Root.requestPage(this.Root.findPageOfType(btnGotoPage.Tag as Type));
       }
     }
 

@@ -245,7 +245,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
       if (sensor == null)
         return;
 
-      string imgPath = null;
+      string adornerText = null;
       // Item1 appears to mean the unit has room and Item2 that the types match; Item3 is shown as
       // the maximum count.
       var result = this.Manager.CanConnect(sensor.Key, this.TMIB.Key);
@@ -255,21 +255,21 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
       }
       else if (!result.Item1)
       {
-        imgPath = string.Format(Properties.Resources.TMIBConnection_ConnectionInvalid, string.Format(Properties.Resources.TMIBConnection_MaxNbOfConnections, TMIB.Name, result.Item3));
+        adornerText = string.Format(Properties.Resources.TMIBConnection_ConnectionInvalid, string.Format(Properties.Resources.TMIBConnection_MaxNbOfConnections, TMIB.Name, result.Item3));
       }
       else if (result.Item2)
       {
-        // Types match but the unit is full past the first branch; an empty path is passed to the
+        // Types match but the unit is full past the first branch; an empty text is passed to the
         // adorner rather than an error text.
-        imgPath = string.Empty;
+        adornerText = string.Empty;
       }
       else
       {
-        imgPath = string.Format(Properties.Resources.TMIBConnection_ConnectionInvalid, string.Format(Properties.Resources.TMIBConnection_NotMatchingTypes, this.TMIB.Name));
+        adornerText = string.Format(Properties.Resources.TMIBConnection_ConnectionInvalid, string.Format(Properties.Resources.TMIBConnection_NotMatchingTypes, this.TMIB.Name));
       }
 
       if (this.Manager.DraggedElement != null)
-        this.Manager.UpdateAdorner(e, imgPath);
+        this.Manager.UpdateAdorner(e, adornerText);
     }
 
     private void OnDrop(object sender, DragEventArgs e)

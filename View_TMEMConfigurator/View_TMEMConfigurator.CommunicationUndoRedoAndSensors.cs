@@ -276,8 +276,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator {
       /// <summary>
       /// Syncs the RTCs of the active sensors in the current configuration.
       /// </summary>
-      private bool SyncRTC(int settingsDeviceKey) {
-         int key = settingsDeviceKey;
+      private bool SyncRTC(int key) {
          ICollection<SensorSettings> sensors;
          // A negative key selects all active sensors. A sensor key selects only that sensor,
          // active or not. Any other key selects no sensor.

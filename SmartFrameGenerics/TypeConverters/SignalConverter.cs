@@ -53,23 +53,23 @@ namespace SmartFrame.Generic.TypeConverters
           if (ConvertTimeUnit(signal.DataUnit) || (name != null && ParseUtil.ContainsAny(name.ToLower(), new string[] { "time", "zeit" })))
           {
             float t = System.Convert.ToSingle(signal.Value);
-            long interpretation = 0;
+            long milliseconds = 0;
             switch (signal.DataUnit)
             {
               case DataUnit._s:
                 t *= 1000;
                 break;
               case DataUnit._ms:
-                interpretation = System.Convert.ToInt64(t);
+                milliseconds = System.Convert.ToInt64(t);
                 break;
             }
 
-            if (t <= 0x7fffffffffffffff && t >= -0x7fffffffffffffff)
-              interpretation = System.Convert.ToInt64(t);
+            if (t <= long.MaxValue && t >= -long.MaxValue)
+              milliseconds = System.Convert.ToInt64(t);
 
             // Milliseconds to ticks at 10000 per millisecond; 1500 ms shows as 00:00:01 unless the
             // unit is Milliseconds, which gives 00:00:01.500.
-            var time = new TimeSpan(10000 * interpretation);
+            var time = new TimeSpan(TimeSpan.TicksPerMillisecond * milliseconds);
 
             return time.ToString(time.Days > 0 ?
               (signal.DataUnit == DataUnit._ms ? TimeWithDaysWithMilliseconds : TimeWithDaysWithoutMilliseconds)

@@ -198,7 +198,7 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls
     public List<LaneTrafficDirectionType> getAllowedTrafficDirectionTypes(SpecificSensorSettings sss, int iLane)
     {
       if (sss == null || iLane < 0 || iLane >= sss.LaneSettings.LaneList.Count)
-        return CustomConfigurationControlBase<T>.AllowedTrafficDirectionsForNoRestriction;
+        return AllowedTrafficDirectionsForNoRestriction;
 
       bool hasAppBWD = false;
       // A lane is limited to the wrong-direction types as soon as any measuring line has the
@@ -209,14 +209,14 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls
         if (sss.TriggerSettings.TriggerPointSettings.Count>i && sss.TriggerSettings.TriggerPointSettings[i].Count > iLane)
         {
           if (PredefinedTriggerApps.WrongDirection == sss.TriggerSettings.TriggerPointSettings[i][iLane].PredefinedTriggerApp)
-            return CustomConfigurationControlBase<T>.AllowedTrafficDirectionsForWrongDirection;
+            return AllowedTrafficDirectionsForWrongDirection;
         }
       }
 
       if (!hasAppBWD)
-        return CustomConfigurationControlBase<T>.AllowedTrafficDirectionsForNoRestriction;
+        return AllowedTrafficDirectionsForNoRestriction;
 
-      return CustomConfigurationControlBase<T>.AllowedTrafficDirectionsForSpeed;
+      return AllowedTrafficDirectionsForSpeed;
     }
 
     public bool checkUpdateTrafficDirectionTypes(SpecificSensorSettings sss)
@@ -521,7 +521,7 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls
 
     protected void UpdateColumn(DataGridView grid, int col, bool generalActive)
     {
-      if (CustomConfigurationControlBase<T>.validColumn(grid, col))
+      if (validColumn(grid, col))
       {
         grid.Columns[col].ReadOnly = generalActive;
         // Read-only columns are greyed out, and editable ones use the window colour.
@@ -532,8 +532,8 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls
 
     protected void UpdateCellValue(DataGridView grid, int rowIndex, int columnIndex, object value)
     {
-      if (CustomConfigurationControlBase<T>.validColumn(grid, columnIndex) &&
-          CustomConfigurationControlBase<T>.validRow(grid, rowIndex))
+      if (validColumn(grid, columnIndex) &&
+          validRow(grid, rowIndex))
         if (grid.Rows[rowIndex].Cells[columnIndex].Value == null ||
             grid.Rows[rowIndex].Cells[columnIndex].Value.ToString() != value.ToString())
         {
@@ -550,8 +550,8 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls
 
     protected void UpdateCellTooltip(DataGridView grid, int rowIndex, int columnIndex, string toolTipText)
     {
-      if (CustomConfigurationControlBase<T>.validColumn(grid, columnIndex) &&
-          CustomConfigurationControlBase<T>.validRow(grid, rowIndex))
+      if (validColumn(grid, columnIndex) &&
+          validRow(grid, rowIndex))
         if (grid.Rows[rowIndex].Cells[columnIndex].ToolTipText == null ||
            grid.Rows[rowIndex].Cells[columnIndex].ToolTipText != toolTipText)
         {
@@ -639,13 +639,13 @@ protected string GetLineEndCoorinateString(float xVal, float yVal)
       sensorNumber = -1;
       // Walks the sensor keys in the dictionary's order and takes every key above -1. It stops at
       // the first key whose sensor is not active, so the last sensor read is the one used.
-      foreach (int num in mdxConfigControl.SensorPositions.Keys)
+      foreach (int sensorKey in mdxConfigControl.SensorPositions.Keys)
       {
-        if (sID < num)
+        if (sID < sensorKey)
         {
-          mdxSensor = mdxConfigControl.SensorPositions[num];
-          sensorNumber = num;
-          if (!mdxConfigControl.isActiveSensor(num))
+          mdxSensor = mdxConfigControl.SensorPositions[sensorKey];
+          sensorNumber = sensorKey;
+          if (!mdxConfigControl.isActiveSensor(sensorKey))
           {
             break;
           }
@@ -671,16 +671,16 @@ protected string GetLineEndCoorinateString(float xVal, float yVal)
       // GetAndResetTMHelpSensor, or this throws.
       newX = newPosition.X - mdxSensor.Position.X;
       newY = newPosition.Y - mdxSensor.Position.Y;
-      float rotY = newX;
+      float xRel = newX;
       float yRel = newY;
       double cos = Math.Cos(mdxSensor.XOffsetAngleRad);
       double sin = Math.Sin(mdxSensor.XOffsetAngleRad);
       // Inverts a rotation by XOffsetAngleRad: the relative point (rx, ry) is taken as rx = x·cos
       // − y·sin and ry = x·sin + y·cos, and this solves for y first. Both steps divide by cos, so
       // the angle must not be ±90°, where cos is zero. At angle 0 the result is just (rx, ry).
-      newY = (float)(((double)yRel - sin / cos * (double)rotY) / (cos + sin * sin / cos));
+      newY = (float)((yRel - sin / cos * xRel) / (cos + sin * sin / cos));
       // Uses the y just solved above, so these two lines must stay in this order.
-      newX = (float)(((double)rotY + sin * (double)newY) / cos);
+      newX = (float)((xRel + sin * newY) / cos);
 
       // Results are rounded to digitsShow places (1 by default), so 2.345 becomes 2.3.
       newY = (float)Math.Round(newY, digitsShow);

@@ -107,8 +107,8 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
 
           // On a reversed lane, "ahead" runs toward lower offsets, so the range signs flip.
           double factor = ls.DirectionReversed ? -1 : 1;
-          bool flag = cl.isPointOnLane(at, met);
-          if (flag || cl.isPointOnLaneExtension(at,met))
+          bool laneHit = cl.isPointOnLane(at, met);
+          if (laneHit || cl.isPointOnLaneExtension(at,met))
           {
             //check measure zones that selected point is in
             double at_ = cl.OffsetPointOnLane(at);
@@ -134,7 +134,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
               if (at_ >= (_ - d0) && (at_ <= (__ + d0)))
               {
                 result.Add(mzs);
-                flag = true;
+                laneHit = true;
               }
               //检查有此测点参与工作的触发点范围，决定选中测量区的条件
               else
@@ -160,7 +160,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
                     if (at_ >= (_ - d0) && (at_ <= (__ + d0)))
                     {
                       result.Add(mzs);
-                      flag = true;
+                      laneHit = true;
                       break;
                     }
                   }
@@ -170,7 +170,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.ControlProxies
 
             // A lane hit only through its extension is listed only when one of its measure zones
             // matched there.
-            if (flag)
+            if (laneHit)
               result.Add(ls);
           }
         }

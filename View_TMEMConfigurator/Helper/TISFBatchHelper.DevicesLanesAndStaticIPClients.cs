@@ -466,7 +466,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
       GetFeatureInterface(SWInfo, out feature, out ID);
 
       int destinationAdr = SWInfo.DeviceID;
-      int root = 2025;
+      int root = SmartFrame.Basic.CANSpecUtils.RRParameter.DestinationClientsParameter.Section;
 
       // Label: DetectorSL  => 2025
 
@@ -499,13 +499,13 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
       int bus = SWInfo.BusNr;
       int destinationAdr = SWInfo.DeviceID;
 
-      int root = 2025;
+      int root = SmartFrame.Basic.CANSpecUtils.RRParameter.DestinationClientsParameter.Section;
 
 
       // Label: DetectorSL
       // Index: Detector
 
-      StaticIPMap ipMap = s.StaticIPMapping[(int)mapNb];
+      StaticIPMap ipMap = s.StaticIPMapping[mapNb];
       // Corresponding to the Manual´s code
       if (BatchHelper.GetReceivedUATParameterValue(bus, destinationAdr, root, 0x00, ref value, mapNb, 0, SWInfo, feature, ID))
       { IsStreamActive(Convert.ToUInt32(value), 0, ipMap); }
@@ -552,9 +552,9 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
 
       int bus = SWInfo.BusNr;
       int destinationAdr = SWInfo.DeviceID;
-      int root = 2025;
+      int root = SmartFrame.Basic.CANSpecUtils.RRParameter.DestinationClientsParameter.Section;
 
-      StaticIPMap ipMap = s.StaticIPMapping[(int)mapNb];
+      StaticIPMap ipMap = s.StaticIPMapping[mapNb];
 
       BatchHelper.AddUATToBatch(bus, destinationAdr, root, 0x00, SetStreamActivation(0, ipMap), MessageType.UATWriteAck, mapNb, 0, SWInfo, feature, ID);
       BatchHelper.AddUATToBatch(bus, destinationAdr, root, 0x01, SetStreamActivation(1, ipMap), MessageType.UATWriteAck, mapNb, 0, SWInfo, feature, ID);
