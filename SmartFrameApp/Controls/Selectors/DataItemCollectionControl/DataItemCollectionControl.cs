@@ -5,6 +5,7 @@ using System.Data;
 using System.Linq;
 using System.Windows.Forms;
 using System.ComponentModel;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.IO;
 using SmartFrame.App.Manager;
@@ -452,6 +453,7 @@ namespace SmartFrame.App.Controls.Selectors.DataItemCollectionControl
                 if (openFileDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
                 {
                     BinaryFormatter binaryFormatter = new BinaryFormatter();
+                    binaryFormatter.Binder = new ImportBinder(GetTypesToExportArray());
                     using (FileStream fileStream = new FileStream(openFileDialog.FileName, FileMode.Open, FileAccess.Read, FileShare.None))
                     {
                         var items = (List<DataItem>)binaryFormatter.Deserialize(fileStream);
@@ -487,6 +489,35 @@ namespace SmartFrame.App.Controls.Selectors.DataItemCollectionControl
                 ret.AddRange((Activator.CreateInstance(dataItemType) as DataItem).GetTypesToExport());
             }
             return ret.ToArray();
+        }
+
+        /// <summary>
+        /// Limits an imported settings file to the types an export writes: the item list, data
+        /// items, the types the item types name for export, and primitives, strings, enums and
+        /// arrays of these. Any other type throws, and the import reports the error.
+        /// </summary>
+        private sealed class ImportBinder : SerializationBinder
+        {
+            private readonly Type[] exportTypes;
+
+            public ImportBinder(Type[] exportTypes)
+            {
+                this.exportTypes = exportTypes;
+            }
+
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                Type type = Type.GetType(typeName + ", " + assemblyName);
+                if (type == null || !IsAllowed(type)) { throw new SerializationException(typeName); }
+                return type;
+            }
+
+            private bool IsAllowed(Type type)
+            {
+                if (type.IsArray) { return IsAllowed(type.GetElementType()); }
+                return type.IsPrimitive || type.IsEnum || type == typeof(string) || type == typeof(List<DataItem>)
+                    || typeof(DataItem).IsAssignableFrom(type) || exportTypes.Contains(type);
+            }
         }
 
         private void btnExport_Click(object sender, EventArgs e)
