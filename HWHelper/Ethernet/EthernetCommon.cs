@@ -165,10 +165,9 @@ namespace SmartFrame.Modules.HW.Helper.Ethernet
             {
                 get
                 {
-                    if (tcpClientSocket == null)
+                    if (tcpClientSocket != TcpClient.Client)
                     {
-                        // The socket is cached on first use. After TcpClient has been replaced,
-                        // this can still refer to the old client's socket.
+                        // The socket is cached, and taken again once TcpClient has been replaced.
                         tcpClientSocket = tcpClient.Client;
                     }
                     return tcpClientSocket;

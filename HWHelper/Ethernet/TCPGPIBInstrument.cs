@@ -50,6 +50,7 @@ namespace SmartFrame.Modules.HW.Helper.Ethernet
 			public string mVolt;
 			public string Volt;
 			public string Percent;
+			public string Minute;
 			public string Second;
 			public string MilliSecond;
 			public string MultipleCommandSeperator;
@@ -625,7 +626,7 @@ namespace SmartFrame.Modules.HW.Helper.Ethernet
 			switch (timeSuffix)
 			{
 				case TimeEnum.Minutes:
-					return this.commandTerminators.Second;
+					return this.commandTerminators.Minute;
 				case TimeEnum.Seconds:
 					return this.commandTerminators.Second;
 				case TimeEnum.MilliSeconds:

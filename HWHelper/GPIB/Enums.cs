@@ -136,6 +136,7 @@ namespace SmartFrame.Modules.HW.Helper.GPIB
 
         // => percentage terminator
         public string Percent;
+        public string Minute;
         public string Second;
         public string MilliSecond;
 

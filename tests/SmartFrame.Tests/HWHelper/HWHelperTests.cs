@@ -113,6 +113,39 @@ namespace SmartFrame.Tests.HWHelper
         }
 
         [Fact]
+        public void ASocketShutdownWorksOnAReopenedConnection()
+        {
+            ErrorManager.IsHeadless = true;
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var helper = new EthernetCommon.TCPIPHelper("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port, 2000);
+            Assert.True(helper.OpenTcp());
+            Assert.True(helper.TcpClientSocketShutdown());
+            Assert.True(helper.CloseTcp());
+            Assert.True(helper.OpenTcp());
+            Assert.True(helper.TcpClientSocketShutdown());
+            helper.CloseTcp();
+            listener.Stop();
+        }
+
+        class InstrumentWithUnits : TCPGPIBInstrument
+        {
+            public InstrumentWithUnits()
+            {
+                commandTerminators.Minute = "MIN";
+                commandTerminators.Second = "S";
+            }
+        }
+
+        [Fact]
+        public void MinutesGetTheMinuteTerminator()
+        {
+            var instrument = new InstrumentWithUnits();
+            Assert.Equal("MIN", instrument.GetTimeTerminator(TimeEnum.Minutes));
+            Assert.Equal("S", instrument.GetTimeTerminator(TimeEnum.Seconds));
+        }
+
+        [Fact]
         public void GPIBInstrumentWithoutConverterReadsNothing()
         {
             var instrument = new TCPGPIBInstrument();
