@@ -159,8 +159,8 @@ namespace SmartFrame.Modules.File.RawDataSink
 
             public static SensorData Create(DETECTION_INPUT di)
             {
-                // A sensor block shorter than 4 words yields null, and that null is stored in
-                // SensorsOfFile unchanged.
+                // A sensor block shorter than 4 words yields null; the caller then drops the
+                // block and stores no sensor for it.
                 if (!BlockDescriptor.IsSensorBlock(di.s_datablock_descriptor) || 4 > di.u16_datablock.Length)
                     return null;
 
@@ -754,7 +754,13 @@ namespace SmartFrame.Modules.File.RawDataSink
 
             if (!SensorsOfFile.ContainsKey(sid))
             {
-                SensorsOfFile[sid] = SensorData.Create(di);
+                SensorData created = SensorData.Create(di);
+                if (created == null)
+                {
+                    di.Unlock();
+                    return false;
+                }
+                SensorsOfFile[sid] = created;
             }
 
             SensorData sd = SensorsOfFile[sid];

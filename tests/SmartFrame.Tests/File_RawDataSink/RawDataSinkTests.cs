@@ -84,6 +84,19 @@ namespace SmartFrame.Tests.File_RawDataSink
             Assert.Equal(3, meta[16]);
         }
 
+        [Fact]
+        public void ASensorsFirstBlockTooShortIsDroppedAndItsLaterCyclesAreRecorded()
+        {
+            string file = Umrr2.TempFile("short.umrr2");
+            List<DETECTION_INPUT> blocks = Umrr2.TwoSensorCycles(3);
+            blocks.Insert(0, Umrr2.Input(0, Umrr2.T0 - 1000, 1, 2, 3));
+            Umrr2.Record(NewSink(file), blocks);
+
+            List<Umrr2.Cycle> cycles = Umrr2.Read(file, out _);
+            Assert.Equal(new[] { 3u, 3u, 0x80000000u }, cycles.Select(c => c.Selector));
+            Assert.Equal(Umrr2.T0, cycles[0].Blocks[0].TimeStamp);
+        }
+
         /// <summary>
         /// The recorder pre-buffers while it waits for its record to start (as for a triggered
         /// record, from the monitoring state); the blocks it holds then open the file.
