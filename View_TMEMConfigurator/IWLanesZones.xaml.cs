@@ -493,7 +493,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator {
                     UpdateStickyNodes();
                 }
                 if (0 <= selID) Select(selID);
-                if (oldSelected != newLane.Key) {
+                if (oldSelected != newLane.Key && tisf.validLaneKey(oldSelected)) {
                     UpdateAuxFields(tisf.Lanes[oldSelected], AuxLanesCtrl.GetLanesSettings());
                 }
                 if (deselect) {

@@ -3416,7 +3416,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
             if (ActionUtil.Action.NotAllowed == a24)
                 return a24;
 
-            ActionUtil.Action a76 = IsSensorSetAllowedBand24(getUnitSubSet(Units, SensorFrequencyUtil.FrequencyBandRegion.Band76GHz), Restrictions);
+            ActionUtil.Action a76 = IsSensorSetAllowedBand76(getUnitSubSet(Units, SensorFrequencyUtil.FrequencyBandRegion.Band76GHz), Restrictions);
             switch (a76)
             {
                 case ActionUtil.Action.NotAllowed:
@@ -3634,7 +3634,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
 
         public static ActionUtil.Action IsSensorSetAllowedBand76(IDictionary<UnitItem, OpposedUnits> Units, List<string> Restrictions)
         {
-            if (SensorFrequencyUtil.isFCC(Restrictions))
+            if (SensorFrequencyUtil.isFCC(Restrictions) && Units?.Any() == true)
                 return ActionUtil.Action.NotAllowed;
 
             int sensorCount = Units?.Count ?? 0;

@@ -1105,8 +1105,8 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
 
         /// <summary>
         /// Precedence runs as Fail, then disconnected, then Working, then Suspended. For example,
-        /// Connected|Connecting|Suspended yields Warning. Connected alone, without the Connecting
-        /// bit, already yields Disconnected.
+        /// Connected|Connecting|Suspended yields Warning. Only a state with neither the Connected
+        /// nor the Connecting bit is disconnected, so Connected alone yields Ok.
         /// </summary>
         public LabelStates calcLabelState(ConnectionState state)
         {
@@ -1114,8 +1114,8 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                 return LabelStates.COMMUNICATION_ERROR;
             if (state == ConnectionState.NONE
                 || (state & ConnectionState.Disconnecting) != 0
-                || (state & ConnectionState.OPEN) == 0
-                || (state & ConnectionState.Connecting) == 0)
+                || ((state & ConnectionState.OPEN) == 0
+                    && (state & ConnectionState.Connecting) == 0))
                 return LabelStates.COMMUNICATION_NOMESSAGES;
 
             if ((state & ConnectionState.EXPECT_DATA) != 0)

@@ -238,8 +238,12 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                             if (View_TMEMConfigurator.CheckSensorHWData(proxy, InterfaceID.UAT, 600, int.MaxValue))
                             {
                                 // Only the largest delay is kept, because all devices restart in
-                                // parallel within one batch. No command is queued on this branch.
+                                // parallel within one batch.
                                 deviceDelay = Math.Max(deviceDelay, 30000);
+                                BatchHelper.AddUATToBatch(swInfo.BusNr, swInfo.DeviceID, 2020, 3,
+                                    UInt32.MaxValue,
+                                    MessageType.WriteToolCommand,
+                                    0, 0, swInfo, 0, InterfaceID.UAT);
                             }
                             else if (View_TMEMConfigurator.CheckSensorHWData(proxy, InterfaceID.ESUBusWork))
                             {

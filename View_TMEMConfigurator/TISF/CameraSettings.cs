@@ -556,10 +556,9 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.TISF
                         Password = streamingIfc.Password;
                 }
 
-                // When the full position update fails, it is retried with only the listed fields.
+                // Only the listed position fields are copied.
                 if (other.PositionIfc != null)
-                    if (!CameraPosition.Update(other.PositionIfc))
-                        CameraPosition.Update(other.PositionIfc, fields);
+                    CameraPosition.Update(other.PositionIfc, fields);
 
                 if (other.AnalogIfc != null && IsAnalogDevice
                     && fields.Contains("InputPin"))
