@@ -25,9 +25,6 @@ namespace SmartFrame.OSM
 		primary_link = 0x4,
 		secondary_link = 0x8,
 		tertiary_link = 0x10,
-		/// <summary>
-		/// ALL leaves out trunk_link (0x2), so it is not the union of every link flag.
-		/// </summary>
-		ALL = (0x1 | 0x4 | 0x8 | 0x10)
+		ALL = (0x1 | 0x2 | 0x4 | 0x8 | 0x10)
 	}
 }

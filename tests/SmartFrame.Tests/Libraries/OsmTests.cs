@@ -55,5 +55,11 @@ namespace SmartFrame.Tests.Libraries
             Assert.Equal(100, again.X, 6);
             Assert.Equal(50, again.Y, 6);
         }
+
+        [Fact]
+        public void AllLinkRoadsSearchEveryKindOfLinkRoad()
+        {
+            Assert.Equal("motorway_link|trunk_link|primary_link|secondary_link|tertiary_link", OSMLinkRoads.ALL.ToOSMSearchString());
+        }
     }
 }
