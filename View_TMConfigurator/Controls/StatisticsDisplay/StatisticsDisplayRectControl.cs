@@ -368,7 +368,8 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls.StatisticsDisplay
                         // the statistic names; a class with value 3 lands in column 4. The value
                         // passed is the raw enum number of the chosen tone, so noSound gives 0,
                         // which UpdateCellValue treats as no sound.
-                        this.SetFreqOfPlaySoundCell(gridStatistics[(Convert.ToInt32(vc))+1, idx], (Convert.ToInt32(playSound[si][vc])));
+                        if (this.gridStatistics.Columns.Count > Convert.ToInt32(vc) + 1)
+                            this.SetFreqOfPlaySoundCell(gridStatistics[(Convert.ToInt32(vc))+1, idx], (Convert.ToInt32(playSound[si][vc])));
                     }
 
                     if (si == StatisticItems.Vehicles)
@@ -410,10 +411,10 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls.StatisticsDisplay
 
                     this.gridStatistics.Columns[index].HeaderText = id.ShortName;
                     this.gridStatistics.Columns[index].ToolTipText = id.Name;
-                }
 
-                //Set the tag of each column so that when it's double clicked, we will know what's the vehicle class it represents.
-                gridStatistics.Columns[index].Tag = vc;
+                    //Set the tag of each column so that when it's double clicked, we will know what's the vehicle class it represents.
+                    gridStatistics.Columns[index].Tag = vc;
+                }
             }
         }
 

@@ -132,6 +132,25 @@ namespace SmartFrame.Tests.View_TMConfigurator
         }
 
         /// <summary>
+        /// A statistics table shows a class in the column after its value; a class past the
+        /// table's last column is left out, and the shown classes keep their columns.
+        /// </summary>
+        [Fact]
+        public void AVehicleClassPastTheLastColumnIsLeftOutOfTheStatisticsTable()
+        {
+            using (var rect = new StatisticsDisplayRectControl())
+            {
+                var grid = (System.Windows.Forms.DataGridView)typeof(StatisticsDisplayRectControl).GetField("gridStatistics", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(rect);
+                rect.UpdateColumnsAndRows(new List<VehicleClasses> { VehicleClasses.Bike, (VehicleClasses)grid.ColumnCount },
+                    new List<StatisticItems> { StatisticItems.Vehicles, StatisticItems.Volume },
+                    new Dictionary<StatisticItems, string> { { StatisticItems.Vehicles, "Vehicles" }, { StatisticItems.Volume, "Volume" } },
+                    new SmartFrame.Basic.ItemSetDescription<int>());
+                Assert.Equal(VehicleClasses.Bike, grid.Columns[3].Tag);
+                Assert.Equal(new[] { 0, 3 }, grid.Columns.Cast<System.Windows.Forms.DataGridViewColumn>().Where(c => c.Visible).Select(c => c.Index));
+            }
+        }
+
+        /// <summary>
         /// Before a load or send batch the selection bar asks each sensor for its statistics
         /// module version (action 69, parameter 0) on the view's command output, as the form wires
         /// it; only a sensor answering 6 or more is then asked for its tracking module version
