@@ -532,7 +532,7 @@ namespace SmartFrame.Modules.DataPro.Interpretation {
 
         /// <summary>
         /// Adds the value to dList only when exactly one record matches and no error text was
-        /// produced along the way. Record dimensions that are not searched must be 0.
+        /// produced for it. Record dimensions that are not searched must be 0.
         /// </summary>
         public bool SearchMatchingData(List<double> dList ,Dictionary<CalMeasData32Bit.V1to2DimensionEnum, int> eDimDict, CalMeasData32Bit.MeasInfoEnum eMeasInfo, ref string strErrorTemp)
         {
@@ -542,8 +542,10 @@ namespace SmartFrame.Modules.DataPro.Interpretation {
             string strError = string.Empty;
             foreach (SingleDataInfoClass sData in MeasValueList)
             {
-                if (sData.CheckForNearlySameDimensionAndType(eDimDict, eMeasInfo, ref strError))
+                string strCheckError = string.Empty;
+                if (sData.CheckForNearlySameDimensionAndType(eDimDict, eMeasInfo, ref strCheckError))
                 {
+                    strError += strCheckError;
                     dDataVal= sData.GetDataValue(ref strError);
                     i32Found++;
                 }
@@ -580,8 +582,10 @@ namespace SmartFrame.Modules.DataPro.Interpretation {
             string strError = string.Empty;
             foreach (SingleDataInfoClass sData in MeasValueList)
             {
-                if(sData.CheckForNearlySameDimensionAndType(eDimDict, eMeasInfo, ref strError))
+                string strCheckError = string.Empty;
+                if(sData.CheckForNearlySameDimensionAndType(eDimDict, eMeasInfo, ref strCheckError))
                 {
+                    strError += strCheckError;
                     i64DataVal = sData.GetDataValueAsInt64(ref strError);
                     i32Found++;
                 }

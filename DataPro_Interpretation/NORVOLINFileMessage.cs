@@ -110,9 +110,9 @@ namespace SmartFrame.Modules.DataPro.Interpretation
                 // << 19.
                 long sigMask = (HelperMethods.Instance.Power(2, end - start + 1) - 1) << start;
                 modmask |= sigMask;
-                // Const_Int is an int shifted as an int, so MOD constants at or beyond bit 31 do
-                // not fit.
-                constModValue |= signal.Const_Int << start;
+                // Const_Int is shifted as a long and only its low 32 bits are kept, so a MOD
+                // constant at or beyond bit 32 adds nothing here.
+                constModValue |= (int)((long)signal.Const_Int << start);
                 modStart = Math.Min(modStart, start);
             }
             DataFormat dataFormat = (DataFormat)DataFormat;

@@ -22,14 +22,14 @@ namespace SmartFrame.Modules.DataPro.Interpretation
 
             /// <summary>
             /// This is true only when the highest key equals Count - 1. With distinct keys that
-            /// means exactly 0..n-1, for example keys {0,1,2} with Count 3. Max() throws on an
-            /// empty dictionary.
+            /// means exactly 0..n-1, for example keys {0,1,2} with Count 3. An empty dictionary
+            /// counts 0 as its highest key and so is not complete.
             /// </summary>
             public bool bMsgComplete
             {
                 get
                 {
-                    uint U32MaxDictKey = ErrorDict.Keys.ToList().Max();
+                    uint U32MaxDictKey = ErrorDict.Keys.DefaultIfEmpty().Max();
                     return U32MaxDictKey == ErrorDict.Count - 1;
                 }
             }
@@ -54,7 +54,7 @@ namespace SmartFrame.Modules.DataPro.Interpretation
         public Dictionary<UInt32, SingleTaskClass> TasksDict = new Dictionary<uint, SingleTaskClass>();
         /// <summary>
         /// Complete when the number of tasks equals u32NofTasks and every task's error list is
-        /// complete. An empty task with no errors throws, because of Max() above.
+        /// complete. A task with no errors is not complete.
         /// </summary>
         public bool bTasksComplete
         {

@@ -791,7 +791,7 @@ namespace SmartFrame.Modules.DataPro.Interpretation
                     else
                     {
                         receivedMessages = (uint)(StellarisErrorFrequencyStartOffset + 1);
-                        return true;
+                        return false;
                     }
                 }
             }
@@ -1434,7 +1434,7 @@ namespace SmartFrame.Modules.DataPro.Interpretation
                     tempUDTIndices.ObjectNumber = Convert.ToInt32(s.Value);
                 }
 
-                else if (s.DataType != DataType.SP_FLOAT)
+                else if (s.DataType == DataType.SP_FLOAT)
                 {
                     continue;
                 }

@@ -340,6 +340,81 @@ namespace SmartFrame.Tests.DataPro_Interpretation
             Assert.DoesNotContain(output, e => e.SyncType == SyncType.NewWPSData);
         }
 
+        /// <summary>
+        /// A bias set: head 10000 (one message, parset 0x20) and 10001, then one bias message
+        /// 10125 for chip 0, channel 1; the next head closes the set.
+        /// </summary>
+        [Fact]
+        public void ABiasSetTakesItsValuesAtTheChipAndChannelOfItsIndexSignals()
+        {
+            string path = WriteSpec("bias.norvolin", 2018, new[] { Sensor("Cal", 0, 1, CANSpecCopyModes.NoCopy, "Head", "Head2", "Bias") },
+                Message("Head", 0x700, ObjectType.CONTROL, Page(10000), Signal("Nof_Obj", DataType.SP_UINT8, 2, 2), Signal("Parsetnr", DataType.SP_UINT8, 3, 3)),
+                Message("Head2", 0x700, ObjectType.CONTROL, Page(10001), Signal("Parset_Id", DataType.SP_UINT8, 2, 2)),
+                Message("Bias", 0x700, ObjectType.CONTROL, Page(10125), Signal("Modsig_u4_chip", DataType.SP_UINT8, 2, 2), Signal("Modsig_u4_chan_index", DataType.SP_UINT8, 3, 3),
+                    Signal("ai16_bias_chip0_chan1", DataType.SP_INT16, 4, 5), Signal("ai16_bias_rms_chip0_chan1", DataType.SP_INT16, 6, 7)));
+            Start(path, s => s.CalibrationModeOn = true);
+
+            Push(1, 0x700, 0x10, 0x27, 1, 0x20);
+            Push(1, 0x700, 0x11, 0x27, 0x20);
+            Push(1, 0x700, 0x8D, 0x27, 0, 1, 0x2C, 0x01, 5, 0);
+            Push(1, 0x700, 0x10, 0x27, 1, 0x20);
+
+            var wps = (WorkParameterSets)Assert.Single(output, e => e.SyncType == SyncType.NewWPSData).NewData;
+            Assert.Equal(UpdateSwitchWPS.Bias, wps.UpdateSwitch);
+            var channel = wps.MeasData.Chips[0].BiasChannelData[1];
+            Assert.Equal(new[] { 300, 5 }, new[] { channel.Bias, channel.BiasRMS });
+        }
+
+        [Fact]
+        public void ASearchedCalibrationValueIsFoundBesideRecordsOfOtherDimensions()
+        {
+            var data = new CalMeasData32Bit();
+            // version 3 dimensions: RxChannel 2; RxChannel 3 with TxAnt 1
+            foreach (var (dimension, value) in new[] { (0x40, 7), (0x68, 9) })
+            {
+                var record = new CalMeasData32Bit.SingleDataInfoClass(3);
+                record.FoundSignalsDictionary[CalMeasData32Bit.SingleDataInfoClass.ExpectedNamesV1Enum.Object_Number] = data.MeasValueList.Count;
+                record.FoundSignalsDictionary[CalMeasData32Bit.SingleDataInfoClass.ExpectedNamesV1Enum.u8_DataType] = (int)CalMeasData32Bit.MeasInfoEnum.NoiseRxChan;
+                record.FoundSignalsDictionary[CalMeasData32Bit.SingleDataInfoClass.ExpectedNamesV1Enum.u16_DimensionOrComponent] = dimension;
+                record.FoundSignalsDictionary[CalMeasData32Bit.SingleDataInfoClass.ExpectedNamesV1Enum.i32Data] = value;
+                data.MeasValueList.Add(record);
+            }
+
+            var found = new List<double>();
+            string error = string.Empty;
+            var searched = new Dictionary<CalMeasData32Bit.V1to2DimensionEnum, int> { { CalMeasData32Bit.V1to2DimensionEnum.RxChannel, 2 } };
+            Assert.True(data.SearchMatchingData(found, searched, CalMeasData32Bit.MeasInfoEnum.NoiseRxChan, ref error), error);
+            Assert.Equal(new[] { 7.0 }, found);
+        }
+
+        [Fact]
+        public void ATaskWithoutErrorEntriesIsIncompleteRatherThanAFailure()
+        {
+            var frequency = new StellarisErrorFrequencyClass { u32NofTasks = 1 };
+            frequency.TasksDict.Add(0, new StellarisErrorFrequencyClass.SingleTaskClass());
+            Assert.False(frequency.bTasksComplete);
+        }
+
+        /// <summary>
+        /// The error frequencies come as a head (30080, number of tasks) and a round of sixteen
+        /// messages (30081 to 30096) of one task and two errors each; further rounds follow until
+        /// every task is in.
+        /// </summary>
+        [Fact]
+        public void AnErrorFrequencySetIsNotSentBeforeItsLastRound()
+        {
+            var rounds = Enumerable.Range(1, 16).Select(i => Message("Tasks" + i, 0x700, ObjectType.CONTROL, Page(30080 + i),
+                Signal("Task_Number", DataType.SP_UINT8, 2, 2), Signal("Error_0", DataType.SP_UINT8, 3, 3), Signal("Error_1", DataType.SP_UINT8, 4, 4))).ToList();
+            string path = WriteSpec("errors.norvolin", 2018, new[] { Sensor("Cal", 0, 1, CANSpecCopyModes.NoCopy, rounds.Select(m => m.MessageName).Prepend("Head").ToArray()) },
+                rounds.Prepend(Message("Head", 0x700, ObjectType.CONTROL, Page(30080), Signal("Number_of_Tasks", DataType.SP_UINT8, 2, 2))).ToArray());
+            Start(path, s => s.CalibrationModeOn = true);
+
+            Push(1, 0x700, 0x80, 0x75, 17);
+            for (byte task = 0; task < 16; task++)
+                Push(1, 0x700, (byte)(0x81 + task), 0x75, task, 1, 2);
+            Assert.DoesNotContain(output, e => e.SyncType == SyncType.NewWPSData);
+        }
+
         [Fact]
         public void AnEditedAngleCorrectionSetIsSentBackAsFrames()
         {
