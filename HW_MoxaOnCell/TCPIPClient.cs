@@ -475,7 +475,7 @@ namespace SmartFrame.Modules.HW.MoxaOnCell
                     {
                         lock (connectionLock)
                         {
-                            sentBytes = Convert.ToInt32(ClientSocket?.Send(sendBuffer, chunkLength * i, (nrBytesToSend - (chunkLength * i)) > chunkLength ? chunkLength : (nrBytesToSend - (chunkLength * i)), SocketFlags.None));
+                            sentBytes = Convert.ToInt32(ClientSocket?.Send(sendBuffer, cnt, Math.Min(chunkLength * (i + 1), nrBytesToSend) - cnt, SocketFlags.None));
                             if (AdapterManager != null)
                             {
                                 AdapterManager.CommandSendingPause = (int)settings.WaitingPauseCommand;
@@ -511,10 +511,10 @@ namespace SmartFrame.Modules.HW.MoxaOnCell
                         LastReceivedDataTimeStamp = Environment.TickCount;
                         return true;
                     }
-                    // A chunk that was partly or fully sent moves on to the next offset. The
-                    // offset is based on the chunk number, not on cnt, so a short send leaves a
-                    // gap.
-                    break;
+                    // A chunk that was fully sent moves on to the next one; the rest of a partly
+                    // sent chunk is sent on the next try.
+                    if (cnt >= chunkLength * (i + 1))
+                        break;
                 }
             }
             return false;
