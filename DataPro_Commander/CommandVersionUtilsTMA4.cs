@@ -101,10 +101,10 @@ namespace SmartFrame.Modules.DataPro.Commander
           adjust = adjust && AdjustParCallParameter_5to6(ref section, ref parNo, ref index0, ref index1);
           return adjust && CheckCallParameter600(section, parNo, index0, index1);
         }
-        else if (VersionUtil.IsVersion(toVersion, 500, int.MaxValue))
+        else if (VersionUtil.IsVersion(toVersion, 500, 501))
         {
-          // Every target at 500 or above that is not caught by the 600 test ends here. The address
-          // is checked against the device's own version without any conversion.
+          // A 500 target takes the 5 layout as it is. The address is checked against the
+          // device's own version without any conversion.
           return CheckCallParameter(section, parNo, index0, index1, to);
         }
         else if (VersionUtil.IsVersion(toVersion, 502, int.MaxValue))

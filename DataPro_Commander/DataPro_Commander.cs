@@ -2385,7 +2385,7 @@ namespace SmartFrame.Modules.DataPro.Commander
         private int IIBCheck(string canNumber)
         {
             var can = Filter.GetCANList(canNumber);
-            can = new Tuple<ListType, List<int>>(ListType.BlackList, new List<int>());
+            can = can ?? new Tuple<ListType, List<int>>(ListType.BlackList, new List<int>());
             return (can.Item1 == ListType.WhiteList && (can.Item2?.Count() == 1)) ? can.Item2[0] : -1;
         }
 

@@ -418,6 +418,65 @@ namespace SmartFrame.Tests.DataPro_Commander
             Assert.StartsWith("2C-01-00-04-03-02", Hex(frames.First()));
         }
 
+        /// <summary>
+        /// 2004/40 of the 5 layout, sent to a UMRR-A4 whose user interface 12 is at 5.1, takes
+        /// its 5.1 place 2054/15.
+        /// </summary>
+        [Fact]
+        public void AVersion5AddressIsMovedToItsPlaceForAVersion51Device()
+        {
+            Start();
+            var command = new SFCommand(SFCommandSwitch.SetParameter);
+            command.Parameters.Add(SMSModuleParameterDef.Op.Get);
+            command.Parameters.Add("SMSDeviceManager");
+            commands.RaiseNewDataEvent(new DataEventArgs(command, SyncType.SFCommand));
+            var manager = (SMSDeviceManager)command.Results[1];
+            const int key = 55502;
+            try
+            {
+                var sw = (IVersionDeviceSupport)manager.GetValidDeviceData(new Foster(), key).SWInfo();
+                sw.UserIfcStatus = new Modules.DataPro.Interpretation.USERIFC_STATUS_TAG { IfcID = 12, IfcMajorVersion = 5, IfcMinorVersion = 1, InitializedFields = 7 };
+                int section = 2004, parNo = 40;
+                ushort index0 = 0, index1 = 0;
+
+                Assert.True(CommandVersionUtils.AdjustParCallParameter(ref section, ref parNo, ref index0, ref index1, SMSInterfaceUtils.InterfaceID.ifcTM_A4, 500, sw));
+                Assert.Equal(new[] { 2054, 15 }, new[] { section, parNo });
+            }
+            finally
+            {
+                manager.ResetDeviceData(new List<int> { key });
+            }
+        }
+
+        /// <summary>
+        /// With inactive buses ignored, a command for bus 1, known to the HW monitor but holding
+        /// no device of the CAN spec, still goes out there.
+        /// </summary>
+        [Fact]
+        public void ACommandForABusWithoutActiveDevicesIsSentWhenInactiveBusesAreIgnored()
+        {
+            var commander = Start();
+            StartInterpretation(commander);
+            var settings = (CommanderSettings)commander.Settings;
+            settings.IgnoreInactiveBus = true;
+            settings.SendQueryTimeOut = 300;
+            var hw = new App.Module.HW.HWStatus();
+            hw.AddCANBus(1, "CAN1");
+            ModuleManager.Instance.HWMonitor.HWSatusList.Add(hw);
+            try
+            {
+                ModuleManager.Instance.HWMonitor.UpdateView();
+                Manage(SMSCommandSequenceOp.Send, new SMSCommand(ReadCommand("Gain", "7")) { CANNumber = "$CAN(1)", DeviceNumber = "3" });
+            }
+            finally
+            {
+                ModuleManager.Instance.HWMonitor.HWSatusList.Remove(hw);
+                ModuleManager.Instance.HWMonitor.UpdateView();
+            }
+
+            Assert.Equal(1, Frame().CAN);
+        }
+
         [Fact]
         public void ANumberSentAsAnotherTypeKeepsItsValue()
         {
