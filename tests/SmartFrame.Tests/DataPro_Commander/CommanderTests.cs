@@ -311,9 +311,12 @@ namespace SmartFrame.Tests.DataPro_Commander
                     lan.OpenHW();
                     client.Connect(System.Net.IPAddress.Loopback, lanSettings.Port);
                     new System.Threading.Thread(() => Sensor(client.GetStream(), heard)) { IsBackground = true }.Start();
-                    lan.StartMonitoring();
+                    // monitoring starts once the sensor's channel holds its socket, as the user
+                    // starts it after the sensor has connected
                     for (int wait = 0; wait < 50 && lan.NumberOfChannels == 0; wait++)
                         System.Threading.Thread.Sleep(20);
+                    System.Threading.Thread.Sleep(200);
+                    lan.StartMonitoring();
                     System.Threading.Thread.Sleep(200);
                     // the controller's timer: HW status and monitor give the connected channels
                     lan.UpdateHWStatus();
