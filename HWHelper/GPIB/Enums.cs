@@ -136,7 +136,6 @@ namespace SmartFrame.Modules.HW.Helper.GPIB
 
         // => percentage terminator
         public string Percent;
-        public string Minute;
         public string Second;
         public string MilliSecond;
 
