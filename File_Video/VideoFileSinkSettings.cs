@@ -75,11 +75,13 @@ namespace SmartFrame.Modules.File.Video
         #region ISerializable Members
 
         /// <summary>
-        /// Forwards to the base, so only what FileSinkSettings writes is stored.
+        /// Stores only what FileSinkSettings writes, but as this type (the base would store it as a
+        /// plain ModuleSettings), so the constructor below reads it back.
         /// </summary>
         void ISerializable.GetObjectData(SerializationInfo info, StreamingContext context)
         {
             base.GetObjectData(info, context);
+            info.SetType(typeof(VideoFileSinkSettings));
         }
 
         /// <summary>

@@ -824,7 +824,7 @@ namespace SmartFrame.Modules.File.Video
 
                                 while (frames < frame)
                                 {
-                                    if (!updateSyncTime() && ReplayState != ReplayStates.Exit && ReplayState != ReplayStates.ReadyToPlay)
+                                    if (!updateSyncTime() || ReplayState == ReplayStates.Exit || ReplayState == ReplayStates.ReadyToPlay)
                                     {
                                         break;
                                     }

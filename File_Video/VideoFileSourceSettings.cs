@@ -99,18 +99,23 @@ namespace SmartFrame.Modules.File.Video
         #region ISerializable Members
 
         /// <summary>
-        /// Forwards to the base, so only what FileSourceSettings writes is stored.
+        /// Stores what FileSourceSettings writes plus the player's own options, as this type (the
+        /// base would store it as a plain ModuleSettings), so the constructor below reads it back.
         /// </summary>
         void ISerializable.GetObjectData(SerializationInfo info, StreamingContext context)
         {
             base.GetObjectData(info, context);
+            info.SetType(typeof(VideoFileSourceSettings));
+            info.AddValue(nameof(playNTSCasPAL), playNTSCasPAL);
+            info.AddValue(nameof(fixLostFrames), fixLostFrames);
+            info.AddValue(nameof(SyncWithStream), SyncWithStream);
         }
 
         /// <summary>
         /// Deserialization constructor. The new list only supplies the type for GetValue and is
         /// then replaced by the stored one under the key "SettingsList1", which must match the key
-        /// the base writes. SetDLLInfo is not called here, and playNTSCasPAL and fixLostFrames
-        /// start as false.
+        /// the base writes. SetDLLInfo is not called here; an option missing from an older file
+        /// stays false.
         /// </summary>
         public VideoFileSourceSettings(SerializationInfo info, StreamingContext context)
         {
@@ -118,6 +123,9 @@ namespace SmartFrame.Modules.File.Video
 
             // read the block of serialized settingslist data with the knowledge of its seriarilizable type (only Dictionary<string, object> is possible)
             settingsList = (FileSourceSettingsList)info.GetValue("SettingsList" + 1.ToString(), settingsList.GetType());
+            playNTSCasPAL = get(info, nameof(playNTSCasPAL), false);
+            fixLostFrames = get(info, nameof(fixLostFrames), false);
+            SyncWithStream = get(info, nameof(SyncWithStream), false);
         }
 
         #endregion

@@ -2,11 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using SmartFrame.App;
 using SmartFrame.App.Forms;
 using SmartFrame.App.Manager;
 using SmartFrame.App.Module;
+using SmartFrame.App.Settings.Module.File;
 using SmartFrame.Modules.File.Video;
 using SmartFrame.Modules.File.Video.Settings;
 using SmartFrame.Modules.View.TargetDraw;
@@ -39,6 +41,25 @@ namespace SmartFrame.Tests.File_Video
             public override int GetTotalFramesCount() { return Frames; }
             public override void StopRecording() { }
             public override void Dispose() { }
+        }
+
+        /// <summary>
+        /// Player whose replay tick the test runs as a run to a time leaves it: no real-time pacing.
+        /// </summary>
+        class RunToSource : VideoFileSourceModule
+        {
+            public RunToSource() : base(false) { }
+
+            public bool Tick(string avi, int runTo)
+            {
+                runToTime = runTo;
+                tempRealTimeReplay = false;
+                fileLengthTime = int.MaxValue;
+                using (FileStream fs = File.OpenRead(avi))
+                {
+                    return PlayForwardCustom(fs);
+                }
+            }
         }
 
         T Add<T>(Func<T> create) where T : IDisposable
@@ -145,6 +166,49 @@ namespace SmartFrame.Tests.File_Video
             // and the others follow the chunk clocks 1 s apart.
             Assert.Equal(new long[] { 5250000, 1000000 }, new[] { vid.Start, vid.Frequency });
             Assert.Equal(new long[] { 5250000, 6250000, 7250000, 8250000 }, vid.Clocks);
+        }
+
+        [Fact]
+        public void RunTo_PastTheLastRecordEndsTheTickWhenTheReplayExits()
+        {
+            string avi = Path.Combine(dir, "run.avi");
+            VideoFiles.WriteAvi(avi, "H264", 7000000, 7040000, 7080000);
+            var source = Add(() => new RunToSource());
+            source.Settings = new VideoFileSourceSettings { FileName = avi };
+            source.SetVidOffset(0);
+            // The index is open on its first record; the player knows the AVI's 3 frames in 0.12 s.
+            typeof(VideoFileSourceModule).GetField("firstFrame", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(source, false);
+            object player = typeof(VideoFileSourceModule).GetField("dxPlay", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(source);
+            player.GetType().GetProperty("Duration").SetValue(player, 0.12);
+            player.GetType().GetProperty("NrFramesInAVI").SetValue(player, 3L);
+            source.ReplayState = ReplayStates.Exit;
+
+            bool ticked = false;
+            var tick = new Thread(() => ticked = source.Tick(avi, 10000)) { IsBackground = true };
+            tick.Start();
+            bool ended = tick.Join(2000);
+            // A tick still running ends once the replay is back in play.
+            source.ReplayState = ReplayStates.PlayForward;
+            tick.Join();
+
+            Assert.True(ended);
+            Assert.True(ticked);
+        }
+
+        [Fact]
+        public void PlayerAndRecorderSettings_SurviveADesktopSaveAndLoad()
+        {
+            var video = new VideoSettings { PlayNTSCasPAL = true, FixLostFrames = true, SyncWithStream = true };
+            video.VideoSinkSettings.RecorderActivated = false;
+
+            var loaded = new VideoSettings(DesktopRoundTrip.SaveAndLoad(video));
+
+            Assert.True(loaded.VideoSourceSettings.PlayNTSCasPAL);
+            Assert.True(loaded.VideoSourceSettings.FixLostFrames);
+            Assert.True(loaded.VideoSourceSettings.SyncWithStream);
+            Assert.False(loaded.VideoSinkSettings.RecorderActivated);
+            video.disposeSettings();
+            loaded.disposeSettings();
         }
 
         [Fact]
