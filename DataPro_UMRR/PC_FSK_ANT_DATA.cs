@@ -11,9 +11,9 @@ namespace SmartFrame.Modules.DataPro.UMRR
         public float f_i_corr_tanphi;
         [System.ComponentModel.Description("IQ COS Corr Value")]
         public float f_q_corr_ampcosphi;
-        [System.ComponentModel.Description("IQ Phase Error|Deg")]
-        public float f_amperror_antenna;
         [System.ComponentModel.Description("IQ Amp Error")]
+        public float f_amperror_antenna;
+        [System.ComponentModel.Description("IQ Phase Error|Deg")]
         public float f_phaseerror_antenna_deg;
         [MarshalAs(UnmanagedType.ByValArray, SizeConst = 2)]
         public short[] ai16_deviation_averaged;

@@ -299,5 +299,36 @@ namespace SmartFrame.Tests.DataPro_UMRR
             Assert.Empty(Out());
             Assert.Contains(Log("Could not load"), l => l.Contains("NoSuchDataBlock.dll") && l.Contains("doesn't exists"));
         }
+
+        [Fact]
+        public void AnExtendedTargetListBlockBringsItsTargetsInlineEachAtItsOwnOffset()
+        {
+            int size = System.Runtime.InteropServices.Marshal.SizeOf(typeof(PC_DET_EXT_TARGET));
+            int range = (int)System.Runtime.InteropServices.Marshal.OffsetOf(typeof(PC_DET_EXT_TARGET), "f_range");
+            byte[] block = new byte[800 * size];
+            BitConverter.GetBytes(12.5f).CopyTo(block, size + range);
+            BitConverter.GetBytes(40f).CopyTo(block, 799 * size + range);
+            var handle = System.Runtime.InteropServices.GCHandle.Alloc(block, System.Runtime.InteropServices.GCHandleType.Pinned);
+            try
+            {
+                var list = System.Runtime.InteropServices.Marshal.PtrToStructure<PC_DET_EXT_TARGET_LIST>(handle.AddrOfPinnedObject());
+                Assert.Equal(800, list.as_ext_target.Length);
+                Assert.Equal(new[] { 0f, 12.5f, 40f }, new[] { list.as_ext_target[0].f_range, list.as_ext_target[1].f_range, list.as_ext_target[799].f_range });
+            }
+            finally
+            {
+                handle.Free();
+            }
+        }
+
+        [Theory]
+        [InlineData(typeof(PC_FSK_ANT_DATA))]
+        [InlineData(typeof(PC_FMSK_ANT_DATA))]
+        public void TheAntennaIQErrorsAreLabelledAsWhatTheyHold(Type antennaData)
+        {
+            string Label(string field) => ((System.ComponentModel.DescriptionAttribute)Attribute.GetCustomAttribute(antennaData.GetField(field), typeof(System.ComponentModel.DescriptionAttribute))).Description;
+            Assert.Equal("IQ Amp Error", Label("f_amperror_antenna"));
+            Assert.Equal("IQ Phase Error|Deg", Label("f_phaseerror_antenna_deg"));
+        }
     }
 }
