@@ -592,11 +592,7 @@ namespace SmartFrame
         UMRR_9D = 157,
         UMRR_A4 = 164,
         UMRR_9F = 159,
-        /// <summary>
-        /// COM_HUB has the same value, 13, as TMIB_V3. Once stored or compared the two are equal,
-        /// and converting 13 back to text may give either name.
-        /// </summary>
-        COM_HUB = 13,
+        COM_HUB = 15,
         UMRR_A1 = 161,
         UMRR_A7 = 167,
         // Units the interpretation names.

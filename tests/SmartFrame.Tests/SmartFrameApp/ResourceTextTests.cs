@@ -26,6 +26,15 @@ namespace SmartFrame.Tests.SmartFrameApp
             }
         }
 
+        [Fact]
+        public void AComHubAndATMIBV3AreShownAndKeptUnderTheirOwnNames()
+        {
+            var converter = System.ComponentModel.TypeDescriptor.GetConverter(typeof(UnitType));
+            Assert.Equal(new[] { "COM HUB", "TMIB V3" }, new[] { UnitType.COM_HUB, UnitType.TMIB_V3 }.Select(t => converter.ConvertToString(t)));
+            Assert.Equal(new[] { "COM_HUB", "TMIB_V3" }, new[] { UnitType.COM_HUB, UnitType.TMIB_V3 }.Select(t => Unit.getUnit(t).Name));
+            Assert.False(Unit.IsFamilyComHub(UnitType.TMIB_V3));
+        }
+
         static IEnumerable<Control> All(Control parent) => parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
     }
 }
