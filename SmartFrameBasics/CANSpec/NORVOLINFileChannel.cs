@@ -275,10 +275,12 @@ namespace SmartFrame.Basic.CANSpec
 					}
 				}
 
-				// idx stays 0 for every ident here; it is never incremented in this loop.
-				int idx = 0;
+				// idx is the ident's step within the possibleIDsStep idents expanded from its ID,
+				// so 0x400, 0x410, 0x420, 0x430 get 0, 1, 2, 3; without an offset it stays 0.
+				int pos = 0;
 				foreach (uint pi in msg.PossibleIdents)
 				{
+					int idx = pos++ % possibleIDsStep;
 					// The first message that claims an ident keeps it; later messages never
 					// override the lookup.
 					if (chan.IdentToIDLookup.ContainsKey(pi))

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using SmartFrame.Basic;
 using SmartFrame.Basic.CANSpec;
+using SmartFrame.Basic.CANSpecUtils;
 using Xunit;
 
 namespace SmartFrame.Tests.Basics
@@ -26,13 +27,13 @@ namespace SmartFrame.Tests.Basics
         /// Writes a statistic channel on ident 0x600 whose two pages, told apart by bit 0 of byte 0,
         /// are the start and the end of the channel, and returns the saved file's path.
         /// </summary>
-        string WriteSpec(int version)
+        string WriteSpec(int version, uint idOffset = 0)
         {
             var head = Message("Head", Mode(0), Signal("Count", DataType.SP_UINTEGER, 1, 2), Signal("Speed", DataType.SP_UINTEGER, 3, 4, 1000f, 0.1f));
             var tail = Message("Tail", Mode(1), Signal("Level", DataType.SP_INT16, 1, 2));
             var sensor = new ReadSensorDefinition
             {
-                SensorName = "Stat", SensorAliasName = "Statistic", HardCoded = (int)InterpretationTypes.TM_Instant_Statistic_V2, InterfaceID = 0,
+                SensorName = "Stat", SensorAliasName = "Statistic", HardCoded = (int)InterpretationTypes.TM_Instant_Statistic_V2, InterfaceID = 0, IDOffset = idOffset,
                 FeatureSetIDs = new List<short>(),
                 FlowControlList = new List<List<MessageFlowElement>> { new List<MessageFlowElement> { new MessageFlowElement { MessageName = "Head" } }, new List<MessageFlowElement> { new MessageFlowElement { MessageName = "Tail" } } },
             };
@@ -51,6 +52,38 @@ namespace SmartFrame.Tests.Basics
             new ReadSignalDefinition { SignalName = "MODSIG_Page", SignalAliasName = "", DataType = DataType.SP_MODE, LongConstant = page, Resolution = 1f };
 
         static SFDataItem Frame(params byte[] data) => new SFDataItem { Ident = 0x600, DataLength = data.Length, Data = data };
+
+        /// <summary>
+        /// With an ID offset of 0x10 the channel on 0x600 is also sent on 0x610, 0x620 and 0x630,
+        /// one ident per device; frames on 0x620 belong to device 2.
+        /// </summary>
+        [Fact]
+        public void AnIdentMultiplexedByTheIDOffsetGivesItsDevice()
+        {
+            var interpreter = NORVOLINFile.Create(File.ReadAllBytes(WriteSpec(NORVOLINFile.CUR_SUPPORTED_VERSION, 0x10)), true).GetDataInterpreter(null);
+            var channels = new List<IInterpretedChannel>();
+            interpreter.NewInterpretedData += (s, c) => channels.Add(c);
+
+            foreach (var frame in new[] { Frame(0x00, 0x34, 0x12, 0xE2, 0x04, 0, 0, 0), Frame(0x01, 0xD4, 0xFE, 0, 0, 0, 0, 0) })
+            {
+                frame.Ident = 0x620;
+                interpreter.Interprete(frame);
+            }
+
+            Assert.Equal((ushort)2, channels.Single().Source);
+        }
+
+        /// <summary>
+        /// Each field of the section 2003 table is read from its own parameter, so the last word
+        /// of the firmware hash and the CRC value do not come from one answer.
+        /// </summary>
+        [Fact]
+        public void EachInterfaceInfoFieldReadsItsOwnParameter()
+        {
+            var parameters = BatchInstruction.GetInstructions(new SmartFrame.Basic.CANSpecUtils.RRStatus.TMInterfaceInfo());
+
+            Assert.Empty(parameters.GroupBy(p => p.Parameter).Where(g => g.Count() > 1).Select(g => g.Key + ": " + string.Join(", ", g.Select(p => p.Name))));
+        }
 
         [Fact]
         public void DecodesFramesWithASavedSpec()
