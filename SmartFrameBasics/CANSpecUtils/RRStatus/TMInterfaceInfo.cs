@@ -338,7 +338,7 @@ namespace SmartFrame.Basic.CANSpecUtils.RRStatus
         /// <summary>
         /// Targetmode CRC.
         /// </summary>
-        public const int StatusTMCRC = 50;
+        public const int StatusTMCRC = 52;
 
         /// <summary>
         /// CRC calculation finished.
