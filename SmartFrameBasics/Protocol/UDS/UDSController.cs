@@ -233,6 +233,10 @@ namespace SmartFrame.Basic.Protocol.UDS
                     var response = RequestService(request, null);
                     RaiseResponseReceived(response);
                 }
+                catch (NegativeResponseException e)
+                {
+                    RaiseResponseReceived(e.NegativeResponse);
+                }
                 catch (RequestTimeoutException e)
                 {
                     RaiseRequestTimeout(e.Request, null);

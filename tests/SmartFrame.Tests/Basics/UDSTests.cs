@@ -74,6 +74,18 @@ namespace SmartFrame.Tests.Basics
         }
 
         [Fact]
+        public void SpawnedRequestReportsTheNegativeResponse()
+        {
+            var received = new System.Collections.Concurrent.BlockingCollection<IUDSResponse>();
+            tester.ResponseReceived += (s, response) => received.Add(response);
+
+            tester.SpawnRequest(Read(DataIdentifier.VIN));
+
+            Assert.True(received.TryTake(out var answer, 5000));
+            Assert.Equal(NegativeResponseCodes.RequestOutOfRange, ((INegativeResponse)answer).ResponseCode);
+        }
+
+        [Fact]
         public void SilentEcuTimesOut()
         {
             tester.Timing.P2_Client = 100;
