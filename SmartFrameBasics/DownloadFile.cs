@@ -107,9 +107,8 @@ namespace SmartFrame.Basic
 		/// </summary>
 		private void ParseXML()
 		{
-			// Any exception, including an MD5 mismatch, ends parsing quietly. Blocks then keeps
-			// only the blocks finished before the failure. A failed schema check returns before
-			// any block is added.
+			// Any exception, including an MD5 mismatch, ends parsing and is passed on to the
+			// caller of the constructor. A failed schema check returns before any block is added.
 			try {
 				XMLFile xf = new XMLFile();
 				if (!xf.Check(Filename))
@@ -211,7 +210,7 @@ namespace SmartFrame.Basic
 			}
 			catch
 			{
-				return;
+				throw;
 			}
 			finally { }
 		}
@@ -335,7 +334,7 @@ namespace SmartFrame.Basic
 				rd.Close();
 				fs.Close();
 			}
-			catch { }
+			catch { throw; }
 		}
 
 		/// <summary>

@@ -10,7 +10,7 @@ namespace SmartFrame.Basic.Download
 {
     /// <summary>
     /// Reads a firmware file into address blocks; the format is chosen by file extension and parse
-    /// errors in XML and CBT/CBX files are swallowed, leaving whatever blocks were read.
+    /// errors are thrown to the caller of Create.
     /// </summary>
     public class DownloadFile
     {
@@ -210,7 +210,7 @@ namespace SmartFrame.Basic.Download
                     }
 
                     // The hash is checked over the parsed bytes, so a mismatch aborts the whole
-                    // file through the catch below.
+                    // file and reaches the caller through the catch below.
                     if( !XMLFile.verifyMd5Hash(block.ByteData, elem.MD5String ))
                     {
                         throw new Exception("MD5 Check failed: Block with address: 0x"+elem.Address);
@@ -244,6 +244,7 @@ namespace SmartFrame.Basic.Download
             }
             catch
             {
+                throw;
             }
         }
 
@@ -355,7 +356,7 @@ namespace SmartFrame.Basic.Download
             }
             catch
             {
-
+                throw;
             }
             finally
             {
