@@ -214,9 +214,9 @@ using System;
             {
                 UpdateConnectionState();
 
-                // This is true unless both Refused and Alive are set, so the Online branch below
-                // needs both flags at once.
-                var isNotConnected = !RALBETOConnectionState.HasFlag(ConnectionFlags.Refused) || !RALBETOConnectionState.HasFlag(ConnectionFlags.INITIALIZED);
+                // This is true while the base reports dead (Refused) or the alive timeout has
+                // passed, so the Online branch below needs a live, alive client.
+                var isNotConnected = RALBETOConnectionState.HasFlag(ConnectionFlags.Refused) || IsNotAlive;
 
                 // The order of the checks sets priority: a client-removal timeout beats Pending,
                 // Pending beats Monitored, and the address checks run only when neither is set.

@@ -145,14 +145,17 @@ namespace SmartFrame.Basic
 
         private static void ServerTick(object state)
         {
-            if (!(state is AliveServer server) || server.Adapter == null || server.TXBuffer == null) { return; }
+            // Adapter, buffer and message are read once: Stop or Dispose on another thread may
+            // clear the fields while a tick runs.
+            if (!(state is AliveServer server) || !(server.Adapter is SMSTransportProtocolAdapter aliveAdapter) || !(server.TXBuffer is RingBuffer<byte[]> txBuffer)) { return; }
             // Skips a tick while earlier frames are still pending, so a stalled socket cannot pile
             // up heartbeats.
-            if (server.TXBuffer.BufferCount > 0) { return; }
+            if (txBuffer.BufferCount > 0) { return; }
 
-            if (server.AliveMessage != null)
+            ProtocolMessage message = server.AliveMessage;
+            if (message != null)
             {
-                server.Adapter.SendData(server.AliveMessage.convertToByteListWithoutCRC(), ApplicationProtocolType.Alive, OHI, 1);
+                aliveAdapter.SendData(message.convertToByteListWithoutCRC(), ApplicationProtocolType.Alive, OHI, 1);
             }
         }
 

@@ -173,6 +173,15 @@ namespace SmartFrame.Tests.HW_SMSEthernet
         }
 
         [Fact]
+        public void AnAliveDeviceThatSendsIsOnline()
+        {
+            Assert.True(module.Notify(Alive(DeviceID, DevicePort)));
+            Send(device, CANFrame(DeviceID, Message(0x500, 0, 1)));
+            Assert.Equal(0x500u, Next().Ident);
+            Assert.Equal(Modules.HW.MoxaOnCell.MoxaClientConnectionStates.Online, Clients().Single().ConnectionState);
+        }
+
+        [Fact]
         public void OwnHeartbeatOpensTheModuleAndOnlyDevicesGetClientsWhileDuplicateIDsAreReported()
         {
             Assert.True(module.Notify(Alive(settings.AliveClientID, settings.UDPUATInPort)));
