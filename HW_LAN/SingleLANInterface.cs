@@ -87,6 +87,12 @@ namespace SmartFrame.Modules.HW.LAN
         private int nrSentMessages;
 
         /// <summary>
+        /// Bytes of a frame cut off at the end of the last receive, kept at the start of the
+        /// receive buffer for the next receive to complete.
+        /// </summary>
+        private int pendingBytes;
+
+        /// <summary>
         /// The timimng helper.
         /// </summary>
         private RealTimeIO timimngHelper = new RealTimeIO();
@@ -182,6 +188,7 @@ namespace SmartFrame.Modules.HW.LAN
                     this.socket.ReceiveTimeout = 50;
                     this.socket.SendTimeout = 50;
                     this.noDataCounter = 0;
+                    this.pendingBytes = 0;
                     this.connectionState = LANConnectionStates.Connected;
                     this.IConnectionState |= ConnectionStateFlags.OPEN;
                 }
@@ -351,7 +358,7 @@ namespace SmartFrame.Modules.HW.LAN
                         {
                             if (this.socket != null)
                             {
-                                if ((bytesReceive = this.socket.Receive(bufferReceive, bufferReceive.Length, SocketFlags.None)) <= 0)
+                                if ((bytesReceive = this.socket.Receive(bufferReceive, this.pendingBytes, bufferReceive.Length - this.pendingBytes, SocketFlags.None)) <= 0)
                                 {
                                     // A receive of 0 bytes: the peer has closed the connection.
                                     // It is counted as silence like a timeout (below, outside the
@@ -380,7 +387,7 @@ namespace SmartFrame.Modules.HW.LAN
                         continue;
                     }
 
-                    this.ProcessReceivedData(bufferReceive, bytesReceive);
+                    this.ProcessReceivedData(bufferReceive, this.pendingBytes + bytesReceive);
                     this.IConnectionState &= ~(ConnectionStateFlags.FatalError);
                     Thread.Sleep(2);
                 }
@@ -497,7 +504,9 @@ namespace SmartFrame.Modules.HW.LAN
         private void ProcessReceivedData(byte[] data, int bytesRecv)
         {
             int iData = 0;
+            this.pendingBytes = 0;
             this.ReadData(data, bytesRecv, ref iData);
+            Buffer.BlockCopy(data, bytesRecv - this.pendingBytes, data, 0, this.pendingBytes);
         }
 
         /// <summary>
@@ -534,10 +543,11 @@ namespace SmartFrame.Modules.HW.LAN
         /// <returns>Returns false on error</returns>
         private bool ReadCANMessage(byte[] data, int bytesRecv, ref int iData)
         {
-            // Returning false stops parsing of the rest of the buffer; a frame split across two
-            // receives is dropped, since the next call starts again at offset 0.
-            if (bytesRecv < (iData + 2))
+            // Returning false stops parsing of the rest of the buffer. A frame is 20 bytes; one
+            // split across two receives is kept as pending bytes and completed by the next receive.
+            if (bytesRecv < (iData + 20))
             {
+                this.pendingBytes = bytesRecv - iData;
                 return false;
             }
 

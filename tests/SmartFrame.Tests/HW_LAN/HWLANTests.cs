@@ -172,6 +172,25 @@ namespace SmartFrame.Tests.HW_LAN
         }
 
         [Fact]
+        public void AFrameSplitOverTwoWritesIsReadWhole()
+        {
+            Start(LANSettings.CANChannelNumberings.Numbering);
+            TcpClient client = Connect("127.0.0.1", 1);
+
+            byte[] buffer = Frame(0x301, 1000, 1, 2, 3).Concat(Frame(0x302, 2000, 4, 5)).ToArray();
+            client.GetStream().Write(buffer, 0, 7);
+            Thread.Sleep(300);
+            client.GetStream().Write(buffer, 7, buffer.Length - 7);
+            CANData first = Next();
+            CANData second = Next();
+
+            Assert.Equal(new object[] { 0x301u, 3, 100000UL }, new object[] { first.Ident, first.DataLength, first.CANTime });
+            Assert.Equal(new byte[] { 1, 2, 3 }, first.Data.Take(3).ToArray());
+            Assert.Equal(new object[] { 0x302u, 2, 200000UL }, new object[] { second.Ident, second.DataLength, second.CANTime });
+            Assert.Empty(received);
+        }
+
+        [Fact]
         public void ChannelsFollowTheLastAddressByteOrAllShareOneBus()
         {
             Start(LANSettings.CANChannelNumberings.UseIP);
