@@ -602,9 +602,9 @@ namespace SmartFrame.Modules.View.TargetDraw
                             {
                                 case ChannelsOfInterrest.Speed:
                                     speed = Convert.ToSingle(sig.Value);
-                                    // A value in m/s is divided by 3.6 here, so m/s input is
-                                    // scaled as if it were km/h.
-                                    if (DataUnit._m_per_s == sig.DataUnit)
+                                    // A value in km/h is divided by 3.6, so the speed is kept in
+                                    // m/s.
+                                    if (DataUnit._km_per_h == sig.DataUnit)
                                     {
                                         speed = speed / 3.6f;
                                     }
@@ -689,7 +689,7 @@ namespace SmartFrame.Modules.View.TargetDraw
                         break;
                     case ChannelsOfInterrest.Speed:
                         speed = Convert.ToSingle(sig.Value);
-                        if (DataUnit._m_per_s == sig.DataUnit)
+                        if (DataUnit._km_per_h == sig.DataUnit)
                         {
                             speed = speed / 3.6f;
                         }
