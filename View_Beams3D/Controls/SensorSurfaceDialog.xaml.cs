@@ -246,6 +246,9 @@ namespace SmartFrame.Modules.View.Beams3D.Controls
 
         private void set(string fName, string value)
         {
+            if (CurrentData?.sliceDrawingResults == null)
+                return;
+
             // Text is parsed with the invariant culture in the current display unit and stored in
             // internal units. Unparsable text leaves the value unchanged.
             float v;
