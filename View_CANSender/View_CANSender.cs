@@ -124,8 +124,7 @@ namespace SmartFrame.Modules.View.CANSender
             if (target != null) { parList.Add(target); }
             if (rwMode != null)
             {
-                // Any given mode is replaced by a fixed READ mode.
-                parList.Add(new SMSRWModeForCommander(true, SmartFrame.Modules.View.SMSCommand.ReadWriteModes.ReadOnly));
+                parList.Add(rwMode);
             }
             if (ParValue != null) { parList.Add(ParValue); }
 

@@ -35,14 +35,14 @@ namespace SmartFrame.Tests.View_CANSender
 
         /// <summary>
         /// The CAN sender's view base; sends are built as View_CANSender.sendNamedCommand builds
-        /// them (command, target, fixed read mode).
+        /// them (command, target, the caller's mode).
         /// </summary>
         internal class Sender : View_SequenceCommander<CANSenderSettings, PlainForm>
         {
             public Sender() : base(new PlainForm()) { }
             public PlainForm Form => form;
             public override bool sendNamedCommand(object o, SMSCommandTarget target, SMSRWModeForCommander rwMode, object ParValue, int? newTO = null) =>
-                SendQuery(SMSCommandSequenceOp.SendNamedCommand, new List<object> { o, target, new SMSRWModeForCommander(true, ReadWriteModes.ReadOnly) }).Item1;
+                SendQuery(SMSCommandSequenceOp.SendNamedCommand, new List<object> { o, target, rwMode }).Item1;
             public override IList<string> getSequenceList() => throw new NotImplementedException();
             public override SMSCommandSequence getNamedSequence(string name) => throw new NotImplementedException();
             public override bool updateNamedSequence(SMSCommandSequence seq, bool isNew) => throw new NotImplementedException();
@@ -116,7 +116,7 @@ namespace SmartFrame.Tests.View_CANSender
             Assert.Contains("Wake", view.getCommandList());
             Assert.Equal(-2, view.getNamedCommand("Wake").CmdType);
 
-            bool sent = view.sendNamedCommand(view.getNamedCommand("Wake"), new SMSCommandTarget("$CAN", "3"), null, null);
+            bool sent = view.sendNamedCommand(view.getNamedCommand("Wake"), new SMSCommandTarget("$CAN", "3"), new SMSRWModeForCommander(true, ReadWriteModes.ReadOnly), null);
             if (wpf)
             {
                 Assert.True(sent);
