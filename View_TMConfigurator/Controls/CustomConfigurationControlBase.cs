@@ -145,7 +145,7 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls
       LaneTrafficDirectionType.ToEndPoint, LaneTrafficDirectionType.BothDirections, LaneTrafficDirectionType.ToEndPointBD
    };
     static List<LaneTrafficDirectionType> AllowedTrafficDirectionsForNoRestriction = new List<LaneTrafficDirectionType>() {
-      LaneTrafficDirectionType.ToEndPoint, LaneTrafficDirectionType.BothDirections, LaneTrafficDirectionType.ToEndPointBD
+      LaneTrafficDirectionType.ToEndPoint, LaneTrafficDirectionType.ToStartPoint, LaneTrafficDirectionType.BothDirections, LaneTrafficDirectionType.ToEndPointBD, LaneTrafficDirectionType.ToStartPointBD
    };
 
 
