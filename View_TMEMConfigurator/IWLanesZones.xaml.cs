@@ -1431,8 +1431,8 @@ namespace SmartFrame.Modules.View.TMEMConfigurator {
             foreach (LaneSettings l2 in AuxLanesCtrl.GetLanesSettings()) {
                 if (l != l2 && l2.Segments.Count == 1 ) {
                     if (l2.Segments[0].Count == 2) {
-                        lp1 = l2.findNode(l.Segments[0][0]);
-                        lp2 = l2.findNode(l.Segments[0][1]);
+                        lp1 = l2.findNode(l2.Segments[0][0]);
+                        lp2 = l2.findNode(l2.Segments[0][1]);
 
                         p1 = PointCalc.getPoint(lp1.Position);
                         p2 = PointCalc.getPoint(lp2.Position);

@@ -175,10 +175,10 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
                         ulong queryMaskPolygonStatus = CalcUtil.ResetMask(
                             ulong.MaxValue,
                             proxy.GetMaskOfInitializedQueries(InterpretationTypes.ClassSpecificParameter));
-                        // If all ClassSpecificParameter queries are already initialized, the whole
-                        // update ends here, including for the remaining sensors.
+                        // If all ClassSpecificParameter queries are already initialized, this
+                        // sensor needs no request.
                         if (queryMaskPolygonStatus == 0)
-                            return;
+                            continue;
 
                         var limPolygonStatus = SmartFrame.Modules.DataPro.Commander.StatusBatchHelper.GetRequests(
                             Master,

@@ -516,7 +516,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.AutoDetect.Worker
             ConnectionInBootloader(ds))
           continue;
 
-        var sw = Master.GetExistingDeviceProxy(ds.Key).SWInfo();
+        var sw = Master.GetExistingDeviceProxy(ds.Key)?.SWInfo();
         if (sw == null || !sw.ValidUserDevice)
           continue;
 
