@@ -46,9 +46,8 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
 		{
 			get
 			{
-				// Only in tools mode does the base decide; in installation mode navigation is
-				// always allowed.
-				if ((Root as SmartFrame.WPF.Controls.Wizard).ConfigMode is ToolsMode) return base.Status;
+				// Outside tools mode the base decides; in tools mode navigation is always allowed.
+				if (!((Root as SmartFrame.WPF.Controls.Wizard).ConfigMode is ToolsMode)) return base.Status;
 				return SmartFrame.WPF.Controls.NavigationStatus.ok;
 			}
 		}

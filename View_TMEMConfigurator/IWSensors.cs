@@ -1426,6 +1426,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                     return;
 
                 oldS.UnitType = type;
+                needTotalUpdate = true;
 
                 CommitChange(new CompareTISFResult { HasEqualSensors = false }, oldS.UnitType.ToString());
             }

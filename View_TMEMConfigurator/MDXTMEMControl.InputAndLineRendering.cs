@@ -646,10 +646,13 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                                 linesToDrawByWidth.Add(arrowStart);
                                 break;
                             case ArrowLineTypes.EndOnlyStop:
+                                lineLast = CreateLineStop(tempLine, true);
+                                linesToDrawByWidth.Add(lineLast);
                                 break;
                             case ArrowLineTypes.BothEndStops:
                                 lineLast = CreateLineStop(tempLine, true);
                                 linesToDrawByWidth.Add(lineLast);
+                                linesToDrawByWidth.Add(CreateLineStop(tempLine, false));
                                 break;
                         }
 

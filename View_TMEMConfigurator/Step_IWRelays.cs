@@ -48,7 +48,9 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
         {
             get
             { 
-                // Hidden in every config mode, whatever base.Status would report.
+                // Hidden in tools mode, where the maintenance step is the buddy.
+                if (!((Root as Wizard).ConfigMode is ToolsMode))
+                    return base.Status;
                 return NavigationStatus.Hidden;
             }
         }

@@ -69,39 +69,39 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
         {
             var result = new TestProtocolWrapperValidatorResult();
 
-            // Any exception in one check drops every check after it. The result then keeps only
-            // the messages set before the failing call and stays at defaults for the rest.
+            // Each check runs on its own: an exception leaves only that check's entry at its
+            // default, and the checks after it still run.
             try
             {
                 // The order only matters where a later check reads the result object. Each message
                 // is stored on its own property, so the caller decides how they are combined and
                 // shown.
-                result.WrongFirmwareMessage = CheckForWrongFirmware(detectedSensors, detectedTMIBs);
-                result.WrongIDMessage = CheckForWrongID(detectedSensors, detectedTMIBs);
-                result.WrongBusMessage = CheckForWrongBus(detectedSensors, detectedTMIBs);
-                result.DuplicateBusMessage = CheckForDuplicateBus(detectedSensors);
-                result.WrongAntennaMessage = CheckForWrongAntenna(detectedSensors);
-                result.WrongUnitTypeMessage = CheckForWrongUnitTypes(detectedSensors, detectedTMIBs);
-                result.WrongDBMMessage = CheckForWrongDBM(detectedSensors);
-                result.WrongFBMessage = CheckForWrongFB(detectedSensors);
-                result.WrongBandwidthMessage = CheckForWrongBandwidth(detectedSensors);
-                result.MissingSerialMessage = CheckForMissingSerialNumber();
-                result.TooManyDevicesMessage = CheckForTooManyDevices(detectedSensors.Count, detectedTMIBs.Count);
-                result.DeadDevicesMessage = CheckForDeadDevices(detectedSensors, detectedTMIBs);
+                result.WrongFirmwareMessage = RunCheck(() => CheckForWrongFirmware(detectedSensors, detectedTMIBs));
+                result.WrongIDMessage = RunCheck(() => CheckForWrongID(detectedSensors, detectedTMIBs));
+                result.WrongBusMessage = RunCheck(() => CheckForWrongBus(detectedSensors, detectedTMIBs));
+                result.DuplicateBusMessage = RunCheck(() => CheckForDuplicateBus(detectedSensors));
+                result.WrongAntennaMessage = RunCheck(() => CheckForWrongAntenna(detectedSensors));
+                result.WrongUnitTypeMessage = RunCheck(() => CheckForWrongUnitTypes(detectedSensors, detectedTMIBs));
+                result.WrongDBMMessage = RunCheck(() => CheckForWrongDBM(detectedSensors));
+                result.WrongFBMessage = RunCheck(() => CheckForWrongFB(detectedSensors));
+                result.WrongBandwidthMessage = RunCheck(() => CheckForWrongBandwidth(detectedSensors));
+                result.MissingSerialMessage = RunCheck(() => CheckForMissingSerialNumber());
+                result.TooManyDevicesMessage = RunCheck(() => CheckForTooManyDevices(detectedSensors.Count, detectedTMIBs.Count));
+                result.DeadDevicesMessage = RunCheck(() => CheckForDeadDevices(detectedSensors, detectedTMIBs));
                 // With no active devices both counts are zero and equal, so this flag is true even
                 // when nothing was detected.
-                result.AllDevicesAreDead = CheckForAllDevicesAreDead(detectedSensors, detectedTMIBs);
-                result.NoRepliesReceivedMessage = CheckForNoRepliesReceived(detectedSensors, detectedTMIBs);
+                result.AllDevicesAreDead = RunCheck(() => CheckForAllDevicesAreDead(detectedSensors, detectedTMIBs));
+                result.NoRepliesReceivedMessage = RunCheck(() => CheckForNoRepliesReceived(detectedSensors, detectedTMIBs));
                 // Runs after the checks above it have filled the result, because
                 // HasErrorsFixableByRunningNetworkSetup reads their messages. Moving this line
                 // earlier would change which header text is picked for wrong addresses.
-                result.WrongSensorIP = CheckForWrongSensorIP(result.HasErrorsFixableByRunningNetworkSetup);
-                result.HasInactiveTrackingMessage = CheckForInactiveTracking(detectedSensors);
+                result.WrongSensorIP = RunCheck(() => CheckForWrongSensorIP(result.HasErrorsFixableByRunningNetworkSetup));
+                result.HasInactiveTrackingMessage = RunCheck(() => CheckForInactiveTracking(detectedSensors));
                 // Passes false so bus and ID details are left out of the incomplete-detection
                 // lines shown here. External callers of the static method can choose to include
                 // them.
-                result.HasIncompleteDetectionMessage = CheckForIncompleteDetection(detectedSensors, detectedTMIBs, false);
-                result.HasUnsupportedFeaturesMessage = CheckForUnsupportedFeatures(detectedSensors, detectedTMIBs);
+                result.HasIncompleteDetectionMessage = RunCheck(() => CheckForIncompleteDetection(detectedSensors, detectedTMIBs, false));
+                result.HasUnsupportedFeaturesMessage = RunCheck(() => CheckForUnsupportedFeatures(detectedSensors, detectedTMIBs));
             }
             catch
             {
@@ -109,6 +109,12 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
 
 
             return result;
+        }
+
+        private static T RunCheck<T>(Func<T> check)
+        {
+            try { return check(); }
+            catch { return default(T); }
         }
 
         /// <summary>

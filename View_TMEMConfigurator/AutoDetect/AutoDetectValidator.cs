@@ -33,54 +33,59 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.AutoDetect
         {
             var result = new AutoDetectValidatorResult();
 
-            // Any exception from a check leaves its message and every later one at their defaults,
-            // and the partly filled result is returned anyway, so callers cannot tell a skipped
-            // check from a clean one.
+            // Each check runs on its own: an exception leaves only that check's entry at its
+            // default, and the checks after it still run.
             try
             {
-                result.WrongFirmwareMessage = CheckForWrongFirmware(detectedSensors, detectedTMIBs);
+                result.WrongFirmwareMessage = RunCheck(() => CheckForWrongFirmware(detectedSensors, detectedTMIBs));
 
-                result.WrongIDMessage = CheckForWrongID(detectedSensors, detectedTMIBs);
+                result.WrongIDMessage = RunCheck(() => CheckForWrongID(detectedSensors, detectedTMIBs));
 
-                result.WrongBusMessage = CheckForWrongBus(detectedSensors, detectedTMIBs);
+                result.WrongBusMessage = RunCheck(() => CheckForWrongBus(detectedSensors, detectedTMIBs));
 
-                result.DuplicateBusMessage = CheckForDuplicateBus(detectedSensors);
+                result.DuplicateBusMessage = RunCheck(() => CheckForDuplicateBus(detectedSensors));
 
-                result.WrongAntennaMessage = CheckForWrongAntenna(detectedSensors);
+                result.WrongAntennaMessage = RunCheck(() => CheckForWrongAntenna(detectedSensors));
 
-                result.WrongUnitTypeMessage = CheckForWrongUnitTypes(detectedSensors, detectedTMIBs);
+                result.WrongUnitTypeMessage = RunCheck(() => CheckForWrongUnitTypes(detectedSensors, detectedTMIBs));
 
-                result.WrongDBMMessage = CheckForWrongDBM(detectedSensors);
+                result.WrongDBMMessage = RunCheck(() => CheckForWrongDBM(detectedSensors));
 
-                result.WrongFBMessage = CheckForWrongFB(detectedSensors);
+                result.WrongFBMessage = RunCheck(() => CheckForWrongFB(detectedSensors));
                
-                result.MissingSerialMessage = CheckForMissingSerialNumber();
+                result.MissingSerialMessage = RunCheck(() => CheckForMissingSerialNumber());
 
-                result.TooManyDevicesMessage = CheckForTooManyDevices(detectedSensors.Count, detectedTMIBs.Count);
+                result.TooManyDevicesMessage = RunCheck(() => CheckForTooManyDevices(detectedSensors.Count, detectedTMIBs.Count));
 
-                result.DeadDevicesMessage = CheckForDeadDevices(detectedSensors, detectedTMIBs);
+                result.DeadDevicesMessage = RunCheck(() => CheckForDeadDevices(detectedSensors, detectedTMIBs));
 
-                result.AllDevicesAreDead = CheckForAllDevicesAreDead(detectedSensors, detectedTMIBs);
+                result.AllDevicesAreDead = RunCheck(() => CheckForAllDevicesAreDead(detectedSensors, detectedTMIBs));
 
-                result.NoRepliesReceivedMessage = CheckForNoRepliesReceived(detectedSensors, detectedTMIBs);
+                result.NoRepliesReceivedMessage = RunCheck(() => CheckForNoRepliesReceived(detectedSensors, detectedTMIBs));
 
                 // Runs after the checks above because it reads
                 // HasErrorsFixableByRunningNetworkSetup from the result they filled in; moving it
                 // earlier would choose the message from an incomplete result.
-                result.WrongSensorIP = CheckForWrongSensorIP(result.HasErrorsFixableByRunningNetworkSetup);
+                result.WrongSensorIP = RunCheck(() => CheckForWrongSensorIP(result.HasErrorsFixableByRunningNetworkSetup));
 
-                result.HasInactiveTrackingMessage = CheckForInactiveTracking(detectedSensors);
+                result.HasInactiveTrackingMessage = RunCheck(() => CheckForInactiveTracking(detectedSensors));
 
                 // Passes withBusAndID false, so bus and ID do not appear in these lines; the
                 // static overload is public so other callers can ask for them.
-                result.HasIncompleteDetectionMessage = CheckForIncompleteDetection(detectedSensors, detectedTMIBs, withBusAndID: false);
+                result.HasIncompleteDetectionMessage = RunCheck(() => CheckForIncompleteDetection(detectedSensors, detectedTMIBs, withBusAndID: false));
 
-                result.HasUnsupportedFeaturesMessage = CheckForUnsupportedFeatures(detectedSensors, detectedTMIBs);
+                result.HasUnsupportedFeaturesMessage = RunCheck(() => CheckForUnsupportedFeatures(detectedSensors, detectedTMIBs));
             }
             catch
             { }
 
             return result;
+        }
+
+        private static T RunCheck<T>(Func<T> check)
+        {
+            try { return check(); }
+            catch { return default(T); }
         }
 
         private string CheckForWrongID(IDictionary<uint, DetectedSensor> detectedSensors, IDictionary<uint, DetectedTMIB> detectedTMIBs)

@@ -286,7 +286,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.AutoDetect.Worker
         if (IsCancelled)
           return;
 
-        // A configuration of -1 excludes the sensor here, while ReadBatch does not test it.
+        // A configuration of -1 excludes the sensor here and in ReadBatch.
         if (!ds.IsActive || !ds.IsAlive || ds.DetectedUnitType == UnitType.Unknown || !ds.HasValidConnection ||
             ds.IsDetectionComplete || ConnectionInBootloader(ds) || ds.SoftwareInfo.configuration == -1)
           continue;
@@ -373,7 +373,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.AutoDetect.Worker
         if (IsCancelled)
           return;
 
-        if (!ds.IsActive || !ds.IsAlive || ds.DetectedUnitType == UnitType.Unknown || !ds.HasValidConnection || ds.IsDetectionComplete || ConnectionInBootloader(ds))
+        if (!ds.IsActive || !ds.IsAlive || ds.DetectedUnitType == UnitType.Unknown || !ds.HasValidConnection || ds.IsDetectionComplete || ConnectionInBootloader(ds) || ds.SoftwareInfo.configuration == -1)
           continue;
 
         var bus = ds.DetectedBus;

@@ -81,5 +81,19 @@ namespace SmartFrame.Tests.View_TMEMConfigurator
                 Assert.Null(test.Result);
             }
         }
+
+        /// <summary>
+        /// A check that throws (no site loaded) does not skip the checks after it: with nothing
+        /// detected, the all-dead flag is still worked out.
+        /// </summary>
+        [Fact]
+        public void AThrowingValidationCheckDoesNotSkipTheLaterChecks()
+        {
+            var validator = new SmartFrame.Modules.View.TMEMConfigurator.TestProtocolWrapperValidator(null);
+
+            var result = validator.CheckForErrors(new Dictionary<uint, SmartFrame.Modules.View.TMEMConfigurator.SensorTestProtocolWrapper>(), new Dictionary<uint, SmartFrame.Modules.View.TMEMConfigurator.TMIBTestProtocolWrapper>());
+
+            Assert.True(result.AllDevicesAreDead);
+        }
     }
 }
