@@ -305,9 +305,9 @@ namespace SmartFrame.Modules.DataPro.Interpretation
           {
             if (mfe.MessageName == itemMSG.MessageName)
             {
-              // The found definition is the same object that stays in the list, so the rename
-              // below also changes the source message. Only the ID and signal lists get fresh
-              // containers.
+              // ReadMessageDefinition is a struct, so the found definition is a copy and the rename
+              // below leaves the source message in the list as it is. The ID and signal lists get
+              // fresh containers, so the shifts below do not reach the source either.
               sourceMD = itemMSG;
               sourceMD.PossibleIDs = new List<uint>(itemMSG.PossibleIDs);
               sourceMD.SignalList = new List<ReadSignalDefinition>(itemMSG.SignalList);

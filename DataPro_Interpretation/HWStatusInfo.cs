@@ -397,7 +397,8 @@ namespace SmartFrame.Modules.DataPro.Interpretation
             else if (staResult != null && staResult.Parameter is SmartFrame.Basic.CANSpecUtils.RRStatus.TMInterfaceInfo)
             {//from BASIS interface ONLY!  Software interface, not identicall with H/W
                 // A fresh tag is used so that only fields set by this reply are copied; bits 14-18
-                // there become bits 0-4 here.
+                // there become bits 0-4 here. Bits 16-18 lie outside that tag's mask and always read
+                // as set, so patch, stage and variant are checked in the reply itself.
                 TMINTERFACE_STATUS_TAG rrStatus = new TMINTERFACE_STATUS_TAG();
                 rrStatus.Update(staResult, mask);
                 if (rrStatus.InitializedFields.IsBitSet(14))
@@ -410,17 +411,17 @@ namespace SmartFrame.Modules.DataPro.Interpretation
                     this.InitializedFields = this.InitializedFields.SetBit(1);
                     this.Minor = rrStatus.TMModVerMinor;
                 }
-                if (rrStatus.InitializedFields.IsBitSet(16))
+                if (mask.IsBitSet(16) && staResult.GetValue(rrStatus.TMModVerPatch, nameof(rrStatus.TMModVerPatch)).IsDefined)
                 {
                     this.InitializedFields = this.InitializedFields.SetBit(2);
                     this.Patch = rrStatus.TMModVerPatch;
                 }
-                if (rrStatus.InitializedFields.IsBitSet(17))
+                if (mask.IsBitSet(17) && staResult.GetValue(rrStatus.TMModBuildStage, nameof(rrStatus.TMModBuildStage)).IsDefined)
                 {
                     this.InitializedFields = this.InitializedFields.SetBit(3);
                     this.Stage = Convert.ToChar(rrStatus.TMModBuildStage);
                 }
-                if (rrStatus.InitializedFields.IsBitSet(18))
+                if (mask.IsBitSet(18) && staResult.GetValue(rrStatus.TMModVariant, nameof(rrStatus.TMModVariant)).IsDefined)
                 {
                     this.InitializedFields = this.InitializedFields.SetBit(4);
                     this.Variant = rrStatus.TMModVariant;

@@ -681,7 +681,7 @@ namespace SmartFrame.Modules.DataPro.Interpretation
                     receivedMessages = 0;
                 }
 
-                if (GeneralSWConfigUDTRecOrderList[(int)receivedMessages] == caliInputData.Modifier)
+                if (receivedMessages < GeneralSWConfigUDTRecOrderList.Count && GeneralSWConfigUDTRecOrderList[(int)receivedMessages] == caliInputData.Modifier)
                 {
                     if (ReadSignalList(caliInputData.SignalList, workParameterSets.MeasData.GeneralSWConfig))
                     {

@@ -454,6 +454,36 @@ namespace SmartFrame.Tests.DataPro_Interpretation
             Assert.False(GenericDataHandler.HandleResponse(new Basic.CANSpec.Sensor(), (bus, dev, action, par, type, i, f, found) => got.Add("no")));
         }
 
+        /// <summary>
+        /// A software version tag (0x33 to 0x36) is under way when a software-config frame (61 to
+        /// 77) of another place than the first comes in.
+        /// </summary>
+        [Fact]
+        public void AStraySoftwareConfigFrameDuringAVersionTagIsSkipped()
+        {
+            var page = Page(0x33);
+            page.SignalAliasName = "u16_tag_type"; // the page number is read into the tag as well
+            string path = WriteSpec("swcfg.norvolin", 2018, new[] { Sensor("Cal", 0, 1, CANSpecCopyModes.NoCopy, "Version", "Config") },
+                Message("Version", 0x700, ObjectType.CONTROL, page, Signal("u16_start_pattern", DataType.SP_UINT16, 2, 3)),
+                Message("Config", 0x700, ObjectType.CONTROL, Page(62)));
+            Start(path, s => s.CalibrationModeOn = true);
+
+            Push(1, 0x700, 0x33, 0, 1, 2);
+            Push(1, 0x700, 62, 0);
+            Assert.DoesNotContain(log, l => l.Message.StartsWith("Index was out of range"));
+        }
+
+        [Fact]
+        public void AnInterfaceInfoWithoutPatchStageAndVariantKeepsThoseOfTheAppVersion()
+        {
+            var info = new Basic.CANSpecUtils.RRStatus.TMInterfaceInfo();
+            info.SetValue("TMModVerMajor", 3);
+            var tag = new APPTM_VERSION_STATUS_TAG { Patch = 7, Stage = 'R', Variant = 2 };
+            tag.Update(new StatusResult<Basic.CANSpecUtils.RRStatus.IDeviceStatus>(null, InterpretationTypes.TMInterfaceStatus, null, SMSInterfaceUtils.InterfaceID.I_INTF_NONE, 0, info));
+
+            Assert.Equal((3, 7, 'R', (byte)2), (tag.Major, tag.Patch, tag.Stage, tag.Variant));
+        }
+
         [Fact]
         public void PolygonStatusFillsTheDeviceStatusRecord()
         {
