@@ -155,7 +155,7 @@ namespace SmartFrame.Basic
         public void SendAsync(string subject, string body, List<Attachment> attachements, object userToken)
         {
             // The message must live until the async send completes. So it is disposed here only
-            // when starting the send fails, and that failure is not reported to the caller.
+            // when starting the send fails, and that failure is reported through SendCompleted.
             MailMessage mailMessage = null;
             try
             {
@@ -172,10 +172,12 @@ namespace SmartFrame.Basic
                 // The outcome arrives later through SendCompleted, with userToken as UserState.
                 Client.SendAsync(mailMessage, userToken);
             }
-            catch
+            catch (Exception ex)
             {
                 if (mailMessage != null)
                     mailMessage.Dispose();
+                if (SendCompleted != null)
+                    SendCompleted.Invoke(this, new AsyncCompletedEventArgs(ex, false, userToken));
             }
 
         }
@@ -201,12 +203,14 @@ namespace SmartFrame.Basic
                 Client.SendCompleted += release;
                 Client.SendAsync(mailMessage, userToken);
             }
-            catch
+            catch (Exception ex)
             {
                 if (release != null)
                     Client.SendCompleted -= release;
                 if (mailMessage != null)
                     mailMessage.Dispose();
+                if (SendCompleted != null)
+                    SendCompleted.Invoke(this, new AsyncCompletedEventArgs(ex, false, userToken));
             }
 
         }

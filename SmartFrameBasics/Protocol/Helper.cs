@@ -123,17 +123,17 @@ namespace SmartFrame.Basic.Protocol
         public static ulong ConvertToUInt64(byte[] source, bool isBigEndian)
         {
             byte[] temporary = new byte[sizeof(ulong)];
-            // Right-aligns source in the 8-byte buffer so that shorter inputs act as a value with
-            // leading zero bytes. Source must be at most 8 bytes long, or the destination offset
-            // goes negative and BlockCopy throws.
-            Buffer.BlockCopy(source, 0, temporary, temporary.Length - source.Length, source.Length);
+            // Big-endian input is right-aligned and little-endian input left-aligned in the 8-byte
+            // buffer, so that shorter inputs act as a value with leading zero bytes. Source must be
+            // at most 8 bytes long, or BlockCopy throws.
+            Buffer.BlockCopy(source, 0, temporary, isBigEndian ? temporary.Length - source.Length : 0, source.Length);
             // BitConverter reads in host byte order, so the reversal is what makes big-endian
             // input come out right on a little-endian host. For example, {0x12, 0x34} becomes 00
             // 00 00 00 00 00 12 34, is reversed, and reads as 0x1234.
             if (isBigEndian)
                 Array.Reverse(temporary);
-            // Without the reversal the zero padding sits in the low bytes on a little-endian host,
-            // so {0x12, 0x34} reads as 0x3412000000000000, not 0x3412.
+            // Little-endian input is read as is, so {0x34, 0x12} becomes 34 12 00 00 00 00 00 00
+            // and reads as 0x1234.
             return BitConverter.ToUInt64(temporary, 0);
         }
 

@@ -93,5 +93,11 @@ namespace SmartFrame.Tests.Basics
 
             Assert.Throws<RequestTimeoutException>(() => tester.RequestService(Read(DataIdentifier.ECU_SerialNumber), null));
         }
+
+        [Fact]
+        public void ShortLittleEndianBytesConvertToTheirValue()
+        {
+            Assert.Equal(0x1234UL, Helper.ConvertToUInt64(new byte[] { 0x34, 0x12 }, false));
+        }
     }
 }
