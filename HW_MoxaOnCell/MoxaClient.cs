@@ -103,9 +103,9 @@ namespace SmartFrame.Modules.HW.MoxaOnCell
                         connectionState = MoxaClientConnectionStates.TryingToConnect;
                     }
 
-                    // A gap of 10 s without data marks NoData. Otherwise the Connected state
-                    // overrides any earlier TryingToConnect set in this same getter.
-                    if (ThreadUtils.TimeoutOccured(ref LastReceivedDataTimeStamp, 10000))
+                    // For a connected socket, a gap of 10 s without data marks NoData and
+                    // otherwise the state is Connected.
+                    else if (ThreadUtils.TimeoutOccured(ref LastReceivedDataTimeStamp, 10000))
                     {
                         connectionState = MoxaClientConnectionStates.NoData;
                         ConnectionStates[0] |= ConnectionFlags.ReceiveTimeout;

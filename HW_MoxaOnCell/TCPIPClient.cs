@@ -126,6 +126,8 @@ namespace SmartFrame.Modules.HW.MoxaOnCell
                         socket.SendBufferSize = DefaultSendReceiveBufferSize;
                         socket.SendTimeout = 1000;
                         socket.Ttl = 42;
+                        connectionState = MoxaClientConnectionStates.Connected;
+                        ConnectionStates[0] |= ConnState.OPEN;
                         // Skipping a busy worker keeps a second receive loop from running on the
                         // same socket.
                         if (ioWorker != null && !ioWorker.IsBusy)
@@ -136,12 +138,8 @@ namespace SmartFrame.Modules.HW.MoxaOnCell
                     {
                         ioWorker?.CancelAsync();
                         AdapterManager?.stopOperating();
+                        connectionState = MoxaClientConnectionStates.NotConnected;
                     }
-
-                    // Both branches, including null, mark the link Connected, so callers have to
-                    // change the state themselves after closing.
-                    connectionState = MoxaClientConnectionStates.Connected;
-                    ConnectionStates[0] |= ConnState.OPEN;
                 }
                 // Raised outside the lock so that handlers which take connectionLock cannot
                 // deadlock.

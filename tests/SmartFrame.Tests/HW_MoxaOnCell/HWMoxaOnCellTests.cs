@@ -291,6 +291,24 @@ namespace SmartFrame.Tests.HW_MoxaOnCell
             }
         }
 
+        [Fact]
+        public void AClosedLinkToAGatewayServerIsNotReportedOpen()
+        {
+            TcpListener gatewayServer = new TcpListener(IPAddress.Loopback, 0);
+            gatewayServer.Start();
+            peers.Add(new Disposer(gatewayServer.Stop));
+            TCPIPClient client = new TCPIPClient(settings);
+            peers.Add(new Disposer(client.Dispose));
+            client.Configure(new MoxaAsServerSettings("127.0.0.1", ((IPEndPoint)gatewayServer.LocalEndpoint).Port, false, 0, 2));
+            Assert.True(client.Reconnect(null));
+
+            // As after a send the gateway aborted: the socket is closed while data was recent.
+            typeof(TCPIPClient).GetMethod("CloseSocket", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(client, null);
+            client.UpdateHWStatus();
+
+            Assert.False(client.DeviceState.State.HasFlag(SmartFrame.App.Forms.Connection.ConnectionState.OPEN));
+        }
+
         static void Click(Form dialog, string button)
         {
             ((Button)dialog.GetType().GetField(button, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dialog)).PerformClick();
