@@ -178,11 +178,14 @@ namespace SmartFrame.Modules.File.Video
         {
             get
             {
-                return Settings.auxVideoChannels[refNr].CustomDeviceSettings;
+                // The main stream has no channel entry; its connection is the one of the video
+                // settings.
+                return FilterGraphVideoChannel.MAINSTREAM == refNr ? Settings.MJPEGCamConnectionSettings : Settings.auxVideoChannels[refNr].CustomDeviceSettings;
             }
             set
             {
-                Settings.auxVideoChannels[refNr].CustomDeviceSettings = value;
+                if (FilterGraphVideoChannel.MAINSTREAM != refNr)
+                    Settings.auxVideoChannels[refNr].CustomDeviceSettings = value;
             }
         }
 
@@ -217,14 +220,14 @@ namespace SmartFrame.Modules.File.Video
                 if (CamManagerUtil.IsSMSNet(this.DeviceName))
                 {
                     // Replaces missing or foreign custom settings with default stream settings, so
-                    // the cast below always yields a StreamSettings object.
+                    // the cast below always yields a stream connection.
                     if (CustomDeviceSettings == null||
-                        !(CustomDeviceSettings is StreamSettings))
+                        !(CustomDeviceSettings is IStreamingConnection))
                     {
                         CustomDeviceSettings = new StreamSettings();
                     }
 
-                    StreamSettings setting = CustomDeviceSettings as StreamSettings;
+                    IStreamingConnection setting = CustomDeviceSettings as IStreamingConnection;
 
                     // A null filename marks an unusable address and leads to the cannot-connect
                     // result below instead of a Load call.
@@ -268,7 +271,7 @@ namespace SmartFrame.Modules.File.Video
 
                     case DXHelper.EC.VFW_E_CANNOT_CONNECT:
                         logMsg = string.Format(Resources.err_ConnectionNotReachable, filename);
-                        NetworkAddress networkAddress = (CustomDeviceSettings as StreamSettings).NetworkAddress;
+                        NetworkAddress networkAddress = (CustomDeviceSettings as IStreamingConnection).NetworkAddress;
                         if (!networkAddress.IsValid())
                         {
                             // Appends the invalid address to the message so the log shows why the

@@ -1297,7 +1297,7 @@ namespace SmartFrame.Modules.File.Video
             jumpToTimeStamp = timingHelper.SyncAfterStep();
             timingHelper.LastTimeStamp = hostTime;
 
-            if ((0 == jumpToTimeStamp) || (0 < runToTime))
+            if ((0 == jumpToTimeStamp) || (-1 == jumpToTimeStamp) || (0 < runToTime))
             {
                 updateFileSyncTime();
                 return true;

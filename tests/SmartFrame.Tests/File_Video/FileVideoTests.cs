@@ -60,6 +60,17 @@ namespace SmartFrame.Tests.File_Video
                     return PlayForwardCustom(fs);
                 }
             }
+
+            public bool Jump(string avi, float percentage)
+            {
+                runToTime = 0;
+                // No other source has set a sync target.
+                timingHelper.LastTimeStamp = -1;
+                using (FileStream fs = File.OpenRead(avi))
+                {
+                    return JumpToTimeSyncronCustom(fs, percentage, false);
+                }
+            }
         }
 
         T Add<T>(Func<T> create) where T : IDisposable
@@ -193,6 +204,30 @@ namespace SmartFrame.Tests.File_Video
 
             Assert.True(ended);
             Assert.True(ticked);
+        }
+
+        [Fact]
+        public void Jump_WithoutASyncTargetLeavesTheIndexOnThePlayersFrame()
+        {
+            string avi = Path.Combine(dir, "jump.avi");
+            VideoFiles.WriteAvi(avi, "H264", Enumerable.Range(0, 12).Select(i => (long?)(7000000 + i * 40000)).ToArray());
+            var source = Add(() => new RunToSource());
+            source.Settings = new VideoFileSourceSettings { FileName = avi };
+            source.SetVidOffset(0);
+            typeof(VideoFileSourceModule).GetField("firstFrame", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(source, false);
+            object player = typeof(VideoFileSourceModule).GetField("dxPlay", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(source);
+            player.GetType().GetProperty("Duration").SetValue(player, 0.48);
+            player.GetType().GetProperty("NrFramesInAVI").SetValue(player, 12L);
+            // The index is read up to frame 8 (280 ms) and the player stands on frame 8.
+            for (int i = 0; i < 8; i++)
+            {
+                Assert.True(source.Tick(avi, 0));
+            }
+            player.GetType().GetProperty("CurrentPosition").SetValue(player, 0.33);
+
+            Assert.True(source.Jump(avi, 68.75f));
+
+            Assert.Equal(280, source.FileCurrentTime);
         }
 
         [Fact]
