@@ -391,14 +391,15 @@ namespace SmartFrame.Modules.File.CANDataSource
 
       // When the step flag is set, the sync point is only remembered as the next step end and the
       // step is counted. Otherwise the step ends at this message.
-      if (1 == canDataOutput.InsertData(backwardDataItem) && stepped)
+      int inserted = canDataOutput.InsertData(backwardDataItem);
+      if (1 == inserted && stepped)
       {
         stepComplete = false;
         timingHelper.NextStepEndTimeStamp = hostTimeStamp;
         timingHelper.NextStepEndTime = fileCurrentTime;
         stepsBackwardsCount++;
       }
-      else if (1 == canDataOutput.InsertData(backwardDataItem))
+      else if (1 == inserted)
       {
         stepComplete = true;
         timingHelper.StepEndTimeStamp = timingHelper.NextStepEndTimeStamp;

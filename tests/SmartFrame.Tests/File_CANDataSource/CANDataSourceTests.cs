@@ -148,6 +148,21 @@ namespace SmartFrame.Tests.File_CANDataSource
             Assert.False(source.GetFileInfo(newerDrx));
         }
 
+        [Fact]
+        public void AStepBackPlaysThePreviousMessageOnce()
+        {
+            string file = WriteDr2(1000000, 0, 10, 20, 30);
+            Source source = NewSource(null);
+            Assert.True(source.GetFileInfo(file));
+            using (FileStream fs = File.OpenRead(file))
+            {
+                fs.Position = fs.Length;
+                Assert.True((bool)typeof(Source).GetMethod("PlayBackwardCustom", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(source, new object[] { fs }));
+            }
+
+            Assert.Equal(new uint[] { 0x101 }, played.Select(i => i.Ident));
+        }
+
         class Bus : IDevice
         {
             public Bus(int busNr) { BusNr = busNr; }
