@@ -231,7 +231,7 @@ namespace SmartFrame.Modules.HW.LAN
                 {
                     this.connectionState = LANConnectionStates.NoData;
                 }
-                else if (this.noDataCounter < 10 && this.connectionState != LANConnectionStates.NotConnected)
+                else if (this.noDataCounter < 10 && this.connectionState != LANConnectionStates.NotConnected && this.connectionState != LANConnectionStates.ConnectionLost)
                 {
                     this.connectionState = LANConnectionStates.Connected;
                 }

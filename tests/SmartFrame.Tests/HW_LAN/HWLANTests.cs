@@ -275,6 +275,19 @@ namespace SmartFrame.Tests.HW_LAN
         }
 
         [Fact]
+        public void ASensorThatClosesItsConnectionOutsideMonitoringIsReportedLostAtOnce()
+        {
+            Start(LANSettings.CANChannelNumberings.Numbering);
+            TcpClient client = Connect("127.0.0.1", 1);
+            module.StopMonitoring();
+            client.Close();
+            Thread.Sleep(800);
+
+            module.UpdateHWStatus();
+            Assert.Equal(Color.Red, module.HWStatus.HWStatusLines[1][0].BackColor);
+        }
+
+        [Fact]
         public void TheHWStatusListsTheClientsOrderedByAddressWithTheirChannels()
         {
             Start(LANSettings.CANChannelNumberings.Numbering, 2);
