@@ -131,8 +131,8 @@ namespace SmartFrame.Generic.ControlProxies
         }
         public virtual void draw(Graphics graphics)
         {
-            // A stub that draws through 3D is skipped here, so it is not painted twice.
-            if (Stub == null || !(Stub is IDrawingDrawable) || Stub is IDX3DDrawable)
+            // A stub that also draws through 3D skips its own 2D path while 3D is initialised.
+            if (Stub == null || !(Stub is IDrawingDrawable))
             {
                 return;
             }
