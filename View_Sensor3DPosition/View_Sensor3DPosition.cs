@@ -384,10 +384,10 @@ namespace SmartFrame.Modules.View.Sensor3DPosition
         {
             // Each command is queued, run and then the batch is cleared, so only one UAT command
             // is ever in flight per call. BatchHelper is null when no hardware manager is
-            // available, and this call would then throw.
-            this.BatchHelper.AddUATToBatch(busNr, deviceID, action, parameter, value, ReadWriteModes.WriteRead, DataTypes.Int, CommandUtil.Bus(busNr), deviceID.ToString(), true);
-            this.BatchHelper.StartBatch(true);
-            this.BatchHelper.ResetBatch();
+            // available, and then nothing is sent.
+            this.BatchHelper?.AddUATToBatch(busNr, deviceID, action, parameter, value, ReadWriteModes.WriteRead, DataTypes.Int, CommandUtil.Bus(busNr), deviceID.ToString(), true);
+            this.BatchHelper?.StartBatch(true);
+            this.BatchHelper?.ResetBatch();
         }
     }
 }
