@@ -149,29 +149,29 @@ namespace SmartFrame.Modules.View.TMConfigurator.Controls.SensorNetwork
                         case TMConfiguratorSettings.UnitsOfLength.Meter:
                             return value;
                         case TMConfiguratorSettings.UnitsOfLength.Foot:
-                            return value * 0.3048f;
+                            return value * 3.28084f;
                         case TMConfiguratorSettings.UnitsOfLength.Yard:
-                            return value * 0.33333334f;
+                            return value * 1.0936133f;
                     }
                     break;
                 case TMConfiguratorSettings.UnitsOfLength.Foot:
                     switch (this.unitOfLength)
                     {
                         case TMConfiguratorSettings.UnitsOfLength.Meter:
-                            return value * 3.28084f;
+                            return value * 0.3048f;
                         case TMConfiguratorSettings.UnitsOfLength.Foot:
                             return value;
                         case TMConfiguratorSettings.UnitsOfLength.Yard:
-                            return value * 1.09361330834f;
+                            return value * 0.33333334f;
                     }
                     break;
                 case TMConfiguratorSettings.UnitsOfLength.Yard:
                     switch (this.unitOfLength)
                     {
                         case TMConfiguratorSettings.UnitsOfLength.Meter:
-                            return value * 3.0f;
-                        case TMConfiguratorSettings.UnitsOfLength.Foot:
                             return value * 0.9144f;
+                        case TMConfiguratorSettings.UnitsOfLength.Foot:
+                            return value * 3.0f;
                         case TMConfiguratorSettings.UnitsOfLength.Yard:
                             return value;
                     }
