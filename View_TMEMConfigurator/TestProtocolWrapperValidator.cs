@@ -111,7 +111,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
             return result;
         }
 
-        private static T RunCheck<T>(Func<T> check)
+        internal static T RunCheck<T>(Func<T> check)
         {
             try { return check(); }
             catch { return default(T); }

@@ -11,6 +11,7 @@ using System.Text;
 using SmartFrame.Modules.DataPro.Commander;
 
 using SmartFrame.Modules.View.TMConfigurator;
+using static SmartFrame.Modules.View.TMEMConfigurator.TestProtocolWrapperValidator;
 namespace SmartFrame.Modules.View.TMEMConfigurator.AutoDetect
 {
     public partial class AutoDetectValidator
@@ -80,12 +81,6 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.AutoDetect
             { }
 
             return result;
-        }
-
-        private static T RunCheck<T>(Func<T> check)
-        {
-            try { return check(); }
-            catch { return default(T); }
         }
 
         private string CheckForWrongID(IDictionary<uint, DetectedSensor> detectedSensors, IDictionary<uint, DetectedTMIB> detectedTMIBs)
