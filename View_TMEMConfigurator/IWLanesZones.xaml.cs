@@ -1379,9 +1379,9 @@ namespace SmartFrame.Modules.View.TMEMConfigurator {
             lanesRenderer.Invalidate(l);
             foreach(int i in AuxLanesCtrl.GetLanes()) {
                 if(tisf.validLaneKey(i)) {
-                    l = tisf.Lanes[i];
-                    l.TrafficType = tbTrafficType.IsChecked.Value ? LaneSettings.LaneTrafficType.NoCars : LaneSettings.LaneTrafficType.NoRestriction;
-                    lanesRenderer.Invalidate(l);
+                    LaneSettings l2 = tisf.Lanes[i];
+                    l2.TrafficType = tbTrafficType.IsChecked.Value ? LaneSettings.LaneTrafficType.NoCars : LaneSettings.LaneTrafficType.NoRestriction;
+                    lanesRenderer.Invalidate(l2);
                 }
             }
             UpdateAuxFields(l, AuxLanesCtrl.GetLanesSettings());
@@ -1731,19 +1731,18 @@ namespace SmartFrame.Modules.View.TMEMConfigurator {
         private void XYCoordinates_CoordinateChanged(object sender, EventArgs e)
         {
             BindablePoint bp = (sender as XYCoordinates)?.DataContext as BindablePoint;
-            if (null == bp) {
+            if (null == bp || SegmentList.SelectedIndex < 0) {
                 return;
             }
             LaneSettings l = selectedLaneSettings;
             int i = 0;
             LanePoint np;
-            // Only segment 0 is searched; the point list shows segment 0 when it is filled from
-            // fillData.
-            while(i < l.Segments[0].Count) {
+            // The selected segment is searched; the point list shows that segment.
+            while(i < l.Segments[SegmentList.SelectedIndex].Count) {
                 if (i >= PointList.Items.Count) {
                     break;
                 }
-                np = l.findNode(l.Segments[0][i]);
+                np = l.findNode(l.Segments[SegmentList.SelectedIndex][i]);
                 if(PointList.Items[i] == bp) {
                     LaneParameterProxy.NodeData nd = new LaneParameterProxy.NodeData(l.Key);
                     nd.nodeKey = np.Key;

@@ -84,8 +84,16 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
 
             this.EnableDeviceMessages();
 
-            this.batchQueue.Clear();
+            lock (this.batchQueue)
+                this.batchQueue.Clear();
             this.updateOutputQueueCount();
+            // A worker that is still cancelling from the last page leave cannot be started
+            // again, so a new one takes its place.
+            if (this.batchBackgroundWorker.IsBusy)
+            {
+                this.batchBackgroundWorker = new BackgroundWorker() { WorkerSupportsCancellation = true };
+                this.batchBackgroundWorker.DoWork += new DoWorkEventHandler(batchBackgroundWorker_DoWork);
+            }
             this.batchBackgroundWorker.RunWorkerAsync();
             Master.form.CANMessageReceived += new CANMessageReceivedEvent(OnCANMessageReceived);
 
@@ -171,7 +179,8 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                     }
                 }
 
-                this.batchQueue.Clear();
+                lock (this.batchQueue)
+                    this.batchQueue.Clear();
 
                 // Disable broadcasts in Data Recorders (by SLCM Active messages)
                 foreach (KeyValuePair<int, int> kvp in this.devicesActiveMessagesFlags)
@@ -328,7 +337,8 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
         /// </summary>
         private void OnCommandEvent(object sender, CommandEventArgs e)
         {
-            this.batchQueue.Enqueue(e as CommandEventArgs);
+            lock (this.batchQueue)
+                this.batchQueue.Enqueue(e as CommandEventArgs);
         }
 
         private void batchBackgroundWorker_DoWork(object sender, DoWorkEventArgs e)
@@ -336,7 +346,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
             // While no broadcast was enabled, the worker retries EnableDeviceMessages every second
             // and sends no commands, so queued commands wait until at least one device has
             // answered. Any exception inside the loop is swallowed and the loop keeps going.
-            while (!this.batchBackgroundWorker.CancellationPending)
+            while (!((BackgroundWorker)sender).CancellationPending)
             {
                 try
                 {
@@ -351,7 +361,10 @@ namespace SmartFrame.Modules.View.TMEMConfigurator
                     // from the queue only when the helper is idle.
                     if (this.batchQueue.Count > 0 && !Master.BatchHelper.IsActive)
                     {
-                        this.HandleBatchCommand(this.batchQueue.Dequeue());
+                        CommandEventArgs command;
+                        lock (this.batchQueue)
+                            command = this.batchQueue.Dequeue();
+                        this.HandleBatchCommand(command);
                     }
                     Thread.Sleep(100);
                 }

@@ -975,7 +975,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
             // without reading the bus.
             if (CalcUtil.IsMaskReset(sr.Mask, GetUpdateMask(InterpretationTypes.AppTMVersionMM)))
                 return value;
-            var buffer = BatchHelper.GetReceivedInt(0x45, 0, sr.DeviceInfo.BusNr, sr.DeviceInfo.DeviceID);
+            var buffer = BatchHelper.GetReceivedInt(sr.DeviceInfo.BusNr, sr.DeviceInfo.DeviceID, 0x45, 0);
             if (!buffer.HasValue)
                 return null;
             // Values below 20 are taken as a bare minor version; larger ones are split into tens
@@ -1009,7 +1009,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
             var value = new StatusResult<NamedValues>(sr, new NamedValues());
             if (CalcUtil.IsMaskReset(sr.Mask, GetUpdateMask(InterpretationTypes.TrkVersionMM)))
                 return value;
-            var buffer = BatchHelper.GetReceivedInt(0xc9, 0x10, sr.DeviceInfo.BusNr, sr.DeviceInfo.DeviceID);
+            var buffer = BatchHelper.GetReceivedInt(sr.DeviceInfo.BusNr, sr.DeviceInfo.DeviceID, 0xc9, 0x10);
             if (!buffer.HasValue)
                 return null;
             // The tracking version uses a threshold of 10: 7 gives major 0 and minor 7, 15 gives
@@ -1041,7 +1041,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
             var value = new StatusResult<NamedValues>(sr, new NamedValues());
             if (CalcUtil.IsMaskReset(sr.Mask, GetUpdateMask(InterpretationTypes.SplinesV2Info)))
                 return value;
-            var buffer = BatchHelper.GetReceivedInt(0x64, 0, sr.DeviceInfo.BusNr, sr.DeviceInfo.DeviceID);
+            var buffer = BatchHelper.GetReceivedInt(sr.DeviceInfo.BusNr, sr.DeviceInfo.DeviceID, 0x64, 0);
             // A missing answer or one above 0x40 is replaced by 8 splines; all status bits are
             // reported as set and 6 control points are assumed.
             if (!buffer.HasValue || buffer.Value > 0x40)
@@ -1072,7 +1072,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
             var value = new StatusResult<NamedValues>(sr, new NamedValues());
             if (CalcUtil.IsMaskReset(sr.Mask, GetUpdateMask(InterpretationTypes.PolygonInfo)))
                 return value;
-            var numberOfPolygons = BatchHelper.GetReceivedInt(0x46, 0, sr.DeviceInfo.BusNr, sr.DeviceInfo.DeviceID);
+            var numberOfPolygons = BatchHelper.GetReceivedInt(sr.DeviceInfo.BusNr, sr.DeviceInfo.DeviceID, 0x46, 0);
 
             if (numberOfPolygons.HasValue)
             {
@@ -1090,17 +1090,8 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
             }
             //no version parameter
             value.Parameter.SetValue("Version", 0u);
-            // These two values are overwritten further down by the spline fallback values.
             value.Parameter.SetValue("MaxNumber", 8u);
             value.Parameter.SetValue("MaxNumberOfCtrlPoints", 8u);
-            var buffer = BatchHelper.GetReceivedInt(0x64, 0, sr.DeviceInfo.BusNr, sr.DeviceInfo.DeviceID);
-            if (!buffer.HasValue || buffer.Value > 0x40)
-                buffer = 8;
-            value.Parameter.SetValue("MaxNumber", Convert.ToUInt32(buffer.Value));
-            value.Parameter.SetValue("NumberOfValidSplines", Convert.ToUInt32(buffer.Value));
-            value.Parameter.SetValue("MaxNumberOfCtrlPoints", Convert.ToUInt32(6));
-            value.Parameter.SetValue("Status_0_31", uint.MaxValue);
-            value.Parameter.SetValue("Status_32_63", uint.MaxValue);
             return value;
         }
 
@@ -1143,7 +1134,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
             var value = new StatusResult<NamedValues>(sr, new NamedValues());
             if (CalcUtil.IsMaskReset(sr.Mask, GetUpdateMask(InterpretationTypes.TMIfcVerMM)))
                 return value;
-            var buffer = BatchHelper.GetReceivedInt(0x45, 0, sr.DeviceInfo.BusNr, sr.DeviceInfo.DeviceID);
+            var buffer = BatchHelper.GetReceivedInt(sr.DeviceInfo.BusNr, sr.DeviceInfo.DeviceID, 0x45, 0);
             if (!buffer.HasValue)
                 return null;
             // Values below 20 are reported as the first tracking generation with major 0; larger

@@ -256,6 +256,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
             }
 
             IDeviceSWInfo swInfo = proxy.SWInfo();
+            if (swInfo == null) return;
             // A missing status yields an empty tag, so MaxNumber and Status can be read without a
             // null check.
             POLYGON_STATUS_TAG psStatus = proxy.PolygonStatus() ?? new POLYGON_STATUS_TAG();
@@ -277,7 +278,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
             for (int i = 0; i < psStatus.MaxNumber; i++)
             {
                 // Settings are requested only for polygons the sensor reports as defined.
-                if (psStatus.Status[i] != PolygonStatusType.Inactive)
+                if (i < psStatus.Status.Count && psStatus.Status[i] != PolygonStatusType.Inactive)
                 {
                     BatchHelper.AddUATToBatch(
                         bus, key, 304,
@@ -305,6 +306,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
             }
 
             IDeviceSWInfo swInfo = proxy.SWInfo();
+            if (swInfo == null) return;
             POLYGON_STATUS_TAG psStatus = proxy.PolygonStatus() ?? new POLYGON_STATUS_TAG();
 
             if (psStatus?.SupportsPolygonsV2 != true && usesUAT != true)
@@ -458,6 +460,7 @@ namespace SmartFrame.Modules.View.TMEMConfigurator.Helper
             }
 
             IDeviceSWInfo swInfo = proxy.SWInfo();
+            if (swInfo == null) return;
             POLYGON_STATUS_TAG psStatus = proxy.PolygonStatus() ?? new POLYGON_STATUS_TAG();
 
             if (psStatus?.SupportsPolygonsV2 != true && usesUAT != true)

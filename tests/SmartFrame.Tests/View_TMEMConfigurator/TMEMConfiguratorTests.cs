@@ -4,6 +4,8 @@ using SmartFrame.App;
 using SmartFrame.App.Manager;
 using SmartFrame.App.Module.IO.Protocol;
 using SmartFrame.App.Settings.Module.View;
+using SmartFrame.Basic.CANSpec;
+using SmartFrame.Modules.DataPro.Interpretation;
 using SmartFrame.Modules.View.TMConfigurator.Controls.Lanes;
 using SmartFrame.Modules.View.TMConfigurator.Settings;
 using Xunit;
@@ -94,6 +96,44 @@ namespace SmartFrame.Tests.View_TMEMConfigurator
             var result = validator.CheckForErrors(new Dictionary<uint, SmartFrame.Modules.View.TMEMConfigurator.SensorTestProtocolWrapper>(), new Dictionary<uint, SmartFrame.Modules.View.TMEMConfigurator.TMIBTestProtocolWrapper>());
 
             Assert.True(result.AllDevicesAreDead);
+        }
+
+        /// <summary>
+        /// An older sensor (not of the UMRR RR family) that answers two polygons: its polygon
+        /// status takes the states from that answer and keeps the polygon limits of 8.
+        /// </summary>
+        [Fact]
+        public void AnOlderSensorsPolygonStatusTakesItsAnswerAndThePolygonLimits()
+        {
+            var batch = new SmartFrame.Modules.DataPro.Commander.ParameterBatchHelper();
+            batch.ParameterReceived(2, 5, 70, 0, 4, 2, 0f, 1);
+            var request = new StatusRequest(new OlderSensor(), InterpretationTypes.PolygonInfo, null, 0, 0);
+
+            var result = (StatusResult<NamedValues>)new SmartFrame.Modules.View.TMEMConfigurator.Helper.StatusBatchHelper(batch)
+                .GetResultFunction(InterpretationTypes.PolygonInfo)(request);
+
+            Assert.Equal(new object[] { 0xfffu, 8u, 8u }, new[] { "Status_0_7", "MaxNumber", "MaxNumberOfCtrlPoints" }.Select(n => result.Parameter.GetValue(n)));
+        }
+
+        /// <summary>A UMRR-0C on bus 2 with ID 5, its interface versions unknown.</summary>
+        class OlderSensor : IDeviceSWInfo
+        {
+            public string Name => "0C";
+            public int Key => 1;
+            public int DeviceID => 5;
+            public int BusNr => 2;
+            public int CoProcessorID => 0;
+            public UnitType UnitType => UnitType.UMRR_0C;
+            public CommunicationType CommunicationType => CommunicationType.UNDEFINED;
+            public bool IsCoProcessorPossible => false;
+            public bool isTMIBSensor => false;
+            public bool ValidBaseDevice => false;
+            public bool ValidUserDevice => false;
+            public IDefinedValue<int> BaseIfcMajorVersion => null;
+            public IDefinedValue<int> BaseIfcMinorVersion => null;
+            public IDefinedValue<int> UserIfcID => null;
+            public IDefinedValue<int> UserIfcMajorVersion => null;
+            public IDefinedValue<int> UserIfcMinorVersion => null;
         }
     }
 }
