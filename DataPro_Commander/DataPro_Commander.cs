@@ -1975,7 +1975,8 @@ namespace SmartFrame.Modules.DataPro.Commander
             {
                 if (this.settings.NameDefined(newCmd.CommandName))
                 {
-                    if (this.settings.NameDefined(newCmd.UATv2Index1.ToString()) &&
+                    if (isAdd ||
+                        this.settings.NameDefined(newCmd.UATv2Index1.ToString()) &&
                         this.settings.NameDefined(newCmd.UATv2Index2.ToString()) &&
                         this.settings.NameDefined(newCmd.UATv2Index3.ToString()) &&
                         this.settings.NameDefined(newCmd.UATv2Index4.ToString()) &&
@@ -2217,9 +2218,11 @@ namespace SmartFrame.Modules.DataPro.Commander
             }
             finally
             {
-                this.BatchHelper.ResetBatch();
-                this.BatchHelper.ClearAllReceivedParameter();
-
+                lock (this.SendSequenceMutex)
+                {
+                    this.BatchHelper.ResetBatch();
+                    this.BatchHelper.ClearAllReceivedParameter();
+                }
             }
         }
 
@@ -2502,7 +2505,7 @@ namespace SmartFrame.Modules.DataPro.Commander
                                 break;
                             default:
                                 {
-                                    var val = HMIConverter.getFloat(command.ParValue);
+                                    uatRes.Value = HMIConverter.getFloat(command.ParValue);
                                 }
                                 break;
                         }

@@ -509,6 +509,28 @@ namespace SmartFrame.Tests.DataPro_Commander
         }
 
         [Fact]
+        public void ASequenceCannotAddACommandUnderANameAlreadyUsed()
+        {
+            var settings = (CommanderSettings)Start().Settings;
+            Manage(SMSCommandSequenceOp.Add, ReadCommand("Gain", "7"));
+
+            Assert.Equal(false, Manage(SMSCommandSequenceOp.AddNamedSequence, "Both", ReadCommand("Gain", "9"))[0]);
+            Assert.Equal("7", settings.NamedCommands["Gain"].ParNumber);
+        }
+
+        [Fact]
+        public void AFloatWriteReportsTheValueWritten()
+        {
+            var commander = Start();
+            StartInterpretation(commander);
+            ((CommanderSettings)commander.Settings).SendQueryTimeOut = 1000;
+            sensor = f => { if (f.Ident == 1019 && f.Data[2] == 2) Answer(0, Value(300, 7, 0x3FC00000)); };
+            var write = new SMSCommand(V4Read("Gain", "7")) { ParValue = "1.5", Format = DataTypes.IEEE754Float, MessageType = MessageType.SMS_SET_REPLY, ParReadWrite = ReadWriteModes.Write };
+
+            Assert.Equal(new object[] { 1.5f }, Reported(Manage(SMSCommandSequenceOp.Send, write)[3]));
+        }
+
+        [Fact]
         public void InterfaceDefinitionsAreRegisteredIntoTheStoreAndTheirSignaturesLookedUpPerDevice()
         {
             string pkg = Package();
