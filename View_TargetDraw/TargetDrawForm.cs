@@ -146,7 +146,7 @@ namespace SmartFrame.Modules.View.TargetDraw
         public enum ChannelsOfInterrest
         {
             Curve_Radius0, Curve_Radius1, Curve_Radius2, Curve_Radius3, Curve_Max_Length, 
-            Speed, speed_Sign, Yaw_Sign, Yaw_Rate, ReverseGear, 
+            speed_Sign, Speed, Yaw_Sign, Yaw_Rate, ReverseGear, 
         }
 
         private enum NearestObjectCorner
@@ -593,7 +593,7 @@ namespace SmartFrame.Modules.View.TargetDraw
                     }
                     foreach (ChannelsOfInterrest coi in new ChannelsOfInterrest[]{ 
                     
-                    ChannelsOfInterrest.Speed, ChannelsOfInterrest.speed_Sign,
+                    ChannelsOfInterrest.speed_Sign, ChannelsOfInterrest.Speed,
                     ChannelsOfInterrest.Yaw_Rate, ChannelsOfInterrest.Yaw_Sign, ChannelsOfInterrest.ReverseGear} )
                     {
                         if (sig.Name.ToUpper().StartsWith(Enum.GetName(typeof(ChannelsOfInterrest), coi).ToUpper()))
