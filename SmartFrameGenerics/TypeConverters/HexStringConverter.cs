@@ -15,11 +15,6 @@ namespace SmartFrame.Generic.TypeConverters
     {
         public static readonly string DefaultDelimiter = " ";
         HexTypeConverter HexConverter = new HexTypeConverter();
-        /// <summary>
-        /// Stores the last input that checked out as hex. Invalid input returns this value again,
-        /// so one instance keeps state between bindings.
-        /// </summary>
-        private string lastValidValue;
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             string result = null;
@@ -123,9 +118,8 @@ namespace SmartFrame.Generic.TypeConverters
 
             // An empty delimiter leaves the text uncased, but IsHex accepts lower case anyway.
             string result = delimiter == string.Empty ? source : source.Replace(delimiter, string.Empty).ToUpper();
-            // Empty or non-hex input returns the last valid value, which is null before any
-            // success.
-            return lastValidValue = IsHex(result) ? result : lastValidValue;
+            // Empty or non-hex input returns null.
+            return IsHex(result) ? result : null;
         }
 
         private string ToSeparatedHexString(string source, string delimiter)
