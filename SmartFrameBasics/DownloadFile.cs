@@ -323,9 +323,11 @@ namespace SmartFrame.Basic
 
 								db.ByteData.Add(byte.Parse(d, System.Globalization.NumberStyles.AllowHexSpecifier));
 								db.NumberOfBytes++;
-								// Each data byte adds to any "%L" length already read for this
-								// block.
-								db.NumberOfEncriptedBytes++;
+								// Without a "%L" length (not CBX) the data bytes are counted.
+								if (!db.HasLengthInfo)
+								{
+									db.NumberOfEncriptedBytes++;
+								}
 							}
 						}
 					}

@@ -320,8 +320,7 @@ namespace SmartFrame.Basic.Download
                     }
                     else if (strLine.StartsWith("%L") && strLine.EndsWith(","))
                     {
-                        // Overwritten by the per-byte count below, since the counter keeps rising
-                        // after this line.
+                        // The declared length; data bytes are not added to it (see below).
                         block.NumberOfEncriptedBytes = int.Parse(strLine.Substring(2, strLine.Length - 3), NumberStyles.AllowHexSpecifier);
                     }
                     else if (strLine.Contains("\u0003\u0003")) /* end of <ETX><ETX> */
@@ -349,7 +348,8 @@ namespace SmartFrame.Basic.Download
                             }
                             block.ByteData.Add(Byte.Parse(subs[j], NumberStyles.AllowHexSpecifier));
                             block.NumberOfBytes++;
-                            block.NumberOfEncriptedBytes++;
+                            if (!block.HasLengthInfo)
+                                block.NumberOfEncriptedBytes++;
                         }
                     }
                 } while (true);

@@ -30,7 +30,8 @@ namespace SmartFrame.Basic.Protocol.UDS
 
         /// <summary>
         /// True while RequestService waits on a (bus, address). ReceiveResponse drops any reply for
-        /// a key that is not true here.
+        /// a key that is not true here. Request threads and the receive thread share it,
+        /// ReceivedResponses and NextRequestTimestamp, so they use them under a lock on it.
         /// </summary>
         public Dictionary<Tuple<int, ushort>, bool> IsRequestInProgress { get; private set; }
         /// <summary>
@@ -118,9 +119,12 @@ namespace SmartFrame.Basic.Protocol.UDS
             var tuple = new Tuple<int, ushort>(response.Bus, response.SourceAddress);
             // Replies that arrive when no request to that node is waiting are discarded, not
             // queued for a later request.
-            if (IsRequestInProgress.ContainsKey(tuple) && IsRequestInProgress[tuple])
+            lock (IsRequestInProgress)
             {
-                ReceivedResponses[tuple].Add(response);
+                if (IsRequestInProgress.ContainsKey(tuple) && IsRequestInProgress[tuple])
+                {
+                    ReceivedResponses[tuple].Add(response);
+                }
             }
         }
         public void ReceiveService(IUDSService service)
@@ -272,12 +276,15 @@ namespace SmartFrame.Basic.Protocol.UDS
         public void CancelRequest(int bus, ushort targetAddress)
         {
             var tuple = new Tuple<int, ushort>(bus, targetAddress);
-            if (IsRequestInProgress.ContainsKey(tuple) && IsRequestInProgress[tuple])
+            lock (IsRequestInProgress)
             {
-                // The cancel flag is keyed by target address only, so cancelling on one bus also
-                // affects the same address on another bus. RequestService clears it when it throws
-                // RequestCanceledException.
-                Factory.RequestExecutor.IsRequestCanceled[targetAddress] = true;
+                if (IsRequestInProgress.ContainsKey(tuple) && IsRequestInProgress[tuple])
+                {
+                    // The cancel flag is keyed by target address only, so cancelling on one bus
+                    // also affects the same address on another bus. RequestService clears it when
+                    // it throws RequestCanceledException.
+                    Factory.RequestExecutor.IsRequestCanceled[targetAddress] = true;
+                }
             }
         }
 
@@ -336,34 +343,39 @@ namespace SmartFrame.Basic.Protocol.UDS
             }
             // If any target node already has a request outstanding, nothing is sent and null is
             // returned. This is the same result as a suppressed positive response.
-            if (IsRequestInProgress.Where(a => expectedKeys.Contains(a.Key)).Any(b => b.Value == true))
-            {
-                return response;
-            }
-
+            // The check and the marking below hold the lock together, so two requests to one node
+            // cannot both pass.
             IUDSResponse valueToReceive = null;
-            foreach (var key in expectedKeys)
+            lock (IsRequestInProgress)
             {
-                if (!ReceivedResponses.ContainsKey(key))
+                if (IsRequestInProgress.Where(a => expectedKeys.Contains(a.Key)).Any(b => b.Value == true))
                 {
-                    ReceivedResponses[key] = new BlockingCollection<IUDSResponse>();
+                    return response;
                 }
-                // Drains stale replies left from earlier traffic, so a late answer is not taken as
-                // the reply to this request.
-                while (ReceivedResponses[key].TryTake(out valueToReceive)) { }
-                
-                if (NextRequestTimestamp.ContainsKey(key))
+
+                foreach (var key in expectedKeys)
                 {
-                    if (!ThreadUtils.TimeoutReached(NextRequestTimestamp[key]))
+                    if (!ReceivedResponses.ContainsKey(key))
                     {
-                        // TimeoutReached being false means the stored time is still ahead, so the
-                        // difference is positive. For example, next = 10500 and now = 10320 gives
-                        // a sleep of 180 ms.
-                        Thread.Sleep(NextRequestTimestamp[key] - Environment.TickCount);
+                        ReceivedResponses[key] = new BlockingCollection<IUDSResponse>();
                     }
+                    // Drains stale replies left from earlier traffic, so a late answer is not
+                    // taken as the reply to this request.
+                    while (ReceivedResponses[key].TryTake(out valueToReceive)) { }
+                
+                    if (NextRequestTimestamp.ContainsKey(key))
+                    {
+                        if (!ThreadUtils.TimeoutReached(NextRequestTimestamp[key]))
+                        {
+                            // TimeoutReached being false means the stored time is still ahead, so
+                            // the difference is positive. For example, next = 10500 and now =
+                            // 10320 gives a sleep of 180 ms.
+                            Thread.Sleep(NextRequestTimestamp[key] - Environment.TickCount);
+                        }
+                    }
+                    concurrentsStacks.Add(ReceivedResponses[key]);
+                    IsRequestInProgress[key] = true;
                 }
-                concurrentsStacks.Add(ReceivedResponses[key]);
-                IsRequestInProgress[key] = true;
             }
 
             RaiseRequest(request);
@@ -380,9 +392,12 @@ namespace SmartFrame.Basic.Protocol.UDS
             {
                 P3MaxSpan = 0;
             }
-            foreach (var key in expectedKeys)
+            lock (IsRequestInProgress)
             {
-                NextRequestTimestamp[key] = timestamp + P3MaxSpan;
+                foreach (var key in expectedKeys)
+                {
+                    NextRequestTimestamp[key] = timestamp + P3MaxSpan;
+                }
             }
             // A suppressed request waits 0 ms: the loop body runs once, and then the loop
             // condition ends it.
@@ -420,9 +435,12 @@ namespace SmartFrame.Basic.Protocol.UDS
                         {
                             // In-progress flags are cleared before throwing. Otherwise every later
                             // request to these nodes would return null at once.
-                            foreach (var key in expectedKeys)
+                            lock (IsRequestInProgress)
                             {
-                                IsRequestInProgress[key] = false;
+                                foreach (var key in expectedKeys)
+                                {
+                                    IsRequestInProgress[key] = false;
+                                }
                             }
                             throw new NegativeResponseException(string.Format(Resources.str_NegativeResponseReceivedWhileRequestingService, request.ServiceID), negativeResponse);
                         }
@@ -437,9 +455,12 @@ namespace SmartFrame.Basic.Protocol.UDS
                         if (request.ServiceID == ServiceIDs.FreeService || valueToReceive.ServiceID == expectedID)
                         {
                             response = valueToReceive;
-                            foreach (var key in expectedKeys)
+                            lock (IsRequestInProgress)
                             {
-                                IsRequestInProgress[key] = false;
+                                foreach (var key in expectedKeys)
+                                {
+                                    IsRequestInProgress[key] = false;
+                                }
                             }
                             LastReceivedResponseTimestamp = Environment.TickCount;
                             return response;
@@ -454,9 +475,12 @@ namespace SmartFrame.Basic.Protocol.UDS
                 }
             } while (!ThreadUtils.TimeoutOccured(timestamp, timeout) && !request.SuppressPositiveResponse && !Factory.RequestExecutor.IsRequestCanceled[request.TargetAddress] );
 
-            foreach (var key in expectedKeys)
+            lock (IsRequestInProgress)
             {
-                IsRequestInProgress[key] = false;
+                foreach (var key in expectedKeys)
+                {
+                    IsRequestInProgress[key] = false;
+                }
             }
             // The cancel flag is reset here, so one cancellation aborts only the current request.
             if (Factory.RequestExecutor.IsRequestCanceled[request.TargetAddress])
@@ -1147,7 +1171,7 @@ namespace SmartFrame.Basic.Protocol.UDS
             if (CurrentServerRequestInProgress != ServiceIDs.FreeService)
             {
                 negativeResponse.ResponseCode = NegativeResponseCodes.BusyRepeatRequest;
-                
+                return negativeResponse;
             }
             // A manufacturer-specific rejection takes precedence over all generic checks below.
             var specificResponse = Factory.ValidateRequestManufacturerSpecific(request, CurrentServerDiagnosticSession, CurrentServerSecurityLevel);

@@ -74,6 +74,16 @@ namespace SmartFrame.Tests.Basics
         }
 
         [Fact]
+        public void CbxBlockKeepsItsDeclaredLength()
+        {
+            string path = Path.Combine(dir, "firmware.cbx");
+            File.WriteAllLines(path, new[] { "CBX", "$A8000,", "%L3,", "DE AD BE EF", "\u0003\u0003" });
+
+            Assert.Equal(3, DownloadFile.Create(path).Blocks.Single().NumberOfEncriptedBytes);
+            Assert.Equal(3, new SmartFrame.Basic.DownloadFile(path).Blocks.Single().NumberOfEncriptedBytes);
+        }
+
+        [Fact]
         public void ReadsFirmwareIntoContiguousBlocks()
         {
             var file = DownloadFile.Create(Write("S00600004844521B", "S1071000DEADBEEFB0", "S10510040102E3", "S1062000AABBCCA8", "S5030003F9", "S9031000EC"));

@@ -86,6 +86,19 @@ namespace SmartFrame.Tests.Basics
         }
 
         [Fact]
+        public void EcuStillHandlingARequestAnswersBusy()
+        {
+            ecu.SimulatedServerDelay = 500;
+            var first = Read(DataIdentifier.ECU_SerialNumber);
+            first.Bus = 2;
+            ecu.ReceiveService(Pass(first, ecu));
+            System.Threading.Thread.Sleep(100);
+
+            var e = Assert.Throws<NegativeResponseException>(() => tester.RequestService(Read(DataIdentifier.ECU_SerialNumber), null));
+            Assert.Equal(NegativeResponseCodes.BusyRepeatRequest, e.NegativeResponse.ResponseCode);
+        }
+
+        [Fact]
         public void SilentEcuTimesOut()
         {
             tester.Timing.P2_Client = 100;
