@@ -155,6 +155,23 @@ namespace SmartFrame.Tests.View_RALBETODownload
         }
 
         /// <summary>
+        /// A block of an odd byte count (19) ends with its own length and a CRC16 over the bytes
+        /// padded with the frame filler.
+        /// </summary>
+        [Fact]
+        public void AnOddLengthBlockIsDownloaded()
+        {
+            Start();
+            own.FilePath = Path.Combine(dir, "fw.s19");
+            File.WriteAllLines(own.FilePath, new[] { "S1131000101112131415161718191A1B1C1D1E1F64", "S106101020212276", "S9031000EC" });
+            var file = DownloadFile.Create(own.FilePath);
+            Executor();
+
+            Assert.True(Run(file));
+            Assert.Contains(sent, f => f.StartsWith("0x3F2 03-00-12-07-13-00-"));
+        }
+
+        /// <summary>
         /// A block end the sensor answers with "error in data block" makes the executor send the
         /// whole block again (start address, data, block end) before it flashes.
         /// </summary>

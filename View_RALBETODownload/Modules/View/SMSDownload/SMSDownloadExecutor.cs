@@ -1090,7 +1090,12 @@ namespace SmartFrame.Modules.View.SMSDownload
                     }
 
                 }
-                ushort dataBytesCrc16 = CalcCRC16(dataBytes);
+                // An odd count left (UMRR/RR, or below 0x30) is padded in a copy with the filler
+                // the last frame was sent with, so the CRC16 can run over 16-bit words.
+                var crcBytes = new List<byte>(dataBytes);
+                if ((crcBytes.Count % 2) != 0)
+                    crcBytes.Add(Unit.IsFamilyUnix(this.DeviceType) ? (byte)0 : (byte)0xFF);
+                ushort dataBytesCrc16 = CalcCRC16(crcBytes);
 
                 // From version 0x37 on, the block-end timeout is split into several shorter polls,
                 // about one every 5 s, and the check command is resent each time; e.g. a 30 s
