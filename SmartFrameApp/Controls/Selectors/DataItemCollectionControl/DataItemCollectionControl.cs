@@ -228,14 +228,14 @@ namespace SmartFrame.App.Controls.Selectors.DataItemCollectionControl
 
                 case AnchorStyles.Right:
                     flpItemButtonCollection.Location = new System.Drawing.Point(0, y);
-                    flpButtons.Location = new System.Drawing.Point(flpItemButtonCollection.Width, y);
+                    flpButtons.Location = new System.Drawing.Point(this.Width - flpButtons.Width, y);
                     flpButtons.FlowDirection = FlowDirection.TopDown;
                     flpItemButtonCollection.Size = new Size(this.Width - flpButtons.Width, this.Height - y);
                     break;
 
                 case AnchorStyles.Bottom:
                     flpItemButtonCollection.Location = new System.Drawing.Point(0, y);
-                    flpButtons.Location = new System.Drawing.Point(0, flpItemButtonCollection.Bottom);
+                    flpButtons.Location = new System.Drawing.Point(0, this.Height - flpButtons.Height);
                     flpButtons.FlowDirection = FlowDirection.LeftToRight;
                     flpItemButtonCollection.Size = new Size(this.Width, this.Height - flpButtons.Height - y);
                     break;
