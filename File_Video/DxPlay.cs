@@ -433,7 +433,10 @@ namespace SmartFrame.Modules.File.Video
                 EnsureOverlays(NbOfStreams);
                 for (int i = 0; i < NbOfStreams; i++)
                 {
-                    connectStream(m_GraphBuilder, source, NbOfStreams, i, hWin);
+                    if (!connectStream(m_GraphBuilder, source, NbOfStreams, i, hWin))
+                    {
+                        throw new Exception("Cannot connect video stream " + (i + 1) + " of input file: " + FileName);
+                    }
                 }
 
                 UpdateChannelsUI(true, hWin);

@@ -941,10 +941,7 @@ namespace SmartFrame.Modules.File.Video
                     {
                         if (firstFrame)
                         {
-                            resetSync();
-
-                            f = System.IO.File.OpenRead(VidFileName);
-                            r = new BinaryReader(f);
+                            openSync();
                             firstFrame = false;
                         }
                         // Below 32 the reader stays where it is, so it rereads the first record

@@ -71,6 +71,14 @@ namespace SmartFrame.Tests.File_Video
                     return JumpToTimeSyncronCustom(fs, percentage, false);
                 }
             }
+
+            public bool Back(string avi)
+            {
+                using (FileStream fs = File.OpenRead(avi))
+                {
+                    return PlayBackwardCustom(fs);
+                }
+            }
         }
 
         T Add<T>(Func<T> create) where T : IDisposable
@@ -228,6 +236,22 @@ namespace SmartFrame.Tests.File_Video
             Assert.True(source.Jump(avi, 68.75f));
 
             Assert.Equal(280, source.FileCurrentTime);
+        }
+
+        [Fact]
+        public void StepBack_AfterAResetReadsTheFirstRecordNotTheHeader()
+        {
+            string avi = Path.Combine(dir, "back.avi");
+            VideoFiles.WriteAvi(avi, "H264", 7000000, 7040000, 7080000);
+            var source = Add(() => new RunToSource());
+            source.Settings = new VideoFileSourceSettings { FileName = avi };
+            // The index is reset and reopened; the replay stands 80 ms into the file.
+            source.SetVidOffset(0);
+            source.FileCurrentTime = 80;
+
+            Assert.True(source.Back(avi));
+
+            Assert.Equal(0, source.FileCurrentTime);
         }
 
         [Fact]
