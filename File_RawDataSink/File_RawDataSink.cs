@@ -423,8 +423,11 @@ namespace SmartFrame.Modules.File.RawDataSink
                 return true;
             }
 
-            // The open cycle is closed and the queue discarded before the summary block is
-            // written, so the summary always comes last in the file.
+            // The open cycle is written and closed and the queue discarded before the summary
+            // block is written, so the summary always comes last in the file.
+            if (currentCycle != null)
+                currentCycle.complete = true;
+            WritePendingData(fs);
             EndCycle(fs);
             CleanCycles();
 
@@ -1229,8 +1232,8 @@ namespace SmartFrame.Modules.File.RawDataSink
                         string strFromValue = singleCommand.Substring(1, singleCommand.IndexOf('-') - 1);
                         string strToValue = singleCommand.Substring(singleCommand.IndexOf('-') + 1, singleCommand.Length - singleCommand.IndexOf('-') - 2);
                         int fromValue = HelperMethods.Instance.ParseToInt(strFromValue);
-                        uint toValue = (uint)HelperMethods.Instance.ParseToInt(strToValue);
-                        // If toValue is uint.MaxValue, i wraps around and the loop never ends.
+                        int toValue = HelperMethods.Instance.ParseToInt(strToValue);
+                        // A negative upper bound gives an empty range.
                         for (uint i = (uint)fromValue; i <= toValue; i++)
                         {
                             commands.Add(i);

@@ -36,9 +36,9 @@ namespace SmartFrame.Tests.File_RawDataSink
 
             List<Umrr2.Cycle> cycles = Umrr2.Read(file, out int major);
             Assert.Equal(2, major);
-            // The third cycle is still open when the record stops: it is not written.
-            Assert.Equal(3, cycles.Count);
-            for (int c = 0; c < 2; c++)
+            // The third cycle is still open when the record stops: the stop writes it.
+            Assert.Equal(4, cycles.Count);
+            for (int c = 0; c < 3; c++)
             {
                 Assert.Equal(3u, cycles[c].Selector);
                 Assert.Equal(4 + 2 * (24 + 16) + 4, (int)cycles[c].Size);
@@ -49,7 +49,7 @@ namespace SmartFrame.Tests.File_RawDataSink
                     Assert.Equal(Umrr2.Bytes(blocks[2 * c + b]), cycles[c].Blocks[b].Payload);
                 }
             }
-            Umrr2.Cycle meta = cycles[2];
+            Umrr2.Cycle meta = cycles[3];
             Assert.Equal(0x80000000u, meta.Selector);
             Assert.Equal(0x80000000u, meta.Blocks.Single().SensorID);
             BinaryReader r = new BinaryReader(new MemoryStream(meta.Blocks[0].Payload));
@@ -73,13 +73,14 @@ namespace SmartFrame.Tests.File_RawDataSink
             Umrr2.Record(NewSink(file), new[] { frame10a, frame10b, ptu, frame11 });
 
             List<Umrr2.Cycle> cycles = Umrr2.Read(file, out _);
-            Assert.Equal(2, cycles.Count);
+            Assert.Equal(3, cycles.Count);
             // Laboratory data is written at once; the frame's blocks when the next frame begins.
             Assert.Equal(0x1001u, cycles[0].Selector);
             Assert.Equal(new uint[] { 0x1000, 0x80, 0x80 }, cycles[0].Blocks.Select(b => b.SensorID));
             Assert.Equal(new[] { ptu, frame10a, frame10b }.Select(Umrr2.Bytes), cycles[0].Blocks.Select(b => b.Payload));
+            Assert.Equal(Umrr2.Bytes(frame11), cycles[1].Blocks.Single().Payload);
             // Meta data: selector 1 of sensor 0 with its frame delay.
-            byte[] meta = cycles[1].Blocks[0].Payload;
+            byte[] meta = cycles[2].Blocks[0].Payload;
             Assert.Equal(1u, System.BitConverter.ToUInt32(meta, 12));
             Assert.Equal(3, meta[16]);
         }
@@ -93,7 +94,7 @@ namespace SmartFrame.Tests.File_RawDataSink
             Umrr2.Record(NewSink(file), blocks);
 
             List<Umrr2.Cycle> cycles = Umrr2.Read(file, out _);
-            Assert.Equal(new[] { 3u, 3u, 0x80000000u }, cycles.Select(c => c.Selector));
+            Assert.Equal(new[] { 3u, 3u, 3u, 0x80000000u }, cycles.Select(c => c.Selector));
             Assert.Equal(Umrr2.T0, cycles[0].Blocks[0].TimeStamp);
         }
 
@@ -160,7 +161,7 @@ namespace SmartFrame.Tests.File_RawDataSink
             Assert.Equal(new[] { 3u, 0x80000000u }, first.Select(c => c.Selector));
             Assert.Equal(Umrr2.T0, first[0].Blocks[0].TimeStamp);
             Assert.Equal(2, major);
-            Assert.Equal(new[] { 3u, 0x80000000u }, next.Select(c => c.Selector));
+            Assert.Equal(new[] { 3u, 3u, 0x80000000u }, next.Select(c => c.Selector));
             Assert.Equal(Umrr2.T0 + 50000, next[0].Blocks[0].TimeStamp);
         }
 

@@ -52,11 +52,11 @@ namespace SmartFrame.Tests.File_RawDataSource
             string file = Recording(5);
             Source source = NewSource(file);
             source.RunToEnd();
-            Umrr2.Until(() => played.Count >= 8 && source.ReplayState == ReplayStates.Stopped);
+            Umrr2.Until(() => played.Count >= 10 && source.ReplayState == ReplayStates.Stopped);
 
-            // Four cycles were written (the fifth was open at the stop); the metadata cycle is not
+            // Five cycles were written (the fifth was open at the stop); the metadata cycle is not
             // replayed.
-            List<DETECTION_INPUT> recorded = Umrr2.TwoSensorCycles(4);
+            List<DETECTION_INPUT> recorded = Umrr2.TwoSensorCycles(5);
             Assert.Equal(recorded.Select(b => b.s_datablock_descriptor.timestamp_value), played.Select(b => b.s_datablock_descriptor.timestamp_value));
             Assert.Equal(recorded.Select(b => b.s_datablock_descriptor.sensorID), played.Select(b => b.s_datablock_descriptor.sensorID));
             Assert.Equal(recorded.Select(Umrr2.Bytes), played.Select(Umrr2.Bytes));
@@ -68,11 +68,11 @@ namespace SmartFrame.Tests.File_RawDataSource
         public void JumpTo_WalksBackFromTheLastCycleByTheCycleSizes()
         {
             Source source = NewSource(Recording(6));
-            // The recording holds cycles 0 to 4; 90 % of the file lies in the last one, and the
+            // The recording holds cycles 0 to 5; 90 % of the file lies in the last one, and the
             // jump replays the cycle before it.
             source.JumpTo(90);
             Umrr2.Until(() => played.Count >= 2 && source.ReplayState == ReplayStates.Paused);
-            Assert.Equal(new[] { Umrr2.T0 + 3 * 50000, Umrr2.T0 + 3 * 50000 + 40000 }, played.Select(b => b.s_datablock_descriptor.timestamp_value));
+            Assert.Equal(new[] { Umrr2.T0 + 4 * 50000, Umrr2.T0 + 4 * 50000 + 40000 }, played.Select(b => b.s_datablock_descriptor.timestamp_value));
         }
 
         [Fact]
@@ -139,8 +139,8 @@ namespace SmartFrame.Tests.File_RawDataSource
             File.WriteAllBytes(file, bytes);
             Source source = NewSource(file);
             source.RunToEnd();
-            Umrr2.Until(() => played.Count >= 3 && source.ReplayState == ReplayStates.Stopped);
-            Assert.Equal(new uint[] { 0, 1, 0x80000000 }, played.Select(b => b.s_datablock_descriptor.sensorID));
+            Umrr2.Until(() => played.Count >= 5 && source.ReplayState == ReplayStates.Stopped);
+            Assert.Equal(new uint[] { 0, 1, 0, 1, 0x80000000 }, played.Select(b => b.s_datablock_descriptor.sensorID));
         }
     }
 }

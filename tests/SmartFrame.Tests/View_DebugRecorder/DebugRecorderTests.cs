@@ -136,8 +136,8 @@ namespace SmartFrame.Tests.View_DebugRecorder
             ControllerCore.Instance.StartReplay();
             try
             {
-                // Three cycles of two sensors were written (the fourth was open at the stop).
-                Umrr2.Until(() => { row.SyncWithSource(); return played == 6 && !ReplayStateHelper.IsPlaying(row.ReplayState); }, 3000);
+                // Four cycles of two sensors were written (the fourth was open at the stop).
+                Umrr2.Until(() => { row.SyncWithSource(); return played == 8 && !ReplayStateHelper.IsPlaying(row.ReplayState); }, 3000);
                 Assert.False(ReplayStateHelper.IsError(row.ReplayState));
             }
             finally
