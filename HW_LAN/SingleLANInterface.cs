@@ -107,6 +107,7 @@ namespace SmartFrame.Modules.HW.LAN
         {
             this.connectionState = LANConnectionStates.NotConnected;
             this.ioWorker.DoWork += new DoWorkEventHandler(this.ioWorker_DoWork);
+            this.ioWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(this.ioWorker_RunWorkerCompleted);
             this.ioWorker.WorkerSupportsCancellation = true;
             this.IConnectionState = ConnectionStateFlags.NONE;
         }
@@ -194,7 +195,8 @@ namespace SmartFrame.Modules.HW.LAN
                 }
 
                 // The setter may be called again for a new socket while the worker still runs; the
-                // running worker then simply uses the new socket.
+                // running worker then simply uses the new socket. A worker that Close has cancelled
+                // ends instead, and ioWorker_RunWorkerCompleted starts it again for the new socket.
                 if (!this.ioWorker.IsBusy)
                 {
                     HelperMethods.Instance.CheckForInvokationAndRunBGW(this.ioWorker);
@@ -396,6 +398,20 @@ namespace SmartFrame.Modules.HW.LAN
                     ErrorManager.Instance.HandleException(ex, SwitchLevel.Warning, false);
                     this.IConnectionState |= ConnectionStateFlags.ERROR;
                 }
+            }
+        }
+
+        /// <summary>
+        /// Starts the worker again when a socket was set while the worker, cancelled by Close,
+        /// was still ending.
+        /// </summary>
+        /// <param name="sender">background worker</param>
+        /// <param name="e">arguments</param>
+        private void ioWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+        {
+            if (this.socket != null && this.connectionState == LANConnectionStates.Connected)
+            {
+                HelperMethods.Instance.CheckForInvokationAndRunBGW(this.ioWorker);
             }
         }
 
@@ -637,7 +653,15 @@ namespace SmartFrame.Modules.HW.LAN
                 {
                     // The worker is only asked to cancel, not awaited, so it may still be in a
                     // loop iteration; socket access is serialised by socketLock during shutdown.
-                    this.socket.Shutdown(SocketShutdown.Both);
+                    // A connection that was reset or lost cannot be shut down; it is closed anyway.
+                    try
+                    {
+                        this.socket.Shutdown(SocketShutdown.Both);
+                    }
+                    catch (SocketException)
+                    {
+                    }
+
                     this.socket.Close();
                     this.socket = null;
                     this.IConnectionState &= ~(ConnectionStateFlags.OPEN);

@@ -300,5 +300,40 @@ namespace SmartFrame.Tests.HW_LAN
                 module.HWStatus.HWStatusLines.Skip(1).SelectMany(line => line.Skip(1).Select(control => control.Text)).ToArray());
             Assert.Equal(new uint[] { 3, 4 }, module.HWStatus.CANBusNumberList.ToArray());
         }
+
+        [Fact]
+        public void ASocketGivenRightAfterCloseIsRead()
+        {
+            // a client's interface gets its next socket at once after Close, while the worker that
+            // Close cancelled still sleeps in its loop
+            SynchronizationContext.SetSynchronizationContext(null);
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            Func<Socket> accept = () =>
+            {
+                TcpClient client = new TcpClient();
+                client.Connect(IPAddress.Loopback, ((IPEndPoint)listener.LocalEndpoint).Port);
+                clients.Add(client);
+                return listener.AcceptSocket();
+            };
+            Type type = typeof(Modules.HW.LAN.HW_LAN).Assembly.GetType("SmartFrame.Modules.HW.LAN.SingleLANInterface");
+            object lan = Activator.CreateInstance(type);
+            type.GetProperty("ClientSocket").SetValue(lan, accept());
+            type.GetMethod("StartMonitoring").Invoke(lan, null);
+            Thread.Sleep(200);
+            Socket next = accept();
+            listener.Stop();
+
+            type.GetMethod("Close").Invoke(lan, new object[] { true });
+            type.GetProperty("ClientSocket").SetValue(lan, next);
+            clients.Last().GetStream().Write(Frame(0x500, 1000, 7), 0, 20);
+            object[] frame = new object[1];
+            for (int wait = 0; wait < 100 && !(bool)type.GetMethod("GetCANData").Invoke(lan, frame); wait++)
+            {
+                Thread.Sleep(20);
+            }
+            type.GetMethod("Close").Invoke(lan, new object[] { true });
+            Assert.Equal(0x500u, Assert.IsType<CANData>(frame[0]).Ident);
+        }
     }
 }
