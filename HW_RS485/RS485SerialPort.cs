@@ -211,9 +211,12 @@ namespace SmartFrame.Modules.HW.RS485
             // This overwrites all flags. Suspension is the only state that survives a close.
             this.PortStatus.State = (this.IsConnectionSuspended) ? ConnectionState.SUSPENDED : ConnectionState.NONE;
 
-            // The receive loop checks this only between iterations. If it is blocked waiting for
-            // monitoring, it keeps waiting until the handle is set.
+            // The receive loop checks this only between iterations. The handle wakes it if it is
+            // blocked waiting for monitoring, and it is awaited, so that the next Open starts the
+            // only receive thread.
             this.cancelReceive = true;
+            isMonitoringhandle?.Set();
+            this.DisposeThread();
 
             AdapterManager?.stopOperating();
         }
@@ -677,7 +680,7 @@ namespace SmartFrame.Modules.HW.RS485
             while (!cancelReceive)
             {
                 // Blocks while monitoring is off. StopMonitoring does not wake the thread, but
-                // StartMonitoring and Dispose do.
+                // StartMonitoring, Close and Dispose do.
                 if (!isMonitoring)
                 {
                     isMonitoringhandle?.WaitOne();
